@@ -1,0 +1,57 @@
+using EVMETOR.ESHOP5.Application.Adm;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Entity;
+using System;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
+{
+    /// <summary>
+    /// 颜色代码app服务层
+    /// </summary>
+    public class ClothColorAppService : BaseInfoAppService<ClothColorDTO, ClothColorDetailDTO, t_bd_color_code>
+    {
+        public ClothColorAppService()
+        { 
+        }
+
+        protected override Expression<Func<ClothColorDTO, object>> CreateDefaultOrderByExpression()
+        {
+            Expression<Func<ClothColorDTO, object>> expression = t => t.color_id;
+            return expression;   
+        }
+
+        protected override t_bd_color_code CreateEntity(ClothColorDetailDTO dto, string operId)
+        {
+            var entity = new t_bd_color_code()
+            { 
+                color_id = dto.color_id,
+                color_name = dto.color_name,
+                memo = dto.memo
+            };
+            return entity;
+        }
+
+        protected override t_bd_color_code CreateEntityForDelete(ClothColorDTO dto)
+        {
+            var entity = new t_bd_color_code()
+            {
+                color_id = dto.color_id
+            };
+            return entity;
+        }
+
+        /// <summary>判断是有重复的颜色编码
+        /// 
+        /// </summary>
+        /// <param name="colorID">颜色编码</param>
+        /// <returns>true 存在 false 不存在</returns>
+        private bool IsExistsColor(string colorID)
+        {
+            var color = Repository.t_bd_color_code.Where(t => t.color_id.Equals(colorID.Trim(), StringComparison.CurrentCultureIgnoreCase));
+            return color.Count() > 0;
+        }
+    }
+}

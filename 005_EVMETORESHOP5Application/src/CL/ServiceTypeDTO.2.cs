@@ -1,0 +1,23 @@
+namespace EVMETOR.ESHOP5.Application.CL
+{
+    /// <summary>
+    /// 美容顾问类型Dto
+    /// </summary>
+    public class ServiceTypeDTO
+    {
+        /// <summary>
+        /// 类型编码
+        /// </summary>
+        public string type_no { get; set; }
+
+        /// <summary>
+        /// 类型名称
+        /// </summary>
+        public string type_name { get; set; }
+
+        /// <summary>
+        /// 备注
+        /// </summary>
+        public string memo { get; set; }
+    }
+}

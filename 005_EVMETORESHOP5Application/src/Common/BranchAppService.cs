@@ -1,0 +1,31 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Utility.ExpressionUtilities;
+using System.Data.SqlClient;
+using EVMETOR.ESHOP5.Utility.CommonUtilities;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Domain.Admin;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Cloth.Implement;
+using EVMETOR.ESHOP5.Domain.Cloth.Contract;
+using EVMETOR.ESHOP5.Domain.DBManage.Contract;
+using EVMETOR.ESHOP5.Domain.DBManage.Implement;
+using EVMETOR.ESHOP5.Application.SysMan;
+using EVMETOR.ESHOP5.Domain;
+using EVMETOR.ESHOP5.Infrastructure;
+
+namespace EVMETOR.ESHOP5.Application.Common
+{
+    public class BranchAppService : BaseAppService
+    {
+        /// <summary>
+        /// One static repository instance shared by every BranchAppService object and every thread
+        /// that uses one.
+        /// </summary>
+        private static readonly EvmetorRepository _Repository = new EvmetorRepository();
+
+
+    }
+}

@@ -1,0 +1,11 @@
+namespace EVMETOR.ESHOP5.Application.Common
+{
+    /// <summary>
+    /// A plain id/name pair; both stay null until a caller sets them.
+    /// </summary>
+    public class DeductTypeDTO
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+    }
+}

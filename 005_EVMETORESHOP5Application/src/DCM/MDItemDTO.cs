@@ -1,0 +1,20 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Core.cfg;
+using EVMETOR.ESHOP5.Domain.Core.DTO;
+using EVMETOR.ESHOP5.Domain.Core.Service;
+
+namespace EVMETOR.ESHOP5.Application.DCM
+{
+    /// <summary>
+    /// Item picked for a direct-delivery order line, adding sale price, origin and place to the
+    /// base item fields.
+    /// </summary>
+    public  class MDItemDTO : BaseItemDTO
+    {
+        public decimal? sale_price { get; set; }
+        public string product_area { get; set; }
+        public string place_no { get; set; }
+        public string place_name { get; set; }
+    }
+}

@@ -1,0 +1,325 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+namespace EVMETOR.ESHOP5.Application.DCM
+{
+    /// <summary>
+    /// 直配汇总查询-分品牌
+    /// </summary>
+    public class RptDirectDeliveryQueryBrandAppService : BaseReportAppService<RptDirectDeliveryQueryBrandDTO>
+    {
+        private ISysSettingService sysSetSrv = new SysSettingService();
+
+        /// <summary>
+        /// 得到查询语句
+        /// </summary>
+        /// <param name="conditions">查询条件键值对</param>
+        /// <returns></returns>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            // Defaults to "0" when the setting is absent. Only the value "1" changes the store
+            // filter below, and only for a store that is not an area, "0000" or header login.
+            string dcm_in_out = sysSetSrv.GetSystemValByVarId("dcm_in_out", "0");
+            // One row per shipping store, receiving store and brand, with store codes cut to 4
+            // characters so that "000101" and "000102" roll up under "0001". valid_price is taken
+            // as tax-inclusive: 2 units at 113 with tax 0.13 give amount 226, net 200 and tax 26.
+            // DO tax is negative and DI tax positive, so a matching pair nets to 0. {0} receives
+            // the whole WHERE clause.
+            string sqlString = @" 
+SELECT  LEFT(m.branch_no, 4) AS branch_no ,---调出分店编码
+        branch_name = ( SELECT  branch_name FROM t_bd_branch_info WHERE branch_no = LEFT(m.branch_no, 4)) ,--调出分店名称
+        LEFT(m.d_branch_no, 4) AS d_branch_no ,--调入分店编码
+        d_branch_name = ( SELECT branch_name FROM t_bd_branch_info WHERE branch_no = LEFT(m.d_branch_no, 4)) ,--调入分店名称
+        i.item_brand AS item_brand ,
+        item_brandname = ( SELECT   item_brandname FROM t_bd_item_brand WHERE t_bd_item_brand.item_brand = i.item_brand) ,
+        SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty ELSE 0 END) AS mo_qty , --调出数量  
+        SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty ELSE 0 END) AS mi_qty ,
+        SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price ELSE 0 END) AS mo_amt ,
+        SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt ,
+        SUM(CASE m.trans_no 
+              WHEN 'DI' THEN d.real_qty * d.valid_price * d.tax / ( 1 + d.tax )
+              WHEN 'DO' THEN -d.real_qty * d.valid_price * d.tax / ( 1 + d.tax )
+              ELSE 0
+            END) AS tax_amt , --税额
+        SUM(CASE m.trans_no
+              WHEN 'DO' THEN d.real_qty * d.valid_price / ( 1 + d.tax )
+              ELSE 0
+            END) AS notax_mo_amt ,--调出不含税金额
+        SUM(CASE m.trans_no
+              WHEN 'DI' THEN d.real_qty * d.valid_price / ( 1 + d.tax )
+              ELSE 0
+            END) AS notax_mi_amt ---调入不含税金额
+FROM    t_bd_item_info i ,
+        t_im_sheet_master m ,
+        t_im_sheet_detail d ,
+        t_bd_branch_info C
+
+{0}
+GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),i.item_brand";
+            StringBuilder sqlWhere = new StringBuilder();
+
+            // Every CASE in the SELECT assumes trans_no is either DO or DI.
+            sqlWhere.Append(" AND (m.trans_no = 'DO' OR m.trans_no = 'DI')");
+
+            sqlWhere.Append(" AND m.approve_flag = '1'");
+            sqlWhere.Append(" AND m.sheet_no = d.sheet_no");
+            sqlWhere.Append(" AND d.item_no = i.item_no");
+            // C is the sender for DO and the receiver for DI. The branch_clsno and branch_header
+            // tests below apply to that store.
+            sqlWhere.Append(@" AND (( m.trans_no = 'DO' AND LEFT(m.branch_no, 4) = c.branch_no  )
+                                OR ( m.trans_no = 'DI' AND LEFT(m.d_branch_no, 4) = c.branch_no ))");
+            // A filter is added only when its key holds non-blank text. GetParams must use the
+            // same test, or a named parameter will have no value.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND m.work_date >= @beginDate ");
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND m.work_date <= @endDate ");
+            }
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append("  AND m.sheet_no LIKE @sheet_no");
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND m.branch_no LIKE @branch_no");
+            }
+            if (conditions.ContainsKey("d_branch_no") && !string.IsNullOrEmpty(conditions["d_branch_no"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND m.d_branch_no LIKE @d_branch_no");
+            }
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND c.branch_clsno LIKE @branch_clsno");
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND i.item_no LIKE @item_no");
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND i.item_clsno LIKE @item_clsno");
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(" AND i.item_brand LIKE @item_brand");
+            }
+            string branch_flag = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            // Single quotes are doubled so the code can sit inside the SQL literals below.
+            string safeBranchNo = (currentBranchNo ?? string.Empty).Replace("'", "''");
+
+            // Operator "1001" gets no store restriction.
+            if (currentOperId != "1001")
+            {
+                if (isAreaLogin)
+                {
+                    // branch_flag enters IN(...) unchanged, so it must be a list of quoted,
+                    // comma-separated codes.
+                    sqlWhere.Append(" AND left(m.branch_flag,4) IN(" + branch_flag + ")");
+                    // Drops DI sheets sent from, and DO sheets sent to, 4-character stores whose
+                    // branch_header is not '0000'.
+                    sqlWhere.Append(" and ((m.trans_no='DI' and m.branch_no not in (select branch_no from t_bd_branch_info where branch_header!='0000' and len(branch_no)=4 )) or (m.trans_no='DO' and m.d_branch_no not in (select branch_no from t_bd_branch_info where branch_header!='0000' and len(branch_no)=4 )))");
+                }
+                else if (currentBranchNo == "0000")
+                {
+                    // The "0000" login sees only sides handled by stores headed by '0000', with
+                    // the same exclusion as above.
+                    sqlWhere.Append(@"  and C.branch_header='0000'  ");
+                    sqlWhere.Append(" and ((m.trans_no='DI' and m.branch_no not in (select branch_no from t_bd_branch_info where branch_header!='0000' and len(branch_no)=4 )) or (m.trans_no='DO' and m.d_branch_no not in (select branch_no from t_bd_branch_info where branch_header!='0000' and len(branch_no)=4 )))");
+                }
+                else if (IsBranchHeader(currentBranchNo))
+                {
+                    // A header store sees sheets flagged by stores under it, and its own sheets
+                    // when its trade_type is '1'.
+                    sqlWhere.Append(" and left(m.branch_flag,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                }
+                else if (!string.IsNullOrEmpty(dcm_in_out) && dcm_in_out == "1")
+                {
+                    // With dcm_in_out "1", a store sees what it sent and what it received,
+                    // whichever store flagged the sheet.
+                    sqlWhere.Append("  and ((m.trans_no = 'DO' and left(m.branch_no,4) = '" + safeBranchNo + "') or (m.trans_no = 'DI' and left(m.d_branch_no,4) = '" + safeBranchNo + "')) ");
+                }
+                else
+                {
+                    // Otherwise only sheets whose branch_flag starts with this store's code are
+                    // shown.
+                    sqlWhere.Append(" and left(m.branch_flag,4) = '" + safeBranchNo + "' ");
+                }
+            }
+
+            // 一级类型6位时商品品牌授权：在品牌授权模式和商品类型授权模式下，进行数据过滤
+
+            #region 当系统参数 [use_pricedata_authorization] 的值为1 时，做授权控制
+
+            DataRightType dataRightType;
+            string authClsOrBrand;
+            var useAuthorization = UsePriceDataAuthorization();
+            // The grant is read even when authorization is off. Its results matter only inside the
+            // block below.
+            var hasGrantAuth = CheckDataGrant(currentOperId, out dataRightType, out authClsOrBrand);
+            if (useAuthorization)
+            {
+                if (hasGrantAuth)
+                {
+                    if (dataRightType == DataRightType.Brand)
+                    {
+                        string oneLevel6Bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        if (oneLevel6Bit == "1")
+                        {
+                            // authClsOrBrand enters IN(...) unchanged, so it must already be a
+                            // list of SQL literals. Brand codes match exactly here.
+                            sqlWhere.AppendFormat(" AND (i.item_brand IN({0})) ", authClsOrBrand);
+                        }
+                        else
+                        {
+                            // A brand matches when its first 2 or first 1 characters are granted,
+                            // so granting "A1" admits "A1203".
+                            sqlWhere.AppendFormat(" AND (left(i.item_brand,2) IN({0}) OR  left(i.item_brand,1) IN({0})) ",
+                                authClsOrBrand);
+                        }
+                    }
+                    else if (dataRightType == DataRightType.Class)
+                    {
+                        // The same prefix rule applies to item class: granting "01" admits every
+                        // class starting with "01".
+                        sqlWhere.AppendFormat(" AND (left(i.item_clsno,2) IN({0}) OR left(i.item_clsno,1) IN({0})) ",
+                            authClsOrBrand);
+                    }
+                }
+                else
+                {
+                    // With authorization on and no grant, this condition is never true, so the
+                    // result is empty rather than unfiltered.
+                    sqlWhere.Append(" AND 1=2");
+                }
+            }
+
+            #endregion
+
+            // The fixed conditions always exist, so a WHERE is always emitted. 1=1 lets every
+            // fragment start with AND.
+            string SqlWhere = sqlWhere.Length > 0 ? string.Format(" WHERE 1=1 {0}", sqlWhere.ToString()) : "";
+            // Any brace other than {0} in the SQL text would make string.Format throw a
+            // FormatException.
+            string sqlCount = string.Format(sqlString, SqlWhere);
+            return sqlCount;
+        }
+        /// <summary>
+        /// 合计
+        /// </summary>
+        /// <returns></returns>
+        protected override string GetSumSqlString()
+        {
+            // Totals over the grouped brand rows. Each name must match an alias in the SELECT.
+            return @"SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,SUM(notax_mo_amt) AS notax_mo_amt,
+                     SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt,SUM(notax_mi_amt) AS notax_mi_amt,SUM(tax_amt) AS tax_amt";
+        }
+        /// <summary>
+        /// 默认排序
+        /// </summary>
+        /// <returns></returns>
+        protected override string GetDefaultSort()
+        {
+            // Sorts on the output alias, which is the 4-character shipping store code. Rows within
+            // one store keep no set brand order.
+            return "branch_no";
+        }
+        /// <summary>
+        /// 查询参数
+        /// </summary>
+        /// <param name="conditions"></param>
+        /// <param name="time"></param>
+        /// <returns></returns>
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+
+            List<SqlParameter> sqlParams = new List<SqlParameter>();
+
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                // If the value converts to null, a fixed early date is used, so @beginDate exists
+                // whenever the WHERE names it.
+                DateTime? dtBegin = conditions["beginDate"].ToObject<DateTime?>();
+                var curBeginTime = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (dtBegin != null)
+                {
+                    curBeginTime = dtBegin.Value;
+                }
+                sqlParams.Add(new SqlParameter("@beginDate", curBeginTime));
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? dtEnd = conditions["endDate"].ToObject<DateTime?>();
+                var curEndTime = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (dtEnd != null)
+                {
+                    // An end date of today or later, when a time is supplied, uses that time. An
+                    // earlier date covers its whole day. If the value converts to null, a
+                    // far-future bound is used.
+                    if (DateTime.Compare(dtEnd.Value, DateTime.Now.Date) >= 0 && time != null)
+                    {
+                        curEndTime = time.Value;
+                    }
+                    else
+                    {
+                        // Adding 23:59:59 assumes the value has no time part.
+                        curEndTime = dtEnd.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                sqlParams.Add(new SqlParameter("@endDate", curEndTime));
+            }
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // The trailing % makes each text filter a prefix match, so "00" matches "0001" and
+                // "0002".
+                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("d_branch_no") && !string.IsNullOrEmpty(conditions["d_branch_no"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@d_branch_no", conditions["d_branch_no"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                // A brand filter such as "A1" keeps brands "A1" and "A1203" as separate rows,
+                // because grouping uses the full item_brand.
+                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
+            }
+
+            return sqlParams;
+        }
+
+    }
+}

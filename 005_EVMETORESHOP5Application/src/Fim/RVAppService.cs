@@ -1,0 +1,319 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.ESHOP5.Domain.Common.Implement;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Fim.Contract;
+using EVMETOR.ESHOP5.Domain.Fim.Implement;
+using EVMETOR.ESHOP5.Entity;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Web;
+
+namespace EVMETOR.ESHOP5.Application.Fim
+{
+    public class RVAppService : BaseSheetAppService<RVMasterDTO, RVDetailDTO, RVOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    {
+        private ISheetNoService _sheetNoSrv;
+
+        public RVAppService()
+            : base(new RVValidator())
+        {
+            _sheetNoSrv = new SheetNoService();
+        }
+
+        public void SetPrintNumber(string sheetNo)
+        {
+            var sheet = Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo);
+            // A null print count counts as 0, so the first print stores 1.
+            sheet.print_num = (sheet.print_num ?? 0) + 1;
+            Repository.SaveChanges();
+        }
+        protected override RVMasterDTO GetMasterDTO(t_fm_recpay_master master)
+        {
+            RVMasterDTO mstDTO = new RVMasterDTO();
+            return mstDTO;
+        }
+
+        protected override List<RVDetailDTO> GetDetailDTO(IQueryable<t_fm_recpay_detail> details)
+        {
+            return details.Select(p => new RVDetailDTO
+            {
+                flow_id = p.flow_id,
+                row_id = p.row_id,
+                voucher_no = p.voucher_no,
+                sheet_amt_native = p.sheet_amt_native,
+                sheet_no = p.sheet_no,
+                chr_selected = p.chr_selected,
+                other_amt = p.other_amt ?? 0,
+                other2 = p.other2,
+                other3 = p.other3,
+                num1 = p.num1 ?? 0,
+                num2 = p.num2 ?? 0,
+                branch_no = p.branch_no,
+                not_amt = (p.sheet_amt- p.sheet_amt_native- p.other_amt)??0,
+                discount = p.discount ?? 0,
+                sheet_amt = p.sheet_amt ?? 0,
+                memo = p.other1,
+                ck_chr_selected = p.chr_selected,
+                ck_sheet_amt = p.sheet_amt ?? 0
+            }).ToList();
+        }
+        /// <summary>
+        /// Always returns exactly one total row labelled by voucher_no. A null or empty list gives
+        /// a row with only the label. Two rows with not_amt 30 and 20 give a total of 50.
+        /// </summary>
+        public override List<RVDetailDTO> GetFooterDTO(List<RVDetailDTO> details)
+        {
+            List<RVDetailDTO> footerRow = new List<RVDetailDTO>();
+            if (details != null && details.Count > 0)
+            {
+                decimal notAmt = 0;
+                decimal sAmt = 0;
+                decimal other = 0;
+                decimal sAmtNative = 0;
+                foreach (RVDetailDTO da in details)
+                {
+                    notAmt += da.not_amt;
+                    sAmt += da.sheet_amt;
+                    other += da.other_amt;
+                    // A null native amount adds 0.
+                    sAmtNative += da.sheet_amt_native ?? 0;
+                }
+                RVDetailDTO footer = new RVDetailDTO();
+                footer.voucher_no = "合计";
+                footer.not_amt = notAmt;
+                footer.sheet_amt = sAmt;
+                footer.other_amt = other;
+                footer.sheet_amt_native = sAmtNative;
+                footerRow.Add(footer);
+            }
+            if (footerRow.Count == 0)
+            {
+                RVDetailDTO footer = new RVDetailDTO();
+                footer.voucher_no = "合计";
+                footerRow.Add(footer);
+            }
+            return footerRow;
+        }
+        /// <summary>
+        /// Approval lists only these three master columns. They match what CreateApproveMaster sets
+        /// for the approval state.
+        /// </summary>
+        protected override List<Expression<Func<t_fm_recpay_master, object>>> GetMasterApproveProperties()
+        {
+            return new List<Expression<Func<t_fm_recpay_master, object>>>
+            {
+                e => e.approve_flag,
+                e => e.confirm_man,
+                e => e.work_date
+            };
+        }
+        public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
+        {
+            sheetNo = sheetNo.Trim();
+            Repository.t_fm_recpay_master.Remove(Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            // Every detail row is loaded, then filtered in memory on the trimmed sheet_no, so
+            // stored values with padding still match. The master lookup above compares the trimmed
+            // number exactly.
+            var detail = Repository.t_fm_recpay_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
+            Repository.t_fm_recpay_detail.RemoveRange(detail);
+            // Returns true when at least one row was written.
+            return Repository.SaveChanges()>0;
+        }
+        protected override void BeforeNewSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, string operId, string branchNo)
+        {
+            base.BeforeNewSave(master, details, operId, branchNo);
+            // Null detail amounts count as 0. For example, amounts 50, null and 20 give a master
+            // sheet_amt of 70. Each detail's coin_no also takes the master's pay_way.
+            decimal? total = 0; 
+            foreach (t_fm_recpay_detail rec in details)
+            {
+                rec.coin_no = master.pay_way;
+                total = total + (rec.sheet_amt ?? 0);
+            }
+            master.sheet_amt = total;
+        }
+        protected override t_fm_recpay_master CreateNewMaster(RVMasterDTO dto, string operId, string branchNo)
+        {
+            // A null DTO yields no master, and no sheet number is drawn.
+            if (dto == null)
+            {
+                return null;
+            }
+
+            t_fm_recpay_master sheetMst = new t_fm_recpay_master();
+            sheetMst.memo = dto.memo;
+            sheetMst.supcust_no = dto.VipId;
+            sheetMst.is_internal = "0";
+            sheetMst.approve_flag = ApproveFlag.NotApproved;
+            sheetMst.oper_date = DateTime.Now;
+            sheetMst.oper_id = dto.oper_id;
+            sheetMst.com_flag = "0";
+            sheetMst.time_stamp = dto.time_stamp;
+            // The number is drawn from the "RV" sequence of the operating branch. branch_flag
+            // holds that branch, while other2 keeps the branch chosen on the DTO.
+            sheetMst.sheet_no = _sheetNoSrv.GetSheetNo("RV", branchNo);
+            sheetMst.trans_no = "RV";
+            sheetMst.branch_flag = branchNo;
+            sheetMst.create_date = DateTime.Now;
+            sheetMst.other2 = dto.branch_no;
+            sheetMst.create_operid = dto.oper_id;
+            sheetMst.pay_way = dto.pay_way;
+            return sheetMst;
+        }
+
+        protected override void DealNewReturnMasterDTO(RVMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
+        {
+            mstDTO.sheet_no = master.sheet_no;
+            mstDTO.oper_id = operId;
+            mstDTO.oper_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.sheet_amt = master.sheet_amt;
+            mstDTO.print_num = master.print_num;
+            mstDTO.pay_way = master.pay_way;
+            mstDTO.VipId = master.supcust_no;
+        }
+
+        protected override void DealUpdateReturnMasterDTO(RVMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
+        {
+            mstDTO.sheet_no = master.sheet_no;
+            mstDTO.oper_id = operId;
+            mstDTO.oper_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.sheet_amt = master.sheet_amt;
+            mstDTO.print_num = master.print_num;
+        }
+
+        protected override t_fm_recpay_master CreateUpdateMaster(RVMasterDTO dto, string operId, string branchNo)
+        {
+            t_fm_recpay_master sheetMst = new t_fm_recpay_master();
+            sheetMst.sheet_no = dto.sheet_no;
+            sheetMst.branch_flag = branchNo;
+            sheetMst.memo = dto.memo;
+            sheetMst.supcust_no = dto.VipId;
+            sheetMst.pay_way = dto.pay_way;
+            sheetMst.oper_date = dto.oper_date;
+            sheetMst.oper_id = dto.oper_id;
+            sheetMst.time_stamp = dto.time_stamp;
+            // Saving an edit puts the sheet back to not approved. sheet_amt is left unset here;
+            // BeforeUpdateSave fills it from the details.
+            sheetMst.approve_flag = ApproveFlag.NotApproved;
+            sheetMst.other2 = dto.branch_no;
+            return sheetMst;
+        }
+
+        protected override t_fm_recpay_detail CreateDetail(string sheetNo, RVDetailDTO dto)
+        {
+            t_fm_recpay_detail recDetail = new t_fm_recpay_detail
+            {
+                flow_id = dto.flow_id,
+                row_id = dto.row_id,
+                sheet_no = sheetNo,
+                voucher_no = dto.voucher_no,
+                discount = dto.discount,
+                sheet_amt = dto.sheet_amt,
+                sheet_amt_native = dto.sheet_amt_native,
+                other1 = dto.memo,
+                other2 = dto.other2,
+                other3 = dto.other3,
+                chr_selected=dto.chr_selected,
+                other_amt = dto.other_amt,
+                num1 = dto.num1,
+                num2 = dto.num2
+            };
+            return recDetail;
+        }
+
+        /// <summary>
+        /// On update only these four detail columns are listed. Changes to other detail fields such
+        /// as discount, num1 or num2 are not in this list.
+        /// </summary>
+        protected override List<Expression<Func<t_fm_recpay_detail, object>>> GetDetailUpdateProperties()
+        {
+            return new List<Expression<Func<t_fm_recpay_detail, object>>>
+            {
+                e => e.sheet_amt,
+                e => e.sheet_amt_native,
+                e => e.other_amt,
+                e => e.other1
+            };
+        }
+
+        protected override List<Expression<Func<t_fm_recpay_master, object>>> GetMasterUpdateProperties()
+        {
+            List<Expression<Func<t_fm_recpay_master, object>>> properties = new List<Expression<Func<t_fm_recpay_master, object>>>();
+            properties.Add(e => e.branch_flag);
+            properties.Add(e => e.memo);
+            properties.Add(e => e.other1);
+            properties.Add(e => e.sheet_amt);
+            properties.Add(e => e.pay_way);
+            properties.Add(e => e.oper_id);
+            properties.Add(e => e.oper_date);
+            return properties;
+        }
+        protected override void BeforeUpdateSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, List<t_fm_recpay_detail> addedDetails, List<t_fm_recpay_detail> deletedDetails, List<t_fm_recpay_detail> updatedDetails, string operId, string branchNo)
+        {
+            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
+            // Unlike BeforeNewSave, a null detail amount is not treated as 0 here. One null
+            // sheet_amt makes the master total null.
+            decimal? total = 0;
+            // Totals every detail passed in, not only the added or updated ones, and copies the
+            // master's pay_way into each coin_no.
+            foreach (t_fm_recpay_detail rec in details)
+            {
+                rec.coin_no = master.pay_way;
+                total = total + rec.sheet_amt;
+            }
+            master.sheet_amt = total;
+        }
+        protected override t_fm_recpay_master CreateApproveMaster(RVMasterDTO dto, string operId, string branchNo)
+        {
+            if (dto == null)
+            {
+                return null;
+            }
+
+            t_fm_recpay_master sheetMst = new t_fm_recpay_master();
+            sheetMst.sheet_no = dto.sheet_no;
+            sheetMst.branch_flag = branchNo;
+            sheetMst.pay_way = dto.pay_way;
+            sheetMst.supcust_no = dto.VipId;
+            sheetMst.time_stamp = dto.time_stamp;
+            // The approver is the calling operator, stamped with the current time.
+            sheetMst.confirm_man = operId;
+            sheetMst.work_date = DateTime.Now;
+            sheetMst.approve_flag = ApproveFlag.Approved;
+            sheetMst.other2 = dto.branch_no;
+            return sheetMst;
+        }
+
+        protected override void DealApproveReturnMasterDTO(RVMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
+        {
+            mstDTO.work_date = master.work_date;
+            // Uses the calling operator, the same value CreateApproveMaster stored as confirm_man.
+            mstDTO.confirm_man = operId;
+            mstDTO.confirm_manName = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.isApproved = true;
+        }
+
+        /// <summary>
+        /// Marks settlement rows paid. Each detail's row_id is matched against the extension
+        /// table's flow_id, not its own flow_id. With no details the Contains list is empty, so
+        /// nothing is marked.
+        /// </summary>
+        protected override bool AfterApprove(t_fm_recpay_master master, List<t_fm_recpay_detail> details, string operId, string branchNo, ref string err)
+        {
+            var flowIds = details.Select(u => u.row_id);
+            List<t_wm_sheet_detail_extension> settles = Repository.t_wm_sheet_detail_extension.Where(u => flowIds.Contains(u.flow_id)).ToList();
+            settles.ForEach(u => u.is_paid = true);
+            Repository.Update<t_wm_sheet_detail_extension>(settles);
+            // These rows are saved here, before the base approval logic runs, so that save does
+            // not depend on what the base call returns.
+            Repository.Save();
+            return base.AfterApprove(master, details, operId, branchNo, ref err);
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using EVMETOR.ESHOP5.Application.Core;
+using System.Collections.Generic;
+using System;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Common;
+using System.Data.SqlClient;
+using System.Data;
+
+namespace EVMETOR.ESHOP5.Application.Phone
+{
+    /// <summary>
+    /// Item sales report. Its date and branch parameters follow the same rules as the other chart
+    /// reports.
+    /// </summary>
+    public class MRptChartItemStartSellAppService : BasePhoneReportAppService<MRptChartItemStartSellDTO>
+    {
+        /// <summary>
+        /// Adds all four parameters every time, with DBNull when a condition is missing or blank.
+        /// </summary>
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
+        {
+            // Captured once and used as the clamp value for an end date that has not passed.
+            var nowTime = new DateTime?(DateTime.Now);
+            List<SqlParameter> param = new List<SqlParameter>();
+            // A blank beginDate gives DBNull. A value that converts to null gives 1900-01-01.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime min = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate.HasValue)
+                {
+                    min = beginDate.Value;
+                }
+                param.Add(new SqlParameter("@beginDate", min) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+            else
+            {
+                param.Add(new SqlParameter("@beginDate", DBNull.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                var endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime max = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate.HasValue)
+                {
+                    // An end at or after the current time is clamped to now.
+                    if (System.DateTime.Compare(endDate.Value, System.DateTime.Now) >= 0)
+                    {
+                        if (nowTime.HasValue)
+                        {
+                            max = nowTime.Value;
+                        }
+                        else
+                        {
+                            max = endDate.Value;
+                        }
+                    }
+                    else
+                    {
+                        // A past end date with no time part becomes 23:59:59 of that day. A given
+                        // time is kept.
+                        if (endDate.Value.TimeOfDay.Ticks > 0)
+                        {
+                            max = endDate.Value;
+                        }
+                        else
+                        {
+                            max = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        }
+                    }
+                }
+                param.Add(new SqlParameter("@endDate", max) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+            else
+            {
+                param.Add(new SqlParameter("@endDate", DBNull.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // Trimmed value plus "%" for a prefix LIKE. Size 8 truncates, and the wildcard
+                // counts in that length.
+                param.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
+            }
+            else
+            {
+                param.Add(new SqlParameter("@branch_no", DBNull.Value) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
+            }
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            {
+                // Exact branch class, with no wildcard.
+                param.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
+            }
+            else
+            {
+                param.Add(new SqlParameter("@branch_clsno", DBNull.Value) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
+            }
+            return param;
+        }
+
+        /// <summary>
+        /// Empty: this class sets no default order.
+        /// </summary>
+        protected override string GetDefaultSort()
+        {
+            return string.Empty;
+        }
+    }
+}

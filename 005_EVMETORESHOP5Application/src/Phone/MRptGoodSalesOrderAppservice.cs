@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic; 
+using System.Data;
+using System.Data.SqlClient;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+
+namespace EVMETOR.ESHOP5.Application.Phone
+{
+    /// <summary>
+    /// Top-selling goods report. The date range is required.
+    /// </summary>
+    public class MRptGoodSalesOrderAppservice : BasePhoneReportAppService<MRptGoodSalesOrderDTO>
+    {
+      
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
+        {
+            // Only the presence of the keys is checked. A blank value passes this check and then
+            // adds no date parameter.
+            if (!conditions.ContainsKey("beginDate") || !conditions.ContainsKey("endDate"))
+            {
+                // Thrown when either date key is missing.
+                throw new System.Exception("请选择时间条件进行查询！");
+            }
+            var nowTime = new DateTime?(DateTime.Now);
+            List<SqlParameter> param = new List<SqlParameter>();
+            // Unlike the chart reports, this adds no DBNull parameter for a blank condition. Each
+            // parameter exists only when its condition is given.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime min = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate.HasValue)
+                {
+                    min = beginDate.Value;
+                }
+                param.Add(new SqlParameter("@beginDate", min) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                var endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime max = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate.HasValue)
+                {
+                    // An end at or after the current time is clamped to now.
+                    if (System.DateTime.Compare(endDate.Value, System.DateTime.Now) >= 0)
+                    {
+                        if (nowTime.HasValue)
+                        {
+                            max = nowTime.Value;
+                        }
+                        else
+                        {
+                            max = endDate.Value;
+                        }
+                    }
+                    else
+                    {
+                        // A past end date at midnight becomes 23:59:59 of that day, so the whole
+                        // day is included.
+                        if (endDate.Value.TimeOfDay.Ticks > 0)
+                        {
+                            max = endDate.Value;
+                        }
+                        else
+                        {
+                            max = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        }
+                    }
+                }
+                param.Add(new SqlParameter("@endDate", max) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // Prefix match, cut to 8 characters by Size.
+                param.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                // Brand prefix: trimmed value plus "%", up to 20 characters.
+                param.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 20 });
+            }
+            if (conditions.ContainsKey("item_cls") && !string.IsNullOrEmpty(conditions["item_cls"].ToObject<string>().Trim()))
+            {
+                // Item class prefix. Because of the "%", a class also matches its subclasses whose
+                // codes start with it.
+                param.Add(new SqlParameter("@item_cls", conditions["item_cls"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 20 });
+            }
+            return param;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return string.Empty;
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Infrastructure;
+using EVMETOR.ESHOP5.Infrastructure.WXPayUtility;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Web;
+
+namespace EVMETOR.ESHOP5.Application.Phone
+{
+    /// <summary>
+    /// 门店会员销售
+    /// </summary>
+    public class RptBranchVipSaleOrdersAppservice : BasePhoneReportAppService<RptBranchVipSaleOrdersDTO>
+    {
+
+        /// <summary>
+        /// Supplies parameters for the member sales query that the base class runs.
+        /// </summary>
+        protected override List<SqlParameter> GetParams(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions)
+        {
+            DateTime? dtNow = DateTime.Now;
+            List<SqlParameter> sqlParams = new List<SqlParameter>();
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? dtBegin = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime begindate = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (dtBegin.HasValue)
+                {
+                    begindate = dtBegin.Value;
+                }
+                sqlParams.Add(new SqlParameter("@beginDate", begindate) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? dtEnd = conditions["endDate"].ToObject<DateTime?>();
+                DateTime enddate = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (dtEnd.HasValue)
+                {
+                    // An end date at or past this moment is capped at now; an earlier end date
+                    // that carries a time is kept exactly.
+                    if (DateTime.Compare(dtEnd.Value, DateTime.Now) >= 0 && dtNow.HasValue)
+                    {
+                        enddate = dtNow.Value;
+                    }
+                    else
+                    {
+                        //判断截至日期的时分秒是不是0 
+                        if (dtEnd.Value.TimeOfDay.Ticks > 0)
+                        {
+                            enddate = dtEnd.Value;
+                        }
+                        else
+                        {
+                            // An end date with no time part is stretched to 23:59:59 of that day
+                            // so the whole day is counted.
+                            enddate = dtEnd.Value.AddHours(23).AddMinutes(59).AddSeconds(59); //时分秒设置为23:59:59
+                        }
+                    }
+                }
+                sqlParams.Add(new SqlParameter("@endDate", enddate) { SqlDbType = System.Data.SqlDbType.DateTime });
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // The % makes branch_no a prefix match. The size of 8 includes the %, so a branch
+                // code longer than 7 characters is cut short.
+                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
+            }
+            return sqlParams;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return string.Empty;
+        }
+
+    }
+}

@@ -1,0 +1,361 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Application.Filters.Sql;
+using System.Data.Entity;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Application.shop.sell_bill;
+using System.Data.SqlClient;
+using EVMETOR.ESHOP5.Application.Filters;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using EVMETOR.Common;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+
+namespace EVMETOR.ESHOP5.Application.Prc
+{
+    /// <summary>
+    /// 优惠分析明细
+    /// </summary>
+    public class RptPromotionSumQueryAppService : BaseReportAppService<RptPromotionSumQueryDTO>
+    {
+        /// <summary>
+        /// 列SQL字符串
+        /// </summary>
+        /// <returns></returns>
+        protected override string GetSumSqlString()
+        {
+            // Each figure is summed per group, so these columns must be additive; unit prices are
+            // left out here because summing them would be meaningless.
+            return @"SUM(sale_qnty) AS sale_qnty,SUM(sale_money) AS sale_money,SUM(pre_amt) AS pre_amt,
+                     SUM(send_amt) AS send_amt  ";
+        }
+        /// <summary>
+        /// 默认排序
+        /// </summary>
+        /// <returns></returns>
+        protected override string GetDefaultSort()
+        {
+            // Ordering by store and then item keeps all of an item's promotion rows together
+            // within each store.
+            return "branch_no asc,item_no asc";
+        }
+        #region 自定义
+        /// <summary>
+        /// 获取SQL查询参数
+        /// </summary>
+        /// <param name="conditions"></param>
+        /// <param name="time"></param>
+        /// <returns></returns>
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            // Filters that are absent or blank add no parameter, so the report SQL must only refer
+            // to a parameter that was actually added.
+            List<SqlParameter> sqlParameters = new List<SqlParameter>();
+            // ToObject<String>() followed by Trim() assumes the token converts to a non-null
+            // string; an explicit JSON null here would throw before the blank check runs.
+            if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<String>().Trim()))
+            {
+                DateTime? beginDt = conditions["beginDate"].ToObject<DateTime?>();
+                // If the value is present but converts to null, the lower bound is 1900-01-01,
+                // which does not restrict the range.
+                DateTime minDate = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDt != null)
+                {
+                    minDate = beginDt.Value;
+                }
+                sqlParameters.Add(new SqlParameter("@beginDate", minDate));
+            }
+            if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<String>().Trim()))
+            {
+                DateTime? endDt = conditions["endDate"].ToObject<DateTime?>();
+                DateTime maxDate = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDt != null)
+                {
+                    // For an end date of today or later, the caller's cut-off time is used instead
+                    // of end of day. This way the range stops at the time the query was taken.
+                    if (DateTime.Compare(endDt.Value, DateTime.Now.Date) >= 0 && time != null)
+                    {
+                        maxDate = time.Value;
+                    }
+                    else
+                    {
+                        // Past end dates include the whole day. For example, 2020-03-05 becomes
+                        // 2020-03-05 23:59:59, so rows from the last second's fractions after :59
+                        // are not covered.
+                        maxDate = endDt.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                sqlParameters.Add(new SqlParameter("@endDate", maxDate));
+            }
+            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty(conditions["branch_no"].ToObject<String>().Trim()))
+            {
+                // Code filters use a trailing % so they match as prefixes. For example, "01"
+                // matches stores "01", "011" and "0123".
+                sqlParameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<String>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("plan_no") && !String.IsNullOrEmpty(conditions["plan_no"].ToObject<String>().Trim()))
+            {
+                sqlParameters.Add(new SqlParameter("@plan_no", conditions["plan_no"].ToObject<String>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("supcust_no") && !String.IsNullOrEmpty(conditions["supcust_no"].ToObject<String>().Trim()))
+            {
+                sqlParameters.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<String>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty(conditions["item_no"].ToObject<String>().Trim()))
+            {
+                sqlParameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<String>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<String>().Trim()))
+            {
+                sqlParameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<String>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty(conditions["item_brand"].ToObject<String>().Trim()))
+            {
+                sqlParameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<String>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_subno") && !String.IsNullOrEmpty(conditions["item_subno"].ToObject<String>().Trim()))
+            {
+                sqlParameters.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<String>().Trim() + "%"));
+            }
+            return sqlParameters;
+        }
+
+        #endregion
+    }
+    /// <summary>
+    /// DTO
+    /// </summary>
+    public class RptPromotionSumQueryDTO : BaseReportDTO
+    {
+        #region 自定义
+        /// <summary>
+        /// 店号
+        /// </summary>
+        public string branch_no { get; set; }
+        /// <summary>
+        /// 店名
+        /// </summary>
+        public string branch_name { get; set; }
+        /// <summary>
+        /// 商品
+        /// </summary>
+        public string item_no { get; set; }
+        /// <summary>
+        /// 从商品
+        /// </summary>
+        public string item_subno { get; set; }
+        /// <summary>
+        /// 方案号
+        /// </summary>
+        public string plan_no { get; set; }
+        /// <summary>
+        /// 商品名称
+        /// </summary>
+        public string item_name { get; set; }
+        /// <summary>
+        /// 数量
+        /// </summary>
+        public decimal? sale_qnty { get; set; }
+        /// <summary>
+        /// 原价
+        /// </summary>
+        public decimal? source_price { get; set; }
+        /// <summary>
+        /// 售价
+        /// </summary>
+        public decimal? sale_price { get; set; }
+        /// <summary>
+        /// 销售金额
+        /// </summary>
+        public decimal? sale_money { get; set; }
+        /// <summary>
+        /// 让利金额
+        /// </summary>
+        public decimal? pre_amt { get; set; }
+        /// <summary>
+        /// 赠送金额
+        /// </summary>
+        public decimal? send_amt { get; set; }
+        /// <summary>
+        /// 商品规格
+        /// </summary>
+        public string spec_name { get; set; }
+        /// <summary>
+        /// 适用范围
+        /// </summary>
+        public string range_name { get; set; }
+        /// <summary>
+        /// 方案内容
+        /// </summary>
+        public string rule_describe { get; set; }
+        /// <summary>
+        /// 柜组
+        /// </summary>
+        public string item_clsno { get; set; }
+        /// <summary>
+        /// 柜组名称
+        /// </summary>
+        public string item_clsname { get; set; }
+        /// <summary>
+        /// 品牌
+        /// </summary>
+        public string item_brand { get; set; }
+        /// <summary>
+        /// 品牌名
+        /// </summary>
+        public string item_brandname { get; set; }
+        /// <summary>
+        /// 扩展1
+        /// </summary>
+        public string pro_code1 { get; set; }
+        /// <summary>
+        /// 扩展2
+        /// </summary>
+        public string pro_code2 { get; set; }
+        /// <summary>
+        /// 扩展3
+        /// </summary>
+        public string pro_code3 { get; set; }
+        /// <summary>
+        /// 扩展4
+        /// </summary>
+        public string pro_code4 { get; set; }
+        /// <summary>
+        /// 扩展5
+        /// </summary>
+        public string pro_code5 { get; set; }
+        /// <summary>
+        /// 扩展6
+        /// </summary>
+        public string pro_code6 { get; set; }
+        #endregion
+    }
+
+    /// <summary>
+    /// 参数
+    /// </summary>
+    public class RptPromotionSumQueryGridColumnCtrl : BaseGridColumnCtrl
+    {
+        #region 6171 参数
+        /// <summary>
+        /// 设置报表栏位属性
+        /// </summary>
+        /// <param name="operId"></param>
+        /// <param name="cols"></param>
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            // The base columns are set first; the price and amount columns below are appended only
+            // for operators who hold sell-price rights.
+            base.DealColumnsWithOperRights(operId, cols);
+            OperGrantService operService = new OperGrantService();
+            // source_price and sale_price both use orderIndex 6, so their relative order depends
+            // on how the caller sorts ties.
+            t_sys_grid_column_setting col1 = new t_sys_grid_column_setting()
+            {
+                flag = "RptPromotionSumQuery",
+                field = "source_price",
+                title = "原价",
+                width = 100,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 6,
+                operId = ""
+            };
+            t_sys_grid_column_setting col2 = new t_sys_grid_column_setting()
+            {
+                flag = "RptPromotionSumQuery",
+                field = "sale_price",
+                title = "售价",
+                width = 100,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 6,
+                operId = ""
+            };
+            t_sys_grid_column_setting col3 = new t_sys_grid_column_setting()
+            {
+                flag = "RptPromotionSumQuery",
+                field = "sale_money",
+                title = "销售金额",
+                width = 100,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 7,
+                operId = ""
+            };
+            t_sys_grid_column_setting col4 = new t_sys_grid_column_setting()
+            {
+                flag = "RptPromotionSumQuery",
+                field = "pre_amt",
+                title = "让利金额",
+                width = 100,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 8,
+                operId = ""
+            };
+            t_sys_grid_column_setting col5 = new t_sys_grid_column_setting()
+            {
+                flag = "RptPromotionSumQuery",
+                field = "send_amt",
+                title = "赠送金额",
+                width = 100,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 9,
+                operId = ""
+            };
+            // Holding purchase-price rights alone does not reveal these columns; either Sell or
+            // Both is required.
+            List<PriceGrantType> priceRights = operService.GetPriceRights(operId);
+            if (priceRights.Contains(PriceGrantType.Sell) || priceRights.Contains(PriceGrantType.Both))
+            {
+                cols.Add(col1);
+                cols.Add(col2);
+                cols.Add(col3);
+                cols.Add(col4);
+                cols.Add(col5);
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,9 @@
+using System.Linq.Expressions;
+using EVMETOR.ESHOP5.Api;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Entity;
+
+namespace EVMETOR.ESHOP5.Application
+{
+}

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Linq.Expressions;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Domain.Core.CodeTable;
+using EVMETOR.ESHOP5.Domain.Oper.Core;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Infrastructure.Repositories;
+
+namespace EVMETOR.ESHOP5.Application.Pur
+{
+    public abstract class BasePurchaseReportAppService<TReportDTO> : BaseReportAppService<TReportDTO>
+        where TReportDTO : BaseReportDTO,new()
+    {
+        private IOperGrantService _grantSrv;
+
+        public BasePurchaseReportAppService()
+        {
+            _grantSrv = new OperGrantService();
+        }
+
+        protected override string GetGrantBranch(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo,bool notChild=true)
+        {
+            string result = string.Empty;
+            // Operator "1001" always gets an empty string; every other operator gets a
+            // comma-separated list of quoted branch numbers.
+            if (currentOperId != "1001")
+            {
+                var rep=new EvmetorRepository();
+            
+                List<string> lstBranch = new List<string>();
+
+                List<string> lstBranchNo = new List<string>();
+
+                if (currentBranchNo == "0000" )
+                {
+                    //返回所有加盟商和加盟 兼营
+                    var lstAllBranch =
+                        rep.t_bd_branch_info.Where(b=>b.trade_type=="1"||b.trade_type=="3"&&b.branch_header!="0000")
+                            .Select(b => b.branch_no).ToList();
+                    
+                    // && binds tighter than ||, so lstAllBranch holds every trade type "1" branch
+                    // plus type "3" branches whose header is not "0000".
+                    if (isAreaLogin)
+                    {
+                        var pp = _grantSrv.GetGrantBranchForSheet(currentOperId, currentBranchNo, isAreaLogin,currentAreaNo);
+                        // Area login keeps only granted branches that are not in lstAllBranch.
+                        lstBranchNo = pp.GrantBranchNoList().FindAll(s => !lstAllBranch.Contains(s));
+
+                    }
+                    else
+                    {
+                        // lstAllBranch.Contains is translated into an IN list in the SQL query.
+                        lstBranchNo =
+                        rep.t_bd_branch_info.Where(b => (b.trade_type == "0"||b.trade_type == "2"||b.trade_type == "3"||b.trade_type == "8")&&!lstAllBranch.Contains(b.branch_no))
+                            .Select(b => b.branch_no).ToList();
+                    }
+                        lstBranch = lstBranchNo.Select(e => string.Format("'{0}'", e)).ToList();
+                        // Two branches give "'0001','0002'", and an empty list gives an empty
+                        // string.
+                        result = string.Join(",", lstBranch);
+                }
+                else
+                {
+                    //还要判断 当前单位是不是加盟商
+                    //当前不是加盟商 即为连锁 直营 兼营的自己 
+                 
+
+                    if (rep.t_bd_branch_info.Any(t => t.branch_no == currentBranchNo && (t.trade_type == "1")))
+                    {
+                      
+                        //有权限的加盟商
+                        
+                            lstBranchNo =
+                           rep.t_bd_branch_info.Where(
+                               b =>
+                                  b.branch_no == currentBranchNo ||
+                                   (b.trade_type == "3" && b.branch_header == currentBranchNo))
+                               .Select(b => b.branch_no).ToList();
+                            lstBranch = lstBranchNo.Select(e => string.Format("'{0}'", e)).ToList();
+                            result = string.Join(",", lstBranch);
+                    }
+                    else
+                    {
+                        // Branches other than trade type "1" report only on themselves.
+                        result = string.Format("'{0}'", currentBranchNo);
+                    }
+                }
+            }
+            return result;
+        }
+
+        protected virtual List<string> GetJiamengSupGrantItemNos(string sup_id,string currentBranchNo,string currentBranchTradeType)
+        {
+          var result=new List<string>();
+            var b_no=currentBranchNo;
+            // Branches other than trade type "1" take their items from their header branch.
+            if(currentBranchTradeType!="1")
+            {
+                var header =
+                 Repository.t_bd_branch_info
+                     .Where(t => t.branch_no==currentBranchNo)
+                     .Select(t => t.branch_header).FirstOrDefault();
+                if (header != null)
+                {
+                    b_no = header;
+                }
+                else
+                {
+                    // No matching branch or a null header gives an empty list.
+                    return result;
+                }
+            }
+
+           var ss=  (from i in Repository.t_bd_item_info
+                 join s in Repository.t_bd_supcust_info on i.main_supcust equals s.supcust_no
+               where s.supcust_flag == "S" && s.branch_grant == b_no  && i.main_supcust == sup_id
+               select i.item_no).ToList();
+
+         var mm= (from p in Repository.t_pc_branch_price
+             where p.supcust_no == sup_id && p.branch_no==b_no
+             select p.item_no).ToList();
+
+         // Distinct drops items that appear both under the supplier and in the branch price table.
+         result= ss.Concat(mm).Distinct().ToList();
+         return result;
+        }
+
+        /// <summary>
+        /// 是否是加盟商的门店
+        /// </summary>
+        /// <param name="branch_no"></param>
+        /// <returns></returns>
+        protected virtual bool IsJiaMengBranch(string branch_no)
+        {
+            // Always false here, so only an override can report a franchise branch.
+            return false;
+        }
+    }
+}

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Application.Core;
+using System.Linq.Expressions;
+using EVMETOR.ESHOP5.BLLService;
+using EVMETOR.ESHOP5.Models;
+using EVMETOR.ESHOP5.Domain.Pat;
+
+namespace EVMETOR.ESHOP5.Application.Pur
+{
+    /// <summary>
+    /// pi-采购入库单(提供对采购入库单操作的相关服务)
+    /// </summary>
+    public partial class PIAppService :
+        PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO,
+        PIOrderDTO, PIItemDTO, BaseBarcodeQtyDTO,
+        t_pm_sheet_master, t_pm_sheet_detail>
+    {
+        #region 转化
+        
+
+        protected override List<PIDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
+        {
+            // Kept as an expression tree so Entity Framework can translate the mapping, including
+            // the ?? defaults, into SQL. Any field added here must also be added to both
+            // single-item overloads below, because the three mappings are kept in step by hand.
+            Expression<Func<DistinctInnerItemInfo, PIDetailDTO>> ex1
+
+                 = item => new PIDetailDTO
+                 {
+                     item_no = item.item_no,
+                     item_name = item.item_name,
+                     item_subno = item.item_subno,
+                     item_supcust = item.item_supcust,
+                     item_rem = item.item_rem,
+                     item_size = item.item_size,
+                     spec = item.purchase_spec,
+                     tax = item.purchase_tax,
+                     unit_no = item.unit_no,
+                     item_price = item.item_price,
+                     pro_code1 = item.pro_code1,
+                     pro_code2 = item.pro_code2,
+                     pro_code3 = item.pro_code3,
+                     pro_code4 = item.pro_code4,
+                     pro_code5 = item.pro_code5,
+                     pro_code6 = item.pro_code6,
+                     stock_type = item.stock_type,
+                     large_qty = 0,
+                     real_qty = 0,
+                     send_qty = 0,
+                     sale_price = item.sale_price ?? 0,
+                     price = item.price ?? 0,
+                     cost_price = item.avg_cost ?? 0,
+                     sub_amt = 0,
+                     sale_total = 0,
+                     tax_amt = 0,
+                     memo = "",
+                     place_no = item.place_no, 
+                     place_name = item.place_name,
+                     package_ratio = item.package_ratio ?? 0,
+                     untaxed_income = 0,
+                     item_brandname = item.item_brandname,
+                     item_clsname = item.item_clsname,
+                     lining_name = item.lining_name,
+                     fabric_name = item.fabric_name,
+                     item_picture=item.item_picture,
+                 };
+
+            // Select on IQueryable with an Expression keeps the projection in the database query,
+            // so only the listed columns are read. Passing a compiled Func instead would fetch
+            // whole rows and map them in memory.
+            var result = items.Select(ex1);
+
+            // The query runs here, once. An empty source gives an empty list, not null.
+            return (result.ToList());
+
+        }
+
+
+        protected override PIDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
+        {
+            // In-memory copy of a single record. A new line starts with every quantity and amount
+            // at zero, and with an empty memo rather than null. Missing sale, purchase and average
+            // cost prices and a missing package ratio become 0, so a null price never reaches the
+            // detail line.
+            var DBdetailDTO = new PIDetailDTO()
+            {
+                item_no = item.item_no,
+                item_name = item.item_name,
+                item_subno = item.item_subno,
+                item_supcust = item.item_supcust,
+                item_rem = item.item_rem,
+                item_size = item.item_size,
+                spec = item.purchase_spec,
+                tax = item.purchase_tax,
+                unit_no = item.unit_no,
+                item_price = item.item_price,
+                pro_code1 = item.pro_code1,
+                pro_code2 = item.pro_code2,
+                pro_code3 = item.pro_code3,
+                pro_code4 = item.pro_code4,
+                pro_code5 = item.pro_code5,
+                pro_code6 = item.pro_code6,
+                stock_type = item.stock_type,
+                large_qty = 0,
+                real_qty = 0,
+                send_qty = 0,
+                sale_price = item.sale_price ?? 0,
+                price = item.price ?? 0,
+                cost_price = item.avg_cost ?? 0,
+                sub_amt = 0,
+                sale_total = 0,
+                tax_amt = 0,
+                memo = "",
+                place_no = item.place_no,
+                place_name = item.place_name,
+                package_ratio = item.package_ratio ?? 0,
+                untaxed_income = 0,
+                item_brandname = item.item_brandname,
+                item_clsname = item.item_clsname,
+                lining_name = item.lining_name,
+                fabric_name = item.fabric_name,
+                item_picture = item.item_picture,
+            };
+
+            // A new object is returned on every call, so the caller can edit quantities without
+            // touching other lines built from the same record.
+            return DBdetailDTO;
+        }
+        /// <summary>
+        /// 几乎与不带条码的实现类似
+        /// </summary>
+        /// <param name="item"></param>
+        /// <param name="item_barcode"></param>
+        /// <returns></returns>
+        protected override PIDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item, string item_barcode)
+        {
+            // Same fields and zero defaults as the overload without a barcode, plus barcode,
+            // colour, size, fabric and lining numbers for items tracked by variant.
+            var DBdetailDTO = new PIDetailDTO()
+            {
+                item_no = item.item_no,
+                item_name = item.item_name,
+                item_subno = item.item_subno,
+                item_supcust = item.item_supcust,
+                item_rem = item.item_rem,
+                item_size = item.item_size,
+                spec = item.purchase_spec,
+                tax = item.purchase_tax,
+                unit_no = item.unit_no,
+                item_price = item.item_price,
+                pro_code1 = item.pro_code1,
+                pro_code2 = item.pro_code2,
+                pro_code3 = item.pro_code3,
+                pro_code4 = item.pro_code4,
+                pro_code5 = item.pro_code5,
+                pro_code6 =item.pro_code6,
+                stock_type=item.stock_type,
+                large_qty = 0,
+                real_qty = 0,
+                send_qty = 0,
+                sale_price = item.sale_price ?? 0,
+                price = item.price ?? 0,
+                cost_price = item.avg_cost ?? 0,
+                sub_amt = 0,
+                sale_total = 0,
+                tax_amt = 0,
+                memo = "",
+                                 place_no = item.place_no,
+                 place_name = item.place_name,
+                package_ratio = item.package_ratio ?? 0,
+                untaxed_income = 0,
+                item_barcode = item.item_barcode,
+                //增加的颜色信息
+                color_id = item.color_id,
+                color_name = item.color_name,
+                size_id = item.size_id,
+                size_name = item.size_name,
+                fabric_no = item.fabric_no,
+                lining_no = item.lining_no,
+                item_picture=item.item_picture,
+                item_brandname = item.item_brandname,
+                     item_clsname = item.item_clsname,
+                     lining_name = item.lining_name,
+                     fabric_name = item.fabric_name,
+            };
+            return DBdetailDTO;
+
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,422 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.ESHOP5.Domain.Common.Implement;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Pur.Contract;
+using EVMETOR.ESHOP5.Domain.Pur.Implement;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Infrastructure.Cache;
+using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace EVMETOR.ESHOP5.Application.Pur
+{
+    /// <summary>
+    /// 采购订货单的服务.
+    /// </summary>
+    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    {
+        /// <summary>
+        /// 采购配置接口.
+        /// </summary>
+        private IPOSetting _poSetSrv;
+
+        /// <summary>
+        /// 单据号生成服务.
+        /// </summary>
+        private ISheetNoService _sheetNoSrv;
+
+        /// <summary>
+        /// 系统参数服务接口.
+        /// </summary>
+        private ISysSettingService _sysSrv;
+
+        /// <summary>
+        /// 操作员权限服务接口.
+        /// </summary>
+        private IOperGrantService _grantSrv;
+
+        /// <summary>
+        /// 匹配模式：true 后台代码精确匹配货号；false 前台左匹配货号.
+        /// </summary>
+        private static bool _isItemExactMatch;
+
+        /// <summary>
+        /// Cache.
+        /// </summary>
+        private ICache _cache;
+
+        /// <summary>
+        /// 是否为加盟商采购.
+        /// </summary>
+        private bool isJiaMengPurchase;
+
+        /// <summary>
+        /// 当前操作员.
+        /// </summary>
+        private string _curOperId;
+
+        /// <summary>
+        /// 当前分支.
+        /// </summary>
+        private string _curBranchNo;
+
+        /// <summary>
+        /// Gets 商品价格自动计算.
+        /// </summary>
+        public bool AutoCalcPrice
+        {
+            get
+            {
+                return this.isJiaMengPurchase;
+            }
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="POAppService" /> class.
+        /// </summary>
+        public POAppService()
+            : base(new POValidator())
+        {
+            this._poSetSrv = new POSetting();
+            this._sheetNoSrv = new SheetNoService();
+            this._sysSrv = new SysSettingService();
+            this._grantSrv = new OperGrantService();
+            this._cache = new Cache();
+        }
+
+        /// <summary>
+        /// Gets 数据校验类.
+        /// </summary>
+        protected virtual IPOValidator Validator
+        {
+            get
+            {
+                // Fails with InvalidCastException if the base holds a validator that is not an
+                // IPOValidator.
+                return (IPOValidator)this.SheetValidator;
+            }
+        }
+
+        /// <summary>
+        /// 根据查询条件获取订单.
+        /// </summary>
+        /// <param name="wheres">查询条件【Lambda表达式】.</param>
+        /// <param name="areaNo">区域编号.</param>
+        /// <param name="pageIndex">页索引.</param>
+        /// <param name="pageSize">页大小.</param>
+        /// <param name="orderBy">排序字段【采用Lambda表达式】</param>
+        /// <param name="asc">true:升序;false:降序;</param>
+        /// <param name="total">总记录数.</param>
+        /// <returns>订单列表.</returns>
+        public override List<POOrderDTO> GetOrdersByWhere(List<Expression<Func<t_pm_sheet_master, bool>>> wheres, string areaNo, int? pageIndex, int? pageSize, Expression<Func<POOrderDTO, object>> orderBy, bool asc, out int total)
+        {
+            // A null pageIndex or pageSize passes these checks and goes to the query as is.
+            if (pageIndex.HasValue && pageIndex.Value < 0)
+            {
+                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
+            }
+
+            if (pageSize.HasValue && pageSize.Value <= 0)
+            {
+                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
+            }
+
+            var ret = new List<POOrderDTO>();
+
+            // Paging happens here, newest oper_date first, so orderBy below only reorders rows
+            // within the fetched page; total is set by this query.
+            var masQ = this.Repository.Query(wheres, e => e.oper_date, false, pageIndex, pageSize, out total);
+            var orderQ = GetOrdersDTO(masQ);
+            // Without orderBy the repository's oper_date descending order stands.
+            if (orderBy != null)
+            {
+                if (asc)
+                {
+                    orderQ = orderQ.OrderBy(orderBy);
+                }
+                else
+                {
+                    orderQ = orderQ.OrderByDescending(orderBy);
+                }
+            }
+
+            var list = orderQ.ToList();
+            if (list != null && list.Count > 0)
+            {
+                ret.AddRange(list);
+            }
+
+            return ret;
+        }
+
+        /// <summary>
+        /// 新建单据前操作.
+        /// </summary>
+        /// <param name="master">t_pm_sheet_master.</param>
+        /// <param name="details">t_pm_sheet_detail.</param>
+        /// <param name="operId">操作员.</param>
+        /// <param name="branchNo">分店号.</param>
+        protected override void BeforeNewSave(t_pm_sheet_master master, List<t_pm_sheet_detail> details, string operId, string branchNo)
+        {
+            foreach (var detail in details)
+            {
+                if (!this.AutoCalcPrice)
+                {
+                    // Missing price or quantity counts as zero, so such a line gets a zero amount.
+                    detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
+                }
+
+                // Replaces an amount that strays from price × quantity by more than 0.00005 per
+                // unit. Example: price 2.5, qty 10 gives a threshold of 0.0005, so a sub_amt of
+                // 25.01 becomes Round(25, 4) + 0.0001 = 25.0001. A null or non-positive price
+                // skips this step. A negative qty makes the threshold negative, so every line with
+                // a positive price is rewritten.
+                if (detail.valid_price > 0 && Math.Abs(detail.sub_amt.GetValueOrDefault() - (detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault())) > (detail.real_qty.GetValueOrDefault() * 0.00005M))
+                {
+                    detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                }
+            }
+
+            // Runs after the loop so the base save sees the recomputed amounts.
+            base.BeforeNewSave(master, details, operId, branchNo);
+        }
+
+        /// <summary>
+        /// 更新单据前操作.
+        /// </summary>
+        /// <param name="master">t_pm_sheet_master.</param>
+        /// <param name="details">t_pm_sheet_detail.</param>
+        /// <param name="addedDetails">added details.</param>
+        /// <param name="deletedDetails">deleted details.</param>
+        /// <param name="updatedDetails">updated details.</param>
+        /// <param name="operId">操作员.</param>
+        /// <param name="branchNo">分店号.</param>
+        protected override void BeforeUpdateSave(t_pm_sheet_master master, List<t_pm_sheet_detail> details, List<t_pm_sheet_detail> addedDetails, List<t_pm_sheet_detail> deletedDetails, List<t_pm_sheet_detail> updatedDetails, string operId, string branchNo)
+        {
+            // Null lists become empty ones so the loops below do not throw; base then receives the
+            // empty lists. deletedDetails is passed on as given.
+            if (addedDetails == null)
+            {
+                addedDetails = new List<t_pm_sheet_detail>();
+            }
+
+            if (updatedDetails == null)
+            {
+                updatedDetails = new List<t_pm_sheet_detail>();
+            }
+
+            // The same amount rule is applied to every line list. A line present in more than one
+            // list ends with the same value after each pass.
+            foreach (var detail in details)
+            {
+                if (!this.AutoCalcPrice)
+                {
+                    detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
+                }
+
+                // Same tolerance rule as in BeforeNewSave: more than 0.00005 off per unit of qty
+                // means a recompute to four places plus 0.0001.
+                if (detail.valid_price > 0 && Math.Abs(detail.sub_amt.GetValueOrDefault() - (detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault())) > (detail.real_qty.GetValueOrDefault() * 0.00005M))
+                {
+                    detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                }
+            }
+
+            foreach (var detail in addedDetails)
+            {
+                if (!this.AutoCalcPrice)
+                {
+                    detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
+                }
+
+                if (detail.valid_price > 0 && Math.Abs(detail.sub_amt.GetValueOrDefault() - (detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault())) > (detail.real_qty.GetValueOrDefault() * 0.00005M))
+                {
+                    detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                }
+            }
+
+            foreach (var detail in updatedDetails)
+            {
+                if (!this.AutoCalcPrice)
+                {
+                    detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
+                }
+
+                if (detail.valid_price > 0 && Math.Abs(detail.sub_amt.GetValueOrDefault() - (detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault())) > (detail.real_qty.GetValueOrDefault() * 0.00005M))
+                {
+                    detail.sub_amt = Math.Round(detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault(), 4, MidpointRounding.AwayFromZero) + 0.0001M;
+                }
+            }
+
+            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
+        }
+
+        /// <summary>
+        /// 将POMasterDTO转换为SheetMaster【新增】.
+        /// </summary>
+        /// <param name="dto">POMasterDTO.</param>
+        /// <param name="operId">操作员号码.</param>
+        /// <param name="branchNo">branchNo.</param>
+        /// <returns>SheetMaster.</returns>
+        protected override t_pm_sheet_master CreateNewMaster(POMasterDTO dto, string operId, string branchNo)
+        {
+            // A null dto gives a null master, not an exception.
+            if (dto == null)
+            {
+                return null;
+            }
+
+            t_pm_sheet_master t = new t_pm_sheet_master();
+
+            t.branch_no = dto.branch_no;
+            t.order_man = dto.order_man;
+            t.memo = dto.memo;
+            t.supcust_no = dto.sup_no;
+            t.valid_date = dto.valid_date;
+            // Server time, which the listing sorts on.
+            t.oper_date = DateTime.Now;
+            t.oper_id = dto.oper_id;
+            t.time_stamp = dto.time_stamp;
+            // The number uses the "PO" prefix and the caller's branchNo, not dto.branch_no. The
+            // same branch goes into branch_flag.
+            t.sheet_no = this._sheetNoSrv.GetSheetNo("PO", branchNo);
+            t.branch_flag = branchNo;
+            // A new sheet always starts unapproved, with no order status and audit status "0".
+            t.approve_flag = ApproveFlag.NotApproved;
+            t.order_status = OrderStatus.Not;
+            t.db_no = "+";
+            t.trans_no = "PO";
+            t.audit_status = "0";
+            t.voucher_no = dto.voucher_no;
+            return t;
+        }
+
+        /// <summary>
+        /// 将POMasterDTO转换为SheetMaster【更新】.
+        /// </summary>
+        /// <param name="dto">POMasterDTO.</param>
+        /// <param name="operId">操作员号码.</param>
+        /// <param name="branchNo">branchNo.</param>
+        /// <returns>SheetMaster.</returns>
+        protected override t_pm_sheet_master CreateUpdateMaster(POMasterDTO dto, string operId, string branchNo)
+        {
+            // A fresh entity holding only the fields set below. approve_flag, trans_no and
+            // time_stamp are set but are not in GetMasterUpdateProperties.
+            t_pm_sheet_master t = new t_pm_sheet_master();
+
+            t.sheet_no = dto.sheet_no;
+            t.branch_no = dto.branch_no;
+            t.memo = dto.memo;
+            t.supcust_no = dto.sup_no;
+            t.valid_date = dto.valid_date;
+            t.order_man = dto.order_man;
+            t.time_stamp = dto.time_stamp;
+            // The modifier comes from the caller's operId, not from the dto.
+            t.modified_id = operId;
+            t.modified_date = DateTime.Now;
+            t.approve_flag = ApproveFlag.NotApproved;
+            t.trans_no = "PO";
+            t.voucher_no = dto.voucher_no;
+            return t;
+        }
+
+        /// <summary>
+        /// 返回新建的MasterDTO.
+        /// </summary>
+        /// <param name="mstDTO">POMasterDTO的引用对象.</param>
+        /// <param name="master">t_pm_sheet_master.</param>
+        /// <param name="operId">操作员号码.</param>
+        /// <param name="operName">操作员姓名.</param>
+        /// <param name="branchNo">分店.</param>
+        /// <param name="branchName">分店名称.</param>
+        protected override void DealNewReturnMasterDTO(POMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
+        {
+            // Amount, print count and time stamp are read back from the saved master rather than
+            // from the dto.
+            mstDTO.sheet_no = master.sheet_no;
+            mstDTO.oper_id = operId;
+            mstDTO.oper_name = operName;
+            mstDTO.sheet_amt = master.sheet_amt;
+            mstDTO.print_num = master.print_num;
+            mstDTO.time_stamp = master.time_stamp;
+        }
+
+        /// <summary>
+        /// 返回更新的MasterDTO.
+        /// </summary>
+        /// <param name="mstDTO">POMasterDTO的引用对象.</param>
+        /// <param name="master">t_pm_sheet_master.</param>
+        /// <param name="operId">操作员号码.</param>
+        /// <param name="operName">操作员姓名.</param>
+        /// <param name="branchNo">分店.</param>
+        /// <param name="branchName">分店名称.</param>
+        protected override void DealUpdateReturnMasterDTO(POMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
+        {
+            mstDTO.modify_id = master.modified_id;
+            mstDTO.modify_name = operName;
+            mstDTO.modify_date = master.modified_date;
+            mstDTO.time_stamp = master.time_stamp;
+        }
+
+        /// <summary>
+        /// 将PODetailDTO转换为SheetDetail单据明细.
+        /// </summary>
+        /// <param name="sheetNo">单据号码.</param>
+        /// <param name="dto">PODetailDTO.</param>
+        /// <returns>SheetDetail.</returns>
+        protected override t_pm_sheet_detail CreateDetail(string sheetNo, PODetailDTO dto)
+        {
+            t_pm_sheet_detail t = new t_pm_sheet_detail();
+
+            t.flow_id = dto.flow_id;
+            t.row_id = dto.row_id;
+            t.item_no = dto.item_no;
+            t.memo = dto.memo;
+            t.real_qty = dto.real_qty;
+            t.sale_price = dto.sale_price;
+            t.sheet_no = sheetNo;
+            // Taken from the dto as is; BeforeNewSave and BeforeUpdateSave may replace it.
+            t.sub_amt = dto.sub_amt;
+            t.tax = dto.tax;
+            // The dto's price becomes valid_price, the value the save-time amount check multiplies
+            // by real_qty.
+            t.valid_price = dto.price;
+
+            // Ordered and received counts always start at zero, whatever the dto holds.
+            t.order_qty = 0;
+            t.come_num = 0;
+            t.package_ratio = dto.package_ratio;
+            return t;
+        }
+
+        /// <summary>
+        /// 获取Master更新列.
+        /// </summary>
+        /// <returns>Master更新列.</returns>
+        protected override List<Expression<Func<t_pm_sheet_master, object>>> GetMasterUpdateProperties()
+        {
+            // Only the columns listed here are named for the update. A column added here must also
+            // be filled in CreateUpdateMaster, or the fresh entity's default goes with it.
+            var props = new List<Expression<Func<t_pm_sheet_master, object>>>();
+            props.Add(e => e.branch_no);
+            props.Add(e => e.memo);
+            props.Add(e => e.modified_date);
+            props.Add(e => e.modified_id);
+            props.Add(e => e.order_man);
+            props.Add(e => e.sheet_amt);
+            props.Add(e => e.supcust_no);
+            props.Add(e => e.valid_date);
+            props.Add(e => e.voucher_no);
+
+            return props;
+        }
+    }
+}

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Application.Core;
+
+
+namespace EVMETOR.ESHOP5.Application.Pur
+{
+    /// <summary>
+    /// 采购到货分析表-按商品类别-数据导出
+    /// </summary>
+    public class RptArrivalRateClassAppService : BasePurchaseReportAppService<RptArrivalRateClassDTO>
+    {
+        /// <summary>
+        /// Builds the per-category query text; the result is a CTE body whose WITH header sits in
+        /// the leading SQL comment, so the base class is expected to supply the name and the outer
+        /// SELECT.
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            // {0} is filled by string.Format with the WHERE clause; the SQL itself must therefore
+            // contain no other braces.
+            string sqlMain = @"--mainWith AS
+                        (
+                           SELECT    a.item_clsno, 
+                                    item_clsname = dbo.fn_get_cls_name(a.item_clsno),
+                                    sum(t_pm_sheet_detail.real_qty) as real_qty,  
+                                    sum(t_pm_sheet_detail.real_qty*t_pm_sheet_detail.valid_price) as real_amt,
+                                    sum(t_pm_sheet_detail.order_qty) as order_qty,
+                                    (case sum(t_pm_sheet_detail.real_qty) when 0 then 0
+                                    else (sum(t_pm_sheet_detail.order_qty))/
+                                    sum(t_pm_sheet_detail.real_qty)end) as real_rat,
+                                    sum(t_pm_sheet_detail.order_qty*t_pm_sheet_detail.valid_price) as order_amt,
+                                    sum(t_pm_sheet_detail.real_qty - t_pm_sheet_detail.order_qty) as unreal_qty, sum((t_pm_sheet_detail.real_qty-t_pm_sheet_detail.order_qty)*t_pm_sheet_detail.valid_price) as unreal_amt,--未到货金额
+                                    sum(t_pm_sheet_detail.real_qty * t_pm_sheet_detail.valid_price * t_pm_sheet_detail.tax / (1 + t_pm_sheet_detail.tax)) as tax_amt, 
+                                    sum(t_pm_sheet_detail.real_qty * (t_pm_sheet_detail.sale_price - t_pm_sheet_detail.valid_price)) as plus_amt
+                                    FROM  t_bd_item_info a,  
+                                      t_pm_sheet_detail,   
+                                    t_pm_sheet_master
+                            {0}
+                            Group by   a.item_clsno
+                           )";
+
+
+            StringBuilder sqlWhere = new StringBuilder();
+
+            // These join and status terms are always present, so the builder is never empty and
+            // the WHERE is always emitted; every later fragment starts with AND.
+            sqlWhere.Append(@" AND ( t_pm_sheet_detail.sheet_no = t_pm_sheet_master.sheet_no ) 
+                                     and ( a.item_no = t_pm_sheet_detail.item_no )  
+                                     and  ( t_pm_sheet_master.trans_no = 'PO') 
+                                     AND  ( t_pm_sheet_master.approve_flag='1')
+
+
+                            ");
+
+
+            // Each filter is added only when its key is present and non-blank; GetParams must test
+            // the same condition so every placeholder written here gets a parameter.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(@"  AND t_pm_sheet_master.work_date >= @beginDate");
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(@" AND t_pm_sheet_master.work_date <= @endDate ");
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(@" AND a.item_clsno LIKE @item_clsno");
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(@" AND t_pm_sheet_detail.item_no LIKE @item_no");
+            }
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(@" AND t_pm_sheet_master.sheet_no LIKE @sheet_no");
+            }
+            // Stopped orders (order_status 3) are excluded unless orderStop is given with a value
+            // other than "0".
+            if (!conditions.Keys.Contains("orderStop") || string.IsNullOrEmpty(conditions["orderStop"].ToObject<string>().Trim()) || conditions["orderStop"].ToObject<string>().Trim() == "0")
+            {
+                sqlWhere.Append(@" and t_pm_sheet_master.order_status <> 3  ");
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                sqlWhere.Append(@" AND t_pm_sheet_master.branch_no like @branch_no");
+            }
+
+            // Operator "1001" sees every store; any other operator is limited to the store
+            // prefixes granted, and with no grants "1=2" returns an empty report rather than all
+            // rows.
+            string wheresql = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            {
+                if (currentOperId != "1001")
+                {
+                    if (!string.IsNullOrEmpty(wheresql))
+                    {
+                        // Only the first four characters of branch_no are compared, so each grant
+                        // covers every store sharing that prefix.
+                        sqlWhere.Append(@" AND left(t_pm_sheet_master.branch_no,4) IN(" + wheresql + ")");
+                    }
+                    else
+                    {
+                        sqlWhere.Append(@" AND 1=2");
+                    }
+                }
+            }
+
+            string sqlWheres = sqlWhere.Length > 0 ? string.Format(" WHERE 1=1 {0}", sqlWhere.ToString()) : "";
+            string newsql = string.Format(sqlMain, sqlWheres);
+            return newsql;
+        }
+
+        protected override string GetSumSqlString()
+        {
+            return @"SUM(real_qty) AS real_qty,SUM(real_amt) AS real_amt,SUM(plus_amt) AS plus_amt ,SUM(tax_amt) AS tax_amt,SUM(order_qty) AS order_qty,
+                     SUM(order_amt) AS order_amt,SUM(unreal_qty) AS unreal_qty,SUM(unreal_amt) AS unreal_amt
+
+                   ";
+        }
+
+        /// <summary>
+        /// Binds the placeholders written by GetSqlString; LIKE values get a trailing "%" so
+        /// filters match by prefix.
+        /// </summary>
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> sqlParams = new List<SqlParameter>();
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime startTime = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate.HasValue)
+                {
+                    startTime = beginDate.Value;
+                }
+                sqlParams.Add(new SqlParameter("@beginDate", startTime));
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime lastTime = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate.HasValue)
+                {
+                    // An end date of today or later is clamped to the supplied time when there is
+                    // one; otherwise the whole end day is included up to 23:59:59.
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        lastTime = time.Value;
+                    }
+                    else
+                    {
+                        lastTime = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                sqlParams.Add(new SqlParameter("@endDate", lastTime));
+            }
+            // supcust_no is bound here though GetSqlString writes no @supcust_no placeholder for
+            // this report.
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+            return sqlParams;
+        }
+        protected override string GetDefaultSort()
+        {
+            return "item_clsno";
+        }
+    }
+}

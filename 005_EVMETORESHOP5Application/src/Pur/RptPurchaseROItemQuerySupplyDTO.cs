@@ -1,0 +1,62 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using System.Data.SqlClient;
+
+namespace EVMETOR.ESHOP5.Application.Pur
+{    
+    /// <summary>
+    /// 表示采退分供应商查询查询内容数据类。
+    /// </summary>
+    public class RptPurchaseROItemQuerySupplyDTO : BaseReportDTO
+    {
+        /// <summary>
+        /// 获取或设置供应商代号。
+        /// </summary>
+        public string supcust_no { get; set; }
+
+        /// <summary>
+        /// 获取或设置供应商名称。
+        /// </summary>
+        public string sup_name { get; set; }
+
+        /// <summary>
+        /// 获取或设置商品代码。
+        /// </summary>
+        public string item_no { get; set; }
+
+        /// <summary>
+        /// 获取或设置商品分类代码。
+        /// </summary>
+        public string item_clsno { get; set; }
+
+        /// <summary>
+        /// 获取或设置商品分类名称。
+        /// </summary>
+        public string item_clsname { get; set; }
+
+        /// <summary>
+        /// 获取或设置采退量。
+        /// </summary>
+        public decimal? return_qty { get; set; }
+
+        /// <summary>
+        /// 获取或设置采退金额。
+        /// </summary>
+        public decimal? return_amt { get; set; }
+
+        /// <summary>
+        /// 获取或设置发货量。
+        /// </summary>
+        public decimal? send_qty { get; set; }
+
+        /// <summary>
+        /// 获取或设置发货金额。
+        /// </summary>
+        public decimal? send_amt { get; set; }
+
+        /// <summary>
+        /// 获取或设置含税金额。
+        /// </summary>
+        public decimal? tax_ro_amt { get; set; }
+    }
+}

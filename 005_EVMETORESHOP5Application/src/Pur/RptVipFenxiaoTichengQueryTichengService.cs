@@ -1,0 +1,142 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.Trans;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Score.Contract;
+using EVMETOR.ESHOP5.Domain.Score.Implement;
+using EVMETOR.ESHOP5.Domain.Vip.Contract;
+using EVMETOR.ESHOP5.Domain.Vip.Implement;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using EVMETOR.ESHOP5.Linq;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Web;
+
+namespace EVMETOR.ESHOP5.Application.Pur
+{
+    /// <summary>
+    /// 查询会员返利
+    /// </summary>
+    public class RptVipFenxiaoTichengQueryTichengAppService : BaseReportAppService<RptVipFenxiaoTichengQueryTichengDTO>
+    {
+        private IVipSettingService _sysVipSet; 
+        public RptVipFenxiaoTichengQueryTichengAppService()
+        {
+            _sysVipSet = new VipSettingService();
+        }
+        protected override string GetSumSqlString()
+        {
+            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
+SUM(deduct_amt) AS deduct_amt,
+sum(up_father1_deduct_amt) as up_father1_deduct_amt,
+sum(up_father2_deduct_amt) as up_father2_deduct_amt,
+(case  when SUM(sale_amt)=0 then 1 else SUM(deduct_amt)/SUM(sale_amt) end) as  deduct_rate";
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "card_id";
+        }
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            var prams = new List<SqlParameter>();
+
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime from = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate != null)
+                {
+                    from = beginDate.Value;
+                }
+                prams.Add(new SqlParameter("@beginDate", from));
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                var endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime to = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate != null)//如果结束日期为当天，把往前的时间推迟到昨天
+                {
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
+                    {
+                        to = time.Value;
+                    }
+                    else
+                    {
+                        to = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                prams.Add(new SqlParameter("@endDate", to));
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                prams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                prams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                prams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                prams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("vip_type") && !string.IsNullOrEmpty(conditions["vip_type"].ToObject<string>().Trim()))
+            {
+                prams.Add(new SqlParameter("@vip_type",  conditions["vip_type"].ToObject<string>().Trim()));
+            }
+            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
+            {
+                prams.Add(new SqlParameter("@card_id", conditions["card_id"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
+            {
+                prams.Add(new SqlParameter("@card_no", conditions["card_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("plan_no") && !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
+            {
+                prams.Add(new SqlParameter("@plan_no", "%" + conditions["plan_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("status") && !string.IsNullOrEmpty(conditions["status"].ToObject<string>().Trim()))
+            {
+                prams.Add(new SqlParameter("@status", conditions["status"].ToObject<string>().Trim()));
+            }
+            return prams;
+        }
+        private bool checkSupplyNo(string supcust_no, string supcust_flag)
+        {
+            EvmetorRepository repository = new EvmetorRepository();
+            var sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
+            var list = repository.Database.SqlQuery<t_bd_supcust_info>(sql,
+                new SqlParameter("@supcust_no", supcust_no ?? string.Empty),
+                new SqlParameter("@supcust_flag", supcust_flag ?? string.Empty)).ToList();
+            if (list.Count == 0) return false;
+            else return true;
+        }
+    }
+
+    /// <summary>
+    /// 会员分销提成DTO
+    /// </summary>
+    public class RptVipFenxiaoTichengQueryTichengDTO : BaseReportDTO
+    {
+        public string branch_no { get; set; }
+        public string branch_name { get; set; }
+        public string card_id { get; set; }
+        public string card_no { get; set; }
+        public string vip_name { get; set; }
+        public string card_type { get; set; }
+        public decimal? sale_qty { get; set; }
+        public decimal? sale_amt { get; set; }
+        public decimal? deduct_rate { get; set; }
+        public decimal? deduct_amt { get; set; }
+        public decimal? up_father1_deduct_amt { get; set; }
+        public decimal? up_father2_deduct_amt { get; set; }
+    }
+}

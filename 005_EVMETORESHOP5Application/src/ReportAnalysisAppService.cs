@@ -1,0 +1,18 @@
+using System.Linq.Expressions;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.Common.Extends;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ISHOP4.BLL;
+using System.Web;
+using Evmetor.Payments;
+using Newtonsoft.Json.Linq;
+using EVMETOR.Common;
+using EVMETOR.ISHOP4.MODEL;
+using Newtonsoft.Json;
+using EVMETOR.ESHOP5.Application.Common;
+
+
+namespace EVMETOR.ESHOP5.Application
+{
+}

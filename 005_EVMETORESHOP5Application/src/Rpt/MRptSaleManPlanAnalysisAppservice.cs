@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+using EVMETOR.ESHOP5.SalesAnalysis.Domain.Rpt.Contract;
+using EVMETOR.ESHOP5.SalesAnalysis.Domain.Rpt.Implement;
+using EVMETOR.ESHOP5.Domain.Core.Repository;
+using EVMETOR.ESHOP5.Application.Core;
+using Newtonsoft.Json.Linq;
+using System.Data.SqlClient;
+using EVMETOR.ESHOP5.PublicComponent;
+using EVMETOR.ESHOP5.Domain.System.Contract;
+using EVMETOR.ESHOP5.Domain.System.Implement;
+using EVMETOR.ESHOP5.VipPayCard.Domain.Bili.Contract;
+using EVMETOR.ESHOP5.VipPayCard.Domain.Bili.Implement;
+
+using System.Data.Entity;
+using EVMETOR.ESHOP5.Common;
+
+namespace EVMETOR.ESHOP5.Application.Rpt
+{
+    /// <summary>
+    /// 导购员计提统计表（根据权限获取数据），外部调用接口列表
+    /// </summary>
+    public class MRptSaleManPlanAnalysisAppservice : BasePhoneReportAppService<MRptSaleManPlanAnalysissDTO>
+    {
+        /// <summary>
+        /// 返回查询表外列表数据
+        /// </summary>
+        /// <param name="conditions">统计语段</param>
+        /// <param name="currentOperId"></param>
+        /// <param name="currentBranchNo"></param>
+        /// <param name="currentBranchTradeType"></param>
+        /// <param name="isAreaLogin"></param>
+        /// <param name="currentAreaNo"></param>
+        /// <returns></returns>
+        public override List<MRptSaleManPlanAnalysissDTO> Query(Dictionary<string, JToken> conditions,
+            string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            // The SQL is built before oper_id is added, so it reflects only the caller's
+            // conditions.
+            string sqlString = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+
+            // Dictionary.Add throws if the caller already sent an oper_id key.
+            conditions.Add("oper_id", currentOperId);
+
+            var listParams = this.GetParams(conditions);
+
+            // A second list is built because the same SqlParameter object can't be attached to two
+            // commands; both lists hold the same values.
+            List<SqlParameter> listExecParams = this.GetParams(conditions);
+
+            // The stored procedure recomputes this salesperson's commission for the current month
+            // before the result table is read.
+            string cmdExec = "exec pr_sale_man_plan_compute_one @sale_id,@year,@month,@oper_id";
+
+            if (string.IsNullOrEmpty(sqlString))
+            {
+                throw new ArgumentNullException("sql查询语句", Message.ArgNull);
+            }
+            // Running the compute and the read in one transaction lets the read see the freshly
+            // computed rows, and a failure rolls back both.
+            using (var trans = Repository.Database.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted))
+            {
+                try
+                {
+                    //先调用计算方法
+                    Repository.Database.ExecuteSqlCommand(cmdExec, listExecParams.ToArray());
+
+                    var rawResult = Repository.Database.SqlQuery<MRptSaleManPlanAnalysissDTO>(sqlString, listParams.ToArray());
+
+                    // ToList runs the query now, while the transaction is still open.
+                    var result = rawResult.ToList();
+
+                    trans.Commit();
+
+                    return result;
+                }
+                catch (Exception ex)
+                {
+                    trans.Rollback();
+                    throw ex;
+                }
+            }
+        }
+
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            // Reads the computed result rows for the current month.
+            string SQL = @"SELECT deduct_no,end_goal,deduct_num FROM t_vip_saleman_deduct_result
+                            WHERE month_date=@month_date {0}";
+            
+            StringBuilder where = new StringBuilder();
+
+
+            // 导购员编号
+            if (conditions.ContainsKey("sale_id") && !string.IsNullOrEmpty(conditions["sale_id"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND sale_id=@sale_id ");
+            }
+
+            string sql = string.Format(SQL, where);
+            return sql;
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
+        {
+            List<SqlParameter> listParams = new List<SqlParameter>();
+
+            // 导购员编号
+            if (conditions.ContainsKey("sale_id") && !string.IsNullOrEmpty(conditions["sale_id"].ToObject<string>().Trim()))
+            {
+                listParams.Add(new SqlParameter("@sale_id", conditions["sale_id"].ToObject<string>().Trim()));
+            }
+
+            // The period is always the server's current month; the conditions can't select another
+            // month.
+            DateTime now = System.DateTime.Now;
+
+            listParams.Add(new SqlParameter("@year", now.Year));
+            // Month is padded to two digits, so March gives "03" and month_date gives "2024-03" in
+            // that year.
+            listParams.Add(new SqlParameter("@month", now.Month < 10 ? "0" + now.Month.ToString() : now.Month.ToString()));
+            listParams.Add(new SqlParameter("@month_date", now.Year + "-" + (now.Month < 10 ? "0" + now.Month.ToString() : now.Month.ToString())));
+
+            // 操作员编号 
+            if (conditions.ContainsKey("oper_id") && !string.IsNullOrEmpty(conditions["oper_id"].ToObject<string>().Trim()))
+            {
+                listParams.Add(new SqlParameter("@oper_id", conditions["oper_id"].ToObject<string>().Trim()));
+            }
+
+            return listParams;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return string.Empty;
+        }
+    }
+
+    public class MRptSaleManPlanAnalysissDTO : BasePhoneReportDTO
+    {
+        public string deduct_no { get; set; }
+        public decimal? end_goal { get; set; }
+        public decimal? deduct_num { get; set; }
+    }
+}

@@ -1,0 +1,55 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Entity;
+using System.Data.SqlClient;
+
+namespace EVMETOR.ESHOP5.Application.Rpt
+{
+    /// <summary>
+    /// One row per store and brand. Property names match the SUM aliases and the default sort
+    /// columns branch_no and item_brand.
+    /// </summary>
+    public class RptBranchSaleSummaryBrandDTO : BaseReportDTO
+    {
+        /// <summary>
+        /// 门店代码
+        /// </summary>
+        public string branch_no { get; set; }
+
+        /// <summary>
+        /// 门店名称
+        /// </summary>
+        public string branch_name { get; set; }
+
+        /// <summary>
+        /// 品牌编码
+        /// </summary>
+        public string item_brand { get; set; }
+
+        /// <summary>
+        /// 品牌名称
+        /// </summary>
+        public string item_brandname { get; set; }
+
+        /// <summary>
+        /// 销售量
+        /// </summary>
+        public decimal? so_qty { get; set; }
+
+        /// <summary>
+        /// 销售金额
+        /// </summary>
+        public decimal? so_amt { get; set; }
+
+        /// <summary>
+        /// 销售成本
+        /// </summary>
+        public decimal? avg_cost_amt { get; set; }
+
+        /// <summary>
+        /// 销售利润
+        /// </summary>
+        public decimal? avg_profit_amt { get; set; }
+    }
+}

@@ -1,0 +1,148 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Entity;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+
+namespace EVMETOR.ESHOP5.Application.Rpt
+{
+    /// <summary>
+    /// Store sales summed per store and item. It takes the same filters as the brand and category
+    /// summaries plus an item code prefix.
+    /// </summary>
+    public class RptBranchSaleSummaryItemAppService : BaseReportAppService<RptBranchSaleSummaryItemDTO>
+    {
+        protected override string GetSumSqlString()
+        {
+            // Totals row expressions. The aliases must equal the DTO property names for the totals
+            // to bind.
+            return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt";
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "branch_no,item_no";
+        }
+
+        /// <summary>
+        /// Builds parameters only for filters that are present and non-blank after trimming. Every
+        /// text filter except a bracketed supplier gets a trailing % for prefix matching.
+        /// </summary>
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> ret = new List<SqlParameter>();
+
+            //时间，2015-09-01格式
+            DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
+            // Defaults cover all dates when no range is given.
+            DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
+
+            if (conditions.ContainsKey("beginDate")
+                && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? tmpBeginDate = conditions["beginDate"].ToObject<DateTime?>();
+                if (tmpBeginDate.HasValue)
+                {
+                    beginDate = tmpBeginDate.Value;
+                }
+            }
+
+            ret.Add(new SqlParameter("@beginDate", beginDate));
+
+            //时间，2015-09-01格式
+            if (conditions.ContainsKey("endDate")
+                && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? tmpEndDate = conditions["endDate"].ToObject<DateTime?>();
+                if (tmpEndDate.HasValue)
+                {
+
+                    // When the end date is today or later and a snapshot time is supplied, that
+                    // time is the upper bound. Otherwise the end is that day's 23:59:59, e.g.
+                    // 2015-09-30 runs to 2015-09-30 23:59:59.
+                    if (DateTime.Compare(tmpEndDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        endDate = time.Value;
+                    }
+                    else 
+                    {
+                        endDate = tmpEndDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+            }
+
+            ret.Add(new SqlParameter("@endDate", endDate));
+            //门店代码，如果传空则为查询所有的门店
+            if (conditions.ContainsKey("branch_no")
+                && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                ret.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+
+            //品牌，如果传空则为查询所有的品牌
+            if (conditions.ContainsKey("item_brand")
+                && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                ret.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("sup_no")
+                && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            {
+                string supNo = conditions["sup_no"].ToObject<string>().Trim();
+                // 供应商多选暂时只支持选中一个[供应商]或则选中存在相似的供应商
+                if (supNo.IndexOf('[') == 0 && supNo.Contains('[') && supNo.Contains(']'))
+                {
+                    supNo = supNo.Substring(1, supNo.IndexOf(']') - 1);
+                    ret.Add(new SqlParameter("@sup_no", supNo));
+                }
+                else
+                {
+                    ret.Add(new SqlParameter("@sup_no", supNo + "%"));
+                }
+            }
+
+            //商品分类
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                ret.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+            //分公司
+            if (conditions.ContainsKey("branch_area")
+                && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            {
+                ret.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
+            }
+            //商品编码
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                // Item codes are prefix matched: "6901" selects every item whose code starts with
+                // 6901.
+                ret.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// True only when a supplier row with this exact code and flag exists. Nulls are queried as
+        /// empty strings.
+        /// </summary>
+        private bool checkSupplyNo(string supcust_no, string supcust_flag)
+        {
+            Infrastructure.Repositories.EvmetorRepository repo = new Infrastructure.Repositories.EvmetorRepository();
+            string sql = @"SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no"
+              + " AND supcust_flag=@supcust_flag ";
+            List<t_bd_supcust_info> supply = repo.Database.SqlQuery<t_bd_supcust_info>(sql,
+                new SqlParameter("@supcust_no", supcust_no ?? string.Empty),
+                new SqlParameter("@supcust_flag", supcust_flag ?? string.Empty)).ToList();
+            if (supply.Count == 0)
+            {
+                return false;
+            }
+            return true;
+        }
+    }
+}

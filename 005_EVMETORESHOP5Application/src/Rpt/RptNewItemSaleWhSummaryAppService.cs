@@ -1,0 +1,132 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+
+namespace EVMETOR.ESHOP5.Application.Rpt
+{
+    /// <summary>
+    /// 新款销售库存汇总表
+    /// </summary>
+    public class RptNewItemSaleWhSummaryAppService : BaseGroupReportAppService<RptNewItemSaleWhSummaryDTO>
+    {
+        /// <summary>
+        /// 汇总字段添加
+        /// </summary>
+        /// <returns></returns>
+        protected override string GetSumSqlString()
+        {
+            // Grand totals over the grouped rows. avg_rate is profit over wholesale sales only
+            // (so_amt), with 0 when sales are 0; for example 200 / 800 = 0.25.
+            return @"SUM(stock_qty) AS stock_qty,
+SUM(so_qty) AS so_qty, SUM(so_amt) AS so_amt,
+SUM(avg_cost_amt) AS avg_cost_amt, SUM(avg_profit_amt) AS avg_profit_amt,
+CASE WHEN SUM(so_amt) = 0 THEN 0.0 ELSE SUM(avg_profit_amt) / SUM(so_amt) END AS avg_rate";
+        }
+
+        /// <summary>
+        /// Sorted by warehouse first so that rows of the same warehouse sit together.
+        /// </summary>
+        protected override string GetDefaultSort()
+        {
+            return "wh_no, item_no";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> ls = new System.Collections.Generic.List<SqlParameter>();
+            DateTime dtDefaultBeginDate = Convert.ToDateTime("1900-01-01 00:00:00");
+            DateTime dtDefaultEndDate = Convert.ToDateTime("9999-01-01 00:00:00");
+
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? d = conditions["beginDate"].ToObject<DateTime?>();
+                if (d.HasValue)
+                {
+                    dtDefaultBeginDate = d.Value;
+                }
+            }
+            ls.Add(new SqlParameter("@beginDate", dtDefaultBeginDate));
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? d = conditions["endDate"].ToObject<DateTime?>();
+                if (d.HasValue)
+                {
+                    if (DateTime.Compare(d.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        dtDefaultEndDate = time.Value;
+                    }
+                    else
+                    {
+                        dtDefaultEndDate = d.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+            }
+            ls.Add(new SqlParameter("@endDate", dtDefaultEndDate));
+            if (conditions.ContainsKey("Day") && !string.IsNullOrEmpty(conditions["Day"].ToObject<string>().Trim()))
+            {
+                // int.Parse throws when "Day" is not an integer.
+                int days = int.Parse(conditions["Day"].ToObject<string>());
+                ls.Add(new SqlParameter("@create_day", days));
+            }
+            else
+            {
+                // With no "Day" given, items count as new over a 30-day window.
+                ls.Add(new SqlParameter("@create_day", 30));
+            }
+           
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                ls.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                ls.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                ls.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            {
+                // No "%" is added here, unlike the other text filters, so area matching is exact
+                // unless the SQL using it adds its own pattern.
+                ls.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim()));
+            }
+
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            {
+                ls.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
+            }
+            return ls;
+        }
+
+        protected override List<string> GetGroupByFields()
+        {
+            // Subtotals are grouped by warehouse, which is consistent with the default sort.
+            return new List<string>() { "wh_no" };
+        }
+
+        protected override List<string> GetOrderByFields()
+        {
+            return new List<string>();
+        }
+
+        protected override Dictionary<string, SumExpression> GetSumDictionary()
+        {
+            // Group subtotals; these must mirror GetSumSqlString so that group and grand totals
+            // agree. The rate is a custom expression computed from the sums, 0 when sales are 0.
+            return new Dictionary<string, SumExpression>()
+            {
+                {"stock_qty", new SumExpression("SUM(stock_qty)")},
+                {"so_qty", new SumExpression("SUM(so_qty)")},
+                {"so_amt", new SumExpression("SUM(so_amt)")},
+                {"avg_cost_amt", new SumExpression("SUM(avg_cost_amt)")},
+                {"avg_profit_amt", new SumExpression("SUM(avg_profit_amt)")},
+                {"avg_rate", new SumExpression(SumType.Custom, "iif(SUM(so_amt)=0,0,SUM(avg_profit_amt)/SUM(so_amt))")}
+            };
+        }
+
+    }
+}

@@ -1,0 +1,256 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common.CultureInfo;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using System.Linq;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Persistence.Main;
+using EVMETOR.ESHOP5.Persistence.Main.Mapper;
+using EVMETOR.ESHOP5.Persistence.Main.Mapper.Branch;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Text;
+
+namespace EVMETOR.ESHOP5.Application.Rpt
+{
+    /// <summary>
+    /// Daily purchase and sale totals per branch, one row per branch and oper_date. Rows are
+    /// limited by the login's branch grants and, when enabled, by brand or class data rights.
+    /// </summary>
+    public class RptPurSaleBranchQueryAppservice : BaseReportAppService<RptPurSaleBranchQueryDTO>
+    {
+        /// <summary>
+        /// Every clause lands in the {0} slot after the date test. A clause that names a parameter
+        /// needs GetParams to add it under the same key and the same non-blank test.
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            // Example: pi 100, di 20, mi 0 give pur_amt 120; so 50, do 0, pos 200, pos_ret 10 give
+            // sale_amt 240 and diff_amt 120. isnull makes a missing amount count as 0. oo_amt
+            // already includes dc_amt.
+            string queryBaseSql = @"SELECT Convert(datetime,A.oper_date) as oper_date,C.branch_no as branch_no,C.branch_name as branch_name,
+                             sum(isnull(A.pi_amt,0) +  isnull(A.di_amt,0) +  isnull(A.mi_amt ,0))  as pur_amt,
+                             sum(isnull(A.so_amt,0)+  isnull(A.do_amt,0) +  isnull(A.pos_amt,0) -  isnull(A.pos_ret_amt ,0))  as sale_amt,
+                             sum(isnull(A.so_amt,0)+  isnull(A.do_amt,0) +  isnull(A.pos_amt,0) -  isnull(A.pos_ret_amt ,0))-sum(isnull(A.pi_amt,0) +  isnull(A.di_amt,0) +  isnull(A.mi_amt ,0)) as diff_amt,
+                             sum(isnull(A.oo_amt ,0)+isnull(dc_amt,0)) as oo_amt,sum(isnull(dc_amt,0)) as dc_amt
+                        FROM t_da_jxc_daysum A
+                             left join t_bd_branch_info C on C.branch_no = A.branch_no
+                             left join t_bd_item_info B on B.item_no=A.item_no
+                        WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate )  
+                               {0}
+                        GROUP BY C.branch_no,C.branch_name,A.oper_date";
+         
+            StringBuilder queryWhereSql = new StringBuilder();
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                queryWhereSql.Append(" AND A.branch_no LIKE @branch_no");
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                queryWhereSql.Append(" AND A.item_no LIKE @item_no");
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                queryWhereSql.Append(" AND B.item_clsno LIKE @item_clsno");
+            }
+            if (conditions.ContainsKey("day_clear") && !string.IsNullOrEmpty(conditions["day_clear"].ToObject<string>().Trim()))
+            {
+                // A null flag, or an item with no row in t_bd_item_info, counts as '0'.
+                queryWhereSql.Append(" AND isnull(B.item_day_clear,'0') = @day_clear");
+            }
+            #region 分支机构
+            string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo,true);
+
+            // Operator 1001 gets no branch restriction.
+            if (currentOperId != "1001")
+            {
+                //4-总部  1-直营店  2-加盟店    currentBranchTradeType 当前登录分支机构经营业态信息
+                if (currentBranchNo != "0000")
+                {
+                    if (!string.IsNullOrEmpty(grantBranch))
+                    {
+                        //如果登录分支机构是总店，则显示加盟店
+                        if (IsBranchHeader(currentBranchNo))
+                        {
+                            // Only the first four characters of branch_no are compared, so longer
+                            // codes count under their four-character prefix. A header login sees
+                            // the branches it heads, plus its own branch when that is trade type
+                            // 1.
+                            queryWhereSql.Append(" AND left(a.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranch + " or (trade_type = '1' and branch_no =" + grantBranch + ") )");
+                        }
+                        else
+                        {
+                            //如果是登录是直营店【只能查看当前分支】, 加盟店   
+                            queryWhereSql.Append(" AND left(a.branch_no,4)=" + grantBranch);
+                        }
+                    }
+                    else
+                    {
+                        // No granted branch means no rows; 1=2 keeps the SQL valid while matching
+                        // nothing.
+                        queryWhereSql.Append(" AND 1=2");
+                    }
+                }
+                else if (currentBranchNo == "0000" && isAreaLogin == true)
+                {
+                    if (!string.IsNullOrEmpty(grantBranch))
+                    {
+                        queryWhereSql.Append(" AND left(a.branch_no,4) IN(" + grantBranch + ")");
+
+                        //总部的统计要排除 总部直营店{总部的一级是0000}
+                        queryWhereSql.Append(" AND left(a.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
+                    }
+                    else
+                    {
+                        queryWhereSql.Append(" AND 1=2");
+                    }
+                }
+                else if (currentBranchNo == "0000")
+                {
+                    if (!string.IsNullOrEmpty(grantBranch))
+                    {
+                        //总部的统计要排除 总部直营店{总部的一级是0000}
+                        queryWhereSql.Append(" AND left(a.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
+                    }
+                    else
+                    {
+                        queryWhereSql.Append(" AND 1=2");
+                    }
+                }
+            }
+            #endregion
+
+            #region 价格数据权限
+
+            var dataRightType = DataRightType.Brand;
+            string dataRigths = string.Empty;
+            var usePriceDataAuthorization = UsePriceDataAuthorization();
+            //检测登录账号是否有商品采购价或商品售价的数据权限,true有权限,false没有权限; dataRigths-物品的品牌或物品类型
+            bool dataRight = CheckDataGrant(currentOperId, out dataRightType, out dataRigths);
+            if (usePriceDataAuthorization)
+            {
+                if (dataRight)
+                {
+                    //商品品牌权限
+                    if (dataRightType == DataRightType.Brand)
+                    {
+                        // With "1", brand codes must match whole. Otherwise a right matches the
+                        // brand's first two or first one characters: right 12 covers brand 1234.
+                        var brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        if (brand_one_level_6bit == "1")
+                        {
+                            queryWhereSql.AppendFormat(" AND (B.item_brand IN({0})) ", dataRigths);
+                        }
+                        else
+                        {
+                            queryWhereSql.AppendFormat(" AND (left(B.item_brand,2) IN({0}) OR  left(B.item_brand,1) IN({0})) ", dataRigths);
+                        }
+                    }
+                    //商品分类权限
+                    else if (dataRightType == DataRightType.Class)
+                    {
+                        // Class rights use the same one- or two-character prefix rule on
+                        // item_clsno.
+                        queryWhereSql.AppendFormat(" AND (left(B.item_clsno,2) IN({0}) OR left(B.item_clsno,1) IN({0})) ", dataRigths);
+                    }
+                }
+                else
+                {
+                    // Authorization is on but the operator holds no right, so the report stays
+                    // empty.
+                    queryWhereSql.Append(" AND 1=2");
+                }
+            }
+            #endregion
+            // {0} is the only brace in the base SQL; a literal brace added there must be doubled.
+            string resultSql = string.Format(queryBaseSql, queryWhereSql);
+            return resultSql;
+        }
+
+        protected override string GetSumSqlString()
+        {
+            // oo_amt and dc_amt get no footer total.
+            return "SUM(pur_amt) AS pur_amt,SUM(sale_amt) AS sale_amt,SUM(diff_amt) AS diff_amt";
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "oper_date,branch_no";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            var param = new List<SqlParameter>();
+
+            // Open bounds for a missing date. Both date parameters are always sent because the SQL
+            // always uses them.
+            DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
+            DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                var beginDateval = conditions["beginDate"].ToObject<DateTime?>();
+                if (beginDateval.HasValue)
+                {
+                    beginDate = beginDateval.Value;
+                }
+            }
+            param.Add(new SqlParameter("@beginDate", beginDate));
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                var endDateval = conditions["endDate"].ToObject<DateTime?>();
+                if (endDateval.HasValue)
+                {
+                    //查询时间如果大于等于当前日期,则时间改为当前时间
+                    if (DateTime.Compare(endDateval.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        endDate = time.Value;
+                    }
+                    else
+                    {
+                        endDate = endDateval.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+            }
+            param.Add(new SqlParameter("@endDate", endDate));
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // The trailing % makes LIKE a prefix match: 01 also finds 0101.
+                param.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim()+"%"));
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                param.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim()+"%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                param.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim()+"%"));
+            }
+            if (conditions.ContainsKey("day_clear") && !string.IsNullOrEmpty(conditions["day_clear"].ToObject<string>().Trim()))
+            {
+                // Compared with =, so no wildcard is added.
+                param.Add(new SqlParameter("@day_clear", conditions["day_clear"].ToObject<string>().Trim()));
+            }
+
+            return param;
+        }
+        
+
+    }
+    /// <summary>
+    /// Property names must equal the SELECT aliases to be filled.
+    /// </summary>
+    public class RptPurSaleBranchQueryDTO : BaseReportDTO
+    {
+        public DateTime? oper_date { get; set; }
+        public string branch_no { get; set; }
+        public string branch_name { get; set; }
+        public decimal? pur_amt { get; set; }
+        public decimal? sale_amt { get; set; }
+        public decimal? diff_amt { get; set; }
+        public decimal? oo_amt { get; set; }
+        public decimal? dc_amt { get; set; }
+    }
+}

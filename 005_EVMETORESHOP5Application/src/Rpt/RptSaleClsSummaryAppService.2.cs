@@ -1,0 +1,403 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Persistence.Main;
+using EVMETOR.ESHOP5.Persistence.Main.Mapper;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Text;
+
+namespace EVMETOR.ESHOP5.Application.Rpt
+{
+    /// <summary>
+    /// Sales by item class with quantity, amount, cost, profit and margin rate.
+    /// RptSaleClsSummaryGridColumnCtrl decides which money columns appear.
+    /// </summary>
+    public class RptSaleClsSummaryAppService : BaseReportAppService<RptSaleClsSummaryDTO>
+    {
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            StringBuilder queryBaseSql = new StringBuilder();
+            // Levels come from the item's class code: 010203 gives 01, 0102, 010203; 0102 gives
+            // 01, 0102 and an empty item_clsno; 01 gives only 01. Grouping is on the full
+            // c.item_clsno, so the item_clsno alias can differ from the grouped code. avg_rate is
+            // profit over sale amount, 0 when sales are 0: profit 30 on sales 120 gives 0.25.
+            queryBaseSql.Append(@" SELECT 
+                                    substring(c.item_clsno, 1, 2) as item_clsno_grandfather,
+                                    (case len(substring(c.item_clsno, 1, 4)) when 4 then substring(c.item_clsno, 1, 4) else '' end) as item_clsno_father,
+                                    (case len(substring(c.item_clsno, 1, 6)) when 6 then substring(c.item_clsno, 1, 6) else '' end) as item_clsno,
+                                    b.item_clsname,   
+                                    sum(a.so_qty+pos_qty+pos_send_qty-pos_ret_qty) as sale_qty,   
+                                    sum(a.so_amt+pos_amt-pos_ret_amt) as sale_amt,   
+                                    sum(a.avg_cost_amt) as avg_cost_amt,   
+                                    sum(a.avg_profit_amt) as avg_profit_amt,
+                                    (case sum(a.so_amt+pos_amt-pos_ret_amt) when 0 then 0 else (sum(a.avg_profit_amt)/sum(a.so_amt+pos_amt-pos_ret_amt)) end) as avg_rate  
+                                    FROM    
+                                    t_bd_item_cls b right join t_bd_item_info c on b.item_clsno = c.item_clsno  inner join
+	                                t_da_jxc_daysum a on a.item_no=c.item_no
+                        {0} ");
+
+            StringBuilder queryWhereSql = new StringBuilder();
+            // Rows with no sales activity are left out. This clause and the GROUP BY are always
+            // appended, so the WHERE always has content.
+            queryWhereSql.Append(" AND (isnull(A.pos_qty,0) <> 0 or isnull(A.so_amt,0)<>0 or isnull(A.pos_amt,0)<>0 or isnull(A.pos_ret_qty,0)<>0 or isnull(A.so_qty,0)<>0 or isnull(A.pos_send_qty,0) <> 0)");
+
+            // Unlike the purchase reports, dates filter only when given. GetParams still sends
+            // both parameters.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                // oper_date is compared as a datetime; endDate carries 23:59:59 or the supplied
+                // time.
+                queryWhereSql.Append(" AND a.oper_date>=@beginDate");
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                queryWhereSql.Append(" AND a.oper_date <= @endDate");
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                queryWhereSql.Append(" AND a.branch_no like @branch_no");
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                // This tests the class table, so items with no class row drop out while this
+                // filter is set.
+                queryWhereSql.Append(" AND b.item_clsno like @item_clsno");
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                queryWhereSql.Append(" AND a.item_no like @item_no");
+            }
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            {
+                queryWhereSql.Append(" AND c.main_supcust like @sup_no");
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                queryWhereSql.Append(" AND isnull(c.item_brand,'''') like @item_brand");
+            }
+
+            #region 分支机构
+            string grantBranch = GetGrantBranch(
+                                             currentOperId,
+                                             currentBranchNo, isAreaLogin, currentAreaNo, true);
+
+            // Operator 1001 is not limited by branch.
+            if (currentOperId != "1001")
+            {
+                //4-总部  1-直营店  2-加盟店    currentBranchTradeType 当前登录分支机构经营业态信息
+                if (currentBranchNo != "0000")
+                {
+                    if (!string.IsNullOrEmpty(grantBranch))
+                    {
+                        //如果是登录是直营店【只能查看当前分支】, 加盟店   
+                        queryWhereSql.AppendFormat(" AND left(A.branch_no,4)={0}", grantBranch);
+                    }
+                    else
+                    {
+                        queryWhereSql.Append(" AND 1=2");
+                    }
+                }
+                else if (currentBranchNo == "0000")
+                {
+                    if (isAreaLogin)
+                    {
+                        if (!string.IsNullOrEmpty(grantBranch))
+                        {
+                            queryWhereSql.AppendFormat(" AND left(A.branch_no,4) IN({0})", grantBranch);
+                        }
+                        else
+                        {
+                            // No granted branch for the area gives an empty report.
+                            queryWhereSql.Append(" AND 1=2");
+                        }
+                    }
+                }
+            }
+            #endregion
+
+            #region 价格数据权限
+
+            var dataRightType = DataRightType.Brand;
+            string dataRigths = string.Empty;
+            var usePriceDataAuthorization = UsePriceDataAuthorization();
+            //检测登录账号是否有商品采购价或商品售价的数据权限,true有权限,false没有权限; dataRigths-物品的品牌或物品类型
+            bool dataRight = CheckDataGrant(currentOperId, out dataRightType, out dataRigths);
+            if (usePriceDataAuthorization)
+            {
+                if (dataRight)
+                {
+                    //商品品牌权限
+                    if (dataRightType == DataRightType.Brand)
+                    {
+                        // "1" means brand codes match whole. Otherwise a right covers brands whose
+                        // first two or first one characters equal it: right 12 covers 1234.
+                        var brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        if (brand_one_level_6bit == "1")
+                        {
+                            queryWhereSql.AppendFormat(" AND (B.item_brand IN({0})) ", dataRigths);
+                        }
+                        else
+                        {
+                            queryWhereSql.AppendFormat(" AND (left(B.item_brand,2) IN({0}) OR  left(B.item_brand,1) IN({0})) ", dataRigths);
+                        }
+                    }
+                    //商品分类权限
+                    else if (dataRightType == DataRightType.Class)
+                    {
+                        // Class rights follow the same prefix rule on item_clsno.
+                        queryWhereSql.AppendFormat(" AND (left(B.item_clsno,2) IN({0}) OR left(B.item_clsno,1) IN({0})) ", dataRigths);
+                    }
+                }
+                else
+                {
+                    // Authorization is on but no right is held, so no rows.
+                    queryWhereSql.Append(" AND 1=2");
+                }
+            }
+            #endregion
+
+            // The GROUP BY rides in the WHERE builder, so it must stay the last append. A filter
+            // added after this line would follow GROUP BY.
+            queryWhereSql.Append("  GROUP BY c.item_clsno,b.item_clsname   ");
+            // The builder is never empty here, so Where 1=1 is always emitted; 1=1 lets every
+            // clause begin with AND.
+            var whereSql = queryWhereSql.Length > 0 ? string.Format("Where 1=1 {0}", queryWhereSql.ToString()) : "";
+
+            // {0} is the only brace in the base SQL.
+            string resultSql = string.Format(queryBaseSql.ToString(), whereSql);
+            return resultSql;
+        }
+
+        protected override string GetSumSqlString()
+        {
+            // The footer rate is recomputed from the totals, not added up from row rates. Rows
+            // 10/100 and 30/50 give 40/150, about 0.267. Zero total sales give 0.
+            return "SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,case when SUM(sale_amt) = 0 then 0 else SUM(avg_profit_amt)/SUM(sale_amt) end as avg_rate";
+        }
+
+        protected override string GetDefaultSort()
+        {
+            // Sorts on the six-character level alias, which is empty for shorter codes.
+            return "item_clsno asc";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            var param = new List<SqlParameter>();
+
+            // Open bounds for missing dates. Both parameters are sent even when the SQL leaves
+            // dates out.
+            DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
+            DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                var beginDateval = conditions["beginDate"].ToObject<DateTime?>();
+                if (beginDateval.HasValue)
+                {
+                    beginDate = beginDateval.Value;
+                }
+            }
+            param.Add(new SqlParameter("@beginDate", beginDate));
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                var endDateval = conditions["endDate"].ToObject<DateTime?>();
+                if (endDateval.HasValue)
+                {
+                    //查询时间如果大于等于当前日期,则时间改为当前时间
+                    if (DateTime.Compare(endDateval.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        endDate = time.Value;
+                    }
+                    else
+                    {
+                        endDate = endDateval.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+            }
+            param.Add(new SqlParameter("@endDate", endDate));
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // The trailing % makes each LIKE a prefix match: 01 also finds 0101.
+                param.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim()+"%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                param.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim()+"%"));
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                param.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim()+"%"));
+            }
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            {
+                param.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim()+"%"));
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                param.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
+            }
+
+            return param;
+        }
+
+    }
+    /// <summary>
+    /// Property names must match the SELECT aliases to be filled.
+    /// </summary>
+    public class RptSaleClsSummaryDTO : BaseReportDTO
+    {
+        /// <summary>
+        /// 一级分类
+        /// </summary>
+        public string item_clsno_grandfather { get; set; }
+        /// <summary>
+        /// 二级分类
+        /// </summary>
+        public string item_clsno_father { get; set; }
+        /// <summary>
+        /// 分类编号
+        /// </summary>
+        public string item_clsno { get; set; }
+        /// <summary>
+        /// 类别
+        /// </summary>
+        public string item_clsname { get; set; }
+        /// <summary>
+        /// 销售数量
+        /// </summary>
+        public decimal? sale_qty { get; set; }
+        /// <summary>
+        /// 销售金额
+        /// </summary>
+        public decimal? sale_amt { get; set; }
+        /// <summary>
+        /// 销售成本
+        /// </summary>
+        public decimal? avg_cost_amt { get; set; }
+        /// <summary>
+        /// 毛利
+        /// </summary>
+        public decimal? avg_profit_amt { get; set; }
+        /// <summary>
+        /// 毛利率
+        /// </summary>
+        public decimal? avg_rate { get; set; }
+    }
+
+
+    /// <summary>
+    /// Adds the money columns of the class summary grid according to the operator's price rights;
+    /// the base class handles the others first.
+    /// </summary>
+    public class RptSaleClsSummaryGridColumnCtrl : BaseGridColumnCtrl
+    {
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+            OperGrantService operGrantService = new OperGrantService();
+            // The four money columns are built here and added only by the rights checks below.
+            var sale_amtColumn = new t_sys_grid_column_setting()
+            {
+                flag = "RptSaleClsSummary",
+                field = "sale_amt",
+                title = "销售金额",
+                width = 110,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "0",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 5,
+                operId = ""
+            };
+            var avg_cost_amtColumn = new t_sys_grid_column_setting()
+            {
+                flag = "RptSaleClsSummary",
+                field = "avg_cost_amt",
+                title = "销售成本",
+                width = 110,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "0",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 6,
+                operId = "",
+            };
+            var avg_profit_amtColumn = new t_sys_grid_column_setting()
+            {
+                flag = "RptSaleClsSummary",
+                field = "avg_profit_amt",
+                title = "毛利",
+                width = 110,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "0",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 7,
+                operId = "",
+            };
+            var avg_rateColumn = new t_sys_grid_column_setting()
+            {
+                flag = "RptSaleClsSummary",
+                field = "avg_rate",
+                title = "毛利率",
+                width = 90,
+                align = "right",
+                halign = "center",
+                formatter = "percent",
+                editor = "",
+                sortable = "0",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 8,
+                operId = "",
+            };
+
+            var priceRights = operGrantService.GetPriceRights(operId);
+            // All adds every money column and returns, so the checks below cannot add them twice.
+            if (priceRights.Contains(PriceGrantType.All))
+            {
+                cols.Add(sale_amtColumn);
+                cols.Add(avg_cost_amtColumn);
+                cols.Add(avg_profit_amtColumn);
+                cols.Add(avg_rateColumn);
+                return;
+            }
+            // BuyPrice shows only the sale amount and AvgPrice shows cost, profit and rate;
+            // holding both shows all four, holding neither shows none.
+            if (priceRights.Contains(PriceGrantType.BuyPrice))
+            {
+                cols.Add(sale_amtColumn);
+            }
+            if (priceRights.Contains(PriceGrantType.AvgPrice))
+            {
+                cols.Add(avg_cost_amtColumn);
+                cols.Add(avg_profit_amtColumn);
+                cols.Add(avg_rateColumn);
+            }
+        }
+    }
+}

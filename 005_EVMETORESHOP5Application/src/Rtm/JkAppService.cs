@@ -1,0 +1,360 @@
+using System;
+using System.Collections.Generic;
+using System.Linq.Expressions;
+using Newtonsoft.Json;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Bas.Contract;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.ESHOP5.Domain.Common.Implement;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Fm.Contract;
+using EVMETOR.ESHOP5.Domain.Rtm.Contract;
+using EVMETOR.ESHOP5.Domain.Rtm.Implement;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Infrastructure.Specification;
+using EVMETOR.ESHOP5.WebApi.Rtm;
+
+namespace EVMETOR.ESHOP5.Application.Rtm
+{
+    /// <summary>
+    /// Service for payment-in sheets: builds masters and details from DTOs and keeps sheet_amt
+    /// equal to the sum of par_value times rate over the details.
+    /// </summary>
+    public class JKAppService : BaseSheetAppService<JKMasterDTO, JKDetailDTO, JKOrderDTO, t_rm_payin_master, t_rm_payin_detail>
+    {
+        //单据编号服务
+        ISheetNoService _sheetNoSrv;
+         ISaleSettingService _saleSet;
+        public JKAppService()
+            : base(new JKValidator())
+        {
+            _sheetNoSrv = new SheetNoService();
+            _saleSet = new SaleSettingService();
+        }
+
+        protected override JKMasterDTO GetMasterDTO(t_rm_payin_master master)
+        {
+            return new JKMasterDTO();
+        }
+        #region 审核相关
+
+        /// <summary>
+        /// Only these three columns are written on approval, so other fields set in
+        /// CreateApproveMaster do not change the stored row.
+        /// </summary>
+        protected override List<Expression<Func<t_rm_payin_master, object>>> GetMasterApproveProperties()
+        {
+            return new List<Expression<Func<t_rm_payin_master, object>>>
+            {
+                e=>e.approve_flag,
+                e=>e.confirm_man,
+                e=>e.work_date
+            };
+        }
+
+        #endregion
+
+        #region DTO转换
+
+        /// <summary>
+        /// 构建footer的dto
+        /// </summary>
+        public override List<JKDetailDTO> GetFooterDTO(List<JKDetailDTO> details)
+        {
+            // Always returns exactly one footer row labelled as the total, even when details is
+            // null or empty, so the grid footer never disappears.
+            List<JKDetailDTO> ret = new List<JKDetailDTO>();
+
+            if (details != null && details.Count > 0)
+            {
+                decimal sumParValue = 0;
+                foreach (JKDetailDTO detailDto in details)
+                {
+                    sumParValue += detailDto.par_value??0;
+                }
+
+                JKDetailDTO newFooter = new JKDetailDTO();
+                newFooter.cashier_id = "合计";
+                newFooter.par_value = sumParValue;
+                ret.Add(newFooter);
+            }
+
+            // Reached only when there were no details; this footer carries no par_value at all
+            // rather than zero.
+            if (ret.Count == 0)
+            {
+                JKDetailDTO newFooter = new JKDetailDTO();
+                newFooter.cashier_id = "合计";
+                ret.Add(newFooter);
+            }
+
+            return ret;
+        }
+
+        /// <summary>
+        /// Recomputes sheet_amt from the saved details, so the zero set in CreateNewMaster is
+        /// always overwritten here. Example: details (100, rate 1) and (50, rate 0.5) give 125.
+        /// </summary>
+        protected override void BeforeNewSave(t_rm_payin_master master, List<t_rm_payin_detail> details, string operId, string branchNo)
+        {
+            base.BeforeNewSave(master, details, operId, branchNo);
+
+            decimal? sheetAmt = 0;
+            foreach (t_rm_payin_detail detailDto in details)
+            {
+                // A missing par_value or rate counts as zero, so such a row adds nothing to the
+                // total rather than making it null.
+                sheetAmt = sheetAmt + ((detailDto.par_value ?? 0) * (detailDto.rate ?? 0));
+            }
+
+            master.sheet_amt = sheetAmt;
+        }
+        protected override t_rm_payin_master CreateNewMaster(JKMasterDTO dto, string operId, string branchNo)
+        {
+            if (dto == null) { return null; }
+            t_rm_payin_master master = new t_rm_payin_master();
+            master.memo = dto.memo;
+            master.approve_flag = ApproveFlag.NotApproved;
+            master.oper_date = DateTime.Now;
+            master.oper_id = dto.oper_id;
+            master.com_flag = "0";
+            master.time_stamp = dto.time_stamp;
+            // The sheet number is drawn from the number service with the "JK" prefix for this
+            // branch, so each call takes a new number.
+            master.sheet_no = this._sheetNoSrv.GetSheetNo("JK", branchNo);
+            master.trans_no = "JK";
+            master.branch_flag = branchNo;
+            master.com_flag = "0";
+
+            master.num1 = 0;
+            master.num2 = 0;
+            // Placeholder; BeforeNewSave replaces it with the summed detail amount.
+            master.sheet_amt = 0;
+            master.create_date = DateTime.Now;
+            master.create_operid = dto.oper_id;
+            master.create_branch = branchNo;
+            master.branch_no = dto.branch_no; 
+            master.selldate = dto.selldate;
+            master.payin_date = dto.payin_date;
+            master.cheque = 0;
+            master.ccard = 0;
+            master.fcard = 0;
+            master.gcert = 0;
+            master.oncd = 0;
+            master.opay = 0;
+            return master;
+
+        }
+
+        protected override void DealNewReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName,
+            string branchNo, string branchName)
+        {
+            mstDTO.sheet_no = master.sheet_no;
+            mstDTO.oper_id = operId;
+            mstDTO.oper_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.sheet_amt = master.sheet_amt;
+            mstDTO.print_num = master.print_num;
+        }
+        protected override void DealUpdateReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName, string branchNo, string branchName)
+        {
+            mstDTO.sheet_no = master.sheet_no;
+            mstDTO.oper_id = operId;
+            mstDTO.oper_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.sheet_amt = master.sheet_amt;
+            mstDTO.print_num = master.print_num;
+        }
+        /// <summary>
+        /// Builds a partial master from the request; approve_flag is reset to not approved, so an
+        /// edited sheet always returns to unapproved.
+        /// </summary>
+        protected override t_rm_payin_master CreateUpdateMaster(JKMasterDTO dto, string operId, string branchNo)
+        {
+            t_rm_payin_master master = new t_rm_payin_master();
+            master.sheet_no = dto.sheet_no;
+            master.branch_no = dto.branch_no;
+            master.branch_flag = branchNo;
+            master.memo = dto.memo;
+            master.oper_date = dto.oper_date;
+            master.oper_id = dto.oper_id;
+            master.selldate = dto.selldate;
+            master.payin_date = dto.payin_date;
+            master.time_stamp = dto.time_stamp;
+            master.approve_flag = ApproveFlag.NotApproved;
+            return master;
+
+        }
+
+     
+        protected override t_rm_payin_detail CreateDetail(string sheetNo, JKDetailDTO dto)
+        {
+            return new t_rm_payin_detail
+            {
+                flow_id = dto.flow_id,
+                row_id = dto.row_id,
+                sheet_no = sheetNo,
+                par_value = dto.par_value,
+                rate=dto.rate,
+                amount=1,
+                casher_id =dto.cashier_id,
+                memo = dto.memo,
+                pay_way=dto.pay_way
+
+            };
+        }
+
+        /// <summary>
+        /// 获取明细需要更新的字段
+        /// </summary>
+        protected override List<Expression<Func<t_rm_payin_detail, object>>> GetDetailUpdateProperties()
+        {
+            // Only these columns are written when a detail is updated; flow_id, row_id, sheet_no
+            // and amount keep their stored values.
+            return new List<Expression<Func<t_rm_payin_detail, object>>>
+            {
+                e=>e.casher_id ,
+                e=>e.rate ,
+                e=>e.pay_way ,
+                e=>e.par_value,
+                e=>e.memo
+            };
+        }
+
+
+        /// <summary>
+        /// Same total as on a new save, taken over the full details list passed in, so the master
+        /// total follows every added, deleted or changed row.
+        /// </summary>
+        protected override void BeforeUpdateSave(t_rm_payin_master master, List<t_rm_payin_detail> details,
+            List<t_rm_payin_detail> addedDetails, List<t_rm_payin_detail> deletedDetails, List<t_rm_payin_detail> updatedDetails,
+            string operId, string branchNo)
+        {
+            base.BeforeUpdateSave(master, details,addedDetails,deletedDetails,updatedDetails, operId, branchNo);
+
+            decimal? sheetAmt = 0;
+            foreach (t_rm_payin_detail detailDto in details)
+            {
+                sheetAmt = sheetAmt + ((detailDto.par_value ?? 0) * (detailDto.rate ?? 0));
+            }
+
+            master.sheet_amt = sheetAmt;
+        }
+
+        /// <summary>
+        /// Stamps the approving operator and the current time; returns null when dto is null.
+        /// </summary>
+        protected override t_rm_payin_master CreateApproveMaster(JKMasterDTO dto, string operId, string branchNo)
+        {
+            if (dto == null) { return null; }
+            t_rm_payin_master master = new t_rm_payin_master();
+            master.sheet_no = dto.sheet_no;
+            master.branch_flag = dto.branch_flag;
+            master.branch_no = dto.branch_no;
+            master.time_stamp = dto.time_stamp;
+            master.confirm_man = operId;
+            master.work_date = DateTime.Now;
+            master.selldate = dto.selldate;
+            master.approve_flag = ApproveFlag.Approved;
+
+            return master;
+
+        }
+
+        protected override void DealApproveReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName,
+            string branchNo, string branchName)
+        {
+           
+            mstDTO.work_date = master.work_date;
+            // Reports the caller as the confirmer rather than reading it back from the stored
+            // master.
+            mstDTO.confirm_man = operId;
+            mstDTO.confirm_manName = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.isApproved = true;
+        }
+        #endregion
+
+        /// <summary>
+        /// 获取登录门店是否商超
+        /// </summary>
+        /// <returns></returns>
+        public bool getBranchesById(string loginBranchNo)
+        {
+            BranchService service = new BranchService();
+            t_bd_branch_info branchInfo = service.GetBranchInfo(loginBranchNo);
+            // Throws if the branch is not found or trade_type is null. Trim is needed because the
+            // code may be stored with padding.
+            return branchInfo.trade_type.Trim() == "8";
+        }
+
+      
+
+        /// <summary>
+        /// 获取进货对应DP
+        /// </summary>
+        /// <returns></returns>
+        public List<JKDetailDTO> GetDPDTOBySelectedSupcustNo(string supcustNo ,string branch_no,out string msg)
+        {
+            // Always returns null with an empty message.
+            msg = string.Empty;
+            return null;
+        }
+
+        /// <summary>
+        /// 交款上限提醒
+        /// </summary>
+        public int JKUpAlert
+        {
+            get
+            {
+                return _saleSet.JKUpAlert();
+            }
+        }
+        /// <summary>
+        /// 交款下线提醒
+        /// </summary>
+        public int JKDownAlert
+        {
+            get
+            {
+                return _saleSet.JKDownAlert();
+            }
+        }
+        /// <summary>
+        /// 交款下限
+        /// </summary>
+        public int JKDownAmt
+        {
+            get
+            {
+                return _saleSet.JKDownAmt();
+            }
+        }
+        /// <summary>
+        /// 交款上限
+        /// </summary>
+        public int JKUpAmt
+        {
+            get
+            {
+                return _saleSet.JKUpAmt();
+            }
+        }
+        /// <summary>
+        /// 交款分数
+        /// </summary>
+        public int JKAmtFs
+        {
+            get
+            {
+                // Read from the sale settings service on every access; nothing is cached.
+                return _saleSet.JKAmtFs();
+            }
+        }
+
+
+    }
+}

@@ -1,0 +1,130 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+
+namespace EVMETOR.ESHOP5.Application.Rtm
+{
+    /// <summary>
+    /// Commission by item, sorted by store. This report has no salesperson filter parameter.
+    /// </summary>
+    public class RptSalemanCommissionsItemAppService : BaseReportAppService<RptSalemanCommissionsItemDTO>
+    {
+        protected override string GetDefaultSort()
+        {
+            return "branch_no";
+        }
+
+        /// <summary>
+        /// Adds a parameter only for a filter that is present and not blank after trimming. Text
+        /// filters get a trailing "%"; a sale_man condition adds nothing here.
+        /// </summary>
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> sqlParams = new List<SqlParameter>();
+            if (conditions.ContainsKey("beginDate")
+                && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? date;
+                // Used when beginDate is present but converts to null.
+                DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
+                date = conditions["beginDate"].ToObject<DateTime?>();
+                if (date.HasValue)
+                {
+                    beginDate = date.Value;
+                }
+                sqlParams.Add(new SqlParameter("@beginDate", beginDate));
+            }
+
+            if (conditions.ContainsKey("endDate")
+                && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? date;
+                DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
+                date = conditions["endDate"].ToObject<DateTime?>();
+                if (date.HasValue)
+                {
+                    // For today or a later end date, the caller's time (when given) caps the
+                    // range.
+                    if (DateTime.Compare(date.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        endDate = time.Value;
+                    }
+                    else
+                    {
+                        // Example: 2 March becomes 2 March 23:59:59.
+                        endDate = date.Value.AddHours(23.0).AddMinutes(59.0).AddSeconds(59.0);
+                    }
+                }
+
+                sqlParams.Add(new SqlParameter("@endDate", endDate));
+            }
+
+            if (conditions.ContainsKey("branch_no")
+                && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("item_clsno")
+                && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("item_brand")
+                && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
+            }
+
+            return sqlParams;
+        }
+
+        /// <summary>
+        /// Grand totals over sale quantity, money and dpfm_amt.
+        /// </summary>
+        protected override string GetSumSqlString()
+        {
+            return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt";
+        }
+    }
+    public class RptSalemanCommissionsItemDTO : BaseReportDTO
+    {
+
+        public string branch_no { get; set; }
+
+        public string branch_name { get; set; }
+
+        public string sale_man { get; set; }
+
+        public string sale_name { get; set; }
+
+        public string item_clsno { get; set; }
+
+        public string item_clsname { get; set; }
+
+        public string item_no { get; set; }
+
+        public string item_name { get; set; }
+
+        public decimal? sale_price { get; set; }
+
+        public decimal? sale_qty { get; set; }
+
+        public decimal? sale_money { get; set; }
+
+        public decimal? dpfm_amt { get; set; }
+
+        public decimal? rate { get; set; }
+
+        public string dpfm_type { get; set; }
+
+        public string item_brand { get; set; }
+
+        public string item_brandname { get; set; }
+
+
+    }
+}

@@ -1,0 +1,78 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common.Core.DBUtil;
+using EVMETOR.ESHOP5.Entity;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+
+namespace EVMETOR.ESHOP5.Application.Rtm
+{
+    /// <summary>
+    /// Branch profit summary with subtotals by branch; the rate in each group is total profit over
+    /// total sales, 0 when sales are 0.
+    /// </summary>
+    public class RptBProfitSummaryAppService : BaseGroupReportAppService<RptBProfitSummaryDTO>
+    {
+        protected override List<string> GetGroupByFields()
+        {
+            return new List<string>() { "branch_no" };
+        }
+        protected override List<string> GetOrderByFields()
+        {
+            return new List<string>();
+        }
+        protected override Dictionary<string, SumExpression> GetSumDictionary()
+        {
+            return new Dictionary<string, SumExpression>()
+            {
+                { "sale_amt",new SumExpression("SUM(sale_amt)")},
+                { "cost_amt",new SumExpression("SUM(cost_amt)")},
+                { "pos_amt",new SumExpression("SUM(pos_amt)")},
+                { "so_amt",new SumExpression("SUM(so_amt)")},
+                { "profit_amt",new SumExpression("SUM(profit_amt)")},
+                { "profit_rate",new SumExpression(SumType.Iif,"iif(SUM(sale_amt)=0,0,SUM(profit_amt)/SUM(sale_amt))")}
+            };
+        }
+        protected override string GetSumSqlString()
+        {
+            return @"SUM(sale_amt) AS sale_amt,
+SUM(cost_amt) AS cost_amt,
+SUM(pos_amt) AS pos_amt,
+SUM(so_amt) AS so_amt,
+SUM(profit_amt) AS profit_amt,
+CASE WHEN SUM(sale_amt) = 0 THEN 0 ELSE SUM(profit_amt) / SUM(sale_amt) END AS profit_rate";
+        }
+        protected override string GetDefaultSort()
+        {
+            return "branch_no,oper_date";
+        }
+        /// <summary>
+        /// Only the branch filter is parameterised here, as a prefix match.
+        /// </summary>
+        protected override List<System.Data.SqlClient.SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<System.Data.SqlClient.SqlParameter> paramList = new List<System.Data.SqlClient.SqlParameter>();
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                paramList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+            return paramList;
+        }
+    }
+    /// <summary>
+    /// Amounts are nullable so a row may carry no value for a column.
+    /// </summary>
+    public class RptBProfitSummaryDTO : BaseReportDTO
+    {
+        public string branch_no { get; set; }
+        public string branch_name { get; set; }
+        public string oper_date { get; set; }
+        public Decimal? sale_amt { get; set; }
+        public Decimal? cost_amt { get; set; }
+        public Decimal? pos_amt { get; set; }
+        public Decimal? so_amt { get; set; }
+        public Decimal? profit_amt { get; set; }
+        public Decimal? profit_rate { get; set; }
+    }
+}

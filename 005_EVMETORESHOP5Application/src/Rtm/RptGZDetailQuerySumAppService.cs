@@ -1,0 +1,298 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Data.Entity;
+using System.Data.SqlClient;
+using EVMETOR.ESHOP5.Entity;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Common.Core;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
+using EVMETOR.ESHOP5.Application.Core;
+
+namespace EVMETOR.ESHOP5.Application.Rtm
+{
+    /// <summary>
+    /// Report service that totals credit-customer sales per customer, repayment state and item.
+    /// </summary>
+    public class RptGZDetailQuerySumAppService : BaseReportAppService<RptGZDetailQuerySumDTO>
+    {
+        /// <summary>
+        /// sql拼接
+        /// </summary>
+        /// <returns></returns>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            bool isSupplyVisible = false;
+            BranchService branchService = new BranchService();
+            // Head office branch "0000" always sees supplier names; a store sees them only when
+            // its branch setting returns "1".
+            if (currentBranchNo == "0000" || branchService.GetIsSupVisible(currentBranchNo) == "1")
+            {
+                isSupplyVisible = true;//总部才有权查看供应商名称（或者分店被总部设置为显示供应商名称）
+            }
+
+            // Placeholder {0} holds the WHERE clause, placed before GROUP BY, and {1} holds the
+            // supplier-name expression.
+            string orginalSqlString =
+@" 
+SELECT  d.temp_cust_no ,
+        dbo.fn_getName_Tel_Show('0',d.cust_name) as cust_name,
+        ( CASE WHEN ISNULL(a.pay_flag, '0') = '0' THEN '未回款' ELSE '已回款' END ) AS repayments_type ,
+        c.item_no ,
+        c.item_name ,
+        c.item_size,
+        c.unit_no,
+        AVG(b.sale_price) as sale_price,
+        sum(b.sale_qnty) as sale_qnty,
+        sum(b.sale_money) as sale_money,
+        h.item_clsno,
+        h.item_clsname,
+        i.item_brand,
+        i.item_brandname,
+        j.supcust_no,
+        {1} as supply_name
+FROM t_rm_gzcustomer a with(nolock)
+     inner join t_rm_gzcustomer_temp d with(nolock) on a.temp_cust_no=d.temp_cust_no
+     inner join t_rm_saleflow b with(nolock) on a.flow_no=b.flow_no
+     inner join t_bd_item_info c with(nolock) on b.item_no=c.item_no
+     left join t_rm_vip_info e with(nolock) on b.card_id=e.card_id
+     inner join t_rm_payflow f with(nolock) on b.flow_no=f.flow_no
+     inner join t_rm_saleman g with(nolock) on f.sale_man=g.sale_id 
+     inner join t_bd_item_cls h with(nolock) on c.item_clsno=h.item_clsno
+     inner join t_bd_item_brand i with(nolock) on c.item_brand=i.item_brand
+     inner join t_bd_supcust_info j with(nolock) on c.main_supcust=j.supcust_no
+     {0}
+     group by d.temp_cust_no ,d.cust_name,a.pay_flag,c.item_no ,c.item_name ,c.item_size,c.unit_no,h.item_clsno,h.item_clsname,i.item_brand,
+     i.item_brandname,j.supcust_no,j.sup_name";
+
+            StringBuilder sbSql = new StringBuilder();
+            // Each filter is added only when the key exists and its trimmed value is non-empty,
+            // matching the test in GetParams.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND a.pay_date >= @beginDate ");
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND a.pay_date <= @endDate ");
+            }
+            if (conditions.ContainsKey("cust") && !string.IsNullOrEmpty(conditions["cust"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND (d.temp_cust_no LIKE @cust or d.cust_name LIKE @cust) ");
+            }
+            if (conditions.ContainsKey("vip_no") && !string.IsNullOrEmpty(conditions["vip_no"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND e.card_no LIKE @vip_no ");
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // Only the first four characters of the branch number are compared, so
+                // sub-branches are included.
+                sbSql.Append(" AND LEFT(a.branch_no,4)=@branch_no ");
+            }
+            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND g.sale_id LIKE @sale_man ");
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND c.item_no LIKE @item_no ");
+            }
+            if (conditions.ContainsKey("class") && !string.IsNullOrEmpty(conditions["class"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND h.item_clsno LIKE @class ");
+            }
+            if (conditions.ContainsKey("brand") && !string.IsNullOrEmpty(conditions["brand"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND i.item_brand LIKE @brand ");
+            }
+            if (conditions.ContainsKey("supply") && !string.IsNullOrEmpty(conditions["supply"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND j.supcust_no LIKE @supply ");
+            }
+
+            if (conditions.ContainsKey("repayments_type") && !string.IsNullOrEmpty(conditions["repayments_type"].ToObject<string>().Trim()))
+            {
+                sbSql.Append(" AND a.pay_flag LIKE @repayments_type ");
+            }
+            #region 门店权限过滤
+
+            // The branch-access clauses below are built the same way as in the detail report;
+            // these two must be changed together.
+            string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true); //门店权限过滤
+
+            // Operator "1001" skips all branch filtering.
+            if (currentOperId != "1001")//不是系统管理员
+            {
+                if (currentBranchNo != "0000")//分店
+                {
+                    if (!string.IsNullOrEmpty(grantBranch))
+                    {
+                        if (IsBranchHeader(currentBranchNo))//是低级品牌总部
+                        {
+                            // grantBranch is placed directly into the SQL text, so it must come
+                            // from GetGrantBranch and not from request input.
+                            sbSql.Append(" AND left(a.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranch + " or (trade_type = '1' and branch_no =" + grantBranch + ") )");
+                        }
+                        else
+                        {
+                            sbSql.Append(" AND left(a.branch_no,4)=" + grantBranch);
+                        }
+                    }
+                    else
+                    {
+                        // With no granted branch, the clause 1=2 returns no rows.
+                        sbSql.Append(" AND 1=2");
+                    }
+                }
+                else if (currentBranchNo == "0000" && isAreaLogin != false)//总部区域总经理
+                {
+                    if (!string.IsNullOrEmpty(grantBranch))
+                    {
+                        // Here grantBranch is used as an IN list, and branches with trade_type '1'
+                        // are then removed.
+                        sbSql.Append(" AND left(a.branch_no,4) IN(" + grantBranch + ")");
+                        sbSql.Append(" AND left(a.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
+                    }
+                    else
+                    {
+                        sbSql.Append(" AND 1=2");
+                    }
+                }
+                else if (currentBranchNo == "0000")//总部
+                {
+                    if (!string.IsNullOrEmpty(grantBranch))
+                    {
+                        // Head office sees only branches whose branch_header is '0000' and whose
+                        // trade_type is not '1'.
+                        sbSql.Append(" AND left(a.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
+                    }
+                    else
+                    {
+                        sbSql.Append(" AND 1=2");
+                    }
+                }
+            }
+
+            #endregion
+
+            // The WHERE clause is added only when at least one clause has been built.
+            string whereCondi = sbSql.Length > 0 ? string.Format(" WHERE 1=1 {0}", sbSql.ToString()) : "";
+            string sqlString = string.Format(orginalSqlString,
+                                                whereCondi, isSupplyVisible ? "j.sup_name" : "'****'");
+            return sqlString;
+        }
+
+
+        protected override string GetSumSqlString()
+        {
+            return "SUM(sale_qnty) AS sale_qnty,SUM(sale_money) AS sale_money";
+        }
+
+        protected override string GetDefaultSort()
+        {
+            // Sorted by item, because the summary rows have no flow_no column.
+            return "item_no";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> paramList = new List<SqlParameter>();
+            #region 参数处理
+            //日期过滤
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? dt = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (dt != null)
+                {
+                    beginDate = (DateTime)dt;
+                }
+                paramList.Add(new SqlParameter("@beginDate", beginDate));
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? dt = conditions["endDate"].ToObject<DateTime?>();
+                // If the end date is unparsed, 9999-01-01 stands in as an open upper bound.
+                DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (dt != null)
+                {
+                    // For an end date of today or later, the caller's time is the cutoff; for any
+                    // earlier date, the end is that day at 23:59:59.
+                    if (DateTime.Compare((DateTime)dt, DateTime.Now.Date) >= 0 && time != null)
+                    {
+                        endDate = (DateTime)time;
+                    }
+                    else
+                    {
+                        endDate = ((DateTime)dt).AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                paramList.Add(new SqlParameter("@endDate", endDate));
+            }
+
+            if (conditions.ContainsKey("cust") && !string.IsNullOrEmpty(conditions["cust"].ToObject<string>().Trim()))
+            {
+                // The customer filter matches anywhere in the text; the other LIKE filters are
+                // prefix matches.
+                paramList.Add(new SqlParameter("@cust", "%" + conditions["cust"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("vip_no") && !string.IsNullOrEmpty(conditions["vip_no"].ToObject<string>().Trim()))
+            {
+                paramList.Add(new SqlParameter("@vip_no", conditions["vip_no"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                paramList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim()));
+            }
+
+            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+            {
+                paramList.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                paramList.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("class") && !string.IsNullOrEmpty(conditions["class"].ToObject<string>().Trim()))
+            {
+                paramList.Add(new SqlParameter("@class", conditions["class"].ToObject<string>().Trim() + "%"));
+            }
+
+            if (conditions.ContainsKey("brand") && !string.IsNullOrEmpty(conditions["brand"].ToObject<string>().Trim()))
+            {
+                paramList.Add(new SqlParameter("@brand", conditions["brand"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("supply") && !string.IsNullOrEmpty(conditions["supply"].ToObject<string>().Trim()))
+            {
+                //供应商名字有两种显示方式：supcust_no[sup_name],supcust_no；
+                string tmpOperId = conditions["supply"].ToObject<string>().Trim();
+                // An input like "[S01]name" gives the exact code "S01"; any other input is used as
+                // a prefix.
+                if (tmpOperId.IndexOf('[') == 0 && tmpOperId.Contains('[') && tmpOperId.Contains(']'))
+                {
+                    tmpOperId = tmpOperId.Substring(1, tmpOperId.IndexOf(']') - 1);
+                    paramList.Add(new SqlParameter("@supply", tmpOperId));
+                }
+                else
+                {
+                    paramList.Add(new SqlParameter("@supply", tmpOperId + "%"));
+                }
+            }
+
+            if (conditions.ContainsKey("repayments_type") && !string.IsNullOrEmpty(conditions["repayments_type"].ToObject<string>().Trim()))
+            {
+                paramList.Add(new SqlParameter("@repayments_type", conditions["repayments_type"].ToObject<string>().Trim() + "%"));
+            }
+
+            #endregion
+            return paramList;
+        }
+
+    }
+
+}

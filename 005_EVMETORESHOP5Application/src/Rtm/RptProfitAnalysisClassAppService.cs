@@ -1,0 +1,176 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Entity;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+
+namespace EVMETOR.ESHOP5.Application.Rtm
+{
+    /// <summary>
+    /// Profit analysis per store, top-level item class (the first 6 characters of item_clsno) and
+    /// sales mode, using the group report engine.
+    /// </summary>
+    public class RptProfitAnalysisClassAppService : BaseGroupReportAppService<RptProfitAnalysisClassDTO>
+    {
+        /// <summary>
+        /// The rate comes from the summed values, weighting each row by its sales amount. A zero
+        /// amount yields a rate of 0.
+        /// </summary>
+        protected override string GetSumSqlString()
+        {
+            return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,
+                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
+                     (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate";
+        }
+
+        /// <summary>
+        /// Group subtotals add up every value column except profit_rate. profit_rate is recomputed
+        /// from the group sums and must follow the same zero rule as GetSumSqlString.
+        /// </summary>
+        protected override Dictionary<string, SumExpression> GetSumDictionary()
+        {
+            return new Dictionary<string, SumExpression>()
+            {
+                {"so_qty",  new SumExpression("SUM(so_qty)") }, 
+                {"so_amt", new SumExpression("SUM(so_amt)") },
+                {"avg_cost_amt", new SumExpression("SUM(avg_cost_amt)") },
+                {"avg_profit_amt", new SumExpression("SUM(avg_profit_amt)") },
+                {"profit_rate", new SumExpression(SumType.Custom, @"iif(SUM(so_amt)=0,0,SUM(avg_profit_amt)/SUM(so_amt))") }
+            };
+        }
+
+        /// <summary>
+        /// Only non-blank conditions become parameters. Codes are prefix-matched with '%', while
+        /// sale_way and season_id are exact values.
+        /// </summary>
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> list = new List<SqlParameter>();
+            // A JSON null value would make the Trim() call throw here.
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                list.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            {
+                list.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                list.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                list.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                // A setting value of "1" makes the brand match exact, and any other value,
+                // including the "0" default, makes it a prefix match.
+                var BRAND_ONE_LEVEL_6BIT = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                if (BRAND_ONE_LEVEL_6BIT == "1")
+                {
+                    list.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
+                }
+                else
+                {
+                    list.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
+                }
+            }
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            {
+                list.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
+            }
+            // "ALL" means no sales-mode filter is applied.
+            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()) && conditions["sale_way"].ToObject<string>().Trim()!="ALL")
+            {
+                list.Add(new SqlParameter("@sale_way", conditions["sale_way"].ToObject<string>().Trim()));
+            }
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            {
+                list.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            {
+                list.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Subtotals are grouped by store.
+        /// </summary>
+        protected override List<string> GetGroupByFields()
+        {
+            return new List<string>()
+            {
+                "branch_no"
+            };
+        }
+
+        /// <summary>
+        /// The grouping adds no extra order fields.
+        /// </summary>
+        protected override List<string> GetOrderByFields()
+        {
+            List<string> list = new List<string>();
+            return list;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "branch_no";
+        }
+
+        /// <summary>
+        /// Rows are rolled up to the first 6 characters of item_clsno, and the class name is looked
+        /// up for that 6-character code. Items whose class code is shorter than 6 characters are
+        /// excluded by the LEN join. If no class has exactly the 6-character code, the name is
+        /// null. {0} takes the WHERE clause before GROUP BY.
+        /// </summary>
+        private string GetBranchSql()
+        {
+            // Net qty = sale - ret + giv, priced at the daily cost for the 4-character branch
+            // prefix. For example, qty 9 at cost 5 and amount 90 gives cost 45, profit 45 and a
+            // rate of 0.5. Daily rows whose sale, return and given quantities are all zero are
+            // skipped.
+            string sql = @"SELECT  
+t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_clsno,t.item_clsname,t.item_sup_flag as sale_way,
+t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,
+profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END)
+FROM    ( SELECT    
+                    f.branch_clsno,
+                    f.branch_clsname,
+                    a.branch_no AS branch_no ,
+                    e.branch_name AS branch_name ,    
+                     LEFT(b.item_clsno,6) AS item_clsno ,
+                    (select item_clsname from t_bd_item_cls where item_clsno=LEFT(b.item_clsno,6)) AS item_clsname ,                  
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,
+                    SUM(a.sale_qty - a.ret_qty + a.giv_qty) AS so_qty,
+                    SUM(a.sale_amt - a.ret_amt) AS so_amt,
+                    SUM(( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_cost_amt,
+                    SUM(a.sale_amt - a.ret_amt - ( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_profit_amt
+          FROM      t_rm_daysum a
+                    INNER JOIN t_da_jxc_daysum x ON a.item_no = x.item_no AND a.oper_date = x.oper_date AND LEFT(a.branch_no, 4) = x.branch_no
+                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.sale_qty <> 0 OR a.ret_qty <> 0 OR a.giv_qty <> 0 )
+                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno and LEN(c.item_clsno)>=6 
+                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
+                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no  
+                    INNER JOIN t_bd_branch_area f on f.branch_clsno = e.branch_clsno                           
+          {0}
+          GROUP BY  f.branch_clsno,
+                    f.branch_clsname,
+                    a.branch_no ,
+                    e.branch_name ,            
+                    LEFT(b.item_clsno,6),   
+                    b.item_sup_flag
+        ) t   ";
+            return sql;
+        }
+    }
+}

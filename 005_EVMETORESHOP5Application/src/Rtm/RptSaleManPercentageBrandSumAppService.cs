@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Rtm.Contract;
+using EVMETOR.ESHOP5.Domain.Rtm.Implement;
+
+namespace EVMETOR.ESHOP5.Application.Rtm
+{
+    /// <summary>
+    /// Per-brand commission report. Profit totals are included only when the sales setting allows
+    /// it.
+    /// </summary>
+    public class RptSaleManPercentageBrandSumAppService : BaseReportAppService<RptSaleManPercentageBrandSumDTO>
+    {
+        /// <summary>
+        /// Created in the constructor. Each call to GetSumSqlString reads the setting again, so a
+        /// changed setting applies to the next query.
+        /// </summary>
+        private ISaleSettingService _saleSet;//销售参数
+
+        public RptSaleManPercentageBrandSumAppService()
+        {
+            _saleSet = new SaleSettingService();
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "branch_no";
+        }
+
+        /// <summary>
+        /// Adds an item_no prefix filter on top of the staff report's filters. Blank or missing
+        /// keys add no parameter.
+        /// </summary>
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime?time)
+        {
+            List<SqlParameter> ls = new List<SqlParameter>();
+
+            // 开始时间
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                // A value that does not convert to a date gives null, and the query then falls
+                // back to the 1900-01-01 lower bound.
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                //开始时间默认值最小
+                DateTime beginDt = new DateTime(1900, 1, 1, 0, 0, 0);
+
+                if (beginDate != null)
+                {
+                    beginDt = (DateTime)beginDate;
+                }
+
+                ls.Add(new SqlParameter("@beginDate", beginDt));
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                //结束时间默认值最大
+                DateTime endDt = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate != null)
+                {
+                    // For an end date of today or later, the supplied cut-off time is used when
+                    // there is one. Otherwise the bound is 23:59:59 on the chosen day.
+                    if (DateTime.Compare((DateTime)endDate, DateTime.Now.Date) >= 0 && time != null)
+                    {
+                        endDt = (DateTime)time;
+                    }
+                    else
+                    {
+                        //格式化成好格式=》最后时间
+                        endDt = ((DateTime)endDate).AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+
+                ls.Add(new SqlParameter("@endDate", endDt));
+            }
+            // The trimmed value plus "%" gives a prefix match, so "01" also matches "012".
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                ls.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+
+            }
+            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+            {
+                ls.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
+
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                ls.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                ls.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
+
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                ls.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
+
+            }
+            return ls;
+        }
+
+
+        /// <summary>
+        /// Profit totals are only summed when RptSalemanProfit returns 1. Any other value leaves
+        /// profit_amt out of the totals row, and that DTO property stays null.
+        /// </summary>
+        protected override string GetSumSqlString()
+        {
+            if (_saleSet.RptSalemanProfit() == 1)
+            {
+                return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(profit_amt) AS profit_amt,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) AS break_amt";
+            }
+            else
+            {
+                return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) AS break_amt";
+            }
+        }
+    }
+
+    /// <summary>
+    /// Row for the brand report. rate and profit_rate are not in the totals list, so they stay null
+    /// in the totals row.
+    /// </summary>
+    public class RptSaleManPercentageBrandSumDTO : BaseReportDTO
+    {
+		public String 	branch_no{
+            get;
+            set;
+        }
+        public String branch_name
+        {
+            get;
+            set;
+        }
+
+        public String 	sale_man{
+            get;
+            set;
+        }
+        public String sale_name
+        {
+            get;
+            set;
+        }
+        public String	item_brand	{
+            get;
+            set;
+        }
+        public String 	item_brandname{
+            get;
+            set;
+        }
+        public Decimal? 	sale_qty{
+            get;
+            set;
+        }
+        public Decimal? 	sale_money{
+            get;
+            set;
+        }
+        public Decimal? 	dpfm_amt{
+            get;
+            set;
+        }
+         public Decimal? 	rate{
+            get;
+            set;
+        }
+         public Decimal? 	profit_amt{
+            get;
+            set;
+        }
+         public Decimal? 	profit_rate{
+            get;
+            set;
+        }
+        public Decimal? send_qty { get; set; }
+        public Decimal? return_qty { get; set; }
+        public Decimal? deduct_qty { get; set; }
+        public Decimal? break_amt { get; set; }
+    }
+}

@@ -1,0 +1,361 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Domain.Stm.Contract;
+using EVMETOR.ESHOP5.Domain.Stm.Implement;
+using EVMETOR.ESHOP5.Infrastructure.Data;
+using System.Collections;
+using System.Data.SqlClient;
+using System.Data;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.ESHOP5.Domain.Common.Implement;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Domain.Vip.Contract;
+using EVMETOR.ESHOP5.Domain.Vip.Implement;
+using EVMETOR.ESHOP5.Domain.Common.Contract.DTO;
+using EVMETOR.ESHOP5.Domain.Common.Implement.StkAbout;
+using EVMETOR.ESHOP5.Domain.Common.Contract.StkAbout;
+using EVMETOR.ESHOP5.Domain.Bas.Contract;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
+using EVMETOR.ESHOP5.Application.Core;
+
+namespace EVMETOR.ESHOP5.Application.Stm
+{
+    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO,
+        t_im_comb_split_master, t_im_comb_split_detail>
+    {
+        private ICSSetting _csSetSrv;
+        private ISheetNoService _sheetNoSrv;
+        private IOperGrantService _grantSrv;
+        private IBranchService _branchSrv;
+        private IPriceService _priceSrv;
+        public CSAppService()
+            : base(new CSValidator())
+        {
+            _csSetSrv = new CSSetting();
+            _sheetNoSrv = new SheetNoService();
+            _grantSrv = new OperGrantService();
+            _branchSrv = new BranchService();
+            _priceSrv = new PriceService();
+        }
+        #region 状态
+        protected virtual ICSValidator Validator
+        {
+            get
+            {
+                // The base validator is the CSValidator passed in from the constructor.
+                return (ICSValidator)SheetValidator;
+            }
+        }
+
+        protected override void BeforeNewSave(t_im_comb_split_master master, List<t_im_comb_split_detail> details, string operId, string branchNo)
+        {
+
+            base.BeforeNewSave(master, details, operId, branchNo);
+            //计算成交金额
+            var amt = (decimal?)0m;
+            foreach (var detail in details)
+            {
+                // A missing qty or price counts as 0, so such a line adds nothing. amt starts at
+                // 0m and so is never null. For example, 3 × 2.50 + 2 × 4.00 = 15.50.
+                amt += (detail.qty ?? 0) * (detail.price ?? 0);
+            }
+            master.sheet_amt = amt;
+
+        }
+
+        protected override void BeforeUpdateSave(t_im_comb_split_master master, List<t_im_comb_split_detail> details,
+            List<t_im_comb_split_detail> addedDetails, List<t_im_comb_split_detail> deletedDetails,
+          List<t_im_comb_split_detail> updatedDetails, string operId, string branchNo)
+        {
+            base.BeforeNewSave(master, details, operId, branchNo);
+            //计算成交金额
+            var amt = (decimal?)0m;
+            foreach (var detail in details)
+            {
+                // The total is rebuilt from the full details list, not only from the added or
+                // updated rows.
+                amt += (detail.qty ?? 0) * (detail.price ?? 0);
+            }
+            master.sheet_amt = amt;
+        }
+
+        protected override t_im_comb_split_master CreateNewMaster(CSMasterDTO dto, string operId, string branchNo)
+        {
+            if (dto == null)
+            {
+                return null;
+            }
+            t_im_comb_split_master master = new t_im_comb_split_master();
+            master.branch_no = dto.branch_no;
+            master.memo = dto.memo;
+            master.valid_date = dto.valid_date;
+            master.item_no = dto.item_no;
+            master.qty = dto.qty;
+            master.price = dto.price;
+
+           
+
+            // The server's local time is used, not a time from the form.
+            master.oper_date = DateTime.Now;
+            master.oper_id = dto.oper_id;
+            master.time_stamp = dto.time_stamp;
+            // The number is drawn for the operator's branch, while branch_no still comes from the
+            // form.
+            master.sheet_no = this._sheetNoSrv.GetSheetNo("CS", branchNo);
+            master.branch_flag = branchNo;
+            master.approve_flag = ApproveFlag.NotApproved;
+            master.db_no = dto.db_no;
+            master.trans_no = "CS";
+           
+            master.confirmFlag = dto.confirmFlag;
+
+
+            return master;
+
+        }
+
+        protected override t_im_comb_split_master CreateUpdateMaster(CSMasterDTO dto, string operId, string branchNo)
+        {
+            // dto is dereferenced directly, so it must not be null.
+            t_im_comb_split_master master = new t_im_comb_split_master();
+            master.sheet_no = dto.sheet_no;
+            master.branch_no = dto.branch_no;
+            master.db_no = dto.db_no;
+            master.item_no = dto.item_no;
+            master.valid_date = dto.valid_date;
+            master.qty = dto.qty;
+            master.price = dto.price;
+
+            master.memo = dto.memo;
+            master.time_stamp = dto.time_stamp;
+            // Saving an update always puts the sheet back to not approved.
+            master.approve_flag = ApproveFlag.NotApproved;
+
+            master.confirmFlag = dto.confirmFlag;
+            master.trans_no = "CS";
+            return master;
+        }
+
+        protected override void DealNewReturnMasterDTO(CSMasterDTO mstDTO, t_im_comb_split_master master, string operId,
+            string operName, string branchNo, string branchName)
+        {
+            mstDTO.sheet_no = master.sheet_no;
+            mstDTO.oper_id = operId;
+            mstDTO.oper_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+            mstDTO.sheet_amt = master.sheet_amt;
+            mstDTO.print_num = master.print_num;
+
+            // stock_type is left as it was when the item is not found.
+            var item = base.Repository.t_bd_item_info.FirstOrDefault(x => x.item_no == master.item_no);
+            if (item != null)
+            {
+                mstDTO.stock_type = item.stock_type;
+            }
+
+        }
+
+
+        
+
+        protected override void DealUpdateReturnMasterDTO(CSMasterDTO mstDTO, t_im_comb_split_master master, string operId,
+          string operName, string branchNo, string branchName)
+        {
+            mstDTO.modify_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+        }
+
+        protected override t_im_comb_split_detail CreateDetail(string sheetNo, CSDetailDTO dto)
+        {
+            t_im_comb_split_detail det = new t_im_comb_split_detail();
+            det.flow_id = dto.flow_id;
+            det.row_id = dto.row_id;
+            det.item_no = dto.item_no;
+            det.memo = dto.memo;
+            det.sheet_no = sheetNo;
+            // qty takes real_qty while hide_qty takes the form's qty. CheckQty expects qty to
+            // equal master qty times hide_qty.
+            det.qty = dto.real_qty;
+            det.hide_qty = dto.qty;
+            det.price = dto.price;
+
+            return det;
+        }
+
+        /// <summary>
+        /// approve_flag, confirmFlag and trans_no are set on the update master but do not appear in
+        /// this list.
+        /// </summary>
+        protected override List<System.Linq.Expressions.Expression<Func<t_im_comb_split_master, object>>> GetMasterUpdateProperties()
+        {
+            List<System.Linq.Expressions.Expression<Func<t_im_comb_split_master, object>>> properties = new List<System.Linq.Expressions.Expression<Func<t_im_comb_split_master, object>>>();
+            properties.Add(e => e.branch_no);
+            properties.Add(e => e.memo);
+            properties.Add(e => e.db_no);
+            // sheet_amt is listed so that the amount recomputed in BeforeUpdateSave is carried
+            // along.
+            properties.Add(e => e.sheet_amt);
+            properties.Add(e => e.work_date);
+            properties.Add(e => e.item_no);
+            properties.Add(e => e.qty);
+            properties.Add(e => e.price);
+            properties.Add(e => e.valid_date);
+            properties.Add(e => e.produce_date);
+            properties.Add(e => e.item_barcode);
+           
+           
+            return properties;
+        }
+
+        protected override List<System.Linq.Expressions.Expression<Func<t_im_comb_split_detail, object>>> GetDetailUpdateProperties()
+        {
+            List<System.Linq.Expressions.Expression<Func<t_im_comb_split_detail, object>>> properties = new List<System.Linq.Expressions.Expression<Func<t_im_comb_split_detail, object>>>();
+            properties.Add(e => e.flow_id);
+            properties.Add(e => e.sheet_no);
+            properties.Add(e => e.item_no);
+            properties.Add(e => e.memo);
+            properties.Add(e => e.valid_date);
+            properties.Add(e => e.qty);
+            properties.Add(e => e.price);
+            properties.Add(e => e.item_barcode);
+            properties.Add(e => e.produce_date);
+            return properties;
+        }
+
+        #endregion
+        private bool CheckQty(t_im_comb_split_master master, IList<t_im_comb_split_detail> details, ref string err)
+        {
+            string str = string.Empty;
+            for (int i = 0; i < details.Count(); i++)
+            {
+
+                t_im_comb_split_detail dt = details[i];
+
+                // A null component qty never equals the product, so that row is always flagged.
+                // With master qty 5 and hide_qty 2, the row's qty must be exactly 10.
+                if ((master.qty ?? 0) * (dt.hide_qty ?? 0) != dt.qty)
+                {
+                    str += dt.item_no + ",";
+                }
+            }
+
+
+
+            if (!string.IsNullOrEmpty(str))
+            {
+                // The trailing comma is cut off; str is non-empty at this point, so Substring has
+                // at least one character to keep.
+                err = "成分商品[" + str.Substring(0, str.Length - 1) + "]数量异常,与实际成分商品数量不一致,请注意!";
+                return false;
+            }
+
+            // This runs after the component check, so when both fail, the component message is the
+            // one returned. A null master qty makes every expected product 0 before this point is
+            // reached.
+            if ((!master.qty.HasValue) || (master.qty <= 0.0m))
+            {
+                err = "商品数量不能为空或为0,请注意!";
+                return false;
+            }
+
+           
+
+            return true;
+        }
+
+
+        private bool CombineStaToComponent(t_im_comb_split_master master, List<t_im_comb_split_detail> details,ref string err)
+        {
+            var itemList = details.Select(e => e.item_no).ToList();
+            // Only items with combine_sta set are matched. With no details, nothing matches and no
+            // procedure is run.
+            IQueryable<t_bd_item_info> itemInfoQuery = base.Repository.t_bd_item_info.Where(d => itemList.Contains(d.item_no) && d.combine_sta == BoolStatus.True);
+            List<t_bd_item_info> itemInfo = itemInfoQuery.ToList();
+            if (itemInfo != null && itemInfo.Count > 0)
+            {
+                string str = "";
+                foreach (var m in itemInfo)
+                {
+                    str = str + m.item_no + ",";
+                }
+                if (!string.IsNullOrEmpty(str))
+                {
+                    // err only carries a notice here; the method still returns true after the
+                    // procedure runs.
+                    err = string.Format("商品[{0}]是捆绑商品，将被转换成成分商品!", str.Trim(','));
+                }
+               
+                SqlParameter[] paraList ={
+                                       new SqlParameter("@sheet_no",SqlDbType.VarChar,20)										
+							 };
+                // A null sheet_no throws here. The parameter is declared as VarChar 20.
+                paraList[0].Value = master.sheet_no.Trim();
+                // The procedure runs once for the whole sheet, and only when at least one detail
+                // item is a bundled item.
+                base.Repository.Database.ExecuteSqlCommand("exec dbo.pr_pm_combitem @sheet_no", paraList);
+                return true;
+            }
+            return true;
+        }
+
+        protected override t_im_comb_split_master CreateApproveMaster(CSMasterDTO dto, string operId, string branchNo)
+        {
+            if (dto == null)
+            {
+                return null;
+            }
+
+            t_im_comb_split_master master = new t_im_comb_split_master();
+            master.sheet_no = dto.sheet_no;
+            master.branch_no = dto.branch_no;
+            master.branch_flag = branchNo;
+            master.time_stamp = dto.time_stamp;
+            master.qty = dto.qty;
+            master.item_barcode = dto.item_barcode;
+            master.confirm_man = operId;
+            // work_date records the moment of approval.
+            master.work_date = DateTime.Now;
+            master.approve_flag = ApproveFlag.Approved;
+            master.item_no = dto.item_no;
+            master.valid_date = dto.valid_date;
+            master.produce_date = dto.produce_date;
+            master.confirmFlag = dto.confirmFlag;
+
+
+            return master;
+        }
+
+        protected override void DealApproveReturnMasterDTO(CSMasterDTO mstDTO, t_im_comb_split_master master, string operId,
+            string operName, string branchNo, string branchName)
+        {
+
+            mstDTO.work_date = master.work_date;
+            mstDTO.confirm_man = operId;
+            mstDTO.confirm_manName = operName;
+            mstDTO.time_stamp = master.time_stamp;
+
+            mstDTO.isApproved = true;
+        }
+
+       
+
+        /// <summary>
+        /// Only these three columns are listed for approval. The other fields set in
+        /// CreateApproveMaster, such as qty and valid_date, are not.
+        /// </summary>
+        protected override List<System.Linq.Expressions.Expression<Func<t_im_comb_split_master, object>>> GetMasterApproveProperties()
+        {
+            return new List<System.Linq.Expressions.Expression<Func<t_im_comb_split_master, object>>>() {
+                e => e.approve_flag,
+                e=>e.confirm_man,
+
+                e => e.work_date,
+            };
+        }
+      
+    }
+}

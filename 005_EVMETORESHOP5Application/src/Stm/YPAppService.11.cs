@@ -1,0 +1,151 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Entity;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Core.Interface.Logging;
+using EVMETOR.ESHOP5.Domain.Stm.Contract;
+using EVMETOR.ESHOP5.Domain.Stm.Entity;
+using EVMETOR.ESHOP5.Domain.Stm.Services;
+using EVMETOR.ESHOP5.Entity;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Data.Entity;
+using System.Linq.Expressions;
+
+namespace EVMETOR.ESHOP5.Application.Stm
+{
+    /// <summary>
+    /// 		联营进店盘点移动端服务实现类
+    /// </summary>
+    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, EVMETOR.ESHOP5.Entity.t_im_checkrecord_master, EVMETOR.ESHOP5.Entity.t_im_checkrecord_detail>
+    {
+        #region 查询相关
+        /// <summary>
+        /// Narrows the shared base query to items whose class code starts with id, so a parent
+        /// class also matches its child classes. id must not be null because it is trimmed, and an
+        /// id of only spaces applies no class filter.
+        /// </summary>
+        protected virtual IQueryable<InnerItemInfo> GetItemsByClsNo(string id, string stockNo, Dictionary<string, object> dicQueryParams,string curOperId, string curBranchNo)
+        {
+            IQueryable<InnerItemInfo> items = GetItemsByBaseWhere(stockNo,dicQueryParams,curOperId, curBranchNo);
+            if (!string.IsNullOrEmpty(id.Trim()))
+                items = items.Where(i => i.item_clsno.Substring(0, id.Length) == id);
+            return items;
+        }
+
+        protected virtual IQueryable<InnerItemInfo> GetItemsByBrandNo(string id, string stockNo, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
+        {
+            IQueryable<InnerItemInfo> items = GetItemsByBaseWhere(stockNo,dicQueryParams, curOperId, curBranchNo);
+            if (!string.IsNullOrEmpty(id.Trim()))
+            {
+                // The setting falls back to "0" when unset. Only "1" switches brand matching from
+                // a prefix match to an exact match.
+                var brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                if("1".Equals(brand_one_level_6bit))
+                    items = items.Where(i => i.item_brand == id);
+                else
+                    items = items.Where(i => i.item_brand.Substring(0, id.Length) == id); 
+            }
+            return items;
+        }
+
+        protected virtual IQueryable<InnerItemInfo> GetItemsBySupplyNo(string id, string stockNo, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
+        {
+            IQueryable<InnerItemInfo> items = GetItemsByBaseWhere(stockNo,dicQueryParams, curOperId, curBranchNo);
+            // Main supplier is always matched exactly, never by prefix.
+            if (!string.IsNullOrEmpty(id.Trim()))
+            {
+                items = items.Where(i => i.main_supcust == id);
+            }
+            return items;
+        }
+        /// <param name="stockNo">门店号</param>
+        protected virtual IQueryable<InnerItemInfo> GetItemsByBaseWhere(string stockNo,Dictionary<string,object> dicQueryParams, string curOperId, string curBranchNo)
+        {
+            // A missing key reads as an empty string. For filterItemNoType that means no
+            // combination-type filter is applied.
+            string itemName = dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "";
+            string filterItemNoType = dicQueryParams.ContainsKey("filterItemNoType") ? Convert.ToString(dicQueryParams["filterItemNoType"]) : "";
+            var items = GetLikeQueryableItemsWithItemNameQuery(stockNo, curOperId, itemName);
+            items = GetValidQueryableItems(items);
+
+            // Each returned expression is added as its own Where, so an item must satisfy all of
+            // them.
+            var typeWheres = CreateSelectItemWhereExpr(dicQueryParams);
+            if (typeWheres != null && typeWheres.Count > 0)
+            {
+                foreach (var where in typeWheres)
+                {
+                    items = items.Where(where);
+                }
+            }
+            // This is a substring test on one string, not a list lookup. For example, "12" drops
+            // items whose combine_sta is "1", "2" or "12".
+            if (!string.IsNullOrEmpty(filterItemNoType))
+                items = items.Where(t => !filterItemNoType.Contains(t.combine_sta));
+            return items;
+        }
+
+        protected virtual List<DistinctInnerItemInfo> DistinctQueryableItems(List<InnerItemInfo> items)
+        {
+            // This runs in memory on the already loaded list. InnerItemInfoComparer decides which
+            // rows count as duplicates, and Distinct keeps the first one it meets. A null
+            // sale_price becomes 0.
+            return items.Select(i => new DistinctInnerItemInfo()
+            {
+                item_no = i.item_no,
+                valid_days = i.valid_days,
+                item_name = i.item_name,
+                item_subno = i.item_subno,
+                item_size = i.item_size,
+                item_price = i.item_price,
+                item_rem = i.item_rem,
+                item_supcust = i.item_supcust,
+                item_clsno = i.item_clsno,
+                item_brand = i.item_brand,
+                unit_no = i.unit_no,
+                pro_code1 = i.pro_code1,
+                pro_code2 = i.pro_code2,
+                pro_code3 = i.pro_code3,
+                pro_code4 = i.pro_code4,
+                pro_code5 = i.pro_code5,
+                pro_code6 = i.pro_code6,
+                main_supcust = i.main_supcust,
+                purchase_spec = i.purchase_spec,
+                shipment_spec = i.shipment_spec,
+                purchase_tax = i.purchase_tax,
+                sale_tax = i.sale_tax,
+                combine_sta = i.combine_sta,
+                item_stock = i.item_stock,
+                status = i.status,
+                stock_type = i.stock_type,
+                branch_no = i.branch_no,
+                sale_flag = i.sale_flag,
+                price = i.price,
+                base_price = i.base_price,
+                sale_price = i.sale_price ?? 0,
+                vip_price = i.vip_price,
+                scheme_price = i.scheme_price,
+                vip_price2 = i.vip_price2,
+                vip_price3 = i.vip_price3,
+                vip_price4 = i.vip_price4,
+                vip_price5 = i.vip_price5,
+                base_price1 = i.base_price1,
+                base_price2 = i.base_price2,
+                base_price3 = i.base_price3,
+                base_price4 = i.base_price4,
+                base_price5 = i.base_price5,
+                base_price6 = i.base_price6,
+                base_price7 = i.base_price7,
+                base_price8 = i.base_price8,
+                product_area = i.product_area,
+                stock_qty = i.stock_qty,
+                avg_cost = i.avg_cost,
+            }).Distinct(new InnerItemInfoComparer()).ToList();
+        }
+
+        #endregion
+    }
+}

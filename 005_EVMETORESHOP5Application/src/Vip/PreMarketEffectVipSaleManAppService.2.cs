@@ -1,0 +1,304 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Vip.Contract;
+using EVMETOR.ESHOP5.Domain.Vip.Implement;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Text;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    /// <summary>
+    /// 营销活动效果报表——促销员分单号
+    /// </summary>
+    public class PreMarketEffectVipSaleManAppService : BaseGroupReportAppService<PreMarketEffectVipSaleManDTO>
+    {
+        private IVipSettingService _sysVipSet;
+        public PreMarketEffectVipSaleManAppService()
+        {
+            _sysVipSet = new VipSettingService();
+        }
+
+        #region 重写方法
+        /// <summary>
+        /// Per-salesperson version of the campaign query. It uses the same placeholders: {0} for
+        /// plan, date and branch filters, {1} for member filters and {2} for item permission
+        /// filters.
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            #region SQL模板
+
+            // The inner join to t_rm_saleman drops members whose sale_id has no match there. Their
+            // coupons are left out of every count here, so the totals can be lower than the
+            // per-campaign report.
+            const string sqlFormat = @"
+
+select c.sale_id, s.sale_name, 
+a.plan_no, a.plan_name, a.send_type , count(distinct g.card_id) as gift_cnt, count(distinct b.card_id) as sale_cnt, 
+isnull(sum(b.sale_money * (case when b.sell_way = 'B' then -1 else 1 end)),0) as sale_amount,
+ct.cert_code, (case ct.cert_type when '0' then '代金券'  else (case ct.cert_type when '1' then '领用券' else '折扣券' end) end) as cert_typename, ct.cert_amt as send_amt, 
+(case when count(distinct g.card_id) != 0 then convert(numeric(14,4), (count(distinct b.card_id)*1.0000)/ (count(distinct g.card_id)*1.0000)) else 0 end) as gift_rate 
+from t_vip_mk_plan_master as a 
+left join t_rm_gift_certificate as g on g.plan_no = a.plan_no
+left join t_rm_giftcert_baseinfo as ct on ct.cert_code = g.cert_code 
+left join t_rm_vip_info as c on c.card_id = g.card_id 
+inner join t_rm_saleman as s on s.sale_id = c.sale_id 
+left join t_bd_branch_info as bd on bd.branch_no = c.branch_no 
+left join ( 
+	select a.sale_money,a.sell_way,a.flow_no,g1.giftcert_no,g1.card_id   
+	from (
+		select giftcert_no,flow_no,card_id,a.plan_no,g.status      
+		from t_vip_mk_plan_master as a 
+			inner join t_rm_gift_certificate as g on g.plan_no = a.plan_no 
+		where a.approve_flag = '1' and  a.send_type like '_1__' and g.status = '3' {0} 
+	) as g1 
+	inner join t_rm_saleflow as a on g1.flow_no = a.flow_no 
+	inner join  t_bd_item_info as d on d.item_no = a.item_no 	
+	where (1=1) {2}
+) as b on b.card_id = c.card_id 
+where a.approve_flag = '1' and  a.send_type like '_1__' {0} {1}   
+group by c.sale_id, s.sale_name, a.plan_no, a.plan_name, a.send_type, ct.cert_code, ct.cert_type, ct.cert_amt 
+							";
+
+            #endregion
+            StringBuilder whereSb = new StringBuilder();//与促销计划优惠券相关
+            StringBuilder whereVipSb = new StringBuilder();//与会员关联的
+            StringBuilder whereItemSb = new StringBuilder();//设计销售表
+            #region 条件处理
+            if (conditions.ContainsKey("beginDate") &&
+                    !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                whereSb.Append(" AND a.oper_date >= @beginDate ");
+            }
+            if (conditions.ContainsKey("endDate") &&
+                !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                whereSb.Append(" AND a.oper_date <= @endDate ");
+            }
+            if (conditions.ContainsKey("plan_no") &&
+                !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
+            {
+                whereSb.Append(" AND a.plan_no LIKE @plan_no");
+            }
+            if (conditions.ContainsKey("plan_name") &&
+                !string.IsNullOrEmpty(conditions["plan_name"].ToObject<string>().Trim()))
+            {
+                whereSb.Append(" AND a.plan_name LIKE @plan_name");
+            }
+            // Prefix match on the salesperson id: "S0" becomes "S0%". It is applied to members,
+            // not to the sales rows.
+            if (conditions.ContainsKey("sale_man") &&
+                !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+            {
+                whereVipSb.Append(" AND (c.sale_id LIKE @sale_man)");
+            }
+            // Can be combined with sale_man. Then both conditions must hold on the same c.sale_id.
+            if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
+            {
+                whereVipSb.Append(" and( c.sale_id = @sale_id ) ");
+            }
+
+            string branchNoStr = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, false);
+            // Operator "1001" skips the branch limit. Branch "0000" is limited only for an area
+            // login with a grant list, and any other branch with an empty list gets no rows.
+            if (currentOperId != "1001")
+            {
+                if (currentBranchNo == "0000" && isAreaLogin != false)
+                {
+                    if (!string.IsNullOrEmpty(branchNoStr))
+                    {
+                        whereSb.Append(" AND left(a.branch_flag,4) IN(" + branchNoStr + ")");
+                    }
+                }
+                else if (currentBranchNo != "0000")
+                {
+                    if (!string.IsNullOrEmpty(branchNoStr))
+                    {
+                        // A header branch covers its child branches and, when its trade_type is
+                        // '1', itself.
+                        if (IsBranchHeader(currentBranchNo))
+                        {
+                            whereSb.Append(" AND left(a.branch_flag,4) IN( "
+                                + "select branch_no from t_bd_branch_info where branch_header = " + branchNoStr
+                                + " or (trade_type = '1' and branch_no =" + branchNoStr + ") )");
+                        }
+                        else
+                        {
+                            whereSb.Append(" AND left(a.branch_flag,4) IN(" + branchNoStr + ")");
+                        }
+                    }
+                    else
+                    {
+                        whereSb.Append(" AND 1=2");
+                    }
+                }
+            }
+
+            #region 数据权限
+            DataRightType dateAuthorization;
+            string grantData;
+            bool isUsePriceDataAuthorization = UsePriceDataAuthorization();//是否启用成本价、零售价数据权限
+            bool isGrant = CheckDataGrant(currentOperId, out dateAuthorization, out grantData);
+            // The permission filters limit only the sales that are matched. gift_cnt still counts
+            // every member who got a coupon, so a missing grant shows receivers with zero sales.
+            if (isUsePriceDataAuthorization)
+            {
+                if (isGrant)
+                {
+                    if (dateAuthorization == DataRightType.ClassBrand)
+                    {
+                        // "1" compares the full brand code. Any other value compares the first one
+                        // or two characters.
+                        string mark = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        if (mark == "1")//1-6位
+                        {
+                            whereItemSb.AppendFormat(" AND (d.item_brand IN({0})) ", grantData);
+                        }
+                        else
+                        {
+                            whereItemSb.AppendFormat(" AND (left(d.item_brand,2) IN({0}) OR  left(d.item_brand,1) IN({0})) ", grantData);
+                        }
+                    }
+                    else if (dateAuthorization == DataRightType.Clsno)
+                    {
+                        whereItemSb.AppendFormat(" AND (left(d.item_clsno,2) IN({0}) OR left(d.item_clsno,1) IN({0})) ", grantData);
+                    }
+                }
+                else
+                {
+                    whereItemSb.Append(" AND 1=2");
+                }
+            }
+            #endregion
+            #endregion
+
+            string sqlString = string.Format(sqlFormat, whereSb, whereVipSb, whereItemSb);
+            return sqlString;
+        }
+
+        /// <summary>
+        /// No gift_rate here. A sum of rates would have no meaning, and subtotals come from
+        /// GetSumDictionary.
+        /// </summary>
+        protected override string GetSumSqlString()
+        {
+            return "SUM(gift_cnt) AS gift_cnt, sum(sale_cnt) as sale_cnt, sum(sale_amount) as sale_amount";
+        }
+
+
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> parameters = new List<SqlParameter>();
+            #region 处理条件参数
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate.HasValue)
+                {
+                    beginTime = beginDate.Value;
+                }
+                parameters.Add(new SqlParameter("@beginDate", beginTime));
+
+            }
+            if (conditions.ContainsKey("endDate") &&
+                !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate.HasValue)
+                {
+                    // From today onward the end bound is the supplied time. An earlier day runs to
+                    // 23:59:59.
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        endTime = time.Value;
+                    }
+                    else
+                    {
+                        endTime = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                parameters.Add(new SqlParameter("@endDate", endTime));
+            }
+            if (conditions.ContainsKey("plan_no") &&
+                !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
+            {
+                parameters.Add(new SqlParameter("@plan_no", conditions["plan_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("plan_name") &&
+                !string.IsNullOrEmpty(conditions["plan_name"].ToObject<string>().Trim()))
+            {
+                parameters.Add(new SqlParameter("@plan_name", conditions["plan_name"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("sale_man") &&
+                !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+            {
+                parameters.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
+            {
+                // A missing sale_id becomes an empty string, which matches only members whose
+                // sale_id is empty.
+                string saleId = conditions.ContainsKey("sale_id") ? Convert.ToString(conditions["sale_id"]) : "";
+                parameters.Add(new SqlParameter("@sale_id", saleId ?? ""));
+            }
+            #endregion
+            return parameters;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            // Sorted by salesperson ascending, then by newest plan number. This keeps each
+            // salesperson's rows together for the grouping below.
+            return "sale_id,plan_no desc";
+        }
+
+        protected override List<string> GetGroupByFields()
+        {
+            // Groups rows by salesperson. The key must be a column returned by the query above.
+            return new List<string> { "sale_id" };
+        }
+
+        protected override List<string> GetOrderByFields()
+        {
+            return new List<string> { "sale_id" };
+        }
+
+        protected override Dictionary<string, SumExpression> GetSumDictionary()
+        {
+            // Subtotals per salesperson. These keys must match the column aliases in the query,
+            // and gift_rate is left out because rates do not add.
+            return new Dictionary<string, SumExpression>()
+            {
+                { "gift_cnt" , new SumExpression("SUM(gift_cnt)")},
+                { "sale_cnt" , new SumExpression("SUM(sale_cnt)")},
+                { "sale_amount" , new SumExpression("SUM(sale_amount)")}
+
+            };
+        }
+        #endregion
+    }
+
+    public class PreMarketEffectVipSaleManDTO : BaseReportDTO
+    {
+        public string sale_id { get; set; }
+        public string sale_name { get; set; }
+        public string plan_no { get; set; }
+        public string plan_name { get; set; }
+        public string send_type { get; set; }
+        public string cert_code { get; set; }
+        public string cert_typename { get; set; }
+
+        public int gift_cnt { get; set; }
+        public int sale_cnt { get; set; }
+        public decimal? sale_amount { get; set; }
+        public decimal? send_amt { get; set; }
+        public decimal? gift_rate { get; set; }
+    }
+}

@@ -1,0 +1,128 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Core.ModelMapper;
+using EVMETOR.ESHOP5.Domain.Products.Contract;
+using EVMETOR.ESHOP5.Domain.Products.Implement;
+using EVMETOR.ESHOP5.Domain.Vip.Contract;
+using EVMETOR.ESHOP5.Domain.Vip.Entity;
+using EVMETOR.ESHOP5.Domain.Vip.Implement;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    public class RptVipPlusSaleVipSumAppService : BaseReportAppService<RptVipPlusSaleVipSumDTO>
+    {
+        private IVipSettingService _sysVipSet;
+        public RptVipPlusSaleVipSumAppService()
+        {
+            _sysVipSet = new VipSettingService();
+        }
+        
+        protected override string GetSumSqlString()
+        { 
+            return "SUM(sale_money) AS sale_money, SUM(sale_count) AS sale_count";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            var paras = new List<SqlParameter>();
+
+           
+             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                var beginDateParam = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate != null)
+                {
+                    beginDateParam = beginDate.Value;
+                }
+
+                paras.Add(new SqlParameter("@beginDate", beginDateParam));
+            }
+
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                var endDateParam = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate != null)
+                {
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        endDateParam = time.Value;
+                    }
+                    else
+                    {
+                        endDateParam = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+
+                paras.Add(new SqlParameter("@endDate", endDateParam));
+            }
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("vipbranch_no") && !string.IsNullOrEmpty(conditions["vipbranch_no"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@vipbranch_no", conditions["vipbranch_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                var brand_no = conditions["item_brand"].ToObject<string>().Trim();
+                bool is_brand_one_level_6bit = "1".Equals(this._sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0"));
+                paras.Add(new SqlParameter("@item_brand", base.GetExactOrPartParam(brand_no, !is_brand_one_level_6bit)));
+            }
+
+
+            if (conditions.ContainsKey("oper_id") && !string.IsNullOrEmpty(conditions["oper_id"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@oper_id", conditions["oper_id"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@card_no", conditions["card_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@card_id", conditions["card_id"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("card_type") && !string.IsNullOrEmpty(conditions["card_type"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@card_type", conditions["card_type"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("mobile") && !string.IsNullOrEmpty(conditions["mobile"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@mobile", conditions["mobile"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+            {
+                paras.Add(new SqlParameter("@sale_man",  conditions["sale_man"].ToObject<string>().Trim() + "%"));
+            }
+
+            return paras;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "sale_money desc";
+        }
+    }
+}

@@ -1,0 +1,328 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Entity;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using Newtonsoft.Json.Linq;
+using System.Web;
+using System.IO;
+using System.Security.AccessControl;
+using EVMETOR.ESHOP5.Domain.Vip.Implement;
+using System.Security.Cryptography;
+using System.Threading;
+using EVMETOR.ESHOP5.Domain.Admin.Entity;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    /// <summary>
+    /// 会员标签Service
+    /// </summary>
+    
+    public class VipLabelAppService : BaseInfoAppService<VipLabelYDTO, VipLabelTDTO, t_bd_vip_tag>
+    {
+        private ISysSettingService _sysSetSrv;
+        private IOperGrantService _operGrant;
+
+        /// <summary>
+        /// Both services are created directly here, so each instance of this class gets its own.
+        /// </summary>
+        public VipLabelAppService()
+        {
+            this._sysSetSrv = new SysSettingService();
+            this._operGrant = new OperGrantService();
+        }
+
+        /// <summary>
+        /// Operator and time always come from the caller and the server clock. Any operator fields
+        /// in the DTO are not read.
+        /// </summary>
+        protected override t_bd_vip_tag CreateEntity(VipLabelTDTO dto, string operId)
+        {
+            var entity = new t_bd_vip_tag
+             {
+                 tag_id = dto.tag_id,
+                 tag_name = dto.tag_name,
+                 memo = dto.memo,
+                oper_id = operId,
+                oper_date = DateTime.Now,
+             };
+            return entity;
+        }
+
+        /// <summary>
+        /// Built from the DTO only, with no operator fields. Delete removes this instance, not a
+        /// row loaded from the database.
+        /// </summary>
+        protected override t_bd_vip_tag CreateEntityForDelete(VipLabelYDTO dto)
+        {
+            var entity = new t_bd_vip_tag
+            {
+                tag_id = dto.tag_id,
+                tag_name = dto.tag_name,
+                memo = dto.memo,
+            };
+            return entity;
+        }
+
+        /// <summary>
+        /// The stamps run after the base call, so they override whatever the base sets on these two
+        /// fields.
+        /// </summary>
+        protected override void BeforeModify(t_bd_vip_tag entity, string operId, string operName, string branchNo, string branchName)
+        {
+            base.BeforeModify(entity, operId, operName, branchNo, branchName);
+            entity.oper_date = DateTime.Now;
+            entity.oper_id = operId;
+        }
+
+        protected override IQueryable<VipLabelYDTO> CreateBaseEntityDTO(IQueryable<t_bd_vip_tag> entities)
+        {
+            return entities.Select(e => new VipLabelYDTO
+            {
+                tag_id = e.tag_id,
+                tag_name = e.tag_name,
+                memo = e.memo,
+            });
+        }
+
+        protected override Expression<Func<VipLabelYDTO, Object>> CreateDefaultOrderByExpression()
+        {
+            return (t) => t.tag_id;
+        }
+
+        /// <summary>
+        /// Returns false with error set when the query finds no rows or anything throws. filePath
+        /// is only assigned on success.
+        /// </summary>
+        public virtual bool Export(List<Expression<Func<VipLabelYDTO, bool>>> exps,
+          List<ExcelColumn> columns,
+          Dictionary<string, JToken> conditions,
+          Expression<Func<VipLabelYDTO, object>> orderBy,
+          Boolean? asc, ref string filePath, ref string error)
+        {
+            try
+            {
+                var total = 0;
+
+                var rows = this.LoadData(exps, null, null,
+                    orderBy, asc, out total);
+                if (total == 0)
+                {
+                    error = "没有数据导出！";
+                    return false;
+                }
+
+                this.HandleExportDatas(rows);
+
+                Dictionary<string, ExcelColumnFormatter> formatters =
+                     new Dictionary<string, ExcelColumnFormatter>();
+                Dictionary<string, string> styles = new Dictionary<string, string>();
+
+                var cols = columns
+                    .OrderBy(e => e.orderIndex)
+                    .ToList();
+                filePath = createExcel(rows, cols, formatters, styles, conditions);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return false;
+            }
+        }
+
+
+
+        /// <summary>
+        /// 导出前处理数据
+        /// </summary>
+        /// <param name="lst"></param>
+        protected virtual void HandleExportDatas(List<VipLabelYDTO> lst)
+        {
+        }
+
+        /// <summary>
+        /// 导出excel
+        /// </summary>
+        /// <param name="rows"></param>
+        /// <param name="columns"></param>
+        /// <param name="formatters"></param>
+        /// <param name="styles"></param>
+        /// <returns></returns>
+        protected virtual string createExcel(List<VipLabelYDTO> rows,
+List<ExcelColumn> columns,
+Dictionary<string, ExcelColumnFormatter> formatters,
+Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
+        {
+            // 65,535 or more rows go to .xlsx and fewer go to .xls. For example, 65,534 rows gives
+            // .xls and 65,535 gives .xlsx. The same flag picks the file extension.
+            var is2007 = rows.Count() >= 65535;
+            // Falls back to "report" when the key is absent.
+            var reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
+            var fileName = CreateFileName(reportName, is2007);
+            var serverExportPath = GetServerExportPath();
+            var filePath = Path.Combine(serverExportPath, fileName);
+            var cols = columns
+                .OrderBy(e => e.orderIndex)
+                .ToList();
+            if (is2007)
+            {
+                ExcelHelper.GenerateExcelXLSX(rows, cols, formatters, styles, filePath);
+            }
+            else
+            {
+                ExcelHelper.GenerateExcel(rows, cols, formatters, styles, filePath, false);
+            }
+
+            // Relative URL without "~". It points into the same ExportFiles folder that
+            // GetServerExportPath maps on disk.
+            var cilentFilePath = GetClientExportFilePath(fileName);
+
+            return cilentFilePath;
+        }
+
+
+        private string CreateFileName(string reportName, bool is2007 = false)
+        {
+            string fileName = string.Empty;
+            var ext = "xls";
+            if (is2007) ext = "xlsx";
+            // Invalid file name characters become '_', so "a/b" gives
+            // "a_b_<yyyy-MM-dd_HHmmss>.xls". A null name skips this and yields "_<timestamp>.xls".
+            if (!string.IsNullOrEmpty(reportName))
+            {
+                foreach (var c in Path.GetInvalidFileNameChars())
+                {
+                    reportName = reportName.Replace(c, '_');
+                }
+            }
+            // The time is kept only to the second, so two exports of the same report within one
+            // second get the same file name.
+            fileName += (string.Format("{0}_{1}.", reportName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss")) + ext);
+            return fileName;
+        }
+        /// <summary>
+        /// EXCEL路径 客户端调用参数 不带~
+        /// </summary>
+        /// <param name="fileName"></param>
+        /// <returns></returns>
+        private string GetClientExportFilePath(string fileName)
+        {
+            return "ExportFiles/" + fileName;
+        }
+        /// <summary>
+        /// EXCEL文件生成到服务器存放的物理文件夹 Server.MapPath
+        /// </summary>
+        /// <returns></returns>
+        private string GetServerExportPath()
+        {
+            // Needs an active ASP.NET request, because HttpContext.Current is null outside one.
+            string serverPath = HttpContext.Current.Server.MapPath("~/ExportFiles");
+
+            // The IIS_IUSRS rule is applied only when this call creates the folder. An existing
+            // folder keeps its current permissions.
+            if (!Directory.Exists(serverPath))
+            {
+                DirectoryInfo directoryInfo = Directory.CreateDirectory(serverPath);
+                DirectorySecurity directorySecurity = new DirectorySecurity();
+                FileSystemAccessRule fileSystemAccessRule = new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
+                directorySecurity.AddAccessRule(fileSystemAccessRule);
+
+                directoryInfo.SetAccessControl(directorySecurity);
+            }
+
+            return serverPath;
+        }
+
+        protected override IQueryable<VipLabelTDTO> CreateBaseDetailEntityDTO(IQueryable<t_bd_vip_tag> entities)
+        {
+            return entities.Select(e => new VipLabelTDTO
+            {
+                tag_id = e.tag_id,
+                tag_name = e.tag_name,
+                memo = e.memo,
+            });
+        }
+
+        protected override bool ValidateBeforeInsert(t_bd_vip_tag entity, string operId, string operName, string branchNo, string branchName, ref string message)
+        {
+            // tag_id must be unique. A duplicate is rejected here, before the base checks run.
+            var list = this.Repository.t_bd_vip_tag.Where(l => l.tag_id == entity.tag_id);
+           
+            if (list.Count() > 0)
+            {
+                message = string.Format("已存在编号为【{0}】的标签！", entity.tag_id);
+                return false;
+            }
+            return base.ValidateBeforeInsert(entity, operId, operName, branchNo, branchName, ref message);
+        }
+
+        /// <summary>
+        /// Loads every tag, with no filter, order or paging.
+        /// </summary>
+        public List<VipLabelYDTO> GetAllVipLabel()
+        {
+            var temp = this.Repository.t_bd_vip_tag
+                .Select(t => new VipLabelYDTO
+                {
+                    tag_id = t.tag_id,
+                    tag_name = t.tag_name,
+                    memo = t.memo
+                });
+            return temp.ToList();
+        }
+
+        public override bool Delete(VipLabelYDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
+        {
+            // A null argument throws instead of returning false with an error.
+            if (data == null)
+            {
+                throw new ArgumentNullException("data");
+            }
+
+            try
+            {
+                var entity = this.CreateEntityForDelete(data);
+
+                // The tag and its member links are removed by one Save inside this transaction, so
+                // both go or neither does. If anything throws, the transaction is disposed without
+                // a commit and error holds the message.
+                using (var tran = this.Repository.Database.BeginTransaction())
+                {
+                    if (!this.ValidateBeforeDelete(entity, operId, operName,
+                        branchNo, branchName, ref error))
+                    {
+                        tran.Rollback();
+                        return false;
+                    }
+
+                    this.Repository.Remove<t_bd_vip_tag>(entity);
+                    //标签删除要级联删除会员标签关联
+                    var temp = this.Repository.t_rm_vip_info_tag
+                        .Where(t => t.tag_id == data.tag_id).ToList();
+                    if (temp.Count() > 0)
+                    {
+                        this.Repository.Remove<t_rm_vip_info_tag>(temp);
+                    }
+
+                    this.Repository.Save();
+                    tran.Commit();
+                }
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return false;
+            }
+        }
+
+
+
+    }
+}

@@ -1,0 +1,755 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Common;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.ESHOP5.Domain.Common.Implement;
+using EVMETOR.ESHOP5.Entity;
+using System;
+using System.Linq;
+using System.Linq.Expressions;
+using System.IO;
+using System.Collections.Generic;
+using System.Security.AccessControl;
+using System.Web;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    /// <summary>
+    /// This service handles repurchase marketing plans, each a master row keyed by plan_no with
+    /// cert rows holding coupon codes and send counts.
+    /// </summary>
+    public class VipRepurchaseMarketingAppService : BaseInfoAppService<VipRepurchaseMarketingDTO, VipRepurchaseMarketingDetailDTO, t_vip_repurchase_plan_master>
+    {
+        protected ISysSettingService _sysSetSrv;
+        private IOperGrantService _operGrant;
+        protected ISheetNoService _sheetNoSrv;
+
+        public VipRepurchaseMarketingAppService()
+        {
+            _sysSetSrv = new SysSettingService();
+            _operGrant = new OperGrantService();
+            _sheetNoSrv = new SheetNoService();
+        }
+
+
+        protected override void BeforeInsert(t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName)
+        {
+            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
+            entity.oper_man = operId;
+            entity.oper_date = DateTime.Now;
+        }
+        protected override void BeforeModify(t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName)
+        {
+            base.BeforeModify(entity, operId, operName, branchNo, branchName);
+        }
+        public override VipRepurchaseMarketingDetailDTO QueryEntity(List<System.Linq.Expressions.Expression<Func<t_vip_repurchase_plan_master, bool>>> lstWhere)
+        {
+            var result = base.QueryEntity(lstWhere);
+            // branch_list holds branch codes separated by '|'. For display it becomes "name[code]"
+            // joined by ';'. For example, "01|02" turns into "Main[01];North[02]".
+            if (!string.IsNullOrEmpty(result.branch_list))
+            {
+                var x = result.branch_list.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                var strBranchs = x.Select(c => {
+                    // This runs one query per code and takes the first branch whose number starts
+                    // with the code. A code with no match becomes an empty segment, so the ';'
+                    // separators still line up with the codes.
+                    var y = Repository.t_bd_branch_info.FirstOrDefault(e => e.branch_no.StartsWith(c));
+                    if (y == null) return string.Empty;
+                    return string.Format("{0}[{1}]", y.branch_name, c);
+                }).Aggregate((c, y) => {
+                    return c + ";" + y;
+                });
+                result.branch_list = strBranchs;
+            }
+            return result;
+        }
+
+        protected override System.Linq.Expressions.Expression<Func<VipRepurchaseMarketingDTO, object>> CreateDefaultOrderByExpression()
+        {
+            // Lists are ordered by plan number unless the caller supplies another order.
+            Expression<Func<VipRepurchaseMarketingDTO, object>> orderBy = t => t.plan_no;
+            return orderBy;
+        }
+
+        //新增
+        public override VipRepurchaseMarketingDetailDTO Insert(VipRepurchaseMarketingDetailDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
+        {
+            if (data == null) { throw new ArgumentNullException("data"); }
+
+            try
+            {
+                //转成entity
+                var master = CreateNewMaster(data, operId, branchNo);
+                //明细信息
+                var details = data.detail;
+                var lstDetails = new List<t_vip_repurchase_plan_cert>();
+                if (details != null && details.Count() > 0)
+                {
+                    lstDetails = details.Select(t => CreateDetails(t, master.plan_no)).ToList();
+                }
+
+
+                //开始事务
+                using (var tran = Repository.Database.BeginTransaction())
+                {
+                    // Stamping happens inside the transaction but before validation, so
+                    // ValidateBeforeInsert sees oper_man and oper_date already set.
+                    BeforeInsert(master, operId, operName, branchNo, branchName);
+
+                    //验证保存前数据状态
+                    if (!ValidateBeforeInsert(master, operId, operName, branchNo, branchName, ref error))
+                    {
+                        tran.Rollback();
+                        return null;
+                    }
+                    //新增
+                    Repository.Add(master);
+                    if (lstDetails != null && lstDetails.Count() > 0)
+                    {
+                        Repository.Add(lstDetails);
+                    }
+
+
+                    // A single Save writes the master and its cert rows together. AfterInsert runs
+                    // before Commit, so an exception there reaches the catch, and the undisposed
+                    // transaction is disposed without a commit.
+                    Repository.Save();
+
+                    AfterInsert(master, operId, operName, branchNo, branchName);
+                    tran.Commit();
+                }
+
+                //处理返回dto
+                DealReturnDTOAfterInsert(data, master, operId, operName, branchNo, branchName);
+
+                return data;
+            }
+            catch (Exception ex)
+            {
+                // Every exception becomes an error message with a null return, so callers must
+                // test for null rather than catch.
+                error = ex.Message;
+                return null;
+            }
+
+        }
+
+        public override VipRepurchaseMarketingDetailDTO Modify(VipRepurchaseMarketingDetailDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
+        {
+            if (data == null) { throw new ArgumentNullException("data"); }
+
+            try
+            {
+                //转换成entity
+                var master = CreateUpdateMaster(data);
+                //明细信息
+                var details = data.detail;
+                var lstDetails = new List<t_vip_repurchase_plan_cert>();
+                var lstOldDetails = new List<t_vip_repurchase_plan_cert>();
+                if (details != null && details.Count() > 0)
+                {
+                    lstDetails = details.Select(t => CreateDetails(t, master.plan_no)).ToList();
+                }
+                // The old rows are read before the transaction starts. Their removal and the new
+                // rows go out in the single Save below.
+                lstOldDetails = Repository.t_vip_repurchase_plan_cert.Where(t => t.plan_no == master.plan_no).ToList();
+                //开始事务修改
+                using (var tran = Repository.Database.BeginTransaction())
+                {
+                    BeforeModify(master, operId, operName, branchNo, branchName);
+
+                    //验证修改前数据状态
+                    if (!ValidateBeforeModify(master, operId, operName, branchNo, branchName, ref error))
+                    {
+                        tran.Rollback();
+                        return null;
+                    }
+                    // CreateUpdateMaster resets approve_flag to "0", so every edit sends the plan
+                    // back to unapproved. oper_man and oper_date come from the DTO, so the client
+                    // must send them back unchanged.
+                    Repository.Update(master);//修改主表
+                    // The cert list is replaced wholesale: all stored rows for the plan are
+                    // removed and the submitted list is added. An empty or null detail list leaves
+                    // the plan with no cert rows.
+                    if (lstOldDetails != null && lstOldDetails.Count() > 0)
+                    {
+                        Repository.Remove(lstOldDetails);//先删除老明细
+                    }
+                    if (lstDetails != null && lstDetails.Count() > 0)
+                    {
+                        Repository.Add(lstDetails);//重新插入明细
+                    }
+                    Repository.Save();
+
+                    AfterModify(master, operId, operName, branchNo, branchName);
+                    tran.Commit();
+                }
+
+                //处理返回dto
+                DealReturnDTOAfterModify(data, master, operId, operName, branchNo, branchName);
+
+                return data;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return null;
+            }
+
+        }
+
+
+        public override bool Delete(VipRepurchaseMarketingDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
+        {
+            if (data == null) { throw new ArgumentNullException("data"); }
+
+            try
+            {
+                // The delete stub carries only plan_no. The plan's cert rows are loaded here and
+                // removed in the same Save.
+                var entity = CreateEntityForDelete(data);
+                var lstOldDetails = Repository.t_vip_repurchase_plan_cert.Where(t => t.plan_no == data.plan_no).ToList();
+                using (var tran = Repository.Database.BeginTransaction())
+                {
+                    //验证删除前数据状态
+                    if (!ValidateBeforeDelete(entity, operId, operName, branchNo, branchName, ref error))
+                    {
+                        tran.Rollback();
+                        return false;
+                    }
+                    Repository.Remove(entity);
+                    Repository.Remove(lstOldDetails);
+                    Repository.Save();
+                    tran.Commit();
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return false;
+            }
+
+
+        }
+        /// <summary>
+        /// 审核
+        /// </summary>
+        /// <param name="data"></param>
+        /// <param name="operId"></param>
+        /// <param name="operName"></param>
+        /// <param name="branchNo"></param>
+        /// <param name="branchName"></param>
+        /// <param name="error"></param>
+        /// <returns></returns>
+        public virtual bool ApproveSheet(VipRepurchaseMarketingDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
+        {
+            if (data == null) { throw new ArgumentNullException("data"); }
+
+            try
+            {
+                var entity = Repository.t_vip_repurchase_plan_master.FirstOrDefault(t => t.plan_no == data.plan_no);
+                using (var tran = Repository.Database.BeginTransaction())
+                {
+                    //验证审核前数据状态
+                    if (!ValidateBeforeApprove(entity, operId, operName, branchNo, branchName, ref error))
+                    {
+                        tran.Rollback();
+                        return false;
+                    }
+
+                    // This changes the tracked entity in place, adding the approver and the
+                    // approval time.
+                    var master = CreateApproveMaster(entity, operId);
+                    Repository.Update(master);
+                    Repository.Save();
+                    tran.Commit();
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return false;
+            }
+        }
+
+        protected virtual bool ValidateBeforeApprove(t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
+        {
+            // Approval is allowed only while the flag is null, empty or "0". "1" is approved and
+            // "2" is stopped, as set by CreateApproveMaster and CreateStopMaster.
+            if (!string.IsNullOrEmpty(entity.approve_flag) && entity.approve_flag != "0")
+            {
+                message = "单据状态不符合审核条件，请检查！";
+                return false;
+            }
+
+            return true;
+        }
+        /// <summary>
+        /// 终止
+        /// </summary>
+        /// <param name="data"></param>
+        /// <param name="operId"></param>
+        /// <param name="operName"></param>
+        /// <param name="branchNo"></param>
+        /// <param name="branchName"></param>
+        /// <param name="error"></param>
+        /// <returns></returns>
+        public virtual bool StopSheet(VipRepurchaseMarketingDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
+        {
+            if (data == null) { throw new ArgumentNullException("data"); }
+            try
+            {
+                var entity = Repository.t_vip_repurchase_plan_master.FirstOrDefault(t => t.plan_no == data.plan_no);
+                using (var tran = Repository.Database.BeginTransaction())
+                {
+                    //验证终止前数据状态
+                    if (!ValidateBeforeStop(entity, operId, operName, branchNo, branchName, ref error))
+                    {
+                        tran.Rollback();
+                        return false;
+                    }
+
+                    var master = CreateStopMaster(entity, operId);
+                    Repository.Update(master);
+                    Repository.Save();
+                    tran.Commit();
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return false;
+            }
+        }
+
+        protected virtual bool ValidateBeforeStop(t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
+        {
+            // Only an approved plan ("1") can be stopped. A new or already stopped plan is
+            // refused.
+            if (entity.approve_flag != "1")
+            {
+                message = "单据状态不符合终止条件，请检查！";
+                return false;
+            }
+
+            return true;
+        }
+
+        #region 保存方法
+        //保存是的一些数据处理方法（需要处理entity，entity代表存储的数据）
+        public virtual t_vip_repurchase_plan_master CreateNewMaster(VipRepurchaseMarketingDetailDTO dto, string operId, string branchNo)
+        {
+            if (dto == null) { return null; }
+            // The plan number comes from the sheet-number service with prefix "RP" and the
+            // caller's branch. It is drawn here, before the insert transaction begins.
+            var entity = new t_vip_repurchase_plan_master()
+            {
+                plan_no = _sheetNoSrv.GetSheetNo("RP", branchNo),
+                plan_name = dto.plan_name,
+                plan_memo = dto.plan_memo,
+                approve_flag = "0",
+                begin_date = dto.begin_date,
+                end_date = DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59"),
+                branch_list = dto.branch_list,
+                oper_man = operId,
+                oper_date = DateTime.Now,
+                vip_type = dto.vip_type,
+                chk_amt = dto.chk_amt,
+                chk_acc = dto.chk_acc,
+                chk_cert = dto.chk_cert,
+                chk_jc = dto.chk_jc,
+                purchase_num = dto.purchase_num,
+                send_acc = dto.send_acc,
+                send_amt = dto.send_amt,
+            };
+            return entity;
+        }
+        protected override void DealReturnDTOAfterInsert(VipRepurchaseMarketingDetailDTO dto, t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName)
+        {
+
+            base.DealReturnDTOAfterInsert(dto, entity, operId, operName, branchNo, branchName);
+            dto.plan_no = entity.plan_no;
+            dto.oper_man = operId;
+            dto.oper_man_name = operName;
+            dto.oper_date = entity.oper_date;
+
+        }
+        public virtual t_vip_repurchase_plan_master CreateUpdateMaster(VipRepurchaseMarketingDetailDTO dto)
+        {
+            if (dto == null) { return null; }
+            var entity = new t_vip_repurchase_plan_master()
+            {
+                plan_no = dto.plan_no,
+                plan_name = dto.plan_name,
+                plan_memo = dto.plan_memo,
+                begin_date = dto.begin_date,
+                branch_list = dto.branch_list,
+                end_date = DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59"),
+                vip_type = dto.vip_type,
+                chk_acc = dto.chk_acc,
+                chk_amt = dto.chk_amt,
+                chk_cert = dto.chk_cert,
+                chk_jc = dto.chk_jc,
+                purchase_num = dto.purchase_num,
+                send_amt = dto.send_amt,
+                send_acc = dto.send_acc,
+                approve_flag = "0",
+                oper_date = dto.oper_date,
+                oper_man = dto.oper_man,
+
+            };
+            return entity;
+        }
+        public virtual t_vip_repurchase_plan_master CreateApproveMaster(t_vip_repurchase_plan_master master, string operId)
+        {
+            if (master == null) { return null; }
+            master.approve_flag = "1";
+            master.confirm_man = operId;
+            master.confirm_date = DateTime.Now;
+            return master;
+        }
+        public virtual t_vip_repurchase_plan_master CreateStopMaster(t_vip_repurchase_plan_master master, string operId)
+        {
+            if (master == null) { return null; }
+            master.approve_flag = "2";
+            master.stop_man = operId;
+            master.stop_date = DateTime.Now;
+            return master;
+        }
+        /// <summary>
+        /// Each cert row links one coupon code and its send count to the plan number.
+        /// </summary>
+        public virtual t_vip_repurchase_plan_cert CreateDetails(VipRepurchaseMarketingCertDTO detailDto, string plan_no)
+        {
+            if (detailDto == null) { return null; }
+            var entity = new t_vip_repurchase_plan_cert()
+            {
+                plan_no = plan_no,
+                cert_code = detailDto.cert_code,
+                send_num = detailDto.send_num
+            };
+            return entity;
+        }
+        //创建Entity 对象
+        protected override t_vip_repurchase_plan_master CreateEntity(VipRepurchaseMarketingDetailDTO dto, string operId)
+        {
+            var entity = new t_vip_repurchase_plan_master();
+            return entity;
+        }
+        protected override t_vip_repurchase_plan_master CreateEntityForDelete(VipRepurchaseMarketingDTO dto)
+        {
+            var entity = new t_vip_repurchase_plan_master()
+            {
+                plan_no = dto.plan_no
+            };
+            return entity;
+        }
+
+        //保存前的逻辑操作和信息检查（需要返回bool类型，和message信息）
+        protected override bool ValidateBeforeInsert(t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
+        {
+
+
+
+
+            return base.ValidateBeforeInsert(entity, operId, operName, branchNo, branchName, ref message);
+        }
+
+        #endregion
+
+
+
+
+
+        public virtual List<VipRepurchaseMarketingCertDTO> LoadCodeDetail(string planNo, int? pageIndex, int? pageSize, out int total)
+        {
+            // The inner join drops cert rows whose code has no gift-certificate base record. total
+            // counts only the joined rows.
+            var queryDetails = from t in Repository.t_vip_repurchase_plan_cert
+                               join g in Repository.t_rm_giftcert_baseinfo on t.cert_code equals g.cert_code
+                               where t.plan_no == planNo
+                               select new { t, g };
+            var result = queryDetails.Select(t => new VipRepurchaseMarketingCertDTO
+            {
+                cert_code = t.t.cert_code,
+                cert_amt = t.g.cert_amt,
+                cert_type = t.g.cert_type == "2" ? "折扣券" : (t.g.cert_type == "1" ? "领用券" : "代金券"),
+                send_num = t.t.send_num,
+            });
+            total = result.Count();
+            if (pageIndex != null && pageSize != null)
+            {
+                // pageIndex is 1-based. With pageSize 20 and pageIndex 3, 40 rows are skipped.
+                // Rows are sorted by the type label text, then by code.
+                var query = result.OrderBy(t => new { t.cert_type, t.cert_code }).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value).ToList();
+                return query;
+            }
+            else
+            {
+                var lst = result.OrderBy(t => new { t.cert_type, t.cert_code }).ToList();
+                return lst;
+            }
+        }
+
+
+        /// <summary>
+        /// 查询券类型
+        /// </summary>
+        /// <param name="pageIndex"></param>
+        /// <param name="pageSize"></param>
+        /// <param name="total"></param>
+        /// <returns></returns>
+        public List<CouponTypeDTO> QueryCouponTypes(string query, int? pageIndex, int? pageSize, out int total,
+                string currentAreaNo, string loginBranchNo, bool isAreaLogin)
+        {
+            var exps = new List<Expression<Func<t_rm_giftcert_baseinfo, bool>>>();
+
+            if (!string.IsNullOrEmpty(query.Trim()))
+            {
+                var cpType = "";
+                // The typed text is looked up inside each label, not the reverse, and the first
+                // hit wins. So "代金" gives "0", and "券" is contained in all three labels and also
+                // gives "0". When nothing matches, cpType stays "" and the type clause matches
+                // only rows whose cert_type equals "".
+                if ("代金券".Contains(query.Trim()))
+                {
+                    cpType = "0";
+                }
+                else if ("领用券".Contains(query.Trim()))
+                {
+                    cpType = "1";
+                }
+                else if ("折扣券".Contains(query.Trim()))
+                {
+                    cpType = "2";
+                }
+
+                exps.Add(e => e.cert_code.Contains(query.Trim())
+                    || e.memo.Contains(query.Trim()) || e.cert_type.Equals(cpType));
+            }
+            //可以使用券的时间段内
+
+            var dtNow = DateTime.Parse(DateTime.Now.ToShortDateString() + " 00:00:00");
+            // dtNow is today at midnight. A validity_type "1" coupon whose end_date is any time
+            // today still passes. Type "2" passes regardless of dates, and any other validity_type
+            // never passes.
+            exps.Add(e =>
+                (e.validity_type == "1" && e.begin_date <= dtNow && e.end_date >= dtNow)
+                || (e.validity_type == "2")
+                );
+            //证券未使用
+            exps.Add(e => e.send_status == "0");
+
+
+            // Paging and the total apply to the filtered base rows before the genset join below. A
+            // page can come back with fewer than pageSize coupons, and total also counts codes
+            // that have no genset row with gen_type 1 or 3.
+            var lst = Repository.Query(exps, e => e.cert_code, true, pageIndex, pageSize, out total);
+
+            var queryCoupons = from x in lst
+                               join s in Repository.t_rm_giftcert_genset on x.cert_code equals s.cert_code
+                               where s.gen_type == "1" || s.gen_type == "3"
+                               select new { e = x, s = s };
+
+            var result = queryCoupons.Select(z => new CouponTypeDTO
+            {
+                id = z.e.cert_code,
+                name = z.e.cert_type.Trim() == "0" ? "代金券" : (z.e.cert_type.Trim() == "1" ? "领用券" : (z.e.cert_type.Trim() == "2" ? "折扣券" : "未知券类型")),
+                memo = z.e.memo,
+                cert_amt = z.e.cert_amt
+            });
+
+            return result.ToList();
+        }
+
+
+        /// <summary>
+        /// 导出
+        /// </summary>
+        /// <param name="exps"></param>
+        /// <param name="columns"></param>
+        /// <param name="conditions"></param>
+        /// <param name="orderBy"></param>
+        /// <param name="asc"></param>
+        /// <param name="filePath"></param>
+        /// <param name="error"></param>
+        /// <returns></returns>
+        public virtual bool Export(List<System.Linq.Expressions.Expression<Func<VipRepurchaseMarketingDTO, bool>>> exps, List<ExcelColumn> columns, Dictionary<string, JToken> conditions, System.Linq.Expressions.Expression<Func<VipRepurchaseMarketingDTO, object>> orderBy, bool? asc, ref string filePath, ref string error)
+        {
+            try
+            {
+                int total;
+                // Passing null for both paging arguments loads every matching row into memory for
+                // the export.
+                var rows = LoadData(exps, null, null, orderBy, asc, out total);
+                if (total == 0)
+                {
+                    error = "没有数据导出！";
+                    return false;
+                }
+                //输出状态处理
+                HandleExportDatas(rows);
+                //输出列处理
+                var formatters = new Dictionary<string, ExcelColumnFormatter>();
+                var styles = CreateExcelColumnStyleDic();
+                var cols = columns.OrderBy(e => e.orderIndex).ToList();
+                filePath = createExcel(rows, cols, formatters, styles, conditions);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                error = ex.Message;
+                return false;
+            }
+        }
+
+
+        /// <summary>
+        /// 导出时处理状态
+        /// </summary>
+        /// <param name="lst"></param>
+        protected virtual void HandleExportDatas(List<VipRepurchaseMarketingDTO> lst)
+        {
+            foreach (var item in lst)
+            {
+                // Only "1" gets a label. Every other value, including null, is blanked in the
+                // exported copy of the rows.
+                if (item.approve_flag == "1")
+                {
+                    item.approve_flag = "已审核";
+                }
+                else
+                {
+                    item.approve_flag = string.Empty;
+                }
+
+                if (item.stop_flag == "1")
+                {
+                    item.stop_flag = "已终止";
+                }
+                else
+                {
+                    item.stop_flag = string.Empty;
+                }
+            }
+        }
+
+        protected Dictionary<string, string> CreateExcelColumnStyleDic()
+        {
+            // Date, quantity, amount, price and rate formats follow the system settings. The
+            // datetime, percent and dateNotBySetting formats are fixed.
+            var styles = new Dictionary<string, string>() {
+                {"date", SysSettingSrv.GetDateFormat()} ,
+                {"datetime","yyyy-MM-dd HH:mm:ss"},
+                {"outOfDate", SysSettingSrv.GetDateFormat()},
+                {"qty", SysSettingSrv.GetQtyFormat()},
+                {"amount", SysSettingSrv.GetAmountFormat()},
+                {"price", SysSettingSrv.GetPriceFormat()},
+                {"rate", SysSettingSrv.GetRateFormat()},
+                {"percent", "0.00%"},
+                {"dateNotBySetting","yyyy-MM-dd"}
+            };
+            return styles;
+        }
+
+
+        /// <summary>
+        /// 导出实例方法
+        /// </summary>
+        /// <param name="rows"></param>
+        /// <param name="columns"></param>
+        /// <param name="formatters"></param>
+        /// <param name="styles"></param>
+        /// <returns></returns>
+        protected virtual string createExcel(List<VipRepurchaseMarketingDTO> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
+        {
+            // Old .xls sheets hold at most 65,536 rows. With 65,534 rows the file is .xls, and
+            // with 65,535 or more it is .xlsx.
+            bool is2007 = rows.Count() >= 65535;
+            // A reportName in the conditions names the file, and "report" is used when none is
+            // given.
+            var reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
+            var fileName = CreateFileName(reportName, is2007);
+            //取得服务器上存储文件的路径
+            var modelSavePath = GetServerExportPath();
+            //文件全名含路径
+            var path = Path.Combine(modelSavePath, fileName);
+            //确定列的顺序
+            var cols = columns.OrderBy(e => e.orderIndex).ToList();
+            if (is2007)
+            {
+                ExcelHelper.GenerateExcelXLSX(rows, cols, formatters, styles, path);
+            }
+            else
+            {
+                ExcelHelper.GenerateExcel(rows, cols, formatters, styles, path, false);
+            }
+            //返回客户端文件的路径
+            var result = GetClientExportFilePath(fileName);
+            return result;
+        }
+
+        private string CreateFileName(string reportName, bool is2007 = false)
+        {
+            string fileName = string.Empty;
+            var postFix = "xls";
+            if (is2007)
+            {
+                postFix = "xlsx";
+            }
+            // For example, reportName "a/b" yields "a_b_" followed by the timestamp and ".xls".
+            // The name has one-second resolution, so two exports of the same report within one
+            // second get the same name.
+            fileName += String.Format("{0}_{1}." + postFix, ToFileNamePart(reportName), System.DateTime.Now.ToString("yyyy-MM-dd_HHmmss"));
+            return fileName;
+        }
+
+        private static string ToFileNamePart(string name)
+        {
+            // Null or empty is returned unchanged. The formatted file name then starts with "_".
+            if (string.IsNullOrEmpty(name)) { return name; }
+            var invalidChars = Path.GetInvalidFileNameChars();
+            return new string(name.Select(c => invalidChars.Contains(c) ? '_' : c).ToArray());
+        }
+        /// <summary>
+        /// 返回前台的地址
+        /// </summary>
+        /// <param name="fileName"></param>
+        /// <returns></returns>
+        private string GetClientExportFilePath(string fileName)
+        {
+            // The relative client path points to the same folder that GetServerExportPath maps
+            // from "~/ExportFiles".
+            return "ExportFiles/" + fileName;
+        }
+        /// <summary>
+        /// 目标路径（服务器路径）
+        /// </summary>
+        /// <returns></returns>
+        private string GetServerExportPath()
+        {
+            // This needs HttpContext.Current, so it works only on a request thread. Any exception
+            // here surfaces through Export's error message.
+            var modelSavePath = HttpContext.Current.Server.MapPath("~/ExportFiles");
+            // The access rule for IIS_IUSRS is set only when the folder is first created. An
+            // existing folder keeps whatever permissions it already has.
+            if (!Directory.Exists(modelSavePath))
+            {
+                DirectoryInfo directoryInfo = Directory.CreateDirectory(modelSavePath);
+                DirectorySecurity SecurityRules = new DirectorySecurity();
+                SecurityRules.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.Modify, InheritanceFlags.ContainerInherit,
+                 PropagationFlags.InheritOnly, AccessControlType.Allow));
+                directoryInfo.SetAccessControl(SecurityRules);
+            }
+
+            return modelSavePath;
+        }
+    }
+}

@@ -1,0 +1,216 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Common.Contract;
+using EVMETOR.ESHOP5.Domain.Common.Implement;
+using EVMETOR.ESHOP5.Domain.Common.Service;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Infrastructure.Core;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Linq.Expressions;
+
+namespace EVMETOR.ESHOP5.Application.Wsm
+{
+    public partial class RIAppService : BaseFSBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO,
+        BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    {
+        #region 扩展
+        /// <summary>
+        /// 捆绑商品转成成分入库
+        /// </summary>
+        /// <param name="master"></param>
+        /// <param name="details"></param>
+        /// <returns></returns>
+        public bool CombineStaToComponent(t_wm_sheet_master master, List<t_wm_sheet_detail> details, ref string err)
+        {
+            var itemNos = details.Select(e => e.item_no).ToList();
+            // Only detail items whose combine_sta is "1" are picked up here; every other item
+            // leaves the sheet untouched.
+            var itemCombineInfos = Repository.t_bd_item_info.Where(i => i.combine_sta == "1" && itemNos.Contains(i.item_no)).Select(i => i.item_no);
+            List<string> item_nos = itemCombineInfos.ToList();
+            // When no bundled item is found, the procedure is not run and err keeps its incoming
+            // value; the method returns true in every case.
+            if (item_nos != null && item_nos.Count > 0)
+            {
+                string itemNoStr = "";
+                foreach (string itemNo in item_nos)
+                {
+                    itemNoStr += itemNo + ",";
+                }
+                if (!string.IsNullOrEmpty(itemNoStr))
+                {
+                    // err carries a notice rather than a failure; the codes are joined with commas
+                    // and the trailing comma is trimmed, so "A,B," becomes "A,B".
+                    err = string.Format("商品[{0}]是捆绑商品，将被转换成成分商品入库!", itemNoStr.Trim(new char[] { ',' }));
+                }
+                SqlParameter[] sqlParams =
+                {
+                    new SqlParameter("@sheet_no", SqlDbType.VarChar, 20),
+                };
+                sqlParams[0].Value = master.sheet_no.Trim();
+                // The procedure converts the whole sheet in the database, keyed only by sheet
+                // number; the details list only decides whether it is called.
+                Repository.Database.ExecuteSqlCommand("exec dbo.pr_wm_combitem @sheet_no", sqlParams);
+            }
+            return true;
+        }
+
+        protected override Expression<Func<t_wm_sheet_master, object>> CreateOrderByExpressionByVoucher(string sort)
+        {
+            Expression<Func<t_wm_sheet_master, object>> orderBy = null;
+            // A null or empty sort returns null, so ordering is left to the caller; any unknown
+            // name falls back to sheet_no.
+            if (!string.IsNullOrEmpty(sort))
+            {
+                switch (sort)
+                {
+                    case "sheet_no":
+                        orderBy = e => e.sheet_no;
+                        break;
+                    case "order_status":
+                        orderBy = e => e.order_status;
+                        break;
+                    case "work_date":
+                        orderBy = e => new { e.work_date };
+                        break;
+                    // Sorting by customer name actually orders by supcust_no, the code rather than
+                    // the name.
+                    case "cust_name":
+                        orderBy = e => e.supcust_no;
+                        break;
+                    case "memo":
+                        orderBy = e => e.memo;
+                        break;
+                    default:
+                        orderBy = e => e.sheet_no;
+                        break;
+                }
+            }
+            return orderBy;
+        }
+
+        /// <summary>
+        /// 自动加工转成成分出库
+        /// </summary>
+        /// <param name="master"></param>
+        /// <param name="details"></param>
+        /// <returns></returns>
+        public bool AutoProcessToComponent(t_wm_sheet_master master, List<t_wm_sheet_detail> details, ref string err)
+        {
+            var itemNos = details.Select(e => e.item_no).ToList();
+            var itemCombineInfos = Repository.t_bd_item_info.Where(i => i.combine_sta == "P" && itemNos.Contains(i.item_no)).Select(i => i.item_no);
+            List<string> item_nos = itemCombineInfos.ToList();
+            if (item_nos != null && item_nos.Count > 0)
+            {
+                string itemNoStr = "";
+                foreach (string itemNo in item_nos)
+                {
+                    itemNoStr += itemNo + ",";
+                }
+                if (!string.IsNullOrEmpty(itemNoStr))
+                {
+                    err = string.Format("商品[{0}]是自动加工商品，将被转换成成分商品出库!", itemNoStr.Trim(new char[] { ',' }));
+                }
+                SqlParameter[] sqlParams =
+                {
+                    new SqlParameter("@sheet_no", SqlDbType.VarChar, 20),
+                    new SqlParameter("@tempsheet_no", SqlDbType.VarChar, 20),
+                };
+                sqlParams[0].Value = master.sheet_no.Trim();
+                // @tempsheet_no is always passed as an empty string.
+                sqlParams[1].Value = "";
+                Repository.Database.ExecuteSqlCommand("exec dbo.pr_wm_autoprocess_combitem @sheet_no,@tempsheet_no", sqlParams);
+            }
+            return true;
+        }
+        #endregion
+
+        /// <summary>  
+        /// 终止返回主档DTO 
+        /// </summary>  
+        protected override t_wm_sheet_master CreateStopMaster(RIMasterDTO dto, string operId, string branchNo)
+        {
+            // A null DTO yields a null master rather than an exception.
+            if (dto == null)
+            {
+                return null;
+            }
+            return new t_wm_sheet_master
+            {
+                sheet_no = dto.sheet_no,
+                time_stamp = dto.time_stamp,
+                modified_id = operId,
+                modified_date = DateTime.Now,
+                order_status = OrderStatus.Stop
+            };
+        }
+        /// <summary>  
+        /// 返回主档终止字段
+        /// </summary>  
+        protected override List<Expression<Func<t_wm_sheet_master, object>>> GetMasterStopProperties()
+        {
+            // Only these three columns are written when a sheet is stopped, so they must match the
+            // fields set in CreateStopMaster; sheet_no and time_stamp are not in this list.
+            var uppedProperties = new List<Expression<Func<t_wm_sheet_master, object>>>();
+            uppedProperties.Add(e => e.order_status);
+            uppedProperties.Add(e => e.modified_date);
+            uppedProperties.Add(e => e.modified_id);
+
+            return uppedProperties;
+        }
+        /// <summary>
+        /// 返回主档的终止信息(返回DTO赋值)
+        /// </summary>  
+        protected override void DealStopReturnMasterDTO(RIMasterDTO mstDTO, t_wm_sheet_master master,
+            string operId, string operName, string branchNo, string branchName)
+        {
+            // The returned DTO takes its time_stamp and date from the master, but the operator id
+            // and name from the arguments.
+            mstDTO.isStop = true;
+            mstDTO.modify_date = master.modified_date;
+            mstDTO.modify_id = operId;
+            mstDTO.modify_name = operName;
+            mstDTO.time_stamp = master.time_stamp;
+        }
+
+        /// <summary>
+        /// 参照信息带价格
+        /// </summary>
+        /// <param name="obj">参照信息</param>
+        /// <param name="loginBranchNo">当前登录机构编号</param>
+        /// <param name="queryParams">参照信息的其它参数</param>
+        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
+        {
+            // A missing branchNo or supplyNo becomes an empty string, not null.
+            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
+            var supplyNo = queryParams.ContainsKey("supplyNo") ? Convert.ToString(queryParams["supplyNo"]) : "";
+
+            List<PriceDTO> prices = GetValidPrice(branchNo, supplyNo, new List<string>() { obj.item_no });
+            // The purchase price uses the branch and supplier from queryParams, while the sale
+            // price uses the login branch.
+            List<PriceDTO> sprices = getItemPriceBase(new List<string> { obj.item_no }, loginBranchNo, "2");
+            // 指定时间段内有效价格
+            if (prices.Any())
+                obj.price = prices.First().price;
+            if (sprices.Any())
+                obj.sale_price = sprices.First().price;
+        }
+
+        /// <summary>
+        /// 参照信息带库存
+        /// </summary>
+        /// <param name="obj">参照信息</param>
+        /// <param name="loginBranchNo">当前登录机构编号</param>
+        /// <param name="queryParams">参照信息的其它参数</param>
+        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
+        {
+            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
+
+            // Stock is read for branchNo from queryParams, not for loginBranchNo.
+            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
+        }
+    }
+}

@@ -1,0 +1,866 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using System.Data.SqlClient;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Infrastructure;
+using EVMETOR.ESHOP5.Application.UI;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
+using EVMETOR.ESHOP5.Domain.Wsm.Implement;
+
+namespace EVMETOR.ESHOP5.Application.Wsm
+{
+    #region 商品毛利统计表
+
+    /// <summary>
+    /// Gross profit by item, with per-row and total profit ratios and cost or profit columns shown
+    /// only to users with price rights.
+    /// </summary>
+    public class RptWholesaleProfitItemSummaryAppService : BaseReportAppService<RptWholesaleProfitItemSummaryDTO>
+    {
+        protected override string GetSumSqlString()
+        {
+            //根据实际情况定义汇总;
+            return @"SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,
+                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt,convert(varchar,case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
+        }
+
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+            //销售要货门店编码及名称 head-branch
+
+            BranchService branchServ = new BranchService();
+            //是否有主供应商
+            t_sys_grid_column_setting _supcust_name = new t_sys_grid_column_setting
+            {
+                flag = "RptWholesaleProfitItemSummary",
+                field = "supcust_name",
+                title = "主供应商",
+                width = 120,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 22,
+                operId = "",
+            };
+            OperService oper = new OperService();
+            t_sys_operator userInfo = oper.GetOperator(operId);
+            // The system administrator is treated as the head branch "0000" and sees the supplier
+            // column without a branch lookup; for anyone else GetOperator must return a user, or
+            // reading branch_no fails.
+            string headBranch = operId == SysAdminFixedInfo.UserId ? "0000" : userInfo.branch_no;
+            if (headBranch == "0000" || branchServ.GetIsSupVisible(headBranch) == "1")
+            {
+                // Added only for the head branch or a branch whose supplier-visibility flag is
+                // "1"; the order index 22 is fixed, not derived from existing columns.
+                cols.Add(_supcust_name);
+            }
+            //折扣率 head-price
+            OperGrantService operGrantSev = new OperGrantService();
+            t_sys_grid_column_setting _avg_cost_amt = new t_sys_grid_column_setting
+            {
+                flag = cols[0].flag,
+                field = "avg_cost_amt",
+                title = "成本金额",
+                width = 79,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                editable = "1",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 0,
+                operId = "",
+            };
+            t_sys_grid_column_setting _profit_amt = new t_sys_grid_column_setting
+            {
+                flag = cols[0].flag,
+                field = "profit_amt",
+                title = "毛利",
+                width = 79,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                editable = "1",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 0,
+                operId = "",
+            };
+            // Cost and profit columns reach the grid only for users holding Normal or CostPrice
+            // price rights; without either, both stay hidden.
+            List<PriceGrantType> priceRights = operGrantSev.GetPriceRights(operId);
+            int? lastMaxOrder = 0;
+            // Finds the highest order index already in the grid so the cost and profit columns
+            // land after it; null indexes are skipped, and with no positive index the start stays
+            // 0.
+            foreach (t_sys_grid_column_setting col in cols)
+            {
+                if (col.orderIndex > lastMaxOrder && col.orderIndex.HasValue && lastMaxOrder.HasValue)
+                {
+                    lastMaxOrder = col.orderIndex;
+                }
+            }
+            // Cost goes one past the current maximum and profit two past, e.g. a highest index of
+            // 22 puts them at 23 and 24.
+            _avg_cost_amt.orderIndex = (lastMaxOrder == null ? (int?)null : lastMaxOrder.GetValueOrDefault() + 1);
+            _profit_amt.orderIndex = (lastMaxOrder == null ? (int?)null : lastMaxOrder.GetValueOrDefault() + 2);
+            if (priceRights.Contains(PriceGrantType.Normal))
+            {
+                cols.Add(_avg_cost_amt);
+                cols.Add(_profit_amt);
+            }
+            else if (priceRights.Contains(PriceGrantType.CostPrice))
+            {
+                cols.Add(_avg_cost_amt);
+                cols.Add(_profit_amt);
+            }
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> lst = new List<SqlParameter>();
+            //根据页面条件设定参数
+
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                // A non-empty text that does not parse as a date throws here, and a null date
+                // falls back to 1900-01-01 so the lower bound still exists.
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime paramBeginDate = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate.HasValue)
+                {
+                    paramBeginDate = beginDate.Value;
+                }
+
+                SqlParameter paramBranch = new SqlParameter("@beginDate", paramBeginDate);
+                lst.Add(paramBranch);
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                // If the value converts to null, the end date stays at 9999-01-01, which in effect
+                // means no upper limit.
+                DateTime paramEndDate = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate.HasValue)
+                {
+                    // For today or a later date, and when a cutoff time is supplied, the query
+                    // stops at that moment instead of the end of the day.
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        paramEndDate = time.Value;
+                    }
+                    else
+                    {
+                        // Otherwise the end date is widened to 23:59:59 of that day so the whole
+                        // day is included; anything in the final second after 23:59:59 is not
+                        // counted.
+                        paramEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+
+                SqlParameter paramBranch = new SqlParameter("@endDate", paramEndDate);
+                lst.Add(paramBranch);
+            }
+
+           if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // The trailing % makes this a prefix match, so a branch code also selects every
+                // branch whose code starts with it.
+                SqlParameter paramBranch = new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%");
+                lst.Add(paramBranch);
+            }
+
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                SqlParameter paramBranch = new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%");
+                lst.Add(paramBranch);
+            }
+
+           if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+           {
+               SqlParameter paramBranch = new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%");
+               lst.Add(paramBranch);
+           }
+
+           if (conditions.ContainsKey("main_supcust") && !string.IsNullOrEmpty(conditions["main_supcust"].ToObject<string>().Trim()))
+           {
+               SqlParameter paramBranch = new SqlParameter("@main_supcust", conditions["main_supcust"].ToObject<string>().Trim() + "%");
+               lst.Add(paramBranch);
+           }
+
+           // "ALL" means no filter on the sale method, so no parameter is added and the query must
+           // treat a missing @sale_way as "all".
+           if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()) && conditions["sale_way"].ToObject<string>().Trim()!="ALL")
+           {
+               SqlParameter paramBranch = new SqlParameter("@sale_way", conditions["sale_way"].ToObject<string>().Trim());
+               lst.Add(paramBranch);
+           }
+
+            return lst;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "branch_no asc";
+        }
+
+        protected override void HandleExportDatas(List<RptWholesaleProfitItemSummaryDTO> lst)
+        {
+            base.HandleExportDatas(lst);
+
+            //数字至保留2位;
+            foreach (RptWholesaleProfitItemSummaryDTO item in lst)
+            {
+                // A zero or missing sub_amt gives 0 rather than a divide-by-zero error; a null
+                // profit_amt with a nonzero sub_amt yields null, which the branch below turns into
+                // 0.
+                decimal? a=item.sub_amt == 0 || !item.sub_amt.HasValue ? 0 : item.profit_amt / item.sub_amt;
+                decimal b = 0;
+                if (a.HasValue)
+                {
+                    b = a.Value;
+                }
+                else
+                {
+                    b = 0;
+                }
+                // Formats as a percent with two decimals, e.g. profit 25 on sales 200 gives 0.125,
+                // shown as "12.50%".
+                item.profit_per = b.ToString("0.00%");
+            }
+        }
+
+        //导出EXCEL，合计总计
+        protected override void HandleExportSumDatas(RptWholesaleProfitItemSummaryDTO sum)
+        {
+            // Recomputes the total's ratio from the summed amounts rather than summing row ratios,
+            // e.g. rows 10/100 and 30/100 give 40/200 = 20.00%, not 40%.
+            decimal? a = sum.sub_amt == 0 || !sum.sub_amt.HasValue ? 0 : sum.profit_amt / sum.sub_amt;
+            decimal b = 0;
+            if (a.HasValue)
+            {
+                b = a.Value;
+            }
+            else
+            {
+                b = 0;
+            }
+          
+            sum.profit_per = b.ToString("0.00%");
+        }
+    }
+
+    public class RptWholesaleProfitItemSummaryDTO : BaseReportDTO
+    {
+        public string branch_no { get; set; }
+
+        public string supcust_name { get; set; }
+
+        public string branch_name { get; set; }
+
+        public string item_clsno { get; set; }
+
+        public string item_clsname { get; set; }
+
+        public string item_no { get; set; }
+
+        public string item_name { get; set; }
+
+        public string item_subno { get; set; }
+
+        public decimal? real_qty { get; set; }
+
+        public decimal? sub_amt { get; set; }
+
+        public decimal? avg_cost_amt { get; set; }
+
+        public decimal? profit_amt { get; set; }
+
+        public string profit_per { get; set; }
+
+        public string pro_code1 { get; set; }
+
+        public string pro_code2 { get; set; }
+
+        public string pro_code3 { get; set; }
+
+        public string pro_code4 { get; set; }
+
+        public string pro_code5 { get; set; }
+
+        public string pro_code6 { get; set; }
+
+    }
+
+    /// <summary>
+    /// Grid-column rules for the item profit report, matching DealColumnsWithOperRights in the app
+    /// service.
+    /// </summary>
+    public class RptWholesaleProfitItemSummaryGridColumnCtrl : BaseGridColumnCtrl
+    {
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+
+            BranchService branchServ = new BranchService();
+            OperService oper = new OperService();
+            t_sys_operator userInfo = oper.GetOperator(operId);
+            // Same head-branch rule as the app service, but compared with the literal operator id
+            // "1001" instead of SysAdminFixedInfo.UserId.
+            string headBranch = operId == "1001" ? "0000" : userInfo.branch_no;
+            //是否有主供应商
+            t_sys_grid_column_setting _supcust_name = new t_sys_grid_column_setting
+            {
+                flag = "RptWholesaleProfitItemSummary",
+                field = "supcust_name",
+                title = "主供应商",
+                width = 120,
+                align = "left",
+                halign = "center",
+                formatter = "",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 22,
+                operId = "",
+            };
+            if (headBranch == "0000" || branchServ.GetIsSupVisible(headBranch) == "1")
+            {
+                cols.Add(_supcust_name);
+            }
+
+            OperGrantService operGrantSev = new OperGrantService();
+
+            //移动加权成本金额 head-branch,成本金额
+            t_sys_grid_column_setting _avg_cost_amt = new t_sys_grid_column_setting
+            {
+                flag = cols[0].flag,
+                field = "avg_cost_amt",
+                title = "成本金额",
+                width = 79,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                editable = "1",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 0,
+                operId = "",
+            };
+            t_sys_grid_column_setting _profit_amt = new t_sys_grid_column_setting
+            {
+                flag = cols[0].flag,
+                field = "profit_amt",
+                title = "毛利",
+                width = 79,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                editable = "1",
+                sortable = "",
+                hidden = "0",
+                checkbox = "",
+                isPrint = "1",
+                styler = "",
+                orderIndex = 0,
+                operId = "",
+            };
+            List<PriceGrantType> priceRights = operGrantSev.GetPriceRights(operId);
+            int? lastMaxOrder = 0;
+            foreach (t_sys_grid_column_setting col in cols)
+            {
+                if (col.orderIndex > lastMaxOrder && col.orderIndex.HasValue && lastMaxOrder.HasValue)
+                {
+                    lastMaxOrder = col.orderIndex;
+                }
+            }
+            _avg_cost_amt.orderIndex = (lastMaxOrder == null ? (int?)null : lastMaxOrder.GetValueOrDefault() + 1);
+            _profit_amt.orderIndex = (lastMaxOrder == null ? (int?)null : lastMaxOrder.GetValueOrDefault() + 2);
+            if (priceRights.Contains(PriceGrantType.Normal))
+            {
+                cols.Add(_avg_cost_amt);
+                cols.Add(_profit_amt);
+            }
+            else if (priceRights.Contains(PriceGrantType.CostPrice))
+            {
+                cols.Add(_avg_cost_amt);
+                cols.Add(_profit_amt);
+            }
+        }
+    }
+
+    #endregion
+
+
+    #region 单据毛利统计表
+    /// <summary>
+    /// Gross profit by document, filtered by date range and branch prefix.
+    /// </summary>
+    public class RptWholesaleProfitSheetSummaryAppService : BaseReportAppService<RptWholesaleProfitSheetSummaryDTO>
+    {
+        protected override string GetSumSqlString()
+        {
+            //根据实际情况定义汇总;
+            return @"SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,
+                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt ,(case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> lst = new List<SqlParameter>();
+            //根据页面条件设定参数
+
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime paramBeginDate = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate.HasValue)
+                {
+                    paramBeginDate = beginDate.Value;
+                }
+
+                SqlParameter paramBranch = new SqlParameter("@beginDate", paramBeginDate);
+                lst.Add(paramBranch);
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime paramEndDate = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate.HasValue)
+                {
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        paramEndDate = time.Value;
+                    }
+                    else
+                    {
+                        paramEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+
+                SqlParameter paramBranch = new SqlParameter("@endDate", paramEndDate);
+                lst.Add(paramBranch);
+            }
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                SqlParameter paramBranch = new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim()+"%");
+                lst.Add(paramBranch);
+            }
+
+            return lst;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "branch_no asc";
+        }
+    }
+
+    public class RptWholesaleProfitSheetSummaryDTO : BaseReportDTO
+    {
+        public string branch_no { get; set; }
+
+        public string branch_name { get; set; }
+
+        public string sheet_no { get; set; }
+
+        public decimal? real_qty { get; set; }
+
+        public decimal? sub_amt { get; set; }
+
+        public decimal? avg_cost_amt { get; set; }
+
+        public decimal? profit_amt { get; set; }
+
+        public decimal? profit_per
+        {
+            get
+            {
+                // Computed on every read and any assigned value is dropped, so a value bound from
+                // the query's profit_per column is never kept. A null sub_amt gives null; only an
+                // exact zero gives 0.00.
+                return sub_amt == 0 ? 0.00m : profit_amt / sub_amt;
+            }
+            set
+            {
+            }
+        }
+    }
+    #endregion
+
+    #region 批发销售按金额排行统计
+    /// <summary>
+    /// Wholesale sales ranked by supplier amount, with a profit ratio column that exports as a
+    /// percent.
+    /// </summary>
+    public class RptWholesaleRankingByAmtAppService : BaseReportAppService<RptWholesaleRankingByAmtDTO>
+    {
+        protected override string GetSumSqlString()
+        {
+            //根据实际情况定义汇总;
+            return @"SUM(sub_qty) AS sub_qty,SUM(sml_amt) AS sml_amt,SUM(sub_amt_tax) AS sub_amt_tax,SUM(total_tax) AS total_tax,SUM(real_qty) AS real_qty
+                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
+                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
+                     SUM(avg_amt) AS avg_amt, 
+                     case SUM(sub_amt) when 0 then '0'
+                        else 
+                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
+                     as profit_per ";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> lst = new List<SqlParameter>();
+            //根据页面条件设定参数
+
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime paramBeginDate = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate.HasValue)
+                {
+                    paramBeginDate = beginDate.Value;
+                }
+
+                SqlParameter paramBranch = new SqlParameter("@beginDate", paramBeginDate);
+                lst.Add(paramBranch);
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime paramEndDate = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate.HasValue)
+                {
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        paramEndDate = time.Value;
+                    }
+                    else
+                    {
+                        paramEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+
+                SqlParameter paramBranch = new SqlParameter("@endDate", paramEndDate);
+                lst.Add(paramBranch);
+            }
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                SqlParameter paramBranch = new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%");
+                lst.Add(paramBranch);
+            }
+
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            {
+                SqlParameter paramBranch = new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%");
+                lst.Add(paramBranch);
+            }
+
+            return lst;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            // Ranks suppliers by sml_amt, largest first.
+            return "sml_amt desc";
+        }
+
+        #region 导出
+        /// <summary>
+        /// Turns the SQL ratio string into a percent for export; decimal.Parse uses the current
+        /// culture, so the string must match its decimal separator.
+        /// </summary>
+        private static Action<RptWholesaleRankingByAmtDTO> mgn = new Action<RptWholesaleRankingByAmtDTO>(p => p.profit_per = (decimal.Parse(p.profit_per)).ToString("p"));
+
+        protected override void HandleExportDatas(List<RptWholesaleRankingByAmtDTO> lst)
+        {
+            lst.ForEach(mgn);
+
+        }
+
+        //最后合计列
+        protected override void HandleExportSumDatas(RptWholesaleRankingByAmtDTO sum)
+        {
+            // The total row's profit_per comes from the SQL as a ratio already rounded to 2
+            // places, so the "p" format shows whole percents, e.g. 0.1234 arrives as "0.12" and
+            // prints as 12.00 %.
+            sum.profit_per = (decimal.Parse(sum.profit_per)).ToString("p");
+        }
+
+        #endregion
+    }
+
+    public class RptWholesaleRankingByAmtDTO : BaseReportDTO
+    {
+        public string supcust_no { get; set; }
+        public string sup_name { get; set; }
+
+        public decimal? sub_qty { get; set; }
+
+        public decimal? sml_amt { get; set; }
+
+        public decimal? sub_amt_tax { get; set; }
+
+        public decimal? total_tax { get; set; }
+        public decimal? real_qty { get; set; }
+        public decimal? sub_amt { get; set; }
+        public decimal? return_qty { get; set; }
+        public decimal? return_amt { get; set; }
+        public decimal? send_qty { get; set; }
+
+        public decimal? send_amt { get; set; }
+
+        public decimal? cost_amt { get; set; }
+
+        public decimal? avg_amt { get; set; }
+
+        public string profit_per { get; set; }
+    }
+    #endregion
+
+  
+    #region 批发销售按数量排行统计
+    /// <summary>
+    /// Wholesale sales ranked by supplier quantity; totals and export formatting match the amount
+    /// ranking.
+    /// </summary>
+    public class RptWholesaleRankingByNumAppService : BaseReportAppService<RptWholesaleRankingByNumDTO>
+    {
+        protected override string GetSumSqlString()
+        {
+            //根据实际情况定义汇总;
+            return @"SUM(sub_qty) AS sub_qty,SUM(sml_amt) AS sml_amt,SUM(sub_amt_tax) AS sub_amt_tax,SUM(total_tax) AS total_tax,SUM(real_qty) AS real_qty
+                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
+                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
+                     SUM(avg_amt) AS avg_amt, 
+                     case SUM(sub_amt) when 0 then '0'
+                        else 
+                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
+                     as profit_per ";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> lst = new List<SqlParameter>();
+            //根据页面条件设定参数
+
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime paramBeginDate = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate.HasValue)
+                {
+                    paramBeginDate = beginDate.Value;
+                }
+
+                SqlParameter paramBranch = new SqlParameter("@beginDate", paramBeginDate);
+                lst.Add(paramBranch);
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime paramEndDate = new DateTime(9999, 1, 1, 0, 0, 0);
+                if (endDate.HasValue)
+                {
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
+                    {
+                        paramEndDate = time.Value;
+                    }
+                    else
+                    {
+                        paramEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+
+                SqlParameter paramBranch = new SqlParameter("@endDate", paramEndDate);
+                lst.Add(paramBranch);
+            }
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                SqlParameter paramBranch = new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%");
+                lst.Add(paramBranch);
+            }
+
+
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            {
+                SqlParameter paramBranch = new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%");
+                lst.Add(paramBranch);
+            }
+
+
+            return lst;
+        }
+
+        protected override string GetDefaultSort()
+        {
+            // Ranks suppliers by sub_qty, largest first.
+            return "sub_qty desc";
+        }
+
+        #region 导出
+        /// <summary>
+        /// Same conversion as the amount ranking: the SQL ratio string becomes a percent, parsed
+        /// with the current culture.
+        /// </summary>
+        private static Action<RptWholesaleRankingByNumDTO> mgp = new Action<RptWholesaleRankingByNumDTO>(p => p.profit_per = (decimal.Parse(p.profit_per)).ToString("p"));
+
+        protected override void HandleExportDatas(List<RptWholesaleRankingByNumDTO> lst)
+        {
+            lst.ForEach(mgp);
+
+        }
+
+        //最后合计列
+        protected override void HandleExportSumDatas(RptWholesaleRankingByNumDTO sum)
+        {
+            sum.profit_per = (decimal.Parse(sum.profit_per)).ToString("p");
+        }
+
+        #endregion
+    }
+
+    public class RptWholesaleRankingByNumDTO : BaseReportDTO
+    {
+        public string supcust_no { get; set; }
+        public string sup_name { get; set; }
+
+        public decimal? sub_qty { get; set; }
+
+        public decimal? sml_amt { get; set; }
+
+        public decimal? sub_amt_tax { get; set; }
+
+        public decimal? total_tax { get; set; }
+        public decimal? real_qty { get; set; }
+        public decimal? sub_amt { get; set; }
+        public decimal? return_qty { get; set; }
+        public decimal? return_amt { get; set; }
+        public decimal? send_qty { get; set; }
+
+        public decimal? send_amt { get; set; }
+
+        public decimal? cost_amt { get; set; }
+
+        public decimal? avg_amt { get; set; }
+
+        public string profit_per { get; set; }
+    }
+
+    /// <summary>
+    /// Adds cost and profit columns to the ranking grids for users holding price rights.
+    /// </summary>
+    public class RptWholesaleRankingGridColumnCtrl : BaseGridColumnCtrl
+    {
+        public RptWholesaleRankingGridColumnCtrl()
+        {
+
+        }
+        public RptWholesaleRankingGridColumnCtrl(string gridFlag)
+        {
+            this.gridFlag = gridFlag;
+        }
+
+        private string gridFlag;
+
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+
+            // Fixed order positions for the cost and profit columns; unlike the item report, they
+            // are not placed after the current highest index.
+            int cost_amtord = 12;
+            int avg_costord =13;
+
+            //移动加权成本金额 head-branch,成本金额
+            OperGrantService operGrantSev = new OperGrantService();
+
+            List<PriceGrantType> priceRights = operGrantSev.GetPriceRights(operId);
+            t_sys_grid_column_setting _cost_amt = new t_sys_grid_column_setting
+            {
+                flag = gridFlag,
+                field = "cost_amt",
+                title = "成本金额",
+                width = 90,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "1",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = cost_amtord,
+                operId = "",
+            };
+            t_sys_grid_column_setting _avg_cost = new t_sys_grid_column_setting
+            {
+                flag = gridFlag,
+                field = "avg_amt",
+                title = "毛利",
+                width = 90,
+                align = "right",
+                halign = "center",
+                formatter = "amount",
+                editor = "",
+                sortable = "0",
+                hidden = "0",
+                checkbox = "0",
+                isPrint = "1",
+                styler = "",
+                orderIndex = avg_costord,
+                operId = "",
+            };
+            // Same price-rights rule as the item report: Normal or CostPrice rights show cost and
+            // profit, and any other rights hide them.
+            if (priceRights.Contains(PriceGrantType.Normal))
+            {
+                cols.Add(_cost_amt);
+                cols.Add(_avg_cost);
+            }
+            else if (priceRights.Contains(PriceGrantType.CostPrice))
+            {
+                cols.Add(_cost_amt);
+                cols.Add(_avg_cost);
+            }
+        }
+    }
+    #endregion
+
+}

@@ -1,0 +1,307 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Text;
+
+namespace EVMETOR.ESHOP5.Application.Wsm
+{
+    /// <summary>
+    /// Wholesale gross profit per warehouse. SO sheets count as positive and RI sheets as negative.
+    /// There is no category filter or category join here.
+    /// </summary>
+    public class RptWholesaleProfitBranchSummaryAppService : BaseReportAppService<RptWholesaleProfitBranchSummaryDTO>
+    {
+
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            // {0} receives the WHERE and GROUP BY text. The inner table maps component items to
+            // combination items (combine_sta '4') and scales quantity and price by item_qty. For
+            // example, 6 units at 5 with item_qty 3 become 2 at 15. The amount falls back to
+            // real_qty × valid_price when sub_amt is 0. Missing cost counts as 0.
+            string sql = @" 
+               SELECT branch_no = substring(t_wm_sheet_master.branch_no,1,4),
+                      '' as item_no,--款号
+                      ''as item_subno, --自编码  
+                      '' as item_name, --品名
+                      '' as supcust_name, --主供应商 
+                      '' as item_clsno,--类别编码
+                      ''	 as item_clsname,--类别名称
+                      '' as item_brand,--品牌编码
+                      '' as item_brandname,--品牌名称
+                      t_bd_branch_info.branch_name,
+                      sum((case when t_wm_sheet_master.trans_no = 'SO' then (t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0)) else -(t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0)) end)) 
+                      as real_qty, profit_per='0.00%',---毛利率  
+                      sum(case when t_wm_sheet_detail.sub_amt = 0 then (case when t_wm_sheet_master.trans_no = 'SO' then 
+                      t_wm_sheet_detail.real_qty else -t_wm_sheet_detail.real_qty end) * t_wm_sheet_detail.valid_price else (case when 
+                      t_wm_sheet_master.trans_no = 'SO' then t_wm_sheet_detail.sub_amt else -t_wm_sheet_detail.sub_amt end) end ) as sub_amt,
+                      (sum(case when t_wm_sheet_detail.sub_amt = 0 then (case when t_wm_sheet_master.trans_no = 'SO' then 
+                      t_wm_sheet_detail.real_qty else -t_wm_sheet_detail.real_qty end) * t_wm_sheet_detail.valid_price else (case when 
+                      t_wm_sheet_master.trans_no = 'SO' then t_wm_sheet_detail.sub_amt else -t_wm_sheet_detail.sub_amt end) end )-
+                      sum((case when t_wm_sheet_master.trans_no = 'SO' then (t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0)) else -(t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0))
+                      end) * isnull(t_da_jxc_daysum.cost_price,0))) as  profit_amt,--毛利
+                      sum((case when t_wm_sheet_master.trans_no = 'SO' then (t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0)) else -(t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0)) 
+                      end) * isnull(t_da_jxc_daysum.cost_price,0)) as avg_cost_amt
+                      FROM --t_wm_sheet_detail,   
+                           (
+
+							  select item_no =ISNULL(
+														  (
+														   SELECT top 1 a.comb_item_no
+														   FROM t_bd_item_combsplit a, t_bd_item_info b 
+														   WHERE a.comb_item_no = b.item_no AND a.item_no = t_wm_sheet_detail.item_no AND b.combine_sta = '4'
+														  ),t_wm_sheet_detail.item_no),
+							      real_qty/ISNULL((SELECT top 1 a.item_qty
+														   FROM t_bd_item_combsplit a, t_bd_item_info b 
+														   WHERE a.comb_item_no = b.item_no AND a.item_no = t_wm_sheet_detail.item_no AND b.combine_sta = '4'
+														  ),1) as real_qty,
+                               send_qty/ISNULL((SELECT top 1 a.item_qty
+														   FROM t_bd_item_combsplit a, t_bd_item_info b 
+														   WHERE a.comb_item_no = b.item_no AND a.item_no = t_wm_sheet_detail.item_no AND b.combine_sta = '4'
+														  ),1) as send_qty,
+                                sub_amt,valid_price*ISNULL((SELECT top 1 a.item_qty
+														   FROM t_bd_item_combsplit a, t_bd_item_info b 
+														   WHERE a.comb_item_no = b.item_no AND a.item_no = t_wm_sheet_detail.item_no AND b.combine_sta = '4'
+														  ),1) as valid_price,sheet_no
+							  from t_wm_sheet_detail
+							 
+                           ) as 
+                           t_wm_sheet_detail,
+ 
+                           t_wm_sheet_master,t_da_jxc_daysum,
+                                    t_bd_item_info,
+                                                   --t_bd_supcust_info,
+                                   dbo.t_bd_branch_info
+            {0}";
+            // Each piece starts with " AND " to follow "WHERE 1=1". The joins go first.
+            var whereStr = new StringBuilder();
+            whereStr.Append(" AND t_wm_sheet_detail.sheet_no = t_wm_sheet_master.sheet_no ");
+            whereStr.Append(" AND t_wm_sheet_detail.item_no = t_da_jxc_daysum.item_no");
+            // Day cost is keyed by the first four characters of the warehouse code and by the day
+            // as 'yyyy-mm-dd' text.
+            whereStr.Append(" AND substring(t_wm_sheet_master.branch_no,1,4) = t_da_jxc_daysum.branch_no");
+            whereStr.Append(" AND convert(char(10),t_wm_sheet_master.work_date,121) = t_da_jxc_daysum.oper_date");
+            whereStr.Append(" AND t_wm_sheet_detail.item_no  = t_bd_item_info.item_no");
+            whereStr.Append(" AND t_wm_sheet_master.branch_no = t_bd_branch_info.branch_no");
+            whereStr.Append(" AND t_wm_sheet_master.approve_flag = '1'");
+            whereStr.Append(" AND t_wm_sheet_master.trans_no in ('SO','RI')");
+            // Filters are added only for present, non-blank keys. GetParams must use the same test
+            // so that every placeholder has a parameter.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                whereStr.Append(" AND t_wm_sheet_master.work_date >= @beginDate ");
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                whereStr.Append(" AND t_wm_sheet_master.work_date <= @endDate ");
+            }
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                // Prefix match; GetParams appends "%".
+                whereStr.Append(" AND t_wm_sheet_master.branch_no like @branch_no");
+            }
+            // Operator "1001" is not scoped. For others, an empty grant adds "1=2" and nothing is
+            // returned.
+            string branch_no = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            if (currentOperId != "1001")
+            {
+                //判断当前操作员是否仓库登录
+                if (currentBranchNo != "0000")
+                {
+                    if (!string.IsNullOrEmpty(branch_no))
+                    {
+                        if (IsBranchHeader(currentBranchNo))
+                        {
+                            // A branch header sees its child branches, plus its own code when that
+                            // branch has trade_type '1'.
+                            whereStr.Append(" AND left(t_wm_sheet_master.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + branch_no + " or (trade_type = '1' and branch_no =" + branch_no + ") )");
+                        }
+                        else
+                        {
+                            whereStr.Append(" AND left(t_wm_sheet_master.branch_no,4)=" + branch_no);
+                        }
+                    }
+                    else
+                    {
+                        whereStr.Append(" AND 1=2");
+                    }
+                }
+                else if (currentBranchNo == "0000" && isAreaLogin != false)
+                {
+                    if (!string.IsNullOrEmpty(branch_no))
+                    {
+                        whereStr.Append(" AND left(t_wm_sheet_master.branch_no,4) IN(" + branch_no + ")");
+                        whereStr.Append(" AND left(t_wm_sheet_master.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
+                    }
+                    else
+                    {
+                        whereStr.Append(" AND 1=2");
+                    }
+                }
+                else if (currentBranchNo == "0000")
+                {
+                    // Head office without area login leaves out branches with a header other than
+                    // '0000' or with trade_type '1'.
+                    if (!string.IsNullOrEmpty(branch_no))
+                    {
+                        whereStr.Append(" AND left(t_wm_sheet_master.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
+                    }
+                    else
+                    {
+                        whereStr.Append(" AND 1=2");
+                    }
+                }
+            }
+            //---------大分类权限范围
+            DataRightType dataRightType;
+            string dataRight;
+            // Rights are checked only when price data authorization is on. Without a right the
+            // report is empty.
+            var b = UsePriceDataAuthorization();//是否启用价格数据权限控制
+            var hasRight = CheckDataGrant(currentOperId, out dataRightType, out dataRight);
+            if (b)
+            {
+                if (hasRight)
+                {
+
+                    if (dataRightType == DataRightType.Brand)
+                    {
+                        //判断品牌是否是一级品牌还是二级品牌 1：一级，0：二级
+                        var brand_ievel = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        // "1" compares the full brand code. Otherwise the first two or one
+                        // characters are compared.
+                        if (brand_ievel == "1")
+                        {
+                            whereStr.AppendFormat(" AND (t_bd_item_info.item_brand IN({0})) ", dataRight);
+                        }
+                        else
+                        {
+                            whereStr.AppendFormat(" AND (left(t_bd_item_info.item_brand,2) IN({0}) OR  left(t_bd_item_info.item_brand,1) IN({0})) ", dataRight);
+                        }
+
+                    }
+                    else if (dataRightType == DataRightType.Category)
+                    {
+                        //暂时按老系统的规则默认2级
+                        whereStr.AppendFormat(" AND (left(t_bd_item_info.item_clsno,2) IN({0}) OR left(t_bd_item_info.item_clsno,1) IN({0})) ", dataRight);
+                    }
+                    //--------大分类权限范围
+                }
+                else
+                {
+                    whereStr.Append(" AND 1=2");
+                }
+            }
+            // GROUP BY has to stay the last text appended.
+            whereStr.Append(@"   GROUP BY t_wm_sheet_master.branch_no,
+			                t_wm_sheet_master.branch_no,t_bd_branch_info.branch_name");
+            var where = whereStr.Length > 0 ? string.Format(" WHERE 1=1 {0}", whereStr.ToString()) : "";
+            var result = string.Format(sql, where);
+            return result;
+        }
+
+        /// <summary>
+        /// Total row. profit_per is 0 when total sub_amt is 0, and export replaces it.
+        /// </summary>
+        protected override string GetSumSqlString()
+        {
+            return "SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,\r\n                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt ,convert(varchar,case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "branch_no asc";
+        }
+
+        /// <summary>
+        /// Parameters mirror the placeholders added by GetSqlString.
+        /// </summary>
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            var parameters = new List<SqlParameter>();
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                // Fallback lower bound for when the token converts to null.
+                DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
+                if (beginDate.HasValue)
+                {
+                    beginTime = beginDate.Value;
+                }
+                parameters.Add(new SqlParameter("@beginDate", beginTime));
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
+
+                if (endDate.HasValue)
+                {
+                    //查询的结束日期为当天时间
+                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
+                    {
+                        endTime = time.Value;
+                    }
+                    else
+                    {
+                        endTime = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                parameters.Add(new SqlParameter("@endDate", endTime));
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                parameters.Add(new SqlParameter("@branch_no", (conditions["branch_no"].ToObject<string>().Trim() + "%")));
+            }
+            return parameters;
+        }
+
+        /// <summary>
+        /// Example: profit 25 on sub_amt 100 becomes "25.00%". A zero or null sub_amt gives
+        /// "0.00%".
+        /// </summary>
+        protected override void HandleExportDatas(List<RptWholesaleProfitBranchSummaryDTO> lst)
+        {
+            base.HandleExportDatas(lst);
+            foreach (var d in lst)
+            {
+                //计算毛利率
+                decimal? profit_per_0 = d.sub_amt == 0 ? 0 : (d.profit_amt / d.sub_amt);
+                decimal profit_per = 0;
+                if (profit_per_0 != null)
+                {
+                    profit_per = (decimal)profit_per_0;
+                }
+                else
+                {
+                    profit_per = 0;
+                }
+                d.profit_per = (profit_per).ToString("0.00%");
+            }
+        }
+
+        /// <summary>
+        /// Same margin rule applied to the total row.
+        /// </summary>
+        protected override void HandleExportSumDatas(EVMETOR.ESHOP5.Application.Wsm.RptWholesaleProfitBranchSummaryDTO sum)
+        {
+            decimal? profit_per_0 = sum.sub_amt == 0 ? 0 : (sum.profit_amt / sum.sub_amt);
+            decimal profit_per = 0;
+            if (profit_per_0 != null)
+            {
+                profit_per = (decimal)profit_per_0;
+            }
+            else
+            {
+                profit_per = 0;
+            }
+            sum.profit_per = (profit_per).ToString("0.00%");
+        }
+    }
+}

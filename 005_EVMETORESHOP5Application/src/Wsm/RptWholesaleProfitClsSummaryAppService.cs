@@ -1,0 +1,98 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Core;
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+
+namespace EVMETOR.ESHOP5.Application.Wsm
+{
+    /// <summary>
+    /// Product class profit summary, built the same way as the brand summary but filtered by a
+    /// class prefix only.
+    /// </summary>
+    public class RptWholesaleProfitClsSummaryAppService : BaseReportAppService<RptWholesaleProfitClsSummaryDTO>
+    {
+
+        protected override string GetSumSqlString()
+        {
+            // The rate is cast to varchar to match the string profit_per; a zero sales total gives
+            // 0 instead of a divide-by-zero error.
+            return @"SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,
+                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt ,convert(varchar,case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
+        }
+
+        protected override string GetDefaultSort()
+        {
+            return "branch_no asc";
+        }
+
+        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            List<SqlParameter> paras = new List<SqlParameter>();
+            if (conditions.ContainsKey("beginDate") && !(string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim())))
+            {
+                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
+                DateTime defaultBeginDate = new DateTime(1900, 01, 01, 00, 00, 00);
+                // A blank key adds no parameter; a non-blank value that converts to null falls
+                // back to 1900-01-01.
+                if (beginDate != null)
+                {
+                    defaultBeginDate = beginDate.Value;
+                }
+                paras.Add(new SqlParameter("@beginDate", defaultBeginDate));
+            }
+            if (conditions.ContainsKey("endDate") && !(string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim())))
+            {
+                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
+                DateTime defaultEndDate = new DateTime(9999, 01, 01, 00, 00, 00);
+                if (endDate != null)
+                {
+                    //特殊处理当日的数据，如果为当日，则直接传入当前时间
+                    if (DateTime.Compare(endDate.Value, System.DateTime.Now.Date) >= 0 && time != null)
+                    {
+                        defaultEndDate = time.Value;
+                    }
+                    else
+                    {
+                        defaultEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
+                }
+                paras.Add(new SqlParameter("@endDate", defaultEndDate));
+            }
+
+            if (conditions.ContainsKey("branch_no") && !(string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())))
+            {
+                paras.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("item_clsno") && !(string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim())))
+            {
+                // The trailing % makes this a prefix match, so a parent class also matches its
+                // child classes.
+                paras.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
+            }
+
+            return paras;
+        }
+
+
+        protected override void HandleExportDatas(List<RptWholesaleProfitClsSummaryDTO> lst)
+        {
+            base.HandleExportDatas(lst);
+            decimal? tmp;
+            foreach (RptWholesaleProfitClsSummaryDTO item in lst)
+            {
+                // A null sub_amt makes the quotient null, which is formatted as 0.00%.
+                tmp = item.sub_amt == 0 ? 0 : (item.profit_amt / item.sub_amt);
+                item.profit_per = (tmp ?? 0).ToString("0.00%");
+            }
+        }
+
+        protected override void HandleExportSumDatas(RptWholesaleProfitClsSummaryDTO sum)
+        {
+            decimal? tmp;
+            tmp = sum.sub_amt == 0 ? 0 : (sum.profit_amt / sum.sub_amt);
+            // The sum row is reformatted as a percentage, for example 0.3 becomes "30.00%".
+            sum.profit_per = (tmp ?? 0).ToString("0.00%");
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Domain.Wsm.Contract.SO;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Core.Contract.Param;
+using EVMETOR.ESHOP5.Domain.Core.Contract.PO;
+using EVMETOR.ESHOP5.Common.Constant;
+using EVMETOR.ESHOP5.Domain.Core.Contract.DTO.BC;
+using EVMETOR.ESHOP5.Domain.Core.Interface.QP;
+using EVMETOR.ESHOP5.Domain.Basic.Contract.CustSup;
+using EVMETOR.ESHOP5.Repository.Query.SupCust;
+using EVMETOR.ESHOP5.Application.Core.Interface;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Wsm.Contract.Order;
+using EVMETOR.ESHOP5.Domain.Wsm.Implement;
+
+namespace EVMETOR.ESHOP5.Application.Wsm
+{
+    public class SOAppServiceForPos : SOAppService
+    {
+        
+        private SOValidatorForPos _sheetVal = new SOValidatorForPos();
+
+        /// <summary>
+        /// Fills base, valid, original, sale and cost prices for one line at the given stock and
+        /// supplier. Each lookup gets only this line's item, so only the first row returned is
+        /// used. A lookup that returns nothing leaves the matching fields as they were.
+        /// </summary>
+        public void CompletePriceInfoForPos(SODetailDTO item,string stockNo,string supplyNo)
+        {
+            //基础价
+            var price1= GetBasePrice(stockNo, supplyNo, new List<string>() { item.item_no });
+            //销售价
+            var price2=this.getItemPriceBase(new List<string>() { item.item_no }, stockNo, "2");
+            //进价GetAvgCost
+            var price3 = GetAvgCost(new List<string>() { item.item_no }, stockNo);
+
+            // The base price also seeds the valid and original prices, so all three start equal.
+            if (price1.Any())
+            {
+                 item.base_price = price1.First().price;
+                 item.valid_price = price1.First().price;
+                 item.orgi_price = price1.First().price;
+            }
+            if (price2.Any())
+            {
+                item.sale_price = price2.First().price;
+            }
+            if (price3.Any())
+            {
+                item.cost_price = price3.First().price;
+                // The multiplication happens before the ?? fallback, so a null quantity or cost
+                // gives a cost amount of 0. Example: cost 2.5 × real_qty 4 = 10.
+                item.cost_amt = price3.First().price * item.real_qty ?? 0;
+            }
+        }
+
+        /// <summary>
+        /// 补充完整Item信息
+        /// </summary>
+        /// <param name="item"></param>
+        public void CompleteItemInfo(SODetailDTO item)
+        {
+            //商品资料信息
+            string itemNo = item.item_no;
+            // If the item is not found, the line is left unchanged.
+            var itemInfo = base.Repository.t_bd_item_info.Find(itemNo);
+            if (itemInfo != null)
+            {
+                //进项（采购）税
+                item.tax = itemInfo.purchase_tax;
+                //规格
+                item.item_size = itemInfo.item_size;
+                // Quantity in purchase units. A spec of 0 or null is treated as 1 so the division
+                // cannot fail. Example: real_qty 24 with spec 12 gives large_qty 2; with spec 0 it
+                // gives 24.
+                item.large_qty = (item.real_qty ?? 0)/((itemInfo.purchase_spec == 0 && itemInfo.purchase_spec != null ? 1 : itemInfo.purchase_spec) ?? 1);
+                //产地
+                item.product_area = item.product_area;
+            }
+        }
+
+        /// <summary>
+        /// 产生审核用表(sheet_master,sheet_detail)
+        /// </summary>
+        /// <param name="master">销售业务数据传输对象</param>
+        public t_wm_sheet_master CreateApproveMasterForPos(SOMasterDTO master)
+        {
+            // A null master looks up an empty sheet number.
+            string sheetNo = string.Empty;
+            if (master != null)
+            {
+                sheetNo = master.sheet_no;
+            }
+
+            //数据层查询主
+            var repSheetMaster = base.Repository.t_wm_sheet_master.Find(sheetNo);
+            // Returns null when no sheet is found. The caller must check for null before saving.
+            if (repSheetMaster != null)
+            {
+                repSheetMaster.confirm_man = master.confirm_man;
+                repSheetMaster.work_date = DateTime.Now;
+                // Marks the sheet approved, stamps the current time and the confirmer, and clears
+                // the voucher number.
+                repSheetMaster.approve_flag = ApproveFlag.Approved;
+                repSheetMaster.voucher_no = string.Empty;
+            }
+            return repSheetMaster;
+        }
+    }
+}

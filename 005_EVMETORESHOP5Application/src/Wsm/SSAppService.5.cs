@@ -1,0 +1,271 @@
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace EVMETOR.ESHOP5.Application.Wsm
+{
+    /// <summary>
+    /// 销售应用服务
+    /// </summary>
+    public partial class SSAppService : BaseFSBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, BaseBarcodeQtyDTO, Entity.t_wm_sheet_master, Entity.t_wm_sheet_detail>
+    {
+        /// <summary>
+        /// Collects warnings only and always returns true, so nothing here blocks a ticket.
+        /// Sections are added in a fixed order: auto-convert components, then stopped items, then
+        /// discontinued items. Each section appears only if it has items.
+        /// </summary>
+        protected override bool GetInValidQueryableItems(IQueryable<InnerItemInfo> items, ref string msg)
+        {
+            var innerItems = items;
+            msg = string.Empty;
+            if (sysSetSrv.GetSystemValByVarId("TradeVersions") == "A")
+            {
+                // In trade version A, this finds component items whose auto-convert main item
+                // (combine_sta "4") is stopped ("1") or discontinued ("2"). The list is loaded
+                // into memory first, so the Contains below runs against a fixed set of item
+                // numbers.
+                var combItemNos = Repository.t_bd_item_combsplit.Join(Repository.t_bd_item_info.Where(e => e.combine_sta == "4" && (e.sale_flag == "2" || e.sale_flag == "1")), t1 => t1.comb_item_no, i => i.item_no, (t1, i) => t1.item_no).ToList();
+                var autoTransItems = innerItems.Where(e => combItemNos.Contains(e.item_no)).ToList();
+                if (autoTransItems.Count > 0)
+                {
+                    msg = string.Empty;
+                    string message = string.Empty;
+                    foreach (var item in autoTransItems)
+                    {
+                        if (string.IsNullOrWhiteSpace(message))
+                        {
+                            message = "<br>淘汰和停售的自动转货主商品和成分商品：";
+                        }
+                        // Each number is written with a trailing comma. Duplicate rows are not
+                        // merged, so a repeated item number is listed again.
+                        message += string.Format("{0},", item.item_no);
+                    }
+                    if (!string.IsNullOrWhiteSpace(message))
+                    {
+                        // Drops the last trailing comma before the full stop. The section is never
+                        // empty here, so there is always a comma to remove.
+                        message = message.Substring(0, message.Length - 1);
+                        msg += message + "。";
+                    }
+                }
+            }
+            // Runs in every trade version, not just A. An item can therefore show up both as an
+            // auto-convert component and as stopped or discontinued.
+            var notSaleItems = innerItems.Where(x => x.sale_flag == "1" || x.sale_flag == "2").ToList();
+            if (notSaleItems.Count > 0)
+            {
+                string msg1 = string.Empty;
+                string msg2 = string.Empty;
+                foreach (var item in notSaleItems)
+                {
+                    if (item.sale_flag == "1")
+                    {
+                        if (string.IsNullOrWhiteSpace(msg1))
+                        {
+                            msg1 = "<br>已停售：";
+                        }
+                        msg1 += string.Format("{0},", item.item_no);
+                    }
+                    else if (item.sale_flag == "2")
+                    {
+                        if (string.IsNullOrWhiteSpace(msg2))
+                        {
+                            msg2 = "<br>已淘汰：";
+                        }
+                        msg2 += string.Format("{0},", item.item_no);
+                    }
+                }
+                if (!string.IsNullOrWhiteSpace(msg1))
+                {
+                    msg1 = msg1.Substring(0, msg1.Length - 1);
+                    msg += msg1 + "。";
+                }
+                if (!string.IsNullOrWhiteSpace(msg2))
+                {
+                    msg2 = msg2.Substring(0, msg2.Length - 1);
+                    msg += msg2 + "。";
+                }
+            }
+            return true;
+        }
+        /// <summary>
+        /// Fails only in trade version A, and only when the item is a component of a stopped or
+        /// discontinued auto-convert main item. The join is run again on every call.
+        /// </summary>
+        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
+        {
+            bool flag = true;
+            if (sysSetSrv.GetSystemValByVarId("TradeVersions") == "A" && Repository.t_bd_item_combsplit.Join(Repository.t_bd_item_info.Where(e => e.combine_sta == "4" && (e.sale_flag == "2" || e.sale_flag == "1")), t1 => t1.comb_item_no, i => i.item_no, (t1, i) => t1.item_no).ToList().Contains(item.item_no))
+            {
+                flag = false;
+                // Appends to msg rather than replacing it, so messages from earlier checks are
+                // kept.
+                msg += "自动转货主商品已经淘汰或者停售了，所以成分商品也不允许销售！";
+            }
+            return flag;
+        }
+        /// <summary>
+        /// 会员单据强制会员收银
+        /// </summary>
+        public bool Iswmusevip
+        {
+            get { return _ssSetSrv.Iswmusevip(); }
+        }
+        /// <summary>
+        /// 会员管理方式
+        /// </summary>
+        public string VipManageByArea
+        {
+            get { return _ssSetSrv.VipManageByArea(); }
+        }
+        /// <summary>
+        /// 销售小票有效天数
+        /// </summary>
+        public int SSValidDay
+        {
+            get
+            {
+                return _ssSetSrv.SSValidDay();
+            }
+        }
+        /// <summary>
+        /// 开销售小票时，按最低分店成本价限价
+        /// </summary>
+        public bool PromptPriceBelowCost
+        {
+            get
+            {
+                return _ssSetSrv.PromptPriceBelowCost();
+            }
+        }
+        /// <summary>
+        /// 付款有效天数
+        /// </summary>
+        public int PayValidDay
+        {
+            get
+            {
+                // Unlike the other settings here, this one is read from the purchase settings
+                // service.
+                return _poSetSrv.PayValidDay();
+            }
+        }
+        /// <summary>
+        /// 根据会员来源单据的优惠价来自动保存会员享受的优惠价
+        /// </summary>
+        public bool AutoCalcPrice
+        {
+            get { return _ssSetSrv.AutoCalcPrice(); }
+        }
+        /// <summary>
+        /// 判断客户是否超过可赊销额度
+        /// </summary>
+        /// <param name="custId"></param>
+        /// <returns></returns>
+        public bool isOverCredit(string custId)
+        {
+            return _custValid.ValidOverCredit(custId);
+        }
+        /// <summary>
+        /// 查询销售单据下的所有明细,当商品编号存在重复的时候，不自动合并
+        /// </summary>
+        /// <param name="sheetNo">单据编号</param>
+        /// <param name="pageIndex">页数</param>
+        /// <param name="pageSize">每页大小</param>
+        /// <param name="total">返回总数</param>
+        /// <returns>pageIndex从0开始</returns>
+        public List<SSDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, out int total)
+        {
+            // An empty sheet number is rejected the same way as null.
+            if (string.IsNullOrEmpty(sheetNo))
+            {
+                throw new ArgumentNullException("sheetNo");
+            }
+
+            // pageIndex starts at 0. Either paging value may be left null, but a value that is
+            // given must be in range.
+            if (pageIndex.HasValue && pageIndex.Value < 0)
+            {
+                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
+            }
+            if (pageSize.HasValue && pageSize.Value <= 0)
+            {
+                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
+            }
+
+            var retval = new List<SSDetailDTO>();
+
+            IQueryable<Entity.t_wm_sheet_detail> sheetDetailList = GetInnerDetails(sheetNo, pageIndex, pageSize, out total);
+            List<SSDetailDTO> details = GetDetailDTO(sheetDetailList, branchNo);
+            // The result is never null. When no details are found, an empty list is returned.
+            if (details != null && details.Any())
+            {
+                retval.AddRange(details);
+            }
+
+            return retval;
+        }
+
+        /// <summary>
+        /// 查询销售单据下的所有明细,当商品编号存在重复的时候，不自动合并
+        /// </summary>
+        /// <param name="sheetNo">单据编号</param>
+        /// <param name="pageIndex">页数</param>
+        /// <param name="pageSize">每页大小</param>
+        /// <param name="sort">排序字段</param>
+        /// <param name="asc">是否升序</param>
+        /// <param name="total">返回总数</param>
+        /// <returns>pageIndex从0开始</returns>
+        public List<SSDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
+        {
+            if (string.IsNullOrEmpty(sheetNo))
+            {
+                throw new ArgumentNullException("sheetNo");
+            }
+
+            if (pageIndex.HasValue && pageIndex.Value < 0)
+            {
+                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
+            }
+            if (pageSize.HasValue && pageSize.Value <= 0)
+            {
+                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
+            }
+
+            var retval = new List<SSDetailDTO>();
+
+            IQueryable<Entity.t_wm_sheet_detail> sheetDetailList = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
+            List<SSDetailDTO> details = GetDetailDTO(sheetDetailList, branchNo);
+            if (details != null && details.Any())
+            {
+                retval.AddRange(details);
+            }
+
+            //排序
+            retval = OrderByDetailDTOList(retval)(sort)(asc);
+
+            return retval;
+        }
+        /// <summary>
+        /// 刷新条码明细表信息
+        /// </summary>
+        /// <param name="bdTable">条码明细表</param>
+        protected override void RefreshBarcodeDetailTable(DataTable bdTable)
+        {
+            // Rows are updated in place. real_qty is always reset to qty. A value that cannot be
+            // read falls back to 0, so the amount becomes 0. For example, qty 3 at valid_price
+            // 2.50 gives real_qty 3 and sub_amt 7.50.
+            for (int i = 0; i < bdTable.Rows.Count; i++)
+            {
+                DataRow row = bdTable.Rows[i];
+                decimal qty = row["qty"].TryDec(0);
+                decimal validPriceQty = row["valid_price"].TryDec(0);
+                row["real_qty"] = qty;
+                row["sub_amt"] = qty * validPriceQty;
+            }
+        }
+    }
+}

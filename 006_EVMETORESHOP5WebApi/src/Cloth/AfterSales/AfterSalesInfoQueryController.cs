@@ -1,0 +1,21 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Cloth.AfterSales;
+using EVMETOR.ESHOP5.Application.Cloth.Store;
+using EVMETOR.ESHOP5.Application.Mys;
+using System.Linq.Expressions;
+using System.Web.Http;
+
+namespace EVMETOR.ESHOP5.WebApi.Cloth.AfterSales
+{
+    /// <summary>
+    /// Report endpoint for after-sales records; all behaviour comes from BaseReportController with
+    /// this service.
+    /// </summary>
+    public class AfterSalesInfoQueryController : BaseReportController<AfterSalesInfoQueryDTO>
+    { 
+        public AfterSalesInfoQueryController():base(new AfterSalesInfoQueryAppService())
+        {
+
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Net.Http;
+using System.Web.Http;
+
+using EVMETOR.ESHOP5.CommonController;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.DCM;
+
+namespace EVMETOR.ESHOP5.WebApi.DCM
+{
+    /// <summary>
+    /// Delivery profit by brand report; all behaviour is inherited from the base report controller.
+    /// </summary>
+    public class RptDeliveryProfitBrandController : BaseReportController<RptDeliveryProfitBrandDTO>
+   {
+        public RptDeliveryProfitBrandController()
+            : base(new RptDeliveryProfitBrandAppService())
+        {
+        }
+    }
+}

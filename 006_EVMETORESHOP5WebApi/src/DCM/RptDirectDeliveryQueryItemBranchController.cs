@@ -1,0 +1,20 @@
+using System.Net.Http;
+using System.Web.Http;
+using EVMETOR.ESHOP5.CommonController;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.DCM;
+
+namespace EVMETOR.ESHOP5.WebApi.DCM
+{
+    /// <summary>
+    /// Direct delivery query by item and branch report; all behaviour is inherited from the base
+    /// report controller.
+    /// </summary>
+    public class RptDirectDeliveryQueryItemBranchController : BaseReportController<RptDirectDeliveryQueryItemBranchDTO>
+   {
+        public RptDirectDeliveryQueryItemBranchController()
+            : base(new RptDirectDeliveryQueryItemBranchAppService())
+        {
+        }
+    }
+}

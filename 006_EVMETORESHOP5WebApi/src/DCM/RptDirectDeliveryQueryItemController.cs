@@ -1,0 +1,21 @@
+using System.Net.Http;
+using System.Web.Http;
+
+using EVMETOR.ESHOP5.CommonController;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.DCM;
+
+namespace EVMETOR.ESHOP5.WebApi.DCM
+{
+    /// <summary>
+    /// Direct delivery query by item report; all behaviour is inherited from the base report
+    /// controller.
+    /// </summary>
+    public class RptDirectDeliveryQueryItemController : BaseReportController<RptDirectDeliveryQueryItemDTO>
+   {
+        public RptDirectDeliveryQueryItemController()
+            : base(new RptDirectDeliveryQueryItemAppService())
+        {
+        }
+    }
+}

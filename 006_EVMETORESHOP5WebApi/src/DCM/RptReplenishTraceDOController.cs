@@ -1,0 +1,19 @@
+using EVMETOR.ESHOP5.Application.DCM;
+using EVMETOR.ESHOP5.CommonController;
+
+namespace EVMETOR.ESHOP5.WebApi.DCM
+{
+    /// <summary>
+    /// Report tracing replenishment through DO sheets; all behaviour is inherited from the base
+    /// report controller.
+    /// </summary>
+    public class RptReplenishTraceDOController : BaseReportController<RptReplenishTraceDODTO>
+    {
+
+        public RptReplenishTraceDOController()
+            : base(new RptReplenishTraceDOAppService())
+        {
+        }
+
+    }
+}

@@ -1,0 +1,19 @@
+using Newtonsoft.Json.Linq;
+using System.Web.Http;
+
+using EVMETOR.ESHOP5.Application.DCM;
+using EVMETOR.ESHOP5.Common;
+
+namespace EVMETOR.ESHOP5.WebApi.DCM
+{
+    /// <summary>
+    /// Store class replenishment-trace report; all endpoints come from the base report controller.
+    /// </summary>
+    public class RptReplenishTraceStoreClassController : BaseReportController<RptReplenishTraceStoreClassDTO>
+    {
+        public RptReplenishTraceStoreClassController()
+            : base(new RptReplenishTraceStoreClassAppService())
+        {
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Newtonsoft.Json.Linq;
+using System.Web.Http;
+
+using EVMETOR.ESHOP5.Application.DCM;
+using EVMETOR.ESHOP5.Common;
+
+namespace EVMETOR.ESHOP5.WebApi.DCM
+{
+    /// <summary>
+    /// Trial-sale summary by item and branch; all endpoints come from the base report controller.
+    /// </summary>
+    public class RptTrySummarizeItemBranchController : BaseReportController<RptTrySummarizeItemBranchDTO>
+    {
+        public RptTrySummarizeItemBranchController()
+            : base(new RptTrySummarizeItemBranchAppService())
+        {
+        }
+    }
+}

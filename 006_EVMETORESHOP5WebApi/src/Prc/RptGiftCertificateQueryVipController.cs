@@ -1,0 +1,17 @@
+using EVMETOR.ESHOP5.Application;
+using EVMETOR.ESHOP5.Application.Prc;
+using System.Web.Http;
+using static EVMETOR.ESHOP5.Application.ReportAppService;
+
+namespace EVMETOR.ESHOP5.WebApi.Prc
+{
+    /// <summary>
+    /// 赠送购物券统计表(按会员)
+    /// </summary>
+    public class RptGiftCertificateQueryVipController : BaseReportController<RptGiftCertificateQueryVipDTO>
+    {
+        public RptGiftCertificateQueryVipController() : base(new RptGiftCertificateQueryVipAppService()) { }
+
+
+    }
+}

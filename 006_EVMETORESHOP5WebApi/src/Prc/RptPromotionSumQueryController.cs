@@ -1,0 +1,17 @@
+using EVMETOR.ESHOP5.Application;
+using EVMETOR.ESHOP5.Application.Prc;
+using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using System.Web.Http;
+using static EVMETOR.ESHOP5.Application.ReportAppService;
+
+namespace EVMETOR.ESHOP5.WebApi.Prc
+{
+    /// <summary>
+    /// 营销活动汇总表
+    /// </summary>
+    public class RptPromotionSumQueryController : BaseReportController<RptPromotionSumQueryDTO>
+    {
+        public RptPromotionSumQueryController() : base(new RptPromotionSumQueryAppService()) { }
+
+    }
+}

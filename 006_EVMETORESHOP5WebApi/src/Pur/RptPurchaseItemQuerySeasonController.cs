@@ -1,0 +1,22 @@
+using System.Net.Http;
+using System.Web.Http;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Application.Pur;
+using EVMETOR.ESHOP5.Application.Core;
+
+namespace EVMETOR.ESHOP5.WebApi.Pur
+{
+    /// <summary>
+    /// 按季节查询
+    /// </summary>
+    public class RptPurchaseItemQuerySeasonController : BaseReportController<RptPurchaseItemQuerySeasonDTO>
+    {
+        /// <summary>
+        /// 初始化<see cref="RptPurchaseItemQuerySeasonController"/>类的新实例。
+        /// </summary>
+        public RptPurchaseItemQuerySeasonController() : base(new RptPurchaseItemQuerySeasonAppService())
+        {
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using System.Net.Http;
+using System.Web.Http;
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.Rpt;
+
+namespace EVMETOR.ESHOP5.WebApi.Rpt
+{
+    /// <summary>
+    /// 按款汇总统计表
+    /// </summary>
+    public class RptSKUAnalysisSummaryItemController : BaseReportController<RptSKUAnalysisSummaryDTO>
+    {
+        /// <summary> 
+        /// Initializes a new instance of the <see cref="RptSKUAnalysisSummaryItemController"/> class. 
+        /// </summary> 
+        public RptSKUAnalysisSummaryItemController() : base(new RptSKUAnalysisSummaryAppService())
+        { }
+    }
+}

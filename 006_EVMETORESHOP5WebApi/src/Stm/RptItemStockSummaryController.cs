@@ -1,0 +1,18 @@
+using EVMETOR.ESHOP5.Application.Stm;
+using EVMETOR.ESHOP5.Application.Stm.Interfaces;
+
+namespace EVMETOR.ESHOP5.WebApi.Stm
+{
+    /// <summary>
+    /// 商品库存汇总
+    /// </summary>
+    public class RptItemStockSummaryController : BaseReportController<RptItemStockSummaryDTO>
+    {
+        /// <summary>
+        /// Wires this endpoint to the item stock summary service; all actions come from
+        /// BaseReportController.
+        /// </summary>
+        public RptItemStockSummaryController()
+            : base(new RptItemStockSummaryAppService()) { }
+    }
+}

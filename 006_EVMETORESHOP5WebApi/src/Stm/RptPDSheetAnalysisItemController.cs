@@ -1,0 +1,18 @@
+using EVMETOR.ESHOP5.Domain.Pfl;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Application.Stm;
+using EVMETOR.ESHOP5.Application.CheckStore;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
+using Newtonsoft.Json.Linq;
+
+namespace EVMETOR.ESHOP5.WebApi.Stm
+{
+    /// <summary>
+    /// Stocktake difference analysis by item; all endpoints inherited.
+    /// </summary>
+    public class RptPDSheetAnalysisItemController : BaseReportController<RptPDSheetAnalysisItemDTO>
+    {
+        public RptPDSheetAnalysisItemController() : base(new RptPDSheetAnalysisItemAppService()) { }
+    }
+}

@@ -1,0 +1,62 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Vip;
+using EVMETOR.ESHOP5.PublicComponent;
+
+namespace EVMETOR.ESHOP5.WebApi.Vip
+{
+    /// <summary>
+    /// Report controller for item summaries. Each endpoint adds the session's member-only flag and
+    /// sale restriction to the request before calling the base.
+    /// </summary>
+    public class RptSaveComsumItemSumController : BaseReportController<RptSaveComsumItemSumDTO>
+    {
+        public RptSaveComsumItemSumController() : base(new RptSaveComsumItemSumAppService())
+        {
+        }
+
+        /// <summary>
+        /// Adding a key that already exists makes JObject.Add throw, so the client cannot send
+        /// these three fields itself. Their values always come from the session.
+        /// </summary>
+        public override GridResponseDTO<RptSaveComsumItemSumDTO> Query(JObject data)
+        {
+            data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
+            data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
+            data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
+            return base.Query(data);
+        }
+
+        /// <summary>
+        /// Same restrictions as Query, so the printed rows match the grid.
+        /// </summary>
+        public override QueryListResponseDTO<RptSaveComsumItemSumDTO> QueryPrintData(JObject data)
+        {
+            data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
+            data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
+            data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
+            return base.QueryPrintData(data);
+        }
+
+        /// <summary>
+        /// Same restrictions as Query, so the exported rows match the grid.
+        /// </summary>
+        public override ExportResponseDTO Export(JObject data)
+        {
+            data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
+            data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
+            data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
+            return base.Export(data);
+        }
+
+        /// <summary>
+        /// Same restrictions as Query, so the summary totals cover the same rows.
+        /// </summary>
+        public override QueryOneResponseDTO<bool> CreateReportSum(JObject data)
+        {
+            data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
+            data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
+            data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
+            return base.CreateReportSum(data);
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Vip;
+using EVMETOR.ESHOP5.PublicComponent;
+
+namespace EVMETOR.ESHOP5.WebApi.Vip
+{
+    /// <summary>
+    /// Report controller for payment summaries. Each endpoint adds the session's member-only flag
+    /// and sale restriction to the request before calling the base.
+    /// </summary>
+    public class RptSaveComsumPaySumController : BaseReportController<RptSaveComsumPaySumDTO>
+    {
+        public RptSaveComsumPaySumController() : base(new RptSaveComsumPaySumAppService())
+        {
+        }
+
+        /// <summary>
+        /// The three keys are added, not set, so a request that already has any of them throws. The
+        /// values cannot be supplied by the client.
+        /// </summary>
+        public override GridResponseDTO<RptSaveComsumPaySumDTO> Query(JObject data)
+        {
+            data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
+            data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
+            data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
+            return base.Query(data);
+        }
+
+        /// <summary>
+        /// Same restrictions as Query, so the printed rows match the grid.
+        /// </summary>
+        public override QueryListResponseDTO<RptSaveComsumPaySumDTO> QueryPrintData(JObject data)
+        {
+            data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
+            data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
+            data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
+            return base.QueryPrintData(data);
+        }
+
+        /// <summary>
+        /// Same restrictions as Query, so the exported rows match the grid.
+        /// </summary>
+        public override ExportResponseDTO Export(JObject data)
+        {
+            data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
+            data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
+            data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
+            return base.Export(data);
+        }
+
+        /// <summary>
+        /// Same restrictions as Query, so the summary totals cover the same rows.
+        /// </summary>
+        public override QueryOneResponseDTO<bool> CreateReportSum(JObject data)
+        {
+            data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
+            data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
+            data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
+            return base.CreateReportSum(data);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Vip;
+namespace EVMETOR.ESHOP5.WebApi.Vip
+{
+    /// <summary>
+    ///会员卡联营款式进销日明细报表
+    /// </summary>
+    public class RptVipCustomerJointBranchDateController : BaseReportController<RptVipCustomerJointBranchDateDTO>
+    {
+        /// <summary>
+        /// All report behaviour comes from the base class working over this app service.
+        /// </summary>
+        public RptVipCustomerJointBranchDateController()
+            : base(new RptVipCustomerJointBranchDateAppService())
+        {
+
+        }
+        /// <summary>
+        /// The override exists only to attach the "vafunc_19" permission check, and the body just
+        /// delegates to the base.
+        /// </summary>
+        [System.Web.Http.HttpPost]
+        [EVMETOR.ESHOP5.Application.ValueAddedActionFilter(ValueAdded = "vafunc_19")]
+        public override GridResponseDTO<RptVipCustomerJointBranchDateDTO> Query(JObject data)
+        {
+            
+            return base.Query(data);
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Vip;
+using System.Web.Http;
+
+using EVMETOR.ESHOP5.Domain;
+using EVMETOR.ESHOP5.Domain.Core.Repository;
+using EVMETOR.ESHOP5.Common;
+using EntityState = EVMETOR.ESHOP5.Common.EntityState;
+using EVMETOR.ESHOP5.Application;
+using EVMETOR.ESHOP5.Infrastructure;
+using EVMETOR.ESHOP5.Application.Core.DataRights;
+using EVMETOR.ESHOP5.PublicComponent.DataRights;
+using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common.Extension;
+using EVMETOR.ESHOP5.PublicComponent;
+
+namespace EVMETOR.ESHOP5.WebApi.Vip
+{
+    /// <summary>
+    /// 会员评价-对商品的评价查询控制器
+    /// </summary>
+    public class RptVipPJQueryForItemController : BaseReportController<RptVipPJQueryForItemDTO>
+    {
+        /// <summary>
+        /// Report of member reviews of goods. Only the grid query is overridden.
+        /// </summary>
+        public RptVipPJQueryForItemController()
+            : base(new RptVipPJQueryForItemAppService())
+        {
+
+        }
+
+        /// <summary>
+        /// 查询
+        /// </summary>
+        /// <param name="data"></param>
+        /// <returns></returns>
+        [ValueAddedActionFilter(ValueAdded = "vafunc_19")]
+        public override GridResponseDTO<RptVipPJQueryForItemDTO> Query(JObject data)
+        {
+            return base.Query(data);
+        }
+
+    }
+}
