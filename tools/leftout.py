@@ -51,8 +51,9 @@ def main():
         reffile = "/tmp/leftout-refs.txt"
         open(reffile, "w").write("\n".join(refs) + "\n")
         skip = repeats(proj)
-        files = sorted(f for f in glob.glob(os.path.join(proj, "src", "**", "*.cs"), recursive=True)
-                       if os.path.normpath(f) not in skip)
+        base = os.path.join(proj, "src") if os.path.isdir(os.path.join(proj, "src")) else proj
+        files = sorted(f for f in glob.glob(os.path.join(base, "**", "*.cs"), recursive=True)
+                       if os.path.normpath(f) not in skip and "/obj/" not in f and "/bin/" not in f)
         out, reasons = set(), {}
         while True:
             listfile = "/tmp/leftout-files.txt"
@@ -72,8 +73,8 @@ def main():
         groups = collections.defaultdict(list)
         for f in sorted(out):
             rel = os.path.relpath(f, proj)
-            parts = rel.split(os.sep)
-            groups[parts[1] if len(parts) > 2 else "Root"].append((rel, reasons[f]))
+            parts = os.path.relpath(f, base).split(os.sep)
+            groups[parts[0] if len(parts) > 1 else "Root"].append((rel, reasons[f]))
         os.makedirs(os.path.join(proj, "LeftOut"), exist_ok=True)
         for mod, items in groups.items():
             with open(os.path.join(proj, "LeftOut", mod + ".props"), "w", encoding="utf-8") as w:

@@ -11,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.Common;
 using EVMETOR.ISHOP4.MODEL;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Common.Extend;
 namespace EVMETOR.ESHOP5.Application
 {
     /*该对象为大屏首页数据集合对象*/

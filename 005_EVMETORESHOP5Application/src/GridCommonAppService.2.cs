@@ -18,23 +18,8 @@ namespace EVMETOR.ESHOP5.Application
     /// <summary>
     /// 表格应用服务
     /// </summary>
-    public class GridCommonAppService : BaseAppService
+    public partial class GridCommonAppService : BaseAppService
     {
-        /// <summary>
-        /// Item property settings that decide which pro_code columns are added.
-        /// </summary>
-        private IItemSettingService _iSet = null;
-        /// <summary>
-        /// System settings read by DealSystemSetting for the item picker grid.
-        /// </summary>
-        private ISysSettingService _sysSet = null;
-
-        public GridCommonAppService()
-            : base()
-        {
-            _iSet = new ItemSettingService();
-            _sysSet = new SysSettingService();
-        }
 
         /// <summary>
         /// 保存列表列配置
@@ -85,22 +70,6 @@ namespace EVMETOR.ESHOP5.Application
                 err = exp.Message;
                 return false;
             }
-        }
-
-        private t_sys_grid_column_setting CreateColumnSetting(GridColumnDTO dto, string operId)
-        {
-            return new t_sys_grid_column_setting()
-            {
-                field = dto.field,
-                flag = dto.flag,
-                hidden = dto.hidden.HasValue ? (dto.hidden.Value ? "1" : "0") : "0",
-                orderIndex = dto.orderIndex,
-                sortable = dto.sortable.HasValue ? (dto.sortable.Value ? "1" : "0") : "0",
-                title = dto.title,
-                width = dto.width,
-                operId = operId,
-                isPrint = dto.isPrint
-            };
         }
 
 
@@ -504,95 +473,6 @@ namespace EVMETOR.ESHOP5.Application
             }
         }
 
-        /// <summary>
-        /// 获取系统默认的表格列定义(API,不根据操作员权限进行过滤)
-        /// </summary>
-        /// <param name="gridFlag"></param>
-        /// <param name="sheetType"></param>
-        /// <returns></returns>
-        public virtual List<GridColumnDTO> LoadDefaultGridColumns(string gridFlag, string sheetType, string operId, string gridPattern = null)
-        {
-            List<GridColumnDTO> retDtos = new List<GridColumnDTO>();
-            try
-            {
-                //处理云报表
-                if (gridFlag == "YunReport")
-                {
-                    var file = YunReportUtils.GetReportFileInfo(sheetType, YunReportFileType.GridJson);
-                    gridFlag = file.LocalFileBaseName;
-                }
-                // Unlike the operator-specific load, patch flags without a default layout return
-                // an empty list here.
-                if (!ColsDefaultSetting.DefaultExists(gridFlag)) return retDtos;
-                List<t_sys_grid_column_setting> retCols = ColsDefaultSetting.Clone(gridFlag);
-
-                if (!string.IsNullOrEmpty(gridPattern))
-                {
-                    DealColumnsForGridPattern(gridPattern, gridFlag, retCols);
-                }
-
-                // No saved operator layout is applied and the list is not re-sorted, so columns
-                // come back in default order.
-                DealItemAdditionalProps(gridFlag, retCols);
-                DealColumnsWithOperRights(gridFlag, operId, sheetType, retCols);
-                DealGridColumnSpec(gridFlag, sheetType, retCols);
-                SpecialCustomerExtendHelper.DealColumns2SpecialCustomer(retCols, gridFlag, sheetType, operId);
-
-                List<GridColumnDTO> retDto = ConvertGridColumns(retCols);
-                if (retDto != null && retDto.Count > 0)
-                {
-                    retDtos.AddRange(retDto);
-                }
-                return retDtos;
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-        }
-
-        /// <summary>
-        /// 获取系统默认的表格列定义(API,不根据操作员权限进行过滤)
-        /// </summary>
-        /// <param name="gridFlag"></param>
-        /// <param name="sheetType"></param>
-        /// <returns></returns>
-        public virtual List<GridColumnDTO> LoadAllDefaultGridColumns(string gridFlag, string sheetType, string gridPattern = null)
-        {
-            // Uses the fixed operator id "1001" for the rights and special-customer steps.
-            return LoadDefaultGridColumns(gridFlag, sheetType, "1001", gridPattern);
-        }
-
-
-        /// <summary>
-        /// 获取指定唯一标识码和指定操作员的表格列定义（API，已经过系统基本权限过滤）
-        /// </summary>
-        /// <param name="gridFlag"></param>
-        /// <param name="operId"></param>
-        /// <returns></returns>
-        public virtual List<GridColumnDTO> LoadGridColumns(string gridFlag, string operId)
-        {
-            List<GridColumnDTO> retDtos = new List<GridColumnDTO>();
-            try
-            {
-                // No rights, spec or pattern handling here. Saved layout values are copied onto
-                // the columns, but the list is not re-sorted by the new orderIndex.
-                if (!ColsDefaultSetting.DefaultExists(gridFlag)) return retDtos;
-                List<t_sys_grid_column_setting> retCols = ColsDefaultSetting.Clone(gridFlag);
-                DealItemAdditionalProps(gridFlag, retCols);
-                CustomizeColumns(gridFlag, operId, retCols);
-                List<GridColumnDTO> retDto = ConvertGridColumns(retCols);
-                if (retDto != null && retDto.Count > 0)
-                {
-                    retDtos.AddRange(retDto);
-                }
-                return retDtos;
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-        }
 
         /// <summary>
         /// 栏目设置完后，栏目有对应权限管理的栏目显示与否,过滤隐藏权限对应的栏目
@@ -1014,21 +894,6 @@ namespace EVMETOR.ESHOP5.Application
                 return;
             }
             iGridColumnCtrl.DealColumnsWithOperRights(operId, cols);
-        }
-
-        /// <summary>
-        /// 处理表格单据样式
-        /// </summary>
-        /// <param name="gridPattern"></param>
-        /// <param name="gridFlag"></param>
-        /// <param name="cols"></param>
-        private void DealColumnsForGridPattern(string gridPattern, string gridFlag, List<t_sys_grid_column_setting> cols)
-        {
-            // The pattern factory's result is used without a null check.
-            IGridPatternFactory iGridPatternFactory = new GridPatternFactory(gridPattern);
-            var gridPatternCollumn = iGridPatternFactory.GridPatternCollumn(gridFlag);
-
-            gridPatternCollumn.DealColumns(cols);
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Common.ExceptionEx;
 
 namespace EVMETOR.ESHOP5.Application
 {

@@ -17,15 +17,8 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application
 {
-    public class ItemShowGroupAppService : BaseInfoAppService<ItemShowGroupYDTO, ItemShowGroupDTO, EVMETOR.ESHOP5.Entity.t_bd_tv_show_group>
+    public partial class ItemShowGroupAppService : BaseInfoAppService<ItemShowGroupYDTO, ItemShowGroupDTO, EVMETOR.ESHOP5.Entity.t_bd_tv_show_group>
     {
-        private IOperGrantService _operGrant;
-
-        public ItemShowGroupAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-        }
 
         protected override EVMETOR.ESHOP5.Entity.t_bd_tv_show_group CreateEntity(ItemShowGroupDTO dto, string operId)
         {
@@ -49,11 +42,6 @@ namespace EVMETOR.ESHOP5.Application
                 memo = dto.memo
             };
             return addEntity;
-        }
-
-        protected override void BeforeModify(EVMETOR.ESHOP5.Entity.t_bd_tv_show_group entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
         }
 
         protected override IQueryable<ItemShowGroupYDTO> CreateBaseEntityDTO(IQueryable<EVMETOR.ESHOP5.Entity.t_bd_tv_show_group> entities)
@@ -108,62 +96,6 @@ namespace EVMETOR.ESHOP5.Application
             }
         }
 
-        /// <summary>
-        /// A hook that lets subclasses change the rows before they are written; here it does
-        /// nothing.
-        /// </summary>
-        protected virtual void HandleExportDatas(List<ItemShowGroupYDTO> lst) { }
-
-        /// <summary>
-        /// 创建Excel文件地址
-        /// </summary>
-        /// <param name="rows"></param>
-        /// <param name="columns"></param>
-        /// <param name="formatters"></param>
-        /// <param name="styles"></param>
-        /// <param name="conditions"></param>
-        /// <returns></returns>
-        protected virtual string createExcel(List<EVMETOR.ESHOP5.Application.ItemShowGroupYDTO> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
-        {
-            // At 65535 rows or more the export switches to .xlsx, because an .xls sheet holds at
-            // most 65536 rows and one of them goes to the header.
-            bool is2007 = rows.Count() >= 65535;
-            string reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
-            string fileName = CreateFileName(reportName, is2007);
-            string dir = GetServerExportPath();
-            string filePath = Path.Combine(dir, fileName);
-
-            List<ExcelColumn> columns2 = columns.OrderBy(e => e.orderIndex).ToList();
-
-            if (is2007)
-            {
-                ExcelHelper.GenerateExcelXLSX<EVMETOR.ESHOP5.Application.ItemShowGroupYDTO>(rows, columns2, formatters, styles, filePath);
-            }
-            else
-            {
-                ExcelHelper.GenerateExcel<EVMETOR.ESHOP5.Application.ItemShowGroupYDTO>(rows, columns2, formatters, styles, filePath, false);
-            }
-
-            // The caller gets a path relative to the site, not the server path the file was
-            // written to.
-            string filepath = this.GetClientExportFilePath(fileName);
-            return filepath;
-        }
-
-        private string CreateFileName(string reportName, bool is2007 = false)
-        {
-            string fileName = string.Empty;
-            string extension = "xls";
-            if (is2007)
-            {
-                extension = "xlsx";
-            }
-            // The name has the pattern "<name>_yyyy-MM-dd_HHmmss.<ext>", so two exports of the
-            // same report in the same second get the same name.
-            fileName += String.Format("{0}_{1}.{2}", ToFileNamePart(reportName), DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), extension);
-            return fileName;
-        }
-
         private static string ToFileNamePart(string name)
         {
             // A null or empty name is returned as it is.
@@ -173,30 +105,6 @@ namespace EVMETOR.ESHOP5.Application
             // Characters that are invalid in a file name are replaced with '_', so a report name
             // taken from the request cannot break the path, e.g. "a/b" becomes "a_b".
             return new string(name.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
-        }
-
-        private string GetClientExportFilePath(string fileName)
-        {
-            return string.Format("ExportFiles/{0}", fileName);
-        }
-
-        private string GetServerExportPath()
-        {
-            // This needs HttpContext.Current, so it works only inside a web request; outside one
-            // it throws, and Export reports that as an error.
-            string path = HttpContext.Current.Server.MapPath("~/ExportFiles");
-            //添加文件夹权限
-            if (!Directory.Exists(path))
-            {
-                // Access rights are set only when the folder is first created; an existing folder
-                // keeps the rights it already has.
-                System.IO.DirectoryInfo di = Directory.CreateDirectory(path);
-                System.Security.AccessControl.DirectorySecurity ds = new System.Security.AccessControl.DirectorySecurity();
-                ds.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule("IIS_IUSRS", System.Security.AccessControl.FileSystemRights.Modify, System.Security.AccessControl.InheritanceFlags.ContainerInherit, System.Security.AccessControl.PropagationFlags.InheritOnly, System.Security.AccessControl.AccessControlType.Allow));
-                di.SetAccessControl(ds);
-            }
-
-            return path;
         }
 
         protected override IQueryable<EVMETOR.ESHOP5.Application.ItemShowGroupDTO> CreateBaseDetailEntityDTO(IQueryable<EVMETOR.ESHOP5.Entity.t_bd_tv_show_group> entities)

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application
     /// <summary>
     /// 商品展示组维护
     /// </summary>
-    public class ItemShowGroupAppService:BaseInfoAppService<ItemShowGroupYDTO, ItemShowGroupDTO, t_bd_tv_show_group>
+    public partial class ItemShowGroupAppService:BaseInfoAppService<ItemShowGroupYDTO, ItemShowGroupDTO, t_bd_tv_show_group>
     {
         private IOperGrantService _operGrant;
         public ItemShowGroupAppService()
@@ -27,78 +27,12 @@ namespace EVMETOR.ESHOP5.Application
             _operGrant = new OperGrantService();
         }
 
-        protected override t_bd_tv_show_group CreateEntity(ItemShowGroupDTO dto, string operId)
-        {
-            var entity = new t_bd_tv_show_group
-            {
-                group_id = dto.group_id,
-                group_name = dto.group_name,
-                group_picture =dto.group_picture,
-                memo = dto.memo,
-            };
-
-            return entity;
-        }
-
-        protected override t_bd_tv_show_group CreateEntityForDelete(ItemShowGroupYDTO dto)
-        {
-            var entity = new t_bd_tv_show_group
-            {
-                group_id = dto.group_id,
-                group_name = dto.group_name,
-                group_picture = dto.group_picture,
-                memo = dto.memo,
-            };
-
-            return entity;
-        }
-
 
         protected override void BeforeModify(t_bd_tv_show_group entity, string operId, string operName, string branchNo, string branchName)
         {
             base.BeforeModify(entity, operId, operName, branchNo, branchName);
         }
         #region 导出
-        /// <summary>
-        /// 导出
-        /// </summary>
-        /// <param name="exps"></param>
-        /// <param name="columns"></param>
-        /// <param name="conditions"></param>
-        /// <param name="orderBy"></param>
-        /// <param name="asc"></param>
-        /// <param name="filePath"></param>
-        /// <param name="error"></param>
-        /// <returns></returns>
-        public virtual bool Export(List<Expression<Func<ItemShowGroupYDTO, bool>>> exps,
-            List<ExcelColumn> columns,
-            Dictionary<string, JToken> conditions,
-            Expression<Func<ItemShowGroupYDTO, object>> orderBy, bool? asc,
-            ref string filePath, ref string error)
-        {
-            try
-            {
-                int total;
-                var rows = LoadData(exps, null, null, orderBy, asc, out total);
-                if (total == 0)
-                {
-                    error = "没有数据导出！";
-                    return false;
-                }
-                HandleExportDatas(rows);
-                var formatters = new Dictionary<string, ExcelColumnFormatter>();
-                var styles = new Dictionary<string, string>();
-                var sortedColumns = columns.OrderBy(e => e.orderIndex).ToList();
-                filePath = this.createExcel(rows, sortedColumns, formatters, styles, conditions);
-                return true;
-            }
-            catch (System.Exception ex)
-            {
-                error = ex.Message;
-                return false;
-            }
-
-        }
 
         /// <summary>
         /// 处理导出数据,由于帮助信息
@@ -186,54 +120,7 @@ namespace EVMETOR.ESHOP5.Application
             }
             return exportPath;
         }
-        /// <summary>
-        /// 查询组
-        /// </summary>
-        /// <param name="pid"></param>
-        /// <param name="curOperId"></param>
-        public List<ItemShowGroupYDTO> QueryGroups(string pid, string curOperId)
-        {
-            var dl = Repository.Query<t_bd_tv_show_group, decimal>(e => true, e => e.group_id);
-            var lst = dl.ToList().Select(b => this.ConvertGroup(b)).ToList();
-            return lst;
-        }
 
-        private ItemShowGroupYDTO ConvertGroup(t_bd_tv_show_group c)
-        {
-            ItemShowGroupYDTO dto = new ItemShowGroupYDTO
-            {
-                group_id = c.group_id,
-                group_name = c.group_name,
-                group_picture =c.group_picture,
-            };
-
-            return dto;
-        }
     }
 
-    public class ItemShowGroupDTO : BaseEntityDTO
-    {
-        public decimal group_id
-        {
-            get;
-            set;
-        }
-
-        public string group_name { get; set; }
-        public string group_picture { get; set; }
-        public string memo { get; set; }
-    }
-
-    public class ItemShowGroupYDTO : BaseEntityDTO
-    {
-        public decimal group_id
-        {
-            get;
-            set;
-        }
-
-        public string group_name { get; set; }
-        public string group_picture { get; set; }
-        public string memo { get; set; }
-    }
 }

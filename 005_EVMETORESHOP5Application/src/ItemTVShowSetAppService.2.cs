@@ -20,16 +20,8 @@ namespace EVMETOR.ESHOP5.Application
     /// once; the other members search the catalogue, list groups and open branches, and read or
     /// write t_sys_system settings.
     /// </summary>
-    public class ItemTVShowSetAppService : BaseInfoAppService<ItemShowListDTO, ItemShowDTO, t_bd_tv_show_item>
+    public partial class ItemTVShowSetAppService : BaseInfoAppService<ItemShowListDTO, ItemShowDTO, t_bd_tv_show_item>
     {
-        protected override t_bd_tv_show_item CreateEntity(ItemShowDTO dto, string operId)
-        {
-            return null;
-        }
-        protected override t_bd_tv_show_item CreateEntityForDelete(ItemShowListDTO dto)
-        {
-            return null;
-        }
 
         protected override IQueryable<ItemShowListDTO> CreateBaseEntityDTO(IQueryable<t_bd_tv_show_item> entities)
         {
@@ -70,77 +62,6 @@ namespace EVMETOR.ESHOP5.Application
             return t => t.item_no;
         }
 
-        /// <summary>
-        /// 保存电视商品
-        /// </summary>
-        /// <param name="data"></param>
-        /// <param name="err"></param>
-        /// <param name="focus"></param>
-        /// <returns></returns>
-        public bool Save(List<ItemShowListDTO> data, ref string err, FocusHelper focus = null)
-        {
-            // An empty or null list throws before the try block, so the caller gets an exception
-            // here instead of a false return. Clearing a group therefore cannot be done through
-            // this method.
-            if (data == null || data.Count == 0)
-            {
-                throw new ArgumentNullException("data");
-            }
-
-            List<t_bd_tv_show_item> t_bd_tv_show_items = new List<t_bd_tv_show_item>();
-            t_bd_tv_show_item t_bd_tv_show_item;
-
-            try
-            {
-                // 开启事务
-                using (System.Data.Entity.DbContextTransaction trans = this.Repository.Database.BeginTransaction())
-                {
-
-                    try
-                    {
-                        // Only data[0].group_id is cleared, so every entry in data is expected to
-                        // carry the same group_id. The delete and the inserts share one
-                        // transaction, so a failed insert rolls the delete back and the group
-                        // keeps its old list.
-                        this.Repository.Database.ExecuteSqlCommand("delete from t_bd_tv_show_item where group_id=@group_id",
-                        new System.Data.SqlClient.SqlParameter("@group_id", data[0].group_id));//确定分类唯一id把分类数据全部删出
-
-                        foreach (var item in data)
-                        {
-                            t_bd_tv_show_item = new t_bd_tv_show_item()
-                            {
-                                item_no = item.item_no,
-                                group_id = item.group_id
-                            };
-                            t_bd_tv_show_items.Add(t_bd_tv_show_item);
-                        }
-
-                        //把商品编号和商品分类存入数据库
-                        Repository.Add(t_bd_tv_show_items);
-                        Repository.Save();
-
-                        //提交事务
-                        trans.Commit();
-                    }
-                    catch (Exception ex)
-                    {
-                        //回滚事务
-                        trans.Rollback();
-                        // The outer catch turns this into err = message and a false return, so
-                        // callers of Save only see failures through err.
-                        throw ex;
-                    }
-                }
-
-                return true;
-            }
-            catch (Exception e)
-            {
-                err = e.Message;
-                return false;
-            }
-        }
-
         private List<Expression<Func<t_bd_tv_show_item, object>>> GetDetailUpdateProperties()
         {
             return new List<Expression<Func<t_bd_tv_show_item,object>>>() {
@@ -149,35 +70,6 @@ namespace EVMETOR.ESHOP5.Application
         }
 
 
-
-        /// <summary>
-        /// 查询电视商品分类
-        /// </summary>
-        /// <returns>电视商品分类集合</returns>
-        public List<Common.ItemClassDTO> QueryGroups(string pid,string curOperId)
-        {
-            //获取转换为自定义类对象集合后的电视商品分类查询结果
-            List<Common.ItemClassDTO> data_cls = this.Repository.Query<EVMETOR.ESHOP5.Entity.t_bd_tv_show_group, decimal>(
-                    e => true, e => e.group_id,
-                    true).ToList().Select(b => ConvertGroup(b)).ToList();        
-            return data_cls;
-        }
-        /// <summary>
-        /// 将数据库的数据转化为需要的对象类型
-        /// </summary>
-        /// <param name="c">需要转变的对象</param>
-        /// <returns>自定义对象类型</returns>
-        private Common.ItemClassDTO ConvertGroup(EVMETOR.ESHOP5.Entity.t_bd_tv_show_group c)
-        {
-            //返回一个电视商品分类对应的ItemClassDTO的对象
-            return new Common.ItemClassDTO()
-            {
-                id = ((c as EVMETOR.ESHOP5.Entity.t_bd_tv_show_group)).group_id.ToString(),
-                name = string.Format("[{0}]{1}", (c as EVMETOR.ESHOP5.Entity.t_bd_tv_show_group).group_id.ToString(),
-                        (c as EVMETOR.ESHOP5.Entity.t_bd_tv_show_group).group_name),
-                pid = ""
-            };
-        }
 
         /// <summary>
         /// 查询
@@ -639,26 +531,6 @@ namespace EVMETOR.ESHOP5.Application
 
         #region 商品浏览-电视商品管理
 
-        /// <summary>
-        /// 查询指定分组下的商品信息
-        /// 有精确查询对应商品的特征 
-        /// 有条码的按条码显示，没条码按货号显示，有实际的价格的按实际的价格显现，没有实际价格的按照设定价格显示
-        /// </summary>
-        /// <param name="groupId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        public List<ItemShowListDTO> QueryItems(decimal groupId, string branchNo)
-        {
-            // EF maps the result columns of pr_tv_item to ItemShowListDTO properties by name, so
-            // the procedure's column names must match those property names.
-            var b = Repository.Database.SqlQuery<ItemShowListDTO>(
-                "exec pr_tv_item @branch_no,@group_id",
-                 new System.Data.SqlClient.SqlParameter("@branch_no", branchNo),
-                 new System.Data.SqlClient.SqlParameter("@group_id", groupId)
-                ).ToList();
-            return b;
-        }
-
         #endregion
 
 
@@ -728,49 +600,5 @@ namespace EVMETOR.ESHOP5.Application
             return result;
         }
 
-        /// <summary>
-        /// 读取系统设置数据库参数
-        /// vip_price、base_price (基础零售价格)、sale_price(联盟门店零售价格)、price(电视设置为零售价)
-        /// </summary>
-        /// <param name="systemId"></param>
-        /// <returns></returns>
-        public string GetSystemValue(string systemId)
-        {
-            string result = "";
-            StringBuilder sql = new StringBuilder();
-            // An empty systemId returns "" without touching the database.
-            if (systemId != "")
-            {
-                sql.Append(" SELECT sys_var_value ");
-                sql.Append(" FROM t_sys_system    ");
-                sql.Append(" WHERE sys_var_id =@sys_var_id ");
-
-                List<string> list = Repository.Database.SqlQuery<string>(sql.ToString(),
-                    new System.Data.SqlClient.SqlParameter("@sys_var_id", systemId ?? "")).ToList();
-                if (list != null && list.Count > 0)
-                {
-                    object value = list.First();
-                    if (value != null)
-                    {
-                        result = value.ToString();
-                    }
-                    else
-                    {
-                        // A row that exists but holds a null value is read as "vip_price".
-                        result = "vip_price";
-                    }
-                }
-                else
-                {
-                    //没有初始化 默认设置vip价格 
-                    var sql1 = @"Insert into t_sys_system (sys_var_id, sys_var_value,sys_var_name) values ('vip_price_show', 'vip_price','')";
-                    // When the setting is missing, the row inserted is always vip_price_show =
-                    // 'vip_price', whatever systemId was asked for, and "vip_price" is returned.
-                    Repository.Database.ExecuteSqlCommand(sql1);
-                    result = "vip_price";//商品默认取值vip_price
-                }
-            }
-            return result;
-        }
     }
 }

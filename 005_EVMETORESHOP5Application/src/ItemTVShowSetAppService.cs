@@ -1,4 +1,3 @@
-using Evmetor.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application
     /// <summary>
     /// 商品展示模块设置
     /// </summary>
-    public class ItemTVShowSetAppService : BaseInfoAppService<ItemShowListDTO, ItemShowDTO, t_bd_tv_show_item>
+    public partial class ItemTVShowSetAppService : BaseInfoAppService<ItemShowListDTO, ItemShowDTO, t_bd_tv_show_item>
     {
         protected override t_bd_tv_show_item CreateEntity(ItemShowDTO dto, string operId)
         {
@@ -91,15 +90,6 @@ namespace EVMETOR.ESHOP5.Application
             }
         }
 
-        //更新当前
-        private List<Expression<Func<t_bd_tv_show_item, object>>> GetDetailUpdateProperties()
-        {
-            return new List<Expression<Func<t_bd_tv_show_item, object>>> 
-            { 
-                e => e.item_no
-            };
-        }
-
         /// <summary>
         /// 查询商品组
         /// </summary>
@@ -133,11 +123,6 @@ namespace EVMETOR.ESHOP5.Application
 
 
 
-        private IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
-        {
-            return items;
-        }
-
         /// <summary>
         /// 查询商品
         /// </summary>
@@ -157,43 +142,6 @@ namespace EVMETOR.ESHOP5.Application
             return result;
         }
 
-
-        public bool SetSystemValue(string sys_var_id, string sys_var_value)
-        {
-            try
-            {
-                EvmetorRepository rep = new EvmetorRepository();
-                //设置之前先判断是否存在,如果存在更新，不存在则插入
-                string b = null;
-                object obj = null;
-                b = "SELECT count(1) FROM t_sys_system WHERE sys_var_id =@sys_var_id";
-                // The count decides between insert and update; the check and the write are
-                // separate statements outside any transaction.
-                obj = rep.Database.SqlQuery<int>(b.ToString(), new System.Data.SqlClient.SqlParameter("@sys_var_id", sys_var_id ?? "")).ToList().First();
-                if(Convert.ToInt16(obj)<= 0)
-                {
-                    b = "Insert into t_sys_system (sys_var_id, sys_var_value,sys_var_name) values (@sys_var_id, @sys_var_value,'')";
-                }
-                else
-                {
-                    b = "Update t_sys_system set sys_var_value = @sys_var_value WHERE sys_var_id =@sys_var_id";
-
-                    // Both cache keys are removed only on update, so the next read of this setting
-                    // reloads the new value instead of a cached one.
-                    System.Web.HttpRuntime.Cache.Remove("Model_" + sys_var_id);
-                    System.Web.HttpRuntime.Cache.Remove(sys_var_id);
-                }
-                this.Repository.Database.ExecuteSqlCommand(b,
-                    new System.Data.SqlClient.SqlParameter("@sys_var_id", sys_var_id ?? ""),
-                    new System.Data.SqlClient.SqlParameter("@sys_var_value", sys_var_value ?? ""));
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-
-            return true;
-        }
 
 
         public string GetSystemValue(string systemId)

@@ -15,43 +15,6 @@ using System.Text;
 namespace EVMETOR.ESHOP5.Application
 {
     /// <summary>
-    /// 盘点单表身数据
-    /// </summary>
-    public class PickingVoucherDetail
-    {
-        public string sheet_no { get; set; }
-        public decimal flow_id { get; set; }
-        public string item_no { get; set; }
-        public decimal? real_qty { get; set; }
-        public decimal? large_qty { get; set; }
-        public decimal? org_real_qty { get; set; }
-        public string voucher_no { get; set; }
-        public string d_branch_no { get; set; }
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public string customer_no { get; set; }
-        public string customer_name { get; set; }
-        public string item_barcode { get; set; }
-        public DateTime? produce_date { get; set; }
-        public DateTime? valid_date { get; set; }
-        public string memo { get; set; }
-        public string item_state { get; set; }
-        public string item_subno { get; set; }
-        public string item_rem { get; set; }
-        public string item_name { get; set; }
-        public string item_subname { get; set; }
-        public string item_clsno { get; set; }
-        public string item_brand { get; set; }
-        public string unit_no { get; set; }
-        public string item_size { get; set; }
-        public string measure_flag { get; set; }
-        public decimal? purchase_spec { get; set; }
-        public string box_conn_qty { get; set; }
-        public string auto_sheettype { get; set; }
-        public string auto_custno { get; set; }
-        public string auto_dbranchno { get; set; }
-    }
-    /// <summary>
     /// 公用函数
     /// </summary>
     public class PubFuncAppService : BaseAppService

@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.Extend;
 namespace EVMETOR.ESHOP5.Application
 {
 }

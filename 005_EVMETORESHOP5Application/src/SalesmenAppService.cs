@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
-using EVMETOR.ESHOP5.Common.Extend;
 
 namespace EVMETOR.ESHOP5.Application
 {

@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using System.Transactions;
-using EVMETOR.ESHOP5.Common.Extend;
 using EVMETOR.ISHOP4.BLL;
 using System.Web;
 using EVMETOR.ISHOP4.MODEL;
@@ -12,7 +11,6 @@ using EVMETOR.ISHOP4.DAL;
 using Newtonsoft.Json;
   
 using Evmetor.Payments;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application
 {

@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

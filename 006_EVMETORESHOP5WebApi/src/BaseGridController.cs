@@ -235,7 +235,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 if (isSpecialFileExist)
                 {
                     //读取命名说明
-                    EVMETOR.ESHOP5.Common.XmlHelper xh = new Common.XmlHelper(specialfilepath);
+                    EVMETOR.ESHOP5.Common.XmlHelper xh = new EVMETOR.ESHOP5.Common.XmlHelper(specialfilepath);
                     // The menu-specific node path is MENU{menu_id}/MENU{sub_menu_id}, e.g.
                     // "MENU3/MENU12" for menu 3, sub menu 12.
                     string specialxmlnode = xh.GetXmlNodeText("MENU" + menu_id + "/MENU" + sub_menu_id);
@@ -250,7 +250,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 if (isCommonFileExist)
                 {
                     //读取公共说明
-                    EVMETOR.ESHOP5.Common.XmlHelper xh = new Common.XmlHelper(commonfilepath);
+                    EVMETOR.ESHOP5.Common.XmlHelper xh = new EVMETOR.ESHOP5.Common.XmlHelper(commonfilepath);
                     string commonxmlnode = xh.GetXmlNodeText("ALL");
                     if (!String.IsNullOrEmpty(commonxmlnode))
                     {

@@ -7,7 +7,6 @@ using System.Web.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Evmetor.Payments.Model;
-using Evmetor.Payments.Service;
 using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.eShopAPI;
@@ -24,16 +23,11 @@ using EVMETOR.ESHOP5.Domain.Report.Contract;
 using EVMETOR.ESHOP5.Domain.Report.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.Exceptions;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
-using EVMETOR.ESHOP5.PublicComponent.ViewModels;
-using EVMETOR.ESHOP5.PublicComponent.ViewModels.Receive;
 using EVMETOR.ESHOP5.Application.InterfaceSystem;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Application.WMS;
 using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Mobile.Consts;
-using EVMETOR.ESHOP5.PublicComponent.Common;
 
 namespace EVMETOR.ESHOP5.WebApi
 {
@@ -209,7 +203,7 @@ namespace EVMETOR.ESHOP5.WebApi
             }
             if (!string.IsNullOrEmpty(vafunc_36))
             {
-                var bol = LockOper.ValueAddedFunV2(workCode, vafunc_36, "", out strRetMsg);
+                var bol = LockOper.ValueAddedFunV2(workCode, vafunc_36, "", ref strRetMsg);
                 if (!bol)
                 {
                     if (string.IsNullOrEmpty(strRetMsg))

@@ -10,12 +10,8 @@ namespace EVMETOR.ESHOP5.Application.Adm
     /// <summary>
     /// 审核基础设置
     /// </summary>
-    public class AuditBaseSetAppService:BaseDataAppService<AuditBaseSetDTO, t_au_project_master>
+    public partial class AuditBaseSetAppService:BaseDataAppService<AuditBaseSetDTO, t_au_project_master>
     {
-        protected override t_au_project_master CreateEntity(AuditBaseSetDTO dto)
-        {
-            return new t_au_project_master() { sheet_id = dto.sheet_id, trans_type = dto.trans_type, sheet_name = dto.sheet_name, is_audited = dto.is_audited, max_cnt = dto.max_cnt, real_cnt = dto.real_cnt, is_amt = dto.is_amt, amt_type = dto.amt_type, table_name = dto.table_name };
-        }
 
         protected override IQueryable<AuditBaseSetDTO> CreateEntityDTO(IQueryable<t_au_project_master> entities, string query)
         {
@@ -27,12 +23,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
 
             var lm = iq.Select(t => new AuditBaseSetDTO() { sheet_id=t.sheet_id, trans_type=t.trans_type, sheet_name=t.sheet_name, is_audited=t.is_audited, max_cnt=t.max_cnt, real_cnt=t.real_cnt, is_amt=t.is_amt, amt_type=t.amt_type, table_name=t.table_name});
             return lm;
-        }
-
-        protected override Expression<Func<AuditBaseSetDTO, object>> CreateDefaultOrderByExpression()
-        {
-            // Lists are sorted by trans_type unless the caller asks for another order.
-            return e => e.trans_type;
         }
 
         /// <summary>
@@ -161,73 +151,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
         }
 
         /// <summary>
-        /// 提交节点审核设置
-        /// </summary>
-        /// <param name="node"></param>
-        /// <param name="lstOper"></param>
-        /// <returns></returns>
-        public bool ModifyAuditNode(AuditNodeSetDTO node, List<AuditOperSetDTO> lstOper, string operId, string operName, string branchNo, string branchName, ref string error)
-        {
-            if (node == null)
-                throw new ArgumentNullException("node");
-
-            try
-            {
-                // Both entity lists are built before the transaction opens, so a null lstOper or a
-                // failing conversion throws here and is reported through error before anything is
-                // written.
-                var entityDetail = CreateAuditNodeEntity(node);
-                var lstOperEntity = lstOper.Select(e => CreateAuditOperEntity(e)).ToList();
-
-                using (var trans =Repository.Database.BeginTransaction())
-                {
-                    // The step row is saved first; the operator rows are then rebuilt against the
-                    // same sheet_id and au_id.
-                    Repository.Update(entityDetail);
-                    Repository.Save();
-                    AfterModifyAuditNode(entityDetail, lstOperEntity, operId, operName, branchNo, branchName);
-                    // If anything before this line throws, the transaction is disposed without a
-                    // commit, so the step update and the operator delete are rolled back together.
-                    trans.Commit();
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// 更新操作员
-        /// </summary>
-        /// <param name="oper"></param>
-        /// <returns></returns>
-        public AuditOperSetDTO ModifyAuditOper(AuditOperSetDTO oper,string operId,string operName,string branchNo,string branchName,ref string error)
-        {
-            if (oper == null)
-                throw new ArgumentNullException("oper");
-            try
-            {
-                var entityOper = CreateAuditOperEntity(oper);
-
-                // Not wrapped in a transaction. The input DTO is returned as given, not re-read
-                // from the database.
-                Repository.Update(entityOper);
-                Repository.Save();
-                return oper;
-            }
-            catch (Exception ex)
-            {
-                // On failure the caller gets null, with the message in error.
-                error = ex.Message;
-                return null;
-            }
-        }
-
-        /// <summary>
         /// 从DTO创建审核节点实体
         /// </summary>
         /// <param name="data"></param>
@@ -241,21 +164,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
                 au_id=data.au_id,
                 is_pointed=data.is_pointed,
                 memo=data.memo
-            };
-        }
-
-        /// <summary>
-        /// 从DTO创建审核操作员实体
-        /// </summary>
-        /// <param name="data"></param>
-        /// <returns></returns>
-        private t_au_project_operlist CreateAuditOperEntity(AuditOperSetDTO data)
-        {
-            return new t_au_project_operlist() {
-                sheet_id=data.sheet_id,
-                au_id=data.au_id,
-                oper_id=data.oper_id,
-                check_amt=data.check_amt
             };
         }
 

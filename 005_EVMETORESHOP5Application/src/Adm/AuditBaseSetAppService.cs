@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Common.Models;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 
@@ -14,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
     /// Approval setup service for one document type: its limits and amount settings, plus the steps
     /// and approvers beneath it.
     /// </summary>
-    public class AuditBaseSetAppService : BaseDataAppService<AuditBaseSetDTO, t_au_project_master>
+    public partial class AuditBaseSetAppService : BaseDataAppService<AuditBaseSetDTO, t_au_project_master>
     {
 
         protected override t_au_project_master CreateEntity(AuditBaseSetDTO dto)
@@ -38,9 +37,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
         {
             // Lists of document types are sorted by trans_type unless another order is requested.
             return e => e.trans_type;
-        }
-        protected override void AfterModify(t_au_project_master entity, string operId, string operName, string branchNo, string branchName)
-        {
         }
 
         /// <summary>
@@ -112,17 +108,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
             }
         }
 
-        private t_au_project_detail CreateAuditNodeEntity(AuditNodeSetDTO data)
-        {
-            return new t_au_project_detail()
-            {
-                sheet_id=data.sheet_id,
-                au_id=data.au_id,
-                is_pointed=data.is_pointed,
-                memo=data.memo
-            };
-        }
-
         /// <summary>
         /// 创建审核人员对象
         /// </summary>
@@ -137,35 +122,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
                 oper_id=data.oper_id,
                 check_amt=data.check_amt
             };
-        }
-
-        /// <summary>
-        /// 设置基础资料审核节点保存之后的处理函数
-        /// </summary>
-        /// <param name="entity"></param>
-        /// <param name="lstOperEntity"></param>
-        private void AfterModifyAuditNode(t_au_project_detail entity, List<t_au_project_operlist> lstOperEntity
-            , string operId, string operName, string branchNo, string branchName)
-        {
-            //确保指定的节点的审核权限人员为空
-            string deleteSql = "DELETE FROM t_au_project_operlist WHERE sheet_id=@sheet_id AND au_id=@au_id";
-            // Clears every approver row for this sheet_id and au_id before any insert, so saving
-            // the same list twice never duplicates rows and removed staff do not linger.
-            this.Repository.Database.ExecuteSqlCommand(deleteSql, new object[]
-            {
-                new SqlParameter("@sheet_id", entity.sheet_id),
-                new SqlParameter("@au_id", entity.au_id)
-            });
-
-            // When is_pointed is "0" the step has no named approvers, so the delete above leaves
-            // its staff list empty and lstOper is ignored.
-            if (entity.is_pointed == "0")
-            {
-                return;
-            }
-
-            Repository.Add(lstOperEntity);
-            Repository.Save();
         }
 
     }

@@ -1,4 +1,3 @@
-using Evmetor.Payments.MobileValue;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,11 +5,9 @@ using System.Web;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.IO;
-using EVMETOR.ESHOP5.PublicComponent.Common;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http.Headers;
-using EVMETOR.ISHOP.BLL;
 using System.Data.SqlClient;
 using JALVINO.Mall.Service;
 using EVMETOR.ESHOP5.Entity;
@@ -21,13 +18,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
     public partial class OperAppService:BaseAppService
     {
         private Infrastructure.Repositories.EvmetorRepository _rep = new Infrastructure.Repositories.EvmetorRepository();
-        private Domain.Admin.Contract.IOperGrantService _operGrant;
-        private Domain.Admin.Contract.ISysSettingService _sysSet;
-        private Domain.Admin.Contract.ITipMessageService _tipMsg;
-        private Domain.Admin.Contract.IHomeSheetService _homeSheet;
-        private Domain.Admin.Contract.ILogOutService _logOut;
-        private Domain.Admin.Contract.IOperService _operSrv;
-        private ShowOnlineWebThirdPartControlService _onlineShowWebService;
         public OperAppService()
         {
             this._operGrant = new Domain.Admin.Implement.OperGrantService();
@@ -43,18 +33,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
             this._onlineShowWebService = new ShowOnlineWebThirdPartControlService(_rep, this._sysSet);
         }  
 
-        public List<Domain.Admin.Contract.OperationRights> GetMenuById(string operId, string tradeType)
-        {
-            //取操作员对应的权限
-            return _operGrant.GetOperationRights(operId, tradeType);
-        }
-
-        public List<Domain.Admin.Contract.OperationRights> GetMenuByMenuIds(List<string> menuIds, string operId, string tradeType)
-        {
-            //取操作员对应的权限
-            return _operGrant.GetOperationRights(menuIds, operId, tradeType);
-        }
-
         public LoginInfoDOT GetLoginInfo()
         {
             LoginInfoDOT loginInfo = new LoginInfoDOT();
@@ -65,22 +43,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
             return loginInfo;
         } 
 
-        public Domain.Admin.Contract.MailMsgData GetMailMsg(string operId, string tradeType, string branch, bool isArea, string branchArea)
-        {
-            return _tipMsg.GetMailMsgs(operId, tradeType, branch,  isArea, branchArea);
-        }
-
-        public List<Domain.Admin.Contract.TipModData> GetNoticeTip(string operId, string branch,string tradeType,string  dataGrant,  string dataItemClsv,string  dataItemBrandv,bool isArea, string branchAreav)
-        {
-            var tip= _tipMsg.GetNoticeTip(operId,  branch,tradeType,dataGrant,dataItemClsv,dataItemBrandv,isArea, branchAreav);
-            return tip;
-        }
-
-        public List<Domain.Admin.Contract.TipModData> GetNoticeTip(string operId)
-        {
-            var tip = _tipMsg.GetNoticeTip(operId);
-            return tip;
-        }
         /// <summary>
         /// Returns the first tip for the operator, narrowed to menu_id when one is given. If
         /// nothing matches, it returns a placeholder with IsShow=false so callers always get an
@@ -106,222 +68,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
             return result;
         }
 
-        public List<Domain.Admin.Contract.TipModData> GetUnApproveSheetTip(string operId, string branch, string tradeType, string dataGrant, string dataItemClsv, string dataItemBrandv, bool isArea, string branchAreav)
-        {
-            var tip = _tipMsg.GetUnApproveSheetTip(operId, branch,tradeType,dataGrant,dataItemClsv,dataItemBrandv,isArea, branchAreav);
-            return tip;
-        }
-
-        public List<Domain.Admin.Contract.TipModData> GetUnApproveSheetTip(string operId)
-        {
-            var tip = _tipMsg.GetUnApproveSheetTip(operId);
-            return tip;
-        }
-
-        public Domain.Admin.Contract.SaleStatistic GetHomeSaleSheet(DateTime beginDate, DateTime endDate,string branchNo)
-        {
-            var sheetSale = _homeSheet.SaleStatistics(beginDate, endDate,branchNo);
-
-            return sheetSale;
-        }
-
-        /// <summary>
-        /// Returns home-page sales figures for the operator and date flag, with fields cleared
-        /// according to the operator's price rights.
-        /// </summary>
-        public Domain.Admin.Contract.SaleStatistic GetHomeSaleSheet(string operId, string dateFlag, string branchNo)
-        {
-            if (string.IsNullOrEmpty(operId) || string.IsNullOrEmpty(dateFlag))
-            {
-                return new Domain.Admin.Contract.SaleStatistic() { };
-            }
-
-            // GetOperator is assumed to return a record; a null result would throw on the next
-            // line.
-            var oper = _operSrv.GetOperator(operId);
-            // An operator whose home_data_flag is "0" gets an empty statistic. Empty operId or
-            // dateFlag also return one before any lookup is made.
-            if (oper.home_data_flag == "0")
-            {
-                return new Domain.Admin.Contract.SaleStatistic() { };
-            }
-
-            var sheetSale = _homeSheet.SaleStatistics(operId, dateFlag, branchNo);
-
-
-            var grantService = new Domain.Admin.Implement.OperGrantService();
-            var grantPriceDatas = grantService.GetPriceRights(operId);
-            // Price rights are checked per operator. The profit figure is zeroed unless the rights
-            // contain NoWholesale or NoRetail. The amount is zeroed unless they contain
-            // NoWholesale or NoCostPrice. Math.Round(0m, 2) simply yields 0.00.
-            if (!grantPriceDatas.Contains(Domain.Admin.Contract.PriceGrantType.NoWholesale)
-               && !grantPriceDatas.Contains(Domain.Admin.Contract.PriceGrantType.NoRetail))
-            {
-                sheetSale.SaleSaleProfitAmt = Math.Round(0m, 2);
-            }
-
-            if (!grantPriceDatas.Contains(Domain.Admin.Contract.PriceGrantType.NoWholesale)
-               && !grantPriceDatas.Contains(Domain.Admin.Contract.PriceGrantType.NoCostPrice))
-            {
-                sheetSale.SaleAmt = Math.Round(0m, 2);
-            }
-
-            return sheetSale;
-        }
-
-        public Domain.Admin.Contract.GrantBranch GetGrantBranch(string operId, string loginBranchNo, bool isAreaOper, string branchAreaNo)
-        {
-            var grantBranch = _operGrant.GetGrantBranch(operId, loginBranchNo,isAreaOper, branchAreaNo);
-
-            return grantBranch;
-        }
-
-        public Domain.Admin.Contract.GrantBranch GetGrantBranch1(string operId, string loginBranchNo, bool isAreaOper, string branchAreaNo, string type="-1")
-        {
-            var grantBranch = _operGrant.GetGrantBranch1(operId, loginBranchNo, isAreaOper, branchAreaNo,type);
-
-            return grantBranch;
-        }
-        public void RecordLastOperTime(string operId)
-        {
-            _logOut.RecordLastTime(operId);
-        }
-
-        public t_sys_customer GetRegisterCustomer()
-        {
-           // Returns the first customer row, or null when the table is empty.
-           return Repository.t_sys_customer.FirstOrDefault();
-        }
-
-        /// <summary>
-        /// Builds per-hour counts of distinct sale flows for yesterday and today, limited to
-        /// sell_way A, B and C and to the branches the operator may see.
-        /// </summary>
-        public ChartTimeSaleDTO GetTimeSaleForChart(string operId, string loginBranchNo, bool isAreaOper, string branchAreaNo)
-        {
-            ChartTimeSaleDTO rt = new ChartTimeSaleDTO();
-            // Each query groups by hour and shifts it by one, so aHour runs 1..24 and index 0 of
-            // the result arrays stays unused. aDay tags the row: -1 is yesterday, 1 is today. The
-            // {0} slot takes the same branch filter in both halves, so both days are always
-            // filtered alike.
-            string strsql = @"select aDay=-1, aHour = DATEPART(hh,oper_date)+1,aCount = count(distinct flow_no)
-                        from   t_rm_saleflow
-                        where  
-                        sell_way in ('A','B','C') 
-                        and (oper_date BETWEEN @ytbeginDate and @ytendDate ) 
-                        {0}
-                        group by DATEPART(hh,oper_date)
-                        union all
-                        select aDay=1, aHour = DATEPART(hh,oper_date)+1,count = count(distinct flow_no) 
-                        from   t_rm_saleflow
-                        where  
-                        sell_way in ('A','B','C') 
-                        and (oper_date BETWEEN @tdbeginDate and @tdendDate ) 
-                        {0}
-                        group by DATEPART(hh,oper_date)";
-            
-           // Yesterday's window is 00:00:00 to 23:59:59 of the day before the local server date.
-           // BETWEEN is inclusive at both ends, so a sale stamped in the last fraction of a second
-           // after 23:59:59 falls outside both days.
-           DateTime ytbeginDate = DateTime.Parse(DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd 00:00:00"));
-           DateTime ytendDate = DateTime.Parse(DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd 23:59:59"));
-           DateTime tdbeginDate = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd 00:00:00"));
-           DateTime tdendDate = DateTime.Parse(DateTime.Now.ToString("yyyy-MM-dd 23:59:59"));
-
-           Domain.Admin.Contract.GrantBranch grantBranch = GetGrantBranch2(operId, loginBranchNo,isAreaOper, branchAreaNo, "0");
-           string branchNo = null;
-
-           if (!grantBranch.IsAllBranch)
-           {
-               if (grantBranch.GrantBranchList.Count > 1)
-               {
-                   // Branch numbers are compared on their first four characters, so "0001A" and
-                   // "0001B" both match a grant for "0001". The list form puts the grant condition
-                   // text into the SQL directly, and only the single-branch form goes through a
-                   // parameter.
-                   strsql = string.Format(strsql, " and left(branch_no,4) in (" + grantBranch.GrantBranchConditionStr("", "branch_no") + ")");
-               }
-               else
-               {
-                   // With exactly one granted branch, @branchNo is bound further down. This
-                   // assumes GrantBranchList is not empty when IsAllBranch is false, because index
-                   // 0 is read without a check.
-                   branchNo = grantBranch.GrantBranchNoList()[0] ?? "";
-                   strsql = string.Format(strsql, " and left(branch_no,4)=@branchNo");
-               }
-               
-           }
-           else
-           {
-               // A neutral filter keeps the placeholder filled, so the statement has the same
-               // shape for all-branch operators.
-               strsql = string.Format(strsql, " and 1=1 ");
-           }
-
-           
-           List<SqlParameter> paraList = new List<SqlParameter> { new SqlParameter("@ytbeginDate", ytbeginDate),
-                                                                  new SqlParameter("@ytendDate", ytendDate),
-                                                                  new SqlParameter("@tdbeginDate", tdbeginDate),
-                                                                  new SqlParameter("@tdendDate", tdendDate)
-                                                                 };
-           // @branchNo is added only when the single-branch form was chosen. Adding it in the
-           // other cases would pass an unused parameter.
-           if (branchNo != null)
-           {
-               paraList.Add(new SqlParameter("@branchNo", branchNo));
-           }
-
-           // The transaction only sets read-uncommitted isolation for the chart query. It is never
-           // committed, and it is rolled back when disposed, which is harmless because nothing is
-           // written. Counts may include rows from uncommitted sales.
-           using (var tx = Repository.Database.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted))
-            {
-            try
-            {
-                var qresult = Repository.Database.SqlQuery<ChartTimeSaleRptDTO>(strsql, paraList.ToArray());
-                var qList = qresult.ToList();
-                var qYtList = qList.Where(t => t.aDay == -1).ToList();
-                var qTdList = qList.Where(t => t.aDay == 1).ToList();
-               
-                //昨日
-                if (qYtList.Count > 0)
-                {
-                    // The loop starts at 1 to match the 1-based aHour. For example, sales between
-                    // 09:00 and 09:59 arrive as aHour=10 and land in slot 10. Hours with no rows
-                    // keep the zero set when the array was created.
-                    for (int i = 1; i < rt.YesterdaySale.Length;i++ )
-                    {
-                        var ytrpt = qYtList.Where(t => t.aHour == i).FirstOrDefault();
-                        if (ytrpt != null)
-                        {
-                            rt.YesterdaySale[i] = ytrpt.aCount;
-                        }
-                    }
-                }
-
-                //本日
-               
-                if (qTdList.Count > 0)
-                {
-                    for (int i = 1; i < rt.TodaySale.Length; i++)
-                    {
-                        var tdrpt = qTdList.Where(t => t.aHour == i).FirstOrDefault();
-                        if (tdrpt != null)
-                        {
-                            rt.TodaySale[i] = tdrpt.aCount;
-                        }
-                    }
-                }
-            }
-            catch (Exception error)
-            {
-                throw error;
-            }
-
-            }
-            return rt;
-        }
-       
 
         #region 个人中心
 
@@ -344,41 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
             return ConfigManager.GetDBConfig<string>(varId, defaultVal);
         }
 
-        /// <summary>
-        ///  获取手机端二维码
-        /// </summary>
-        /// <returns></returns>
-        public string GetQcodeUrl(string operId, string tradeType, string branch, bool isArea, string branchArea)
-        {
-            return this.SetQcodeCreate(operId);
-        }
-
       
-        /// <summary>
-        ///  只生成一次,用户请求第二次的时候返回最后保存的地址。
-        /// </summary>
-        /// <returns></returns>
-        public string SetQcodeCreate(String operId)  //生成二维码后缀对应的URL地址路径
-        {
-            string filePath = "../../PhoneWeb/image/";
-            string memberQR = GetSystemValByVarId("sys_mobile2_name");
-            string wechatPayName = memberQR == "" ? "PhoneWeb2.png" : memberQR;
-            string qccodeUrl = "";
-
-            // MapPath resolves two levels up, while the returned URL is one level up. The two
-            // paths are meant for different bases: the server disk and the caller's page.
-            FileInfo fi = new FileInfo(HttpContext.Current.Server.MapPath(filePath + wechatPayName));
-            if (fi.Exists)
-            {
-                qccodeUrl = "../PhoneWeb/image/" + wechatPayName;// 移动APP
-            }
-            else {
-                qccodeUrl = "../PhoneWeb/image/" + GetQrCode(operId);// 移动APP
-            }
-
-            return qccodeUrl;
-        }
-
         /// <summary>
         ///  生成手机端二维码图片并保存文件名
         /// </summary>
@@ -455,37 +167,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
             _sysSet.UpdateOrAddSystemValByVarId(entity);
 
             return newFileName;
-        }
-
-        /// <summary>
-        /// Downloads an image from reqUrl and saves it as JPEG at fileUrl. Any failure returns
-        /// false, and the response stream is always closed.
-        /// </summary>
-        private bool ReqPicUrl(string reqUrl, string fileUrl)
-        {
-            System.IO.Stream responseStream = null;
-            try
-            {
-                var req = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(reqUrl);
-                responseStream = req.GetResponse().GetResponseStream();
-                var image = System.Drawing.Image.FromStream(responseStream);
-                image.Save(fileUrl, System.Drawing.Imaging.ImageFormat.Jpeg);
-                image.Dispose();
-                return true;
-            }
-            catch
-            {
-                return false;
-            }  
-            finally
-            {
-                if (responseStream != null)
-                {
-                    responseStream.Close();
-                    responseStream.Dispose();
-                }
-            }
-          
         }
 
         #endregion

@@ -22,13 +22,8 @@ using Gma.QrCodeNet.Encoding.Windows.Render;
 
 namespace EVMETOR.ESHOP5.Application.Adm
 {
-    public class OperAppService : BaseAppService
+    public partial class OperAppService : BaseAppService
     {
-        /// <summary>
-        /// Each service instance has its own repository. SetDeskTopList and GetDeskTopList create
-        /// another one of their own.
-        /// </summary>
-        EvmetorRepository _rep = new EvmetorRepository();
 
         private IOperGrantService _operGrant;
         private ISysSettingService _sysSet;
@@ -37,16 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
         private ILogOutService _logOut;
         private IOperService _operSrv;
         private ShowOnlineWebThirdPartControlService _onlineShowWebService;
-        public OperAppService()
-        {
-            _operGrant = new OperGrantService();
-            _sysSet = new SysSettingService();
-            _tipMsg = new TipMessageService();
-            _homeSheet = new TipMessageService();
-            _logOut = new LoginService();
-            _operSrv = new OperService();
-            _onlineShowWebService = new ShowOnlineWebThirdPartControlService(_rep, _sysSet);
-        }
 
 
         /// <summary>
@@ -77,19 +62,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
             var lst = this._rep.t_sys_menu.Where(m => menuIds.Contains(m.menu_id))
                 .Select(m=>new MenuDTO {  menu_id = m.menu_id, menu_name  = m.menu_name, menu_code = m.menu_code, menu_type = m.menu_type }).ToList();
             return lst;
-        }
-
-        /// <summary>
-        /// 获取登录信息
-        /// </summary>
-        /// <param name="operInfo"></param>
-        /// <returns></returns>
-        public LoginInfoDOT GetLoginInfo()
-        {
-            return new LoginInfoDOT { 
-                custLogoImgPath = GetSystemValByVarId("SysMainPageLogo"),
-                openEvmetorWeb =  _onlineShowWebService.CanShow()
-            };
         }
 
         /// <summary>
@@ -138,35 +110,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
             List<TipModData> lstNoticeTip = _tipMsg.GetNoticeTip(operId);
 
             return lstNoticeTip;
-        }
-
-        /// <summary>
-        /// 获取指定菜单下的待处理信息条数
-        /// </summary>
-        /// <param name="operId"></param>
-        /// <param name="menu_id"></param>
-        /// <param name="param"></param>
-        /// <returns></returns>
-        public TipModData GetNoticeTip(string operId, string menu_id, string param)
-        {
-            TipModData menu_notice = new TipModData();
-            List<TipModData> lstNoticeTip = _tipMsg.GetNoticeTip(operId);
-            // An empty menu_id keeps the whole list, so the first tip of any menu is returned.
-            if (!string.IsNullOrEmpty(menu_id))
-            {
-                lstNoticeTip = lstNoticeTip.Where(x => x.MenuID == menu_id).ToList();
-            }
-            if (lstNoticeTip != null && lstNoticeTip.Count > 0)
-            {
-                // Only the first tip for the menu is returned. When there is none, the result
-                // carries the requested menu id with IsShow false, so callers never get null.
-                menu_notice = lstNoticeTip[0];
-            }
-            else {
-                menu_notice.MenuID = menu_id;
-                menu_notice.IsShow = false;
-            }
-            return menu_notice;
         }
 
         /// <summary>
@@ -640,21 +583,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
 
 
         /// <summary>
-        /// 根据属性 获取系统值
-        /// </summary>
-        /// <param name="varId">属性</param>
-        /// <returns></returns>
-        private t_sys_system GetSystemSettingByVarId(string varId)
-        {
-            return  ConfigManager.GetConfig(
-                   varId, false);
-        }
-        public string GetSystemValByVarId(string varId,string defaultVal=null)
-        {
-            return ConfigManager.GetDBConfig<string>(varId,defaultVal);
-        }
-
-        /// <summary>
         /// 获取平板二维码地址
         /// </summary>
         /// <param name="operId"></param>
@@ -691,75 +619,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
             }
 
             return logourl;
-        }
-        /// <summary>
-        /// 获取二维码
-        /// </summary>
-        /// <returns></returns>
-        public string GetQrCode(string operId)
-        {
-
-            string url = GetSystemValByVarId("sys_mobile2_rul");
-            //取URL
-            if (string.IsNullOrEmpty(url))
-            {
-                string strUrl = HttpContext.Current.Request.Url.AbsoluteUri;
-                int loc = strUrl.IndexOf("api");
-                // loc > 0 also rejects "api" at position 0. In that case the method returns an
-                // empty string and no file is written.
-                if (loc > 0)
-                {
-                    string pathInfo = strUrl.Substring(0, loc).Trim().ToLower();
-                    url = pathInfo.Trim().ToLower() + "phoneweb2/Index.html";
-                }
-                else
-                {
-                    return "";
-                }
-            }
-            string serUrl = "../../PhoneWeb/image/";
-            //判断是否已存在文件logo
-            string tmpFilename = GetSystemValByVarId("sys_mobile2_name");
-            tmpFilename = (tmpFilename == "") ? "PhoneWeb2.png" : tmpFilename;
-            System.IO.FileInfo file = new FileInfo(HttpContext.Current.Server.MapPath(serUrl + tmpFilename));
-            if (file.Exists)
-            {
-                System.IO.File.Delete(HttpContext.Current.Server.MapPath(serUrl + tmpFilename));
-            }
-            // Operator id plus a timestamp to the millisecond gives each generated picture a new
-            // file name.
-            string nfilename = operId + DateTime.Now.ToString("yyyyMMddHHmmssfff") + "PhoneWeb2.png";
-            string filename = System.Web.HttpContext.Current.Server.MapPath(serUrl + nfilename);
-            try
-            {
-                var qrEncoder = new QrEncoder(ErrorCorrectionLevel.L);
-                var qrCode = new QrCode();
-                qrEncoder.TryEncode(url, out qrCode);
-
-                // Error correction level L, 5 pixels per module and a two-module quiet zone.
-                var renderer = new GraphicsRenderer(new FixedModuleSize(5, QuietZoneModules.Two), Brushes.Black, Brushes.White);
-                using (var stream = new FileStream(filename, FileMode.Create))
-                {
-                    renderer.WriteToStream(qrCode.Matrix, System.Drawing.Imaging.ImageFormat.Png, stream);
-                }
-            }
-            catch (Exception ex)
-            {
-                nfilename="";
-                throw ex;
-            }
-            // The new name is stored under "sys_mobile2_name" only after the file is written, so
-            // SetQcodeCreate finds it next time. An exception is rethrown before this point, so a
-            // failed write leaves the setting unchanged.
-            t_sys_system sys = new t_sys_system();
-            sys.sys_var_id = "sys_mobile2_name";
-            sys.sys_var_value = nfilename;
-            sys.is_changed = "否";
-            sys.sys_ver_flag = "1";
-            _sysSet.UpdateOrAddSystemValByVarId(sys);
-
-
-            return nfilename;
         }
 
         /// <summary>
@@ -870,7 +729,6 @@ namespace EVMETOR.ESHOP5.Application.Adm
                 return resurl;
             }
         }
-        private static object _lock = new object();
         private bool ReqPicUrl(string reqUrl, string fileUrl)
         {
             System.IO.Stream stream = null;

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class ItemComposeAppService
+    public partial class ItemComposeAppService
     {
         /// <summary>
         /// Static, so every instance and every call shares one repository for the life of the
@@ -52,19 +52,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                             };
             // The query is deferred and reaches the database each time the result is enumerated.
             return orderList;
-        }
-        /// <summary>
-        /// 查询不需要修复的商品资料
-        /// </summary>
-        /// <param name="item_nos"></param>
-        /// <returns></returns>
-        public IEnumerable<string> QueryItems(string[] item_nos)
-        {
-            string[] searchState = new string[] { "1", "2", "3", "4" };
-            // Only codes found with state 1 to 4 come back, each once, however often it was
-            // passed.
-            var r = _collection.t_bd_item_info.Where(x => searchState.Contains(x.combine_sta) && item_nos.Contains(x.item_no)).ToList().Select(x => x.item_no);
-            return r;
         }
     }
 }

@@ -11,9 +11,8 @@ using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class ItemComposeAppService
+    public partial class ItemComposeAppService
     {
-        private static readonly EvmetorRepository _collection = new EvmetorRepository();
         /// <summary>
         /// 查询组合商品的申请记录
         /// </summary>

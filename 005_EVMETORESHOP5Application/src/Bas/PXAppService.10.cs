@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Common.Enums;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Domain.IRepository;

@@ -65,26 +65,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return baseWhere;
         }
 
-        protected IQueryable<InnerItemInfo> GetItemsByBaseWhere(string stockNo, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
-        {
-            string itemNo = dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "";
-
-            // （可能有）在基本过滤条件中追加过滤条件，来源于Panel中的“条件”页面
-            var baseWhere = GetLikeQueryableItemsWithItemNameQuery(stockNo, curOperId, itemNo);
-            // Base version returns the query unchanged; subclasses may narrow it.
-            baseWhere = GetValidQueryableItems(baseWhere);
-            var whereExprs = CreateSelectItemWhereExpr(dicQueryParams);
-            if (whereExprs != null && whereExprs.Count > 0)
-            {
-                foreach (var wExpr in whereExprs)
-                {
-                    // Each Where call is ANDed with the earlier filters.
-                    baseWhere = baseWhere.Where(wExpr);
-                }
-            }
-
-            return baseWhere;
-        }
         protected IQueryable<InnerItemInfo> GetLikeQueryableItemsWithItemNameQuery(string stockNo, string curOperId, string itemNo)
         {
             var baseWhere = GetAllQueryableItems(stockNo, curOperId);
@@ -101,11 +81,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
 
             return baseWhere;
-        }
-
-        protected virtual IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
-        {
-            return items;
         }
 
         protected List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)

@@ -6,13 +6,10 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using System.Data;
 using System.Data.Entity;
-using Evmetor.Fasion.BasicManager.Models;
 
 
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Infrastructure.DomainRepository;
-using EVMETOR.ESHOP5.Infrastructure.UnitOfWork;
 using EVMETOR.ESHOP5.Domain.POS.Contract;
 using EVMETOR.ESHOP5.Domain.POS;
 using EVMETOR.ESHOP5.Domain.Bas.Rule;

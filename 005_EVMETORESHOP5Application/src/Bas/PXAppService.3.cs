@@ -11,8 +11,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Bas.Dto;
 using EVMETOR.ESHOP5.Application.Bas.AutoMapper;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Contract;
-using EVMETOR.ESHOP5.Common.Helper;
 using EVMETOR.ESHOP5.Entity.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Core.Contract;
@@ -253,28 +251,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
         protected virtual IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
         {
             return items;
-        }
-        protected List<tmpStock> getStockByItemAndBranch(List<string> item_no, string branch_no)
-        {
-            // One parameter per item number keeps the IN list parameterised. An empty list makes
-            // Aggregate throw, so callers must pass at least one item.
-            var item_params = item_no.Select((x, idx) => new SqlParameter("@item_no" + idx, (object)x)).ToList();
-            var item_nosl = item_params.Select(p => p.ParameterName).Aggregate((x, y) => x + "," + y);
-            // NOLOCK reads may see uncommitted stock changes; totals are for display, not for
-            // posting.
-            string sql = @"select item_no, sum(isnull(stock_qty,0)) as stock_qty from t_im_branch_stock with(nolock)
-                            where ( item_no in (" + item_nosl + @"))
-                            and branch_no like @branch_no
-                            group by item_no";
-
-            var parameters = new List<SqlParameter>(item_params);
-            // branch_no is a prefix, so stock is summed over every store whose number starts with
-            // it; for example "0001" totals "0001", "000101" and "000102". Missing stock
-            // quantities add as 0.
-            parameters.Add(new SqlParameter("@branch_no", (object)(branch_no.Trim() + "%")));
-
-            var dt = Repository.Database.SqlQuery<tmpStock>(sql.ToString(), parameters.ToArray()).ToList();
-            return dt;
         }
         #endregion
 

@@ -201,39 +201,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return Repository.t_sys_operator.Where(x => x.area_no == area).Select(x => x.oper_id).Distinct().ToArray();
         }
 
-        protected override t_pc_price_flow_master CreateUpdateMaster(PXMasterDTO dto, string operId, string branchNo)
-        {
-            string sheetNo = dto.sheet_no;
-
-            t_pc_price_flow_master master = new t_pc_price_flow_master()
-            {
-                trans_no = "PX",
-
-                valid_flag = "0",
-
-                branch_flag = branchNo,
-
-                sheet_no = sheetNo,
-
-                branch_no = dto.branch_area,
-
-                oper_date = System.DateTime.Now,
-
-                branch_list = dto.branch_list,
-
-                price_list = dto.price_list,
-
-                oper_id = operId,
-
-                valid_date = dto.start_date,
-
-                time_stamp = dto.time_stamp,
-
-                memo = dto.memo
-            };
-            return master;
-        }
-
         protected override List<Expression<Func<t_pc_price_flow_master, object>>> GetMasterUpdateProperties()
         {
             // These are the columns an update writes. oper_id, oper_date, valid_flag and

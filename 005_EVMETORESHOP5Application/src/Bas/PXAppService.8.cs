@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Core;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,7 @@ using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO,
+    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO,
                                                     t_pc_price_flow_master, t_pc_price_flow_detail>
     {
         /// <summary>

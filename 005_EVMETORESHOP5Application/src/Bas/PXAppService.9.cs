@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// 调价单应用服务类
     /// </summary>
-    public class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
+    public partial class PXAppService : BaseSheetAppService<PXMasterDTO, PXDetailDTO, PXOrderDTO, t_pc_price_flow_master, t_pc_price_flow_detail>
     {
         /// <summary>
         /// Pushes each line of the sheet to every listed branch and to the item master. Nothing is

@@ -5,11 +5,7 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Service;
-using EVMETOR.ESHOP5.Infrastructure.Query;
-using EVMETOR.ESHOP5.Infrastructure.Query.Ext;
 using System.Linq.Expressions;
-using EntityFramework.Extensions;
 using Newtonsoft.Json;
 using System.Data.Entity;
 namespace EVMETOR.ESHOP5.Application.Bas

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// Service for sales counters. Code "9999" is treated as the default counter: it cannot be
     /// inserted or edited, and it receives branch prices from stopped counters.
     /// </summary>
-    public class RmCounterInfoAppService : BaseInfoAppService<RmCounterInfoDTO, RmCounterInfoDetailDTO, t_rm_counter>
+    public partial class RmCounterInfoAppService : BaseInfoAppService<RmCounterInfoDTO, RmCounterInfoDetailDTO, t_rm_counter>
     {
         protected override IQueryable<RmCounterInfoDTO> CreateBaseEntityDTO(IQueryable<t_rm_counter> entities)
         {
@@ -24,19 +24,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 memo = e.memo,
                 sale_status = e.sale_status,
             });
-        }
-
-        protected override void BeforeInsert(t_rm_counter entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-        }
-
-        protected override void BeforeModify(t_rm_counter entity, string operId, string operName, string branchNo, string branchName)
-        {
-            // Runs before the base modify step, so branch prices are moved off the counter in the
-            // same modify call that saves it as stopped.
-            StatusToStoppedHandler(entity);
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
         }
 
         protected override IQueryable<RmCounterInfoDetailDTO> CreateBaseDetailEntityDTO(IQueryable<t_rm_counter> entities)
@@ -50,30 +37,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             });
         }
 
-        protected override System.Linq.Expressions.Expression<Func<RmCounterInfoDTO, object>> CreateDefaultOrderByExpression()
-        {
-            return t => t.counter_id;
-        }
-
-
-        protected override t_rm_counter CreateEntity(RmCounterInfoDetailDTO dto, string operId)
-        {
-            return new t_rm_counter
-            {
-                counter_id = dto.counter_id,
-                counter_name = dto.counter_name,
-                memo = dto.memo,
-                sale_status = dto.sale_status,
-            };
-        }
-
-        protected override t_rm_counter CreateEntityForDelete(RmCounterInfoDTO dto)
-        {
-            return new t_rm_counter
-            {
-                counter_id = dto.counter_id,
-            };
-        }
 
         protected override bool ValidateBeforeInsert(t_rm_counter entity, string operId, string operName, string branchNo, string branchName, ref string message)
         {
@@ -181,27 +144,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     {
                         lst.Add(new ComboxModel { id = p.counter_id, name = p.counter_name });
                     }
-                });
-            }
-            return lst;
-        }
-
-        public List<ComboxModel> GetItemBigClsComboxList(string stlCounterId, bool isNeedAll = true)
-        {
-            List<ComboxModel> lst = new List<ComboxModel>();
-            if (isNeedAll)
-            {
-                // An empty id stands for all categories.
-                lst.Add(new ComboxModel { id = "", name = "全部" });
-            }
-            // Top-level item categories are those whose class number is exactly two characters
-            // long.
-            var lstResult = Repository.t_bd_item_cls.Where(a => a.item_clsno.Length == 2);
-            if (lstResult != null && lstResult.Count() > 0)
-            {
-                lstResult.ToList().ForEach(p =>
-                {
-                    lst.Add(new ComboxModel { id = p.item_clsno.Trim(), name = p.item_clsname.Trim() });
                 });
             }
             return lst;

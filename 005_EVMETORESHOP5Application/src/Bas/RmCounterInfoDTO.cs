@@ -7,13 +7,8 @@ using EVMETOR.ESHOP5.Common.Extensions;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class RmCounterInfoDTO : BaseEntityDTO
+    public partial class RmCounterInfoDTO : BaseEntityDTO
     {
-        public string counter_id { get; set; }
-
-        public string counter_name { get; set; }
-
-        public string sale_status { get; set; }
 
         /// <summary>
         /// Enum.Parse throws if sale_status is null or is not an ESaleStatus name or number, so
@@ -26,6 +21,5 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // value is always recomputed.
             set { }
         }
-        public string memo { get; set; }
     }
 }

@@ -16,7 +16,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class RmCounterItemSetAppService : BaseReportAppService<RmCounterItemSetDTO>
+    public partial class RmCounterItemSetAppService : BaseReportAppService<RmCounterItemSetDTO>
     {
         /// <summary>
         /// Builds the base query and a WHERE made of " AND ..." fragments. Branch rights and
@@ -139,153 +139,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             var sql = sb.ToString();
             return sql;
         }
-        private static string GetQueryStr()
-        {
-            StringBuilder sb = new StringBuilder();
-            string defaultCounterID, defaultCounterName;
-            defaultCounterID = ((int)EConstVal.DEFAULT_NULL).ToString();
-            defaultCounterName = EConstVal.DEFAULT_NULL.GetDescription();
-            // A counter id equal to DEFAULT_NULL's number shows that value's description instead
-            // of the counter table's name. The column names here must match the
-            // RmCounterItemSetDTO properties.
-            sb.Append($@" SELECT tb.branch_no,bi.branch_name,t.item_no,t.item_name,t.item_clsno,c.item_clsname,
-                     t.item_brand,b.item_brandname,tb.counter_id,
-                     (CASE WHEN tb.counter_id='{defaultCounterID}' THEN '{defaultCounterName}' ELSE  rm.counter_name END ) AS counter_name
-                     FROM  t_pc_branch_price tb
-                     LEFT JOIN t_im_branch_stock s with(nolock) on tb.item_no=s.item_no and tb.branch_no=left(s.branch_no,4)
-                     LEFT JOIN t_bd_item_info t ON t.item_no=tb.item_no
-                     LEFT JOIN t_bd_branch_info bi ON bi.branch_no=tb.branch_no
-                     LEFT JOIN t_bd_item_cls c ON c.item_clsno=t.item_clsno
-                     LEFT JOIN dbo.t_bd_item_brand b ON b.item_brand=t.item_brand
-                     LEFT JOIN t_rm_counter rm ON rm.counter_id=tb.counter_id  
-				      ");
-            return sb.ToString();
-        }
-        private string GetWhereArg(Dictionary<string, JToken> conditions)
-        {
-            StringBuilder sb = new StringBuilder();
-            //1 条件
-            // counter_id item_clsno item_brand branch_no
-            if (conditions.ContainsKey("counter_id") && !string.IsNullOrEmpty(conditions["counter_id"].ToObject<string>().Trim()))
-            {
-                // The DEFAULT_SELECT value means "all" and adds no filter. slt_season below
-                // follows the same rule.
-                if (conditions["counter_id"].ToObject<string>().Trim() != ((int)(EConstVal.DEFAULT_SELECT)).ToString())
-                {
-                    sb.Append(" and tb.counter_id =@counter_id");
-                }
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sb.Append(" and t.item_clsno =@item_clsno");
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sb.Append(" and t.item_brand =@item_brand");
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                sb.Append(" and tb.branch_no =@branch_no");
-            }
-            if (conditions.ContainsKey("only_validStock") && conditions["only_validStock"].ToObject<bool>())
-            {
-                // Because stock is LEFT JOINed, this also drops products with no stock row, since
-                // NULL <> 0 is not true.
-                sb.Append(" AND s.stock_qty <> 0");
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                // A prefix match: GetParams adds the trailing '%'.
-                sb.Append(" AND t.item_no LIKE @item_no");
-            }
-            if (conditions.ContainsKey("slt_year") && !string.IsNullOrEmpty(conditions["slt_year"].ToObject<string>().Trim()))
-            {
-                sb.Append(" and t.year_no =@slt_year");
-            }
-            if (conditions.ContainsKey("slt_season") && !string.IsNullOrEmpty(conditions["slt_season"].ToObject<string>().Trim()))
-            {
-                if (conditions["slt_season"].ToObject<string>().Trim() != ((int)(EConstVal.DEFAULT_SELECT)).ToString())
-                {
-                    sb.Append(" and t.season_no =@slt_season");
-                }
-            }
-
-            return sb.ToString();
-        }
-
-        protected override string GetSumSqlString()
-        {
-            return "";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-        /// <summary>
-        /// 把参数传进来，在上面的查询语句中，做了动态拼接
-        /// sql语句的动态拼接，一定要用此方法传进去，方法内部做了防sql注入
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <param name="time"></param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var parms = new List<SqlParameter>();
-            string piValue = "";//条件的值
-            #region 获取查询条件
-
-            if (conditions.ContainsKey("counter_id") && !string.IsNullOrEmpty(conditions["counter_id"].ToObject<string>().Trim()))
-            {
-                if (conditions["counter_id"].ToObject<string>().Trim() != ((int)(EConstVal.DEFAULT_SELECT)).ToString())
-                {
-                    piValue = conditions["counter_id"].ToObject<string>().Trim();
-                    parms.Add(new SqlParameter("@counter_id", piValue));
-                }
-            }
-            piValue = "";
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                piValue = conditions["item_clsno"].ToObject<string>().Trim();
-                parms.Add(new SqlParameter("@item_clsno", piValue));
-            }
-            piValue = "";
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                piValue = conditions["item_brand"].ToObject<string>().Trim();
-                parms.Add(new SqlParameter("@item_brand", piValue));
-            }
-            piValue = "";
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                piValue = conditions["branch_no"].ToObject<string>().Trim();
-                parms.Add(new SqlParameter("@branch_no", piValue));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                // For example, "1234" becomes "1234%".
-                piValue = conditions["item_no"].ToObject<string>().Trim() + "%";
-                parms.Add(new SqlParameter("@item_no", piValue));
-            }
-            piValue = "";
-            if (conditions.ContainsKey("slt_year") && !string.IsNullOrEmpty(conditions["slt_year"].ToObject<string>().Trim()))
-            {
-                piValue = conditions["slt_year"].ToObject<string>().Trim();
-                parms.Add(new SqlParameter("@slt_year", piValue));
-            }
-            piValue = "";
-            if (conditions.ContainsKey("slt_season") && !string.IsNullOrEmpty(conditions["slt_season"].ToObject<string>().Trim()))
-            {
-                if (conditions["slt_season"].ToObject<string>().Trim() != ((int)(EConstVal.DEFAULT_SELECT)).ToString())
-                {
-                    piValue = conditions["slt_season"].ToObject<string>().Trim();
-                    parms.Add(new SqlParameter("@slt_season", piValue));
-                }
-            }
-            #endregion
-            return parms;
-        }
 
         /// <summary>
         /// Each entry is "branch|item". An entry without '|' throws on arr[1]. Pairs with no branch
@@ -321,28 +174,5 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 return bresult;
             }
         }
-    }
-    public class RmCounterItemSetDTO : BaseReportDTO
-    {
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public string item_clsno { get; set; }
-        public string item_clsname { get; set; }
-        public string item_brand { get; set; }
-        public string item_brandname { get; set; }
-        public string counter_id { get; set; }
-        public string counter_name { get; set; }
-    }
-    public class SaveCounterItemSetModel
-    {
-        public string new_counter_id { get; set; }
-        public List<string> branch_item_list { get; set; }
-    }
-    public class BranchItemArray
-    {
-        public string branch_no { get; set; }
-        public string item_no { get; set; }
     }
 }

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// Report listing which counter each branch price row is assigned to, with filters built in
     /// GetWhereArg and bound in GetParams.
     /// </summary>
-    public class RmCounterItemSetAppService : BaseReportAppService<RmCounterItemSetDTO>
+    public partial class RmCounterItemSetAppService : BaseReportAppService<RmCounterItemSetDTO>
     {
         /// <summary>
         /// The invalid-counter id and label are inlined into the SQL text, not passed as

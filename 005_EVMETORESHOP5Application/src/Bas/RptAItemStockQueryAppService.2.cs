@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// bundle element under the same four-character store prefix, with cost, retail and wholesale
     /// values worked out per row.
     /// </summary>
-    public class RptAItemStockQueryAppService : BaseReportAppService<RptAItemStockQueryDTO>
+    public partial class RptAItemStockQueryAppService : BaseReportAppService<RptAItemStockQueryDTO>
     {
         /// <summary>
         /// Formats the filter text into {0} of the query. Every @ filter added here needs a
@@ -245,87 +245,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             var whereStr = where.Length > 0 ? string.Format(" WHERE 1=1 {0}", where.ToString()) : "";
             string sqlString = string.Format(sql.ToString(), whereStr);
             return sqlString;
-        }
-
-        /// <summary>
-        /// Only quantity and cost amount are totalled; sale and wholesale amounts get no sum.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(stock_qty) AS stock_qty,SUM(stock_amt) AS stock_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no,item_no asc";
-        }
-
-        /// <summary>
-        /// Mirrors the conditions in GetSqlString. Text values get a trailing %, so they match by
-        /// prefix: "01" becomes "01%" and matches 0101. Wildcards typed in the input stay active.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var parms = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_name") && !string.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_name", conditions["item_name"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_rem") && !string.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_rem", conditions["item_rem"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("stock_less") &&
-                !string.IsNullOrEmpty(conditions["stock_less"].ToObject<string>()))
-            {
-                // The null check above keeps the cast from throwing.
-                if (conditions["stock_less"].ToObject<decimal?>() != null)
-                    parms.Add(new SqlParameter("@stock_less",
-                        (decimal)conditions["stock_less"].ToObject<decimal?>()));
-            }
-            if (conditions.ContainsKey("stock_more") &&
-                !string.IsNullOrEmpty(conditions["stock_more"].ToObject<string>()))
-            {
-                if (conditions["stock_more"].ToObject<decimal?>() != null)
-                    parms.Add(new SqlParameter("@stock_more",
-                        (decimal)conditions["stock_more"].ToObject<decimal?>()));
-            }
-
-            return parms;
-
         }
 
 

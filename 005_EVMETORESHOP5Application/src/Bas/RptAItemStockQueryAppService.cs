@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// Report service for branch stock; the base class builds the query, this class supplies
     /// totals, default sort and filter parameters.
     /// </summary>
-    public class RptAItemStockQueryAppService : BaseReportAppService<RptAItemStockQueryDTO>
+    public partial class RptAItemStockQueryAppService : BaseReportAppService<RptAItemStockQueryDTO>
     {
 
         /// <summary>

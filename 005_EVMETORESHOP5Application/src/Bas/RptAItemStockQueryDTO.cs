@@ -6,7 +6,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// One row of the branch stock report. Property names must match the SQL column aliases, which
     /// the base report maps by name.
     /// </summary>
-    public class RptAItemStockQueryDTO : BaseReportDTO
+    public partial class RptAItemStockQueryDTO : BaseReportDTO
     {
         /// <summary>
         /// 门店编号
@@ -105,7 +105,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
         /// query result.
         /// </summary>
         public string code_name { get; set; }
-        public string branch_clsno { get; set; }
     }
 
 

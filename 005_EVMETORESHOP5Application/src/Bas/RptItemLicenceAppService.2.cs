@@ -10,15 +10,8 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class RptItemLicenceAppService : BaseReportAppService<RptItemLicenceDTO>
+    public partial class RptItemLicenceAppService : BaseReportAppService<RptItemLicenceDTO>
     {
-        public static string flagGetLicen;
-        private IOperService _operSrv;
-
-        public RptItemLicenceAppService()
-        {
-            _operSrv = new OperService();
-        }
 
         protected override string GetSqlString(System.Collections.Generic.Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -362,16 +355,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                                  apply_branch_name = l.branch_name
                              };
             return collection.ToList();
-        }
-
-        protected override string GetSumSqlString()
-        {
-            return "";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no,sheet_no,item_no";
         }
 
         protected override System.Collections.Generic.List<System.Data.SqlClient.SqlParameter> GetParams(System.Collections.Generic.Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, DateTime? time)

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// Item licence report. Only the parameters and the sort are shown here; the SQL text is
     /// supplied elsewhere.
     /// </summary>
-    public class RptItemLicenceAppService : BaseReportAppService<RptItemLicenceDTO>
+    public partial class RptItemLicenceAppService : BaseReportAppService<RptItemLicenceDTO>
     {
         private IOperService _operSrv;
 
@@ -29,15 +29,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             _operSrv = new Domain.Admin.Implement.OperService();
         }
 
-        /// <summary>
-        /// Reads the operator's get_licesence_flag and also stores it in the shared static field.
-        /// </summary>
-        public string getLicesenceFlag(string oper_id)
-        {
-            flagGetLicen = _operSrv.GetOperator(oper_id).get_licesence_flag;
-            return flagGetLicen;
-        }
-
 
 
         protected override string GetSumSqlString()
@@ -49,44 +40,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
         }
 
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var sqlParams = new List<SqlParameter>();
-
-            #region 条件参数
-            if (conditions.ContainsKey("item_no")
-                && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_no", "%" + conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_barcode")
-                && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_barcode", "%" + conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno")
-                 && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // Prefix match for the class, contains match for the other item fields.
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_subno")
-               && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_subno", "%" + conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_no")
-               && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // branch_no is also a prefix match, so "01" covers every branch whose number
-                // starts with 01.
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            #endregion
-            return sqlParams;
-        }
 
         protected override string GetDefaultSort()
         {

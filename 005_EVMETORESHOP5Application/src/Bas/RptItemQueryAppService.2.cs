@@ -16,7 +16,7 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Data;
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public  class RptItemQueryAppService : BaseReportAppService<RptItemQueryDTO>
+    public  partial class RptItemQueryAppService : BaseReportAppService<RptItemQueryDTO>
     {
         #region 重载方法
 
@@ -475,14 +475,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return "";
         }
         /// <summary>
-        /// 默认排序字段
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-        /// <summary>
         /// 获取动态参数
         /// </summary>
         /// <param name="conditions"></param>
@@ -612,54 +604,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
         #region 基类方法重定义
 
         /// <summary>
-        /// 查询
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <returns></returns>
-        public List<RptItemQueryDTO> Query(int? beginPosition, int? endPosition, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo,DateTime? time,bool?isExport=false)
-        {
-            string sqlString = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo,isExport);
-            List<SqlParameter> parameters = GetParams(conditions,time);
-            //默认排序
-            string sDefaultSort = GetDefaultSort();
-            //筛选字段
-            string sFileter = string.Empty;
-            //获取筛选条件
-            if (conditions.ContainsKey("filter"))
-            {
-                sFileter = conditions["filter"].ToObject<string>();
-            }
-            //查询语句不能为空
-            if (string.IsNullOrEmpty(sqlString))
-            {
-                throw new ArgumentNullException("sql查询语句", Message.ArgNull);
-            }
-            //排序字段
-            string orderSort = sDefaultSort;
-            if (!string.IsNullOrEmpty(sort))
-            {
-                orderSort = sort;
-            }
-            string querySql = string.Format(@"WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5}", sqlString, orderSort, !string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : "", !string.IsNullOrEmpty(sFileter) ? string.Format("AND {0}", sFileter) : "", beginPosition.HasValue ? string.Format(" AND rn >= {0}", beginPosition.Value) : "", endPosition.HasValue ? string.Format(" AND rn <= {0}", endPosition.Value) : "");
-            List<RptItemQueryDTO> data;
-            using (DbContextTransaction tran = Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted))
-            {
-                try
-                {
-                    var result = Repository.Database.SqlQuery<RptItemQueryDTO>(querySql, parameters.ToArray());
-                    data = result.ToList();
-                    tran.Commit();
-                }
-                catch (Exception e)
-                {
-                    tran.Rollback();
-                    throw e;
-                }
-            }
-            return data;
-        }
-
-        /// <summary>
         /// 导出Excel
         /// </summary>
         /// <param name="sort"></param>
@@ -725,157 +669,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return result;
         }
         #endregion
-        /// <summary>
-        /// 导出条码
-        /// </summary>
-        /// <param name="columns"></param>
-        /// <param name="conditions"></param>
-        /// <param name="filePath"></param>
-        /// <param name="error"></param>
-        /// <returns></returns>
-        public bool ExportBarcode( List<ExcelColumn> columns, Dictionary<string, JToken> conditions, ref string filePath, ref string error)
-        {
-            try
-            {
-                List<RptItemQueryDTO> ItemList = new List<RptItemQueryDTO>();
-
-                List<SqlParameter> dbParams = new List<SqlParameter>();
-                string item_clsno = conditions.ContainsKey("item_clsno") ? conditions["item_clsno"].ToObject<string>() : ""; //品类编码
-                string item_brand = conditions.ContainsKey("item_brand") ? conditions["item_brand"].ToObject<string>() : ""; //品牌编码 
-                string item_no = conditions.ContainsKey("item_no") ? conditions["item_no"].ToObject<string>() : ""; //商品编码 
-                string supcust_no = conditions.ContainsKey("supcust_no") ? conditions["supcust_no"].ToObject<string>() : "";     //供应商编号
-                string item_subno = conditions.ContainsKey("item_subno") ? conditions["item_subno"].ToObject<string>() : "";
-                string sale_operator = conditions.ContainsKey("sale_operator") ? conditions["sale_operator"].ToObject<string>() : "";
-
-
-                string item_rem = conditions.ContainsKey("item_rem") ? conditions["item_rem"].ToObject<string>() : "";     
-                string sale_price = conditions.ContainsKey("sale_price") ? conditions["sale_price"].ToObject<string>() : "";     
-                string item_barcode = conditions.ContainsKey("item_barcode") ? conditions["item_barcode"].ToObject<string>() : "";     
-                string color_id = conditions.ContainsKey("color_id") ? conditions["color_id"].ToObject<string>() : "";     
-                string size_id = conditions.ContainsKey("size_id") ? conditions["size_id"].ToObject<string>() : "";     
-                string year_no = conditions.ContainsKey("year_no") ? conditions["year_no"].ToObject<string>() : "";     
-                string season_id = conditions.ContainsKey("season_id") ? conditions["season_id"].ToObject<string>() : "";     
-
-                StringBuilder strSql = new StringBuilder();
-                strSql.Append("SELECT t.item_no as unit_id,t.item_name as unit_name,b.item_barcode as item_no,c.color_name + s.size_name as item_unit, ");
-                strSql.Append("t.item_name + '[' + c.color_name + s.size_name + ']' as memo ");
-                strSql.Append("FROM t_bd_item_info t ");
-                strSql.Append("left join t_bd_item_barcode b on b.item_no = t.item_no ");
-                strSql.Append("left join t_bd_size_code s on s.size_id = b.size_id ");
-                strSql.Append("left join t_bd_color_code c on c.color_id = b.color_id ");
-                strSql.Append("WHERE 'a'='a' ");
-                if (!string.IsNullOrEmpty(item_no))
-                {
-                    strSql.Append(" AND t.item_no like @item_no ");                            
-                    dbParams.Add(new SqlParameter("@item_no", item_no));
-                }
-                if (!string.IsNullOrEmpty(item_subno))
-                {
-                    strSql.Append(" AND t.item_subno like @item_subno ");
-                    dbParams.Add(new SqlParameter("@item_subno", item_subno));
-                }
-                if (!string.IsNullOrEmpty(item_clsno))
-                {
-                    strSql.Append(" AND t.item_clsno like @item_clsno ");                    
-                    dbParams.Add(new SqlParameter("@item_clsno", item_clsno));
-                }
-                if (!string.IsNullOrEmpty(item_brand))
-                {
-                    strSql.Append(" AND t.item_brand like @item_brand ");                    
-                    dbParams.Add(new SqlParameter("@item_brand", item_brand));
-                }
-                if (!string.IsNullOrEmpty(item_rem))
-                {
-                    strSql.Append(" AND  (isnull(t.item_rem,'') like @item_rem)");
-                    dbParams.Add(new SqlParameter("@item_rem", item_rem));
-                }
-                if (!string.IsNullOrEmpty(supcust_no))
-                {
-                    strSql.Append(" AND t.main_supcust like @main_supcust ");
-                    dbParams.Add(new SqlParameter("@main_supcust", supcust_no));
-                }
-                if (!string.IsNullOrEmpty(item_barcode))
-                {
-                    strSql.Append(" AND b.item_barcode like @item_barcode ");                    
-                    dbParams.Add(new SqlParameter("@item_barcode", item_barcode));
-                }
-                if (!string.IsNullOrEmpty(color_id))
-                {
-                    strSql.Append(" AND b.color_id like @color_id ");                    
-                    dbParams.Add(new SqlParameter("@color_id", color_id));
-                }
-                if (!string.IsNullOrEmpty(size_id))
-                {
-                    strSql.Append(" AND b.size_id like @size_id ");                    
-                    dbParams.Add(new SqlParameter("@size_id", size_id));
-                }
-                if (!string.IsNullOrEmpty(year_no))
-                {
-                    strSql.Append(" AND isnull(t.year_no,'') like @year_no ");
-                    dbParams.Add(new SqlParameter("@year_no", year_no));
-                }
-                if (!string.IsNullOrEmpty(season_id))
-                {
-                    strSql.Append(" AND isnull(t.season_no,'') like @season_no ");                    
-                    dbParams.Add(new SqlParameter("@season_no", season_id));
-                }  
-                if (!string.IsNullOrEmpty(sale_price))
-                {          
-                    strSql.Append(" and t.sale_price " + GetSafeOperator(sale_operator) + " @sale_price");
-                    dbParams.Add(new SqlParameter("@sale_price", Convert.ToDecimal(sale_price.Trim())));
-                }
-
-                bool IsSupermarketMode = conditions.ContainsKey("IsSupermarketMode") ? conditions["IsSupermarketMode"].ToObject<string>().Trim() == "1" : false;
-                bool IsProjectRole =  conditions.ContainsKey("IsProjectRole") ? conditions["IsProjectRole"].ToObject<string>().Trim() == "1" : false;
-
-                string operId = conditions.ContainsKey("operId") ? conditions["operId"].ToObject<string>().Trim() : "";
-                if (IsSupermarketMode)
-                {
-                    if(IsProjectRole){
-                        strSql.Append(" and exists (select 1 from t_sys_oper_data_grant where data_type='0' and data_grant='1' and  left(t.item_clsno,2)=t_sys_oper_data_grant.data_no  and oper_id=@oper_id)");
-                        dbParams.Add(new SqlParameter("@oper_id", operId));
-                    }
-                }
-
-                using (DbContextTransaction tran = Repository.Database.BeginTransaction(IsolationLevel.ReadUncommitted))
-                {
-                    try
-                    {
-                        var result = Repository.Database.SqlQuery<RptItemQueryDTO>(strSql.ToString(), dbParams.ToArray());
-                        ItemList = result.ToList();
-                        tran.Commit();
-                    }
-                    catch (Exception e)
-                    {
-                        tran.Rollback();
-                        throw e;
-                    }
-                }
-                if (ItemList.Count == 0)
-                {
-                    error = "没有数据导出！";
-                    return false;
-                }               
-                #region 导出到Excel
-                var dicColType = CreateExcelColumnFormatterDic();
-                var dicHAlignType = CreateExcelColumnStyleDic();
-                var exportExcelCols = columns.OrderBy(e => e.orderIndex).ToList();
-                filePath = createExcel(
-                    ItemList
-                    , exportExcelCols
-                    , dicColType
-                    , dicHAlignType
-                    , conditions
-                );
-                #endregion
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return false;
-            }
-            return true;
-        }
 
     }
 }

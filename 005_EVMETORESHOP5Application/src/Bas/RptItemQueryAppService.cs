@@ -16,77 +16,14 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// 商品查询
     /// </summary>
-    public class RptItemQueryAppService : BaseReportAppService<RptItemQueryDTO>
+    public partial class RptItemQueryAppService : BaseReportAppService<RptItemQueryDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            return "";
-        }
         /// <summary>
         /// 设置默认的排序条件
         /// </summary>
         protected override string GetDefaultSort()
         {
             return "item_no";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var list = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("supcust_no")
-                && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                var supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
-                if (supcust_no.IndexOf('[') == 0 && supcust_no.Contains('[') && supcust_no.Contains(']'))
-                {
-                    supcust_no = supcust_no.Substring(1, supcust_no.IndexOf(']') - 1);
-                    list.Add(new SqlParameter("@supcust_no", supcust_no));
-                }
-                else {
-                    list.Add(new SqlParameter("@supcust_no", supcust_no + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@item_no", "%" + conditions["item_no"].ToObject<string>().Trim() + "%"));
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-
-            if (conditions.ContainsKey("item_rem") && !string.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@item_rem", "%" + conditions["item_rem"].ToObject<string>().Trim() + "%"));
-
-            if (conditions.ContainsKey("sale_price") && !string.IsNullOrEmpty(conditions["sale_price"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@sale_price", Convert.ToDecimal(conditions["sale_price"].ToObject<string>().Trim())));
-                list.Add(new SqlParameter("@sale_operator", conditions["sale_operator"].ToObject<string>().Trim()));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            if (conditions.ContainsKey("color_id") && !string.IsNullOrEmpty(conditions["color_id"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@color_id", conditions["color_id"].ToObject<string>().Trim()));
-            if (conditions.ContainsKey("size_id") && !string.IsNullOrEmpty(conditions["size_id"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@size_id", conditions["size_id"].ToObject<string>().Trim()));
-
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-                list.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-
-            return list;
         }
 
         /// <summary>
@@ -138,45 +75,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     tran.Rollback();
                     throw ex;
                 }
-            }
-        }
-
-        /// <summary>
-        /// 导出
-        /// </summary>
-        public override bool Export(string sort, bool asc, ReportSumDTO<RptItemQueryDTO> sum, List<ExcelColumn> columns,
-            Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo,
-            ref string filePath, ref string error)
-        {
-            try
-            {
-                DateTime? time = null;
-                if (sum != null)
-                    time = sum.time;
-
-                var data = this.Query(null, null, sort, asc, conditions,
-                    currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time, false);
-                if (data.Count == 0)
-                {
-                    error = "没有数据导出！";
-                    return false;
-                }
-
-                HandleExportDatas(data);
-                if (sum != null && sum.row != null)
-                    data.Add(sum.row);
-
-                var formatterDic = CreateExcelColumnFormatterDic();
-                var styleDic = CreateExcelColumnStyleDic();
-                List<ExcelColumn> newColumns = columns.OrderBy(e => e.orderIndex).ToList();
-
-                filePath = createExcel(data, newColumns, formatterDic, styleDic, conditions);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return false;
             }
         }
 

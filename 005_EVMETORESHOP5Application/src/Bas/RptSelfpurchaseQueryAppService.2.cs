@@ -10,7 +10,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {
-    public class RptSelfpurchaseQueryAppService : BaseReportAppService<RptSelfpurchaseQueryDTO>
+    public partial class RptSelfpurchaseQueryAppService : BaseReportAppService<RptSelfpurchaseQueryDTO>
     {
         /// <summary>
         /// Returns the SELECT with "{0}" replaced by the WHERE fragments. Each fragment starts with
@@ -197,19 +197,6 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return SqlString;
 
 
-        }
-        /// <summary>
-        /// This report defines no summary query.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "";
-
-        }
-        protected override string GetDefaultSort()
-        {
-            // Must name a column of the report SELECT.
-            return "item_no";
         }
         /// <summary>
         /// Values are trimmed and matched by prefix with a trailing '%'. Only item_no is a

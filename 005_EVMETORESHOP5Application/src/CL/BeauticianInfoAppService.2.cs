@@ -11,29 +11,9 @@ namespace EVMETOR.ESHOP5.Application.CL
     /// Service for technician records. Each instance creates and owns its own repository in the
     /// constructor, so pending changes are never shared between instances.
     /// </summary>
-    public class BeauticianInfoAppService
+    public partial class BeauticianInfoAppService
     {
-        private readonly EvmetorRepository _evmetorRepository;
 
-        public BeauticianInfoAppService()
-        {
-            _evmetorRepository = new EvmetorRepository();
-        }
-
-        public Result<BeauticianInfoDTO> Find(string beauticianNo)
-        {
-            // A null, empty or whitespace-only number is rejected before any lookup.
-            if (string.IsNullOrWhiteSpace(beauticianNo))
-            {
-                return new Result<BeauticianInfoDTO>(StateCode.Error, string.Format(Message.ArgNull, nameof(beauticianNo)));
-            }
-            var beautician = _evmetorRepository.t_cl_beautician_info.Find(beauticianNo);
-
-            return new Result<BeauticianInfoDTO>
-            {
-                Data = ToDto(beautician)
-            };
-        }
         /// <summary>
         /// 搜索
         /// </summary>
@@ -170,59 +150,5 @@ namespace EVMETOR.ESHOP5.Application.CL
             return new Result(result.ToStateCode(), message);
         }
 
-        public Result Remove(string beauticianNo)
-        {
-            if (string.IsNullOrWhiteSpace(beauticianNo))
-            {
-                return new Result<BeauticianInfoDTO>(StateCode.Error, string.Format(Message.ArgNull, nameof(beauticianNo)));
-            }
-
-            // Whitespace around the number is trimmed before the key lookup.
-            var beauticianEntity = _evmetorRepository.t_cl_beautician_info.Find(beauticianNo.Trim());
-
-            if (beauticianEntity == null)
-            {
-                return new Result(StateCode.Error, "没有此技师编码，删除失败。");
-            }
-
-            _evmetorRepository.t_cl_beautician_info.Remove(beauticianEntity);
-
-            var result = _evmetorRepository.SaveChanges() > 0;
-            var message = result ? "技师信息已成功删除。" : "技师信息删除失败。";
-            return new Result(result.ToStateCode(), message);
-        }
-
-        /// <summary>
-        /// status becomes display text: "0" gives 启用, and anything else, null included, gives 禁用.
-        /// type_name is left unset.
-        /// </summary>
-        private static BeauticianInfoDTO ToDto(t_cl_beautician_info entity)
-        {
-            return new BeauticianInfoDTO
-            {
-                beautician_no = entity.beautician_no,
-                beautician_name = entity.beautician_name,
-                type_no = entity.type_no,
-                branch_no = entity.branch_no,
-                status = entity.status == "0" ? "启用" : "禁用",
-                memo = entity.memo,
-            };
-        }
-
-        /// <summary>
-        /// type_name is not stored, and status is written exactly as the DTO holds it.
-        /// </summary>
-        private static t_cl_beautician_info ToEntity(BeauticianInfoDTO dto)
-        {
-            return new t_cl_beautician_info
-            {
-                beautician_no = dto.beautician_no,
-                beautician_name = dto.beautician_name,
-                type_no = dto.type_no,
-                branch_no = dto.branch_no,
-                status = dto.status,
-                memo = dto.memo
-            };
-        }
     }
 }

@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Application.CL
     /// <summary>
     /// Service for technician records; each instance creates and holds its own repository.
     /// </summary>
-    public class BeauticianInfoAppService
+    public partial class BeauticianInfoAppService
     {
         private readonly EvmetorRepository _evmetorRepository;
 

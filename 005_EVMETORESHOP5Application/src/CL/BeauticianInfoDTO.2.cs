@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Application.CL
     /// Technician record passed to and from staff screens. Only Search fills type_name. status
     /// holds display text when read, while ToEntity writes it as given.
     /// </summary>
-    public class BeauticianInfoDTO
+    public partial class BeauticianInfoDTO
     {
         /// <summary>
         /// 技师代码
@@ -31,11 +31,6 @@ namespace EVMETOR.ESHOP5.Application.CL
         /// 业务公司
         /// </summary>
         public string branch_no { get; set; }
-
-        /// <summary>
-        /// 状态
-        /// </summary>
-        public string status { get; set; }
 
         /// <summary>
         /// 备注

@@ -11,35 +11,8 @@ namespace EVMETOR.ESHOP5.Application.CL
     /// <summary>
     /// Application service for beautician types, with one repository per instance.
     /// </summary>
-    public class BeauticianTypeAppService
+    public partial class BeauticianTypeAppService
     {
-        private readonly EvmetorRepository _evmetorRepository;
-
-        public BeauticianTypeAppService()
-        {
-            _evmetorRepository = new EvmetorRepository();
-        }
-
-        public Result<BeauticianTypeDTO> Find(string typeNo)
-        {
-            if (string.IsNullOrWhiteSpace(typeNo))
-            {
-                return new Result<BeauticianTypeDTO>(StateCode.Failure, string.Format(Message.ArgNull, "typeNo"));
-            }
-            var entity = _evmetorRepository.t_cl_beautician_type.Find(typeNo);
-            var result = new Result<BeauticianTypeDTO> { Data = ToDto(entity) };
-            return result;
-        }
-        /// <summary>
-        /// 查找所有美容师类型
-        /// </summary>
-        /// <returns></returns>
-        public List<BeauticianTypeDTO> Find()
-        {
-            // Loads every type with no ordering or paging.
-            var s = _evmetorRepository.t_cl_beautician_type.Select(ToDto).ToList();
-            return s;
-        }
 
         public Result<ListPage<BeauticianTypeDTO>> Search(string search, GridPager pager)
         {
@@ -168,21 +141,6 @@ namespace EVMETOR.ESHOP5.Application.CL
             return new Result(result.ToStateCode(), msg);
         }
 
-        private static BeauticianTypeDTO ToDto(t_cl_beautician_type entity)
-        {
-            return new BeauticianTypeDTO
-            {
-                type_no = entity.type_no,
-                type_name = entity.type_name,
-                memo=entity.memo
-            };
-        }
     }
 
-    public class BeauticianTypeDTO
-    {
-        public string type_no { get; set; }
-        public string type_name { get; set; }
-        public string memo { get; set; }
-    }
 }

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.CL
     /// Service for technician types: lookup by key, full list, and filtered search with optional
     /// paging.
     /// </summary>
-    public class BeauticianTypeAppService
+    public partial class BeauticianTypeAppService
     {
         private readonly EvmetorRepository _evmetorRepository;
 
@@ -46,34 +46,6 @@ namespace EVMETOR.ESHOP5.Application.CL
         {
             var result = _evmetorRepository.t_cl_beautician_type.Select(ToDto).ToList();
             return result;
-        }
-
-        public Result<ListPage<BeauticianTypeDTO>> Search(string search, GridPager pager)
-        {
-            IQueryable<Entity.t_cl_beautician_type> query = from item in _evmetorRepository.t_cl_beautician_type select item;
-            if (!string.IsNullOrWhiteSpace(search))
-            {
-                // Matches a substring of either the code or the name; blank search text keeps all
-                // rows.
-                query = query.Where(item => item.type_no.Contains(search)
-                                              || item.type_name.Contains(search)
-                    );
-            }
-            // Sorting by code before Skip keeps pages stable between requests.
-            query = query.OrderBy(item => item.type_no);
-            // Counted before paging, so the count is the total of matching rows, not the page
-            // size.
-            var count = query.Count();
-            if (!pager.IgoredPager)
-            {
-                query = query.Skip(pager.RowFrom).Take(pager.RowTo);
-            }
-
-            // Passing ToDto as a method switches to in-memory Select, so the query runs first.
-            var data = query.Select(ToDto).ToList();
-
-            var result = new ListPage<BeauticianTypeDTO>(data, pager, count);
-            return new Result<ListPage<BeauticianTypeDTO>> { Data = result };
         }
 
         #region 映射

@@ -9,9 +9,8 @@ namespace EVMETOR.ESHOP5.Application.CL
     /// <summary>
     /// 服务类型应用服务
     /// </summary>
-    public class ServiceTypeAppService
+    public partial class ServiceTypeAppService
     {
-        private readonly EvmetorRepository _evmetorRepository;
 
         /// <summary>
         /// Each service creates and keeps its own repository, so every query and save in this class
@@ -20,23 +19,6 @@ namespace EVMETOR.ESHOP5.Application.CL
         public ServiceTypeAppService()
         {
             _evmetorRepository = new EvmetorRepository();
-        }
-        /// <summary>
-        /// 根据类型编码获取服务类型信息
-        /// </summary>
-        /// <param name="typeNo">类型编码</param>
-        /// <returns></returns>
-        public Result<ServiceTypeDTO> Find(string typeNo)
-        {
-
-            if (string.IsNullOrWhiteSpace(typeNo))
-            {
-                return new Result<ServiceTypeDTO>(StateCode.Error, string.Format(Message.ArgNull, "typeNo"));
-            }
-
-            t_cl_service_type entity = _evmetorRepository.t_cl_service_type.Find(typeNo);
-
-            return new Result<ServiceTypeDTO> { Data = ToDto(entity) };
         }
         /// <summary>
         /// 根据服务类型编号和名称获取服务类型列表

@@ -3,12 +3,8 @@ namespace EVMETOR.ESHOP5.Application.CL
     /// <summary>
     /// 美容顾问类型Dto
     /// </summary>
-    public class ServiceTypeDTO
+    public partial class ServiceTypeDTO
     {
-        /// <summary>
-        /// 类型编码
-        /// </summary>
-        public string type_no { get; set; }
 
         /// <summary>
         /// 类型名称

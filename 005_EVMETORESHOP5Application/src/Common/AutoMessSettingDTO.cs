@@ -5,7 +5,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 短信设置对象类
     /// </summary>
-    public class AutoMessSettingDTO
+    public partial class AutoMessSettingDTO
     {
         /// <summary>
         /// Message sending settings, stored as one object. Where a property has a backing field,
@@ -13,7 +13,6 @@ namespace EVMETOR.ESHOP5.Application.Common
         /// auto_time "5", mess_supplier "NONE". All others start as null or false.
         /// </summary>
         public string send_type { get { return _send_type; } set { _send_type = value; } }
-        private string _send_type = "0";
         public string onlySendWx { get { return _onlySendWx; } set { _onlySendWx = value; } }
         private string _onlySendWx = "0";
         public string auto_time { get {
@@ -21,11 +20,8 @@ namespace EVMETOR.ESHOP5.Application.Common
             } set {
                 _auto_time = value;
             } }
-        private string _auto_time = "5";
-        public string saleSMS_sendbgTitem { get; set; }
         public string saleSMS_sendedTitem { get; set; }
         public string mess_supplier { get { return _mess_supplier; } set { _mess_supplier = value; } }
-        private string _mess_supplier = "NONE";
         public string link_net_ref { get; set; }
         public string link_net_id { get; set; }
         public string link_net_pass { get; set; }
@@ -142,7 +138,6 @@ namespace EVMETOR.ESHOP5.Application.Common
         /// here.
         /// </summary>
         public string vipCareSendBeginTime { get; set; }
-        public string vipCareSendEndTime { get; set; }
         public string allsalehh { get; set; }  //客户价格最低销售百分比
         public string Giftime { get; set; }   // 会员营销短信发送时间
         public string TodaysendTime { get; set; }   // 当日发送会员营销短信时间

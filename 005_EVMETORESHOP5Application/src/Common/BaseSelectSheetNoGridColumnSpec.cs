@@ -6,15 +6,13 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 选择单号列定义类
     /// </summary>
-    public class BaseSelectSheetNoGridColumnSpec : IGridColumnSpec
+    public partial class BaseSelectSheetNoGridColumnSpec : IGridColumnSpec
     {
         /// <summary>
         /// Sheet type picks the column set. Only "WORD" is handled; any other type leaves cols
         /// untouched.
         /// </summary>
         private string _sheetType = string.Empty;
-        public BaseSelectSheetNoGridColumnSpec(string sheetType)
-        { _sheetType = sheetType; }
 
         /// <summary>
         /// 继承接口定义方法进行定义

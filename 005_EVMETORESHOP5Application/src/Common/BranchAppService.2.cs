@@ -10,13 +10,8 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 机构应用服务类
     /// </summary>
-    public class BranchAppService : BaseAppService
+    public partial class BranchAppService : BaseAppService
     {
-        /// <summary>
-        /// Static, so every instance of this service shares this one repository instead of using
-        /// the inherited Repository.
-        /// </summary>
-        private static readonly EvmetorRepository _Repository = new EvmetorRepository();
 
         #region 获取机构信息
         /// <summary>

@@ -18,7 +18,7 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class BranchAppService : BaseAppService
+    public partial class BranchAppService : BaseAppService
     {
         /// <summary>
         /// One static repository instance shared by every BranchAppService object and every thread

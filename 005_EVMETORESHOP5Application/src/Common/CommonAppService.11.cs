@@ -11,7 +11,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService : BaseAppService
     {
 
         /// <summary>

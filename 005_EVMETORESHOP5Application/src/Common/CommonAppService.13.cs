@@ -6,7 +6,6 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Code;
 using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Common

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// 公共应用服务
     /// </summary>
 
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService : BaseAppService
     {
 
         public List<BranchDTO> QueryBranchesNotlimited(string loginBranchNo, bool isArea, string areaNo, string clsNo, 

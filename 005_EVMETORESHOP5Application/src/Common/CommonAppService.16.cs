@@ -6,7 +6,6 @@ using System.Data.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.Common;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Data;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ESHOP5.Domain.Summary.Contract;

@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Core.Shop.Sms;
 using System.Security.Cryptography;
 using System.Drawing.Imaging;
-using EVMETOR.PublicComponent.Common;
 using EVMETOR.ESHOP5.Application.Common.Verify;
 using EVMETOR.ESHOP5.Domain.Core.Shop.System;
 using EVMETOR.Common.PublicClass;

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService : BaseAppService
     {
         /// <summary>
         /// Returns only sheets whose approve_flag is "0". When both pageIndex and pageSize are

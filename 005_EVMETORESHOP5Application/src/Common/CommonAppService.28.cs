@@ -118,23 +118,6 @@ namespace EVMETOR.ESHOP5.Application.Common
             return res;
         }
 
-        /// <summary>
-        /// Flags are matched case-sensitively. Null or unknown flags map to the "other" label.
-        /// </summary>
-        private string PromotionRangeConvert(string name)
-        {
-            switch (name)
-            {
-                case "A": return "全场";
-                case "B": return "品牌";
-                case "C": return "类别";
-                case "I": return "商品";
-                case "W": return "类别+品牌";
-                case "O": return "类别或品牌";
-                default: return "其他";
-            }
-        }
-
         public List<PromotionTypeDTO> QueryPromotionRanges(string query, int? pageIndex, int? pageSize, out int total)
         {
             List<System.Linq.Expressions.Expression<Func<t_rm_plan_rule, bool>>> whereLambda =

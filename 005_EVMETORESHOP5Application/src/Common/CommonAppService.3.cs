@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Helper;
 using EVMETOR.ESHOP5.Entity;
 
 using System.Runtime.Serialization.Json;
@@ -14,8 +13,6 @@ using EVMETOR.ESHOP5.Domain.Interface.SYS;
 using Evmetor.Payments;
 using EVMETOR.ISHOP4.BLL;
 using System.Net.Http;
-using EVMETOR.ISHOP4.BLL.TFI.ShopMovie;
-using EVMETOR.ISHOP4.MODEL.TFI.SysManager;
 using EVMETOR.Common;
 
 namespace EVMETOR.ESHOP5.Application.Common

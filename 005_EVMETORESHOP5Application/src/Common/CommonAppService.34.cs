@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.DTO5.UserCenter;
 
 namespace EVMETOR.ESHOP5.Application.Common {
-    public class CommonAppService : BaseAppService {
+    public partial class CommonAppService : BaseAppService {
         /// <summary>
         /// Returns one page of code/name pairs for the kind named by dataType, and sets total to
         /// the number of matches before paging. Each kind matches query against its code or its

@@ -1,6 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Enum;
-using EVMETOR.ESHOP5.Common.Tools;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Core.Contract;
 using System;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Data.Entity;
-using Evmetor.Common.Extensions;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

@@ -135,49 +135,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 default: return "其他";
             }
         }
-        //根据商品编号查询商品信息
-        protected virtual IQueryable<t_bd_item_info> GetItemsByItemNo(string id,
-           Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo)
-        {
-            // The text filter is applied on top of the base conditions, so it can only narrow
-            // those results.
-            IQueryable<t_bd_item_info> queryableItems = GetItemsByBaseWhere(dicQueryParams, curOperId, curBranchNo);
-            string query = dicQueryParams.ContainsKey("query") ? System.Convert.ToString(dicQueryParams["query"]) : "";
-            if (!string.IsNullOrEmpty(query))
-            {
-                queryableItems = queryableItems.Where(i =>
-                     i.item_no.IndexOf(query) >= 0
-                     || i.item_name.IndexOf(query) >= 0
-                     || i.item_subno.IndexOf(query) >= 0
-                     || i.item_rem.IndexOf(query) >= 0);
-            }
-            return queryableItems;
-        }
-        protected virtual IQueryable<t_bd_item_info> GetLikeQueryableItemsWithItemNameQuery(string curOperId, string itemNo)
-        {
-            IQueryable<t_bd_item_info> queryableItems = GetAllQueryableItems(curOperId);
-            // An empty item number returns all items visible to the operator.
-            if (!string.IsNullOrEmpty(itemNo))
-            {
-                queryableItems = queryableItems.Where(i => i.item_no.Contains(itemNo)
-                    || i.item_subno.Contains(itemNo) || i.item_supcust.Contains(itemNo)
-                    || i.item_rem.Contains(itemNo) || i.item_name.Contains(itemNo));
-            }
-            return queryableItems;
-        }
 
-        //处理会员姓名格式
-        private void Get_vip_nameShowType(List<VipInfoDTO> valueList)
-        {
-            string strName = "";
-            for (int i = 0; i < valueList.Count; i++)
-            {
-                strName = valueList[i].name;
-                // Replaces the last character with an asterisk, so a four-character name keeps
-                // three characters and a one-character name becomes a single asterisk.
-                valueList[i].name = string.IsNullOrEmpty(strName) ? strName : strName.Substring(0, strName.Length - 1) + "*";
-            }
-        }
         /// <summary>
         /// Loads one receipt by flow number and returns null with the exception message in error if
         /// anything fails; the other parameters are not used by the query.
@@ -286,127 +244,6 @@ WHERE   flow_no = @flow_no ";
             }
         }
 
-        private PosPreviewDTO CreatePosPreviewDTO(DataSet ds)
-        {
-            PosPreviewDTO posPreviewDto = new PosPreviewDTO();
-
-            // Table 0 is the items union, table 1 the payments and table 2 the member point rows,
-            // matching the SELECT order in QueryPos.
-            DataTable dtItem = ds.Tables[0];
-            DataTable dtPay = ds.Tables[1];
-            DataTable dtVipInfo = ds.Tables[2];
-
-            // Header fields come from the first item row only, so a receipt with no item rows
-            // yields empty header fields and zero totals even when payments exist.
-            if (dtItem != null && dtItem.Rows.Count > 0)
-            {
-                DataRow dr = dtItem.Rows[0];
-                posPreviewDto.flow_no = SIConverter.TryStr(dr["flow_no"]);
-                posPreviewDto.branch_no = SIConverter.TryStr(dr["branch_no"]);
-                posPreviewDto.branch_name = SIConverter.TryStr(dr["branch_name"]);
-                posPreviewDto.oper_man = SIConverter.TryStr(dr["oper_man"]);
-                posPreviewDto.sale_date = SIConverter.TryStr(dr["oper_date"]);
-                List<string> lstSaleMans = new List<string>();
-                foreach (DataRow row in dtItem.Rows)
-                {
-                    PosSaleItemDTO pitem = new PosSaleItemDTO();
-                    pitem.flow_id = SIConverter.TryInt(row["flow_id"]);
-                    pitem.item_no = SIConverter.TryStr(row["item_no"]);
-                    pitem.item_name = SIConverter.TryStr(row["item_name"]);
-                    pitem.sale_price = SIConverter.TryDec(row["sale_price"]);
-                    pitem.sale_qty = SIConverter.TryDec(row["sale_qty"]);
-                    pitem.source_price = SIConverter.TryDec(row["source_price"]);
-                    pitem.sale_money = SIConverter.TryDec(row["sale_money"]);
-                    pitem.sell_way = SIConverter.TryStr(row["sell_way"]);
-                    // A blank salesperson is shown as the default salesperson so that every line
-                    // has a name for the joined list.
-                    pitem.sale_man = SIConverter.TryStr(row["sale_man"]).Trim() != "" ? SIConverter.TryStr(row["sale_man"]).Trim() : "默认营业员";
-                    // Each salesperson is listed once, in the order first seen, and the list is
-                    // joined with commas.
-                    if (!lstSaleMans.Contains(pitem.sale_man))
-                        lstSaleMans.Add(pitem.sale_man);
-                    posPreviewDto.sale_items.Add(pitem);
-                    posPreviewDto.pos_qty += pitem.sale_qty;
-                    posPreviewDto.pos_amt += pitem.sale_money;
-                    // Worked example for a normal sale: source price 10, sale price 8 and quantity
-                    // 3 add 6 to the discount.
-                    posPreviewDto.discount_amt += (pitem.source_price - pitem.sale_price) * pitem.sale_qty;
-                }
-                posPreviewDto.sale_man = string.Join(",", lstSaleMans);
-            }
-            if (dtPay != null)
-            {
-                foreach (DataRow row in dtPay.Rows)
-                {
-                    PosPayItemDTO payItem = new PosPayItemDTO();
-                    payItem.flow_id = SIConverter.TryInt(row["flow_id"]);
-                    payItem.sell_way = SIConverter.TryStr(row["sell_way"]);
-                    payItem.pay_card = SIConverter.TryStr(row["pay_card"]);
-                    payItem.pay_money = SIConverter.TryDec(row["pay_amount"]);
-                    payItem.pay_way = SIConverter.TryStr(row["pay_name"]);
-                    payItem.pay_way1 = SIConverter.TryStr(row["pay_way"]);
-                    posPreviewDto.pay_items.Add(payItem);
-                }
-            }
-            // Point fields come from the first row by default; when there are several rows and the
-            // first is not the consumption points row, the first consumption points row replaces
-            // them.
-            if (dtVipInfo != null && dtVipInfo.Rows.Count > 0)
-            {
-                DataRow dr = dtVipInfo.Rows[0];
-                posPreviewDto.card_id = SIConverter.TryStr(dr["card_id"]);
-                posPreviewDto.vip_name = SIConverter.TryStr(dr["vip_name"]);
-                // The shown balance is remain_acc, which the SQL falls back to acc_num when null,
-                // not the computed now_acc_num column.
-                posPreviewDto.now_acc_num = SIConverter.TryDec(dr["remain_acc"]);
-                posPreviewDto.vip_acc_num = SIConverter.TryDec(dr["acc_num"]);
-                if (dtVipInfo.Rows.Count > 1 && SIConverter.TryStr(dr["oper_des"]) != "会员消费积分")
-                {
-                    foreach (DataRow dr1 in dtVipInfo.Rows)
-                    {
-                        if (SIConverter.TryStr(dr1["oper_des"]) == "会员消费积分")
-                        {
-                            posPreviewDto.card_id = SIConverter.TryStr(dr1["card_id"]);
-                            posPreviewDto.vip_name = SIConverter.TryStr(dr1["vip_name"]);
-                            posPreviewDto.vip_acc_num = SIConverter.TryDec(dr1["acc_num"]);
-                            posPreviewDto.now_acc_num = SIConverter.TryDec(dr1["remain_acc"]);
-                            break;
-                        }
-                    }
-                }
-            }
-            return posPreviewDto;
-        }
-
-        private BranchDTO Convert(t_bd_branch_info b)
-        {
-            BranchDTO dto = new BranchDTO() { id = b.branch_no, name = b.branch_name, man = b.branch_man, tel = b.branch_tel };
-            return dto;
-        }
-        private BranchAreaDTO Convert(t_bd_branch_area b)
-        {
-            BranchAreaDTO dto = new BranchAreaDTO() { id = b.branch_clsno, name = b.branch_clsname };
-            return dto;
-        }
-
-        private SupplyDTO Convert(t_bd_supcust_info s)
-        {
-            SupplyDTO dto = new SupplyDTO() { id = s.supcust_no, name = s.sup_name, oper_id = s.oper_id };
-            return dto;
-        }
-
-        private OperDTO Convert(t_sys_operator o)
-        {
-            OperDTO dto = new OperDTO() { id = o.oper_id, name = o.oper_name };
-            return dto;
-        }
-
-        private SupplyAreaDTO Convert(t_bd_supcust_cls c)
-        {
-            SupplyAreaDTO dto = new SupplyAreaDTO() { id = c.supcust_clsno, name = c.supcust_clsname };
-            return dto;
-        }
-
         private ItemBrandDTO Convert(t_bd_item_brand b)
         {
             // Display names take the form [code]name with both parts trimmed.
@@ -414,45 +251,6 @@ WHERE   flow_no = @flow_no ";
             return dto;
         }
 
-        private ItemSupplyDTO ConvertItemSupply(t_bd_supcust_info s)
-        {
-            ItemSupplyDTO dto = new ItemSupplyDTO() { id = s.supcust_no, name = "[" + s.supcust_no.Trim() + "]" + s.sup_name, oper_id = s.oper_id };
-            return dto;
-        }
-
-        private ItemClassDTO Convert(t_bd_item_cls c)
-        {
-            ItemClassDTO dto = new ItemClassDTO() { id = c.item_clsno, name = "[" + c.item_clsno.Trim() + "]" + c.item_clsname, pid = c.cls_parent };
-            return dto;
-        }
-
-        /// <summary>
-        /// 获取系统参数值
-        /// </summary>
-        private string GetSystemValByVarId(string varId, string defaultVal = null)
-        {
-            return ConfigManager.GetDBConfig<string>(varId, defaultVal);
-        }
-        public string GetSystemVal(string varId, string defaultVal = null)
-        {
-            return GetSystemValByVarId(varId, defaultVal);
-        }
-
-        /// <summary>
-        /// Inserts only when the variable does not exist yet, so an existing value is never
-        /// changed; the method returns true in both cases.
-        /// </summary>
-        public bool InsertSysValue(string sysVarId, string sysValue)
-        {
-            string sql = @" IF NOT EXISTS (SELECT 1 FROM t_sys_system (NOLOCK) WHERE sys_var_id=@sys_var_id)
-                            BEGIN
-	                            INSERT INTO t_sys_system (sys_var_id, sys_var_value) VALUES (@sys_var_id, @sys_var_value)
-                            END";
-            this.Repository.Database.ExecuteSqlCommand(sql,
-                        new SqlParameter("@sys_var_id", sysVarId),
-                        new SqlParameter("@sys_var_value", sysValue));
-            return true;
-        }
         #region  专门给供应商授权使用
         /// <summary>
         /// 供应商授权
@@ -509,62 +307,6 @@ WHERE   flow_no = @flow_no ";
         }
 
         #endregion
-
-        /// <summary>
-        /// Demo mode always counts as registered; otherwise the setting must hold a non-blank
-        /// value.
-        /// </summary>
-        public bool WapRegisterService()
-        {
-            bool registered = false;
-            t_sys_system sysValue = ConfigManager.GetConfig("vafunc_26", false);
-            if (sysValue != null && !string.IsNullOrWhiteSpace(sysValue.sys_var_value))
-            {
-                registered = true;
-            }
-            if (!GlobalContext.Gvar.IsDemo && !registered)
-            {
-                return false;
-            }
-            return true;
-        }
-
-        /// <summary>
-        /// 中文首码
-        /// </summary>
-        /// <param name="strchar"></param>
-        /// <returns></returns>
-        public List<string> GetChineseCap(string strchar)
-        {
-            List<string> result = new List<string>();
-            try
-            {
-                // The database function result is trimmed and cut to at most 10 characters.
-                string sql = "select top 1 dbo.f_get_zjm(@strchar)sysobjects";
-                string CapName = "";
-                SqlCommand queryForPosPreviewCommand = new SqlCommand(sql, new SqlConnection(this.Repository.Database.Connection.ConnectionString));
-                queryForPosPreviewCommand.CommandTimeout = 360;
-                queryForPosPreviewCommand.Parameters.Add(new SqlParameter("@strchar", strchar));
-                DataSet ds = new DataSet();
-                SqlDataAdapter sda = new SqlDataAdapter(queryForPosPreviewCommand);
-                sda.Fill(ds);
-                if (ds != null && ds.Tables.Count > 0 && ds.Tables[0] != null && ds.Tables[0].Rows.Count > 0)
-                {
-                    CapName = ds.Tables[0].Rows[0][0].ToString().Trim();
-                    if (CapName.Length > 10)
-                    {
-                        CapName = CapName.Substring(0, 10);
-                    }
-                }
-                // On success the list holds exactly one entry, which is empty when the query
-                // returns no row; on any exception the list is returned empty.
-                result.Add(CapName);
-            }
-            catch (Exception)
-            { 
-            }
-            return result;
-        }
 
         /// <summary>
         /// 商品默认信息

@@ -14,7 +14,7 @@ using System.Runtime.Serialization.Json;
 using EVMETOR.ESHOP5.Entity.DTOS;
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService : BaseAppService
     {
 
         private void Get_vip_nameShowType(List<VipInfoDTO> valueList)
@@ -45,115 +45,6 @@ namespace EVMETOR.ESHOP5.Application.Common
                             || (e.pay_memo != "系统默认" && e.pay_way != "WZF"))
                         select new SalePayWayDTO { id = e.pay_way, name = e.pay_name };
             return query.ToList();
-        }
-
-        public virtual PosPreviewDTO QueryPos(string flow_no, string currentOperId, string currentBranchNo,
-            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, ref string error)
-        {
-            try
-            {
-
-                // Returns three result sets, all keyed by @flow_no. Sell ways B and D negate
-                // price, quantity and money, so returns subtract from the totals. Payment rows
-                // also take LEV rows recorded under flow_no plus "A".
-                string query = @"
-SELECT  a.flow_no,
-        a.branch_no ,
-        br.branch_name AS branch_name ,
-        a.oper_date ,
-        a.card_id ,
-        a.card_no ,
-        a.flow_id ,
-        b.item_name ,
-        a.item_no ,
-        a.source_price ,
-        a.sell_way ,
-        a.oper_id ,
-        o.oper_name AS oper_man ,
-        ISNULL(sm.sale_name, '') AS sale_man ,
-        sale_price = ( CASE a.sell_way WHEN 'A' THEN a.sale_price WHEN 'B' THEN -( a.sale_price ) WHEN 'C' THEN a.sale_price WHEN 'D' THEN -( a.sale_price ) END),
-        sale_qty = ( CASE a.sell_way WHEN 'A' THEN a.sale_qnty WHEN 'B' THEN -( a.sale_qnty ) WHEN 'C' THEN a.sale_qnty WHEN 'D' THEN -( a.sale_qnty ) END ),
-        sale_money = ( CASE a.sell_way WHEN 'A' THEN a.sale_money WHEN 'B' THEN -( a.sale_money ) WHEN 'C' THEN a.sale_money WHEN 'D' THEN -( a.sale_money ) END )
-FROM    t_rm_saleflow a
-        inner JOIN t_bd_item_info b ON a.item_no = b.item_no
-        LEFT JOIN t_rm_saleman sm ON a.sale_man=sm.sale_id
-        LEFT JOIN t_sys_operator o ON a.oper_id=o.oper_id
-        LEFT JOIN t_bd_branch_info br ON a.branch_no = br.branch_no
-WHERE   flow_no = @flow_no 
-
-UNION ALL
-
-SELECT  a.flow_no,
-        a.branch_no ,
-        br.branch_name AS branch_name ,
-        a.oper_date ,
-        a.card_id ,
-        a.card_no ,
-        a.flow_id ,
-        b.item_name ,
-        a.item_no ,
-        a.source_price ,
-        a.sell_way ,
-        a.oper_id ,
-        o.oper_name AS oper_man ,
-        ISNULL(sm.sale_name, '') AS sale_man ,
-        sale_price = ( CASE a.sell_way WHEN 'A' THEN a.sale_price WHEN 'B' THEN -( a.sale_price ) WHEN 'C' THEN a.sale_price WHEN 'D' THEN -( a.sale_price ) END),
-        sale_qty = ( CASE a.sell_way WHEN 'A' THEN a.sale_qnty WHEN 'B' THEN -( a.sale_qnty ) WHEN 'C' THEN a.sale_qnty WHEN 'D' THEN -( a.sale_qnty ) END ),
-        sale_money = ( CASE a.sell_way WHEN 'A' THEN a.sale_money WHEN 'B' THEN -( a.sale_money ) WHEN 'C' THEN a.sale_money WHEN 'D' THEN -( a.sale_money ) END )
-FROM    t_rm_order_saleflow a
-        inner JOIN t_bd_item_info b ON a.item_no = b.item_no
-        LEFT JOIN t_rm_saleman sm ON a.sale_man=sm.sale_id
-        LEFT JOIN t_sys_operator o ON a.oper_id=o.oper_id
-        LEFT JOIN t_bd_branch_info br ON a.branch_no = br.branch_no
-WHERE   flow_no = @flow_no 
-
-
-SELECT  flow_id ,
-        pay_card ,
-        ( CASE t_rm_payflow.sell_way
-            WHEN 'D' THEN ( SELECT pay_name FROM t_bd_payment_info WHERE pay_way = t_rm_payflow.pay_way AND pay_flag = '0') + '[找零]' 
-            ELSE ( SELECT   pay_name FROM t_bd_payment_info WHERE ( pay_way = t_rm_payflow.pay_way AND pay_flag = '0') OR ( pay_way = t_rm_payflow.pay_way AND pay_flag = '1' AND pay_way = 'LEV')
-                 )
-          END ) AS pay_name ,
-        ( CASE t_rm_payflow.sell_way WHEN 'B' THEN -t_rm_payflow.sale_amount
-            ELSE t_rm_payflow.sale_amount
-          END ) AS sale_amount ,
-        sell_way ,
-        pay_way ,
-        pay_amount
-FROM    t_rm_payflow
-WHERE   flow_no = @flow_no OR ( flow_no = @flow_no + 'A' AND pay_way = 'LEV') 
-        
-SELECT  a.card_id ,
-        a.acc_num ,
-        ISNULL(b.acc_num,0) - ISNULL(b.dec_num,0) as  now_acc_num ,
-        dbo.fn_getName_Tel_Show('0',b.vip_name) as vip_name,
-        a.db_flag,a.oper_des,
-        ISNULL(a.remain_acc, a.acc_num) AS remain_acc
-FROM    t_rm_vip_acclist a
-        LEFT JOIN t_rm_vip_info b ON a.card_id = b.card_id
-WHERE   flow_no = @flow_no ";
-
-                // The connection is never opened here. SqlDataAdapter.Fill opens a closed
-                // connection and closes it again. The timeout is in seconds.
-                SqlCommand cmd = new SqlCommand(query, new SqlConnection(Repository.Database.Connection.ConnectionString));
-                cmd.CommandTimeout = 360;
-
-                cmd.Parameters.Add(new SqlParameter("@flow_no", flow_no));
-
-
-                DataSet ds = new DataSet();
-                SqlDataAdapter apt = new SqlDataAdapter(cmd);
-                apt.Fill(ds);
-                var dto = CreatePosPreviewDTO(ds);
-                return dto;
-            }
-            catch (Exception ex)
-            {
-                // Callers must check for null and read the message from error.
-                error = ex.Message;
-                return null;
-            }
         }
 
 

@@ -139,17 +139,6 @@ namespace EVMETOR.ESHOP5.Application.Common
             return dto;
         }
 
-        private ItemBrandDTO Convert(t_bd_item_brand b)
-        {
-            ItemBrandDTO dto = new ItemBrandDTO()
-            {
-                id = b.item_brand,
-                name = "[" + b.item_brand.Trim() + "]" + b.item_brandname.Trim(),
-                pid = b.brand_parent
-            };
-            return dto;
-        }
-
         private ItemSupplyDTO ConvertItemSupply(t_bd_supcust_info s)
         {
             ItemSupplyDTO dto = new ItemSupplyDTO()

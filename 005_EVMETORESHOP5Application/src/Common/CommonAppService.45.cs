@@ -146,58 +146,6 @@ namespace EVMETOR.ESHOP5.Application.Common
             return qData.Count;
         }
 
-        /// <summary>
-        /// 在对供应商权限进行过滤
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <param name="list"></param>
-        /// <returns></returns>
-        public List<SupplyDTO> SupCustGrant(Dictionary<string, string> conditions,List<SupplyDTO> list)
-        {
-            // Any of these values other than "true" or "false" makes bool.Parse throw
-            // FormatException.
-            string currentBranchNo = conditions.ContainsKey("branch_no") ? conditions["branch_no"].TryStr() : "";
-            bool blShowSupName = conditions.ContainsKey("IsSupVisible") ? bool.Parse( conditions["IsSupVisible"].TryStr("false")) : false;
-            var operId = conditions.ContainsKey("OperId") ? conditions["OperId"].TryStr() : "";
-            var TradeType = conditions.ContainsKey("TradeType") ? conditions["TradeType"].TryStr() : "0";
-            var IsBranchLeague = conditions.ContainsKey("IsBranchLeague") ? bool.Parse(conditions["IsBranchLeague"].TryStr("false")) : false;
-            var BranchHeader = conditions.ContainsKey("BranchHeader") ? conditions["BranchHeader"].TryStr() : "0000";
-
-            // A null or empty list, an empty OperId, or OperId "1001" returns the list unchanged,
-            // with no masking and no branch filter.
-            if (list != null && list.Any() == true && operId != "" && operId != "1001")
-            {
-                string branchHeader = TradeType == "1" ? currentBranchNo : BranchHeader;
-
-
-                list.ForEach(e =>
-                {
-                    e.name = "";
-                    if (blShowSupName == true)
-                    {
-                        e.name = e.sup_name;
-                    }
-                    else
-                    {
-                        e.name = "****";
-                    }
-                });
-
-                // Unlike SupCustWhere, the non-league case filters on branch_no. It does so only
-                // when the current branch is not "0000".
-                if (IsBranchLeague == true)
-                {
-                    list = list.Where(x => x.branch_grant == currentBranchNo).ToList();
-                }
-                else
-                if(currentBranchNo != "0000")
-                {
-                    list = list.Where(x => x.branch_no == "0000").ToList();
-                }
-            }
-            return list;
-        }
-
 
         /// <summary>
         /// 对供应商的查询条件进行过滤过滤

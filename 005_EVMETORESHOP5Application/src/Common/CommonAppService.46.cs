@@ -3,11 +3,8 @@ using EVMETOR.ESHOP5.Application.CrmVip;
 using EVMETOR.ESHOP5.Application.Pos;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common.Extensions;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.Dto;
-using EVMETOR.ESHOP5.Infrastructure.Exceptions;
-using EVMETOR.ESHOP5.PublicComponent.WMService;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -21,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 通用应用服务
     /// </summary>
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService : BaseAppService
     {
 
         /// <summary>

@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Interface;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Interface.Repository;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -14,7 +13,7 @@ using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CommonAppService : Core.BaseAppService
+    public partial class CommonAppService : Core.BaseAppService
     {
         /// <summary>
         /// 据扣手,例如'dk'

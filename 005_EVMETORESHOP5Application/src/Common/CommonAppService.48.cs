@@ -156,22 +156,6 @@ namespace EVMETOR.ESHOP5.Application.Common
             return allInfo;
         }
 
-        public List<t_bd_item_setup> GetDefaultItemValue()
-        {
-            var list = new List<t_bd_item_setup>();
-            // Each lookup uses top(1), so duplicate lookup rows never multiply setup rows. Column
-            // names must match t_bd_item_setup properties for SqlQuery to map them.
-            var strSql = @"select a.*,
-                                (select top(1) item_brandname from t_bd_item_brand where item_brand=a.item_brand) as item_brandname,
-                                (select top(1) item_clsname from t_bd_item_cls where item_clsno=a.item_clsno) as item_clsname,
-                                (select top(1) season_name from t_bd_season_code where season_id=a.season_no) as season_name,
-                                (select top(1) code_id from t_bd_base_code  where type_no='DW' AND code_name=unit_no) as unit_name, 
-                                (select top(1) sup_name from t_bd_supcust_info where supcust_no=a.main_supcust) as main_supcustname 
-                                 from t_bd_item_setup a";
-            list = Repository.Database.SqlQuery<t_bd_item_setup>(strSql).ToList();
-            return list;
-        }
-
         /// <summary>
         /// 获取颜色信息
         /// </summary>

@@ -6,7 +6,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService : BaseAppService
     {
         /// <summary>
         /// 用于开通业务的网点查询

@@ -1,6 +1,5 @@
 using Evmetor.Payments;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Exceptions;
 using EVMETOR.ESHOP5.Direction.Model;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract.CustomerCls;
@@ -14,7 +13,6 @@ using EVMETOR.ESHOP5.Domain.Rpt.Contract;
 using EVMETOR.ESHOP5.Domain.Rpt.Contract.DataRight;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ISHOP4.BLL.Operate_Manager;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
 using System;
@@ -73,46 +71,6 @@ where left(a.branch_no,4)=@branch_no and item_no=@item_no";
         }
 
         #region 查询拼音简码
-
-        /// <summary>
-        /// Returns the pinyin short code computed by the database function f_get_zjm for the given
-        /// text.
-        /// </summary>
-        public string GetZJM(string code)
-        {
-            object obj = null;
-            string strSql = "select top 1 dbo.f_get_zjm(@code)";
-            DbConnection conn = Repository.Database.Connection;
-            SqlParameter[] parameters = { new SqlParameter("@code", code) };
-            try
-            {
-                using (DbCommand cmd = conn.CreateCommand())
-                {
-                    cmd.CommandText = strSql;
-                    cmd.Parameters.AddRange(parameters);
-                    conn.Open();
-                    obj = cmd.ExecuteScalar();
-                    conn.Close();
-                }
-
-            }
-            catch (Exception ex)
-            {
-                conn.Close();
-                throw ex;
-            }
-            finally
-            {
-                conn.Dispose();
-            }
-            // A null or DBNull result is returned as an empty string, so callers never receive
-            // null.
-            if (object.Equals(obj, null) || object.Equals(obj, DBNull.Value))
-            {
-                return "";
-            }
-            return obj.ToString();
-        }
 
         #endregion 查询拼音简码
     }

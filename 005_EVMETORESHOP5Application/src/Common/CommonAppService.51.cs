@@ -13,9 +13,6 @@ using EVMETOR.ESHOP5.Domain.Pur;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EvmetorPayCore;
-using EvmetorPayCore.App.Util;
-using EvmetorPayCore.ApUtil;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -582,11 +579,6 @@ namespace EVMETOR.ESHOP5.Application.Common
         private static bool IsBeginWith0000_1(t_bd_branch_info p)
         {
             return p.branch_no.Length == 4 ;
-        }
-
-        private static string GetBranchNo(t_bd_branch_info p)
-        {
-            return p.branch_no;
         }
 
         /// <summary>

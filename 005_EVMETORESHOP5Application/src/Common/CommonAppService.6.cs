@@ -1,8 +1,6 @@
-using Common;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.DTO;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Sal.Contract;
@@ -10,8 +8,6 @@ using EVMETOR.ESHOP5.Domain.Stock;
 using EVMETOR.ESHOP5.Domain.Stock.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.BarcodeAgent;
-using EVMETOR.Payments;
 using System;
 using System.Data.Entity;
 

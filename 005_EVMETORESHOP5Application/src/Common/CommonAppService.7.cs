@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
 using Evmetor.Payments;
-using EvmetorPayCore;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -19,7 +18,7 @@ using EVMETOR.Common;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService : BaseAppService
     {
         /// <summary>
         /// 根据网点编号自动查询对应的网点信息,返回[branch_no,branch_name]

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 公共查询AppService
     /// </summary>
-    public class CommonAppService : BaseAppService
+    public partial class CommonAppService : BaseAppService
     {
         /// <summary>
         /// 根据机构ID查询下可用机构，不限制网点数量

@@ -24,12 +24,9 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Pur;
-using EVMETOR.ESHOP5.PublicComponent.Helper;
 using Evmetor.Payments;
 using JALVINO.Mall.Service;
 using EVMETOR.ESHOP5.Application.Api.Wsm;
-using CheckLibrary;
-using EvmetorPayCore;
 namespace EVMETOR.ESHOP5.Application.Common
 {
     public partial class CommonAppService : BaseAppService

@@ -9,7 +9,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    public class CouponTypeAppService : BaseAppService
+    public partial class CouponTypeAppService : BaseAppService
     {
         public List<CouponTypeDTO> GetCouponTypes(string keyword)
         {

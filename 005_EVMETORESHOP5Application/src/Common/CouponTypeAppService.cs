@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     /// <summary>
     /// 优惠券应用服务类
     /// </summary>
-    public class CouponTypeAppService : BaseAppService
+    public partial class CouponTypeAppService : BaseAppService
     {        
         /// <summary>
         /// 券类型名称转换方法

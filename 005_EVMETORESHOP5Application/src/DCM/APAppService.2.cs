@@ -18,25 +18,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
 {
     public partial class APAppService : BaseFSBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private IAPSetting _apSetSrv;
-
-        private ISheetNoService _sheetNoSrv;
-
-        public APAppService()
-
-
-            : base(new APValidator())
-        {
-            _apSetSrv = new APSetting();
-
-            _sheetNoSrv = new SheetNoService();
-        }
-
-        protected virtual IAPValidator Validator
-        {
-            // The cast throws if SheetValidator is not an IAPValidator.
-            get { return (IAPValidator)SheetValidator; }
-        }
 
         #region 保存
         /// <summary>
@@ -151,42 +132,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // Saving a change sets the approval flag back to not approved.
             t.approve_flag = ApproveFlag.NotApproved;
             return t;
-        }
-
-        /// <summary>
-        /// 在单据保存成功后，对单据DTO的表头数据进行赋值
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void DealNewReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // Hands the generated sheet number and stored amounts back to the caller after a new
-            // save.
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-        /// <summary>
-        /// 在单据修改保存成功后，对单据DTO的表头数据进行赋值
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void DealUpdateReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            // time_stamp is copied from the saved master so the caller holds the value now stored.
-            mstDTO.time_stamp = master.time_stamp;
         }
 
 

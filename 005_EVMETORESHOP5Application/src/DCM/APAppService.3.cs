@@ -1,14 +1,11 @@
 using Quartz.Util;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Helper;
-using EVMETOR.ESHOP5.Common.Util.UtilsObject;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.DCM;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.DTO;
 using EVMETOR.ESHOP5.Entity.Enum;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -248,30 +245,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return master;
         }
 
-        /// <summary>
-        /// 处理审核返回DTO主对象
-        /// </summary>
-        /// <param name="mstDTO">单据DTO主对象</param>
-        /// <param name="master">单据主实体对象</param>
-        /// <param name="operId">操作员工号</param>
-        /// <param name="operName">操作员名称</param>
-        /// <param name="branchNo">操作员分店</param>
-        /// <param name="branchName">操作员分店名称</param>
-        protected override void DealApproveReturnMasterDTO(APMasterDTO mstDTO,
-            t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            // The approval date is passed back only when the other approval was completed during
-            // this approval.
-            if (master.other_appr_flag == "1")
-            {
-                mstDTO.other_appr_date = master.other_appr_date;
-            }
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
         #endregion
 
         #region 审核时使用的相关方法

@@ -6,12 +6,8 @@ using EVMETOR.ESHOP5.Domain.BasicData;
 using EVMETOR.ESHOP5.Domain.Warehouse;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.AntiFake;
-using EVMETOR.ESHOP5.Infrastructure.BasicData;
 using EVMETOR.ESHOP5.Service.DCM;
 using EVMETOR.ESHOP5.Service.Encryption;
-using EVMETOR.ESHOP5.Infrastructure.Warehouse;
-using EVMETOR.ESHOP5.PublicComponent.File;
 using EVMETOR.ESHOP5.Service.PublicComponent.File;
 using EVMETOR.ESHOP5.Application.AntiFake;
 
@@ -27,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 采购订单应用服务
     /// </summary>
-    public class APAppService : BaseFSBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO,
+    public partial class APAppService : BaseFSBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO,
         BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         protected override List<APDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
@@ -65,90 +61,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }).ToList();
 
             return detailDTOs;
-        }
-
-        protected override APDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            // Builds a single new line from item master data. Purchase spec and purchase tax are
-            // used rather than any sale values, and cost_price comes from avg_cost.
-            return new APDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                fabric_name = item.fabric_name,
-                lining_name = item.lining_name,
-                item_picture = item.item_picture
-
-            };
-        }
-
-        protected override APDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item, string itemBarcode)
-        {
-            // This barcode-specific line carries color and size, but large_qty is left unset until
-            // a refresh computes it from real_qty.
-            return new APDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                product_area = item.product_area,
-                item_barcode = itemBarcode,
-                color_id = item.color_id,
-                color_name = item.color_name,
-                size_id = item.size_id,
-                size_name = item.size_name,
-                fabric_no = item.fabric_no,
-                lining_no = item.lining_no,
-                item_picture = item.item_picture,
-                lining_name = item.lining_name,
-                fabric_name = item.fabric_name
-            };
         }
 
         protected override void RefreshScanDetailDTO(APDetailDTO d)
@@ -227,25 +139,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
             d.avg_rate = (temp - d.sub_amt.GetValueOrDefault(0)) / (temp == 0 ? 1 : temp);
         }
 
-        /// <summary>
-        /// Each barcode row is rewritten in place. real_qty is replaced by qty, and sub_amt is
-        /// recomputed from qty and valid_price.
-        /// </summary>
-        protected override void RefreshBarcodeDetailTable(DataTable bdTable)
-        {
-            for (int i = 0; i < bdTable.Rows.Count; i++)
-            {
-                var row = bdTable.Rows[i];
-                var real_qty_tmp = SIConverter.TryDec(row["real_qty"], 1);
-                var qty = SIConverter.TryDec(row["qty"], 0);
-                var sub_amt = SIConverter.TryDec(row["sub_amt"], 0);
-                var tax = SIConverter.TryDec(row["tax"], 0);
-                var valid_price = SIConverter.TryDec(row["valid_price"], 0);
-                row["real_qty"] = qty;
-                // Uses valid_price, not the detail line's price, so a barcode row's amount follows
-                // its own price.
-                row["sub_amt"] = qty * valid_price;
-            }
-        }
     }
 }

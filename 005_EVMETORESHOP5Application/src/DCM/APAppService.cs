@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// 命名规则：
     /// 如果对应一个业务的一个包（如：IP销货单）中有多个相关的完成业务逻辑的服务类，则采用<xxAppService>的方式
     /// </remarks>
-    public class APAppService : BaseFSBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class APAppService : BaseFSBusinessAppService<APMasterDTO, APDetailDTO, APOrderDTO, APItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         #region 构造函数及属性（变量）声明
 
@@ -54,83 +54,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         protected virtual IAPValidator Validator
         {
             get { return (IAPValidator)this.SheetValidator; }
-        }
-
-        /// <summary>
-        /// 创建新增的主档实体对象
-        /// </summary>
-        /// <param name="dto">主档DTO对象</param>
-        /// <param name="operId">操作员工号</param>
-        /// <param name="branchNo">操作员所在的门店编号</param>
-        /// <returns>主档实体对象</returns>
-        protected override t_im_sheet_master CreateNewMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            var model = new t_im_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no = dto.d_branch_no.Substring(0, 4),
-
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-
-                other_appr_flag = dto.other_appr_flag ?? "0",
-                other_appr_date = dto.other_appr_date,
-                area_appr_flag = dto.area_appr_flag,
-                area_appr_date = dto.area_appr_date
-
-            };
-
-            //获取需要的数据
-            model.sheet_no = _sheetNoSrv.GetSheetNo("AP", branchNo);
-            // branch_flag records the operator's branch, which can differ from the sheet's own
-            // branch_no.
-            model.branch_flag = branchNo;
-            model.approve_flag = ApproveFlag.NotApproved;
-            model.order_status = OrderStatus.Not;
-            // A new sheet always starts not approved and not in progress, with "-" in db_no and
-            // "AP" in trans_no, whatever the DTO carries.
-            model.db_no = "-";
-            model.trans_no = "AP";
-            return model;
-        }
-
-        /// <summary>
-        /// 创建修改的主档实体对象
-        /// </summary>
-        /// <param name="dto">主档DTO对象</param>
-        /// <param name="operId">操作员工号</param>
-        /// <param name="branchNo">操作员所在的门店编号</param>
-        /// <returns>主档实体对象</returns>
-        protected override t_im_sheet_master CreateUpdateMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            // There is no null check here, unlike the create, approve and stop builders, so a null
-            // dto throws.
-            var model = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-
-                approve_flag = ApproveFlag.NotApproved
-            };
-
-            return model;
         }
 
         /// <summary>
@@ -168,80 +91,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         /// <summary>
-        /// 创建新增的表身实体对象
-        /// </summary>
-        /// <param name="sheetNo">单据编号</param>
-        /// <param name="dto">表身DTO对象</param>
-        /// <returns>表身实体对象</returns>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, APDetailDTO dto)
-        {
-            var model = new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_price = dto.price
-            };
-
-            return model;
-        }
-
-        /// <summary>
-        /// 创建审核的主档实体对象
-        /// </summary>
-        /// <param name="dto">主档DTO对象</param>
-        /// <param name="operId">操作员工号</param>
-        /// <param name="branchNo">操作员所在的门店编号</param>
-        /// <returns>主档实体对象</returns>
-        protected override t_im_sheet_master CreateApproveMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            var model = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-            //如果启用了审核流程则审核人为空等待经办审核
-            if (!TransApprArea && !TransApprHQ)
-            {
-                model.other_appr_flag = "1";
-                model.other_appr_date = DateTime.Now;
-                model.other_appr_man = operId;
-                model.area_appr_flag = "1";
-                model.area_appr_date = DateTime.Now;
-                model.area_appr_man = operId;
-            }
-            else 
-            {
-                model.other_appr_flag = "0";
-                model.area_appr_flag = "0";
-            }
-
-            return model;
-        }
-
-        /// <summary>
         /// 处理审核单据生成后需要返回的主档DTO对象
         /// </summary>
         /// <param name="mstDTO">主档DTO对象</param>
@@ -267,74 +116,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             mstDTO.isApproved = true;
         }
 
-        /// <summary>
-        /// This builds the master used to stop a sheet. Only order_status is set to Stop, and the
-        /// approval fields are not touched.
-        /// </summary>
-        protected override t_im_sheet_master CreateStopMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            var model = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-
-                branch_no = dto.branch_no,
-
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-
-                order_status = OrderStatus.Stop
-            };
-
-            return model;
-        }
-
-        protected override void DealStopReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        //创建区域总部审核对象
-        protected t_im_sheet_master CreateAgreeOrDisagreeApproveMaster(APMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            var model = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                other_appr_flag = dto.other_appr_flag,
-                other_appr_date = dto.other_appr_date,
-                other_appr_man = dto.other_appr_man.Trim(),
-                area_appr_date = dto.area_appr_date,
-                area_appr_flag = dto.area_appr_flag,
-                area_appr_man = dto.area_appr_man.Trim()
-
-            };
-
-            return model;
-        }
         //处理经办区域总部审核单据生成后需要返回的主档DTO对象
         private void DealAgreeReturnMasterDTO(APMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName)
         {

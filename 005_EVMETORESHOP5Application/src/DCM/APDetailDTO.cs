@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using System;
-using static EVMETOR.ESHOP5.Common.StringEx;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

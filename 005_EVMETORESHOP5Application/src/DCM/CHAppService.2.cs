@@ -8,7 +8,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.DCM.Implement;
-using EVMETOR.ESHOP5.Common.Util;
 using EVMETOR.ESHOP5.Entity.POJO;
 using EVMETOR.ESHOP5.Entity.DC;
 using EVMETOR.ESHOP5.Entity.DC.DTO;
@@ -17,7 +16,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
 {
     public partial class CHAppService : BaseFSBusinessAppService<CHMasterDTO, CHDetailDTO, CHOrderDTO, CHItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private ISheetNoService _sheetNoSrv;
 
         protected virtual ICHValidator Validator
         {
@@ -25,11 +23,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 // This cast relies on the constructor handing a CHValidator to the base.
                 return ( ICHValidator ) base.SheetValidator;
             }
-        }
-
-        public CHAppService() : base(new CHValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
         }
 
         protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, String operId, String branchNo)
@@ -77,12 +70,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-
-        }
-
         protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams
             , String curOperId, String curBranchNo)
         {
@@ -108,16 +95,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // it.
             List<Expression<Func<InnerItemInfo, bool>>> lstWhereExpr = new List<Expression<Func<InnerItemInfo, bool>>>();
             return lstWhereExpr;
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
         }
 
         protected override void RefreshScanDetailDTO(CHDetailDTO d)

@@ -9,7 +9,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class CHAppService : BaseFSBusinessAppService<CHMasterDTO, CHDetailDTO, CHOrderDTO, CHItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class CHAppService : BaseFSBusinessAppService<CHMasterDTO, CHDetailDTO, CHOrderDTO, CHItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         protected override bool GetInValidQueryableItems(IQueryable<InnerItemInfo> items, ref string msg)
         {

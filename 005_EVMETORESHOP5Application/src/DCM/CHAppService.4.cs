@@ -86,14 +86,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             };
         }
 
-        /// <summary>
-        /// The master argument is ignored, so the result is always an empty DTO.
-        /// </summary>
-        protected override CHMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new CHMasterDTO();
-        }
-
         public override List<CHDetailDTO> GetFooterDTO(List<CHDetailDTO> details)
         {
             List<CHDetailDTO> items = new List<CHDetailDTO>();
@@ -183,12 +175,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             mstDTO.time_stamp = master.time_stamp;
             mstDTO.sheet_amt = master.sheet_amt;
             mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(CHMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
         }
 
         /// <summary>

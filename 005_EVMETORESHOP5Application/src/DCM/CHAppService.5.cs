@@ -64,15 +64,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return GetCommonDetailUpdateProperties();
         }
 
-        protected override t_im_sheet_master CreateApproveMaster(CHMasterDTO dto, string operId, string branchNo)
-        {
-            // A null sheet gives a null master, which the caller must handle.
-            if (dto == null) return null;
-            var master = new t_im_sheet_master();
-            OnApproveMasterCommonProcess(dto, master, operId, branchNo);
-            return master;
-        }
-
         /// <summary>
         /// Fills a new master with the sheet key, branches, voucher and approval fields only. Every
         /// other column keeps its default, so only the approve properties below should be written
@@ -89,19 +80,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.confirm_man = operId;
             master.work_date = DateTime.Now;
             master.approve_flag = ApproveFlag.Approved;
-        }
-
-        protected override bool BeforeApprove(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            var parameters = new SqlParameter[] 
-                {
-                    new SqlParameter("@sheet_id", SqlDbType.VarChar, 2),
-                    new SqlParameter("@sheet_no", SqlDbType.VarChar, 20)
-                };
-            parameters[0].Value = master.sheet_no.Substring(0, 2);
-            parameters[1].Value = master.sheet_no;
-
-            return true;
         }
 
         protected override void DealApproveReturnMasterDTO(CHMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)

@@ -143,16 +143,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return itemDTO;
         }
      
-        protected override void FreshDeatil(CHDetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-        }
-
-        protected override void FreshItem(CHItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // Fresh flags are ignored here. Null price or quantity counts as 0, e.g. 3.50 × 2 =
-            // 7.00.
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-        }
     }
 }

@@ -11,12 +11,9 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Core.Bus;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.PT05;
-using EVMETOR.ESHOP5.PublicComponent.PT06;
 using EVMETOR.ESHOP5.Application.Core.Notifications;
 using EVMETOR.ESHOP5.Domain.Core.Interface.DbLink;
 using EVMETOR.ISHOP4.BLL;
-using Evmetor.Payments.Core.Db;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

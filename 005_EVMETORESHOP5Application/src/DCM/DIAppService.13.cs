@@ -125,35 +125,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return validItems.Count;
         }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var validItems = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList(); //只要有一个有货，禁止是停购
-
-            return validItems;
-        }
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-
-            // Items that do not manage stock pass only when combine_sta is "P".
-            if (item.item_stock != "1" && item.combine_sta != "P")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            //自动转货品在此处不做判断
-
-            return true;
-        }
     }
 }

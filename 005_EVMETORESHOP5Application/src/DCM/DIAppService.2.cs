@@ -13,7 +13,6 @@ using EVMETOR.ESHOP5.Domain.DCM.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Data;
 using EVMETOR.ESHOP5.Infrastructure.Repository;
-using EVMETOR.ESHOP5.Infrastructure.UnitOfWork;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
@@ -22,37 +21,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// </summary>
     public partial class DIAppService : BaseFSBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, BaseBarcodeQtyDTO,t_im_sheet_master,t_im_sheet_detail>
     {
-        private IDISetting _diSetSrv;
-
-        private ISheetNoService _sheetNoSrv;
-
-        private IDOSetting _doSetSrv;
-        private ISysSettingService _sysSetSrv;
-        private bool isZBInOut;
-
-        public bool IsZBInOut { get { return isZBInOut; } }
-        public DIAppService()
-            : base(new DIValidator())
-        {
-            _diSetSrv = new DISetting();
-            _doSetSrv = new DOSetting();
-            _sheetNoSrv = new SheetNoService();
-            _sysSetSrv = new SysSettingService();
-            // Read once per instance: only the exact value "1" turns head-office in/out control
-            // on, and a missing setting defaults to "0" (off). Later changes to the setting are
-            // not seen by an existing service.
-            isZBInOut = _sysSetSrv.GetSystemValByVarId("dcm_in_out", "0").Equals("1");
-        }
-
-        protected virtual IDIValidator Validator
-        {
-            get
-            {
-                // The constructor passes a DIValidator, so this cast holds only while
-                // SheetValidator stays an IDIValidator.
-                return (IDIValidator)SheetValidator;
-            }
-        }
 
 
         /// <summary>
@@ -99,60 +67,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// <summary>
         /// 新建Master
         /// </summary>
-        protected override t_im_sheet_master CreateNewMaster(DIMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields a null master rather than an exception.
-            if (dto == null)
-            {
-                return null;
-            }
-            t_im_sheet_master master = new t_im_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no=dto.d_branch_no,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                voucher_no= dto.voucher_no
-            };
-            // The number is drawn with the "DI" prefix for the operator's branch (branchNo), not
-            // dto.branch_no, and branchNo is also stored as branch_flag.
-            master.sheet_no = _sheetNoSrv.GetSheetNo("DI",branchNo);
-            master.branch_flag = branchNo;
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.order_status = OrderStatus.Not;
-            // Every new sheet is stamped with these fixed db_no and trans_no values.
-            master.db_no = "+";
-            master.trans_no = "DI";
-            return master;
-        }
-
-        /// <summary>
-        /// 修改Master
-        /// </summary>
-        protected override t_im_sheet_master CreateUpdateMaster(DIMasterDTO dto, string operId, string branchNo)
-        {
-            t_im_sheet_master master = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no=dto.d_branch_no,
-                voucher_no=dto.voucher_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-            };
-            return master;
-        }
-
-        /// <summary>
-        /// 新建Master
-        /// </summary>
         protected override void DealNewReturnMasterDTO(DIMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {
             mstDTO.sheet_no = master.sheet_no;
@@ -172,30 +86,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // keeps what the caller sent.
             mstDTO.modify_name = operName;
             mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// 新建Detail
-        /// </summary>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, DIDetailDTO dto)
-        {
-            t_im_sheet_detail detail = new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no=sheetNo,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                sale_price = dto.sale_price,
-                valid_price = dto.price,
-                produce_date = dto.produce_date,
-                valid_date = dto.valid_date
-            };
-            return detail;
         }
 
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterUpdateProperties()

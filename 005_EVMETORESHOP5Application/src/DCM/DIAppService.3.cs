@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Core.Utility;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.Component;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -118,27 +117,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 Repository.Database.ExecuteSqlCommand("exec dbo.pr_dm_autoprocess_combitem @sheet_no,@tempsheet_no", paramArray);
             }
             return true;
-        }
-
-        /// <summary>
-        /// Builds a new master with only identity fields plus the approval stamp; a null DTO yields
-        /// null.
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(DIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var master = new t_im_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            master.voucher_no = dto.voucher_no;
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            return master;
         }
 
         protected override void DealApproveReturnMasterDTO(DIMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)

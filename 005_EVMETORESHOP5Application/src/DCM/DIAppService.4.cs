@@ -9,7 +9,6 @@ using System.Linq;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Application.Models;
 using EVMETOR.ESHOP5.Domain.Models;
-using EVMETOR.ESHOP5.Infrastructure.Service;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

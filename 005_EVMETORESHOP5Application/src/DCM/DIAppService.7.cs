@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Message.ERPResponse.DTO;
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.DCM;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
@@ -8,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.DCM.Dto;
 using EVMETOR.ESHOP5.Domain.DCM.Service;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Util;
 using EVMETOR.ESHOP5.Publicshared.PublicObject.Bases;
 using System;
 using System.Collections.Generic;

@@ -15,19 +15,13 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.DCM;
 using EVMETOR.ESHOP5.Domain.DCS;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.CrossCutting;
-using EVMETOR.ESHOP5.PublicComponent.Barcode;
-using EVMETOR.ESHOP5.PublicComponent.Pages.Dto;
 using EVMETOR.ISHOP4.MODEL;
-using EntityFunction;
 using System.Transactions;
-using BillRecord;
-using EVMETOR.Payments.Common;
 
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class DIAppService : BaseFSBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO,
+    public partial class DIAppService : BaseFSBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO,
         BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         /// <summary>
@@ -87,10 +81,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return ret;
             #endregion
         }
-        protected override DIMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new DIMasterDTO();
-        }
         public override List<t_im_sheet_detail> GetDetailBySheetNo(string sheetNo)
         {
             return Repository.t_im_sheet_detail.Where(p => p.sheet_no == sheetNo).ToList();
@@ -123,16 +113,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return ret;
         }
 
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var dBranch = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var branch = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            List<PriceDTO> itemPrices = GetSchemePrice(new List<string>() { obj.item_no },branch,dBranch,loginBranchNo);
-            var itemSalePrices = getItemPriceBase(new List<string>() { obj.item_no }, loginBranchNo, "2");
-            // Only the first price found is used. When none is found, the existing price is kept.
-            if (itemPrices.Any()) obj.price = itemPrices.First().price;
-            // The sale price comes from a lookup separate from the purchase price above.
-            if (itemSalePrices.Any()) obj.sale_price = itemSalePrices.First().price;
-        }
     }
 }

@@ -81,15 +81,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
         /// <summary>
         /// 批量完善商品价格信息
         /// </summary>
@@ -173,25 +164,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 p.sale_fee = p.buy_qty * p.sale_price;
             });
         }
-        /// <summary>
-        /// 创建导入的商品的扩展查询条件
-        /// </summary>
-        /// <param name="dicQueryParams">参数</param>
-        /// <returns></returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
         #endregion
 
-        /// <summary>
-        /// Returns an empty list, so scanning, selection and import add no extra conditions.
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var whereExprLst = new List<Expression<Func<InnerItemInfo, bool>>>();
-
-            return whereExprLst;
-        }
     }
 }

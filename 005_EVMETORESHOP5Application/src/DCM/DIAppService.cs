@@ -18,7 +18,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class DIAppService : BaseFSBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DIAppService : BaseFSBusinessAppService<DIMasterDTO, DIDetailDTO, DIOrderDTO, DIItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         private IDISetting _diSetSrv;
         private ISheetNoService _sheetNoSrv;
@@ -43,13 +43,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         protected virtual IDIValidator Validator
         {
             get { return (IDIValidator)base.SheetValidator; }
-        }
-
-        //判断直发是否是旧代码生成
-        public bool OldMadeSheetMD()
-        {
-            // Only the exact string "1" counts as true.
-            return ConfigManager.GetDBConfig<string>("oldMadeSheetMD") == "1";
         }
 
         #region 基类属性和方法的重写
@@ -96,22 +89,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return master;
         }
 
-        protected override void DealNewReturnMasterDTO(DIMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(DIMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
         protected override t_im_sheet_detail CreateDetail(string sheetNo, DIDetailDTO dto)
         {
             t_im_sheet_detail detail = new t_im_sheet_detail();
@@ -155,14 +132,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return master;
         }
 
-        protected override void DealApproveReturnMasterDTO(DIMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
         /// <summary>
         /// Returns an empty DTO; no fields are copied from the master.
         /// </summary>
@@ -462,60 +431,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 return false;
             }
             return true;
-        }
-
-        protected override string CreateDetailDTOOrderBy(string order, bool asc)
-        {
-            string sortField = string.Empty;
-            string field = string.Empty;
-            // An empty or null sort key sorts by row_id, so the guard below always sees a
-            // non-empty string.
-            order = string.IsNullOrEmpty(order) ? "row_id" : order;
-            if (!string.IsNullOrEmpty(order))
-            {
-                switch (order)
-                {
-                    case "row_id":
-                    // size_group has no column of its own in the detail query and is sorted by row
-                    // order.
-                    case "size_group":
-                        field = "detail.row_id";
-                        break;
-                    case "flow_id":
-                        field = "detail.flow_id";
-                        break;
-                    case "sheet_no":
-                        field = "detail.sheet_no";
-                        break;
-                    case "item_no":
-                        field = "detail.item_no";
-                        break;
-                    case "item_barcode":
-                        field = "barcode.item_barcode"; break;
-                    case "item_clsname":
-                        field = "cls.item_clsname";
-                        break;
-                    case "item_brandname":
-                        field = "brand.item_brandname";
-                        break;
-                    case "color_id":
-                        field = "barcode.color_id";
-                        break;
-                    case "size_id":
-                        field = "barcode.size_id";
-                        break;
-                    default:
-                        // Any other sort key is pasted straight into the ORDER BY text, so it must
-                        // look like a plain or dotted identifier; anything else, such as spaces,
-                        // quotes or semicolons, falls back to detail.row_id.
-                        field = System.Text.RegularExpressions.Regex.IsMatch(order, @"^[A-Za-z_][A-Za-z0-9_\.]*$") ? order : "detail.row_id";
-                        break;
-                }
-            }
-            // The result is the whole clause, for example "order by detail.row_id desc", and is
-            // appended as-is to the end of the detail SQL.
-            sortField = string.Format("order by {0} {1}", field, asc ? "asc" : "desc");
-            return sortField;
         }
 
         /// <summary>
@@ -823,21 +738,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.trans_no = tranNo;
             master.md_flag = "0";
             return master;
-        }
-        protected t_im_sheet_detail CreateDetailByDiffer(string sheetNo, t_im_sheet_detail dto)
-        {
-            t_im_sheet_detail detail = new t_im_sheet_detail();
-            detail.flow_id = dto.flow_id;
-            detail.row_id = dto.row_id;
-            detail.item_no = dto.item_no;
-            detail.memo = dto.memo;
-            detail.real_qty = dto.real_qty;
-            detail.sheet_no = sheetNo;
-            detail.sub_amt = dto.sub_amt;
-            detail.tax = dto.tax;
-            detail.sale_price = dto.sale_price;
-            detail.valid_price = dto.valid_price;
-            return detail;
         }
         protected t_im_sheet_barcode_qty CreateNewBarcodeQtyDetail(string sheetNo, t_im_sheet_barcode_qty dto)
         {

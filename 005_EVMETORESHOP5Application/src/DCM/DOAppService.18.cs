@@ -12,14 +12,13 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.FM;
 using EVMETOR.ESHOP5.Application.Forder;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Common.Constant;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Application.Wsm;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
     //DCM配货单
-    public class DOAppService : BaseFSBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService : BaseFSBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
 
         /// <summary>

@@ -19,16 +19,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
     public partial class DOAppService : BaseFSBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         #region 加载参数信息
-        private IDOSetting _doSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        private CHAppService _chAppSrv;
-        private ICache _cache;
-        private bool isQuerySalePrice;
-        private bool isZBInOut;
-        public bool IsZBInOut
-        {
-            get { return this.isZBInOut; }
-        } 
 
         public DOAppService()
             : base(new DOValidator())
@@ -44,10 +34,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             isZBInOut = this._sysSetSrv.GetSystemValByVarId("dcm_in_out", "0").Equals("1");
         }
 
-        protected virtual IDOValidator Validator
-        {
-            get { return (IDOValidator)this.SheetValidator; }
-        }
         #endregion
 
         /// <summary>

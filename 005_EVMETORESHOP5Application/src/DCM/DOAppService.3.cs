@@ -26,16 +26,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return properties;
         }
 
-        protected override void DealStopReturnMasterDTO(DOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            // The stored time_stamp is returned so the client's next edit carries the current
-            // stamp.
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
         protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo)
         {
             foreach (var item in details)
@@ -141,22 +131,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             mst.approve_flag = ApproveFlag.NotApproved;
             mst.order_status = OrderStatus.Not;
             return mst;
-        }
-
-        protected override void DealNewReturnMasterDTO(DOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(DOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
         }
 
         protected override t_im_sheet_detail CreateDetail(string sheetNo, DODetailDTO dto)

@@ -11,7 +11,6 @@ using System.Data.Entity;
 using EVMETOR.ESHOP5.Entity.EF;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
-using EVMETOR.ESHOP5.Common.Enums;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
@@ -120,14 +119,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.approve_flag = ApproveFlag.Approved;
 
             return master;
-        }
-        protected override void DealApproveReturnMasterDTO(DOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterApproveProperties()

@@ -3,16 +3,12 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.DCM;
 using EVMETOR.ESHOP5.Domain.Common.Enum;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Common.Utilities;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.Web;
-using EVMETOR.Web.Msg;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Common;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
@@ -192,36 +188,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams,
-        string curOperId, string curBranchNo)
-        {
-                var dBranchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? queryParams["dBranchNo"] : "");
-                var branchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-                // This four-argument call resolves to the override above, so the trade-type switch
-                // applies with curBranchNo as the logged-in branch. branchNo is the receiving
-                // branch and dBranchNo the sending one. A missing key becomes "".
-                var lastConPrice = GetSchemePrice(new List<string>() { item.item_no }, branchNo, dBranchNo, curBranchNo);
-                var outItemPrice = getItemPriceBase(new List<string>() {item.item_no}, stockNo, "2");
-                // When no rule matches, the item keeps the price it already had. Only the first
-                // match is used.
-                if (lastConPrice.Any())
-                {
-                    item.price = lastConPrice.First().price;
-                }
-                if (outItemPrice.Any())
-                {
-                    item.sale_price = outItemPrice.First().price;
-                }
-        }
-         
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
     }
 }

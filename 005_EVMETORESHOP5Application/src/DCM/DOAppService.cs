@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直调出库应用层服务
     /// </summary>
-    public class DOAppService : BaseFSBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DOAppService : BaseFSBusinessAppService<DOMasterDTO, DODetailDTO, DOOrderDTO, DOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         private IDOSetting _doSetSrv = new DOSetting();  //直调参数
         private EVMETOR.ESHOP5.Domain.Common.Contract.ISheetNoService _sheetNoSrv = new SheetNoService();
@@ -38,44 +38,11 @@ namespace EVMETOR.ESHOP5.Application.DCM
         public bool IsZBInOut { get { return isZBInOut; } }
 
         /// <summary>
-        /// 直调出库应用层服务
-        /// </summary>
-        public DOAppService():base(new DOValidator())
-        {
-            // Both settings are read once, when the service is created. A changed setting is seen
-            // only by new instances.
-            isQuerySalePrice = _sysSetSrv.GetSystemValByVarId("do_query_sale_price", "0").Equals("1");
-            isZBInOut = _sysSetSrv.GetSystemValByVarId("dcm_in_out", "0").Equals("1");
-        }
-
-        /// <summary>
         /// 直调出库 领域层单据校验器
         /// </summary>
         protected virtual IDOValidator Validator { get { return (IDOValidator)this.SheetValidator; } }
 
         #region 基础操作
-
-        /// <summary>
-        /// 创建单据终止的主表实体
-        /// </summary>
-        protected override t_im_sheet_master CreateStopMaster(DOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            // Stopping writes order_status "5" together with the caller's time_stamp, so the stop
-            // applies only to the version the client read.
-            return new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                order_status = "5",
-                memo = dto.memo,
-            };
-        }
 
         /// <summary>
         /// 处理单据终止的返回前端主表DTO
@@ -89,70 +56,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             mstDTO.time_stamp = master.time_stamp;
         }
 
-
-        /// <summary>
-        /// 创建新建单据的主表实体
-        /// </summary>
-        protected override t_im_sheet_master CreateNewMaster(DOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-
-            var master = new t_im_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no = dto.d_branch_no,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
-                sheet_no = _sheetNoSrv.GetSheetNo("DO", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "-",
-                trans_no = "DO"
-            };
-            // Sheets built from an online order have vouchers starting with "MD" and are flagged,
-            // so the POS barcode lookup can reject them.
-            if (!string.IsNullOrEmpty(dto.voucher_no) && dto.voucher_no.StartsWith("MD"))
-            {
-                master.md_flag = "1";
-            }
-            // When the check setting is on, new sheets start as unchecked.
-            if (_doSetSrv.DoCheck())
-            {
-                master.check_flag = "0";
-            }
-
-            return master;
-        }
-
-        /// <summary>
-        /// 创建修改单据的主表实体
-        /// </summary>
-        protected override t_im_sheet_master CreateUpdateMaster(DOMasterDTO dto, string operId, string branchNo)
-        {
-            // Editing always resets the sheet to not approved and not finished. dto must not be
-            // null here, unlike the create and approve builders.
-            var master = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not
-            };
-
-            return master;
-        }
 
         /// <summary>
         /// 处理新建单据的返回前端主表DTO
@@ -180,63 +83,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
 
         /// <summary>
-        /// 创建单据明细的实体
-        /// </summary>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, DODetailDTO dto)
-        {
-            return new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price ?? 0m,
-                sub_amt = dto.real_qty * (dto.price ?? 0m),
-            };
-        }
-
-        /// <summary>
-        /// 创建单据审核的主表实体
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(DOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-
-            // Approval stamps the current operator and time and sets order_status to "0".
-            // sheet_amt is taken from the client DTO.
-            var master = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                sheet_amt = dto.sheet_amt,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                oper_date = DateTime.Now,
-                order_status = "0",
-
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-            if (!string.IsNullOrEmpty(dto.voucher_no) && dto.voucher_no.StartsWith("MD"))
-            {
-                master.md_flag = "1";
-            }
-
-            return master;
-        }
-
-        /// <summary>
         /// 处理单据审核的返回前端主表DTO
         /// </summary>
         protected override void DealApproveReturnMasterDTO(DOMasterDTO mstDTO, t_im_sheet_master master,
@@ -252,37 +98,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #region 特殊处理
 
         #region 快速调货
-        /// <summary>
-        /// 快速调货，完成DO单据的主表数据的处理
-        /// </summary>
-        private t_im_sheet_master CreateQuickDIMaster(t_im_sheet_master master, string operId)
-        {
-            // Builds the inbound DI master that mirrors an outbound sheet. It points back to the
-            // outbound sheet through voucher_no and takes its number from the receiving branch's
-            // sequence.
-            var diMaster = new t_im_sheet_master()
-            {
-                voucher_no = master.sheet_no,
-                trans_no = "DI",
-                db_no = "+",
-                sheet_no = _sheetNoSrv.GetSheetNo("DI", master.d_branch_no),
-                //快速调货过来的，先设为未审核
-                approve_flag = ApproveFlag.NotApproved,
-                oper_id = operId,
-                oper_date = master.oper_date,
-                order_man = operId,
-                branch_flag = master.d_branch_no.Substring(0, 4),
-                sheet_amt = master.sheet_amt,
-
-                //因为 直调的源头基本是，门店0101通知 HQ0100。为了导货出来直接可以 门店进行审核，所以把门店0101改为HQ0100
-                //门店号没问题，调入门店号则需要把0101改为0100
-                branch_no = master.branch_no.Substring(0, 4),
-                d_branch_no = master.d_branch_no + "01",
-                memo = "总部快速调货",
-            };
-
-            return diMaster;
-        }
 
         /// <summary>
         /// 刷新DI调货单行的价格及金额
@@ -423,52 +238,6 @@ WHERE sheet_no = @sheet_no";
             {
                 obj.StoreStock = obj.StoreStock.Where(p => !p.branch_no.StartsWith(dBranchNo)).ToList();
             }
-        }
-        /// <summary>
-        /// 生成表体底部的合计行
-        /// </summary>
-        /// <param name="details"></param>
-        /// <returns></returns>
-        public override List<DODetailDTO> GetFooterDTO(List<DODetailDTO> details)
-        {
-            List<DODetailDTO> footer = new List<DODetailDTO>();
-            // The footer always holds exactly one "合计" row. With no details it carries only the
-            // label, and null values count as 0.
-            if (details != null && details.Count > 0)
-            {
-                decimal sumQty = 0;
-                decimal sumRealQty = 0;
-                decimal sumSubAmt = 0;
-                decimal sumSaleTotal = 0;
-                decimal sumSubTaxAmt = 0;
-
-                foreach (var item in details)
-                {
-                    sumQty += item.large_qty ?? (decimal)0;
-                    sumRealQty += item.real_qty ?? (decimal)0;
-                    sumSubAmt += item.sub_amt ?? (decimal)0;
-                    sumSaleTotal += item.sale_total ?? (decimal)0;
-                    sumSubTaxAmt += item.tax_amt ?? (decimal)0;
-                }
-
-                var totalRow = new DODetailDTO()
-                {
-                    item_no = "合计",
-                    large_qty = sumQty,
-                    real_qty = sumRealQty,
-                    sub_amt = sumSubAmt,
-                    sale_total = sumSaleTotal,
-                    tax_amt = sumSubTaxAmt
-                };
-                footer.Add(totalRow);
-            }
-            if (footer.Count == 0)
-            {
-                DODetailDTO nullRow = new DODetailDTO() { item_no = "合计" };
-                footer.Add(nullRow);
-            }
-
-            return footer;
         }
         #endregion
 
@@ -742,82 +511,6 @@ FROM (
         #endregion
 
         #region POS打印单据实现80
-        /// <summary>
-        /// 渲染80MM宽小票的数量金额模块
-        /// </summary>
-        /// <param name="printDto"></param>
-        /// <param name="master"></param>
-        /// <param name="details"></param>
-        /// <param name="sb"></param>
-        /// <param name="qtytotal"></param>
-        /// <param name="amttotal"></param>
-        public override void renderPosPrintQtyAndAmt80(PosPrintDTO printDto, DOMasterDTO master, List<DODetailDTO> details, StringBuilder sb, bool hasPriceGrant, ref decimal qtytotal, ref decimal amttotal)
-        {
-            sb.Append("<table border=\"0\" style=\"width:100%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            // Without the price grant, the price and amount columns are left out, but amttotal is
-            // still accumulated for the caller.
-            if (hasPriceGrant)
-            {
-                sb.Append("<tr><td style=\"width:20%\" align=\"center\">花色</td><td style=\"width:20%\" align=\"center\">尺码</td><td style=\"width:20%\" align=\"center\">数量</td><td  style=\"width:20%\" align=\"center\">单价</td><td style=\"width:30%\" align=\"center\">金额</td></tr>");
-            }
-            else
-            {
-                sb.Append("<tr><td style=\"width:30%\" align=\"center\">花色</td><td style=\"width:30%\" align=\"center\">尺码</td><td style=\"width:40%\" align=\"center\">数量</td></tr>");
-            }
-            // This is read from the database configuration on every call, so a change takes effect
-            // without restarting the service.
-            var isOpenDOPSP80 = EVMETOR.ESHOP5.Domain.Core.ConfigManager.GetDBConfig<string>("DOSheet_POS_Print_80mm_SalePrice", "0") == "1";
-
-
-            // One header row is printed per item_no. The header uses the name of the first line in
-            // the group, since all lines in a group share the item.
-            var groupList = details.GroupBy(t => t.item_no).Select(e => e.ToList()).ToList();
-            foreach (var group in groupList)
-            {
-                sb.AppendFormat("<tr><td colspan=\"5\" style=\"width:40%\" align=\"left\">款号/名称：{0}</td></tr>", group[0].item_name + " [" + group[0].item_no + "]");
-                // Within an item, lines are ordered by colour, then the size's sort_no, with null
-                // treated as 0, then size_id, so sizes print in their configured order rather than
-                // alphabetically.
-                var result = group.OrderBy(p => p.color_id).ThenBy(p => p.sort_no ?? 0).ThenBy(p => p.size_id).ToList();
-                foreach (var p in result)
-                {
-                    decimal qty = p.real_qty ?? 0;
-                    decimal tPrice = p.price ?? 0;
-                    decimal tTotal = p.sub_amt ?? 0;
-
-                    // When the 80 mm sale-price setting is on, the printed price and amount use
-                    // the retail sale_price instead of the transfer price. For example, 2 × 59.00
-                    // prints an amount of 118.00 whatever sub_amt holds.
-                    if (isOpenDOPSP80)
-                    {
-                        tPrice = p.sale_price ?? 0;
-                        tTotal = qty * tPrice;
-                    }
-                    // Quantities are printed as whole numbers. Convert.ToInt32 rounds half to
-                    // even, so 2.5 prints as 2 and 3.5 as 4, and that rounded value is also what
-                    // goes into qtytotal.
-                    qty = Convert.ToInt32(qty);
-                    // Price and amount are rounded to two places after the optional sale-price
-                    // switch. A line of 3 × 19.995 gives an amount of 59.985, which prints as
-                    // 59.98 under banker's rounding, and amttotal adds the rounded value.
-                    tPrice = Math.Round(Convert.ToDecimal(tPrice), 2);
-                    tTotal = Math.Round(Convert.ToDecimal(tTotal), 2);
-                    if (hasPriceGrant)
-                    {
-                        sb.AppendFormat("<tr><td style=\"width:20%\" align=\"left\">{0}</td><td style=\"width:20%\" align=\"left\">{1}</td><td style=\"width:20%\" align=\"right\">{2}</td><td style=\"width:20%\" align=\"right\">{3}</td><td style=\"width:30%\" align=\"right\">{4}</td></tr>",
-                            p.color_name, p.size_name, qty.ToString(), tPrice.ToString(), tTotal.ToString());
-                    }
-                    else
-                    {
-                        sb.AppendFormat("<tr><td style=\"width:30%\" align=\"left\">{0}</td><td style=\"width:30%\" align=\"left\">{1}</td><td style=\"width:40%\" align=\"right\">{2}</td></tr>",
-                            p.color_name, p.size_name, qty.ToString());
-                    }
-                    qtytotal += qty;
-                    amttotal += tTotal;
-                }
-            }
-            sb.Append("</table>");
-        }
         #endregion
 
         #region 蓝牙打印
@@ -1007,17 +700,6 @@ FROM (
 
         #region 获取有效的单据明细
 
-        /// <summary>
-        /// 获取有效的单据明细
-        /// </summary>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // Only lines that are not eliminated (sale_flag "2") and that manage stock (item_stock
-            // "1") are kept. Under this expression a bundle item (combine_sta "1") that does not
-            // manage stock is still dropped.
-            var list = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();   //有效的商品
-            return list;
-        }
         #endregion
 
         #region CheckItemIsValid
@@ -1595,10 +1277,6 @@ FROM (
 
 
         #region 制单回车过滤方案的方法
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         #endregion
 
         #region    制单扫描条码过滤方案方 商品
@@ -1615,21 +1293,9 @@ FROM (
         #endregion
 
         #region  制单导入数据过滤 方案的方共
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         #endregion
 
         #region 基础过滤条件
-        /// <summary>
-        /// 制单商品的基础过滤条件
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var exprList = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return exprList;
-        }
         #endregion
 
         #region BuildDetailModel

@@ -18,9 +18,6 @@ using System.Net.Http.Headers;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
-using EVMETOR.ISHOP4.BLL.Common;
-using EVMETOR.ISHOP4.MODEL.Entity;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

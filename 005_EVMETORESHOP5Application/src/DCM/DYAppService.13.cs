@@ -5,7 +5,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 
-using EVMETOR.ESHOP5.Infrastructure.Common;
 using EVMETOR.ESHOP5.Infrastructure;
 
 using EVMETOR.ESHOP5.Entity;

@@ -9,7 +9,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class DYAppService : BaseFSBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, BaseBarcodeQtyDTO,
+    public partial class DYAppService : BaseFSBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, BaseBarcodeQtyDTO,
         t_pm_sheet_master, t_pm_sheet_detail>
     {
         protected override void RefreshImportDetailDTO(DYDetailDTO d, List<ImportColumnMap> columnMaps, DataRow importData)

@@ -20,10 +20,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// </summary>
     public partial class DYAppService : BaseFSBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, BaseBarcodeQtyDTO,t_pm_sheet_master, t_pm_sheet_detail>
     {
-        private IDYSetting _dySetSrv;
-        private ISheetNoService _sheetNoSrv;
-        private IOperGrantService _grantSrv;
-        private ICache _cache;
 
         public DYAppService()
             : base(new DYValidator())
@@ -33,8 +29,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             this._grantSrv = new OperGrantService();
             this._cache = new Cache();
         }
-
-        protected virtual IDYValidator Validator { get { return (IDYValidator)base.SheetValidator; } }
 
 
 
@@ -79,65 +73,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
         }
 
-        /// <summary>
-        /// A null DTO yields a null master without reserving a document number.
-        /// </summary>
-        protected override t_pm_sheet_master CreateNewMaster(DYMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            var mst = new t_pm_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no=dto.d_branch_no,
-                valid_date=dto.valid_date,
-
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no =_sheetNoSrv.GetSheetNo("DY", branchNo),
-                branch_flag = branchNo
-            };
-            // New documents always start unapproved and unprocessed.
-            mst.approve_flag = ApproveFlag.NotApproved;
-            mst.order_status = OrderStatus.Not;
-            mst.db_no = "+";
-            mst.trans_no = "DY";
-
-            return mst;
-        }
-
-        /// <summary>
-        /// There is no null check here, so a null DTO throws.
-        /// </summary>
-        protected override t_pm_sheet_master CreateUpdateMaster(DYMasterDTO dto, string operId, string branchNo)
-        {
-            var mst = new t_pm_sheet_master
-            {
-                sheet_no=dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no=dto.d_branch_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                
-                valid_date=dto.valid_date,
-
-                modified_id = operId,
-                modified_date = DateTime.Now
-
-            };
-            // Any update resets the header to unapproved.
-            mst.approve_flag = ApproveFlag.NotApproved;
-            return mst;
-        }
-
         protected override void DealNewReturnMasterDTO(DYMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {
             // The generated number and stamp are copied back so the caller holds the values that
@@ -158,43 +93,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // The saved time_stamp is returned so the client's next update carries the current
             // value.
             mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// The incoming sub_amt is overwritten in BeforeNewSave or BeforeUpdateSave.
-        /// </summary>
-        protected override t_pm_sheet_detail CreateDetail(string sheetNo, DYDetailDTO dto)
-        {
-            var dtl = new t_pm_sheet_detail
-            {
-                flow_id = dto.flow_id,
-
-                row_id = dto.row_id,
-
-                item_no = dto.item_no,
-
-                large_qty = dto.large_qty,
-
-                memo = dto.memo,
-
-                real_qty = dto.real_qty,
-
-                sale_price=dto.sale_price,
-
-                send_qty=dto.send_qty,
-
-                sheet_no = sheetNo,
-
-                sub_amt = dto.sub_amt,
-
-                tax = dto.tax,
-
-                valid_price = dto.price==null?0:dto.price,
-
-                package_ratio=dto.package_ratio
-            };
-
-            return dtl;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using EVMETOR.Common.Extensions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.ExtensionMethods;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using System;
@@ -91,31 +90,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return true;
         }
 
-        protected override t_pm_sheet_master CreateApproveMaster(DYMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            // The fields set here must stay in step with GetMasterApproveProperties, which names
-            // approve_flag, confirm_man and work_date as the ones approval writes.
-            t_pm_sheet_master returnEntity = new t_pm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                supcust_no = dto.sup_no,
-                valid_date = dto.valid_date,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,//单据审核通过
-            };
-            return returnEntity;
-        }
-
         protected override void DealApproveReturnMasterDTO(DYMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {
             // work_date is copied from the master so the returned DTO shows the same time that was
@@ -204,140 +178,12 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        protected override t_pm_sheet_master CreateStopMaster(DYMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            // The fields set here must stay in step with GetMasterStopProperties, under which
-            // stopping writes order_status alone.
-            t_pm_sheet_master mst = new t_pm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                order_status = OrderStatus.Stop,//单据状态-停止
-            };
-            return mst;
-        }
-
         protected override List<System.Linq.Expressions.Expression<Func<t_pm_sheet_master, object>>> GetMasterStopProperties()
         {
             return new List<System.Linq.Expressions.Expression<Func<t_pm_sheet_master, object>>>() 
             {
                 e=> e.order_status,
             };
-        }
-
-        protected override void DealStopReturnMasterDTO(DYMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override DYMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            return new DYMasterDTO();
-        }
-
-        /// <summary>
-        /// 获取要货单明细、商品款色型码、库存等信息
-        /// </summary>
-        /// <param name="dicParams"></param>
-        /// <param name="sheetNo"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="orderBy"></param>
-        /// <returns></returns>
-        protected override string GetDetailsSqlString(Dictionary<string, object> dicParams, string sheetNo, string branchNo, string orderBy)
-        {
-            StringBuilder sb = new StringBuilder();
-            sb.Append(@"
-                SELECT detail.flow_id,
-		                master.branch_no,
-		                master.d_branch_no,
-		                detail.item_no,
-		                bd.item_name,
-		                bd.item_size,
-		                bd.item_subno,
-		                bd.item_rem,
-		                bd.item_supcust,
-		                ISNULL(s1.code_name,'') AS pro_code1,ISNULL(s2.code_name,'') AS pro_code2,ISNULL(s3.code_name,'') AS pro_code3,ISNULL(s4.code_name,'') AS pro_code4,ISNULL(s5.code_name,'') AS pro_code5,ISNULL(s6.code_name,'') AS pro_code6,
-		                bd.package_ratio,
-		                bd.price AS item_price,
-		                bd.purchase_spec AS spec,
-		                bd.unit_no,
-		                isnull(barcodeQty.qty,0.00) AS real_qty,
-		                detail.row_id,
-		                detail.sheet_no,
-		                detail.memo,
-		                detail.sale_price,
-		                (ISNULL(detail.valid_price,0.00) * ISNULL(barcodeQty.qty,0.00)) AS sub_amt,
-		                detail.tax,
-		                detail.valid_price AS price,
-		                detail.real_qty AS po_real_qty,
-		                detail.valid_price AS po_price,
-		                (SELECT isnull(SUM(isnull(stock_qty,0)),0) FROM t_im_barcode_stock stock WHERE stock.branch_no LIKE master.branch_no + '%' AND stock.item_barcode = barcode.item_barcode) AS my_stock,
-		                (SELECT isnull(SUM(isnull(stock_qty,0)),0) FROM t_im_barcode_stock stock WHERE stock.branch_no LIKE master.d_branch_no + '%' AND stock.item_barcode = barcode.item_barcode) AS other_stock,
-		                (SELECT isnull(SUM(isnull(stock_qty,0)),0) FROM t_im_barcode_stock stock WHERE stock.branch_no LIKE master.d_branch_no + '%' AND stock.item_barcode = barcode.item_barcode) AS dyqty,
-		                bd.product_area,
-		                brand.item_brandname,
-		                bd.item_clsno,
-		                cls.item_clsname,
-		                bd.main_supcust,
-		                ISNULL(sup.sup_name,'') AS main_supcustname,
-		                barcode.item_barcode,
-		                color.color_id,
-		                color.color_name,
-		                size.size_id,
-		                size.size_name,
-		                bd.lining_no,
-		                isnull(lining.lining_name,'') lining_name,
-		                bd.fabric_no,
-		                isnull(fabric.fabric_name,'') fabric_name,
-		                bd.item_picture,
-		                round(detail.sale_price * ISNULL(barcodeQty.qty,0.00),4) AS sale_total,
-		                round(ISNULL(detail.valid_price,0.00) * ISNULL(barcodeQty.qty,0.00) * detail.tax / (1+ detail.tax),4) AS tax_amt,
-		                round((detail.sale_price * ISNULL(barcodeQty.qty,0.00) - ISNULL(detail.valid_price,0.00) * ISNULL(barcodeQty.qty,0.00)) / (CASE WHEN ISNULL(detail.sale_price * ISNULL(barcodeQty.qty,0.00),0.00) = 0.00 THEN 1 ELSE ISNULL(detail.sale_price * ISNULL(barcodeQty.qty,0.00),0.00) end ),4) AS avg_rate,
-                        isnull(size.sort_no,0) as sort_no
-                FROM t_pm_sheet_detail detail
-                INNER JOIN dbo.t_pm_sheet_master master ON master.sheet_no=detail.sheet_no AND detail.sheet_no=@sheetNo
-                LEFT JOIN t_im_sheet_barcode_qty barcodeQty ON detail.sheet_no = barcodeQty.sheet_no AND detail.item_no = barcodeQty.item_no
-                LEFT JOIN t_bd_item_barcode barcode ON barcodeQty.item_barcode = barcode.item_barcode
-                LEFT JOIN t_bd_color_code color ON barcode.color_id=color.color_id
-                LEFT JOIN t_bd_size_code size ON barcode.size_id = size.size_id
-                LEFT JOIN t_bd_item_info bd ON detail.item_no = bd.item_no
-                LEFT JOIN t_bd_fabric_code fabric ON bd.fabric_no = fabric.fabric_id
-                LEFT JOIN t_bd_lining_code lining ON bd.lining_no = lining.lining_id
-                LEFT JOIN t_bd_item_cls cls ON bd.item_clsno = cls.item_clsno
-                LEFT JOIN t_bd_item_brand brand ON bd.item_brand = brand.item_brand
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S1') S1 ON BD.pro_code1 = S1.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S2') S2 ON BD.pro_code2 = S2.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S3') S3 ON BD.pro_code3 = S3.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S4') S4 ON BD.pro_code4 = S4.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S5') S5 ON BD.pro_code5 = S5.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S6') S6 ON BD.pro_code6 = S6.code_id
-                LEFT JOIN (SELECT * FROM t_bd_supcust_info WHERE supcust_flag ='S') sup ON bd.main_supcust = sup.supcust_no
-                LEFT JOIN (SELECT ISNULL(d_branch_no,'') AS d_branch_no, item_no,sum(pDetail.real_qty - ISNULL(pDetail.order_qty,0.00)) AS dyqty 
-			                FROM t_pm_sheet_detail pDetail 
-			                LEFT JOIN t_pm_sheet_master pMaster ON pDetail.sheet_no = pMaster.sheet_no
-			                WHERE pMaster.approve_flag = '1' AND pMaster.valid_date >= GETDATE() AND pDetail.real_qty > ISNULL(pDetail.order_qty,0.00)
-			                AND ISNULL((SELECT sys_var_value FROM dbo.t_sys_system WHERE sys_var_id='DYqty'),'')='1' 
-			                GROUP BY ISNULL(d_branch_no,''),pDetail.item_no
-			                ) QueryDY ON master.d_branch_no = QueryDY.d_branch_no AND detail.item_no = QueryDY.item_no
-
-			");
-            // orderBy is appended as raw SQL, so it has to be text built by
-            // CreateDetailDTOOrderBy.
-            if (!string.IsNullOrEmpty(orderBy))
-            {
-                sb.Append(orderBy);
-            }
-            return sb.ToString();
         }
 
         protected override string CreateDetailDTOOrderBy(string order, bool asc)

@@ -4,26 +4,16 @@ using EVMETOR.ESHOP5.DbManager.DbConfigs;
 using EVMETOR.ESHOP5.DbManager.LayerTransaction;
 using EVMETOR.ESHOP5.Domain.Core.IRepository;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.POS.HTTPReceipt;
-using EVMETOR.ESHOP5.Infrastructure.Printer;
-using EVMETOR.ESHOP5.Infrastructure.Repositorys;
-using EVMETOR.ESHOP5.Infrastructure.Utils;
-using EVMETOR.ESHOP5.Infrastructure.VO;
 
 
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Infrastructure.ReportHandler;
-using EVMETOR.ESHOP5.Infrastructure.Extend;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 
 using Quartz;
-using EVMETOR.ESHOP5.Infrastructure.VIPX;
-using EVMETOR.ESHOP5.Infrastructure.VIPX.Results;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Common.Info.Client;
 using System.Net.Http;
 using EVMETOR.ESHOP5.DbManager.SQLPagination;
 

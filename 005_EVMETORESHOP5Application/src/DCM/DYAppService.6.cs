@@ -12,9 +12,8 @@ using EVMETOR.Common;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class DYAppService : BaseFSBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class DYAppService : BaseFSBusinessAppService<DYMasterDTO, DYDetailDTO, DYOrderDTO, DYItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
-        public bool OnlyShowAreaBranch { get; }
 
         public override List<BranchAreaDTO> Convert2BranchAreaDTO(IQueryable<t_bd_branch_area> query, Dictionary<string, object> queryParams)
         {
@@ -72,43 +71,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return result;
         }
 
-
-        public override List<DYDetailDTO> GetFooterDTO(List<DYDetailDTO> details)
-        {
-            List<DYDetailDTO> result = new List<DYDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty = 0;
-                decimal real_qty = 0;
-                decimal send_qty = 0;
-                decimal sub_amt = 0;
-                decimal sale_amt = 0;
-                decimal tax_amt = 0;
-
-                foreach (var order in details)
-                {
-                    // Null quantities and amounts count as zero.
-                    large_qty += order.large_qty ?? 0;
-                    real_qty += order.real_qty ?? 0;
-                    send_qty += order.send_qty ?? 0;
-                    sub_amt += order.sub_amt ?? 0;
-                    sale_amt += order.sale_total ?? 0;
-                    tax_amt += order.tax_amt ?? 0;
-                }
-
-                result.Add(new DYDetailDTO() { item_no = "合计", large_qty = large_qty, real_qty = real_qty, send_qty = send_qty, sub_amt = sub_amt, sale_total = sale_amt, tax_amt = tax_amt });
-
-            }
-
-            // The footer always holds exactly one row. With null or empty details it is a bare
-            // "合计" row whose totals stay null rather than zero.
-            if (result.Count == 0)
-            {
-                result.Add(new DYDetailDTO() { item_no = "合计" });
-            }
-
-            return result;
-        }
 
         /// <summary>
         /// Item lookups on entry use only the base conditions.

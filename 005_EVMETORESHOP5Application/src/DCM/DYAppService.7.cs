@@ -10,7 +10,6 @@ using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
 using Evmetor.Payments;
-using EvmetorPayCore.SessionFactory;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Entity.Queries;
 using EVMETOR.ESHOP5.Entity.QueryModels;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.PublicComponent;
-using SxdNetAppService;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -31,12 +31,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         private IOperGrantService _grantSrv = new OperGrantService();
         private ICache _cache = new Cache.Cache();
 
-        public DYAppService()
-            : base(new DYValidator())
-        {
-
-        }
-
         protected virtual IDYValidator Validator
         {
             get
@@ -99,24 +93,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return m;
         }
 
-        protected override void DealNewReturnMasterDTO(DYMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(DYMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
         protected override t_pm_sheet_detail CreateDetail(string sheetNo, DYDetailDTO dto)
         {
             t_pm_sheet_detail d = new t_pm_sheet_detail();
@@ -159,15 +135,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             m.work_date = DateTime.Now;
             m.approve_flag = ApproveFlag.Approved;
             return m;
-        }
-
-        protected override void DealApproveReturnMasterDTO(DYMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
         /// <summary>
@@ -296,61 +263,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 sb.Append(orderBy);
             }
             return sb.ToString();
-        }
-
-        /// <summary>
-        /// 创建商品的排序规则
-        /// </summary>
-        protected override string CreateDetailDTOOrderBy(string order, bool asc)
-        {
-            string sqlOrder = string.Empty;
-            string saleFlag = string.Empty;
-            order = string.IsNullOrEmpty(order) ? "row_id" : order;
-            if (!string.IsNullOrEmpty(order))
-            {
-                switch (order)
-                {
-                    case "row_id":
-                    case "size_group":
-                        saleFlag = "detail.row_id";
-                        break;
-                    case "flow_id":
-                        saleFlag = "detail.flow_id";
-                        break;
-                    case "sheet_no":
-                        saleFlag = "detail.sheet_no";
-                        break;
-                    case "item_no":
-                        saleFlag = "detail.item_no";
-                        break;
-                    case "item_barcode":
-                        saleFlag = "barcode.item_barcode";
-                        break;
-                    case "item_clsname":
-                        saleFlag = "cls.item_clsname";
-                        break;
-                    case "item_brandname":
-                        saleFlag = "brand.item_brandname";
-                        break;
-                    case "color_id":
-                        saleFlag = "barcode.color_id";
-                        break;
-                    case "size_id":
-                        saleFlag = "barcode.size_id";
-                        break;
-                    default:
-                        // Any other name passes only if it is letters, digits, underscores and
-                        // dots. Something like "x;drop" falls back to detail.row_id, which keeps
-                        // free text out of the ORDER BY.
-                        saleFlag = Regex.IsMatch(order, @"^[A-Za-z0-9_\.]+$") ? order : "detail.row_id";
-                        break;
-                }
-            }
-            // Direction is always one of the two literals, so the clause is built only from
-            // whitelisted parts. For example ("item_no", false) gives "order by detail.item_no
-            // desc".
-            sqlOrder = string.Format("order by {0} {1}", saleFlag, asc ? "asc" : "desc");
-            return sqlOrder;
         }
 
         /// <summary>
@@ -585,11 +497,6 @@ WHERE detail.real_qty > ISNULL(detail.order_qty, 0)
         }
 
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
         protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
             var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
@@ -742,61 +649,6 @@ WHERE detail.real_qty > ISNULL(detail.order_qty, 0)
             }
 
             return true;
-        }
-
-        /// <summary>
-        /// 创建蓝牙单据打印content内容
-        /// </summary>
-        /// <param name="master"></param>
-        /// <param name="details"></param>
-        /// <returns></returns>
-        public override string CreateBluetoothPrintContent(DYMasterDTO master, List<DYDetailDTO> details)
-        {
-            // Text is accumulated as printer bytes and decoded as UTF-8 at the end. This only
-            // round-trips if the helper's GetText and GetTwoColumn produce UTF-8-compatible bytes.
-            List<byte> bytes = new List<byte>();
-            var helper = new BluetoothPrintHelper();
-            //单据标题
-            bytes.AddRange(helper.GetText("要货单\n"));
-            //单据内容
-            StringBuilder sbContent = new StringBuilder();
-            sbContent.Append(helper.DashLine);
-
-            sbContent.Append("No:" + master.sheet_no + "\n");
-            // Trim throws when branch_name or d_branch_name is null, so the master must have both
-            // names filled.
-            sbContent.Append("要货分店:" + master.branch_name.Trim() + "\n");
-            sbContent.Append("发货分店:" + master.d_branch_name.Trim() + "\n");
-            sbContent.Append("审核时间:" + (!master.work_date.HasValue ? "" : master.work_date.ToString()) + "\n");
-            sbContent.Append("审核人:" + master.confirm_manName + "\n");
-            sbContent.Append("制单人:" + master.oper_name + "\n");
-
-            sbContent.Append(helper.DashLine);
-
-            bytes.AddRange(helper.GetText(sbContent.ToString()));
-
-            decimal totalQty = 0;
-
-            bytes.AddRange(helper.GetTwoColumn("款号/品名", "数量\n"));
-            foreach (DYDetailDTO item in details)
-            {
-                bytes.AddRange(helper.GetText(item.item_no + "/" + item.item_name + "\n"));
-                // A null real_qty converts to 0, so the line prints 0.00.
-                bytes.AddRange(helper.GetTwoColumn("", Convert.ToDecimal(item.real_qty).ToString("0.00") + "\n"));
-                // Each quantity is rounded to 2 places before it is summed, so the printed total
-                // matches the sum of the printed lines.
-                totalQty += Math.Round(Convert.ToDecimal(item.real_qty), 2);
-            }
-
-            bytes.AddRange(helper.GetText(helper.DashLine));
-            bytes.AddRange(helper.GetTwoColumn("合计:", totalQty + "\n"));
-            bytes.AddRange(helper.GetText("备注:" + master.memo + "\n"));
-
-            bytes.AddRange(helper.GetText("取货人签名:\n\n\n\n"));
-            bytes.AddRange(helper.GetText("收货人签名:\n\n\n\n"));
-
-            string content = Encoding.UTF8.GetString(bytes.ToArray());
-            return content;
         }
 
         //数据合并

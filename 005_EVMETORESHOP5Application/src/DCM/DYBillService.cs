@@ -1,6 +1,4 @@
 using JALVINO.Mall.Service;
-using JALVINO.Service.PayInterface;
-using JALVINO.Service.PayInterface.Wechat;
 using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.DCM.Validators;
@@ -17,7 +15,6 @@ using EVMETOR.ESHOP5.Domain.Wechat.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ISHOP4.MODEL;
-using EvmetorPayCore;
 using System;
 using System.Linq;
 using Newtonsoft.Json;

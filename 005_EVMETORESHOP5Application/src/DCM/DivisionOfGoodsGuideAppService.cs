@@ -218,7 +218,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }
             catch (Exception ex)
             {
-                Common.Logger.Error(ex);
+                EVMETOR.ESHOP5.Common.Logger.Error(ex);
                 return new { status = false, msg = ex.Message };
             }
         }
@@ -294,7 +294,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }
             catch (Exception ex)
             {
-                Common.Logger.Error(ex);
+                EVMETOR.ESHOP5.Common.Logger.Error(ex);
                 return new { status = false, msg = $"单据生成失败：{ex.Message}" };
             }
         }

@@ -13,7 +13,6 @@ using EVMETOR.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.PublicComponent.AppService;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

@@ -4,8 +4,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.DataPager;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
-using EVMETOR.ESHOP5.Infrastructure.Utility.ExpressionTrees;
 using System;
 using System.Collections.Generic;
 using System.Linq;

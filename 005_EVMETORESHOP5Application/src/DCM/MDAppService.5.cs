@@ -2,9 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.CacheAdapter;
-using EVMETOR.ESHOP5.Common.Config;
-using EVMETOR.ESHOP5.Common.LanguageConverter;
 using EVMETOR.ESHOP5.DCM.Application.EA;
 using EVMETOR.ESHOP5.DCM.Application.SK;
 using EVMETOR.ESHOP5.Dcm.Domain.EA;
@@ -23,10 +20,7 @@ using EVMETOR.ESHOP5.DTO.EA;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ISHOP4.Common;
 using EVMETOR.ISHOP4.MODEL;
-using EVMETOR.Payments.Abcb;
-using EvmetorPay.Model;
 using EVMETOR.ESHOP5.DTO.PM;
 using EVMETOR.ESHOP5.Entity.PM;
 using EVMETOR.ESHOP5.PmMash.Application.LP;
@@ -38,7 +32,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.DTO.PriceDisplay;
 using EVMETOR.ESHOP5.PmMash.Domain;
-using JALVINO.Mall.Service.DCM;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

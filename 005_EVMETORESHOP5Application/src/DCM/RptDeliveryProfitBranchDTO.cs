@@ -1,5 +1,4 @@
 using System.Web;
-using EvmetorPayCore;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Specification;
@@ -18,7 +17,6 @@ using EVMETOR.ESHOP5.Domain.Item;
 using EVMETOR.ESHOP5.Domain.DCM;
 using EVMETOR.ESHOP5.Domain.Item.Implement;
 using EVMETOR.ESHOP5.Domain.DCM.Implement;
-using JALVINO.Mall.Service.Product;
 using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.DCM

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 统调单/统配单品牌统计
     /// </summary>
-    public class RptDeliveryProfitBrandAppService : BaseReportAppService<RptDeliveryProfitBrandDTO>
+    public partial class RptDeliveryProfitBrandAppService : BaseReportAppService<RptDeliveryProfitBrandDTO>
     {
         /// <summary>
         /// 根据传进来的参数获取sql
@@ -184,76 +184,5 @@ Having  sum(di_qty + mi_qty ) <> 0 OR sum(mo_qty + do_qty) <> 0";
             return sqlStr;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // Only these columns get a total row. The cost rates, mi_costamt and mi_costprofit are
-            // not summed.
-            return @"SUM(mo_qty) AS mo_qty,SUM(mo_costamt) AS mo_costamt,SUM(mo_amt) AS mo_amt,
-                     SUM(mo_costprofit) AS mo_costprofit,SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-
-        /// <summary>
-        /// Must add exactly the parameters whose placeholders GetSqlString wrote under the same
-        /// conditions.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> ls = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // A begin date that is present but parses to null falls back to 1900-01-01, so no
-                // rows are cut off at the start.
-                DateTime dtBuildDate1 = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                    dtBuildDate1 = beginDate.Value;
-                ls.Add(new SqlParameter("@beginDate", dtBuildDate1));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                // An unparseable end date falls back to 9999-01-01. An end date on or after today
-                // uses the supplied time when one is given. An earlier date is stretched to
-                // 23:59:59 of that day so the whole day counts.
-                DateTime dtBuildDate2 = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        dtBuildDate2 = time.Value;
-                    }
-                    else
-                    {
-                        dtBuildDate2 = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                ls.Add(new SqlParameter("@endDate", dtBuildDate2));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % turns each text filter into a prefix match; the trimmed input is
-                // used as-is.
-                ls.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                ls.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                ls.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                ls.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            return ls;
-        }
     }
 }

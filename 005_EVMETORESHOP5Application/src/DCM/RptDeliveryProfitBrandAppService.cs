@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Delivery profit report grouped by store and brand; the base report class builds the query,
     /// and this class supplies the sum columns, default sort and SQL parameters.
     /// </summary>
-    public class RptDeliveryProfitBrandAppService : BaseReportAppService<RptDeliveryProfitBrandDTO>
+    public partial class RptDeliveryProfitBrandAppService : BaseReportAppService<RptDeliveryProfitBrandDTO>
     {
         /// <summary>
         /// The aliases must match the DTO property names so the totals row binds to the same fields
@@ -102,12 +102,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return returnParams;
         }
     }
-    public class RptDeliveryProfitBrandDTO : BaseReportDTO
+    public partial class RptDeliveryProfitBrandDTO : BaseReportDTO
     {
-        /// <summary>
-        /// 门店
-        /// </summary>
-        public string branch_no { get; set; }
         /// <summary>
         /// 门店名称
         /// </summary>
@@ -136,10 +132,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// 配送成本毛利
         /// </summary>
         public decimal? mo_costprofit { get; set; }
-        /// <summary>
-        /// 毛利率
-        /// </summary>
-        public decimal? mo_costrate { get; set; }
         /// <summary>
         /// 退货数量
         /// </summary>

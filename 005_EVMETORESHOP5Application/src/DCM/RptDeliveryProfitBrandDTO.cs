@@ -4,7 +4,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 领用利润
     /// </summary>
-    public class RptDeliveryProfitBrandDTO : BaseReportDTO
+    public partial class RptDeliveryProfitBrandDTO : BaseReportDTO
     {
         /// <summary>
         /// Each property shares its name with a column alias in the brand profit query; all
@@ -12,27 +12,10 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// </summary>
         public string branch_no { get; set; }
 
-        public string branch_name { get; set; }
-
-        public string item_brand { get; set; }
-
-        public string item_brandname { get; set; }
-
-        public decimal? mo_qty { get; set; }
-
-        public decimal? mo_costamt { get; set; }
-
-        public decimal? mo_amt { get; set; }
-
-        public decimal? mo_costprofit { get; set; }
-
         /// <summary>
         /// Margin as a fraction, such as 0.25, and 0 when the transfer-out amount sums to 0.
         /// </summary>
         public decimal? mo_costrate { get; set; }
 
-        public decimal? mi_qty { get; set; }
-
-        public decimal? mi_amt { get; set; }
     }
 }

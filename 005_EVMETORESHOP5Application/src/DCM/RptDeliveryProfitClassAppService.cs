@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Delivery profit report grouped by store and item category. Its parameter rules are the same
     /// as the brand report's.
     /// </summary>
-    public class RptDeliveryProfitClassAppService : BaseReportAppService<RptDeliveryProfitClassDTO>
+    public partial class RptDeliveryProfitClassAppService : BaseReportAppService<RptDeliveryProfitClassDTO>
     {
         /// <summary>
         /// The aliases must match the DTO property names so the totals row binds to the same fields

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Delivery profit report at item level, including supplier and attribute columns. Its
     /// parameters follow the same rules as the brand and category reports.
     /// </summary>
-    public class RptDeliveryProfitItemAppService : BaseReportAppService<RptDeliveryProfitItemDTO>
+    public partial class RptDeliveryProfitItemAppService : BaseReportAppService<RptDeliveryProfitItemDTO>
     {
         /// <summary>
         /// The aliases must match the DTO property names. Only quantity and amount columns are

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直送调货商品类别统计报表 - 业务逻辑层
     /// </summary>
-    public class RptDirectDeliveryQueryClassAppService : BaseReportAppService<RptDirectDeliveryQueryClassDTO>
+    public partial class RptDirectDeliveryQueryClassAppService : BaseReportAppService<RptDirectDeliveryQueryClassDTO>
     {
 
         /// <summary>
@@ -240,148 +240,14 @@ GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),i.item_clsno ";
         }
 
 
-        /// <summary>
-        /// Totals are taken over the grouped result, so each name here must match a column alias in
-        /// GetSqlString.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,SUM(notax_mo_amt) AS notax_mo_amt,
-                     SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt,SUM(notax_mi_amt) AS notax_mi_amt,SUM(tax_amt) AS tax_amt";
-        }
-
-
-        protected override string GetDefaultSort()
-        {
-            // Must name a column of the grouped SELECT.
-            return "branch_no";
-        }
-
-        /// <summary>
-        /// Each parameter is added under exactly the same test GetSqlString uses to append its
-        /// clause. The two must be changed together, or the query references an undeclared
-        /// parameter.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-           List<SqlParameter> sqlParams = new List<SqlParameter>(); 
-
-           if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-           {
-               DateTime? date_beginDate = conditions["beginDate"].ToObject<DateTime?>();
-               // An input that does not convert to a date falls back to this fixed earliest bound
-               // instead of failing.
-               DateTime beginDate = new DateTime(1900, 1, 1, 00, 00, 00);
-               if (date_beginDate.HasValue)
-               {
-                   beginDate = date_beginDate.Value;
-               }
-               sqlParams.Add(new SqlParameter("@beginDate", beginDate));
-           }
-
-           if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-           {
-               DateTime? date_endDate = conditions["endDate"].ToObject<DateTime?>();
-               DateTime endDate = new DateTime(9999, 01, 01, 00, 00, 00);
-               if (date_endDate.HasValue)
-               {
-                   // If the end date is today or later and a snapshot time is given, the query
-                   // stops at that time. Otherwise the whole end day is included up to 23:59:59.
-                   if (DateTime.Compare(date_endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                   {
-                       endDate = time.Value;
-                   }
-                   else
-                   {
-                       endDate = date_endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                   }
-               }
-               sqlParams.Add(new SqlParameter("@endDate", endDate));
-           }          
-
-           if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-           {
-               // Trailing % makes LIKE a prefix match: "01" matches "0101" and "0199".
-               sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-           }
-
-           if (conditions.ContainsKey("d_branch_no") && !string.IsNullOrEmpty(conditions["d_branch_no"].ToObject<string>().Trim()))
-           {
-               sqlParams.Add(new SqlParameter("@d_branch_no", conditions["d_branch_no"].ToObject<string>().Trim() + "%"));
-           }
-
-           if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-           {
-               sqlParams.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-           }
-
-           if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-           {
-               sqlParams.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-           }
-
-           if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-           {
-               sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-           }
-
-           if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-           {
-               sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-           }
-
-           if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-           {
-               sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-           }
- 
-           return sqlParams;
-        }
 
     }
 
-
-    /// <summary>
-    /// 直送调货商品类别统计报表 - 数据模型
-    /// </summary>
-    public class RptDirectDeliveryQueryClassDTO : BaseReportDTO
-    {
-        /// <summary>
-        /// Property names equal the SQL column aliases and must stay in step with them.
-        /// </summary>
-        public string branch_no { get; set; }
-
-        public string branch_name { get; set; }
-
-        public string d_branch_no { get; set; }
-
-        public string d_branch_name { get; set; }
-
-        public string item_clsno { get; set; }
-
-        public string item_clsname { get; set; }
-
-        public decimal? mo_qty { get; set; }
-
-        public decimal? mo_amt { get; set; }
-
-        public decimal? notax_mo_amt { get; set; }
-
-
-        public decimal? mi_qty { get; set; }
-
-        public decimal? mi_amt { get; set; }
-
-        public decimal? notax_mi_amt { get; set; }
-
-        public decimal? tax_amt { get; set; }
-
-    }
 
     /// <summary>
     /// 直送调货商品汇总表  - 业务逻辑层
     /// </summary>
-    public class RptDirectDeliveryQueryItemAppService : BaseReportAppService<RptDirectDeliveryQueryItemDTO>
+    public partial class RptDirectDeliveryQueryItemAppService : BaseReportAppService<RptDirectDeliveryQueryItemDTO>
     {
         /// <summary>
         /// 参数业务
@@ -586,95 +452,6 @@ GROUP BY i.item_no,i.item_subno,i.item_name,i.item_clsno,i.item_size,i.unit_no,i
         }
 
 
-        protected override string GetSumSqlString()
-        {
-            // Names must match the column aliases of the item query.
-            return @"SUM(sale_total) AS sale_total,SUM(mosale_total) AS mosale_total,SUM(misale_total) AS misale_total,SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,SUM(notax_mo_amt) AS notax_mo_amt,
-                     SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt,SUM(notax_mi_amt) AS notax_mi_amt,SUM(tax_amt) AS tax_amt";
-        }
-
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-
-        /// <summary>
-        /// The parameter tests mirror the clause tests in GetSqlString one for one.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? date_beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime beginDate = new DateTime(1900, 1, 1, 00, 00, 00);
-                if (date_beginDate.HasValue)
-                {
-                    beginDate = date_beginDate.Value;
-                }
-                sqlParams.Add(new SqlParameter("@beginDate", beginDate));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? date_endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endDate = new DateTime(9999, 01, 01, 00, 00, 00);
-                if (date_endDate.HasValue)
-                {
-                    // If the end date is today or later and a snapshot time is given, the query
-                    // stops at that time. Otherwise the end day is included to 23:59:59.
-                    if (DateTime.Compare(date_endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDate = time.Value;
-                    }
-                    else
-                    {
-                        endDate = date_endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                sqlParams.Add(new SqlParameter("@endDate", endDate));
-            }
-
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("d_branch_no") && !string.IsNullOrEmpty(conditions["d_branch_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@d_branch_no", conditions["d_branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            return sqlParams;
-        }
 
     }
 

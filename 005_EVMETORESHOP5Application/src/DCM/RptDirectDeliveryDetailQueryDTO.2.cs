@@ -8,29 +8,13 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配汇总查询明细查询DTO
     /// </summary>
-    public class RptDirectDeliveryDetailQueryDTO : BaseReportDTO
+    public partial class RptDirectDeliveryDetailQueryDTO : BaseReportDTO
     {
         #region 属性
-        /// <summary>
-        /// 调出分店编码
-        /// </summary>
-        public string branch_no { get; set; }
-        /// <summary>
-        /// 调出分店名称
-        /// </summary>
-        public string branch_name { get; set; }
-        /// <summary>
-        /// 调入分店编码
-        /// </summary>
-        public string d_branch_no { get; set; }
         /// <summary>
         /// 调入分店名称
         /// </summary>
         public string d_branch_name { get; set; }
-        /// <summary>
-        /// 单据号
-        /// </summary>
-        public string sheet_no { get; set; }
         /// <summary>
         /// 单号
         /// </summary>
@@ -47,10 +31,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// 单品供货商编码
         /// </summary>
         public string item_subno { get; set; }
-        /// <summary>
-        /// 生产日期
-        /// </summary>
-        public string produce_date { get; set; }
         /// <summary>
         /// 单品类型编号
         /// </summary>
@@ -75,10 +55,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// 单位编码
         /// </summary>
         public string unit_no { get; set; }
-        /// <summary>
-        /// 调出数量
-        /// </summary>
-        public decimal? do_qty { get; set; }
         /// <summary>
         /// 调出大单位数量
         /// </summary>
@@ -123,11 +99,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// 操作员名称
         /// </summary>
         public string oper_name { get; set; }
-        /// <summary>
-        /// 操作日期
-        /// </summary>
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? oper_date { get; set; }
         /// <summary>
         /// 备用字段1
         /// </summary>

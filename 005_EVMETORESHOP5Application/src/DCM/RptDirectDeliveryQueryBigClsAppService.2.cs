@@ -11,9 +11,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class RptDirectDeliveryQueryBigClsAppService : BaseReportAppService<RptDirectDeliveryQueryClassDTO>
+    public partial class RptDirectDeliveryQueryBigClsAppService : BaseReportAppService<RptDirectDeliveryQueryClassDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             string is_dcm_in_out = sysSetSrv.GetSystemValByVarId("dcm_in_out", "0");
@@ -202,18 +201,6 @@ GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),left(i.item_clsno,2) ";
             // 构造sql
             string rptSql = string.Format(sql, strWhere);
             return rptSql;
-        }
-
-        protected override string GetSumSqlString()
-        {
-            // These names must match the column aliases of the report query.
-            return @"SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,SUM(notax_mo_amt) AS notax_mo_amt,
-                     SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt,SUM(notax_mi_amt) AS notax_mi_amt,SUM(tax_amt) AS tax_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
         }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)

@@ -13,9 +13,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配汇总查询-分店
     /// </summary>
-    public class RptDirectDeliveryQueryBranchAppService : BaseReportAppService<RptDirectDeliveryQueryBranchDTO>
+    public partial class RptDirectDeliveryQueryBranchAppService : BaseReportAppService<RptDirectDeliveryQueryBranchDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         /// <summary>
         /// 得到查询语句
@@ -209,110 +208,6 @@ GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4)";
             // FormatException.
             string sqlCount = string.Format(sqlString, SqlWhere);
             return sqlCount;
-        }
-        /// <summary>
-        /// 合计
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // Totals over the grouped rows. Each name must match an alias in the SELECT.
-            return @"SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,SUM(notax_mo_amt) AS notax_mo_amt,
-                     SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt,SUM(notax_mi_amt) AS notax_mi_amt,SUM(tax_amt) AS tax_amt";
-        }
-        /// <summary>
-        /// 默认排序
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetDefaultSort()
-        {
-            // Sorts on the output alias, which is the 4-character shipping store code.
-            return "branch_no";
-        }
-        /// <summary>
-        /// 查询参数
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <param name="time"></param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // If the value converts to null, the bound falls back to a fixed early date, so
-                // @beginDate still exists whenever the WHERE names it.
-                DateTime? dtBegin = conditions["beginDate"].ToObject<DateTime?>();
-                var curBeginTime = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (dtBegin != null)
-                {
-                    curBeginTime = dtBegin.Value;
-                }
-                sqlParams.Add(new SqlParameter("@beginDate", curBeginTime));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dtEnd = conditions["endDate"].ToObject<DateTime?>();
-                var curEndTime = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (dtEnd != null)
-                {
-                    // An end date of today or later, when a time is supplied, uses that time as
-                    // the bound. An earlier date covers its whole day. If the value converts to
-                    // null, a far-future bound is used.
-                    if (DateTime.Compare(dtEnd.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        curEndTime = time.Value;
-                    }
-                    else
-                    {
-                        // Adding 23:59:59 assumes the value has no time part.
-                        curEndTime = dtEnd.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                sqlParams.Add(new SqlParameter("@endDate", curEndTime));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % makes each text filter a prefix match, so "00" matches "0001" and
-                // "0002".
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("d_branch_no") && !string.IsNullOrEmpty(conditions["d_branch_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@d_branch_no", conditions["d_branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            return sqlParams;
         }
 
     }

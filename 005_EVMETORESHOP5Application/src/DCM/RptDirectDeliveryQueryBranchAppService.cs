@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配单门店统计报表
     /// </summary>
-    public class RptDirectDeliveryQueryBranchAppService : BaseReportAppService<RptDirectDeliveryQueryBranchDTO>
+    public partial class RptDirectDeliveryQueryBranchAppService : BaseReportAppService<RptDirectDeliveryQueryBranchDTO>
     {        
         private ISysSettingService sysSetSrv = new SysSettingService();
 

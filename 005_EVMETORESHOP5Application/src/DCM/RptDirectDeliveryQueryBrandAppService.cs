@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配单品牌统计报表
     /// </summary>
-    public class RptDirectDeliveryQueryBrandAppService : BaseReportAppService<RptDirectDeliveryQueryBrandDTO>
+    public partial class RptDirectDeliveryQueryBrandAppService : BaseReportAppService<RptDirectDeliveryQueryBrandDTO>
     {        
         private ISysSettingService sysSetSrv = new SysSettingService();
 

@@ -4,37 +4,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配汇总查询DTO
     /// </summary>
-    public class RptDirectDeliveryQueryBrandDTO : BaseReportDTO
+    public partial class RptDirectDeliveryQueryBrandDTO : BaseReportDTO
     {
         #region 属性
-        /// <summary>
-        /// 调出分店编码
-        /// </summary>
-        public string branch_no { get; set; }
-        /// <summary>
-        /// 调出分店名称
-        /// </summary>
-        public string branch_name { get; set; }
-        /// <summary>
-        /// 调入分店编码
-        /// </summary>
-        public string d_branch_no { get; set; }
-        /// <summary>
-        /// 调入分店名称
-        /// </summary>
-        public string d_branch_name { get; set; }
-        /// <summary>
-        /// 品牌编码
-        /// </summary>
-        public string item_brand { get; set; }
-        /// <summary>
-        /// 品牌名称
-        /// </summary>
-        public string item_brandname { get; set; }
-        /// <summary>
-        /// 调出数量
-        /// </summary>
-        public decimal? mo_qty { get; set; }
         /// <summary>
         /// 调出金额
         /// </summary>

@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Common;
 using System.ComponentModel.DataAnnotations;
 using EVMETOR.ESHOP5.Infrastructure;
 using Newtonsoft.Json;
-using EVMETOR.SECURITY;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
@@ -12,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Row of the per-brand report; the decimal property names must match the aliases in the
     /// service's sum list.
     /// </summary>
-    public class RptDirectDeliveryQueryBrandDTO : BaseReportDTO
+    public partial class RptDirectDeliveryQueryBrandDTO : BaseReportDTO
     {
         /// <summary>
         /// 门店编号
@@ -50,16 +49,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// </summary>
         public decimal? mo_qty { get; set; }
 
-        public decimal? mo_amt { get; set; }
-
-        public decimal? notax_mo_amt { get; set; }
-
-        public decimal? mi_qty { get; set; }
-
-        public decimal? mi_amt { get; set; }
-
-        public decimal? notax_mi_amt { get; set; }
-
-        public decimal? tax_amt { get; set; }
     }
 }

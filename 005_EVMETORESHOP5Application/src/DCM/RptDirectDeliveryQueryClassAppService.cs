@@ -11,9 +11,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配单类别统计报表
     /// </summary>
-    public class RptDirectDeliveryQueryClassAppService : BaseReportAppService<RptDirectDeliveryQueryClassDTO>
+    public partial class RptDirectDeliveryQueryClassAppService : BaseReportAppService<RptDirectDeliveryQueryClassDTO>
     {        
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         protected override string GetSumSqlString()
         {

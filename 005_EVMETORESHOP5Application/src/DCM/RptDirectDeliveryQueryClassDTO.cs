@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Common;
 using System.ComponentModel.DataAnnotations;
 using EVMETOR.ESHOP5.Infrastructure;
 using Newtonsoft.Json;
-using EVMETOR.SECURITY;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

@@ -12,9 +12,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配单商品统计报表
     /// </summary>
-    public class RptDirectDeliveryQueryItemAppService : BaseReportAppService<RptDirectDeliveryQueryItemDTO>
+    public partial class RptDirectDeliveryQueryItemAppService : BaseReportAppService<RptDirectDeliveryQueryItemDTO>
     {        
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         protected override string GetSumSqlString()
         {

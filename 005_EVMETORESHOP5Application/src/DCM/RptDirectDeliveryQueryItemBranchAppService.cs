@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配单门店商品统计报表
     /// </summary>
-    public class RptDirectDeliveryQueryItemBranchAppService : BaseReportAppService<RptDirectDeliveryQueryItemBranchDTO>
+    public partial class RptDirectDeliveryQueryItemBranchAppService : BaseReportAppService<RptDirectDeliveryQueryItemBranchDTO>
     {        
         private ISysSettingService sysSetSrv = new SysSettingService();
 

@@ -3,12 +3,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配明细查询
     /// </summary>
-    public class RptDirectDeliveryQueryItemDTO : Core.BaseReportDTO
+    public partial class RptDirectDeliveryQueryItemDTO : Core.BaseReportDTO
     {
-        /// <summary>
-        /// 商品编码
-        /// </summary>
-        public string item_no { get; set; }
 
         /// <summary>
         /// 商品名称
@@ -51,11 +47,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         public string unit_no { get; set; }
 
         /// <summary>
-        /// 合计
-        /// </summary>
-        public decimal? sale_total { get; set; }
-
-        /// <summary>
         /// 无税合计
         /// </summary>
         public decimal? mosale_total { get; set; }
@@ -64,11 +55,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// 税额合计
         /// </summary>
         public decimal? misale_total { get; set; }
-
-        /// <summary>
-        /// 发货数量
-        /// </summary>
-        public decimal? mo_qty { get; set; }
 
         /// <summary>
         /// 发货金额

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Common;
 using System.ComponentModel.DataAnnotations;
 using EVMETOR.ESHOP5.Infrastructure;
 using Newtonsoft.Json;
-using EVMETOR.SECURITY;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
@@ -13,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Row of the per-item report; its decimals must match the ten aliases in the service's sum
     /// list.
     /// </summary>
-    public class RptDirectDeliveryQueryItemDTO : BaseReportDTO
+    public partial class RptDirectDeliveryQueryItemDTO : BaseReportDTO
     {
         /// <summary>
         /// 门店编号
@@ -46,26 +45,10 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// </summary>
         public decimal? sale_total { get; set; }
 
-        public decimal? mosale_total { get; set; }
-
-        public decimal? misale_total { get; set; }
-
         /// <summary>
         /// mo_ values are the shipped side and mi_ values the received side.
         /// </summary>
         public decimal? mo_qty { get; set; }
-
-        public decimal? mo_amt { get; set; }
-
-        public decimal? notax_mo_amt { get; set; }
-
-        public decimal? mi_qty { get; set; }
-
-        public decimal? mi_amt { get; set; }
-
-        public decimal? notax_mi_amt { get; set; }
-
-        public decimal? tax_amt { get; set; }
 
         /// <summary>
         /// Item code the report sorts by default.
@@ -73,28 +56,12 @@ namespace EVMETOR.ESHOP5.Application.DCM
         public string item_no { get; set; }
 
 
-        public string item_name { get; set; }
 
 
-        public string item_subno { get; set; }
 
 
-        public string item_clsno { get; set; }
 
 
-        public string item_clsname { get; set; }
-
-
-        public string item_brand { get; set; }
-
-
-        public string item_brandname { get; set; }
-
-
-        public string item_size { get; set; }
-
-
-        public string unit_no { get; set; }
 
         /// <summary>
         /// Passed through as the query returns them; they are not summed.

@@ -14,9 +14,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Totals transfers by sending branch, receiving branch and item, limited by the operator's
     /// branch scope and brand or category grants.
     /// </summary>
-    public class RptDirectDeliveryQueryItemBranchAppService : BaseReportAppService<RptDirectDeliveryQueryItemBranchDTO>
+    public partial class RptDirectDeliveryQueryItemBranchAppService : BaseReportAppService<RptDirectDeliveryQueryItemBranchDTO>
     {
-        ISysSettingService sysSetSrv = new SysSettingService();
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             // Only the value "1" changes the branch filter, and a missing setting reads as "0".
@@ -212,149 +211,7 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
             return sqlStr;
         }
 
-        /// <summary>
-        /// Each name must match a column alias of the query built in GetSqlString.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_total) AS sale_total,SUM(mosale_total) AS mosale_total,SUM(misale_total) AS misale_total,SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,SUM(notax_mo_amt) AS notax_mo_amt,\r\n                     SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt,SUM(notax_mi_amt) AS notax_mi_amt,SUM(tax_amt) AS tax_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            // The sort key must be an output alias of the grouped query.
-            return "branch_no";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paramList = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // If the conversion yields null, the lower bound falls back to 1900-01-01.
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime fromDate1 = new DateTime(1900, 1, 1, 0, 0, 0); //日期格式化，转成当天的开始时间
-                if (beginDate != null)
-                {
-                    fromDate1 = beginDate.Value;
-                }
-                paramList.Add(new SqlParameter("@beginDate", fromDate1));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime toDate = new DateTime(9999, 1, 1, 0, 0, 0);                                      //日期格式化
-                if (endDate != null)
-                {
-                    // An end date of today or later uses the supplied time as the upper bound.
-                    // Without a time, or for past dates, the bound becomes 23:59:59 of that day.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        toDate = time.Value;
-                    }
-                    else
-                    {
-                        toDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59); //转成结束当天的最后一秒
-                    }
-                }
-                paramList.Add(new SqlParameter("@endDate", toDate));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Appending % gives a prefix match: "01" matches "01" and "0101". Here the full
-                // m.branch_no is compared, not its four-character prefix.
-                paramList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            //目标
-            if (conditions.ContainsKey("d_branch_no") && !string.IsNullOrEmpty(conditions["d_branch_no"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@d_branch_no", conditions["d_branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            return paramList;
-        }
-    }
-
-    /// <summary>
-    /// Property names match the query's column aliases.
-    /// </summary>
-    public class RptDirectDeliveryQueryItemBranchDTO : BaseReportDTO
-    {
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public string d_branch_no { get; set; }
-        public string d_branch_name { get; set; }
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public string item_subno { get; set; }
-        public string item_clsno { get; set; }
-        public string item_clsname { get; set; }
-        public string item_brand { get; set; }
-        public string item_brandname { get; set; }
-        public string item_size { get; set; }
-        public string unit_no { get; set; }
-        public decimal? sale_total { get; set; }
-        public decimal? mosale_total { get; set; }
-        public decimal? misale_total { get; set; }
-        public decimal? mo_qty { get; set; }
-        public decimal? mo_amt { get; set; }
-        public decimal? notax_mo_amt { get; set; }
-        public decimal? mi_qty { get; set; }
-        public decimal? mi_amt { get; set; }
-        public decimal? notax_mi_amt { get; set; }
-        public decimal? tax_amt { get; set; }
-        public string pro_code1 { get; set; }
-        public string pro_code2 { get; set; }
-        public string pro_code3 { get; set; }
-        public string pro_code4 { get; set; }
-        public string pro_code5 { get; set; }
-        public string pro_code6 { get; set; }
     }
 
 
-    public class RptDirectDeliveryQueryItemDTO : BaseReportDTO
-    {
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public string item_subno { get; set; }
-        public string item_clsno { get; set; }
-        public string item_clsname { get; set; }
-        public string item_brand { get; set; }
-        public string item_brandname { get; set; }
-        public string item_size { get; set; }
-        public string unit_no { get; set; }
-        public decimal? sale_total { get; set; }
-        public decimal? mosale_total { get; set; }
-        public decimal? misale_total { get; set; }
-        public decimal? mo_qty { get; set; }
-        public decimal? mo_amt { get; set; }
-        public decimal? notax_mo_amt { get; set; }
-        public decimal? mi_qty { get; set; }
-        public decimal? mi_amt { get; set; }
-        public decimal? notax_mi_amt { get; set; }
-        public decimal? tax_amt { get; set; }
-    }
 }

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 综合调拨查询全部统计AppService
     /// </summary>
-    public class RptDirectDeliveryQueryWarehouseAppService : BaseReportAppService<RptDirectDeliveryQueryWarehouseDTO>
+    public partial class RptDirectDeliveryQueryWarehouseAppService : BaseReportAppService<RptDirectDeliveryQueryWarehouseDTO>
     {
         /// <summary>
         /// Kept as a field; GetParams below does not read it.
@@ -41,89 +41,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return "branch_no";
         }
 
-        /// <summary>
-        /// 页面搜索框参数
-        /// </summary>
-        /// <param name="conditions">搜索的字段</param>
-        /// <param name="time">修改日期</param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            // A parameter is added only for a present, non-blank condition, so an absent filter
-            // adds no parameter.
-            List<SqlParameter> listParam = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // If the text converts to no date, the start falls back to 1900-01-01, which
-                // leaves the range open below.
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime date_start = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    date_start = beginDate.Value;
-                }
-                listParam.Add(new SqlParameter("@beginDate", date_start));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                // If the text converts to no date, the end falls back to year 9999, which leaves
-                // the range open above.
-                DateTime date_end = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // If the end day is today or later and a time was passed, the range ends at
-                    // that time rather than at the end of the day.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        date_end = time.Value;
-                    }
-                    else
-                    {
-                        // A past end day is extended to 23:59:59 so records from that whole day
-                        // are included.
-                        date_end = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                listParam.Add(new SqlParameter("@endDate", date_end));
-            }
-            //调出机构
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing "%" gives a prefix match on the code. This form also covers every
-                // filter that follows.
-                listParam.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            //调入机构
-            if (conditions.ContainsKey("d_branch_no") && !string.IsNullOrEmpty(conditions["d_branch_no"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@d_branch_no", conditions["d_branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            //单号
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            //商品编码
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            //商品类型
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            //品牌
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            // Unlike the big-class report, this list never carries a store-category parameter.
-            return listParam;
-        }
-        
     }
 }

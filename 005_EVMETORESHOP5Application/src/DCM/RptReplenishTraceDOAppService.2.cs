@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Paging;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -14,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     ///     护航报表-配送单查询
     /// </summary>
-    public class RptReplenishTraceDOAppService : BaseReportAppService<RptReplenishTraceDODTO>
+    public partial class RptReplenishTraceDOAppService : BaseReportAppService<RptReplenishTraceDODTO>
     {
         /// <summary>
         /// Builds the two halves of a UNION ALL. The first half gives stock per four-character
@@ -300,80 +299,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
             var sql = sb.ToString();
             return sql;
         }
-        /// <summary>
-        /// The aliases repeat the query's column names so the totals line up with qs_qty and
-        /// stock_qty of the DTO.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(qs_qty) AS qs_qty,SUM(stock_qty) AS stock_qty";
-        }
-
-        /// <summary>
-        /// A parameter is added only when its condition is present and non-blank.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var sps = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // Used only when the supplied date converts to null.
-                var operDateBegin = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    operDateBegin = beginDate.Value;
-                }
-                sps.Add(new SqlParameter("@oper_date_start", operDateBegin));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                //操作日期
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                var operDateEnd = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // For an end date of today or later, the supplied time is used when one is
-                    // given. Any other date is stretched to 23:59:59 of that day, so a date at
-                    // midnight becomes 23:59:59.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        operDateEnd = time.Value;
-                    }
-                    else
-                    {
-                        operDateEnd = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                sps.Add(new SqlParameter("@oper_date_end", operDateEnd));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Prefix match: "ABC" becomes "ABC%".
-                sps.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                // Contains match: "123" becomes "%123%".
-                sps.Add(new SqlParameter("@item_no",  "%" + conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // Prefix match, so a parent class code also selects its subclasses.
-                sps.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            return sps;
-        }
 
     
-        /// <summary>
-        /// Sorts by the four-character branch prefix that both halves output as branch_no.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
         /// <summary>
         ///     构造函数
         /// </summary>

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 补件追踪(单据)报表服务
     /// </summary>
-    public class RptReplenishTraceDOAppService : BaseReportAppService<RptReplenishTraceDODTO>
+    public partial class RptReplenishTraceDOAppService : BaseReportAppService<RptReplenishTraceDODTO>
     {
         /// <summary>
         /// 查询时求和字段

@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// and missing quantities. It also serves the branch pickers and an Excel export that can
     /// include item pictures.
     /// </summary>
-    public class RptReplenishTraceShortAppService: BaseReportAppService<RptReplenishTraceShortDTO>
+    public partial class RptReplenishTraceShortAppService: BaseReportAppService<RptReplenishTraceShortDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -332,19 +332,6 @@ FROM    ( ( SELECT  a.d_branch_no ,  --配送分店编号
             var sql = string.Format(strSQL, whereInner, whereOuter);
 
             return sql;
-        }
-
-        protected override string GetSumSqlString()
-        {
-            // Totals are taken over the grouped rows. The aliases must stay equal to the SELECT
-            // column names.
-            return "SUM(real_qty) AS real_qty,SUM(order_qty) AS order_qty,SUM(num1) AS num1,SUM(ce_qty) AS ce_qty,SUM(refused_qty) AS refused_qty,SUM(stock_qty) AS stock_qty";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            // Must name a column of the outer SELECT, since sorting runs on the aa result.
-            return "branch_no";
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Replenishment document status report. It joins outbound DY documents and inbound AP receipts
     /// into one view and limits the rows to the branches the operator may see.
     /// </summary>
-    public class RptReplenishTraceStateAppService : BaseReportAppService<RptReplenishTraceStateDTO>
+    public partial class RptReplenishTraceStateAppService : BaseReportAppService<RptReplenishTraceStateDTO>
     {
         /// <summary>
         /// 获取SQL语句
@@ -274,25 +274,4 @@ select branch_no ,d_branch_no,branch_name,dbranch_name,work_date,sheet_no,order_
     }
 
 
-    /// <summary>
-    /// The order_status and in_flag fields hold the text labels produced by the view's CASE
-    /// expressions, not the raw codes.
-    /// </summary>
-    public class RptReplenishTraceStateDTO : BaseReportDTO
-    {
-        public string d_branch_no { get; set; }
-        public string dbranch_name { get; set; }
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public string sheet_no { get; set; }
-        public string order_status { get; set; }
-        public string in_flag { get; set; }
-        /// <summary>
-        /// The date fields are written to JSON with EvmetorDateTimeConverter.
-        /// </summary>
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? work_date { get; set; }
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? valid_date { get; set; }
-    }
 }

@@ -11,7 +11,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class RptReplenishTraceStoreBarcodeAppService : BaseReportAppService<RptReplenishTraceStoreBarcodeDTO>
+    public partial class RptReplenishTraceStoreBarcodeAppService : BaseReportAppService<RptReplenishTraceStoreBarcodeDTO>
     {
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -349,20 +349,6 @@ item_picture=max(c.item_picture),
             // The sql text must contain no braces other than {0} to {2}, or string.Format throws.
             string sqlStr = string.Format(sql, whereStr, where2Str, grantStr);
             return sqlStr;
-        }
-
-        /// <summary>
-        /// The column names must match the outer select, since the totals are taken over the
-        /// combined rows.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return " SUM(real_qty) AS real_qty,SUM(stock_qty) AS stock_qty";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
         }
 
         /// <summary>

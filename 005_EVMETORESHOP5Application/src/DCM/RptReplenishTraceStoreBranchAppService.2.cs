@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// GetParams supplies the values, so each optional filter must be added under the same test in
     /// both.
     /// </summary>
-    public class RptReplenishTraceStoreBranchAppService : BaseReportAppService<RptReplenishTraceStoreBranchDTO>
+    public partial class RptReplenishTraceStoreBranchAppService : BaseReportAppService<RptReplenishTraceStoreBranchDTO>
     {
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId
@@ -247,17 +247,6 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name ,
             // SqlStr goes through string.Format, so any literal brace added to it must be doubled.
             string sqlString = string.Format(SqlStr, strWhere1, strWhere2, strWhere3);
             return sqlString;
-        }
-
-        protected override string GetSumSqlString()
-        {
-            // Each summed column must exist under that name in the query above.
-            return "SUM(real_qty) AS real_qty,SUM(real_amt) AS real_amt,SUM(order_qty) AS order_qty,SUM(order_amt) AS order_amt,SUM(tax_amt) AS tax_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
         }
 
 

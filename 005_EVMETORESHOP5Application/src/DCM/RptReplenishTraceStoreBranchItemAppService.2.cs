@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 门店要货追踪报表
     /// </summary>
-	public class RptReplenishTraceStoreBranchItemAppService : BaseReportAppService<RptReplenishTraceStoreBranchItemDTO>
+	public partial class RptReplenishTraceStoreBranchItemAppService : BaseReportAppService<RptReplenishTraceStoreBranchItemDTO>
 	{
 		/// <summary>
 		/// Builds one report query as a UNION of stock requests (t_pm_sheet_*, trans_no 'DY') and
@@ -443,14 +443,6 @@ FROM    ( (SELECT   a.item_no , --款号
 		}
 
 
-		/// <summary>
-		/// Totals row. The names must match column aliases of the outer select on aa.
-		/// </summary>
-		protected override string GetSumSqlString()
-		{
-			return @"SUM(real_qty) AS real_qty,SUM(stock_qty) AS stock_qty,SUM(y_stock_qty) AS y_stock_qty";
-		}
-
 
 		protected override string GetDefaultSort()
 		{
@@ -458,195 +450,6 @@ FROM    ( (SELECT   a.item_no , --款号
 			return "item_no";
 		}
 
-		/// <summary>
-		/// Builds one parameter for each placeholder GetSqlString adds, using the same key and
-		/// blank-value tests. A parameter without its placeholder, or the other way round, breaks
-		/// the command.
-		/// </summary>
-		protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-		{
-			List<SqlParameter> parameters = new List<SqlParameter>();
-
-			//日期开始
-			if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-			{
-				// A value that gives null falls back to 1900-01-01, so the lower bound still
-				// binds.
-				DateTime? begin = conditions["beginDate"].ToObject<DateTime?>();
-				DateTime beginDate = new DateTime(1900, 1, 1);
-				if (begin.HasValue)
-				{
-					beginDate = begin.Value;
-				}
-				parameters.Add(new SqlParameter("@beginDate", beginDate));
-			}
-			//日期结束
-			if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-			{
-				DateTime? end = conditions["endDate"].ToObject<DateTime?>();
-				// Fallback when the value gives null: 9999-01-01.
-				DateTime endDate = new DateTime(9999, 1, 1);
-				if (end.HasValue)
-				{
-					// An end date of today or later, with a time supplied, uses that time as the
-					// upper bound. Otherwise the bound is the same day at 23:59:59, so 23:59:59.5
-					// on that day is excluded.
-					if (DateTime.Compare(end.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-					{
-						endDate = time.Value;
-					}
-					else
-					{
-						DateTime oe = end.Value;
-						endDate = oe.AddHours(23).AddMinutes(59).AddSeconds(59);
-					}
-				}
-				parameters.Add(new SqlParameter("@endDate", endDate));
-			}
-			//要货分店
-			if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-			{
-				// The trailing '%' makes every LIKE filter a prefix match. A '%' or '_' typed by
-				// the user also acts as a wildcard.
-				parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-			}
-			//款号
-			if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-			{
-				parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-			}
-			//类别
-			if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-			{
-				parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-			}
-			//品牌
-			if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-			{
-				parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-			}
-			//供应商
-			if (conditions.ContainsKey("supcust") && !string.IsNullOrEmpty(conditions["supcust"].ToObject<string>().Trim()))
-			{
-				parameters.Add(new SqlParameter("@supcust", conditions["supcust"].ToObject<string>().Trim() + "%"));
-			}
-			//年份
-			if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-			{
-				parameters.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-			}
-			//季节
-			if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-			{
-				// No '%' here, because season is compared with '='.
-				parameters.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-			}
-			
-			return parameters;
-		}
-
 	}
 
-	/// <summary>
-	/// One report row. Properties are named after the column aliases of the outer select.
-	/// </summary>
-	public class RptReplenishTraceStoreBranchItemDTO : BaseReportDTO
-    {
-        /// <summary>
-        /// 要货分店
-        /// </summary>
-        public string branch_no { get; set; }
-        /// <summary>
-        /// 要货门店
-        /// </summary>
-        public string branch_name { get; set; }
-        /// <summary>
-        /// 发货门店
-        /// </summary>
-        public string d_branch_no { get; set; }
-        /// <summary>
-        /// 发货门店
-        /// </summary>
-        public string d_branch_name { get; set; }
-        /// <summary>
-        /// 款号
-        /// </summary>
-        public string item_no { get; set; }
-        /// <summary>
-        /// 商品名称
-        /// </summary>
-        public string item_name { get; set; }
-        /// <summary>
-        /// 自编码
-        /// </summary>
-        public string item_subno { get; set; }
-        /// <summary>
-        /// 类别
-        /// </summary>
-        public string item_clsno { get; set; }
-        /// <summary>
-        /// 类别
-        /// </summary>
-        public string item_clsname { get; set; }
-        /// <summary>
-        /// 规格
-        /// </summary>
-        public string item_size { get; set; }
-        /// <summary>
-        /// 品牌
-        /// </summary>
-        public string item_brand { get; set; }
-
-        /// <summary>
-        /// 品牌名称
-        /// </summary>
-        public string brand_name { get; set; }
-        /// <summary>
-        /// 进价
-        /// </summary>
-        public decimal? price { get; set; }
-        /// <summary>
-        /// 零售价
-        /// </summary>
-        public decimal? sale_price { get; set; }
-        /// <summary>
-        /// 零售金额
-        /// </summary>
-        public decimal? sub_amt { get; set; }
-        /// <summary>
-        /// 要货数量
-        /// </summary>
-        public decimal? real_qty { get; set; }
-        /// <summary>
-        /// 发货门店库存
-        /// </summary>
-        public decimal? stock_qty { get; set; }
-        /// <summary>
-        /// 要货门店库存
-        /// </summary>
-        public decimal? y_stock_qty { get; set; }
-        /// <summary>
-        /// 生产日期
-        /// </summary>
-        public string produce_date { get; set; }
-        /// <summary>
-        /// 商品条码
-        /// </summary>
-        public string item_barcode { get; set;}
-        /// <summary>
-        /// 主供应商
-        /// </summary>
-        public string main_supcust { get; set; }
-
-        /// <summary>
-        /// Holds the code_name looked up for attribute types S1 to S6, not the stored code.
-        /// </summary>
-        public string pro_code1 { get; set; }
-        public string pro_code2 { get; set; }
-        public string pro_code3 { get; set; }
-        public string pro_code4 { get; set; }
-        public string pro_code5 { get; set; }
-        public string pro_code6 { get; set; }
-        public string unit_no { get; set; }
-    }
 }

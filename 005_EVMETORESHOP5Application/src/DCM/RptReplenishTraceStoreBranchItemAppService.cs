@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 按店别-商品
     /// </summary>
-    public class RptReplenishTraceStoreBranchItemAppService : BaseReportAppService<RptReplenishTraceStoreBranchItemDTO>
+    public partial class RptReplenishTraceStoreBranchItemAppService : BaseReportAppService<RptReplenishTraceStoreBranchItemDTO>
     {
         #region implement
         /// <summary>
@@ -23,11 +23,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // Each alias matches a DTO property, so a renamed column must be renamed in both
             // places.
             return "SUM(real_qty) AS real_qty,SUM(stock_qty) AS stock_qty,SUM(y_stock_qty) AS y_stock_qty";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
         }
 
         /// <summary>

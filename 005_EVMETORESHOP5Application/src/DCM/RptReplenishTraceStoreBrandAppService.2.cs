@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 分店跟单报表AppService
     /// </summary>
-   public class RptReplenishTraceStoreBrandAppService : BaseReportAppService<RptReplenishTraceStoreBrandDTO>
+   public partial class RptReplenishTraceStoreBrandAppService : BaseReportAppService<RptReplenishTraceStoreBrandDTO>
     {
         /// <summary>
         /// Builds the brand-grouped query. DY sheets from the t_pm tables and AP sheets from the
@@ -254,13 +254,6 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_brand, item_bran
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // The aliases must equal the DTO property names. The sums run over the outer columns,
-            // so DY and AP rows both add into the totals.
-            return @"SUM(real_qty) AS real_qty,SUM(real_amt) AS real_amt,SUM(order_qty) AS order_qty,SUM(order_amt) AS order_amt,SUM(tax_amt) AS tax_amt";
-        }
-
         protected override string GetDefaultSort()
         {
             // This must name a column of the outer SELECT.
@@ -344,60 +337,9 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_brand, item_bran
     }
 
     /// <summary>
-    /// 分店跟单报表DTO
-    /// </summary>
-   public class RptReplenishTraceStoreBrandDTO : BaseReportDTO
-    {
-        /// <summary>
-        /// 要货分店
-        /// </summary>
-        public string branch_no { get; set; }
-        /// <summary>
-        /// 要货分店名称
-        /// </summary>
-        public string branch_name { get; set; }
-         /// <summary>
-        /// 发货分店编码
-        /// </summary>
-        public string d_branch_no { get; set; }
-        /// <summary>
-        ///  发货分店名称
-        /// </summary>
-        public string d_branch_name { get; set; }
-        /// <summary>
-        /// 品牌
-        /// </summary>
-        public string item_brand { get; set; }
-        /// <summary>
-        /// 品牌名称
-        /// </summary>
-        public string brand_name { get; set; }
-        /// <summary>
-        /// 要货数量
-        /// </summary>
-        public decimal? real_qty { get; set; }
-         /// <summary>
-        /// 要货金额
-        /// </summary>
-        public decimal? real_amt { get; set; }
-        /// <summary>
-        /// 调出数量
-        /// </summary>
-        public decimal? order_qty { get; set; }
-         /// <summary>
-        /// 调出金额
-        /// </summary>
-        public decimal? order_amt { get; set; }
-         /// <summary>
-        /// 进销税额
-        /// </summary>
-        public decimal? tax_amt { get; set; }
-    }
-
-    /// <summary>
     /// 分店跟单报表AppService
     /// </summary>
-   public class RptReplenishTraceStoreClassAppService : BaseReportAppService<RptReplenishTraceStoreClassDTO>
+   public partial class RptReplenishTraceStoreClassAppService : BaseReportAppService<RptReplenishTraceStoreClassDTO>
     {
         /// <summary>
         /// Builds the class-grouped query. DY sheets from the t_pm tables and AP sheets from the
@@ -602,16 +544,6 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_clsno, item_clsn
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(real_qty) AS real_qty,SUM(real_amt) AS real_amt,SUM(order_qty) AS order_qty,SUM(order_amt) AS order_amt,SUM(tax_amt) AS tax_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> parms = new List<SqlParameter>();
@@ -678,54 +610,4 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_clsno, item_clsn
         }
     }
 
-    /// <summary>
-    /// 分店跟单报表DTO
-    /// </summary>
-   public class RptReplenishTraceStoreClassDTO : BaseReportDTO
-    {
-        /// <summary>
-        /// 要货分店
-        /// </summary>
-        public string branch_no { get; set; }
-        /// <summary>
-        /// 要货分店名称
-        /// </summary>
-        public string branch_name { get; set; }
-         /// <summary>
-        /// 发货分店编码
-        /// </summary>
-        public string d_branch_no { get; set; }
-        /// <summary>
-        ///  发货分店名称
-        /// </summary>
-        public string d_branch_name { get; set; }
-        /// <summary>
-        /// 类别
-        /// </summary>
-        public string item_clsno { get; set; }
-        /// <summary>
-        /// 类别名称
-        /// </summary>
-        public string item_clsname { get; set; }
-        /// <summary>
-        /// 要货数量
-        /// </summary>
-        public decimal? real_qty { get; set; }
-         /// <summary>
-        /// 要货金额
-        /// </summary>
-        public decimal? real_amt { get; set; }
-        /// <summary>
-        /// 调出数量
-        /// </summary>
-        public decimal? order_qty { get; set; }
-         /// <summary>
-        /// 调出金额
-        /// </summary>
-        public decimal? order_amt { get; set; }
-         /// <summary>
-        /// 进销税额
-        /// </summary>
-        public decimal? tax_amt { get; set; }
-    }
 }

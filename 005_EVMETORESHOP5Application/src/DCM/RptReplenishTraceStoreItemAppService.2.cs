@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 报表_要货追踪按店按商品统计.
     /// </summary>
-    public class RptReplenishTraceStoreItemAppService : BaseReportAppService<RptReplenishTraceStoreItemDTO>
+    public partial class RptReplenishTraceStoreItemAppService : BaseReportAppService<RptReplenishTraceStoreItemDTO>
     {
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -300,17 +300,6 @@ group by item_no,item_name,item_subno,item_clsno,item_size,item_brand, price,sal
             return result;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // These columns are summed for the report's totals row. stock_qty is summed per
-            // returned row, so an item shown on several rows adds its stock once per row.
-            return "SUM(real_qty) AS real_qty,SUM(stock_qty) AS stock_qty";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> paramList = new List<SqlParameter>();
@@ -379,67 +368,6 @@ group by item_no,item_name,item_subno,item_clsno,item_size,item_brand, price,sal
             }
             return paramList;
         }
-    }
-
-    /// <summary>
-    /// Property names match the SQL column aliases and must stay in step with them.
-    /// </summary>
-    public class RptReplenishTraceStoreItemDTO : BaseReportDTO
-    {
-        /// <summary>要货分店 </summary>
-        public string branch_no { get; set; }
-
-        /// <summary>分店名称 </summary>
-        public string branch_name { get; set; }
-
-        /// <summary>款号</summary>
-        public string item_no { get; set; }
-
-        /// <summary>商品名称 </summary>
-        public string item_name { get; set; }
-
-        /// <summary>自编码 </summary>
-        public string item_subno { get; set; }
-
-        /// <summary>品类 </summary>
-        public string item_clsno { get; set; }
-
-        /// <summary>品类名称 </summary>
-        public string item_clsname { get; set; }
-
-        /// <summary>规格 </summary>
-        public string item_size { get; set; }
-
-        /// <summary>品牌 </summary>
-        public string item_brand { get; set; }
-
-        /// <summary>品牌名称 </summary>
-        public string brand_name { get; set; }
-
-        /// <summary>进价 </summary>
-        public decimal? price { get; set; }
-
-        /// <summary>零售价 </summary>
-        public decimal? sale_price { get; set; }
-
-        /// <summary>金额(零售价) </summary>
-        public decimal? sub_amt { get; set; }
-
-        /// <summary>数量 </summary>
-        public decimal? real_qty { get; set; }
-
-
-        /// <summary>库存数量 </summary>
-        public decimal? stock_qty { get; set; }
-
-        /// <summary>生产日期 </summary>
-        public string produce_date { get; set; }
-
-        /// <summary>商品条码 </summary>
-        public string item_barcode { get; set; }
-
-        /// <summary>单位编码 </summary>
-        public string unit_no { get; set; }
     }
 
 

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 按店别-商品
     /// </summary>
-    public class RptReplenishTraceStoreItemAppService : BaseReportAppService<RptReplenishTraceStoreItemDTO>
+    public partial class RptReplenishTraceStoreItemAppService : BaseReportAppService<RptReplenishTraceStoreItemDTO>
     {
         #region implement
         /// <summary>
@@ -28,80 +28,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return "branch_no";
         }
 
-        /// <summary>
-        /// Adds parameters only for non-blank filters. No supplier filter is applied in this
-        /// report.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> para = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate_ = conditions["beginDate"].ToObject<DateTime?>();
-
-                DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-
-                if (beginDate_ != null)
-                {
-                    beginDate = beginDate_.Value;
-                }
-
-                para.Add(new SqlParameter("@beginDate", beginDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate_ = conditions["endDate"].ToObject<DateTime?>();
-
-                // Used when the end text converts to null, leaving the range open at the top.
-                DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);//空的时候表示去到很大值
-
-                if (endDate_ != null)
-                {
-                    //这里需要需要考虑结束时间等于系统时间的情况，如果结束时间是今天，就使用系统时间
-                    if (DateTime.Compare(endDate_.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        endDate = time.Value;
-                    }
-                    else
-                    {
-                        //如果结束时间不为空，则需要在结束时间时分秒，变为23:59:59
-                        endDate = endDate_.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-
-                para.Add(new SqlParameter("@endDate", endDate));
-
-
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Trimmed and suffixed with %, so the store is matched by prefix.
-                para.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                // Season is matched exactly.
-                para.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return para;
-        }
         #endregion        
     }
 }

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Lists each approved 'DY' request line with its item, price, supplier and stock data.
     /// GetSqlString and GetParams must add each optional filter under the same test.
     /// </summary>
-    public class RptReplenishTraceStoreItemDetailAppService : BaseReportAppService<RptReplenishTraceStoreItemDetailDTO>
+    public partial class RptReplenishTraceStoreItemDetailAppService : BaseReportAppService<RptReplenishTraceStoreItemDetailDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
             string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -287,107 +287,6 @@ FROM    ( (SELECT   a.item_no , --款号
             return sqlString;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // Only quantity is totalled; amounts and stock are not summed.
-            return "SUM(real_qty) AS real_qty";
-        }
 
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-
-
-        /// <summary>
-        /// A SQL fragment added without its parameter fails as an undeclared variable, so the tests
-        /// here must match those in GetSqlString.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paramsList = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate")
-                && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // If conversion yields null, the lower bound is 1900-01-01, which excludes
-                // nothing.
-                DateTime beginDateTemp = new DateTime(1900, 1, 1, 00, 00, 00);
-                if (beginDate != null)
-                {
-                    beginDateTemp = beginDate.Value;
-                }
-                paramsList.Add(new SqlParameter("@beginDate", beginDateTemp));
-            }
-
-            if (conditions.ContainsKey("endDate")
-                && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endDateTemp = new DateTime(9999, 1, 1, 00, 00, 00);
-                if (endDate != null)
-                {
-                    // If the end date is today or later and a time is supplied, that time is the
-                    // upper bound. Otherwise the bound is 23:59:59 on the end date, which expects
-                    // a date with no time part.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        endDateTemp = time.Value;
-                    }
-                    else
-                    {
-                        endDateTemp = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-
-                }
-                paramsList.Add(new SqlParameter("@endDate", endDateTemp));
-            }
-
-            if (conditions.ContainsKey("branch_no")
-                && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                paramsList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no")
-                && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                paramsList.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno")
-                && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-
-                paramsList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand")
-                && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                paramsList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust")
-                && !string.IsNullOrEmpty(conditions["supcust"].ToObject<string>().Trim()))
-            {
-                // Prefix match on the supplier code: "07" matches "0712".
-                paramsList.Add(new SqlParameter("@supcust", conditions["supcust"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("year_no")
-                && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-
-                paramsList.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("season_id")
-                   && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                // No % is added here, so season_id must equal c.season_no exactly.
-                paramsList.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return paramsList;
-        }
     }
 }

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Report service for replenishment trace detail rows. It supplies the total expression, the
     /// default sort and the SQL parameters built from the user's filters.
     /// </summary>
-    public class RptReplenishTraceStoreItemDetailAppService : BaseReportAppService<RptReplenishTraceStoreItemDetailDTO>
+    public partial class RptReplenishTraceStoreItemDetailAppService : BaseReportAppService<RptReplenishTraceStoreItemDetailDTO>
     {
         #region implement
         protected override string GetSumSqlString()

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 补货单跟踪统计—店—商品(合计，带子表合计数据)
     /// </summary>
-    public class RptReplenishTraceStoreItemWithSubSumAppService : BaseGroupReportAppService<RptReplenishTraceStoreBranchItemDTO>
+    public partial class RptReplenishTraceStoreItemWithSubSumAppService : BaseGroupReportAppService<RptReplenishTraceStoreBranchItemDTO>
     {
         #region implement
         /// <summary>

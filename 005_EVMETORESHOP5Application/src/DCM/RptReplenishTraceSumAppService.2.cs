@@ -9,7 +9,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class RptReplenishTraceSumAppService : BaseReportAppService<RptReplenishTraceSumDTO>
+    public partial class RptReplenishTraceSumAppService : BaseReportAppService<RptReplenishTraceSumDTO>
     {
         /// <summary>
         /// Builds the report SQL. The fragment's {0} to {3} placeholders take the delivery-order
@@ -256,84 +256,6 @@ GROUP BY b.item_clsno ,
             // through string.Format, any literal brace added to the SQL must be doubled.
             string querySql = string.Format(fargmentSql, saleSqlWhere, purSqlWhere, buildSqlWhere, authSqlWhere);
             return querySql;
-        }
-        protected override string GetSumSqlString()
-        {
-            // These aliases must match the column names the report query produces.
-            return "SUM(large_qty) AS large_qty,SUM(real_qty) AS real_qty,SUM(real_amt) AS real_amt,SUM(stock_large_qty) AS stock_large_qty,SUM(stock_qty) AS stock_qty";
-        }
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-
-        /// <summary>
-        /// Builds the parameters referenced by GetSqlString. The presence tests must stay identical
-        /// to the ones there.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> parameters = new List<SqlParameter>();
-           
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // The 1900-01-01 fallback applies only when the non-empty text converts to no
-                // date.
-                DateTime beginDateTemp = new DateTime(1900, 1, 1);
-                if (beginDate.HasValue)
-                {
-                    beginDateTemp = beginDate.Value;
-                }
-                parameters.Add(new SqlParameter("@beginDate", beginDateTemp));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endDateTemp = new DateTime(9999, 1, 1);
-                if (endDate.HasValue)
-                {
-                    // An end date of today or later is capped at the supplied time when one is
-                    // given. A past end date D becomes D 23:59:59, so anything after 23:59:59.000
-                    // on D is excluded.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDateTemp = time.Value;
-                    }
-                    else
-                    {
-                        endDateTemp = endDate.Value.AddHours(23)
-                         .AddMinutes(59)
-                         .AddSeconds(59);
-                    }
-
-                }
-                parameters.Add(new SqlParameter("@endDate", endDateTemp));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % makes this a prefix match. Any % or _ typed by the user also acts
-                // as a wildcard.
-                parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("d_branch_no") && !string.IsNullOrEmpty(conditions["d_branch_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@d_branch_no", conditions["d_branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            return parameters;
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Totals report for replenishment tracking. This class supplies the sum columns, the default
     /// sort and the filter parameters that the base report class works from.
     /// </summary>
-    public class RptReplenishTraceSumAppService : BaseReportAppService<RptReplenishTraceSumDTO>
+    public partial class RptReplenishTraceSumAppService : BaseReportAppService<RptReplenishTraceSumDTO>
     {
         /// <summary>
         /// Builds the totals row. Each alias must match a DTO property name, or the summed value

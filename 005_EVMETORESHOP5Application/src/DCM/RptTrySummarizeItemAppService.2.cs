@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Per-item summary of approved branch transfers. Out rows (TO) and in rows (TI) are summed
     /// side by side.
     /// </summary>
-    public class RptTrySummarizeItemAppService : BaseReportAppService<RptTrySummarizeItemDTO>
+    public partial class RptTrySummarizeItemAppService : BaseReportAppService<RptTrySummarizeItemDTO>
     {      
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -192,21 +192,6 @@ GROUP BY i.item_no,i.item_subno,i.item_name,i.item_clsno,i.item_size,i.unit_no,i
             return string.Format(sqlTemplate, whereFilter);
         }
 
-        /// <summary>
-        /// Each total must use an alias from the SELECT above. Renaming a column there breaks these
-        /// totals.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_total) AS sale_total,SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,SUM(notax_mo_amt) AS notax_mo_amt,
-                     SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt,SUM(notax_mi_amt) AS notax_mi_amt,SUM(tax_amt) AS tax_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-       
         /// <summary>
         /// Values are trimmed and given a trailing "%", so each LIKE is a prefix match. For
         /// example, "01" matches "0101".

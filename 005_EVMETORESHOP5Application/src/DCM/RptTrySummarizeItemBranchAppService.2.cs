@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Same transfer summary as the item report, but split by 4-character out branch and in branch
     /// as well as by item.
     /// </summary>
-    public class RptTrySummarizeItemBranchAppService : BaseReportAppService<RptTrySummarizeItemBranchDTO>
+    public partial class RptTrySummarizeItemBranchAppService : BaseReportAppService<RptTrySummarizeItemBranchDTO>
     {      
         /// <summary>
         /// The filters and rights logic match RptTrySummarizeItemAppService. Change both together
@@ -192,23 +192,6 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
             return string.Format(sqlTemplate, whereFilter);
         }
 
-        /// <summary>
-        /// These aliases must match the SELECT columns, or the totals fail.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_total) AS sale_total,SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,SUM(notax_mo_amt) AS notax_mo_amt,
-                     SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt,SUM(notax_mi_amt) AS notax_mi_amt,SUM(tax_amt) AS tax_amt";
-        }
-
-        /// <summary>
-        /// Sorted by the 4-character out-branch code.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-       
         /// <summary>
         /// String filters become prefix matches by appending "%".
         /// </summary>

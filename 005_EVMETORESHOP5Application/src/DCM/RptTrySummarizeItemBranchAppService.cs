@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// Transfer summary by item within branch. Like the item report, it also totals sale_total.
     /// </summary>
-    public class RptTrySummarizeItemBranchAppService : BaseReportAppService<RptTrySummarizeItemBranchDTO>
+    public partial class RptTrySummarizeItemBranchAppService : BaseReportAppService<RptTrySummarizeItemBranchDTO>
     {
         /// <summary>
         /// The aliases, including sale_total, must match properties of
@@ -31,76 +31,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return "branch_no";
         }
         
-        /// <summary>
-        /// Only non-blank criteria become parameters. Whitespace-only input is treated as absent.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken>  conditions,DateTime? time)
-        {
-            var parameters = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // Conversion of a non-date string throws rather than being skipped.
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // A null begin date becomes 1900-01-01, which in effect means no lower bound.
-                DateTime beginDateTemp = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate != null)
-                {
-                    beginDateTemp = beginDate.Value;
-                }
-                parameters.Add(new SqlParameter("@beginDate", beginDateTemp));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                // A null end date becomes 9999-01-01, which in effect means no upper bound.
-                DateTime endDateTemp = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate != null)
-                {
-                    // When the end date is today or later and a cut-off time is given, that time
-                    // is the upper bound.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        endDateTemp = time.Value;
-                    }
-                    else
-                    {
-                        // Makes the end date inclusive: midnight becomes 23:59:59 of the same day.
-                        endDateTemp = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                parameters.Add(new SqlParameter("@endDate", endDateTemp));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % yields a prefix match on the code. Every code filter below works
-                // the same way.
-                parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("d_branch_no") && !string.IsNullOrEmpty(conditions["d_branch_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@d_branch_no", conditions["d_branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            return parameters;
-        }
     }
 }

@@ -17,12 +17,9 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class TAAppService : BaseBusinessAppService<TAMasterDTO, TADetailDTO, TAOrderDTO, TAItemDTO,
+    public partial class TAAppService : BaseBusinessAppService<TAMasterDTO, TADetailDTO, TAOrderDTO, TAItemDTO,
         BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private IDOSetting _doSetSrv;
-        private ITASetting _taSetSrv;
-        private ISheetNoService _sheetNoSrv;
 
 
         public TAAppService()
@@ -33,118 +30,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
             _sheetNoSrv = new SheetNoService();
         }
 
-        /// <summary>
-        /// SheetValidator must be the TAValidator passed in the constructor, or this cast throws.
-        /// </summary>
-        protected virtual ITAValidator Validator
-        {
-            get
-            {
-                return (ITAValidator)SheetValidator;
-            }
-        }
-
         #region NEW
 
-        /// <summary>
-        /// Returns null for a null DTO. The sheet number is drawn from the "TA" sequence of the
-        /// login branch, and every approval flag starts at "0".
-        /// </summary>
-        protected override t_im_sheet_master CreateNewMaster(TAMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
 
-            t_im_sheet_master master = new t_im_sheet_master();
-
-            master.branch_no = dto.branch_no;
-            master.order_man = dto.order_man;
-            master.memo = dto.memo;
-            master.supcust_no = dto.sup_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.oper_date = System.DateTime.Now;
-
-            // oper_id comes from the DTO, not from the operId argument.
-            master.oper_id = dto.oper_id;
-            master.time_stamp = dto.time_stamp;
-            master.voucher_no = dto.voucher_no;
-
-            master.sheet_no = _sheetNoSrv.GetSheetNo("TA", branchNo);
-            master.branch_flag = branchNo;
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.other_appr_flag = "0";
-            master.area_appr_flag = "0";
-
-            //单据的状态
-            master.order_status = OrderStatus.Not;
-
-            // db_no and trans_no are fixed for this sheet type.
-            master.db_no = "-";
-
-            master.trans_no = "TA";
-
-            return master;
-        }
-
-        /// <summary>
-        /// Approval and order status are reset, so an edited sheet must be approved again.
-        /// </summary>
-        protected override t_im_sheet_master CreateUpdateMaster(TAMasterDTO dto, string operId, string branchNo)
-        {
-            t_im_sheet_master master = new t_im_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.memo = dto.memo;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.order_status = OrderStatus.Not;
-
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(TAMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-
-        protected override void DealUpdateReturnMasterDTO(TAMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, TADetailDTO dto)
-        {
-            // order_qty is always 0 on save, and valid_price takes the DTO's price.
-            t_im_sheet_detail detail = new t_im_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                order_qty = 0,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price
-            };
-            return detail;
-        }
         #endregion
 
         #region UPDATE
@@ -203,40 +91,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #endregion
 
         #region APPROVE
-
-        /// <summary>
-        /// The approver is operId, and work_date is the server time at approval.
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(TAMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-
-            t_im_sheet_master master = new t_im_sheet_master();
-
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-
-            master.confirm_man = operId;
-            master.work_date = System.DateTime.Now;
-
-            master.approve_flag = ApproveFlag.Approved;
-
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(TAMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// Only these three columns are written when approving.
@@ -305,31 +159,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        private t_im_sheet_master CreateQuickDI(t_im_sheet_master master)
-        {
-            return new t_im_sheet_master { voucher_no = master.sheet_no };
-        }
         #endregion
 
         #region STOP
-        /// <summary>
-        /// Stopping writes only order_status, per GetMasterStopProperties.
-        /// </summary>
-        protected override t_im_sheet_master CreateStopMaster(TAMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_im_sheet_master master = new t_im_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-
-            //单据的状态为已终止
-            master.order_status = "5";
-            return master;
-        }
 
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterStopProperties()
         {
@@ -337,14 +169,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             pArrays.Add(e => e.order_status);
 
             return pArrays;
-        }
-
-        protected override void DealStopReturnMasterDTO(TAMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
         }
 
         /// <summary>
@@ -374,62 +198,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         #region 零售模块根据条码时用到
-        /// <summary>
-        /// 更新单品的零售价和批发价
-        /// </summary>
-        /// <param name="obj"></param>
-        /// <param name="loginBranchNo"></param>
-        /// <param name="queryParams"></param>
 
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // Missing keys fall back to empty branch numbers. The first two arguments to
-            // GetSchemePrice are passed in the order to, from.
-            var toBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var fromBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";           
-
-            var schemePriceLst = GetSchemePrice(new List<string> { obj.item_no }, toBranchNo, fromBranchNo, loginBranchNo);
-            List<PriceDTO> salePrice = getItemPriceBase(new List<string> { obj.item_no }, loginBranchNo, "2");
-
-            // 少品 价格为 null
-            if (schemePriceLst.Any())
-                obj.price = schemePriceLst.First().price;
-
-            // When no price row exists the DTO field keeps its previous value.
-            if (salePrice.Any())
-                obj.sale_price = salePrice.First().price;
-        }
-
-        /// <summary>
-        /// 更新单品库存信息
-        /// </summary>
-        /// <param name="obj"></param>
-        /// <param name="loginBranchNo"></param>
-        /// <param name="queryParams"></param>
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // This reads the source branch from "fromBranchNo", whereas the price lookups read
-            // "dBranchNo".
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var fromBranchNo = queryParams.ContainsKey("fromBranchNo") ? Convert.ToString(queryParams["fromBranchNo"]) : "";
-
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-            obj.other_stock = getBranchStockQty(obj.item_no, fromBranchNo);
-        }
         #endregion
 
-
-        /// <summary>
-        /// queryParams must contain "loginBranchNo" holding a string. Otherwise the indexer throws
-        /// KeyNotFoundException, or the cast throws.
-        /// </summary>
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            var branchNo = (string)queryParams["loginBranchNo"];
-            
-            var priceLst = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, branchNo);
-            return priceLst;
-        }
 
 
         /// <summary>
@@ -478,85 +249,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
         #region 明细条码扫描
 
-        /// <summary>
-        /// 单条codeitem查询条件表达式
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <returns></returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// Unlike the list overload, a missing price leaves the item's existing value untouched.
-        /// </summary>
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var fromBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            var toBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-
-            List<PriceDTO> priceLst = GetSchemePrice(new List<string> { item.item_no }, fromBranchNo, toBranchNo, curBranchNo);
-            List<PriceDTO> salePriceLst = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-
-            if (priceLst.Any())
-                item.scheme_price = priceLst.First().price;
-
-            if (salePriceLst.Any())
-                item.sale_price = salePriceLst.First().price;
-        }
-        /// <summary>
-        /// 扫描条码查询条件表达式
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <returns></returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// 选择商品查询条件表达式
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <returns></returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// Every item number must have a row in both price lists, otherwise First throws
-        /// InvalidOperationException. Items with duplicate numbers all get the same prices.
-        /// </summary>
-        public override void CompletePriceInfo(List<TADetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId,
-            string curBranchNo)
-        {
-            var itemNos = items.Select(p => p.item_no).ToList();
-
-            // Missing query keys fall back to empty branch numbers.
-            var fromBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            var toBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-
-            var priceLst = GetSchemePrice(itemNos, fromBranchNo, toBranchNo, curBranchNo);
-            var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
-
-            items.ForEach(p =>
-            {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
-            });
-        }
-        /// <summary>
-        ///  导入表格查询条件表达式
-        /// </summary>
-        /// <param name="dicQueryParams"></param>
-        /// <returns></returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
 
         /// <summary>
         /// Shared by scan, single entry, item selection and import: only trial-sale items (try_flag
@@ -570,33 +262,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             //禁止捆绑
             lst.Add(t => t.combine_sta != "1");
             return lst;
-        }
-
-        /// <summary>
-        /// Area approval is always off for this sheet type.
-        /// </summary>
-        public bool TransApprArea
-        {
-            get
-            {
-                return false;
-            }
-        }
-
-        public bool TransApprHQ
-        {
-            get
-            {
-                return _taSetSrv.SaleToTryApprHQ();
-            }
-        }
-
-        public bool DcmInOut
-        {
-            get
-            {
-                return _doSetSrv.DcmInOut();
-            }
         }
 
         /// <summary>
@@ -689,47 +354,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return true;
         }
 
-        /// <summary>
-        /// Returns the number of usable items and fills validItems. 0 means msg explains why. A
-        /// null list is treated as empty.
-        /// </summary>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var its = items ?? new List<InnerItemInfo>();
-            if (its.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            // 仅扫描的情况下，需要做以下检查
-            if (its.Count == 1)
-            {
-                // A single match gets a specific message naming the reason. With several matches,
-                // invalid ones are filtered silently below.
-                var it = its.First();
-                // 捆绑商品 管理库存 可使用
-                if (it.item_stock != "1" && it.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生业务！", itemNo);
-                    return 0;
-                }
-                if (it.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-            // An item is usable when it is not obsolete and either manages stock or is a bundle.
-            validItems = its.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            return validItems.Count;
-        }
-
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
             // Together these filters keep only items that are not obsolete and have item_stock
@@ -741,36 +365,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 .Where(e => e.item_stock == "1" || e.combine_sta == "1")
                 .ToList();
             return items1;
-        }
-
-        /// <summary>
-        /// Checks run in this order and the first failure sets msg: status must be "1", then stock
-        /// or bundle, then not stopped (sale_flag "3"), then not obsolete (sale_flag "2").
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-            // 捆绑商品 管理库存 可使用
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
         }
 
         #endregion 明细条码扫描
@@ -807,36 +401,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 stock_qty = item.stock_qty
             }).ToList();
             return retItems;
-        }
-
-        protected override TAItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            var retItem = new TAItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.scheme_price,   // 价格
-                cost_price = item.avg_cost,  // 成本价
-                sale_price = item.sale_price,  // 零售价
-                product_area = item.product_area,
-                stock_qty = item.stock_qty,
-            };
-            return retItem;
         }
 
         #endregion Convert2ItemDTO
@@ -1126,17 +690,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
 
-        private void DealAgreeReturnMasterDTO(TAMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName)
-        {
-            mstDTO.other_appr_flag = master.other_appr_flag;
-            mstDTO.other_appr_date = master.other_appr_date;
-            mstDTO.other_appr_man = master.other_appr_man;
-            mstDTO.area_appr_flag = master.area_appr_flag;
-            mstDTO.area_appr_date = master.area_appr_date;
-            mstDTO.area_appr_man = master.area_appr_man;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
         /// <summary>
         /// Approval is judged from the caller's DTO flag, not from the stored approve_flag.
         /// </summary>
@@ -1152,10 +705,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return true;
         }
 
-        private bool AfterAgree(t_im_sheet_master master, string operId, TAMasterDTO mstDTO, ref string error)
-        {
-            return true;
-        }
         #endregion
 
         /// <summary>

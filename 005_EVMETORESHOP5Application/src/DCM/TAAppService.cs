@@ -15,16 +15,11 @@ using System.Runtime.CompilerServices;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class TAAppService : BaseBusinessAppService<TAMasterDTO, TADetailDTO, TAOrderDTO, TAItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TAAppService : BaseBusinessAppService<TAMasterDTO, TADetailDTO, TAOrderDTO, TAItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         private IDOSetting _doSetSrv = new DOSetting();
         private ITASetting _taSetSrv = new TASetting();
         private ISheetNoService _sheetNoSrv = new SheetNoService();
-
-        public TAAppService()
-            : base(new TAValidator())
-        {
-        }
 
         protected virtual ITAValidator Validator
         {
@@ -208,24 +203,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        /// <summary>
-        /// isApproved is true only when approve_flag is exactly "1".
-        /// </summary>
-        protected override TAMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            TAMasterDTO dtoMst = new TAMasterDTO
-            {
-                sheet_no = master.sheet_no,
-                d_branch_no = master.d_branch_no,
-                branch_no = master.branch_no,
-                branch_flag = master.branch_flag,
-                isApproved = master.approve_flag == "1",
-                other_appr_flag = master.other_appr_flag,
-                area_appr_flag = master.area_appr_flag
-            };
-            return dtoMst;
-        }
-
         public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {
             string loginStockNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
@@ -265,55 +242,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             List<PriceDTO> priceLst = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, curBranchNo);
 
             return priceLst;
-        }
-
-        /// <summary>
-        /// The result always holds exactly one totals row labelled "合计", even when details is null
-        /// or empty.
-        /// </summary>
-        public override List<TADetailDTO> GetFooterDTO(List<TADetailDTO> details)
-        {
-            List<TADetailDTO> lstFooter = new List<TADetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal total_qty = 0;//订货数量
-                decimal total_noTaxqty = 0;//采购数量
-                decimal sub_amt = 0;//采购金额
-                decimal sale_total = 0;//销售金额
-                decimal tax_amt = 0;//税额
-
-                foreach (TADetailDTO dto in details)
-                {
-                    // Null amounts count as zero; for example, rows with large_qty 3, null and 2
-                    // give a total of 5.
-                    total_qty += dto.large_qty ?? 0;
-                    total_noTaxqty += dto.real_qty ?? 0;
-                    sub_amt += dto.sub_amt ?? 0;
-                    sale_total += dto.sale_total ?? 0;
-                    tax_amt += dto.tax_amt ?? 0;
-                }
-
-                lstFooter.Add(new TADetailDTO()
-                {
-                    item_no = "合计",
-                    large_qty = total_qty,
-                    real_qty = total_noTaxqty,
-                    sub_amt = sub_amt,
-                    sale_total = sale_total,
-                    tax_amt = tax_amt
-                });
-            }
-
-            // Only reached with no details, so the footer row carries the label and leaves every
-            // amount null.
-            if (lstFooter.Count == 0)
-            {
-                lstFooter.Add(new TADetailDTO()
-                {
-                    item_no = "合计"
-                });
-            }
-            return lstFooter;
         }
 
         /// <summary>
@@ -449,14 +377,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return validItems.Count;
         }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // This filter keeps only stock-tracked items, so bundles that do not track stock are
-            // left out here, unlike in ValidateItems.
-            var query = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return query;
-        }
-
         /// <summary>
         /// The checks run in a fixed order and only the first failure's message is returned: not
         /// purchasable, then no stock and not a bundle, then purchase stopped ("3"), then retired
@@ -521,61 +441,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         /// <summary>
-        /// A new row starts with zero quantities and amounts, so the totals row stays correct until
-        /// the user enters values.
-        /// </summary>
-        protected override TADetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new TADetailDTO()
-            {
-                item_no = item.item_no,//商品编码
-                item_name = item.item_name,//商品名称
-                item_subno = item.item_subno,//商品小类
-                item_supcust = item.item_supcust,//供货商
-                item_rem = item.item_rem,//拼音简称
-                item_size = item.item_size,//商品规格
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,//税码
-                unit_no = item.unit_no,
-                item_price = item.item_price,//商品零售价
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,//货位
-                large_qty = 0,//订货量
-                real_qty = 0,//采购量,
-                sale_price = item.sale_price,//零售价
-                price = item.scheme_price,//进价
-                cost_price = item.avg_cost,//成本价
-                sub_amt = 0,//采购金额
-                sale_total = 0,//销售金额
-                tax_amt = 0,//税额
-                memo = ""
-            };
-        }
-
-        /// <summary>
-        /// The first branch of type "6" visible to the login is returned; with none, an empty
-        /// BranchDTO comes back instead of null.
-        /// </summary>
-        public virtual BranchDTO GetCurrentTryStock(string logingBranch, string loginTradeType, bool isArea, string areaNo, string currentOperId)
-        {
-            CommonAppService appSrv = new CommonAppService();
-
-            int total;
-            List<BranchDTO> branches = appSrv.QueryBranches(logingBranch, loginTradeType, isArea, areaNo, string.Empty, "6", string.Empty, string.Empty, null, null, out total, currentOperId, "0", "0", "");
-            if (branches.Count > 0)
-            {
-                return branches[0];
-            }
-            return new BranchDTO();
-        }
-
-        /// <summary>
         /// 进行其他审核相关的处理
         /// </summary>
         private void DealAgreeReturnMasterDTO(TAMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName)
@@ -587,20 +452,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             mstDTO.area_appr_date = master.area_appr_date;
             mstDTO.area_appr_man = master.area_appr_man;
             mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// 同意之前进行的相关校验
-        /// </summary>
-        private bool ValidateBeforeAgree(TAMasterDTO mstDTO, ref string error)
-        {
-            // Agree and disagree are allowed only after the sheet has been approved.
-            if (!mstDTO.isApproved)
-            {
-                error = "请先审核单据，才可以进行同意和不同意操作！";
-                return false;
-            }
-            return true;
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 门店进货申请应用服务
     /// </summary>
-    public class TCAppService : BaseBusinessAppService<TCMasterDTO, TCDetailDTO, TCOrderDTO, TCItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TCAppService : BaseBusinessAppService<TCMasterDTO, TCDetailDTO, TCOrderDTO, TCItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
        
         /// <summary>
@@ -26,156 +26,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// </summary>
         private IDOSetting _doSetSrv = new DOSetting();
         private ISheetNoService _sheetNoSrv = new SheetNoService();
-        /// <summary>
-        /// 构造函数
-        /// </summary>
-        public TCAppService()
-            : base(new TCValidator())
-        {
-        }
 
-        /// <summary>
-        /// 单据校验服务
-        /// </summary>
-        protected virtual ITCValidator Validator
-        {
-            get
-            {
-                // as returns null instead of throwing when SheetValidator does not implement
-                // ITCValidator.
-                return this.SheetValidator as ITCValidator;
-            }
-        }
         #region 实现父类
-
-        /// <summary>
-        /// 创建单据主表实体对象
-        /// </summary>
-        /// <param name="dto">系统提供的单据主表DTO对象</param>
-        /// <param name="operId">系统提供的当前操作员编号</param>
-        /// <param name="branchNo">系统提供的当前机构编号</param>
-        /// <returns>单据主表实体对象</returns>
-        protected override t_im_sheet_master CreateNewMaster(TCMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields no entity rather than an exception.
-            if (dto == null)
-            {
-                return null;
-            }
-            return new t_im_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no = dto.d_branch_no,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
-                sheet_no = _sheetNoSrv.GetSheetNo("TC", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "-",
-                trans_no = "TC",
-            };
-        }
-
-        /// <summary>
-        /// 创建单据修改后的主表实体对象
-        /// </summary>
-        /// <param name="dto">系统提供的单据主表DTO对象</param>
-        /// <param name="operId">系统提供的当前操作员编号</param>
-        /// <param name="branchNo">系统提供的当前机构编号</param>
-        /// <returns>单据修改后的主表实体对象</returns>
-        protected override t_im_sheet_master CreateUpdateMaster(TCMasterDTO dto, string operId, string branchNo)
-        {
-            return new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-            };
-        }
-
-        /// <summary>
-        /// 完成返回主表的DTO对象（用于Save/Amend方法相关的调用）
-        /// </summary>
-        /// <param name="mstDTO">返回前端的单据主表DTO对象</param>
-        /// <param name="master">数据库保存后的主表实体对象</param>
-        /// <param name="operId">当前操作员编号</param>
-        /// <param name="operName">当前操作员名称</param>
-        /// <param name="branchNo">当前机构编号</param>
-        /// <param name="branchName">当前机构名称</param>
-        protected override void DealNewReturnMasterDTO(TCMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            //单据号
-            mstDTO.sheet_no = master.sheet_no;
-            //操作员编号
-            mstDTO.oper_id = operId;
-            //操作员名称
-            mstDTO.oper_name = operName;
-            //时间戳
-            mstDTO.time_stamp = master.time_stamp;
-            //单据金额
-            mstDTO.sheet_amt = master.sheet_amt;
-            //打印次数
-            mstDTO.print_num = master.print_num;
-        }
-
-        /// <summary>
-        /// 完成修改后返回主表的DTO对象（用于Amend方法相关的调用）
-        /// </summary>
-        /// <param name="mstDTO">修改后返回前端的单据主表DTO对象</param>
-        /// <param name="master">数据库保存后的主表实体对象</param>
-        /// <param name="operId">当前操作员编号</param>
-        /// <param name="operName">当前操作员名称</param>
-        /// <param name="branchNo">当前机构编号</param>
-        /// <param name="branchName">当前机构名称</param>
-        protected override void DealUpdateReturnMasterDTO(TCMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            //修单人
-            mstDTO.modify_name = operName;
-            //时间戳
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// 创建单据明细实体对象
-        /// </summary>
-        /// <param name="sheetNo">单据号</param>
-        /// <param name="dto">系统提供的单据明细DTO对象，该DTO中包含了服务规约要求的数据项</param>
-        /// <returns>单据明细实体对象</returns>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, TCDetailDTO dto)
-        {
-            // order_qty always starts at 0 for a new row, and the DTO's price is stored as
-            // valid_price.
-            return new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                order_qty = 0,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price,
-            };
-        }
 
         /// <summary>
         /// 获取单据主表需要修改的字段。系统提供的实现逻辑详见基类的注释。
@@ -255,36 +107,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         protected override bool AfterUpdateSave(t_im_sheet_master master, List<t_im_sheet_detail> details, List<t_im_sheet_detail> addedDetails, List<t_im_sheet_detail> deletedDetails, List<t_im_sheet_detail> updatedDetails, string operId, string branchNo, ref string err)
         {
             return base.AfterUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo, ref err);
-        }
-
-        /// <summary>
-        /// 创建单据审核时修改的主表实体对象
-        /// <para>由于目前的审核功能都是操作一个单据，因此主表用实体对象即可。若有特殊情况可进一步修改接口。</para>
-        /// </summary>
-        /// <param name="dto">系统提供的单据主表DTO对象</param>
-        /// <param name="operId">系统提供的当前操作员编号</param>
-        /// <param name="branchNo">系统提供的当前机构编号</param>
-        /// <returns>单据主表实体对象</returns>
-        protected override t_im_sheet_master CreateApproveMaster(TCMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            // Stamps the approver with the operator id and the time with the server clock.
-            return new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
         }
 
         /// <summary>
@@ -406,26 +228,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        private t_im_sheet_master CreateQuickDI(t_im_sheet_master master)
-        {
-            return new t_im_sheet_master()
-           {
-               voucher_no = master.sheet_no,
-           };
-        }
         #endregion
 
         #region 覆盖基类抽象方法
-
-        /// <summary>
-        /// 通过单据实体对象来获取对应的单据DTO对象
-        /// </summary>
-        /// <param name="master">单据实体对象</param>
-        /// <returns>单据DTO对象</returns>
-        protected override TCMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new TCMasterDTO();
-        }
 
         /// <summary>
         /// 通过单据号来获取单据实体列表
@@ -436,30 +241,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         {
             // The query runs at once, and a sheet with no rows gives an empty list.
             return Repository.t_im_sheet_detail.Where(p => p.sheet_no == sheetNo).ToList();
-        }
-
-        /// <summary>
-        /// 更新查询结果价格相关信息
-        /// </summary>
-        /// <param name="obj">参考信息DTO</param>
-        /// <param name="loginBranchNo">登录机构</param>
-        /// <param name="queryParams">查询条件</param>
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // A missing key gives an empty branch number. The price and sale price are overwritten
-            // only when a lookup returns an entry, and then the first entry is used.
-            var toBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : string.Empty;
-            var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : string.Empty;
-            var result = GetSchemePrice(new List<string> { obj.item_no }, toBranchNo, dBranchNo, loginBranchNo);
-            if (result.Any())
-            {
-                obj.price = result.First().price;
-            }
-            var salePrice = getItemPriceBase(new List<string> { obj.item_no }, loginBranchNo, "2");
-            if (salePrice.Any())
-            {
-                obj.sale_price = salePrice.First().price;
-            }
         }
 
         /// <summary>
@@ -494,145 +275,13 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
             return result;
         }
-        /// <summary>
-        /// 获取表尾
-        /// </summary>
-        /// <param name="details"></param>
-        /// <returns></returns>
-        public override List<TCDetailDTO> GetFooterDTO(List<TCDetailDTO> details)
-        {
-            // Always returns exactly one row labelled "合计". Null fields count as zero, so rows
-            // with large_qty 2 and null give a total of 2.
-            List<TCDetailDTO> dtoList = new List<TCDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal largeQty = 0;
-                decimal realQty = 0;
-                decimal subAmt = 0;
-                decimal saleTotal = 0;
-                decimal taxAmt = 0;
-                foreach (var item in details)
-                {
-
-                    largeQty += item.large_qty ?? 0;
-                    realQty += item.real_qty ?? 0;
-                    subAmt += item.sub_amt ?? 0;
-                    saleTotal += item.sale_total ?? 0;
-                    taxAmt += item.tax_amt ?? 0;
-                }
-                var footer = new TCDetailDTO()
-                {
-                    item_no = "合计",
-                    large_qty = largeQty,
-                    real_qty = realQty,
-                    sub_amt = subAmt,
-                    sale_total = saleTotal,
-                    tax_amt = taxAmt
-                };
-                dtoList.Add(footer);
-            }
-            // The list is still empty only when details was null or empty; the footer row then
-            // carries just the label.
-            if (dtoList.Count == 0)
-            {
-                var footer = new TCDetailDTO()
-                {
-                    item_no = "合计"
-                };
-                dtoList.Add(footer);
-            }
-            return dtoList;
-        }
         #endregion
 
         #region QueryItems方法有关
 
-        /// <summary>
-        /// 按照不同情况返回订单处理查询商品时的where子句
-        /// </summary>
-        /// <param name="dicQueryParams">服务规约规定的表十九参数</param>
-        /// <returns>返回EntityFramework的where表达式列表</returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-
-            return CreateBaseWhereExpr(dicQueryParams);
-
-        }
-
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            // Only the first price entry of each lookup is used, and a field is left as it is when
-            // its lookup is empty.
-            var toBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : string.Empty;
-            var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : string.Empty;
-            var itemPriceList = GetSchemePrice(new List<string> { item.item_no }, dBranchNo, toBranchNo, curBranchNo);
-            var salePriceList = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-            if (itemPriceList.Any())
-            {
-                item.scheme_price = itemPriceList.First().price;
-            }
-
-            if (salePriceList.Any())
-            {
-                item.sale_price = salePriceList.First().price;
-            }
-        }
-
-        /// <summary>
-        /// 按照不同情况返回订单采购扫描商品时的where子句
-        ///<para>返回值类型List中每个where子句中表达式应该逻辑与，不同项之间逻辑或</para>
-        /// </summary>
-        /// <param name="dicQueryParams">服务规约规定的表十九参数</param>
-        /// <returns>返回EntityFramework的where表达式列表</returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// 按照不同情况返回订单采购查询商品时的where子句，返回值规约参考CreateScanWhereExpr
-        /// </summary>
-        /// <param name="dicQueryParams">服务规约规定的表十九参数</param>
-        /// <returns>返回EntityFramework的where表达式列表</returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// 补全明细的进货价和售价
-        /// </summary>
-        /// <param name="items">明细列表</param>
-        /// <param name="stockNo">仓库机构</param>
-        /// <param name="queryParams">查询条件</param>
-        /// <param name="curOperId">当前操作员</param>
-        /// <param name="curBranchNo">当前机构</param>
-        public override void CompletePriceInfo(List<TCDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var itemNos = items.Select(p => p.item_no).ToList();
-            var toBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : string.Empty;
-            var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : string.Empty;
-            var priceLst = GetSchemePrice(itemNos, dBranchNo, toBranchNo, curBranchNo);
-            var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
-
-            items.ForEach(p =>
-            {
-                // Every item number must appear in both price lists, because First throws
-                // InvalidOperationException when one is missing. When an item has several entries,
-                // the first one is used.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
-            });
-        }
-
         #endregion
 
         #region ImportData和QueryItems使用同一where子句
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         #endregion
 
@@ -648,28 +297,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return exprs;
         }
 
-        public bool TransApprArea
-        {
-            get
-            {
-                // Each read asks the settings service again; nothing is cached here.
-                return _doSetSrv.TransApprArea();
-            }
-        }
-        public bool TransApprHQ
-        {
-            get
-            {
-                return _doSetSrv.TransApprHQ();
-            }
-        }
-        public bool DcmInOut
-        {
-            get
-            {
-                return _doSetSrv.DcmInOut();
-            }
-        }
         protected override IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
         {
             // Drops items with sale_flag "2", which are reported elsewhere as discontinued, and
@@ -800,47 +427,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return validItems.Count;
         }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // Only stock-managed items that are not discontinued pass.
-            return items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-        }
-        /// <summary>
-        /// 校验商品方法在此做重写，因为判断的条件加了促销，不可以下单，促销商品报错去掉
-        /// </summary>
-        /// <param name="item"></param>
-        /// <param name="msg"></param>
-        /// <returns></returns>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            // Checks run in this order and stop at the first failure. An item that is both not
-            // stock-managed and discontinued therefore reports the stock message.
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-          
-
-            return true;
-        }
-
         protected override List<TCItemDTO> Convert2ItemDTO(IQueryable<DistinctInnerItemInfo> items)
         {
             var result = from item in items
@@ -871,34 +457,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // translatable to SQL. A method call inside it would fail at run time under Entity
             // Framework.
             return result.ToList();
-        }
-        protected override TCItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            TCItemDTO result =new TCItemDTO {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                stock_qty = item.stock_qty
-            };
-            return result;
         }
         protected override List<TCDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
         {
@@ -934,40 +492,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
                              memo = ""
                          };
             return result.ToList();
-        }
-        protected override TCDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            TCDetailDTO result = new TCDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = ""
-            };
-            return result;
         }
 
         /// <summary>
@@ -1063,30 +587,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             d.avg_rate = (total - d.sub_amt.GetValueOrDefault(0)) / (total == 0 ? 1 : total);
         }
 
-        /// <summary>
-        /// 获取中转门店（商品）
-        /// </summary>
-        /// <param name="logingBranch">登录门店</param>
-        /// <param name="loginTradeType">登录门店的交易类型</param>
-        /// <param name="isArea"></param>
-        /// <param name="areaNo"></param>
-        /// <param name="currentOperId">操作员Id</param>
-        /// <returns></returns>
-        public virtual BranchDTO GetCurrentTryStock(string logingBranch, string loginTradeType, bool isArea, string areaNo,string currentOperId)
-        {
-            CommonAppService srv = new CommonAppService();
-            int num;
-            //返回单个门店
-            List<BranchDTO> listBranch = srv.QueryBranches(logingBranch, loginTradeType, isArea, areaNo, string.Empty, "6", "8", string.Empty, null, null, out num,currentOperId);
-            // Only the first matching branch is used. When none matches, an empty BranchDTO comes
-            // back, never null, so callers must check its fields.
-            if (listBranch.Count > 0)
-            {
-                return listBranch[0];
-            }
-            return new BranchDTO();
-
-        }
         #endregion
 
        

@@ -15,10 +15,8 @@ using EVMETOR.ESHOP5.Infrastructure;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class TCAppService : BaseBusinessAppService<TCMasterDTO, TCDetailDTO,TCOrderDTO, TCItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TCAppService : BaseBusinessAppService<TCMasterDTO, TCDetailDTO,TCOrderDTO, TCItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private IDOSetting _doSetSrv;
-        private ISheetNoService _sheetNoSrv;  
 
         public TCAppService()
             : base(new TCValidator())
@@ -153,15 +151,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return master;
         }
 
-        protected override void DealApproveReturnMasterDTO(TCMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {            
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-
         /// <summary>
         /// 生成快速入仓单
         /// </summary>
@@ -202,25 +191,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             if (retailPrice.Any()) {
                 obj.sale_price = retailPrice.First().price; ;
             }
-        }
-
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var fromBranchNo = queryParams.ContainsKey("fromBranchNo") ? Convert.ToString(queryParams["fromBranchNo"]) : "";
-
-            // stock_qty is the stock of the sheet's branch, and other_stock is the stock of the
-            // branch named by fromBranchNo.
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-            obj.other_stock = getBranchStockQty(obj.item_no, fromBranchNo);
-        }
-
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            // The caller must put "loginBranchNo" in queryParams; a missing key throws, and a
-            // value that is not a string fails the cast.
-            string loginBranchNo = (string)queryParams["loginBranchNo"];
-            return base.GetSchemePrice(itemNos, toBranchNo,fromBranchNo, loginBranchNo);
         }
 
         public override List<TCDetailDTO> GetFooterDTO(List<TCDetailDTO> details)
@@ -404,50 +374,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
         #region 批量加入商品
         
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-
-            List<InnerItemInfo> allItems = items ?? new List<InnerItemInfo>();
-            if (allItems.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-
-            // With several candidates, none is rejected one by one; the filter below keeps the
-            // qualifying ones, and only an empty result is reported.
-            if (allItems.Count == 1)
-            {
-                InnerItemInfo item = allItems.First();
-                // With a single candidate, the rejection gets a specific message: the item must
-                // either track stock or be a bundle, and it must not have sale_flag "2".
-                if (item.item_stock != "1" && item.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生业务！", itemNo);
-                    return 0;
-                }                    
-                
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            // This filter applies the same rule as the single-item checks above, so a single item
-            // that passed them always survives it.
-            validItems = allItems.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            // The return value is the number of usable items, and 0 always comes with a message in
-            // msg.
-            return validItems.Count;
-        }
-
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
             // This keeps only items that track stock; bundles that do not track stock are dropped

@@ -19,124 +19,17 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直调销售单（DG） AppService定义,提供与界面交互的外观功能接口
     /// </summary>
-    public class TIAppService : BaseBusinessAppService<TIMasterDTO, TIDetailDTO,TIOrderDTO,TIItemDTO,BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TIAppService : BaseBusinessAppService<TIMasterDTO, TIDetailDTO,TIOrderDTO,TIItemDTO,BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         #region 服务引用定义
 
         IDOSetting _doSetSrv = new DOSetting();
         ISheetNoService _sheetNoSrv = new SheetNoService();
-        public TIAppService()
-            : base(new TIValidator())
-        {
-        }
 
-        protected virtual ITIValidator Validator
-        {
-            get
-            {
-
-                // The cast holds because the constructor passes a TIValidator to the base.
-                return (ITIValidator)this.SheetValidator;
-            }
-        }
-
-        /// <summary>
-        /// 【调拨出库单】保存之后，调拨出库单配送中心及直营店（且按配送审核调拨出库单）需要将调出店铺的商品库存数量中的【途发数量】更改为实收数量*换算比例
-        /// </summary>
-        public bool TransApprArea
-        {
-            get
-            {
-                // The setting is read from DOSetting on every access, not cached.
-                return _doSetSrv.TransApprArea();
-            }
-        }
-
-        /// <summary>
-        /// 【调拨出库单】保存之后，调拨出库单配送中心及直营店（且按配送审核调拨出库单）需要将调出店铺的商品库存数量中的【途发数量】更改为实收数量*换算比例
-        /// </summary>
-        public bool TransApprHQ
-        {
-            get
-            {
-                return _doSetSrv.TransApprHQ();
-            }
-        }
-
-
-        /// <summary>
-        /// 保存之后，调拨出库单配送中心及直营店（且按配送审核调拨出库单）需要将调出店铺的商品库存数量中的【途发数量】更改为实收数量*换算比例
-        /// </summary>
-        public bool DcmInOut
-        {
-            get
-            {
-                return _doSetSrv.DcmInOut();
-            }
-        }
 
         #endregion
 
         #region 调拨出库单主数据
-        /// <summary>
-        /// 根据用户输入的信息创建新的需要保存到数据库的masterDTO
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_master CreateNewMaster(TIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            t_im_sheet_master sheet = new t_im_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no = dto.d_branch_no,
-                oper_date = System.DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
-
-                sheet_no = _sheetNoSrv.GetSheetNo("TI", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "+",
-                trans_no = "TI"
-            };
-            return sheet;
-        }
-
-        /// <summary>
-        /// 根据用户输入的信息创建新的需要保存到数据库的masterDTO
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_master CreateUpdateMaster(TIMasterDTO dto, string operId, string branchNo)
-        {
-            t_im_sheet_master sheet = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no ,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-            };
-            return sheet;
-        }
 
         /// <summary>
         /// 处理新建保存成功后，返回给界面主DTO的信息
@@ -176,35 +69,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #endregion
 
         #region 调拨出库单明细
-        /// <summary>
-        /// 根据用户输入的信息创建新的需要保存到数据库的Detail
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <param name="dto"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, TIDetailDTO dto)
-        {
-            // valid_price takes the DTO's scheme price, and order_qty is always 0 on this sheet
-            // type.
-            t_im_sheet_detail detail = new t_im_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                order_qty = 0,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price,
-            };
-            return detail;
-        }
         #endregion
 
 
@@ -266,36 +130,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
 
         #region 审核
-
-        /// <summary>
-        /// 根据用户输入的信息创建新的用来审核的主表实体数据
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_master CreateApproveMaster(TIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            t_im_sheet_master master = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-
-                confirm_man = operId,
-                work_date = System.DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-            };
-            return master;
-        }
 
         /// <summary>
         ///  处理审核成功后，返回给界面主DTO的信息
@@ -394,10 +228,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
         #endregion
         #region 弹出框代码实现
-        protected override TIMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new TIMasterDTO();
-        }
 
         #endregion
 
@@ -408,166 +238,13 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return Repository.t_im_sheet_detail.Where(p => p.sheet_no == sheetNo).ToList();
         }
 
-        /// <summary>
-        /// 更新参考信息的价格信息
-        /// </summary>
-        /// <param name="obj">参考信息</param>
-        /// <param name="loginBranchNo">当前门店</param>
-        /// <param name="queryParams">对应的数据参数</param>
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj,string loginBranchNo,Dictionary<string,object> queryParams)
-        {
-            string toBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            string fromBranchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? queryParams["dBranchNo"] : "");
-            List<PriceDTO> schemePriceLst = GetSchemePrice(new List<string>() { obj.item_no }, toBranchNo, fromBranchNo, loginBranchNo);
-            var priceLst = getItemPriceBase(new List<String>() { obj.item_no }, loginBranchNo, "2");
-            if (schemePriceLst.Any())
-            {
-                obj.price = schemePriceLst.First().price;
-            }
-            if (priceLst.Any())
-            {
-                obj.sale_price = priceLst.First().price;
-            }
-        }
-
-        /// <summary>
-        /// 更新参考信息库存信息
-        /// </summary>
-        /// <param name="obj">参考信息</param>
-        /// <param name="loginBranchNo">当前门店</param>
-        /// <param name="queryParams">对应的数据参数</param>
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            string toBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            // The sending branch here comes from the fromBranchNo key, not dBranchNo.
-            string fromBranchNo = Convert.ToString(queryParams.ContainsKey("fromBranchNo") ? queryParams["fromBranchNo"] : "");
-            obj.stock_qty = getBranchStockQty(obj.item_no,toBranchNo);
-            obj.other_stock = getBranchStockQty(obj.item_no, fromBranchNo);
-        }
-
-        /// <summary>
-        /// 取得定价方案中的价格
-        /// </summary>
-        /// <param name="toBranchNo"></param>
-        /// <param name="fromBranchNo"></param>
-        /// <param name="queryParams"></param>
-        /// <param name="itemNos"></param>
-        /// <returns></returns>
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            // queryParams must hold loginBranchNo as a string; otherwise the indexer throws
-            // KeyNotFoundException or the cast throws InvalidCastException. This overload takes
-            // the branches before the item list, unlike the base method.
-            string loginBranchNo = (string)queryParams["loginBranchNo"];
-            var priceLst = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
-            return priceLst;
-        }
         #endregion 公共方法
 
         #region 服务端导出实现
-        /// <summary>
-        /// 获取直调销售单要导出到Execel的FooterDTO
-        /// </summary>
-        /// <param name="details"></param>
-        /// <returns></returns>
-        public override List<TIDetailDTO> GetFooterDTO(List<TIDetailDTO> details)
-        {
-            List<TIDetailDTO> footerDto = new List<TIDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal largeQty = 0;
-                decimal realQty = 0;
-                decimal subAmt = 0;
-                decimal saleAmt = 0;
-                decimal taxAmt = 0;
-                foreach (var item in details)
-                {
-                    largeQty += item.large_qty ?? 0;
-                    realQty += item.real_qty ?? 0;
-                    subAmt += item.sub_amt ?? 0;
-                    saleAmt += item.sale_total ?? 0;
-                    taxAmt += item.tax_amt ?? 0;
-                }
-                footerDto.Add(new TIDetailDTO
-                {
-                    item_no = "合计",
-                    large_qty = largeQty,
-                    real_qty = realQty,
-                    sub_amt = subAmt,
-                    sale_total=saleAmt,
-                    tax_amt = taxAmt
-                });
-            }
-            if(footerDto.Count==0)
-            {
-                footerDto.Add(new TIDetailDTO {
-                    item_no="合计"
-                });
-            }
-            return footerDto;
-        }
         #endregion
 
 
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            string toBranchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? queryParams["dBranchNo"] : "");
-            string fromBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            var schemePriceLst = GetSchemePrice(new List<string>() { item.item_no }, toBranchNo, fromBranchNo, curBranchNo);
-            var priceLst = getItemPriceBase(new List<String>() {item.item_no }, stockNo, "2");
-
-            if (schemePriceLst.Any())
-            {
-                item.scheme_price = schemePriceLst.First().price;
-            }
-            if (priceLst.Any())
-            {
-                item.sale_price = priceLst.First().price;
-            }
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// Every item must appear in both price lists. First throws InvalidOperationException when
-        /// an item_no has no scheme price or no sale price, whereas the single-item overload above
-        /// leaves the price unchanged in that case.
-        /// </summary>
-        public override void CompletePriceInfo(List<TIDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-
-            var itemNos = items.Select(p => p.item_no).ToList();
-            // Here dBranchNo is the receiving branch and branchNo the sending one, the reverse of
-            // UpdatePriceInfoForReferenceInfo. A missing key becomes an empty string.
-            string toBranchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? queryParams["dBranchNo"] : "");
-            string fromBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            var priceLst = GetSchemePrice(itemNos, toBranchNo, fromBranchNo, curBranchNo);
-            var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
-            items.ForEach(p =>
-            {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
-            });
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         /// <summary>
         /// 创建基本查询条件
         /// </summary>
@@ -737,46 +414,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return validItems.Count;
         }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var validItems = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return validItems;
-        }
-
-        /// <summary>
-        /// The checks run in this order and the first failure sets msg: status, then stock
-        /// management, then stopped (sale_flag 3), then eliminated (sale_flag 2).
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            //商品报废停购
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            //商品淘汰删除
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
-
         protected override List<TIItemDTO> Convert2ItemDTO(IQueryable<DistinctInnerItemInfo> items)
         {
             var itemDtoLst = items.Select(item => new TIItemDTO()
@@ -874,42 +511,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return list.ToList();
         }
 
-        protected override TIDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new TIDetailDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                     
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-            };
-        }
         /// <summary>
         /// Worked example: real_qty 24, spec 12, price 5, sale_price 8 and tax 0.13 give large_qty
         /// 2, sub_amt 120, sale_total 192, tax_amt 120*0.13/1.13 ≈ 13.81, and avg_rate
@@ -1000,18 +601,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }
         }
 
-        /// <summary>
-        /// Returns the first branch QueryBranches yields, or an empty BranchDTO when none match.
-        /// Callers therefore get an object, never null, and must check its fields.
-        /// </summary>
-        public virtual BranchDTO GetCurrentTryStock(string logingBranch,string loginTradeType, bool isArea, string areaNo,string currentOperId)
-        {
-            var commonAppSrv = new CommonAppService();
-            int count = 0;
-            var list = commonAppSrv.QueryBranches(logingBranch, loginTradeType, isArea, areaNo, string.Empty, "6", "8", string.Empty, null, null, out count, currentOperId, "0", "0", "");
-            if (list.Count > 0)
-                return list[0];
-            return new BranchDTO();
-        }
     }
 }

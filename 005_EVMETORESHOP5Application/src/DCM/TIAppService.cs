@@ -15,10 +15,8 @@ using EVMETOR.ESHOP5.Domain.DCM.Contract;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class TIAppService : BaseBusinessAppService<TIMasterDTO, TIDetailDTO, TIOrderDTO, TIItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TIAppService : BaseBusinessAppService<TIMasterDTO, TIDetailDTO, TIOrderDTO, TIItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private IDOSetting _doSetSrv;
-        private ISheetNoService _sheetNoSrv;
 
         public TIAppService()
             : base(new TIValidator())
@@ -92,22 +90,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return master;
         }
 
-        protected override void DealNewReturnMasterDTO(TIMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(TIMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
         protected override t_im_sheet_detail CreateDetail(string sheetNo, TIDetailDTO dto)
         {
             t_im_sheet_detail detail = new t_im_sheet_detail();
@@ -152,23 +134,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.approve_flag = ApproveFlag.Approved;
 
             return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(TIMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-
-        private t_im_sheet_master CreateQuickDI(t_im_sheet_master master)
-        {
-            return new t_im_sheet_master
-            {
-                voucher_no = master.sheet_no
-            };
         }
 
         protected override TIMasterDTO GetMasterDTO(t_im_sheet_master master)
@@ -353,52 +318,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// </summary>
         public bool DcmInOut { get { return _doSetSrv.DcmInOut(); } }
 
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            // A null list is treated the same as an empty one, so callers get the "does not exist"
-            // message rather than an exception.
-            var items2 = items ?? new List<InnerItemInfo>();
-
-            if (items2.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-
-            // The specific messages are given only when exactly one candidate exists; with several
-            // candidates, rejected ones are dropped silently and only the combined filter below
-            // decides.
-            if (items2.Count == 1)
-            {
-                var item = items2.First();
-                if (item.item_stock != "1" && item.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生业务！", itemNo);
-                    return 0;
-                }
-
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            // This filter applies even when several candidates came back: an item passes only if
-            // it is not retired (sale_flag "2") and either keeps stock or is a bundle. For
-            // example, three matches with one retired and one neither stocked nor bundled return a
-            // count of 1.
-            validItems = items2.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-
-            return validItems.Count;
-        }
-
         protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
         {
             // Unlike ValidateItems, this requires item_stock "1" outright, so a bundle item that
@@ -439,41 +358,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }
 
             return true;
-        }
-
-        protected override TIItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            var purchaseItem = new TIItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-
-                stock_type = item.stock_type,
-
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-
-                stock_qty = item.stock_qty
-            };
-
-            return purchaseItem;
         }
 
         protected override TIDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)

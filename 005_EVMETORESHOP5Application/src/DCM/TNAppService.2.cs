@@ -23,17 +23,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// and details are t_im_sheet_master and t_im_sheet_detail rows. Sheet-level rules come from
     /// the validator passed to the base constructor.
     /// </summary>
-    public class TNAppService : BaseBusinessAppService<TNMasterDTO, TNDetailDTO, TNOrderDTO, TNItemDTO, BaseBarcodeQtyDTO,
+    public partial class TNAppService : BaseBusinessAppService<TNMasterDTO, TNDetailDTO, TNOrderDTO, TNItemDTO, BaseBarcodeQtyDTO,
         t_im_sheet_master, t_im_sheet_detail>
     {
-        private IDOSetting _doSetSrv;
-        private ISheetNoService _sheetNoSrv;
-
-        public TNAppService() : base(new TNValidator())
-        {
-            _doSetSrv = new DOSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
 
         /// <summary>
         /// The cast holds only while the base class is given a validator that implements
@@ -43,62 +35,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         protected virtual ITNValidator Validator { get { return (ITNValidator)SheetValidator; } }
 
         #region 采购单据增删改
-        /// <summary>
-        /// A null dto yields a null master. The sheet number is drawn from the sheet-number service
-        /// with prefix "TN" and the login branch. trans_no is always "TN", which is the value
-        /// QuerySheetNoList matches against sheetType. New sheets start unapproved and not yet
-        /// fully moved in or out, and the delivery number is fixed to "-".
-        /// </summary>
-        protected override t_im_sheet_master CreateNewMaster(TNMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            var master = new t_im_sheet_master
-            {
-                branch_no = dto.branch_no, //收货仓库
-                order_man = dto.order_man, //经办人
-                memo = dto.memo, //申购单号
-                supcust_no = dto.sup_no,//供应商
-                d_branch_no = dto.d_branch_no, //配送商
-                oper_date = DateTime.Now, //操作日期
-                oper_id = dto.oper_id, //操作人
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
-                sheet_no = _sheetNoSrv.GetSheetNo("TN", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved, //未审批
-                order_status = OrderStatus.Not, //未整单出入库
-                db_no = "-",//配送单号固定为-
-                trans_no = "TN"
-            };
-            return master;
-        }
-
-        /// <summary>
-        /// dto must not be null here, unlike in CreateNewMaster. An edit always builds the master
-        /// as unapproved and not fully moved in or out.
-        /// </summary>
-        protected override t_im_sheet_master CreateUpdateMaster(TNMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no, //收获商场
-                d_branch_no = dto.d_branch_no, //配送商
-                voucher_no = dto.voucher_no,
-                memo = dto.memo, //申购单号
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man, //经办人
-                time_stamp = dto.time_stamp, 
-                approve_flag = ApproveFlag.NotApproved, //未审批
-                order_status = OrderStatus.Not //未整单出入库
-            };
-
-            return master;
-        }
 
         protected override void DealNewReturnMasterDTO(TNMasterDTO mstDTO, t_im_sheet_master master,
             string operId, string operName,
@@ -112,40 +48,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             mstDTO.time_stamp = master.time_stamp;
             mstDTO.sheet_amt = master.sheet_amt;
             mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(TNMasterDTO mstDTO, t_im_sheet_master master,
-            string operId, string operName,
-            string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override t_im_sheet_detail CreateDetail(
-            string sheetNo, TNDetailDTO dto)
-        {
-            // order_qty is always 0 for this sheet type. valid_price is taken from the row's
-            // price, which is the scheme price filled in by the price lookups below.
-            var item = new t_im_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                order_qty = 0,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price
-            };
-
-            return item;
         }
 
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterUpdateProperties()
@@ -204,32 +106,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #endregion
 
         #region 审核
-        /// <summary>
-        /// A null dto yields a null master. The approving operator becomes confirm_man, and
-        /// work_date is the approval moment.
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(TNMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            var master = new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no, //收获商场
-                d_branch_no = dto.d_branch_no, //配送商
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man, //经办人
-                time_stamp = dto.time_stamp,
-                confirm_man = operId, //确认人
-                work_date = DateTime.Now, //入库日期
-                approve_flag = ApproveFlag.Approved //已审批
-            };
-            return master;
-        }
 
         protected override void DealApproveReturnMasterDTO(TNMasterDTO mstDTO, t_im_sheet_master master,
             string operId, string operName,
@@ -316,21 +192,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
         #region 快速入库
        
-        private t_im_sheet_master CreateQuickDI(t_im_sheet_master master)
-        {
-            var diNew = new t_im_sheet_master
-            {
-                voucher_no = master.sheet_no
-            };
-
-            return diNew;
-        }
         #endregion
-
-        protected override TNMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new TNMasterDTO();
-        }
 
         #region GetDetail
         /// <summary>
@@ -345,19 +207,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #endregion
 
         #region export
-        /// <summary>
-        /// 生成输出文件名：前缀+base.Filename
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <returns></returns>
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            string fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            // The prefix goes in front of the name built by the base class, so the base part stays
-            // unchanged.
-            fileName = "正品转使用品" + fileName;
-            return fileName;
-        }
 
         /// <summary>
         /// 生成输出文件名：前缀+base.Filename
@@ -397,20 +246,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             {
                 obj.sale_price = itemSalePriceLst.First().price;
             }
-        }
-
-        /// <summary>
-        /// stock_qty is the level in the target branch ("branchNo") and other_stock the level in
-        /// the source branch ("fromBranchNo"). A missing key is passed on as an empty branch
-        /// number.
-        /// </summary>
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            string branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            string fromBranchNo = queryParams.ContainsKey("fromBranchNo") ? Convert.ToString(queryParams["fromBranchNo"]) : "";
-
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-            obj.other_stock = getBranchStockQty(obj.item_no, fromBranchNo);
         }
 
 
@@ -589,36 +424,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return rtnSheetNoLst;
         }
 
-        /// <summary>
-        /// 是否按地区审批
-        /// </summary>
-        public bool TransApprArea
-        {
-            get
-            {
-                return _doSetSrv.TransApprArea();
-            }
-        }
-        /// <summary>
-        /// 是否按总部审批
-        /// </summary>
-        public bool TransApprHQ
-        {
-            get
-            {
-                return _doSetSrv.TransApprHQ();
-            }
-        }
-        /// <summary>
-        /// 地区配送
-        /// </summary>
-        public bool DcmInOut
-        {
-            get
-            {
-                return _doSetSrv.DcmInOut();
-            }
-        }
         #endregion
 
         #region 选择商品
@@ -712,46 +517,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         /// <summary>
-        /// Returns how many items are usable and puts them in validItems. 0 means none, with the
-        /// reason in msg. A null list is treated as empty. When exactly one item matches, the
-        /// stock-management check runs before the eliminated check, so an item failing both gets
-        /// the stock message. With several matches, only the generic message is given.
-        /// </summary>
-        protected override int ValidateItems(List<InnerItemInfo> items
-            , string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var itemInfoLst = items ?? new List<InnerItemInfo>();
-            if (itemInfoLst.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            if (itemInfoLst.Count == 1)
-            {
-                var itemInfo = itemInfoLst.First();
-                if (itemInfo.item_stock != "1" && itemInfo.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生业务！", itemNo);
-                    return 0;
-                }
-                if (itemInfo.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            validItems = itemInfoLst.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            return validItems.Count;
-        }
-
-        /// <summary>
         /// An item passes only if item_stock is "1" and sale_flag is not "2", so a bundle without
         /// item_stock "1" is left out here.
         /// </summary>
@@ -763,39 +528,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #endregion
 
         #region 选择商品---route void
-        /// <summary>
-        /// 检查商品是否允许使用--Begin
-        /// </summary>
-        /// <param name="item"></param>
-        /// <returns></returns>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            // Checks run in this order and the first failure sets msg. status must be "1"; items
-            // neither stock-managed nor bundled are refused; sale_flag "3" (purchase stopped) and
-            // "2" (eliminated) are refused.
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            return true;
-        }
 
         /// <summary>
         /// 批量转换为ItemDTO
@@ -833,38 +565,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             });
 
             return dtos.ToList();
-        }
-
-        protected override TNItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            TNItemDTO returnValue = new TNItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area, //产地
-                valid_days = item.valid_days, //保质期
-                stock_qty = item.stock_qty,//库存数量
-            };
-
-            return returnValue;
         }
 
         /// <summary>
@@ -909,45 +609,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             });
 
             return dtos.ToList();
-        }
-
-        protected override TNDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            var returnValue = new TNDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                valid_days = item.valid_days,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area, //产地
-
-                large_qty = 0.0m,
-                real_qty = 0.0m,
-                sale_price = item.sale_price,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sub_amt = 0.0m,
-                sale_total = 0.0m,
-                tax_amt = 0.0m,
-                memo = ""
-
-            };
-
-            return returnValue;
         }
 
         /// <summary>
@@ -1041,30 +702,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #endregion
 
         #region 获取当前试用仓
-        /// <summary>
-        /// 获取当前试用仓
-        /// </summary>
-        /// <param name="logingBranch"></param>
-        /// <param name="loginTradeType"></param>
-        /// <param name="isArea"></param>
-        /// <param name="areaNo"></param>
-        /// <param name="currentOperId"></param>
-        /// <returns></returns>
-        public virtual BranchDTO GetCurrentTryStock(string logingBranch, string loginTradeType, bool isArea, string areaNo, string currentOperId)
-        {
-
-            // The first branch returned by the query is used. When none is found, an empty
-            // BranchDTO comes back instead of null, so callers must check its fields rather than
-            // test for null.
-            CommonAppService commonApp = new CommonAppService();
-            int total;
-            List<BranchDTO> res = commonApp.QueryBranches(logingBranch, loginTradeType, isArea, areaNo, string.Empty, "6", "8", string.Empty, null, null, out total, currentOperId, "0", "0", "");
-            if (res.Count > 0)
-            {
-                return res[0];
-            }
-            return new BranchDTO();
-        }
         #endregion
     }
 }

@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.DCM { 
-	public class TNAppService : BaseBusinessAppService<TNMasterDTO, TNDetailDTO, TNOrderDTO, TNItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail> {
+	public partial class TNAppService : BaseBusinessAppService<TNMasterDTO, TNDetailDTO, TNOrderDTO, TNItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail> {
 
 		IDOSetting _doSetSrv;
 
@@ -24,14 +24,6 @@ namespace EVMETOR.ESHOP5.Application.DCM {
 			_doSetSrv = new Domain.DCM.Implement.DOSetting();
 			_sheetNoSrv = new SheetNoService();
 
-		}
-
-		protected virtual ITNValidator Validator
-		{
-			get
-			{
-				return SheetValidator as ITNValidator;
-			}
 		}
 
 		#region 新增主表
@@ -95,15 +87,6 @@ namespace EVMETOR.ESHOP5.Application.DCM {
 		#endregion
 
 		#region 处理新增保存成功后单据主表返回前端的结果信息
-		protected override void DealNewReturnMasterDTO(TNMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-		{
-			mstDTO.sheet_no = master.sheet_no;
-			mstDTO.oper_id = operId;
-			mstDTO.oper_name = operName;
-			mstDTO.time_stamp = master.time_stamp;
-			mstDTO.sheet_amt = master.sheet_amt;
-			mstDTO.print_num = master.print_num;
-		}
 		#endregion
 		#region 处理修改保存成功后单据主表返回前端的结果信息
 		protected override void DealUpdateReturnMasterDTO(TNMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
@@ -168,14 +151,6 @@ namespace EVMETOR.ESHOP5.Application.DCM {
 		}
 		#endregion
 		#region 处理审核保存成功后单据主表返回前端的结果信息
-		protected override void DealApproveReturnMasterDTO(TNMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-		{
-			mstDTO.work_date = master.work_date;
-			mstDTO.confirm_man = operId;
-			mstDTO.confirm_manName = operName;
-			mstDTO.time_stamp = master.time_stamp;
-			mstDTO.isApproved = true;
-		}
 		#endregion
 
 		#region 确认创建配送单主表
@@ -209,33 +184,6 @@ namespace EVMETOR.ESHOP5.Application.DCM {
 			return fileName;
 		}
 
-		public override string GenerateItemNoExportFileName(string sheetNo)
-		{
-			var fileName = base.GenerateItemNoExportFileName(sheetNo);
-			fileName = "正品转使用品"+fileName;
-			return fileName;
-		}
-
-		public override void UpdatePriceInfoForReferenceInfo(Domain.Common.Implement.ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-		{
-		    string toBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo")?queryParams["branchNo"]:"");
-		    string fromBranchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo")?queryParams["dBranchNo"]:"");
-			// Takes branchNo as the target and dBranchNo as the source. A missing key becomes an
-			// empty string, so the lookup still runs and simply finds nothing.
-			var linSchemeAll = GetSchemePrice(new List<string> { obj.item_no }, toBranchNo, fromBranchNo, loginBranchNo);
-			var priceLst = getItemPriceBase(new List<string>() { obj.item_no }, loginBranchNo, "2");
-			// Only the first scheme or sale price row is used. With no rows, obj keeps the price
-			// it already had.
-			if (linSchemeAll.Any())
-			{
-				obj.price = linSchemeAll.First().price;
-			}
-			if (priceLst.Any())
-			{
-				obj.sale_price = priceLst.First().price;
-			}
-		}
-
 		public override void UpdateStockInfoForReferenceInfo(Domain.Common.Implement.ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
 		{
 		    string toBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ?queryParams["branchNo"]:"");
@@ -244,120 +192,6 @@ namespace EVMETOR.ESHOP5.Application.DCM {
 		    string fromBranchNo = Convert.ToString(queryParams.ContainsKey("fromBranchNo") ? queryParams["fromBranchNo"]:"");
             obj.stock_qty = getBranchStockQty(obj.item_no, toBranchNo);
 			obj.other_stock = getBranchStockQty(obj.item_no, fromBranchNo);
-		}
-
-		public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-		{
-			// Throws KeyNotFoundException if queryParams has no "loginBranchNo", and
-			// InvalidCastException if its value is not a string.
-			var curBranchNo = (string)queryParams["loginBranchNo"];
-			var linSchemeAll = GetSchemePrice(itemNos, toBranchNo, fromBranchNo, curBranchNo);
-			return linSchemeAll;
-		}
-
-		public override List<TNDetailDTO> GetFooterDTO(List<TNDetailDTO> details)
-		{
-			List<TNDetailDTO> lst = new List<TNDetailDTO>();
-			// Null quantities and amounts count as 0, so a row with nothing filled in does not
-			// break the sum.
-			if (details != null && details.Count > 0)
-			{
-				decimal totalLargeQty = 0;
-				decimal totalRealQty = 0;
-				decimal totalSubAmt = 0;
-				decimal totalSaleValue = 0;
-				decimal totalTex = 0;
-				foreach (TNDetailDTO item in details)
-				{
-					totalLargeQty += item.large_qty == null ? 0 : item.large_qty.Value;
-					totalRealQty += item.real_qty == null ? 0 : item.real_qty.Value;
-					totalSubAmt += item.sub_amt == null ? 0 : item.sub_amt.Value;
-					totalSaleValue += item.sale_total == null ? 0 : item.sale_total.Value;
-					totalTex += item.tax_amt == null ? 0 : item.tax_amt.Value;
-				}
-				// Exactly one totals row is returned, labelled "合计" in item_no. Example: rows with
-				// real_qty 2, null and 5 give a real_qty of 7.
-				lst.Add(new TNDetailDTO()
-				{
-					item_no = "合计",
-					large_qty = totalLargeQty,
-					real_qty = totalRealQty,
-					sub_amt = totalSubAmt,
-					sale_total = totalSaleValue,
-					tax_amt = totalTex
-				});
-			}
-			// An empty or null list still gets a totals row with only its label, so the footer is
-			// always present.
-			if (lst.Count == 0)
-			{
-				var footItem = new TNDetailDTO();
-				footItem.item_no = "合计";
-				lst.Add(footItem);
-			}
-			return lst;
-		}
-
-		protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-		{
-			return CreateBaseWhereExpr(dicQueryParams);
-		}
-
-		protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-		{
-		    string dBranchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? queryParams["dBranchNo"] : "");
-		    string branchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            // Gives the same branch order as the batch CompletePriceInfo, so prices agree whether
-            // an item is entered alone or in bulk.
-            var linSchemeAll = GetSchemePrice(new List<string>() { item.item_no }, dBranchNo, branchNo, curBranchNo);
-
-			var priceLst = getItemPriceBase(new List<string>() { item.item_no }, stockNo, "2");
-			if (linSchemeAll.Any())
-			{
-				item.scheme_price = linSchemeAll.First().price;
-			}
-			if (priceLst.Any())
-			{
-				item.sale_price = priceLst.First().price;
-			}
-		}
-
-		protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-		{
-			return CreateBaseWhereExpr(dicQueryParams);
-		}
-
-		protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-		{
-			return CreateBaseWhereExpr(dicQueryParams);
-		}
-
-		public override void CompletePriceInfo(List<TNDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-		{
-			// The item numbers are passed as-is, so duplicates and nulls go straight into both
-			// price queries; the ForEach below then takes the first match per item.
-			var itemNos = items.Select(p => p.item_no).ToList();
-		    string dBranchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? queryParams["dBranchNo"] : "");
-		    string branchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            // dBranchNo is passed first and branchNo second here and in the single-item overload,
-            // the reverse of UpdatePriceInfoForReferenceInfo. Keep each order as it is, or scheme
-            // prices are looked up between the wrong pair of branches.
-            var allPriceLst = GetSchemePrice(itemNos, dBranchNo, branchNo, curBranchNo);
-			var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
-			items.ForEach(p =>
-			{
-				// Every item number must have a matching row in both price lists; First throws
-				// InvalidOperationException when one is absent, so a single item without a scheme
-				// price or a sale price fails the whole batch.
-				p.price = allPriceLst.First(s => s.item_no == p.item_no).price;
-				p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
-			});
-
-		}
-
-		protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-		{
-			return CreateBaseWhereExpr(dicQueryParams);
 		}
 
         #region
@@ -428,14 +262,6 @@ namespace EVMETOR.ESHOP5.Application.DCM {
             // Returns the number of allowed items, and 0 whenever msg has been set. validItems is
             // never null, even when the count is 0.
             return validItems.Count;
-        }
-
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // This filter needs item_stock == "1", so bundles that keep no stock are dropped here
-            // even though ValidateItems accepts them.
-            var validItems = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return validItems;
         }
 
         protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)

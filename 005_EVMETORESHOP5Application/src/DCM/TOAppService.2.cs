@@ -22,119 +22,8 @@ using EVMETOR.ESHOP5.Domain.DAM.Implement;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class TOAppService : BaseBusinessAppService<TOMasterDTO, TODetailDTO, TOOrderDTO, TOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TOAppService : BaseBusinessAppService<TOMasterDTO, TODetailDTO, TOOrderDTO, TOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private IDOSetting _doSetSrv;
-        private ISheetNoService _sheetNoSrv;
-
-        public TOAppService()
-            : base(new TOValidator())
-        {
-            _doSetSrv = new DOSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
-
-        /// <summary>
-        /// Null when SheetValidator does not implement ITOValidator.
-        /// </summary>
-        protected virtual ITOValidator Validator
-        {
-            get
-            {
-                return SheetValidator as ITOValidator;
-            }
-        }
-
-        /// <summary>
-        /// Builds the master for a new sheet. Returns null for a null DTO. The approval state
-        /// always starts as not approved.
-        /// </summary>
-        protected override t_im_sheet_master CreateNewMaster(TOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            t_im_sheet_master master = new t_im_sheet_master();
-            master.branch_no = dto.branch_no;
-            master.order_man = dto.order_man;
-           
-            master.memo = dto.memo;
-            master.supcust_no = dto.sup_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
-            master.time_stamp = dto.time_stamp;
-            master.voucher_no = dto.voucher_no;
-            // The sheet number is taken from the numbering service, using the "TO" prefix and the
-            // login branch.
-            master.sheet_no = _sheetNoSrv.GetSheetNo("TO",branchNo);
-            // branch_flag records the login branch, which can differ from the dto's branch_no.
-            master.branch_flag = branchNo;
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.order_status = OrderStatus.Not;
-            master.db_no = "-";
-            master.trans_no = "TO";
-            return master;
-        }
-
-        /// <summary>
-        /// Used on update. Saving resets the sheet to not approved with no order status.
-        /// </summary>
-        protected override t_im_sheet_master CreateUpdateMaster(TOMasterDTO dto, string operId, string branchNo)
-        {
-            t_im_sheet_master master = new t_im_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.memo = dto.memo;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.order_status = OrderStatus.Not;
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(TOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(TOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// order_qty is always written as 0. The dto's price is stored in valid_price.
-        /// </summary>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, TODetailDTO dto)
-        {
-            t_im_sheet_detail detail = new t_im_sheet_detail();
-            detail.flow_id = dto.flow_id;
-            detail.row_id = dto.row_id;
-            detail.item_no = dto.item_no;
-            detail.large_qty = dto.large_qty;
-            detail.sale_price = dto.sale_price;
-            detail.memo = dto.memo;
-            detail.real_qty = dto.real_qty;
-            detail.order_qty = 0;
-            detail.sheet_no = sheetNo;
-            detail.produce_date = dto.produce_date;
-            detail.sub_amt = dto.sub_amt;
-            detail.tax = dto.tax;
-            detail.valid_date = dto.valid_date;
-            detail.valid_price = dto.price;
-            return detail;
-        }
 
         /// <summary>
         /// Master columns listed for an update write. sheet_no, d_branch_no and approve_flag are
@@ -194,42 +83,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #endregion
 
         #region 审核相关
-
-        /// <summary>
-        /// Approval stamps the approving operator and the current server time, and sets the
-        /// approved flag.
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(TOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            t_im_sheet_master master = new t_im_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            return master;
-        }
-
-        /// <summary>
-        /// Fills the returned DTO after approval. confirm_man is set from the current operator.
-        /// </summary>
-        protected override void DealApproveReturnMasterDTO(TOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// On approval, only these three master columns are listed.
@@ -299,23 +152,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #endregion
 
         /// <summary>
-        /// Builds a master that carries this sheet's number in voucher_no.
-        /// </summary>
-        private t_im_sheet_master CreateQuickDI(t_im_sheet_master master)
-        {
-            return new t_im_sheet_master()
-            {
-                voucher_no = master.sheet_no,
-            };
-        }
-
-        //DTO封装
-        protected override TOMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new TOMasterDTO();
-        }
-
-        /// <summary>
         /// Returns every detail row with this sheet number, in database order.
         /// </summary>
         public override List<t_im_sheet_detail> GetDetailBySheetNo(string sheetNo)
@@ -324,55 +160,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         #region 补充TODO的各种关键信息
-
-        /// <summary>
-        /// The scheme price is looked up with "branchNo" as the receiving branch and "dBranchNo" as
-        /// the sending branch. The sale price comes from the login branch. A missing price leaves
-        /// the existing value unchanged.
-        /// </summary>
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var toBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            var fromBranchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? queryParams["dBranchNo"] : "");
-            var schemePriceLst = GetSchemePrice(new List<string> { obj.item_no }, toBranchNo, fromBranchNo, loginBranchNo);
-
-            var salePriceLst = getItemPriceBase(new List<string> { obj.item_no }, loginBranchNo, "2");
-            if (schemePriceLst.Any())
-            {
-                obj.price = schemePriceLst.First().price;
-            }
-
-            if (salePriceLst.Any())
-            {
-                obj.sale_price = salePriceLst.First().price;
-            }
-            
-        }
-
-        /// <summary>
-        /// Reads "branchNo" for stock_qty and "fromBranchNo" for other_stock. A missing key is
-        /// passed as an empty branch number.
-        /// </summary>
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            var fromBranchNo = Convert.ToString(queryParams.ContainsKey("fromBranchNo") ? queryParams["fromBranchNo"] : "");
-
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-
-            obj.other_stock = getBranchStockQty(obj.item_no, fromBranchNo);
-        }
-
-        /// <summary>
-        /// queryParams must contain "loginBranchNo" holding a string. Otherwise the indexer throws
-        /// KeyNotFoundException, or the cast throws InvalidCastException.
-        /// </summary>
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            string loginBranchNo = (string)queryParams["loginBranchNo"];
-            var priceLst = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
-            return priceLst;
-        }
 
         /// <summary>
         /// Always returns exactly one totals row labelled "合计" in item_no. For null or empty input
@@ -416,79 +203,17 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
         #region 商品录入相关
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// When an item has no price row, scheme_price and sale_price keep their current values.
-        /// The sale price is looked up by stockNo.
-        /// </summary>
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var branchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? queryParams["dBranchNo"] : "");
-            var fromBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            var schemePriceLst = GetSchemePrice(new List<string> { item.item_no }, branchNo, fromBranchNo, curBranchNo);
-
-            var salePriceLst = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-            if (schemePriceLst.Any())
-            {
-                item.scheme_price = schemePriceLst.First().price;
-            }
-
-            if (salePriceLst.Any())
-            {
-                item.sale_price = salePriceLst.First().price;
-            }
-        }
-
         #endregion
 
         #region 扫描条码相关
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         #endregion
 
         #region 选择商品相关
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        public override void CompletePriceInfo(List<TODetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var itemNos = items.Select(p => p.item_no).ToList();
-
-            var branchNo = Convert.ToString(queryParams.ContainsKey("dBranchNo") ? queryParams["dBranchNo"] : "");
-            var fromBranchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-
-            // Argument order is item numbers, receiving branch, sending branch, then login branch.
-            // Here the receiving branch comes from "dBranchNo" and the sending branch from
-            // "branchNo". A missing key becomes an empty string.
-            var priceLst = GetSchemePrice(itemNos, branchNo, fromBranchNo, curBranchNo);
-            var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
-
-            // Every item must have a row in both price lists. First throws
-            // InvalidOperationException when no row matches an item_no.
-            items.ForEach(p =>
-            {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
-            });
-        }
         #endregion
 
         #region 引入数据相关
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         #endregion
 
@@ -504,30 +229,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             whereExprs.Add(e => e.try_flag == "1");
             whereExprs.Add(e => e.combine_sta != "1");
             return whereExprs;
-        }
-
-        public bool TransApprArea
-        {
-            get
-            {
-                return _doSetSrv.TransApprArea();
-            }
-        }
-
-        public bool TransApprHQ
-        {
-            get
-            {
-                return _doSetSrv.TransApprHQ();
-            }
-        }
-
-        public bool DcmInOut
-        {
-            get
-            {
-                return _doSetSrv.DcmInOut();
-            }
         }
 
         /// <summary>
@@ -614,74 +315,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         /// <summary>
-        /// Returns how many usable items remain, or 0 with msg set. A single match gets a specific
-        /// reason for rejection. Several matches are only filtered, and the generic message appears
-        /// only when none of them remain.
-        /// </summary>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var items_1 = items ?? new List<InnerItemInfo>();
-            if (items_1.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            if (items_1.Count == 1)
-            {
-                var item1 = items_1.First();
-                if (item1.item_stock != "1" && item1.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生业务！", itemNo);
-                    return 0;
-                }
-                if (item1.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-            // An item is usable when it is not discontinued and either manages stock or is a
-            // bundle.
-            validItems = items_1.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            return validItems.Count;
-        }
-
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            return items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-        }
-
-        /// <summary>
-        /// Checks run in this order: status, then stock/bundle, then discontinued. The first
-        /// failure sets msg, so an item failing several checks reports only the first.
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
-
-        /// <summary>
         /// Unlike the single-item overload, this projection sets no item_price, sale_price or
         /// product_area.
         /// </summary>
@@ -711,37 +344,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 stock_qty = item.stock_qty
             }).ToList();
             return itemDTOs;
-        }
-
-        protected override TOItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            var itemDTO = new TOItemDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                stock_qty = item.stock_qty
-            };
-            return itemDTO;
         }
 
         /// <summary>
@@ -780,43 +382,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 memo = ""
             }).ToList();
             return detailDTOs;
-        }
-
-        protected override TODetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            var detailDTO = new TODetailDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                valid_days = item.valid_days,
-                spec = item.purchase_spec,   //进项规格
-                tax = item.purchase_tax,    //取商品相关的进项税
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = ""
-            };
-
-            return detailDTO;
         }
 
         protected override void RefreshScanDetailDTO(TODetailDTO d)
@@ -886,27 +451,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         #endregion
 
         #region 获取调配数量相关信息
-
-        /// <summary>
-        /// 生成当前试销库信息[TO->调拨中心；TOR->调出门店]
-        /// </summary>
-        /// <param name="logingBranch"></param>
-        /// <param name="loginTradeType"></param>
-        /// <param name="isArea"></param>
-        /// <param name="areaNo"></param>
-        /// <param name="currentOperId"></param>
-        /// <returns></returns>
-        public virtual BranchDTO GetCurrentTryStock(string logingBranch, string loginTradeType, bool isArea, string areaNo, string currentOperId)
-        {
-            CommonAppService service = new CommonAppService();
-            int totalCount;
-            var stocks = service.QueryBranches(logingBranch, loginTradeType, isArea, areaNo, string.Empty, "6", "8", string.Empty,null,null, out totalCount, currentOperId, "0", "0", "");
-            if (stocks.Count > 0)
-            {
-                return stocks[0];
-            }
-            return new BranchDTO();
-        }
 
 
         #endregion

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 总部采购单接口定义
     /// </summary>
-    public class TOAppService : BaseBusinessAppService<TOMasterDTO, TODetailDTO, TOOrderDTO, TOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TOAppService : BaseBusinessAppService<TOMasterDTO, TODetailDTO, TOOrderDTO, TOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         private IDOSetting _doSetSrv;
         private ISheetNoService _sheetNoSrv;
@@ -298,47 +298,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return prices;
         }
         #endregion
-
-        public override List<TODetailDTO> GetFooterDTO(List<TODetailDTO> details)
-        {
-            List<TODetailDTO> footer = new List<TODetailDTO>();
-            // Null quantities and amounts count as 0, so a line with missing values doesn't make
-            // the totals null.
-            if (details != null && details.Count > 0)
-            {
-                var large_qty_sum = 0M;
-                var real_qty_sum = 0M;
-                var sub_amt_sum = 0M;
-                var sale_total_sum = 0M;
-                var tax_amt_sum = 0M;
-                foreach (var cur in details)
-                {
-                    large_qty_sum += cur.large_qty ?? 0;
-                    real_qty_sum += cur.real_qty ?? 0;
-                    sub_amt_sum += cur.sub_amt ?? 0;
-                    sale_total_sum += cur.sale_total ?? 0;
-                    tax_amt_sum += cur.tax_amt ?? 0;
-                }
-                // The label is placed in item_no so the total row shows in the item column of the
-                // grid.
-                footer.Add(new TODetailDTO()
-                {
-                    item_no = "合计",
-                    large_qty = large_qty_sum,
-                    real_qty = real_qty_sum,
-                    sub_amt = sub_amt_sum,
-                    sale_total = sale_total_sum,
-                    tax_amt = tax_amt_sum
-                });
-            }
-            // An empty or null list still yields one total row with only the label set, so the
-            // footer row always exists.
-            if (footer.Count == 0)
-            {
-                footer.Add(new TODetailDTO() { item_no = "合计" });
-            }
-            return footer;
-        }
 
         #region 通过enter方式获取商品
         /// <summary>

@@ -17,17 +17,11 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO,
+    public partial class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO,
         TYItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         private IDOSetting _doSetSrv = new DOSetting();
         private ISheetNoService _sheetNoSrv = new SheetNoService();
-
-        public TYAppService()
-            : base(new TYValidator())
-        {
-
-        }
 
         /// <summary>
         /// The base is built with a TYValidator. Replacing SheetValidator with a type that is not
@@ -87,26 +81,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.order_status = OrderStatus.Not;
 
             return master;
-        }
-
-        /// <summary>
-        /// Copies values assigned at save time back to the caller, including the generated sheet
-        /// number and time stamp.
-        /// </summary>
-        protected override void DealNewReturnMasterDTO(TYMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(TYMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
         }
 
         /// <summary>
@@ -208,15 +182,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.approve_flag = ApproveFlag.Approved;
 
             return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(TYMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
         protected override List<Expression<Func<t_im_sheet_master, object>>> GetMasterApproveProperties()
@@ -323,53 +288,12 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return list;
         }
 
-        protected override void DealStopReturnMasterDTO(TYMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override TYMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new TYMasterDTO();
-        }
-
         /// <summary>
         /// Returns the sheet's lines in no set order, or an empty list when the number has none.
         /// </summary>
         public override List<t_im_sheet_detail> GetDetailBySheetNo(string sheetNo)
         {
             return Repository.t_im_sheet_detail.Where(p => p.sheet_no == sheetNo).ToList();
-        }
-
-        /// <summary>
-        /// A missing key, or a null value through Convert.ToString, gives an empty branch number.
-        /// The scheme price goes to price and the type "2" base price to sale_price. Only the first
-        /// match is used, and a field is left unchanged when nothing comes back.
-        /// </summary>
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var fromBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var toBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            List<PriceDTO> Prices = GetSchemePrice(new List<string> { obj.item_no }, fromBranchNo, toBranchNo, loginBranchNo);
-            List<PriceDTO> sP = getItemPriceBase(new List<String>() { obj.item_no }, loginBranchNo,"2");
-            if (Prices.Any()) obj.price = Prices.First().price;
-            if (sP.Any()) obj.sale_price = sP.First().price;
-
-        }
-
-        /// <summary>
-        /// Stock uses the "branchNo" key, and other_stock uses "fromBranchNo", not "dBranchNo" as
-        /// the price lookups do.
-        /// </summary>
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var fromBranchNo = queryParams.ContainsKey("fromBranchNo") ? Convert.ToString(queryParams["fromBranchNo"]) : "";
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-            obj.other_stock = getBranchStockQty(obj.item_no, fromBranchNo);
         }
 
         /// <summary>
@@ -433,60 +357,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return footerDto;
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-           return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// The sale price is looked up by stockNo, not by a branch from queryParams. Fields are
-        /// left unchanged when no price is found.
-        /// </summary>
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            List<PriceDTO> sP1 = getItemPriceBase(new List<String>() { item.item_no }, stockNo, "2");
-            List<PriceDTO> Prices = GetSchemePrice(new List<string> { item.item_no }, dBranchNo, branchNo, curBranchNo);
-            if (Prices.Any()) item.scheme_price = Prices.First().price;
-            if (sP1.Any()) item.sale_price = sP1.First().price;
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// 批量补全商品信息
-        /// </summary>
-        /// <param name="items"></param>
-        /// <param name="stockNo"></param>
-        /// <param name="queryParams"></param>
-        public override void CompletePriceInfo(List<TYDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var lstItemNo = (from p in items select p.item_no).ToList();
-            var dBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var priceLst = GetSchemePrice(lstItemNo, dBranchNo, branchNo, curBranchNo);
-            var salePriceLst = getItemPriceBase(lstItemNo, stockNo, "2");
-            items.ForEach(p =>
-            {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
-            });
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-           return CreateBaseWhereExpr(dicQueryParams);
-        }
-
         /// <summary>
         /// Shared filter for item entry, scan, selection and import: only trial items, never
         /// combine items.
@@ -500,10 +370,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         #region 自定义属性
-        /// <summary>
-        /// 是否启用配送区域的Flag
-        /// </summary>
-        public bool TransApprArea { get { return _doSetSrv.TransApprArea(); } }
 
         /// <summary>
         /// 是否启用配送中心的Flag
@@ -595,98 +461,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         /// <summary>
-        /// A null list counts as empty. With exactly one match, the specific reason is reported:
-        /// the stock rule is checked before sale_flag, so an item failing both gets the stock
-        /// message. With several matches, failing ones are dropped without a message. The return
-        /// value is the number kept.
-        /// </summary>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var list = items ?? new List<InnerItemInfo>();
-            if (list.Count == 0)
-            {
-                //商品不存在或无效
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            else if (list.Count == 1)
-            {
-                var tempItem = list.First();
-
-                if(tempItem.item_stock != "1" && tempItem.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生业务！", itemNo);
-                    return 0;
-                }
-                else if (tempItem.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            // Example: two matches, one with sale_flag "2", give a count of 1.
-            validItems = (from e in list
-                where e.sale_flag != "2"
-                    && (e.item_stock == "1" || e.combine_sta == "1")
-                select e).ToList();
-
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            return validItems.Count;
-        }
-
-        /// <summary>
-        /// Net effect: keeps items whose sale_flag is not "2" and whose item_stock is "1". Combine
-        /// items that do not manage stock are dropped here, unlike in ValidateItems.
-        /// </summary>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var availables = (from e in items
-                where e.sale_flag != "2" && e.item_stock == "1" && (e.item_stock == "1" || e.combine_sta == "1")
-                select e).ToList();
-
-            return availables;
-        }
-
-        /// <summary>
-        /// Checks run in this order and the first failure sets msg: status must be "1", then the
-        /// stock/combine rule, then sale_flag "3", then sale_flag "2".
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            return true;
-        }
-
-        /// <summary>
         /// The projection runs in the database through Entity Framework. Unlike the single-item
         /// overload, it does not fill item_price, sale_price or product_area.
         /// </summary>
@@ -716,37 +490,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             });
 
             return qry.ToList();
-        }
-
-        protected override TYItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            TYItemDTO result = new TYItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                stock_qty = item.stock_qty
-            };
-
-            return result;
         }
 
         /// <summary>
@@ -786,44 +529,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             });
 
             return qry.ToList();
-        }
-
-        protected override TYDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            var result = new TYDetailDTO
-            {
-  
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.scheme_price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = ""
-            };
-            return result;
         }
 
         /// <summary>

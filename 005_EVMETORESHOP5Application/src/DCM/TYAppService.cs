@@ -14,85 +14,14 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO, TYItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class TYAppService : BaseBusinessAppService<TYMasterDTO, TYDetailDTO, TYOrderDTO, TYItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private readonly IDOSetting _doSetSrv;
-        private readonly ISheetNoService _sheetNoSrv;
 
         public TYAppService()
             : base(new TYValidator())
         {
             _doSetSrv = new DOSetting();
             _sheetNoSrv = new SheetNoService();
-        }
-
-        protected virtual ITYValidator Validator
-        {
-            get
-            {
-                return (ITYValidator)SheetValidator;
-            }
-        }
-
-        /// <summary>
-        /// 创建新单头
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_master CreateNewMaster(TYMasterDTO dto, string operId, string branchNo)
-        {
-            // A null dto yields null rather than an exception; the base class receives that null.
-            if (dto == null)
-                return null;
-
-            t_im_sheet_master mst = new t_im_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                d_branch_no = dto.d_branch_no,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
-                sheet_no = _sheetNoSrv.GetSheetNo("TY", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "+",
-                trans_no = "TY"
-            };
-
-            return mst;
-        }
-
-        /// <summary>
-        /// 创建更新单头
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_master CreateUpdateMaster(TYMasterDTO dto, string operId, string branchNo)
-        {
-            t_im_sheet_master mst = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-            };
-
-            return mst;
         }
 
         /// <summary>
@@ -120,63 +49,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
 
         /// <summary>
-        /// 创建明细
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <param name="dto"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, TYDetailDTO dto)
-        {
-            t_im_sheet_detail detail = new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                order_qty = 0,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price
-            };
-            return detail;
-        }
-
-        /// <summary>
-        /// 创建审核单头
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_master CreateApproveMaster(TYMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_im_sheet_master mst = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-            };
-
-            return mst;
-        }
-
-        /// <summary>
         /// 处理返回单头dto
         /// </summary>
         /// <param name="mstDTO"></param>
@@ -191,46 +63,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             mstDTO.isApproved = true;
         }
 
-        /// <summary>
-        /// 创建快速入库单头
-        /// </summary>
-        /// <param name="master"></param>
-        /// <returns></returns>
-        private t_im_sheet_master CreateQuickDI(t_im_sheet_master master)
-        {
-            t_im_sheet_master quickDIMaster = new t_im_sheet_master()
-            {
-                voucher_no = master.sheet_no
-            };
-            return quickDIMaster;
-        }
-
-
-        /// <summary>
-        /// 创建停止配货单头
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_master CreateStopMaster(TYMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            t_im_sheet_master mst = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                order_status = "5",
-            };
-
-            return mst;
-        }
 
         protected override void DealStopReturnMasterDTO(TYMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {
@@ -288,61 +120,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // branch.
             obj.stock_qty = this.getBranchStockQty(obj.item_no, branchNo);
             obj.other_stock = this.getBranchStockQty(obj.item_no, fromBranchNo);
-        }
-
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            string loginBranchNo = (string)queryParams["loginBranchNo"];
-            var priceLst = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
-            return priceLst;
-        }
-
-        /// <summary>
-        /// 返回合计行
-        /// </summary>
-        /// <returns></returns>
-        public override List<TYDetailDTO> GetFooterDTO(List<TYDetailDTO> details)
-        {
-            List<TYDetailDTO> retLst = new List<TYDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty = 0;
-                decimal real_qty = 0;
-                decimal sub_amt = 0;
-                decimal sale_total = 0;
-                decimal tax_amt = 0;
-                foreach (var p in details)
-                {
-                    large_qty += p.large_qty.GetValueOrDefault(0);
-                    real_qty += p.real_qty.GetValueOrDefault(0);
-                    sub_amt += p.sub_amt.GetValueOrDefault(0);
-                    sale_total += p.sale_total.GetValueOrDefault(0);
-                    tax_amt += p.tax_amt.GetValueOrDefault(0);
-                }
-
-                retLst.Add(new TYDetailDTO()
-                {
-                    item_no = "合计",
-                    large_qty = large_qty,
-                    real_qty = real_qty,
-                    sub_amt = sub_amt,
-                    sale_total = sale_total,
-                    tax_amt = tax_amt
-                });
-            }
-
-            // Reached only when details was null or empty, so the footer grid never comes back
-            // without a row.
-            if (retLst.Count == 0)
-            {
-                retLst.Add(new TYDetailDTO()
-                {
-                    item_no = "合计"
-                }
-                );
-            }
-
-            return retLst;
         }
 
         protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
@@ -421,22 +198,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
             get
             {
                 return _doSetSrv.TransApprArea();
-            }
-        }
-
-        public bool TransApprHQ
-        {
-            get
-            {
-                return _doSetSrv.TransApprHQ();
-            }
-        }
-
-        public bool DcmInOut
-        {
-            get
-            {
-                return _doSetSrv.DcmInOut();
             }
         }
 
@@ -598,62 +359,5 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
 
-        /// <summary>
-        /// Lists the branches that may supply goods. The branch query always runs as login branch
-        /// "0000".
-        /// </summary>
-        public List<BranchDTO> GetFromBranches(string clsNo, string tradeType, string filterTradeType, string query,
-            int? pageIndex, int? pageSize, out int total, string currentOperId,
-            bool isArea = false, string curAreaNo = null, string paramType = null)
-        {
-            string logingBranch = "0000";
-            curAreaNo = string.IsNullOrEmpty(curAreaNo) ? string.Empty : curAreaNo;
-            CommonAppService commonSrv = new CommonAppService();
-            var lst = commonSrv.QueryBranches(logingBranch, "0", isArea, curAreaNo, clsNo, tradeType, filterTradeType, query, pageIndex, pageSize, out total, currentOperId);
-            List<BranchDTO> branches = new List<BranchDTO>();
-            // When paramType is empty, only branches that have a v_im_stock_munion row with
-            // s_purprc set are kept. That check runs one query per branch.
-            if (string.IsNullOrEmpty(paramType))//非门店调仓
-            {
-                var _rep = new EvmetorRepository();
-                branches = lst.Where(o => _rep.Exists<v_im_stock_munion>(s => s.s_purprc && s.stock_no == o.branch_no)).ToList();
-            }
-            else if (paramType == "TOOrder")
-            {
-                branches = lst;
-            }
-
-            return branches;
-        }
-
-        /// <summary>
-        /// Looks up a single supplying branch by id, using the same s_purprc filter as the default
-        /// case of GetFromBranches.
-        /// </summary>
-        public List<BranchDTO> GetFromBranchById(string id, string tradeType, string filterTradeType, string clsNo,
-            string currentOperId, bool IsAreaLogin = false, string CurrentAreaNo = null)
-        {
-            string logingBranch = "0000";
-            CommonAppService commonSrv = new CommonAppService();
-            CurrentAreaNo = string.IsNullOrEmpty(CurrentAreaNo) ? string.Empty : CurrentAreaNo;
-            var lst = commonSrv.QueryBranchById(id, "0", tradeType, filterTradeType, clsNo, logingBranch, IsAreaLogin, CurrentAreaNo, currentOperId);
-            var _rep = new EvmetorRepository();
-            var branches = lst.Where(o => _rep.Exists<v_im_stock_munion>(s => s.s_purprc && s.stock_no == o.branch_no)).ToList();
-            return branches;
-        }
-
-        /// <summary>
-        /// Returns the first branch matching trade types "6" and "8" for the login branch. If none
-        /// match, it returns an empty BranchDTO instead of null, so callers must check its fields.
-        /// </summary>
-        public virtual BranchDTO GetCurrentTryStock(string logingBranch, string loginTradeType, bool isArea, string areaNo, string currentOperId)
-        {
-            CommonAppService commonSrv = new CommonAppService();
-            int total;
-            var lst = commonSrv.QueryBranches(logingBranch, loginTradeType, isArea, areaNo, string.Empty, "6", "8", string.Empty, null, null, out total, currentOperId);
-            if (lst.Count > 0)
-                return lst[0];
-            return new BranchDTO();
-        }
     }
 }

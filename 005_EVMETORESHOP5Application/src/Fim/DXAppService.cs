@@ -17,7 +17,6 @@ using EVMETOR.ESHOP5.Domain.SalesAndReceipts.ReportDTO;
 using EVMETOR.ESHOP5.Domain.SalesAndReceipts.Contract;
 using EVMETOR.ESHOP5.Domain.String;
 using System.Data;
-using EVMETOR.ESHOP5.Common.Log;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {

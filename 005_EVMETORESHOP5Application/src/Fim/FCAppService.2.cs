@@ -12,15 +12,8 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public class FCAppService : BaseSheetAppService<FCMasterDTO, FCDetailDTO, FCOrderDTO, t_fm_charge_master, t_fm_charge_detail>
+    public partial class FCAppService : BaseSheetAppService<FCMasterDTO, FCDetailDTO, FCOrderDTO, t_fm_charge_master, t_fm_charge_detail>
     {
-        private ISheetNoService _sheetNoSrv;
-
-        public FCAppService()
-            : base(new FCValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
-        }
 
         /// <summary>
         /// 供PrintFCUC使用
@@ -32,11 +25,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // A null print_num counts as zero, so the first print stores 1.
             master.print_num = (master.print_num ?? 0) + 1;
             Repository.SaveChanges();
-        }
-
-        protected override FCMasterDTO GetMasterDTO(t_fm_charge_master master)
-        {
-            return new FCMasterDTO();
         }
 
         /// <summary>
@@ -97,19 +85,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return this.Repository.SaveChanges() > 0;
         }
 
-        protected override void BeforeNewSave(t_fm_charge_master master, List<t_fm_charge_detail> details, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-            // The sheet amount is the sum of all line amounts, with null amounts counted as zero,
-            // e.g. 20, null and 30 give 50. It is computed after the base hook has run.
-            decimal? sub_amt = 0;
-            foreach (var item in details)
-            {
-                sub_amt = sub_amt + (item.sub_amt ?? 0);
-            }
-            master.sheet_amt = sub_amt;
-        }
-
         protected override t_fm_charge_master CreateNewMaster(FCMasterDTO dto, string operId, string branchNo)
         {
             if (dto == null) return null;
@@ -138,27 +113,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.create_operid = dto.oper_id;
 
             return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(FCMasterDTO mstDTO, t_fm_charge_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.sup_no = master.supcust_no;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(FCMasterDTO mstDTO, t_fm_charge_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
         }
 
         protected override t_fm_charge_master CreateUpdateMaster(FCMasterDTO dto, string operId, string branchNo)
@@ -222,19 +176,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return lt;
         }
 
-        protected override void BeforeUpdateSave(t_fm_charge_master master, List<t_fm_charge_detail> details, List<t_fm_charge_detail> addedDetails, List<t_fm_charge_detail> deletedDetails, List<t_fm_charge_detail> updatedDetails, string operId, string branchNo)
-        {
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            // The total is recomputed from all current lines, not only the added or updated ones,
-            // so deleted lines drop out of sheet_amt.
-            decimal? sub_amt = 0;
-            foreach (var item in details)
-            {
-                sub_amt = sub_amt + (item.sub_amt ?? 0);
-            }
-            master.sheet_amt = sub_amt;
-        }
-
         protected override t_fm_charge_master CreateApproveMaster(FCMasterDTO dto, string operId, string branchNo)
         {
             // A null DTO yields no master.
@@ -253,30 +194,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.approve_flag = ApproveFlag.Approved;
 
             return master;
-        }
-
-        /// <summary>
-        /// Approval writes only these three columns, so other master fields in the DTO do not
-        /// change the stored sheet.
-        /// </summary>
-        protected override List<System.Linq.Expressions.Expression<Func<t_fm_charge_master, object>>> GetMasterApproveProperties()
-        {
-            return new List<System.Linq.Expressions.Expression<Func<t_fm_charge_master, object>>>(){
-                e => e.approve_flag,
-                e=>e.confirm_man,
-                e=>e.work_date
-            };
-        }
-
-        protected override void DealApproveReturnMasterDTO(FCMasterDTO mstDTO, t_fm_charge_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            // The confirming operator reported back is the caller, not a value read from the
-            // stored sheet.
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
         public List<FCDetailDTO> GetDetailBySheetNo(string sheetNo)

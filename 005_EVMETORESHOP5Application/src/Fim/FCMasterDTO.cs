@@ -9,14 +9,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// Master data of an FC sheet as exchanged with the client.
     /// </summary>
-    public class FCMasterDTO : BaseSheetMasterDTO
+    public partial class FCMasterDTO : BaseSheetMasterDTO
     {
         /// <summary>
         /// Set true on the DTO returned after approval. approve_flag holds the stored flag as a
         /// string.
         /// </summary>
         public bool isApproved { get; set; }
-        public string approve_flag { get; set; }
         public int? inout_flag { get; set; }
         public string sup_no { get; set; }
         public string sup_name { get; set; }
@@ -31,6 +30,5 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public DateTime? work_date { get; set; }
         [JsonConverter(typeof(EvmetorDateTimeConverter))]
         public DateTime? pay_date { get; set; }
-        public string audit_status { get; set; }
     }
 }

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 	/// supplier) instead of codes; sheet_amt and oper_date go through the project's own JSON
 	/// converters.
 	/// </summary>
-	public class FCOrderDTO
+	public partial class FCOrderDTO
 	{
 		/// <summary>
 		/// 单据号
@@ -24,11 +24,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
 		/// 店铺名称
 		/// </summary>
 		public string branch_name { get; set; }
-		/// <summary>
-		/// 单据金额
-		/// </summary>
-		[JsonConverter(typeof(EvmetorDecimalConverter))]
-        public decimal? sheet_amt { get; set; }
 		/// <summary>
 		/// 操作员姓名
 		/// </summary>

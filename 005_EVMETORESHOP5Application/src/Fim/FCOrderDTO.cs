@@ -7,22 +7,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// One row of the FC sheet list. Carries display names rather than codes.
     /// </summary>
-    public class FCOrderDTO
+    public partial class FCOrderDTO
     {
-        public string sheet_no { get; set; }
-        public bool approved { get; set; }
-        public string branch_name { get; set; }
         /// <summary>
         /// The amount goes through the project's decimal converter, not the default JSON number
         /// format.
         /// </summary>
         [JsonConverter(typeof(EvmetorDecimalConverter))]
         public decimal? sheet_amt { get; set; }
-        public string oper_name { get; set; }
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? oper_date { get; set; }
-        public string confirm_manName { get; set; }
-        public string memo { get; set; }
-        public string sup_name { get; set; }
     }
 }

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// 其他支出应用服务类
     /// </summary>
-    public class FGAppSerivce : BaseSheetAppService<FGMasterDTO, FGDetailDTO, FGOrderDTO, t_fm_charge_master, t_fm_charge_detail>
+    public partial class FGAppSerivce : BaseSheetAppService<FGMasterDTO, FGDetailDTO, FGOrderDTO, t_fm_charge_master, t_fm_charge_detail>
     {
         /// <summary>
         /// Sheet numbers for new sheets come from this service. It is created once per app service
@@ -39,23 +39,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         protected override FGMasterDTO GetMasterDTO(t_fm_charge_master master)
         {
             return new FGMasterDTO();
-        }
-
-        /// <summary>
-        /// 获取主单审核员对其更新的属性
-        /// </summary>
-        /// <returns></returns>
-        protected override List<Expression<Func<t_fm_charge_master, object>>> GetMasterApproveProperties()
-        {
-            // Approval writes back only these three columns. Amounts, memo and lines keep their
-            // stored values, and these are exactly the fields CreateApproveMaster sets for
-            // approval.
-            return new List<Expression<Func<t_fm_charge_master, object>>>()
-            {
-                e=>e.approve_flag,
-                e=>e.confirm_man,
-                e=>e.work_date
-            };
         }
 
         /// <summary>
@@ -257,21 +240,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             };
 
             return detail;
-        }
-
-        /// <summary>
-        /// 获取明细单需要从DTO更新的属性列表
-        /// </summary>
-        /// <returns></returns>
-        protected override List<Expression<Func<t_fm_charge_detail, object>>> GetDetailUpdateProperties()
-        {
-            // Updating an existing line writes only its amount and remark. charge_no and the row
-            // keys stay as stored.
-            return new List<Expression<Func<t_fm_charge_detail, object>>>()
-            {
-                e=>e.sub_amt,
-                e=>e.remark
-            };
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Domain.Fim.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Exceptions;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using System.Collections.Generic;
@@ -20,23 +19,13 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public class KBAppService : BaseBusinessAppService<KBMasterDTO, KBDetailDTO, KBOrderDTO, KBItemDTO,
+    public partial class KBAppService : BaseBusinessAppService<KBMasterDTO, KBDetailDTO, KBOrderDTO, KBItemDTO,
         BaseBarcodeQtyDTO, t_kb_sheet_master, t_kb_sheet_detail>
     {
         #region 字段
-        IOperGrantService _grantSrv;
-        IPOSetting _poSetSrv;
-        ISheetNoService _sheetNoSrv;
         #endregion
 
         #region 构造
-        public KBAppService()
-            : base(new KBValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
-            _grantSrv = new OperGrantService();
-            _poSetSrv = new POSetting();
-        } 
         #endregion
 
         #region 实现基类接口
@@ -78,43 +67,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             exps.Add(e => e.confirm_man);
             exps.Add(e => e.work_date);
             return exps;
-        }
-
-        /// <summary>
-        /// Only columns that exist are renamed. Any code that looks columns up by field name, such
-        /// as the ordering in Convert2ItemNoExportDataTable, must run first; renamed columns are no
-        /// longer found under their old names.
-        /// </summary>
-        public override void ResetTableColName(DataTable dt)
-        {
-            if (dt.Columns.Contains("old_price"))
-            {
-                dt.Columns["old_price"].ColumnName = "原进价";
-            }
-            if (dt.Columns.Contains("new_price"))
-            {
-                dt.Columns["new_price"].ColumnName = "现金价";
-            }
-            if (dt.Columns.Contains("price_balance"))
-            {
-                dt.Columns["price_balance"].ColumnName = "差  额";
-            }
-            if (dt.Columns.Contains("kb_qty"))
-            {
-                dt.Columns["kb_qty"].ColumnName = "数  量";
-            }
-            if (dt.Columns.Contains("kb_amt"))
-            {
-                dt.Columns["kb_amt"].ColumnName = "金  额";
-            }
-            if (dt.Columns.Contains("sheet_no"))
-            {
-                dt.Columns["sheet_no"].ColumnName = "单  号";
-            }
-            if (dt.Columns.Contains("item_no"))
-            {
-                dt.Columns["item_no"].ColumnName = "款  号";
-            }
         }
 
         /// <summary>
@@ -178,87 +130,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.sheet_amt = sheetAmt;
         }
 
-        protected override t_kb_sheet_master CreateNewMaster(KBMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            t_kb_sheet_master newMst = new t_kb_sheet_master
-            {
-                voucher_no = dto.voucher_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.supcust_no
-            };
-
-            #region 其他
-            // New sheets always start unapproved, and the sheet number is drawn from the "KB"
-            // series for the branch.
-            newMst.approve_flag = ApproveFlag.NotApproved;
-            newMst.oper_date = DateTime.Now;
-            newMst.oper_id = dto.oper_id;
-
-
-            //对于新建单据，时间戳应由前台获取
-            newMst.time_stamp = dto.time_stamp;
-            #endregion
-
-            #region 通用单据属性
-            newMst.sheet_no = _sheetNoSrv.GetSheetNo("KB", branchNo);
-            newMst.trans_no = "KB";
-            newMst.audit_status = "0";
-            newMst.branch_flag = branchNo;
-            #endregion
-
-
-            return newMst;
-        }
-
-        protected override void DealNewReturnMasterDTO(KBMasterDTO mstDTO, t_kb_sheet_master master, string operId, string operName,
-            string branchNo, string branchName)
-        {
-            mstDTO.voucher_no = master.voucher_no;
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(KBMasterDTO mstDTO, t_kb_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.voucher_no = master.voucher_no;
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override t_kb_sheet_master CreateUpdateMaster(KBMasterDTO dto, string operId, string branchNo)
-        {
-            t_kb_sheet_master newMst = new t_kb_sheet_master();
-            newMst.voucher_no = dto.voucher_no;
-            newMst.sheet_no = dto.sheet_no;
-            newMst.branch_no = dto.branch_no;
-            newMst.branch_flag = branchNo;
-            newMst.memo = dto.memo;
-            newMst.supcust_no = dto.supcust_no;
-
-            #region 其他
-            newMst.oper_date = dto.oper_date;
-            newMst.oper_id = dto.oper_id;
-            newMst.time_stamp = dto.time_stamp;
-            newMst.approve_flag = ApproveFlag.NotApproved;
-            #endregion
-
-            return newMst;
-        }
-
         protected override t_kb_sheet_detail CreateDetail(string sheetNo, KBDetailDTO dto)
         {
             // The difference is old minus new, and a missing price counts as 0. For example, old
@@ -317,42 +188,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         }
 
 
-        protected override void BeforeUpdateSave(t_kb_sheet_master master, List<t_kb_sheet_detail> details, List<t_kb_sheet_detail> addedDetails, List<t_kb_sheet_detail> deletedDetails, List<t_kb_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            // The total is rebuilt from the full detail list, not only the changed rows. sheet_amt
-            // is in GetMasterUpdateProperties, so the new total is written back.
-            decimal? sheetAmt = 0;
-            foreach (var detail in details)
-            {
-                sheetAmt = sheetAmt + detail.kb_amt;
-            }
-            master.sheet_amt = sheetAmt;
-        }
-
-        protected override t_kb_sheet_master CreateApproveMaster(KBMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            t_kb_sheet_master newMst = new t_kb_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                trans_no = "KB",
-                supcust_no = dto.supcust_no,
-                voucher_no = dto.voucher_no,
-                branch_no = dto.branch_no,
-                branch_flag = dto.branch_flag,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-
-            return newMst;
-        }
-
 
         protected override bool SaveNew(t_kb_sheet_master master, List<t_kb_sheet_detail> details, string operId, string branchNo, ref string err)
         {
@@ -374,76 +209,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 return false;
             }
 
-        }
-
-        protected override void DealApproveReturnMasterDTO(KBMasterDTO mstDTO, t_kb_sheet_master master, string operId, string operName,
-           string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-
-        protected override void RefreshScanDetailDTO(KBDetailDTO d)
-        {
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-            d.old_price = d.old_price ?? 0;
-            d.new_price = d.new_price ?? 0;
-            // The quantity is floored at 0, so a null or negative stock quantity such as -3
-            // becomes 0. Difference and amount then follow from the defaulted prices: old 10.00,
-            // new 9.20 and qty 5 give 0.80 and 4.00.
-            d.kb_qty = (d.kb_qty ?? 0) > 0 ? d.kb_qty ?? 0 : 0;
-            d.price_balance = d.old_price - d.new_price;
-            d.kb_amt = d.kb_qty * d.price_balance;
-
-        }
-        protected override void RefreshItemDTO(KBItemDTO d)
-        {
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-            d.old_price = d.old_price ?? 0;
-            d.new_price = d.new_price ?? 0;
-            d.price_balance = d.price_balance ?? 0;
-        }
-
-        protected override void RefreshImportDetailDTO(KBDetailDTO detDTO)
-        {
-            detDTO.sub_amt = (detDTO.price ?? 0) * (detDTO.real_qty ?? 0);
-            detDTO.old_price = detDTO.old_price ?? 0;
-            detDTO.new_price = detDTO.new_price ?? 0;
-            detDTO.kb_qty = detDTO.kb_qty ?? 0;
-            detDTO.price_balance = detDTO.price_balance ?? 0;
-            detDTO.kb_amt = detDTO.kb_amt ?? 0;
-        }
-
-        protected override void RefreshImportDetailDTO(KBDetailDTO d, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            // Only the kb_qty, real_qty and price columns are read from the import row; any other
-            // mapped destination is ignored.
-            foreach (var item in columnMaps)
-            {
-                switch (item.dest)
-                {
-
-                    case nameof(d.kb_qty):
-                        d.kb_qty = SIConverter.TryDec(importData[item.source]);
-                        break;
-                    case nameof(d.real_qty):
-                        d.real_qty = SIConverter.TryDec(importData[item.source]);
-                        break;
-                    case nameof(d.price):
-                        d.price = SIConverter.TryDec(importData[item.source]);
-                        break;
-                }
-            }
-
-            // large_qty is real_qty in purchase packs, so 24 with spec 12 gives 2. A null spec
-            // counts as 1, and a spec of 0 makes the division throw.
-            d.large_qty = (d.real_qty ?? 0) / (d.spec??1);
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-            d.price_balance = d.price_balance ?? 0;
-            d.kb_amt = d.kb_amt ?? 0;
         }
 
         public override List<t_kb_sheet_detail> GetDetailBySheetNo(string sheetNo)
@@ -568,60 +333,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 new_price = 0
             };
             return detailDTO;
-        }
-
-        protected override List<System.Linq.Expressions.Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// 补充价格信息
-        /// </summary>
-        /// <param name="item"></param>
-        /// <param name="stockNo"></param>
-        /// <param name="queryParams"></param>
-        /// <param name="curOperId"></param>
-        /// <param name="curBranchNo"></param>
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            // queryParams must contain "supplyNo" here as well.
-            var supplyNo = (string)queryParams["supplyNo"];
-            var priceLst = base.GetValidPrice(stockNo, supplyNo, new List<string> { item.item_no });
-            try
-            {
-                // 计算平方后的商品价格
-                var pfPrice = base.GetValidPriceAfterPF(stockNo, supplyNo, new List<string> { item.item_no });
-                // Any exception in this block, including one from GetValidPriceAfterPF, is
-                // swallowed, so item.price stays the plain valid price.
-                priceLst.ForEach(t => t.price = pfPrice.FirstOrDefault(p => p.item_no == t.item_no).price ?? t.price);
-            }
-            //数据库迁移过来的表没配置对应的方法，应该能捕获异常吧。
-            catch (Exception)
-            {
-            }
-
-            // When this list has a price, its first entry becomes item.sale_price.
-            var inSheetPriceLst = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-            }
-            if (inSheetPriceLst.Any())
-            {
-                item.sale_price = inSheetPriceLst.First().price;
-            }
-        }
-
-        protected override List<System.Linq.Expressions.Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override List<System.Linq.Expressions.Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
         }
 
         /// <summary>
@@ -909,68 +620,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return 0;
         }
 
-        /// <summary>
-        /// 补充扫描明细的价格与库存数量
-        /// </summary>
-        protected virtual void CompletePriceInfo(KBDetailDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            // queryParams must contain "supplyNo", otherwise the indexer throws
-            // KeyNotFoundException.
-            var supplyNo = (string)queryParams["supplyNo"];
-            var priceLst = base.GetValidPrice(stockNo, supplyNo, new List<string> { item.item_no });
-            var pfPriceLst = base.GetValidPriceAfterPF(stockNo, supplyNo, new List<string> { item.item_no });
-            getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-
-            // kb_qty is filled with the branch stock quantity, not the scanned count.
-            // GetScanDetail stores the scanned count in real_qty afterwards.
-            item.kb_qty = base.getBranchStockQty(item.item_no, stockNo);
-            if (priceLst.Any())
-            {
-                item.old_price = priceLst.First().price;
-            }
-            // new_price takes the price from GetValidPriceAfterPF first. It falls back to the
-            // first valid price, and is 0 when neither exists.
-            decimal? newPrice = pfPriceLst.FirstOrDefault().price;
-            if (!newPrice.HasValue)
-            {
-                newPrice = priceLst.Any() ? priceLst.First().price : 0;
-            }
-            item.new_price = newPrice;
-        }
-
-        /// <summary>
-        /// 影子销售单导入发货单明细
-        /// </summary>
-        public override List<KBDetailDTO> ImportVoucherOrderDetails(string voucherNo, string branchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            if (string.IsNullOrEmpty(voucherNo))
-            {
-                throw new ArgumentNullException("voucherNo");
-            }
-
-            // pageIndex and pageSize may be null. When given, pageIndex must be >= 0 and pageSize
-            // must be > 0.
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-
-            if (pageSize.HasValue && pageSize.Value <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            }
-
-            List<KBDetailDTO> lstDetailDTO = new List<KBDetailDTO>();
-            //注意：目前假设影子销售单没有自动产生负向单的情况。此情况应该在发货单中去计算。
-            IQueryable<t_pf_sheet_detail> innerDetails = this.GetInnerDetails(voucherNo, pageIndex, pageSize, out total);
-            List<KBDetailDTO> tmpDTO = this.ConvertVoucher2DetailDTO(innerDetails, branchNo);
-            if (tmpDTO != null && tmpDTO.Count > 0)
-            {
-                lstDetailDTO.AddRange(tmpDTO);
-            }
-            return lstDetailDTO;
-        }
-
         protected IQueryable<t_pf_sheet_detail> GetInnerDetails(string sheetNo, int? pageIndex, int? pageSize, out int total)
         {
             var criterions = new List<System.Linq.Expressions.Expression<Func<t_pf_sheet_detail, bool>>>();
@@ -983,97 +632,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
         #region 盘点与商品导入相关接口
 
-        protected override List<System.Linq.Expressions.Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         #endregion
 
         #region 单据明细导出excel/excel导入盘点明细
-
-        public override bool Convert2ItemNoExportDataTable(string sheetNo, DataTable dt, ref string error)
-        {
-            // sheetNo must not be null. It is trimmed before the empty check, so input that is
-            // only whitespace is rejected.
-            sheetNo = sheetNo.Trim();
-            if (string.IsNullOrEmpty(sheetNo))
-            {
-                error = "导出单据编号获取失败！";
-                return false;
-            }
-            //几何 排序固定
-            System.Collections.Generic.List<t_kb_sheet_detail> details = this.GetDetailBySheetNo(sheetNo);
-            if (details.Count == 0)
-            {
-                error = "没有查询到任何数据！";
-                return false;
-            }
-            // Merge brings the detail entity columns into dt. item_no must be among them, because
-            // dt.Columns["item_no"] returns null otherwise.
-            dt.Merge(details.ToDataTable());
-            #region 调整显示顺序
-
-            dt.Columns["item_no"].SetOrdinal(0);
-            if (dt.Columns.Contains("item_name"))
-            {
-                dt.Columns["item_name"].SetOrdinal(1);
-            }
-
-            if (dt.Columns.Contains("old_price"))
-            {
-                dt.Columns["old_price"].SetOrdinal(2);
-            }
-            if (dt.Columns.Contains("new_price"))
-            {
-                dt.Columns["new_price"].SetOrdinal(3);
-            }
-            if (dt.Columns.Contains("price_balance"))
-            {
-                dt.Columns["price_balance"].SetOrdinal(4);
-            }
-            if (dt.Columns.Contains("kb_qty"))
-            {
-                dt.Columns["kb_qty"].SetOrdinal(5);
-            }
-            if (dt.Columns.Contains("kb_amt"))
-            {
-                dt.Columns["kb_amt"].SetOrdinal(6);
-            }
-
-            // real_qty and sub_amt only mirror kb_qty and kb_amt, as set in GetDetailBySheetNo.
-            // They are dropped from the export together with row_id, flow_id and sheet_no, after
-            // the reordering.
-            if (dt.Columns.Contains("real_qty"))
-            {
-                dt.Columns.Remove("real_qty");
-            }
-            if (dt.Columns.Contains("sub_amt"))
-            {
-                dt.Columns.Remove("sub_amt");
-            }
-
-            if (dt.Columns.Contains("row_id"))
-            {
-                dt.Columns.Remove("row_id");
-            }
-            if (dt.Columns.Contains("flow_id"))
-            {
-                dt.Columns.Remove("flow_id");
-            }
-            if (dt.Columns.Contains("sheet_no"))
-            {
-                dt.Columns.Remove("sheet_no");
-            }
-            #endregion
-
-            if (dt.Rows.Count == 0)
-            {
-                error = "没有查询到任何数据！";
-                return false;
-            }
-            return true;
-        }
 
         /// <summary>
         /// 审核时

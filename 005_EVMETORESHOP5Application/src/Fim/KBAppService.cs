@@ -21,7 +21,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public class KBAppService : BaseBusinessAppService<KBMasterDTO, KBDetailDTO, KBOrderDTO, KBItemDTO, BaseBarcodeQtyDTO, t_kb_sheet_master, t_kb_sheet_detail>
+    public partial class KBAppService : BaseBusinessAppService<KBMasterDTO, KBDetailDTO, KBOrderDTO, KBItemDTO, BaseBarcodeQtyDTO, t_kb_sheet_master, t_kb_sheet_detail>
     {
         IOperGrantService _grantSrv;
         IPOSetting _poSetSrv;
@@ -33,11 +33,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             _sheetNoSrv = new SheetNoService();
             _grantSrv = new OperGrantService();
             _poSetSrv = new POSetting();
-        }
-
-        protected override KBMasterDTO GetMasterDTO(t_kb_sheet_master master)
-        {
-            return new KBMasterDTO();
         }
 
         /// <summary>
@@ -75,46 +70,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 dt.Columns["item_no"].ColumnName = "款  号";
             }
         }
-        /// <summary>
-        /// 杂单页脚DTO
-        /// </summary>
-        /// <param name="details"></param>
-        /// <returns></returns>
-        public override List<KBDetailDTO> GetFooterDTO(List<KBDetailDTO> details)
-        {
-            List<KBDetailDTO> dtData = new List<KBDetailDTO>();
-
-            // The footer always holds exactly one total row; with null or empty details it carries
-            // no amount.
-            if (details != null && details.Count > 0)
-            {
-                decimal kb_amt = 0;
-                foreach (var item in details)
-                {
-                    kb_amt += (item.kb_amt ?? 0);
-                }
-
-                dtData.Add(new KBDetailDTO() { item_no = "合计", kb_amt = kb_amt });
-            }
-            if (dtData.Count == 0) { dtData.Add(new KBDetailDTO() { item_no = "合计" }); }
-            return dtData;
-        }
 
         #region create
-        protected override void BeforeNewSave(t_kb_sheet_master master, List<t_kb_sheet_detail> details, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-            // The sheet amount is always recomputed from the line amounts, so any sheet_amt sent
-            // by the client is overwritten. Null line amounts count as 0; with no lines the total
-            // is 0.
-            decimal? sumKBAmt = 0;
-
-            foreach (var d in details)
-            {
-                sumKBAmt += (d.kb_amt ?? 0);
-            }
-            master.sheet_amt = sumKBAmt;
-        }
 
         protected override t_kb_sheet_master CreateNewMaster(KBMasterDTO dto, string operId, string branchNo)
         {
@@ -178,25 +135,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             rtn.approve_flag = ApproveFlag.NotApproved;
             return rtn;
         }
-        protected override t_kb_sheet_detail CreateDetail(string sheetNo, KBDetailDTO dto)
-        {
-            // The difference is old minus new, so a price cut gives a positive balance. Example:
-            // old 12.50, new 10.00 gives 2.50; with kb_qty 4 the line amount is 10.00. A null
-            // price counts as 0 here.
-            var price_balance = (dto.old_price ?? 0) - (dto.new_price ?? 0);
-            return new t_kb_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                item_no = dto.item_no,
-                kb_qty = dto.kb_qty,
-                new_price = dto.new_price,
-                old_price = dto.old_price,
-                price_balance = price_balance,
-                kb_amt = dto.kb_qty * price_balance
-            };
-        }
 
         protected override void BeforeUpdateSave(t_kb_sheet_master master, List<t_kb_sheet_detail> details, List<t_kb_sheet_detail> addedDetails, List<t_kb_sheet_detail> deletedDetails, List<t_kb_sheet_detail> updatedDetails, string operId, string branchNo)
         {
@@ -235,29 +173,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return rtn;
         }
 
-        protected override bool SaveNew(t_kb_sheet_master master, List<t_kb_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                // Lines are added and saved before the master, and each Save runs separately, so a
-                // failure on the master leaves the lines already stored. Any exception is turned
-                // into err and a false result.
-                if (details != null && details.Count > 0)
-                {
-                    Repository.Add(details);
-                    Repository.Save();
-                }
-
-                this.Repository.Add(master);
-                this.Repository.Save();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                err = ex.Message;
-                return false;
-            }
-        }
         protected override void DealApproveReturnMasterDTO(KBMasterDTO mstDTO, t_kb_sheet_master master, string operId, string operName, string branchNo, string branchName)
         {
 
@@ -341,71 +256,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
         #region ToDTO
 
-        protected override KBItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            KBItemDTO dto = new KBItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                stock_qty = item.stock_qty,
-                place_no = item.place_no,
-                place_name = item.place_name
-            };
-
-            return dto;
-        }
-
-        protected override KBDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new KBDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                large_qty = 0,
-                real_qty = 0,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                tax_amt = 0,
-                memo = "",
-                combine_sta = item.combine_sta,
-                kb_qty = 0,
-                kb_amt = 0,
-                old_price = 0,
-                new_price = 0
-            };
-        }
         #endregion
         #region query
 
@@ -462,46 +312,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         {
             var rtn = CreateBaseWhereExpr(dicQueryParams);
             return rtn;
-        }
-
-        public override void CompletePriceInfo(List<KBDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var itemsno = items.Select(p => p.item_no).ToList();
-            // A missing supplyNo is passed on as an empty string rather than failing, unlike the
-            // single-item overloads, which index the dictionary directly and throw when the key is
-            // absent.
-            string supplyNo = queryParams.ContainsKey("supplyNo") ? Convert.ToString(queryParams["supplyNo"]) : "";
-            List<PriceDTO> priceLst = GetValidPrice(stockNo, supplyNo, itemsno);
-            List<PriceDTON> pfPriceLst = new List<PriceDTON>();
-            try
-            {
-                // Failure to read prices after PF is swallowed; pfPriceLst then stays empty. It is
-                // not used further in this method.
-                pfPriceLst = GetValidPriceAfterPF(stockNo, supplyNo, itemsno);
-            }
-            catch (Exception ex)
-            {
-
-            }
-            getItemPriceBase(itemsno, stockNo, "2");
-            var costPriceList = GetAvgCost(itemsno, stockNo);
-            items.ForEach(p =>
-            {
-                // Items with no valid price keep the price they already had; the same holds for
-                // cost_price below.
-                if (priceLst.Any(s => s.item_no == p.item_no))
-                {
-                    p.price = priceLst.Where(s => s.item_no == p.item_no).First().price;
-                }
-            });
-            //设置进销价
-            items.ForEach((item) =>
-            {
-                if (costPriceList.Any(t => t.item_no == item.item_no))
-                {
-                    item.cost_price = costPriceList.Where(t => t.item_no == item.item_no).First().price;
-                }
-            });
         }
 
         protected virtual void CompletePriceInfo(KBDetailDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)

@@ -14,13 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
 	/// <summary>
 	/// 应付抵消付款单 服务实现
 	/// </summary>
-	public class PBAppService : BaseSheetAppService<PBMasterDTO, PBDetailDTO, PBOrderDTO, t_fm_charge_master, t_fm_charge_detail>
+	public partial class PBAppService : BaseSheetAppService<PBMasterDTO, PBDetailDTO, PBOrderDTO, t_fm_charge_master, t_fm_charge_detail>
 	{
-		private ISheetNoService _sheetNoSrv;
-		public PBAppService() : base(new PBValidator())
-		{
-			this._sheetNoSrv = new SheetNoService();
-		}
 
         /// <summary>
         /// Adds one to the print count, with null counting as 0 (null becomes 1, 3 becomes 4). An
@@ -37,10 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         }
 
 		#region 对象转换处理
-		protected override PBMasterDTO GetMasterDTO(t_fm_charge_master master)
-		{
-			return new PBMasterDTO();
-		}
 		/// <summary>
 		/// charge_name is always the fixed prepayment label, whatever charge_no holds, because it
 		/// is not stored on the detail row.
@@ -172,30 +163,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
 		}
 
         /// <summary>
-        /// Sends the generated sheet number and computed total back, since the caller's DTO had
-        /// neither.
-        /// </summary>
-        protected override void DealNewReturnMasterDTO(PBMasterDTO mstDTO,t_fm_charge_master master, string operId,string operName, string branchNo,string branchName)
-        { 
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.sup_no = master.supcust_no;
-        }
-        protected override void DealUpdateReturnMasterDTO(PBMasterDTO mstDTO, t_fm_charge_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        /// <summary>
 		/// 修改的时候处理
 		/// </summary>
 		/// <param name="dto"></param>
@@ -310,20 +277,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
 			model.approve_flag = ApproveFlag.Approved; // 审核状态
 			return model;
 		}
-        /// <summary>
-        /// Sets isApproved but leaves the approve_flag string unchanged.
-        /// </summary>
-        protected override void DealApproveReturnMasterDTO(PBMasterDTO mstDTO, t_fm_charge_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // 员工信息
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;  
-            mstDTO.confirm_manName = operName; 
-            mstDTO.time_stamp = master.time_stamp;
-            // 状态处理
-            mstDTO.isApproved = true;
-
-        }
 		#endregion
 
 	}

@@ -9,13 +9,12 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// Master data of a PB sheet. Same shape as FCMasterDTO, plus file_name.
     /// </summary>
-    public class PBMasterDTO : BaseSheetMasterDTO
+    public partial class PBMasterDTO : BaseSheetMasterDTO
     {
         /// <summary>
         /// Set true only on the DTO returned after approval.
         /// </summary>
         public bool isApproved { get; set; }
-        public string approve_flag { get; set; }
         public int? inout_flag { get; set; }
         public string sup_no { get; set; }
         public string sup_name { get; set; }
@@ -30,7 +29,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public DateTime? work_date { get; set; }
         [JsonConverter(typeof(EvmetorDateTimeConverter))]
         public DateTime? pay_date { get; set; }
-        public string audit_status { get; set; }
         /// <summary>
         /// Written to the master both on create and on every update.
         /// </summary>

@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// 盘点单查询
     /// </summary>
-    public class PBOrderDTO
+    public partial class PBOrderDTO
     {
         /// <summary>
         /// Sheet number of the stock-count sheet; sheet_amt and oper_date below go through the
@@ -28,11 +28,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         /// </summary>
         public string branch_name { get; set; }
         /// <summary>
-        /// 盈亏金额
-        /// </summary>
-        [JsonConverter(typeof(EvmetorDecimalConverter))]
-        public decimal? sheet_amt { get; set; }
-        /// <summary>
         /// 操作员
         /// </summary>
         public string oper_name { get; set; }
@@ -45,8 +40,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         /// 盘点员姓名
         /// </summary>
         public string confirm_manName { get; set; }
-        public string memo { get; set; }
-        public string sup_name { get; set; }
 
     }
 }

@@ -7,21 +7,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// One row of the PB sheet list. Unlike FCOrderDTO, it also carries branch_no.
     /// </summary>
-    public class PBOrderDTO
+    public partial class PBOrderDTO
     {
-        public string sheet_no { get; set; }
-        public bool approved { get; set; }
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
         /// <summary>
         /// The amount goes through the project's decimal converter for JSON output.
         /// </summary>
         [JsonConverter(typeof(EvmetorDecimalConverter))]
         public decimal? sheet_amt { get; set; }
-        public string oper_name { get; set; }
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? oper_date { get; set; }
-        public string confirm_manName { get; set; }
         public string memo { get; set; }
         public string sup_name { get; set; }
     }

@@ -17,9 +17,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// Receipt (RC) sheet service: masters live in t_fm_charge_master and lines in
     /// t_fm_charge_detail; the overrides below are hooks called by the base sheet service.
     /// </summary>
-    public class RCAppService : BaseSheetAppService<RCMasterDTO, RCDetailDTO, RCOrderDTO, t_fm_charge_master, t_fm_charge_detail>
+    public partial class RCAppService : BaseSheetAppService<RCMasterDTO, RCDetailDTO, RCOrderDTO, t_fm_charge_master, t_fm_charge_detail>
     {
-        private ISheetNoService _sheetNoSrv;
 
         public RCAppService()
             : base(new RCValidator())
@@ -111,97 +110,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return Repository.SaveChanges() > 0;
         }
 
-        protected override void BeforeNewSave(t_fm_charge_master master, List<t_fm_charge_detail> details, string operId, string branchNo)
-        {
-            // Base logic runs first, then the total is rebuilt from the lines with nulls as zero,
-            // e.g. 200 and 300.50 give 500.50; no lines give 0.
-            base.BeforeNewSave(master, details, operId, branchNo);
-
-            decimal? sheetAmt = 0;
-
-            foreach (t_fm_charge_detail detail in details)
-            {
-                sheetAmt += detail.sub_amt ?? 0;
-            }
-
-            master.sheet_amt = sheetAmt;
-        }
-
-        protected override t_fm_charge_master CreateNewMaster(RCMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            // New receipts always start not approved, with oper_date and create_date at server
-            // time; oper_id comes from the DTO, not from operId.
-            t_fm_charge_master master = new t_fm_charge_master
-            {
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                inout_flag = dto.inout_flag,
-                is_internal = "0",
-                approve_flag = ApproveFlag.NotApproved,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                pay_date = dto.pay_date,
-                com_flag = "0",
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("RC", branchNo),
-                trans_no = "RC",
-                branch_flag = branchNo,
-                create_date = DateTime.Now,
-                create_branch = branchNo,
-                create_operid = dto.oper_id,
-                pay_way = dto.pay_way
-            };
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(RCMasterDTO mstDTO, t_fm_charge_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.sup_no = master.supcust_no;
-            mstDTO.pay_way = master.pay_way;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(RCMasterDTO mstDTO, t_fm_charge_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.pay_way = master.pay_way;
-        }
-
-        protected override t_fm_charge_master CreateUpdateMaster(RCMasterDTO dto, string operId, string branchNo)
-        {
-            // Fields set here but missing from GetMasterUpdateProperties, such as approve_flag and
-            // time_stamp, are not in the update list.
-            t_fm_charge_master master = new t_fm_charge_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                branch_flag = branchNo,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                pay_date = dto.pay_date,
-                inout_flag = dto.inout_flag,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                approve_flag=ApproveFlag.NotApproved,
-                pay_way = dto.pay_way
-            };
-            return master;
-        }
         protected override t_fm_charge_detail CreateDetail(string sheetNo, RCDetailDTO dto)
         {
             t_fm_charge_detail detail = new t_fm_charge_detail
@@ -214,15 +122,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 remark = dto.remark
             };
             return detail;
-        }
-
-        protected override List<System.Linq.Expressions.Expression<System.Func<t_fm_charge_detail, object>>> GetDetailUpdateProperties()
-        {
-            // On update only amount and remark of existing lines are in the list; charge_no and
-            // row ids are not.
-            return new List<System.Linq.Expressions.Expression<System.Func<t_fm_charge_detail, object>>>{       
-                e => e.sub_amt,e=>e.remark
-            };
         }
 
         protected override List<System.Linq.Expressions.Expression<System.Func<t_fm_charge_master, object>>> GetMasterUpdateProperties()
@@ -247,42 +146,5 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.sheet_amt = sheetAmt;
         }
 
-        protected override t_fm_charge_master CreateApproveMaster(RCMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            // Only approve_flag, confirm_man and work_date are in the approve list
-            // (GetMasterApproveProperties); the other fields here are not among them.
-            t_fm_charge_master master = new t_fm_charge_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                branch_flag = dto.branch_flag,
-                supcust_no = dto.sup_no,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag=ApproveFlag.Approved,
-            };
-            return master;
-        }
-
-        protected override List<System.Linq.Expressions.Expression<System.Func<t_fm_charge_master, object>>> GetMasterApproveProperties()
-        {
-            return new List<System.Linq.Expressions.Expression<System.Func<t_fm_charge_master, object>>>{
-                e => e.approve_flag, e => e.confirm_man, e => e.work_date
-            };
-        }
-
-        protected override void DealApproveReturnMasterDTO(RCMasterDTO mstDTO, t_fm_charge_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            // The approver is the acting operator, not a value from the DTO.
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
     }
 }

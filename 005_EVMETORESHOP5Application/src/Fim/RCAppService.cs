@@ -17,44 +17,11 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// rows and their detail lines, keeps the sheet total in step with the lines, and approves
     /// sheets.
     /// </summary>
-    public class RCAppService : BaseSheetAppService<RCMasterDTO, RCDetailDTO, RCOrderDTO,
+    public partial class RCAppService : BaseSheetAppService<RCMasterDTO, RCDetailDTO, RCOrderDTO,
         t_fm_charge_master, t_fm_charge_detail>
     {
         private ISheetNoService _sheetNoSrv;
 
-        public RCAppService():base(new RCValidator())
-        {
-            this._sheetNoSrv = new SheetNoService();
-        }
-        protected override RCMasterDTO GetMasterDTO(t_fm_charge_master master)
-        {
-            return new RCMasterDTO();
-        }
-        /// <summary>
-        /// Always returns exactly one footer row labelled "合计"; with null or empty details the row
-        /// carries no amount, so callers can render it without checking.
-        /// </summary>
-        public override List<RCDetailDTO> GetFooterDTO(List<RCDetailDTO> details)
-        {
-            var result = new List<RCDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal sumSubAmt = 0;
-                foreach (var detail in details)
-                {
-                    // A line with no amount counts as zero, so one blank line does not turn the
-                    // whole total null.
-                    sumSubAmt += detail.sub_amt.GetValueOrDefault(0);
-                }
-                // Example: lines of 120.50, null and 30 give a footer sub_amt of 150.50.
-                result.Add(new RCDetailDTO() { charge_no = "合计", sub_amt = sumSubAmt });
-            }
-            if (result.Count == 0)
-            {
-                result.Add(new RCDetailDTO() { charge_no = "合计" });
-            }
-            return result;
-        }
         /// <summary>
         /// The base step runs first; the sheet total is then recomputed from the lines, so any
         /// sheet_amt sent by the client is overwritten.
@@ -151,39 +118,12 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return master;
         }
         /// <summary>
-        /// Detail lines are keyed by the sheet number passed in, not by any number the dto carries.
-        /// </summary>
-        protected override t_fm_charge_detail CreateDetail(string sheetNo, RCDetailDTO dto)
-        {
-            return new t_fm_charge_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                sub_amt = dto.sub_amt,
-                charge_no = dto.charge_no,
-                remark = dto.remark
-            };
-        }
-        /// <summary>
         /// On update only the amount and remark of an existing line are written; a changed
         /// charge_no on an existing line is not saved.
         /// </summary>
         protected override List<System.Linq.Expressions.Expression<Func<t_fm_charge_detail, object>>> GetDetailUpdateProperties()
         {
             return new List<System.Linq.Expressions.Expression<Func<t_fm_charge_detail, object>>>() { e => e.sub_amt, e => e.remark };
-        }
-        protected override void BeforeUpdateSave(t_fm_charge_master master, List<t_fm_charge_detail> details, List<t_fm_charge_detail> addedDetails, List<t_fm_charge_detail> deletedDetails, List<t_fm_charge_detail> updatedDetails, string operId, string branchNo)
-        {
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            // Unlike the new-sheet path, a null line amount here makes the whole sum null, so
-            // master.sheet_amt becomes null.
-            decimal? sumSubAmt = 0;
-            foreach (var detail in details)
-            {
-                sumSubAmt += detail.sub_amt;
-            }
-            master.sheet_amt = sumSubAmt;
         }
         //审核
         protected override t_fm_charge_master CreateApproveMaster(RCMasterDTO dto, string operId, string branchNo)
@@ -230,72 +170,5 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
 
     }
-    public class RCDetailDTO : BaseSheetDetailDTO
-    {
-        public string charge_no { get; set; }
-        public string charge_name { get; set; }
-        public decimal? sub_amt { get; set; }
-        public string remark { get; set; }
-    }
-    /// <summary>
-    /// 主单据的数据传输对象
-    /// </summary>
-    public class RCMasterDTO : BaseSheetMasterDTO
-    {
-        //是否已审核
-        public bool isApproved { get; set; }
-        //审核状态
-        public string approve_flag { get; set; }
 
-        //出入库方向
-        public int? inout_flag { get; set; }
-        //客户编号
-        public string sup_no { get; set; }
-        public string sup_name { get; set; }
-        //机构编号
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        //审核人
-        public string confirm_man { get; set; }
-        public string confirm_manName { get; set; }
-        //审核日期
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? work_date { get; set; }
-        //付款日期
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? pay_date { get; set; }
-        //审核状态
-        public string audit_status { get; set; }
-        //结算方式
-        public string pay_way { get; set; }
-        //结算方式
-        public string pay_name { get; set; }
-    }
-    /// <summary>
-    /// 主界面的数据传输对象
-    /// </summary>
-    public class RCOrderDTO
-    {
-        //单据编号
-        public string sheet_no { get; set; }
-        //审核状态
-        public bool approved { get; set; }
-        public string branch_name { get; set; }
-        [JsonConverter(typeof(EvmetorDecimalConverter))]
-        public decimal? sheet_amt { get; set; }
-        public string oper_name { get; set; }
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? oper_date { get; set; }
-
-        public string confirm_manName { get; set; }
-        public string memo { get; set; }
-        public string sup_name { get; set; }
-    }
-
-    public class RCQueryGridColumnCtrl : IGridColumnCtrl
-    {
-        public void DealColumnsWithOperRights( string operId, List<t_sys_grid_column_setting> cols)
-        {
-        }
-    }
 }

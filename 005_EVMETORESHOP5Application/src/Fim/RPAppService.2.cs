@@ -19,19 +19,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// Service for receipt/payment sheets: numbering, totals, printing, approval and deletion, plus
     /// branch lookups used by the sheet screens.
     /// </summary>
-    public class RPAppService : BaseSheetAppService<RPMasterDTO, RPDetailDTO, RPOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class RPAppService : BaseSheetAppService<RPMasterDTO, RPDetailDTO, RPOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
     {
         #region constructor and local members
-
-        public RPAppService()
-            : base(new RPValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
-            _sysSetSrv = new SysSettingService();
-        }
-
-        private ISheetNoService _sheetNoSrv;
-        private ISysSettingService _sysSetSrv;
 
         #endregion
 
@@ -63,56 +53,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             var ordersList = orderDTO.ToList();
             if (ordersList != null && ordersList.Count > 0) list.AddRange(ordersList);
             return list;
-        }
-
-        protected override IQueryable<RPOrderDTO> GetOrderDTO(IQueryable<t_fm_recpay_master> masters)
-        {
-            return null;
-        }
-
-        protected override RPMasterDTO GetMasterDTO(t_fm_recpay_master master)
-        {
-            return new RPMasterDTO();
-        }
-
-        public override List<RPDetailDTO> GetFooterDTO(List<RPDetailDTO> details)
-        {
-            var footer = new List<RPDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal should_amt = 0, already_amt = 0, not_amt = 0, sheet_amt = 0, other_amt = 0;
-                foreach (var item in details)
-                {
-                    should_amt += item.should_amt;
-                    already_amt += item.already_amt;
-                    not_amt += item.not_amt;
-                    sheet_amt += item.sheet_amt;
-                    other_amt += item.other_amt;
-                }
-                // The totals row carries only the label and the summed amounts; other fields keep
-                // their defaults.
-                footer.Add(new RPDetailDTO
-                {
-                    voucher_no = "合计",
-                    should_amt = should_amt,
-                    already_amt = already_amt,
-                    not_amt = not_amt,
-                    sheet_amt = sheet_amt,
-                    other_amt = other_amt
-                });
-            }
-            // The result always holds exactly one totals row; null or empty details give a row
-            // with zero amounts.
-            if (footer.Count == 0) footer.Add(new RPDetailDTO { voucher_no = "合计" });
-            return footer;
-        }
-
-        /// <summary>
-        /// These are the master columns approval sets; CreateApproveMaster fills each of them.
-        /// </summary>
-        protected override List<Expression<Func<t_fm_recpay_master, dynamic>>> GetMasterApproveProperties()
-        {
-            return new List<Expression<Func<t_fm_recpay_master, dynamic>>> { e => e.approve_flag, e => e.confirm_man, e => e.work_date };
         }
 
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
@@ -150,30 +90,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.sheet_amt = footerAmount;
         }
 
-        protected override t_fm_recpay_master CreateNewMaster(RPMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var master = new t_fm_recpay_master()
-            {
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                is_internal = "0",
-                approve_flag = ApproveFlag.NotApproved,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                com_flag = "0",
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("RP", branchNo),
-                trans_no = "RP",
-                branch_flag = branchNo,
-                create_date = DateTime.Now,
-                other2 = dto.branch_no,
-                create_operid = dto.oper_id,
-                pay_way=dto.pay_way,
-            };
-            return master;
-        }
-
         /// <summary>
         /// Unlike the update path, this also returns pay_way and the supplier number.
         /// </summary>
@@ -187,70 +103,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             mstDTO.print_num = master.print_num;
             mstDTO.pay_way = master.pay_way;
             mstDTO.sup_no = master.supcust_no;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(RPMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        /// <summary>
-        /// Builds a master holding only the columns the update uses; approval is reset to not
-        /// approved.
-        /// </summary>
-        protected override t_fm_recpay_master CreateUpdateMaster(RPMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_fm_recpay_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_flag = branchNo,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                pay_way = dto.pay_way,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                other2 = dto.branch_no,
-            };
-            return master;
-        }
-
-        protected override t_fm_recpay_detail CreateDetail(string sheetNo, RPDetailDTO dto)
-        {
-            return new t_fm_recpay_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                voucher_no = dto.voucher_no,
-                discount = dto.discount,
-                sheet_amt = dto.sheet_amt,
-                sheet_amt_native = dto.sheet_amt,
-                other1 = dto.memo,
-                other2 = dto.other2,
-                other3 = dto.other3,
-                chr_selected = dto.chr_selected,
-                other_amt = dto.other_amt,
-                num1 = dto.num1,
-                num2 = dto.num2
-            };
-        }
-
-        /// <summary>
-        /// other1 is listed because it carries the line memo set in CreateDetail.
-        /// </summary>
-        protected override List<Expression<Func<t_fm_recpay_detail, dynamic>>> GetDetailUpdateProperties()
-        {
-            return new List<Expression<Func<t_fm_recpay_detail, dynamic>>>
-            {
-                e => e.sheet_amt, e => e.sheet_amt_native, e => e.other_amt, e => e.other1
-            };
         }
 
         /// <summary>
@@ -287,34 +139,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 footerAmount = num3;
             }
             master.sheet_amt = footerAmount;
-        }
-
-        protected override t_fm_recpay_master CreateApproveMaster(RPMasterDTO dto, string operId, string branchNo)
-        {
-
-            if (dto == null) return null;
-            var master = new t_fm_recpay_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_flag = branchNo,
-                pay_way = dto.pay_way,
-                supcust_no = dto.sup_no,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                other2 = dto.branch_no
-            };
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(RPMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
         public List<BranchDTO> QueryBranchById(string id, string loginTradeType, string tradeType, string filterTradeType, string clsNo, string branchNo, bool isArea, string areaNo, string currentOperId, string chainStoreType = "0")

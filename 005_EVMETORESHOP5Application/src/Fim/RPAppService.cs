@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// Application service for receipt/payment settlement sheets: keeps the sheet total and each
     /// line's coin_no in step with the master, and approves sheets.
     /// </summary>
-    public class RPAppService : BaseSheetAppService<RPMasterDTO, RPDetailDTO, RPOrderDTO,
+    public partial class RPAppService : BaseSheetAppService<RPMasterDTO, RPDetailDTO, RPOrderDTO,
         t_fm_recpay_master, t_fm_recpay_detail>
     {
         private ISheetNoService _sheetNoSrv;
@@ -80,23 +80,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         }
 
         /// <summary>
-        /// Runs the base step first, then sets each line's coin_no from the master pay_way and
-        /// recomputes the sheet total, overwriting any client total.
-        /// </summary>
-        protected override void BeforeNewSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-            decimal? sumSubAmt = 0;
-            foreach (var detail in details)
-            {
-                detail.coin_no = master.pay_way;
-                // The detail entity's sheet_amt is nullable; a null line amount counts as zero
-                // here.
-                sumSubAmt += detail.sheet_amt.GetValueOrDefault(0);
-            }
-            master.sheet_amt = sumSubAmt;
-        }
-        /// <summary>
         /// Returns null for a null dto; a new sheet starts unapproved and numbered under the "RP"
         /// prefix. The chosen branch is stored in other2, while branch_flag holds the operator's
         /// branch.
@@ -124,17 +107,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.create_operid = dto.oper_id;
             master.pay_way = dto.pay_way;
             return master;
-        }
-        protected override void DealNewReturnMasterDTO(RPMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.pay_way = master.pay_way;
-            mstDTO.sup_no = master.supcust_no;
         }
         /// <summary>
         /// Unlike the new-sheet mapping, pay_way and sup_no are not copied back after an update.
@@ -196,20 +168,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         protected override List<System.Linq.Expressions.Expression<Func<t_fm_recpay_detail, object>>> GetDetailUpdateProperties()
         {
             return new List<System.Linq.Expressions.Expression<Func<t_fm_recpay_detail, object>>>() { e => e.sheet_amt, e => e.sheet_amt_native, e => e.other_amt, e => e.other1 };
-        }
-        protected override void BeforeUpdateSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, List<t_fm_recpay_detail> addedDetails, List<t_fm_recpay_detail> deletedDetails, List<t_fm_recpay_detail> updatedDetails, string operId, string branchNo)
-        {
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            // In this path a null line amount makes the total null, unlike the new-sheet path.
-            decimal? sumSubAmt = 0;
-            foreach (var detail in details)
-            {
-                // The coin_no update is applied to lines in memory; it is not among the update
-                // properties, so existing lines may not save it.
-                detail.coin_no = master.pay_way;
-                sumSubAmt += detail.sheet_amt;
-            }
-            master.sheet_amt = sumSubAmt;
         }
         /// <summary>
         /// Returns null for a null dto; the approver is the calling operator with a server-side

@@ -13,7 +13,7 @@ using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Fim
 {
-    public class RVAppService : BaseSheetAppService<RVMasterDTO, RVDetailDTO, RVOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class RVAppService : BaseSheetAppService<RVMasterDTO, RVDetailDTO, RVOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
     {
         private ISheetNoService _sheetNoSrv;
 
@@ -60,56 +60,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 ck_sheet_amt = p.sheet_amt ?? 0
             }).ToList();
         }
-        /// <summary>
-        /// Always returns exactly one total row labelled by voucher_no. A null or empty list gives
-        /// a row with only the label. Two rows with not_amt 30 and 20 give a total of 50.
-        /// </summary>
-        public override List<RVDetailDTO> GetFooterDTO(List<RVDetailDTO> details)
-        {
-            List<RVDetailDTO> footerRow = new List<RVDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal notAmt = 0;
-                decimal sAmt = 0;
-                decimal other = 0;
-                decimal sAmtNative = 0;
-                foreach (RVDetailDTO da in details)
-                {
-                    notAmt += da.not_amt;
-                    sAmt += da.sheet_amt;
-                    other += da.other_amt;
-                    // A null native amount adds 0.
-                    sAmtNative += da.sheet_amt_native ?? 0;
-                }
-                RVDetailDTO footer = new RVDetailDTO();
-                footer.voucher_no = "合计";
-                footer.not_amt = notAmt;
-                footer.sheet_amt = sAmt;
-                footer.other_amt = other;
-                footer.sheet_amt_native = sAmtNative;
-                footerRow.Add(footer);
-            }
-            if (footerRow.Count == 0)
-            {
-                RVDetailDTO footer = new RVDetailDTO();
-                footer.voucher_no = "合计";
-                footerRow.Add(footer);
-            }
-            return footerRow;
-        }
-        /// <summary>
-        /// Approval lists only these three master columns. They match what CreateApproveMaster sets
-        /// for the approval state.
-        /// </summary>
-        protected override List<Expression<Func<t_fm_recpay_master, object>>> GetMasterApproveProperties()
-        {
-            return new List<Expression<Func<t_fm_recpay_master, object>>>
-            {
-                e => e.approve_flag,
-                e => e.confirm_man,
-                e => e.work_date
-            };
-        }
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
@@ -121,19 +71,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             Repository.t_fm_recpay_detail.RemoveRange(detail);
             // Returns true when at least one row was written.
             return Repository.SaveChanges()>0;
-        }
-        protected override void BeforeNewSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-            // Null detail amounts count as 0. For example, amounts 50, null and 20 give a master
-            // sheet_amt of 70. Each detail's coin_no also takes the master's pay_way.
-            decimal? total = 0; 
-            foreach (t_fm_recpay_detail rec in details)
-            {
-                rec.coin_no = master.pay_way;
-                total = total + (rec.sheet_amt ?? 0);
-            }
-            master.sheet_amt = total;
         }
         protected override t_fm_recpay_master CreateNewMaster(RVMasterDTO dto, string operId, string branchNo)
         {
@@ -162,18 +99,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             sheetMst.create_operid = dto.oper_id;
             sheetMst.pay_way = dto.pay_way;
             return sheetMst;
-        }
-
-        protected override void DealNewReturnMasterDTO(RVMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.pay_way = master.pay_way;
-            mstDTO.VipId = master.supcust_no;
         }
 
         protected override void DealUpdateReturnMasterDTO(RVMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
@@ -226,21 +151,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return recDetail;
         }
 
-        /// <summary>
-        /// On update only these four detail columns are listed. Changes to other detail fields such
-        /// as discount, num1 or num2 are not in this list.
-        /// </summary>
-        protected override List<Expression<Func<t_fm_recpay_detail, object>>> GetDetailUpdateProperties()
-        {
-            return new List<Expression<Func<t_fm_recpay_detail, object>>>
-            {
-                e => e.sheet_amt,
-                e => e.sheet_amt_native,
-                e => e.other_amt,
-                e => e.other1
-            };
-        }
-
         protected override List<Expression<Func<t_fm_recpay_master, object>>> GetMasterUpdateProperties()
         {
             List<Expression<Func<t_fm_recpay_master, object>>> properties = new List<Expression<Func<t_fm_recpay_master, object>>>();
@@ -252,21 +162,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             properties.Add(e => e.oper_id);
             properties.Add(e => e.oper_date);
             return properties;
-        }
-        protected override void BeforeUpdateSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, List<t_fm_recpay_detail> addedDetails, List<t_fm_recpay_detail> deletedDetails, List<t_fm_recpay_detail> updatedDetails, string operId, string branchNo)
-        {
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            // Unlike BeforeNewSave, a null detail amount is not treated as 0 here. One null
-            // sheet_amt makes the master total null.
-            decimal? total = 0;
-            // Totals every detail passed in, not only the added or updated ones, and copies the
-            // master's pay_way into each coin_no.
-            foreach (t_fm_recpay_detail rec in details)
-            {
-                rec.coin_no = master.pay_way;
-                total = total + rec.sheet_amt;
-            }
-            master.sheet_amt = total;
         }
         protected override t_fm_recpay_master CreateApproveMaster(RVMasterDTO dto, string operId, string branchNo)
         {

@@ -273,20 +273,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// This service handles receipt/payment vouchers (trans_no RV). It keeps master.sheet_amt equal
     /// to the sum of the detail lines on every save.
     /// </summary>
-    public class RVAppService : BaseSheetAppService<RVMasterDTO, RVDetailDTO, RVOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class RVAppService : BaseSheetAppService<RVMasterDTO, RVDetailDTO, RVOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
     {
-        private ISheetNoService _sheetNoSrv;
-
-        public RVAppService()
-            : base(new RVValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
-        }
-
-        protected override RVMasterDTO GetMasterDTO(t_fm_recpay_master master)
-        {
-            return new RVMasterDTO();
-        }
 
         public override List<RVDetailDTO> GetFooterDTO(List<RVDetailDTO> details)
         {
@@ -354,38 +342,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.sheet_amt = sum;
         }
 
-        protected override t_fm_recpay_master CreateNewMaster(RVMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            var master = new t_fm_recpay_master();
-            master.memo = dto.memo;
-            // VipId carries the supplier number in this sheet.
-            master.supcust_no = dto.VipId;
-            master.is_internal = "0";
-            // A new sheet always starts as not approved.
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
-            master.com_flag = "0";
-            master.time_stamp = dto.time_stamp;
-
-            // The sheet number is taken from the RV sequence of the logged-in branch before the
-            // master is saved.
-            master.sheet_no = _sheetNoSrv.GetSheetNo("RV", branchNo);
-            master.trans_no = "RV";
-            master.branch_flag = branchNo;
-            master.create_date = DateTime.Now;
-            // other2 stores the branch chosen on the sheet, while branch_flag holds the login
-            // branch.
-            master.other2 = dto.branch_no;
-            master.create_operid = dto.oper_id;
-            master.pay_way = dto.pay_way;
-            return master;
-        }
-
         protected override void DealNewReturnMasterDTO(RVMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
         {
             mstDTO.sheet_no = master.sheet_no;
@@ -397,55 +353,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             mstDTO.pay_way = master.pay_way;
             // VipId is read back from supcust_no so the client sees the stored supplier.
             mstDTO.VipId = master.supcust_no;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(RVMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override t_fm_recpay_master CreateUpdateMaster(RVMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_fm_recpay_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_flag = branchNo;
-            master.memo = dto.memo;
-            master.supcust_no = dto.VipId;
-            master.pay_way = dto.pay_way;
-            master.oper_date = dto.oper_date;
-            master.oper_id = dto.oper_id;
-            master.time_stamp = dto.time_stamp;
-            // Every update puts the sheet back to not approved.
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.other2 = dto.branch_no;
-            return master;
-        }
-
-        protected override t_fm_recpay_detail CreateDetail(string sheetNo, RVDetailDTO dto)
-        {
-            var detail = new t_fm_recpay_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                voucher_no = dto.voucher_no,
-                discount = dto.discount,
-                sheet_amt = dto.sheet_amt,
-                sheet_amt_native = dto.sheet_amt_native,
-                other1 = dto.memo,
-                other2 = dto.other2,
-                other3 = dto.other3,
-                chr_selected = dto.chr_selected,
-                other_amt = dto.other_amt,
-                num1 = dto.num1,
-                num2 = dto.num2
-            };
-            return detail;
         }
 
         protected override List<System.Linq.Expressions.Expression<Func<t_fm_recpay_detail, object>>> GetDetailUpdateProperties()
@@ -477,35 +384,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.sheet_amt = sum;
         }
 
-        protected override t_fm_recpay_master CreateApproveMaster(RVMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            var master = new t_fm_recpay_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_flag = branchNo;
-            master.pay_way = dto.pay_way;
-            master.supcust_no = dto.VipId;
-            master.time_stamp = dto.time_stamp;
-            // The approver is the current operator, not a value from the DTO.
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-            master.other2 = dto.branch_no;
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(RVMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            // The returned approver is the caller, matching what CreateApproveMaster wrote.
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
     }
 
     public class RVMasterDTO : BaseSheetMasterDTO

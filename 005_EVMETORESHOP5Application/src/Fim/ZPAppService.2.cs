@@ -14,27 +14,13 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// <summary>
     /// 专配配送付款 - Application层
     /// </summary>
-    public class ZPAppService : BaseSheetAppService<ZPMasterDTO, ZPDetailDTO, ZPOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class ZPAppService : BaseSheetAppService<ZPMasterDTO, ZPDetailDTO, ZPOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
     {
         #region ✨ 成员 ✨
-
-        /// <summary>
-        /// 单据编号Service
-        /// </summary>
-        private ISheetNoService _sheetNoSrv;
 
         #endregion ✨ 成员 ✨
 
         #region ✨ 构造 ✨
-
-        /// <summary>
-        /// 构造
-        /// </summary>
-        public ZPAppService()
-            : base(new ZPValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
-        }
 
         #endregion
 
@@ -130,39 +116,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.sheet_amt = sum;
         }
 
-        protected override t_fm_recpay_master CreateNewMaster(ZPMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            // A null DTO gives no master. The sheet number is drawn from the "ZP" series for this
-            // branch. The branch is stored in both branch_flag and other2.
-            var master = new t_fm_recpay_master
-            {
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-
-                is_internal = "0",//是否内部结款 0-否 1-是
-
-                approve_flag = ApproveFlag.NotApproved,//审核标志
-                oper_date = DateTime.Now,//制单时间
-                oper_id = dto.oper_id,//制单人
-
-                com_flag = "0",//是否完全配货 0=否  1=完全配货
-
-                time_stamp = dto.time_stamp,//时间戳
-                sheet_no = _sheetNoSrv.GetSheetNo("ZP", branchNo),//单据编号
-                trans_no = "ZP",//业务编号
-                branch_flag = branchNo,//门店编号  
-                create_date = DateTime.Now,
-                other2 = branchNo,
-                create_operid = dto.oper_id,
-                pay_way = dto.pay_way
-            };
-
-            return master;
-        }
-
         protected override void DealNewReturnMasterDTO(ZPMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
         {
             //处理新建时返回的DTO
@@ -196,65 +149,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             mstDTO.print_num = master.print_num;
         }
 
-        protected override t_fm_recpay_master CreateUpdateMaster(ZPMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_fm_recpay_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_flag = branchNo,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                pay_way = dto.pay_way,
-
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-
-            };
-            return master;
-        }
-
-        /// <summary>
-        /// 创建业务明细实体
-        /// </summary>
-        /// <param name="sheetNo">单据编号</param>
-        /// <param name="dto">业务明细DTO</param>
-        /// <returns>业务明细实体</returns>
-        protected override t_fm_recpay_detail CreateDetail(string sheetNo, ZPDetailDTO dto)
-        {
-            var detail = new t_fm_recpay_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                voucher_no = dto.voucher_no,
-                discount = dto.discount,
-                sheet_amt = dto.sheet_amt,
-                sheet_amt_native = dto.sheet_amt,
-                other1 = dto.memo,
-                other2 = dto.other2,
-                other3 = dto.other3,
-                chr_selected = dto.chr_selected,
-                other_amt = dto.other_amt,
-                num1 = dto.num1,
-                num2 = dto.num2,
-            };
-
-            return detail;
-        }
-
-        protected override List<Expression<Func<t_fm_recpay_detail, object>>> GetDetailUpdateProperties()
-        {
-            // For details, only the two amounts and the memo in other1 are listed for update.
-            return new List<Expression<Func<t_fm_recpay_detail, object>>>
-            {
-                (e => e.sheet_amt),
-                (e => e.sheet_amt_native),
-                (e => e.other1),
-            };
-        }
-
         /// <summary>
         /// sheet_amt is listed so the total rebuilt in BeforeUpdateSave is part of the update.
         /// </summary>
@@ -284,37 +178,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 sum = sum + item.sheet_amt;
             }
             master.sheet_amt = sum;
-        }
-
-        protected override t_fm_recpay_master CreateApproveMaster(ZPMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            var master = new t_fm_recpay_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_flag = dto.branch_flag,
-                pay_way = dto.pay_way,
-                supcust_no = dto.sup_no,
-
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(ZPMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            // The approver is taken from the current operator, not from the master.
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
     /// 付款对象
     /// </summary>
     /// 
-    public class ZPAppService : BaseSheetAppService<ZPMasterDTO, ZPDetailDTO, ZPOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
+    public partial class ZPAppService : BaseSheetAppService<ZPMasterDTO, ZPDetailDTO, ZPOrderDTO, t_fm_recpay_master, t_fm_recpay_detail>
     {
 
         /// <summary>
@@ -31,39 +31,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
         {
 
             _sheetNoSrv = new SheetNoService();
-        }
-
-        protected override ZPMasterDTO GetMasterDTO(t_fm_recpay_master master)
-        {
-            // No field of the master is copied here; the master DTO returned after a save is
-            // filled only by the Deal*ReturnMasterDTO hooks.
-            return new ZPMasterDTO();
-        }
-
-        public override List<ZPDetailDTO> GetFooterDTO(List<ZPDetailDTO> details)
-        {
-            // No footer rows are produced; the result is always an empty list, never null.
-            return new List<ZPDetailDTO>();
-        }
-
-        protected override void BeforeNewSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, string operId, string branchNo)
-        {
-            // The base step runs first, so the line currency and the total below are set after it
-            // and are not overwritten by it.
-            base.BeforeNewSave(master, details, operId, branchNo);
-
-            // The total starts at 0 rather than null, and a null line amount counts as 0, so the
-            // sum is never null. For example, lines of 100, null and 25.5 give 125.5.
-            decimal? sheet_amt = 0;
-            foreach (t_fm_recpay_detail item in details)
-            {
-                // Each line takes the sheet's pay_way as its coin_no, so all lines of a sheet
-                // share one payment way.
-                item.coin_no = master.pay_way;
-                sheet_amt += item.sheet_amt ?? 0;
-            }
-            // Replaces any total the master carried; a sheet with no lines gets 0.
-            master.sheet_amt = sheet_amt;
         }
 
         protected override t_fm_recpay_master CreateNewMaster(ZPMasterDTO dto, string operId, string branchNo)
@@ -96,27 +63,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return mst;
         }
 
-        protected override void DealNewReturnMasterDTO(ZPMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.pay_way = master.pay_way;
-            mstDTO.sup_no = master.supcust_no;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(ZPMasterDTO mstDTO, t_fm_recpay_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
         protected override t_fm_recpay_master CreateUpdateMaster(ZPMasterDTO dto, string operId, string branchNo)
         {
             // Only the fields below are set on this new object; every other column keeps its
@@ -171,21 +117,6 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 (e => e.sheet_amt_native),
                  (e => e.other1)
             };
-        }
-        protected override void BeforeUpdateSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, List<t_fm_recpay_detail> addedDetails, List<t_fm_recpay_detail> deletedDetails, List<t_fm_recpay_detail> updatedDetails, string operId, string branchNo)
-        {
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-
-            // The total is recomputed over the whole details list, replacing the stored master
-            // amount.
-            decimal? sheet_amt = 0;
-            foreach (t_fm_recpay_detail item in details)
-            {
-                // As on a new save, every line takes the sheet's pay_way as its coin_no.
-                item.coin_no = master.pay_way;
-                sheet_amt += item.sheet_amt;
-            }
-            master.sheet_amt = sheet_amt;
         }
 
         protected override t_fm_recpay_master CreateApproveMaster(ZPMasterDTO dto, string operId, string branchNo)
@@ -297,7 +228,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         /// </summary>
         public string confirm_manName { get; set; }
 
-        [Newtonsoft.Json.JsonConverter(typeof(Common.EvmetorDateTimeConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDateTimeConverter))]
         public DateTime? work_date { get; set; }
 
         public string pay_way { get; set; }
@@ -312,10 +243,10 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public bool approved { get; set; }
         public string branch_name { get; set; }
 
-        [Newtonsoft.Json.JsonConverter(typeof(Common.EvmetorDecimalConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDecimalConverter))]
         public decimal? sheet_amt { get; set; }
         public string oper_name { get; set; }
-        [Newtonsoft.Json.JsonConverter(typeof(Common.EvmetorDateTimeConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDateTimeConverter))]
         public DateTime? oper_date { get; set; }
         public string confirm_manName { get; set; }
         public string memo { get; set; }

@@ -1,6 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using Evmetor.Common;
-using Evmetor.Common.DTO;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Base.Contract;
 using EVMETOR.ESHOP5.Domain.Report.Contract;
@@ -13,26 +11,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
     /// <summary>
     /// 图表-实时销售
     /// </summary>
-    public class MChartTodaySalesDTO : BasePhoneReportDTO
+    public partial class MChartTodaySalesDTO : BasePhoneReportDTO
     {
-        /// <summary>
-        /// 合计金额
-        /// </summary>
-        public decimal? sum_amt
-        {
-            get
-            {
-                // Each null part counts as zero, so sum_amt is never null, even when every part is
-                // null. Example: sale_amt 100, profit_amt null and czcz_amt 50 give 150.
-                // profit_amt is part of the total here.
-                return (this.sale_amt ?? 0)
-                    + (this.profit_amt ?? 0)
-                    + (this.czcz_amt ?? 0)
-                    + (this.xmcz_amt ?? 0)
-                    + (this.qb_amt ?? 0)
-                    + (this.jc_amt ?? 0);
-            }
-        }
 
         /// <summary>
         /// 销售金额

@@ -3,7 +3,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {
-    public class MChartTodaySalesDTO : BasePhoneReportDTO
+    public partial class MChartTodaySalesDTO : BasePhoneReportDTO
     {
         /// <summary>
         /// Null parts count as 0, so the sum is never null. For example, sale 100, qb null and jc 5
@@ -20,12 +20,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     (jc_amt.HasValue ? jc_amt.Value : 0);
             } 
         }
-        public decimal? sale_amt { get; set; }
-        public decimal? profit_amt { get; set; }
-        public decimal? czcz_amt { get; set; }
-        public decimal? xmcz_amt { get; set; }
-        public decimal? qb_amt { get; set; }
-        public decimal? jc_amt { get; set; }
      
 
  

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
     /// <summary>
     /// 按月销售统计
     /// </summary>
-    public class MMRptMonthSaleSumAppservice : BasePhoneReportAppService<MRptMonthSaleSumDTO>
+    public partial class MMRptMonthSaleSumAppservice : BasePhoneReportAppService<MRptMonthSaleSumDTO>
     {
         #region 实现基类抽象方法
 
@@ -260,15 +260,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 sqlParams.Add(new SqlParameter("@branch_no", (conditions["branch_no"].ToObject<string>().Trim() + "%")) { SqlDbType = SqlDbType.VarChar, Size = 8 });          
             }           
             return sqlParams;
-        }
-
-        /// <summary>
-        /// 默认排序
-        /// </summary>
-        /// <returns>排序文本</returns>
-        protected override string GetDefaultSort()
-        {
-            return string.Empty;
         }
 
         #endregion

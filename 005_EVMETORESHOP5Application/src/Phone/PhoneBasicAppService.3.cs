@@ -4,7 +4,7 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core.Extension;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Data.SqlClient;
 using System.Linq;
@@ -13,7 +13,7 @@ using System.Text.RegularExpressions;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {
-    public class PhoneBasicAppService : BaseAppService
+    public partial class PhoneBasicAppService : BaseAppService
     {
         #region 购货单位
         /// <summary>

@@ -9,7 +9,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {
-    public class PhoneBasicAppService: BaseAppService
+    public partial class PhoneBasicAppService: BaseAppService
     {
         /// <summary>
         /// 商品转正式档

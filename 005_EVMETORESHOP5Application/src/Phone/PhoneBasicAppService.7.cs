@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Extensions;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Resources;
 using System.Data;
 using System.Data.SqlTypes;
 using System.Data.Entity;
@@ -163,34 +162,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
         public bool SaveMenuPersonal(List<MMenuPersonalDTO> dtos, ref string err)
         {
             return false;
-        }
-        public List<MMenuPersonalDTO> QueryMenuPersonal()
-        {
-            return null;
-        }
-
-        public string CreateItemNo_WeightNo()
-        {
-            // Tries 00000, 00001 and so on, returning the first five-digit numeric item_no not yet
-            // used. If 00000 and 00001 exist, it returns "00002". If every candidate is taken, no
-            // row is selected and the method returns null.
-            string sql = @"DECLARE @i INT
-                            DECLARE @itemno VARCHAR(50)
-                            SET @i=0
-                            WHILE @i<99999
-                            BEGIN
-                            SET @itemno=RIGHT('00000'+CAST(@i  AS varchar(50)),5) 
-                            IF EXISTS(SELECT * FROM t_bd_item_info WHERE LEN(item_no)=5 AND ISNUMERIC(item_no)=1 AND item_no=@itemno)
-                            SET @i=@i+1
-                            ELSE
-                            BEGIN
-                            select @itemno 
-                            RETURN
-                            end
-                            end";
-
-            var b = Repository.Database.SqlQuery<string>(sql).FirstOrDefault();
-            return b;
         }
 
         /// <summary>

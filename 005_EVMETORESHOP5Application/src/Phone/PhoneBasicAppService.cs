@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {
@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
     /// five-digit number for weighed goods, and generating product numbers from stored rules and
     /// counters.
     /// </summary>
-    public class PhoneBasicAppService : BaseAppService
+    public partial class PhoneBasicAppService : BaseAppService
     {
         /// <summary>
         /// Returns false with err filled on any refusal; err is appended to, so the caller should
@@ -162,11 +162,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
             }
         }
 
-        public bool SaveMenuPersonal(List<MMenuPersonalDTO> dtos, ref string err)
-        {
-            return false;
-        }
-
         public List<MMenuPersonalDTO> QueryMenuPersonal()
         {
             return null;
@@ -198,11 +193,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
                             end";
             string itemno = Repository.Database.SqlQuery<string>(sql.ToString()).FirstOrDefault();
             return itemno;
-        }
-
-        string GetSystemValByVarId(string varId, string defaultVal = null)
-        {
-            return ConfigManager.GetDBConfig<string>(varId, defaultVal);
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
         public decimal? rate { get; set; }
     }
 
-    public class RptSaleManPerAnalysisAppservice : BasePhoneReportAppService<RptSaleManPerAnalysisDTO>
+    public partial class RptSaleManPerAnalysisAppservice : BasePhoneReportAppService<RptSaleManPerAnalysisDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, 
                             string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -276,10 +276,6 @@ FROM    (
             return paramList;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return string.Empty;
-        }
     }
     #endregion
 
@@ -297,7 +293,7 @@ FROM    (
         public decimal? sale_amt { get; set; }
     }
 
-    public class RptSaleQueryByItemAppservice : BasePhoneReportAppService<RptSaleQueryByItemDTO>
+    public partial class RptSaleQueryByItemAppservice : BasePhoneReportAppService<RptSaleQueryByItemDTO>
     {
         private static readonly string[] SortFields = { "item_no", "item_name", "sale_qty", "sale_amt", "so_qty", "so_amt", "avg_cost_amt", "avg_profit_amt", "avg_rate" };
 
@@ -453,81 +449,6 @@ from (
             return executeSql;
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
-        {
-
-            DateTime? nowtime = DateTime.Now;
-            List<SqlParameter> paramList = new List<SqlParameter>();
-            if (conditions.ContainsKey("flag") && !string.IsNullOrEmpty(conditions["flag"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@flag", conditions["flag"].ToObject<string>().Trim() ?? ""));
-            }
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? begintimenn = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime begintime = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (begintimenn.HasValue)
-                {
-                    begintime = begintimenn.Value;
-                }
-                paramList.Add(new SqlParameter("@beginDate", begintime) { SqlDbType = System.Data.SqlDbType.DateTime });
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endtiem = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endtiem.HasValue)
-                {
-                    if (DateTime.Compare(endtiem.Value, DateTime.Now) >= 0)
-                    {
-                        if (nowtime != null)
-                        {
-                            endTime = nowtime.Value;
-                        }
-                    }
-                    else
-                    {
-                        if (endtiem.Value.TimeOfDay.Ticks > 0)
-                        {
-                            endTime = endtiem.Value;
-                        }
-                        else
-                        {
-                            endTime = endtiem.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                        }
-                    }
-
-                }
-                paramList.Add(new SqlParameter("@endDate", endTime) { SqlDbType = System.Data.SqlDbType.DateTime });
-            }
-
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
-            }
-            else
-            {
-                paramList.Add(new SqlParameter("@branch_no", "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-
-            if (conditions.ContainsKey("search") && !string.IsNullOrEmpty(conditions["search"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@search", '%' + conditions["search"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            return paramList;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return string.Empty;
-        }
     }
     #endregion
 }

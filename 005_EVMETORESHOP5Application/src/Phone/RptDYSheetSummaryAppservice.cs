@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using Evmetor.Payments;
-using EvmetorPayCore;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Caching;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {
@@ -302,12 +301,5 @@ namespace EVMETOR.ESHOP5.Application.Phone
         {
             return string.Empty;
         }
-    }
-    public class RptSaleManCreateVipAnalysisDTO : BasePhoneReportDTO
-    {
-         public string code_name { get; set; }
-         public string branch_name { get; set; }
-         public string sale_man { get; set; }
-         public int? vip_nums { get; set; }
     }
 }

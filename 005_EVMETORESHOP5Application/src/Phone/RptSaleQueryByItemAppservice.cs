@@ -4,14 +4,13 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Caching;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {
     /// <summary>
     /// Sales by item. The parameters feed the query text from the base class.
     /// </summary>
-    public class RptSaleQueryByItemAppservice : BasePhoneReportAppService<RptSaleQueryByItemDTO>
+    public partial class RptSaleQueryByItemAppservice : BasePhoneReportAppService<RptSaleQueryByItemDTO>
     {
         /// <summary>
         /// 获取参数
@@ -104,14 +103,5 @@ namespace EVMETOR.ESHOP5.Application.Phone
         {
             return string.Empty;
         }
-    }
-    public class RptSaleQueryByItemDTO : BasePhoneReportDTO
-    {
-
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public decimal? sale_qty { get; set; }
-        public decimal? sale_amt { get; set; }
-
     }
 }

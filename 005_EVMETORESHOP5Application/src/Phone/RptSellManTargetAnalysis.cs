@@ -353,149 +353,16 @@ namespace EVMETOR.ESHOP5.Application.Phone
     #endregion
 
     #region 品类销售统计
-    public class RptProfitQueryForClsAppService :BasePhoneReportAppService<RptProfitQueryForClsDTO>
-    {
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
-        {
-            var listParam = new List<SqlParameter>();
-            //////查询条件
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Only the first four characters of the branch number are used as a prefix. Input
-                // shorter than four characters makes Substring throw.
-                listParam.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim().Substring(0,4) + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
-            }
-          
-            return listParam;
-        }
-
-
-        protected override string GetDefaultSort()
-        {
-            return string.Empty;
-        }
-    }
-
-    public class RptProfitQueryForClsDTO : BasePhoneReportDTO
-    {
-        public string item_clsname { get; set; }
-        public decimal? so_qty { get; set; }
-        public decimal? so_amt { get; set; }
-        public decimal? avg_cost_amt { get; set; }
-        public decimal? avg_profit_amt { get; set; }
-        public decimal? profit_rate { get; set; }
-    }
     #endregion
 
     #region  库存品类统计表
-    public class RptStockQueryForClsAppService : BasePhoneReportAppService<RptStockQueryForClsDTO>
-    {
-        /// <summary>
-        /// Totals that are shown along with the paged rows.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(stock_amt) as stock_amt,SUM(stock_qty) AS stock_qty";
-        }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
-        {
-            var listParam = new List<SqlParameter>();
-            //////查询条件
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // Category numbers match by prefix, so a parent category includes its children.
-                listParam.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.NVarChar, Size = 20 });
-            }
-            if (conditions.ContainsKey("season") && !string.IsNullOrEmpty(conditions["season"].ToObject<string>().Trim()))
-            {
-                // Season and brand match exactly, with no wildcard.
-                listParam.Add(new SqlParameter("@season", conditions["season"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.NVarChar, Size = 20});
-            }
-            if (conditions.ContainsKey("brand") && !string.IsNullOrEmpty(conditions["brand"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@brand", conditions["brand"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.NVarChar, Size = 20 });
-            }
-            return listParam;
-        }
-
-
-        protected override string GetDefaultSort()
-        {
-            // The categories holding the most stock value are listed first.
-            return "stock_amt desc";
-        }
-    }
-
-    public class RptStockQueryForClsDTO : BasePhoneReportDTO
-    {
-        public string item_clsname { get; set; }
-
-        public decimal? stock_qty { get; set; }
-        public decimal? stock_amt { get; set; }
-    }
     #endregion
 
     #region 商品款号重码排查表 
-    public class RptStockQueryForItemBarcodeAppservice :BasePhoneReportAppService<RptStockQueryForItemBarcodeDTO>
+    public partial class RptStockQueryForItemBarcodeAppservice :BasePhoneReportAppService<RptStockQueryForItemBarcodeDTO>
     {
-        /// <summary>
-        /// Totals of quantity and value over all matching rows.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(stock_qty) as stock_qty,SUM(stock_amt) as stock_amt";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
-        {
-            var listParam = new List<SqlParameter>();
-            //////查询条件
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
-            }
-
-            if (conditions.ContainsKey("search") && !string.IsNullOrEmpty(conditions["search"].ToObject<string>().Trim()))
-            {
-                // Contains match on the search text.
-                listParam.Add(new SqlParameter("@search", '%' + conditions["search"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-
-
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                // Branch class, size and color match exactly.
-                listParam.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            if (conditions.ContainsKey("size") && !string.IsNullOrEmpty(conditions["size"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@size", conditions["size"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            if (conditions.ContainsKey("color") && !string.IsNullOrEmpty(conditions["color"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@color", conditions["color"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // Category, brand and supplier match by prefix.
-                listParam.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            return listParam;
-        }
 
 
         protected override string GetDefaultSort()
@@ -505,101 +372,12 @@ namespace EVMETOR.ESHOP5.Application.Phone
         }
     }
 
-    public class RptStockQueryForItemBarcodeDTO : BasePhoneReportDTO
-    {
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public decimal? stock_qty { get; set; }
-        public decimal? stock_amt { get; set; }
-        public decimal? price { get; set; }
-        public decimal? sale_price { get; set; }
-        public string item_barcode { get; set; }
-        public string size_id { get; set; }
-        public string size_name { get; set; }
-        public string color_id { get; set; }
-        public string color_name { get; set; }
-    }
     #endregion
 
-    public class RptStockQueryForItemAppservice :BasePhoneReportAppService<RptStockQueryForItemDTO>
-    {
-        /// <summary>
-        /// Totals of quantity and value over all matching rows.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(stock_qty) as stock_qty,SUM(stock_amt) as stock_amt";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
-        {
-            var listParam = new List<SqlParameter>();
-            //////查询条件
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
-            }
-            if (conditions.ContainsKey("search") && !string.IsNullOrEmpty(conditions["search"].ToObject<string>().Trim()))
-            {
-                // Contains match on the search text.
-                listParam.Add(new SqlParameter("@search", '%' + conditions["search"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // Category, brand and supplier match by prefix.
-                listParam.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 50 });
-            }
-            return listParam;
-        }
-
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no ASC";
-        }
-    }
-
     #region 款号库存数量统计详情 
-    public class RptStockQueryForItemDetailAppService :BasePhoneReportAppService<RptStockQueryForItemDetailDTO>
+
+    public partial class RptStockQueryForItemDetailDTO : BasePhoneReportDTO
     {
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
-        {
-           
-            var listParam = new List<SqlParameter>();
-            //////查询条件
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                // Exact item number. Without it, no item filter parameter is passed.
-                listParam.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 40 });
-            }
-          
-            return listParam;
-        }
-
-
-        protected override string GetDefaultSort()
-        {
-            // Lowest stock comes first.
-            return "stock_qty ASC";
-        }
-    }
-
-    public class RptStockQueryForItemDetailDTO : BasePhoneReportDTO
-    {
-        public string item_no { get; set; }
         public string item_name { get; set; }
         public string item_subno { get; set; }
         public string branch_no { get; set; }
@@ -616,36 +394,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
         public string item_picture { get; set; }
     }
 
-    public class RptStockQueryForItemBarcodeDetailAppService : BasePhoneReportAppService<RptStockQueryForItemBarcodeDetailDTO>
+    public partial class RptStockQueryForItemBarcodeDetailDTO : BasePhoneReportDTO
     {
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
-        {
-
-            var listParam = new List<SqlParameter>();
-            //////查询条件
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                // Exact item number and barcode. Each one is added only when it is sent.
-                listParam.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 40 });
-            }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                listParam.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 40 });
-            }
-            return listParam;
-        }
-
-
-        protected override string GetDefaultSort()
-        {
-            // Lowest stock comes first.
-            return "stock_qty ASC";
-        }
-    }
-    public class RptStockQueryForItemBarcodeDetailDTO : BasePhoneReportDTO
-    {
-        public string item_no { get; set; }
         public string item_barcode { get; set; }
         public string size_name { get; set; }
         public string color_name { get; set; }

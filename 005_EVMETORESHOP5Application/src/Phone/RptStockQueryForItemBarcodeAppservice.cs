@@ -10,7 +10,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using UTILITYLIB;
 namespace EVMETOR.ESHOP5.Application.Phone
 {
     /// <summary>
@@ -18,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
     /// GetSqlString needs its parameter added under the same condition in GetParams, or the query
     /// names an undeclared parameter.
     /// </summary>
-    public class RptStockQueryForItemBarcodeAppservice : BasePhoneReportAppService<RptStockQueryForItemBarcodeDTO>
+    public partial class RptStockQueryForItemBarcodeAppservice : BasePhoneReportAppService<RptStockQueryForItemBarcodeDTO>
     {
         #region 生成SQL
         /// <summary>
@@ -291,10 +290,6 @@ i.unit_no,i.item_size,i.item_clsno,i.item_brand,i.item_subname,i.purchase_spec,i
         }
 
 
-        protected override string GetDefaultSort()
-        {
-            return "item_no ASC";
-        }
         #endregion
     }
 }

@@ -260,30 +260,13 @@ group by s.item_no, s.item_barcode,i.item_name,i.item_subno,b.branch_no,b.branch
     /// <summary>
     /// 商品条码库存详细查询查询DTO
     /// </summary>
-    public class RptStockQueryForItemBarcodeDetailDTO : BasePhoneReportDTO
+    public partial class RptStockQueryForItemBarcodeDetailDTO : BasePhoneReportDTO
     {
         /// <summary>
         /// Each property is named after a column alias in the query. Prices and limits are nullable
         /// because they come from left joins and may be NULL.
         /// </summary>
         public string item_no { get; set; }
-        public string item_barcode { get; set; }
-        public string size_name { get; set; }
-        public string color_name { get; set; }
-        public string item_name { get; set; }
-        public string item_subno { get; set; }
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public decimal? week_sale_qty { get; set; }
-        public decimal? month_sale_qty { get; set; }
-        public decimal? price { get; set; }
-        public decimal? sale_price { get; set; }
-        public decimal? base_price { get; set; }
-        public decimal? min_qty { get; set; }
-        public decimal? max_qty { get; set; }
-        public decimal? stock_amt { get; set; }
-        public decimal? stock_qty { get; set; }
-        public string item_picture { get; set; }
     }
     #endregion
 }

@@ -4,7 +4,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
     /// Stock row at item level, carrying the supplier name. Quantities and prices are nullable, so
     /// a missing value stays null instead of reading as zero.
     /// </summary>
-    public class RptStockQueryForItemDTO: Core.BasePhoneReportDTO
+    public partial class RptStockQueryForItemDTO: Core.BasePhoneReportDTO
     {
         /// <summary>
         /// 商品编码
@@ -30,9 +30,5 @@ namespace EVMETOR.ESHOP5.Application.Phone
         /// 销售价
         /// </summary>
         public decimal? sale_price { get; set; }
-        /// <summary>
-        /// 供应商
-        /// </summary>
-        public string supcust_name { get; set; }
     }
 }

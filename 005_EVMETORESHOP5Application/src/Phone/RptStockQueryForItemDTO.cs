@@ -12,14 +12,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
     /// Report row for stock by item. Quantities and amounts are nullable, so a row can carry an
     /// item with no stock or price data.
     /// </summary>
-    public class RptStockQueryForItemDTO : BasePhoneReportDTO
+    public partial class RptStockQueryForItemDTO : BasePhoneReportDTO
     {
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public decimal? stock_qty { get; set; }
-        public decimal? stock_amt { get; set; }
-        public decimal? price { get; set; }
-        public decimal? sale_price { get; set; }
         /// <summary>
         /// Supplier or customer name shown next to the item.
         /// </summary>

@@ -228,27 +228,13 @@ group by i.item_no,i.item_name,i.item_subno,b.branch_no,b.branch_name,si.price,s
     /// <summary>
     /// 商品库存详细查询查询DTO
     /// </summary>
-    public class RptStockQueryForItemDetailDTO : BasePhoneReportDTO
+    public partial class RptStockQueryForItemDetailDTO : BasePhoneReportDTO
     {
         /// <summary>
         /// Each property is named after a column alias in the query. The numeric fields are
         /// nullable because price and limit columns come from left joins.
         /// </summary>
         public string item_no { get; set; }
-        public string item_name { get; set; }
-        public string item_subno { get; set; }
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public decimal? week_sale_qty { get; set; }
-        public decimal? month_sale_qty { get; set; }
-        public decimal? price { get; set; }
-        public decimal? sale_price { get; set; }
-        public decimal? base_price { get; set; }
-        public decimal? min_qty { get; set; }
-        public decimal? max_qty { get; set; }
-        public decimal? stock_amt { get; set; }
-        public decimal? stock_qty { get; set; }
-        public string item_picture { get; set; }
     }
     #endregion
 }

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
     /// <summary>
     /// VIP销售排行分析
     /// </summary>
-    public class RptVipSaleRankAnalysisAppservice : BasePhoneReportAppService<RptVipSaleRankAnalysisDTO>
+    public partial class RptVipSaleRankAnalysisAppservice : BasePhoneReportAppService<RptVipSaleRankAnalysisDTO>
     {
 
         #region override
@@ -237,14 +237,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 });
             }
             return sqlParams;
-        }
-
-        /// <summary>
-        /// Empty on purpose: each rank query already orders by sale_money descending.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "";
         }
 
         #endregion

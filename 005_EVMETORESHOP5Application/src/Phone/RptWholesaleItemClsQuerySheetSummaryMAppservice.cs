@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Common.Extentions;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// default sort and the parameters, one row per branch, item, plan, price pair and promotion
     /// type.
     /// </summary>
-    public class RptPromotionSumQueryAppService : BaseReportAppService<RptPromotionSumQueryDTO>
+    public partial class RptPromotionSumQueryAppService : BaseReportAppService<RptPromotionSumQueryDTO>
     {
         /// <summary>
         /// The result is the select below with {0} replaced by the WHERE conditions followed by the
@@ -287,93 +287,5 @@ namespace EVMETOR.ESHOP5.Application.Prc
             return sumSql;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "branch_no asc,item_no asc";
-        }
-
-        /// <summary>
-        /// Each parameter is added exactly when GetSqlString emits its clause. Both methods must
-        /// read the same keys with the same trim test.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> ret = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // If the value converts to null, 1900-01-01 is used, which leaves the lower bound
-                // open.
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                var dBegin = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    dBegin = beginDate.Value;
-                }
-                ret.Add(new SqlParameter("@beginDate", dBegin));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                // If the value converts to null, 9999-01-01 is used, which leaves the upper bound
-                // open.
-                var dEnd = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    //结束日期为今日，使用系统日期作为结束日期
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        dEnd = time.Value;
-                    }
-                    //按天查询
-                    else
-                    {
-                        // A date at midnight becomes 23:59:59 of the same day. Any time part of
-                        // the input is added on top.
-                        dEnd = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);//结束日期时分秒为最大值
-                    }
-
-                }
-                ret.Add(new SqlParameter("@endDate", dEnd));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The input is trimmed and "%" is appended for a prefix match. Any % or _ in the
-                // input keeps its LIKE meaning.
-                ret.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("plan_no") && !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
-            {
-                ret.Add(new SqlParameter("@plan_no", conditions["plan_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                ret.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                ret.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                ret.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                ret.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                ret.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-            return ret;
-        }
     }
 }

@@ -20,19 +20,8 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// <summary>
     /// 优惠分析明细
     /// </summary>
-    public class RptPromotionSumQueryAppService : BaseReportAppService<RptPromotionSumQueryDTO>
+    public partial class RptPromotionSumQueryAppService : BaseReportAppService<RptPromotionSumQueryDTO>
     {
-        /// <summary>
-        /// 列SQL字符串
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // Each figure is summed per group, so these columns must be additive; unit prices are
-            // left out here because summing them would be meaningless.
-            return @"SUM(sale_qnty) AS sale_qnty,SUM(sale_money) AS sale_money,SUM(pre_amt) AS pre_amt,
-                     SUM(send_amt) AS send_amt  ";
-        }
         /// <summary>
         /// 默认排序
         /// </summary>
@@ -129,73 +118,9 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// <summary>
     /// DTO
     /// </summary>
-    public class RptPromotionSumQueryDTO : BaseReportDTO
+    public partial class RptPromotionSumQueryDTO : BaseReportDTO
     {
         #region 自定义
-        /// <summary>
-        /// 店号
-        /// </summary>
-        public string branch_no { get; set; }
-        /// <summary>
-        /// 店名
-        /// </summary>
-        public string branch_name { get; set; }
-        /// <summary>
-        /// 商品
-        /// </summary>
-        public string item_no { get; set; }
-        /// <summary>
-        /// 从商品
-        /// </summary>
-        public string item_subno { get; set; }
-        /// <summary>
-        /// 方案号
-        /// </summary>
-        public string plan_no { get; set; }
-        /// <summary>
-        /// 商品名称
-        /// </summary>
-        public string item_name { get; set; }
-        /// <summary>
-        /// 数量
-        /// </summary>
-        public decimal? sale_qnty { get; set; }
-        /// <summary>
-        /// 原价
-        /// </summary>
-        public decimal? source_price { get; set; }
-        /// <summary>
-        /// 售价
-        /// </summary>
-        public decimal? sale_price { get; set; }
-        /// <summary>
-        /// 销售金额
-        /// </summary>
-        public decimal? sale_money { get; set; }
-        /// <summary>
-        /// 让利金额
-        /// </summary>
-        public decimal? pre_amt { get; set; }
-        /// <summary>
-        /// 赠送金额
-        /// </summary>
-        public decimal? send_amt { get; set; }
-        /// <summary>
-        /// 商品规格
-        /// </summary>
-        public string spec_name { get; set; }
-        /// <summary>
-        /// 适用范围
-        /// </summary>
-        public string range_name { get; set; }
-        /// <summary>
-        /// 方案内容
-        /// </summary>
-        public string rule_describe { get; set; }
-        /// <summary>
-        /// 柜组
-        /// </summary>
-        public string item_clsno { get; set; }
         /// <summary>
         /// 柜组名称
         /// </summary>
@@ -208,10 +133,6 @@ namespace EVMETOR.ESHOP5.Application.Prc
         /// 品牌名
         /// </summary>
         public string item_brandname { get; set; }
-        /// <summary>
-        /// 扩展1
-        /// </summary>
-        public string pro_code1 { get; set; }
         /// <summary>
         /// 扩展2
         /// </summary>
@@ -235,127 +156,4 @@ namespace EVMETOR.ESHOP5.Application.Prc
         #endregion
     }
 
-    /// <summary>
-    /// 参数
-    /// </summary>
-    public class RptPromotionSumQueryGridColumnCtrl : BaseGridColumnCtrl
-    {
-        #region 6171 参数
-        /// <summary>
-        /// 设置报表栏位属性
-        /// </summary>
-        /// <param name="operId"></param>
-        /// <param name="cols"></param>
-        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
-        {
-            // The base columns are set first; the price and amount columns below are appended only
-            // for operators who hold sell-price rights.
-            base.DealColumnsWithOperRights(operId, cols);
-            OperGrantService operService = new OperGrantService();
-            // source_price and sale_price both use orderIndex 6, so their relative order depends
-            // on how the caller sorts ties.
-            t_sys_grid_column_setting col1 = new t_sys_grid_column_setting()
-            {
-                flag = "RptPromotionSumQuery",
-                field = "source_price",
-                title = "原价",
-                width = 100,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = 6,
-                operId = ""
-            };
-            t_sys_grid_column_setting col2 = new t_sys_grid_column_setting()
-            {
-                flag = "RptPromotionSumQuery",
-                field = "sale_price",
-                title = "售价",
-                width = 100,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = 6,
-                operId = ""
-            };
-            t_sys_grid_column_setting col3 = new t_sys_grid_column_setting()
-            {
-                flag = "RptPromotionSumQuery",
-                field = "sale_money",
-                title = "销售金额",
-                width = 100,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = 7,
-                operId = ""
-            };
-            t_sys_grid_column_setting col4 = new t_sys_grid_column_setting()
-            {
-                flag = "RptPromotionSumQuery",
-                field = "pre_amt",
-                title = "让利金额",
-                width = 100,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = 8,
-                operId = ""
-            };
-            t_sys_grid_column_setting col5 = new t_sys_grid_column_setting()
-            {
-                flag = "RptPromotionSumQuery",
-                field = "send_amt",
-                title = "赠送金额",
-                width = 100,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = 9,
-                operId = ""
-            };
-            // Holding purchase-price rights alone does not reveal these columns; either Sell or
-            // Both is required.
-            List<PriceGrantType> priceRights = operService.GetPriceRights(operId);
-            if (priceRights.Contains(PriceGrantType.Sell) || priceRights.Contains(PriceGrantType.Both))
-            {
-                cols.Add(col1);
-                cols.Add(col2);
-                cols.Add(col3);
-                cols.Add(col4);
-                cols.Add(col5);
-            }
-        }
-        #endregion
-    }
 }

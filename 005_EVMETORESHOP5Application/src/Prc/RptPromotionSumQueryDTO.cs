@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Prc
     /// query. Sums and looked-up names can be null, for example when a left join finds no class,
     /// brand or plan.
     /// </summary>
-    public class RptPromotionSumQueryDTO : BaseReportDTO
+    public partial class RptPromotionSumQueryDTO : BaseReportDTO
     {
         /// <summary>
         /// 机构号
@@ -92,27 +92,11 @@ namespace EVMETOR.ESHOP5.Application.Prc
         /// </summary>
         public string item_clsno { get; set; }
 
-        public string item_clsname { get; set; }
-
-        public string item_brand { get; set; }
-
-        public string item_brandname { get; set; }
-
         /// <summary>
         /// pro_code1 to pro_code6 hold the code names looked up by type S1 to S6, not the raw
         /// codes. Each is null when no code matches.
         /// </summary>
         public string pro_code1 { get; set; }
 
-        public string pro_code2 { get; set; }
-
-        public string pro_code3 { get; set; }
-
-        public string pro_code4 { get; set; }
-
-        public string pro_code5 { get; set; }
-
-        public string pro_code6 { get; set; }
-              
     }
 }

@@ -14,15 +14,9 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public abstract class BasePurchaseReportAppService<TReportDTO> : BaseReportAppService<TReportDTO>
+    public abstract partial class BasePurchaseReportAppService<TReportDTO> : BaseReportAppService<TReportDTO>
         where TReportDTO : BaseReportDTO,new()
     {
-        private IOperGrantService _grantSrv;
-
-        public BasePurchaseReportAppService()
-        {
-            _grantSrv = new OperGrantService();
-        }
 
         protected override string GetGrantBranch(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo,bool notChild=true)
         {
@@ -131,15 +125,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
          return result;
         }
 
-        /// <summary>
-        /// 是否是加盟商的门店
-        /// </summary>
-        /// <param name="branch_no"></param>
-        /// <returns></returns>
-        protected virtual bool IsJiaMengBranch(string branch_no)
-        {
-            // Always false here, so only an override can report a franchise branch.
-            return false;
-        }
     }
 }

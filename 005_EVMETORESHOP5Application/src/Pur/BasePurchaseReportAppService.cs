@@ -11,7 +11,7 @@ using EVMETOR.ESHOP5.Application.Pur;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public abstract class BasePurchaseReportAppService<TReportDTO> : BaseReportAppService<TReportDTO> where TReportDTO : BaseReportDTO,new()
+    public abstract partial class BasePurchaseReportAppService<TReportDTO> : BaseReportAppService<TReportDTO> where TReportDTO : BaseReportDTO,new()
     {
         IOperGrantService _grantSrv;
         public BasePurchaseReportAppService()

@@ -12,7 +12,6 @@ using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Infrastructure.Extensions;
 using System.Linq.Expressions;
 using System.Data.Entity;
 using System.Data;
@@ -23,15 +22,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购促销进价单据 应用服务
     /// </summary>
-    public class PFAppService : PFBusinessAppService<PFMasterDTO, PFDetailDTO, PFOrderDTO,
+    public partial class PFAppService : PFBusinessAppService<PFMasterDTO, PFDetailDTO, PFOrderDTO,
         t_pf_sheet_master, t_pf_sheet_detail>
     {
-        private ISheetNoService _sheetNoSrv;
-        private ISysSettingService _sysSrv;
-        private IOperGrantService _grantSrv;
-        private IPOSetting _poSetSrv;
-        private static bool _isItemExactMatch;
-        private ICache _cache;
 
         /// <summary>
         /// PF 单据头构造函数
@@ -112,16 +105,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #region 商品查询部分
 
         /// <summary>
-        /// 选择商品的表达式，商品进价单启用供应商管制时，过滤掉买手信息与查询的供应商不匹配的单据
-        /// </summary>
-        /// <param name="dicQueryParams">查询参数</param>
-        /// <returns>商品查询的表达式列表</returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
         /// 入口Enter键得到商品后的附加操作 商品进价单需要设置价格 根据供应商选择价格
         /// </summary>
         /// <param name="item">商品信息</param>
@@ -146,47 +129,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// 选择商品的表达式，商品进价单启用供应商管制时，过滤掉买手信息与查询的供应商不匹配的单据
-        /// </summary>
-        /// <param name="dicQueryParams">查询参数</param>
-        /// <returns>商品查询的表达式列表</returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// 选择商品的表达式，商品进价单启用供应商管制时，过滤掉买手信息与查询的供应商不匹配的单据
-        /// </summary>
-        /// <param name="dicQueryParams">查询参数</param>
-        /// <returns>商品查询的表达式列表</returns>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// 根据供应商填充商品信息明细的商品价格
-        /// </summary>
-        /// <param name="items">商品信息明细列表</param>
-        /// <param name="stockNo">库位</param>
-        /// <param name="queryParams">查询参数</param>
-        /// <param name="curOperId">当前操作员编号</param>
-        /// <param name="curBranchNo">当前门店号</param>
-        public override void CompletePriceInfo(List<PFDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var itemNos = items.Select(p => p.item_no).ToList();
-
-            //取得商品进价单中的供应商编号
-            var supNo = queryParams.ContainsKey("supplyNo") ? Convert.ToString(queryParams["supplyNo"]) : "";
-            var priceLst = GetValidPrice(stockNo, supNo, itemNos);
-            // First throws InvalidOperationException when GetValidPrice returns no row for an
-            // item, so every item number in the list must have a price row. When an item has
-            // several rows, the first one returned wins.
-            items.ForEach(p => p.price = priceLst.First(s => s.item_no == p.item_no).price);
-        }
-
-        /// <summary>
         /// 获取所有有效商品的查询
         /// </summary>
         /// <param name="items">商品信息</param>
@@ -202,66 +144,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             items = items.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && e.combine_sta != "1");
 
             return items;
-        }
-
-        /// <summary>
-        /// 校验商品信息
-        /// </summary>
-        /// <param name="items">商品信息</param>
-        /// <param name="itemNo">商品编号</param>
-        /// <param name="validItems">符合条件的商品信息</param>
-        /// <param name="msg">错误信息</param>
-        /// <returns>符合条件的商品记录数</returns>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-
-            var iitems = items ?? new List<InnerItemInfo>();
-
-            if (iitems.Count == 0) //没有找到任何满足条件的商品
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-
-            // Only a single match gets a specific reason for rejection. A single match that passes
-            // these four checks falls through and returns 1.
-            if (iitems.Count == 1)
-            {
-                var tmpItem = iitems.First();
-                if (tmpItem.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-                if (tmpItem.item_stock != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库！", itemNo);
-                    return 0;
-                }
-                if (tmpItem.sale_flag == "3")
-                {
-                    msg = string.Format("商品【{0}】已停购！", itemNo);
-                    return 0;
-                }
-                if (tmpItem.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰！", itemNo);
-                    return 0;
-                }
-            }
-
-            // With several matches, items failing this filter are dropped silently. Unlike the
-            // single-match checks, status is not tested here.
-            validItems = iitems.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && e.item_stock == "1").ToList();
-
-            if (validItems.Count == 0) //没有找到任何满足条件的商品
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-
-            return validItems.Count;
         }
 
         #endregion
@@ -305,23 +187,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         #region 附加商品查询部分 - 导入商品
 
-        /// <summary>
-        /// 更新明细中扫描录入的商品信息
-        /// </summary>
-        /// <param name="d">单条明细</param>
-        protected override void RefreshScanDetailDTO(PFDetailDTO d)
-        { }
-
         #endregion
 
         #region 附加商品查询部分 - 选择框选择商品
-
-        /// <summary>
-        /// 更新明细中选择框录入的商品信息
-        /// </summary>
-        /// <param name="d">单条明细</param>
-        protected override void RefreshItemDTO(PFItemDTO d)
-        { }
 
         #endregion
 
@@ -343,27 +211,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// <param name="detDTO">单条明细</param>
         protected override void RefreshImportDetailDTO(PFDetailDTO detDTO)
         {
-        }
-
-        /// <summary>
-        /// 更新明细中导入的商品信息
-        /// </summary>
-        /// <param name="detDTO">单条明细</param>
-        /// <param name="columnMaps">导入参照数据字段映射</param>
-        /// <param name="importData">导入数据行</param>
-        protected override void RefreshImportDetailDTO(PFDetailDTO detDTO, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            foreach (var columnMap in columnMaps)
-            {
-                // Only a mapping whose dest is "new_price" is used; every other mapped column of
-                // the import row is ignored.
-                switch (columnMap.dest)
-                {
-                    case "new_price"://执行价格
-                        detDTO.new_price = importData[columnMap.source].TryDec();
-                        break;
-                }
-            }
         }
 
         #endregion
@@ -409,55 +256,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         #region 单据商品部分
 
-        /// <summary>
-        /// 将商品信息转换为商品信息DTO
-        /// </summary>
-        /// <param name="item">商品信息</param>
-        /// <returns>商品信息DTO</returns>
-        protected override PFItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            return new PFItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price ?? 0,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                valid_days = item.valid_days,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                stock_qty = item.stock_qty,
-                place_no = item.place_no,
-                place_name = item.place_name
-            };
-        }
-
         #endregion
 
         #region 单据部分
-
-        /// <summary>
-        /// 将商品信息转换为单据内容DTO
-        /// </summary>
-        /// <param name="items">商品信息</param>
-        /// <returns>单据内容DTO列表</returns>
-        protected override List<PFDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
-        {
-            // Always returns an empty list, whatever query is passed in.
-            return new List<PFDetailDTO>();
-        }
 
         /// <summary>
         /// 查询单据的明细信息
@@ -480,44 +281,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             var query = Repository.Query(queryParams, orderLambda, asc, pageIndex, pageSize, out total);
 
             return query;
-        }
-
-        /// <summary>
-        /// 排序表达式
-        /// </summary>
-        /// <param name="order">排序列名称</param>
-        /// <returns>排序表达式</returns>
-        protected Expression<Func<t_pf_sheet_detail, object>> SortExpression(string order)
-        {
-            var parameterExp = Expression.Parameter(typeof(t_pf_sheet_detail));
-
-            Type masterType = typeof(t_pf_sheet_detail);
-
-            // An empty or unknown column name falls back to row_id. The name match against the
-            // property list is case-sensitive.
-            if (string.IsNullOrEmpty(order)) order = "row_id";
-
-            var sortProp = masterType.GetProperties().AsEnumerable()
-                .Select(p => p.Name);
-
-            if (!sortProp.Contains(order.Trim()))
-            {
-                order = "row_id";
-            }
-
-            var mem = Expression.Property(parameterExp, order);
-            var orderProperty = masterType.GetProperty(order);
-            var type = orderProperty.PropertyType;
-
-            // Primitive and Nullable<> properties go through CreateDetailOrderByExpression. A
-            // value-typed member cannot be the body of a lambda returning object without a boxing
-            // conversion, so Expression.Lambda would reject it.
-            if (type.IsPrimitive || (type.IsGenericType && type.GetGenericTypeDefinition().Equals(typeof(Nullable<>))))//int decimal or other struct
-            {
-                return CreateDetailOrderByExpression(order);
-            }
-
-            return Expression.Lambda<Func<t_pf_sheet_detail, object>>(mem, parameterExp);
         }
 
         /// <summary>
@@ -601,41 +364,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// 查询单据的明细信息
-        /// </summary>
-        /// <param name="sheetNo">单据编号</param>
-        /// <param name="pageIndex">当前页索引</param>
-        /// <param name="pageSize">一页多少记录</param>
-        /// <param name="sort">排序名称</param>
-        /// <param name="asc">是否正序</param>
-        /// <param name="total">单据记录数</param>
-        /// <returns>单据内容列表</returns>
-        public override List<PFDetailDTO> GetDetails(string sheetNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo)) throw new ArgumentNullException("sheetNo");
-            // pageIndex may be 0, and pageSize must be positive when given. A null value for
-            // either is passed to the repository query unchanged.
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            List<PFDetailDTO> dtoLst = new List<PFDetailDTO>();
-
-            IQueryable<t_pf_sheet_detail> details = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-
-            List<PFDetailDTO> tDetailDTOLst = GetDetailDTO(details);
-
-            if (tDetailDTOLst != null && tDetailDTOLst.Any()) dtoLst.AddRange(tDetailDTOLst);
-
-            // The page fetched from the database is sorted again in memory by the same column and
-            // direction.
-            dtoLst = OrderByDetailDTOList(dtoLst)(sort)(asc);
-
-            return dtoLst;
-        }
-
-        /// <summary>
         /// 【抽象】生成商品编号文件名称
         /// </summary>
         /// <param name="sheetNo">打印单号</param>
@@ -672,27 +400,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// 根据单号查询明细记录
-        /// </summary>
-        /// <param name="sheetNo">单据编号</param>
-        /// <returns>单据明细集合</returns>
-        public override List<PFDetailDTO> GetDetails(List<string> sheetNo)
-        {
-            // An empty list is accepted and gives an empty result; only null is rejected.
-            if (sheetNo == null) throw new ArgumentNullException("sheetNo");
-
-            List<PFDetailDTO> dtoLst = new List<PFDetailDTO>();
-
-            IQueryable<t_pf_sheet_detail> details = GetInnerDetails(sheetNo);
-
-            List<PFDetailDTO> tDetailDTOLst = GetDetailDTO(details);
-
-            if (tDetailDTOLst != null && tDetailDTOLst.Any()) dtoLst.AddRange(tDetailDTOLst);
-
-            return dtoLst;
-        }
-
-        /// <summary>
         /// 子做单据时的已勾选商品的查询
         /// </summary>
         /// <param name="sheetNo">单据编号</param>
@@ -707,19 +414,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             int total;
             var query = Repository.Query(queryParams, m => m.sheet_no, true, null, null, out total);
             return query;
-        }
-
-        /// <summary>
-        /// 创建单据时获取默认单据明细记录
-        /// </summary>
-        /// <param name="details">明细单据数据传输对象列表</param>
-        /// <returns>明细单据数据传输对象列表</returns>
-        public override List<PFDetailDTO> GetFooterDTO(List<PFDetailDTO> details)
-        {
-            //单据汇总
-            var dtoLst = new List<PFDetailDTO>();
-            // No summary rows are produced for this sheet type, whatever details are passed in.
-            return dtoLst;
         }
 
         /// <summary>
@@ -862,33 +556,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             mstDTO.time_stamp = master.time_stamp;
 
             mstDTO.isApproved = true;
-        }
-
-        /// <summary>
-        /// 转换成商品编号导出数据集
-        /// </summary>
-        /// <param name="sheetNo">单据编号</param>
-        /// <param name="dt">导出数据</param>
-        /// <param name="error">错误信息</param>
-        /// <returns>转换成功与否</returns>
-        public override bool Convert2ItemNoExportDataTable(string sheetNo, DataTable dt, ref string error)
-        {
-            // sheetNo must not be null, since Trim is called before the empty check.
-            if (string.IsNullOrEmpty(sheetNo.Trim())) { error = "导出单据编号获取失败！"; return false; }
-
-            List<t_pf_sheet_detail> masters = GetDetailBySheetNo(sheetNo.Trim());
-
-            if (masters.Count == 0) { error = "没有查询到任何数据！"; return false; }
-
-            // Rows are merged into the caller's table, so rows already present also count toward
-            // the non-empty check below.
-            dt.Merge(
-           masters.Select(d => new ExportItemNoDTO { item_no = d.item_no }).ToDataTable()
-           );
-
-            if (dt.Rows.Count == 0) { error = "没有查询到任何数据！"; return false; }
-
-            return true;
         }
 
         /// <summary>
@@ -1116,18 +783,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// 新增之前
-        /// </summary>
-        /// <param name="master">单据表头</param>
-        /// <param name="details">单据表身</param>
-        /// <param name="operId">操作员Id</param>
-        /// <param name="branchNo">机构编号</param>
-        protected void BeforeNewSave(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo)
-        {
-
-        }
-
-        /// <summary>
         /// 保存新单据
         /// </summary>
         /// <param name="master">单据表头</param>
@@ -1236,19 +891,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// 保存单据之前
-        /// </summary>
-        /// <param name="master">单据表头</param>
-        /// <param name="details">单据表身</param>
-        /// <param name="addedDetails">新添加单据明细</param>
-        /// <param name="deletedDetails">删除单据明细</param>
-        /// <param name="updatedDetails">更新单据明细</param>
-        /// <param name="operId">操作员Id</param>
-        /// <param name="branchNo">机构编号</param>
-        protected void BeforeUpdateSave(t_pf_sheet_master master, List<t_pf_sheet_detail> details, List<t_pf_sheet_detail> addedDetails, List<t_pf_sheet_detail> deletedDetails, List<t_pf_sheet_detail> updatedDetails, string operId, string branchNo)
-        { }
-
-        /// <summary>
         /// 单据中的明细
         /// </summary>
         /// <param name="master">单据表头</param>
@@ -1325,80 +967,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             propertys.Add(e => e.old_price);
             propertys.Add(e => e.new_price);
             return propertys;
-        }
-
-        /// <summary>
-        /// 保存单据后的处理
-        /// </summary>
-        /// <param name="master">单据表头</param>
-        /// <param name="details">单据表身</param>
-        /// <param name="addedDetails">新添加单据明细</param>
-        /// <param name="deletedDetails">删除单据明细</param>
-        /// <param name="updatedDetails">更新单据明细</param>
-        /// <param name="operId">操作员Id</param>
-        /// <param name="branchNo">机构编号</param>
-        /// <param name="err">错误信息</param>
-        /// <returns>成功与否</returns>
-        protected virtual bool AfterUpdateSave(t_pf_sheet_master master, List<t_pf_sheet_detail> details, List<t_pf_sheet_detail> addedDetails, List<t_pf_sheet_detail> deletedDetails, List<t_pf_sheet_detail> updatedDetails, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
-
-        /// <summary>
-        /// 审核单据之前
-        /// </summary>
-        /// <param name="master">单据表头</param>
-        /// <param name="details">单据表身</param>
-        /// <param name="operId">操作员Id</param>
-        /// <param name="branchNo">机构编号</param>
-        /// <param name="err">错误信息</param>
-        /// <returns>成功与否</returns>
-        protected virtual bool BeforeApprove(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            SqlParameter[] paras = new SqlParameter[]{
-                  new SqlParameter("@sheet_id", SqlDbType.VarChar, 2),
-                  new SqlParameter("@sheet_no",SqlDbType.VarChar,20)
-                    };
-            // The first two characters of the sheet number are passed as the sheet id to
-            // pr_get_sheet_status. A sheet number shorter than two characters throws here, and
-            // ApproveSheet rolls back and reports the exception in err.
-            paras[0].Value = master.sheet_no.Substring(0, 2);
-            paras[1].Value = master.sheet_no;
-            // Sheet numbers starting with "CF" skip the approval-workflow check entirely.
-            if (master.sheet_no.Substring(0, 2) == "CF")
-            {
-                return true;
-            }
-            else
-            {
-                //调用审核接口判断审核状态
-                List<AuditTabResult> toplist = (
-                from r in Repository.Database.SqlQuery<AuditTabResult>("exec pr_get_sheet_status @sheet_id,@sheet_no", paras) select r).ToList();
-
-                string err_code = ""; //错误代码
-                string approve_flag = ""; //单据审核状态
-                string audit_status = ""; //审批类型[0-无审批,1-审批通过,2-审批不通过,3-会签审批中,4-逐级审批中]
-                // Every returned row is checked. Any row with err -1, or audit_status 2, 3 or 4,
-                // blocks approval; audit_status 0 or 1 lets it pass. An empty result allows
-                // approval to go ahead.
-                foreach (var n in toplist)
-                {
-                    err_code = n.err.ToString();
-                    approve_flag = n.approve_flag.ToString();
-                    audit_status = n.audit_status.ToString();
-                    if (err_code == "-1") { err = "获取审批状态异常，未找到【" + master.sheet_no + "】相关审批判断信息！"; return false; }
-                    else if (audit_status == "2") //2-审批不通过
-                    {
-                        err = "审批不通过，不能进行审核！"; return false;
-                    }
-                    else if (audit_status == "3") //3-会签审批中
-                    { err = "审批还没完成，不能进行审核！"; return false; }
-                    else if (audit_status == "4") //4-逐级审批中
-                    { err = "审批还没完成，不能进行审核！"; return false; }
-                }
-                return true;
-            }
-
         }
 
         /// <summary>
@@ -1494,30 +1062,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             return propertys;
         }
-
-        /// <summary>
-        /// 审核单据后的处理
-        /// </summary>
-        /// <param name="master">单据表头</param>
-        /// <param name="details">单据表身</param>
-        /// <param name="operId">操作员Id</param>
-        /// <param name="branchNo">机构编号</param>
-        /// <param name="err">错误信息</param>
-        /// <returns>成功与否</returns>
-        protected virtual bool AfterApprove(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            return true;
-        }
-
-        /// <summary>
-        /// 冲红之前
-        /// </summary>
-        /// <param name="master">单据表头</param>
-        /// <param name="details">单据表身</param>
-        /// <param name="operId">操作员Id</param>
-        /// <param name="branchNo">机构编号</param>
-        protected virtual void BeforeStop(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo)
-        { }
 
         /// <summary>
         /// 冲红单据
@@ -1617,30 +1161,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             return propertys;
         }
-
-        /// <summary>
-        /// 处理单据冲红后返回的单据头DTO
-        /// </summary>
-        /// <param name="mstDTO">单据头DTO</param>
-        /// <param name="master">单据头记录</param>
-        /// <param name="operId">操作员ID</param>
-        /// <param name="operName">操作员名</param>
-        /// <param name="branchNo">门店编号</param>
-        /// <param name="branchName">门店名</param>
-        protected override void DealStopReturnMasterDTO(PFMasterDTO mstDTO, t_pf_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// 冲红之后
-        /// </summary>
-        /// <param name="master">单据表头</param>
-        /// <param name="details">单据表身</param>
-        /// <param name="operId">操作员Id</param>
-        /// <param name="branchNo">机构编号</param>
-        protected virtual void AfterStop(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo)
-        { }
 
         #endregion
     }

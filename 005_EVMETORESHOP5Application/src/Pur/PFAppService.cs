@@ -20,7 +20,7 @@ using System.Reflection;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class PFAppService : PFBusinessAppService<PFMasterDTO, PFDetailDTO, PFOrderDTO, t_pf_sheet_master, t_pf_sheet_detail>
+    public partial class PFAppService : PFBusinessAppService<PFMasterDTO, PFDetailDTO, PFOrderDTO, t_pf_sheet_master, t_pf_sheet_detail>
     {
         private ISheetNoService _sheetNoSrv = new SheetNoService();
         private ISysSettingService _sysSrv = new SysSettingService();
@@ -33,12 +33,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         private static bool _isItemExactMatch = false;
 
         private ICache _cache = new Cache();
-        /// <summary>
-        /// 构造函数
-        /// </summary>
-        public PFAppService() : base(new PFValidator())
-        {
-        }
 
 
         #region 明细录入
@@ -50,29 +44,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
         {
             return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-        /// <summary>
-        /// 明细录入填充价格信息
-        /// </summary>
-        /// <param name="item"></param>
-        /// <param name="stockNo"></param>
-        /// <param name="queryParams"></param>
-        /// <param name="curOperId"></param>
-        /// <param name="curBranchNo"></param>
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            // This cast requires "supplyNo" to be present and to hold a string or null. A missing
-            // key throws KeyNotFoundException, and a non-string value throws InvalidCastException.
-            string supNo = (string)queryParams["supplyNo"];
-
-            List<PriceDTO> priceLst = GetValidPrice(stockNo, supNo, new List<string> { item.item_no });
-            // When no valid price is found, the item keeps the price it already had instead of
-            // being set to zero.
-            if (priceLst.Any())
-            {
-                item.price = priceLst.First().price;
-            }
-            
         }
         #endregion
 
@@ -123,14 +94,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
 
         #region 明细导入
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override void RefreshImportDetailDTO(PFDetailDTO detDTO)
-        {
-        }
 
         
         protected override void RefreshImportDetailDTO(PFDetailDTO detDTO, List<ImportColumnMap> columnMaps, DataRow importData)
@@ -225,40 +188,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 expr = Expression.Lambda<Func<t_pf_sheet_detail, object>>(member, param);
             }
             return expr;
-        }
-        protected override PFDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            PFDetailDTO d = new PFDetailDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                large_qty = 0,
-                real_qty = 0,
-                price = item.price ?? 0,
-                cost_price = item.avg_cost ?? 0,
-                sub_amt = 0,
-                tax_amt = 0
-            };
-            // The old and new prices both start from the current purchase price, so a fresh detail
-            // row shows no price change until the user edits new_price. For example, a price of
-            // 12.50 gives old_price 12.50 and new_price 12.50.
-            d.new_price = d.price;
-            d.old_price = d.price;
-            return d;
         }
         #endregion
         /// <summary>
@@ -384,22 +313,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             dtoLst = this.OrderByDetailDTOList(dtoLst)(sort)(asc);
             return dtoLst;
         }
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            string fileName = base.GenerateItemNoExportFileName(sheetNo);
-            fileName = "促销进价单" + fileName;
-            return fileName;
-        }
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            string fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            fileName = "促销进价单" + fileName;
-            return fileName;
-        }
-        protected override PFMasterDTO GetMasterDTO(t_pf_sheet_master master)
-        {
-            return new PFMasterDTO();
-        }
         /// <summary>
         /// 按多个单号获取单据明细
         /// </summary>
@@ -422,95 +335,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             List<PFDetailDTO> footer = new List<PFDetailDTO>();
             return footer;
-        }
-        /// <summary>
-        /// 通过主DTO构造一个新的物理实体(新增用方法)
-        /// </summary>
-        protected override t_pf_sheet_master CreateNewMaster(PFMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) { return null; }
-
-            t_pf_sheet_master m = new t_pf_sheet_master()
-            {
-                branch_no = branchNo,
-                branch_list = dto.branch_list,
-                start_date = dto.start_date,
-                end_date = dto.end_date,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                oper_date = DateTime.Now,
-                oper_id = operId,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("PF", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                trans_no = "PF",
-                audit_status = "0"
-            };
-
-            return m;
-        }
-        protected override void DealNewReturnMasterDTO(PFMasterDTO mstDTO, t_pf_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-        protected override void DealUpdateReturnMasterDTO(PFMasterDTO mstDTO, t_pf_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.time_stamp = master.time_stamp;
-        }
-        /// <summary>
-        /// 通过主DTO构造一个新的物理实体(更新用方法)
-        /// </summary>
-        protected override t_pf_sheet_master CreateUpdateMaster(PFMasterDTO dto, string operId, string branchNo)
-        {
-            // This update entity leaves out oper_id and oper_date. Approval is reset to
-            // NotApproved, so any edit puts the sheet back into the unapproved state.
-            t_pf_sheet_master m = new t_pf_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_list = dto.branch_list,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-                branch_flag = branchNo,
-                start_date = dto.start_date,
-                end_date = dto.end_date,
-                branch_no = branchNo
-            };
-            return m;
-        }
-        /// <summary>
-        /// 通过主DTO构造一个新的物理实体(审核用方法)
-        /// </summary>
-        protected override t_pf_sheet_master CreateApproveMaster(PFMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) { return null; }
-
-            t_pf_sheet_master m = new t_pf_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                supcust_no = dto.sup_no
-            };
-            return m;
-        }
-        protected override void DealApproveReturnMasterDTO(PFMasterDTO mstDTO, t_pf_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
         /// <summary>
         /// 导出商品编号DataTable填充ID
@@ -546,26 +370,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             return true;
         }
-        /// <summary>
-        /// 通过明细DTO构造一个新的物理实体(EX用方法)
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <param name="dto"></param>
-        /// <param name="isSub">isSub标志影响若金额有成员时的小计</param>
-        /// <returns></returns>
-        protected override t_pf_sheet_detail CreateDetail(string sheetNo, PFDetailDTO dto, bool isSub = true)
-        {
-            t_pf_sheet_detail d =new t_pf_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                new_price = dto.new_price,
-                old_price = dto.old_price,
-                sheet_no = sheetNo
-            };
-            return d;
-        }
     
         #region 维护状态
 
@@ -580,40 +384,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
         }
         /// <summary>
-        /// 保存新增单据
-        /// </summary>
-        /// <param name="master"></param>
-        /// <param name="details"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="err"></param>
-        /// <returns></returns>
-        protected bool SaveNew(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                if (details != null && details.Count > 0)
-                {
-                    // Details are saved before the master, and each save is separate. If the
-                    // master save fails, the details already saved stay in place, and the method
-                    // returns false with only the exception message.
-                    base.Repository.Add<t_pf_sheet_detail>(details);
-                    base.Repository.Save();
-                }
-
-                base.Repository.Add<t_pf_sheet_master>(master);
-                base.Repository.Save();
-
-                return true;
-
-            }
-            catch (Exception ex)
-            {
-                err = ex.Message;
-                return false;
-            }
-        }
-        /// <summary>
         /// 修改保存前的业务操作
         /// </summary>
         /// <param name="master">物理实体主信息</param>
@@ -625,16 +395,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// <param name="branchNo">操作员所属门店编号</param>
         protected void BeforeUpdateSave(t_pf_sheet_master master, List<t_pf_sheet_detail> details, List<t_pf_sheet_detail> addedDetails, List<t_pf_sheet_detail> deletedDetails, List<t_pf_sheet_detail> updatedDetails, string operId, string branchNo)
         {
-        }
-        /// <summary>
-        /// 获取修改时允许更新字段
-        /// </summary>
-        /// <returns></returns>
-        protected List<Expression<Func<t_pf_sheet_detail, object>>> GetDetailUpdateProperties()
-        {
-            // Only item_no and the two prices are written back for updated rows. The row and flow
-            // ids and the sheet number keep their stored values.
-            return new List<Expression<Func<t_pf_sheet_detail, object>>>() { e => e.item_no, e => e.old_price, e => e.new_price };
         }
         /// <summary>
         /// 修改保存后的业务操作
@@ -756,28 +516,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// <param name="branchNo">操作员所属门店编号</param>
         protected virtual void BeforeStop(t_pf_sheet_master master, List<t_pf_sheet_detail> details, string operId, string branchNo)
         {
-        }
-        /// <summary>
-        /// 通过主DTO构造一个新的物理实体(作废用方法)
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_pf_sheet_master CreateStopMaster(PFMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) { return null; }
-
-            t_pf_sheet_master m = new t_pf_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                supcust_no = dto.sup_no,
-                time_stamp = dto.time_stamp,
-                approve_flag = "3",
-                order_status = OrderStatus.Stop
-            };
-
-            return m;
         }
         /// <summary>
         /// 作废后回填主DTO（新的时间戳）

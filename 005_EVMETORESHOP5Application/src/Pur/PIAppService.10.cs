@@ -1,14 +1,9 @@
-using Nop.Data.Extensions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core;
-using EVMETOR.ESHOP5.Infrastructure.Petapoco;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.AttachFile;
-using EVMETOR.Payments;
 using System.Collections.Generic;
 using System.Data;
 

@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, BaseBarcodeQtyDTO,
+    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, BaseBarcodeQtyDTO,
           t_pm_sheet_master, t_pm_sheet_detail>
     {
         /// <summary>
@@ -132,56 +132,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             msg = "商品【" + itemNo + "】不存在！";
             return (Int32)Constant.OpResult.Fail;
-        }
-
-        /// <summary>
-        /// 检查单据明细是否修改过
-        /// </summary>
-        /// <param name="originModel"></param>
-        /// <param name="model"></param>
-        /// <returns></returns>
-        protected override bool CheckSheetDetailChange(t_pm_sheet_detail originModel, t_pm_sheet_detail model)
-        {
-            // Only these four fields count as an edit.
-            if (originModel.item_no != model.item_no)
-            {
-                return true;
-            }
-
-            if (originModel.valid_price != model.valid_price)
-            {
-                return true;
-            }
-
-            if (originModel.real_qty != model.real_qty)
-            {
-                return true;
-            }
-
-            if (originModel.memo != model.memo)
-            {
-                return true;
-            }
-
-            return false;
-        }
-
-        /// <summary>
-        /// 修改单据明细实体
-        /// </summary>
-        /// <param name="originModel"></param>
-        /// <param name="model"></param>
-        /// <returns></returns>
-        protected override t_pm_sheet_detail CreateUpdateDetail(t_pm_sheet_detail originModel, t_pm_sheet_detail model)
-        {
-            // The tracked original entity is updated in place and returned, not a new one.
-            originModel.item_no = model.item_no;
-            originModel.valid_price = model.valid_price;
-            originModel.real_qty = model.real_qty;
-            originModel.sub_amt = model.sub_amt;
-            originModel.memo = model.memo;
-
-            return originModel;
         }
 
         protected override bool CheckOverOrderIn(PIMasterDTO mstDTO, List<t_im_sheet_barcode_qty> barcodeDetails, ref string err)

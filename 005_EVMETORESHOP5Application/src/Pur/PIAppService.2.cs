@@ -113,44 +113,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return true;
         }
 
-        protected override t_pm_sheet_master CreateApproveMaster(PIMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            // Holds only the fields needed for approval. Work date is set to the server's local
-            // time at approval, and a null DTO yields no master.
-            t_pm_sheet_master master = new t_pm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                pay_date = dto.pay_date,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(PIMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-
-            // Copies the values set during approval back to the DTO, so the caller sees them
-            // without reloading the sheet.
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-
         protected override List<System.Linq.Expressions.Expression<Func<t_pm_sheet_master, object>>> GetMasterApproveProperties()
         {
             // Approval writes only these header columns.

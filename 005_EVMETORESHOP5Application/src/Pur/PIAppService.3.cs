@@ -13,12 +13,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// </summary>
     public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
-        IPOSetting _poSetSrv;
-
-        public bool UseMainSupply
-        {
-            get { return _poSetSrv.UseMainSupply(); }
-        }
 
         /// <summary>
         /// Returns 1 when the item may be added and 0 when it may not, with msg holding the reason.

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购进货单应用服务类
     /// </summary>
-    public class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class PIAppService : PurchaseBusinessAppService<PIMasterDTO, PIDetailDTO, PIOrderDTO, PIItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
         /// <summary>
         /// 获得商品数据

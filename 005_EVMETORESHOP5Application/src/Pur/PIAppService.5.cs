@@ -1,11 +1,9 @@
-using EvmetorBusinessException;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Transactions;
 using EVMETOR.ESHOP5.Domain.Core.BusinessException;
-using JALVINO.Mall.Utility;
 using Quartz;
 using System.Data;
 using System.Data.SqlClient;
@@ -14,7 +12,6 @@ using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Common.Dtos;
 using EVMETOR.ESHOP5.Common.Extensions;
 using EVMETOR.ESHOP5.Domain.Pur.Impl;
 using EVMETOR.ESHOP5.Entity.Pur;
@@ -68,55 +65,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             itemDTO = Convert2ItemDTO2New(distItems);
             itemDTO.ForEach(e => RefreshItemDTO(e));
-        }
-        protected List<PIItemDTO> Convert2ItemDTO2New(List<DistinctInnerItemInfo> items)
-        {
-            // Input order is preserved. The purchase spec feeds both spec and purchase_spec, the
-            // purchase tax becomes tax, and the average cost becomes cost_price.
-            var dtoList = items.Select(item => new PIItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_brand = item.item_brand,
-                item_brandname = item.item_brandname,
-                item_clsname = item.item_clsname,
-                item_clsno = item.item_clsno,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                stock_qty = item.stock_qty,
-                place_no = item.place_no,
-                place_name = item.place_name,
-                purchase_spec = item.purchase_spec,
-                item_barcode = item.item_barcode,
-                color_id = item.color_id,
-                color_name = item.color_name,
-                size_id = item.size_id,
-                item_picture = item.item_picture,
-                size_name = item.size_name,
-                fabric_no = item.fabric_no,
-                lining_no = item.lining_no,
-                fabric_name = item.fabric_name,
-                lining_name = item.lining_name,
-                package_ratio = item.package_ratio
-
-            }).ToList();
-            return dtoList;
         }
 
         private void getItemsEx(ref List<PIItemDTO> itemDTO, ref string msg, bool isProCodeOpen, DistinctInnerItemInfo firstItem)
@@ -183,119 +131,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             get
             {
                 return _poSetSrv.PayValidDay();
-            }
-        }
-
-        public bool UseMainSupply
-        {
-            get
-            {
-                return _poSetSrv.UseMainSupply();
-            }
-        }
-
-        public bool PromptInPriceLargerCost
-        {
-            get
-            {
-                return _poSetSrv.PromptInPriceLargerCost();
-            }
-        }
-
-        public bool PromptInPriceLargerInfoIn
-        {
-            get
-            {
-                return _poSetSrv.PromptInPriceLargerInfoIn();
-            }
-        }
-
-        public bool MustOrder
-        {
-            get
-            {
-                return _poSetSrv.MustOrder();
-            }
-        }
-
-        public bool PromptPayAfterApprove
-        {
-            get
-            {
-                return _poSetSrv.PromptPayAfterApprove();
-            }
-        }
-
-        public bool AutoCalcPrice
-        {
-            get
-            {
-                return _poSetSrv.AutoCalcPrice();
-            }
-        }
-
-        public bool PiZero
-        {
-            get
-            {
-                return _poSetSrv.PiZero();
-            }
-        }
-
-        public bool PiUpdateInPrice
-        {
-            get
-            {
-                return _poSetSrv.PiUpdateInPrice();
-            }
-        }
-        public bool PiUpdateSupply
-        {
-            get
-            {
-                return _poSetSrv.PiUpdateSupply();
-            }
-        }
-        public bool InOnlyOne
-        {
-            get
-            {
-                return _poSetSrv.InOnlyOne();
-            }
-        }
-        public bool PiQtyLimitByOrder
-        {
-            get
-            {
-                return _poSetSrv.PiQtyLimitByOrder();
-            }
-        }
-        public bool BranchInOutByCenter
-        {
-            get
-            {
-                return _poSetSrv.BranchInOutByCenter();
-            }
-        }
-        public string PosPrintLeftPad
-        {
-            get
-            {
-                return _poSetSrv.PosPrintLeftPad();
-            }
-        }
-        public bool OverNotIn
-        {
-            get
-            {
-                return _poSetSrv.OverNotIn();
-            }
-        }
-        public bool IgnoreItemBatch
-        {
-            get
-            {
-                return _poSetSrv.IgnoreItemBatch();
             }
         }
 
@@ -394,69 +229,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return true;
         }
 
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            // A null list is treated as empty, so a missing product gets the "does not exist or is
-            // invalid" message.
-            var dataSource = items ?? new List<InnerItemInfo>();
-
-            if (dataSource.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            // Only a single matching record gets a per-reason message, using the same order as the
-            // rejection report. With several records, no message is built until the filter below
-            // leaves nothing.
-            if (dataSource.Count == 1)
-            {
-                var item = dataSource.First();
-                if (item.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-                else
-                    if (item.item_stock != "1" || item.combine_sta == "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存或者为捆绑商品，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-                else if (item.sale_flag == "3")
-                {
-                    msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-                else if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-                if (string.Equals(item.combine_sta, "1"))
-                {
-                    msg = string.Format("商品【{0}】为捆绑商品，不允许采购！", itemNo);
-                    return 0;
-                }
-
-            }
-            // Status is not tested here, so for several records only the sale flag, the stock
-            // setting and the bundle state decide. Bundle state "P" is excluded as well as "1".
-            validItems = dataSource.Where(e =>
-                e.sale_flag != "2" &&
-                e.sale_flag != "3" &&
-                e.item_stock == "1" &&
-                e.combine_sta != "1" &&
-                e.combine_sta != "P"
-            ).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            // The return value is the number of usable records. It is 0 on any rejection, and msg
-            // is then set.
-            return validItems.Count;
-        }
     }
 }

@@ -16,7 +16,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using AliV2CR;
 
 using System.Data.Entity;
 using BaseBarcodeQtyDTO = EVMETOR.ESHOP5.Application.Core.BaseBarcodeQtyDTO;
@@ -620,10 +619,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         #region 业务参数
-        public int PayValidDay
-        {
-            get { return _poSetSrv.PayValidDay(); }
-        }
         public bool UseMainSupply
         {
             get { return _poSetSrv.UseMainSupply(); }
@@ -1343,61 +1338,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         #region old
 
-        /// <summary>
-        /// Convert2ItemDTO
-        /// </summary>
-        /// <param name="item"></param>
-        /// <returns></returns>
-        private PIItemDTO Convert2ItemDTO_new(PIItemDTO item)
-        {
-            var itemDTO = new PIItemDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price ?? 0,
-                spec = item.purchase_spec,
-                tax = item.tax,
-                unit_no = item.unit_no,
-                valid_days = item.valid_days,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                pro_code7 = item.pro_code7,
-                pro_code8 = item.pro_code8,
-                pro_code9 = item.pro_code9,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.cost_price,
-                sale_price = item.sale_price,
-                stock_qty = item.stock_qty,
-                place_no = item.place_no,
-                place_name = item.place_name,
-                package_ratio = item.package_ratio,
-                item_brandname = item.item_brandname,
-                item_clsname = item.item_clsname,
-                product_area = item.product_area,
-                item_barcode = item.item_barcode,
-                color_id = item.color_id,
-                color_name = item.color_name,
-                size_id = item.size_id,
-                size_name = item.size_name,
-                item_picture = item.item_picture,
-                fabric_no = item.fabric_no,
-                lining_no = item.lining_no,
-                combine_sta = item.combine_sta, //add 2018.5.11
-                fabric_name = item.fabric_name,
-                lining_name = item.lining_name
-            };
-
-            return itemDTO;
-        }
         #endregion
     }
 }

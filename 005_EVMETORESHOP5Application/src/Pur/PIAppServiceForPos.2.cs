@@ -21,9 +21,8 @@ using EVMETOR.ESHOP5.Domain.Common.Service;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class PIAppServiceForPos : PIAppService
+    public partial class PIAppServiceForPos : PIAppService
     {
-        PIValidatorForPos _sheetVal = new PIValidatorForPos();
 
         public override PIMasterDTO SaveSheet(PIMasterDTO mstDTO, List<PIDetailDTO> detDTOs, List<PIDetailDTO> addedDetDTOs, List<PIDetailDTO> deletedDetDTOs, List<PIDetailDTO> updatedDetDTOs, string operId, string operName,
             string branchNo, string branchName, ref string err, FocusHelper focus = null)

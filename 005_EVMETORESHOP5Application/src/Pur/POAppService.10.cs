@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Application.Core.Implement;
 using EVMETOR.ESHOP5.Application.Pur.Implement;
 using EVMETOR.ESHOP5.Application.Pur.Interface;
 using EVMETOR.ESHOP5.Application.Pur.Utility;
-using EVMETOR.ESHOP5.Common.Encrypt.Internal.Security.Cryptography;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract.Input;
@@ -18,7 +17,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Core.Contract;
 using EVMETOR.ESHOP5.Domain.Enum;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Localization;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
@@ -29,27 +27,21 @@ using System.Data;
 using System.Data.Entity;
 using System.Linq;
 using System.Data.SqlClient;
-using Evmetor.ESHOP5.Infrastructure.Caching;
 using EVMETOR.ESHOP5.Application.Core.DataExchange;
 using EVMETOR.ESHOP5.Application.Core.Extension;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Bms.Implement;
 using EVMETOR.ESHOP5.Application.Bsc.Implement;
 using EVMETOR.ESHOP5.Application.Bms.Utility;
-using Evmetor.Entity.Message;
-using EVMETOR.ESHOP5.Common.Reference;
 using EVMETOR.ESHOP5.Application.Bsc.SerialNo;
 using EVMETOR.ESHOP5.Application.Pmy.Interface;
 using EVMETOR.ESHOP5.Application.Pmy.Implement;
 using EVMETOR.ESHOP5.Application.Pmy;
-using EVMETOR.ISHOP4.DATABASEFACTORY;
 using EVMETOR.ESHOP5.Application.SysUtility;
 
 using EVMETOR.ESHOP5.Application.Evmetor.Implement;
 
 using EVMETOR.ESHOP5.Domain.Common.Dapper;
-using Evmetor.Entity;
-using EVMETOR.Entity.Sys;
 using EVMETOR.Common.Contract;
 using System.Dynamic;
 
@@ -96,14 +88,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 obj.bottom_price = obj.low_in_price ?? 0.00M;
                 obj.top_price = obj.high_in_price ?? 0.00M;
             }
-
-        }
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-
-            // Stock comes from the branch in the query parameters, not the login branch.
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
 
         }
     }

@@ -8,11 +8,9 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Service;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ISHOP4.BLL.BLL.ES;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using Evmetor.Payments;
 
@@ -72,12 +70,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return fileName;
         }
 
-        public override string GenerateItemBarcodeExportFileName(string sheetNo)
-        {
-            string fileName = base.GenerateItemBarcodeExportFileName(sheetNo);
-            fileName = "采购订单" + fileName;
-            return fileName;
-        }
         /// <summary>
         /// 获取表尾的Dto对象数据
         /// </summary>
@@ -134,10 +126,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return footer;
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            // Items entered on a purchase order get only the base filters.
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
     }
 }

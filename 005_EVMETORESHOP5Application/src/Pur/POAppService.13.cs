@@ -18,53 +18,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
        
         #region 属性
 
-        private IOperGrantService _grantSrv;
         #endregion
         #region 权限模块判断
-        /// <summary>
-        /// Returns false only when the user has no data rights. Otherwise the type defaults to
-        /// Item, meaning all items, and stays Item if any Item right exists or no brand or class
-        /// list is non-empty.
-        /// </summary>
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
-        {
-            type = DataRightType.Item;
-            grantData = string.Empty;
-
-            List<DataRight> listData = _grantSrv.GetDataRights(operId);
-            if (!listData.Any())
-            {
-                return false;
-            }
-
-            if (!listData.Any(e => e.dataRightType == DataRightType.Item))
-            {
-                // When several brand or class rights have lists, the last one in the list wins,
-                // because each match overwrites type and grantData.
-                foreach (DataRight data in listData)
-                {
-                    //存在品牌数据权限
-                    if (data.dataRightType == DataRightType.BrandType && data.typeList.Count > 0)
-                    {
-                        type = DataRightType.BrandType;
-                        // Each code is quoted and comma-joined, for example A and B become
-                        // 'A','B'.
-                        var typeFormat = data.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                        grantData = string.Join(",", typeFormat);
-                    }
-
-                    //存在类别数据权限
-                    if (data.dataRightType == DataRightType.ClassifyType && data.typeList.Count > 0)
-                    {
-                        type = DataRightType.ClassifyType;
-                        var typeFormat = data.typeList.Select(e => string.Format("'{0}'", e)).ToList();
-                        grantData = string.Join(",", typeFormat);
-                    }
-                }
-            }
-
-            return true;
-        }
         #endregion
 
         #region 私有方法

@@ -6,8 +6,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
-using EVMETOR.Payments;
-using EVMETOR.ESHOP5.PublicComponent.PC_CashRegister;
 using EVMETOR.ESHOP5.Application.Base;
 using EVMETOR.ESHOP5.Application.Message;
 using System.Web;
@@ -15,7 +13,6 @@ using System.Drawing.Imaging;
 using Newtonsoft.Json;
 using System.Data.Entity.Core.EntityClient;
 using JALVINO.Mall.Service;
-using EvmetorPayCore.Model;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -81,46 +81,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
         }
 
-        public bool UseMainSupply
-        {
-            get
-            {
-                return _poSetSrv.UseMainSupply();
-            }
-        }
-
-        public bool PromptInPriceLargerCost
-        {
-            get
-            {
-                return _poSetSrv.PromptInPriceLargerCost();
-            }
-        }
-
-        public bool PromptInPriceLargerInfoIn
-        {
-            get
-            {
-                return _poSetSrv.PromptInPriceLargerInfoIn();
-            }
-        }
-
-        public bool AutoCalcPrice
-        {
-            get
-            {
-                return _poSetSrv.AutoCalcPrice();
-            }
-        }
-
-        public bool IgnoreItemBatch
-        {
-            get
-            {
-                return _poSetSrv.IgnoreItemBatch();
-            }
-        }
-
 
         /// <summary>
         /// Purchasable means status "1", stock-managed, not bundle ("1"), and sale_flag neither "2"
@@ -271,13 +231,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             // Returns the number of usable items. A return of 0 always comes with msg set.
             return validItems.Count;
-        }
-
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // Applies the same filter as ValidateItems, without the status check or a message.
-            var itemInfoes = items.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && e.item_stock == "1" && e.combine_sta != "1" && e.combine_sta != "P").ToList();
-            return itemInfoes;
         }
 
         /// <summary>

@@ -129,74 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             d.tax_amt = d.sub_amt.GetValueOrDefault() * d.tax.GetValueOrDefault() / (1 + d.tax.GetValueOrDefault());
         }
 
-        public List<PODetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
 
-            // Null paging arguments skip these checks and are passed on unchanged.
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            var dtoes = new List<PODetailDTO>();
-            var query = GetInnerDetails(sheetNo, pageIndex, pageSize, out total);
-            var details = GetDetailDTO(query, branchNo);
-
-            // The result is never null; with no rows it is an empty list.
-            if (details != null && details.Any())
-                dtoes.AddRange(details);
-
-            return dtoes;
-        }
-
-
-
-        public List<PODetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            var dtoes = new List<PODetailDTO>();
-            var query = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-            var details = GetDetailDTO(query, branchNo);
-
-            if (details != null && details.Any())
-                dtoes.AddRange(details);
-
-            // Only the rows of the fetched page are reordered here, in memory.
-            dtoes = OrderByDetailDTOList(dtoes)(sort)(asc);
-
-            return dtoes;
-        }
-
-        protected override void RefreshBarcodeDetailTable(DataTable bdTable)
-        {
-            for (int i = 0; i < bdTable.Rows.Count; i++)
-            {
-                DataRow dr = bdTable.Rows[i];
-
-                decimal qty = 1;
-
-                qty = SIConverter.TryDec(dr["qty"], 0);
-                decimal subAmt = SIConverter.TryDec(dr["sub_amt"], 0);
-                decimal tax = SIConverter.TryDec(dr["tax"], 0);
-                decimal price = SIConverter.TryDec(dr["valid_price"], 0);
-
-                dr["real_qty"] = qty;
-                // sub_amt is replaced with qty × valid_price, and values that cannot be parsed
-                // count as 0.
-                dr["sub_amt"] = qty * price;
-            }
-        }
 
         /// <summary>
         /// Returns the combined item (combine_sta "4") that lists itemNo as a component, or itemNo

@@ -11,7 +11,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Data;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Extensions;
 
 #endregion
 

@@ -1,4 +1,3 @@
-using Evmetor.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Mrl.Menu;
 using EVMETOR.ESHOP5.Common;
@@ -21,67 +20,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购单据
     /// </summary>
-    public class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
-        /// <summary>
-        /// 添加底部合计行
-        /// </summary>
-        /// <param name="details">单据详情行集合</param>
-        /// <returns>最终的单据详情行集合</returns>
-        public override List<PODetailDTO> GetFooterDTO(List<PODetailDTO> details)
-        {
-            // The result always holds exactly one totals row and never the detail lines
-            // themselves.
-            List<PODetailDTO> details2 = new List<PODetailDTO>();
-
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty = 0;
-                decimal real_qty = 0;
-                decimal send_qty = 0;
-                decimal sub_amt = 0;
-                decimal sale_total = 0;
-                decimal tax_amt = 0;
-                decimal stock_qty = 0;
-                foreach (var item in details)
-                {
-                    // A null field counts as 0, so lines with missing values still add up; with
-                    // lines of 3 and null the total is 3.
-                    large_qty += item.large_qty ?? 0;
-                    real_qty += item.real_qty ?? 0;
-                    send_qty += item.send_qty ?? 0;
-                    sub_amt += item.sub_amt ?? 0;
-                    sale_total += item.sale_total ?? 0;
-                    tax_amt += item.tax_amt ?? 0;
-                    stock_qty += item.stock_qty ?? 0;
-                }
-                PODetailDTO footerDetail = new PODetailDTO
-                {
-                    item_no = "合计",
-                    large_qty = large_qty,
-                    real_qty = real_qty,
-                    send_qty = send_qty,
-                    sub_amt = sub_amt,
-                    sale_total = sale_total,
-                    tax_amt = tax_amt,
-                    stock_qty = stock_qty,
-                };
-                details2.Add(footerDetail);
-            }
-
-            // For null or empty input this still returns a totals row with only item_no set and
-            // null amounts.
-            if (details2.Count == 0)
-            {
-                PODetailDTO footerDetail = new PODetailDTO
-                {
-                    item_no = "合计",
-                };
-                details2.Add(footerDetail);
-            }
-
-            return details2;
-        }
 
 
         /// <summary>

@@ -6,7 +6,6 @@ using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Domain.TransService;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.EntityFramework;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.DAL;

@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购
     /// </summary>
-    public class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
         #region 供公共处调用的函数
 

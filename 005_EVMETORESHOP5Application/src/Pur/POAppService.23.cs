@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Application.Core.SheetConcrete;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using CustomException;
 using EVMETOR.ESHOP5.Domain.BasicData.BareItem.Model;
 using EVMETOR.ESHOP5.Domain.Control;
 using EVMETOR.ESHOP5.Domain.Control.Model;
@@ -18,7 +17,6 @@ using EVMETOR.ESHOP5.Domain.BasicData.Costs.Model;
 using EVMETOR.ESHOP5.Domain.BasicData.Costs.Contract;
 using EVMETOR.ESHOP5.Domain.BillAfter.ElementModel;
 using EVMETOR.ESHOP5.Application.Scm;
-using EVMETOR.ESHOP5.Common.Extension;
 using EVMETOR.ESHOP5.Entity.Mapping;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
@@ -157,48 +155,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 			//刷新商品行
 			FreshItem(itemDTO, bFreshItem, decFreshAmt, bFreshWgt);
 			RefreshItemDTO(itemDTO);
-		}
-
-		private POItemDTO Convert2ItemDTO_new(POItemDTO item)
-		{
-			// Builds a new object, so later edits do not touch the source item. Fields not listed
-			// keep their defaults, and spec is taken from purchase_spec.
-			var item1 = new POItemDTO
-			{
-				item_no = item.item_no,
-				item_name = item.item_name,
-				item_rem = item.item_rem,
-				item_supcust = item.item_supcust,
-				item_subno = item.item_subno,
-				item_size = item.item_size,
-				item_price = item.item_price,
-				spec = item.purchase_spec,
-				tax = item.tax,
-				unit_no = item.unit_no,
-				pro_code1 = item.pro_code1,
-				pro_code2 = item.pro_code2,
-				pro_code3 = item.pro_code3,
-				pro_code4 = item.pro_code4,
-				pro_code5 = item.pro_code5,
-				pro_code6 = item.pro_code6,
-				pro_code7 = item.pro_code7,
-				pro_code8 = item.pro_code8,
-				pro_code9 = item.pro_code9,
-				stock_type = item.stock_type,
-				price = item.price,
-				cost_price = item.cost_price,
-				sale_price = item.sale_price,
-				stock_qty = item.stock_qty,
-				place_no = item.place_no,
-				place_name = item.place_name,
-				purchase_spec = item.purchase_spec,
-				product_area = item.product_area,
-				package_ratio = item.package_ratio,
-				item_brandname = item.item_brandname,
-				item_clsname = item.item_clsname
-			};
-
-			return item1;
 		}
 
 		/// <summary>转义SQL字符串中的单引号</summary>

@@ -72,14 +72,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         #region 采购设置
-        /// <summary>
-        /// 采购订货单有效天数
-        /// </summary>
-        public int POValidDay
-        {
-            // Each setting is read from the settings service on every access and not cached here.
-            get { return _poSetSrv.POValidDay(); }
-        }
 
         /// <summary>
         /// 使用主供应商
@@ -125,67 +117,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #region 重载父类方法
 
         /// <summary>
-        /// 商品校验
-        /// </summary>
-        /// <param name="items"></param>
-        /// <param name="itemNo"></param>
-        /// <param name="validItems"></param>
-        /// <param name="msg"></param>
-        /// <returns></returns>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            List<InnerItemInfo> localItems = items ?? new List<InnerItemInfo>();
-            if (localItems.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-
-            // A single match gets a specific reason message for the first failing rule; the order
-            // of checks decides which message the user sees.
-            if (localItems.Count == 1)
-            {
-                InnerItemInfo item = localItems.First();
-                if (item.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-
-                if (item.item_stock != "1" || item.combine_sta == "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存或者为捆绑商品，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-
-                if (item.sale_flag == "3")
-                {
-                    msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            // With several matches the per-item checks above are skipped and unusable items are
-            // filtered out silently instead; combine_sta "P" is excluded here but never rejected
-            // by the single-item checks, and status is not tested in this filter.
-            validItems = localItems.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && e.item_stock == "1" && e.combine_sta != "1" && e.combine_sta != "P").ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-
-            return validItems.Count;
-        }
-
-        /// <summary>
         /// 获取有效的商品
         /// </summary>
         /// <param name="items"></param>
@@ -196,49 +127,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // A null list throws here, unlike ValidateItems.
             var validItems = items.Where(e => e.sale_flag != "2" && e.sale_flag != "3" && e.item_stock == "1" && e.combine_sta != "1" && e.combine_sta != "P").ToList();
             return validItems;
-        }
-
-        /// <summary>
-        /// 校验商品
-        /// </summary>
-        /// <param name="item"></param>
-        /// <param name="msg"></param>
-        /// <returns></returns>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-
-            if (item.item_stock != "1" || item.combine_sta == "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存或者为捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "3")
-            {
-                msg = string.Format("商品【{0}】已停购，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            // Since combine_sta "1" is already rejected by the stock check above, this branch is
-            // only reached if that earlier rule changes.
-            if (string.Equals(item.combine_sta, "1"))
-            {
-                msg = string.Format("商品【{0}】为捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            return true;
         }
 
         /// <summary>
@@ -348,63 +236,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// Same as the overload above but also fills the barcode, color, size, fabric and lining
-        /// fields. The item_barcode parameter is not used; the barcode comes from the item.
-        /// </summary>
-        protected override PODetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item, string item_barcode)
-        {
-            PODetailDTO detailDTO = new PODetailDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                large_qty = 0,
-                real_qty = 0,
-                send_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                place_no = item.place_no,
-                place_name = item.place_name,
-                combine_sta = item.combine_sta,
-                package_ratio = item.package_ratio,
-                purchase_spec = item.purchase_spec,
-                item_barcode = item.item_barcode,
-                color_id = item.color_id,
-                color_name = item.color_name,
-                size_id = item.size_id,
-                size_name= item.size_name,
-                fabric_no = item.fabric_no,
-                lining_no = item.lining_no,
-                item_picture = item.item_picture,
-                item_brandname=item.item_brandname,
-                item_clsname=item.item_clsname,
-                lining_name=item.lining_name,
-                fabric_name=item.fabric_name
-            };
-
-            return detailDTO;
-        }
-
-        /// <summary>
         /// pageIndex must be zero or more and pageSize more than zero when given; leaving either
         /// null passes null on to GetInnerDetails. branchNo is passed through unchecked.
         /// </summary>
@@ -493,53 +324,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
         }
 
-        /// <summary>
-        /// 检查Detail是否发生变化
-        /// </summary>
-        /// <param name="originModel"></param>
-        /// <param name="model"></param>
-        /// <returns></returns>
-        protected override bool CheckSheetDetailChange(t_pm_sheet_detail originModel, t_pm_sheet_detail model)
-        {
-            if (originModel.item_no != model.item_no)
-            {
-                return true;
-            }
-
-            if (originModel.valid_price != model.valid_price)
-            {
-                return true;
-            }
-
-            if (originModel.real_qty != model.real_qty)
-            {
-                return true;
-            }
-
-            if (originModel.memo != model.memo)
-            {
-                return true;
-            }
-            return false;
-        }
-
-        /// <summary>
-        /// 创建更新的详情信息实体
-        /// </summary>
-        /// <param name="originModel"></param>
-        /// <param name="model"></param>
-        /// <returns></returns>
-        protected override t_pm_sheet_detail CreateUpdateDetail(t_pm_sheet_detail originModel, t_pm_sheet_detail model)
-        {
-            originModel.item_no = model.item_no;
-            originModel.valid_price = model.valid_price;
-            originModel.real_qty = model.real_qty;
-            // sub_amt is taken as given from the incoming model and not recomputed from
-            // valid_price and real_qty here.
-            originModel.sub_amt = model.sub_amt;
-            originModel.memo = model.memo;
-            return originModel;
-        }
         #endregion 重载父类方法
     }
 }

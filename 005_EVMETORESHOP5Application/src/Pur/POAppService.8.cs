@@ -44,11 +44,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         private IOperGrantService _grantSrv;
 
         /// <summary>
-        /// 匹配模式：true 后台代码精确匹配货号；false 前台左匹配货号.
-        /// </summary>
-        private static bool _isItemExactMatch;
-
-        /// <summary>
         /// Cache.
         /// </summary>
         private ICache _cache;
@@ -67,17 +62,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// 当前分支.
         /// </summary>
         private string _curBranchNo;
-
-        /// <summary>
-        /// Gets 商品价格自动计算.
-        /// </summary>
-        public bool AutoCalcPrice
-        {
-            get
-            {
-                return this.isJiaMengPurchase;
-            }
-        }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="POAppService" /> class.
@@ -260,75 +244,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// 将POMasterDTO转换为SheetMaster【新增】.
-        /// </summary>
-        /// <param name="dto">POMasterDTO.</param>
-        /// <param name="operId">操作员号码.</param>
-        /// <param name="branchNo">branchNo.</param>
-        /// <returns>SheetMaster.</returns>
-        protected override t_pm_sheet_master CreateNewMaster(POMasterDTO dto, string operId, string branchNo)
-        {
-            // A null dto gives a null master, not an exception.
-            if (dto == null)
-            {
-                return null;
-            }
-
-            t_pm_sheet_master t = new t_pm_sheet_master();
-
-            t.branch_no = dto.branch_no;
-            t.order_man = dto.order_man;
-            t.memo = dto.memo;
-            t.supcust_no = dto.sup_no;
-            t.valid_date = dto.valid_date;
-            // Server time, which the listing sorts on.
-            t.oper_date = DateTime.Now;
-            t.oper_id = dto.oper_id;
-            t.time_stamp = dto.time_stamp;
-            // The number uses the "PO" prefix and the caller's branchNo, not dto.branch_no. The
-            // same branch goes into branch_flag.
-            t.sheet_no = this._sheetNoSrv.GetSheetNo("PO", branchNo);
-            t.branch_flag = branchNo;
-            // A new sheet always starts unapproved, with no order status and audit status "0".
-            t.approve_flag = ApproveFlag.NotApproved;
-            t.order_status = OrderStatus.Not;
-            t.db_no = "+";
-            t.trans_no = "PO";
-            t.audit_status = "0";
-            t.voucher_no = dto.voucher_no;
-            return t;
-        }
-
-        /// <summary>
-        /// 将POMasterDTO转换为SheetMaster【更新】.
-        /// </summary>
-        /// <param name="dto">POMasterDTO.</param>
-        /// <param name="operId">操作员号码.</param>
-        /// <param name="branchNo">branchNo.</param>
-        /// <returns>SheetMaster.</returns>
-        protected override t_pm_sheet_master CreateUpdateMaster(POMasterDTO dto, string operId, string branchNo)
-        {
-            // A fresh entity holding only the fields set below. approve_flag, trans_no and
-            // time_stamp are set but are not in GetMasterUpdateProperties.
-            t_pm_sheet_master t = new t_pm_sheet_master();
-
-            t.sheet_no = dto.sheet_no;
-            t.branch_no = dto.branch_no;
-            t.memo = dto.memo;
-            t.supcust_no = dto.sup_no;
-            t.valid_date = dto.valid_date;
-            t.order_man = dto.order_man;
-            t.time_stamp = dto.time_stamp;
-            // The modifier comes from the caller's operId, not from the dto.
-            t.modified_id = operId;
-            t.modified_date = DateTime.Now;
-            t.approve_flag = ApproveFlag.NotApproved;
-            t.trans_no = "PO";
-            t.voucher_no = dto.voucher_no;
-            return t;
-        }
-
-        /// <summary>
         /// 返回新建的MasterDTO.
         /// </summary>
         /// <param name="mstDTO">POMasterDTO的引用对象.</param>
@@ -364,37 +279,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             mstDTO.modify_name = operName;
             mstDTO.modify_date = master.modified_date;
             mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// 将PODetailDTO转换为SheetDetail单据明细.
-        /// </summary>
-        /// <param name="sheetNo">单据号码.</param>
-        /// <param name="dto">PODetailDTO.</param>
-        /// <returns>SheetDetail.</returns>
-        protected override t_pm_sheet_detail CreateDetail(string sheetNo, PODetailDTO dto)
-        {
-            t_pm_sheet_detail t = new t_pm_sheet_detail();
-
-            t.flow_id = dto.flow_id;
-            t.row_id = dto.row_id;
-            t.item_no = dto.item_no;
-            t.memo = dto.memo;
-            t.real_qty = dto.real_qty;
-            t.sale_price = dto.sale_price;
-            t.sheet_no = sheetNo;
-            // Taken from the dto as is; BeforeNewSave and BeforeUpdateSave may replace it.
-            t.sub_amt = dto.sub_amt;
-            t.tax = dto.tax;
-            // The dto's price becomes valid_price, the value the save-time amount check multiplies
-            // by real_qty.
-            t.valid_price = dto.price;
-
-            // Ordered and received counts always start at zero, whatever the dto holds.
-            t.order_qty = 0;
-            t.come_num = 0;
-            t.package_ratio = dto.package_ratio;
-            return t;
         }
 
         /// <summary>

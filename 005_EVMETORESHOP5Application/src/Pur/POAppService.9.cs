@@ -11,7 +11,6 @@ using System.Data;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Common;
 using System.Transactions;
-using EVMETOR.ESHOP5.Common.EF;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
@@ -89,34 +88,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             return true;
         }
-        protected override t_pm_sheet_master CreateApproveMaster(POMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            t_pm_sheet_master mst = new t_pm_sheet_master();
-            mst.sheet_no = dto.sheet_no;
-            mst.branch_no = dto.branch_no;
-            mst.supcust_no = dto.sup_no;
-            mst.valid_date = dto.valid_date;
-            mst.order_man = dto.order_man;
-            mst.time_stamp = dto.time_stamp;
-            mst.confirm_man = operId;
-            mst.work_date = DateTime.Now;
-            mst.approve_flag = ApproveFlag.Approved;
-            mst.trans_no = "PO";
-            return mst;
-        }
-        protected override void DealApproveReturnMasterDTO(POMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-
-            mstDTO.isApproved = true;//为了条码控制使用,此属性只在返回时设置.
-        }
         /// <summary>
         /// Only these three fields are listed for approval. The other fields set in
         /// CreateApproveMaster are not in this list.
@@ -180,25 +151,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
-        protected override t_pm_sheet_master CreateStopMaster(POMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            t_pm_sheet_master mst = new t_pm_sheet_master();
-            mst.sheet_no = dto.sheet_no;
-            mst.branch_no = dto.branch_no;
-            mst.supcust_no = dto.sup_no;
-            mst.valid_date = dto.valid_date;
-            mst.order_man = dto.order_man;
-            mst.time_stamp = dto.time_stamp;
-            mst.modified_id = operId;
-            mst.modified_date = DateTime.Now;
-            mst.order_status = OrderStatus.Stop;
-            mst.memo = dto.memo;
-            return mst;
-        }
         /// <summary>
         /// Only these four fields are listed for a stop, matching the fields CreateStopMaster
         /// changes.
@@ -213,14 +165,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             list.Add(e => e.memo);
 
             return list;
-        }
-        protected override void DealStopReturnMasterDTO(POMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.isStop = true;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
         }
         protected override POMasterDTO GetMasterDTO(t_pm_sheet_master master)
         {

@@ -8,48 +8,16 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.Common;
-using EVMETOR.ESHOP5.Infrastructure.DataAccess;
-using EVMETOR.ESHOP5.Infrastructure.Exceptions;
-using EVMETOR.ESHOP5.Infrastructure.Validation;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Collections.Generic;
-using ChainSisters.CommFun;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
     public partial class POAppService : PurchaseBusinessAppService<POMasterDTO, PODetailDTO, POOrderDTO, POItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
-        IPOSetting _poSetSrv;
-        ISheetNoService _sheetNoSrv;
-        ISysSettingService _sysSrv;
-        IOperGrantService _grantSrv;
-        ICache _cache;
-        bool isJiaMengPurchase;
-        string _curOperId;
-        string _curBranchNo;
         private static bool _isItemExactMatch = false;
-
-        public POAppService()
-            : base(new POValidator())
-        {
-            _poSetSrv = new POSetting();
-            _sheetNoSrv = new SheetNoService();
-            _sysSrv = new SysSettingService();
-            _grantSrv = new OperGrantService();
-
-            _cache = new Cache();
-
-        }
-
-        protected virtual IPOValidator Validator
-        {
-            get
-            {
-                return (IPOValidator)this.SheetValidator;
-            }
-        }
 
         /// <summary>
         /// 创建一个采购单数据库实体
@@ -114,24 +82,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             editMaster.trans_no = "PO";    //单据类型
             editMaster.voucher_no = dto.voucher_no;  //请购单号
             return editMaster;
-        }
-
-        protected override void DealNewReturnMasterDTO(POMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(POMasterDTO mstDTO, t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
         }
 
         protected override t_pm_sheet_detail CreateDetail(string sheetNo, PODetailDTO dto)
@@ -226,14 +176,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        /// <summary>
-        /// This always returns an empty DTO and does not copy any field from the master.
-        /// </summary>
-        protected override POMasterDTO GetMasterDTO(EVMETOR.ESHOP5.Entity.t_pm_sheet_master master)
-        {
-            return new POMasterDTO();
-        }
-
 
 
         #region 参照信息
@@ -243,19 +185,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // A missing "branchNo" key is passed on as an empty branch number instead of throwing.
             var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
             obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-        }
-
-        public override void UpdateHistoryPriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, dynamic> queryParams)
-        {
-            // Unlike the stock lookup, these keys are read without a presence check, so a missing
-            // "itemNo", "branchNo" or "SupcustNo" throws. The values are converted with ToObject,
-            // which expects Newtonsoft JSON tokens.
-            string itemNo = queryParams["itemNo"].ToObject<string>();
-            string branchNo = queryParams["branchNo"].ToObject<string>();
-            string supcustNo = queryParams["SupcustNo"].ToObject<string>();
-            // History price is looked up from "PI" sheets for the same supplier and branch, not
-            // from other "PO" sheets.
-            obj.HistoryPrice = GetHistoryPrice(itemNo, "PI", supcustNo, branchNo);
         }
 
         #endregion

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购订单执行状况 
     /// </summary>
-    public class PurOrderStatusAppService : BasePurchaseReportAppService<PurOrderStatusDTO>
+    public partial class PurOrderStatusAppService : BasePurchaseReportAppService<PurOrderStatusDTO>
     {
           /// <summary>
           /// Builds the per-item rows for approved PO lines. sqlStr is a string.Format template
@@ -216,212 +216,23 @@ namespace EVMETOR.ESHOP5.Application.Pur
               string sqlstring = string.Format(sqlStr, str_where);
               return sqlstring;
           }
-          /// <summary>
-          /// These totals add up the per-line columns. complete_rate is a ratio, so it is not
-          /// summed.
-          /// </summary>
-          protected override string GetSumSqlString()
-          {
-              return @" SUM(real_qty) AS real_qty ,SUM(order_amt) AS order_amt,SUM(order_qty) AS order_qty,SUM(real_amt) AS real_amt,
-                      SUM(unreal_qty) AS unreal_qty,SUM(unreal_amt) AS unreal_amt,SUM(send_qty) AS send_qty,SUM(in_send_qty) AS in_send_qty,
-                      SUM(unsend_qty) AS unsend_qty
-
-                    ";
-          }
-          protected override string GetDefaultSort()
-          {
-              return "sheet_no asc";
-          }
-          /// <summary>
-          /// This must mirror the conditions in GetSqlString exactly. A parameter is created only
-          /// where the matching fragment was appended.
-          /// </summary>
-          protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-          {
-              List<SqlParameter> parms = new List<SqlParameter>();
-              if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-              {
-                  var c_BeginTime = conditions["beginDate"].ToObject<DateTime?>();
-                  // If the value converts to null, the lower bound falls back to 1900-01-01.
-                  DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
-                  if (c_BeginTime != null)
-                  {
-                      beginTime = c_BeginTime.Value;
-                  }
-                  parms.Add(new SqlParameter("@beginDate", beginTime));
-              }
-
-              if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-              {
-                  var c_EndTime = conditions["endDate"].ToObject<DateTime?>();
-                  // If the value converts to null, the upper bound falls back to 9999-01-01.
-                  DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
-                  if (c_EndTime != null)
-                  {
-                      // When the end date is today or later and a time is supplied, that time
-                      // becomes the upper bound instead of the end of the day.
-                      if (c_EndTime.Value.Date.CompareTo(DateTime.Now.Date) >= 0 && time != null)
-                      {
-                          endTime = time.Value;
-                      }
-                      else
-                      {
-                          var cEndTime = c_EndTime.Value;
-                          // Adding 23:59:59 makes a midnight value cover the whole day. A value
-                          // that already carries a time is shifted by the same amount.
-                          endTime = cEndTime.AddHours(23).AddMinutes(59).AddSeconds(59);
-                      }
-                  }
-                  parms.Add(new SqlParameter("@endDate", endTime));
-              }
-             
-              if (conditions.ContainsKey("supcust_no") && !String.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-              {
-                  // The trailing "%" turns the LIKE in GetSqlString into a prefix match. The same
-                  // applies to sheet_no, branch_no, item_no and item_clsno.
-                  parms.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-              }
-              if (conditions.ContainsKey("sheet_no") && !String.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-              {
-                  parms.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-              }
-              if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-              {
-                  parms.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-              }
-              if (conditions.ContainsKey("order_Status") && !String.IsNullOrEmpty(conditions["order_Status"].ToObject<string>().Trim()))
-              {
-                  // The status value is passed as given, with no "%", because the SQL compares it
-                  // with "=".
-                  parms.Add(new SqlParameter("@order_Status", conditions["order_Status"].ToObject<string>().Trim()));
-              }
-
-              if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-              {
-                  parms.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-              }
-              if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-              {
-                  parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-              }
-              return parms;
-          }
     }
 
 
     /// <summary>
     /// Property names match the column aliases produced by GetSqlString.
     /// </summary>
-    public class PurOrderStatusDTO : BaseReportDTO
+    public partial class PurOrderStatusDTO : BaseReportDTO
     {
-        /// <summary>
-        /// 采购门店
-        /// </summary>
-        public string branch_no { get; set; }
-        /// <summary>
-        /// 门店名称
-        /// </summary>
-        public string branch_name { get; set; }
 
-        /// <summary>
-        /// 采购单号
-        /// </summary>
-        public string sheet_no { get; set; }
-
-        /// <summary>
-        /// 是否有效
-        /// </summary>
-        public string Order_Validstatus { get; set; }
         /// <summary>
         /// 有效日期
         /// </summary>
         [Newtonsoft.Json.JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDateTimeConverter))]
         public Nullable<DateTime> valid_date { get; set; }
 
-        /// <summary>
-        /// 处理状态
-        /// </summary>
-        public string Order_status { get; set; }
-        /// <summary>
-        /// 商品编码
-        /// </summary>
-        public string item_no { get; set; }
-        /// <summary>
-        /// 商品名称
-        /// </summary>
-        public string item_name { get; set; }
-
-
-        /// <summary>
-        /// real_qty is the PO line's real_qty, and order_amt is real_qty times valid_price.
-        /// </summary>
-        public Nullable<decimal> real_qty { get; set; }
-        public Nullable<decimal> order_amt { get; set; }
-        public Nullable<decimal> order_qty { get; set; }
-        public Nullable<decimal> real_amt { get; set; }
-        /// <summary>
-        /// unreal_qty = real_qty - order_qty, and unreal_amt multiplies that by valid_price. With
-        /// real_qty 10, order_qty 4 and price 5, unreal_qty is 6 and unreal_amt is 30.
-        /// </summary>
-        public Nullable<decimal> unreal_qty { get; set; }
-        public Nullable<decimal> unreal_amt { get; set; }
-        public Nullable<decimal> send_qty { get; set; }
-
-        /// <summary>
-        /// in_send_qty is the sum of send_qty over sheets whose voucher_no is this order, for the
-        /// same item. It is 0 when there are none.
-        /// </summary>
-        public Nullable<decimal> in_send_qty { get; set; }
-
-        /// <summary>
-        /// unsend_qty = send_qty - in_send_qty.
-        /// </summary>
-        public Nullable<decimal> unsend_qty { get; set; }
-
-        /// <summary>
-        /// complete_rate is order_qty divided by real_qty. It is 0 when real_qty is 0, so the
-        /// division cannot fail.
-        /// </summary>
-        public Nullable<decimal> complete_rate { get; set; }
-
-        /// <summary>
-        /// 商品大类
-        /// </summary>
-        public string item_clsno { get; set; }
-
-        public string item_clsname { get; set; }
-        /// <summary>
-        /// 供应商款号
-        /// </summary>
-        public string item_subno { get; set; }
-
-        public string supcust_no { get; set; }
-        public string supcust_name { get; set; }
-
-        /// <summary>
-        /// UsedByPI is a comma-separated list of approved PI sheet numbers that reference this
-        /// order and contain this item. It is null when there are none.
-        /// </summary>
-        public string UsedByPI { get; set; }
 
         #region 属性编号名称
-        public string pro_code1 { get; set; }
-        public string pro_code2 { get; set; }
-        public string pro_code3 { get; set; }
-        public string pro_code4 { get; set; }
-        public string pro_code5 { get; set; }
-        public string pro_code6 { get; set; }
-        /// <summary>
-        /// pi_workdate is a comma-separated list of the work dates of approved PI sheets for this
-        /// order, each in style 120 (yyyy-mm-dd hh:mi:ss).
-        /// </summary>
-        public string pi_workdate { get; set; }
-
-        /// <summary>
-        /// pi_remark is a comma-separated list of the non-empty memos of approved PI sheets for
-        /// this order.
-        /// </summary>
-        public string  pi_remark { get; set; }
 
         #endregion
     }

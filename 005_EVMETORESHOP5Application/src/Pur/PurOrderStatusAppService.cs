@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购订单状态跟查应用服务
     /// </summary>
-    public class PurOrderStatusAppService : BasePurchaseReportAppService<PurOrderStatusDTO>
+    public partial class PurOrderStatusAppService : BasePurchaseReportAppService<PurOrderStatusDTO>
     {
         /// <summary>
         /// Column aliases match the DTO property names, so each total lands on the field of the
@@ -100,84 +100,4 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
     }
 
-    public class PurOrderStatusGridColumnCtrl : IGridColumnCtrl
-    {
-        /// <summary>
-        /// Price columns are added only for operators who hold either price right; operators with
-        /// neither never get the three amount columns, whatever the grid settings say.
-        /// </summary>
-        public void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
-        {
-            // orderIndex places the column among the configured grid columns; values 9, 11 and 13
-            // leave gaps for the quantity columns in between.
-            t_sys_grid_column_setting col_order_amt = new t_sys_grid_column_setting
-            {
-                flag = "PurOrderStatus",
-                field = "order_amt",
-                title = "采购金额",
-                width = 80,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = 9,
-                operId = ""
-            };
-            t_sys_grid_column_setting col_real_amt = new t_sys_grid_column_setting
-            {
-                flag = "PurOrderStatus",
-                field = "real_amt",
-                title = "到货金额",
-                width = 80,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = 11,
-                operId = ""
-            };
-            t_sys_grid_column_setting col_unreal_amt = new t_sys_grid_column_setting
-            {
-                flag = "PurOrderStatus",
-                field = "unreal_amt",
-                title = "未到货金额",
-                width = 80,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = 13,
-                operId = ""
-            };
-            Domain.Admin.Implement.OperGrantService grantService = new Domain.Admin.Implement.OperGrantService();
-            var rights = grantService.GetPriceRights(operId);
-            if (rights.Contains(Domain.Admin.Contract.PriceGrantType.NormalQuery))
-            {
-                cols.Add(col_order_amt);
-                cols.Add(col_real_amt);
-                cols.Add(col_unreal_amt);
-            }
-            else if (rights.Contains(Domain.Admin.Contract.PriceGrantType.ConfidentialityQuery))
-            {
-                cols.Add(col_order_amt);
-                cols.Add(col_real_amt);
-                cols.Add(col_unreal_amt);
-            }
-        }
-    }
 }

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// Row of the purchase-order status report; the property names must match the report query's
     /// column aliases and the sum aliases.
     /// </summary>
-    public class PurOrderStatusDTO : BaseReportDTO
+    public partial class PurOrderStatusDTO : BaseReportDTO
     {
         /// <summary>
         /// 分店编号
@@ -27,11 +27,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// 有效状态
         /// </summary>
         public string Order_Validstatus { get; set; }
-        /// <summary>
-        /// 交货日期
-        /// </summary>
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? valid_date { get; set; }
         /// <summary>
         /// 订单状态
         /// </summary>

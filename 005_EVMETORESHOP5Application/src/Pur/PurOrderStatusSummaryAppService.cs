@@ -11,43 +11,14 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购订单状态跟查汇总应用服务
     /// </summary>
-    public class PurOrderStatusSummaryAppService : BaseGroupReportAppService<PurOrderStatusSummaryDTO>
+    public partial class PurOrderStatusSummaryAppService : BaseGroupReportAppService<PurOrderStatusSummaryDTO>
     {
-        /// <summary>
-        /// Rows are grouped by branch and then by order, so each order produces one group row per
-        /// branch.
-        /// </summary>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string>
-            { 
-                "branch_no", "sheet_no"
-            };
-        }
 
         protected override List<string> GetOrderByFields()
         {
             return new List<string>
             { 
                 
-            };
-        }
-
-        /// <summary>
-        /// These are the totals over the groups; they are kept apart from the per-group expressions
-        /// below.
-        /// </summary>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>
-            {
-                {"real_qty", new SumExpression(@"SUM(real_qty)") },
-
-                {"sheet_amt", new SumExpression(@"SUM(sheet_amt)") },
-                {"pi_total_amt", new SumExpression(@"SUM(pi_total_amt)") },
-                {"diff_amt", new SumExpression(@"SUM(diff_amt)") },
-                {"pi_qty", new SumExpression(@"SUM(pi_qty)") },
-                {"pi_amt", new SumExpression(@"SUM(pi_amt)") }
             };
         }
 

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 购进单应用服务
     /// </summary>
-    public abstract class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail> :
+    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail> :
         BaseFSBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail>
         where TMasterDTO : BaseBusinessMasterDTO
         where TDetailDTO : BaseFSBusinessDetailDTO, new()

@@ -5,14 +5,13 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Common.ErrorMsg;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity.QueryViewObject;
 using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public abstract class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail> :
+    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail> :
         BaseFSBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail>
         where TMasterDTO : BaseBusinessMasterDTO where TDetailDTO : BaseFSBusinessDetailDTO, new() where TItemDTO : BaseItemDTO where TBarcodeDTO : BaseBarcodeQtyDTO
         where TMaster : BaseBusinessMaster, new()

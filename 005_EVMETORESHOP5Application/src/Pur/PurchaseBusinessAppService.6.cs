@@ -1,15 +1,10 @@
-using AutoMapper;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Core.RetRep;
-using EVMETOR.ESHOP5.Common.Dto;
-using EVMETOR.ESHOP5.CustomException;
 using EVMETOR.ESHOP5.DbContext;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.QDF;
 using EVMETOR.ESHOP5.IApplication;
-using EVMETOR.ESHOP5.PublicComponent.CodeRuleComponent;
-using EVMETOR.ESHOP5.PublicComponent.ConstStr;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.PublicComponent;

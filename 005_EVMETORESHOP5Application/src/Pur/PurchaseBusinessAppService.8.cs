@@ -14,7 +14,7 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public abstract class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail> : BaseFSBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail>
+    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail> : BaseFSBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail>
         where TMasterDTO : BaseBusinessMasterDTO
         where TDetailDTO : BaseFSBusinessDetailDTO, new()
         where TItemDTO : BaseItemDTO

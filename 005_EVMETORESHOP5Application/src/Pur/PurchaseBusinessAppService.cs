@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     using ENTPur = EVMETOR.ESHOP5.Entity.Pur;
     using ENT = EVMETOR.ESHOP5.Entity;
     using EVMETOR.ESHOP5.Application.Core;
-    public abstract class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail>
+    public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail>
   : BaseFSBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail>
         where TMasterDTO : BaseBusinessMasterDTO
         where TDetailDTO : BaseFSBusinessDetailDTO,new()

@@ -11,12 +11,10 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Message;
-using EVMETOR.ESHOP5.Infrastructure.DbTransaction;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
         /// <summary>
         /// Returns the items whose barcode equals itemBarcode, as seen from stockNo, with stock and

@@ -127,16 +127,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return false;
         }
 
-        protected override t_pm_sheet_detail CreateUpdateDetail(t_pm_sheet_detail originModel, t_pm_sheet_detail model)
-        {
-            // The tracked original entity is updated in place and returned.
-            originModel.item_no = model.item_no;
-            originModel.valid_price = model.valid_price;
-            originModel.real_qty = model.real_qty;
-            originModel.sub_amt = model.sub_amt;
-            originModel.memo = model.memo;
-            return originModel;
-        }
-
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Domain.Core.Uow;
 using EVMETOR.ESHOP5.Domain.Core.Page;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Consts;
 using EVMETOR.ESHOP5.Domain.Pur;
 using EVMETOR.ESHOP5.Domain.Base;
 using EVMETOR.ESHOP5.Domain.Inv;

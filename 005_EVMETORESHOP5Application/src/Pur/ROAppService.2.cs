@@ -151,53 +151,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return true;
         }
 
-        /// <summary>
-        /// 创建审核取消的单据Master
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_pm_sheet_master CreateApproveMaster(ROMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            // Only the approval-related fields and the keys needed to locate the row are filled
-            // in. GetMasterApproveProperties decides which of them are actually written.
-            t_pm_sheet_master entity = new t_pm_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                pay_date = dto.pay_date,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = EVMETOR.ESHOP5.Domain.Core.ApproveFlag.Approved
-            };
-
-            return entity;
-        }
-
-        /// <summary>
-        /// 审核取消操作成功时，返回给BS端的MasterDTO处理，主键配置保持机制：所有DTO的主键字段都不用修改，缺省经验证时会复制主键，可根据情况自行对主键进行处理，一般前台显示的是名字，经确认保存时返回的是主键
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        protected override void DealApproveReturnMasterDTO(ROMasterDTO mstDTO, t_pm_sheet_master master,
-                                                          string operId, string operName, string branchNo, string branchName)
-        {
-            // These values come from the approved entity and the operator, so the client shows the
-            // same approver and time that were stored.
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true; //表示已审核
-        }
-
         protected override List<Expression<Func<t_pm_sheet_master, object>>> GetMasterApproveProperties()
         {
             // An approval writes only these three columns and nothing else on the header.
@@ -272,11 +225,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return base.AfterApprove(master, details, operId, branchNo, ref err);
         }
 
-        protected override ROMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            return new ROMasterDTO();
-        }
-
         #endregion
 
         #region 重写导出文件名
@@ -320,17 +268,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
 
-        /// <summary>
-        /// 生成分割条码单文件名
-        /// </summary>
-        /// <param name="sheetNo"></param>
-        /// <returns></returns>
-        public override string GenerateItemBarcodeExportFileName(string sheetNo)
-        {
-            string fileName = base.GenerateItemBarcodeExportFileName(sheetNo);
-            fileName = "采购退货" + fileName;
-            return fileName;
-        }
         #endregion
     }
 }

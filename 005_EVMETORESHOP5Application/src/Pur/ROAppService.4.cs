@@ -116,40 +116,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return itemDTO.Count;
         }
 
-        private void getItemsEx(ref List<ROItemDTO> itemDTO, ref string msg, bool isProCodeOpen, List<DistinctInnerItemInfo> distItems)
-        {
-            var item = distItems.First();
-            #region custom attrs
-            if (isProCodeOpen)
-            {
-                try
-                {
-                    CompleteProCodeName(item);
-                    // Custom attribute names are resolved once, on the first row, and copied onto
-                    // every row. If resolving throws, the copy is skipped and the rows keep their
-                    // own values.
-                    distItems.ForEach((p) =>
-                       {
-                           p.pro_code1 = item.pro_code1;
-                           p.pro_code2 = item.pro_code2;
-                           p.pro_code3 = item.pro_code3;
-                           p.pro_code4 = item.pro_code4;
-                           p.pro_code5 = item.pro_code5;
-                           p.pro_code6 = item.pro_code6;
-                       });
-                }
-                catch (Exception ex)
-                {
-                    // A failure does not stop the lookup: the rows are still returned, and the
-                    // error is appended, so an empty msg becomes ";获取商品自定义属性失败:<error>".
-                    msg = string.Format("{0};{1}:{2}", msg, "获取商品自定义属性失败", ex.Message);
-                }
-            }
-            #endregion
-
-            itemDTO = Convert2ItemDTO2New(distItems);
-        }
-
         /// <summary>
         /// spec and purchase_spec both come from purchase_spec, tax comes from purchase_tax, and
         /// cost_price comes from avg_cost.
@@ -237,38 +203,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         #region 导入直送单
-        /// <summary>
-        /// 直送单导入单据明细
-        /// </summary>
-        public List<RODetailDTO> ImportVoucherDIOrderDetails(string voucherNo, string supplyNo, string branchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            if (string.IsNullOrEmpty(voucherNo))
-            {
-                throw new ArgumentNullException("voucherNo");
-            }
-            // Null paging values are allowed and passed through unchanged; a pageIndex of 0 is
-            // valid.
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-            if (pageSize.HasValue && pageSize.Value <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            }
-            var RODetailDTO = new List<RODetailDTO>();
-            // Only the first four characters of the branch number are used. A value shorter than
-            // four characters makes Substring throw.
-            branchNo = branchNo.Substring(0, 4);
-            var voucherDIDetails = GetDIInnerDetails(voucherNo, pageIndex, pageSize, out total);
-            var list = ChangeDIPrice(ConvertVoucher2DIDetailDTO(voucherDIDetails), supplyNo, branchNo);
-            list = ConvertVoucher2DIDetailDTO(voucherDIDetails);
-            if (list != null && list.Count > 0)
-            {
-                RODetailDTO.AddRange(list);
-            }
-            return RODetailDTO;
-        }
 
         protected virtual IQueryable<t_im_sheet_detail> GetDIInnerDetails(string sheetNo, int? pageIndex, int? pageSize, out int total)
         {

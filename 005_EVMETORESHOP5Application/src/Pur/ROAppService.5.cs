@@ -8,7 +8,6 @@ using System.Linq.Expressions;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
 using System.Data;
-using NetSaleService.Common;
 using System.Transactions;
 using EVMETOR.ESHOP5.Application.Core.SIGN;
 using EVMETOR.ESHOP5.Domain.Common;

@@ -21,7 +21,6 @@ using EVMETOR.ESHOP5.Messages.Sms;
 using EVMETOR.ESHOP5.PublicSqlString;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
-using EVMETOR.Payments;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -32,16 +31,13 @@ using System.Net.Mail;
 using System.Web;
 
 
-using Evmetor.Common.Service;
 using EVMETOR.ESHOP5.Domain.Com.Common;
 using EVMETOR.ESHOP5.Domain.Tct.Common;
 using EVMETOR.ESHOP5.Application.Core.Email;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core.Common;
 using EVMETOR.ESHOP5.Domain.Core.Dto;
-using EVMETOR.ESHOP5.Infrastructure.Exception;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Common.Extentions;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Common.Pager;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
@@ -92,108 +88,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 }
             }
             return sortExpression;
-        }
-
-        /// <summary>
-        /// Each of these settings is read from _poSetSrv on every access. Nothing is cached here.
-        /// </summary>
-        public int PayValidDay
-        {
-            get
-            {
-                return _poSetSrv.PayValidDay();
-            }
-        }
-
-        public bool UseMainSupply
-        {
-            get
-            { 
-                return _poSetSrv.UseMainSupply();
-            }
-        }
-
-        public bool PromptInPriceLargerCost
-        {
-            get
-            {
-                return _poSetSrv.PromptInPriceLargerCost();
-            }
-        }
-
-        public bool PromptInPriceLargerInfoIn
-        {
-            get
-            {
-
-                return _poSetSrv.PromptInPriceLargerInfoIn();
-            }
-        }
-
-        public bool MustOrder
-        {
-            get
-            {
-
-                return _poSetSrv.MustOrder();
-            }
-        }
-
-        public bool PromptPayAfterApprove
-        {
-            get
-            {
-                return _poSetSrv.PromptPayAfterApprove();
-            }
-        }
-
-        public bool BranchInOutByCenter
-        {
-            get
-            {
-                return _poSetSrv.BranchInOutByCenter();
-            }
-        }
-
-        public string PosPrintLeftPad
-        {
-            get
-            {
-                return _poSetSrv.PosPrintLeftPad();
-            }
-        }
-
-        public bool ReturnBySheet
-        {
-            get
-            {
-
-                return _poSetSrv.ReturnBySheet();
-            }
-        }
-
-        public bool ReturnBySheetOnlyOne
-        {
-            get
-            {
-                return _poSetSrv.ReturnBySheetOnlyOne();
-            }
-        }
-
-        public bool PromptReturnPriceLowerCost
-        {
-            get
-            {
-                return _poSetSrv.PromptReturnPriceLowerCost();
-            }
-        }
-
-        public bool IgnoreItemBatch
-        {
-            get
-            {
-                return _poSetSrv.IgnoreItemBatch();
-            }
         }
 
         protected override IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
@@ -338,40 +232,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             var allItems = items.Where(e => e.sale_flag != "2" && e.item_stock == "1" && e.combine_sta != "1" && e.combine_sta != "P").ToList();
             return allItems;
-        }
-
-        /// <summary>
-        /// The rules are checked in order, and only the first failure's message is reported.
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-
-            if (item.item_stock != "1" || item.combine_sta == "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存或者为捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            if (string.Equals(item.combine_sta, "1"))
-            {
-                msg = string.Format("商品【{0}】为捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-
-            return true;
-
         }
 
         /// <summary>

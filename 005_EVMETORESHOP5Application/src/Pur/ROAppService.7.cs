@@ -59,12 +59,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             obj.top_price = obj.high_in_price ?? 0.00m;
         }
 
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-        }
-
 
         protected override List<Expression<Func<t_im_barcode_stock, bool>>> CreateLoadBarcodeStockWhereExpr(Dictionary<string, Object> dicQueryParams)
         {

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// "RO", and the same code is used to draw sheet numbers, so this type code must stay in step
     /// across create, update and numbering.
     /// </summary>
-    public class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class ROAppService : PurchaseBusinessAppService<ROMasterDTO, RODetailDTO, ROOrderDTO, ROItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
         private IPOSetting _poSetSrv;
 
@@ -581,58 +581,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// Projects item rows into picker DTOs. spec and purchase_spec both come from
-        /// purchase_spec, and cost_price comes from avg_cost.
-        /// </summary>
-        protected List<ROItemDTO> Convert2ItemDTO2New(List<DistinctInnerItemInfo> items)
-        {
-            List<ROItemDTO> list = (from item in items
-                                    select new ROItemDTO
-                                    {
-                                        item_no = item.item_no,
-                                        item_name = item.item_name,
-                                        item_brand = item.item_brand,
-                                        item_brandname = item.item_brandname,
-                                        item_clsname = item.item_clsname,
-                                        item_clsno = item.item_clsno,
-                                        item_rem = item.item_rem,
-                                        item_supcust = item.item_supcust,
-                                        item_subno = item.item_subno,
-                                        item_size = item.item_size,
-                                        item_price = item.item_price,
-                                        spec = item.purchase_spec,
-                                        tax = item.purchase_tax,
-                                        unit_no = item.unit_no,
-                                        pro_code1 = item.pro_code1,
-                                        pro_code2 = item.pro_code2,
-                                        pro_code3 = item.pro_code3,
-                                        pro_code4 = item.pro_code4,
-                                        pro_code5 = item.pro_code5,
-                                        pro_code6 = item.pro_code6,
-                                        stock_type = item.stock_type,
-                                        price = item.price,
-                                        cost_price = item.avg_cost,
-                                        sale_price = item.sale_price,
-                                        stock_qty = item.stock_qty,
-                                        place_no = item.place_no,
-                                        place_name = item.place_name,
-                                        purchase_spec = item.purchase_spec,
-                                        item_barcode = item.item_barcode,
-                                        color_id = item.color_id,
-                                        color_name = item.color_name,
-                                        size_id = item.size_id,
-                                        item_picture = item.item_picture,
-                                        size_name = item.size_name,
-                                        fabric_no = item.fabric_no,
-                                        lining_no = item.lining_no,
-                                        fabric_name = item.fabric_name,
-                                        lining_name = item.lining_name,
-                                        package_ratio = item.package_ratio
-                                    }).ToList<ROItemDTO>();
-            return list;
-        }
-
-        /// <summary>
         /// Loads the detail lines of a referenced voucher, one page at a time. Paging follows the
         /// same rules as GetDetails. branchNo must have at least four characters, because only its
         /// first four are kept.
@@ -766,65 +714,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// For a single match, gives the specific reason it is rejected: not allowed for purchase,
-        /// no stock management, bundle, or retired. With several matches, the filter below drops
-        /// the invalid ones without a message. It returns the number of valid items; zero means msg
-        /// explains why.
-        /// </summary>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            List<InnerItemInfo> list = items ?? new List<InnerItemInfo>();
-            if (list.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            if (list.Count == 1)
-            {
-                InnerItemInfo innerItemInfo = list.First<InnerItemInfo>();
-                if (innerItemInfo.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-                if (innerItemInfo.item_stock != "1" || innerItemInfo.combine_sta == "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存或者为捆绑商品，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-                if (innerItemInfo.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-            // Besides "1", combine_sta "P" is also excluded. The single-item checks above do not
-            // reject it, so such an item ends with the generic "no matching item" message.
-            validItems = (from e in list
-                          where e.sale_flag != "2" && (e.item_stock == "1" && e.combine_sta != "1" && e.combine_sta != "P")
-                          select e).ToList<InnerItemInfo>();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-            return validItems.Count;
-        }
-
-        /// <summary>
-        /// The same filter as in ValidateItems, without messages: not retired, stock-managed, and
-        /// not a bundle of kind "1" or "P". items must not be null.
-        /// </summary>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            List<InnerItemInfo> list = (from e in items
-                                        where e.sale_flag != "2" && (e.item_stock == "1" && e.combine_sta != "1" && e.combine_sta != "P")
-                                        select e).ToList<InnerItemInfo>();
-            return list;
-        }
-
-        /// <summary>
         /// Checks run in the same order as in ValidateItems. The bundle test after the retired test
         /// is never reached with combine_sta "1", because the stock test above already returns for
         /// it.
@@ -852,11 +741,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 return false;
             }
             return true;
-        }
-
-        public List<PriceDTO> GetSalePrice(string branchNo, List<string> itemNos)
-        {
-            return base.getItemPriceBase(itemNos, branchNo, "2");
         }
 
         /// <summary>
@@ -1024,93 +908,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
-        /// Returns one page of detail lines. pageIndex starts at 0 and pageSize must be positive;
-        /// leaving either null is allowed. total receives the full count from the base query.
-        /// </summary>
-        public List<RODetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-            {
-                throw new ArgumentNullException("sheetNo");
-            }
-            if (pageIndex != null && pageIndex.Value < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-            if (pageSize != null && pageSize.Value <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            }
-            List<RODetailDTO> result = new List<RODetailDTO>();
-            IQueryable<t_pm_sheet_detail> innerDetails = base.GetInnerDetails(sheetNo, pageIndex, pageSize, out total);
-            List<RODetailDTO> detailDTO = this.GetDetailDTO(innerDetails, branchNo);
-            if (detailDTO != null && detailDTO.Any<RODetailDTO>())
-            {
-                result.AddRange(detailDTO);
-            }
-            return result;
-        }
-
-        /// <summary>
-        /// Same as above, but sorted: the base query sorts before paging, and the page is sorted
-        /// again in memory after it is turned into DTOs. This keeps the order for fields that exist
-        /// only on the DTO.
-        /// </summary>
-        public List<RODetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-            {
-                throw new ArgumentNullException("sheetNo");
-            }
-            if (pageIndex != null && pageIndex.Value < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-            if (pageSize != null && pageSize.Value <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            }
-            List<RODetailDTO> result = new List<RODetailDTO>();
-            IQueryable<t_pm_sheet_detail> innerDetails = base.GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-            List<RODetailDTO> detailDTO = this.GetDetailDTO(innerDetails, branchNo);
-            if (detailDTO != null && detailDTO.Any<RODetailDTO>())
-            {
-                result.AddRange(detailDTO);
-            }
-            result = this.OrderByDetailDTOList(result)(sort)(asc);
-            return result;
-        }
-
-        /// <summary>
-        /// Recomputes each barcode row from its scanned qty. Non-numeric values count as 0, so qty
-        /// 3 at valid_price 2.5 gives real_qty 3 and sub_amt 7.5.
-        /// </summary>
-        protected override void RefreshBarcodeDetailTable(DataTable bdTable)
-        {
-            for (int i = 0; i < bdTable.Rows.Count; i++)
-            {
-                DataRow dataRow = bdTable.Rows[i];
-                decimal qty = SIConverter.TryDec(dataRow["qty"], 0M);
-                decimal validPrice = SIConverter.TryDec(dataRow["valid_price"], 0M);
-                dataRow["real_qty"] = qty;
-                dataRow["sub_amt"] = qty * validPrice;
-            }
-        }
-
-        /// <summary>
-        /// Only item, price, quantity and memo count as a change. An edit to any other field alone
-        /// is not saved through the update path.
-        /// </summary>
-        protected override bool CheckSheetDetailChange(t_pm_sheet_detail originModel, t_pm_sheet_detail model)
-        {
-            if (originModel.item_no != model.item_no)
-            {
-                return true;
-            }
-            return originModel.valid_price != model.valid_price || originModel.real_qty != model.real_qty || originModel.memo != model.memo;
-        }
-
-        /// <summary>
         /// Updates the loaded row in place so it stays tracked. sub_amt is copied as well, even
         /// though it is not part of the change check.
         /// </summary>
@@ -1240,57 +1037,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return result;
         }
 
-        /// <summary>
-        /// Copy of one picker DTO. Unlike the list version, a null item_price becomes 0 and sort_no
-        /// is not copied.
-        /// </summary>
-        private ROItemDTO Convert2ItemDTO_new(ROItemDTO item)
-        {
-            return new ROItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = (item.item_price ?? 0M),
-                spec = item.purchase_spec,
-                tax = item.tax,
-                unit_no = item.unit_no,
-                valid_days = item.valid_days,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                pro_code7 = item.pro_code7,
-                pro_code8 = item.pro_code8,
-                pro_code9 = item.pro_code9,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.cost_price,
-                sale_price = item.sale_price,
-                stock_qty = item.stock_qty,
-                place_no = item.place_no,
-                place_name = item.place_name,
-                package_ratio = item.package_ratio,
-                item_brandname = item.item_brandname,
-                item_clsname = item.item_clsname,
-                product_area = item.product_area,
-                item_barcode = item.item_barcode,
-                color_id = item.color_id,
-                color_name = item.color_name,
-                size_id = item.size_id,
-                size_name = item.size_name,
-                item_picture = item.item_picture,
-                fabric_no = item.fabric_no,
-                lining_no = item.lining_no,
-                combine_sta = item.combine_sta,
-                fabric_name = item.fabric_name,
-                lining_name = item.lining_name
-            };
-        }
     }
 }

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Domain.Reps;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EvmetorPayCore;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -114,53 +114,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return value == null ? null : value.Replace("'", "''");
         }
 
-        /// <summary>
-        /// Always returns exactly one totals row. For null or empty details it returns a row
-        /// holding only the label.
-        /// </summary>
-        public override List<RTDetailDTO> GetFooterDTO(List<RTDetailDTO> details)
-        {
-            List<RTDetailDTO> listFooterDetails = new List<RTDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal largeQty = 0m;
-                decimal realQty = 0m;
-                decimal plan_send_count = 0m;
-                decimal subAmt = 0m;
-                decimal totalAmt = 0m;
-                decimal taxAmt = 0m;
-                foreach (RTDetailDTO d in details)
-                {
-                    // A null field counts as zero in the totals.
-                    largeQty += d.large_qty == null ? 0 : Convert.ToDecimal(d.large_qty);
-                    realQty += d.real_qty == null ? 0 : Convert.ToDecimal(d.real_qty);                 
-                    plan_send_count += d.send_qty == null ? 0 : Convert.ToDecimal(d.send_qty);
-                    subAmt += d.sub_amt == null ? 0 : Convert.ToDecimal(d.sub_amt);
-                    totalAmt += d.sale_total == null ? 0 : Convert.ToDecimal(d.sale_total);
-                    taxAmt += d.tax_amt == null ? 0 : Convert.ToDecimal(d.tax_amt);
-                }
-                RTDetailDTO objFooter = new RTDetailDTO();
-                // The fixed label in item_no marks this row as the totals row.
-                objFooter.item_no = "合计";
-                objFooter.large_qty = largeQty;
-                objFooter.real_qty = realQty;
-                objFooter.send_qty = plan_send_count;
-                objFooter.sub_amt = subAmt;
-                objFooter.sale_total = totalAmt;
-                objFooter.tax_amt = taxAmt;
-                listFooterDetails.Add(objFooter);
-            }
-
-            if (listFooterDetails.Count == 0)
-            {
-                RTDetailDTO d = new RTDetailDTO();
-                d.item_no = "合计";
-                listFooterDetails.Add(d);
-            }
-
-            return listFooterDetails;
-        }
-
 
     }
 }

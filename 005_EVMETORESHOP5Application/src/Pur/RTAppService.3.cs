@@ -17,9 +17,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
     public partial class RTAppService : PurchaseBusinessAppService<RTMasterDTO, RTDetailDTO, RTOrderDTO, RTItemDTO, Application.Core.BaseBarcodeQtyDTO,
         EntityBus.t_pm_sheet_master, EntityBus.t_pm_sheet_detail>
     {
-        private IPOSetting _poSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        private ICache _cache;
 
         public RTAppService() : base(new DomainImpl.RTValidator())
         {
@@ -195,48 +192,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             master.approve_flag = DomainCore.ApproveFlag.NotApproved;
             return master;
-        }
-
-        /// <summary>
-        /// 处理master的返回DTO值
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void DealNewReturnMasterDTO(RTMasterDTO mstDTO, EntityBus.t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            //------------set the persisted values
-
-            mstDTO.sheet_no = master.sheet_no;
-            // Values assigned during the save are copied back so the caller sees the generated
-            // sheet number, time stamp and sheet amount.
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        /// <summary>
-        /// 处理master的返回DTO值
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void DealUpdateReturnMasterDTO(RTMasterDTO mstDTO, EntityBus.t_pm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // The modifier's id and date come from the saved master, so the returned DTO matches
-            // what was stored.
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class RTAppService : PurchaseBusinessAppService<RTMasterDTO, RTDetailDTO, RTOrderDTO, RTItemDTO, BaseBarcodeQtyDTO,
+    public partial class RTAppService : PurchaseBusinessAppService<RTMasterDTO, RTDetailDTO, RTOrderDTO, RTItemDTO, BaseBarcodeQtyDTO,
         t_pm_sheet_master, t_pm_sheet_detail>
     {
         #region 页面操作方法
@@ -133,16 +133,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             return sm;
         }
-        protected override void DealApproveReturnMasterDTO(RTMasterDTO mstDTO, t_pm_sheet_master master,
-            string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-
-            mstDTO.isApproved = true;
-        }
 
         protected override List<Expression<Func<t_pm_sheet_master, object>>> GetMasterApproveProperties()
         {
@@ -206,12 +196,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             string operId, string branchNo, ref string err)
         {
             return base.AfterApprove(master, details, operId, branchNo, ref err);
-        }
-
-        protected override RTMasterDTO GetMasterDTO(t_pm_sheet_master master)
-        {
-            // An empty DTO is returned and no field is copied from the master.
-            return new RTMasterDTO();
         }
 
         public override List<RTOrderDTO> GetOrdersByWhere(List<Expression<Func<t_pm_sheet_master, bool>>> wheres, string areaNo,
@@ -303,13 +287,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         public override string GenerateItemNoExportFileName(string sheetNo)
         {
             string str = base.GenerateItemNoExportFileName(sheetNo);
-            str = "采购退货通知" + str;
-            return str;
-        }
-
-        public override string GenerateItemBarcodeExportFileName(string sheetNo)
-        {
-            string str = base.GenerateItemBarcodeExportFileName(sheetNo);
             str = "采购退货通知" + str;
             return str;
         }

@@ -1,6 +1,6 @@
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    using Common;
+    using EVMETOR.ESHOP5.Common;
     using Domain;
     using Entity;
     using EVMETOR.ESHOP5.Application.Core;

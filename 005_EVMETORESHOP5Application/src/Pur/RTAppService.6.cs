@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using EVMETOR.ESHOP5.Domain.Pur;
 using System.Dynamic;
 using EVMETOR.ESHOP5.Domain.Core;
@@ -99,46 +98,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // The return value is the number of item lines built; 0 always comes with a reason in
             // msg.
             return itemDTO.Count;
-        }
-
-        private void getItemsEx(ref List<RTItemDTO> itemDTO,ref string msg, bool isProCodeOpen, List<DistinctInnerItemInfo> distItems)
-        {
-            // Custom attributes are resolved once on the first row and copied to every colour and
-            // size row, so all variants share the item-level values.
-            var item = distItems.First();
-            if (isProCodeOpen)
-            {
-                try
-                {
-                    // A failure here is appended to msg and the lookup still returns items,
-                    // leaving the attributes as loaded. With msg "" the result is ";获取商品自定义属性失败:"
-                    // followed by the exception text.
-                    CompleteProCodeName(item);
-                    //多色多码应用商品级的自定义属性
-                    distItems.ForEach(p =>
-                    {
-                        p.pro_code1 = item.pro_code1;
-                        p.pro_code2 = item.pro_code2;
-                        p.pro_code3 = item.pro_code3;
-                        p.pro_code4 = item.pro_code4;
-                        p.pro_code5 = item.pro_code5;
-                        p.pro_code6 = item.pro_code6;
-                    });
-                }
-                catch (Exception ex)
-                {
-                    msg = string.Format("{0};{1}:{2}", msg, "获取商品自定义属性失败", ex.Message);
-                }
-            }              
-
-            // Conversion must come after the attribute copy, or the DTOs would carry the
-            // unresolved values.
-            itemDTO = Convert2ItemDTO2New(distItems);
-
-            itemDTO.ForEach(e =>
-            {
-                RefreshItemDTO(e);
-            });
         }
 
         protected List<RTItemDTO> Convert2ItemDTO2New(List<DistinctInnerItemInfo> items)

@@ -12,17 +12,11 @@ using EVMETOR.ESHOP5.Domain.Core.BadCreditsHandle;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Data.Entity;
 using Evmetor.Payments;
-using EVMETOR.Payment.Model;
-using ISC.BLLFactory;
-using ISC.MODEL;
-using EvmetorPayCore;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Application.PublicComponent.Print;
 using EVMETOR.ESHOP5.Application.Business;
-using ISC.BLL;
 
-using Evmetor.Pur.Common;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
@@ -128,97 +122,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 saleFlagXItemNos = saleFlagXItemNos.Substring(0, saleFlagXItemNos.Length - 1);
                 msg = msg + saleFlagXItemNos + "。";
-            }
-            return true;
-        }
-
-        /// <summary>
-        /// Returns how many usable goods the code matched; 0 always comes with msg set. validItems
-        /// is never null, and a null list counts as empty.
-        /// </summary>
-        protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var itemList = items ?? new List<InnerItemInfo>();
-            if (itemList.Count == 0)//错误数据
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            // Only a single match gets a specific refusal reason. With several matches the bad
-            // ones are dropped without a message, and the call fails only if none remain.
-            if (itemList.Count == 1)//根据当前条码找到的商品只有一个，符合规范的进入下个阶段
-            {
-                var item = itemList.First();
-                if (item.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许采购！", itemNo);
-                    return 0;
-                }
-
-                if (item.item_stock != "1" || item.combine_sta == "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存或者为捆绑商品，禁止发生采购业务！", itemNo);
-                    return 0;
-                }
-
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            // This filter also drops combine_sta "P", which the single-item checks above let
-            // through.
-            validItems = itemList.Where(e => e.sale_flag != "2" && (e.item_stock == "1" && e.combine_sta != "1" && e.combine_sta != "P")).ToList();
-            if(validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-
-           return validItems.Count;
-        }
-        
-      /// <summary>
-      /// items must not be null here; Where on null throws ArgumentNullException, unlike
-      /// ValidateItems.
-      /// </summary>
-      protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-           var itemList = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" && e.combine_sta != "1" && e.combine_sta != "P")).ToList();
-           return itemList; 
-        }
-
-        /// <summary>
-        /// Checks run in this order, so a good that breaks several rules reports only the first
-        /// one.
-        /// </summary>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许采购！", item.item_no);
-                return false;
-            }
-
-            if (item.item_stock != "1" || item.combine_sta == "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存或者为捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
-            }
-
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-
-            if (string.Equals(item.combine_sta, "1"))
-            {
-                msg = string.Format("商品【{0}】为捆绑商品，禁止发生采购业务！", item.item_no);
-                return false;
             }
             return true;
         }

@@ -10,14 +10,13 @@ using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Application.Engines;
 using EVMETOR.ESHOP5;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using Evmetor.Payments.Wxpay.Response;
 using System.Data;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Domain.Core.Engines;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class RTAppService : PurchaseBusinessAppService<RTMasterDTO, RTDetailDTO, RTOrderDTO, RTItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class RTAppService : PurchaseBusinessAppService<RTMasterDTO, RTDetailDTO, RTOrderDTO, RTItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
         /// <summary>
         /// 更新商品价格参考信息

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Quartz;
-using QueryConditionLibrary;
 using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Common;
@@ -14,12 +13,9 @@ using EVMETOR.ESHOP5.Domain.Core.Entity;
 using EVMETOR.ESHOP5.Domain.Provider;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Utils;
-using EVMETOR.ESHOP5.Infrastructure.Utils.QrCode;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
-using EvmetorPayCore;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -99,65 +95,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             content.Append("</table>");
 
             printDto.content = content.ToString();
-        }
-
-        public override string CreateBluetoothPrintContent(RTMasterDTO master, List<RTDetailDTO> details)
-        {
-            CommonAppService app = new CommonAppService();
-            // Supplier masking follows the same rule as the 80 mm slip and also overwrites
-            // master.sup_name.
-            bool isSupVisible = app.branchIsSupVisible(master.branch_no.Substring(0, 4));
-            if (!isSupVisible)
-            {
-                master.sup_name = "****";
-            }
-            List<Byte> printText = new List<Byte>();
-            BluetoothPrintHelper btPrint = new BluetoothPrintHelper();
-            printText.AddRange(btPrint.GetText("采购退货单\n"));
-
-            StringBuilder headerText = new StringBuilder();
-            headerText.Append(btPrint.DashLine);
-            headerText.Append("No:" + master.sheet_no + "\n");
-            // A null voucher_no prints an empty value after the label, so the line itself is never
-            // dropped.
-            headerText.Append("订单号:" + ((master.voucher_no == null) ? "" : master.voucher_no) + "\n");
-            headerText.Append("供应商:" + master.sup_name + "\n");
-            headerText.Append("收货仓库:" + master.branch_name + "\n");
-            // A missing work_date leaves the audit time blank. Otherwise it is formatted with the
-            // current culture's default date format.
-            headerText.Append("审核时间:" + (!master.work_date.HasValue ? "" : master.work_date.ToString()) + "\n");
-            headerText.Append("审核人:" + master.confirm_manName + "\n");
-            headerText.Append("制单人:" + master.oper_name + "\n");
-            headerText.Append(btPrint.DashLine);
-            printText.AddRange(btPrint.GetText(headerText.ToString()));
-
-            decimal totalQty = 0;
-            decimal totalAmt = 0;
-
-            printText.AddRange(btPrint.GetTwoColumn("款号/品名", "数量\n"));
-            foreach (RTDetailDTO detail in details)
-            {
-                printText.AddRange(btPrint.GetText(detail.item_no + "/" + detail.item_name + "\n"));
-                printText.AddRange(btPrint.GetTwoColumn("", Convert.ToDecimal(detail.real_qty).ToString("0.00") + "\n"));
-
-                // Each quantity is rounded to two places before it is added, so the total matches
-                // the printed lines. For example, two lines of 1.004 print as 1.00 each and add up
-                // to 2.00, not 2.008.
-                totalQty += Math.Round(Convert.ToDecimal(detail.real_qty), 2);
-                totalAmt += Math.Round(Convert.ToDecimal(detail.sub_amt), 2);
-            }
-            printText.AddRange(btPrint.GetText(btPrint.DashLine));
-            printText.AddRange(btPrint.GetTwoColumn("合计:", totalQty.ToString() + "\n"));
-            printText.AddRange(btPrint.GetTwoColumn("金额合计:", totalAmt.ToString() + "\n"));
-            printText.AddRange(btPrint.GetText("备注:" + master.memo + "\n"));
-            printText.AddRange(btPrint.GetText("取货人签名:\n\n\n\n"));
-            printText.AddRange(btPrint.GetText("收货人签名:\n\n\n\n"));
-
-            // The collected bytes are decoded as UTF-8, so the caller gets a string, not raw
-            // printer bytes.
-            string printStr = Encoding.UTF8.GetString(printText.ToArray());
-
-            return printStr;
         }
 
         protected override System.Linq.Expressions.Expression<Func<t_pm_sheet_detail, object>> CreateDetailOrderByExpression(string order)

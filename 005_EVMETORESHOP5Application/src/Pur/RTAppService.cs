@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.SalePos;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Enum;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
@@ -27,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// the purchase base class asks for: building master and detail entities, filling prices,
     /// validating items, sorting, footer totals and the Bluetooth receipt.
     /// </summary>
-    public class RTAppService : PurchaseBusinessAppService<RTMasterDTO, RTDetailDTO, RTOrderDTO, RTItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
+    public partial class RTAppService : PurchaseBusinessAppService<RTMasterDTO, RTDetailDTO, RTOrderDTO, RTItemDTO, BaseBarcodeQtyDTO, t_pm_sheet_master, t_pm_sheet_detail>
     {
         #region 成员属性
         private IPOSetting _poSetSrv;
@@ -36,92 +35,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
         #endregion
 
         #region 构造方法
-        /// <summary>
-        /// The service creates its own setting, sheet-number and cache services, so each instance
-        /// has its own dependencies.
-        /// </summary>
-        public RTAppService()
-            : base(new RTValidator())
-        {
-            _poSetSrv = new POSetting();
-            _sheetNoSrv = new SheetNoService();
-            _cache = new Cache();
-        }
         #endregion
 
         #region 1. 保存
-
-        /// <summary>
-        /// 根据一个MODEL实例创建出一个新的订单主体MODEL
-        /// </summary>
-        /// <returns></returns>
-        protected override t_pm_sheet_master CreateNewMaster(RTMasterDTO dto,
-            string operId, string branchNo)
-        {
-            // A null DTO yields a null master, and the base class receives nothing to insert.
-            if (dto == null)
-            {
-                return null;
-            }
-
-            // A new sheet always starts unapproved with order status Not. Its number comes from
-            // the sheet-number service for the "RT" type and the current branch. db_no "+" and
-            // trans_no "RT" mark the record as a return sheet in the shared t_pm_sheet_master
-            // table.
-            var model = new t_pm_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                pay_date = dto.pay_date,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                voucher_no = dto.voucher_no,
-                sale_way = dto.sale_way,
-                sheet_no = this._sheetNoSrv.GetSheetNo("RT",branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = "+",    // 正
-                trans_no = "RT",
-                audit_status = "0"
-            };
-            return model;
-
-        }
-
-        /// <summary>
-        /// 更新主体的MODEL实例.
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_pm_sheet_master CreateUpdateMaster(RTMasterDTO dto, string operId, string branchNo)
-        {
-            // Only the fields listed here are carried into the update. Any edit resets
-            // approve_flag to NotApproved, so a changed sheet must be approved again. time_stamp
-            // comes from the client DTO.
-            var model = new t_pm_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                trans_no ="RT",
-                branch_no = dto.branch_no,
-                voucher_no = dto.voucher_no,
-                sale_way = dto.sale_way,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                pay_date = dto.pay_date,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                approve_flag = ApproveFlag.NotApproved,
-            };
-            return model;
-        }
 
         /// <summary>
         /// The generated sheet_no, time stamp, amount and print count are copied back so the caller
@@ -161,69 +77,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         #region  2.  根据从前台返回的数据，创建出子单据的详细MODEL
 
-        // 创建出一个新的DETAIL
-        protected override t_pm_sheet_detail CreateDetail(
-            string sheetNo,
-            RTDetailDTO dto)
-        {
-            // item_no is trimmed before saving, so dto.item_no must not be null. The client's
-            // price is stored as valid_price. order_qty and come_num always start at zero on a
-            // return line.
-            var model = new t_pm_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no.Trim(),
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sale_price = dto.sale_price,
-                sheet_no = sheetNo,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_price = dto.price,
-                order_qty = 0,
-                come_num=0,
-                package_ratio= dto.package_ratio
-            };
-
-            return model;
-
-        }
-
         #endregion
 
         #region  3. 审核
-
-        /// <summary>
-        /// Approval records the current operator as confirm_man and stamps work_date with the
-        /// server's current time. A null DTO returns null, as on create.
-        /// </summary>
-        protected override t_pm_sheet_master CreateApproveMaster(RTMasterDTO dto,
-            string operId, string branchNo)
-        {
-
-            if (dto == null)
-            {
-                return null;
-            }
-
-            var model = new t_pm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                voucher_no = dto.voucher_no,
-                supcust_no = dto.sup_no,
-                pay_date = dto.pay_date,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-
-            };
-            return model;
-
-        }
 
         /// <summary>
         /// isApproved is set to true unconditionally, so the caller should only call this after the
@@ -264,14 +120,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
 
         #region 6.  重写扫描商品时生成的 WHERE 表达式方法
-        /// <summary>
-        /// Item entry, scanning, item selection and import all share CreateBaseWhereExpr, so a
-        /// filter change there affects all four.
-        /// </summary>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
         #endregion
 
         #region 8.  重写生成 价格信息
@@ -579,57 +427,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             });
         }
 
-        /// <summary>
-        /// Maps search results to item DTOs. spec and purchase_spec both take purchase_spec, and
-        /// cost_price takes avg_cost.
-        /// </summary>
-        protected List<RTItemDTO> Convert2ItemDTO2New(List<DistinctInnerItemInfo> items)
-        {
-            var model = items.Select(item => new RTItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_brand = item.item_brand,
-                item_brandname = item.item_brandname,
-                item_clsname = item.item_clsname,
-                item_clsno = item.item_clsno,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                stock_qty = item.stock_qty,
-                place_no = item.place_no,
-                place_name = item.place_name,
-                purchase_spec = item.purchase_spec,
-                item_barcode=item.item_barcode,
-                color_id=item.color_id,
-                color_name=item.color_name,
-                size_id=item.size_id,
-                item_picture=item.item_picture,
-                size_name=item.size_name,
-                fabric_no=item.fabric_no,
-                lining_no=item.lining_no,
-                fabric_name = item.fabric_name,
-                lining_name = item.lining_name,
-                package_ratio=item.package_ratio
-            }
-            );
-            return model.ToList();
-        }
         #endregion
 
         #region  验证商品有效性
@@ -733,30 +530,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         #region 获取建议售价
 
-        /// <summary>
-        /// Suggested sale prices use price type "2" for the given branch.
-        /// </summary>
-        public List<PriceDTO> GetSalePrice(string branchNo, List<string> itemNos)
-        {
-            return getItemPriceBase(itemNos, branchNo, "2");
-        }
         #endregion
 
         #region  根据参照信息的实体，更新库存以及价格信息
 
-        /// <summary>
-        /// 本店铺的库存
-        /// </summary>
-        /// <param name="obj"></param>
-        /// <param name="loginBranchNo"></param>
-        /// <param name="queryParams"></param>
-        public override void UpdateStockInfoForReferenceInfo(EVMETOR.ESHOP5.Domain.Common.Implement.ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // Stock comes from the "branchNo" query parameter, not loginBranchNo. If the key is
-            // absent, an empty branch number is used.
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            obj.stock_qty = getBranchStockQty(obj.item_no,branchNo);
-        }
         #endregion
 
         /// <summary>

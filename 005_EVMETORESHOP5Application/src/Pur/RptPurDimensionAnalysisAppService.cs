@@ -1,6 +1,4 @@
-using Evmetor.Public.DTO;
 using EVMETOR.ESHOP5.Domain.Core.Evaluation.Models;
-using EVMETOR.ESHOP5.Infrastructure.Pur;
 using EVMETOR.ESHOP5.Infrastructure.Repository.Pur;
 using System;
 using System.Collections.Generic;

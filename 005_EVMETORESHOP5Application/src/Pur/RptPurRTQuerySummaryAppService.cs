@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Common.DBHelper.NewDBHelper;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// top-level stores with four-character numbers. Column aliases must match
     /// RptPurchaseItemQueryBranchDTO and the sums in GetSumSqlString.
     /// </summary>
-    public class RptPurchaseItemQueryBranchAppService : BaseReportAppService<RptPurchaseItemQueryBranchDTO>
+    public partial class RptPurchaseItemQueryBranchAppService : BaseReportAppService<RptPurchaseItemQueryBranchDTO>
     {
         /// <summary>
         /// Builds the report SQL. Every optional filter added here needs its parameter from
@@ -297,127 +297,6 @@ GROUP BY a.branch_no,a.branch_name
             // Only the main builder's text is parsed as a format. The filter text is inserted as
             // it is, so braces inside it are harmless.
             return string.Format(SqlMainBuilder.ToString(), condBuilder.ToString());
-        }
-
-        /// <summary>
-        /// Totals row. profit_rate is recomputed from summed profit and sales, not added up: stores
-        /// with 20/100 and 30/300 give 50/400 = 0.125, not 0.3.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(pi_qty) AS pi_qty, SUM(return_qty) AS return_qty,
-SUM(pi_amt) AS pi_amt,SUM(return_amt) AS return_amt,
-SUM(give_qty) AS give_qty,SUM(sub_amt_tax) AS sub_amt_tax,
-SUM(plus_amt) AS plus_amt,SUM(sub_qty) AS sub_qty,
-SUM(sub_amt) AS sub_amt,SUM(sale_amt) AS sale_amt,
-SUM(total_sale_qty) AS total_sale_qty,
-SUM(total_sale_amt) AS total_sale_amt,SUM(profit_amt) AS profit_amt,
-CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) ELSE 0 END AS profit_rate";
-        }
-
-        /// <summary>
-        /// Adds a parameter for exactly the filters GetSqlString emits, using the same non-empty
-        /// tests.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var param = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
-                // If the value converts to null, the range starts at the default lower bound.
-                if (beginDate != null)
-                {
-                    beginTime = beginDate.Value;
-                }
-                param.Add(new SqlParameter("@beginDate", beginTime));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0); //增强查询结束时间范围
-                if (endDate != null)
-                {
-                    // An end date of today or later, with a time supplied, ends at that time. An
-                    // earlier end date is stretched to 23:59:59 of that day so the whole last day
-                    // is included.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        endTime = time.Value;
-                    }
-                    else { endTime = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59); }
-
-                }
-
-                param.Add(new SqlParameter("@endDate", endTime));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing "%" makes the LIKE filters prefix matches.
-                param.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@order_man", conditions["order_man"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_type") && !string.IsNullOrEmpty(conditions["sheet_type"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@sheet_type", conditions["sheet_type"].ToObject<string>().Trim()));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                String supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
-                // A value written as "[code]text" is cut to the part between the brackets, so
-                // "[S01]xyz" gives "S01". Any other value is used whole and compared exactly.
-                if (supcust_no.IndexOf('[') == 0 && supcust_no.Contains('[') && supcust_no.Contains(']'))
-                {
-                    String supcustNo = supcust_no.Substring(1, supcust_no.IndexOf(']') - 1);
-                    param.Add(new SqlParameter("@supcust_no", supcustNo));
-                }
-                else
-                {
-                    param.Add(new SqlParameter("@supcust_no", supcust_no));
-                }
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            //季节主键
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                // Season, price property and year are exact matches, so no "%" is added.
-                param.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            //价格特性
-            if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@price_property", conditions["pricefea_id"].ToObject<string>().Trim()));
-            }
-            //上架年份
-            if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@age_id", conditions["age_id"].ToObject<string>().Trim()));
-            }
-            return param;
         }
 
         /// <summary>

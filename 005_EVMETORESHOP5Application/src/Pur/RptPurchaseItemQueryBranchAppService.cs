@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 进销存送货商品统计查询（按门店统计）Application服务
     /// </summary>
-    public class RptPurchaseItemQueryBranchAppService : BaseReportAppService<RptPurchaseItemQueryBranchDTO>
+    public partial class RptPurchaseItemQueryBranchAppService : BaseReportAppService<RptPurchaseItemQueryBranchDTO>
     {
         /// <summary>
         /// The profit rate is recomputed from the summed profit and summed sales, not summed per
@@ -140,38 +140,13 @@ CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) EL
         }
 
 
-        /// <summary>
-        /// 检查供应商编码是否为有效编码
-        /// </summary>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            // Returns true when a supplier row exists with both the given code and flag; nulls are
-            // sent as empty strings.
-            EvmetorRepository dao = new EvmetorRepository();
-            string sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            List<EVMETOR.ESHOP5.Entity.t_bd_supcust_info> supcustList = dao.Database.SqlQuery<EVMETOR.ESHOP5.Entity.t_bd_supcust_info>(sql,
-                new SqlParameter("@supcust_no", supcust_no ?? ""),
-                new SqlParameter("@supcust_flag", supcust_flag ?? "")).ToList();
-            if (supcustList.Count == 0)
-            {
-                return false;
-            }
-            return true;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
     }
 
     /// <summary>
     /// 进销存送货商品统计查询DTO
     /// </summary>
-    public class RptPurchaseItemQueryBranchDTO : BaseReportDTO
+    public partial class RptPurchaseItemQueryBranchDTO : BaseReportDTO
     {
-        public string branch_no { set; get; }
-        public string branch_name { set; get; }
         /// <summary>
         /// 送货数量
         /// </summary>

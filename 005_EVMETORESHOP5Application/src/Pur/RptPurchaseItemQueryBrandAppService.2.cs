@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 品牌统计报表
     /// </summary>
-    public class RptPurchaseItemQueryBrandAppService : BasePurchaseReportAppService<RptPurchaseItemQueryBrandDTO>
+    public partial class RptPurchaseItemQueryBrandAppService : BasePurchaseReportAppService<RptPurchaseItemQueryBrandDTO>
     {
         #region override methods
 
@@ -291,21 +291,6 @@ GROUP BY t_bd_item_info.item_brand,t_bd_item_brand.item_brandname
             return string.Format(strSql.ToString(), whereString.ToString());
         }
 
-        protected override string GetSumSqlString()
-        {
-            // These names must match the outer select columns. profit_rate is recomputed from the
-            // summed amounts because per-row rates cannot be added; for example, 10/20 and 1/10
-            // give 11/30, not 0.6.
-            return @"SUM(pi_qty) AS pi_qty, SUM(return_qty) AS return_qty,
-SUM(pi_amt) AS pi_amt,SUM(return_amt) AS return_amt,
-SUM(give_qty) AS give_qty,SUM(sub_amt_tax) AS sub_amt_tax,
-SUM(plus_amt) AS plus_amt,SUM(sub_qty) AS sub_qty,
-SUM(sub_amt) AS sub_amt,SUM(sale_amt) AS sale_amt,
-SUM(new_item_qty) AS new_item_qty,SUM(total_sale_qty) AS total_sale_qty,
-SUM(total_sale_amt) AS total_sale_amt,SUM(profit_amt) AS profit_amt,
-CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) ELSE 0 END AS profit_rate";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> parms = new List<SqlParameter>();
@@ -404,35 +389,9 @@ CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) EL
             return parms;
         }
 
-        /// <summary>
-        /// Returns true when at least one supplier row matches both number and flag. A null
-        /// argument is sent as an empty string.
-        /// </summary>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            EvmetorRepository repo = new EvmetorRepository();
-            string strSql = @"SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            List<t_bd_supcust_info> supList = repo.Database.SqlQuery<t_bd_supcust_info>(strSql,
-                new SqlParameter("@supcust_no", supcust_no ?? ""),
-                new SqlParameter("@supcust_flag", supcust_flag ?? "")).ToList();
-            if (supList.Count == 0)
-            {
-                return false;
-            }
-            return true;
-        }
-
         #endregion
 
         #region protected override string GetDefaultSort()
-
-        /// <summary>
-        /// item_brand comes through a.*, so it is available for ordering in both modes.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "item_brand";
-        }
 
         #endregion
 

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 供应商中类统计
     /// </summary>
-    public class RptPurchaseItemQueryClassAppService : BasePurchaseReportAppService<RptPurchaseItemQueryClassDTO>
+    public partial class RptPurchaseItemQueryClassAppService : BasePurchaseReportAppService<RptPurchaseItemQueryClassDTO>
     {
 
         /// <summary>
@@ -303,20 +303,6 @@ GROUP BY t_bd_item_info.item_clsno,t_bd_item_cls.item_clsname
             return string.Format(sql.ToString(), sWhere.ToString());
         }
 
-        protected override string GetSumSqlString()
-        {
-            // profit_rate is recomputed from the summed totals rather than summed per class.
-            // Profits of 10 on 100 and 30 on 100 give 40/200 = 0.2, not 0.4.
-            return @"SUM(pi_qty) AS pi_qty, SUM(return_qty) AS return_qty,
-SUM(pi_amt) AS pi_amt,SUM(return_amt) AS return_amt,
-SUM(give_qty) AS give_qty,SUM(sub_amt_tax) AS sub_amt_tax,
-SUM(plus_amt) AS plus_amt,SUM(sub_qty) AS sub_qty,
-SUM(sub_amt) AS sub_amt,SUM(sale_amt) AS sale_amt,
-SUM(new_item_qty) AS new_item_qty,SUM(total_sale_qty) AS total_sale_qty,
-SUM(total_sale_amt) AS total_sale_amt,SUM(profit_amt) AS profit_amt,
-CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) ELSE 0 END AS profit_rate";
-        }
-
         /// <summary>
         /// Parameters are added under the same key checks that add their SQL fragments, so each
         /// placeholder has a value.
@@ -431,10 +417,6 @@ CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) EL
                 return false;
             }
             return true;
-        }
-        protected override string GetDefaultSort()
-        {
-            return "item_clsno";
         }
     }
 }

@@ -19,7 +19,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class RptPurchaseItemQueryItemAppService : BasePurchaseReportAppService<RptPurchaseItemQueryItemDTO>
+    public partial class RptPurchaseItemQueryItemAppService : BasePurchaseReportAppService<RptPurchaseItemQueryItemDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -307,21 +307,6 @@ FROM    t_bd_item_info
             return sqlString;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // These names must match the column aliases produced by GetSqlString.
-            return @"SUM(pi_qty) AS pi_qty, SUM(return_qty) AS return_qty,
-                     SUM(pi_amt) AS pi_amt,SUM(return_amt) AS return_amt,
-                     SUM(give_qty) AS give_qty,SUM(sub_amt_tax) AS sub_amt_tax,
-                     SUM(plus_amt) AS plus_amt,SUM(sub_qty) AS sub_qty,
-                     SUM(sub_amt) AS sub_amt,SUM(sale_amt) AS sale_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-
         /// <summary>
         /// Parameters are added under the same key tests used in GetSqlString.
         /// </summary>
@@ -427,70 +412,6 @@ FROM    t_bd_item_info
             return param;
         }
 
-        /// <summary>
-        /// 校验供应商是否存在
-        /// </summary>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            EvmetorRepository evmetorRepository = new EvmetorRepository();
-            string sql = @"SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            // Null arguments are sent as empty strings. The method returns true when at least one
-            // row has both the code and the flag.
-            List<t_bd_supcust_info> existsSupplyNo = evmetorRepository.Database.SqlQuery<t_bd_supcust_info>(sql,
-                new SqlParameter("@supcust_no", supcust_no ?? string.Empty),
-                new SqlParameter("@supcust_flag", supcust_flag ?? string.Empty)).ToList();
-            if (existsSupplyNo.Count == 0)
-            {
-                return false;
-            }
-            return true;
-        }
     }
 
-    /// <summary>
-    /// Property names match the column aliases in GetSqlString.
-    /// </summary>
-    public class RptPurchaseItemQueryItemDTO : BaseReportDTO
-    {
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public string item_subno { get; set; }
-        public string item_clsname { get; set; }
-        public string item_size { get; set; }
-        public string unit_no { get; set; }
-        public string item_brandname { get; set; }
-        public decimal? sale_price { get; set; }
-        public decimal? pi_qty { get; set; }
-        public decimal? return_qty { get; set; }
-        public decimal? pi_amt { get; set; }
-        public decimal? return_amt { get; set; }
-        public decimal? give_qty { get; set; }
-        public decimal? sub_amt_tax { get; set; }
-        public decimal? plus_amt { get; set; }
-        public decimal? sub_qty { get; set; }
-        public decimal? sub_amt { get; set; }
-        public decimal? sale_amt { get; set; }
-        public string main_supcust { get; set; }
-        public string pro_code1 { get; set; }
-        public string pro_code2 { get; set; }
-        public string pro_code3 { get; set; }
-        public string pro_code4 { get; set; }
-        public string pro_code5 { get; set; }
-        public string pro_code6 { get; set; }
-        public decimal? sub_amt_notax { get; set; }//送货金额（入库价*数量 不含税）
-
-        public System.DateTime? last_purchase_time { get; set; }//上次采购时间
-
-        public string season_no { get; set; }
-
-        public string season_name { get; set; }
-
-        public string price_property { get; set; }
-
-        public string price_feature_name { get; set; }
-
-        public string age_id { get; set; }
-
-        public string age_name { get; set; }
-    }
 }

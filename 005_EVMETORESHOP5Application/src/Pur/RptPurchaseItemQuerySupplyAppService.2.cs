@@ -11,12 +11,10 @@ using EVMETOR.ESHOP5.Domain.Sal.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
-using EVMETOR.DomainCore;
-using EVMETOR.ESHOP5.Common.ConstInfo;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class RptPurchaseItemQuerySupplyAppService : BasePurchaseReportAppService<RptPurchaseItemQuerySupplyDTO>
+    public partial class RptPurchaseItemQuerySupplyAppService : BasePurchaseReportAppService<RptPurchaseItemQuerySupplyDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -295,117 +293,6 @@ GROUP BY a.supcust_no,a.sup_name
             return string.Format(sqlString.ToString(), conditionStr.ToString());
         }
 
-        /// <summary>
-        /// These names must all exist as columns of the query from GetSqlString. This holds in both
-        /// modes because of the zero placeholders.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(pi_qty) AS pi_qty, SUM(return_qty) AS return_qty,
-SUM(pi_amt) AS pi_amt,SUM(return_amt) AS return_amt,
-SUM(give_qty) AS give_qty,SUM(sub_amt_tax) AS sub_amt_tax,
-SUM(plus_amt) AS plus_amt,SUM(sub_qty) AS sub_qty,
-SUM(sub_amt) AS sub_amt,SUM(sale_amt) AS sale_amt,
-SUM(new_item_qty) AS new_item_qty,SUM(total_sale_qty) AS total_sale_qty,
-SUM(total_sale_amt) AS total_sale_amt,SUM(profit_amt) AS profit_amt,
-CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) ELSE 0 END AS profit_rate";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // A begin date that parses to null falls back to 1900-01-01, which leaves the
-                // range open at the start.
-                DateTime beginDateValue = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    beginDateValue = beginDate.Value;
-                }
-                sqlParams.Add(new SqlParameter("@beginDate", beginDateValue));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                // A null end date leaves the range open at 9999-01-01.
-                DateTime endDateValue = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // An end date of today or later is capped at the given time. An earlier date
-                    // is stretched to 23:59:59 of that day, so the whole day is included.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDateValue = time.Value;
-                    }
-                    else
-                    {
-                        endDateValue = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                sqlParams.Add(new SqlParameter("@endDate", endDateValue));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % turns each LIKE filter into a prefix match. sheet_type,
-                // supcust_no, season, price property and age stay exact.
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@order_man", conditions["order_man"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_type") && !string.IsNullOrEmpty(conditions["sheet_type"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@sheet_type", conditions["sheet_type"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                var supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
-                // A value of the form "[S01]xxx" is reduced to the text between the leading
-                // bracket and the first ']', here "S01". "[]" gives an empty code.
-                if (supcust_no.IndexOf('[') == 0 && supcust_no.Contains('[') && supcust_no.Contains(']'))
-                {
-                    supcust_no = supcust_no.Substring(1, supcust_no.IndexOf(']') - 1);
-                    sqlParams.Add(new SqlParameter("@supcust_no", supcust_no));
-                }
-                else
-                {
-                    sqlParams.Add(new SqlParameter("@supcust_no", supcust_no));
-                }
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@price_property", conditions["pricefea_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@age_id", conditions["age_id"].ToObject<string>().Trim()));
-            }
-            return sqlParams;
-        }
-
         protected override string GetDefaultSort()
         {
             // When names are masked, every row has the same sort key.
@@ -413,91 +300,4 @@ CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) EL
         }
     }
 
-    public class RptPurchaseItemQuerySupplyDTO : BaseReportDTO
-    {
-        /// <summary>
-        /// 供应商编码
-        /// </summary>
-        public string supcust_no { get; set; }
-
-        /// <summary>
-        /// 供应商名称
-        /// </summary>
-        public string sup_name { get; set; }
-
-        /// <summary>
-        /// 进货数量
-        /// </summary>
-        public decimal? pi_qty { get; set; }
-
-        /// <summary>
-        /// 退货数量
-        /// </summary>
-        public decimal? return_qty { get; set; }
-
-        /// <summary>
-        /// 进货金额
-        /// </summary>
-        public decimal? pi_amt { get; set; }
-
-        /// <summary>
-        /// 退货金额
-        /// </summary>
-        public decimal? return_amt { get; set; }
-
-        /// <summary>
-        /// 赠送数量
-        /// </summary>
-        public decimal? give_qty { get; set; }
-
-        /// <summary>
-        /// 扣点金额
-        /// </summary>
-        public decimal? sub_amt_tax { get; set; }
-
-        /// <summary>
-        /// 价差
-        /// </summary>
-        public decimal? plus_amt { get; set; }
-
-        /// <summary>
-        /// 扣点数量
-        /// </summary>
-        public decimal? sub_qty { get; set; }
-
-        /// <summary>
-        /// 扣点成本
-        /// </summary>
-        public decimal? sub_amt { get; set; }
-
-        /// <summary>
-        /// 扣点售价
-        /// </summary>
-        public decimal? sale_amt { get; set; }
-
-        /// <summary>
-        /// 新增商品数
-        /// </summary>
-        public int? new_item_qty { get; set; }
-
-        /// <summary>
-        /// 销售数量
-        /// </summary>
-        public decimal? total_sale_qty { get; set; }
-
-        /// <summary>
-        /// 销售金额
-        /// </summary>
-        public decimal? total_sale_amt { get; set; }
-
-        /// <summary>
-        /// 毛利
-        /// </summary>
-        public decimal? profit_amt { get; set; }
-
-        /// <summary>
-        /// 毛利率
-        /// </summary>
-        public decimal? profit_rate { get; set; }
-    }
 }

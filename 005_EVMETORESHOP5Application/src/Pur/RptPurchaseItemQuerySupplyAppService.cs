@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// Supplier summary report. It has the same parameters and totals as the category report, but
     /// sorts by supplier name.
     /// </summary>
-    public class RptPurchaseItemQuerySupplyAppService : BasePurchaseReportAppService<RptPurchaseItemQuerySupplyDTO>
+    public partial class RptPurchaseItemQuerySupplyAppService : BasePurchaseReportAppService<RptPurchaseItemQuerySupplyDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -166,9 +166,5 @@ CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) EL
             return true;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "sup_name";
-        }
     }
 }

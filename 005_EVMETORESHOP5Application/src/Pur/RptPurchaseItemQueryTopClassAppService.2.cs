@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Pur {
     /// <summary>
     /// 按商品分类查询报表(一级) 服务
     /// </summary>
-    public class RptPurchaseItemQueryTopClassAppService : BasePurchaseReportAppService<RptPurchaseItemQueryClassDTO> {
+    public partial class RptPurchaseItemQueryTopClassAppService : BasePurchaseReportAppService<RptPurchaseItemQueryClassDTO> {
         /// <summary>
         /// 获取查询sql
         /// </summary>
@@ -222,90 +222,6 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                     ") d ON a.item_clsno = d.item_clsno\r\n");
             }
             return sb.ToString();
-        }
-
-        /// <summary>
-        /// 获取查询参数
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <param name="time">日期查询截至时间</param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time) {
-            List<SqlParameter> paramList = new List<SqlParameter>();
-            #region 条件
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim())) {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // A begin date that converts to null falls back to the lower bound, which leaves
-                // the range open at the start.
-                DateTime startTime = new DateTime(1900, 01, 01, 0, 0, 0);
-                if (beginDate != null) {
-                    startTime = (DateTime)beginDate;
-                }
-                paramList.Add(new SqlParameter("@beginDate", startTime));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>().Trim())) {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endTime = new DateTime(9999, 01, 01, 0, 0, 0);
-                if (endDate != null) {
-                    // An end date of today or later is cut off at the supplied query time, so rows
-                    // stamped after the report was requested are left out. A past end date instead
-                    // covers that whole day up to 23:59:59. If no time is supplied, today is also
-                    // extended to 23:59:59.
-                    if (((DateTime)endDate).CompareTo(DateTime.Now.Date) >= 0 && time != null) {
-                        endTime = (DateTime)time;
-                    }
-                    else {
-                        endTime = ((DateTime)endDate).AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-
-                }
-                paramList.Add(new SqlParameter("@endDate", endTime));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())) {
-                // The trailing % turns these filters into prefix matches.
-                paramList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))          {
-                paramList.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim())) {
-                paramList.Add(new SqlParameter("@order_man", conditions["order_man"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_type") && !string.IsNullOrEmpty(conditions["sheet_type"].ToObject<string>().Trim())) {
-                paramList.Add(new SqlParameter("@sheet_type", conditions["sheet_type"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim())) {
-                paramList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim())) {
-                paramList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim())) {
-                string supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
-                // A supplier value shaped like "[S01]xyz" binds only the code between the
-                // brackets, "S01"; any other value binds as typed.
-                if (supcust_no.IndexOf('[') == 0 && supcust_no.Contains('[') && supcust_no.Contains(']')) {
-                    supcust_no = supcust_no.Substring(1, supcust_no.IndexOf(']') - 1);
-                    paramList.Add(new SqlParameter("@supcust_no", supcust_no));
-                }
-                else {
-                    paramList.Add(new SqlParameter("@supcust_no", supcust_no));
-                }
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim())) {
-                paramList.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim())) {
-                paramList.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>().Trim())) {
-                paramList.Add(new SqlParameter("@price_property", conditions["pricefea_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>().Trim())) {
-                paramList.Add(new SqlParameter("@age_id", conditions["age_id"].ToObject<string>().Trim()));
-            }
-            #endregion
-            return paramList;
         }
 
         /// <summary>

@@ -10,27 +10,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 采购商品查询类别表 大类查询 数据层
     /// </summary>
-    public class RptPurchaseItemQueryTopClassAppService : BasePurchaseReportAppService<RptPurchaseItemQueryClassDTO>
+    public partial class RptPurchaseItemQueryTopClassAppService : BasePurchaseReportAppService<RptPurchaseItemQueryClassDTO>
     {
-        /// <summary>
-        /// 汇总表需要的sql
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // Same columns as the brand report. profit_rate is total profit over total sales per
-            // class, for example 30 / 200 = 0.15, and it is 0 when sales sum to zero.
-            return @"SUM(pi_qty) AS pi_qty, SUM(return_qty) AS return_qty, SUM(pi_amt) AS pi_amt, SUM(return_amt) AS return_amt,
-SUM(give_qty) AS give_qty, SUM(sale_amt) AS sale_amt, SUM(sub_qty) AS sub_qty, SUM(sub_amt) AS sub_amt,
-SUM(plus_amt) AS plus_amt, SUM(sub_amt_tax) AS sub_amt_tax,
-SUM(new_item_qty) AS new_item_qty, SUM(total_sale_qty) AS total_sale_qty, SUM(total_sale_amt) AS total_sale_amt,
-SUM(profit_amt) AS profit_amt,
-CASE WHEN SUM(total_sale_amt) <> 0 THEN SUM(profit_amt) / SUM(total_sale_amt) ELSE 0 END AS profit_rate";
-        }
-        protected override string GetDefaultSort()
-        {
-            return "item_clsno";
-        }
 
         /// <summary>
         /// A parameter is added only when its key is present and the value is non-blank after

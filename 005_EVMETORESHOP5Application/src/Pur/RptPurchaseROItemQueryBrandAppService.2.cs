@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 门店退货商品品牌查询应用服务类
     /// </summary>
-    public class RptPurchaseROItemQueryBrandAppService : BasePurchaseReportAppService<RptPurchaseROItemQueryBrandDTO>
+    public partial class RptPurchaseROItemQueryBrandAppService : BasePurchaseReportAppService<RptPurchaseROItemQueryBrandDTO>
     {
         /// <summary>
         /// 获取实体报表Sql语句
@@ -156,28 +156,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             var where = strWhere.Length > 0 ? string.Format(" WHERE 1=1 {0}", strWhere.ToString()) : "";
             var _sql = string.Format(sql, where);
             return _sql;
-        }
-
-        /// <summary>
-        /// 获取合计统计Sql语句
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // These sums refer to the column aliases from GetSqlString, so renaming a column there
-            // needs the same change here.
-            return @" SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                      SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt
-                    ";
-        }
-
-        /// <summary>
-        /// 默认排序字段
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetDefaultSort()
-        {
-            return "item_brand";
         }
 
         /// <summary>

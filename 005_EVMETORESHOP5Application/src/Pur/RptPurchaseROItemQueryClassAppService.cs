@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 表示采退分类别查询应用程序服务类。
     /// </summary>
-    public class RptPurchaseROItemQueryClassAppService : BasePurchaseReportAppService<RptPurchaseROItemQueryClassDTO>
+    public partial class RptPurchaseROItemQueryClassAppService : BasePurchaseReportAppService<RptPurchaseROItemQueryClassDTO>
     {
 
         /// <summary>
@@ -36,87 +36,5 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return "item_clsno";
         }
 
-        /// <summary>
-        /// 获取用于查询的参数集合。
-        /// </summary>
-        /// <param name="conditions">表示 SQL 条件的值。</param>
-        /// <param name="time"></param>
-        /// <returns>返回一个 <see cref="List{SqlParameter}"/> 值，表示用于查询的参数集合。</returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, Nullable<DateTime> time)
-        {
-            // Each filter is added only when its key is present and its trimmed text is not empty.
-            List<SqlParameter> values = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && String.IsNullOrEmpty(conditions["beginDate"].ToObject<String>().Trim()) == false)
-            {
-                Nullable<DateTime> beginDate = conditions["beginDate"].ToObject<Nullable<DateTime>>();
-                // A value that converts to no date still yields a parameter, with 1900-01-01 as an
-                // open lower bound.
-                DateTime beginValue = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    beginValue = beginDate.Value;
-                }
-                values.Add(new SqlParameter("@beginDate", beginValue));
-            }
-
-            if (conditions.ContainsKey("endDate") && String.IsNullOrEmpty(conditions["endDate"].ToObject<String>().Trim()) == false)
-            {
-                Nullable<DateTime> endDate = conditions["endDate"].ToObject<Nullable<DateTime>>();
-                // A value that converts to no date still yields a parameter, with 9999-01-01 as an
-                // open upper bound.
-                DateTime endValue = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // For today or a later day, the caller's time caps the range when it is
-                    // supplied; otherwise the end of the chosen day is used.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endValue = time.Value;
-                    }
-                    else
-                    {
-                        // Widens a date-only value to 23:59:59 on that day so records from it are
-                        // included.
-                        endValue = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                values.Add(new SqlParameter("@endDate", endValue));
-            }
-
-            if (conditions.ContainsKey("supcust_no") && String.IsNullOrEmpty(conditions["supcust_no"].ToObject<String>().Trim()) == false)
-            {
-                // All code filters here are prefix matches; e.g. "01" matches every code that
-                // starts with 01.
-                values.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<String>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && String.IsNullOrEmpty(conditions["item_no"].ToObject<String>().Trim()) == false)
-            {
-                values.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<String>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && String.IsNullOrEmpty(conditions["item_clsno"].ToObject<String>().Trim()) == false)
-            {
-                values.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<String>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && String.IsNullOrEmpty(conditions["item_brand"].ToObject<String>().Trim()) == false)
-            {
-                values.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<String>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("branch_no") && String.IsNullOrEmpty(conditions["branch_no"].ToObject<String>().Trim()) == false)
-            {
-                values.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<String>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("branch_area") && String.IsNullOrEmpty(conditions["branch_area"].ToObject<String>().Trim()) == false)
-            {
-                values.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<String>().Trim() + "%"));
-            }
-
-            return values;
-        }
     }
 }

@@ -13,9 +13,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class RptVipFenxiaoTichengQueryClsTichengAppService : BaseReportAppService<RptVipFenxiaoTichengQueryClsTichengDTO>
+    public partial class RptVipFenxiaoTichengQueryClsTichengAppService : BaseReportAppService<RptVipFenxiaoTichengQueryClsTichengDTO>
     {
-        private IVipSettingService _sysVipSet;
 
         public RptVipFenxiaoTichengQueryClsTichengAppService()
         {
@@ -203,18 +202,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
     
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-SUM(deduct_amt) AS deduct_amt,
-sum(up_father1_deduct_amt) as up_father1_deduct_amt,
-sum(up_father2_deduct_amt) as up_father2_deduct_amt,
-(case  when SUM(sale_amt)=0 then 1 else SUM(deduct_amt)/SUM(sale_amt) end) as  deduct_rate";
-        }
-        protected override string GetDefaultSort()
-        {
-            return "card_id";
-        }
         protected override List<SqlParameter> GetParams(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, DateTime? time)
         {
             List<SqlParameter> sqlParams = new List<SqlParameter>();
@@ -287,22 +274,5 @@ sum(up_father2_deduct_amt) as up_father2_deduct_amt,
         }
 
 
-        /// <summary>
-        /// 供应商编码是否有效.
-        /// </summary>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            var sisRepository = new EvmetorRepository();
-            string sqlstr;
-            sqlstr = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            var supcust_no_list = sisRepository.Database.SqlQuery<EVMETOR.ESHOP5.Entity.t_bd_supcust_info>(sqlstr,
-                new SqlParameter("@supcust_no", supcust_no ?? ""),
-                new SqlParameter("@supcust_flag", supcust_flag ?? "")).ToList<EVMETOR.ESHOP5.Entity.t_bd_supcust_info>();
-            if (supcust_no_list.Count == 0)
-            {
-                return false;
-            }
-            return true;
-        }
     }
 }

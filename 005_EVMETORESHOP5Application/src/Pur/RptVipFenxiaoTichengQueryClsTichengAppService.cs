@@ -1,8 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Base;
-using EVMETOR.ESHOP5.Common.Extension;
 using EVMETOR.ESHOP5.Domain.Core.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
@@ -16,14 +14,10 @@ using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
-    public class RptVipFenxiaoTichengQueryClsTichengAppService : BaseReportAppService<RptVipFenxiaoTichengQueryClsTichengDTO>
+    public partial class RptVipFenxiaoTichengQueryClsTichengAppService : BaseReportAppService<RptVipFenxiaoTichengQueryClsTichengDTO>
     {
         private IVipSettingService _sysVipSet;
 
-        public RptVipFenxiaoTichengQueryClsTichengAppService()
-        {
-            _sysVipSet = new VipSettingService();
-        }
         protected override string GetSumSqlString()
         {
             return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
@@ -38,75 +32,6 @@ sum(up_father2_deduct_amt) as up_father2_deduct_amt,
             return "card_id";
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> para = new List<SqlParameter>();
-
-            //開始時間
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dBeginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime dBegin = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (dBeginDate.HasValue)
-                {
-                    dBegin = dBeginDate.Value;
-                }
-                para.Add(new SqlParameter("@beginDate", dBegin));
-            }
-            //結束時間
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dEndDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime dEnd = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (dEndDate.HasValue)
-                {
-                    if (DateTime.Compare(dEndDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        dEnd = time.Value;
-                    }
-                    else
-                    {
-                        dEnd = dEndDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                para.Add(new SqlParameter("@endDate", dEnd));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("vip_type") && !string.IsNullOrEmpty(conditions["vip_type"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@vip_type", conditions["vip_type"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@card_id", conditions["card_id"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@card_no", conditions["card_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("plan_no") && !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
-            {
-                para.Add(new SqlParameter("@plan_no", "%" + conditions["plan_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            return para;
-        }
         //判断该供应商是否存在
         private bool checkSupplyNo(string supcust_no, string supcust_flag)
         {

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// Commission report summed per store, referring member and item. Rows belong to the referrer
     /// (referer_id), so card filters and member scoping act on the referrer, not on the buyer.
     /// </summary>
-    public class RptVipFenxiaoTichengQueryItemTichengAppService : BaseReportAppService<RptVipFenxiaoTichengQueryItemTichengDTO>
+    public partial class RptVipFenxiaoTichengQueryItemTichengAppService : BaseReportAppService<RptVipFenxiaoTichengQueryItemTichengDTO>
     {
         /// <summary>
         /// 管理VIP的类型
@@ -246,24 +246,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             string strWhere = addWhere.ToString();
             string defaultSqlString = string.Format(sql, strWhere);
             return defaultSqlString;
-        }
-
-        /// <summary>
-        /// Totals over the grouped rows. The rate is recomputed from the sums, not added up: rows
-        /// (100, 5) and (300, 30) give 35/400 = 0.0875. Zero total sales again give 1.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-SUM(deduct_amt) AS deduct_amt,
-sum(up_father1_deduct_amt) as up_father1_deduct_amt,
-sum(up_father2_deduct_amt) as up_father2_deduct_amt,
-(case  when SUM(sale_amt)=0 then 1 else SUM(deduct_amt)/SUM(sale_amt) end) as  deduct_rate";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "card_id";
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// Line-level commission report with one row per result record and no grouping. Rows belong to
     /// the referrer (referer_id); the buying member appears as child_card_id and child_card_no.
     /// </summary>
-    public class RptVipFenxiaoTichengQueryItemTichengDetailAppService : BaseReportAppService<RptVipFenxiaoTichengQueryItemTichengDetailDTO>
+    public partial class RptVipFenxiaoTichengQueryItemTichengDetailAppService : BaseReportAppService<RptVipFenxiaoTichengQueryItemTichengDetailDTO>
     {
         /// <summary>
         /// 管理VIP的类型
@@ -246,22 +246,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             string defaultSqlString = string.Format(sql, strWhere);
 
             return defaultSqlString;
-        }
-        /// <summary>
-        /// Totals carry no deduct_rate, because per-row rates cannot be summed into a meaningful
-        /// figure.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-sum(up_father1_deduct_amt) as up_father1_deduct_amt,
-sum(up_father2_deduct_amt) as up_father2_deduct_amt,
-SUM(deduct_amt) AS deduct_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "card_id";
         }
 
         /// <summary>

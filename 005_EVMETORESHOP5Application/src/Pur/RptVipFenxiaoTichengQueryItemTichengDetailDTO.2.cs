@@ -5,7 +5,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// <summary>
     /// 会员分销计划明细.
     /// </summary>
-    public class RptVipFenxiaoTichengQueryItemTichengDetailDTO : BaseReportDTO
+    public partial class RptVipFenxiaoTichengQueryItemTichengDetailDTO : BaseReportDTO
     {
 
         ///<summary>
@@ -87,11 +87,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         ///返佣金额
         ///</summary>
         public decimal? deduct_amt { get; set; }
-
-        ///<summary>
-        ///下线编号
-        ///</summary>
-        public string child_card_id { get; set; }
 
         ///<summary>
         ///下线卡号

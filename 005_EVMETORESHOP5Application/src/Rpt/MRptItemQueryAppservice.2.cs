@@ -13,7 +13,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class MRptItemQueryAppservice : BasePhoneReportAppService<MRptItemQueryDTO>
+    public partial class MRptItemQueryAppservice : BasePhoneReportAppService<MRptItemQueryDTO>
     {
         /// <summary>
         /// {0} receives one store number from GetFirstBranchNo and {1} receives the filters. The
@@ -155,88 +155,5 @@ where 1=1 {1}";
             return sql1;
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
-        {
-            //参数
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Store filter is a prefix match: "0012" is sent as "0012%".
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_no", "%" + conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-            }
-            return sqlParams;
-        }
-        protected override string GetDefaultSort()
-        {
-            string defaultSort = "item_no";
-            return defaultSort;
-        }
-        /// <summary>
-        /// 获取一个门店编号
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <returns></returns>
-        private string GetFirstBranchNo(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
-        {
-            // An explicit branch_no condition wins. Next comes the first granted store for an area
-            // login, then the operator's own store.
-            string branchNo = currentBranchNo;
-            if (isAreaLogin)
-            {
-                int len = currentAreaNo.Trim().Length;
-                var service = new OperGrantService();
-                // Grants are looked up as head office with a blank operator, so the result depends
-                // on the area alone.
-                var model = service.GetGrantBranch(string.Empty, GlobalVar.HeadBranchId, isAreaLogin, currentAreaNo);
-                List<string> grantBranchList = model.GrantBranchNoList();
-                if (grantBranchList.Count > 0)
-                {
-                    branchNo = grantBranchList.FirstOrDefault();
-                }
-            }
-            if (conditions.Keys.Contains("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())) // 输入门店
-            {
-                branchNo = conditions["branch_no"].ToObject<string>().Trim();
-            }
-            return branchNo;
-        }
-
-        /// <summary>
-        /// 上传条码图片
-        /// </summary>
-        /// <param name="item_no"></param>
-        /// <param name="item_picture"></param>
-        /// <returns></returns>
-        public bool UpdateItemImage(string item_no, string item_picture)
-        {
-            // Returns false when Save reports no affected rows.
-            bool flag = true;
-            // Matches on item_no only, and the first match is the one updated.
-            var query = this.Repository.t_bd_item_info.Where<t_bd_item_info>(T => T.item_no.Equals(item_no));
-            t_bd_item_info model = query.FirstOrDefault();
-            if (model != null)
-            {
-                model.item_picture = item_picture;
-            }
-            this.Repository.Update(model);//修改
-            int iNum = this.Repository.Save();
-            if (iNum <= 0)
-            {
-                flag = false;
-            }
-            return flag;
-        }
     }
 }

@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Item lookup report; its SQL comes from the base class, and this class supplies parameters,
     /// default sort and the picture update.
     /// </summary>
-    public class MRptItemQueryAppservice : BasePhoneReportAppService<MRptItemQueryDTO>
+    public partial class MRptItemQueryAppservice : BasePhoneReportAppService<MRptItemQueryDTO>
     {
         /// <summary>
         /// 获取参数
@@ -141,15 +141,4 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
     }
 
-    public class MRptItemQueryDTO : BasePhoneReportDTO
-    {
-        public string branch_name { get; set; }
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public string unit_no { get; set; }
-        public string item_subno { get; set; }
-        public decimal? price { get; set; }
-        public decimal? sale_price { get; set; }
-        public decimal? vip_price { get; set; }
-    }
 }

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Salesperson target report. A stored procedure first computes the current month's results,
     /// and the result table is read afterwards.
     /// </summary>
-    public class MRptSaleManPlanAnalysisAppservice : BasePhoneReportAppService<MRptSaleManPlanAnalysissDTO>
+    public partial class MRptSaleManPlanAnalysisAppservice : BasePhoneReportAppService<MRptSaleManPlanAnalysissDTO>
     {
         /// <summary>
         /// 根据查询条件获取查询记录列表
@@ -67,50 +67,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 }
             }
         }
-        /// <summary>
-        /// 获取查询语句
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <returns></returns>
-        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
-        {
-            string sql = @"SELECT deduct_no,end_goal,deduct_num FROM t_vip_saleman_deduct_result
-                            WHERE month_date=@month_date {0}";
-
-            StringBuilder where = new StringBuilder();
-            if (conditions.ContainsKey("sale_id") && !string.IsNullOrEmpty(conditions["sale_id"].ToObject<string>().Trim()))
-            {
-                where.Append(" AND sale_id=@sale_id ");
-            }
-            string sql_new = string.Format(sql, where);
-            return sql_new;
-        }
 
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
-        {
-            //参数
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("sale_id") && !string.IsNullOrEmpty(conditions["sale_id"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@sale_id", conditions["sale_id"].ToObject<string>().Trim()));
-            }
-
-            // Year and month come from the server clock, so only the current month is ever
-            // reported. Months are zero-padded, e.g. 3 becomes "03", giving "yyyy-MM" for
-            // @month_date.
-            DateTime sysTime = DateTime.Now;
-            sqlParams.Add(new SqlParameter("@year", sysTime.Year));
-            sqlParams.Add(new SqlParameter("@month", sysTime.Month < 10 ? "0" + sysTime.Month.ToString() : sysTime.Month.ToString()));
-            sqlParams.Add(new SqlParameter("@month_date", sysTime.Year + "-" + (sysTime.Month < 10 ? "0" + sysTime.Month.ToString() : sysTime.Month.ToString())));
-
-            if (conditions.ContainsKey("oper_id") && !string.IsNullOrEmpty(conditions["oper_id"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@oper_id", conditions["oper_id"].ToObject<string>().Trim()));
-            }
-
-            return sqlParams;
-        }
         protected override string GetDefaultSort()
         {
             // No default sort.

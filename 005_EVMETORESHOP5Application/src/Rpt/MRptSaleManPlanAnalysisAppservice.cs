@@ -23,67 +23,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 导购员计提统计表（根据权限获取数据），外部调用接口列表
     /// </summary>
-    public class MRptSaleManPlanAnalysisAppservice : BasePhoneReportAppService<MRptSaleManPlanAnalysissDTO>
+    public partial class MRptSaleManPlanAnalysisAppservice : BasePhoneReportAppService<MRptSaleManPlanAnalysissDTO>
     {
-        /// <summary>
-        /// 返回查询表外列表数据
-        /// </summary>
-        /// <param name="conditions">统计语段</param>
-        /// <param name="currentOperId"></param>
-        /// <param name="currentBranchNo"></param>
-        /// <param name="currentBranchTradeType"></param>
-        /// <param name="isAreaLogin"></param>
-        /// <param name="currentAreaNo"></param>
-        /// <returns></returns>
-        public override List<MRptSaleManPlanAnalysissDTO> Query(Dictionary<string, JToken> conditions,
-            string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
-        {
-            // The SQL is built before oper_id is added, so it reflects only the caller's
-            // conditions.
-            string sqlString = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-
-            // Dictionary.Add throws if the caller already sent an oper_id key.
-            conditions.Add("oper_id", currentOperId);
-
-            var listParams = this.GetParams(conditions);
-
-            // A second list is built because the same SqlParameter object can't be attached to two
-            // commands; both lists hold the same values.
-            List<SqlParameter> listExecParams = this.GetParams(conditions);
-
-            // The stored procedure recomputes this salesperson's commission for the current month
-            // before the result table is read.
-            string cmdExec = "exec pr_sale_man_plan_compute_one @sale_id,@year,@month,@oper_id";
-
-            if (string.IsNullOrEmpty(sqlString))
-            {
-                throw new ArgumentNullException("sql查询语句", Message.ArgNull);
-            }
-            // Running the compute and the read in one transaction lets the read see the freshly
-            // computed rows, and a failure rolls back both.
-            using (var trans = Repository.Database.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted))
-            {
-                try
-                {
-                    //先调用计算方法
-                    Repository.Database.ExecuteSqlCommand(cmdExec, listExecParams.ToArray());
-
-                    var rawResult = Repository.Database.SqlQuery<MRptSaleManPlanAnalysissDTO>(sqlString, listParams.ToArray());
-
-                    // ToList runs the query now, while the transaction is still open.
-                    var result = rawResult.ToList();
-
-                    trans.Commit();
-
-                    return result;
-                }
-                catch (Exception ex)
-                {
-                    trans.Rollback();
-                    throw ex;
-                }
-            }
-        }
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -133,16 +74,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return listParams;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return string.Empty;
-        }
     }
 
-    public class MRptSaleManPlanAnalysissDTO : BasePhoneReportDTO
-    {
-        public string deduct_no { get; set; }
-        public decimal? end_goal { get; set; }
-        public decimal? deduct_num { get; set; }
-    }
 }

@@ -2,20 +2,10 @@ using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class MRptTodaySalesDTO : BasePhoneReportDTO
+    public partial class MRptTodaySalesDTO : BasePhoneReportDTO
     {
         public string branch_no { get; set; }
         public string branch_name { get; set; }
-        /// <summary>
-        /// Sales plus all four top-ups, with nulls as zero, e.g. 80 + 25 = 105. Never null.
-        /// </summary>
-        public decimal? sum_amt
-        {
-            get
-            {
-                return (this.sale_amt ?? 0) + (this.other_amt ?? 0); //合计金额
-            }
-        }
         public decimal? sale_qty { get; set; }
         public decimal? sale_amt { get; set; }
         public decimal? profit_amt { get; set; }

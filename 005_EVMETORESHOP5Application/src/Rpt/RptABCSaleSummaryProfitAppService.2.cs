@@ -2,9 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Adapter;
 using EVMETOR.ESHOP5.Infrastructure.Data;
-using EVMETOR.ESHOP5.Infrastructure.ORM;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -17,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Reads the ABC summary rows stored in RptABCSaleSummary for report type '2' and the current
     /// operator, and attaches each item's picture.
     /// </summary>
-    public class RptABCSaleSummaryProfitAppService : BaseReportAppService<RptABCSaleSummaryProfitDTO>
+    public partial class RptABCSaleSummaryProfitAppService : BaseReportAppService<RptABCSaleSummaryProfitDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions,string currentOperId,string currentBranchNo, string currentBranchTradeType , bool isAreaLogin, string currentAreaNo)
         {
@@ -86,15 +84,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt,SUM(profit_amt) AS profit_amt";
-        }
-        protected override string GetDefaultSort()
-        {
-            return "abc_type asc,profit_amt desc";
-        }
-
         /// <summary>
         /// 根据参数确定Sql参数
         /// </summary>
@@ -121,29 +110,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                    "@DataGrantBranch,@RtpTyle,@oper_id";
         }
 
-        protected override List<SqlParameter> GetSPParams(Dictionary<string, JToken> conditions, DateTime? time, string currentOperId, string currentBranchNo, bool isAreaLogin,string currentAreaNo)
-        {
-            List<SqlParameter> parameters = new List<SqlParameter>();
-            var dataGrantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
-            // A missing key sends '%', so the procedure's match on that column admits every value.
-            parameters.Add(new SqlParameter("@branch_no", conditions.Keys.Contains("branch_no") ? conditions["branch_no"].ToObject<string>() + "%" : "%"));
-            parameters.Add(new SqlParameter("@beginDate", conditions.Keys.Contains("beginDate") ? conditions["beginDate"].ToObject<string>() : "1970-01-01"));
-            // A missing end date becomes DateTime.MaxValue formatted as yyyy-MM-dd.
-            parameters.Add(new SqlParameter("@endDate", conditions.Keys.Contains("endDate") ? conditions["endDate"].ToObject<string>() : DateTime.MaxValue.ToString("yyyy-MM-dd")));
-            parameters.Add(new SqlParameter("@item_clsno", conditions.Keys.Contains("item_clsno") ? conditions["item_clsno"].ToObject<string>() + "%" : "%"));
-            parameters.Add(new SqlParameter("@item_brand", conditions.Keys.Contains("item_brand") ? conditions["item_brand"].ToObject<string>() + "%" : "%"));
-            parameters.Add(new SqlParameter("@sup_no", conditions.Keys.Contains("supcust_no") ? conditions["supcust_no"].ToObject<string>() + "%" : "%"));
-            // 增加区域查询条件 20160301
-            parameters.Add(new SqlParameter("@branch_area", conditions.Keys.Contains("branch_area") ? conditions["branch_area"].ToObject<string>() + "%" : "%"));
-            // Operator 1001 or branch 0000 sends an empty branch grant. Everyone else sends the
-            // list from GetGrantBranch.
-            parameters.Add(new SqlParameter("@DataGrantBranch", (currentOperId != "1001" && currentBranchNo != "0000" ? dataGrantBranch : "")));
-            // Must stay equal to the rpttype='2' filter in GetSqlString. Together with @oper_id,
-            // it determines which rows the summary query reads back.
-            parameters.Add(new SqlParameter("@RtpTyle", "2"));
-            parameters.Add(new SqlParameter("@oper_id", currentOperId));
-            return parameters;
-        }
         #endregion
     }
 }

@@ -2,14 +2,12 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Adapter;
 using EVMETOR.ESHOP5.Infrastructure.Data;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Infrastructure.ORM;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// has an active price row, keeping only those whose net sales in the period do not exceed the
     /// quantity threshold.
     /// </summary>
-    public class RptBadSaleItemWhAppService : BaseReportAppService<RptBadsaleItemDTO> //滞销报表
+    public partial class RptBadSaleItemWhAppService : BaseReportAppService<RptBadsaleItemDTO> //滞销报表
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions,
             string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -243,19 +243,6 @@ WHERE ISNULL(e.sale_qty, 0) <= @an_qty
             }
 
             return sbSqlString.ToString();
-        }
-
-        /// <summary>
-        /// These aliases must match the column names produced by GetSqlString.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(stock_qty) AS stock_qty,SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt,SUM(profit_amt) AS profit_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no,item_no";
         }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// branch_no, so every branch_no sharing that prefix folds into one row and takes that prefix's
     /// branch_name.
     /// </summary>
-    public class RptBranchSaleSummaryBrandAppService : Core.BaseReportAppService<RptBranchSaleSummaryBrandDTO>
+    public partial class RptBranchSaleSummaryBrandAppService : Core.BaseReportAppService<RptBranchSaleSummaryBrandDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -199,134 +199,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return sqlstr;
         }
 
-        /// <summary>
-        /// Footer totals refer to the SELECT aliases, so the names here must change together with
-        /// them.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no,item_brand";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paras = new List<SqlParameter>();
-            DateTime minTime = new DateTime(1900, 1, 1, 0, 0, 0);
-            DateTime maxTime = new DateTime(9999, 1, 1, 0, 0, 0);
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? mintimeTemp = conditions["beginDate"].ToObject<DateTime?>();
-                if (mintimeTemp.HasValue)
-                {
-                    minTime = mintimeTemp.Value;
-                }
-            }
-            paras.Add(new SqlParameter("@beginDate", minTime));
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? maxtimeTemp = conditions["endDate"].ToObject<DateTime?>();
-                if (maxtimeTemp.HasValue)
-                {
-                    // An end date of today or later, given a time, is capped at that time; "today"
-                    // is the server's local date. Any other end date D becomes D 23:59:59. The
-                    // WHERE compares oper_date cut to its day, so either way the whole end day is
-                    // included.
-                    if (DateTime.Compare(maxtimeTemp.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        maxTime = time.Value;
-                    }
-                    else
-                    {
-                        maxTime = maxtimeTemp.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-            }
-            paras.Add(new SqlParameter("@endDate", maxTime));
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
-            {
-                string supplyNo = conditions["sup_no"].ToObject<string>().Trim();
-
-                // "[S01]name" becomes "S01", with no %, for an exact supplier match. Because '['
-                // is at index 0, the first ']' is at index 1 or later, and "[]" yields an empty
-                // string.
-                if (supplyNo.IndexOf('[') == 0 && supplyNo.Contains('[') && supplyNo.Contains(']'))
-                {
-                    supplyNo = supplyNo.Substring(1, supplyNo.IndexOf(']') - 1);
-                    paras.Add(new SqlParameter("@sup_no", supplyNo));
-                }
-                else
-                {
-                    paras.Add(new SqlParameter("@sup_no", supplyNo + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            return paras;
-        }
-
-        /// <summary>
-        /// Returns true when at least one supplier row matches both the number and the flag. Null
-        /// arguments are compared as empty strings.
-        /// </summary>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            EvmetorRepository rep = new EvmetorRepository();
-            string sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            var result = rep.Database.SqlQuery<t_bd_supcust_info>(sql, new SqlParameter("@supcust_no", supcust_no ?? ""), new SqlParameter("@supcust_flag", supcust_flag ?? "")).ToList();
-            if (result.Count == 0)
-            {
-                return false;
-            }
-            return true;
-        }
-    }
-
-    /// <summary>
-    /// Property names are the SELECT aliases of the brand report. Keep them in step when renaming a
-    /// column.
-    /// </summary>
-    public class RptBranchSaleSummaryBrandDTO : Core.BaseReportDTO
-    {
-        public string branch_no { get; set; }
-
-        public string branch_name { get; set; }
-
-        public string item_brand { get; set; }
-
-        public string item_brandname { get; set; }
-
-        public decimal? so_qty { get; set; }
-
-        public decimal? so_amt { get; set; }
-
-        public decimal? avg_cost_amt { get; set; }
-
-        public decimal? avg_profit_amt { get; set; }
     }
 
 

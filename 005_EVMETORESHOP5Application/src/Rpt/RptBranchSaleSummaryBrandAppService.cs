@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Store sales summed per store and brand, filtered by date range, store, brand, supplier,
     /// category and area.
     /// </summary>
-    public class RptBranchSaleSummaryBrandAppService : BaseReportAppService<RptBranchSaleSummaryBrandDTO>
+    public partial class RptBranchSaleSummaryBrandAppService : BaseReportAppService<RptBranchSaleSummaryBrandDTO>
     {
         protected override string GetSumSqlString()
         {

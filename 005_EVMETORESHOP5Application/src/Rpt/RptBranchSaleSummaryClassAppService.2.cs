@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Category-level sales summary per branch. Rows are grouped on the four-character branch
     /// prefix and B.item_clsno. Items with no t_bd_item_info row group under a null class.
     /// </summary>
-    public class RptBranchSaleSummaryClassAppService : Core.BaseReportAppService<RptBranchSaleSummaryClassDTO>
+    public partial class RptBranchSaleSummaryClassAppService : Core.BaseReportAppService<RptBranchSaleSummaryClassDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -189,127 +189,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return sqlstr;
         }
 
-        /// <summary>
-        /// These sums use the SELECT aliases; rename them together.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no,item_clsno";
-        }
-
-        /// <summary>
-        /// Both date parameters are always added. A missing end date gives 9999-01-01. A past end
-        /// date D gives D 23:59:59. An end date of today or later, given a time, gives that time.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paras = new List<SqlParameter>();
-            DateTime minTime = new DateTime(1900, 1, 1, 0, 0, 0);
-            DateTime maxTime = new DateTime(9999, 1, 1, 0, 0, 0);
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? mintimeTemp = conditions["beginDate"].ToObject<DateTime?>();
-                if (mintimeTemp.HasValue)
-                {
-                    minTime = mintimeTemp.Value;
-                }
-            }
-            paras.Add(new SqlParameter("@beginDate", minTime));
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? maxtimeTemp = conditions["endDate"].ToObject<DateTime?>();
-                if (maxtimeTemp.HasValue)
-                {
-                    if (DateTime.Compare(maxtimeTemp.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        maxTime = time.Value;
-                    }
-                    else
-                    {
-                        maxTime = maxtimeTemp.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-            }
-            paras.Add(new SqlParameter("@endDate", maxTime));
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
-            {
-                string supplyNo = conditions["sup_no"].ToObject<string>().Trim();
-
-                // "[S01]name" yields "S01", with no %, for an exact supplier match.
-                if (supplyNo.IndexOf('[') == 0 && supplyNo.Contains('[') && supplyNo.Contains(']'))
-                {
-                    supplyNo = supplyNo.Substring(1, supplyNo.IndexOf(']') - 1);
-                    paras.Add(new SqlParameter("@sup_no", supplyNo));
-                }
-                else
-                {
-                    paras.Add(new SqlParameter("@sup_no", supplyNo + "%"));
-                }
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            return paras;
-        }
-
-        /// <summary>
-        /// True when a supplier row matches both number and flag. A null argument is compared as an
-        /// empty string.
-        /// </summary>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            EvmetorRepository rep = new EvmetorRepository();
-            string sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            var result = rep.Database.SqlQuery<t_bd_supcust_info>(sql, new SqlParameter("@supcust_no", supcust_no ?? ""), new SqlParameter("@supcust_flag", supcust_flag ?? "")).ToList();
-            if (result.Count == 0)
-            {
-                return false;
-            }
-            return true;
-        }
     }
 
-    /// <summary>
-    /// Property names follow the category report's SELECT aliases.
-    /// </summary>
-    public class RptBranchSaleSummaryClassDTO : Core.BaseReportDTO
-    {
-        public string branch_no { get; set; }
-
-        public string branch_name { get; set; }
-
-        public string item_clsno { get; set; }
-
-        public string item_clsname { get; set; }
-
-        public decimal? so_qty { get; set; }
-
-        public decimal? so_amt { get; set; }
-
-        public decimal? avg_cost_amt { get; set; }
-
-        public decimal? avg_profit_amt { get; set; }
-    }
 }

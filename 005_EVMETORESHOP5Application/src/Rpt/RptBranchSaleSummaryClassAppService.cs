@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// Store sales summed per store and item category, using the same filters as the brand summary.
     /// </summary>
-    public class RptBranchSaleSummaryClassAppService : BaseReportAppService<RptBranchSaleSummaryClassDTO>
+    public partial class RptBranchSaleSummaryClassAppService : BaseReportAppService<RptBranchSaleSummaryClassDTO>
     {
         protected override string GetSumSqlString()
         {

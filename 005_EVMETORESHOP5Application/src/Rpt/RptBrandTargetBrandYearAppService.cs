@@ -10,16 +10,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// Yearly brand target report. It uses the same parameter names as the monthly version, so
         /// the two can share the same query shape.
         /// </summary>
-        public class RptBrandTargetBrandYearAppService : BaseReportAppService<RptBrandTargetBrandYearDTO>
+        public partial class RptBrandTargetBrandYearAppService : BaseReportAppService<RptBrandTargetBrandYearDTO>
         {
-        /// <summary>
-        /// Totals are taken over the target and actual amounts only. The rate text columns are left
-        /// out because they cannot be summed.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "sum(target_sale_amt) as target_sale_amt,sum(sale_amt) as sale_amt,sum(target_profit_amt) as target_profit_amt,sum(profit_amt) as profit_amt ";
-        }
         protected override string GetDefaultSort()
             {
                 return "code_id";

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Monthly category target report: each category's monthly sales and gross-profit targets set
     /// against actual totals from the daily summary.
     /// </summary>
-    public class RptCLSTargetCLSMonthAppService : BaseReportAppService<RptCLSTargetCLSMonthDTO>
+    public partial class RptCLSTargetCLSMonthAppService : BaseReportAppService<RptCLSTargetCLSMonthDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions,string currentOperId,string currentBranchNo ,string currentBranchTradeType,  bool isAreaLogin,string currentAreaNo)
         {
@@ -97,38 +97,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 ",sum(target_profit_amt) as target_profit_amt,sum(profit_amt) as profit_amt ";
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "code_id";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> sqlParameterList = new List<SqlParameter>();
-            // These conditions must stay in step with the ones in GetSqlString.
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParameterList.Add(new SqlParameter("@code_id", conditions["item_clsno"].ToObject<string>().Trim()+"%"));
-            }
-            if (conditions.ContainsKey("year_month") && !string.IsNullOrEmpty(conditions["year_month"].ToObject<string>().Trim()))
-            {
-                sqlParameterList.Add(new SqlParameter("@year_month",conditions["year_month"].ToObject<string>().Trim()));
-            }
-            
-            return sqlParameterList;
-        }
     }
 
-    public class RptCLSTargetCLSMonthDTO : BaseReportDTO
-    {
-        public string year_month { get; set; }
-        public string code_id { get; set; }
-        public string code_name { get; set; }
-        public decimal? target_sale_amt { get; set; }
-        public decimal? sale_amt { get; set; }
-        public string target_sale_per { get; set; }
-        public decimal? target_profit_amt { get; set; }
-        public decimal? profit_amt { get; set; }
-        public string target_profit_per { get; set; }
-    }
 }

@@ -9,15 +9,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// <summary>
         /// Monthly category target report. Categories are filtered by code prefix.
         /// </summary>
-        public class RptCLSTargetCLSMonthAppService : BaseReportAppService<RptCLSTargetCLSMonthDTO>
+        public partial class RptCLSTargetCLSMonthAppService : BaseReportAppService<RptCLSTargetCLSMonthDTO>
         {
-        /// <summary>
-        /// These aliases must match the columns of the report query that this totals row sums.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "sum(target_sale_amt) as target_sale_amt,sum(sale_amt) as sale_amt,sum(target_profit_amt) as target_profit_amt,sum(profit_amt) as profit_amt ";
-        }
         protected override string GetDefaultSort()
             {
                 return "code_id";

@@ -9,12 +9,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// Yearly category target report. It takes the same inputs as the monthly category report.
     /// </summary>
-    public class RptCLSTargetCLSYearAppService : BaseReportAppService<RptCLSTargetCLSYearDTO>
+    public partial class RptCLSTargetCLSYearAppService : BaseReportAppService<RptCLSTargetCLSYearDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            return "sum(target_sale_amt) as target_sale_amt,sum(sale_amt) as sale_amt,sum(target_profit_amt) as target_profit_amt,sum(profit_amt) as profit_amt ";
-        }
         protected override string GetDefaultSort()
         {
             return "code_id";

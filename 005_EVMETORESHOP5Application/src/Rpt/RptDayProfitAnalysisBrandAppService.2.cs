@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Daily sales, cost and gross profit per store, brand and sale way, limited to the operator's
     /// stores and data rights.
     /// </summary>
-    public class RptDayProfitAnalysisBrandAppService : BaseReportAppService<RptDayProfitAnalysisBrandDTO>
+    public partial class RptDayProfitAnalysisBrandAppService : BaseReportAppService<RptDayProfitAnalysisBrandDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions,string currentOperId,string currentBranchNo ,string currentBranchTradeType,  bool isAreaLogin,string currentAreaNo)
         {
@@ -181,11 +181,6 @@ from t_da_jxc_daysum d left join t_bd_branch_info i on d.branch_no=i.branch_no
             return "SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt";
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "branch_no,oper_date";
-        }
-
         /// <summary>
         /// Both date parameters are always added, because the SQL references them unconditionally.
         /// </summary>
@@ -247,32 +242,4 @@ from t_da_jxc_daysum d left join t_bd_branch_info i on d.branch_no=i.branch_no
         }
     }
 
-    public class RptDayProfitAnalysisBrandDTO : BaseReportDTO
-    {
-        public string branch_no { get; set; }
-
-        public string branch_name { get; set; }
-
-        public string oper_date { get; set; }
-
-        public string branch_clsno { get; set; }
-
-        public string branch_clsname { get; set; }
-
-        public string item_brand { get; set; }
-
-        public string item_brandname { get; set; }
-
-        public string item_sup_flag { get; set; }
-
-        public decimal? sale_qty { get; set; }
-
-        public decimal? sale_amt { get; set; }
-
-        public decimal? avg_cost_amt { get; set; }
-
-        public decimal? avg_profit_amt { get; set; }
-
-        public decimal? avg_percent { get; set; }
-    }
 }

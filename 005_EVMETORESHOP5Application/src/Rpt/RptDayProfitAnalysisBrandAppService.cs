@@ -8,70 +8,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// Daily profit report by brand, with totals over quantity, sales, cost and profit.
     /// </summary>
-    public class RptDayProfitAnalysisBrandAppService : BaseReportAppService<RptDayProfitAnalysisBrandDTO>
+    public partial class RptDayProfitAnalysisBrandAppService : BaseReportAppService<RptDayProfitAnalysisBrandDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt";
-        }
 
         protected override string GetDefaultSort()
         {
             return "branch_no,oper_date";
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> sqlParameters = new List<SqlParameter>();
-            DateTime dt1 = new DateTime(1900, 1, 1, 0, 0, 0);
-            DateTime dt2 = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // A date given without a time starts at midnight of that day.
-                DateTime? time1 = conditions["beginDate"].ToObject<DateTime?>();
-                if (time1.HasValue)
-                {
-                    dt1 = time1.Value;
-                }
-
-            }
-            sqlParameters.Add(new SqlParameter("@beginDate", dt1));
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? time1 = conditions["endDate"].ToObject<DateTime?>();
-                if (time1.HasValue)
-                {
-                    //如果是搜索当天的数据，将时间控制为到查询时间
-                    if (DateTime.Compare(time1.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        dt2 = time.Value;
-                    }
-                    else
-                    {
-                        dt2 = time1.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-
-            }
-            sqlParameters.Add(new SqlParameter("@endDate", dt2));
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The store and brand values match by prefix because '%' is appended. sale_way is
-                // matched exactly.
-                sqlParameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sqlParameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()))
-            {
-                sqlParameters.Add(new SqlParameter("@sale_way", conditions["sale_way"].ToObject<string>().Trim()));
-            }
-            return sqlParameters;
-        }
     }
 }

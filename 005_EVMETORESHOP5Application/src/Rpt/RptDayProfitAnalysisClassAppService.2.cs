@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt {
     /// <summary>
     /// 日利润分析表
     /// </summary>
-    public class RptDayProfitAnalysisClassAppService : BaseReportAppService<RptDayProfitAnalysisClassDTO> {
+    public partial class RptDayProfitAnalysisClassAppService : BaseReportAppService<RptDayProfitAnalysisClassDTO> {
 
         /// <summary>
         /// Builds the query with one row per store, category prefix, purchase mode and day. {0} is
@@ -193,71 +193,5 @@ from t_da_jxc_daysum d left join t_bd_branch_info i on d.branch_no=i.branch_no
             return "SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt";
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "branch_no,oper_date" ;
-        }
-        /// <summary>
-        /// When the end date is today or later and time is given, the range ends at time instead of
-        /// at the end of that day.
-        /// </summary>
-        protected override List<SqlParameter> GetParams( Dictionary<string, JToken> conditions ,DateTime? time)
-        {
-            var paramsList = new List<SqlParameter>();
-
-            // These defaults cover every date when a bound is absent or does not parse to a date.
-            var beginDate = new DateTime( 1900, 1, 1, 0, 0, 0 );
-            var endDate = new DateTime( 9999, 1, 1, 0, 0, 0 );
-
-            if (conditions.ContainsKey( "beginDate" ) && !string.IsNullOrEmpty( conditions["beginDate"].ToObject<string>().Trim() ))
-            {
-                var date = conditions["beginDate"].ToObject<DateTime?>();
-                if (date != null)
-                {
-                    beginDate = date.Value;
-                }
-            }
-            paramsList.Add( new SqlParameter( "@beginDate" , beginDate ) );
-
-
-            if (conditions.ContainsKey( "endDate" ) && !string.IsNullOrEmpty( conditions["endDate"].ToObject<string>().Trim() ))
-            {
-                var date = conditions["endDate"].ToObject<DateTime?>();
-                if (date != null)
-                {
-                    if (DateTime.Compare( date.Value , DateTime.Now.Date ) >= 0 && time != null)
-                    {
-                        endDate = time.Value;
-                    }
-                    else
-                    {
-                        // Moves the bound to 23:59:59 of the end date, so the whole day falls
-                        // inside "between".
-                        endDate = date.Value.AddHours( 23 ).AddMinutes( 59 ).AddSeconds( 59 );
-                    }
-                }
-            }
-            paramsList.Add( new SqlParameter( "@endDate" , endDate ) );
-
-
-            if (conditions.ContainsKey( "branch_no" ) && !string.IsNullOrEmpty( conditions["branch_no"].ToObject<string>().Trim() ))
-            {
-                // The trailing % makes LIKE a prefix match, so "01" matches "0101".
-                paramsList.Add( new SqlParameter( "@branch_no" , conditions["branch_no"].ToObject<string>().Trim() + "%" ) );
-            }
-
-            if(conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty( conditions["item_clsno"].ToObject<string>().Trim() ))
-            {
-                paramsList.Add( new SqlParameter( "@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%" ) );
-            }
-
-            if (conditions.ContainsKey( "sale_way" ) && !string.IsNullOrEmpty( conditions["sale_way"].ToObject<string>().Trim() ))
-            {
-                // This is an exact match on item_sup_flag. Rows with a null flag are shown as 购销
-                // but do not match 'A'.
-                paramsList.Add( new SqlParameter( "@sale_way" , conditions["sale_way"].ToObject<string>().Trim() ) );
-            }
-            return paramsList;
-        }
     }
 }

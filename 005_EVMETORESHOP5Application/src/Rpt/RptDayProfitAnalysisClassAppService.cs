@@ -8,12 +8,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// Daily profit report by category. Its totals use the so_ columns, not sale_qty and sale_amt.
     /// </summary>
-    public class RptDayProfitAnalysisClassAppService : BaseReportAppService<RptDayProfitAnalysisClassDTO>
+    public partial class RptDayProfitAnalysisClassAppService : BaseReportAppService<RptDayProfitAnalysisClassDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            return "SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt";
-        }
 
         protected override string GetDefaultSort()
         {

@@ -8,12 +8,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// Daily profit report per item. It is sorted by store and item rather than by date.
     /// </summary>
-    public class RptDayProfitAnalysisItemAppService : BaseReportAppService<RptDayProfitAnalysisItemDTO>
+    public partial class RptDayProfitAnalysisItemAppService : BaseReportAppService<RptDayProfitAnalysisItemDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            return "SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt";
-        }
 
         protected override string GetDefaultSort()
         {

@@ -3,7 +3,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 日利润分析表
     /// </summary>
-    public class RptDayProfitAnalysisItemDTO : Core.BaseReportDTO
+    public partial class RptDayProfitAnalysisItemDTO : Core.BaseReportDTO
     {
         /// <summary>
         /// 门店编码
@@ -64,11 +64,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// 毛利率
         /// </summary>
         public decimal? avg_percent { get; set; }
-
-		/// <summary>
-		/// 售价
-		/// </summary>
-		public decimal? avg_sale_price { get; set; }
 
 		/// <summary>
 		/// 进价

@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class RptDaysumAnalysisGroupByItemAppService : BaseReportAppService<RptDaysumAnalysisDTO>
+    public partial class RptDaysumAnalysisGroupByItemAppService : BaseReportAppService<RptDaysumAnalysisDTO>
     {
         /// <summary>
         /// Returns the full SELECT. The {0} at the end is replaced by a WHERE clause that also
@@ -288,97 +288,5 @@ SUM(ISNULL(settle_amt,0)) as settle_amt ,
             return sumSql;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "item_no asc ";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> param = new List<SqlParameter>();
-            // A missing, blank or unparseable begin date falls back to 1900-01-01, and the end
-            // date likewise to 9999-01-01, giving an unbounded range.
-            DateTime beginTime = new DateTime(1900, 1, 1);
-            DateTime endTime = new DateTime(9999, 1, 1);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginTime1 = conditions["beginDate"].ToObject<DateTime?>();
-                if (beginTime1.HasValue)
-                {
-                    beginTime = beginTime1.Value;
-                }
-            }
-            param.Add(new SqlParameter("@beginDate", beginTime));
-
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endTime1 = conditions["endDate"].ToObject<DateTime?>();
-                if (endTime1.HasValue)
-                {
-                    //如果结束时间是当天，并且time是有值的，说明本月的结果与时间相关，需要做计算时使用的是当前时间
-                    if (DateTime.Compare(endTime1.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endTime = time.Value;
-                    }
-                    //如果结束时间不是当天，则按结束时间
-                    else
-                    {
-                        // Extends a date-only end to the last second of that day. For example, an
-                        // end of 00:00:00 becomes 23:59:59 on the same day; a time already on the
-                        // value is added to.
-                        endTime = endTime1.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-
-            }
-            param.Add(new SqlParameter("@endDate", endTime));
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            //类别
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // The trailing "%" makes the LIKE in GetSqlString a prefix match. For example,
-                // class "01" matches "0101" and "0102".
-                param.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            //商品
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            //供应商
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
-            }
-            //年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                // No wildcard is appended here, unlike the code filters above.
-                param.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim()));
-            }
-            //季节
-            if (conditions.ContainsKey("season_no") && !string.IsNullOrEmpty(conditions["season_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@season_no", conditions["season_no"].ToObject<string>().Trim()));
-            }
-            //大类
-            if (conditions.ContainsKey("pro_code1") && !string.IsNullOrEmpty(conditions["pro_code1"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@pro_code1", conditions["pro_code1"].ToObject<string>().Trim()));
-            }
-            //中类
-            if (conditions.ContainsKey("pro_code2") && !string.IsNullOrEmpty(conditions["pro_code2"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@pro_code2", conditions["pro_code2"].ToObject<string>().Trim()));
-            }
-
-            return param;
-        }
     }
 }

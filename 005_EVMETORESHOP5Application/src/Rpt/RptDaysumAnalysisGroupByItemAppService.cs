@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.RptDaysumAnalysis.Contract;
 using EVMETOR.ESHOP5.Domain.RptDaysumAnalysis.Implement;
-using EVMETOR.ESHOP5.Infrastructure.DbEntity;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -17,45 +16,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     ///     【按批发商品汇总】需要 "包含批发商品"是 “勾上”
     ///     【按商品汇总】需要 "包含批发商品"是 “取消勾”
     /// </summary>
-    public class RptDaysumAnalysisGroupByItemAppService : BaseReportAppService<RptDaysumAnalysisDTO>
+    public partial class RptDaysumAnalysisGroupByItemAppService : BaseReportAppService<RptDaysumAnalysisDTO>
     {
         #region 必须重写的抽象函数
-        /// <summary>
-        /// 获取求和部分的sql语句
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // The totals row sums amounts and quantities. It has no sums for init_amt2,
-            // settle_amt2, nosettle_amt, sale_price or pi_amt_notax, so those columns have no
-            // total here.
-            return
-                    @"SUM(init_qty) AS init_qty,
-                     SUM(init_amt) AS init_amt,
-                     SUM(pi_qty) AS pi_qty,
-                     SUM(pi_amt) AS pi_amt,
-                     SUM(so_qty) AS so_qty,
-                     SUM(so_amt) AS so_amt,
-                     SUM(mi_qty) AS mi_qty,
-                     SUM(mi_amt) AS mi_amt,
-                     SUM(mo_qty) AS mo_qty,
-                     SUM(mo_amt) AS mo_amt,
-                     SUM(pos_qty) AS pos_qty,
-                     SUM(pos_amt) AS pos_amt,
-                     SUM(settle_qty) AS settle_qty,
-                     SUM(settle_amt) AS settle_amt,
-                     SUM(pos_ret_qty) AS pos_ret_qty,
-                     SUM(pos_ret_amt) AS pos_ret_amt,
-                     SUM(pos_send_qty) AS pos_send_qty,
-                     SUM(pos_send_amt) AS pos_send_amt,
-                     SUM(oo_qty) AS oo_qty,
-                     SUM(oo_amt) AS oo_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,
-                     SUM(avg_profit_amt) AS avg_profit_amt,
-                     SUM(cost_change_amt) AS cost_change_amt,
-                     SUM(compute_settle_amt) as compute_settle_amt,
-                     SUM(sale_total) as sale_total " ;
-        }
 
         protected override string GetDefaultSort()
         {

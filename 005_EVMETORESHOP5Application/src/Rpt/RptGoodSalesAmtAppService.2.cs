@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Report of sales per item over a date range, ranked by sales amount, with branch, category,
     /// brand and price-right filtering.
     /// </summary>
-    public class RptGoodSalesAmtAppService : BaseReportAppService<RptGoodSalesAmtDTO>
+    public partial class RptGoodSalesAmtAppService : BaseReportAppService<RptGoodSalesAmtDTO>
     {
         
         /// <summary>
@@ -255,16 +255,6 @@ item_picture=max(t_bd_item_info.item_picture),@branch_no_ser as branch_no,
         }
 
         /// <summary>
-        /// Aliases here must match those in the main SELECT. avg_rate is recomputed from the totals
-        /// rather than summed. For example, rows with profit 10 on 100 and 30 on 100 give 40/200 =
-        /// 0.2.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(stock_qty) AS stock_qty,SUM(sale_amt) AS sale_amt,SUM(avg_costamt) AS avg_costamt,SUM(avg_profitamt) AS avg_profitamt,(case SUM(sale_amt) when 0 then 0 else SUM(avg_profitamt)/SUM(sale_amt) end) AS avg_rate";
-        }
-
-        /// <summary>
         /// Same order as the ORDER BY in the main query.
         /// </summary>
         protected override string GetDefaultSort()
@@ -349,74 +339,4 @@ item_picture=max(t_bd_item_info.item_picture),@branch_no_ser as branch_no,
         }
     }
 
-    public class RptGoodSalesAmtDTO : BaseReportDTO
-    {
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public string item_subno { get; set; }
-        public string branch_no { get; set; }
-        public string item_brandname { get; set; }
-        public decimal? sale_qty { get; set; }
-        public decimal? sale_amt { get; set; }
-        public decimal? avg_costamt { get; set; }
-        public decimal? avg_profitamt { get; set; }
-        public decimal? avg_rate { get; set; }
-        public decimal? avg_saleprice { get; set; }
-        public string item_clsno { get; set; }
-        public string item_clsname { get; set; }
-        public string p_item_clsno { get; set; }
-        public string p_item_clsname { get; set; }  
-        public decimal? stock_qty { get; set; }
-        public string item_brand { get; set; }
-        public string brand_name { get; set; }
-        public string item_size { get; set; }
-        public string unit_no { get; set; }
-        public string year_no { get; set; }
-        public string season_no { get; set; }
-        public string season_name { get; set; }
-        public string build_date { get; set; }
-    }
-
-    public class RptGoodSalesGridColumnCtrl : BaseGridColumnCtrl
-    {
-        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
-        {
-            base.DealColumnsWithOperRights(operId, cols);
-            // Every added column copies flag from cols[0], so cols must hold at least one column.
-            // orderIndex sets where each one sits in the grid.
-            t_sys_grid_column_setting stock_qty = new t_sys_grid_column_setting { flag = cols[0].flag, field = "stock_qty", title = "库存数量", width = 80, align = "right", halign = "center", formatter = "qty", editor = "", sortable = "", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 5, operId = ""};
-            t_sys_grid_column_setting sale_amt = new t_sys_grid_column_setting { flag = cols[0].flag, field = "sale_amt", title = "销售金额", width = 80, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "1", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 7, operId = "" };
-            t_sys_grid_column_setting avg_costamt = new t_sys_grid_column_setting { flag = cols[0].flag, field = "avg_costamt", title = "销售成本", width = 80, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 8, operId = "" };
-            t_sys_grid_column_setting avg_profitamt = new t_sys_grid_column_setting { flag = cols[0].flag, field = "avg_profitamt", title = "毛利", width = 80, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 9, operId = "" };
-            t_sys_grid_column_setting avg_rate = new t_sys_grid_column_setting { flag = cols[0].flag, field = "avg_rate", title = "毛利率", width = 90, align = "right", halign = "center", formatter = "percent", editor = "", sortable = "", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 10, operId = "" };
-            OperGrantService oper = new OperGrantService();
-            List<PriceGrantType> PriceGrantType = oper.GetPriceRights(operId);
-            // stock_qty is shown only to operators with the stock right.
-            if (oper.HasStockRight(operId))
-            {
-                cols.Add(stock_qty);
-            }
-            // SaleAndProfitPrice adds all four price columns. Otherwise SalePrice adds only
-            // sale_amt, and ProfitPrice adds cost, profit and margin.
-            if (PriceGrantType.Contains(Domain.Admin.Contract.PriceGrantType.SaleAndProfitPrice))
-            {
-                cols.Add(sale_amt);
-                cols.Add(avg_costamt);
-                cols.Add(avg_profitamt);
-                cols.Add(avg_rate);
-            }
-            else
-            {
-                if (PriceGrantType.Contains(Domain.Admin.Contract.PriceGrantType.SalePrice))
-                    cols.Add(sale_amt);
-                if (PriceGrantType.Contains(Domain.Admin.Contract.PriceGrantType.ProfitPrice))
-                {
-                    cols.Add(avg_costamt);
-                    cols.Add(avg_profitamt);
-                    cols.Add(avg_rate);
-                }
-            }
-        }
-
-    }
 }

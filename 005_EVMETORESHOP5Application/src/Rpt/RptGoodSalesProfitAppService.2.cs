@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Item sales-profit report. It returns items ranked by total average profit over a date range,
     /// together with sales, cost, margin, stock and season.
     /// </summary>
-    public class RptGoodSalesProfitAppService : Application.Core.BaseReportAppService<RptGoodSalesProfitDTO>
+    public partial class RptGoodSalesProfitAppService : Application.Core.BaseReportAppService<RptGoodSalesProfitDTO>
     {
         /// <summary>
         /// Builds the ranked item profit query. The date range, branch, category, brand, area,
@@ -285,18 +285,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
 
         /// <summary>
-        /// 获取查询条件中的合计SQL字段
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // The total margin is recomputed from the summed amounts instead of adding the row
-            // rates. For example, 20/100 and 10/50 give 30/150 = 0.2. A zero total sale amount
-            // gives 0 instead of a division error.
-            return "SUM(sale_qty) AS sale_qty,SUM(stock_qty) AS stock_qty,SUM(sale_amt) AS sale_amt,SUM(avg_costamt) AS avg_costamt,SUM(avg_profitamt) AS avg_profitamt,(case SUM(sale_amt) when 0 then 0 else SUM(avg_profitamt)/SUM(sale_amt) end) AS avg_rate";
-        }
-
-        /// <summary>
         /// 获取默认的排序字段
         /// </summary>
         /// <returns></returns>
@@ -399,20 +387,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// Property names are the same as the column aliases produced by GetSqlString.
     /// </summary>
-    public class RptGoodSalesProfitDTO : Application.Core.BaseReportDTO
+    public partial class RptGoodSalesProfitDTO : Application.Core.BaseReportDTO
     {
-        public string branch_no { get; set; }
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public string item_subno { get; set; }
-        public string item_brand { get; set; }
-        public decimal? sale_qty { get; set; }
-        public decimal? sale_amt { get; set; }
-        public decimal? avg_costamt { get; set; }
-        public decimal? avg_profitamt { get; set; }
-        public decimal? avg_rate { get; set; }
-        public decimal? avg_saleprice { get; set; }
-        public string item_clsno { get; set; }
 
         //商品大类名称
         public string item_clsname { get; set; }
@@ -423,15 +399,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         // 门店商品库存
         public decimal? stock_qty { get; set; }
 
-        public string brand_name { get; set; }
         //公司规格 item_size  单位 unit_no 年份和季节 year_no season_no season_name
         public string item_size { get; set; }
-        public string unit_no { get; set; }
-        public string year_no { get; set; }
-        public string season_no { get; set; }
-        public string season_name { get; set; }
 
-        //首次进货时间
-        public string build_date { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt {
     /// Row shape of the goods sales profit report. All amounts are nullable decimals, so a missing
     /// value in a row stays null and is not read as zero.
     /// </summary>
-    public class RptGoodSalesProfitDTO : BaseReportDTO {
+    public partial class RptGoodSalesProfitDTO : BaseReportDTO {
                    public string branch_no{get;set;}
          public string item_no{get;set;}
          public string item_name{get;set;}
@@ -19,13 +19,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt {
          public decimal?  avg_saleprice{get;set;}
 
          public string item_clsno{get;set;}
-         public string item_clsname{get;set;}
-         public string p_item_clsno{get;set;}
-         public string p_item_clsname{get;set;}
-         public decimal?  stock_qty{get;set;}
 
          public string brand_name { get; set; }
-         public string item_size { get; set; }
          public string unit_no { get; set; }
          public string year_no { get; set; }
          public string season_no { get; set; }

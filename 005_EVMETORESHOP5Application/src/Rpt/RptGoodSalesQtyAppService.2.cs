@@ -10,13 +10,12 @@ using Newtonsoft.Json.Linq;
 using System.Collections.Concurrent;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data.SqlClient;
-using EVMETOR.ISHOP4.DAL.ExecuteSql;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using System;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class RptGoodSalesQtyAppService : BaseReportAppService<RptGoodSalesQtyDTO>
+    public partial class RptGoodSalesQtyAppService : BaseReportAppService<RptGoodSalesQtyDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -268,18 +267,6 @@ item_picture=max(t_bd_item_info.item_picture),@branch_no_ser as branch_no,
             return sqlString;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // The total margin is recomputed from the summed amounts, not by adding per-row rates.
-            // Rows at 20/100 and 30/300 give 50/400 = 0.125.
-            return "SUM(sale_qty) AS sale_qty,SUM(stock_qty) AS stock_qty,SUM(sale_amt) AS sale_amt,SUM(avg_costamt) AS avg_costamt,SUM(avg_profitamt) AS avg_profitamt,(case SUM(sale_amt) when 0 then 0 else SUM(avg_profitamt)/SUM(sale_amt) end) AS avg_rate";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "sale_qty desc";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions,DateTime? time)
         {
             List<SqlParameter> ps = new List<SqlParameter>();
@@ -354,7 +341,7 @@ item_picture=max(t_bd_item_info.item_picture),@branch_no_ser as branch_no,
         }
     }
 
-    public class RptGoodSalesQtyDTO : BaseReportDTO
+    public partial class RptGoodSalesQtyDTO : BaseReportDTO
     {
         /// <summary>
         /// 门店号
@@ -413,20 +400,10 @@ item_picture=max(t_bd_item_info.item_picture),@branch_no_ser as branch_no,
         /// </summary>
         public string p_item_clsname { get; set; }
         /// <summary>
-        /// 库存
-        /// </summary>
-        public decimal? stock_qty { get; set; }
-        /// <summary>
         /// 品牌名
         /// </summary>
         public string brand_name { get; set; }
 
-        public string pro_code1 { get; set; }
-        public string pro_code2 { get; set; }
-        public string pro_code3 { get; set; }
-        public string pro_code4 { get; set; }
-        public string pro_code5 { get; set; }
-        public string pro_code6 { get; set; }
         /// <summary>
         /// 规格
         /// </summary>
@@ -439,9 +416,5 @@ item_picture=max(t_bd_item_info.item_picture),@branch_no_ser as branch_no,
         /// 主供应商
         /// </summary>
         public string main_sup { get; set; }
-        public string year_no { get; set; }
-        public string season_no { get; set; }
-        public string season_name { get; set; }
-        public string build_date { get; set; }
     }
 }

@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.PublicComponent.DTO;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -18,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Supplies the historical stock report's SQL, parameters, total columns and default sort to
     /// BaseReportAppService, and runs the stock rebuild procedure.
     /// </summary>
-    public class RptHistoricalStockAppService : BaseReportAppService<RptHistoricalStockDTO>
+    public partial class RptHistoricalStockAppService : BaseReportAppService<RptHistoricalStockDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -654,47 +653,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 string.Format(sb.ToString(),
                 whereStr, whereStr2);
             return sql;
-        }
-
-        /// <summary>
-        /// The column list for the totals row. Each name must match a column alias produced by the
-        /// report query.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(init_qty) AS init_qty,
-SUM(init_amt) AS init_amt,
-SUM(init_amt2) AS init_amt2,
-SUM(pi_qty) AS pi_qty,
-SUM(pi_amt) AS pi_amt,
-SUM(so_qty) AS so_qty,
-SUM(so_amt) AS so_amt,
-SUM(mi_qty) AS mi_qty,
-SUM(mi_amt) AS mi_amt,
-SUM(mo_qty) AS mo_qty,
-SUM(mo_amt) AS mo_amt,
-SUM(pos_qty) AS pos_qty,
-SUM(pos_amt) AS pos_amt,
-SUM(pos_ret_qty) AS pos_ret_qty,
-SUM(pos_ret_amt) AS pos_ret_amt,
-SUM(oo_qty) AS oo_qty,
-SUM(oo_amt) AS oo_amt,
-SUM(settle_qty) AS settle_qty,
-SUM(settle_amt) AS settle_amt,
-SUM(settle_amt2) AS settle_amt2,
-SUM(avg_cost_amt) AS avg_cost_amt,
-SUM(avg_profit_amt) AS avg_profit_amt,  
-SUM(compute_settle_amt) AS compute_settle_amt,
-SUM(mo_cost_amt) AS mo_cost_amt,
-SUM(compute_settle_amt) AS compute_settle_amt ";
-        }
-
-        /// <summary>
-        /// Rows are ordered by branch, then item.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "branch_no asc,item_no asc";
         }
 
         /// <summary>

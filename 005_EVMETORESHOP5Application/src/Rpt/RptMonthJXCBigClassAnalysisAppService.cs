@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// This is the report grouped by branch class. It reuses the category DTO as its row type, and
     /// rows are ordered by branch_clsno unless the caller specifies otherwise.
     /// </summary>
-    public class RptMonthJXCBigClassAnalysisAppService : BaseReportAppService<RptMonthJXCAnalysisDTO>
+    public partial class RptMonthJXCBigClassAnalysisAppService : BaseReportAppService<RptMonthJXCAnalysisDTO>
     {
         /// <summary>
         /// This is the select list for the summed figures. Every alias must exactly match a
@@ -33,53 +33,5 @@ SUM(mo_cost_amt) AS mo_cost_amt,SUM(mi_cost_amt) as mi_cost_amt,SUM(oo_cost_amt)
             return "branch_clsno";
         }
 
-        /// <summary>
-        /// Each filter produces a parameter only when the condition key is present and is non-blank
-        /// after trimming. A value of only spaces is treated as no filter.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var sqlParams = new List<SqlParameter>();
-
-            // If the month key holds a JSON null, ToObject returns null and the Trim call throws.
-            // The same applies to every condition below.
-            if (conditions.ContainsKey("month") && !string.IsNullOrEmpty(conditions["month"].ToObject<string>().Trim()))
-            {
-                // Month is passed as an exact value, with no wildcard added.
-                sqlParams.Add(new SqlParameter("@month", conditions["month"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // A trailing % is appended for a prefix LIKE match. For example, "01" matches
-                // branch "0101" and "0102".
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            //商品编号
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            //供应商
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            //分公司区域
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            //品牌
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            return sqlParams;
-        }
     }
 }

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// except that the sums here are not wrapped in isnull. A group whose values are all NULL
     /// therefore shows NULL instead of 0.
     /// </summary>
-    public class RptMonthJXCBrandAnalysisAppService : BaseReportAppService<RptMonthJXCBrandAnalysisDTO>
+    public partial class RptMonthJXCBrandAnalysisAppService : BaseReportAppService<RptMonthJXCBrandAnalysisDTO>
     {
         /// <summary>
         /// The key checks must stay identical to those in GetParams. Only month, branch_no,
@@ -190,24 +190,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string conditionSql = sb.Length > 0 ? string.Format(" WHERE 1=1 {0}", sb.ToString()) : "";
             string sql = string.Format(sqlTemplate, conditionSql);
             return sql;
-        }
-
-        /// <summary>
-        /// The names in the totals row must match the aliases in the select. sale_price,
-        /// cost_price, pos_price, adj_amt and compute_settle_amt are not totalled.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(init_qty) AS init_qty,SUM(init_amt) AS init_amt,SUM(init_amt2) AS init_amt2,SUM(pi_qty) AS pi_qty,
-SUM(pi_amt) AS pi_amt,SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,SUM(pos_qty) AS pos_qty,SUM(pos_amt) AS pos_amt,
-SUM(avg_cost_amt) AS avg_cost_amt,SUM(mi_qty) AS mi_qty,SUM(mi_amt) AS mi_amt,SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,
-SUM(oo_qty) AS oo_qty,SUM(oo_amt) AS oo_amt,SUM(settle_qty) AS settle_qty,SUM(settle_amt) AS settle_amt,SUM(settle_amt2) AS settle_amt2,
-SUM(cost_change_amt) AS cost_change_amt,SUM(avg_profit_amt) AS avg_profit_amt,SUM(nottax_amt) AS nottax_amt,
-SUM(mo_cost_amt) AS mo_cost_amt,SUM(mi_cost_amt) as mi_cost_amt,SUM(oo_cost_amt) AS oo_cost_amt,SUM(diff_cost_amt) AS diff_cost_amt";
-        }
-        protected override string GetDefaultSort()
-        {
-            return "brand";
         }
 
         /// <summary>

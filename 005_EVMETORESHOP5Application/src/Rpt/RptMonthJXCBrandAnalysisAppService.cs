@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// This is the report grouped by brand, with rows ordered by brand unless another sort is
     /// given. It uses the same sum list as the category reports.
     /// </summary>
-    public class RptMonthJXCBrandAnalysisAppService : BaseReportAppService<RptMonthJXCBrandAnalysisDTO>
+    public partial class RptMonthJXCBrandAnalysisAppService : BaseReportAppService<RptMonthJXCBrandAnalysisDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -29,37 +29,5 @@ SUM(mo_cost_amt) AS mo_cost_amt,SUM(mi_cost_amt) as mi_cost_amt,SUM(oo_cost_amt)
             return "brand";
         }
 
-        /// <summary>
-        /// This report accepts only month, branch, branch area and brand filters. Any item,
-        /// supplier or category keys in conditions are ignored.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var sqlParams = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("month") && !string.IsNullOrEmpty(conditions["month"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@month", conditions["month"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The branch value is trimmed and given a trailing % for a prefix match.
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            //分公司区域
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            //品牌
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                // Brand is prefix-matched too. For example, "AB" also matches brand "ABC".
-                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            return sqlParams;
-        }
     }
 }

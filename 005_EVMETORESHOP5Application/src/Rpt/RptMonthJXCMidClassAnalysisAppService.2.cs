@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using Evmetor.Common;
 using EVMETOR.ESHOP5.Domain.Rpt;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
@@ -13,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 月进销存中类汇总报表
     /// </summary>
-    public class RptMonthJXCMidClassAnalysisAppService : BaseReportAppService<RptMonthJXCAnalysisDTO>
+    public partial class RptMonthJXCMidClassAnalysisAppService : BaseReportAppService<RptMonthJXCAnalysisDTO>
     {
         /// <summary>
         /// Builds the monthly summary per branch and four-character class prefix. The WHERE clause
@@ -251,51 +250,5 @@ SUM(mo_cost_amt) AS mo_cost_amt,SUM(mi_cost_amt) AS mi_cost_amt,SUM(oo_cost_amt)
             return sumSql;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "branch_clsno";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> dParams = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("month") && !string.IsNullOrEmpty(conditions["month"].ToObject<string>().Trim()))
-            {
-                // Compared to a.oper_date by equality, so the value must match the stored month
-                // exactly.
-                dParams.Add(new SqlParameter("@month", conditions["month"].ToObject<string>().Trim()));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                dParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                dParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
-            {
-                dParams.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                dParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                dParams.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                dParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            return dParams;
-        }
     }
 }

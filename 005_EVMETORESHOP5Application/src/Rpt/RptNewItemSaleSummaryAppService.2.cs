@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using Evmetor.Common;
 using EVMETOR.ESHOP5.Domain.Rpt;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
@@ -13,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 新商品销售汇总报表
     /// </summary>
-    public class RptNewItemSaleSummaryAppService : BaseReportAppService<RptNewItemSaleSummaryDTO>
+    public partial class RptNewItemSaleSummaryAppService : BaseReportAppService<RptNewItemSaleSummaryDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -166,11 +165,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // gives 0.25. When total amount is zero it is 0.
             string sumSql = @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,(case SUM(so_amt) when 0 then 0 else SUM(avg_profit_amt)/SUM(so_amt) end) as avg_rate";
             return sumSql;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
         }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)

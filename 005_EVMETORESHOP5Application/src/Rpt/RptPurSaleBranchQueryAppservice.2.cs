@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.CultureInfo;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.Linq;
@@ -19,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Daily purchase and sale totals per branch, one row per branch and oper_date. Rows are
     /// limited by the login's branch grants and, when enabled, by brand or class data rights.
     /// </summary>
-    public class RptPurSaleBranchQueryAppservice : BaseReportAppService<RptPurSaleBranchQueryDTO>
+    public partial class RptPurSaleBranchQueryAppservice : BaseReportAppService<RptPurSaleBranchQueryDTO>
     {
         /// <summary>
         /// Every clause lands in the {0} slot after the date test. A clause that names a parameter
@@ -169,17 +168,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return resultSql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // oo_amt and dc_amt get no footer total.
-            return "SUM(pur_amt) AS pur_amt,SUM(sale_amt) AS sale_amt,SUM(diff_amt) AS diff_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "oper_date,branch_no";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             var param = new List<SqlParameter>();
@@ -238,19 +226,5 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
         
 
-    }
-    /// <summary>
-    /// Property names must equal the SELECT aliases to be filled.
-    /// </summary>
-    public class RptPurSaleBranchQueryDTO : BaseReportDTO
-    {
-        public DateTime? oper_date { get; set; }
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public decimal? pur_amt { get; set; }
-        public decimal? sale_amt { get; set; }
-        public decimal? diff_amt { get; set; }
-        public decimal? oo_amt { get; set; }
-        public decimal? dc_amt { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.CultureInfo;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.Linq;
@@ -19,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Daily purchase and sale totals per item, one row per item and oper_date, summed over every
     /// branch that passes the filters.
     /// </summary>
-    public class RptPurSaleItemQueryAppservice : BaseReportAppService<RptPurSaleItemQueryDTO>
+    public partial class RptPurSaleItemQueryAppservice : BaseReportAppService<RptPurSaleItemQueryDTO>
     {
         /// <summary>
         /// Each clause fills the {0} slot. A clause naming a parameter needs the matching parameter
@@ -167,16 +166,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return resultSql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return "SUM(pur_amt) AS pur_amt,SUM(sale_amt) AS sale_amt,SUM(diff_amt) AS diff_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "oper_date,item_no";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             var param = new List<SqlParameter>();
@@ -234,19 +223,5 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
         
 
-    }
-    /// <summary>
-    /// Property names must match the SELECT aliases.
-    /// </summary>
-    public class RptPurSaleItemQueryDTO : BaseReportDTO
-    {
-        public DateTime? oper_date { get; set; }
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public decimal? pur_amt { get; set; }
-        public decimal? sale_amt { get; set; }
-        public decimal? diff_amt { get; set; }
-        public decimal? oo_amt { get; set; }
-        public decimal? dc_amt { get; set; }
     }
 }

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Supplies the total row, default sort and SQL parameters for the sales summary by item
     /// category.
     /// </summary>
-    public class RptSaleClsSummaryAppService : BaseReportAppService<RptSaleClsSummaryDTO>
+    public partial class RptSaleClsSummaryAppService : BaseReportAppService<RptSaleClsSummaryDTO>
     {
         protected override String GetSumSqlString()
         {
@@ -19,11 +19,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // per row, and is 0 when total sales are 0 to avoid dividing by zero; e.g. profit 30
             // on sales 120 gives 0.25.
             return "SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt,SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,case when SUM(sale_amt) = 0 then 0 else SUM(avg_profit_amt)/SUM(sale_amt) end as avg_rate";
-        }
-
-        protected override String GetDefaultSort()
-        {
-            return "item_clsno asc";
         }
 
 

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Dapper;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Rpt

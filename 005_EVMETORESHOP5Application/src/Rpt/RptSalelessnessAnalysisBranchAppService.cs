@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Entity;
-using DbModel;
 using EVMETOR.ESHOP5.Application.Core;
 using System.ComponentModel.DataAnnotations;
 

@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.Extension;
-using Evmetor.Admin.FrameCore.Application;
 using System.Transactions;
 using System;
 using System.Text;
@@ -15,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     // <summary>
     ///  报表服务类
     /// </summary>
-    public class RptSamePeriodComparativeBrandAppService : BaseReportAppService<RptSamePeriodComparativeBrandDTO>
+    public partial class RptSamePeriodComparativeBrandAppService : BaseReportAppService<RptSamePeriodComparativeBrandDTO>
     {
         #region 方法
         /// <summary>
@@ -237,23 +235,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return sql;
 
         }
-        /// <summary>
-        /// 列合计
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // Totals cover amounts, quantities and profits only. Ratio columns are left out, since
-            // a sum of ratios is not a ratio. Aliases must match the columns of GetSqlString.
-            return @"SUM(sameMonth_amt) AS sameMonth_amt,SUM(sameMonth_qty) AS sameMonth_qty,SUM(prevMonth_amt) AS prevMonth_amt,
-                    SUM(prevMonth_profitamt) AS prevMonth_profitamt,SUM(thisMonth_profitamt) AS thisMonth_profitamt,SUM(sameMonth_profitamt) AS sameMonth_profitamt,
-SUM(prevMonth_qty) AS prevMonth_qty,SUM(thisMonth_amt) AS thisMonth_amt,SUM(thisMonth_qty) AS thisMonth_qty";
-        }
 
-        protected override string GetDefaultSort()
-        {
-            return "item_brand";
-        }
         /// <summary>
         /// 参数
         /// </summary>

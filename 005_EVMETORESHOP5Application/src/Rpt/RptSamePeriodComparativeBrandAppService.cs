@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Brand-level version of the month-on-month and year-on-year comparison; parameters are the
     /// same as the branch report's.
     /// </summary>
-    public class RptSamePeriodComparativeBrandAppService : BaseReportAppService<RptSamePeriodComparativeBrandDTO>
+    public partial class RptSamePeriodComparativeBrandAppService : BaseReportAppService<RptSamePeriodComparativeBrandDTO>
     {
         /// <summary>
         /// The ratio columns are left out of the footer because summing per-row ratios would give a
@@ -30,56 +30,10 @@ SUM(prevMonth_qty) AS prevMonth_qty,SUM(thisMonth_amt) AS thisMonth_amt,SUM(this
             return "item_brand";
         }
 
-        /// <summary>
-        /// An empty or missing operdate defaults to today's date as a yyyy-MM-dd string, and the
-        /// time argument is not used.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paramList = new List<SqlParameter>();
-            string date = null;
-            if (conditions.ContainsKey("operdate") && !string.IsNullOrEmpty(conditions["operdate"].Value<string>().Trim()))
-            {
-                date = conditions["operdate"].Value<string>();
-            }
-            else
-            {
-                date = DateTime.Now.ToString("yyyy-MM-dd");
-            }
-            paramList.Add(new SqlParameter("@operdate", date));
-            // Branch and area filters become prefix patterns, so "01" matches every code that
-            // starts with it.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].Value<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@branch_no", conditions["branch_no"].Value<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].Value<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@branch_area", conditions["branch_area"].Value<string>().Trim() + "%"));
-            }
-            return paramList;
-        }
     }
 
-    public class RptSamePeriodComparativeBrandDTO : BaseReportDTO
+    public partial class RptSamePeriodComparativeBrandDTO : BaseReportDTO
     {
-        public string item_brand { get; set; }
-        public string item_brandname { get; set; }
-
-        public decimal? sameMonth_qty { get; set; }
-        public decimal? prevMonth_qty { get; set; }
-        public decimal? thisMonth_qty { get; set; }
-        public decimal? sameMonth_amt { get; set; }
-        public decimal? prevMonth_amt { get; set; }
-        public decimal? thisMonth_amt { get; set; }
-
-        public decimal? samemonth_rat { get; set; }
-        public decimal? thismonth_rat { get; set; }
-
-        public decimal? prevMonth_profitamt { get; set; }
-        public decimal? thisMonth_profitamt { get; set; }
-
-        public decimal? sameMonth_profitamt { get; set; }
 
         public decimal? samemonth_parat { get; set; }//同比
 

@@ -1,12 +1,11 @@
 using System.ComponentModel.DataAnnotations;
-using EVMETOR.Extension;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
     /// <summary>
     ///  数据传输对象
     /// </summary>
-    public class RptSamePeriodComparativeBrandDTO : EVMETOR.ESHOP5.Application.Core.BaseReportDTO
+    public partial class RptSamePeriodComparativeBrandDTO : EVMETOR.ESHOP5.Application.Core.BaseReportDTO
     {
         /// <summary>
         /// Property names equal the column aliases of the report SQL.
@@ -28,7 +27,5 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         public decimal? prevMonth_profitamt {get;set;}
         public decimal? thisMonth_profitamt { get; set; }
         public decimal? sameMonth_profitamt { get; set; }
-        public decimal? samemonth_parat { get; set; }
-        public decimal? thismonth_parat { get; set; }
     }
 }

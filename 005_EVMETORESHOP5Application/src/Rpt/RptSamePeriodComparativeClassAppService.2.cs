@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.Extension;
-using Evmetor.Admin.FrameCore.Application;
 using System.Transactions;
 using System;
 using System.Text;
@@ -15,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     // <summary>
     ///  报表服务类
     /// </summary>
-    public class RptSamePeriodComparativeClassAppService : BaseReportAppService<RptSamePeriodComparativeClassDTO>
+    public partial class RptSamePeriodComparativeClassAppService : BaseReportAppService<RptSamePeriodComparativeClassDTO>
     {
         #region 方法
         /// <summary>
@@ -238,10 +236,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return @"SUM(sameMonth_amt) AS sameMonth_amt,SUM(sameMonth_qty) AS sameMonth_qty,SUM(prevMonth_amt) AS prevMonth_amt,
                     SUM(prevMonth_profitamt) AS prevMonth_profitamt,SUM(thisMonth_profitamt) AS thisMonth_profitamt,SUM(sameMonth_profitamt) AS sameMonth_profitamt,
 SUM(prevMonth_qty) AS prevMonth_qty,SUM(thisMonth_amt) AS thisMonth_amt,SUM(thisMonth_qty) AS thisMonth_qty";
-        }
-        protected override string GetDefaultSort()
-        {
-            return "item_clsno";
         }
         /// <summary>
         /// 参数

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application;
-using System.Data.EntityClient;
 using System.Data.Entity;
 using Newtonsoft.Json.Linq;
 using System.Data;

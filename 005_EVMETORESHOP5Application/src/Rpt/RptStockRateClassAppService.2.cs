@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class RptStockRateClassAppService : BaseReportAppService<RptStockRateClassDTO>
+    public partial class RptStockRateClassAppService : BaseReportAppService<RptStockRateClassDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -174,18 +174,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return sqlStr;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // The average price total is recomputed from summed amounts, not by adding row
-            // averages. Rows of 100/10 and 50/10 give 150/20 = 7.5, not 15.
-            return "(case  when SUM(sale_amt)=0 or SUM(sale_qty)=0 then 0 else SUM(sale_amt)/SUM(sale_qty) end) AS c_sale_avgamt,SUM(in_qty) AS in_qty,SUM(cost_amt) AS cost_amt,\r\nSUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no , item_clsno";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             var ssp = new List<SqlParameter>();
@@ -208,36 +196,6 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             return ssp;
         }
-    }
-
-    public class RptStockRateClassDTO : BaseReportDTO
-    {
-        //分店编码
-        public string branch_no { get; set; }
-        //分店名称
-        public string branch_name { get; set; }
-        //类别编码
-        public string item_clsno { get; set; }
-        //类别名称
-        public string item_clsname { get; set; }
-        //月周转天数
-        public decimal? c_zj_stock { get; set; }
-        //总库存数量
-        public decimal? in_qty { get; set; }
-        //销售数量
-        public decimal? sale_qty { get; set; }
-        //分店库存周转率
-        public decimal? c_velocity { get; set; }
-        //本月平均库存金额
-        public decimal? c_avg_amt { get; set; }
-        //平均售价
-        public decimal? c_sale_avgamt { get; set; }
-        //类别周转率
-        public decimal? c_zj { get; set; }
-        //总销售成本金额
-        public decimal? cost_amt { get; set; }
-        //销售金额
-        public decimal? sale_amt { get; set; }
     }
 
 }

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// Monthly stock turnover per branch and category.
     /// </summary>
-    public class RptStockRateClassAppService : BaseReportAppService<RptStockRateClassDTO>
+    public partial class RptStockRateClassAppService : BaseReportAppService<RptStockRateClassDTO>
     {
         /// <summary>
         /// The average sale price is the summed amount divided by the summed quantity, and is 0
@@ -28,31 +28,6 @@ SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt";
             return "branch_no , item_clsno";
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var ps = new List<SqlParameter>();
-            // The month value is read as yyyyMM: the first four characters are the year and the
-            // next two are the month.
-            if (conditions.ContainsKey("month") && !string.IsNullOrEmpty(conditions["month"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@month", conditions["month"].ToObject<string>().Trim()));
-                // ps[0] is @month because it is added first, so this parameter must stay added
-                // first. A value for February of a non-leap year gives 28, and any 31-day month
-                // gives 31.
-                ps.Add(new SqlParameter("@monthdaynum", DateTime.DaysInMonth(Convert.ToInt32(conditions["month"].ToObject<string>().Trim().Substring(0, 4)), Convert.ToInt32(ps[0].Value.ToString().Substring(4, 2)))));
-            }
-            else
-            {
-                // With no month given, the day count defaults to 31.
-                ps.Add(new SqlParameter("@monthdaynum", 31));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Branch prefix match: the entered text followed by %.
-                ps.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            return ps;
-        }
     }
 
     public class RptStockRateClassDTO : BaseReportDTO

@@ -355,23 +355,4 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
     }
 
-    /// <summary>
-    /// Property names must match the SQL column aliases. qty_rate and sale_amt_rate are filled in
-    /// DtbHanddler, not by the query.
-    /// </summary>
-    public class RptSupplierSaleRankingSumDTO : BaseReportDTO
-    {
-        public string main_supcust { get; set; }
-        public string sup_name { get; set; }
-        public string sale_wayname { get; set; }
-        public decimal? sale_qty { get; set; }
-        public decimal? sale_amt { get; set; }
-        public decimal? avg_cost_amt { get; set; }
-        public decimal? avg_profitamt { get; set; }
-        public decimal? avg_rate { get; set; }
-        public decimal? qty_rate { get; set; }
-
-		public decimal? sale_amt_rate { get; set; }
-
-    }
 }

@@ -13,59 +13,9 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
-    public class RptSupplierSaleRankingTopAppService : BaseReportAppService<RptSupplierSaleRankingTopDTO>
+    public partial class RptSupplierSaleRankingTopAppService : BaseReportAppService<RptSupplierSaleRankingTopDTO>
     {
      
-
-        public override List<RptSupplierSaleRankingTopDTO> Query(int? beginPosition, int? endPosition, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)
-        {
-
-            #region define
-            string sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            List<SqlParameter> ps = GetParams(conditions, time);
-            string defaultOrder = GetDefaultSort();
-            string filter = string.Empty;
-            if (conditions.ContainsKey("filter"))
-            {
-                filter = conditions["filter"].ToObject<string>();
-            }
-            #endregion
-
-            #region check
-            if (string.IsNullOrEmpty(sql))
-            {
-                throw new ArgumentNullException("sql查询语句", Message.ArgNull);
-            }
-            #endregion
-            string desc = defaultOrder;
-            if (conditions.ContainsKey("sorttype") && conditions["sorttype"].ToObject<string>() == "0")
-            {
-                desc = "sale_qty desc ";
-            }
-            else if (conditions.ContainsKey("sorttype") && conditions["sorttype"].ToObject<string>() == "1")
-            {
-                desc = "sale_amt desc ";
-            }
-            else
-            {
-                desc = "avg_profitamt desc ";
-            }
-            if (!string.IsNullOrEmpty(sort))
-            {
-                desc = sort;
-            }
-            var sqlStr = string.Format(@"WITH det AS({0}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {1} {2}) AS rn, * FROM det WHERE 1=1 {3} ) SELECT * FROM ret WHERE 1=1 {4} {5}",
-                                     sql, desc,
-                                      (!string.IsNullOrEmpty(sort)) ? (asc) ? "ASC" : "DESC" : "",
-                                      (!string.IsNullOrEmpty(filter)) ? string.Format("AND {0}", filter) : "",
-                                    beginPosition != null ? string.Format(" AND rn >= {0}", beginPosition.Value) : "",
-                                    endPosition != null ? string.Format(" AND rn <= {0}", endPosition.Value) : ""
-                                    );
-            var ret = this.Repository.Database.SqlQuery<RptSupplierSaleRankingTopDTO>(sqlStr, ps.ToArray());
-            List<RptSupplierSaleRankingTopDTO> retList = ret.ToList();
-            DtbHanddler(retList, conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            return retList;
-        }
 
 
         public override void DtbHanddler(List<RptSupplierSaleRankingTopDTO> ret, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)

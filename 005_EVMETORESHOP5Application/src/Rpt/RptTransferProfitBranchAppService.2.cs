@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// Branch-level profit report. Till sale lines and approved sheet lines are first totalled per
     /// item and four-character branch, then rolled up per branch.
     /// </summary>
-    public class RptTransferProfitBranchAppService : BaseReportAppService<RptTransferProfitBranchDTO>
+    public partial class RptTransferProfitBranchAppService : BaseReportAppService<RptTransferProfitBranchDTO>
     {
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId,
@@ -281,116 +281,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return finaSql;
         }
 
-        /// <summary>
-        /// These names are the outer SELECT aliases.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(source_amt) AS source_amt,SUM(sale_amt) AS sale_amt,SUM(profit_amt) AS profit_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-
-        /// <summary>
-        /// Text filters are trimmed and given a trailing '%', so they match as prefixes.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paramList = new List<SqlParameter>();
-            // Without a usable begin or end date, these fixed wide bounds leave that side of the
-            // range open.
-            var begindt = new DateTime(1900, 1, 1, 0, 0, 0);
-            var enddt = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate")
-                && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                if (beginDate != null)
-                {
-                    begindt = beginDate.Value;
-                }
-            }
-            paramList.Add(new SqlParameter("@adt_from", begindt));
-
-            if (conditions.ContainsKey("endDate")
-                && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var enDt = conditions["endDate"].ToObject<DateTime?>();
-                if (enDt != null)
-                {
-                    // For an end date of today or later, the supplied time is the upper bound when
-                    // one is given. Otherwise the bound is 23:59:59 on the end date, so BETWEEN
-                    // takes that whole day.
-                    if (DateTime.Compare(enDt.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        enddt = time.Value;
-                    }
-                    else
-                    {
-                        enDt = enDt.Value;
-                        enddt = enDt.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-            }
-            paramList.Add(new SqlParameter("@adt_to", enddt));
-
-            if (conditions.ContainsKey("branch_no")
-                && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@as_branch_no",
-                    conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand")
-                && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@as_item_brand",
-                    conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sup_no")
-                && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@as_sup_no",
-                    conditions["sup_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno")
-                && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@as_item_cls",
-                    conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("branch_area")
-                && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@as_branch_clsno",
-                    conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.Keys.Contains("item_no")
-                && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@as_item_no",
-                    conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            return paramList;
-        }
-
 
     }
 
-    /// <summary>
-    /// Property names match the outer SELECT's column aliases.
-    /// </summary>
-    public class RptTransferProfitBranchDTO : Core.BaseReportDTO
-    {
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public decimal? sale_qty { get; set; }
-        public decimal? source_amt { get; set; }
-        public decimal? sale_amt { get; set; }
-        public decimal? profit_amt { get; set; }
-    }
 }

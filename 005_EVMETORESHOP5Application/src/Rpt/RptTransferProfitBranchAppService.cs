@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 按门店看让利服务层
     /// </summary>
-    public class RptTransferProfitBranchAppService : BaseReportAppService<RptTransferProfitBranchDTO>
+    public partial class RptTransferProfitBranchAppService : BaseReportAppService<RptTransferProfitBranchDTO>
     {
         /// <summary>
         /// 获得应拼接的sum的查询字段

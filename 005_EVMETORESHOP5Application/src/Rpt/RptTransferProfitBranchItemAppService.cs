@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 门店商品让利服务层
     /// </summary>
-    public class RptTransferProfitBranchItemAppService : BaseReportAppService<RptTransferProfitBranchItemDTO>
+    public partial class RptTransferProfitBranchItemAppService : BaseReportAppService<RptTransferProfitBranchItemDTO>
     {
         /// <summary>
         /// 获得应拼接的sum的查询字段

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     ///     配送让利-品牌 AppService
     /// </summary>
-    public class RptTransferProfitBrandAppService : BaseReportAppService<RptTransferProfitBrandDTO>
+    public partial class RptTransferProfitBrandAppService : BaseReportAppService<RptTransferProfitBrandDTO>
     {
         /// <summary>
         /// Builds the brand summary: till lines and approved wholesale lines are summed per item
@@ -256,110 +256,5 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(source_amt) AS source_amt,SUM(sale_amt) AS sale_amt,SUM(profit_amt) AS profit_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_brand";
-        }
-
-        protected override List<SqlParameter> GetParams(
-            Dictionary<string, JToken> conditions,
-            DateTime? time)
-        {
-            List<SqlParameter> paras = new List<SqlParameter>();
-            DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-            DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-
-            if (conditions.ContainsKey("beginDate"))
-            {
-                if (!string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-                {
-                    DateTime? dt = conditions["beginDate"].ToObject<DateTime?>();
-                    if (dt.HasValue)
-                    {
-                        beginDate = dt.Value;
-                    }
-                }
-            }
-
-            paras.Add(new SqlParameter("@adt_from", beginDate));
-
-            if (conditions.ContainsKey("endDate"))
-            {
-                if (!string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-                {
-                    DateTime? dt = conditions["endDate"].ToObject<DateTime?>();
-                    if (dt.HasValue)
-                    {
-                        //如果输入或选择的结束日期大于等于当前系统日期，则取服务器时间。否则这是23点59分59秒
-                        if (DateTime.Compare(dt.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                        {
-                            // An end date of today or later stops at the supplied query time. An
-                            // earlier date, or a missing time, runs to 23:59:59 of that day so
-                            // BETWEEN covers the whole day.
-                            endDate = time.Value;
-                        }
-                        else
-                        {
-                            //前端新增查询条件  这里需要单独处理获取查询时间段
-                            endDate = dt.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                        }
-                    }
-                }
-            }
-
-            paras.Add(new SqlParameter("@adt_to", endDate));
-
-            if (conditions.ContainsKey("branch_no"))
-            {
-                if (!string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-                {
-                    // The trailing % makes every text filter a prefix match, and any % or _ inside
-                    // the value also acts as a wildcard.
-                    paras.Add(new SqlParameter("@as_branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("item_brand"))
-            {
-                if (!string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("sup_no"))
-            {
-                if (!string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("item_clsno"))
-            {
-                if (!string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_item_cls", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("branch_area"))
-            {
-                if (!string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_branch_clsno", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.Keys.Contains("item_no"))
-            {
-                if (!string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            return paras;
-        }
     }
 }

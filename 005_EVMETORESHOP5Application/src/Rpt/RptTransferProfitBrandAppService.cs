@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 按品牌看让利服务层
     /// </summary>
-    public class RptTransferProfitBrandAppService : BaseReportAppService<RptTransferProfitBrandDTO>
+    public partial class RptTransferProfitBrandAppService : BaseReportAppService<RptTransferProfitBrandDTO>
     {
         /// <summary>
         /// 获得应拼接的sum的查询字段
@@ -128,34 +128,4 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
     }
 
-    /// <summary>
-    /// 按品牌看让利数据模型
-    /// </summary>
-    public class RptTransferProfitBrandDTO : BaseReportDTO
-    {
-        /// <summary>
-        /// 品牌编号
-        /// </summary>
-        public string item_brand { get; set; }
-        /// <summary>
-        ///品牌名称
-        /// </summary>
-        public string item_brandname { get; set; }
-        /// <summary>
-        ///数量
-        /// </summary>
-        public decimal? sale_qty { get; set; }
-        /// <summary>
-        ///原价金额
-        /// </summary>
-        public decimal? source_amt { get; set; }
-        /// <summary>
-        ///销售金额
-        /// </summary>
-        public decimal? sale_amt { get; set; }
-        /// <summary>
-        ///让利金额
-        /// </summary>
-        public decimal? profit_amt { get; set; }
-    }
 }

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     ///     配送让利-类别 AppService
     /// </summary>
-    public class RptTransferProfitClassAppService : BaseReportAppService<RptTransferProfitClassDTO>
+    public partial class RptTransferProfitClassAppService : BaseReportAppService<RptTransferProfitClassDTO>
     {
         /// <summary>
         /// Builds the same union as the brand report but rolls it up by each item's full
@@ -254,114 +254,5 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // These aliases must match the columns selected in GetSqlString for the totals row.
-            return "SUM(sale_qty) AS sale_qty,SUM(source_amt) AS source_amt,SUM(sale_amt) AS sale_amt,SUM(profit_amt) AS profit_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_clsno";
-        }
-
-        /// <summary>
-        /// Each parameter is added under the same condition that put its name into the SQL. A name
-        /// used there but not added here makes the query fail.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(
-            Dictionary<string, JToken> conditions,
-            DateTime? time)
-        {
-            List<SqlParameter> paras = new List<SqlParameter>();
-            // These bounds are used when a date is absent or blank, so BETWEEN always has values.
-            DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-            DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-
-            if (conditions.ContainsKey("beginDate"))
-            {
-                if (!string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-                {
-                    DateTime? dt = conditions["beginDate"].ToObject<DateTime?>();
-                    if (dt.HasValue)
-                    {
-                        beginDate = dt.Value;
-                    }
-                }
-            }
-
-            paras.Add(new SqlParameter("@adt_from", beginDate));
-
-            if (conditions.ContainsKey("endDate"))
-            {
-                if (!string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-                {
-                    DateTime? dt = conditions["endDate"].ToObject<DateTime?>();
-                    if (dt.HasValue)
-                    {
-                        //如果输入或选择的结束日期大于等于当前系统日期，则取服务器时间。否则这是23点59分59秒
-                        if (DateTime.Compare(dt.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                        {
-                            // An end date from today on stops at the supplied query time. Earlier
-                            // days, or a missing time, end at 23:59:59.
-                            endDate = time.Value;
-                        }
-                        else
-                        {
-                            //前端新增查询条件  这里需要单独处理获取查询时间段
-                            endDate = dt.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                        }
-                    }
-                }
-            }
-
-            paras.Add(new SqlParameter("@adt_to", endDate));
-
-            if (conditions.ContainsKey("branch_no"))
-            {
-                if (!string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-                {
-                    // The appended % turns every text filter into a prefix match.
-                    paras.Add(new SqlParameter("@as_branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("item_brand"))
-            {
-                if (!string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("sup_no"))
-            {
-                if (!string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("item_clsno"))
-            {
-                if (!string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_item_cls", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("branch_area"))
-            {
-                if (!string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_branch_clsno", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.Keys.Contains("item_no"))
-            {
-                if (!string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-                {
-                    paras.Add(new SqlParameter("@as_item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            return paras;
-        }
     }
 }

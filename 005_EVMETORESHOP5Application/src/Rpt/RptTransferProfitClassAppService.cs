@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// <summary>
     /// 按分类看让利服务层
     /// </summary>
-    public class RptTransferProfitClassAppService : BaseReportAppService<RptTransferProfitClassDTO>
+    public partial class RptTransferProfitClassAppService : BaseReportAppService<RptTransferProfitClassDTO>
     {
         /// <summary>
         /// 获得应拼接的sum的查询字段
@@ -124,34 +124,4 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
     }
 
-    /// <summary>
-    /// 按分类看让利数据模型
-    /// </summary>
-    public class RptTransferProfitClassDTO : BaseReportDTO
-    {
-        /// <summary>
-        /// 分类编号
-        /// </summary>
-        public string item_clsno { get; set; }
-        /// <summary>
-        ///分类名称
-        /// </summary>
-        public string item_clsname { get; set; }
-        /// <summary>
-        ///数量
-        /// </summary>
-        public decimal? sale_qty { get; set; }
-        /// <summary>
-        ///原价金额
-        /// </summary>
-        public decimal? source_amt { get; set; }
-        /// <summary>
-        ///销售金额
-        /// </summary>
-        public decimal? sale_amt { get; set; }
-        /// <summary>
-        ///让利金额
-        /// </summary>
-        public decimal? profit_amt { get; set; }
-    }
 }

@@ -8,8 +8,6 @@ using EVMETOR.Common.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using EVMETOR.ISHOP4.DAL.Core;
-using EVMETOR.ISHOP4.BLL.Sale;
 using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Rpt

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
 using System.Data.Common;
-using System.Data.EntityClient;
 using System.Data.Entity;
 using Newtonsoft.Json.Linq;
 

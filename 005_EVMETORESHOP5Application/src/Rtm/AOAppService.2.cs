@@ -23,78 +23,16 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class AOAppService
+    public partial class AOAppService
        : BaseSheetAppService<AOMasterDTO, AODetailDTO, AOOrderDTO, t_fm_cash_master, t_fm_cash_detail>
     {
         
-        private ISheetNoService _sheetNoSrv;
-
-        public AOAppService()
-            : base(new AOValidator())
-        {
-            _sheetNoSrv = new EVMETOR.ESHOP5.Domain.Common.Implement.SheetNoService();
-        }
-
         public void SetPrintNumber(string sheetNo)
         {
             var mst = Repository.t_fm_cash_master.FirstOrDefault(x => x.sheet_no == sheetNo);
             // A null print count is treated as 0, so the first print stores 1.
             mst.print_num = mst.print_num.GetValueOrDefault() + 1;
             Repository.SaveChanges();
-        }
-
-        /// <summary>
-        /// A fresh sheet number is requested each time a new master is built. A null dto yields
-        /// null.
-        /// </summary>
-        protected override t_fm_cash_master CreateNewMaster(AOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_fm_cash_master mst = new t_fm_cash_master();
-
-            //开户行编号
-            mst.branch_no = dto.branch_no;
-            mst.account_no = "";
-
-            //备注
-            mst.memo = dto.memo;
-
-            //审核标记
-            mst.approve_flag = ApproveFlag.NotApproved;
-
-            //操作日期
-            mst.oper_date = DateTime.Now;
-
-            // 操作员
-            mst.oper_id = operId;
-
-            // 通存通兑标记
-            mst.com_flag = "0";
-
-            // 币种
-            mst.coin_no = "RMB";
-
-            //时间戳
-            mst.time_stamp = dto.time_stamp;
-
-            // 单号
-            mst.sheet_no = _sheetNoSrv.GetSheetNo("AO", branchNo);
-
-            // 业务类型编号
-            mst.trans_no = "AO";
-
-            mst.order_man = dto.order_man;
-
-
-            mst.pay_way = dto.pay_way;
-            // 柜组
-            mst.branch_flag = branchNo;
-
-            // 收付标记
-            mst.inout_flag = dto.inout_flag;
-            // 付款时间
-            mst.pay_date = dto.pay_date;
-            return mst;
         }
 
         /// <summary>
@@ -221,104 +159,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return GetMaster(mst.sheet_no);
         }
 
-        /// <summary>
-        /// Runs the sheet-status procedure and blocks approval if any returned row has err "-1" or
-        /// audit_status "2", "3" or "4". Statuses "0", "1" and any other value let that row pass.
-        /// An empty result set lets approval go ahead.
-        /// </summary>
-        protected override bool BeforeApprove(t_fm_cash_master master, List<t_fm_cash_detail> details, string operId, string branchNo, ref string err)
-        {
-             SqlParameter[] param = new SqlParameter[]
-            {
-                new SqlParameter("@sheet_id",SqlDbType.VarChar,2),
-                new SqlParameter("@sheet_no",SqlDbType.VarChar,20),
-                
-            };
-            // The sheet type passed to the procedure is the first two characters of the sheet
-            // number. A sheet number shorter than two characters makes Substring throw.
-            param[0].Value = master.sheet_no.Substring(0, 2);
-            param[1].Value = master.sheet_no;
-            
-
-            List<AuditTabResult> result = Repository.Database.SqlQuery<AuditTabResult>("exec pr_get_sheet_status @sheet_id,@sheet_no", param).ToList();
-            string retCode = "";
-            string retStatus = "";
-            foreach (AuditTabResult a in result)
-            {
-                retCode = a.err.ToString();
-                string retApproveFlag = a.approve_flag.ToString();
-                retStatus = a.audit_status.ToString();
-                if (retCode == "-1")
-                {
-                     err = "获取审批状态异常，未找到【" + master.sheet_no + "】相关审批判断信息！";
-                     return false;
-                
-                }
-                if (retStatus == "0")
-                {
-                    continue;
-                }
-                else if (retStatus == "1")
-                {
-                    continue;
-                }
-                else if (retStatus == "2")
-                {
-                    err = "审批不通过，不能进行审核！";
-                    return false;
-                }
-                else if (retStatus == "3")
-                {
-                    err = "审批还没完成，不能进行审核！";
-                    return false;
-                }
-                else if (retStatus == "4")
-                {
-                    err = "审批还没完成，不能进行审核！";
-                    return false;
-
-                }
-
-            }
-
-            return true;
-        }
-
-        public override List<AODetailDTO> GetFooterDTO(List<AODetailDTO> details)
-        {
-            List<AODetailDTO> footers = new List<AODetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-
-                // 做单金额
-                decimal sumAmt = 0;
-
-                foreach (AODetailDTO d in details)
-                {
-                    sumAmt += d.fee_amount.GetValueOrDefault(0);
-                }
-
-                AODetailDTO a = new AODetailDTO()
-                {
-                    fee_code = "合计",
-                    fee_amount = sumAmt
-                };
-                footers.Add(a);
-            }
-
-            // Exactly one footer row is always returned. With null or empty details it carries the
-            // label only and no amount.
-            if (footers.Count == 0)
-            {
-                AODetailDTO a = new AODetailDTO()
-                {
-                    fee_code = "合计"
-                };
-                footers.Add(a);
-            }
-            return footers;
-        }
-
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
@@ -350,96 +190,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             mstDTO.sheet_amt = master.sheet_amount;
             mstDTO.print_num = master.print_num;
             mstDTO.branch_no = master.branch_no;
-        }
-
-        /// <summary>
-        /// The update rebuilds the master from the DTO. The approval flag resets to not approved,
-        /// and the operator and date are replaced with the current ones.
-        /// </summary>
-        protected override t_fm_cash_master CreateUpdateMaster(AOMasterDTO dto, string operId, string branchNo)
-        {
-            t_fm_cash_master mst = new t_fm_cash_master()
-            {
-                // 单号
-                sheet_no = dto.sheet_no,
-
-                // 收款账户
-                account_no = "",
-
-                // 业务类型编号（2位数字） 参考serverconnect.t_base_trans_type
-                trans_no = "AO",
-
-
-                // 开户行编号
-                branch_no = dto.branch_no,
-
-                //备注
-                memo = dto.memo,
-
-                // 审批标记
-                approve_flag = ApproveFlag.NotApproved,
-
-                // 操作日期
-                oper_date = DateTime.Now,
-                // 币种
-                coin_no = "RMB",
-                // 营业员
-                oper_id = operId,
-
-                //时间戳
-                time_stamp = dto.time_stamp,
-                order_man = dto.order_man,
-                pay_way = dto.pay_way,
-
-                // 网点编号
-                branch_flag = branchNo,
-                // 收付标记
-                inout_flag = dto.inout_flag,
-                //付款时间
-                pay_date = dto.pay_date,
-            };
-            return mst;
-        }
-
-        /// <summary>
-        /// Builds the master with the approved flag, the current time as work_date and the
-        /// approving operator as confirm_man.
-        /// </summary>
-        protected override t_fm_cash_master CreateApproveMaster(AOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            t_fm_cash_master mst = new t_fm_cash_master()
-            {
-                sheet_no = dto.sheet_no,
-
-                branch_no = dto.branch_no,   // 开户行编号
-
-                branch_flag = dto.branch_flag,
-
-                time_stamp = dto.time_stamp,
-
-                confirm_man = operId,
-
-                work_date = DateTime.Now,
-
-                approve_flag = ApproveFlag.Approved,
-                pay_date=dto.pay_date,
-
-            };
-            return mst;
-        }
-
-        protected override void DealApproveReturnMasterDTO(AOMasterDTO mstDTO, t_fm_cash_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-            mstDTO.pay_date = master.pay_date;
-
         }
 
         public bool IsBranchHeader(string currentBranchNo)

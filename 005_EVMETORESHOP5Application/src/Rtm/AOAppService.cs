@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm {
     /// <summary>
     /// Service for the AO expense sheet, a t_fm_cash_master row with its fee detail rows.
     /// </summary>
-    public class AOAppService : BaseSheetAppService<AOMasterDTO, AODetailDTO, AOOrderDTO, t_fm_cash_master, t_fm_cash_detail> {
+    public partial class AOAppService : BaseSheetAppService<AOMasterDTO, AODetailDTO, AOOrderDTO, t_fm_cash_master, t_fm_cash_detail> {
         private ISheetNoService _sheetNoSrv;
         public AOAppService()
             : base(new Domain.Rtm.Implement.AOValidator()) {
@@ -48,59 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm {
             master.pay_date = dto.pay_date;
             return master;
         }
-        protected override void DealNewReturnMasterDTO(AOMasterDTO mstDTO, t_fm_cash_master master, string operId, string operName, string branchNo, string branchName) {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amount;
-            mstDTO.print_num = master.print_num;
 
-            mstDTO.branch_no = master.branch_no;
-        }
-
-        protected override t_fm_cash_detail CreateDetail(String sheetNo, AODetailDTO dto) {
-            t_fm_cash_detail detail = new t_fm_cash_detail {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                fee_amount = dto.fee_amount,
-                fee_code = dto.fee_code,
-                memo = dto.memo
-            };
-            return detail;
-        }
-
-        /// <summary>
-        /// The base step runs first, and then the sheet amount is the sum of fee_amount over the
-        /// details.
-        /// </summary>
-        protected override void BeforeNewSave(t_fm_cash_master master, List<t_fm_cash_detail> details, string operId, string branchNo) {
-            base.BeforeNewSave(master, details, operId, branchNo);
-            //计算单据金额
-            decimal? sum = 0;
-            foreach (t_fm_cash_detail item in details) {
-                sum += item.fee_amount;
-            }
-            master.sheet_amount = sum;
-        }
-
-        /// <summary>
-        /// Recomputes the total from the full current detail list, not from the added, deleted or
-        /// updated lists.
-        /// </summary>
-        protected override void BeforeUpdateSave(t_fm_cash_master master, List<t_fm_cash_detail> details, List<t_fm_cash_detail> addedDetails, List<t_fm_cash_detail> deletedDetails, List<t_fm_cash_detail> updatedDetails, string operId, string branchNo) {
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            //计算单据金额
-            decimal? sum = 0;
-            foreach (t_fm_cash_detail item in details) {
-                sum += item.fee_amount;
-            }
-            master.sheet_amount = sum;
-        }
-        protected override AOMasterDTO GetMasterDTO(t_fm_cash_master master) {
-            return new AOMasterDTO();
-        }
         /// <summary>
         /// Approval is blocked unless the approval workflow status from pr_get_sheet_status allows
         /// it.
@@ -182,15 +130,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm {
             return footer;
         }
 
-        protected override void DealUpdateReturnMasterDTO(AOMasterDTO mstDTO, t_fm_cash_master master, string operId, string operName, string branchNo, string branchName) {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amount;
-            mstDTO.print_num = master.print_num;
-            mstDTO.branch_no = master.branch_no;
-        }
         /// <summary>
         /// sheet_no is kept from the DTO, and the sheet goes back to NotApproved on every update.
         /// </summary>

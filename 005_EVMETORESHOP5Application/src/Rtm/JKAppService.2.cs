@@ -22,66 +22,11 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     #region 交款商户台账维护
     public partial class JKAppService : BaseSheetAppService<JKMasterDTO, JKDetailDTO, JKOrderDTO, t_rm_payin_master, t_rm_payin_detail>
     {
-        private ISheetNoService _sheetNoSrv;
-        private ISaleSettingService _saleSet;
-        public JKAppService()
-            : base(new JKValidator())
-        {
-            _sheetNoSrv = new SheetNoService();
-            _saleSet = new SaleSettingService();
-        }
 
         protected override JKMasterDTO GetMasterDTO(t_rm_payin_master master)
         {
             var mstDTO = new JKMasterDTO();
             return mstDTO;
-        }
-
-        /// <summary>
-        /// Approving a sheet writes only the approval flag, the confirming operator and the work
-        /// date.
-        /// </summary>
-        protected override List<Expression<Func<t_rm_payin_master, object>>> GetMasterApproveProperties()
-        {
-            return new List<Expression<Func<t_rm_payin_master, object>>>
-            {
-                e=>e.approve_flag,
-                e=>e.confirm_man,
-                e=>e.work_date
-            };
-        }
-
-        /// <summary>
-        /// 获取交款商户明细的页脚
-        /// </summary>
-        /// <param name="details"></param>
-        /// <returns></returns>
-        public override List<JKDetailDTO> GetFooterDTO(List<JKDetailDTO> details)
-        {
-            List<JKDetailDTO> listJKDTO = new List<JKDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                var i = 0.0M;
-                foreach (var v in details)
-                {
-                    i += v.par_value.GetValueOrDefault(0);
-                }
-                listJKDTO.Add(new JKDetailDTO
-                {
-                    cashier_id = "合计",
-                    par_value = i,
-                });
-            }
-
-            // A null or empty list still yields one 合计 row, with par_value left unset.
-            if (listJKDTO.Count == 0)
-            {
-                listJKDTO.Add(new JKDetailDTO()
-                {
-                    cashier_id = "合计"
-                });
-            }
-            return listJKDTO;
         }
 
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
@@ -111,44 +56,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
         /// <summary>
-        /// A null dto gives no master. The sheet number is drawn from the sheet number service with
-        /// prefix "JK" for the login branch. The payment-type sums start at 0.
-        /// </summary>
-        protected override t_rm_payin_master CreateNewMaster(JKMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var master = new t_rm_payin_master()
-            {
-                memo = dto.memo,
-                approve_flag = ApproveFlag.NotApproved,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                com_flag = "0",
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("JK", branchNo),
-                trans_no = "JK",
-                branch_flag = branchNo,
-                num1 = 0,
-                num2 = 0,
-                sheet_amt = 0,
-                create_date = DateTime.Now,
-                create_operid = dto.oper_id,
-                create_branch = branchNo,
-                branch_no = dto.branch_no,
-                selldate = dto.selldate,
-                payin_date = dto.payin_date,
-                cheque = 0,
-                ccard = 0,
-                fcard = 0,
-                gcert = 0,
-                oncd = 0,
-                opay = 0,
-            };
-
-            return master;
-        }
-
-        /// <summary>
         /// The returned DTO takes the generated sheet_no and the computed sheet_amt from the saved
         /// master.
         /// </summary>
@@ -174,24 +81,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             mstDTO.time_stamp = master.time_stamp;
             mstDTO.sheet_amt = master.sheet_amt;
             mstDTO.print_num = master.print_num;
-        }
-
-        protected override t_rm_payin_master CreateUpdateMaster(JKMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_rm_payin_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                branch_flag = branchNo,
-                memo = dto.memo,
-                oper_date = dto.oper_date,
-                oper_id = dto.oper_id,
-                selldate = dto.selldate,
-                payin_date = dto.payin_date,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved
-            };
-            return master;
         }
 
 
@@ -263,37 +152,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             master.sheet_amt = amt;
         }
 
-        /// <summary>
-        /// The confirming operator is the caller, not an id from the DTO. work_date is the server
-        /// time at approval.
-        /// </summary>
-        protected override t_rm_payin_master CreateApproveMaster(JKMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var master = new t_rm_payin_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_flag = dto.branch_flag,
-                branch_no = dto.branch_no,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                selldate = dto.selldate,
-                approve_flag = ApproveFlag.Approved,
-            };
-
-            return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-
         public bool getBranchesById(string loginBranchNo)
         {
             var branchService = new EVMETOR.ESHOP5.Domain.Bas.Implement.BranchService();
@@ -304,12 +162,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
 
 
-
-        public List<JKDetailDTO> GetDPDTOBySelectedSupcustNo(string supcustNo, string branch_no, out string msg)
-        {
-            msg = string.Empty;
-            return null;
-        }
 
         public List<CashierDTO> QueryCashierById(string id, string branchNo)
         {
@@ -395,44 +247,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
         #region 获取营销参数
 
-        /// <summary>
-        /// Each threshold is read from the sale settings on every access and is not cached here.
-        /// </summary>
-        public int JKUpAlert
-        {
-            get
-            {
-                return _saleSet.JKUpAlert();
-            }
-        }
-        public int JKDownAlert
-        {
-            get
-            {
-                return _saleSet.JKDownAlert();
-            }
-        }
-        public int JKDownAmt
-        {
-            get
-            {
-                return _saleSet.JKDownAmt();
-            }
-        }
-        public int JKUpAmt
-        {
-            get
-            {
-                return _saleSet.JKUpAmt();
-            }
-        }
-        public int JKAmtFs
-        {
-            get
-            {
-                return _saleSet.JKAmtFs();
-            }
-        }
         #endregion
     }
     #endregion

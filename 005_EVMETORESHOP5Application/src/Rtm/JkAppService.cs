@@ -13,7 +13,6 @@ using EVMETOR.ESHOP5.Domain.Fm.Contract;
 using EVMETOR.ESHOP5.Domain.Rtm.Contract;
 using EVMETOR.ESHOP5.Domain.Rtm.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Specification;
 using EVMETOR.ESHOP5.WebApi.Rtm;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
@@ -22,7 +21,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Service for payment-in sheets: builds masters and details from DTOs and keeps sheet_amt
     /// equal to the sum of par_value times rate over the details.
     /// </summary>
-    public class JKAppService : BaseSheetAppService<JKMasterDTO, JKDetailDTO, JKOrderDTO, t_rm_payin_master, t_rm_payin_detail>
+    public partial class JKAppService : BaseSheetAppService<JKMasterDTO, JKDetailDTO, JKOrderDTO, t_rm_payin_master, t_rm_payin_detail>
     {
         //单据编号服务
         ISheetNoService _sheetNoSrv;
@@ -34,10 +33,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             _saleSet = new SaleSettingService();
         }
 
-        protected override JKMasterDTO GetMasterDTO(t_rm_payin_master master)
-        {
-            return new JKMasterDTO();
-        }
         #region 审核相关
 
         /// <summary>
@@ -93,24 +88,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return ret;
         }
 
-        /// <summary>
-        /// Recomputes sheet_amt from the saved details, so the zero set in CreateNewMaster is
-        /// always overwritten here. Example: details (100, rate 1) and (50, rate 0.5) give 125.
-        /// </summary>
-        protected override void BeforeNewSave(t_rm_payin_master master, List<t_rm_payin_detail> details, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-
-            decimal? sheetAmt = 0;
-            foreach (t_rm_payin_detail detailDto in details)
-            {
-                // A missing par_value or rate counts as zero, so such a row adds nothing to the
-                // total rather than making it null.
-                sheetAmt = sheetAmt + ((detailDto.par_value ?? 0) * (detailDto.rate ?? 0));
-            }
-
-            master.sheet_amt = sheetAmt;
-        }
         protected override t_rm_payin_master CreateNewMaster(JKMasterDTO dto, string operId, string branchNo)
         {
             if (dto == null) { return null; }
@@ -148,25 +125,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
         }
 
-        protected override void DealNewReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName,
-            string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-        protected override void DealUpdateReturnMasterDTO(JKMasterDTO mstDTO, t_rm_payin_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
         /// <summary>
         /// Builds a partial master from the request; approve_flag is reset to not approved, so an
         /// edited sheet always returns to unapproved.
@@ -189,59 +147,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
      
-        protected override t_rm_payin_detail CreateDetail(string sheetNo, JKDetailDTO dto)
-        {
-            return new t_rm_payin_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                par_value = dto.par_value,
-                rate=dto.rate,
-                amount=1,
-                casher_id =dto.cashier_id,
-                memo = dto.memo,
-                pay_way=dto.pay_way
-
-            };
-        }
-
-        /// <summary>
-        /// 获取明细需要更新的字段
-        /// </summary>
-        protected override List<Expression<Func<t_rm_payin_detail, object>>> GetDetailUpdateProperties()
-        {
-            // Only these columns are written when a detail is updated; flow_id, row_id, sheet_no
-            // and amount keep their stored values.
-            return new List<Expression<Func<t_rm_payin_detail, object>>>
-            {
-                e=>e.casher_id ,
-                e=>e.rate ,
-                e=>e.pay_way ,
-                e=>e.par_value,
-                e=>e.memo
-            };
-        }
-
-
-        /// <summary>
-        /// Same total as on a new save, taken over the full details list passed in, so the master
-        /// total follows every added, deleted or changed row.
-        /// </summary>
-        protected override void BeforeUpdateSave(t_rm_payin_master master, List<t_rm_payin_detail> details,
-            List<t_rm_payin_detail> addedDetails, List<t_rm_payin_detail> deletedDetails, List<t_rm_payin_detail> updatedDetails,
-            string operId, string branchNo)
-        {
-            base.BeforeUpdateSave(master, details,addedDetails,deletedDetails,updatedDetails, operId, branchNo);
-
-            decimal? sheetAmt = 0;
-            foreach (t_rm_payin_detail detailDto in details)
-            {
-                sheetAmt = sheetAmt + ((detailDto.par_value ?? 0) * (detailDto.rate ?? 0));
-            }
-
-            master.sheet_amt = sheetAmt;
-        }
 
         /// <summary>
         /// Stamps the approving operator and the current time; returns null when dto is null.
@@ -276,19 +181,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             mstDTO.isApproved = true;
         }
         #endregion
-
-        /// <summary>
-        /// 获取登录门店是否商超
-        /// </summary>
-        /// <returns></returns>
-        public bool getBranchesById(string loginBranchNo)
-        {
-            BranchService service = new BranchService();
-            t_bd_branch_info branchInfo = service.GetBranchInfo(loginBranchNo);
-            // Throws if the branch is not found or trade_type is null. Trim is needed because the
-            // code may be stored with padding.
-            return branchInfo.trade_type.Trim() == "8";
-        }
 
       
 

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Core.DBUtil;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

@@ -10,15 +10,13 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Text;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 using EVMETOR.ESHOP5.Entity.Bd;
 using EVMETOR.ESHOP5.Entity.Pc;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class RptBrandSaleAnalysisBrandClassAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassDTO>
+    public partial class RptBrandSaleAnalysisBrandClassAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassDTO>
     {
         /// <summary>
         /// 获取SQL语句
@@ -219,136 +217,5 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
 
-        /// <summary>
-        /// 汇总列表字段 
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // These are footer totals. per is rebuilt from the summed columns, not by adding row
-            // ratios. Rows of 50/100 and 10/100 give 60/200 = 0.3, not 0.6.
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,sum(amt) as amt,
-                    (CASE SUM(amt) WHEN 0 THEN 0 ELSE SUM(sale_amt)/SUM(amt) END) AS per,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt";
-        }
-        /// <summary>
-        /// Group subtotals use the same ratio-of-sums rule for per.
-        /// </summary>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>()
-            {
-                {"sale_qty", new SumExpression("SUM(sale_qty)")},
-                {"sale_amt", new SumExpression("SUM(sale_amt)")},
-                {"ret_qty", new SumExpression("SUM(ret_qty)")},
-                {"ret_amt", new SumExpression("SUM(ret_amt)")},
-                {"giv_qty", new SumExpression("SUM(giv_qty)")},
-                {"giv_amt", new SumExpression("SUM(giv_amt)")},
-                {"pre_amt", new SumExpression("SUM(pre_amt)")},
-                {"sum_qty", new SumExpression("SUM(sum_qty)")},
-                {"sum_amt", new SumExpression("SUM(sum_amt)")},
-                 {"amt", new SumExpression("SUM(amt)")},
-                { "per", new SumExpression(SumType.Statistical, "iif(SUM(amt)=0,0,SUM(sale_amt)/SUM(amt))")}
-            };
-        }
-
-        /// <summary>
-        /// 分组的字段
-        /// </summary>
-        /// <returns></returns>
-        protected override List<string> GetGroupByFields()/*必填*/
-        {
-            // Subtotals are per brand, with one row per class inside each brand.
-            return new List<string> { "item_brand" };
-        }
-        protected override List<string> GetOrderByFields()
-        {
-            var list = new List<string>();
-            return list;
-        }
-        /// <summary>
-        /// 为SQL语句设置SQL参数
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> result = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var val = conditions["beginDate"].ToObject<DateTime?>();
-                // A begin date that cannot be read falls back to 1900-01-01, which keeps every
-                // earlier row.
-                DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (val.HasValue)
-                {
-                    beginDate = val.Value;
-                }
-                result.Add(new SqlParameter("@beginDate", beginDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var val = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (val.HasValue)
-                {
-                    // An end date of today or later, with a time given, stops at that time. An
-                    // earlier day is widened to 23:59:59 so the whole day counts. An end date that
-                    // cannot be read becomes 9999-01-01.
-                    if (DateTime.Compare(val.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDate = time.Value;
-                    }
-                    else
-                    {
-                        endDate = val.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                result.Add(new SqlParameter("@endDate", endDate));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % turns LIKE into a prefix match: 01 matches 01, 0101 and 0199.
-                result.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                var brandOneLevel6Bit = this._sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (brandOneLevel6Bit == "1")
-                {
-                    // This uses an exact value because GetSqlString chose = under the same
-                    // setting.
-                    result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            //年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrWhiteSpace(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            //季节
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrWhiteSpace(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                // Season matches exactly, while year uses a prefix.
-                result.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return result;
-        }
-        protected override string GetDefaultSort()
-        {
-            return "item_brand";
-        }
     }
 }

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Sales report grouped by item_brand. It adds a share column, per, computed as sale_amt
     /// divided by amt.
     /// </summary>
-    public class RptBrandSaleAnalysisBrandClassAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassDTO>
+    public partial class RptBrandSaleAnalysisBrandClassAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassDTO>
     {
         #region 自定义计算合计的SQL片段
 

@@ -10,9 +10,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data.Entity;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Text;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 using EVMETOR.ESHOP5.Entity.Bd;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
@@ -20,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// This is the brand sales report grouped by top-level category. Subtotals are per brand.
     /// </summary>
-    public class RptBrandSaleAnalysisBrandClassLAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassLDTO>
+    public partial class RptBrandSaleAnalysisBrandClassLAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassLDTO>
     {
         /// <summary>
         /// 获取SQL语句
@@ -215,19 +213,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
 
-        /// <summary>
-        /// 汇总列表字段 
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // These are footer totals. Without amt there is no per ratio, so every column is a
-            // plain sum.
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt";
-        }
         protected override Dictionary<string, SumExpression> GetSumDictionary()
         {
             return new Dictionary<string, SumExpression>()
@@ -244,97 +229,5 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             };
         }
 
-        /// <summary>
-        /// 分组的字段
-        /// </summary>
-        /// <returns></returns>
-        protected override List<string> GetGroupByFields()/*必填*/
-        {
-            return new List<string> { "item_brand" };
-        }
-        protected override List<string> GetOrderByFields()
-        {
-            var list = new List<string>();
-            return list;
-        }
-        /// <summary>
-        /// 为SQL语句设置SQL参数
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> result = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var val = conditions["beginDate"].ToObject<DateTime?>();
-                // A begin date that cannot be read falls back to 1900-01-01.
-                DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (val.HasValue)
-                {
-                    beginDate = val.Value;
-                }
-                result.Add(new SqlParameter("@beginDate", beginDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var val = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (val.HasValue)
-                {
-                    // An end date of today or later uses time when one is given. An earlier day
-                    // runs to 23:59:59. An end date that cannot be read becomes 9999-01-01.
-                    if (DateTime.Compare(val.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDate = time.Value;
-                    }
-                    else
-                    {
-                        endDate = val.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                result.Add(new SqlParameter("@endDate", endDate));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The appended % makes the LIKE a prefix match: 01 matches 0101.
-                result.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                var brandOneLevel6Bit = this._sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (brandOneLevel6Bit == "1")
-                {
-                    // This value is exact because GetSqlString used = under the same setting.
-                    result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            //年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrWhiteSpace(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            //季节
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrWhiteSpace(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                // Season matches exactly, unlike the prefix match used for year.
-                result.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return result;
-        }
-        protected override string GetDefaultSort()
-        {
-            return "item_brand";
-        }
     }
 }

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Same brand-grouped report as RptBrandSaleAnalysisBrandClassAppService, but without the amt
     /// and per columns.
     /// </summary>
-    public class RptBrandSaleAnalysisBrandClassLAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassLDTO>
+    public partial class RptBrandSaleAnalysisBrandClassLAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassLDTO>
     {
         #region 自定义计算合计的SQL片段
 
@@ -23,25 +23,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                      SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt";
         }
 
-        /// <summary>
-        /// Every key here is a plain SUM, with no derived column.
-        /// </summary>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>
-            {
-                { "sale_qty",new SumExpression("SUM(sale_qty)")},
-                {"sale_amt",new SumExpression("SUM(sale_amt)")},
-                { "ret_qty",new SumExpression("SUM(ret_qty)")},
-                {"ret_amt",new SumExpression("SUM(ret_amt)")},
-                { "giv_qty",new SumExpression("SUM(giv_qty)")},
-                {"giv_amt",new SumExpression("SUM(giv_amt)")},
-                { "pre_amt",new SumExpression("SUM(pre_amt)")},
-                { "sum_qty",new SumExpression("SUM(sum_qty)")},
-                {"sum_amt",new SumExpression("SUM(sum_amt)")}
-               
-            };
-        }
         #endregion
 
 

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 	/// Sums daily sales per brand and six-character product class, limited to the stores, brands or
 	/// classes the operator may see.
 	/// </summary>
-	public class RptBrandSaleAnalysisBrandClassSAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassSDTO> 
+	public partial class RptBrandSaleAnalysisBrandClassSAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassSDTO> 
     {         
 		/// <summary>
 		/// Builds the report SQL. Filters are added only for non-empty conditions.
@@ -214,143 +214,13 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return resultSql;
         }
 
-        /// <summary>
-        /// The column names must match the outer select's aliases.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt";
-        }
-
-        /// <summary>
-        /// Keys must match the DTO property names and the outer select's aliases.
-        /// </summary>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>
-            {
-               {"sale_qty",new SumExpression("SUM(sale_qty)")},
-               {"sale_amt",new SumExpression("SUM(sale_amt)")},
-               {"ret_qty",new SumExpression("SUM(ret_qty)")},
-               {"ret_amt",new SumExpression("SUM(ret_amt)")},
-               {"giv_qty",new SumExpression("SUM(giv_qty)")},
-               {"giv_amt",new SumExpression("SUM(giv_amt)")},
-               {"pre_amt",new SumExpression("SUM(pre_amt)")},
-               {"sum_qty",new SumExpression("SUM(sum_qty)")},
-               {"sum_amt",new SumExpression("SUM(sum_amt)")}
-            };
-        }
-
-        /// <summary>
-        /// Grouping is by brand only, although each row also carries a class.
-        /// </summary>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string> { "item_brand"};
-        }
-
-        protected override List<string> GetOrderByFields()
-        {
-            var orderFields = new List<string>
-            {
-            };
-            return orderFields;
-        }
-
-        /// <summary>
-        /// Builds the parameters that match the filters added in GetSqlString.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var parms = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // If the value parses to null, the lower bound falls back to this early date, so
-                // the date filter stays in the SQL but does not narrow it.
-                DateTime bd = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate != null)
-                {
-                    bd = beginDate.Value;
-                }
-                parms.Add(new SqlParameter("@beginDate", bd));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                // If the value parses to null, the upper bound falls back to this far-future date.
-                DateTime ed = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate != null)
-                {
-                    // If the end date is today or later and a time is given, that time is the
-                    // upper bound. Otherwise the end date's midnight is moved to 23:59:59 of the
-                    // same day, so that whole day is included.
-                    if (DateTime.Compare(endDate.Value,DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        ed = time.Value;
-                    }
-                    else
-                    {
-                        var modifiedDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                        ed = modifiedDate;
-                    }
-                }
-                parms.Add(new SqlParameter("@endDate", ed));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // A trailing "%" turns these LIKE filters into prefix matches.
-                parms.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                string brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (brand_one_level_6bit == "1")
-                {
-                    parms.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    parms.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }                
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                // Season is compared exactly, so no wildcard is added here, unlike year_no.
-                parms.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-
-            return parms;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_brand";
-        }
 	}
 
 	/// <summary>
 	/// Property names must equal the SQL column aliases so that rows map to this type.
 	/// </summary>
-	public class RptBrandSaleAnalysisBrandClassSDTO : BaseReportDTO	
+	public partial class RptBrandSaleAnalysisBrandClassSDTO : BaseReportDTO	
 	{	 
-		public string item_brand { get; set; }
-		public string item_brandname { get; set; }
         /// <summary>
         /// 商品类别
         /// </summary>	
@@ -360,14 +230,5 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         /// </summary>	
         public string item_clsname { get; set; }
       
-		public decimal? sale_qty { get; set; }
-		public decimal? sale_amt { get; set; }
-		public decimal? ret_qty { get; set; }
-		public decimal? ret_amt { get; set; }
-		public decimal? giv_qty { get; set; }
-		public decimal? giv_amt { get; set; }
-		public decimal? pre_amt { get; set; }
-		public decimal? sum_qty { get; set; }
-		public decimal? sum_amt { get; set; }
 	}	
 }

@@ -6,15 +6,11 @@ using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class RptBrandSaleAnalysisBrandClassSDTO : BaseReportDTO
+    public partial class RptBrandSaleAnalysisBrandClassSDTO : BaseReportDTO
     {
         public string item_brand { get; set; }
 
         public string item_brandname { get; set; }
-
-        public string item_clsno { get; set; }
-
-        public string item_clsname { get; set; }
 
         public Decimal? sale_qty { get; set; }
 
@@ -35,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         public Decimal? sum_amt { get; set; }
     }
 
-    public class RptBrandSaleAnalysisBrandClassSAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassSDTO>
+    public partial class RptBrandSaleAnalysisBrandClassSAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassSDTO>
     {
         /// <summary>
         /// The SUM aliases must match the DTO property names and the keys in GetSumDictionary, or

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 品牌销售分析报表【品牌大类】
     /// </summary>
-    public class RptBrandSaleAnalysisClassBrandAppService : BaseGroupReportAppService<RptBrandSaleAnalysisClassBrandDTO>
+    public partial class RptBrandSaleAnalysisClassBrandAppService : BaseGroupReportAppService<RptBrandSaleAnalysisClassBrandDTO>
     {
         /// <summary>
         /// 根据条件获取Sql语句
@@ -245,19 +245,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return sqlString1;
         }
 
-        /// <summary>
-        /// 分组字段
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // The aliases repeat the inner query's column names and the DTO property names.
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt";
-        }
-
 
         /// <summary>
         /// 合计项
@@ -282,119 +269,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             };
         }
 
-        /// <summary>
-        /// 获取Group By字段
-        /// </summary>
-        /// <returns></returns>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string>{
-               "item_clsno"
-            };
-        }
-
-
-        /// <summary>
-        /// 获取Order By字段
-        /// </summary>
-        /// <returns></returns>
-        protected override List<string> GetOrderByFields()
-        {
-            List<string> orderByFieldList = new List<string>();
-
-
-            return orderByFieldList;
-        }
-
-        /// <summary>
-        /// 获取查询参数列表
-        /// </summary>
-        /// <param name="conditions">查询条件</param>
-        /// <returns>返回查询参数列表</returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-
-            List<SqlParameter> parms = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // If the value converts to null, the lower bound falls back to 1900-01-01.
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime defaultDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate != null)
-                {
-                    defaultDate = beginDate.Value;
-                }
-
-                parms.Add(new SqlParameter("@beginDate", defaultDate));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                // If the value converts to null, the upper bound falls back to 9999-01-01.
-                DateTime defaultDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate != null)
-                {
-                    // If the end date is today or later and a time is supplied, that time becomes
-                    // the upper bound. Otherwise the bound is 23:59:59 on the end date, so the
-                    // whole day is included.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        defaultDate = time.Value;
-                    }
-                    else
-                    {
-                        defaultDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                parms.Add(new SqlParameter("@endDate", defaultDate));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing "%" makes this a prefix match. Any % or _ typed by the user also
-                // acts as a wildcard.
-                parms.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                var number = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                // This must agree with the = or LIKE choice made in GetSqlString for the same
-                // setting.
-                if (number == "1")
-                {
-                    parms.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    parms.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                // No "%" is added here, to match the "=" comparison on season_no.
-                parms.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return parms;
-        }
 
         protected override string GetDefaultSort()
         {

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Same sales totals as the brand reports, but grouped by item category (item_clsno) instead of
     /// brand.
     /// </summary>
-    public class RptBrandSaleAnalysisClassBrandAppService : BaseGroupReportAppService<RptBrandSaleAnalysisClassBrandDTO>
+    public partial class RptBrandSaleAnalysisClassBrandAppService : BaseGroupReportAppService<RptBrandSaleAnalysisClassBrandDTO>
     {
         #region 自定义计算合计的SQL片段
 
@@ -23,22 +23,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                      SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt";
         }
 
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>
-            {
-                { "sale_qty",new SumExpression("SUM(sale_qty)")},
-                {"sale_amt",new SumExpression("SUM(sale_amt)")},
-                { "ret_qty",new SumExpression("SUM(ret_qty)")},
-                {"ret_amt",new SumExpression("SUM(ret_amt)")},
-                { "giv_qty",new SumExpression("SUM(giv_qty)")},
-                {"giv_amt",new SumExpression("SUM(giv_amt)")},
-                { "pre_amt",new SumExpression("SUM(pre_amt)")},
-                { "sum_qty",new SumExpression("SUM(sum_qty)")},
-                {"sum_amt",new SumExpression("SUM(sum_amt)")}
-               
-            };
-        }
         #endregion
 
 
@@ -130,9 +114,5 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
 
 
-        protected override string GetDefaultSort()
-        {
-            return "item_clsno";
-        }
     }
 }

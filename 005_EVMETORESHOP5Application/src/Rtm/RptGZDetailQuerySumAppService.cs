@@ -6,7 +6,6 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Common.Core;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Application.Core;
 

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     ///门店寄存账表服务
     /// </summary>
-    public class RptLuggageQueryQtyAppService : Core.BaseReportAppService<RptLuggageQueryQtyDTO>
+    public partial class RptLuggageQueryQtyAppService : Core.BaseReportAppService<RptLuggageQueryQtyDTO>
     {
 
         /// <summary>
@@ -314,168 +314,18 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return sqlString;
         }
 
-        /// <summary>
-        /// 获取查询合计项
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // This sums the remaining-quantity alias of the result set, so it must track the
-            // limit_qty alias in the SELECT.
-            return "SUM(limit_qty) AS limit_qty";
-        }
-
-        /// <summary>
-        /// 获取默认排序
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            // This must name a column of the SELECT list.
-            return "flow_no";
-        }
-
-        /// <summary>
-        /// 获取请求参数
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-            // Each test here must mirror the matching test in GetSqlString. A condition appended
-            // there without its parameter added here makes the query fail with an undeclared
-            // variable.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDateValue = conditions["beginDate"].ToObject<DateTime?>();
-                // The 1900 fallback applies only when the token converts to null. The beginDate
-                // parameter is still always added, so it matches the condition appended in
-                // GetSqlString.
-                DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDateValue.HasValue)
-                {
-                    beginDate = beginDateValue.Value;
-                }
-                sqlParams.Add(new SqlParameter("@beginDate", beginDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                // ToObject<DateTime?>() throws for a non-empty string that is not a date.
-                DateTime? endDateValue = conditions["endDate"].ToObject<DateTime?>();
-                // The 9999 fallback applies only when the token converts to null.
-                DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDateValue.HasValue)
-                {
-                    // If the end date is today or later and a time is supplied, the bound becomes
-                    // that time instead of the end of the day.
-                    if (DateTime.Compare(endDateValue.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDate = time.Value;
-                    }
-                    else
-                    {
-                        // This makes the bound inclusive to the last whole second of the day. A
-                        // date at 00:00:00 becomes 23:59:59 on the same day. Any time-of-day
-                        // already in the input is added on top.
-                        endDate = endDateValue.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                sqlParams.Add(new SqlParameter("@endDate", endDate));
-            }
-
-
-            if (conditions.ContainsKey("flow_no") && !string.IsNullOrEmpty(conditions["flow_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % turns LIKE into a prefix match. Any % or _ typed by the user
-                // keeps its LIKE meaning.
-                sqlParams.Add(new SqlParameter("@flow_no", conditions["flow_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("oper_id") && !string.IsNullOrEmpty(conditions["oper_id"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@oper_id", conditions["oper_id"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("other2") && !string.IsNullOrEmpty(conditions["other2"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@other2", conditions["other2"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@card_no", conditions["card_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("cust_tel") && !string.IsNullOrEmpty(conditions["cust_tel"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@cust_tel", conditions["cust_tel"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sell_way") && !string.IsNullOrEmpty(conditions["sell_way"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@sell_way", conditions["sell_way"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-
-            
-            return sqlParams;
-        }
     }
 
     /// <summary>
     ///门店寄存账表结果集
     /// </summary>
-    public class RptLuggageQueryQtyDTO : Core.BaseReportDTO
+    public partial class RptLuggageQueryQtyDTO : Core.BaseReportDTO
     {
-        /// <summary>
-        /// 门店编号
-        /// </summary>
-        public string branch_no { get; set; }
         /// <summary>
         /// This is null when branch_no has no row in t_bd_branch_info, because that join is a LEFT
         /// JOIN.
         /// </summary>
         public string branch_name { get; set; }
-        /// <summary>
-        ///流水号
-        /// </summary>
-        public string flow_no { get; set; }
-        /// <summary>
-        ///商品编号
-        /// </summary>
-        public string item_no { get; set; }
-        /// <summary>
-        ///商品名称
-        /// </summary>
-        public string item_name { get; set; }/// <summary>
-        ///商品副代号
-        /// </summary>
-        public string item_subno { get; set; }
-        /// <summary>
-        ///寄存提货数
-        /// </summary>
-        public decimal? limit_qty { get; set; }
-        /// <summary>
-        ///单位编号
-        /// </summary>
-        public string unit_no { get; set; }
         /// <summary>
         ///条码
         /// </summary>
@@ -488,11 +338,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         ///有效日期
         /// </summary>
         public string valid_date { get; set; }
-        /// <summary>
-        /// 登记时间
-        /// </summary>
-        [JsonConverter(typeof(Common.EvmetorDateTimeConverter))]
-        public DateTime? oper_date { get; set; }
         /// <summary>
         /// 登记人
         /// </summary>
@@ -524,17 +369,9 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         public string cust_tel { get; set; }
 
         /// <summary>
-        ///商品类型
-        /// </summary>
-        public string item_clsno { get; set; }
-        /// <summary>
         ///商品类型名称
         /// </summary>
         public string item_clsname { get; set; }
-        /// <summary>
-        ///商品品牌
-        /// </summary>
-        public string item_brand { get; set; }
         /// <summary>
         ///商品品牌名称
         /// </summary>

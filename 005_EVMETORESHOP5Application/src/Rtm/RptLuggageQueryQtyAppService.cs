@@ -13,9 +13,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     ///　行李管理明细查询-按商品打印AppService
     /// </summary>
-    public class RptLuggageQueryQtyAppService : BaseReportAppService<RptLuggageQueryQtyDTO>
+    public partial class RptLuggageQueryQtyAppService : BaseReportAppService<RptLuggageQueryQtyDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         /// <summary>
         /// 获取需要统计的列
@@ -135,11 +134,10 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 行李管理明细查询DTO
     /// </summary>
-    public class RptLuggageQueryQtyDTO : BaseReportDTO
+    public partial class RptLuggageQueryQtyDTO : BaseReportDTO
     {
         // 门店
         public string branch_no { get; set; }
-        public string branch_name { get; set; }
         // 行李编码
         public string flow_no { get; set; }
         //商品代码
@@ -152,25 +150,12 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         public decimal? limit_qty { get; set; }
         // 单位  
         public string unit_no { get; set; }
-        public string item_barcode { get; set; }
-        public string produce_date { get; set; }
-        public string valid_date { get; set; }
         //针对行李需求 增加行李 复核控台后台销售人员  复核员  保管人  客户编号/卡号  姓名 电话
         [JsonConverter(typeof(EvmetorDateTimeConverter))]
         public DateTime? oper_date { get; set; }
-        public string oper_id { get; set; }
-        public string oper_name { get; set; }
-        public string sale_man { get; set; }
-        public string sale_name { get; set; }
-        public string card_no { get; set; }
-        public string cust_name { get; set; }
-        public string cust_tel { get; set; }
         // 商品类型
         public string item_clsno { get; set; }
-        public string item_clsname { get; set; }
         // 品牌
         public string item_brand { get; set; }
-        public string item_brandname { get; set; }
-        public string memo { get; set; }
     }
 }

@@ -14,18 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Report service that lists, per branch and item, the quantity still left in store and its
     /// cost. Rows are limited by request filters, branch rights and data rights.
     /// </summary>
-    public class RptLuggageQuerySumAppService : BaseReportAppService<RptLuggageQuerySumDTO>
+    public partial class RptLuggageQuerySumAppService : BaseReportAppService<RptLuggageQuerySumDTO>
     {
-        ISysSettingService sysSetSrv;
-
-        bool isWT;
-        public RptLuggageQuerySumAppService() 
-        {
-            sysSetSrv = new SysSettingService();
-            // Read once per instance; "A" switches GetSqlString to the variant that prices items
-            // through their combined item.
-            isWT = sysSetSrv.GetSystemValByVarId("TradeVersions", null) == "A";
-        }
 
 
         /// <summary>
@@ -329,23 +319,6 @@ HAVING  ( SUM(t_rm_tend_luggage_info.limit_qty)
         }
 
         /// <summary>
-        /// The aliases must match the column aliases in the SELECT. cost_price is not totalled,
-        /// because a sum of unit costs has no meaning.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(limit_qty) AS limit_qty,SUM(cost_amt) AS cost_amt";
-        }
-
-        /// <summary>
-        /// Must name a column in the SELECT list.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-
-        /// <summary>
         /// Builds the parameters for the filters added in GetSqlString, using the same key and
         /// empty-value tests.
         /// </summary>
@@ -441,29 +414,4 @@ HAVING  ( SUM(t_rm_tend_luggage_info.limit_qty)
     
     }
 
-    /// <summary>
-    /// Property names must match the SELECT column aliases. The numeric properties are nullable
-    /// because cost_price and cost_amt can be NULL.
-    /// </summary>
-    public class RptLuggageQuerySumDTO : BaseReportDTO
-    {
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public string item_subno { get; set; }
-
-        public decimal? limit_qty { get; set; }
-
-        public decimal? cost_price { get; set; }
-
-        public decimal? cost_amt { get; set; }
-        public string unit_no { get; set; }
-
-        public string item_clsno { get; set; }
-        public string item_clsname { get; set; }
-        public string item_brand { get; set; }
-        public string item_brandname { get; set; }
-
-    }
 }

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// 日零售单明细库
     /// 
     /// </summary>
-    public class RptOrderQueryDetailAppService : BaseReportAppService<RptOrderQueryDetailDTO>
+    public partial class RptOrderQueryDetailAppService : BaseReportAppService<RptOrderQueryDetailDTO>
     {
         /// <summary>
         /// Report over line-item detail of daily retail orders; rows are sorted by flow_no unless

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// 日零售单汇总库
     /// 
     /// </summary>
-    public class RptOrderQuerySumAppService : BaseReportAppService<RptOrderQuerySumDTO>
+    public partial class RptOrderQuerySumAppService : BaseReportAppService<RptOrderQuerySumDTO>
     {
         /// <summary>
         /// Report over per-order summaries of daily retail orders, with the same date handling as

@@ -7,8 +7,6 @@ using System.Linq;
 using System.Text;
 using System.ComponentModel.Composition;
 using EVMETOR.ESHOP5.Domain.Rtm;
-using EVMETOR.ESHOP5.Infrastructure.Rtm;
-using Evmetor.InstanceManage;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Bsc;
 

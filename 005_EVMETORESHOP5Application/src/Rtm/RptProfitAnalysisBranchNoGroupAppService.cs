@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.ComponentModel.Composition;
 using EVMETOR.ESHOP5.Domain.Rtm;
-using EVMETOR.ESHOP5.Infrastructure.Rtm;
-using Evmetor.InstanceManage;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Bsc;
 namespace EVMETOR.ESHOP5.Application.Rtm

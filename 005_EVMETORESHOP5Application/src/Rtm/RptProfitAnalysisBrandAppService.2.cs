@@ -11,78 +11,12 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    /// <summary>
-    /// One report row per store and brand. sale_way holds the text label, not the raw code.
-    /// </summary>
-    public class RptProfitAnalysisBrandDTO : BaseReportDTO
-    {
-        /// <summary>
-        /// 店铺管辖区分类号
-        /// </summary>
-        public string branch_clsno { get; set; }
-
-        /// <summary>
-        /// 店铺管辖区分类名
-        /// </summary>
-        public string branch_clsname { get; set; }
-
-        /// <summary>
-        /// 店号
-        /// </summary>
-        public string branch_no { get; set; }
-
-        /// <summary>
-        /// 店铺名称
-        /// </summary>
-
-        public string branch_name { get; set; }
-
-        /// <summary>
-        /// 品牌
-        /// </summary>
-        public string item_brand { get; set; }
-
-        /// <summary>
-        /// 品牌名
-        /// </summary>
-        public string item_brandname { get; set; }
-
-        /// <summary>
-        /// 销售方式
-        /// </summary>
-        public string sale_way { get; set; }
-
-        /// <summary>
-        /// 销售数量
-        /// </summary>
-        public decimal? so_qty { get; set; }
-
-        /// <summary>
-        /// 销售金额
-        /// </summary>
-        public decimal? so_amt { get; set; }
-
-        /// <summary>
-        /// 平均商品成本金额
-        /// </summary>
-        public decimal? avg_cost_amt { get; set; }
-
-        /// <summary>
-        /// 平均商品毛利
-        /// </summary>
-        public decimal? avg_profit_amt { get; set; }
-
-        /// <summary>
-        /// 平均商品毛利率
-        /// </summary>
-        public decimal? profit_rate { get; set; }
-    }
 
     /// <summary>
     /// Profit by brand report. GetSqlString builds the query, and GetParams supplies the values its
     /// named parameters need.
     /// </summary>
-    public class RptProfitAnalysisBrandAppService : BaseGroupReportAppService<RptProfitAnalysisBrandDTO>
+    public partial class RptProfitAnalysisBrandAppService : BaseGroupReportAppService<RptProfitAnalysisBrandDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions,
         string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -385,25 +319,6 @@ FROM    ( SELECT
             return sqlParams;
         }
         /// <summary>
-        /// 按照此字段进行分组
-        /// </summary>
-        /// <returns></returns>
-        protected override List<string> GetGroupByFields()
-        {
-            // branch_no is the column alias of the outer query, not a table column.
-            return new List<string>() { "branch_no" };//branch_no为整个表达式的别名 即表头设置的字段名											
-        }
-        /// <summary>
-        /// 排序字段
-        /// </summary>
-        /// <returns></returns>
-        protected override List<string> GetOrderByFields()
-        {
-            List<string> fields = new List<string>();
-
-            return fields;
-        }
-        /// <summary>
         /// 默认的排序字段
         /// </summary>
         /// <returns></returns>
@@ -411,74 +326,8 @@ FROM    ( SELECT
         {
             return "branch_no";
         }
-        /// <summary>
-        /// 用于报表字段汇总
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // The total rate is worked out from the summed profit and revenue, not by adding row
-            // rates. Rows 20/100 and 30/300 give 50/400 = 0.125, not 0.3. A zero total revenue
-            // gives 0.
-            return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
-                     (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate";
-        }
 
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression> {
-                {"so_qty",new SumExpression("SUM(so_qty)")},
-                {"so_amt",new SumExpression("SUM(so_amt)")},
-                {"avg_cost_amt",new SumExpression("SUM(avg_cost_amt)")},
-                {"avg_profit_amt",new SumExpression("SUM(avg_profit_amt)")},
-                {"profit_rate",new SumExpression(SumType.Avg,"iif(SUM(so_amt)=0,0,SUM(avg_profit_amt)/SUM(so_amt))")},
-            };
-        }
         #endregion
 
-        /// <summary>
-        /// 取分仓共享门店的sql
-        /// </summary>
-        /// <returns></returns>
-        private string GetBranchSql()
-        {
-            // For warehouse-shared stores, sales come from t_rm_daysum, while the cost price comes
-            // from the t_da_jxc_daysum row for the same item, the same date and the first four
-            // characters of the store. Sales with no such row drop out through the inner join.
-            string sql = @"SELECT  
-t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_brand,t.item_brandname,t.item_sup_flag as sale_way,
-t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,
-profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END)
-FROM    ( SELECT    
-                    f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no AS branch_no ,
-                    e.branch_name AS branch_name ,    
-                    b.item_brand AS item_brand ,
-                    d.item_brandname AS item_brandname ,
-                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,
-                    SUM(a.sale_qty - a.ret_qty + a.giv_qty) AS so_qty,
-                    SUM(a.sale_amt - a.ret_amt) AS so_amt,
-                    SUM(( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_cost_amt,
-                    SUM(a.sale_amt - a.ret_amt - ( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_profit_amt
-          FROM      t_rm_daysum a
-                    INNER JOIN t_da_jxc_daysum x ON a.item_no = x.item_no AND a.oper_date = x.oper_date AND LEFT(a.branch_no, 4) = x.branch_no
-                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.sale_qty <> 0 OR a.ret_qty <> 0 OR a.giv_qty <> 0 )
-                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno
-                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
-                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no  
-                    INNER JOIN t_bd_branch_area f on f.branch_clsno = e.branch_clsno                             
-          {0}
-          GROUP BY  f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no ,
-                    e.branch_name ,
-                    b.item_brand ,
-                    d.item_brandname ,       
-                    b.item_sup_flag                 
-        ) t   ";
-            return sql;
-        }
     }
 }

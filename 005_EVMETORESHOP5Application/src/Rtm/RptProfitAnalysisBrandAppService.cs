@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Profit analysis per store, brand and sales mode, grouped by branch_no in the group report
     /// engine.
     /// </summary>
-    public class RptProfitAnalysisBrandAppService : BaseGroupReportAppService<RptProfitAnalysisBrandDTO>
+    public partial class RptProfitAnalysisBrandAppService : BaseGroupReportAppService<RptProfitAnalysisBrandDTO>
     {
         /// <summary>
         /// The rate is computed from the summed profit and summed amount, with 0 returned when the
@@ -45,64 +45,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
         /// <summary>
-        /// Blank or missing conditions are skipped. Codes get a trailing '%' for prefix matching,
-        /// while sale_way and season_id are matched exactly.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> list = new List<SqlParameter>();
-            // A JSON null value would make the Trim() call throw.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                // When the setting is "1", the brand is matched exactly. Otherwise it is a prefix
-                // match, and the setting defaults to "0".
-                var BRAND_ONE_LEVEL_6BIT = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (BRAND_ONE_LEVEL_6BIT == "1")
-                {
-                    list.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    list.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            // The value "ALL" disables the sales-mode filter.
-            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()) && conditions["sale_way"].ToObject<string>().Trim() != "ALL")
-            {
-                list.Add(new SqlParameter("@sale_way", conditions["sale_way"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return list;
-        }
-
-        /// <summary>
         /// Subtotal groups break on store.
         /// </summary>
         protected override List<string> GetGroupByFields()
@@ -120,11 +62,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         {
             List<string> list = new List<string>();
             return list;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
         }
 
         /// <summary>

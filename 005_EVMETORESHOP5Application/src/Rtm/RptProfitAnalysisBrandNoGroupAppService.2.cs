@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Brand-level profit report with one row per branch area, branch, brand and sale mode, holding
     /// quantity, amount, cost, profit and margin.
     /// </summary>
-    public class RptProfitAnalysisBrandNoGroupAppService : BaseReportAppService<RptProfitAnalysisBrandDTO>
+    public partial class RptProfitAnalysisBrandNoGroupAppService : BaseReportAppService<RptProfitAnalysisBrandDTO>
     {
         /// <summary>
         /// Every filter added here names a parameter that GetParams must add under exactly the same
@@ -240,18 +240,6 @@ FROM    ( SELECT
         }
 
         /// <summary>
-        /// Totals run over the report rows, and the total margin is a ratio of sums. Example: rows
-        /// with profit/amount 10/100 and 90/300 total 100/400 = 0.25, while their margins 0.10 and
-        /// 0.30 average 0.20.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
-                     (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate";
-        }
-
-        /// <summary>
         /// Adds one parameter for each placeholder GetSqlString used, with the same trimmed,
         /// non-empty and "ALL" tests. All values are sent as trimmed strings; dates are not parsed
         /// here.
@@ -314,54 +302,6 @@ FROM    ( SELECT
                 parameters.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
             }
             return parameters;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-        /// <summary>
-        /// Branch-level variant that takes cost_price from t_da_jxc_daysum, matched on item, date
-        /// and the first four characters of the branch number. A day row with no cost row is
-        /// dropped by the inner join, and several cost rows would count it several times.
-        /// </summary>
-        private string GetBranchSql()
-        {
-            string sqlSearch = @"SELECT  
-t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_brand,t.item_brandname,t.item_sup_flag as sale_way,
-t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,
-profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END)
-FROM    ( SELECT    
-                    f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no AS branch_no ,
-                    e.branch_name AS branch_name ,    
-                    b.item_brand AS item_brand ,
-                    d.item_brandname AS item_brandname ,                
-                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,
-                    SUM(a.sale_qty - a.ret_qty + a.giv_qty) AS so_qty,
-                    SUM(a.sale_amt - a.ret_amt) AS so_amt,
-                    SUM(( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_cost_amt,
-                    SUM(a.sale_amt - a.ret_amt - ( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_profit_amt                   
-          FROM      t_rm_daysum a
-                    INNER JOIN t_da_jxc_daysum x ON a.item_no = x.item_no AND a.oper_date = x.oper_date AND LEFT(a.branch_no, 4) = x.branch_no
-                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.sale_qty <> 0 OR a.ret_qty <> 0 OR a.giv_qty <> 0 )
-                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno
-                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
-                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no  
-                    INNER JOIN t_bd_branch_area f on f.branch_clsno = e.branch_clsno                              
-          {0}
-          GROUP BY  
-                    f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no ,
-                    e.branch_name ,         
-                    b.item_brand ,
-                    d.item_brandname ,
-                    b.item_sup_flag
-        ) t   ";
-
-            return sqlSearch;
         }
 
     }

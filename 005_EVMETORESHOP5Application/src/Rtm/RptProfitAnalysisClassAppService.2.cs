@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 毛利分析查询(按分类)
     /// </summary>
-    public class RptProfitAnalysisClassAppService : BaseGroupReportAppService<RptProfitAnalysisClassDTO>
+    public partial class RptProfitAnalysisClassAppService : BaseGroupReportAppService<RptProfitAnalysisClassDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, 
             string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -232,37 +232,6 @@ FROM    ( SELECT
         }
 
         /// <summary>
-        /// 获取求和的语句
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // The total rate is the ratio of the summed amounts, not a sum of row rates. Rows
-            // 20/100 and 30/300 give 50/400 = 0.125, not 0.3.
-            return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
-                     (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate";
-        }
-
-        /// <summary>
-        /// 返回需要求和的字段字典,即字典的key为需要求和的字段名,value为对字段求和的表达式(若不进行特殊的计算,一般由类似如下代码构成: sum(fieldName), avg(f1), count(*) 等)
-        /// </summary>
-        /// <returns></returns>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            // The keys are the output column names, and profit_rate repeats the ratio-of-sums rule
-            // with the same zero guard.
-            return new Dictionary<string, SumExpression>
-            {
-                { "so_qty",new SumExpression("SUM(so_qty)") },
-                { "so_amt",new SumExpression("SUM(so_amt)") },
-                { "avg_cost_amt",new SumExpression("SUM(avg_cost_amt)") },
-                { "avg_profit_amt",new SumExpression("SUM(avg_profit_amt)") },
-                { "profit_rate",new SumExpression(SumType.Other, "iif(SUM(so_amt)=0,0,SUM(avg_profit_amt)/SUM(so_amt))") }
-            };
-        }
-
-        /// <summary>
         /// Parameters are added under exactly the conditions GetSqlString uses to reference them.
         /// LIKE values get a trailing "%" so they match by prefix. Dates are passed as trimmed
         /// strings.
@@ -338,58 +307,9 @@ FROM    ( SELECT
             return groupByFields;
         }
 
-        protected override List<string> GetOrderByFields()
-        {
-            var orderByFields = new List<string>();
-            return orderByFields;
-        }
-
         protected override string GetDefaultSort()
         {
             return "branch_no";//默认按门店编号排序
-        }
-        /// <summary>
-        /// Quantities and amounts come from t_rm_daysum, and the cost price comes from
-        /// t_da_jxc_daysum. They are joined on item, date and the first four characters of the
-        /// branch number, so several rows in a that share a four-character prefix all take the same
-        /// cost price.
-        /// </summary>
-        private string GetBranchSql()
-        {
-
-            string sql = @"SELECT  
-t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_clsno,t.item_clsname,t.item_sup_flag as sale_way,
-t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,
-profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END)
-FROM    ( SELECT    
-                    f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no AS branch_no ,
-                    e.branch_name AS branch_name ,    
-                     LEFT(b.item_clsno,6) AS item_clsno ,
-                    (select item_clsname from t_bd_item_cls where item_clsno=LEFT(b.item_clsno,6)) AS item_clsname ,                  
-                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,
-                    SUM(a.sale_qty - a.ret_qty + a.giv_qty) AS so_qty,
-                    SUM(a.sale_amt - a.ret_amt) AS so_amt,
-                    SUM(( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_cost_amt,
-                    SUM(a.sale_amt - a.ret_amt - ( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_profit_amt
-          FROM      t_rm_daysum a
-                    INNER JOIN t_da_jxc_daysum x ON a.item_no = x.item_no AND a.oper_date = x.oper_date AND LEFT(a.branch_no, 4) = x.branch_no
-                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.sale_qty <> 0 OR a.ret_qty <> 0 OR a.giv_qty <> 0 )
-                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno and LEN(c.item_clsno)>=6 
-                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
-                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no  
-                    INNER JOIN t_bd_branch_area f on f.branch_clsno = e.branch_clsno                           
-          {0}
-          GROUP BY  f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no ,
-                    e.branch_name ,            
-                    LEFT(b.item_clsno,6),   
-                    b.item_sup_flag
-        ) t   ";
-
-            return sql;
         }
     }
 }

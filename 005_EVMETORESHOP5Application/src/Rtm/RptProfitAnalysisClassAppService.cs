@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Profit analysis per store, top-level item class (the first 6 characters of item_clsno) and
     /// sales mode, using the group report engine.
     /// </summary>
-    public class RptProfitAnalysisClassAppService : BaseGroupReportAppService<RptProfitAnalysisClassDTO>
+    public partial class RptProfitAnalysisClassAppService : BaseGroupReportAppService<RptProfitAnalysisClassDTO>
     {
         /// <summary>
         /// The rate comes from the summed values, weighting each row by its sales amount. A zero
@@ -45,86 +45,12 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
         /// <summary>
-        /// Only non-blank conditions become parameters. Codes are prefix-matched with '%', while
-        /// sale_way and season_id are exact values.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> list = new List<SqlParameter>();
-            // A JSON null value would make the Trim() call throw here.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                // A setting value of "1" makes the brand match exact, and any other value,
-                // including the "0" default, makes it a prefix match.
-                var BRAND_ONE_LEVEL_6BIT = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (BRAND_ONE_LEVEL_6BIT == "1")
-                {
-                    list.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    list.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            // "ALL" means no sales-mode filter is applied.
-            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()) && conditions["sale_way"].ToObject<string>().Trim()!="ALL")
-            {
-                list.Add(new SqlParameter("@sale_way", conditions["sale_way"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return list;
-        }
-
-        /// <summary>
-        /// Subtotals are grouped by store.
-        /// </summary>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string>()
-            {
-                "branch_no"
-            };
-        }
-
-        /// <summary>
         /// The grouping adds no extra order fields.
         /// </summary>
         protected override List<string> GetOrderByFields()
         {
             List<string> list = new List<string>();
             return list;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Class-level profit report like the brand report, with rows per branch area, branch,
     /// 6-character item class prefix and sale mode.
     /// </summary>
-    public class RptProfitAnalysisClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisClassDTO>
+    public partial class RptProfitAnalysisClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisClassDTO>
     {
         /// <summary>
         /// Each filter placeholder added here must get a parameter from GetParams under exactly the
@@ -236,17 +236,6 @@ FROM    ( SELECT
         }
 
         /// <summary>
-        /// The total margin divides summed profit by summed amount, so it is weighted by amount.
-        /// Rows 10/100 and 90/300 give 0.25, not the 0.20 average of row margins.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
-                     (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate";
-        }
-
-        /// <summary>
         /// This mirrors GetSqlString's conditions one for one, and values are sent as trimmed
         /// strings.
         /// </summary>
@@ -309,53 +298,6 @@ FROM    ( SELECT
                 parameters.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
             }
             return parameters;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-        /// <summary>
-        /// Branch-level variant that takes cost_price from t_da_jxc_daysum via item, date and
-        /// 4-character branch prefix. Unmatched day rows are dropped, and multiple matches repeat
-        /// them.
-        /// </summary>
-        private string GetBranchSql()
-        {
-            string sqlSearch = @"SELECT  
-t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_clsno,t.item_clsname,t.item_sup_flag as sale_way,
-t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,
-profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END)
-FROM    ( SELECT    
-                    f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no AS branch_no ,
-                    e.branch_name AS branch_name ,    
-                    LEFT(b.item_clsno,6) AS item_clsno,
-                    (select item_clsname from t_bd_item_cls where item_clsno=LEFT(b.item_clsno,6)) AS item_clsname ,                
-                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,
-                    SUM(a.sale_qty - a.ret_qty + a.giv_qty) AS so_qty,
-                    SUM(a.sale_amt - a.ret_amt) AS so_amt,
-                    SUM(( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_cost_amt,
-                    SUM(a.sale_amt - a.ret_amt - ( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_profit_amt                
-          FROM      t_rm_daysum a
-                    INNER JOIN t_da_jxc_daysum x ON a.item_no = x.item_no AND a.oper_date = x.oper_date AND LEFT(a.branch_no, 4) = x.branch_no
-                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.sale_qty <> 0 OR a.ret_qty <> 0 OR a.giv_qty <> 0 )
-                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno and LEN(c.item_clsno)>=6  
-                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
-                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no    
-                    INNER JOIN t_bd_branch_area f on f.branch_clsno = e.branch_clsno                            
-          {0}
-          GROUP BY  f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no ,
-                    e.branch_name ,            
-                    LEFT(b.item_clsno,6),      
-                    b.item_sup_flag                   
-        ) t   ";
-
-
-            return sqlSearch;
         }
 
 

@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 按门店商品类别统计应用服务接口实现类；非分组统计；
     /// </summary>
-    public class RptProfitAnalysisClassNoGroupAppService : Core.BaseReportAppService<RptProfitAnalysisClassDTO>
+    public partial class RptProfitAnalysisClassNoGroupAppService : Core.BaseReportAppService<RptProfitAnalysisClassDTO>
     {
         /// <summary>
         /// The totals row re-derives the profit rate from summed profit and summed sales, not by
@@ -19,67 +19,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,
                      SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
                      (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate";
-        }
-
-        /// <summary>
-        /// Each filter gets a parameter only when its key exists and its trimmed value is
-        /// non-empty. Code-like filters get a trailing "%" so they match as prefixes, e.g. "01"
-        /// matches "0101" and "0199".
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, System.DateTime? time)
-        {
-            var result = new List<SqlParameter>();
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                // When the setting brand_one_level_6bit is "1", the brand must match exactly;
-                // otherwise, as with the other codes, it matches as a prefix.
-                string brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (brand_one_level_6bit == "1")
-                {
-                    result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            //销售方式
-            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim())
-                && conditions["sale_way"].ToObject<string>().Trim() != "ALL")
-            {
-                result.Add(new SqlParameter("@sale_way", conditions["sale_way"].ToObject<string>().Trim()));
-            }
-            //年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            //季节
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return result;
         }
 
         protected override string GetDefaultSort()

@@ -9,7 +9,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class RptProfitAnalysisMidClassAppService : BaseGroupReportAppService<RptProfitAnalysisClassDTO>
+    public partial class RptProfitAnalysisMidClassAppService : BaseGroupReportAppService<RptProfitAnalysisClassDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -317,11 +317,6 @@ FROM    ( SELECT
         {
             // Grouping for totals is by store; the grouping inside the SQL is finer.
             var eList = new List<string> {"branch_no"};
-            return eList;
-        }
-        protected override List<string> GetOrderByFields()
-        {
-            var eList = new List<string>();
             return eList;
         }
 

@@ -9,7 +9,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class RptProfitAnalysisMidClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisClassDTO>
+    public partial class RptProfitAnalysisMidClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisClassDTO>
     {
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId,
@@ -213,15 +213,6 @@ FROM    ( SELECT
             return sqlString;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // The total rate is recomputed from the summed columns, not averaged from the row
-            // rates. For rows 10/100 and 90/300 it gives 100/400 = 0.25, not 0.2.
-            return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
-                     (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time = default(DateTime?))
         {
             var sqlParameters = new List<SqlParameter>();
@@ -288,50 +279,5 @@ FROM    ( SELECT
             return sqlParameters;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-        /// <summary>
-        /// Branch totals query. The cost price comes from t_da_jxc_daysum, joined on the same item
-        /// and date and on the first four characters of the branch number. Rows without such a
-        /// match drop out of the INNER JOIN.
-        /// </summary>
-        private string GetBranchSql()
-        {
-            string sqlFormat = @"
-SELECT  
-t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_clsno,t.item_clsname,t.item_sup_flag as sale_way,
-t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,
-profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END)
-FROM    ( SELECT    
-                    f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no AS branch_no ,
-                    e.branch_name AS branch_name ,    
-                    LEFT(b.item_clsno,4) AS item_clsno ,
-                    (select item_clsname from t_bd_item_cls where item_clsno=LEFT(b.item_clsno,4)) AS item_clsname ,                
-                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,
-                    SUM(a.sale_qty - a.ret_qty + a.giv_qty) AS so_qty,
-                    SUM(a.sale_amt - a.ret_amt) AS so_amt,
-                    SUM(( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_cost_amt,
-                    SUM(a.sale_amt - a.ret_amt - ( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_profit_amt
-          FROM      t_rm_daysum a
-                    INNER JOIN t_da_jxc_daysum x ON a.item_no = x.item_no AND a.oper_date = x.oper_date AND LEFT(a.branch_no, 4) = x.branch_no
-                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.sale_qty <> 0 OR a.ret_qty <> 0 OR a.giv_qty <> 0 )
-                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno and LEN(c.item_clsno)>=4  
-                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
-                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no    
-                    INNER JOIN t_bd_branch_area f on f.branch_clsno = e.branch_clsno                            
-          {0}
-          GROUP BY  f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no ,
-                    e.branch_name ,            
-                    LEFT(b.item_clsno,4),     
-                    b.item_sup_flag                   
-        ) t   ";
-            return sqlFormat;
-        }
     }
 }

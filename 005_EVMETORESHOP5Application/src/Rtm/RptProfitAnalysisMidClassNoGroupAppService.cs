@@ -8,7 +8,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// Profit by store and four-character item mid-class, without grouping totals.
     /// </summary>
-    public class RptProfitAnalysisMidClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisClassDTO>
+    public partial class RptProfitAnalysisMidClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisClassDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -17,57 +17,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,
                      SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
                      (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate";
-        }
-
-        /// <summary>
-        /// 派生类根据QueryCondition构建查询参数
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <param name="time">当前时间</param>
-        /// <returns>SqlParameter数组</returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, DateTime? time)
-        {
-            // Blank or missing conditions add no parameter.
-            List<SqlParameter> ret = new List<SqlParameter>();
-
-            // Store, store class, item, item class and supplier are all prefix matches.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-                ret.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-                ret.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-                ret.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-                ret.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                // When system setting brand_one_level_6bit is "1", the brand must match exactly;
-                // otherwise it is prefix-matched. The default is "0".
-                string sbrand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (sbrand_one_level_6bit == "1")
-                {
-                    ret.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    ret.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-                ret.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-
-            // "ALL" means no sale-way filter.
-            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()) && conditions["sale_way"].ToObject<string>().Trim() != "ALL")
-                ret.Add(new SqlParameter("@sale_way", conditions["sale_way"].ToObject<string>().Trim()));
-
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-                ret.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-                ret.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-
-            return ret;
         }
 
         protected override string GetDefaultSort()

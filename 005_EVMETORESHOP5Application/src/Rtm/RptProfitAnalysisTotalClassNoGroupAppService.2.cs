@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm {
     /// <summary>
     /// 毛利分析汇总（类别)应用服务
     /// </summary>
-    public class RptProfitAnalysisTotalClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisTotalClassDTO> {
+    public partial class RptProfitAnalysisTotalClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisTotalClassDTO> {
         protected override string GetSqlString(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             // Gift quantity counts toward quantity and cost but not revenue. For example, sold 10,
@@ -250,15 +250,6 @@ FROM    ( SELECT
             return finalSql;
         }
 
-       protected override string GetSumSqlString()
-        {
-            // The total rate is recomputed from the summed columns rather than averaged. Rows (amt
-            // 100, profit 10) and (300, 90) give 100/400 = 0.25, not 0.2.
-            return @"SUM(so_qty) AS so_qty,SUM(so_amt) AS so_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(avg_profit_amt) AS avg_profit_amt,
-                     (CASE SUM(so_amt) WHEN 0 THEN 0 ELSE SUM(avg_profit_amt)/SUM(so_amt) END) AS profit_rate";
-        }
-
         /// <summary>
         /// Each test here must match its twin in GetSqlString, or the SQL names a parameter that
         /// was never added.
@@ -327,50 +318,5 @@ FROM    ( SELECT
         }
 
 
-        protected override string GetDefaultSort()
-        {
-            // The default order is by branch number.
-            return "branch_no";
-        }
-
-        string GetBranchSql()
-        {
-            // Branch-level variant. Quantities and amounts come from t_rm_daysum, while the cost
-            // price is taken from the t_da_jxc_daysum row for the same item and day under the
-            // first four characters of the branch number. Because the join is inner, a day with no
-            // such cost row drops out of the report.
-            string sqlStr = @"SELECT  
-t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_clsno,t.item_clsname,t.item_sup_flag as sale_way,
-t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,
-profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END)
-FROM    ( SELECT    
-                    f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no AS branch_no ,
-                    e.branch_name AS branch_name ,    
-                    LEFT(b.item_clsno,2) AS item_clsno ,
-                    (select item_clsname from t_bd_item_cls where item_clsno=LEFT(b.item_clsno,2)) AS item_clsname ,                
-                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,
-                    SUM(a.sale_qty - a.ret_qty + a.giv_qty) AS so_qty,
-                    SUM(a.sale_amt - a.ret_amt) AS so_amt,
-                    SUM(( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_cost_amt,
-                    SUM(a.sale_amt - a.ret_amt - ( a.sale_qty - a.ret_qty + a.giv_qty ) * x.cost_price) AS avg_profit_amt
-          FROM      t_rm_daysum a
-                    INNER JOIN t_da_jxc_daysum x ON a.item_no = x.item_no AND a.oper_date = x.oper_date AND LEFT(a.branch_no, 4) = x.branch_no
-                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.sale_qty <> 0 OR a.ret_qty <> 0 OR a.giv_qty <> 0 )
-                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno
-                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
-                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no  
-                    INNER JOIN t_bd_branch_area f on f.branch_clsno = e.branch_clsno              
-          {0}                
-          GROUP BY  f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no ,
-                    e.branch_name ,            
-                    LEFT(b.item_clsno,2),
-                    b.item_sup_flag
-        ) t  ";
-            return sqlStr;
-        }
     }
 }

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     ///销售利润分析表（按客户+分类）-复制接口，提供给门店端 查询汇总   年销售目标达成率预警表
     /// </summary>
-    public class RptProfitAnalysisTotalClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisTotalClassDTO>
+    public partial class RptProfitAnalysisTotalClassNoGroupAppService : BaseReportAppService<RptProfitAnalysisTotalClassDTO>
     {
         /// <summary>
         /// 获取合计语句
@@ -29,76 +29,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return sql;
         }
 
-        /// <summary>
-        /// 获取条件设置
-        /// </summary>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            // Only conditions that are present and not blank after trimming add a parameter. Most
-            // values get a trailing % for prefix matching.
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-            //门店
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            //门店分类
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            //商品条码
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            //商品分类
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            // 货品品牌
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                // When the setting brand_one_level_6bit is "1", the brand is matched exactly. When
-                // it is unset it defaults to "0", which means prefix matching.
-                var vs = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (vs == "1")
-                {
-                    sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-              
-            }
-
-            //供应商
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            //经营方式
-            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()) && conditions["sale_way"].ToObject<string>().Trim() != "ALL")
-            {
-                sqlParams.Add(new SqlParameter("@sale_way", conditions["sale_way"].ToObject<string>().Trim()));
-            }
-            //季度年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            //季度季节
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                // The season uses an exact match with no % appended.
-                sqlParams.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-
-            return sqlParams;
-        }
         /// <summary>
         /// This class inherits BaseReportAppService rather than the grouping base, so it defines no
         /// group-by fields or sum dictionary.

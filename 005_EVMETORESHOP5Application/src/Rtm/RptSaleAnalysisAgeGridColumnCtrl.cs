@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Domain.BaseData.Implement;
 using EVMETOR.ESHOP5.Domain.Core.Extensions;
 using EVMETOR.ESHOP5.Domain.Model;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Implement.BaseData;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

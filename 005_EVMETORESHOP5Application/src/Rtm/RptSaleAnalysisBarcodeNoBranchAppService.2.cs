@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Sys.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Common.Define;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 
@@ -19,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// sums per item and barcode. The outer query attaches item, class, brand, season, colour, size
     /// and total stock.
     /// </summary>
-    public class RptSaleAnalysisBarcodeNoBranchAppService : BaseReportAppService<RptSaleAnalysisBarcodeNoBranchDTO>
+    public partial class RptSaleAnalysisBarcodeNoBranchAppService : BaseReportAppService<RptSaleAnalysisBarcodeNoBranchDTO>
     {
         /// <summary>
         /// Fills three placeholders: {0} is the WHERE of the inner aggregate, {1} is the
@@ -321,25 +320,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             string strSql = string.Format(strSqlTemplate, strCondition, supplierVisibleFlag ? "dbo.fn_get_sup_name(b.main_supcust, 'S')" : "'****'", strCondition2);
 
             return strSql;
-        }
-
-        /// <summary>
-        /// Totals row for the report; every name must match a column alias of the query.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt,SUM(stock_qty) AS stock_qty";
-        }
-
-        /// <summary>
-        /// Sort keys must be columns present in the result.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "item_no,color_id,size_id";
         }
 
         /// <summary>

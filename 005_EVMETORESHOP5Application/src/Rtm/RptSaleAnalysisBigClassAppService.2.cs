@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 商品销售分析（统计条码明细，可按门店，大类分组）
     /// </summary>
-    public class RptSaleAnalysisBigClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisBigClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -226,55 +226,6 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
         }
 
 
-
-        /// <summary>
-        /// These column names must match the outer select list and the entries in GetSumDictionary.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt,
-                        sum(not_tax_amt) as not_tax_amt,sum(tax_amt) as tax_amt,sum(chg_amt) as chg_amt,sum(real_amt) as real_amt";
-        }
-
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>{
-                {"sale_qty",new SumExpression("SUM(sale_qty)")},
-                {"sale_amt",new SumExpression("SUM(sale_amt)")},
-                {"ret_qty",new SumExpression("SUM(ret_qty)")},
-                {"ret_amt",new SumExpression("SUM(ret_amt)")},
-                {"giv_qty",new SumExpression("SUM(giv_qty)")},
-                {"giv_amt",new SumExpression("SUM(giv_amt)")},
-                {"pre_amt",new SumExpression("SUM(pre_amt)")},
-                {"sum_qty",new SumExpression("SUM(sum_qty)")},
-                {"sum_amt",new SumExpression("SUM(sum_amt)")},
-                {"real_amt",new SumExpression("SUM(real_amt)")},
-                {"not_tax_amt",new SumExpression("SUM(not_tax_amt)")},
-                {"tax_amt",new SumExpression("SUM(tax_amt)")},
-                {"chg_amt",new SumExpression("SUM(chg_amt)")}
-            };
-        }
-
-        /// <summary>
-        /// Subtotals are grouped by store class and then by store, which matches the default sort.
-        /// </summary>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string>
-        {
-            "branch_clsno",
-            "branch_no",
-        };
-        }
-
-        protected override List<string> GetOrderByFields()
-        {
-            List<string> tempGrpByField = new List<string>();
-            return tempGrpByField;
-        }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 销售分析汇总表(大分类)
     /// </summary>
-    public class RptSaleAnalysisBigClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisBigClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         /// <summary>
         /// The totals are the column sums, listed to match the keys in GetSumDictionary.
@@ -64,71 +64,5 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return list;
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> list = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim())) //营业日期
-            {
-                DateTime? bt = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime beginDt = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (bt.HasValue)
-                    beginDt = bt.Value;
-                list.Add(new SqlParameter("@beginDate", beginDt));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? et = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endDt = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (et.HasValue)
-                {
-                    // An end date from today on uses the caller's time, when one is given. An
-                    // earlier date is widened to 23:59:59 of that day.
-                    if (DateTime.Compare(et.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                        endDt = time.Value;
-                    else
-                        endDt = et.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                }
-                list.Add(new SqlParameter("@endDate", endDt));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("divOrganizationType") && !string.IsNullOrEmpty(conditions["divOrganizationType"].ToObject<string>().Trim()))
-            {
-                // The organisation type is bound as @trade_type, not under its condition key.
-                list.Add(new SqlParameter("@trade_type", conditions["divOrganizationType"].ToObject<string>().Trim()));
-            }
-            return list;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_clsno,branch_no";
-        }
-
-        public override List<RptSaleAnalysisClassDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)
-        {
-            var rst = base.Query(mapping, pageIndex, pageSize, sort, asc, conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
-
-            // If "hasSum" is missing, subtotals are kept. Any value other than "1" removes them.
-            bool hasSum = conditions.ContainsKey("hasSum") && conditions["hasSum"] != null ? conditions["hasSum"].ToObject<string>() == "1" : true;
-            if (!hasSum)
-            {
-                // Subtotal rows are recognised by "小计" in the group column, so a real branch code
-                // containing that text would also be removed.
-                rst.RemoveAll(t => t.branch_no != null && t.branch_no.Contains("小计"));
-                rst.RemoveAll(t => t.branch_clsno != null && t.branch_clsno.Contains("小计"));
-            }
-            return rst;
-        }
     }
 }

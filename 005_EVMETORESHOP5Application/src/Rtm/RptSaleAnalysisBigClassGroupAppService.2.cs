@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Sales report per store and top-level item class, with subtotals, totals and store, area and
     /// data-right filters.
     /// </summary>
-    public class RptSaleAnalysisBigClassGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisBigClassGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId,
                  string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -217,111 +217,6 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
             var whereSql = string.Format(SqlString, WhereString, "2");
 
             return whereSql;
-        }
-
-        protected override string GetSumSqlString()
-        {
-            // Every name here must match an alias of the inner select, or the totals query fails.
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt,
-                    sum(not_tax_amt) as not_tax_amt,sum(tax_amt) as tax_amt,sum(chg_amt) as chg_amt,sum(real_amt) as  real_amt";
-        }
-
-        /// <summary>
-        /// Keys are output column names and must match the DTO and the aliases in GetSumSqlString.
-        /// </summary>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>
-            {
-                {"sale_qty",new SumExpression("SUM(sale_qty)")},
-                {"sale_amt",new SumExpression("SUM(sale_amt)")},
-                {"ret_qty",new SumExpression("SUM(ret_qty)")},
-                {"ret_amt",new SumExpression("SUM(ret_amt)")},
-                {"giv_qty",new SumExpression("SUM(giv_qty)")},
-                {"giv_amt",new SumExpression("SUM(giv_amt)")},
-                {"pre_amt",new SumExpression("SUM(pre_amt)")},
-                {"sum_qty",new SumExpression("SUM(sum_qty)")},
-                {"sum_amt",new SumExpression("SUM(sum_amt)")},
-                {"real_amt",new SumExpression("SUM(real_amt)")},
-                {"not_tax_amt",new SumExpression("SUM(not_tax_amt)")},
-                {"tax_amt",new SumExpression("SUM(tax_amt)")},
-                 {"chg_amt",new SumExpression("SUM(chg_amt)")}
-            };
-        }
-
-        protected override List<string> GetGroupByFields()
-        {
-            // Subtotals are produced per store area and then per store, matching the default sort
-            // order.
-            return new List<string> { "branch_clsno", "branch_no" };
-        }
-
-        protected override List<string> GetOrderByFields()
-        {
-            var fields = new List<string>();
-
-            return fields;
-        }
-
-        /// <summary>
-        /// Each parameter here is added under the same key check that adds its placeholder in
-        /// GetSqlString. If the two drift apart, the command references an undeclared variable or
-        /// carries an unused parameter.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var sqlParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                var temp = new DateTime(1900, 1, 1);
-                if (beginDate != null) { temp = beginDate.Value; }
-                sqlParams.Add(new SqlParameter("@beginDate", temp));
-            }
-            if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                var temp = new DateTime(9999, 1, 1);
-                if (endDate != null)
-                {
-                    // When the end date is today or later and a time is given, that time becomes
-                    // the cutoff. Otherwise the end date covers its whole day up to 23:59:59.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                        temp = time.Value;
-                    else
-                        temp = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                }
-                sqlParams.Add(new SqlParameter("@endDate", temp));
-            }
-            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The appended % turns LIKE into a prefix match, so 01 also matches 0101 and 0199.
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-
-            }
-            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !String.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("divOrganizationType") && !String.IsNullOrEmpty(conditions["divOrganizationType"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@trade_type", conditions["divOrganizationType"].ToObject<string>().Trim()));
-            }
-
-            return sqlParams;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_clsno,branch_no";
         }
 
         public override List<RptSaleAnalysisClassDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId,

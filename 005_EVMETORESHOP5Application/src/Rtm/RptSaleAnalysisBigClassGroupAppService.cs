@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 销售分析表(门店大类)-全部分页合计PS
     /// </summary>
-    public class RptSaleAnalysisBigClassGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisBigClassGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         /// <summary>
         /// Both aggregate lists must name the same thirteen columns with the same aliases. This
@@ -128,24 +128,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return "branch_clsno,branch_no";
         }
 
-
-        public override List<RptSaleAnalysisClassDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize, string sort,
-          bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time = null)
-        {
-            var r = base.Query(mapping, pageIndex, pageSize, sort, asc, conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
-            // Subtotals are kept when hasSum is missing or null. Once it is present, only "1"
-            // keeps them.
-            var hasSum = conditions.ContainsKey("hasSum") && conditions["hasSum"] != null ? conditions["hasSum"].ToObject<string>() == "1" : true;
-
-            if (!hasSum)
-            {
-                // Subtotal rows are found by the "小计" text in either key column. They are removed
-                // after paging, so a page can hold fewer rows than pageSize.
-                r.RemoveAll(t => t.branch_no != null && t.branch_no.Contains("小计"));
-                r.RemoveAll(t => t.branch_clsno != null && t.branch_clsno.Contains("小计"));
-            }
-            return r;
-        }
 
     }
 }

@@ -11,7 +11,6 @@ using EVMETOR.ESHOP5.Entity.DbEntities;
 using EVMETOR.ESHOP5.Domain.IRepositories;
 using EVMETOR.ESHOP5.Domain.IServices;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.PublicComponent.Exportations;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

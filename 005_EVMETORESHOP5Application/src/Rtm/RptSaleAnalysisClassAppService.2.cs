@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 分类进销报表应用服务
     /// </summary>
-    public class RptSaleAnalysisClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         #region override 基类虚方法
         /// <summary>
@@ -319,60 +319,6 @@ LEFT JOIN t_bd_branch_area d WITH(NOLOCK) ON c.branch_clsno = d.branch_clsno
             return sb.ToString();
         }
 
-        /// <summary>
-        /// Ratios are recomputed from the summed columns rather than added up. Example: rows of
-        /// 90/100 and 10/100 give 100/200 = 0.5, not 0.9 + 0.1.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,sum(amt) as amt,
-(CASE SUM(amt) WHEN 0 THEN 0 ELSE SUM(sale_amt)/SUM(amt) END) AS per,
-SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,
-SUM(sum_amt) AS sum_amt,SUM(profit_amt) AS profit_amt,
-SUM(stock_qty) AS stock_qty, SUM(stock_cost_amt) AS stock_cost_amt,
-CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret_amt) ELSE 0 END AS profit_rate";
-        }
-
-        /// <summary>
-        /// Only additive columns are listed; the share and rate columns are left out because
-        /// summing ratios gives no total.
-        /// </summary>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>
-            {
-                { "sale_qty", new SumExpression("SUM(sale_qty)") },
-                { "sale_amt", new SumExpression("SUM(sale_amt)") },
-                { "ret_qty", new SumExpression("SUM(ret_qty)") },
-                { "ret_amt", new SumExpression("SUM(ret_amt)") },
-                { "giv_qty", new SumExpression("SUM(giv_qty)") },
-                { "giv_amt", new SumExpression("SUM(giv_amt)") },
-                { "pre_amt", new SumExpression("SUM(pre_amt)") },
-                { "sum_qty", new SumExpression("SUM(sum_qty)") },
-                {"sum_amt",new SumExpression("SUM(sum_amt)")},
-                {"amt",new SumExpression("SUM(amt)")},
-                { "profit_amt", new SumExpression("SUM(profit_amt)") },
-                { "stock_qty", new SumExpression("SUM(stock_qty)") },
-                { "stock_cost_amt", new SumExpression("SUM(stock_cost_amt)") }
-            };
-        }
-
-        /// <summary>
-        /// Subtotals are made per branch class and per branch, and Query can strip these rows by
-        /// their 小计 marker.
-        /// </summary>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string> { "branch_clsno", "branch_no" };
-        }
-
-        protected override List<string> GetOrderByFields()
-        {
-            return new List<string>();
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time = null)
         {
             List<SqlParameter> parms = new List<SqlParameter>();
@@ -453,33 +399,9 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
             return parms;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "branch_clsno,branch_no,item_clsno";
-        }
         #endregion
 
         #region override 业务逻辑
-
-        public override List<RptSaleAnalysisClassDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize,
-            string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
-            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time = null)
-        {
-            List<RptSaleAnalysisClassDTO> lst = base.Query(mapping, pageIndex, pageSize, sort, asc, conditions,
-                currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
-
-            // The hasSum key must be present, since the dictionary indexer throws otherwise. Only
-            // "1" keeps subtotal rows, and a null reference also keeps them.
-            bool hasSum = conditions["hasSum"]!=null? conditions["hasSum"].ToObject<string>() == "1":true;
-            if (!hasSum)
-            {
-                //小计不显示
-                lst.RemoveAll(t => t.branch_no != null && t.branch_no.Contains("小计"));
-                lst.RemoveAll(t => t.branch_clsno != null && t.branch_clsno.Contains("小计"));
-            }
-
-            return lst;
-        }
 
         #region 查询条件[门店、类别、日期、是否联营/自营、门店类型、区域、输入精确匹配标识、大类、商品部自有单词多选]
         /// <summary>

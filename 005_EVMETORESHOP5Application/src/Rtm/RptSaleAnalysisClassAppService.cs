@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Sales analysis report grouped by store class and then store, with subtotal rows supplied by
     /// the base group report class.
     /// </summary>
-    public class RptSaleAnalysisClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -71,81 +71,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return list;
         }
 
-        /// <summary>
-        /// Builds the parameters for each filter that is present and not blank after trimming. A
-        /// key that is missing or whitespace-only adds no parameter.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> sqlParamList = new List<SqlParameter>();
-            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty(conditions["branch_no"].ToObject<String>().Trim()))//门店编号
-            {
-                // A trailing % makes this a prefix match. Example: "01" matches store numbers
-                // "0101" and "0102".
-                sqlParamList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<String>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty(conditions["item_no"].ToObject<String>().Trim()))//货号
-            {
-                sqlParamList.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<String>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_subno") && !String.IsNullOrEmpty(conditions["item_subno"].ToObject<String>().Trim()))//尺码
-            {
-                sqlParamList.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<String>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("combine_sta") && !String.IsNullOrEmpty(conditions["combine_sta"].ToObject<String>().Trim()))//合并方式
-            {
-                // No % is added here, so combine_sta must match exactly. The same holds for
-                // counter, year, season, fabric, price property and age.
-                sqlParamList.Add(new SqlParameter("@combine_sta", conditions["combine_sta"].ToObject<String>().Trim()));
-            }
-            if (conditions.ContainsKey("rm_counter") && !String.IsNullOrEmpty(conditions["rm_counter"].ToObject<String>().Trim()))//前柜
-            {
-                // The condition key rm_counter maps to the @counter_id parameter name. The
-                // parameter names must stay as they are for the SQL to bind them.
-                sqlParamList.Add(new SqlParameter("@counter_id", conditions["rm_counter"].ToObject<String>().Trim()));
-            }
-            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<String>().Trim()))//布类型
-            {
-                sqlParamList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<String>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty(conditions["item_brand"].ToObject<String>().Trim()))//品牌
-            {
-                sqlParamList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<String>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("online_year") && !String.IsNullOrEmpty(conditions["online_year"].ToObject<String>().Trim()))//年份
-            {
-                sqlParamList.Add(new SqlParameter("@online_year", conditions["online_year"].ToObject<String>().Trim()));
-            }
-            if (conditions.ContainsKey("supcust_no") && !String.IsNullOrEmpty(conditions["supcust_no"].ToObject<String>().Trim()))//供应商
-            {
-                sqlParamList.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<String>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("year_no") && !String.IsNullOrEmpty(conditions["year_no"].ToObject<String>().Trim()))//年号
-            {
-                sqlParamList.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<String>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !String.IsNullOrEmpty(conditions["season_id"].ToObject<String>().Trim()))//季节
-            {
-                sqlParamList.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<String>().Trim()));
-            }
-            if (conditions.ContainsKey("fabric_id") && !String.IsNullOrEmpty(conditions["fabric_id"].ToObject<String>().Trim()))//面料
-            {
-                sqlParamList.Add(new SqlParameter("@fabric_no", conditions["fabric_id"].ToObject<String>().Trim()));
-            }
-            if (conditions.ContainsKey("pricefea_id") && !String.IsNullOrEmpty(conditions["pricefea_id"].ToObject<String>().Trim()))//价格属性
-            {
-                sqlParamList.Add(new SqlParameter("@price_property", conditions["pricefea_id"].ToObject<String>().Trim()));
-            }
-            if (conditions.ContainsKey("age_id") && !String.IsNullOrEmpty(conditions["age_id"].ToObject<String>().Trim()))//年龄段
-            {
-                sqlParamList.Add(new SqlParameter("@age_id", conditions["age_id"].ToObject<String>().Trim()));
-            }
-            // Runs after the prefix filters, so the exact-match fields are appended last to the
-            // same list.
-            this.FilterExactQueryFields(conditions, sqlParamList);
-            return sqlParamList;
-        }
-
         protected override String GetDefaultSort()
         {
             // Sorting by store class and then store keeps subtotal rows next to the rows they
@@ -173,33 +98,5 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return list;
         }
 
-        private List<t_bd_branch_info> GetBranchInfo()
-        {
-            List<t_bd_branch_info> list = new List<t_bd_branch_info>();
-
-            // Only four-character store numbers are read.
-            string sql = "SELECT branch_no, branch_clsno, trade_type FROM t_bd_branch_info WITH(NOLOCK) WHERE LEN(branch_no) = 4";
-
-            // The DataTable is disposed when the block ends. A null or empty result returns an
-            // empty list.
-            using (DataTable dt = ((DbContext)Repository).Database.SqlQueryForDatatable(sql, System.Data.CommandType.Text))
-            {
-                if (dt != null && dt.Rows.Count > 0)
-                {
-                    t_bd_branch_info info = null;
-                    foreach (DataRow row in dt.Rows)
-                    {
-                        info = new t_bd_branch_info();
-                        info.branch_no = row["branch_no"].ToString().Trim();
-                        info.branch_clsno = row["branch_clsno"].ToString().Trim();
-                        info.trade_type = row["trade_type"].ToString().Trim();
-
-                        list.Add(info);
-                    }
-                }
-            }
-
-            return list;
-        }
     }
 }

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 销售分析分类汇总表(四级门店分类) 应用服务类。
     /// </summary>
-    public class RptSaleAnalysisClassLAppService : BaseGroupReportAppService<RptSaleAnalysisClassLDTO>
+    public partial class RptSaleAnalysisClassLAppService : BaseGroupReportAppService<RptSaleAnalysisClassLDTO>
     {
         /// <summary>
         /// 获取sql语句
@@ -225,14 +225,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             string sql = string.Format(_sql, sWhere, "2");
             return sql;
         }
-        protected override string GetSumSqlString()
-        {
-            // Only these columns are summed for totals; the tax columns are not listed.
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt";
-        }
         /// <summary>
         /// 获取查询字段SQL字典
         /// </summary>
@@ -316,10 +308,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 arrList.Add(new SqlParameter("@trade_type", conditions["divOrganizationType"].ToObject<string>().Trim()));
             }
             return arrList;
-        }
-        protected override string GetDefaultSort()
-        {
-            return "branch_clsno,branch_no";
         }
 
         /// <summary>

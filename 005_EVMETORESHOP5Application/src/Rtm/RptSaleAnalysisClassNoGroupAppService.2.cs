@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 按门店和商品类别统计销售情况表（无合并组），性能优化，单据和库存使用单独的查询统计
     /// </summary>
-    public class RptSaleAnalysisClassNoGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisClassNoGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         protected override string GetSqlString(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions,
             string currentOperId, string currentBranchNo, string currentBranchTradeType,
@@ -234,57 +234,6 @@ LEFT JOIN t_bd_branch_area d WITH(NOLOCK) ON c.branch_clsno = d.branch_clsno
             return builder.ToString();
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,
-SUM(sum_amt) AS sum_amt,SUM(profit_amt) AS profit_amt,
-SUM(stock_qty) AS stock_qty, SUM(stock_cost_amt) AS stock_cost_amt,
-CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret_amt) ELSE 0 END AS profit_rate";
-        }
-
-        /// <summary>
-        /// profit_rate is left out because a ratio cannot be summed. GetSumSqlString recomputes it
-        /// from the summed amounts instead.
-        /// </summary>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            var dictResult = new Dictionary<string, SumExpression>
-            {
-                { "sale_qty", new SumExpression("SUM(sale_qty)") },
-                { "sale_amt", new SumExpression("SUM(sale_amt)") },
-                { "ret_qty", new SumExpression("SUM(ret_qty)") },
-                { "ret_amt", new SumExpression("SUM(ret_amt)") },
-                { "giv_qty", new SumExpression("SUM(giv_qty)") },
-                { "giv_amt", new SumExpression("SUM(giv_amt)") },
-                { "pre_amt", new SumExpression("SUM(pre_amt)") },
-                { "sum_qty", new SumExpression("SUM(sum_qty)") },
-                { "sum_amt", new SumExpression("SUM(sum_amt)") },
-                { "profit_amt", new SumExpression("SUM(profit_amt)") },
-                { "stock_qty", new SumExpression("SUM(stock_qty)") },
-                { "stock_cost_amt", new SumExpression("SUM(stock_cost_amt)") }
-            };
-            return dictResult;
-        }
-
-        /// <summary>
-        /// 分组的依据字段，最后一个为主分组依据，前一个依次作为副分组依据
-        /// 门店类别、门店
-        /// </summary>
-        /// <returns></returns>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string> { "branch_clsno", "branch_no" };
-        }
-
-        protected override List<string> GetOrderByFields()
-        {
-            var orderFields = new List<string> { };
-            return orderFields;
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, DateTime? time)
         {
             List<SqlParameter> sqlParams = new List<SqlParameter>();
@@ -330,35 +279,6 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
             FilterExactQueryFields(conditions, sqlParams);
 
             return sqlParams;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            // Sorting by store group, then store, keeps each group's rows together for the group
-            // subtotals.
-            return "branch_clsno,branch_no,item_clsno";
-        }
-
-        public override List<RptSaleAnalysisClassDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize,
-    string sort, bool asc, Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions,
-    string currentOperId, string currentBranchNo, string currentBranchTradeType,
-    bool isAreaLogin, string currentAreaNo, DateTime? time)
-        {
-            var list = base.Query(mapping, pageIndex, pageSize, sort, asc, conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
-
-            //注意上边的查询仅返回符合条件的小计分类，如果小计分类的下级小类有符合的，仍旧会被过滤掉，故使用下面的方式过滤一次
-
-            //是否显示汇总：1是，0否
-            var hasSum = conditions["hasSum"] != null ? conditions["hasSum"].ToObject<string>() == "1" : true;
-            //如果不包含汇总，则过滤掉总计
-            if (!hasSum)
-            {
-                //过滤小计门店(小计门店会带有小计分类)，如果当前门店匹配，则会带有小类信息
-                list.RemoveAll(t => t.branch_no != null && t.branch_no.Contains("小计"));
-                //过滤小类小计门店不能为空
-                list.RemoveAll(t => t.branch_clsno != null && t.branch_clsno.Contains("小计"));
-            }
-            return list;
         }
 
         /// <summary>

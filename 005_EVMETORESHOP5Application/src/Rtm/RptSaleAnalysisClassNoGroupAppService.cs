@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 销售分析表（按店铺、按分类）
     /// </summary>
-    public class RptSaleAnalysisClassNoGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisClassNoGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
 
         /// <summary>
@@ -71,90 +71,6 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
             return orderByFields;
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-            // A condition that is missing or blank after trimming adds no parameter.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // 　门店
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));// 前置模糊匹配
-            }
-            //商品
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim())) 
-            {
-                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim()+"%"));
-            }
-            //子条码
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-            // 组合货品
-            if (conditions.ContainsKey("combine_sta") && !string.IsNullOrEmpty(conditions["combine_sta"].ToObject<string>().Trim()))
-            {
-                // Combine status, counter, online year, season, fabric, price band and age are
-                // matched exactly with no %. Counter, fabric and price band use parameter names
-                // that differ from their condition keys.
-                sqlParams.Add(new SqlParameter("@combine_sta", conditions["combine_sta"].ToObject<string>().Trim()));
-            }
-            //柜组
-            if (conditions.ContainsKey("rm_counter") && !string.IsNullOrEmpty(conditions["rm_counter"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@counter_id", conditions["rm_counter"].ToObject<string>().Trim()));
-            }
-            // 　　　　　　　货品分类
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));// 后续模糊匹配
-            }
-            // 货品品牌
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            // 上市年份  @online_year
-            if (conditions.ContainsKey("online_year") && !string.IsNullOrEmpty(conditions["online_year"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@online_year", conditions["online_year"].ToObject<string>().Trim()));
-            }
-            
-            //供应商
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            { 
-                sqlParams.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            // 年份季节信息
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {//  年
-                sqlParams.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {//   季
-                sqlParams.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            // 成份 面料
-            if (conditions.ContainsKey("fabric_id") && !string.IsNullOrEmpty(conditions["fabric_id"].ToObject<string>().Trim()))
-            {
-                // 判别数据
-                sqlParams.Add(new SqlParameter("@fabric_no", conditions["fabric_id"].ToObject<string>().Trim()));
-            }
-            // 价格段
-            if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>().Trim()))
-            {
-                // 判别数据
-                sqlParams.Add(new SqlParameter("@price_property", conditions["pricefea_id"].ToObject<string>().Trim()));
-            }
-            //年龄
-            if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@age_id", conditions["age_id"].ToObject<string>().Trim()));
-            }
-            // 标准表 查询语句(　带参　不带　sum) params
-            this.FilterExactQueryFields(conditions, sqlParams);
-            return sqlParams;
-        }
-
         protected override string GetDefaultSort()
         {
             // Sorts by branch class, then branch, then item class.
@@ -190,30 +106,6 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
 
 
             return dtos;
-        }
-
-        private List<t_bd_branch_info> GetBranchInfo()
-        {
-            var branchs = new List<t_bd_branch_info>();
-            // Only four-character branch numbers are read. Values are trimmed because the columns
-            // may be padded.
-            var sql = "SELECT branch_no, branch_clsno, trade_type FROM t_bd_branch_info WITH(NOLOCK) WHERE LEN(branch_no) = 4";
-            using (var dt = Repository.Database.SqlQueryForDatatable(sql, CommandType.Text))
-            {
-                if (dt != null && dt.Rows.Count > 0)
-                {
-                    t_bd_branch_info branchInfoModel;
-                    foreach (DataRow dataRow in dt.Rows)
-                    {
-                        branchInfoModel = new t_bd_branch_info();
-                        branchInfoModel.branch_no = dataRow["branch_no"].ToString().Trim();
-                        branchInfoModel.branch_clsno = dataRow["branch_clsno"].ToString().Trim();
-                        branchInfoModel.trade_type = dataRow["trade_type"].ToString().Trim();
-                        branchs.Add(branchInfoModel);
-                    }
-                }
-            }
-            return branchs;
         }
 
     }

@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Assemblers;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.RTM;
-using EVMETOR.ESHOP5.Infrastructure.Contract;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     using System.Text;
 
     //中类销售分析报表
-    public class RptSaleAnalysisMidClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisMidClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         #region 返回报表查询SQL
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -229,32 +229,6 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
         #endregion
 
         #region 返回合计SQL SELECT INFO
-        protected override string GetSumSqlString()
-        {
-            // Aliases must match the outer select columns of GetSqlString and the keys of
-            // GetSumDictionary.
-            return "SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,\r\n                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,\r\n                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,\r\n                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt,\r\n                    sum(not_tax_amt) as not_tax_amt,sum(tax_amt) as tax_amt,sum(chg_amt) as chg_amt,sum(real_amt) as real_amt";
-        }
-
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>()
-            {
-                { "sale_qty", new SumExpression("SUM(sale_qty)") },
-                { "sale_amt", new SumExpression("SUM(sale_amt)") },
-                { "ret_qty", new SumExpression("SUM(ret_qty)") },
-                { "ret_amt", new SumExpression("SUM(ret_amt)") },
-                { "giv_qty", new SumExpression("SUM(giv_qty)") },
-                { "giv_amt", new SumExpression("SUM(giv_amt)") },
-                { "pre_amt", new SumExpression("SUM(pre_amt)") },
-                { "sum_qty", new SumExpression("SUM(sum_qty)") },
-                { "sum_amt", new SumExpression("SUM(sum_amt)") },
-                { "real_amt", new SumExpression("SUM(real_amt)") },
-                { "not_tax_amt", new SumExpression("SUM(not_tax_amt)") },
-                { "tax_amt", new SumExpression("SUM(tax_amt)") },
-                { "chg_amt", new SumExpression("SUM(chg_amt)") },
-            };
-        }
 
         #endregion
 
@@ -267,11 +241,6 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
         #endregion
 
         #region 返回排序列
-        protected override List<string> GetOrderByFields()
-        {
-            List<string> lstOrderBy = new List<string> { };
-            return lstOrderBy;
-        }
         #endregion
 
         #region 返回 SQLParams列表
@@ -339,32 +308,9 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
         #endregion
 
         #region 默认排序列表
-        protected override string GetDefaultSort()
-        {
-            return "branch_clsno,branch_no";
-        }
         #endregion
 
         #region 查询报表数据
-        public override List<RptSaleAnalysisClassDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)
-        {
-            //先调用基类方法，返回数据
-            var lstRptData = base.Query(mapping, pageIndex, pageSize, sort, asc, conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
-
-            // A missing or null hasSum keeps subtotal rows. A present value keeps them only when
-            // it is "1".
-            bool hasSum = conditions.ContainsKey("hasSum") && conditions["hasSum"] != null ? conditions["hasSum"].ToObject<string>() == "1" : true;
-
-            //前台隐藏汇总行时，移除小计行
-            if (!hasSum)
-            {
-                // Subtotal rows are recognised by the marker "小计" in branch_no or branch_clsno.
-                lstRptData.RemoveAll(t => t.branch_no != null && t.branch_no.Contains("小计"));
-                lstRptData.RemoveAll(t => t.branch_clsno != null && t.branch_clsno.Contains("小计"));
-            }
-
-            return lstRptData;
-        }
         #endregion
     }
 

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm {
     /// <summary>
     /// This report groups rows by store and by the first four characters of the item class code.
     /// </summary>
-    public class RptSaleAnalysisMidClassGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO> {
+    public partial class RptSaleAnalysisMidClassGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO> {
         #region Sql查询条件
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo) {
@@ -191,36 +191,6 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
             return sqlString;
         }
 
-        protected override string GetSumSqlString() {
-            // Keep this column list in step with GetSumDictionary and with the outer select. Every
-            // summed column is a plain sum or difference, so summing the rows gives the same total
-            // as computing it again from the summed parts.
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt,
-                    sum(not_tax_amt) as not_tax_amt,sum(tax_amt) as tax_amt,sum(chg_amt) as chg_amt,sum(real_amt) as real_amt";
-        }
-
-        protected override Dictionary<string, SumExpression> GetSumDictionary() {
-            return new Dictionary<string, SumExpression>() {
-                { "sale_qty", new SumExpression("SUM(sale_qty)") },
-                { "sale_amt", new SumExpression("SUM(sale_amt)") },
-                { "ret_qty", new SumExpression("SUM(ret_qty)") },
-                { "ret_amt", new SumExpression("SUM(ret_amt)") },
-                { "giv_qty", new SumExpression("SUM(giv_qty)") },
-                { "giv_amt", new SumExpression("SUM(giv_amt)") },
-                { "pre_amt", new SumExpression("SUM(pre_amt)") },
-                { "sum_qty", new SumExpression("SUM(sum_qty)") },
-                { "sum_amt", new SumExpression("SUM(sum_amt)") },
-                 { "real_amt", new SumExpression("SUM(real_amt)") },
-                { "not_tax_amt", new SumExpression("SUM(not_tax_amt)") },
-                { "tax_amt", new SumExpression("SUM(tax_amt)") },
-                { "chg_amt", new SumExpression("SUM(chg_amt)") },
-               
-            };
-        }
-
         /// <summary>
         /// These are the same fields, in the same order, as GetDefaultSort.
         /// </summary>
@@ -228,62 +198,6 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
             return new List<string>() {
                 "branch_clsno","branch_no"
             };
-        }
-
-        protected override List<string> GetOrderByFields() {
-            var result = new List<string>();
-            return result;
-        }
-
-        /// <summary>
-        /// This must add exactly the parameters that GetSqlString references, under the same
-        /// conditions. A parameter that is referenced but not added makes the query fail.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time) {
-            var ps = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim())) {
-                DateTime? tempDateOne = conditions["beginDate"].ToObject<DateTime?>();
-                var beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (tempDateOne != null) {
-                    beginDate = tempDateOne.Value;
-                }
-                ps.Add(new SqlParameter("@beginDate", beginDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim())) {
-                DateTime? tempDateOne = conditions["endDate"].ToObject<DateTime?>();
-                // This fallback is only used when the text is non-empty but converts to null.
-                var endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (tempDateOne != null) {
-                    // An end date of today or later, when a time is supplied, is cut off at that
-                    // time. Any other end date is widened to 23:59:59 of the same day, so values
-                    // after that second are excluded.
-                    if (DateTime.Compare(tempDateOne.Value, DateTime.Now.Date) >= 0 && time != null) {
-                        endDate = time.Value;
-                    }
-                    else {
-                        endDate = tempDateOne.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                ps.Add(new SqlParameter("@endDate", endDate));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())) {
-                // The trailing % turns these filters into prefix matches, so "01" matches "0101".
-                ps.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim())) {
-                ps.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim())) {
-                ps.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("divOrganizationType") && !string.IsNullOrEmpty(conditions["divOrganizationType"].ToObject<string>().Trim())) {
-                ps.Add(new SqlParameter("@trade_type", conditions["divOrganizationType"].ToObject<string>().Trim()));
-            }
-            return ps;
-        }
-
-        protected override string GetDefaultSort() {
-            return "branch_clsno,branch_no";
         }
 
 

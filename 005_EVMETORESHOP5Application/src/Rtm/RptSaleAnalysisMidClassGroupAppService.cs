@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// Sales analysis by store category and store at middle product-class level, with paged totals.
     /// </summary>
-    public class RptSaleAnalysisMidClassGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisMidClassGroupAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -44,15 +44,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 { "chg_amt", new SumExpression("SUM(chg_amt)") }
             };
             return sumDictionary;
-        }
-
-        /// <summary>
-        /// Rows group by store category first, then by store. The default sort uses the same order,
-        /// so each store's rows stay under its category.
-        /// </summary>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string> { "branch_clsno", "branch_no" };
         }
 
         /// <summary>
@@ -126,24 +117,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return "branch_clsno,branch_no";
         }
 
-
-        public override List<RptSaleAnalysisClassDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize, string sort,
-          bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time = null)
-        {
-            var r = base.Query(mapping, pageIndex, pageSize, sort, asc, conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
-            // Subtotals are kept when hasSum is missing or null. Once it is present, only "1"
-            // keeps them.
-            var hasSum = conditions.ContainsKey("hasSum") && conditions["hasSum"] != null ? conditions["hasSum"].ToObject<string>() == "1" : true;
-
-            if (!hasSum)
-            {
-                // Subtotal rows are found by the "小计" text in either key column. They are removed
-                // after paging, so a page can hold fewer rows than pageSize.
-                r.RemoveAll(t => t.branch_no != null && t.branch_no.Contains("小计"));
-                r.RemoveAll(t => t.branch_clsno != null && t.branch_clsno.Contains("小计"));
-            }
-            return r;
-        }
 
     }
 }

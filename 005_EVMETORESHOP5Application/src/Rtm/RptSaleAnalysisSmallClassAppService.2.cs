@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Util;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Service;
 
@@ -15,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Sales per store and small item class (class code of 6 or more characters), with optional
     /// subtotals per branch class and branch.
     /// </summary>
-    public class RptSaleAnalysisSmallClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisSmallClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         /// <summary>
         /// Builds the daily-summary query. Period, code-prefix and trade-type filters come first,
@@ -221,18 +220,6 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
             return sqlString;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // The aliases must match the outer select columns and the keys in GetSumDictionary.
-            string sqlSum = @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(ret_qty) AS ret_qty,SUM(ret_amt) AS ret_amt,
-                     SUM(giv_qty) AS giv_qty,SUM(giv_amt) AS giv_amt,
-                     SUM(pre_amt) AS pre_amt,SUM(sum_qty) AS sum_qty,SUM(sum_amt) AS sum_amt,
-                        sum(not_tax_amt) as not_tax_amt,sum(tax_amt) as tax_amt,sum(chg_amt) as chg_amt,sum(real_amt) as real_amt";
-            return sqlSum;
-
-        }
-
         protected override Dictionary<string, SumExpression> GetSumDictionary()
         {
             Dictionary<string, SumExpression> sumExpressionDict = new Dictionary<string, SumExpression>()
@@ -260,12 +247,6 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
             // with the default sort.
             List<string> groupByFields = new List<string>() { "branch_clsno", "branch_no" };
             return groupByFields;
-        }
-
-        protected override List<string> GetOrderByFields()
-        {
-            List<string> orderByFields = new List<string>();
-            return orderByFields;
         }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
@@ -329,10 +310,6 @@ group by saleflow.branch_no,saleflow.item_no,saleflow.item_barcode,CONVERT(VARCH
             }
 
             return sqlParams;
-        }
-        protected override string GetDefaultSort()
-        {
-            return "branch_clsno,branch_no";
         }
 
         public override List<RptSaleAnalysisClassDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)

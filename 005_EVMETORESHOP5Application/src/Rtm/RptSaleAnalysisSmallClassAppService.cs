@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 销售分析表(门店小类)-全部分页合计PS
     /// </summary>
-    public class RptSaleAnalysisSmallClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
+    public partial class RptSaleAnalysisSmallClassAppService : BaseGroupReportAppService<RptSaleAnalysisClassDTO>
     {
         /// <summary>
         /// Both aggregate lists must name the same thirteen columns with the same aliases. This
@@ -27,36 +27,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return sumSql;
         }
 
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            var sumDictionary = new Dictionary<string, SumExpression>
-            {
-                { "sale_qty", new SumExpression("SUM(sale_qty)") },
-                { "sale_amt", new SumExpression("SUM(sale_amt)") },
-                { "ret_qty", new SumExpression("SUM(ret_qty)") },
-                { "ret_amt", new SumExpression("SUM(ret_amt)") },
-                { "giv_qty", new SumExpression("SUM(giv_qty)") },
-                { "giv_amt", new SumExpression("SUM(giv_amt)") },
-                { "pre_amt", new SumExpression("SUM(pre_amt)") },
-                { "sum_qty", new SumExpression("SUM(sum_qty)") },
-                { "sum_amt", new SumExpression("SUM(sum_amt)") },
-                { "real_amt", new SumExpression("SUM(real_amt)") },
-                { "not_tax_amt", new SumExpression("SUM(not_tax_amt)") },
-                { "tax_amt", new SumExpression("SUM(tax_amt)") },
-                { "chg_amt", new SumExpression("SUM(chg_amt)") }
-            };
-            return sumDictionary;
-        }
-
-        /// <summary>
-        /// Rows group by store category first, then by store. The default sort uses the same order,
-        /// so each store's rows stay under its category.
-        /// </summary>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string> { "branch_clsno", "branch_no" };
-        }
-
         /// <summary>
         /// An empty list adds no ordering fields here.
         /// </summary>
@@ -65,87 +35,12 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             List<string> lstOrderBy = new List<string>();
             return lstOrderBy;
         }
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time = null)
-        {
-            var lstParam = new List<SqlParameter>();
-
-            // A filter parameter is added only when its key is present and its trimmed text is
-            // non-empty. A blank field therefore sets no parameter at all.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {//日期
-                DateTime? begin_time = conditions["beginDate"].ToObject<DateTime?>();
-                // If the text does not convert to a date, the start falls back to 1900-01-01
-                // 00:00, so no lower bound applies.
-                DateTime b_time = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (begin_time != null)
-                {
-                    b_time = begin_time.Value;
-                }
-                lstParam.Add(new SqlParameter("@beginDate", b_time));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {//日期
-                DateTime? end_time = conditions["endDate"].ToObject<DateTime?>();
-                DateTime e_time = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (end_time != null)
-                {
-                    // An end date of today or later is capped at the supplied time when one is
-                    // given. Otherwise the end becomes 23:59:59 of that day, so a date-only value
-                    // covers the whole day. Any time after 23:59:59 on that day is still excluded.
-                    if (DateTime.Compare(end_time.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                        e_time = time.Value;
-                    else
-                        e_time = end_time.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                }
-                lstParam.Add(new SqlParameter("@endDate", e_time));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % makes this a prefix match. For example, "01" becomes "01%" and
-                // matches every code starting with 01. The same applies to the two class filters
-                // below.
-                lstParam.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                lstParam.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                lstParam.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("divOrganizationType") && !string.IsNullOrEmpty(conditions["divOrganizationType"].ToObject<string>().Trim()))
-            {
-                // The organisation type gets no wildcard, so it is matched as given.
-                lstParam.Add(new SqlParameter("@trade_type", (conditions["divOrganizationType"].ToObject<string>().Trim())));
-            }
-
-            return lstParam;
-        }
 
         protected override string GetDefaultSort()
         {
             return "branch_clsno,branch_no";
         }
 
-
-        public override List<RptSaleAnalysisClassDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize, string sort,
-          bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time = null)
-        {
-            var r = base.Query(mapping, pageIndex, pageSize, sort, asc, conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
-            // Subtotals are kept when hasSum is missing or null. Once it is present, only "1"
-            // keeps them.
-            var hasSum = conditions.ContainsKey("hasSum") && conditions["hasSum"] != null ? conditions["hasSum"].ToObject<string>() == "1" : true;
-
-            if (!hasSum)
-            {
-                // Subtotal rows are found by the "小计" text in either key column. They are removed
-                // after paging, so a page can hold fewer rows than pageSize.
-                r.RemoveAll(t => t.branch_no != null && t.branch_no.Contains("小计"));
-                r.RemoveAll(t => t.branch_clsno != null && t.branch_clsno.Contains("小计"));
-            }
-            return r;
-        }
 
     }
 }

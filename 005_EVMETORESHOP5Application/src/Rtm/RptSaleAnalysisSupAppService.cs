@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Core.Contract;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Ef;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

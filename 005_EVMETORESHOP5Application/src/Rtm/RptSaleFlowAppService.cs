@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 销售明细
     /// </summary>
-    public class RptSaleFlowAppService : BaseGroupReportAppService<RptSaleFlowDTO>
+    public partial class RptSaleFlowAppService : BaseGroupReportAppService<RptSaleFlowDTO>
     {
         /// <summary>
         /// Grand totals for the sales lines. Each name must be a column that the shared base query
@@ -200,31 +200,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // Runs after every other parameter has been added, so it sees the complete list.
             FilterExactQueryFields(conditions, parameters);
             return parameters;
-        }
-
-        /// <summary>
-        /// Subtotals are grouped by sell_way, so sales and refunds are totalled apart.
-        /// </summary>
-        protected override List<string> GetGroupByFields()
-        {
-            //分类汇总时使用的字段
-
-            var fields = new List<string>() { "sell_way" };
-            return fields;
-
-        }
-
-        /// <summary>
-        /// Each ordering field must also be a grouping field. Adding a field here without adding it
-        /// to GetGroupByFields breaks the grouped query.
-        /// </summary>
-        protected override List<string> GetOrderByFields()
-        {
-            //分类汇总排序字段，必须是分组字段的一部分
-
-            var fields = new List<string>() { "sell_way desc" };
-
-            return fields;
         }
 
         protected override string GetDefaultSort()

@@ -16,34 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 销售明细（按关键字划分）(RptSaleFlowCustAppService)
     /// </summary>
-    public class RptSaleFlowCustAppService : BaseGroupReportAppService<RptSaleFlowCustDTO>
+    public partial class RptSaleFlowCustAppService : BaseGroupReportAppService<RptSaleFlowCustDTO>
     {
-        /// <summary>
-        /// Rows are grouped only by sell_way, so each group holds every sale of one sale type.
-        /// </summary>
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string>() { "sell_way" };
-        }
-
-        protected override List<string> GetOrderByFields()
-        {
-            // Groups are listed with the highest sell_way value first, the same direction as the
-            // default sort.
-            return new List<string>() { "sell_way desc" };
-        }
-
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            // Each key names a DTO column, and its expression gives that column's group total, so
-            // the keys must match the property names in RptSaleFlowDTO.
-            return new Dictionary<string, SumExpression> {
-                {"sale_qty",   new SumExpression("SUM(sale_qty)")},
-                {"sale_amt",   new SumExpression("SUM(sale_amt)")},
-                {"source_amt", new SumExpression("SUM(source_amt)")},
-                {"in_amt",     new SumExpression("SUM(in_amt)")},
-                {"discount_amt", new SumExpression("SUM(discount_amt)")}};
-        }
 
         /// <summary>
         /// 子类需要对应的函数覆盖

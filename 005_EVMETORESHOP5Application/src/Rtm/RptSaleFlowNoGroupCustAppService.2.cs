@@ -11,7 +11,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class RptSaleFlowNoGroupCustAppService : BaseReportAppService<RptSaleFlowCustDTO>
+    public partial class RptSaleFlowNoGroupCustAppService : BaseReportAppService<RptSaleFlowCustDTO>
     {
         /// <summary>
         /// Builds the detail query with one row per sale line. Every filter appended here needs a
@@ -368,19 +368,6 @@ FROM    t_rm_saleflow a
             //供应商显示状态
             var sqlString = string.Format(sqlFormat, whereCondition, supVisible ? "sup.sup_name" : "'****'");
             return sqlString;
-        }
-
-        protected override string GetSumSqlString()
-        {
-            // Sums the column aliases of the detail query, so renaming an alias there breaks these
-            // totals. The discount ratio is not summed.
-            return @"SUM(sale_qty) AS sale_qty, SUM(sale_amt) AS sale_amt,
-                     SUM(source_amt) AS source_amt,SUM(in_amt) AS in_amt,sum(discount_amt) as discount_amt";
-        }
-        protected override string GetDefaultSort()
-        {
-            // Refers to the oper_date alias in the select list.
-            return "oper_date";
         }
 
         protected override System.Collections.Generic.List<SqlParameter> GetParams(System.Collections.Generic.Dictionary<string, JToken> conditions, DateTime? time)

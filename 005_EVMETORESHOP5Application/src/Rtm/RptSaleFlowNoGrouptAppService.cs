@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// only when its condition key is present and non-blank, so the SQL built elsewhere must
     /// tolerate any of them being absent.
     /// </summary>
-    public class RptSaleFlowNoGrouptAppService : BaseReportAppService<RptSaleFlowDTO>
+    public partial class RptSaleFlowNoGrouptAppService : BaseReportAppService<RptSaleFlowDTO>
     {
         protected override string GetSumSqlString()
         {

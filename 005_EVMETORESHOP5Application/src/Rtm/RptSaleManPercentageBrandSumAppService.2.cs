@@ -1,4 +1,3 @@
-using MallProduct.Extension;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Ent;
@@ -17,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 	/// Per branch, salesperson and brand totals from the daily salesperson sums (side a),
 	/// left-joined to the commission deduction flow (side b) on branch, salesperson and brand.
 	/// </summary>
-	public class RptSaleManPercentageBrandSumAppService : BaseReportAppService<RptSaleManPercentageBrandSumDTO>
+	public partial class RptSaleManPercentageBrandSumAppService : BaseReportAppService<RptSaleManPercentageBrandSumDTO>
 	{
 		/// <summary>
 		/// RptSalemanProfit is read in both GetSqlString and GetSumSqlString. The SQL variant and
@@ -28,7 +27,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 		{
 			this._saleSet = new SaleSettingService();
 		}
-		private ISaleSettingService _saleSet;
 
 		protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
 		{
@@ -365,83 +363,5 @@ LEFT JOIN (
 			return finalSql;
 		}
 
-		protected override string GetDefaultSort()
-		{
-			return "branch_no";
-		}
-
-		/// <summary>
-		/// Each parameter is added once but may be referenced on both sides. It must be added under
-		/// exactly the same test that appended its clause, or the query fails for a missing
-		/// parameter.
-		/// </summary>
-		protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-		{
-			List<SqlParameter> listParam = new List<SqlParameter>();
-			if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-			{
-				DateTime? d = conditions["beginDate"].ToObject<DateTime?>();
-				DateTime begin = new DateTime(1900, 1, 1, 0, 0, 0);
-				if (d.HasValue)
-				{
-					begin = d.Value;
-				}
-				listParam.Add(new SqlParameter("@beginDate", begin));
-			}
-			if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-			{
-				DateTime? d = conditions["endDate"].ToObject<DateTime?>();
-				DateTime end = new DateTime(9999, 1, 1, 0, 0, 0);
-				if (d.HasValue)
-				{
-					if (DateTime.Compare(d.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-					{
-						end = time.Value;
-					}
-					else
-					{
-						end = d.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-					}
-				}
-				listParam.Add(new SqlParameter("@endDate", end));
-			}
-			if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-			{
-				listParam.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-			}
-			if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
-			{
-				listParam.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
-			}
-			if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-			{
-				listParam.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-			}
-			if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-			{
-				listParam.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-			}
-			if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-			{
-				listParam.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-			}
-			return listParam;
-		}
-
-		/// <summary>
-		/// profit_amt is summed only when the profit setting is on, since only that SQL variant has
-		/// the column. profit_rate and rate are never summed.
-		/// </summary>
-		protected override string GetSumSqlString()
-		{
-			if (_saleSet.RptSalemanProfit() == 1)
-			{
-				return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(profit_amt) AS profit_amt,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) AS break_amt";
-			}
-			else
-			{
-				return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) AS break_amt";
-			}
-		}
 	}
 }

@@ -12,18 +12,13 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Per-brand commission report. Profit totals are included only when the sales setting allows
     /// it.
     /// </summary>
-    public class RptSaleManPercentageBrandSumAppService : BaseReportAppService<RptSaleManPercentageBrandSumDTO>
+    public partial class RptSaleManPercentageBrandSumAppService : BaseReportAppService<RptSaleManPercentageBrandSumDTO>
     {
         /// <summary>
         /// Created in the constructor. Each call to GetSumSqlString reads the setting again, so a
         /// changed setting applies to the next query.
         /// </summary>
         private ISaleSettingService _saleSet;//销售参数
-
-        public RptSaleManPercentageBrandSumAppService()
-        {
-            _saleSet = new SaleSettingService();
-        }
 
         protected override string GetDefaultSort()
         {
@@ -123,66 +118,4 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
     }
 
-    /// <summary>
-    /// Row for the brand report. rate and profit_rate are not in the totals list, so they stay null
-    /// in the totals row.
-    /// </summary>
-    public class RptSaleManPercentageBrandSumDTO : BaseReportDTO
-    {
-		public String 	branch_no{
-            get;
-            set;
-        }
-        public String branch_name
-        {
-            get;
-            set;
-        }
-
-        public String 	sale_man{
-            get;
-            set;
-        }
-        public String sale_name
-        {
-            get;
-            set;
-        }
-        public String	item_brand	{
-            get;
-            set;
-        }
-        public String 	item_brandname{
-            get;
-            set;
-        }
-        public Decimal? 	sale_qty{
-            get;
-            set;
-        }
-        public Decimal? 	sale_money{
-            get;
-            set;
-        }
-        public Decimal? 	dpfm_amt{
-            get;
-            set;
-        }
-         public Decimal? 	rate{
-            get;
-            set;
-        }
-         public Decimal? 	profit_amt{
-            get;
-            set;
-        }
-         public Decimal? 	profit_rate{
-            get;
-            set;
-        }
-        public Decimal? send_qty { get; set; }
-        public Decimal? return_qty { get; set; }
-        public Decimal? deduct_qty { get; set; }
-        public Decimal? break_amt { get; set; }
-    }
 }

@@ -14,17 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 业务员提成按类别汇总报表
     /// </summary>
-    public class RptSaleManPercentageClassSumAppService : Core.BaseReportAppService<RptSaleManPercentageClassSumDTO>
+    public partial class RptSaleManPercentageClassSumAppService : Core.BaseReportAppService<RptSaleManPercentageClassSumDTO>
     {
-        /// <summary>
-        /// 系统设置
-        /// </summary>
-        private ISaleSettingService _saleSet;
-
-        public RptSaleManPercentageClassSumAppService()
-        {
-            _saleSet = new SaleSettingService();
-        }
 
         /// <summary>
         /// 获取sql语句
@@ -407,84 +398,5 @@ LEFT JOIN (
             return "branch_no";
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> sp = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // A beginDate that reads as null still sends @beginDate with the low default
-                // below, because the SQL already refers to it.
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime tmpBeginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    tmpBeginDate = beginDate.Value;
-                }
-                sp.Add(new SqlParameter("@beginDate", tmpBeginDate));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime tmpEndDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // An end date of today or later uses the supplied time when there is one. Any
-                    // other day runs to 23:59:59 of that day. A null end date sends the fallback
-                    // set above.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        tmpEndDate = time.Value;
-                    }
-                    else
-                    {
-                        tmpEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                sp.Add(new SqlParameter("@endDate", tmpEndDate));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % turns each LIKE into a prefix match, so "01" also matches "0102".
-                sp.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
-            {
-                sp.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sp.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                sp.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sp.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            return sp;
-        }
-
-        protected override string GetSumSqlString()
-        {
-            if (_saleSet.RptSalemanProfit() == 1)
-            {
-                // rate and profit_rate are left out because a total of row ratios is not a ratio.
-                // profit_amt appears only when the profit SQL was built.
-                return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(profit_amt) AS profit_amt,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) AS break_amt";
-            }
-            else
-            {
-                return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) AS break_amt";
-            }
-        }
     }
 }

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Per-class commission report. The filters match the brand report, and profit totals depend on
     /// the same setting.
     /// </summary>
-    public class RptSaleManPercentageClassSumAppService : BaseReportAppService<RptSaleManPercentageClassSumDTO>
+    public partial class RptSaleManPercentageClassSumAppService : BaseReportAppService<RptSaleManPercentageClassSumDTO>
     {
         /// <summary>
         /// Read on every totals query, so a changed setting applies to the next query without a
@@ -23,11 +23,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         public RptSaleManPercentageClassSumAppService()
         {
             _saleSet = new SaleSettingService();
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
         }
 
         /// <summary>
@@ -123,66 +118,4 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
     }
 
-    /// <summary>
-    /// Class report row. rate and profit_rate are not summed, so they are null in the totals row.
-    /// </summary>
-    public class RptSaleManPercentageClassSumDTO : BaseReportDTO
-    {
-		public String 	branch_no	{
-            get;
-            set;
-        }
-        public String branch_name
-        {
-            get;
-            set;
-        }
-
-        public String 	sale_man{
-            get;
-            set;
-        }
-        public String sale_name
-        {
-            get;
-            set;
-        }
-        public String 	item_clsno{
-            get;
-            set;
-        }
-        public String 	item_clsname {
-            get;
-            set;
-        }
-        public Decimal? 	sale_qty	{
-            get;
-            set;
-        }
-        public Decimal? 	sale_money{
-            get;
-            set;
-        }
-        public Decimal? 	dpfm_amt {
-            get;
-            set;
-        }
-         public Decimal? 	rate {
-            get;
-            set;
-        }
-         public Decimal? 	profit_amt{
-            get;
-            set;
-        }
-         public Decimal? 	profit_rate{
-            get;
-            set;
-        }
-        public Decimal? send_qty { get; set; }
-        public Decimal? return_qty { get; set; }
-        public Decimal? deduct_qty { get; set; }
-        public Decimal? break_amt { get; set; }
-
-    }
 }

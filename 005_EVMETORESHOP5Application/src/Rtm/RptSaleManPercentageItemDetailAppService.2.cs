@@ -15,9 +15,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// GetSqlString and GetParams test the same condition keys in the same way. A filter added to
     /// one must be added to the other, or the query names a parameter that is never supplied.
     /// </summary>
-    public class RptSaleManPercentageItemDetailAppService : BaseReportAppService<RptSaleManPercentageItemDetailDTO>
+    public partial class RptSaleManPercentageItemDetailAppService : BaseReportAppService<RptSaleManPercentageItemDetailDTO>
     {
-        private ISaleSettingService _saleSet;
         /// <summary>
         /// RptSaleManPercentageItemDetailAppService
         /// </summary>
@@ -393,96 +392,6 @@ LEFT JOIN (
         {
             // Must name a column the query returns.
             return "branch_no";
-        }
-
-        /// <summary>
-        /// 获取SQL参数
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            // Parameter names and their conditions mirror GetSqlString. Only parameters whose
-            // filter appears in the SQL are added.
-            var prams = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                var beginDat = new DateTime(1900, 1, 1, 0, 0, 0);
-                // If the value yields no date, the fallback start is kept.
-                if (beginDate.HasValue)
-                {
-                    beginDat = (DateTime)beginDate;
-                }
-                prams.Add(new SqlParameter("@beginDate", beginDat));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                var endDa = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // An end date of today or later, with a time supplied, is cut at that time. An
-                    // earlier end date is extended to 23:59:59, so the <= filter includes its
-                    // whole day.
-                    if (System.DateTime.Compare((DateTime)endDate, DateTime.Now.Date) >= 0 && time.HasValue)//搜索时间大于等于当天
-                    {
-                        endDa = (DateTime)time;
-                    }
-                    else
-                    {
-                        endDa = ((DateTime)endDate).AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-
-                }
-
-                prams.Add(new SqlParameter("@endDate", endDa));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing "%" turns the LIKE in GetSqlString into a prefix match.
-                prams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
-            {
-                prams.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                prams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                prams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            //明细中
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                prams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            return prams;
-        }
-
-        /// <summary>
-        /// GetSumSqlString
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // Mirrors the setting in GetSqlString: profit_amt is summed only when the query
-            // returns it. Ratios (rate, profit_rate) are not summed.
-            if (_saleSet.RptSalemanProfit() == 1)
-            {
-                return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(profit_amt) AS profit_amt,SUM(send_qty) AS send_qty,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) AS break_amt";
-            }
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(send_qty) AS send_qty,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) AS break_amt";
         }
 
     }

@@ -12,21 +12,12 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Per-product commission report. It uses the same filters as the other reports and includes
     /// profit totals only when the setting allows it.
     /// </summary>
-    public class RptSaleManPercentageItemDetailAppService : BaseReportAppService<RptSaleManPercentageItemDetailDTO>
+    public partial class RptSaleManPercentageItemDetailAppService : BaseReportAppService<RptSaleManPercentageItemDetailDTO>
     {
         /// <summary>
         /// Read again on each totals query, so the profit columns follow the current setting.
         /// </summary>
         private ISaleSettingService _saleSet;//销售参数
-
-        public RptSaleManPercentageItemDetailAppService()
-        {
-            _saleSet = new SaleSettingService();
-        }
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
 
         /// <summary>
         /// Blank or missing conditions add no parameter. The item_no filter is a prefix match, so
@@ -120,75 +111,4 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
     }
 
-    /// <summary>
-    /// Product report row. rate and profit_rate are not in the totals list and stay null in the
-    /// totals row.
-    /// </summary>
-    public class RptSaleManPercentageItemDetailDTO : BaseReportDTO
-    {
-		public String branch_no
-        {
-            get;
-            set;   
-        }
-        public String branch_name
-        {
-            get;
-            set;
-        }
-
-        public String sale_man
-        {
-            get;
-            set;
-        }
-        public String sale_name
-        {
-            get;
-            set;
-        }
-        public String	item_no	{
-            get;
-            set;
-        }
-        public String item_name
-        {
-            get;
-            set;
-        }
-        public Decimal? sale_qty
-        {
-            get;
-            set;
-        }
-        public Decimal? sale_money
-        {
-            get;
-            set;
-        }
-        public Decimal? dpfm_amt
-        {
-            get;
-            set;
-        }
-         public Decimal? rate
-        {
-            get;
-            set;
-        }
-         public Decimal? profit_amt
-        {
-            get;
-            set;
-        }
-         public Decimal? profit_rate
-        {
-            get;
-            set;
-        }
-        public Decimal? send_qty { get; set; }
-        public Decimal? return_qty { get; set; }
-        public Decimal? deduct_qty { get; set; }
-        public Decimal? break_amt { get; set; }
-    }
 }

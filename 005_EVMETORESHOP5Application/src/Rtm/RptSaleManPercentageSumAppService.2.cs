@@ -12,9 +12,8 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 /*业务员提成汇总表APP服务*/
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class RptSaleManPercentageSumAppService : BaseReportAppService<RptSaleManPercentageSumDTO>
+    public partial class RptSaleManPercentageSumAppService : BaseReportAppService<RptSaleManPercentageSumDTO>
     {
-        private ISaleSettingService _saleSet;
 
         public RptSaleManPercentageSumAppService()
         {
@@ -375,106 +374,6 @@ LEFT JOIN (
             return "branch_no";
         }
 
-        /// <summary>
-        /// 获取检索参数
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <param name="time"></param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            // Each check mirrors GetSqlString, so a parameter exists exactly when its placeholder
-            // is in the SQL.
-            List<SqlParameter> parm = new List<SqlParameter>();
-
-            /*添加参数*/
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // If the text does not convert to a date value, the lower bound falls back to
-                // 1900-01-01 so @beginDate is still bound.
-                DateTime? begin = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime dbegin = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (begin.HasValue)
-                {
-                    dbegin = begin.Value;
-                }
-                parm.Add(new SqlParameter("@beginDate", dbegin));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? end = conditions["endDate"].ToObject<DateTime?>();
-                // Far-future fallback, used when the end text yields no date, so @endDate is
-                // always bound.
-                DateTime dend = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (end.HasValue)
-                {
-                    // An end date of today or later is capped at the supplied time. Otherwise a
-                    // date with midnight time is stretched to 23:59:59 of that day so the whole
-                    // day is included.
-                    if (DateTime.Compare(end.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        dend = time.Value;
-                    }
-                    else
-                    {
-                        dend = end.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                parm.Add(new SqlParameter("@endDate", dend));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The value is trimmed, and the trailing "%" turns the LIKE in GetSqlString into a
-                // prefix match.
-                parm.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
-            {
-                parm.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parm.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                parm.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parm.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            return parm;
-        }
-
-        /// <summary>
-        /// 获取汇总Sql
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // Must use the same switch as GetSqlString. SUM(profit_amt) against the variant
-            // without that column would fail. Ratios (rate, profit_rate) are not summed because
-            // they don't add.
-            if (_saleSet.RptSalemanProfit() == 1)
-            {
-                // Every alias here is a column of the profit variant. Totals cover the rows left
-                // after all three filters.
-                return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(profit_amt) AS profit_amt,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) as break_amt";
-            }
-            else
-            {
-                // The same as above without profit_amt. deduct_qty may hold NULLs in this variant;
-                // SUM skips them.
-                return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt,SUM(send_qty) AS send_qty,SUM(return_qty) as return_qty,SUM(deduct_qty) as deduct_qty,SUM(break_amt) as break_amt";
-            }
-        }
     }
 
     /*报表DTO*/

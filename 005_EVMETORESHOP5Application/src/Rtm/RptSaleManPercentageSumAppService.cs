@@ -12,22 +12,12 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Per-staff commission percentage report. It adds an item_no filter and send, return, deduct
     /// and break totals, and includes profit totals only when the setting allows it.
     /// </summary>
-    public class RptSaleManPercentageSumAppService : BaseReportAppService<RptSaleManPercentageSumDTO>
+    public partial class RptSaleManPercentageSumAppService : BaseReportAppService<RptSaleManPercentageSumDTO>
     {
         /// <summary>
         /// Read on each totals query, so a changed setting takes effect on the next one.
         /// </summary>
         private ISaleSettingService _saleSet;//销售参数
-
-        public RptSaleManPercentageSumAppService()
-        {
-            _saleSet = new SaleSettingService();
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
 
         /// <summary>
         /// Only trimmed, non-blank conditions become parameters. Text values get a trailing "%" for
@@ -121,66 +111,4 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
     }
 
-    /// <summary>
-    /// Staff percentage report row. rate and profit_rate are not totalled, so they are null in the
-    /// totals row.
-    /// </summary>
-    public class RptSaleManPercentageSumDTO : BaseReportDTO
-    {
-		public String branch_no
-        {
-            get;
-            set;   
-        }
-        public String branch_name
-        {
-            get;
-            set;
-        }
-
-        public String sale_man
-        {
-            get;
-            set;
-        }
-        public String sale_name
-        {
-            get;
-            set;
-        }
-        public Decimal? sale_qty
-        {
-            get;
-            set;
-        }
-        public Decimal? sale_money
-        {
-            get;
-            set;
-        }
-        public Decimal? dpfm_amt
-        {
-            get;
-            set;
-        }
-         public Decimal? rate
-        {
-            get;
-            set;
-        }
-         public Decimal? profit_amt
-        {
-            get;
-            set;
-        }
-         public Decimal? profit_rate
-        {
-            get;
-            set;
-        }
-        public Decimal? send_qty { get; set; }
-        public Decimal? return_qty { get; set; }
-        public Decimal? deduct_qty { get; set; }
-        public Decimal? break_amt { get; set; }
-    }
 }

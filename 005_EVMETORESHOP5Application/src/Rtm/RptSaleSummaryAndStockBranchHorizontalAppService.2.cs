@@ -17,19 +17,8 @@ using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class RptSaleSummaryAndStockBranchHorizontalAppService : BaseGridAppService
+    public partial class RptSaleSummaryAndStockBranchHorizontalAppService : BaseGridAppService
     {
-        public RptSaleSummaryAndStockBranchHorizontalAppService()
-        {
-            _queryDayRange = this.SysSettingSrv.ReportQueryDayRange();
-        }
-
-        private int _queryDayRange;
-
-        public int QueryDayRange
-        {
-            get { return _queryDayRange; }
-        }
 
         private List<t_sys_grid_column_setting> GetFixedColumns(string CurrentOperId)
         {
@@ -458,94 +447,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 }
             }
             return list;
-        }
-
-        public List<t_sys_grid_column_setting[]> GetHorizontalColumns(Dictionary<string, JToken> conditions)
-        {
-            string currentOperId = conditions.ContainsKey("CurrentOperId") ? conditions["CurrentOperId"].ToString() : "";
-            string CurrentBranchNo = conditions.ContainsKey("CurrentBranchNo") ? conditions["CurrentBranchNo"].ToString() : "";
-            string CurrentBranchTradeType = conditions.ContainsKey("CurrentBranchTradeType") ? conditions["CurrentBranchTradeType"].ToString() : "";
-            var IsAreaLogin = conditions.ContainsKey("IsAreaLogin") ? conditions["IsAreaLogin"].Get<bool>(false) : false;
-            var CurrentAreaNo = conditions.ContainsKey("CurrentAreaNo") ? conditions["CurrentAreaNo"].ToString() : "";
-            List<t_sys_grid_column_setting> fixedColumns = this.GetFixedColumns(currentOperId);
-            string grantByBranch = GrantByBranch("", "branch_no", conditions, currentOperId, CurrentBranchNo, CurrentBranchTradeType, IsAreaLogin, CurrentAreaNo);
-            string strSQL = @"SELECT distinct branch_no,branch_name
-					                FROM t_bd_branch_info
-					                WHERE branch_no IN (
-						                SELECT branch_no FROM t_rm_daysum
-					                ) {0}
-					                order by branch_no";
-            strSQL = string.Format(strSQL, grantByBranch);
-
-            List<t_sys_grid_column_setting> list = new List<t_sys_grid_column_setting>();
-            var tab = Repository.Database.SqlQueryForDatatable(strSQL, CommandType.Text);
-            if (tab.Rows.Count > 0)//有门店数据
-            {
-                var isShowEmpty = ConfigManager.GetDBConfig<int>("RptQty_IsZero_ShowEmpty", 0) == 1;
-                var fixednames = fixedColumns.Select(c => { return c.field; }).ToList<string>();
-                int orderIndex = 10;
-                foreach (var drw in tab.Select())
-                {
-                    var col_name = drw["branch_name"].ToString().Trim();
-                    var pre = "bc_";//branch column
-                    if (fixednames.IndexOf(col_name.ToLower()) == -1)
-                    {
-                        var _col = new t_sys_grid_column_setting()
-                        {
-                            flag = "RptSaleSummaryAndStockBranchHorizontal",
-                            field = pre + orderIndex,
-                            title = col_name,
-                            width = 120,
-                            align = "center",
-                            halign = "center",
-                            formatter = isShowEmpty ? "strBoldForQtyZeroShowEmpty" : "strBold",
-                            editable = "0",
-                            editor = "",
-                            sortable = "0",
-                            hidden = "0",
-                            checkbox = "0",
-                            isPrint = "1",
-                            styler = "",
-                            orderIndex = orderIndex,
-                            operId = "alias"
-                        };
-                        orderIndex++;
-                        list.Add(_col);
-                    }
-                }
-            }
-            else//没有门店数据
-            {
-                int orderIndex = 10;
-                list.Add(new t_sys_grid_column_setting()
-                {
-                    flag = "RptSaleSummaryAndStockBranchHorizontal",
-                    field = "bc_" + orderIndex,
-                    title = "无销售门店",
-                    width = 120,
-                    align = "center",
-                    halign = "center",
-                    formatter = "strBold",
-                    editable = "0",
-                    editor = "",
-                    sortable = "0",
-                    hidden = "0",
-                    checkbox = "0",
-                    isPrint = "1",
-                    styler = "",
-                    orderIndex = orderIndex,
-                    operId = "alias"
-                });
-            }
-            //把列数目赋给colspan,以便合并列单元格。
-            fixedColumns[10].colspan = list.Count;
-            fixedColumns[10].width = list.Count * 120;
-            List<t_sys_grid_column_setting[]> ret = new List<t_sys_grid_column_setting[]>()
-            { 
-                {fixedColumns.ToArray()},   
-                {list.ToArray()}   
-            };
-            return ret;
         }
 
         public virtual DataTable Query(Dictionary<string, JToken> conditions, bool isExport = false)

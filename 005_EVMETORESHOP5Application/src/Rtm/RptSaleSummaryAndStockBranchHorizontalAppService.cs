@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 销售进销存（金额）水平表(门店排行)
     /// </summary>
-    public class RptSaleSummaryAndStockBranchHorizontalAppService : BaseGridAppService
+    public partial class RptSaleSummaryAndStockBranchHorizontalAppService : BaseGridAppService
     {
         private int _queryDayRange;
         public RptSaleSummaryAndStockBranchHorizontalAppService()

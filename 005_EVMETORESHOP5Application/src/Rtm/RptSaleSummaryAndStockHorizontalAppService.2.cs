@@ -20,22 +20,8 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class RptSaleSummaryAndStockHorizontalAppService : BaseGridAppService
+    public partial class RptSaleSummaryAndStockHorizontalAppService : BaseGridAppService
     {
-        private int _queryDayRange;
-
-		public RptSaleSummaryAndStockHorizontalAppService()
-		{
-			_queryDayRange = SysSettingSrv.ReportQueryDayRange();
-		}
-
-        public int QueryDayRange
-        {
-            get
-            {
-                return _queryDayRange;
-            }
-        }
 
         //2018/1/5增加根据传入参数重置动态列属性
         private List<t_sys_grid_column_setting> GetFixedColumns(string CurrentOperId)
@@ -90,90 +76,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
             return fixedColumns;
         }
-
-		//獲取表格列
-		public List<t_sys_grid_column_setting[]> GetHorizontalColumns(string CurrentOperId)
-		{
-			var fixedColumns = GetFixedColumns(CurrentOperId);
-
-			string sql = @"SELECT distinct barcode.size_id,isnull(size.size_name,'未定义') size_name,isnull(sort_no,0) sort_no
-										FROM dbo.t_bd_item_barcode barcode
-										left join t_bd_size_code size on barcode.size_id = size.size_id
-										WHERE exists ( SELECT * FROM t_rm_daysum where barcode.item_barcode = t_rm_daysum.item_barcode )
-										order by isnull(sort_no,0),barcode.size_id";
-
-			//分别保存销售的子码头字段和所有头字段
-			List<t_sys_grid_column_setting> barcodeSalesFieldList = new List<t_sys_grid_column_setting>();
-			List<t_sys_grid_column_setting> barcodeSalesHeadFieldList = new List<t_sys_grid_column_setting>();
-			List<t_sys_grid_column_setting> barcodeStocksHeadFieldList = new List<t_sys_grid_column_setting>();
-
-			DataTable dtBarcodes = this.Repository.Database.SqlQueryForDatatable(sql);
-
-			bool isQtyZero = ConfigManager.GetDBConfig<int>("RptQty_IsZero_ShowEmpty",0) == 1;
-
-			if (dtBarcodes.Rows.Count > 0)
-			{
-				//保存固定列的列名
-				var fixedFields = fixedColumns.Select(c => c.field).ToList();
-
-				int fieldIndex = 9;
-
-				//销售数量
-				foreach (DataRow row in dtBarcodes.Select())
-				{
-					var sizeName = row["size_name"].ToString().Trim();//尺码名称
-					string currentBarcodeFieldName = "bc_";//销售数量字段
-
-					if(fixedFields.IndexOf(sizeName.ToLower())==-1){
-						//尺码名称不和固定列重复时才添加
-						//销售子码可以按照正常的字段名bc_{{0}}显示，但如果和固定字段重复，如尺码叫branch_no，那么就会发生覆盖，所以这里要臃肿地处理下
-						var field = new t_sys_grid_column_setting() { flag = "RptSaleSummaryAndStockHorizontal", field = currentBarcodeFieldName + fieldIndex, title = sizeName, width = 50, align = "center", halign = "center", formatter = isQtyZero?"qtyiszeroshowempty":"qty", editable = "0", editor = "", sortable = "0", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = fieldIndex,  operId = "sale" };
-						fieldIndex++;
-						barcodeSalesFieldList.Add(field);
-						barcodeSalesHeadFieldList.Add(field);
-					}
-				}
-
-				//库存数量
-				foreach (DataRow row in dtBarcodes.Select())
-				{
-					var sizeName = row["size_name"].ToString().Trim();//尺码名称
-					string currentBarcodeFieldName = "dc_";//库存数量字段
-
-					if (fixedFields.IndexOf(sizeName.ToLower()) == -1)
-					{
-						//尺码名称不和固定列重复时才添加
-						//销售子码可以按照正常的字段名bc_{{0}}显示，但如果和固定字段重复，如尺码叫branch_no，那么就会发生覆盖，所以这里要臃肿地处理下
-						var field = new t_sys_grid_column_setting() { flag = "RptSaleSummaryAndStockHorizontal", field = currentBarcodeFieldName + fieldIndex, title = sizeName, width = 50, align = "center", halign = "center", formatter = isQtyZero ? "qtyiszeroshowempty" : "qty", editable = "0", editor = "", sortable = "0", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = fieldIndex, operId = "stock" };
-						fieldIndex++;
-						barcodeSalesHeadFieldList.Add(field);
-						barcodeStocksHeadFieldList.Add(field);
-					}
-				}
-			}
-			else
-			{
-				//如果没有子码数量，则显示“无销售子码”
-				int fieldIndex = 10;
-				//销售数量
-				barcodeSalesHeadFieldList.Add(new t_sys_grid_column_setting() { flag = "RptSaleSummaryAndStockHorizontal", field = "bc_" + fieldIndex, title = "无销售子码", width = 50, align = "center", halign = "center", formatter = isQtyZero ? "qtyiszeroshowempty" : "qty", editable = "0", editor = "", sortable = "0", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = fieldIndex, operId = "sale" });
-				barcodeSalesFieldList.Add(barcodeSalesHeadFieldList[0]);
-				fieldIndex++;
-
-				//库存数量
-				barcodeSalesHeadFieldList.Add(new t_sys_grid_column_setting() { flag = "RptSaleSummaryAndStockHorizontal", field = "dc_" + fieldIndex, title = "无销售子码", width = 50, align = "center", halign = "center", formatter = isQtyZero ? "qtyiszeroshowempty" : "qty", editable = "0", editor = "", sortable = "0", hidden = "0", checkbox = "0", isPrint = "1", styler = "", orderIndex = fieldIndex, operId = "stock" });
-				barcodeStocksHeadFieldList.Add(barcodeSalesHeadFieldList[1]);
-			}
-
-			fixedColumns[9].colspan = barcodeSalesFieldList.Count;
-			fixedColumns[9].width = barcodeSalesFieldList.Count * 50;
-			fixedColumns[10].colspan = barcodeStocksHeadFieldList.Count;
-			fixedColumns[10].width = barcodeStocksHeadFieldList.Count * 50;
-
-			List<t_sys_grid_column_setting[]> rows = new List<t_sys_grid_column_setting[]>() { fixedColumns.ToArray(), barcodeSalesHeadFieldList.ToArray() };
-
-			return rows;
-		}
 
 
 

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// 销售进销存（金额）水平表
     /// </summary>
-    public class RptSaleSummaryAndStockHorizontalAppService : BaseGridAppService
+    public partial class RptSaleSummaryAndStockHorizontalAppService : BaseGridAppService
     {
         private int _queryDayRange;
         public RptSaleSummaryAndStockHorizontalAppService()

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Helper;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
@@ -211,20 +210,5 @@ GROUP BY br.branch_no,br.branch_name,a.sale_man,sm.sale_name,b.item_clsno,cls.it
             // result.
             return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt";
         }
-    }
-    /// <summary>
-    /// Property names match the query's column aliases.
-    /// </summary>
-    public class RptSalemanCommissionsClassDTO : BaseReportDTO
-    {
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public string sale_man { get; set; }
-        public string sale_name { get; set; }
-        public string item_clsno { get; set; }
-        public string item_clsname { get; set; }
-        public Decimal? sale_qty { get; set; }
-        public Decimal? sale_money { get; set; }
-        public Decimal? dpfm_amt { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Helper;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
@@ -203,18 +202,5 @@ GROUP BY br.branch_no,a.sale_man,sm.sale_name,br.branch_name";
             // The aliases must match the query's output columns.
             return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt";
         }
-    }
-    /// <summary>
-    /// Property names match the query's column aliases.
-    /// </summary>
-    public class RptSalemanCommissionsClassSumDTO : BaseReportDTO
-    {
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public string sale_man { get; set; }
-        public string sale_name { get; set; }
-        public Decimal? sale_qty { get; set; }
-        public Decimal? sale_money { get; set; }
-        public Decimal? dpfm_amt { get; set; }
     }
 }

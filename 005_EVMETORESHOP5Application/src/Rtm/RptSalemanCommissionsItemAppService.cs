@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Helper;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
@@ -249,28 +248,5 @@ GROUP BY b.branch_no ,
             // The aliases must match the query's output columns.
             return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt";
         }
-    }
-    /// <summary>
-    /// Property names match the query's column aliases. dpfm_type holds the ratio or amount label,
-    /// not the raw code.
-    /// </summary>
-    public class RptSalemanCommissionsItemDTO : BaseReportDTO
-    {
-        public string branch_no { get; set; }
-        public string branch_name { get; set; }
-        public string sale_man { get; set; }
-        public string sale_name { get; set; }
-        public string item_clsno { get; set; }
-        public string item_clsname { get; set; }
-        public string item_no { get; set; }
-        public string item_name { get; set; }
-        public Decimal? sale_price { get; set; }
-        public Decimal? sale_qty { get; set; }
-        public Decimal? sale_money { get; set; }
-        public Decimal? dpfm_amt { get; set; }
-        public Decimal? rate { get; set; }
-        public string dpfm_type { get; set; }
-        public string item_brand { get; set; }
-        public string item_brandname { get; set; }
     }
 }

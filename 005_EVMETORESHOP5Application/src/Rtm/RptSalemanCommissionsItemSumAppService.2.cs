@@ -1,4 +1,3 @@
-using MallProduct.Extension;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Ent;
@@ -17,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 	/// Totals per branch and salesperson from the raw sale flow: net quantity, net money and
 	/// commission. Returns count negative.
 	/// </summary>
-	public class RptSalemanCommissionsItemSumAppService : BaseReportAppService<RptSalemanCommissionsItemSumDTO>
+	public partial class RptSalemanCommissionsItemSumAppService : BaseReportAppService<RptSalemanCommissionsItemSumDTO>
 	{
 		protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
 		{
@@ -154,77 +153,10 @@ GROUP BY b.branch_no ,
 			return finalSql;
 		}
 
-		protected override string GetDefaultSort()
-		{
-			return "branch_no";
-		}
-
-		protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-		{
-			List<SqlParameter> listParam = new List<SqlParameter>();
-			if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-			{
-				DateTime? d = conditions["beginDate"].ToObject<DateTime?>();
-				DateTime begin = new DateTime(1900, 1, 1, 0, 0, 0);
-				if (d.HasValue)
-				{
-					begin = d.Value;
-				}
-				listParam.Add(new SqlParameter("@beginDate", begin));
-			}
-			if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-			{
-				DateTime? d = conditions["endDate"].ToObject<DateTime?>();
-				DateTime end = new DateTime(9999, 1, 1, 0, 0, 0);
-				if (d.HasValue)
-				{
-					// When the end date is today or later and a time is passed, the cut-off is
-					// that time. Otherwise it is 23:59:59 on the end date, so the whole day is
-					// counted.
-					if (DateTime.Compare(d.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-					{
-						end = time.Value;
-					}
-					else
-					{
-						end = d.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-					}
-				}
-				listParam.Add(new SqlParameter("@endDate", end));
-			}
-			if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-			{
-				// The trailing % makes every text filter a prefix match, e.g. "01" also matches
-				// "0102".
-				listParam.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-			}
-			if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
-			{
-				listParam.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
-			}
-			if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-			{
-				listParam.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-			}
-			if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-			{
-				listParam.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-			}
-			return listParam;
-		}
-
-		/// <summary>
-		/// Footer totals. The names must match the column aliases of the SELECT.
-		/// </summary>
-		protected override string GetSumSqlString()
-		{
-			return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(dpfm_amt) AS dpfm_amt";
-		}
 	}
 
-	public class RptSalemanCommissionsItemSumDTO : BaseReportDTO
+	public partial class RptSalemanCommissionsItemSumDTO : BaseReportDTO
 	{
-		public string branch_no { get; set; }
 
 		/// <summary>
 		/// 网点名称

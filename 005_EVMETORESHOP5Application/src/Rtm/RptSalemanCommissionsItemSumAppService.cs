@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// Report service for per-staff sales totals. Sorting, paging and execution come from the base
     /// class; this class supplies only the default sort, the SQL parameters and the total columns.
     /// </summary>
-    public class RptSalemanCommissionsItemSumAppService : BaseReportAppService<RptSalemanCommissionsItemSumDTO>
+    public partial class RptSalemanCommissionsItemSumAppService : BaseReportAppService<RptSalemanCommissionsItemSumDTO>
     {
         protected override string GetDefaultSort()
         {
@@ -104,43 +104,13 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// <summary>
     /// One row per store and staff member. Its property names must match the SQL column aliases.
     /// </summary>
-    public class RptSalemanCommissionsItemSumDTO : BaseReportDTO
+    public partial class RptSalemanCommissionsItemSumDTO : BaseReportDTO
     {
 		public String branch_no
         {
             get;
             set;   
         }
-        public String branch_name
-        {
-            get;
-            set;
-        }
 
-        public String sale_man
-        {
-            get;
-            set;
-        }
-        public String sale_name
-        {
-            get;
-            set;
-        }
-        public Decimal? sale_qty
-        {
-            get;
-            set;
-        }
-        public Decimal? sale_money
-        {
-            get;
-            set;
-        }
-        public Decimal? dpfm_amt
-        {
-            get;
-            set;
-        }
     }
 }

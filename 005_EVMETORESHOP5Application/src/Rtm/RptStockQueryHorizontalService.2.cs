@@ -1,4 +1,3 @@
-using EVMETOR.COMMON;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -8,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.Rtm.Contract;
 using EVMETOR.ESHOP5.Domain.Rtm.Entity;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.Queries;
-using EVMETOR.ESHOP5.Infrastructure.Extensions;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
@@ -23,11 +21,9 @@ using System.IO;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
-    public class RptStockQueryHorizontalService : BaseGridAppService
+    public partial class RptStockQueryHorizontalService : BaseGridAppService
     {
         int _queryDayRange = 0;
-        IOperGrantService _grantSrv;
-        protected ISysSettingService _sysSetSrv;
         public RptStockQueryHorizontalService()
             : base()
         {

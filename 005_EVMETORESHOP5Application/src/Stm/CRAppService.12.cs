@@ -6,15 +6,12 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.Common.Utilitys;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.EF;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Common.Messages;
-using EVMETOR.ESHOP5.Common.Constant;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
@@ -180,8 +177,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return items;
         }
 
-        public void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-        }
     }
 }

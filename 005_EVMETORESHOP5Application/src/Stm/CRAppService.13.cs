@@ -42,44 +42,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return innerItems;
         }
         /// <summary>
-        /// 获取第一个匹配的商品
-        /// </summary>
-        /// <param name="itemNo">商品主码</param>
-        /// <param name="items">商品</param>
-        /// <returns>商品，如果不存在则返回null</returns>
-        protected InnerItemInfo GetFirstItem(string itemNo, List<InnerItemInfo> items)
-        {
-            // Codes are tried in a fixed order: main number, sub number, supplier code, remark
-            // code, then barcode. A code that matches one item's main number and another item's
-            // barcode returns the main-number match. Both sides are trimmed first.
-            var item = items.FirstOrDefault(p => p.item_no != null && p.item_no.Trim() == itemNo.Trim());
-            if (item != null)
-            {
-                return item;
-            }
-            item = items.FirstOrDefault(p => p.item_subno != null && p.item_subno.Trim() == itemNo.Trim());
-            if (item != null)
-            {
-                return item;
-            }
-            item = items.FirstOrDefault(p => p.item_supcust != null && p.item_supcust.Trim() == itemNo.Trim());
-            if (item != null)
-            {
-                return item;
-            }
-            item = items.FirstOrDefault(p => p.item_rem != null && p.item_rem.Trim() == itemNo.Trim());
-            if (item != null)
-            {
-                return item;
-            }
-            item = items.FirstOrDefault(p => p.item_barcode != null && p.item_barcode.Trim() == itemNo.Trim());
-            if (item != null)
-            {
-                return item;
-            }
-            return null;
-        }
-        /// <summary>
         /// 根据串码获取明细数据
         /// </summary>
         /// <param name="stockNo">调出仓</param>

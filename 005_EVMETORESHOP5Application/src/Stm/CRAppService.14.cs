@@ -1,17 +1,8 @@
 using JALVINO.Mall.Service;
-using JALVINO.Mall.Service.Entity;
-using JALVINO.Mall.Service.OrderService.Model;
-using JALVINO.Mall.Service.OrderService.Service;
-using JALVINO.Mall.Service.ProductService.Model;
-using JALVINO.Mall.Service.ProductService.Service;
-using JALVINO.Mall.Service.UserService.Model;
-using JALVINO.Mall.Service.UserService.Service;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.EntityFramework.Ext;
 using EVMETOR.ESHOP5.PublicComponent;
-using EvmetorPay;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
@@ -101,24 +92,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             #endregion
 
             return lstExprs;
-        }
-
-        /// <summary>
-        /// Builds p =&gt; p.prop.StartsWith(v1) | p.prop.StartsWith(v2) | ..., looking up the
-        /// property by name. propertyName must name a string property of TElement, and values must
-        /// not be empty, because Aggregate throws on an empty sequence.
-        /// </summary>
-        public static Expression<Func<TElement, bool>> BuildContainsExpression<TElement, TValue>(Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerable<TValue> values)
-        {
-            // The single-string overload is picked explicitly so that the expression matches the
-            // StartsWith form that Entity Framework translates to SQL.
-            var startsWithMethod = typeof(string).GetMethod("StartsWith", new Type[] { typeof(string) });
-          
-            ParameterExpression p = Expression.Parameter(typeof(TElement));
-            MemberExpression param = Expression.Property(p,typeof(TElement).GetProperty(propertyName));
-            var equals = values.Select(value => (Expression)Expression.Call(param, startsWithMethod, Expression.Constant(value, typeof(TValue))));
-            var body = equals.Aggregate<Expression>((accumulate, equal) => Expression.Or(accumulate, equal));
-            return Expression.Lambda<Func<TElement, bool>>(body, p);
         }
 
         /// <summary>

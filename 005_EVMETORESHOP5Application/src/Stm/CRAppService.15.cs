@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.UnitOfWorks;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
@@ -24,16 +23,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Stock-count record sheet service: searches sheet numbers, loads item reference info with
     /// prices masked by user rights, and lists barcode stock per branch.
     /// </summary>
-    public  class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO,
+    public  partial class CRAppService : BaseSheetAppService<CRMasterDTO, CRDetailDTO, CROrderDTO,
         EVMETOR.ESHOP5.Entity.t_im_check_master, EVMETOR.ESHOP5.Entity.t_im_check_detail>
 
     {
 
-
-        private ICRSetting _crSetSrv;
-        private IOperGrantService _grantSrv;
-
-        private IBranchService _branchSrv;
 
 
 
@@ -131,42 +125,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return resList;
         }
 
-
-        /// <summary>
-        /// 加载参考信息
-        /// </summary>
-        /// <param name="itemNo"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="operId"></param>
-        /// <param name="queryParams"></param>
-        /// <returns></returns>
-        public ReferenceInfoDTO LoadReferenceInfo(string itemNo, string branchNo, string loginBranchNo, string operId, Dictionary<string, Object> queryParams)
-        {
-            POItemService poitemService = new POItemService();
-            ReferenceInfoDTO referenceInfo = poitemService.GetItemStockPrice(itemNo, branchNo, false);
-            List<PriceGrantType> priceGrantList = _grantSrv.GetPriceRights(operId);
-            // Stock and price info are filled in before the rights checks, so the zeroing below
-            // always has the last word.
-            UpdateStockInfoForReferenceInfo(referenceInfo, loginBranchNo, queryParams);
-            UpdatePriceInfoForReferenceInfo(referenceInfo, loginBranchNo, queryParams);
-            // Sale price is kept only with LastSelectPrice or SelectAllPrice rights.
-            if (!priceGrantList.Contains(PriceGrantType.LastSelectPrice) && !priceGrantList.Contains(PriceGrantType.SelectAllPrice))
-            {
-                referenceInfo.sale_price = 0;
-            }
-            // Purchase price is kept only with LastInPrice or SelectAllPrice rights.
-            if (!priceGrantList.Contains(PriceGrantType.LastInPrice) && !priceGrantList.Contains(PriceGrantType.SelectAllPrice))
-            {
-                referenceInfo.price = 0;
-            }
-            return referenceInfo;
-
-        }
-
-        public Decimal? getBranchStockQty(string itemNo, string branchNo)
-        {
-            return _branchSrv.GetBranchStock(itemNo, branchNo);
-        }
 
         /// <summary>
         /// 查询条码管理

@@ -58,52 +58,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region R,I,U,D
 
-        protected string GetItemNoTypeDesc(string itemNoTypes)
-        {
-            StringBuilder sb = new StringBuilder();
-
-            // Each code is found with Contains, so "0A" gives 普通商品,混售商品. Output follows the fixed
-            // order below, not the input order. A repeated code appears once and unknown
-            // characters are ignored. Null or empty input gives an empty string.
-            if (!string.IsNullOrEmpty(itemNoTypes))
-            {
-                if (itemNoTypes.Contains("0"))//t_bd_item_info.item_type 普通商品
-                {
-                    sb.Append("普通商品,");
-                }
-                if (itemNoTypes.Contains("1"))//t_bd_item_info.item_type 捆绑商品
-                {
-                    sb.Append("捆绑商品,");
-                }
-                if (itemNoTypes.Contains("2"))//t_bd_item_info.item_type 制单拆分
-                {
-                    sb.Append("制单拆分,");
-                }
-                if (itemNoTypes.Contains("3"))//t_bd_item_info.item_type 制单组合
-                {
-                    sb.Append("制单组合,");
-                }
-                if (itemNoTypes.Contains("4"))//t_bd_item_info.item_type 自动转货
-                {
-                    sb.Append("自动转货,");
-                }
-                if (itemNoTypes.Contains("A"))//t_bd_item_info.item_type 混售商品
-                {
-                    sb.Append("混售商品,");
-                }
-                if (itemNoTypes.Contains("P")) //t_bd_item_info.item_type 自动加工
-                {
-                    sb.Append("自动加工,");
-                }
-            }
-            if (sb.Length > 0)
-            {
-                // Removes the comma left after the last label.
-                return sb.ToString().TrimEnd(new char[] { ',' });
-            }
-            return sb.ToString();
-        }
-
         public virtual  CRMasterDTO SaveSheet(CRMasterDTO mstDTO, List<CRDetailDTO> detDTOs, 
             List<CRDetailDTO> addedDetDTOs, List<CRDetailDTO> deletedDetDTOs, List<CRDetailDTO> updatedDetDTOs,
             List<BaseBarcodeQtyDTO> detBarcodeDTOs, string operId, string operName, string branchNo, string branchName,
@@ -289,27 +243,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 err = "子码有效性校验异常";
             }
             return err;
-        }
-
-        protected virtual bool CheckOverOrderIn(List<CRDetailDTO> detDTOs, ref string err)
-        {
-            foreach (var item in detDTOs)
-            {
-                foreach (var barcode in item.barcode_group)
-                {
-                    // A sub-code with a null qty or init_qty is never treated as over the order.
-                    // Every line's barcode_group must be non-null.
-                    if (barcode.qty > barcode.init_qty && barcode.qty != null && barcode.init_qty != null)
-                    {
-                        err = string.Format("单据明细中款号[{0}]的子码[{1}]的数量超过采购订单子码数量！", item.item_no, barcode.item_barcode);
-                        // Stops at the first overrun, so only that sub-code is reported.
-                        return false;
-                    }
-                }
-            }
-            // Clears err on success so the caller sees no earlier text.
-            err = string.Empty;
-            return true;
         }
 
         #endregion

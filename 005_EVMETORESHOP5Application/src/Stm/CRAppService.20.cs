@@ -1,13 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Services;
 using EVMETOR.ESHOP5.Entity;
 using System.Web;
-using EVMETOR.ESHOP5.Infrastructure.Exceptions;
 using Evmetor.Payments;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Infrastructure.Logger;
 using System.Data.Entity;
 using System.Data;
 using System.Data.SqlClient;
@@ -140,18 +137,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 return true;
             }
             return false;
-        }
-
-        /// <summary>
-        /// 檢查、對應明細差異
-        /// </summary>
-        protected t_im_check_detail CreateUpdateDetail(t_im_check_detail originModel, t_im_check_detail model)
-        {
-            originModel.item_no = model.item_no;
-            originModel.sale_price = model.sale_price;
-            originModel.real_qty = model.real_qty;
-            originModel.memo = model.memo;
-            return originModel;
         }
 
         private bool CheckSheetBarcodeChange(t_im_sheet_barcode_qty originModel, t_im_sheet_barcode_qty model)

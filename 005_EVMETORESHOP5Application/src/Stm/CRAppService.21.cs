@@ -11,7 +11,6 @@ using Quartz;
 using Quartz.Impl;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Utility;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -22,9 +22,7 @@ using EVMETOR.ESHOP5.Domain.Stm;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Im.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.Component;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

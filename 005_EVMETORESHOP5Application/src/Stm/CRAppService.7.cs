@@ -430,20 +430,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         /// <summary>
-        /// 计算销售金额
-        /// </summary>
-        /// <param name="details"></param>
-        public void CalcSaleTotal(List<CRDetailDTO> details)
-        {
-            foreach (var detail in details)
-            {
-                // Missing quantity or price counts as 0, e.g. 3 × null gives 0, and 3 × 12.50
-                // gives 37.50. This overwrites any sale_total already set.
-                detail.sale_total = detail.real_qty.GetValueOrDefault() * detail.sale_price.GetValueOrDefault();
-            }
-        }
-
-        /// <summary>
         /// 价格查询
         /// </summary>
         /// <param name="itemNo"></param>
@@ -496,43 +482,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return _branchSrv.GetBranchStock(itemNo, branchNo);
         }
 
-        /// <summary>
-        /// 获取导入的列信息
-        /// </summary>
-        /// <param name="filePath"></param>
-        /// <param name="fileExtension"></param>
-        /// <param name="hasColumnHeader"></param>
-        /// <returns></returns>
-        public virtual List<string> GetImportColumns(string filePath, string fileExtension, bool hasColumnHeader)
-        {
-            List<string> columnList = new List<string>();
-            // A missing file gives an empty column list rather than an error.
-            if (!File.Exists(filePath)) return columnList;
-
-            DataTable dt = null;
-            // The extension comparison is case-sensitive and needs the leading dot, so ".XLS" or
-            // "xls" falls through to the no-data exception.
-            if (fileExtension == ".xls" || fileExtension == ".xlsx")
-            {
-                dt = ExcelHelper.GetDataTable(filePath, hasColumnHeader);
-            }
-            else if (fileExtension == ".txt")
-            {
-                dt = TxtHelper.GetDatatable(filePath, hasColumnHeader);
-            }
-
-            // A file with headers but no data rows is rejected, even though column names could
-            // have been read.
-            if (dt == null || dt.Rows.Count == 0)
-                throw new ArgumentException("导入文件没有任何数据！");
-
-            foreach (DataColumn c in dt.Columns)
-            {
-                // Without a header row, column names are whatever the helper assigns.
-                columnList.Add(c.ColumnName);
-            }
-
-            return columnList;
-        }
     }
 }

@@ -598,15 +598,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return retList;
         }
 
-        public List<string> getVoucherNo()
-        {
-            // Reads the voucher numbers of every count sheet master, with no filtering and no
-            // removal of duplicates.
-            var query = this.Repository.t_im_check_master.Select(m => m.voucher_no);
-             var ret = query.ToList<string>();
-            return ret;
-        }
-
         /// <summary>
         /// 将商品信息转换成 盘点单表身DTO对象
         /// </summary>

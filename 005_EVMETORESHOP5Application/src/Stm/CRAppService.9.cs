@@ -35,33 +35,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         /// <summary>
-        /// Returns how many batch rows match. itemDTO is set only when exactly one matches; msg is
-        /// set only when none match, and the return is 0 in that case.
-        /// </summary>
-        public virtual int GetBarcodes(string stockNo, Dictionary<string, object> queryParams,
-            string curOperId, string curStockNo, out ItemBarcodeDTO itemDTO, ref string msg)
-        {
-            itemDTO = null;
-            IQueryable<ItemBarcodeDTO> queryItems = GetLikeQueryableBarcodes(stockNo, queryParams, curOperId, curStockNo);
-            // The whole query is loaded before counting, so the count and the single match come
-            // from one read.
-            List<ItemBarcodeDTO> rData = queryItems.ToList();
-            int resultCt = rData.Count();
-            if (resultCt == 0)
-            {
-                msg = "没有找到该批次信息!";
-                return 0;
-            }
-            else if (resultCt == 1)
-            {
-                ItemBarcodeDTO tmpDto = rData.First();
-                itemDTO = tmpDto;
-                return 1;
-            }
-            return rData.Count;
-        }
-
-        /// <summary>
         /// Each code character found anywhere in the string adds its label once, in a fixed order
         /// whatever the input order, and duplicates are ignored. Null or empty input, or no known
         /// codes, returns an empty string.
@@ -444,18 +417,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #endregion
         #region 单据明细修改
         /// <summary>
-        /// Only item_no, sale_price, real_qty and memo are compared, and CreateUpdateDetail copies
-        /// exactly those fields, so a change to any other column is neither detected nor copied.
-        /// </summary>
-        protected bool CheckSheetDetailChange(t_im_check_detail originModel, t_im_check_detail model)
-        {
-            if (originModel.item_no != model.item_no) return true;
-            if (originModel.sale_price != model.sale_price) return true;
-            if (originModel.real_qty != model.real_qty) return true;
-            if (originModel.memo != model.memo) return true;
-            return false;
-        }
-        /// <summary>
         /// Changes and returns the tracked original entity instead of building a new one.
         /// </summary>
         protected t_im_check_detail CreateUpdateDetail(t_im_check_detail originModel, t_im_check_detail model)
@@ -469,13 +430,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #endregion
         #region 子码修改
 
-        private bool CheckSheetBarcodeChange(t_im_sheet_barcode_qty originModel, t_im_sheet_barcode_qty model)
-        {
-            if (originModel.item_no != model.item_no) return true;
-            if (originModel.item_barcode != model.item_barcode) return true;
-            if (originModel.qty != model.qty) return true;
-            return false;
-        }
         #endregion
 
     }

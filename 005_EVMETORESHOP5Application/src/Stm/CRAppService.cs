@@ -185,15 +185,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return master;
         }
 
-        protected override void DealApproveReturnMasterDTO(CRMasterDTO mstDTO, t_im_check_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-
         /// <summary>
         /// Only these three columns are updated when a sheet is approved. Adding a field to
         /// CreateApproveMaster has no effect unless it is also listed here.
@@ -219,84 +210,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #region 详细数据的获取
 
         #region 修改调拨单GetDetail方法
-        /// <summary>
-        /// 修改调拨单GetDetail方法
-        /// </summary>
-        /// <param name="dicParams"></param>
-        /// <param name="sheetNo"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="pageIndex"></param>
-        /// <param name="pageSize"></param>
-        /// <param name="sort"></param>
-        /// <param name="asc"></param>
-        /// <param name="total"></param>
-        /// <returns></returns>
-        public List<CRDetailDTO> GetDetails(Dictionary<string, object> dicParams, string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-            {
-                throw new ArgumentNullException("sheetNo");
-            }
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-            if (pageSize.HasValue && pageSize.Value <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            }
-
-            List<CRDetailDTO> ret = new List<CRDetailDTO>();
-
-            List<CRDetailDTO> details = new List<CRDetailDTO>();
-            total = 0;
-
-            // A missing page index defaults to 1 and a missing size to 60. These values are passed
-            // to the SQL as @pageIndex and @pageSize.
-            pageIndex = pageIndex == null ? 1 : pageIndex;
-            pageSize = pageSize == null ? 60 : pageSize;
-
-            List<SqlParameter> parameters = GetDetailsParams(dicParams, sheetNo, branchNo, pageIndex, pageSize);
-
-            string order = string.Empty;
-            order = CreateDetailDTOOrderBy(sort, asc);
-
-            string sql = string.Empty;
-            try
-            {
-                sql = GetDetailsSqlString(dicParams, sheetNo, branchNo, order);
-            }
-            catch (NotImplementedException)
-            {
-                // When no custom detail query exists, GetDetailsSqlString throws
-                // NotImplementedException, and the standard base query runs instead, with the same
-                // paging and sort. The order clause and parameters built above are then discarded.
-                return base.GetDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-            }
-
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-            // Each parameter is cloned, so the command gets its own SqlParameter objects. A
-            // SqlParameter can belong to only one parameter collection at a time.
-            parameters.ForEach(r =>
-            {
-                SqlParameter param = (SqlParameter)((ICloneable)r).Clone();
-                sqlParams.Add(param);
-            });
-            // Uses read-uncommitted, so rows from sheets still being saved can appear. A null
-            // result is passed on as null rather than an empty list.
-            details = Repository.QueryReadUncommitted<CRDetailDTO>(sql, sqlParams.ToArray());
-            if (details == null)
-            {
-                return null;
-            }
-
-            // total is the number of rows this query returned, not a count taken separately from
-            // the paging.
-            total = details.Count;
-            ret = details;
-
-            return ret;
-        }
 
 
 

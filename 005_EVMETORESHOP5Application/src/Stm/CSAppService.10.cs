@@ -123,57 +123,6 @@ public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO
         // Callers learn of failing items only through msg being non-empty.
         return true;
     }
-    /// <summary>
-    /// 通用验证商品是否有效
-    /// </summary>
-    /// <param name="items">要验证的商品</param>
-    /// <param name="itemNo">输入的商品编号</param>
-    /// <param name="validItems">输出有效商品</param>
-    /// <param name="msg">输出的错误提示</param>
-    /// <returns>0商品不存在或数据无效；1及大于1表示有效商品的数量</returns>
-    protected int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-    {
-        validItems = new List<InnerItemInfo>();
-        List<InnerItemInfo> filterItems = items ?? new List<InnerItemInfo>();
-        // A null list is treated as empty.
-        if (filterItems.Count == 0)
-        {
-            msg = $"商品【{itemNo}】不存在或无效！";
-            return 0;
-        }
-        else if (filterItems.Count == 1)
-        {
-            InnerItemInfo item = filterItems.First();
-            if (item.status != "1")
-            {
-                msg = $"商品【{itemNo}】不允许调整！";
-                return 0;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = $"商品【{itemNo}】不管理库存并且非捆绑商品，禁止发生仓库业务！";
-                return 0;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = $"商品【{itemNo}】已淘汰，禁止发生任何业务！";
-                return 0;
-            }
-        }
-        // The same condition as GetValidItems. The result is the count of items kept.
-        validItems = filterItems.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-        if (validItems.Count == 0)
-        {
-            msg = $"没有符合条件的商品！";
-            return 0;   //有商品但都和条件不符
-        }
-        return validItems.Count;
-    }
-    protected List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-    {
-        List<InnerItemInfo> validItems = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-        return validItems;
-    }
     protected bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
     {
         // The order of the checks decides which message is reported, and it matches the

@@ -7,21 +7,17 @@ using System.Linq.Expressions;
 using System.Data.Common;
 using System.Data.Entity;
 
-using EVMETOR.EF.Context;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core.Contracts;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Common.Data;
 using EVMETOR.ESHOP5.ApplicationService.Utility;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Aggregate;
 using EVMETOR.ESHOP5.Domain.Admin.BLL;
 using EVMETOR.ESHOP5.PersistentCore;
-using EVMETOR.ESHOP5.Common.Extension;
 using EVMETOR.ESHOP5.ApplicationService.Dal;
 using EVMETOR.ESHOP5.ApplicationService.Bll;
-using EVMETOR.ESHOP5.Common.Generate;
 using EVMETOR.ESHOP5.Infrastructure;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
@@ -226,136 +222,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
 
-        protected EVMETOR.ESHOP5.Entity.t_im_sheet_barcode_qty CreateBarcodeDetail(
-            EVMETOR.ESHOP5.Entity.t_im_comb_split_master master,
-            EVMETOR.ESHOP5.Application.Core.BaseBarcodeQtyDTO barcodeQtyDTo)
-        {
-            // trans_no falls back to the first two characters of sheet_no. When master.trans_no is
-            // null, sheet_no must therefore be non-null with at least two characters, or Substring
-            // throws.
-            t_im_sheet_barcode_qty barcodeQtyEntity = new t_im_sheet_barcode_qty()
-            {
-                item_barcode = barcodeQtyDTo.item_barcode,
-                item_no = barcodeQtyDTo.item_no,
-                qty = barcodeQtyDTo.qty,
-                sheet_no = master.sheet_no,
-                line_no = 0,
-                trans_no = master.trans_no ?? master.sheet_no.Substring(0, 2)
-            };
-            return barcodeQtyEntity;
-        }
-
-        /// <summary>
-        /// 保存新建的组合拆分单
-        /// </summary>
-        /// <param name="master">组合拆分单主表实体</param>
-        /// <param name="details">组合拆分单明细实体集合</param>
-        /// <param name="barcodeDetails">组合拆分单单据关联条码集合</param>
-        /// <param name="error">输出：错误信息</param>
-        /// <returns>成功返回true，失败返回false</returns>
-        protected bool SaveNew(
-            EVMETOR.ESHOP5.Entity.t_im_comb_split_master master,
-            List<EVMETOR.ESHOP5.Entity.t_im_comb_split_detail> details,
-            List<EVMETOR.ESHOP5.Entity.t_im_sheet_barcode_qty> barcodeDetails,
-            out string error
-            )
-        {
-            error = string.Empty;
-            try
-            {
-                // Null or empty lists are skipped. The master row is always added, even when the
-                // sheet has no details or barcode rows.
-                if (null != details && details.Count > 0)
-                {
-                    Repository.Add<t_im_comb_split_detail>(details);
-                    Repository.Save();
-                }
-                if (barcodeDetails != null && barcodeDetails.Count > 0)
-                {
-                    Repository.Add<EVMETOR.ESHOP5.Entity.t_im_sheet_barcode_qty>(barcodeDetails);
-                    Repository.Save();
-                }
-                // The master is added after its details and barcode rows. Each Save is separate,
-                // but they all share the caller's transaction and commit or roll back together.
-                Repository.Add<t_im_comb_split_master>(master);
-                Repository.Save();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                // Failures come back as false with the exception message, so the caller returns
-                // null and leaves the transaction uncommitted.
-                error = ex.Message;
-                return false;
-            }
-        }
-        /// <summary>
-        /// 保存更新的组合拆分单
-        /// </summary>
-        /// <param name="master">组合拆分单主表业务传输实体</param>
-        /// <param name="details">组合拆分单明细业务传输实体集合</param>
-        /// <param name="addedDetails">已经被新增的组合拆分单明细业务传输实体集合</param>
-        /// <param name="deletedDetails">已经被删除的组合拆分单明细业务传输实体集合</param>
-        /// <param name="updatedDetails">已经被修改的组合拆分单明细业务传输实体集合</param>
-        /// <param name="barcodeDetail">组合拆分单单据关联条码集合</param>
-        /// <param name="operId">业务操作员Id</param>
-        /// <param name="branchNo">业务机构编号</param>
-        /// <param name="err">输出：错误信息</param>
-        /// <returns>成功返回true，失败返回false</returns>
-        protected virtual bool SaveUpdate(
-            t_im_comb_split_master master,
-            List<t_im_comb_split_detail> details,
-            List<t_im_comb_split_detail> addedDetails,
-            List<t_im_comb_split_detail> deletedDetails,
-            List<t_im_comb_split_detail> updatedDetails,
-            List<t_im_sheet_barcode_qty> barcodeDetail,
-            string operId,
-            string branchNo,
-            out string err)
-        {
-            err = string.Empty;
-            BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-            // Stored detail rows are replaced wholesale. Every row for this sheet_no is deleted,
-            // then the complete details list is inserted. An empty or null details list leaves the
-            // sheet with no detail rows.
-            string sqlDelete = "delete from t_im_comb_split_detail where sheet_no=@sheet_no";
-            SqlParameter[] delParams ={
-                new SqlParameter("@sheet_no",System.Data.SqlDbType.VarChar)
-            };
-            delParams[0].Value = master.sheet_no;
-            // The raw SQL runs on the same context, inside the transaction opened by SaveSheet, so
-            // it rolls back with the entity writes.
-            Repository.Database.ExecuteSqlCommand(sqlDelete, delParams);
-
-            if (details != null && details.Count > 0)
-            {
-                Repository.Add<t_im_comb_split_detail>(details);
-                Repository.Save();
-            }
-
-            // Barcode quantity rows are replaced the same way. All rows for the sheet are removed
-            // before barcodeDetail is inserted, so barcodes dropped by the user do not survive.
-            string sqlDel = "delete from t_im_sheet_barcode_qty where sheet_no=@sheet_no";
-            SqlParameter[] delSqlParams ={
-                new SqlParameter("@sheet_no",System.Data.SqlDbType.VarChar)
-            };
-            delSqlParams[0].Value = master.sheet_no;
-            Repository.Database.ExecuteSqlCommand(sqlDel, delSqlParams);
-
-            if (barcodeDetail != null && barcodeDetail.Count > 0)
-            {
-                Repository.Add<EVMETOR.ESHOP5.Entity.t_im_sheet_barcode_qty>(barcodeDetail);
-                Repository.Save();
-            }
-
-            // Only the properties listed by GetMasterUpdateProperties are written to the master
-            // row. Others keep their stored values.
-            var prperties = GetMasterUpdateProperties();
-            Repository.UpdateProperties<t_im_comb_split_master>(master, prperties);
-            Repository.Save();
-            // Always true once reached. Any failure surfaces as an exception instead of through
-            // err.
-            return true;
-        }
     }
 }

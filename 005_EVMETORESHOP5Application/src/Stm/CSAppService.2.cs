@@ -27,61 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO,
         t_im_comb_split_master, t_im_comb_split_detail>
     {
-        private ICSSetting _csSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        private IOperGrantService _grantSrv;
-        private IBranchService _branchSrv;
-        private IPriceService _priceSrv;
-        public CSAppService()
-            : base(new CSValidator())
-        {
-            _csSetSrv = new CSSetting();
-            _sheetNoSrv = new SheetNoService();
-            _grantSrv = new OperGrantService();
-            _branchSrv = new BranchService();
-            _priceSrv = new PriceService();
-        }
         #region 状态
-        protected virtual ICSValidator Validator
-        {
-            get
-            {
-                // The base validator is the CSValidator passed in from the constructor.
-                return (ICSValidator)SheetValidator;
-            }
-        }
-
-        protected override void BeforeNewSave(t_im_comb_split_master master, List<t_im_comb_split_detail> details, string operId, string branchNo)
-        {
-
-            base.BeforeNewSave(master, details, operId, branchNo);
-            //计算成交金额
-            var amt = (decimal?)0m;
-            foreach (var detail in details)
-            {
-                // A missing qty or price counts as 0, so such a line adds nothing. amt starts at
-                // 0m and so is never null. For example, 3 × 2.50 + 2 × 4.00 = 15.50.
-                amt += (detail.qty ?? 0) * (detail.price ?? 0);
-            }
-            master.sheet_amt = amt;
-
-        }
-
-        protected override void BeforeUpdateSave(t_im_comb_split_master master, List<t_im_comb_split_detail> details,
-            List<t_im_comb_split_detail> addedDetails, List<t_im_comb_split_detail> deletedDetails,
-          List<t_im_comb_split_detail> updatedDetails, string operId, string branchNo)
-        {
-            base.BeforeNewSave(master, details, operId, branchNo);
-            //计算成交金额
-            var amt = (decimal?)0m;
-            foreach (var detail in details)
-            {
-                // The total is rebuilt from the full details list, not only from the added or
-                // updated rows.
-                amt += (detail.qty ?? 0) * (detail.price ?? 0);
-            }
-            master.sheet_amt = amt;
-        }
 
         protected override t_im_comb_split_master CreateNewMaster(CSMasterDTO dto, string operId, string branchNo)
         {
@@ -162,13 +108,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         
 
-        protected override void DealUpdateReturnMasterDTO(CSMasterDTO mstDTO, t_im_comb_split_master master, string operId,
-          string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
         protected override t_im_comb_split_detail CreateDetail(string sheetNo, CSDetailDTO dto)
         {
             t_im_comb_split_detail det = new t_im_comb_split_detail();
@@ -227,45 +166,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         #endregion
-        private bool CheckQty(t_im_comb_split_master master, IList<t_im_comb_split_detail> details, ref string err)
-        {
-            string str = string.Empty;
-            for (int i = 0; i < details.Count(); i++)
-            {
-
-                t_im_comb_split_detail dt = details[i];
-
-                // A null component qty never equals the product, so that row is always flagged.
-                // With master qty 5 and hide_qty 2, the row's qty must be exactly 10.
-                if ((master.qty ?? 0) * (dt.hide_qty ?? 0) != dt.qty)
-                {
-                    str += dt.item_no + ",";
-                }
-            }
-
-
-
-            if (!string.IsNullOrEmpty(str))
-            {
-                // The trailing comma is cut off; str is non-empty at this point, so Substring has
-                // at least one character to keep.
-                err = "成分商品[" + str.Substring(0, str.Length - 1) + "]数量异常,与实际成分商品数量不一致,请注意!";
-                return false;
-            }
-
-            // This runs after the component check, so when both fail, the component message is the
-            // one returned. A null master qty makes every expected product 0 before this point is
-            // reached.
-            if ((!master.qty.HasValue) || (master.qty <= 0.0m))
-            {
-                err = "商品数量不能为空或为0,请注意!";
-                return false;
-            }
-
-           
-
-            return true;
-        }
 
 
         private bool CombineStaToComponent(t_im_comb_split_master master, List<t_im_comb_split_detail> details,ref string err)
@@ -327,18 +227,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
             return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(CSMasterDTO mstDTO, t_im_comb_split_master master, string operId,
-            string operName, string branchNo, string branchName)
-        {
-
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-
-            mstDTO.isApproved = true;
         }
 
        

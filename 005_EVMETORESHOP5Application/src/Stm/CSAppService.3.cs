@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using Newtonsoft.Json;
-using Evmetor.ESHOP5.Serialization;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -118,29 +116,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public List<t_im_comb_split_detail> GetDetailBySheetNo(string sheetNo)
         {
             return this.Repository.t_im_comb_split_detail.Where(p => p.sheet_no == sheetNo).ToList();
-        }
-        public ReferenceInfoDTO LoadReferenceInfo(string itemNo, string branchNo, string loginBranchNo, string operId, Dictionary<string, object> queryParams)
-        {
-            POItemService posrv = new POItemService();
-            ReferenceInfoDTO item = posrv.GetItemStockPrice(itemNo, branchNo, false);
-            List<PriceGrantType> priceRights = _grantSrv.GetPriceRights(operId);
-            // Both updates overwrite the prices from GetItemStockPrice. The rights checks below
-            // must run after them, or the masked zeros would be replaced again.
-            UpdateStockInfoForReferenceInfo(item, loginBranchNo, queryParams);
-            UpdatePriceInfoForReferenceInfo(item, loginBranchNo, queryParams);
-
-            // The sale price is kept only with QueryNPrice9999 or QueryAllPrice rights, and the
-            // cost price only with QueryCostPrice or QueryAllPrice.
-            if (!priceRights.Contains(PriceGrantType.QueryNPrice9999) && !priceRights.Contains(PriceGrantType.QueryAllPrice))
-            {
-                item.sale_price = 0;
-            }
-
-            if (!priceRights.Contains(PriceGrantType.QueryCostPrice) && !priceRights.Contains(PriceGrantType.QueryAllPrice))
-            {
-                item.price = 0;
-            }
-            return item;
         }
 
         /// <summary>

@@ -1,10 +1,7 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Enums;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.Code;
-using EVMETOR.ISHOP4.Common;
-using EVMETOR.ISHOP4.Helper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -19,7 +19,6 @@ using EVMETOR.ESHOP5.Domain.CommDocNo;
 using EVMETOR.ESHOP5.Application.SheetStatus;
 using EVMETOR.ESHOP5.Application.SerialManage;
 using EVMETOR.ESHOP5.Application.EsProduct;
-using EVMETOR.Challenge;
 using EVMETOR.ESHOP5.Domain.InvtCost;
 
 using EVMETOR.ESHOP5.Common;

@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Enums;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Stm;
 using EVMETOR.ESHOP5.Entity;
@@ -11,7 +10,7 @@ using System.Net.Http;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO,
+    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO,
             t_im_comb_split_master, t_im_comb_split_detail>
     {
         /// <summary>

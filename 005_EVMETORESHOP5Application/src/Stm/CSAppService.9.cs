@@ -75,15 +75,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             return list;
         }
-        public virtual List<BranchAreaDTO> QueryBranchAreas(bool isArea, string areaNo, Dictionary<string, object> queryParams, int? pageIndex, int? pageSize, out int total)
-        {
-            var list = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            list = CreateBranchAreaWhereExpression(isArea, areaNo, queryParams);
-
-            var query = Repository.Query<t_bd_branch_area, string>(list, e => e.branch_clsno, true, pageIndex, pageSize, out total);
-
-            var result = Convert2BranchAreaDTO(query, queryParams);
-            return result;
-        }
     }
 }

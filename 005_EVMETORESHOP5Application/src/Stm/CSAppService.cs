@@ -18,7 +18,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
+    public partial class CSAppService : BaseSheetAppService<CSMasterDTO, CSDetailDTO, CSOrderDTO, t_im_comb_split_master, t_im_comb_split_detail>
     {
         ICSSetting _csSetSrv;
         ISheetNoService _sheetNoSrv;
@@ -71,84 +71,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             #endregion
         }
-        /// <summary>
-        /// The sheet number is drawn with the "CS" prefix for the login branch, which also becomes
-        /// branch_flag. A new sheet always starts unapproved. A null DTO yields no master.
-        /// </summary>
-        protected override t_im_comb_split_master CreateNewMaster(CSMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-
-            var set = new t_im_comb_split_master
-            {
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                valid_date = dto.valid_date,
-                item_no = dto.item_no,
-                qty = dto.qty,
-                price = dto.price,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("CS", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                db_no = dto.db_no,
-                trans_no = "CS",
-                confirmFlag = dto.confirmFlag
-
-            };
-            return set;
-        }
-        /// <summary>
-        /// Operator and date fields are not set here; the master update properties decide which
-        /// columns are written.
-        /// </summary>
-        protected override t_im_comb_split_master CreateUpdateMaster(CSMasterDTO dto, string operId, string branchNo)
-        {
-            var set = new t_im_comb_split_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                db_no = dto.db_no,
-                item_no = dto.item_no,
-                valid_date = dto.valid_date,
-                qty = dto.qty,
-                price = dto.price,
-
-                memo = dto.memo,
-
-                time_stamp = dto.time_stamp,
-
-                approve_flag = ApproveFlag.NotApproved,
-                confirmFlag = dto.confirmFlag,
-                trans_no = "CS"
-            };
-            return set;
-        }
         protected override void DealUpdateReturnMasterDTO(CSMasterDTO mstDTO, t_im_comb_split_master master, string operId, string operName, string branchNo, string branchName)
         {
             mstDTO.modify_name = operName;
             mstDTO.time_stamp = master.time_stamp;
-        }
-        /// <summary>
-        /// The detail swaps the DTO fields: the entity qty takes dto.real_qty and hide_qty takes
-        /// dto.qty. CheckQty depends on this pairing.
-        /// </summary>
-        protected override t_im_comb_split_detail CreateDetail(string sheetNo, CSDetailDTO dto)
-        {
-            var detail = new t_im_comb_split_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                memo = dto.memo,
-                sheet_no = sheetNo,
-                qty = dto.real_qty,
-                hide_qty = dto.qty,
-                price = dto.price,
-            };
-            return detail;
         }
 
         /// <summary>
@@ -190,29 +116,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             return true;
         }
-        protected override t_im_comb_split_master CreateApproveMaster(CSMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            // Approval sets confirm_man to the operator and work_date to the current time.
-            var set = new t_im_comb_split_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                branch_flag = branchNo,
-                time_stamp = dto.time_stamp,
-                qty = dto.qty,
-                item_barcode = dto.item_barcode,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                item_no = dto.item_no,
-                valid_date = dto.valid_date,
-                produce_date = dto.produce_date,
-                confirmFlag = dto.confirmFlag
-            };
-
-            return set;
-        }
         protected override void DealApproveReturnMasterDTO(CSMasterDTO mstDTO, t_im_comb_split_master master, string operId, string operName, string branchNo, string branchName)
         {
             mstDTO.work_date = master.work_date;
@@ -221,24 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             mstDTO.time_stamp = master.time_stamp;
             mstDTO.isApproved = true;
         }
-        /// <summary>
-        /// Only these three columns are written on approval. Other fields set in
-        /// CreateApproveMaster are not persisted through this list.
-        /// </summary>
-        protected override List<Expression<Func<t_im_comb_split_master, object>>> GetMasterApproveProperties()
-        {
-            return new List<Expression<Func<t_im_comb_split_master, object>>>
-            {
-                e => e.approve_flag,
-                e => e.confirm_man,
-                e => e.work_date
-            };
-        }
 
-        protected override CSMasterDTO GetMasterDTO(t_im_comb_split_master master)
-        {
-            return new CSMasterDTO();
-        }
         public ReferenceInfoDTO LoadReferenceInfo(string itemNo, string branchNo, string loginBranchNo, string operId, Dictionary<string, object> queryParams)
         {
             POItemService POItemServicep = new POItemService();
@@ -260,28 +146,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 itemDTO.price = 0;
             }
             return itemDTO;
-        }
-        public decimal? getBranchStockQty(string itemNo, string branchNo)
-        {
-            return _branchSrv.GetBranchStock(itemNo, branchNo);
-        }
-        public void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // Without a "branchNo" key, an empty branch number is passed on to the price service.
-            // Note that loginBranchNo is not used here.
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            // sale_price comes from the type "2" list and price from the type "3" list. Each is
-            // overwritten only when a row exists, and the first row wins.
-            var basePriceLst = _priceSrv.GetItemPriceBase(new List<string> { obj.item_no }, branchNo, "2");
-            var schemePriceLst = _priceSrv.GetItemPriceBase(new List<string> { obj.item_no }, branchNo, "3");
-            if (basePriceLst.Any())
-            {
-                obj.sale_price = basePriceLst.First().price;
-            }
-            if (schemePriceLst.Any())
-            {
-                obj.price = schemePriceLst.First().price;
-            }
         }
         public void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {
@@ -491,32 +355,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         /// <summary>
-        /// 验证商品是否可用。
-        /// </summary>
-        /// <param name="item"></param>   
-        /// <param name="msg">错误信息</param>   
-        /// <returns>true:表示成功，false:表示失败</returns>   
-        protected bool CheckItemIsValid(DistinctInnerItemInfo item, ref String msg)
-        {
-            if (item.status != "1")
-            {
-                msg = String.Format("商品【{0}】不允许调整！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = String.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生仓库业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = String.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
-
-        /// <summary>
         /// 转换为商品DTO
         /// </summary>
         /// <param name="item"></param>   
@@ -705,67 +543,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 itemDTO = getItemsEx(stockNo, queryParams, curOperId, curBranchNo, itemDTO, df);
             }
             return 1;
-        }
-        private CSItemDTO getItemsEx(String stockNo, Dictionary<String, Object> queryParams, String curOperId, String curBranchNo, CSItemDTO itemDTO, DistinctInnerItemInfo item)
-        {
-            CompletePriceInfo(item, stockNo, queryParams, curOperId, curBranchNo);
-            itemDTO = Convert2ItemDTO(item);
-            return itemDTO;
-        }
-        private List<DistinctInnerItemInfo> DistinctQueryableItems(List<InnerItemInfo> items)
-        {
-            var distQuery = items.Select(i => new DistinctInnerItemInfo
-            {
-                item_no = i.item_no,
-                valid_days = i.valid_days,
-                item_name = i.item_name,
-                item_subno = i.item_subno,
-                item_size = i.item_size,
-                item_price = i.item_price,
-                item_rem = i.item_rem,
-                item_supcust = i.item_supcust,
-                item_clsno = i.item_clsno,
-                item_brand = i.item_brand,
-                unit_no = i.unit_no,
-                pro_code1 = i.pro_code1,
-                pro_code2 = i.pro_code2,
-                pro_code3 = i.pro_code3,
-                pro_code4 = i.pro_code4,
-                pro_code5 = i.pro_code5,
-                pro_code6 = i.pro_code6,
-                main_supcust = i.main_supcust,
-                purchase_spec = i.purchase_spec,
-                shipment_spec = i.shipment_spec,
-                purchase_tax = i.purchase_tax,
-                sale_tax = i.sale_tax,
-                combine_sta = i.combine_sta,
-                item_stock = i.item_stock,
-                status = i.status,
-                stock_type = i.stock_type,
-                branch_no = i.branch_no,
-                sale_flag = i.sale_flag,
-                price = i.price,
-                base_price = i.base_price,
-                sale_price = i.sale_price ?? 0,
-                vip_price = i.vip_price,
-                scheme_price = i.scheme_price,
-                vip_price2 = i.vip_price2,
-                vip_price3 = i.vip_price3,
-                vip_price4 = i.vip_price4,
-                vip_price5 = i.vip_price5,
-                base_price1 = i.base_price1,
-                base_price2 = i.base_price2,
-                base_price3 = i.base_price3,
-                base_price4 = i.base_price4,
-                base_price5 = i.base_price5,
-                base_price6 = i.base_price6,
-                base_price7 = i.base_price7,
-                base_price8 = i.base_price8,
-                product_area = i.product_area,
-                stock_qty = i.stock_qty,
-                avg_cost = i.avg_cost
-            });
-            return distQuery.Distinct(new InnerItemInfoComparer()).ToList();
         }
 
         /// <summary>

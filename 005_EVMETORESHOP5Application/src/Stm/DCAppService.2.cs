@@ -12,15 +12,10 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class DCAppService : BaseBusinessAppService<DCMasterDTO, DCDetailDTO,
+    public partial class DCAppService : BaseBusinessAppService<DCMasterDTO, DCDetailDTO,
        DCOrderDTO, DCItemDTO, BaseBarcodeQtyDTO,
        t_im_sheet_master, t_im_sheet_detail>
     {
-
-        public DCAppService()
-            : base(new DCValidator())
-        {
-        }
 
         /// <summary>
         /// The constructor supplies a DCValidator, so this cast holds for the base validator set
@@ -37,112 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         private ISheetNoService _sheetNoSrv = new SheetNoService();
 
 
-
-        /// <summary>
-        /// 保存前
-        /// </summary>
-        protected override void BeforeNewSave(t_im_sheet_master master,
-            List<t_im_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (t_im_sheet_detail detail in details)
-            {
-                // A line amount is price times quantity, with null counted as 0. For example, 2.50
-                // × 4 gives 10.00, and a null quantity gives 0.
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-
-            }
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
-
-        /// <summary>
-        /// 保存前
-        /// </summary>
-        protected override void BeforeUpdateSave(t_im_sheet_master master,
-            List<t_im_sheet_detail> details, List<t_im_sheet_detail> addedDetails,
-            List<t_im_sheet_detail> deletedDetails, List<t_im_sheet_detail> updatedDetails,
-            string operId, string branchNo)
-        {
-            // Null added or updated lists are replaced with empty ones so the loops below do not
-            // throw. The base call then receives these empty lists.
-            if (addedDetails == null)
-            {
-                addedDetails = new List<t_im_sheet_detail>();
-            }
-            if (updatedDetails == null)
-            {
-                updatedDetails = new List<t_im_sheet_detail>();
-            }
-
-            // Amounts are recomputed in every list given, so each line carries a fresh sub_amt
-            // whichever list it arrives in.
-            foreach (t_im_sheet_detail detail in details)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-            foreach (t_im_sheet_detail detail in addedDetails)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-
-            }
-            foreach (t_im_sheet_detail detail in updatedDetails)
-            {
-                detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
-            }
-
-            base.BeforeUpdateSave(master, details, addedDetails,
-                deletedDetails, updatedDetails, operId, branchNo);
-        }
-
-        /// <summary>
-        /// Returns null for a null dto. The sheet number is drawn with the "DC" prefix for the
-        /// caller's branchNo, and the sheet starts unapproved with order status Not.
-        /// </summary>
-        protected override t_im_sheet_master CreateNewMaster(DCMasterDTO dto,
-            string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            var master = new t_im_sheet_master()
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,                
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("DC", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = dto.db_no,
-                reason_no = dto.reason_no,
-                trans_no = "DC",
-            };
-            return master;
-        }
-
-        protected override t_im_sheet_master CreateUpdateMaster(DCMasterDTO dto,
-            string operId, string branchNo)
-        {
-            var master = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                branch_flag = dto.branch_no,
-                reason_no = dto.reason_no,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = dto.db_no
-            };
-            return master;
-        }
 
         /// <summary>
         /// 新建后返回masterDTO,用于返回单号
@@ -170,34 +59,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             mstDTO.modify_name = operName;
             mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// DTO转单据数据Model
-        /// </summary>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, DCDetailDTO dto)
-        {
-            // dto.price maps to valid_price, the price used for sub_amt. The copied dto.sub_amt is
-            // overwritten by the save hooks before it is stored.
-            var detail = new t_im_sheet_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price,
-
-            };
-
-            return detail;
         }
 
         /// <summary>
@@ -264,34 +125,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 updatedDetails, operId, branchNo, ref err);
         }
 
-
-        /// <summary>
-        /// Returns null for a null dto. The operator becomes confirm_man, and work_date is set to
-        /// the current time.
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(DCMasterDTO dto,
-            string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            var master = new t_im_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no=dto.voucher_no,
-                db_no = dto.db_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved
-            };
-            return master;
-        }
 
         /// <summary>
         /// Marks the returned DTO approved and copies the new work date and time stamp for the

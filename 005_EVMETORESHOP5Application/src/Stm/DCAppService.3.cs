@@ -117,47 +117,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return dtoQuery.ToList();
         }
 
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
-        {
-            List<Expression<Func<t_bd_branch_area, bool>>> wheres = new List<Expression<Func<t_bd_branch_area, bool>>>();
-
-            string type = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
-
-            // Only type "0" applies the base area filters; any other or missing type returns an
-            // empty list, so no area restriction is added.
-            if ("0".Equals(type))
-            {
-                wheres.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-
-            return wheres;
-        }
-
-        protected override DCMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new DCMasterDTO();
-        }
-
         public override List<t_im_sheet_detail> GetDetailBySheetNo(string sheetNo)
         {
             return Repository.t_im_sheet_detail.Where(p => p.sheet_no == sheetNo).ToList();
-        }
-
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            string fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-
-            // E.g. a base name "B" becomes "日清单B".
-            fileName = "日清单" + fileName;
-            return fileName;
-        }
-
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            string fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-
-            fileName = "日清单" + fileName;
-            return fileName;
         }
 
     }

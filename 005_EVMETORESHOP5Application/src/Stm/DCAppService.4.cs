@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Day-clear stock documents: builds item filters and lists sheet numbers for normal and
     /// purchase-order receipts.
     /// </summary>
-    public class DCAppService
+    public partial class DCAppService
         : EVMETOR.ESHOP5.Application.Core.BaseBusinessAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, DCItemDTO, EVMETOR.ESHOP5.Application.Core.BaseBarcodeQtyDTO, EVMETOR.ESHOP5.Entity.t_im_sheet_master, EVMETOR.ESHOP5.Entity.t_im_sheet_detail>
     {
         private List<Expression<Func<EVMETOR.ESHOP5.Application.Core.InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)

@@ -199,49 +199,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             return validItems.Count;
         }
-        /// <summary>
-        /// 取已通过验证的有效商品集合
-        /// </summary>
-        /// <param name="items">出入对象</param>
-        /// <returns></returns>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // This keeps stock-managed items and bundles, drops discontinued ones, and does not
-            // look at status or stock quantity.
-            var validItems = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return validItems;
-        }
-        /// <summary>
-        /// 验证商品集合是否有效。
-        /// </summary>
-        /// <param name="item"></param>
-        /// <param name="msg"></param>
-        /// <returns>bool</returns>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            //商品无效(不允许进行库存调整)
-            if (item.status != "1")
-            {
-                // Status is checked first, so an inactive item reports this message even if other
-                // rules also fail.
-                msg = string.Format("商品【{0}】不允许进行库存调整！", item.item_no);
-                return false;
-            }
-
-            //不管理库存并且非捆绑商品
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生库存调整业务！", item.item_no);
-                return false;
-            }
-
-            //商品不可用
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
     }
 }

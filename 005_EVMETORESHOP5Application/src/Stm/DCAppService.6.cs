@@ -3,13 +3,11 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core.EntityValidators;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.Core.MasterService;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Core.ServiceValidators;
-using EVMETOR.ESHOP5.PublicComponent.Core.BasicService;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
@@ -57,51 +55,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }).ToList();
         }
 
-        protected override DCDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new DCDetailDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                stock_qty = item.stock_qty
-            };
-        }
-        /// <summary>
-        /// Unlike the Refresh methods, null price or quantity counts as zero here, so sub_amt is
-        /// never null.
-        /// </summary>
-        protected override void FreshDeatil(DCDetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            //如果是扫描进货，总金额为单价*数量
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-        }
         /// <summary>
         /// A spec of zero throws DivideByZeroException on the pack count; a null spec, quantity or
         /// price makes the matching result null. Example: 24 units at spec 12 give 2 packs.
@@ -120,12 +73,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // zero retail total divides by 1 instead, which yields minus the cost total; a null
             // one makes the result null.
             d.avg_rate = (d.sale_total - d.sub_amt) / (decTemp == 0 ? 1 : decTemp);
-        }
-
-        protected override void FreshItem(DCItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            //如果是扫描进货，总金额为单价*数量
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
         }
 
         /// <summary>

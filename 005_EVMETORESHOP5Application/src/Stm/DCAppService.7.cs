@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 配送(单品)单(退货)(退货不可能移位)
     /// </summary>
-    public class DCAppService : BaseBusinessAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, DCItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DCAppService : BaseBusinessAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, DCItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         #region 扫描商品
 

@@ -12,24 +12,14 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class DCAppService : BaseBusinessAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, DCItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class DCAppService : BaseBusinessAppService<DCMasterDTO, DCDetailDTO, DCOrderDTO, DCItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private IDCSetting _dcSetSrv;
-        private ISheetNoService _sheetNoSrv;
 
         public DCAppService()
             : base(new DCValidator())
         {
             _dcSetSrv = new DCSetting();
             _sheetNoSrv = new SheetNoService();
-        }
-
-        protected virtual IDCValidator Validator
-        {
-            get
-            {
-                return (IDCValidator)this.SheetValidator;
-            }
         }
 
         /// <summary>
@@ -149,34 +139,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return master;
         }
 
-        protected override void DealNewReturnMasterDTO(
-            DCMasterDTO mstDTO,
-            t_im_sheet_master master,
-            string operId,
-            string operName,
-            string branchNo,
-            string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(
-            DCMasterDTO mstDTO,
-            t_im_sheet_master master,
-            string operId,
-            string operName,
-            string branchNo,
-            string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
 
         protected override t_im_sheet_detail CreateDetail(string sheetNo, DCDetailDTO dto)
         {
@@ -225,21 +187,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             master.approve_flag = ApproveFlag.Approved;
 
             return master;
-        }
-
-        protected override void DealApproveReturnMasterDTO(
-            DCMasterDTO mstDTO,
-            t_im_sheet_master master,
-            string operId,
-            string operName,
-            string branchNo,
-            string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
 

@@ -21,12 +21,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.Base;
 using EVMETOR.ESHOP5.Enum.Common;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Attributes;
-using EVMETOR.ESHOP5.Infrastructure.Returns;
-using EVMETOR.ESHOP5.Infrastructure.Variable;
-using EVMETOR.ESHOP5.Infrastructure.Variable.VarEnum;
-using EVMETOR.ESHOP5.Infrastructure.WebHelper;
-using EVMETOR.ISHOP4.DAL.Pub;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -177,43 +171,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #endregion
 
         #region<保存>
-        /// <summary>
-        /// 检查进货单明细是否有改变
-        /// </summary>
-        /// <param name="originModel"></param>
-        /// <param name="model"></param>
-        /// <returns></returns>
-        protected override bool CheckSheetDetailChange(t_im_sheet_detail originModel, t_im_sheet_detail model)
-        {
-            // Only these four fields count as a change; a line whose sole difference is sub_amt is
-            // reported unchanged, although CreateUpdateDetail copies sub_amt too.
-            if (originModel.item_no != model.item_no ||
-                originModel.valid_price != model.valid_price ||
-                originModel.real_qty != model.real_qty ||
-                originModel.memo != model.memo
-                )
-            {
-                return true;
-            }
-            return false;
-        }
-        /// <summary>
-        /// 创建修改后的明细对象
-        /// </summary>
-        /// <param name="originModel"></param>
-        /// <param name="model"></param>
-        /// <returns></returns>
-        protected override t_im_sheet_detail CreateUpdateDetail(t_im_sheet_detail originModel, t_im_sheet_detail model)
-        {
-            // Writes onto the original instance and returns it, so the object passed in is the one
-            // updated.
-            originModel.item_no = model.item_no;
-            originModel.valid_price = model.valid_price;
-            originModel.real_qty = model.real_qty;
-            originModel.sub_amt = model.sub_amt;
-            originModel.memo = model.memo;
-            return originModel;
-        }
 
         #endregion
 

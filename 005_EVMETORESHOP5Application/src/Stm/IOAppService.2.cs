@@ -17,23 +17,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 {
     public partial class IOAppService : BaseFSBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        private IIOSetting _ioSetSrv;
-        private ISheetNoService _sheetNoSrv;
-
-        public IOAppService()
-            : base(new IOValidator())
-        {
-            this._ioSetSrv = new IOSetting();
-            this._sheetNoSrv = new SheetNoService();
-        }
-
-        protected virtual IIOValidator Validator
-        {
-            get
-            {
-                return (IIOValidator)this.SheetValidator;
-            }
-        }
 
         #region TEMPLE METHOD
 
@@ -67,92 +50,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             foreach (t_im_sheet_detail detail in updatedDetails)
                 detail.sub_amt = detail.valid_price.GetValueOrDefault() * detail.real_qty.GetValueOrDefault();
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
-
-        protected override t_im_sheet_master CreateNewMaster(IOMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO gives a null master.
-            if (dto == null)
-                return null;
-            t_im_sheet_master master = new t_im_sheet_master();
-
-            master.branch_no = dto.branch_no;
-            master.order_man = dto.order_man;
-            master.memo = dto.memo;
-            master.supcust_no = dto.sup_no;
-            master.d_branch_no = dto.d_branch_no;
-
-            master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
-            master.time_stamp = dto.time_stamp;
-            master.voucher_no = dto.voucher_no;
-            // The number is drawn for the "IO" sheet type and the operator's branch, not
-            // dto.branch_no.
-            master.sheet_no = this._sheetNoSrv.GetSheetNo("IO", branchNo);
-            master.branch_flag = branchNo;
-            // New sheets always start unapproved with no order status.
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.order_status = OrderStatus.Not;
-            // Fixed values for every sheet created here.
-            master.db_no = "+";
-            master.trans_no = "IO";
-            return master;
-        }
-
-        protected override t_im_sheet_master CreateUpdateMaster(IOMasterDTO dto, string operId, string branchNo)
-        {
-            // Only fields the client may change are carried. oper_date, oper_id and the numbering
-            // fields stay unset.
-            t_im_sheet_master master = new t_im_sheet_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.d_branch_no = dto.d_branch_no;
-            master.voucher_no = dto.voucher_no;
-            master.memo = dto.memo;
-            master.supcust_no = dto.sup_no;
-            master.order_man = dto.order_man;
-            master.time_stamp = dto.time_stamp;
-            // Every update resets the sheet to unapproved.
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.order_status = OrderStatus.Not;
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(IOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // Returns the generated sheet number and the saved stamp and amounts to the caller.
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(IOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, IODetailDTO dto)
-        {
-            t_im_sheet_detail detail = new t_im_sheet_detail();
-            detail.flow_id = dto.flow_id;
-            detail.row_id = dto.row_id;
-            // Trimmed so padded input does not become a different item number.
-            detail.item_no = dto.item_no.Trim();
-            detail.large_qty = dto.large_qty;
-            detail.sale_price = dto.sale_price;
-            detail.memo = dto.memo;
-            detail.real_qty = dto.real_qty;
-            detail.sheet_no = sheetNo;
-            // Overwritten by the recomputation before saving.
-            detail.sub_amt = dto.sub_amt;
-            detail.tax = dto.tax;
-            // The DTO price becomes valid_price, which drives sub_amt.
-            detail.valid_price = dto.price;
-            return detail;
         }
 
         /// <summary>

@@ -12,7 +12,6 @@ using EVMETOR.ESHOP5.Domain.Org.Implement;
 using EVMETOR.ESHOP5.Domain.Sync.Implement;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Im.Implement;
-using EVMETOR.ESHOP5.Common.Attribs;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
@@ -20,15 +19,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
     public partial class IOAppService : BaseFSBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO, BaseBarcodeQtyDTO, 
         t_im_sheet_master, t_im_sheet_detail>
     {
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, dynamic> queryParams)
-        {
-            // A missing key gives an empty branch number, which is passed on to the stock lookup
-            // as is.
-            var curBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var fromBranchNo = queryParams.ContainsKey("fromBranchNo") ? Convert.ToString(queryParams["fromBranchNo"]) : "";
-            obj.stock_qty = getBranchStockQty(obj.item_no, curBranchNo);
-            obj.other_stock = getBranchStockQty(obj.item_no, fromBranchNo);
-        }
 
         /// <summary>
         /// 出入库、库调 需求查询服务类

@@ -138,33 +138,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return validItems;
         }
 
-        /// <summary>
-        /// 验证商品是否有效
-        /// </summary>
-        /// <param name="item"></param>
-        /// <param name="msg"></param>
-        /// <returns></returns>
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许发生仓库业务！", item.item_no);
-                return false;
-            }
-            // Rejects only when the item is neither stock-managed nor bundled. Either one alone
-            // passes.
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生仓库业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
         #endregion
     }
 }

@@ -158,40 +158,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return orderby;
         }
 
-        /// <summary>
-        /// The purchase spec and tax become the entry's spec and tax, and the average cost becomes
-        /// its cost price. The other fields are copied under the same names.
-        /// </summary>
-        protected override IOItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            var result = new IOItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-                stock_qty = item.stock_qty
-            };
-            return result;
-        }
-
     }
 }

@@ -48,47 +48,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }).ToList();
             return ret;
         }
-        protected override IODetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new IODetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                fabric_name = item.fabric_name,
-                lining_name = item.lining_name,
-            };
-        }
-        protected override void FreshDeatil(IODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // Nulls count as zero here, so sub_amt is never null, unlike the refresh methods,
-            // where a null price or quantity leaves the totals null.
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-        }
         protected override void RefreshScanDetailDTO(IODetailDTO d)
         {
             // Packs from units: 24 units with a spec of 12 give 2. A null spec counts as 1, but a
@@ -111,10 +70,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             d.tax_amt = d.sub_amt * d.tax / (1 + (d.tax ?? 0));
             var c = d.sale_total ?? 0;
             d.avg_rate = ((c - (d.sub_amt ?? 0)) / (c == 0 ? 1 : c));
-        }
-        protected override void FreshItem(IOItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
         }
         //导入用
         protected override void RefreshImportDetailDTO(IODetailDTO d)

@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Data;
 using EVMETOR.ESHOP5.Domain.Stm.Enum;
-using EVMETOR.ESHOP5.Common.Log;
 using EVMETOR.ESHOP5.Domain.Stm.Models;
 using EVMETOR.ESHOP5.Domain.Base;
 using EVMETOR.ESHOP5.Common;

@@ -18,7 +18,7 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class IOAppService : BaseFSBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO,BaseBarcodeQtyDTO ,t_im_sheet_master, t_im_sheet_detail>
+    public partial class IOAppService : BaseFSBusinessAppService<IOMasterDTO, IODetailDTO, IOOrderDTO, IOItemDTO,BaseBarcodeQtyDTO ,t_im_sheet_master, t_im_sheet_detail>
     {
         /// <summary>
         /// The cast holds because the constructor always passes an IOValidator to the base.
@@ -445,14 +445,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return whereExprs;
         }
 
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // The list filter drops retired items (sale_flag "2") and keeps only stock-managed or
-            // bundled items. Unlike CheckItemIsValid it does not look at status.
-            return items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList<InnerItemInfo>();
-
-        }
-
         protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
         {
             // The checks run in this order, so an item failing several rules reports only the
@@ -473,58 +465,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 return false;
             }
             return true;
-        }
-        protected override string CreateDetailDTOOrderBy(string order, bool asc)
-        {
-            string orderBy = string.Empty;
-            string orderField = string.Empty;
-            // Empty order means row order. "size_group" also sorts by row_id.
-            order = string.IsNullOrEmpty(order) ? "row_id" : order;
-            if (!string.IsNullOrEmpty(order))
-            {
-                switch (order)
-                {
-                    // 【行ID，流水ID】
-                    case "row_id":
-                    case "size_group":
-                        orderField = "detail.row_id";
-                        break;
-                    case "flow_id":
-                        orderField = "detail.flow_id";
-                        break;
-                    case "sheet_no":
-                        orderField = "detail.sheet_no";
-                        break;
-                    case "item_no":
-                        orderField = "detail.item_no";
-                        break;
-                    // 【条码信息】
-                    case "item_barcode":
-                        orderField = "barcode.item_barcode";
-                        break;
-                    case "item_clsname":
-                        orderField = "cls.item_clsname";
-                        break;
-                    case "item_brandname":
-                        orderField = "brand.item_brandname";
-                        break;
-                    case "color_id":
-                        orderField = "barcode.color_id";
-                        break;
-                    case "size_id":
-                        orderField = "barcode.size_id";
-                        break;
-                    default:
-                        // Only a plain column name (letters, digits, underscores and dots, not
-                        // starting with a digit) is passed into the ORDER BY as given. Anything
-                        // else falls back to detail.row_id, so arbitrary text never reaches the
-                        // SQL.
-                        orderField = System.Text.RegularExpressions.Regex.IsMatch(order, @"^[A-Za-z_][A-Za-z0-9_\.]*$") ? order : "detail.row_id";
-                        break;
-                }
-            }
-            orderBy = string.Format("order by {0} {1}", orderField, asc ? "asc" : "desc");
-            return orderBy;
         }
         protected override IOItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
         {
@@ -608,24 +548,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             d.sub_amt = (d.price.GetValueOrDefault() * d.real_qty.GetValueOrDefault());
         }
 
-        protected override void RefreshBarcodeDetailTable(DataTable bdTable)
-        {
-            for (int i = 0; i < bdTable.Rows.Count; i++)
-            {
-                DataRow rBarCode = bdTable.Rows[i];
-                decimal in_qty = rBarCode["real_qty"].TryDec(1);
-                decimal qty = rBarCode["qty"].TryDec();
-                decimal subamt = rBarCode["sub_amt"].TryDec();
-                decimal tax = rBarCode["tax"].TryDec();
-                decimal valid_price = rBarCode["valid_price"].TryDec();
-
-                // The barcode quantity replaces real_qty, and sub_amt is recomputed from it at the
-                // line's valid price. For example, qty 3 at 12.5 gives 37.5. The old real_qty,
-                // sub_amt and tax values read above are not used in the result.
-                rBarCode["real_qty"] = qty;
-                rBarCode["sub_amt"] = qty * valid_price;
-            }
-        }
         protected override bool CheckSheetDetailChange(t_im_sheet_detail originModel, t_im_sheet_detail model)
         {
             if (originModel.item_no != model.item_no)

@@ -28,9 +28,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Till-facing variant of the write-off sheet service: fills in item data for detail rows and
     /// marks sheets sent from the till as approved.
     /// </summary>
-    public class JOAppServiceForPos : JOAppService
+    public partial class JOAppServiceForPos : JOAppService
     {
-        private JOValidatorForPos _sheetVal = new JOValidatorForPos();
         /// <summary>
         /// Copies tax, size and large-unit quantity from the item master onto the row. If item_no
         /// has no item record, the row is left exactly as it came in.
@@ -51,28 +50,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
 
-        /// <summary>
-        /// Sets the approval fields on the stored sheet and returns it; nothing is saved here.
-        /// Returns null when no sheet has that number.
-        /// </summary>
-        public t_im_sheet_master CreateApproveMasterForPos(JOMasterDTO master)
-        {
-            string sheet_no = string.Empty;
-
-            if (master != null)
-                sheet_no = master.sheet_no;
-
-            t_im_sheet_master entity = Repository.t_im_sheet_master.Find(sheet_no);
-            if (entity != null)
-            {
-                entity.confirm_man = master.confirm_man;
-                // The approval time is taken from the server clock, not from the DTO.
-                entity.work_date = DateTime.Now;
-                entity.approve_flag = ApproveFlag.Approved;
-                // Approval clears any voucher number already on the sheet.
-                entity.voucher_no = string.Empty;
-            }
-            return entity;
-        }
     }
 }

@@ -14,14 +14,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
     public partial class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
-        IJOSetting _joSetSrv;
-        EVMETOR.ESHOP5.Domain.Common.Contract.ISheetNoService _sheetNoSrv;
-
-        public JOAppService() : base(new JOValidator())
-        {
-            _joSetSrv = new JOSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
 
         /// <summary>
         /// The constructor passes a JOValidator to the base class, so this cast holds as long as
@@ -33,106 +25,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 return (IJOValidator)SheetValidator;
             }
-        }
-
-        protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo)
-        {
-            foreach (var d in details)
-            {
-                // Same amount rule as on update: sub_amt = valid_price * real_qty, with null
-                // treated as 0.
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-            base.BeforeNewSave(master, details, operId, branchNo);
-        }
-
-        protected override void BeforeUpdateSave(t_im_sheet_master master, List<t_im_sheet_detail> details, List<t_im_sheet_detail> addedDetails, List<t_im_sheet_detail> deletedDetails, List<t_im_sheet_detail> updatedDetails, string operId, string branchNo)
-        {
-            // Null lists for added and updated lines are replaced with empty ones, so the loops
-            // below and the base call never get null. deletedDetails is passed on unchanged.
-            if (addedDetails == null)
-            {
-                addedDetails = new List<t_im_sheet_detail>();
-            }
-            if (updatedDetails == null)
-            {
-                updatedDetails = new List<t_im_sheet_detail>();
-            }
-            // The line amount is always recomputed as price times real quantity, so any sub_amt
-            // copied from the client is overwritten. A null part counts as 0: price 2.5 and qty 4
-            // give 10, and a null qty gives 0.
-            foreach (var d in details)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-            foreach (var d in addedDetails)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-            foreach (var d in updatedDetails)
-            {
-                d.sub_amt = d.valid_price.GetValueOrDefault() * d.real_qty.GetValueOrDefault();
-            }
-            base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
-        }
-
-        protected override t_im_sheet_master CreateNewMaster(JOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            t_im_sheet_master masterInfo = new t_im_sheet_master();
-            masterInfo.branch_no = dto.branch_no;
-            masterInfo.order_man = dto.order_man;
-            masterInfo.memo = dto.memo;
-            masterInfo.supcust_no = dto.sup_no;
-            masterInfo.oper_date = System.DateTime.Now;
-            masterInfo.oper_id = dto.oper_id;
-            masterInfo.time_stamp = dto.time_stamp;
-            // The sheet number is taken per operator branch (branchNo), not per dto.branch_no, and
-            // branch_flag records that same branch.
-            masterInfo.sheet_no = _sheetNoSrv.GetSheetNo("JO", branchNo);
-            masterInfo.branch_flag = branchNo;
-            masterInfo.approve_flag = ApproveFlag.NotApproved;
-            masterInfo.order_status = OrderStatus.Not;
-            masterInfo.db_no = dto.db_no;
-            masterInfo.reason_no = dto.reason_no;
-
-            masterInfo.trans_no = "JO";
-
-            return masterInfo;
-        }
-
-        protected override t_im_sheet_master CreateUpdateMaster(JOMasterDTO dto, string operId, string branchNo)
-        {
-            // approve_flag and order_status are not in GetMasterUpdateProperties, and neither are
-            // sheet_no, branch_flag or time_stamp.
-            t_im_sheet_master masterInfo = new t_im_sheet_master();
-            masterInfo.sheet_no = dto.sheet_no;
-            masterInfo.branch_no = dto.branch_no;
-            masterInfo.memo = dto.memo;
-            masterInfo.supcust_no = dto.sup_no;
-            masterInfo.order_man = dto.order_man;
-            masterInfo.time_stamp = dto.time_stamp;
-            masterInfo.branch_flag = dto.branch_no;
-            masterInfo.reason_no = dto.reason_no;
-            masterInfo.approve_flag = ApproveFlag.NotApproved;
-            masterInfo.order_status = OrderStatus.Not;
-            masterInfo.db_no = dto.db_no;
-
-            return masterInfo;
-        }
-
-        protected override void DealNewReturnMasterDTO(JOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
         }
 
 
@@ -232,36 +124,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         #region 审核
-        protected override t_im_sheet_master CreateApproveMaster(JOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            t_im_sheet_master masterInfo = new t_im_sheet_master();
-            masterInfo.sheet_no = dto.sheet_no;
-            masterInfo.branch_no = dto.branch_no;
-            masterInfo.d_branch_no = dto.d_branch_no;
-            masterInfo.voucher_no = dto.voucher_no;
-            masterInfo.db_no = dto.db_no;
-            masterInfo.supcust_no = dto.sup_no;
-            masterInfo.order_man = dto.order_man;
-            masterInfo.time_stamp = dto.time_stamp;
-            masterInfo.confirm_man = operId;
-            masterInfo.work_date = System.DateTime.Now;
-            masterInfo.approve_flag = ApproveFlag.Approved;
-            return masterInfo;
-        }
-
-        protected override void DealApproveReturnMasterDTO(JOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
 
         /// <summary>
         /// Only these three columns are listed for approval. The other fields set in

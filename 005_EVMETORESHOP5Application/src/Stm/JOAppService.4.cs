@@ -111,38 +111,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         /// <summary>
         /// 从基类迁移过来的方法
-        /// 创建区域分类(门店网点)的查询条件表达式
-        /// </summary>
-        /// <param name="isArea">是否是区域</param>
-        /// <param name="areaNo">区域(门店)编码</param>
-        /// <param name="queryParams">查询参数</param>
-        /// <returns>区域分类(门店网点)查询条件表达式</returns>
-        public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams)
-        {
-            var expressionList = new List<Expression<Func<t_bd_branch_area, bool>>>();
-            // Only type "0" takes the base conditions. Any other value returns an empty list,
-            // which adds no filter.
-            string type = queryParams.ContainsKey("type") ? queryParams["type"].ToObject<string>() : "";
-            if ("0".Equals(type))
-            {
-                expressionList.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
-            }
-            return expressionList;
-        }
-
-        /// <summary>
-        /// 从基类迁移过来的方法
-        /// 由master获取MasterDTO对象
-        /// </summary>
-        /// <param name="master">单据主表实体</param>
-        /// <returns>MasterDTO对象</returns>
-        protected override JOMasterDTO GetMasterDTO(t_im_sheet_master master)
-        {
-            return new JOMasterDTO();
-        }
-
-        /// <summary>
-        /// 从基类迁移过来的方法
         /// 由单据编号获取明细实体列表
         /// </summary>
         /// <param name="sheetNo">单据编号</param>
@@ -163,17 +131,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var fileName = base.GenerateItemDetailsExportFileName(sheetNo);
             // Adds the loss-report prefix in front of the base name, so the base naming rule still
             // applies.
-            fileName = "报损单" + fileName;
-            return fileName;
-        }
-        /// <summary>
-        /// 获取明细单品模式导出文件名称
-        /// </summary>
-        /// <param name="sheetNo">单据编码</param>
-        /// <returns>明细单品模式导出文件名称</returns>
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            var fileName = base.GenerateItemDetailsExportFileName(sheetNo);
             fileName = "报损单" + fileName;
             return fileName;
         }

@@ -96,37 +96,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return validItems.Count;
         }
 
-        /// <summary>
-        /// 根据商品识别码获取商品有效数据
-        /// </summary>
-        protected override List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            //库存调整，只有库存商品或捆绑商品可以处理
-            var validItems = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            // Here bundles pass even when item_stock is not "1".
-            return validItems;
-        }
-
-        protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            // When several checks fail, the order of these checks decides which message is
-            // returned.
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许进行库存调整！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生库存调整业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
     }
 }

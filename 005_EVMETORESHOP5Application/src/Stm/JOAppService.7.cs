@@ -46,49 +46,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 stock_qty = item.stock_qty
             }).ToList();
         }
-        protected override JODetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new JODetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                product_area = item.product_area,
-                valid_days = item.valid_days,
-
-                large_qty = 0,
-                real_qty = 0,
-                sale_price = item.sale_price,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                sale_total = 0,
-                tax_amt = 0,
-                memo = "",
-                stock_qty = item.stock_qty
-            };
-        }
-
-        protected override void FreshDeatil(JODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // Only the cost total is refreshed here. Pack count, retail, tax and margin keep their
-            // previous values.
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-        }
 
         protected override void RefreshScanDetailDTO(JODetailDTO d)
         {
@@ -105,11 +62,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // retail total the divisor becomes 1, so the rate is the negated cost instead of a
             // division by zero.
             d.avg_rate = (tot - (d.sub_amt ?? 0)) / (tot == 0 ? 1 : tot);
-        }
-
-        protected override void FreshItem(JOItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
         }
 
         protected override void RefreshItemDTO(JOItemDTO d)

@@ -11,7 +11,7 @@ using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, BaseBarcodeQtyDTO,
+    public partial class JOAppService : BaseBusinessAppService<JOMasterDTO, JODetailDTO, JOOrderDTO, JOItemDTO, BaseBarcodeQtyDTO,
            EVMETOR.ESHOP5.Entity.t_im_sheet_master, EVMETOR.ESHOP5.Entity.t_im_sheet_detail>
     {
         private IJOSetting _joSetSrv = new JOSetting();
@@ -19,14 +19,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public JOAppService()
             : base(new EVMETOR.ESHOP5.Domain.Stm.Implement.JOValidator())
         {
-        }
-
-        protected virtual IJOValidator Validator
-        {
-            get
-            {
-                return (IJOValidator)this.SheetValidator;
-            }
         }
 
         /// <summary>
@@ -140,36 +132,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             mstDTO.print_num = master.print_num;
         }
 
-        protected override void DealUpdateReturnMasterDTO(JOMasterDTO mstDTO, EVMETOR.ESHOP5.Entity.t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// The dto's price is stored as valid_price, the field that BeforeNewSave and
-        /// BeforeUpdateSave multiply by real_qty.
-        /// </summary>
-        protected override EVMETOR.ESHOP5.Entity.t_im_sheet_detail CreateDetail(string sheetNo, JODetailDTO dto)
-        {
-            return new EVMETOR.ESHOP5.Entity.t_im_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price
-            };
-        }
-
         /// <summary>
         /// Approval master carries only the key, approver, work date and approved flag; fields not
         /// set here stay null on this object.
@@ -226,13 +188,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         protected override JOMasterDTO GetMasterDTO(EVMETOR.ESHOP5.Entity.t_im_sheet_master master)
         {
             return new JOMasterDTO();
-        }
-
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            var fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            fileName = "报损单" + fileName;
-            return fileName;
         }
 
         public override string GenerateItemNoExportFileName(string sheetNo)

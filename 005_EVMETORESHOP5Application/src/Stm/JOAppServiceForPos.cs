@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Point-of-sale variant of the receipt-sheet service. Save and approve each run their database
     /// steps inside one transaction, so a step that fails leaves nothing written.
     /// </summary>
-    public class JOAppServiceForPos : JOAppService
+    public partial class JOAppServiceForPos : JOAppService
     {
         /// <summary>
         /// Each check in this validator reports through err and returns false instead of throwing.
@@ -186,26 +186,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // 0.13 gives 113 / 1.13 * 0.13 = 13.
             item.tax_amt = (item.sub_amt / (1 + item.tax)) * item.tax;
             item.sale_total = item.real_qty * item.sale_price;
-        }
-
-        /// <summary>
-        /// 根据主码重新完善品码信息（如果传入的是主码，是没有比率，纳税等数据的）
-        /// </summary>
-        /// <param name="item"></param>
-        public void CompleteItemInfo(JODetailDTO item)
-        {
-            string itemNo = item.item_no;
-
-            t_bd_item_info itemInfo = base.Repository.t_bd_item_info.Find(itemNo);
-            if (itemInfo != null)
-            {
-                item.tax = itemInfo.purchase_tax;
-                item.item_size = itemInfo.item_size;
-                // Example: real_qty 24 with purchase_spec 12 gives 2. A zero or null spec divides
-                // by 1, and a null quantity counts as 0.
-                item.large_qty = (item.real_qty ?? 0) / (itemInfo.purchase_spec == 0 || itemInfo.purchase_spec == null ? 1 : itemInfo.purchase_spec);
-                item.product_area = item.product_area;
-            }
         }
 
         /// <summary>

@@ -11,14 +11,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// A receipt line. The cost price and the amount come from the base class; the retail price and
     /// the retail total are kept separately here.
     /// </summary>
-    public class JODetailDTO: BaseBusinessDetailDTO
+    public partial class JODetailDTO: BaseBusinessDetailDTO
     {
         #region 成本价与零售价分开
-        /// <summary>
-        /// Filled by CompletePriceInfoForPos from the retail price list.
-        /// </summary>
-        [JsonConverter(typeof(EvmetorDecimalConverter))]
-        public decimal? sale_price { get; set; }
 
         /// <summary>
         /// Set by CompletePriceInfoForPos to real_qty × sale_price, e.g. 5 × 2.40 = 12.00.
@@ -33,35 +28,15 @@ namespace EVMETOR.ESHOP5.Application.Stm
         [JsonConverter(typeof(EvmetorDecimalConverter))]
         public decimal? avg_rate { get; set; }
 
-        /// <summary>
-        /// 生产日期
-        /// </summary>
-        [JsonConverter(typeof(EvmetorDateTimeYMDConverter))]
-        public DateTime? produce_date { get; set; }
-
-        /// <summary>
-        /// 有效期至
-        /// </summary>
-        [JsonConverter(typeof(EvmetorDateTimeYMDConverter))]
-        public DateTime? valid_date { get; set; }
-
         #region  2020-12-12 增加字段
         /// <summary> 品码条码 </summary>
         public string item_barcode { get; set; }
         /// <summary> 库存分布 </summary>
         public string stock_type { get; set; }
-        /// <summary> 本部门库存 </summary>
-        public decimal? my_stock { get; set; }
         /// <summary> 其他部门库存 </summary>
         public decimal? other_stock { get; set; }
         /// <summary> 库位信息 </summary>
         public string product_area { get; set; }
-        /// <summary> 批发价 </summary>
-        public decimal? vip_price { get; set; }
-        /// <summary> 有效期(天数) </summary>
-        public decimal? valid_days { get; set; }
-        /// <summary> 库存数量 </summary>
-        public decimal? stock_qty { get; set; }
         #endregion
     }
 }

@@ -9,19 +9,13 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// The two date fields use the year-month-day converter, so they travel as dates rather than
     /// full timestamps.
     /// </summary>
-    public class JODetailDTO : BaseBusinessDetailDTO
+    public partial class JODetailDTO : BaseBusinessDetailDTO
     { 
         /// <summary>
         /// 零售价
         /// </summary>
         [JsonConverter(typeof(EvmetorDecimalConverter))]
         public decimal? sale_price { get; set; }
-
-        [JsonConverter(typeof(EvmetorDecimalConverter))]
-        public decimal? sale_total { get; set; }
-
-        [JsonConverter(typeof(EvmetorDecimalConverter))]
-        public decimal? avg_rate { get; set; }
 
         /// <summary>
         /// 生产日期
@@ -35,15 +29,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
         [JsonConverter(typeof(EvmetorDateTimeYMDConverter))]
         public DateTime? valid_date { get; set; }
 
-        public string item_barcode { get; set; }
-        public string stock_type { get; set; }
         /// <summary>
         /// my_stock and other_stock are nullable; a missing stock figure stays null rather than
         /// becoming 0.
         /// </summary>
         public decimal? my_stock { get; set; }
-        public decimal? other_stock { get; set; }
-        public string product_area { get; set; }
         /// <summary>
         /// 会员价
         /// </summary>

@@ -5,9 +5,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// Item row that adds the retail price and the storage location to the base item fields.
     /// </summary>
-    public class JOItemDTO : BaseItemDTO
+    public partial class JOItemDTO : BaseItemDTO
     {
-        public decimal? sale_price { get; set; }
         /// <summary>
         /// 库位信息
         /// </summary>

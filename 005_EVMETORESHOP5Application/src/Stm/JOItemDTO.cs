@@ -5,12 +5,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 商品
     /// </summary>
-    public class JOItemDTO : BaseItemDTO
+    public partial class JOItemDTO : BaseItemDTO
     {
         /// <summary>
         /// Adds retail price and place of origin to the base item fields.
         /// </summary>
         public decimal? sale_price { get; set; }
-        public string product_area { get; set; }
     }
 }

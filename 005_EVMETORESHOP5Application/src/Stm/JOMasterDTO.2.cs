@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// the base, marks a new sheet. After a successful call, the same instance is filled in and
     /// returned. On failure the methods return null and put the message in err.
     /// </summary>
-    public class JOMasterDTO : BaseBusinessMasterDTO
+    public partial class JOMasterDTO : BaseBusinessMasterDTO
     {
         /// <summary>
         /// 永久停用标志
@@ -116,9 +116,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public string reason_name { get; set; }
 
 
-        /// <summary>
-        /// 审核状态
-        /// </summary>
-        public string audit_status { get; set; }
     }
 }

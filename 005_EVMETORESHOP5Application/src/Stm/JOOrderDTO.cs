@@ -6,7 +6,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 对账单汇总
     /// </summary>
-    public class JOOrderDTO
+    public partial class JOOrderDTO
     {
         public string sheet_no { get; set; }
         public bool approved { get; set; }
@@ -25,7 +25,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         [JsonConverter(typeof(EvmetorDateTimeConverter))]
         public DateTime? oper_date { get; set; }
         public string order_status { get; set; }
-        public string confirm_manName { get; set; }
         /// <summary>
         /// reason_no and reason_name carry the write-off reason through to the summary row.
         /// </summary>

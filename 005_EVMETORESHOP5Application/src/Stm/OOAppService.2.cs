@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Infrastructure.Log;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 
@@ -21,8 +20,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         t_im_sheet_master, t_im_sheet_detail>
 
     {
-        private IOOSetting _ooSetSrv;
-        private ISheetNoService _sheetNoSrv;
 
         public OOAppService() : base(new EVMETOR.ESHOP5.Domain.Stm.Implement.OOValidator())
         {
@@ -30,16 +27,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             _sheetNoSrv = new SheetNoService();
         }
 
-
-        protected virtual IOOValidator Validator
-        {
-            get
-            {
-                // The cast succeeds only if the validator given to the base constructor implements
-                // IOOValidator. Otherwise it throws InvalidCastException.
-                return (IOOValidator)base.SheetValidator;
-            }
-        }
 
         protected override void BeforeNewSave(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo)
         {
@@ -151,27 +138,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return entity;
         }
 
-        protected override void DealNewReturnMasterDTO(OOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // The generated sheet number is returned to the caller, because the client did not
-            // supply it.
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-
-        }
-
-        protected override void DealUpdateReturnMasterDTO(OOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-
-        }
-
         protected override t_im_sheet_detail CreateDetail(string sheetNo, OODetailDTO dto)
         {
             var d = new t_im_sheet_detail();
@@ -277,15 +243,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             m.work_date = DateTime.Now;
             m.approve_flag = ApproveFlag.Approved;
             return m;
-        }
-
-        protected override void DealApproveReturnMasterDTO(OOMasterDTO mstDTO, t_im_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
         /// <summary>

@@ -10,16 +10,14 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using EVMETOR.ESHOP5.Entity.DTO;
 using System.Runtime;
 using Newtonsoft.Json;
-using EVMETOR.ISHOP4.MODEL.DTO;
 using EVMETOR.ISHOP4.DAL;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class OOAppService : BaseFSBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService : BaseFSBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
 
         protected override bool BeforeApprove(t_im_sheet_master master, List<t_im_sheet_detail> details, string operId, string branchNo, ref string err)

@@ -10,12 +10,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 {
 	public partial class OOAppService : BaseFSBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
 	{
-		private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var whereOther = new List<Expression<Func<InnerItemInfo, bool>>>();
-
-			return whereOther;
-        }
 
 		public List<OODetailDTO> ImportVoucherOrderDetails(string voucherNo, string sheetType, int? pageIndex, int? pageSize, out int total)
         {
@@ -117,48 +111,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
         }
 
-		public override string CreateBluetoothPrintContent(OOMasterDTO master, List<OODetailDTO> details)
-        {
-            List<byte> rowList = new List<byte>();
-            BluetoothPrintHelper printHelper = new BluetoothPrintHelper();
-
-            rowList.AddRange(printHelper.GetText($"库存调整单\n"));
-            var sheetBuilder = new System.Text.StringBuilder();
-            sheetBuilder.Append(printHelper.DashLine2);
-            sheetBuilder.Append("No:" + master.sheet_no + "\n");
-            sheetBuilder.Append("调整仓库:" + master.branch_name.Trim() + "\n");
-            // A null work_date prints an empty time instead of failing.
-            sheetBuilder.Append("审核时间:" + (master.work_date == null ? "" : master.work_date.ToString()) + "\n");
-            sheetBuilder.Append("审核人:" + master.confirm_manName + "\n");
-            sheetBuilder.Append("制单人:" + master.oper_name + "\n");
-            sheetBuilder.Append(printHelper.DashLine2);
-            rowList.AddRange(printHelper.GetText(sheetBuilder.ToString()));
-            var totalQty = 0m;
-            var totalSubAmt = 0m;
-            rowList.AddRange(printHelper.GetText("款号/品名\t\t" + "数量".PadLeft(8) + "金额".PadLeft(8) + "\n"));
-            foreach (var item in details)
-            {
-                // A null quantity or amount counts as zero. details must not be null, and an empty
-                // list prints only the header and zero totals.
-                var qty = item.real_qty ?? 0m;
-                var subAmt = item.sub_amt ?? 0m;
-                rowList.AddRange(printHelper.GetText($"{item.item_no}/{item.item_name}\n"));
-                // Each quantity and amount is rounded to 2 places before it is summed, so the
-                // totals match the printed lines. With the default banker's rounding, two amounts
-                // of 1.005 print as 1.00 each and total 2.00, not 2.01.
-                string q = Math.Round(Convert.ToDecimal(qty), 2).ToString();
-                rowList.AddRange(printHelper.GetText($"         \t\t" + q.PadLeft(10) + Math.Round(Convert.ToDecimal(subAmt), 2).ToString().Trim().PadLeft(10) + "\n"));
-                totalQty += Math.Round(Convert.ToDecimal(qty), 2);
-                totalSubAmt += Math.Round(Convert.ToDecimal(subAmt), 2);
-            }
-            rowList.AddRange(printHelper.GetText(printHelper.DashLine2));
-            rowList.AddRange(printHelper.GetText("合计数量:\t\t" + totalQty.ToString().PadLeft(20) + "\n"));
-            rowList.AddRange(printHelper.GetText("合计金额:\t\t" + totalSubAmt.ToString().PadLeft(20) + "\n"));
-            rowList.AddRange(printHelper.GetText("备注:" + master.memo + "\n\n\n"));
-            // The byte list is read back as UTF-8, so the text comes out right only if GetText
-            // produced UTF-8 bytes.
-            string str = System.Text.Encoding.UTF8.GetString(rowList.ToArray());
-            return str;
-        }
 	}
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using SerInfo = EVMETOR.ESHOP5.Domain.Admin.Contract.SeriInfo;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Common;
-using Evmetor.Payments.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
@@ -16,7 +15,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ISHOP4.BLL;
 using System.Data.Entity.Migrations;
 using System.Data.Entity;
-using Evmetor.Payments.Payway;
 namespace EVMETOR.ESHOP5.Application.Stm {
     public partial class OOAppService : EVMETOR.ESHOP5.Application.Core.BaseFSBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail> {
 

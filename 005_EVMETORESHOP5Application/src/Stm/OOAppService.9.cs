@@ -287,40 +287,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region 辅助方法
 
-        protected override bool CheckSheetDetailChange(t_im_sheet_detail originModel, t_im_sheet_detail model)
-        {
-            // Only item, price, quantity and memo count as a change. Rows that differ in any other
-            // field are treated as unchanged.
-            if (originModel.item_no != model.item_no)
-            {
-                return true;
-            }
-            if (originModel.valid_price != model.valid_price)
-            {
-                return true;
-            }
-            if (originModel.real_qty != model.real_qty)
-            {
-                return true;
-            }
-            if (originModel.memo != model.memo)
-            {
-                return true;
-            }
-            return false;
-        }
-
-        protected override t_im_sheet_detail CreateUpdateDetail(t_im_sheet_detail originModel, t_im_sheet_detail model)
-        {
-            // The tracked original row is updated in place and returned, and sub_amt is copied
-            // along with the compared fields.
-            originModel.item_no = model.item_no;
-            originModel.valid_price = model.valid_price;
-            originModel.real_qty = model.real_qty;
-            originModel.sub_amt = model.sub_amt;
-            originModel.memo = model.memo;
-            return originModel;
-        }
         #endregion
     }
 }

@@ -18,16 +18,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
     using System.Text;
     using System.Text.RegularExpressions;
 
-    public class OOAppService : BaseFSBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
+    public partial class OOAppService : BaseFSBusinessAppService<OOMasterDTO, OODetailDTO, OOOrderDTO, OOItemDTO, BaseBarcodeQtyDTO, t_im_sheet_master, t_im_sheet_detail>
     {
         private IOOSetting _ooSetSrv;
         private ISheetNoService _sheetNoSrv;
-
-        public OOAppService() : base(new OOValidator())
-        {
-            this._ooSetSrv = new OOSetting();
-            this._sheetNoSrv = new SheetNoService();
-        }
 
         /// <summary>
         /// SheetValidator is always an OOValidator here because the constructor passes one, so this
@@ -39,60 +33,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 return (IOOValidator)base.SheetValidator;
             }
-        }
-
-        /// <summary>
-        /// A null DTO yields no master. A new sheet gets a fresh number from the "OO" sequence for
-        /// the login branch, is stamped with the current time, and starts unapproved with order
-        /// status Not.
-        /// </summary>
-        protected override t_im_sheet_master CreateNewMaster(OOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-           
-            return new t_im_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.order_man,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                oper_date = new DateTime?(DateTime.Now),
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = this._sheetNoSrv.GetSheetNo("OO", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = dto.db_no,
-                reason_no = dto.reason_no,
-                trans_no = "OO"
-            };
-        }
-
-        /// <summary>
-        /// An update resets the sheet to unapproved. The operator and operation date are not set,
-        /// so the update carries no new values for them.
-        /// </summary>
-        protected override t_im_sheet_master CreateUpdateMaster(OOMasterDTO dto, string operId, string branchNo)
-        {
-            return new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                branch_flag = dto.branch_no,
-                reason_no = dto.reason_no,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                db_no = dto.db_no
-            };
         }
 
         /// <summary>
@@ -116,57 +56,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             mstDTO.modify_name = operName;
             mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// The DTO's price is stored in valid_price, and this column is the one the detail query
-        /// multiplies by quantity.
-        /// </summary>
-        protected override t_im_sheet_detail CreateDetail(string sheetNo, OODetailDTO dto)
-        {
-            return new t_im_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                sale_price = dto.sale_price,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                sheet_no = sheetNo,
-                produce_date = dto.produce_date,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_date = dto.valid_date,
-                valid_price = dto.price
-            };
-        }
-
-        /// <summary>
-        /// A null DTO yields no master. Approval records the current operator as confirm_man and
-        /// the current time as work_date.
-        /// </summary>
-        protected override t_im_sheet_master CreateApproveMaster(OOMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            return new t_im_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                d_branch_no = dto.d_branch_no,
-                voucher_no = dto.voucher_no,
-                db_no = dto.db_no,
-                supcust_no = dto.sup_no,
-                order_man = dto.order_man,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = new DateTime?(DateTime.Now),
-                approve_flag = ApproveFlag.Approved
-            };
         }
 
         /// <summary>
@@ -656,77 +545,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return detail;
         }
 
-        protected override void FreshDeatil(OODetailDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // The amount is price × quantity, with null as zero, for example 12.5 × 4 = 50. The
-            // refresh flags are not used.
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-        }
-
-        protected override void FreshItem(OOItemDTO d, bool bFreshItem, decimal? decFreshAmt, bool bFreshWgt)
-        {
-            // The same rule applies as in FreshDeatil: price × quantity, with null as zero.
-            d.sub_amt = (d.price ?? 0) * (d.real_qty ?? 0);
-        }
-
-        protected override string CreateDetailDTOOrderBy(string order, bool asc)
-        {
-            string reStr = string.Empty;
-            string realOrder = string.Empty;
-
-            // An empty or null name sorts by row_id, so realOrder is never empty when it is
-            // formatted.
-            order = string.IsNullOrEmpty(order) ? "row_id" : order;
-
-            if (!string.IsNullOrEmpty(order))
-            {
-                switch (order)
-                {
-                    // size_group and sale_total have no column of their own in the detail query,
-                    // so they sort by row_id.
-                    case "size_group"://尺码组=项次主键
-                    case "row_id":
-                    case "sale_total":
-                        realOrder = "detail.row_id";
-                        break;
-                    case "flow_id":
-                        realOrder = "detail.flow_id";
-                        break;
-                    case "sheet_no":
-                        realOrder = "detail.sheet_no";
-                        break;
-                    case "item_no":
-                        realOrder = "detail.item_no";
-                        break;
-                    case "item_barcode":
-                        realOrder = "barcode.item_barcode";
-                        break;
-                    case "item_clsname":
-                        realOrder = "cls.item_clsname";
-                        break;
-                    case "item_brandname":
-                        realOrder = "brand.item_brandname";
-                        break;
-                    case "color_id":
-                        realOrder = "barcode.color_id";
-                        break;
-                    case "size_id":
-                        realOrder = "barcode.size_id";
-                        break;
-                    default:
-                        // Unmapped names are used as given only if they are plain identifiers,
-                        // optionally dotted. "bd.item_name" passes, while "row_id desc" fails
-                        // because of the space and falls back to detail.row_id.
-                        realOrder = IsSafeOrderColumn(order) ? order : "detail.row_id";
-                        break;
-                }
-            }
-
-            // Example output: "order by detail.row_id asc".
-            reStr = string.Format("order by {0} {1}", realOrder, asc ? "asc" : "desc");
-            return reStr;
-        }
-
         /// <summary>
         /// Allows letters, digits, underscore and dot, with a letter or underscore first. This
         /// keeps spaces, quotes and comment markers out of the ORDER BY text.
@@ -734,21 +552,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         private static bool IsSafeOrderColumn(string column)
         {
             return Regex.IsMatch(column, @"^[A-Za-z_][A-Za-z0-9_\.]*$");
-        }
-
-        protected override void RefreshBarcodeDetailTable(DataTable bdTable)
-        {
-            for (int i = 0; i < bdTable.Rows.Count; i++)
-            {
-                var dataRow = bdTable.Rows[i];
-                // Unreadable or null cells become 0. The barcode qty column is copied into
-                // real_qty, and sub_amt becomes qty × valid_price, for example 3 × 20 = 60.
-                var real_qty = SIConverter.TryDec(dataRow["qty"], 0);
-                var valid_price = SIConverter.TryDec(dataRow["valid_price"], 0);
-
-                dataRow["real_qty"] = real_qty;
-                dataRow["sub_amt"] = real_qty * valid_price;
-            }
         }
 
         /// <summary>

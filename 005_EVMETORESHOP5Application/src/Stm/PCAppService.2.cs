@@ -20,76 +20,9 @@ namespace EVMETOR.ESHOP5.Application.Stm {
     /// Cost-price adjustment sheet service. Masters and details are stored as t_pc_price_flow rows,
     /// with transaction code "PC".
     /// </summary>
-    public class PCAppService : BaseBusinessAppService<PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO, BaseBarcodeQtyDTO, t_pc_price_flow_master, t_pc_price_flow_detail> {
+    public partial class PCAppService : BaseBusinessAppService<PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO, BaseBarcodeQtyDTO, t_pc_price_flow_master, t_pc_price_flow_detail> {
 
 
-        private ISysSettingService _sysSetSrv;
-        private IOperGrantService _grantSrv;
-        private ISheetNoService _sheetNoSrv;
-
-
-        public PCAppService()
-            : base(new PCValidator()) {
-            this._sysSetSrv = new SysSettingService();
-            this._grantSrv = new OperGrantService();
-            this._sheetNoSrv = new SheetNoService();
-        }
-
-        public override string GenerateItemDetailsExportFileName(string sheetNo) {
-            string fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            fileName = "成本调价单" + fileName;
-            return fileName;
-        }
-
-        public override string GenerateItemNoExportFileName(string sheetNo) {
-            string fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            fileName = "成本调价单" + fileName;
-            return fileName;
-        }
-
-        public override void HanderCostPrice(int colNum, DataTable dtSrc, PCDetailDTO dto, string itemNO) {
-            base.HanderCostPrice(colNum, dtSrc, dto, itemNO);
-            // Runs after the base fills cost_price. old_price then equals the imported cost, and
-            // .Value throws if cost_price is still null.
-            dto.old_price = dto.cost_price.Value;
-        }
-
-        public virtual List<PCItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, int? pageIndex, int? pageSize, out int total) {
-            List<PCItemDTO> items = new List<PCItemDTO>();
-            total = 0;
-
-            IQueryable<InnerItemInfo> baseItems = null;
-            switch (type) {
-                case "cls":
-                    baseItems = this.GetItemsByClsNo(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "brand":
-                    baseItems = this.GetItemsByBrandNo(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-                case "supply":
-                    baseItems = this.GetItemsBySupplyNo(id, stockNo, dicQueryParams, currentOperId, currentBranchNo);
-                    break;
-            }
-
-            var dtSorted = this.DistinctQueryableItems(baseItems);
-            // The total is counted before paging, so it gives the full match count and not the
-            // size of the page.
-            total = dtSorted.Count();
-            var resultItems = dtSorted;
-            if (pageIndex != null && pageSize != null) {
-                // LINQ to Entities needs an ordered query before Skip, so paging sorts by item
-                // number. pageIndex counts from 1: pageIndex 3 and pageSize 20 skip 40 rows and
-                // take 20. Without both values, every row is returned and no order is applied.
-                resultItems = dtSorted.OrderBy(i => i.item_no).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
-            }
-
-            List<PCItemDTO> dtos = Convert2ItemDTO(resultItems).ToList();
-            if (dtos != null && dtos.Count > 0) {
-                items.AddRange(dtos);
-            }
-
-            return items;
-        }
 
         //按小类查询商品
         protected virtual IQueryable<InnerItemInfo> GetItemsByClsNo(string id, string stockNo, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo) {
@@ -155,24 +88,6 @@ namespace EVMETOR.ESHOP5.Application.Stm {
         }
 
 
-
-        protected virtual IQueryable<InnerItemInfo> GetItemsByBaseWhere(string stockNo, Dictionary<string, object> dicQueryParams, string curOperId, string curBranchNo) {
-
-            string itemNo = dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "";
-            // Order: optional keyword search, then the validity filter, then each extra predicate.
-            // The Where calls are ANDed together.
-            IQueryable<InnerItemInfo> items = this.GetLikeQueryableItemsWithItemNameQuery(stockNo, curOperId, itemNo);
-            items = this.GetValidQueryableItems(items);
-
-            var whereWxprs = this.CreateSelectItemWhereExpr(dicQueryParams);
-            if (whereWxprs != null && whereWxprs.Count > 0) {
-                foreach (var whereExpr in whereWxprs) {
-                    items = items.Where(whereExpr);
-                }
-            }
-
-            return items;
-        }
 
         protected virtual IQueryable<InnerItemInfo> GetLikeQueryableItemsWithItemNameQuery(string stockNo, string curOperId, string itemNo) {
 
@@ -317,27 +232,6 @@ namespace EVMETOR.ESHOP5.Application.Stm {
         }
 
         /// <summary>
-        /// Builds a predicate that is true when the named property starts with any of the given
-        /// values. propertyName must name a public property of TElement, and TValue must be string
-        /// for the StartsWith call to bind. Otherwise building the expression throws.
-        /// </summary>
-        public static Expression<Func<TElement, bool>> BuildContainsExpression<TElement, TValue>(
-Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerable<TValue> values) {
-            var startsWithMethod = typeof(string).GetMethod("StartsWith", new Type[] { typeof(string) });
-
-            ParameterExpression parameter = Expression.Parameter(typeof(TElement));
-            MemberExpression param = Expression.Property(parameter, typeof(TElement).GetProperty(propertyName));
-            IEnumerable<Expression> bics = values.Select(value => Expression.Call(param, startsWithMethod, Expression.Constant(value, typeof(TValue))));
-
-            // Expression.Or on two bools is a logical OR that evaluates both sides, and LINQ to
-            // Entities turns it into SQL OR. Values {"01","02"} give p.StartsWith("01") |
-            // p.StartsWith("02"). Aggregate with no seed throws InvalidOperationException on an
-            // empty sequence, so values must hold at least one entry.
-            var body = bics.Aggregate<Expression>((accumulate, equal) => Expression.Or(accumulate, equal));
-            return Expression.Lambda<Func<TElement, bool>>(body, parameter);
-        }
-
-        /// <summary>
         /// Only these master columns are written on update. approve_flag and the approval fields
         /// stay as stored.
         /// </summary>
@@ -362,11 +256,6 @@ Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerab
             properties.Add(e => e.old_price);
             properties.Add(e => e.stock_qty);
             return properties;
-        }
-
-        protected override PCMasterDTO GetMasterDTO(t_pc_price_flow_master master) {
-            PCMasterDTO masterDTO = new PCMasterDTO();
-            return masterDTO;
         }
 
         /// <summary>
@@ -433,39 +322,6 @@ Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerab
             }
         }
 
-        protected override void DealNewReturnMasterDTO(PCMasterDTO mstDTO, t_pc_price_flow_master master, string operId, string operName, string branchNo, string branchName) {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt.HasValue ? master.sheet_amt.Value : 0;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(PCMasterDTO mstDTO, t_pc_price_flow_master master, string operId, string operName, string branchNo, string branchName) {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        protected override t_pc_price_flow_master CreateUpdateMaster(PCMasterDTO dto, string operId, string branchNo) {
-            string sheetNo = dto.sheet_no;
-            t_pc_price_flow_master master = new t_pc_price_flow_master();
-            master.trans_no = "PC";
-            // On update, branch_flag is the caller's branch number, not a slice of the sheet
-            // number as on creation.
-            master.branch_flag = branchNo;
-            master.sheet_no = sheetNo;
-            master.branch_no = dto.branchNo;
-            master.oper_date = DateTime.Now;
-            master.oper_id = operId;
-            // The time_stamp comes from the DTO. After a save, the Deal methods pass the stored
-            // time_stamp back to the client so the next request carries it.
-            master.time_stamp = dto.time_stamp;
-            master.memo = dto.memo;
-            master.import_flag = dto.import_flag;
-            return master;
-        }
-
         protected override t_pc_price_flow_detail CreateDetail(string sheetNo, PCDetailDTO dto) {
             t_pc_price_flow_detail detail = new t_pc_price_flow_detail();
             detail.flow_id = dto.flow_id;
@@ -502,13 +358,6 @@ Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerab
             }
         }
 
-        protected override void DealApproveReturnMasterDTO(PCMasterDTO mstDTO, t_pc_price_flow_master master, string operId, string operName, string branchNo, string branchName) {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
         #endregion
 
         /// <summary>
@@ -545,39 +394,6 @@ Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerab
                            stock_qty = item.stock_qty
                        };
             return dtos.ToList();
-        }
-
-        /// <summary>
-        /// Unlike the query overload, item_price and stock_qty default to 0 when null.
-        /// </summary>
-        protected override PCItemDTO Convert2ItemDTO(DistinctInnerItemInfo item) {
-            var dto = new PCItemDTO() {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                item_price = item.item_price ?? 0,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                valid_days = item.valid_days,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                old_price = item.avg_cost,
-                stock_qty = item.stock_qty ?? 0,
-                price_diff = 0
-            };
-            return dto;
         }
 
         protected override List<PCDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items) {
@@ -724,27 +540,6 @@ Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerab
             return this.Repository.t_pc_price_flow_detail.Where(p => p.sheet_no == sheetNo).ToList();
         }
 
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams) {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo) {
-            // Sale price lookup uses price type "2". If no price is found, sale_price keeps its
-            // previous value.
-            var salePriceLst = this.getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
-            if (salePriceLst.Any()) {
-                item.sale_price = salePriceLst.First().price;
-            }
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams) {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams) {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-
         public override void CompletePriceInfo(List<PCDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo) {
 
             List<string> itemnoLst = items.Select(p => p.item_no).ToList();
@@ -769,10 +564,6 @@ Expression<Func<TElement, TValue>> valueSelector, string propertyName, IEnumerab
                 // or First throws.
                 p.old_price = salePriceLst.First(s => s.item_no == itemno).price;
             });
-        }
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams) {
-            return this.CreateBaseWhereExpr(dicQueryParams);
         }
 
 

@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class PCAppService : BaseBusinessAppService<PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO,
+    public partial class PCAppService : BaseBusinessAppService<PCMasterDTO, PCDetailDTO, PCOrderDTO, PCItemDTO,
         BaseBarcodeQtyDTO, t_pc_price_flow_master, t_pc_price_flow_detail >
     {
         ISysSettingService _sysSetSrv = null;
@@ -173,61 +173,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             PCMasterDTO dto = new PCMasterDTO();
             return dto;
         }
-        public override List<PCDetailDTO> GetFooterDTO(List<PCDetailDTO> details)
-        {
-            List<PCDetailDTO> lstFooters = new List<PCDetailDTO>();
-            // Null stock quantities and price differences count as zero in the totals.
-            if (details != null && details.Count > 0)
-            {
-                decimal stock_qty_total = 0;
-                decimal price_diff_total = 0;
-                foreach (var detail in details)
-                {
-                    stock_qty_total += detail.stock_qty.GetValueOrDefault(0);
-                    price_diff_total += detail.price_diff.GetValueOrDefault(0);
-                }
-                PCDetailDTO footer = new PCDetailDTO()
-                {
-                    item_no = "合计",
-                    stock_qty = stock_qty_total,
-                    price_diff = price_diff_total
-                };
-                lstFooters.Add(footer);
-            }
-            // Exactly one totals row is always returned. With null or empty details it carries
-            // only the label, so the grid footer never disappears.
-            if (lstFooters.Count == 0)
-            {
-                PCDetailDTO footer = new PCDetailDTO()
-                {
-                    item_no = "合计"
-                };
-                lstFooters.Add(footer);
-            }
-            return lstFooters;
-        }
-        protected override t_pc_price_flow_master CreateNewMaster(PCMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            // The sheet number is drawn with prefix "PC" for the operator's branch, while
-            // branch_no comes from the DTO. The two can therefore differ.
-            string sheetNo = _sheetNoSrv.GetSheetNo("PC", branchNo);
-            t_pc_price_flow_master master = new t_pc_price_flow_master()
-            {
-                sheet_no = sheetNo,
-                trans_no = "PC",
-                branch_flag = sheetNo.Substring(2, 4),
-                branch_no = dto.branchNo,
-                oper_date = DateTime.Now,
-                approve_flag = ApproveFlag.NotApproved,
-                oper_id = operId,
-                memo = dto.memo,
-            };
-            return master;
-        }
         protected override void DealNewReturnMasterDTO(PCMasterDTO mstDTO, t_pc_price_flow_master master,
             string operId, string operName, string branchNo, string branchName)
         {
@@ -262,42 +207,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 master.memo = dto.memo;
                 master.import_flag = dto.import_flag;
             }
-            return master;
-        }
-        protected override t_pc_price_flow_detail CreateDetail(string sheetNo, PCDetailDTO dto)
-        {
-            t_pc_price_flow_detail detail = new t_pc_price_flow_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                old_price = dto.old_price,
-                stock_qty = dto.stock_qty,
-                sheet_no = sheetNo,
-                price_type = "1",
-                new_price = dto.price.HasValue ? dto.price : 0
-            };
-            return detail;
-        }
-        protected override t_pc_price_flow_master CreateApproveMaster(PCMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            // Only the fields needed for approval are set: approver, work date, flag and
-            // time_stamp. Other columns are left unset on this object.
-            t_pc_price_flow_master master = new t_pc_price_flow_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branchNo,
-                branch_flag = dto.branch_flag,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                import_flag = dto.import_flag,
-                approve_flag = ApproveFlag.Approved,
-            };
             return master;
         }
         protected override void DealApproveReturnMasterDTO(PCMasterDTO mstDTO, t_pc_price_flow_master master,
@@ -341,37 +250,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             };
             return innerItem;
         }
-        protected override PCDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new PCDetailDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                price_diff = 0,
-                stock_qty = item.stock_qty,
-                large_qty = 0,
-                real_qty = 0,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                tax_amt = 0,
-                memo = "",
-            };
-        }
         protected override List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
         {
             return CreateBaseWhereExpr(dicQueryParams);
@@ -397,69 +275,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             return CreateBaseWhereExpr(dicQueryParams);
         }
-        public override void CompletePriceInfo(List<PCDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-
-            List<String> itemNoS = items.Select(p => p.item_no).ToList();
-            var saleprice = GetAvgCost2(itemNoS, stockNo);
-            items.ForEach(p =>
-            {
-                string itemno = p.item_no;
-                // Every item in the list must have an entry in the average-cost result, or First
-                // throws and no further items are filled in. old_price holds the current average
-                // cost, not a sale price.
-                p.old_price = saleprice.First(s => s.item_no == itemno).price;
-            });
-        }
-        public override void CompletePriceInfo(List<InnerItemInfo> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            List<String> itemNoS = items.Select(p => p.item_no).ToList();
-            var saleprice = GetAvgCost2(itemNoS, stockNo);
-            items.ForEach(p =>
-            {
-                string itemno = p.item_no;
-                // The same rule as for detail rows applies: an item without an average-cost entry
-                // makes First throw.
-                p.old_price = saleprice.First(s => s.item_no == itemno).price; 
-            });
-        }
         protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
         {
             return CreateBaseWhereExpr(dicQueryParams);
         }
-    }
-    /// <summary>
-    /// Two detail rows are treated as equal when their flow_id values match.
-    /// </summary>
-    public class PCDetailsDTOComparer : IEqualityComparer<PCDetailDTO>
-    {
-        public bool Equals(PCDetailDTO x, PCDetailDTO y)
-        {
-            return x.flow_id == y.flow_id;
-        }
-
-        public int GetHashCode(PCDetailDTO obj)
-        {
-            return obj.ToString().GetHashCode();
-        }
-    }
-    public class PCDetailDTO : BaseBusinessDetailDTO
-    {
-        public decimal? old_price { get; set; }
-        public decimal? stock_qty { get; set; }
-        public decimal? price_diff { get; set; }
-    }
-    public class PCItemDTO : BaseItemDTO
-    {
-        public decimal? sale_price { get; set; }
-        public decimal? old_price { get; set; }
-        public decimal? price_diff { get; set; }
-    }
-    public class PCMasterDTO : BaseBusinessMasterDTO
-    {
-        public string branchNo { get; set; }
-        public string branchName { get; set; }
-        public string import_flag { get; set; }
-        public string audit_status { get; set; }
     }
 }

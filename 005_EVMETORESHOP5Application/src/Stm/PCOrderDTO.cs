@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// <summary>
         /// 盘赢时间
         /// </summary>        
-        [Newtonsoft.Json.JsonConverter(typeof(Common.EvmetorDateTimeConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDateTimeConverter))]
         public System.DateTime? oper_date { get; set; }
         /// <summary>
         /// 审核标志

@@ -26,28 +26,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// t_im_check_sum. New sheets get numbers with the "PD" prefix, and the hooks below decide
     /// which fields each save or approval writes.
     /// </summary>
-    public class PDAppService : BaseSheetAppService<PDMasterDTO, PDDetailDTO, PDOrderDTO, t_im_check_init, t_im_check_sum>
+    public partial class PDAppService : BaseSheetAppService<PDMasterDTO, PDDetailDTO, PDOrderDTO, t_im_check_init, t_im_check_sum>
     {
-        private IPDSetting _pdSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        public PDAppService()
-            : base(new PDValidator())
-        {
-            _pdSetSrv = new PDSetting();
-            _sheetNoSrv = new SheetNoService();
-        }
-
-        /// <summary>
-        /// The "as" cast returns null if SheetValidator is not an IPDValidator. The constructor
-        /// passes a PDValidator to the base for this reason.
-        /// </summary>
-        protected virtual IPDValidator Validator
-        {
-            get
-            {
-                return SheetValidator as IPDValidator;
-            }
-        }
 
         /// <summary>
         /// Writes the detail barcodes and stock quantities of one sheet to an .xls file under
@@ -151,39 +131,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         /// <summary>
-        /// Builds only the fields that an update can change. Every edit sets approve_flag back to
-        /// NotApproved.
-        /// </summary>
-        protected override t_im_check_init CreateUpdateMaster(PDMasterDTO dto, string operId, string branchNo)
-        {
-            t_im_check_init master = new t_im_check_init();
-            master.sheet_no = dto.sheet_no;          //单据编号
-            master.time_stamp = dto.time_stamp;
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.branch_no = dto.branch_no;
-            master.memo = dto.memo;
-            return master;
-        }
-
-        protected override void DealNewReturnMasterDTO(PDMasterDTO mstDTO,
-            t_im_check_init master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(PDMasterDTO mstDTO,
-            t_im_check_init master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
         /// Only the identifying fields and the free-text fields come from the DTO. Quantities and
         /// amounts are not copied onto the new detail row.
         /// </summary>
@@ -200,16 +147,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             detail.process_status = dto.process_status;
             detail.memo1 = dto.memo1;
             return detail;
-        }
-
-        protected override System.Collections.Generic.List<System.Linq.Expressions.Expression<Func<t_im_check_init, object>>> GetMasterUpdateProperties()
-        {
-            return new List<System.Linq.Expressions.Expression<Func<t_im_check_init, object>>>()
-            {
-                e=>e.approve_flag,
-                e=>e.confirm_man,
-                e=>e.memo
-            };
         }
 
         /// <summary>
@@ -330,16 +267,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return master;
         }
 
-        protected override void DealApproveReturnMasterDTO(PDMasterDTO mstDTO,
-            t_im_check_init master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-        }
-
         protected override System.Collections.Generic.List<System.Linq.Expressions.Expression<Func<t_im_check_init, object>>> GetMasterApproveProperties()
         {
             return new List<System.Linq.Expressions.Expression<Func<t_im_check_init, object>>>()
@@ -446,35 +373,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         /// <summary>
-        /// 把泛型的商品DTO转义为Application的商品DTO
-        /// </summary>
-        /// <param name="order"></param>
-        /// <returns></returns>
-        protected override Func<PDDetailDTO, object> CreateDetailDTOOrderBy(string order)
-        {
-            var coreExpr = base.CreateDetailDTOOrderBy(order);
-            // A null or unknown order string matches no case, so the base selector is kept.
-            switch (order)
-            {
-                case "item_no":
-                    coreExpr = e => e.item_no;
-                    break;
-
-                case "balance_qty":
-                    coreExpr = e => e.balance_qty;
-                    break;
-                case "stock_qty":
-                    coreExpr = e => e.stock_qty;
-                    break;
-                case "check_qty":
-                    coreExpr = e => e.check_qty;
-                    break;
-
-            }
-            return coreExpr;
-        }
-
-        /// <summary>
         /// 根据单据编号获取明细数据集合
         /// </summary>
         /// <param name="sheetNo">主表Key,单据编号</param>
@@ -494,47 +392,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return GetDetailDTO(detailsOrg);
         }
 
-        public void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-        }
-
-        public void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-        }
-
         #endregion
-
-        /// <summary>
-        /// The base delete runs first. The added statement deletes t_im_check_detail rows that
-        /// belong to any t_im_check_master row with this check_no. Single quotes are doubled, so
-        /// O'B becomes O''B.
-        /// </summary>
-        protected override string GetDeleteDetailSql(string sheetNo)
-        {
-            var basesql = base.GetDeleteDetailSql(sheetNo);
-            var extMasterTab = "t_im_check_detail";
-            // The subquery reads t_im_check_master, so it finds rows only while those master rows
-            // still exist.
-            var sql = string.Format("{2}; DELETE FROM {0} where sheet_no in (select sheet_no from t_im_check_master where check_no='{1}')", extMasterTab, sheetNo?.Replace("'", "''"), basesql);
-            return sql;
-        }
-        /// <summary>
-        /// Adds a delete of the t_im_check_master rows whose check_no is this sheet number to the
-        /// base statement, using the same quote doubling.
-        /// </summary>
-        protected override string GetDeleteMasterSql(string sheetNo)
-        {
-            var basesql = base.GetDeleteMasterSql(sheetNo);
-            var extMasterTab = "t_im_check_master";
-
-            var sql = string.Format("{2}; DELETE FROM {0} where check_no='{1}'", extMasterTab, sheetNo?.Replace("'", "''"), basesql);
-            return sql;
-        }
-
-        public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
-        {
-            return null;
-        }
 
         /// <summary>
         /// Always returns exactly one row labelled "合计". Each field is the sum over all detail
@@ -597,37 +455,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return list;
         }
 
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-
-        }
-
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        public void CompletePriceInfo(List<PDDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-
-        }
-
         #region 通用覆盖方法
-
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return this.CreateBaseWhereExpr(dicQueryParams);
-        }
 
         private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
         {
@@ -706,86 +534,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 saleFlag = saleFlag.Substring(0, saleFlag.Length - 1);
                 msg += string.Format("{0}。", saleFlag);//商品已淘汰
-            }
-            return true;
-        }
-
-        /// <summary>
-        /// Returns the number of usable items and sets validItems to them, with 0 meaning failure
-        /// and msg explaining why. A null list counts as empty. A single match gets a specific
-        /// message for each rule, including status. Multiple matches are filtered without a
-        /// message, and status is not checked for them.
-        /// </summary>
-        protected int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = new List<InnerItemInfo>();
-            var list = items ?? new List<InnerItemInfo>();
-            if (list.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-                return 0;
-            }
-            if (list.Count == 1)
-            {
-                var item = list.First();
-                if (item.status != "1")
-                {
-                    msg = string.Format("商品【{0}】不允许处理！", itemNo);
-                    return 0;
-                }
-                if (item.item_stock != "1" && item.combine_sta != "1")
-                {
-                    msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生盘点业务！", itemNo);
-                    return 0;
-                }
-                if (item.sale_flag == "2")
-                {
-                    msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", itemNo);
-                    return 0;
-                }
-            }
-
-            // Uses the same filter as GetValidItems: the item is not retired, and it is either
-            // stock-managed or a bundle.
-            validItems = list.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            if (validItems.Count == 0)
-            {
-                msg = "没有符合条件的商品！";
-                return 0;
-            }
-
-            return validItems.Count;
-        }
-
-        protected List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            var queryData = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-            return queryData;
-        }
-
-        /// <summary>
-        /// The order of the checks decides which message is shown. An item that fails several rules
-        /// gets only the first failing rule's message.
-        /// </summary>
-        protected bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许处理！", item.item_no);
-                return false;
-            }
-            //判断不管理库存并且不是捆绑商品
-            if (item.item_stock != "1" && item.combine_sta != "1")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生盘点业务！", item.item_no);
-                return false;
-            }
-            //判断是否淘汰
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
             }
             return true;
         }

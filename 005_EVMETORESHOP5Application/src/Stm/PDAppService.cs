@@ -10,8 +10,6 @@ using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.ISHOP4.BLL.ItemMaintain;
-using EVMETOR.ISHOP4.MODEL.ItemMaintain;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
@@ -19,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 盘点单业务处理模块
     /// </summary>
-    public class PDAppService
+    public partial class PDAppService
         : BaseSheetAppService<PDMasterDTO, PDDetailDTO, PDOrderDTO, t_im_check_init, t_im_check_sum>
     {
         #region Contstructed
@@ -51,30 +49,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         #endregion
 
         #region Create Master & Detail
-
-        /// <summary>
-        /// Null input yields null instead of a master.
-        /// </summary>
-        protected override t_im_check_init CreateNewMaster(PDMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            var master = new t_im_check_init();
-            master.branch_no = dto.branch_no;
-            master.memo = dto.memo;
-            master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
-            master.time_stamp = dto.time_stamp;
-            // The sheet number is drawn with the "PD" prefix for the login branch, while branch_no
-            // comes from the DTO. The two can differ.
-            master.sheet_no = _sheetNoSrv.GetSheetNo("PD", branchNo);
-            // branch_flag records the login branch that created the sheet.
-            master.branch_flag = branchNo;
-            master.approve_flag = ApproveFlag.NotApproved;
-            master.trans_no = "PD";
-
-            return master;
-        }
 
         /// <summary>
         /// Builds a detached entity for a partial update. Only the properties listed in
@@ -118,20 +92,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             mstDTO.time_stamp = master.time_stamp;
         }
 
-        protected override t_im_check_sum CreateDetail(string sheetNo, PDDetailDTO dto)
-        {
-            var detail = new t_im_check_sum();
-            detail.item_no = dto.item_no;
-            detail.flow_id = dto.flow_id;
-            detail.row_id = dto.row_id;
-            detail.memo = dto.memo;
-            detail.sheet_no = sheetNo;
-
-            detail.process_status = dto.process_status;
-            detail.memo1 = dto.memo1;
-            return detail;
-        }
-
         /// <summary>
         /// Only these master columns are written on update; other fields set in CreateUpdateMaster
         /// act as keys or concurrency values for the base class.
@@ -147,44 +107,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return list;
         }
 
-        /// <summary>
-        /// Only these detail columns are written on update. Item, flow and row ids stay as first
-        /// saved.
-        /// </summary>
-        protected override List<Expression<Func<t_im_check_sum, object>>> GetDetailUpdateProperties()
-        {
-            var list = new List<Expression<Func<t_im_check_sum, object>>>
-            {
-                e => e.memo,
-                e => e.process_status,
-                e => e.memo1
-            };
-            return list;
-        }
-
         #endregion
 
         #region Approve
-
-        /// <summary>
-        /// Null input yields null. Only the columns in GetMasterApproveProperties are persisted.
-        /// </summary>
-        protected override t_im_check_init CreateApproveMaster(PDMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            var master = new t_im_check_init();
-
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-            master.time_stamp = dto.time_stamp;
-            master.confirm_man = operId;
-            master.work_date = DateTime.Now;
-            master.approve_flag = ApproveFlag.Approved;
-
-            return master;
-        }
 
         protected override void DealApproveReturnMasterDTO(
             PDMasterDTO mstDTO, t_im_check_init master, string operId, string operName, string branchNo, string branchName)
@@ -199,26 +124,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             mstDTO.isApproved = true;
         }
 
-        protected override List<Expression<Func<t_im_check_init, object>>> GetMasterApproveProperties()
-        {
-            var list = new List<Expression<Func<t_im_check_init, object>>>
-            {
-                e => e.approve_flag,
-                e => e.confirm_man,
-                e => e.work_date
-            };
-            return list;
-        }
-
         #endregion
 
         #region GetDTO
-
-        protected override PDMasterDTO GetMasterDTO(t_im_check_init master)
-        {
-            var result = new PDMasterDTO();
-            return result;
-        }
 
         /// <summary>
         /// Unknown or null order keys keep the ordering chosen by the base class.
@@ -294,66 +202,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return null;
 
         }
-        //创建footer,汇总
-        public override List<PDDetailDTO> GetFooterDTO(List<PDDetailDTO> details)
-        {
-            var arrFooter = new List<PDDetailDTO>();
-            if (null != details && details.Count > 0)
-            {
-                decimal sumStockQty = 0;
-                decimal sumCheckQty = 0;
-                decimal sumBalanceQty = 0;
-                decimal sumInPrice = 0;
-                decimal sumCheckAmt = 0;
-                decimal sumInAmt = 0;
-                decimal sumSaleAmt = 0;
-                decimal sumStockAmt = 0;
-                decimal sumStockSaleAmt = 0;
-                decimal sumCheckSaleAmt = 0;
-                foreach (var detail in details)
-                {
-                    sumStockQty += detail.stock_qty ?? 0;
-                    sumCheckQty += detail.check_qty ?? 0;
-                    sumBalanceQty += detail.balance_qty ?? 0;
-
-                    sumInPrice += detail.in_price ?? 0;
-                    sumCheckAmt += detail.check_amt ?? 0;
-                    sumInAmt += detail.in_amount ?? 0;
-                    sumSaleAmt += detail.sale_amount ?? 0;
-                    sumStockAmt += detail.stock_amt ?? 0;
-                    sumStockSaleAmt += detail.stock_sale_amt ?? 0;
-                    sumCheckSaleAmt += detail.check_sale_amt ?? 0;
-                }
-
-                var dtoFooter = new PDDetailDTO
-                {
-                    item_no = "合计",
-                    stock_qty = sumStockQty,
-                    check_qty = sumCheckQty,
-                    balance_qty = sumBalanceQty,
-                    in_price = sumInPrice,
-                    check_amt = sumCheckAmt,
-                    in_amount = sumInAmt,
-                    sale_amount = sumSaleAmt,
-                    stock_amt = sumStockAmt,
-                    stock_sale_amt = sumStockSaleAmt,
-                    check_sale_amt = sumCheckSaleAmt
-                };
-                arrFooter.Add(dtoFooter);
-            }
-            // Reached only when details is null or empty. The row then carries just the label, and
-            // all sums stay unset.
-            if (arrFooter.Count == 0)
-            {
-                var dtoFooter = new PDDetailDTO
-                {
-                    item_no = "合计"
-                };
-                arrFooter.Add(dtoFooter);
-            }
-
-            return arrFooter;
-        }
 
         #region [扫描]
 
@@ -402,16 +250,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         #endregion
-
-        /// <summary>
-        /// Returns an empty list, so scan, select and import lookups add no extra conditions.
-        /// </summary>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var listExpr = new List<Expression<Func<InnerItemInfo, bool>>>();          
-
-            return listExpr;
-        }
 
         /// <summary>
         /// Returns the number of countable items and fills validItems; on failure returns 0 and
@@ -501,75 +339,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 return false;
             }
             return true;
-        }
-
-        /// <summary>
-        /// Maps purchase_spec and purchase_tax to spec and tax, and avg_cost to cost_price. Stock
-        /// quantity is carried over from the item.
-        /// </summary>
-        protected PDItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            var result = new PDItemDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,         
-                item_price = item.item_price,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sale_price = item.sale_price,
-                product_area = item.product_area,
-                stock_qty=item.stock_qty
-            };
-            return result;
-        }
-
-        /// <summary>
-        /// New detail rows start with zero quantities and amounts and an empty memo. cost_price
-        /// comes from avg_cost.
-        /// </summary>
-        protected PDDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item)
-        {
-            return new PDDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                item_supcust = item.item_supcust,
-                item_rem = item.item_rem,
-                item_size = item.item_size,
-                spec = item.purchase_spec,
-                tax = item.purchase_tax,
-                unit_no = item.unit_no,
-                item_price = item.item_price,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-
-                large_qty = 0,
-                real_qty = 0,
-                price = item.price,
-                cost_price = item.avg_cost,
-                sub_amt = 0,
-                tax_amt = 0,                
-                memo = ""
-            };
         }
 
         #endregion

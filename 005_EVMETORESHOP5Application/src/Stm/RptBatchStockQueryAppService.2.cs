@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.RequestSearch;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
@@ -14,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// details. Rows are limited to the operator's branch scope and, when price data authorization
     /// is on, to granted brands or classes.
     /// </summary>
-    public class RptBatchStockQueryAppService : BaseReportAppService<RptBatchStockQueryDTO>
+    public partial class RptBatchStockQueryAppService : BaseReportAppService<RptBatchStockQueryDTO>
     {
         /// <summary>
         /// Builds the SQL text with a {0} placeholder that receives the filter text. Every
@@ -195,142 +194,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return strWhere;
         }
 
-        /// <summary>
-        /// The totals row sums stock quantity only.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(stock_qty) AS stock_qty";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-
-        /// <summary>
-        /// Text filters get a trailing '%', so they match values starting with the entered text.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> ps = new List<SqlParameter>();
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                // Wildcards on both sides let the barcode match anywhere in the value.
-                ps.Add(new SqlParameter("@item_barcode", "%" + conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_supcust", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("stock_less") && !string.IsNullOrEmpty(conditions["stock_less"].ToObject<string>()))
-            {
-                decimal? stock_less = conditions["stock_less"].ToObject<decimal?>();
-                if (stock_less.HasValue)
-                {
-                    ps.Add(new SqlParameter("@stock_less", conditions["stock_less"].ToObject<decimal?>().Value));
-                }
-            }
-            if (conditions.ContainsKey("stock_more") && !string.IsNullOrEmpty(conditions["stock_more"].ToObject<string>()))
-            {
-                decimal? stock_more = conditions["stock_more"].ToObject<decimal?>();
-                if (stock_more.HasValue)
-                {
-                    ps.Add(new SqlParameter("@stock_more", conditions["stock_more"].ToObject<decimal?>().Value));
-                }
-            }
-            return ps;
-        }
-
     }
 
-    public class RptBatchStockQueryDTO : BaseReportDTO
-    {
-        public string item_no
-        {
-            get;
-            set;
-        }
-        public string branch_no
-        {
-            get;
-            set;
-        }
-        public string branch_name
-        {
-            get;
-            set;
-        }
-        public string sheet_no
-        {
-            get;
-            set;
-        }
-        public string item_subno
-        {
-            get;
-            set;
-        }
-        public string item_name
-        {
-            get;
-            set;
-        }
-        public string item_barcode
-        {
-            get;
-            set;
-        }
-        public decimal? stock_qty
-        {
-            get;
-            set;
-        }
-        public string produce_date
-        {
-            get;
-            set;
-        }
-        public string valid_date
-        {
-            get;
-            set;
-        }
-        public string item_clsno
-        {
-            get;
-            set;
-        }
-        public string item_clsname
-        {
-            get;
-            set;
-        }
-        public string item_brand
-        {
-            get;
-            set;
-        }
-        public string item_brandname
-        {
-            get;
-            set;
-        }
-    }
 }

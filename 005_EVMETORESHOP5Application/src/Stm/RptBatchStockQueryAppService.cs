@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// Batch stock query; only parameters, the totals expression and the default sort are set here.
     /// </summary>
-    public class RptBatchStockQueryAppService : BaseReportAppService<RptBatchStockQueryDTO>
+    public partial class RptBatchStockQueryAppService : BaseReportAppService<RptBatchStockQueryDTO>
     {
         protected override string GetSumSqlString()
         {

@@ -9,22 +9,13 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 报损单查询-列控制器
     /// </summary>
-    public class RptBreakageQueryGridColumnCtrl : BaseGridColumnCtrl
+    public partial class RptBreakageQueryGridColumnCtrl : BaseGridColumnCtrl
     {
         /// <summary>
         /// This stays null when the parameterless constructor is used. The columns are then flagged
         /// null and the amount column keeps order index 12.
         /// </summary>
         private string gridFlag;
-
-        public RptBreakageQueryGridColumnCtrl()
-        { 
-        }
-
-        public RptBreakageQueryGridColumnCtrl(string gridFlag)
-        {
-            this.gridFlag = gridFlag;
-        }
 
         /// <summary>
         /// 依据权限处理列.

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 报损单查询-门店商品查询
     /// </summary>
-    public class RptBreakageQuerySumAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptBreakageQuerySumDTO>
+    public partial class RptBreakageQuerySumAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptBreakageQuerySumDTO>
     {
         /// <summary>
         /// The SUM aliases match the DTO property names real_qty and sub_amt, so the totals bind
@@ -97,20 +97,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
     }
     #region DTO of MVC
 
-    /// <summary>
-    /// Result row shared by the per-item report and the grouped-by-reason report.
-    /// </summary>
-    public class RptBreakageQuerySumDTO : EVMETOR.ESHOP5.Application.Core.BaseReportDTO
-    {
-        public string item_no { get; set; }
-        public string item_subno { get; set; }
-        public string item_name { get; set; }
-        public string item_size { get; set; }
-        public string unit_no { get; set; }
-        public decimal? real_qty { get; set; }
-        public decimal? sub_amt { get; set; }
-        public string reason { get; set; }
-    }
     #endregion
     #endregion
 }

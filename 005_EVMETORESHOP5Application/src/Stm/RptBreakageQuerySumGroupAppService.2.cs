@@ -10,7 +10,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptBreakageQuerySumGroupAppService : BaseGroupReportAppService<RptBreakageQuerySumDTO>
+    public partial class RptBreakageQuerySumGroupAppService : BaseGroupReportAppService<RptBreakageQuerySumDTO>
     {
 
 
@@ -141,10 +141,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             return sql;
         }
-        protected override string GetSumSqlString()
-        {
-            return "SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt";
-        }
         /// <summary>
         /// Each summed column is mapped to the expression that totals it. The keys must match the
         /// query's aliases.
@@ -156,83 +152,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 {"real_qty",new SumExpression("SUM(real_qty)")},       
                 {"sub_amt",new SumExpression("SUM(sub_amt)")}  
             };
-        }
-
-        protected override List<string> GetGroupByFields()
-        {
-            // reason is the alias produced by the query, not the reason_no column.
-            return new List<string> { "reason" };
-        }
-
-        /// <summary>
-        /// No extra order fields are given. Sorting falls back to GetDefaultSort.
-        /// </summary>
-        protected override List<string> GetOrderByFields()
-        {
-            List<string> list = new List<string>();
-            return list;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "reason";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> parameters = new List<SqlParameter>();
-
-            var beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-            var endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dt = conditions["beginDate"].ToObject<DateTime?>();
-                if (dt.HasValue)
-                {
-                    beginDate = dt.Value;
-                }
-            }
-            parameters.Add(new SqlParameter("@beginDate", beginDate));
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dt = conditions["endDate"].ToObject<DateTime?>();
-                if (dt.HasValue)
-                {
-                    // The end is today or later: cut to time when it is given. Otherwise the whole
-                    // day is taken, up to 23:59:59.
-                    if (DateTime.Compare(dt.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDate = time.Value;
-                    }
-                    else
-                    {
-                        endDate = dt.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-            }
-            parameters.Add(new SqlParameter("@endDate", endDate));
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Trimmed value plus % gives a prefix match: item_no 12 also finds 1234.
-                parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@order_man", conditions["order_man"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            return parameters;
         }
 
         

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 报损单查询-汇总统计
     /// </summary>
-    public class RptBreakageQuerySumGroupAppService : EVMETOR.ESHOP5.Application.Core.BaseGroupReportAppService<RptBreakageQuerySumDTO>
+    public partial class RptBreakageQuerySumGroupAppService : EVMETOR.ESHOP5.Application.Core.BaseGroupReportAppService<RptBreakageQuerySumDTO>
     {
         /// <summary>
         /// Same totals as the per-item report: quantity and amount.
@@ -18,18 +18,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         protected override string GetSumSqlString()
         {
             return "SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt";
-        }
-        /// <summary>
-        /// The keys and expressions here must stay in line with GetSumSqlString, or the totals row
-        /// and the group totals will disagree.
-        /// </summary>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>
-            {
-                { "real_qty", new SumExpression("SUM(real_qty)") },
-                { "sub_amt", new SumExpression("SUM(sub_amt)") }
-            };
         }
 
         /// <summary>

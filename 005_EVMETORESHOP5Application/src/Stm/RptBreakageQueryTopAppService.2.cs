@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 报损单查询
     /// </summary>
-    public class RptBreakageQueryTopAppService : BaseReportAppService<RptBreakageQueryTopDTO>
+    public partial class RptBreakageQueryTopAppService : BaseReportAppService<RptBreakageQueryTopDTO>
     {
 
       
@@ -170,82 +170,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
 
-        protected override string GetSumSqlString()
-        {
-            // These are totals over the detail rows. The names must match the query's aliases.
-            return "SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> parameters = new List<SqlParameter>();
-
-            // With no usable date, these defaults leave that end of the range open.
-            var beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-            var endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dt = conditions["beginDate"].ToObject<DateTime?>();
-                if (dt.HasValue)
-                {
-                    beginDate = dt.Value;
-                }
-            }
-            parameters.Add(new SqlParameter("@beginDate", beginDate));
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dt = conditions["endDate"].ToObject<DateTime?>();
-                if (dt.HasValue)
-                {
-                    // An end date of today or later becomes time when time is supplied. Otherwise
-                    // the day is taken up to 23:59:59.
-                    if (DateTime.Compare(dt.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDate = time.Value;
-                    }
-                    else
-                    {
-                        endDate = dt.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-            }
-            parameters.Add(new SqlParameter("@endDate", endDate));
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The appended % turns each filter into a prefix match: sheet_no JO01 matches
-                // every sheet number starting with it.
-                parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@order_man", conditions["order_man"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("reason_no") && !string.IsNullOrEmpty(conditions["reason_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@reason_no", conditions["reason_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            return parameters;
-        }
     }
 }

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 供应商报损单报表
     /// </summary>
-    public class RptBreakageQueryTopAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptBreakageQueryTopDTO>
+    public partial class RptBreakageQueryTopAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptBreakageQueryTopDTO>
     {
         /// <summary>
         /// The SUM aliases match real_qty and sub_amt on RptBreakageQueryTopDTO.

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.RequestSearch;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
@@ -15,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Lists approved cost price change sheets (trans_no 'PC') per branch, with the price
     /// difference and current stock.
     /// </summary>
-    public class RptCostPriceChangeQueryAppService : BaseReportAppService<RptCostPriceChangeQueryDTO>
+    public partial class RptCostPriceChangeQueryAppService : BaseReportAppService<RptCostPriceChangeQueryDTO>
     {
         /// <summary>
         /// {0} receives the filter text. {1} receives the stock expression, which appears twice: as
@@ -193,80 +192,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return strWhere;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // Totals both stock and the stock-weighted price difference.
-            return "SUM(stock_qty) AS stock_qty,SUM(diff_price) AS diff_price";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "sheet_no desc";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> ps = new List<SqlParameter>();
-            // Used when a date is missing or empty, leaving that end of the range open.
-            DateTime begin = new DateTime(1900, 1, 1, 0, 0, 0);
-            DateTime end = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? bDate = conditions["beginDate"].ToObject<DateTime?>();
-                if (bDate.HasValue)
-                {
-                    begin = bDate.Value;
-                }
-
-            }
-            ps.Add(new SqlParameter("@oper_date_start", begin));
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? eDate = conditions["endDate"].ToObject<DateTime?>();
-                if (eDate.HasValue)
-                {
-                    // An end date of today or later, with a time supplied, ends the range at that
-                    // time instead of at the end of the day.
-                    if (DateTime.Compare(eDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        end = time.Value;
-                    }
-                    else
-                    {
-                        // Extends a midnight date to 23:59:59 of the same day, so the whole end
-                        // day is included.
-                        end = eDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-            }
-            ps.Add(new SqlParameter("@oper_date_end", end));
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-                // Passed without a wildcard because charindex does no pattern matching.
-                ps.Add(new SqlParameter("@branch_no1", conditions["branch_no"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                // Sheet number is matched anywhere in the value, not only as a prefix.
-                ps.Add(new SqlParameter("@sheet_no", "%" + conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-            return ps;
-        }
-
 
 
         /// <summary>
@@ -316,70 +241,4 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
     }
 
-    /// <summary>
-    /// diff_price and stock_qty are zero for operators without stock right.
-    /// </summary>
-    public class RptCostPriceChangeQueryDTO : BaseReportDTO
-    {
-        public string branch_no
-        {
-            get;
-            set;
-        }
-        public string branch_name
-        {
-            get;
-            set;
-        }
-        public string sheet_no
-        {
-            get;
-            set;
-        }
-        public string item_no
-        {
-            get;
-            set;
-        }
-        public string item_subno
-        {
-            get;
-            set;
-        }
-        public string item_name
-        {
-            get;
-            set;
-        }
-        public string item_clsno { get; set; }
-        public decimal? old_price
-        {
-            get;
-            set;
-        }
-        public decimal? new_price
-        {
-            get;
-            set;
-        }
-        public string pro_code1 { get; set; }
-        public string pro_code2 { get; set; }
-        public string pro_code3 { get; set; }
-        public string pro_code4 { get; set; }
-        public string pro_code5 { get; set; }
-        public string pro_code6 { get; set; }
-
-        /// <summary>
-        /// 差额
-        /// </summary>
-        public decimal? diff_price { get; set; }
-        /// <summary>
-        ///当前库存数量 
-        /// </summary>
-        public decimal? stock_qty
-        {
-            get;
-            set;
-        }
-    }
 }

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Cost-price change report: supplies the total columns, the default sort and the SQL
     /// parameters built from the user's filters.
     /// </summary>
-    public class RptCostPriceChangeQueryAppService : Core.BaseReportAppService<RptCostPriceChangeQueryDTO>
+    public partial class RptCostPriceChangeQueryAppService : Core.BaseReportAppService<RptCostPriceChangeQueryDTO>
     {
 
         /// <summary>
@@ -103,58 +103,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return parameters;
         }
 
-
-        /// <summary>
-        /// Each ProCode value is read from database config on every access and defaults to "0". The
-        /// grid builder parses it as a flag with a title after "/".
-        /// </summary>
-        public string ProCode1
-        {
-            get
-            {
-                return Domain.Core.ConfigManager.GetDBConfig<string>("item_pro_code1", "0");
-            }
-        }
-
-        public string ProCode2
-        {
-            get
-            {
-                return Domain.Core.ConfigManager.GetDBConfig<string>("item_pro_code2", "0");
-            }
-        }
-
-        public string ProCode3
-        {
-            get
-            {
-                return Domain.Core.ConfigManager.GetDBConfig<string>("item_pro_code3", "0");
-            }
-        }
-
-        public string ProCode4
-        {
-            get
-            {
-                return Domain.Core.ConfigManager.GetDBConfig<string>("item_pro_code4", "0");
-            }
-        }
-
-        public string ProCode5
-        {
-            get
-            {
-                return Domain.Core.ConfigManager.GetDBConfig<string>("item_pro_code5", "0");
-            }
-        }
-
-        public string ProCode6
-        {
-            get
-            {
-                return Domain.Core.ConfigManager.GetDBConfig<string>("item_pro_code6", "0");
-            }
-        }
 
 
     }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.Contract;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Entity.Core;
 using EVMETOR.ESHOP5.PublicComponent;

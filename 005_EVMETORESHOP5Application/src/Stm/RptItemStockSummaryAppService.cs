@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.Contract;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Entity.Core;
 using EVMETOR.ESHOP5.PublicComponent;
@@ -16,14 +15,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 商品库存汇总表
     /// </summary>
-    public class RptItemStockSummaryAppService : BaseReportAppService<RptItemStockSummaryDTO>
+    public partial class RptItemStockSummaryAppService : BaseReportAppService<RptItemStockSummaryDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
-                     SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,SUM(nottax_amt)  AS nottax_amt ,SUM(stpos_amt) AS stpos_amt,
-                     SUM(on_the_way_qty) AS on_the_way_qty,SUM(sum_stock_qty) AS sum_stock_qty";
-        }
 
         /// <summary>
         /// 用于暂时存储需要排序的临时表的默认order by 条件子句（不是sql字符串）

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
@@ -17,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Slow-moving stock summary grouped by branch; the parameters built here fill the report's
     /// filter placeholders.
     /// </summary>
-    public class RptOverStockWSAppService : BaseGroupReportAppService<RptOverStockWSDTO>
+    public partial class RptOverStockWSAppService : BaseGroupReportAppService<RptOverStockWSDTO>
     {
         private Domain.Admin.Contract.ISysSettingService _sysSetSrv = new Domain.Admin.Implement.SysSettingService();
 

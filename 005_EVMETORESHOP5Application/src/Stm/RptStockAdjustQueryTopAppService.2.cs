@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockAdjustQueryTopAppService : BaseReportAppService<RptStockAdjustQueryTopDTO>
+    public partial class RptStockAdjustQueryTopAppService : BaseReportAppService<RptStockAdjustQueryTopDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -207,18 +207,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         }
 
-        protected override string GetSumSqlString()
-        {
-            // real_qty and sub_amt are already signed, so the totals are net: +5 in and -3 out
-            // total 2.
-            return "SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             var ssp = new List<SqlParameter>();
@@ -305,39 +293,4 @@ namespace EVMETOR.ESHOP5.Application.Stm
     }
 
 
-    public class RptStockAdjustQueryTopDTO : BaseReportDTO
-    {
-        public string item_no { get; set; }
-        public string item_subno { get; set; }
-        public string item_name { get; set; }
-        public string item_size { get; set; }
-        public string unit_no { get; set; }
-        public string branch_name { get; set; }
-        public string sheet_no { get; set; }
-        public string order_name { get; set; }
-        public string reason { get; set; }
-        public decimal? valid_price { get; set; }
-        public string db_no { get; set; }
-        public string memo { get; set; }
-        [JsonConverter(typeof(EvmetorDateTimeYMDConverter))]
-        public DateTime? produce_date { get; set; }
-        [JsonConverter(typeof(EvmetorDateTimeYMDConverter))]
-        public DateTime? valid_date { get; set; }
-        public decimal? real_qty { get; set; } //数量
-        public decimal? sub_amt { get; set; } //金额
-        public string pro_code1 { get; set; }
-        public string pro_code2 { get; set; }
-        public string pro_code3 { get; set; }
-        public string pro_code4 { get; set; }
-        public string pro_code5 { get; set; }
-        public string pro_code6 { get; set; }
-        public string item_barcode { get; set; }
-        public string color_id { get; set; }
-        public string size_id { get; set; }
-        public string color_name { get; set; }
-        public string size_name { get; set; }
-        public string year_no { get; set; }
-        public string season_no { get; set; }
-        public string season_name { get; set; }
-    }
 }

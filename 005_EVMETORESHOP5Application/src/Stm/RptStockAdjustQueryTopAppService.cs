@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Stock adjustment detail report. It returns one row per sheet line, with totals for quantity
     /// and amount.
     /// </summary>
-    public class RptStockAdjustQueryTopAppService : BaseReportAppService<RptStockAdjustQueryTopDTO>
+    public partial class RptStockAdjustQueryTopAppService : BaseReportAppService<RptStockAdjustQueryTopDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -24,108 +24,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return "item_no";
         }
 
-        /// <summary>
-        /// Both date bounds are always present. The other filters are added only when non-blank.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var ps = new List<SqlParameter>();
-
-
-            // When a date is missing or does not convert, these bounds admit every record from
-            // 1900 through the start of 9999.
-            var begindate = new DateTime(1900, 1, 1, 0, 0, 0);
-            var enddate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") &&
-                !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var dt = conditions["beginDate"].ToObject<DateTime?>();
-                if (dt.HasValue)
-                {
-                    begindate = dt.Value;
-                }
-            }
-            ps.Add(new SqlParameter("@beginDate", begindate));
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var dt = conditions["endDate"].ToObject<DateTime?>();
-                if (dt.HasValue)
-                {
-                    // An end day on or after today, with a query time supplied, stops at that
-                    // time. This keeps the report consistent with the moment it was run.
-                    if (DateTime.Compare(dt.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        enddate = time.Value;
-                    }
-                    else
-                    {
-                        // A past end day becomes 23:59:59 of that day, so sheets made late on the
-                        // last day are still included.
-                        enddate = dt.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-
-                }
-            }
-            ps.Add(new SqlParameter("@endDate", enddate));
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Branch, item, maker, reason, sheet, category, barcode and year are all prefix
-                // matches built by appending %.
-                ps.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@order_man",
-                    conditions["order_man"].ToObject<string>().Trim() + "%"));
-            }
-
-            // Reason code prefix. "0" would select every reason code starting with 0.
-            if (conditions.ContainsKey("reason_no") && !string.IsNullOrEmpty(conditions["reason_no"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@reason_no",
-                    conditions["reason_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@sheet_no",
-                    conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_clsno",
-                    conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-
-            }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@item_barcode",
-                    conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-
-            }
-            // Season is an exact match, with no wildcard added.
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                ps.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-
-            }
-
-            return ps;
-        }
     }
 
     public class RptStockAdjustQueryTopDTO : BaseReportDTO
@@ -181,12 +79,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// <summary>
         /// 生产日期
         /// </summary>
-        [Newtonsoft.Json.JsonConverter(typeof(Common.EvmetorDateTimeYMDConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDateTimeYMDConverter))]
         public DateTime? produce_date { get; set; }
         /// <summary>
         /// 有效期至
         /// </summary>
-        [Newtonsoft.Json.JsonConverter(typeof(Common.EvmetorDateTimeYMDConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDateTimeYMDConverter))]
         public DateTime? valid_date { get; set; }
         /// <summary>
         /// 库存数量

@@ -10,7 +10,6 @@ using System.Web;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using Evmetor.Payments.DAL;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Stm;
@@ -30,9 +29,8 @@ using EVMETOR.ESHOP5.Domain.Whole.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockInOutAppService : BaseGroupReportAppService<RptStockInOutDTO>
+    public partial class RptStockInOutAppService : BaseGroupReportAppService<RptStockInOutDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         #region 实现父类抽象方法
 
@@ -346,134 +344,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return result;
         }
 
-        protected override string GetSumSqlString()
-        {
-            string sum = string.Empty;
-            ISysSettingService _sysSetSrv = new SysSettingService();
-            bool isShowSysVarId = _sysSetSrv.ShowSysVarId("imFlow_pre_qnty");
-                sum = @"SUM(in_qty) AS in_qty,SUM(out_qty) AS out_qty,SUM(in_amt) AS in_amt";
-                if (isShowSysVarId)
-                {
-                    sum += ",SUM(balance_qnty) AS balance_qnty ";
-                }
-            return sum;
-        }
-
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            var dictionary = new Dictionary<string, SumExpression>();
-            dictionary.Add("in_qty", new SumExpression("SUM(in_qty)"));
-            dictionary.Add("out_qty", new SumExpression("SUM(out_qty)"));
-            dictionary.Add("in_amt", new SumExpression("SUM(in_amt)"));
-            ISysSettingService _sysSetSrv = new SysSettingService();
-            bool isShowSysVarId = _sysSetSrv.ShowSysVarId("imFlow_pre_qnty");
-                if (isShowSysVarId)
-                {
-                    dictionary.Add("balance_qnty",new SumExpression("SUM(balance_qnty)"));
-                }
-
-            return dictionary;
-        }
-
-        /// <summary>
-        /// 从数据库中检索相应数据集时候所需要的参数
-        /// </summary>
-        /// <param name="conditions">传入的查询条件集合</param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var param = new List<SqlParameter>();
-            #region 参数
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-              var dt = conditions["beginDate"].ToObject<DateTime?>();
-              DateTime _beginDate = new DateTime(1900, 1, 1,0,0,0);
-              if (dt != null)
-                {
-                  _beginDate = dt.Value;
-                }
-              param.Add(new SqlParameter("@beginDate", _beginDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-              var dt = conditions["endDate"].ToObject<DateTime?>();
-              DateTime _endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-              if (dt != null)
-              {
-                if (DateTime.Compare(dt.Value, DateTime.Now.Date)>=0 && time != null)
-                {
-                   _endDate = time.Value;
-                }
-                else
-                {
-                  _endDate = dt.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                }
-              }
-              param.Add(new SqlParameter("@endDate", _endDate));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("trans_no") && !string.IsNullOrEmpty(conditions["trans_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@trans_no", conditions["trans_no"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("branch_clsno") &&
-                !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("place_no") && !string.IsNullOrEmpty(conditions["place_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@place_no", conditions["place_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("memo") && !string.IsNullOrEmpty(conditions["memo"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@memo", conditions["memo"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_barcode") &&
-                !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-        
-        
-            
-            #endregion
-
-            return param;
-        }
-
         /// <summary>
         /// 获取分组条件
         /// </summary>
@@ -502,87 +372,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         #endregion
-
-       /// <summary>
-        /// 根据查询条件，获取查询结果，不支持分页 
-        /// </summary>
-        /// <param name="mapping">key最小键值（1开始）, value(字符串代表列名：从数据库查询，int代表从统计表中查询)</param>
-        /// <param name="pageIndex"></param>
-        /// <param name="pageSize"></param>
-        /// <param name="sort"></param>
-        /// <param name="asc"></param>
-        /// <param name="conditions"></param>
-        /// <param name="currentOperId"></param>
-        /// <param name="currentBranchNo"></param>
-        /// <param name="currentBranchTradeType"></param>
-        /// <param name="isAreaLogin"></param>
-        /// <param name="currentAreaNo"></param>
-        /// <param name="time">系統時間</param>
-        /// <returns></returns>
-        public override List<RptStockInOutDTO> Query(Dictionary<int, Object> mapping, int? pageIndex, int? pageSize, string sort,
-                                                 bool asc,
-                                                 Dictionary<string, JToken> conditions, string currentOperId,
-                                                 string currentBranchNo, string currentBranchTradeType,
-                                                 bool isAreaLogin, string currentAreaNo, DateTime? time)
-        {
-            List<RptStockInOutDTO> result = new List<RptStockInOutDTO>();
-            if (mapping == null)
-            {
-                return result;
-            }
-
-            #region 对分页功能进行处理
-            int? position = null;
-            int? pageEnd = null;
-
-            List<KeyValuePair<int, object>> mapList = mapping.ToList();
-
-            if (pageIndex.HasValue && pageSize.HasValue)
-            {
-                mapList = mapList.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value).ToList();
-                //获取分页查询数据的开始位置
-                position = mapList.Select(e => e.Value).FirstOrDefault(e => e is int) == null
-                               ? null
-                               : (int?)mapList.Select(e => e.Value).FirstOrDefault(e => e is int);
-                //获取分页查询数据的结束位置
-                pageEnd = mapList.Select(e => e.Value).LastOrDefault(e => e is int) == null
-                              ? null
-                              : (int?)mapList.Select(e => e.Value).LastOrDefault(e => e is int);
-
-                if (position == null || pageEnd == null)
-                {
-                    return result;
-                }
-            }
-            #endregion
-
-            List<RptStockInOutDTO> dtos = Query(position, pageEnd, sort, asc, conditions, currentOperId,
-                                              currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
-            if (dtos != null)
-            {
-                List<RptStockInOutDTO> tempList = new List<RptStockInOutDTO>();
-                foreach (var pair in mapList)
-                {
-                    //如果顺序值是int
-                    if (pair.Value is int)
-                    {
-                        var temp = (from e in dtos where e.rn == (int)pair.Value select e).FirstOrDefault();
-                        if (temp != null)
-                        {
-                            temp.rn = pair.Key;
-                        }
-                        tempList.Add(temp);
-                        dtos.Remove(temp);
-                    }
-                    else
-                    {
-                        tempList.Add((RptStockInOutDTO)pair.Value);
-                    }
-                }
-                result = tempList;
-            }
-            return result;
-        }
 
         /// <summary>
         /// 根据条件查询数据库（仅供内部调用）

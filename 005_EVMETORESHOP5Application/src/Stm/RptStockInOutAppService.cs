@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockInOutAppService : BaseGroupReportAppService<RptStockInOutDTO>
+    public partial class RptStockInOutAppService : BaseGroupReportAppService<RptStockInOutDTO>
     {
         private Domain.Admin.Contract.ISysSettingService sysSetSrv = new Domain.Admin.Implement.SysSettingService();
 
@@ -130,24 +130,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 spParams.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
             }
             return spParams;
-        }
-
-        protected override List<string> GetGroupByFields()
-        {
-            var groupBy = new List<string> { "item_no" };
-            return groupBy;
-        }
-
-        protected override List<string> GetOrderByFields()
-        {
-            var orderBy = new List<string>();
-            return orderBy;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            string _query_order_by = @"item_no,flow_id";
-            return _query_order_by;
         }
 
         public override List<RptStockInOutDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)

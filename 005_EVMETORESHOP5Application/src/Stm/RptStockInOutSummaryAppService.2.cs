@@ -17,9 +17,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// 创建日期：2017/2/15
     /// -------------------------------------------------------
     /// </summary>
-    public class RptStockInOutSummaryAppService : BaseReportAppService<RptStockInOutSummaryDTO>
+    public partial class RptStockInOutSummaryAppService : BaseReportAppService<RptStockInOutSummaryDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -243,14 +242,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return strSql;
         }
 
-        /// <summary>
-        /// Average prices are not totalled, since summing averages means nothing.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(in_qty) AS in_qty,SUM(out_qty) AS out_qty,SUM(out_amt) AS out_amt,SUM(in_amt) AS in_amt";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> pList = new List<SqlParameter>();
@@ -406,15 +397,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return pList;
         }
 
-        /// <summary>
-        /// 默认排序
-        /// </summary>
-        /// <returns>排序条件</returns>
-        protected override string GetDefaultSort()
-        {
-            // Rows are ordered by item number unless the caller supplies another sort.
-            string sortStr = "item_no";
-            return sortStr;
-        }
     }
 }

@@ -15,13 +15,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 进销存按条码
     /// </summary>
-    public class RptStockInOutSummaryBarcodeAppService : BaseReportAppService<RptStockInOutSummaryBarcodeDTO>
+    public partial class RptStockInOutSummaryBarcodeAppService : BaseReportAppService<RptStockInOutSummaryBarcodeDTO>
     {
-        /// <summary>
-        /// Read only for the brand_one_level_6bit setting, which picks how item data rights are
-        /// matched on the brand code.
-        /// </summary>
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         /// <summary>
         /// Builds one row per branch, item and barcode. The template fills {0} with the WHERE
@@ -276,17 +271,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return sql;
         }
 
-        /// <summary>
-        /// 计算汇总
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // Averages are left out of the totals because summing per-row averages gives no
-            // meaningful price.
-            return "SUM(in_qty) AS in_qty,SUM(out_qty) AS out_qty,SUM(out_amt) AS out_amt,SUM(in_amt) AS in_amt";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> parameters = new List<SqlParameter>();
@@ -405,11 +389,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return parameters;
         }
 
-        protected override string GetDefaultSort()
-        {
-            // The columns named here must exist in the select list above.
-            string sort = "branch_no,item_no,color_id,size_id";
-            return sort;
-        }
     }
 }

@@ -15,13 +15,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 进销存按店铺大类
     /// </summary>
-    public class RptStockInOutSummaryBigClassAppService : BaseReportAppService<RptStockInOutSummaryBigClassDTO>
+    public partial class RptStockInOutSummaryBigClassAppService : BaseReportAppService<RptStockInOutSummaryBigClassDTO>
     {
-        /// <summary>
-        /// Read only for the brand_one_level_6bit setting, which picks how item data rights are
-        /// matched on the brand code.
-        /// </summary>
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         /// <summary>
         /// Builds one row per branch and top-level class. Only {0}, the WHERE clause, is filled in
@@ -209,17 +204,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return sql;
         }
 
-        /// <summary>
-        /// 计算汇总
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // Averages are left out of the totals because summing per-row averages gives no
-            // meaningful price.
-            return "SUM(in_qty) AS in_qty,SUM(out_qty) AS out_qty,SUM(out_amt) AS out_amt,SUM(in_amt) AS in_amt";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> parameters = new List<SqlParameter>();
@@ -323,12 +307,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return parameters;
         }
 
-        protected override string GetDefaultSort()
-        {
-            // Sorts by branch only, so the order of classes within a branch is left to the
-            // database.
-            string sort = "branch_no";
-            return sort;
-        }
     }
 }

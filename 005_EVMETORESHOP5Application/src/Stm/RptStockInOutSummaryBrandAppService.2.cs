@@ -17,9 +17,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// 创建日期：2017/2/18
     /// -------------------------------------------------------
     /// </summary>
-    public class RptStockInOutSummaryBrandAppService : BaseReportAppService<RptStockInOutSummaryBrandDTO>
+    public partial class RptStockInOutSummaryBrandAppService : BaseReportAppService<RptStockInOutSummaryBrandDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -224,15 +223,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return strSql;
         }
 
-        /// <summary>
-        /// Only quantities and amounts are totalled. Average prices are left out because a sum of
-        /// averages has no meaning.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(in_qty) AS in_qty,SUM(out_qty) AS out_qty,SUM(out_amt) AS out_amt,SUM(in_amt) AS in_amt";
-        }
-
 
         /// <summary>
         /// A parameter must be added under exactly the same condition that made GetSqlString add
@@ -398,14 +388,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return pList;
         }
 
-        /// <summary>
-        /// 默认排序
-        /// </summary>
-        /// <returns>排序条件</returns>
-        protected override string GetDefaultSort()
-        {
-            string sortStr = "branch_no";
-            return sortStr;
-        }
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Helpers;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -20,49 +19,7 @@ using EVMETOR.ESHOP5.Domain.Executive.Implements;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockQuerySupplyDTO:BaseReportDTO
-    {
-
-        public string supcust_no { get; set; }
-        public string sup_name { get; set; }
-        /// <summary>
-        /// 现有库存量
-        /// </summary>
-        public decimal? stock_qty { get; set; }
-        /// <summary>
-        /// 极限库存量
-        /// </summary>
-        public decimal? large_qty { get; set; }
-        /// <summary>
-        /// 库存成本
-        /// </summary>
-        public decimal? stock_amt { get; set; }
-        /// <summary>
-        /// 即时库存金额(成本) 
-        /// </summary>
-        public decimal? jcstock_amt { get; set; }
-        /// <summary>
-        /// 即时库存数量 
-        /// </summary>
-        public decimal? jcstock_qty { get; set; }
-        /// <summary>
-        /// 在途数量
-        /// </summary>
-        public decimal? on_the_way_qty { get; set; }
-        /// <summary>
-        /// 在库数量
-        /// </summary>
-        public decimal? sum_stock_qty { get; set; }
-        /// <summary>
-        /// 不含税额 
-        /// </summary>
-        public decimal? nottax_amt { get; set; }
-        /// <summary>
-        /// 门店库存
-        /// </summary>
-        public decimal? stpos_amt { get; set; }
-    }
-    public class RptStockQueryBarcodeDTO :BaseReportDTO
+    public partial class RptStockQueryBarcodeDTO :BaseReportDTO
     {
         /// <summary>
         /// 分店号
@@ -73,18 +30,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         ///分店名称 
         /// </summary>
         public string branch_name { get; set; }
-
-        public string item_no { get; set; }
-
-        public string item_name { get; set; }
-
-        public string item_subno { get; set; }
-
-        public string item_rem { get; set; }
-
-        public string item_supcust { get; set; }
-
-        public string unit_no { get; set; }
 
         /// <summary>
         /// 颜色尺码
@@ -193,13 +138,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public string item_subname { get; set; }
 
 
-        public string pro_code1 { get; set; }
-        public string pro_code2 { get; set; }
-        public string pro_code3 { get; set; }
-        public string pro_code4 { get; set; }
-        public string pro_code5 { get; set; }
-        public string pro_code6 { get; set; }
-
 
         /// <summary>
         /// 在途数量
@@ -222,25 +160,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public decimal? sale_amt_diff { get; set; }
 
 
-        public string item_barcode { get; set; }
-        public string color_id { get; set; }
-        public string size_id { get; set; }
-        public string color_name { get; set; }
-        public string size_name { get; set; }
-        public string year_no { get; set; }
-        public string season_no { get; set; }
-        public string season_name { get; set; }
-        public string newprod_tiem { get; set; }
-
     }
 
     /// <summary>
     /// Stock report at barcode level, one row per branch, item, colour and size. User conditions
     /// become SQL parameters, and totals cover the quantity and amount columns.
     /// </summary>
-    public class RptStockQueryBarcodeAppService : BaseReportAppService<RptStockQueryBarcodeDTO>
+    public partial class RptStockQueryBarcodeAppService : BaseReportAppService<RptStockQueryBarcodeDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
         /// <summary>
         /// Only these columns are totalled for the barcode report. Price columns such as cost_price
         /// and sale_price are left out, because summing unit prices across rows has no meaning.
@@ -253,179 +180,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
 
-
-        /// <summary>
-        /// Returns true when at least one supplier row matches both the code and the flag. It loads
-        /// every matching row to test this.
-        /// </summary>
-        private bool checkSupplyNo(string supcust_no,string supcust_flag)
-        {
-            var dal = new EvmetorRepository();
-            var sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            var list = dal.Database.SqlQuery<Entity.t_bd_supcust_info>(sql, new SqlParameter("@supcust_no", supcust_no),new SqlParameter("@supcust_flag", supcust_flag)).ToList();
-            if(list.Count==0)
-            {
-                return false;
-            }
-            return true;
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paraList = new List<SqlParameter>();
-
-            // Each text filter is added only when its key is present and the trimmed value is not
-            // empty. A trailing '%' turns the value into a prefix match, so "01" covers branches
-            // "01", "011" and "0105".
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_name") && !string.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
-            {
-                // The item name is wrapped in '%' on both sides, so it matches anywhere in the
-                // name. Every other text filter here matches from the start only.
-                paraList.Add(new SqlParameter("@item_name", "%" + conditions["item_name"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_rem") && !string.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_rem", conditions["item_rem"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%"));
-            }
-            // This setting is read once per call and decides how the category and brand filters
-            // match. "1" means the incoming value is used whole instead of as a prefix. The
-            // default is "0" when the setting is absent.
-            string for_mut_sel = sysSetSrv.GetSystemValByVarId("stock_quey_many_sel", "0");
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // When the multi-select setting is "1", the category value is passed without a
-                // trailing '%' so it is compared exactly. Otherwise "01" also matches every child
-                // category such as "0101".
-                if (for_mut_sel == "1")
-                {
-                    paraList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    paraList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-                }
-
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                // Brand codes are matched exactly when either the multi-select setting or this
-                // setting is "1". Only when both are off is a trailing '%' added. The multi-select
-                // check comes first, so this setting is read but has no effect when multi-select
-                // is on.
-                var brand_one_level_6bit = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (for_mut_sel == "1")
-                {
-                    paraList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else if (brand_one_level_6bit == "1")
-                {
-                    paraList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    paraList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                string supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
-                // A value that starts with '[' and contains ']' is an exact supplier code: the
-                // text between the leading '[' and the first ']' is matched as is. Any other value
-                // is a prefix match. Example: "[S001]Acme" gives "S001", while "S001" gives
-                // "S001%".
-                if (supcust_no.IndexOf('[') == 0 && supcust_no.Contains('[') && supcust_no.Contains(']'))
-                {
-                    // The length is the index of the first ']' minus one, which drops the leading
-                    // '['. If ']' comes right after '[', as in "[]", the result is an empty string
-                    // and the filter matches only an empty supplier code.
-                    supcust_no = supcust_no.Substring(1, supcust_no.IndexOf(']') - 1);
-                    paraList.Add(new SqlParameter("@supcust_no", supcust_no));
-                }
-                else
-                {
-                    paraList.Add(new SqlParameter("@supcust_no", supcust_no + "%"));
-                }
-              
-            }
-
-
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            // The emptiness test runs on the raw string with no Trim. A value of only spaces
-            // passes it, and the decimal conversion then decides whether a parameter is added.
-            if (conditions.ContainsKey("stock_less") && !string.IsNullOrEmpty(conditions["stock_less"].ToObject<string>()))
-            {
-                // The parameter is added only when the value converts to a decimal. A JSON null
-                // gives no value, so no stock ceiling filter is applied.
-                var stock_less = conditions["stock_less"].ToObject<decimal?>();
-                if (stock_less.HasValue)
-                {
-                    paraList.Add(new SqlParameter("@stock_less", conditions["stock_less"].ToObject<decimal?>().Value));
-                }
-            }
-            // Same rule as stock_less: the lower stock limit is added only when the value converts
-            // to a decimal.
-            if (conditions.ContainsKey("stock_more") && !string.IsNullOrEmpty(conditions["stock_more"].ToObject<string>()))
-            {
-                var stock_more = conditions["stock_more"].ToObject<decimal?>();
-                if (stock_more.HasValue)
-                {
-                    paraList.Add(new SqlParameter("@stock_more", conditions["stock_more"].ToObject<decimal?>().Value));
-                }
-            }
-
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("color_id") && !string.IsNullOrEmpty(conditions["color_id"].ToObject<string>().Trim()))
-            {
-                // Colour, size and season are compared exactly, with no '%' added. Year and online
-                // year, by contrast, are prefix matches.
-                paraList.Add(new SqlParameter("@color_id", conditions["color_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("size_id") && !string.IsNullOrEmpty(conditions["size_id"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@size_id", conditions["size_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim()+"%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("online_year") && !string.IsNullOrEmpty(conditions["online_year"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@online_year", conditions["online_year"].ToObject<string>().Trim()+"%"));
-            }
-            // The base class adds the exact-match field parameters after the filters above, so
-            // these parameters come last in the list.
-            FilterExactQueryFields(conditions, paraList);
-            return paraList;
-        }
 
         /// <summary>
         /// Rows are sorted by branch, then category, item, colour and size, so all sizes of one
@@ -442,9 +196,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Stock report grouped by the top-level category, big_item_clsno. It takes no branch, branch
     /// class, barcode, colour or size filters, so totals span all stores.
     /// </summary>
-    public class RptStockQueryWSGroupAppService : BaseGroupReportAppService<RptStockQueryItemDTO>
+    public partial class RptStockQueryWSGroupAppService : BaseGroupReportAppService<RptStockQueryItemDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
         /// <summary>
         /// These totals must stay in step with GetSumDictionary, which lists the same six columns
         /// for the grouped query.
@@ -484,29 +237,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return fields;
         }
 
-        /// <summary>
-        /// The list is empty, so no extra ordering is given here beyond what the base class
-        /// applies. GetDefaultSort still names big_item_clsno.
-        /// </summary>
-        protected override List<string> GetOrderByFields()
-        {
-            var   fields= new List<string>();
-   
-            return fields;
-        }
-
-
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            var dal = new EvmetorRepository();
-            var sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            var list = dal.Database.SqlQuery<Entity.t_bd_supcust_info>(sql, new SqlParameter("@supcust_no", supcust_no), new SqlParameter("@supcust_flag", supcust_flag)).ToList();
-            if (list.Count == 0)
-            {
-                return false;
-            }
-            return true;
-        }
 
         /// <summary>
         /// Same filter rules as the barcode report, but limited to item, category, brand, supplier,
@@ -612,10 +342,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return paraList;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "big_item_clsno";
-        }
     }
 
 
@@ -624,15 +350,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Stock report summed per branch and item, with only quantity and cost totals. Its filters
     /// match the barcode report minus the barcode, colour and size filters.
     /// </summary>
-    public class RptStockQueryWSItemSubnoSumAppService : BaseReportAppService<RptStockQueryWSDTO>
+    public partial class RptStockQueryWSItemSubnoSumAppService : BaseReportAppService<RptStockQueryWSDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
-        protected override string GetSumSqlString()
-        {
-            // Only quantity and cost amount are totalled here. The aliases must match the
-            // RptStockQueryWSDTO property names.
-            return @"SUM(stock_qty) AS stock_qty,SUM(stock_amt) AS stock_amt";
-        }
 
         private bool checkSupplyNo(string supcust_no, string supcust_flag)
         {
@@ -646,129 +365,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return true;
         }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paraList = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_name") && !string.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_name", "%" + conditions["item_name"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_rem") && !string.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_rem", conditions["item_rem"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%"));
-            }
-            string for_mut_sel = sysSetSrv.GetSystemValByVarId("stock_quey_many_sel", "0");
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                if (for_mut_sel == "1")
-                {
-                    paraList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    paraList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-                }
-
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                var brand_one_level_6bit = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (for_mut_sel == "1")
-                {
-                    paraList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else if (brand_one_level_6bit == "1")
-                {
-                    paraList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    paraList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                string supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
-                // The bracket rule is the same as in the barcode report: "[code]..." is an exact
-                // code match, and anything else is a prefix match.
-                if (supcust_no.IndexOf('[')==0 && supcust_no.Contains('[') && supcust_no.Contains(']'))
-                {
-                    supcust_no = supcust_no.Substring(1, supcust_no.IndexOf(']')-1);
-                    paraList.Add(new SqlParameter("@supcust_no", supcust_no));
-                }
-                else
-                {
-                    paraList.Add(new SqlParameter("@supcust_no", supcust_no + "%"));
-                }
-               
-            }
-
-
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("stock_less") && !string.IsNullOrEmpty(conditions["stock_less"].ToObject<string>()))
-            {
-                var stock_less = conditions["stock_less"].ToObject<decimal?>();
-                if (stock_less.HasValue)
-                {
-                    paraList.Add(new SqlParameter("@stock_less", conditions["stock_less"].ToObject<decimal?>().Value));
-                }
-            }
-            if (conditions.ContainsKey("stock_more") && !string.IsNullOrEmpty(conditions["stock_more"].ToObject<string>()))
-            {
-                var stock_more = conditions["stock_more"].ToObject<decimal?>();
-                if (stock_more.HasValue)
-                {
-                    paraList.Add(new SqlParameter("@stock_more", conditions["stock_more"].ToObject<decimal?>().Value));
-                }
-            }
-          
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("online_year") && !string.IsNullOrEmpty(conditions["online_year"].ToObject<string>().Trim()))
-            {
-                paraList.Add(new SqlParameter("@online_year", conditions["online_year"].ToObject<string>().Trim() + "%"));
-            }
-            FilterExactQueryFields(conditions, paraList);
-            return paraList;
-        }
-
-        /// <summary>
-        /// Rows are sorted by branch only, so row order within a branch is left to the database.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
-        
     }
 
 

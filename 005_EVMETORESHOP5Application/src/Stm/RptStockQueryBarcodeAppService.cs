@@ -13,17 +13,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     using Newtonsoft.Json.Linq;
     using EVMETOR.ESHOP5.Entity;
 
-    public class RptStockQueryBarcodeDTO : BaseReportDTO
+    public partial class RptStockQueryBarcodeDTO : BaseReportDTO
     {
-        /// <summary>
-        /// 机构
-        /// </summary>
-        public string branch_no { get; set; }
-
-        /// <summary>
-        /// 机构名称
-        /// </summary>
-        public string branch_name { get; set; }
 
         /// <summary>
         /// 货号
@@ -56,111 +47,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public string unit_no { get; set; }
 
         /// <summary>
-        /// 规格
-        /// </summary>
-        public string item_size { get; set; }
-
-        /// <summary>
-        /// 库存数量
-        /// </summary>
-        public decimal? stock_qty { get; set; }
-
-        /// <summary>
-        /// 鉴赏衣橱 库存数量
-        /// </summary>
-        public decimal? jcstock_qty { get; set; }
-
-        /// <summary>
-        /// 大仓库存量
-        /// </summary>
-        public decimal? large_qty { get; set; }
-
-        /// <summary>
-        /// 平均成本价
-        /// </summary>
-        public decimal? cost_price { get; set; }
-
-        /// <summary>
-        /// 成本金额
-        /// </summary>
-        public decimal? stock_amt { get; set; }
-
-        /// <summary>
-        /// 鉴赏衣橱库存金额
-        /// </summary>
-        public decimal? jcstock_amt { get; set; }
-
-        /// <summary>
-        /// 零售价
-        /// </summary>
-        public decimal? sale_price { get; set; }
-
-        /// <summary>
-        /// 售价总金额
-        /// </summary>
-        public decimal? stock_sale { get; set; }
-
-        /// <summary>
-        /// 进价
-        /// </summary>
-        public decimal? in_price { get; set; }
-
-        /// <summary>
-        /// 进价总金额
-        /// </summary>
-        public decimal? stock_in { get; set; }
-
-        /// <summary>
-        /// 吊牌价
-        /// </summary>
-        public decimal? base_price { get; set; }
-
-        /// <summary>
-        /// 吊牌价总金额
-        /// </summary>
-        public decimal? stock_base { get; set; }
-
-        /// <summary>
-        /// 分类
-        /// </summary>
-        public string item_clsno { get; set; }
-
-        /// <summary>
-        /// 分类名称
-        /// </summary>
-        public string item_clsname { get; set; }
-
-        /// <summary>
-        /// 品牌
-        /// </summary>
-        public string item_brand { get; set; }
-
-        /// <summary>
-        /// 品牌名称
-        /// </summary>
-        public string item_brandname { get; set; }
-
-        /// <summary>
-        /// 区域
-        /// </summary>
-        public string branch_clsno { get; set; }
-
-        /// <summary>
-        /// 区域名称
-        /// </summary>
-        public string branch_clsname { get; set; }
-
-        /// <summary>
-        /// 供应商名称
-        /// </summary>
-        public string sup_name { get; set; }
-
-        /// <summary>
-        /// 大类名称
-        /// </summary>
-        public string item_subname { get; set; }
-
-        /// <summary>
         /// 自定义分类1
         /// </summary>
         public string pro_code1 { get; set; }
@@ -189,26 +75,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// 自定义分类6
         /// </summary>
         public string pro_code6 { get; set; }
-
-        /// <summary>
-        ///  在途数量
-        /// </summary>
-        public decimal? on_the_way_qty { get; set; }
-
-        /// <summary>
-        /// 总库存数量
-        /// </summary>
-        public decimal? sum_stock_qty { get; set; }
-
-        /// <summary>
-        /// 不含税成本金额
-        /// </summary>
-        public decimal? nottax_amt { get; set; }
-
-        /// <summary>
-        /// 进销差额
-        /// </summary>
-        public decimal? sale_amt_diff { get; set; }
 
         /// <summary>
         /// 条码
@@ -256,7 +122,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public string newprod_tiem { get; set; }
     }
 
-    public class RptStockQueryBarcodeAppService : BaseReportAppService<RptStockQueryBarcodeDTO>
+    public partial class RptStockQueryBarcodeAppService : BaseReportAppService<RptStockQueryBarcodeDTO>
     {
         private ISysSettingService sysSetSrv = new SysSettingService();
 
@@ -649,11 +515,6 @@ left join t_pc_branch_price bp on bp.item_no = s.item_no and bp.branch_no = left
             return result;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @" SUM(stock_qty) AS stock_qty,SUM(stock_amt) AS stock_amt,SUM(stock_sale) AS stock_sale,SUM(stock_in) AS stock_in,SUM(nottax_amt) AS nottax_amt,SUM(sale_amt_diff) AS sale_amt_diff ";
-        }
-
         private bool checkSupplyNo(string supcust_no,string supcust_flag)
         {
             var dbContext = new EvmetorRepository();
@@ -813,9 +674,5 @@ left join t_pc_branch_price bp on bp.item_no = s.item_no and bp.branch_no = left
             return sqlParams;
         }
         
-        protected override string GetDefaultSort()
-        {
-            return "branch_no,item_clsno,item_no,color_id,size_id";
-        }
     }
 }

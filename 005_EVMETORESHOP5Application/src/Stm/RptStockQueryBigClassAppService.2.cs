@@ -13,9 +13,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockQueryBigClassAppService : BaseReportAppService<RptStockQueryBigClassDTO>
+    public partial class RptStockQueryBigClassAppService : BaseReportAppService<RptStockQueryBigClassDTO>
     {
-        ISysSettingService _sysSetSrv = new SysSettingService();
         /// <summary>
         /// sql拼装
         /// </summary>
@@ -517,200 +516,6 @@ GROUP BY c.item_clsno,c.item_clsname ");
             return sql;
         }
         /// <summary>
-        /// 获取查询条件集合（含门店数据权限）
-        /// </summary>
-        /// <returns></returns>
-        private List<string> GetSqlCondtions(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType,
-                                                bool isAreaLogin, string currentAreaNo, ref bool hasDataGrant)
-        {
-            //是否可以多选
-            bool ismulti = _sysSetSrv.GetSystemValByVarId("stock_quey_many_sel", "0") == "1";
-
-            List<t_bd_branch_info> branchs = null;
-            #region 条件 数据权限
-            //门店编号
-            List<string> branchNos = new List<string>();
-
-            List<string> sql_conditions = new List<string>();
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("a.branch_no LIKE @branch_no");
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("a.item_no LIKE @item_no");
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.main_supcust LIKE @supcust_no");
-            }
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.item_subno LIKE @item_subno");
-            }
-            if (conditions.ContainsKey("item_rem") && !string.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.item_rem LIKE @item_rem");
-            }
-            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.item_supcust LIKE @item_supcust");
-            }
-            if (conditions.ContainsKey("item_name") && !string.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.item_name LIKE @item_name");
-            }
-            if (conditions.ContainsKey("stock_more"))
-            {
-                string strVal = conditions["stock_more"].ToString().Trim();
-                if (strVal.Length > 0)
-                {
-                    decimal decVal = 0;
-                    if (Decimal.TryParse(strVal, out decVal))
-                        sql_conditions.Add(string.Format("a.stock_qty > {0}", decVal));
-                }
-            }
-            if (conditions.ContainsKey("stock_less"))
-            {
-                string strVal = conditions["stock_less"].ToString().Trim();
-                if (strVal.Length > 0)
-                {
-                    decimal decVal = 0;
-                    if (Decimal.TryParse(strVal, out decVal))
-                        sql_conditions.Add(string.Format("a.stock_qty < {0}", decVal));
-                }
-            }
-            if (conditions.ContainsKey("rm_counter") && !string.IsNullOrEmpty(conditions["rm_counter"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("c.counter_id LIKE @rm_counter");
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.year_no LIKE @year_no");
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.season_no = @season_id");
-            }
-            if (conditions.ContainsKey("only_validStock") && conditions["only_validStock"].ToObject<bool>())
-            {
-                sql_conditions.Add("a.stock_qty <> 0");
-            }
-            if (conditions.ContainsKey("obsolete_item") && !conditions["obsolete_item"].ToObject<bool>())
-            {
-                sql_conditions.Add("c.sale_flag <> '2'");
-            }
-            if (conditions.ContainsKey("online_year") && !string.IsNullOrEmpty(conditions["online_year"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("CONVERT(CHAR(10), b.newprod_tiem, 23) = @online_year");
-            }
-            if (conditions.ContainsKey("fabric_id") && !string.IsNullOrEmpty(conditions["fabric_id"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.fabric_no = @fabric_no");
-            }
-            if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.price_property = @price_property");
-            }
-            if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>().Trim()))
-            {
-                sql_conditions.Add("b.age_id = @age_id");
-            }
-            if (conditions.ContainsKey("item_clsno"))
-            {
-                string strVal = conditions["item_clsno"].ToString().Trim();
-                if (strVal.Length > 0)
-                {
-                    if (ismulti)
-                    {
-                        var args = strVal.Split(';');
-                        strVal = string.Join(",", args.Select(c => string.Format("'{0}'", c.Replace("'", "''"))));
-                        sql_conditions.Add(string.Format("b.item_clsno IN ({0})", strVal));
-                    }
-                    else
-                    {
-                        sql_conditions.Add("b.item_clsno LIKE @item_clsno");
-                    }
-                }
-            }
-            if (conditions.ContainsKey("item_brand"))
-            {
-                string strVal = conditions["item_brand"].ToString().Trim();
-                if (strVal.Length > 0)
-                {
-                    if (ismulti)
-                    {
-                        var args = strVal.Split(';');
-                        strVal = string.Join(",", args.Select(c => string.Format("'{0}'", c.Replace("'", "''"))));
-                        sql_conditions.Add(string.Format("b.item_brand IN ({0})", strVal));
-                    }
-                    else
-                    {
-                        sql_conditions.Add("b.item_brand LIKE @item_brand");
-                    }
-                }
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                List<string> exactFields = new List<string>();
-                if (conditions.ContainsKey("exactFields"))
-                {
-                    exactFields = conditions["exactFields"].ToObject<List<string>>();
-                }
-                if (branchs == null)
-                    branchs = GetBranchInfo();
-                var clsNo = conditions["branch_clsno"].ToString().Trim();
-                List<string> bagreoup = new List<string>();
-                if (exactFields.Contains("branch_clsno"))
-                    bagreoup = branchs.Where(b => b.branch_clsno == clsNo).Select(b => b.branch_no).ToList();
-                else
-                    bagreoup = branchs.Where(b => b.branch_clsno.StartsWith(clsNo)).Select(b => b.branch_no).ToList();
-                if (bagreoup.Count == 0)
-                {
-                    sql_conditions.Clear();
-                    hasDataGrant = false;
-                    return sql_conditions;
-                }
-                else
-                {
-                    branchNos.AddRange(bagreoup);
-                }
-            }
-
-            var granthBranch = GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
-
-            if (granthBranch != null)
-            {
-                if (granthBranch.Count == 0)
-                {
-                    sql_conditions.Clear();
-                    hasDataGrant = false;
-                    return sql_conditions;
-                }
-                else
-                {
-                    branchNos = branchNos.Count == 0 ? granthBranch : branchNos.Intersect(granthBranch).ToList();
-                    if (branchNos.Count == 0)
-                    {
-                        sql_conditions.Clear();
-                        hasDataGrant = false;
-                        return sql_conditions;
-                    }
-                }
-            }
-
-            if (branchNos.Count > 0)
-            {
-                var args = branchNos.Select(b => string.Format("'{0}'", b));
-                string temp = string.Join(",", args);
-                sql_conditions.Add(string.Format("LEFT(a.branch_no, 4) IN ({0})", temp));
-            }
-
-
-            #endregion
-            return sql_conditions;
-        }
-        /// <summary>
         /// 获取门店信息
         /// </summary>
         /// <returns></returns>
@@ -736,12 +541,6 @@ GROUP BY c.item_clsno,c.item_clsname ");
             return infos;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
-                     SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,SUM(nottax_amt) AS nottax_amt,SUM(stpos_amt) AS stpos_amt,
-                     SUM(on_the_way_qty) AS on_the_way_qty,SUM(sum_stock_qty) AS sum_stock_qty";
-        }
         /// <summary>
         /// sql参数值拼装
         /// </summary>
@@ -864,10 +663,6 @@ GROUP BY c.item_clsno,c.item_clsname ");
             }
             FilterExactQueryFields(conditions, p_list);
             return p_list;
-        }
-        protected override string GetDefaultSort()
-        {
-            return "item_clsno";
         }
 
     }

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// matching SQL parameters, narrows rows to the branches the operator may see, and sums
     /// quantities and amounts with the item category as the default sort.
     /// </summary>
-    public class RptStockQueryBigClassAppService : BaseReportAppService<RptStockQueryBigClassDTO>
+    public partial class RptStockQueryBigClassAppService : BaseReportAppService<RptStockQueryBigClassDTO>
     {
         /// <summary>
         /// 系统设置
@@ -266,36 +266,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         /// <summary>
-        /// 获取分店信息
-        /// </summary>
-        /// <returns></returns>
-        private List<t_bd_branch_info> GetBranchInfo()
-        {
-            List<t_bd_branch_info> result = new List<t_bd_branch_info>();
-
-            // Only top-level branches, whose numbers are exactly 4 characters, are loaded, to
-            // match the LEFT(a.branch_no, 4) comparison above.
-            string sql = "SELECT branch_no, branch_clsno, trade_type FROM t_bd_branch_info WITH(NOLOCK) WHERE LEN(branch_no) = 4";
-            using (DataTable dt = Repository.Database.SqlQueryForDatatable(sql, CommandType.Text))
-            {
-                if (dt != null && dt.Rows.Count > 0)
-                {
-                    foreach (DataRow dr in dt.Rows)
-                    {
-                        t_bd_branch_info bi = new t_bd_branch_info();
-                        bi.branch_no = dr["branch_no"].ToString().Trim();
-                        bi.branch_clsno = dr["branch_clsno"].ToString().Trim();
-                        bi.trade_type = dr["trade_type"].ToString().Trim();
-
-                        result.Add(bi);
-                    }
-                }
-            }
-
-            return result;
-        }
-
-        /// <summary>
         /// This totals row must name every summed column of the report DTO, stpos_amt included.
         /// </summary>
         protected override string GetSumSqlString()
@@ -303,155 +273,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
                      SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,SUM(nottax_amt) AS nottax_amt,SUM(stpos_amt) AS stpos_amt,
                      SUM(on_the_way_qty) AS on_the_way_qty,SUM(sum_stock_qty) AS sum_stock_qty";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions,DateTime? time)
-        {
-            List<SqlParameter> result = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            // This must agree with the same setting in GetSqlCondtions. In multi-select mode the
-            // parameter goes unused, because the IN list is inlined.
-            string isChoice = _sysSetSrv.GetSystemValByVarId("stock_quey_many_sel", "0");
-
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                if (isChoice == "1")
-                {
-                    result.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    result.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                // For brands, this setting drops the trailing wildcard, so the LIKE acts as an
-                // exact match.
-                string singleBrand = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (isChoice == "1")
-                {
-                    result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else if (singleBrand == "1")
-                {
-                    result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-            // These bound parameters are added for completeness; the conditions inline the values
-            // instead.
-            if (conditions.ContainsKey("stock_less") && !string.IsNullOrEmpty(conditions["stock_less"].ToObject<string>()))
-            {
-                var value = conditions["stock_less"].ToObject<decimal?>();
-                if (value != null)
-                {
-                    result.Add(new SqlParameter("@stock_less", conditions["stock_less"].ToObject<decimal?>().Value));
-                }
-            }
-
-            if (conditions.ContainsKey("stock_more") && !string.IsNullOrEmpty(conditions["stock_more"].ToObject<string>()))
-            {
-                var value = conditions["stock_more"].ToObject<decimal?>();
-                if (value != null)
-                {
-                    result.Add(new SqlParameter("@stock_more", conditions["stock_more"].ToObject<decimal?>().Value));
-                }
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-
-            // This indexes supcust_no without checking that the key exists, and is applied even
-            // when blank, giving "%", which matches everything. A value written "[code]name" is
-            // reduced to the exact code between the brackets: "[S01]Acme" becomes "S01".
-            string supcustNo = conditions["supcust_no"].ToObject<string>().Trim();
-            if (supcustNo.IndexOf('[') == 0 && supcustNo.Contains('[') && supcustNo.Contains(']'))
-            {
-                supcustNo = supcustNo.Substring(1, supcustNo.IndexOf(']') - 1);
-                result.Add(new SqlParameter("@supcust_no", supcustNo));
-            }
-            else
-            {
-                result.Add(new SqlParameter("@supcust_no", supcustNo + "%"));
-            }
-
-            if (conditions.ContainsKey("rm_counter") && !string.IsNullOrEmpty(conditions["rm_counter"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@rm_counter", conditions["rm_counter"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_rem") && !string.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@item_rem", conditions["item_rem"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_name") && !string.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@item_name", conditions["item_name"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-
-            if (conditions.ContainsKey("online_year") && !string.IsNullOrEmpty(conditions["online_year"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@online_year", conditions["online_year"].ToObject<string>().Trim()));
-            }
-
-            if (conditions.ContainsKey("fabric_id") && !string.IsNullOrEmpty(conditions["fabric_id"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@fabric_no", conditions["fabric_id"].ToObject<string>().Trim()));
-            }
-
-            if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@price_property", conditions["pricefea_id"].ToObject<string>().Trim()));
-            }
-
-            if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>().Trim()))
-            {
-                result.Add(new SqlParameter("@age_id", conditions["age_id"].ToObject<string>().Trim()));
-            }
-
-            // Applied last, so it can replace the prefix patterns added above for fields the form
-            // marks as exact.
-            FilterExactQueryFields(conditions, result);
-
-            return result;
         }
 
         protected override string GetDefaultSort()

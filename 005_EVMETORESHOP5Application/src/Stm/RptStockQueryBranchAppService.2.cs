@@ -10,7 +10,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockQueryBranchAppService : BaseReportAppService<RptStockQueryBranchDTO>
+    public partial class RptStockQueryBranchAppService : BaseReportAppService<RptStockQueryBranchDTO>
     {
         private ISysSettingService _sysSetSrv = new EVMETOR.ESHOP5.Domain.Admin.Implement.SysSettingService();
 
@@ -471,13 +471,6 @@ GROUP BY s.branch_no");
             return finalStr;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
-                     SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,SUM(nottax_amt) AS nottax_amt,SUM(stpos_amt) AS stpos_amt,
-                     SUM(on_the_way_qty) AS on_the_way_qty,SUM(sum_stock_qty) AS sum_stock_qty";
-        }
-
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
@@ -629,9 +622,5 @@ GROUP BY s.branch_no");
             return colParams;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
     }
 }

@@ -10,9 +10,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockQueryBrandAppService : BaseReportAppService<RptStockQueryBrandDTO>
+    public partial class RptStockQueryBrandAppService : BaseReportAppService<RptStockQueryBrandDTO>
     {
-        ISysSettingService sysSetSrv = new SysSettingService();
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -456,13 +455,6 @@ GROUP BY i.item_brand,b.item_brandname ");
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
-                     SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,SUM(nottax_amt) AS nottax_amt,SUM(stpos_amt) AS stpos_amt,
-                     SUM(on_the_way_qty) AS on_the_way_qty,SUM(sum_stock_qty) AS sum_stock_qty";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> tmpParameters = new List<SqlParameter>();
@@ -575,24 +567,6 @@ GROUP BY i.item_brand,b.item_brandname ");
             return tmpParameters;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "item_brand";
-        }
-    }
-    public class RptStockQueryBrandDTO : BaseReportDTO
-    {
-        public string item_brand { get; set; } //'品牌
-        public string item_brandname { get; set; } //'品牌名称
-        public decimal? stock_qty { get; set; } //店库库存(件)
-        public decimal? large_qty { get; set; } // 库存(大包装)
-        public decimal? stock_amt { get; set; } //库存金额（进价）
-        public decimal? jcstock_amt { get; set; }//进出存金额成本
-        public decimal? jcstock_qty { get; set; }//进出存金额数量
-        public decimal? on_the_way_qty { get; set; }//在途数量
-        public decimal? sum_stock_qty { get; set; }//合计库存
-        public decimal? nottax_amt { get; set; }//库存金额（未税进价）
-        public decimal? stpos_amt { get; set; }//库存价值（零售价）
     }
 
 }

@@ -12,7 +12,7 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockQueryClassAppService : BaseReportAppService<RptStockQueryClassDTO>
+    public partial class RptStockQueryClassAppService : BaseReportAppService<RptStockQueryClassDTO>
     {
         private ISysSettingService sysSetSrv = new SysSettingService();
         private List<string> GetSqlCondtions(Dictionary<string, JToken> conditions,
@@ -294,31 +294,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 wheres.Add(string.Format("LEFT(a.branch_no, 4) IN ({0})", strBranch));
             }
             return wheres;
-        }
-
-        /// <summary>
-        /// Loads only top-level stores (4-character numbers) with class and trade type; returns an
-        /// empty list when none are found.
-        /// </summary>
-        private List<t_bd_branch_info> GetBranchInfo()
-        {
-            List<t_bd_branch_info> result = new List<t_bd_branch_info>();
-            string sql = "SELECT branch_no, branch_clsno, trade_type FROM t_bd_branch_info WITH(NOLOCK) WHERE LEN(branch_no) = 4";
-            using (var dt = this.Repository.Database.SqlQueryForDatatable(sql, System.Data.CommandType.Text))
-            {
-                if (dt != null && dt.Rows.Count > 0)
-                {
-                    foreach (System.Data.DataRow dr in dt.Rows)
-                    {
-                        t_bd_branch_info branch = new t_bd_branch_info();
-                        branch.branch_no = dr["branch_no"].ToString().Trim();
-                        branch.branch_clsno = dr["branch_clsno"].ToString().Trim();
-                        branch.trade_type = dr["trade_type"].ToString().Trim();
-                        result.Add(branch);
-                    }
-                }
-            }
-            return result;
         }
 
         protected override string GetSumSqlString()

@@ -15,7 +15,7 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockQueryItemAppService : BaseReportAppService<RptStockQueryItemDTO>
+    public partial class RptStockQueryItemAppService : BaseReportAppService<RptStockQueryItemDTO>
     {
 
 
@@ -655,31 +655,6 @@ s5.code_name,s6.code_name,i.item_subname,i.purchase_spec");
 
         }
 
-        private ISysSettingService sysSetSrv = new SysSettingService();
-
-        /// <summary>
-        /// 验证供应商配送方式
-        /// </summary>
-        /// <param name="supcust_no"></param>
-        /// <param name="supcust_flag"></param>
-        /// <returns></returns>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            EvmetorRepository resp = new EvmetorRepository();
-
-            string sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-
-            var sup = resp.Database.SqlQuery<t_bd_supcust_info>(sql,
-                new SqlParameter("@supcust_no", supcust_no),
-                new SqlParameter("@supcust_flag", supcust_flag)).ToList();
-
-            if (sup.Count == 0)
-            {
-                return false;
-            }
-            return true;
-        }
-
         /// <summary>
         /// Must mirror the conditions in GetSqlString. Most values become prefix patterns ("A1"
         /// becomes "A1%"). item_name matches anywhere ("%x%"). season_id matches exactly.
@@ -822,12 +797,5 @@ s5.code_name,s6.code_name,i.item_subname,i.purchase_spec");
             return parameters;
         }
 
-        /// <summary>
-        /// Must name a column of the SELECT list.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
     }
 }

@@ -14,9 +14,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockQuerySupplyAppService : BaseReportAppService<RptStockQuerySupplyDTO>
+    public partial class RptStockQuerySupplyAppService : BaseReportAppService<RptStockQuerySupplyDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         /// <summary>库存查询查询汇总SQL</summary>
         /// <param name="conditions">条件</param>
@@ -611,23 +610,6 @@ GROUP BY i.main_supcust ");
             return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
                      SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,SUM(nottax_amt) AS nottax_amt,SUM(stpos_amt) AS stpos_amt,
                      SUM(on_the_way_qty) AS on_the_way_qty,SUM(sum_stock_qty) AS sum_stock_qty";
-        }
-
-        /// <summary>是否能看进货价（供应商是否有维护）</summary>
-        /// <param name="supcust_no"></param>
-        /// <param name="supcust_flag"></param>
-        /// <returns></returns>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            EvmetorRepository resp = new EvmetorRepository();
-            string sql = @"SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            List<t_bd_supcust_info> list = resp.Database.SqlQuery<t_bd_supcust_info>(
-                sql, new SqlParameter("@supcust_no", supcust_no), new SqlParameter("@supcust_flag", supcust_flag)).ToList();
-            if (list.Count == 0)
-            {
-                return false;
-            }
-            return true;
         }
 
 

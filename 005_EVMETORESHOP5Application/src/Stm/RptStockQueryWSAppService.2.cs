@@ -16,9 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 商品库存查询(报表)
     /// </summary>
-    public class RptStockQueryWSAppService : BaseGroupReportAppService<RptStockQueryWSDTO>
+    public partial class RptStockQueryWSAppService : BaseGroupReportAppService<RptStockQueryWSDTO>
     {
-        private ISysSettingService sysSetSrv = new SysSettingService();
 
         /// <summary>
         /// 组装Sql
@@ -684,80 +683,6 @@ SUM(total_pi_qty) AS total_pi_qty, SUM(total_pi_time) AS total_pi_time";
         }
 
         /// <summary>
-        /// 获取执行合计的SQL语句
-        /// </summary>
-        /// <returns>合计的SQL语句</returns>
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>
-            {
-                {"stock_qty", new SumExpression("SUM(stock_qty)")},
-                {"jcstock_qty", new SumExpression("SUM(jcstock_qty)")},
-                {"large_qty", new SumExpression("SUM(large_qty)")},
-                {"stock_amt", new SumExpression("SUM(stock_amt)")},
-                {"jcstock_amt", new SumExpression("SUM(jcstock_amt)")},
-                {"stock_sale", new SumExpression("SUM(stock_sale)")},
-                {"stock_in", new SumExpression("SUM(stock_in)")},
-                {"stock_base", new SumExpression("SUM(stock_base)")},
-                {"nottax_amt", new SumExpression("SUM(nottax_amt)")},
-                {"dcm_otw_qty", new SumExpression("SUM(dcm_otw_qty)")},
-                {"pi_otw_qty", new SumExpression("SUM(pi_otw_qty)")},
-                {"sum_stock_qty", new SumExpression("SUM(sum_stock_qty)")},
-                {"total_pi_qty", new SumExpression("SUM(total_pi_qty)")},
-                {"total_pi_time", new SumExpression("SUM(total_pi_time)")}
-            };
-        }
-
-        /// <summary>
-        /// 获取分组所用的字段
-        /// </summary>
-        /// <returns>分组所用的字段</returns>
-        protected override List<string> GetGroupByFields()
-        {
-            // Rows are grouped by branch only.
-            List<string> groupFieldList = new List<string>
-            {
-                "branch_no"
-            };
-
-            return groupFieldList;
-        }
-
-        /// <summary>
-        /// 获取排序字段
-        /// </summary>
-        /// <returns>排序字段</returns>
-        protected override List<string> GetOrderByFields()
-        {
-            List<string> order = new List<string>();
-            return order;
-        }
-
-        /// <summary>
-        /// 校验供应商编号
-        /// </summary>
-        /// <param name="supcust_no"></param>
-        /// <returns></returns>
-        private bool checkSupplyNo(string supcust_no, string supcust_flag)
-        {
-            EvmetorRepository repo = new EvmetorRepository();
-
-            string sql = @"SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-
-            List<t_bd_supcust_info> data = repo.Database.SqlQuery<t_bd_supcust_info>(sql,
-                new SqlParameter("@supcust_no", supcust_no),
-                new SqlParameter("@supcust_flag", supcust_flag)).ToList();
-
-            // True when at least one supplier row matches both the number and the flag.
-            if (data.Count == 0)
-            {
-                return false;
-            }
-
-            return true;
-        }
-
-        /// <summary>
         /// 生成参数列表
         /// </summary>
         /// <param name="conditions"></param>
@@ -929,14 +854,5 @@ SUM(total_pi_qty) AS total_pi_qty, SUM(total_pi_time) AS total_pi_time";
             return sqlParams;
         }
 
-        /// <summary>
-        /// 默认排序字段名称
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetDefaultSort()
-        {
-            // branch_no is the default sort, the same as the grouping field.
-            return "branch_no";
-        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Common.Security;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Transactions.Contract;
@@ -17,7 +16,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
-    public class RptStockQueryWSGroupAppService : BaseGroupReportAppService<RptStockQueryItemDTO>
+    public partial class RptStockQueryWSGroupAppService : BaseGroupReportAppService<RptStockQueryItemDTO>
     {
         private ISysSettingService sysSetSrv = new SysSettingService();
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -517,30 +516,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
-                     SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,SUM(nottax_amt)  AS nottax_amt  ";
-        }
-
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            return new Dictionary<string, SumExpression>()
-            {
-                {"stock_qty",new SumExpression("SUM(stock_qty)")},
-                {"jcstock_qty",new SumExpression("SUM(jcstock_qty)")},
-                {"large_qty",new SumExpression("SUM(large_qty)")},
-                {"stock_amt",new SumExpression("SUM(stock_amt)")},
-                {"jcstock_amt",new SumExpression("SUM(jcstock_amt)")},
-                {"nottax_amt",new SumExpression("SUM(nottax_amt)")}
-            };
-        }
-
-        protected override List<string> GetGroupByFields()
-        {
-            return new List<string>() {"big_item_clsno"};
-        }
-
         protected override List<string> GetOrderByFields()
         {
             List<string> orderList = new List<string>()
@@ -564,115 +539,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 return true;
             }
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> parameters = new List<SqlParameter>();
-
-
-            if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_name") && !String.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_name", "%" + conditions["item_name"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_subno") && !String.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_rem") && !String.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_rem", conditions["item_rem"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_supcust") && !String.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%"));
-            }
-
-            string stock_qury_many_sel = base._sysSetSrv.GetSystemValByVarId("stock_quey_many_sel", "0");
-
-            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                if (stock_qury_many_sel == "1")
-                {
-                    parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-                }
-
-            }
-
-            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                string has_brand_one_level_6bit = base._sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                if (stock_qury_many_sel == "1")
-                {
-                    parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else if (has_brand_one_level_6bit == "1")
-                {
-                    parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim()));
-                }
-                else
-                {
-                    parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-                }
-            }
-
-            if (conditions.ContainsKey("supcust_no") && !String.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                string supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
-                if (supcust_no.IndexOf('[') == 0 && supcust_no.Contains('[') && supcust_no.Contains(']'))
-                {
-                    supcust_no = supcust_no.Substring(1, supcust_no.IndexOf(']') - 1);
-
-                    parameters.Add(new SqlParameter("@supcust_no", supcust_no));
-
-                }
-                else
-                {
-                    parameters.Add(new SqlParameter("@supcust_no", supcust_no + "%"));
-                }
-
-            }
-
-            if (conditions.ContainsKey("stock_less") && !string.IsNullOrEmpty(conditions["stock_less"].ToObject<string>()))
-            {
-                decimal? stock_less = conditions["stock_less"].ToObject<decimal?>();
-                if (stock_less.HasValue)
-                {
-                    parameters.Add(new SqlParameter("@stock_less", conditions["stock_less"].ToObject<decimal?>().Value));
-                }
-            }
-
-            if (conditions.ContainsKey("stock_more") && !string.IsNullOrEmpty(conditions["stock_more"].ToObject<string>()))
-            {
-
-                decimal? stock_more = conditions["stock_more"].ToObject<decimal?>();
-                if (stock_more.HasValue)
-                {
-                    parameters.Add(new SqlParameter("@stock_more", conditions["stock_more"].ToObject<decimal?>().Value));
-                }
-            }
-
-            if (conditions.ContainsKey("year_no") && !String.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !String.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return parameters;
         }
 
         protected override string GetDefaultSort()

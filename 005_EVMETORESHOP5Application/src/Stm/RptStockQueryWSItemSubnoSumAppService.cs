@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 库存状况查询--店铺款号汇总
     /// </summary>
-    public class RptStockQueryWSItemSubnoSumAppService : BaseReportAppService<RptStockQueryWSDTO>
+    public partial class RptStockQueryWSItemSubnoSumAppService : BaseReportAppService<RptStockQueryWSDTO>
     {
         /// <summary>
         /// 系统设置增删改查服务
@@ -475,18 +475,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         protected override string GetSumSqlString()
         {
             return "SUM(stock_qty) AS stock_qty,SUM(stock_amt) AS stock_amt";
-        }
-        private bool checkSupplyNo(string supcust_no, string supcust_flag) {
-            EvmetorRepository rls = new EvmetorRepository();
-            string _sql = @"SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
-            var queryLst = rls.Database.SqlQuery<t_bd_supcust_info>(_sql,
-    new SqlParameter("@supcust_no", supcust_no),
-    new SqlParameter("@supcust_flag", supcust_flag)
-    ).ToList();
-            if (queryLst.Count == 0)
-                return false;
-            else
-                return true;
         }
         /// <summary>
         /// 代码数据库参数

@@ -16,9 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 库存查询统计(无组合)
     /// </summary>
-    public class RptStockQueryWSNoneSubSumAppService : BaseReportAppService<RptStockQueryWSDTO>
+    public partial class RptStockQueryWSNoneSubSumAppService : BaseReportAppService<RptStockQueryWSDTO>
     {
-        private ISysSettingService _sysSetSrv = new SysSettingService();
 
         #region BaseAppService成员
 
@@ -703,19 +702,6 @@ left join (
 
 
         /// <summary>
-        /// Every column named here must exist in the output of GetSqlString under every flag
-        /// setting; the placeholder columns written when figures are off exist for this.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(stock_qty) AS stock_qty,SUM(jcstock_qty) AS jcstock_qty,SUM(large_qty) AS large_qty,
-SUM(stock_amt) AS stock_amt,SUM(jcstock_amt) AS jcstock_amt,SUM(stock_in) AS stock_in,
-SUM(stock_sale) AS stock_sale,SUM(stock_base) AS stock_base,SUM(nottax_amt) AS nottax_amt,
-SUM(dcm_otw_qty) AS dcm_otw_qty,SUM(pi_otw_qty) AS pi_otw_qty,SUM(sum_stock_qty) AS sum_stock_qty,
-SUM(total_pi_qty) AS total_pi_qty, SUM(total_pi_time) AS total_pi_time";
-        }
-
-        /// <summary>
         /// 查找是否供应商
         /// </summary>
         /// <param name="supcust_no">供貨商號碼</param>
@@ -895,13 +881,5 @@ SUM(total_pi_qty) AS total_pi_qty, SUM(total_pi_time) AS total_pi_time";
         #endregion
 
 
-        /// <summary>
-        /// 排序
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
     }
 }

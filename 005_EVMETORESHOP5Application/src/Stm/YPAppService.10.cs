@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.Sheet.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
@@ -22,10 +21,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// Count-sheet service: approval hooks plus the detail, footer and reference lookups for count
     /// sheets.
     /// </summary>
-    public class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
+    public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
     {
         #region 属性变量
-        private IBranchService _branchSrv;
         #endregion
 
         #region IBaseAppService Members
@@ -49,10 +47,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             return master;
         }
-
-        protected override void DealApproveReturnMasterDTO(YPMasterDTO mstDTO, t_im_checkrecord_master master, string operId, string operName,
-            string branchNo, string branchName)
-        { }
 
         /// <summary>
         /// 单据审核时，需要回写的原始单据属性
@@ -78,11 +72,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
         #region IDTOConvert Members
 
-        protected override YPMasterDTO GetMasterDTO(t_im_checkrecord_master master)
-        {
-            YPMasterDTO dto = new YPMasterDTO();
-            return dto;
-        }
         #endregion
 
         #region 扩展
@@ -120,68 +109,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 new SqlParameter("@pageIndex",SqlDbType.Int){ Value=pageIndex.Value},
                 new SqlParameter("@pageSize",SqlDbType.Int){ Value=pageSize.Value}
             };
-        }
-
-        /// <summary>
-        /// 生成明细排序语句
-        /// </summary>
-        /// <param name="order"></param>
-        /// <param name="asc"></param>
-        /// <returns></returns>
-        protected string CreateDetailDTOOrderBy(string order, bool asc)
-        {
-            string orderBy = string.Empty;
-            string realOrder = string.Empty;
-
-            // An empty or null sort key sorts by row_id.
-            order = string.IsNullOrEmpty(order) ? "row_id" : order;
-
-            if (!string.IsNullOrEmpty(order))
-            {
-                switch (order)
-                {
-                    // size_group has no column of its own and sorts by row_id.
-                    case "row_id":
-                    case "size_group":
-                        realOrder = "detail.row_id";
-                        break;
-                    case "flow_id":
-                        realOrder = "detail.flow_id";
-                        break;
-                    case "sheet_no":
-                        realOrder = "detail.sheet_no";
-                        break;
-                    case "item_no":
-                        realOrder = "detail.item_no";
-                        break;
-                    case "item_barcode":
-                        realOrder = "barcode.item_barcode";
-                        break;
-                    case "item_clsname":
-                        realOrder = "cls.item_clsname";
-                        break;
-                    case "item_brandname":
-                        realOrder = "brand.item_brandname";
-                        break;
-                    case "color_id":
-                        realOrder = "barcode.color_id";
-                        break;
-                    case "size_id":
-                        realOrder = "barcode.size_id";
-                        break;
-                    default:
-                        // An unlisted sort key is put into the SQL text as is, so it is only kept
-                        // when every character is a letter, digit, underscore or dot. Anything
-                        // else, such as a space or quote, falls back to detail.row_id.
-                        realOrder = order.All(ch => char.IsLetterOrDigit(ch) || ch == '_' || ch == '.') ? order : "detail.row_id";
-                        break;
-                }
-            }
-
-            // asc picks the direction; false gives descending.
-            orderBy = string.Format(@"order by {0} {1}", realOrder, asc ? "asc" : "desc");
-
-            return orderBy;
         }
 
         /// <summary>
@@ -261,76 +188,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         /// <summary>
-        /// 取得盘点单详情的sql语句
-        /// </summary>
-        /// <param name="dicParams"></param>
-        /// <param name="sheetNo"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="orderBy"></param>
-        /// <returns></returns>
-        public string GetDetailsSqlString(Dictionary<string, object> dicParams, string sheetNo, string branchNo, string orderBy)
-        {
-            StringBuilder sql = new StringBuilder();
-            // One row per barcode counted on each detail line, since the barcode quantities join
-            // on sheet and item. A missing count reads as 0, so counts 10, 8 and 7 give
-            // cf_diversity 2 (first minus second) and m_diversity 1 (second minus third).
-            sql.Append(@"
-                SELECT detail.flow_id,
-		                detail.row_id,
-		                RTRIM(detail.item_no) AS item_no,
-		                bd.item_name,
-		                bd.item_size,
-		                bd.item_subno,
-		                bd.item_rem,
-		                ISNULL(s1.code_name,'') AS pro_code1,ISNULL(s2.code_name,'') AS pro_code2,ISNULL(s3.code_name,'') AS pro_code3,ISNULL(s4.code_name,'') AS pro_code4,ISNULL(s5.code_name,'') AS pro_code5,ISNULL(s6.code_name,'') AS pro_code6,
-		                bd.unit_no,
-		                detail.sheet_no,
-		                ISNULL(barcodeQty.qty,0.00) AS c_qty,
-		                ISNULL(barcodeQty.qty2,0.00) AS f_qty,
-		                ISNULL(barcodeQty.qty3,0.00) AS m_qty,
-		                bd.stock_type,
-		
-		                barcodeQty.item_barcode,
-		                barcode.color_id,
-                        color.color_name,
-                        barcode.size_id,
-                        size.size_name,
-                        bd.lining_no,
-                        lining.lining_name,
-                        bd.fabric_no,
-                        fabric.fabric_name,
-                        bd.item_picture,
-                        (ISNULL(barcodeQty.qty,0.00) - ISNULL(barcodeQty.qty2,0.00)) AS cf_diversity,
-                        (ISNULL(barcodeQty.qty2,0.00) - ISNULL(barcodeQty.qty3,0.00)) AS m_diversity
-                FROM t_im_checkrecord_detail detail
-                inner JOIN t_im_checkrecord_master master ON detail.sheet_no = master.sheet_no AND detail.sheet_no = @sheetNo
-                LEFT JOIN t_im_sheet_barcode_qty barcodeQty ON detail.sheet_no = barcodeQty.sheet_no AND detail.item_no = barcodeQty.item_no
-                LEFT JOIN t_bd_item_barcode barcode ON barcodeQty.item_barcode = barcode.item_barcode
-                LEFT JOIN t_bd_color_code color ON barcode.color_id=color.color_id
-                LEFT JOIN t_bd_size_code size ON barcode.size_id = size.size_id
-                LEFT JOIN t_bd_item_info bd ON detail.item_no = bd.item_no
-                LEFT JOIN t_bd_fabric_code fabric ON bd.fabric_no = fabric.fabric_id
-                LEFT JOIN t_bd_lining_code lining ON bd.lining_no = lining.lining_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S1') S1 ON BD.pro_code1 = S1.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S2') S2 ON BD.pro_code2 = S2.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S3') S3 ON BD.pro_code3 = S3.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S4') S4 ON BD.pro_code4 = S4.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S5') S5 ON BD.pro_code5 = S5.code_id
-                LEFT JOIN (SELECT * FROM t_bd_base_code WHERE type_no='S6') S6 ON BD.pro_code6 = S6.code_id
-
-			");
-
-            // The ORDER BY clause goes last, after all joins; an empty one leaves the rows
-            // unsorted.
-            if (!string.IsNullOrEmpty(orderBy))
-            {
-                sql.Append(orderBy);
-            }
-
-            return sql.ToString();
-        }
-
-        /// <summary>
         /// 取得盘点单的明细
         /// </summary>
         /// <param name="sheetNo"></param>
@@ -377,11 +234,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             return dto;
-        }
-
-        public decimal? getBranchStockQty(string itemNo, string branchNo)
-        {
-            return _branchSrv.GetBranchStock(itemNo, branchNo);
         }
 
         /// <summary>

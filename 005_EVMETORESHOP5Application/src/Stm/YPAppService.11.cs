@@ -88,64 +88,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return items;
         }
 
-        protected virtual List<DistinctInnerItemInfo> DistinctQueryableItems(List<InnerItemInfo> items)
-        {
-            // This runs in memory on the already loaded list. InnerItemInfoComparer decides which
-            // rows count as duplicates, and Distinct keeps the first one it meets. A null
-            // sale_price becomes 0.
-            return items.Select(i => new DistinctInnerItemInfo()
-            {
-                item_no = i.item_no,
-                valid_days = i.valid_days,
-                item_name = i.item_name,
-                item_subno = i.item_subno,
-                item_size = i.item_size,
-                item_price = i.item_price,
-                item_rem = i.item_rem,
-                item_supcust = i.item_supcust,
-                item_clsno = i.item_clsno,
-                item_brand = i.item_brand,
-                unit_no = i.unit_no,
-                pro_code1 = i.pro_code1,
-                pro_code2 = i.pro_code2,
-                pro_code3 = i.pro_code3,
-                pro_code4 = i.pro_code4,
-                pro_code5 = i.pro_code5,
-                pro_code6 = i.pro_code6,
-                main_supcust = i.main_supcust,
-                purchase_spec = i.purchase_spec,
-                shipment_spec = i.shipment_spec,
-                purchase_tax = i.purchase_tax,
-                sale_tax = i.sale_tax,
-                combine_sta = i.combine_sta,
-                item_stock = i.item_stock,
-                status = i.status,
-                stock_type = i.stock_type,
-                branch_no = i.branch_no,
-                sale_flag = i.sale_flag,
-                price = i.price,
-                base_price = i.base_price,
-                sale_price = i.sale_price ?? 0,
-                vip_price = i.vip_price,
-                scheme_price = i.scheme_price,
-                vip_price2 = i.vip_price2,
-                vip_price3 = i.vip_price3,
-                vip_price4 = i.vip_price4,
-                vip_price5 = i.vip_price5,
-                base_price1 = i.base_price1,
-                base_price2 = i.base_price2,
-                base_price3 = i.base_price3,
-                base_price4 = i.base_price4,
-                base_price5 = i.base_price5,
-                base_price6 = i.base_price6,
-                base_price7 = i.base_price7,
-                base_price8 = i.base_price8,
-                product_area = i.product_area,
-                stock_qty = i.stock_qty,
-                avg_cost = i.avg_cost,
-            }).Distinct(new InnerItemInfoComparer()).ToList();
-        }
-
         #endregion
     }
 }

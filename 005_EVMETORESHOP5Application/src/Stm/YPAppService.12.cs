@@ -9,7 +9,6 @@ using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
 using EVMETOR.Common;
 using Evmetor.Payments;
-using Gma.QrCodeNet.Encoding.Windows.Lib;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 
 namespace EVMETOR.ESHOP5.Application.Stm
@@ -107,18 +106,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // True only when FreshItemParse set isFreshNo; the parsed quantity and amount are not
             // returned.
             return isNoSalePluNo;
-        }
-
-        /// <summary>
-        /// 创建基本的数据约束
-        /// 商品界面、商品选择界面调用
-        /// </summary>
-        /// <returns></returns>
-        private List<Expression<Func<InnerItemInfo, bool>>> CreateBaseWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            var list = new List<Expression<Func<InnerItemInfo, bool>>>();
-            
-            return list;
         }
 
         /// <summary>

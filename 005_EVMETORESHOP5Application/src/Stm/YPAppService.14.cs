@@ -118,14 +118,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return validItems.Count;
         }
 
-        protected List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            // Unlike the filter in ValidateItems, this one does not accept combine_sta "P".
-            var _items = items.Where(e => e.sale_flag != "2" && (e.item_stock == "1" || e.combine_sta == "1")).ToList();
-
-            return _items;
-        }
-
         /// <summary>
         /// 检查item是否有效
         /// </summary>
@@ -154,30 +146,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             return true;
-        }
-
-        protected YPItemDTO Convert2ItemDTO(DistinctInnerItemInfo item)
-        {
-            var itemDTO = new YPItemDTO()
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_rem = item.item_rem,
-                item_supcust = item.item_supcust,
-                item_subno = item.item_subno,
-                item_size = item.item_size,
-                unit_no = item.unit_no,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                stock_qty = item.stock_qty
-            };
-
-            return itemDTO;
         }
 
         protected virtual List<YPItemDTO> Convert2ItemDTO2(DistinctInnerItemInfo item, List<InnerItemInfo> items)

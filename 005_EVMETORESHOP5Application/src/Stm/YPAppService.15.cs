@@ -107,91 +107,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
 
 
-        protected void RefreshScanDetailDTO(YPDetailDTO d)
-        {
-        }
-        protected void RefreshImportDetailDTO(YPDetailDTO d)
-        {
-            // Null quantities count as 0. For example, c_qty 10, f_qty 8 and m_qty 5 give
-            // cf_diversity 2 and m_diversity 3.
-            d.cf_diversity = (d.c_qty ?? 0) - (d.f_qty ?? 0);
-            d.m_diversity = (d.f_qty ?? 0) - (d.m_qty ?? 0);
-        }
-
-        protected void RefreshImportDetailDTO(YPDetailDTO d, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            // Maps whose dest is not listed are ignored. If two maps share a dest, the later one
-            // wins.
-            foreach (var map in columnMaps)
-            {
-                switch (map.dest)
-                {
-                    case "c_qty":
-                        d.c_qty = SIConverter.TryDec(importData[map.source]);
-                        break;
-                    case "f_qty":
-                        d.f_qty = SIConverter.TryDec(importData[map.source]);
-                        break;
-                    case "m_qty":
-                        d.m_qty = SIConverter.TryDec(importData[map.source]);
-                        break;
-                    case "item_barcode":
-                        d.item_barcode = SIConverter.TryStr(importData[map.source]);
-                        break;
-                }
-            }
-            // The differences are recomputed after every mapped value is set, so they reflect the
-            // imported quantities.
-            d.cf_diversity = (d.c_qty ?? 0) - (d.f_qty ?? 0);
-            d.m_diversity = (d.f_qty ?? 0) - (d.m_qty ?? 0);
-        }
-
-        protected string GetItemNoTypeDesc(string itemNoTypes)
-        {
-            StringBuilder builder = new StringBuilder();
-            // Each code is tested with Contains, so the output order is fixed whatever the input
-            // order. A repeated code is listed once and unknown characters are ignored. For
-            // example, "A0" gives "普通商品,混售商品". Null or empty input returns an empty string.
-            if (!string.IsNullOrEmpty(itemNoTypes))
-            {
-                if (itemNoTypes.Contains("0"))
-                {
-                    builder.Append("普通商品,");
-                }
-                if (itemNoTypes.Contains("1"))
-                {
-                    builder.Append("捆绑商品,");
-                }
-                if (itemNoTypes.Contains("2"))
-                {
-                    builder.Append("制单拆分,");
-                }
-                if (itemNoTypes.Contains("3"))
-                {
-                    builder.Append("制单组合,");
-                }
-                if (itemNoTypes.Contains("4"))
-                {
-                    builder.Append("自动转货,");
-                }
-                if (itemNoTypes.Contains("A"))
-                {
-                    builder.Append("混售商品,");
-                }
-                if (itemNoTypes.Contains("P"))
-                {
-
-                    builder.Append("自动加工,");
-                }
-            }
-            if (builder.Length > 0)
-            {
-                // Only the trailing comma left by the last Append is removed.
-                return builder.ToString().TrimEnd(',');
-            }
-            return builder.ToString();
-        }
-
         public virtual DataTable MergeBarcodeDetailTable(List<t_im_checkrecord_detail> details, List<YPBarcodeInfoDTO> barcodeDetails)
         {
             DataTable detailTable = details.ToDataTable();
@@ -259,26 +174,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return destTable;
         }
 
-        public virtual void RefreshBarcodeDetailTable(DataTable bdTable)
-        {
-            // The table must already have c_qty, f_qty and m_qty columns. Empty or unparsable qty
-            // values become 0.
-            for (int i = 0; i < bdTable.Rows.Count; i++)
-            {
-                DataRow row = bdTable.Rows[i];
-                decimal c_qty = SIConverter.TryDec(row["qty"], 0);
-                decimal f_qty = SIConverter.TryDec(row["qty2"], 0);
-                decimal m_qty = SIConverter.TryDec(row["qty3"], 0);
-
-                row["c_qty"] = c_qty;
-                row["f_qty"] = f_qty;
-                row["m_qty"] = m_qty;
-            }
-            // The source columns are removed only after the loop, because every row is read from
-            // them first.
-            bdTable.Columns.Remove("qty");
-            bdTable.Columns.Remove("qty2");
-            bdTable.Columns.Remove("qty3");
-        }
     }
 }

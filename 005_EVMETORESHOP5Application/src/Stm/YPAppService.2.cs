@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Entity;
 using Quartz;
 using System.Data;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Common.IntItemAllot;
 using EVMETOR.ESHOP5.Entity.InFrame;
 using EVMETOR.ESHOP5.Domain.Core.util;
 using EVMETOR.ISHOP4.BLL;

@@ -4,8 +4,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.ORM.Core;
-using EVMETOR.ESHOP5.Infrastructure.ORM.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -415,22 +415,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             return item;
         }
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-        protected List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-        public virtual bool ValidateBeforeBatchInputDetails(Dictionary<string, object> param, string operId, string branchNo, ref string msg)
-        {
-            return true;
-        }
 
         /// <summary>
         /// Returns an empty list, so the import and selection paths add no extra conditions unless
@@ -466,14 +450,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return detBarcode;
         }
         #endregion
-        protected virtual List<YPItemQtyDetHelper> GetDetailsExistItemNos(string sheetNo)
-        {
-            var sql = "select flow_id,item_no,c_qty,f_qty,m_qty from t_im_checkrecord_detail where sheet_no=@sheet_no";
-            // A null sheet number is sent as an empty string, which matches no rows instead of
-            // failing on a null parameter.
-            var ret = this.Repository.Database.SqlQuery<YPItemQtyDetHelper>(sql, new SqlParameter("@sheet_no", sheetNo ?? string.Empty)).ToList();
-            return ret;
-        }
        
 
         #region 更新

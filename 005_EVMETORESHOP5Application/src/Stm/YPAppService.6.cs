@@ -435,29 +435,6 @@ VALUES('YP', @sheet_no_{0}, @item_no_{0},'0',@item_barcode_{0}, @c_qty_{0}, @f_q
                                         .ToList();
             return nItems;
         }
-        /// <summary>
-        /// Checks run in a fixed order and stop at the first failure, so msg reports only one
-        /// reason. Bundles marked "P" are also accepted here even when stock is not managed.
-        /// </summary>
-        protected bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
-        {
-            if (item.status != "1")
-            {
-                msg = string.Format("商品【{0}】不允许预盘！", item.item_no);
-                return false;
-            }
-            if (item.item_stock != "1" && item.combine_sta != "1" && item.combine_sta != "P")
-            {
-                msg = string.Format("商品【{0}】不管理库存并且非捆绑商品，禁止发生盘点业务！", item.item_no);
-                return false;
-            }
-            if (item.sale_flag == "2")
-            {
-                msg = string.Format("商品【{0}】已淘汰，禁止发生任何业务！", item.item_no);
-                return false;
-            }
-            return true;
-        }
         #endregion
 
 

@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Stm

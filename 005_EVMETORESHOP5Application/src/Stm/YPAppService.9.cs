@@ -4,7 +4,6 @@ using Lib = EVMETOR.ESHOP5.Domain.Stm.Library;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Util;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
@@ -30,7 +29,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public partial class YPAppService : BaseSheetAppService<YPMasterDTO, YPDetailDTO, YPOrderDTO, t_im_checkrecord_master, t_im_checkrecord_detail>
     {
-        private EvmetorRepository _rep;
         private IYPSetting _ypSetSrv; //医配参数接口
         private ISheetNoService _sheetNoSrv; //单据号接口
         private IOperGrantService _grantSrv; //授权接口
@@ -53,70 +51,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             _supSrv = new SupplyService(); //供应商接口
             _branchSrv = new BranchService(); //机构接口
             _priceSrv = new PriceService(); //定价接口
-        }
-
-        /// <summary>
-        /// 业务验证接口
-        /// </summary>
-        protected virtual IYPValidator Validator
-        {
-            // The cast relies on the validator passed to the base constructor, a YPValidator.
-            get { return (IYPValidator)base.SheetValidator; }
-        }
-
-        /// <summary>
-        /// 新建时创建主表
-        /// </summary>
-        /// <param name="dto">头表DTO</param>
-        /// <param name="operId">操作员ID</param>
-        /// <param name="branchNo">机构代码</param>
-        /// <returns>主表实体对象</returns>
-        protected override t_im_checkrecord_master CreateNewMaster(YPMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            // The sheet number and branch_flag come from the branchNo argument, not from
-            // dto.branch_no. A number is drawn each time this runs, and a null dto returns null
-            // before one is drawn.
-            return new t_im_checkrecord_master()
-            {
-                branch_no = dto.branch_no,
-                check_id = dto.check_id,
-                memo = dto.memo,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("YP", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                trans_no = "YP", //单据类型标志
-                num2 = 0, //预估金额
-            };
-        }
-
-        /// <summary>
-        /// 更新时创建主表
-        /// </summary>
-        /// <param name="dto">头表DTO</param>
-        /// <param name="operId">操作员ID</param>
-        /// <param name="branchNo">机构代码</param>
-        /// <returns>主表实体对象</returns>
-        protected override t_im_checkrecord_master CreateUpdateMaster(YPMasterDTO dto, string operId, string branchNo)
-        {
-            // On update the existing dto.sheet_no is kept and no new number is generated. The
-            // sheet is reset to not approved.
-            return new t_im_checkrecord_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                check_id = dto.check_id,
-                time_stamp = dto.time_stamp,
-                approve_flag = ApproveFlag.NotApproved,
-            };
         }
 
         /// <summary>
@@ -153,29 +87,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // Only the modifier name and the time stamp are refreshed after an update.
             mstDTO.modify_name = operName;
             mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// 创建子表
-        /// </summary>
-        /// <param name="dto">子表DTO</param>
-        /// <param name="sheetNo">单据号</param>
-        /// <returns>返回子表实体对象</returns>
-        protected override t_im_checkrecord_detail CreateDetail(string sheetNo, YPDetailDTO dto)
-        {
-            // sheet_no comes from the parameter, not the dto, so each line is tied to the master
-            // number passed in.
-            return new t_im_checkrecord_detail()
-            {
-                item_no = dto.item_no,
-                c_qty = dto.c_qty,   //电脑数量
-                f_qty = dto.f_qty,   //报溢数量
-                m_qty = dto.m_qty,   //报损数量
-
-                row_id = dto.row_id,
-                flow_id = dto.flow_id,
-                sheet_no = sheetNo
-            };
         }
 
         /// <summary>

@@ -15,7 +15,6 @@ using System.Linq.Expressions;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Common.Util;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
@@ -32,35 +31,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
     {
         private EvmetorRepository _rep = new EvmetorRepository();
 
-        private IYPSetting _ypSetSrv;
-        private ISheetNoService _sheetNoSrv;
-        private IOperGrantService _grantSrv;
-        private ISysSettingService _sysSetSrv;
-        private ISupplyService _supSrv;
-        private IBranchService _branchSrv;
-        private IPriceService _priceSrv;
-
         /// <summary>
         /// 获取校验服务实例。
         /// </summary>
         /// <value>IYPValidator类型的校验服务实例。</value>
         protected virtual IYPValidator Validator { get { return (IYPValidator)base.SheetValidator; } }
-
-        /// <summary>
-        /// 构建一个新的YPAppService实例。
-        /// </summary>
-        public YPAppService()
-            : base(new YPValidator())
-        {
-            _ypSetSrv = new YPSetting();
-            _sheetNoSrv = new SheetNoService();
-            _grantSrv = new OperGrantService();
-            _sysSetSrv = new SysSettingService();
-            _supSrv = new SupplyService();
-            _branchSrv = new BranchService();
-            _priceSrv = new PriceService();
-
-        }
 
         protected override t_im_checkrecord_master CreateNewMaster(YPMasterDTO dto, string operId, string branchNo)
         {
@@ -111,21 +86,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return master;
         }
 
-        protected override void DealNewReturnMasterDTO(YPMasterDTO mstDTO, t_im_checkrecord_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(YPMasterDTO mstDTO, t_im_checkrecord_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
         protected override t_im_checkrecord_detail CreateDetail(string sheetNo, YPDetailDTO dto)
         {
             var jhxzDetail = new t_im_checkrecord_detail();
@@ -142,27 +102,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return jhxzDetail;
         }
 
-        /// <summary>
-        /// 根据传递过来的详细信息和类型生成主单。
-        /// </summary>
-        /// <param name="dto">当前已修改完成的详细参数。</param>
-        /// <param name="operId">当前正在操作的操作员编号。</param>
-        /// <param name="branchNo">当前正在操作的营业机构。</param>
-        /// <returns>与参数匹配的主单。</returns>
-        protected override t_im_checkrecord_master CreateApproveMaster(YPMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-
-            var master = new t_im_checkrecord_master();
-            master.sheet_no = dto.sheet_no;
-            master.branch_no = dto.branch_no;
-
-            master.time_stamp = dto.time_stamp;
-
-            return master;
-        }
-
 
         /// <summary>
         /// 处理提交到用户界面之前的主单信息。
@@ -177,12 +116,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
 
-        protected override List<Expression<Func<t_im_checkrecord_master, object>>> GetMasterApproveProperties()
-        {
-            var properties = new List<Expression<Func<t_im_checkrecord_master, object>>>();
-            return properties;
-        }
-
         /// <summary>
         /// Returns an empty DTO; no field of the master is copied.
         /// </summary>
@@ -191,32 +124,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var dto = new YPMasterDTO();
 
             return dto;
-        }
-
-        /// <summary>
-        /// dicParams is accepted but not used in building the parameters.
-        /// </summary>
-        protected List<SqlParameter> GetDetailsParams(Dictionary<string, object> dicParams, string sheetNo, string branchNo, int? pageIndex, int? pageSize)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-
-            if (pageIndex < 0 && pageIndex != null)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize <= 0 && pageSize != null)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-
-            var sqlParams = new List<SqlParameter>
-            {
-                new SqlParameter("@branchNo", SqlDbType.VarChar, 8){Value = branchNo},
-                new SqlParameter("@sheetNo", SqlDbType.VarChar, 20){Value = sheetNo},
-                new SqlParameter("@pageIndex",SqlDbType.Int){Value = pageIndex.Value},
-                new SqlParameter("@pageSize",SqlDbType.Int){Value = pageSize.Value}
-            };
-
-            return sqlParams;
         }
 
         protected string CreateDetailDTOOrderBy(string order, bool asc)
@@ -274,73 +181,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             orderBy = string.Format("order by {0} {1}", orderName, asc ? "asc" : "desc");
             return orderBy;
-        }
-
-        public List<YPDetailDTO> GetDetails(Dictionary<string, object> dicParams, string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-
-            if (pageIndex < 0 && pageIndex != null)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize <= 0 && pageSize != null)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            List<YPDetailDTO> results = new List<YPDetailDTO>();
-            List<YPDetailDTO> list = new List<YPDetailDTO>();
-
-            total = 0;
-
-            // Defaults are applied only after validation: a missing page index becomes 1 and a
-            // missing page size becomes 60. The query never uses them to page, so every row of the
-            // sheet is returned.
-            pageIndex = pageIndex != null ? pageIndex : 1;
-            pageSize = pageSize != null ? pageSize : 60;
-
-
-            var sqlParams = GetDetailsParams(dicParams, sheetNo, branchNo, pageIndex, pageSize);
-            string orderBy = string.Empty;
-
-            //处理排序
-            orderBy = CreateDetailDTOOrderBy(sort, asc);
-
-            string sql = string.Empty;
-            try
-            {
-                sql = GetDetailsSqlString(dicParams, sheetNo, branchNo, orderBy);
-            }
-            catch (NotImplementedException)
-            {
-
-                // A NotImplementedException from the SQL builder hands the request to the base
-                // class's generic detail query, with the same paging and sort arguments.
-                return base.GetDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-            }
-
-
-            var tempSqlParams = new List<SqlParameter>();
-            sqlParams.ForEach(r => { var temp = (SqlParameter)r.Clone(); tempSqlParams.Add(temp); });
-            // Each call runs on clones of the built parameters, because an ADO.NET SqlParameter
-            // may belong to only one command at a time and reusing the originals would throw when
-            // the list is sent again.
-            list = base.Repository.QueryReadUncommitted<YPDetailDTO>(sql, tempSqlParams.ToArray());
-
-            // A null result from the repository is passed on as null, not as an empty list, and
-            // total stays 0.
-            if (list == null)
-            {
-                return null;
-            }
-            else
-            {
-                // The total is the number of rows returned, which can exceed the number of detail
-                // lines because each line is expanded into one row per barcode.
-                total = list.Count;
-                results = list;
-            }
-
-            return results;
         }
 
         /// <summary>
@@ -423,45 +263,5 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
         #endregion
 
-        /// <summary>
-        /// Builds the totals row for a detail list. It always returns exactly one row, with item_no
-        /// set to "合计". With a null or empty list, the row's quantities are left unset rather than
-        /// zero.
-        /// </summary>
-        public override List<YPDetailDTO> GetFooterDTO(List<YPDetailDTO> details)
-        {
-            var resultsDTO = new List<YPDetailDTO>();
-            if (details != null && details.Count > 0)
-            {
-                decimal cqty = 0;
-                decimal fqty = 0;
-                decimal mqty = 0;
-                foreach (var jhxzDTO in details)
-                {
-                    // A null quantity counts as zero. For lines with c_qty 5, null and 3, the
-                    // total is 8.
-                    cqty += jhxzDTO.c_qty ?? 0;
-                    fqty += jhxzDTO.f_qty ?? 0;
-                    mqty += jhxzDTO.m_qty ?? 0;
-                }
-
-                var footerDTO = new YPDetailDTO()
-                {
-                    c_qty = cqty,
-                    f_qty = fqty,
-                    m_qty = mqty,
-                    item_no = "合计"
-                };
-                resultsDTO.Add(footerDTO);
-            }
-
-            if (resultsDTO.Count == 0)
-            {
-                var footerDTO = new YPDetailDTO();
-                footerDTO.item_no = "合计";
-                resultsDTO.Add(footerDTO);
-            }
-            return resultsDTO;
-        }
     }
 }

@@ -7,35 +7,14 @@ using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.TS
 {
-    public class SetupInfoAppService : SimpleDataAppService<TSInfoDTO, EVMETOR.ESHOP5.Entity.t_ts_setup>
+    public partial class SetupInfoAppService : SimpleDataAppService<TSInfoDTO, EVMETOR.ESHOP5.Entity.t_ts_setup>
     {
         public SetupInfoAppService() { }
-
-        protected override bool ValidateBeforeInsert(TSInfoDTO masterDTO, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            if (masterDTO == null)
-            {
-                message = "无效参数";
-                return false;
-            }
-            // Listing joins on the plan number, so a schedule without one would never be listed.
-            if (string.IsNullOrEmpty(masterDTO.ts_plan_no))
-            {
-                message = string.Format(Common.Message.ArgNull, "投屏方案");
-                return false;
-            }
-            return true;
-        }
 
         public TSInfoDTO CopyInsert(decimal flow_id, ref string message)
         {
             var entity = QueryEntity(e => e.flow_id == flow_id);
             return Insert(entity, ref message);
-        }
-
-        protected override string GetDeleteSql(TSInfoDTO masterDTO)
-        {
-            return string.Format("delete from [t_ts_setup] where flow_id = {0};", masterDTO.flow_id);
         }
 
         public override List<TSInfoDTO> LoadData(System.Linq.Expressions.Expression<Func<EVMETOR.ESHOP5.Entity.t_ts_setup, bool>> query, int pageIndex, int pageSize, System.Linq.Expressions.Expression<Func<EVMETOR.ESHOP5.Entity.t_ts_setup, decimal>> orderBy, bool? asc, out int total)

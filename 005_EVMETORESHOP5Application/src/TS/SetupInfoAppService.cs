@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.TS
     /// <summary>
     /// A schedule that shows a screen plan between a begin and end date and time.
     /// </summary>
-    public class SetupInfoAppService : SimpleDataAppService<TSInfoDTO, t_ts_setup>
+    public partial class SetupInfoAppService : SimpleDataAppService<TSInfoDTO, t_ts_setup>
     {
         protected override bool ValidateBeforeInsert(TSInfoDTO masterDTO, string operId, string operName, string branchNo, string branchName, ref string message)
         {
@@ -34,23 +34,6 @@ namespace EVMETOR.ESHOP5.Application.TS
         {
             // flow_id is numeric, so it is formatted straight into the SQL without quotes.
             return string.Format("delete from [t_ts_setup] where flow_id = {0};", masterDTO.flow_id);
-        }
-        /// <summary>
-        /// Columns overwritten on modify; flow_id is left unchanged and is the key the delete uses.
-        /// </summary>
-        protected override List<Expression<Func<t_ts_setup, object>>> GetMasterUpdateProperties()
-        {
-            return new List<Expression<Func<t_ts_setup, object>>>()
-            {
-                e=>e.ts_plan_no,
-                e=>e.oper_id,
-                e=>e.ts_exp,
-                e=>e.begin_date,
-                e=>e.end_date,
-                e=>e.begin_time,
-                e=>e.end_time,
-                e=>e.memo
-            };
         }
 
     }

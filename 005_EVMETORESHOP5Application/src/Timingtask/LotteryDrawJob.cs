@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
             _sysSettingSrv = new SysSettingService();
         }
 
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

@@ -31,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
         /// <summary>
         /// Any error is logged and swallowed so the trigger keeps firing.
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             Logger.Debug("Qrartz: Execute VipMarketingGroupJob.");
             try

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
         /// Quartz will not start a second instance of this job while one is still running, because
         /// of DisallowConcurrentExecution.
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             DoWork();
         }

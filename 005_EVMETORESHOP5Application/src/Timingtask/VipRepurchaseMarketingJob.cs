@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
         /// <summary>
         /// Exceptions are logged and swallowed so the scheduler does not see the job as failed.
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public async System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             try
             {

@@ -12,7 +12,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using AliV2CR;
 using EVMETOR.ISHOP4.DAL;
 
 

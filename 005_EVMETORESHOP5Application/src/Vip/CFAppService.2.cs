@@ -14,11 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// t_rm_tend_vip_conver_detail). It builds the item list for a card, saves and deletes sheets,
     /// and on approval records a payflow row and deducts the card balance for stored-value payment.
     /// </summary>
-    public class CFAppService : BaseSheetAppService<CFMasterDTO, CFDetailDTO, CFOrderDTO, Entity.t_rm_tend_vip_conver_master, Entity.t_rm_tend_vip_conver_detail>
+    public partial class CFAppService : BaseSheetAppService<CFMasterDTO, CFDetailDTO, CFOrderDTO, Entity.t_rm_tend_vip_conver_master, Entity.t_rm_tend_vip_conver_detail>
     {
-        public CFAppService()
-            : base(new CFValidator())
-        { }
         /// <summary>
         /// 修改打印次数
         /// </summary>
@@ -29,14 +26,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // A null print count is treated as 0, so the first print stores 1.
             master.print_num = (master.print_num ?? 0) + 1;
             Repository.SaveChanges();
-        }
-        public string GetAmtEn(string amt)
-        {
-            return AmtDeEncrypt.Encrypt(amt);
-        }
-        protected override CFMasterDTO GetMasterDTO(Entity.t_rm_tend_vip_conver_master master)
-        {
-            return new CFMasterDTO();
         }
 
         protected override List<CFDetailDTO> GetDetailDTO(IQueryable<Entity.t_rm_tend_vip_conver_detail> details)
@@ -60,33 +49,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         }).ToList().OrderBy(p => p.row_id).Distinct(new CFDetailsDTOComparer()).ToList();
             return dtos;
         } 
-        public override List<CFDetailDTO> GetFooterDTO(List<CFDetailDTO> details)
-        {
-            List<CFDetailDTO> footers = new List<CFDetailDTO>();
-            // There is always exactly one footer row, labelled 合计. Null num1 values count as 0, so
-            // num1 values of 2, null and 3 total 5. Null or empty details give a row without num1.
-            if (details != null && details.Count > 0)
-            {
-                decimal num1 = 0;
-                foreach(var info in details)
-                {
-                    num1 += info.num1 ?? 0;
-                }
-                footers.Add(new CFDetailDTO
-                {
-                    item_no = "合计",
-                    num1 = num1
-                });
-            }
-            if (footers.Count == 0)
-            {
-                footers.Add(new CFDetailDTO
-                {
-                    item_no = "合计"
-                });
-            }
-            return footers;
-        }
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo,ref string err)
         {
             sheetNo = sheetNo.Trim();
@@ -122,27 +84,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 branch_flag = branchNo
             };
             return master;
-        }
-        /// <summary>
-        /// 处理新单据返回的Master DTO
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void DealNewReturnMasterDTO(CFMasterDTO mstDTO, Entity.t_rm_tend_vip_conver_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = master.oper_id;
-            // Unlike the update path, the new-sheet path uses the operName passed in rather than
-            // looking it up.
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-            mstDTO.branch_no = master.branch_no;
         }
         /// <summary>
         /// 处理修改后返回的Master DTO
@@ -259,23 +200,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 approve_flag = ApproveFlag.Approved
             };
             return master;
-        }
-        /// <summary>
-        /// 处理审核单据返回的Master DTO
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void DealApproveReturnMasterDTO(CFMasterDTO mstDTO, Entity.t_rm_tend_vip_conver_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
 
         public List<CFDetailDTO> GetCFDTOBySelectedCardId(string card_id,string branch_no, out string msg)
@@ -497,18 +421,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        // 审核时要调的
-        private List<Expression<Func<Entity.t_rm_vip_info, object>>> getVipUpdateProperties()
-        {
-            return new List<Expression<Func<Entity.t_rm_vip_info, object>>>
-            {
-                e => e.modify_oper,
-                e => e.modify_date,
-                e => e.residual_amt,
-                e => e.consum_count,
-                e => e.consum_amt
-            };
-        }
         /// <summary>
         /// 更改支付方式(同步完成)
         /// </summary>

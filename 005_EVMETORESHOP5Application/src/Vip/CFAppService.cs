@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Sheet service for member-card consumption sheets, built on the shared sheet base with
     /// CFValidator.
     /// </summary>
-    public class CFAppService : BaseSheetAppService<CFMasterDTO, CFDetailDTO, CFOrderDTO,
+    public partial class CFAppService : BaseSheetAppService<CFMasterDTO, CFDetailDTO, CFOrderDTO,
         t_rm_tend_vip_conver_master, t_rm_tend_vip_conver_detail>
     {
         public CFAppService() : base(new CFValidator()) { }
@@ -82,30 +82,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             mstDTO.sheet_amt = master.sheet_amt;
             mstDTO.print_num = master.print_num;
             mstDTO.branch_no = master.branch_no;
-        }
-
-        /// <summary>
-        /// The DTO's num2 is written to the entity's real_qty; the other fields map by name.
-        /// </summary>
-        protected override t_rm_tend_vip_conver_detail CreateDetail(string sheetNo, CFDetailDTO dto)
-        {
-            t_rm_tend_vip_conver_detail rDetail = new t_rm_tend_vip_conver_detail()
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                item_no = dto.item_no,
-                old_qty = dto.old_qty,
-                old_amt = dto.old_amt,
-                num1 = dto.num1,
-                real_qty = dto.num2,
-                sale_price = dto.sale_price,
-                comments = dto.comments,
-                begin_date=dto.begin_date,
-                end_date=dto.end_date
-            };
-
-            return rDetail;
         }
 
         /// <summary>

@@ -12,9 +12,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员类型应用服务
     /// </summary>
-    public class CardTypeAppService : BaseAppService
+    public partial class CardTypeAppService : BaseAppService
     {
-        private SysSettingService _sysSetting = new SysSettingService();
         /// <summary>
         /// 查询
         /// </summary>

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
    /// <summary>
    /// Holds a system settings service created with each instance; no members use it here.
    /// </summary>
-   public class CardTypeAppService:BaseAppService
+   public partial class CardTypeAppService:BaseAppService
     {
         private SysSettingService _sysSetting = new SysSettingService();
     }

@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.UnitOfWork.Context;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -11,18 +10,12 @@ using System.Linq;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
     /*实物补登应用层*/
-    public class CompleteMaterialPlanAppService : BaseInfoAppService<CompleteMaterialPlanDTO, CompleteMaterialPlanDetailDTO, t_vip_ws_plan_master>
+    public partial class CompleteMaterialPlanAppService : BaseInfoAppService<CompleteMaterialPlanDTO, CompleteMaterialPlanDetailDTO, t_vip_ws_plan_master>
     {
-        protected ISheetNoService _sheetNoSrv;
         public CompleteMaterialPlanAppService()
         {
             // Used to draw new plan numbers, requested with "WS" and the branch number.
             this._sheetNoSrv = new SheetNoService();
-        }
-
-        protected override System.Linq.Expressions.Expression<Func<CompleteMaterialPlanDTO, object>> CreateDefaultOrderByExpression()
-        {
-            return t => t.plan_no;
         }
 
         protected override bool ValidateBeforeInsert(t_vip_ws_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
@@ -249,18 +242,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        protected virtual bool ValidateBeforeApprove(t_vip_ws_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // The flag states set in this class are "0" new, "1" approved and "2" stopped.
-            // Approval is allowed only from "0" or an empty flag.
-            if (!string.IsNullOrEmpty(entity.approve_flag) && entity.approve_flag != "0")
-            {
-                message = "单据状态不符合审核条件，请检查！";
-                return false;
-            }
-            return true;
-        }
-
         public virtual bool StopSheet(CompleteMaterialPlanDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
         {
             if (data == null)
@@ -289,18 +270,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 error = ex.Message;
                 return false;
             }
-        }
-
-        protected virtual bool ValidateBeforeStop(t_vip_ws_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // Only an approved plan ("1") can be stopped. A new plan or an already stopped one is
-            // refused.
-            if (entity.approve_flag != "1")
-            {
-                message = "单据状态不符合终止条件，请检查！";
-                return false;
-            }
-            return true;
         }
 
 
@@ -373,31 +342,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 oper_date = dto.oper_date,
                 oper_man = dto.oper_man
             };
-            return master;
-        }
-
-        public virtual t_vip_ws_plan_master CreateApproveMaster(t_vip_ws_plan_master master, string operId)
-        {
-            if (master == null)
-            {
-                return null;
-            }
-            // Changes the loaded instance in place and returns that same instance.
-            master.approve_flag = "1";
-            master.confirm_man = operId;
-            master.confirm_date = DateTime.Now;
-            return master;
-        }
-
-        public virtual t_vip_ws_plan_master CreateStopMaster(t_vip_ws_plan_master master, string operId)
-        {
-            if (master == null)
-            {
-                return null;
-            }
-            master.approve_flag = "2";
-            master.stop_man = operId;
-            master.stop_date = DateTime.Now;
             return master;
         }
 

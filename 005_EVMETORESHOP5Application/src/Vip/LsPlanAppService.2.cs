@@ -18,13 +18,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
    /// Lists, creates, edits, deletes, approves and stops coupon-usage marketing plans. Status lives
    /// in approve_flag: '0' or null is unapproved, '1' approved, '2' stopped.
    /// </summary>
-   public  class LsPlanAppService : BaseReportAppService<VipLsPlanMasterDTO>
+   public  partial class LsPlanAppService : BaseReportAppService<VipLsPlanMasterDTO>
     {
-		private ISheetNoService _sheetNoSrv;
-
-		public LsPlanAppService() {
-			_sheetNoSrv = new SheetNoService();
-		}
 
 		/// <summary>
 		/// 返回查询所需要的sql语句
@@ -131,15 +126,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 		}
 
 		/// <summary>
-		/// 获取查询条件下的合计行SQL
-		/// </summary>
-		/// <returns></returns>
-		protected override string GetSumSqlString()
-		{
-			return null;
-		}
-
-		/// <summary>
 		/// 返回分页查询的SQL参数
 		/// </summary>
 		/// <param name="conditions">查询条件</param>
@@ -205,11 +191,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 			}
 
 			return parameters;
-		}
-
-		protected override string GetDefaultSort()
-		{
-			return "plan_no,plan_name";
 		}
 
 		public VipLsPlanMasterDTO Insert(VipLsPlanMasterDTO master, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, ref string error)
@@ -289,56 +270,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 				}
 			}
 			return entities;
-		}
-
-		/// <summary>
-		/// Copies every field. Delete, Approve and Stop rely on the result for its plan_no and for
-		/// the fields they set themselves.
-		/// </summary>
-		public t_vip_ls_plan_master CreateDtoToEntity(VipLsPlanMasterDTO dto)
-		{
-			t_vip_ls_plan_master result = new t_vip_ls_plan_master();
-			result = new t_vip_ls_plan_master
-			{
-				plan_no = dto.plan_no,
-				plan_name = dto.plan_name,
-				plan_memo = dto.plan_memo,
-				begin_date = dto.begin_date,
-				end_date = dto.end_date,
-				vip_type = dto.vip_type,
-				usedcert_num = dto.usedcert_num,
-				approve_flag = dto.approve_flag,
-				oper_date = dto.oper_date,
-				oper_man = dto.oper_man,
-				confirm_date = dto.confirm_date,
-				confirm_man = dto.confirm_man,
-				stop_date = dto.stop_date,
-				stop_man = dto.stop_man,
-				branch_flag = dto.branch_flag
-			};
-			return result;
-		}
-
-		protected void BeforeInsert(t_vip_ls_plan_master master, List<t_vip_ls_plan_branch> branchs, List<t_vip_ls_statistics_cert> statistics_certs, List<t_vip_ls_send_cert> send_certs, string currentOperId, string currentBranchNo)
-		{
-			//制单日期
-			master.oper_date = DateTime.Now;
-			//制单人
-			master.oper_man = currentOperId;
-			//默认状态是未审核
-			master.approve_flag = "0";//未审核
-									  //方案编号
-			master.plan_no = _sheetNoSrv.GetSheetNo("LS", currentBranchNo);
-			//备货门店--一个方案一个门店
-			master.branch_flag = currentBranchNo;
-			branchs.ForEach(v => v.plan_no = master.plan_no);
-			statistics_certs.ForEach(v => v.plan_no = master.plan_no);
-			send_certs.ForEach(v => v.plan_no = master.plan_no);
-		}
-
-		protected bool ValidateBeforeInsert(t_vip_ls_plan_master entity, List<t_vip_ls_plan_branch> branchs, List<t_vip_ls_statistics_cert> statistics_certs, List<t_vip_ls_send_cert> send_certs, string currentBranchNo, ref string error)
-		{
-			return ValidateEntity(entity, branchs, statistics_certs, send_certs, currentBranchNo, ref error);
 		}
 
 		private bool ValidateEntity(t_vip_ls_plan_master entity, List<t_vip_ls_plan_branch> branchs, List<t_vip_ls_statistics_cert> statistics_certs, List<t_vip_ls_send_cert> send_certs, string currentBranchNo, ref string error)
@@ -581,18 +512,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 			}
 		}
 
-		private void BeforeModify(t_vip_ls_plan_master master, List<t_vip_ls_plan_branch> branchs, List<t_vip_ls_statistics_cert> statistics_certs, List<t_vip_ls_send_cert> send_certs)
-		{
-			branchs.ForEach(v => v.plan_no = master.plan_no);
-			statistics_certs.ForEach(v => v.plan_no = master.plan_no);
-			send_certs.ForEach(v => v.plan_no = master.plan_no);
-		}
-
-		private bool ValidateBeforeModify(t_vip_ls_plan_master entity, List<t_vip_ls_plan_branch> branchs, List<t_vip_ls_statistics_cert> statistics_certs, List<t_vip_ls_send_cert> send_certs, string currentBranchNo, ref string error)
-		{
-			return ValidateEntity(entity, branchs, statistics_certs, send_certs, currentBranchNo, ref error);
-		}
-
 		public VipLsPlanMasterDTO QueryById(string plan_no, Dictionary<string, object> dicQueryParams, ref string error)
 		{
 			var result = new VipLsPlanMasterDTO();
@@ -750,52 +669,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 			return true;
 		}
 
-		public bool Approve(List<VipLsPlanMasterDTO> dtos, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, ref string error)
-		{
-			try
-			{
-				var entitys = dtos.ConvertAll(v => CreateDtoToEntity(v));
-				using (var transaction = Repository.Database.BeginTransaction())
-				{
-					foreach (var entity in entitys)
-					{
-						// The new status is set on the DTO-built entity before the check. The
-						// check reads the stored row, so this does not affect it.
-						BeforeApprove(entity, currentOperId, currentBranchNo);
-						//审核前校验
-						if (!ValidateBeforeApprove(entity, currentBranchNo, ref error))
-						{
-							transaction.Rollback();
-							return false;
-						}
-						// Only the confirm fields and status are written, so other DTO values are
-						// not stored.
-						var modifyPropertys = new List<Expression<Func<t_vip_ls_plan_master, object>>>();
-						//更新审核状态
-						modifyPropertys.Add(e => e.confirm_date);
-						modifyPropertys.Add(e => e.confirm_man);
-						modifyPropertys.Add(e => e.approve_flag);
-						Repository.UpdateProperties(entity, modifyPropertys);
-						Repository.Save();
-					}
-					transaction.Commit();
-				}
-			}
-			catch (Exception e)
-			{
-				error = e.Message;
-				return false;
-			}
-			return true;
-		}
-
-		private void BeforeApprove(t_vip_ls_plan_master master, string currentOperId, string currentBranchNo)
-		{
-			master.approve_flag = "1";
-			master.confirm_date = DateTime.Now;
-			master.confirm_man = currentOperId;
-		}
-
 		private bool ValidateBeforeApprove(t_vip_ls_plan_master master, string currentBranchNo, ref string error)
 		{
 			//只有未审核的方案能被审核
@@ -832,50 +705,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 				return false;
 			}
 			return true;
-		}
-
-		public bool Stop(List<VipLsPlanMasterDTO> dtos, Dictionary<string, object> dicQueryParams, string currentOperId, string currentBranchNo, ref string error)
-		{
-			try
-			{
-				var entitys = dtos.ConvertAll(v => CreateDtoToEntity(v));
-				using (var transaction = Repository.Database.BeginTransaction())
-				{
-					foreach (var entity in entitys)
-					{
-						// As in Approve, the stop values are set before the check, which reads the
-						// stored row instead.
-						BeforeStop(entity, currentOperId, currentBranchNo);
-						//终止前校验
-						if (!ValidateBeforeStop(entity, ref error))
-						{
-							transaction.Rollback();
-							return false;
-						}
-						var modifyPropertys = new List<Expression<Func<t_vip_ls_plan_master, object>>>();
-						//更新终止状态
-						modifyPropertys.Add(e => e.stop_date);
-						modifyPropertys.Add(e => e.stop_man);
-						modifyPropertys.Add(e => e.approve_flag);
-						Repository.UpdateProperties(entity, modifyPropertys);
-						Repository.Save();
-					}
-					transaction.Commit();
-				}
-			}
-			catch (Exception e)
-			{
-				error = e.Message;
-				return false;
-			}
-			return true;
-		}
-
-		private void BeforeStop(t_vip_ls_plan_master master, string currentOperId, string currentBranchNo)
-		{
-			master.approve_flag = "2";//已终止
-			master.stop_date = DateTime.Now;
-			master.stop_man = currentOperId;
 		}
 
 		private bool ValidateBeforeStop(t_vip_ls_plan_master master, ref string error)

@@ -8,11 +8,8 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Repository;
-using EVMETOR.ESHOP5.PublicComponent.Constants;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
-using BLL;
-using MODEL;
 using System.Data.Entity;
 using System.IO;
 using System.Web;
@@ -24,36 +21,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// 资料表
     /// 会员注册默认等级应用服务扩展
     /// </summary> 
-    public class OLVipInitMemberTypeAppService : BaseInfoAppService<OLVipInitMemberTypeListDTO, OLVipInitMemberTypeDTO, t_vip_init_member_type>
+    public partial class OLVipInitMemberTypeAppService : BaseInfoAppService<OLVipInitMemberTypeListDTO, OLVipInitMemberTypeDTO, t_vip_init_member_type>
     {
-        private ISysSettingService _sysSetSrv;
-        private IOperGrantService _operGrant;
 
         public OLVipInitMemberTypeAppService()
             : base()
         {
             this._sysSetSrv = new SysSettingService();
             this._operGrant = new OperGrantService();
-        }
-
-        protected override t_vip_init_member_type CreateEntity(OLVipInitMemberTypeDTO dto, string operId)
-        {
-            t_vip_init_member_type entity = new t_vip_init_member_type
-            {
-                branch_no = dto.branch_no,
-                type_id = dto.type_id,
-                memo = dto.memo,
-                oper_id = operId,
-                oper_date = DateTime.Now
-            };
-            return entity;
-        }
-
-        protected override t_vip_init_member_type CreateEntityForDelete(OLVipInitMemberTypeListDTO dto)
-        {
-            // Only branch_no is filled in, because an entry is identified by its store.
-            t_vip_init_member_type entity = new t_vip_init_member_type { branch_no = dto.branch_no };
-            return entity;
         }
 
         protected override void BeforeModify(t_vip_init_member_type entity, string operId, string operName, string branchNo, string branchName)
@@ -93,43 +68,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
 
 
-        public virtual bool Export(List<Expression<Func<OLVipInitMemberTypeListDTO, bool>>> exps, List<ExcelColumn> columns, Dictionary<string, JToken> conditions, Expression<Func<OLVipInitMemberTypeListDTO, Object>> orderBy, bool? asc, ref string filePath, ref string error)
-        {
-            try
-            {
-                int total;
-                var lst = LoadData(exps, null, null, orderBy, asc, out total);
-                // An empty result is reported as an error, and no file is written.
-                if (total == 0)
-                {
-                    error = "没有数据导出！";
-                    return false;
-                }
-                // Subclasses may change the rows here, before they are written.
-                HandleExportDatas(lst);
-                // 2D grid style data structures for generating excel content
-                var columnFormatters = new Dictionary<string, ExcelColumnFormatter>();
-                var styles = new Dictionary<string, string>();
-                var columnsOrdered = columns.OrderBy(e => e.orderIndex).ToList();
-                filePath = createExcel(lst, columnsOrdered, columnFormatters, styles, conditions);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                // Every failure, including the invalid report name thrown by createExcel, is
-                // returned as a message instead of being thrown.
-                error = ex.Message;
-                return false;
-            }
-        }
-        /// <summary>
-        /// 导出前处理导出数据，可进行数据转换
-        /// </summary>
-        /// <param name="lst"></param>
-        protected virtual void HandleExportDatas(List<OLVipInitMemberTypeListDTO> lst)
-        {
-        }
-
 
         protected virtual string createExcel(List<OLVipInitMemberTypeListDTO> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
         {
@@ -164,43 +102,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             var clientFilePath = GetClientExportFilePath(fileName);
             return clientFilePath;
-        }
-
-        private string CreateFileName(string reportName, bool is2007 = false)
-        {
-            string fileName = string.Empty;
-            string extension = "xls";
-            if (is2007)
-            {
-                extension = "xlsx";
-            }
-            // The file name takes the form reportName_yyyy-MM-dd_HHmmss with the extension, e.g.
-            // "report_<date>_<time>.xls".
-            fileName += string.Format("{0}_{1}.{2}", reportName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), extension);
-            return fileName;
-        }
-
-        private string GetClientExportFilePath(string fileName)
-        {
-            // This relative path points to the same ExportFiles folder that GetServerExportPath
-            // maps on the server.
-            return "ExportFiles/" + fileName;
-        }
-
-        private string GetServerExportPath()
-        {
-            // The folder is created only when it is missing, so an existing folder keeps its
-            // access rules. InheritOnly makes the IIS_IUSRS Modify rule apply to files and
-            // subfolders created inside, not to the folder itself.
-            var filePath = HttpContext.Current.Server.MapPath("~/ExportFiles");
-            if (!Directory.Exists(filePath))
-            {
-                DirectoryInfo dir = Directory.CreateDirectory(filePath);
-                DirectorySecurity ds = new DirectorySecurity();
-                ds.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
-                dir.SetAccessControl(ds);
-            }
-            return filePath;
         }
 
         /// <summary>

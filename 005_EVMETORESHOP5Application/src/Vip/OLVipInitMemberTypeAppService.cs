@@ -18,19 +18,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     ///会员初始等级定义表
     /// </summary>
-    public class OLVipInitMemberTypeAppService : BaseInfoAppService<OLVipInitMemberTypeListDTO, OLVipInitMemberTypeDTO, t_vip_init_member_type>
+    public partial class OLVipInitMemberTypeAppService : BaseInfoAppService<OLVipInitMemberTypeListDTO, OLVipInitMemberTypeDTO, t_vip_init_member_type>
     {
         /// <summary>
         /// 系参服务
         /// </summary>
         private ISysSettingService _sysSetSrv;
         private IOperGrantService _operGrant;
-
-        public OLVipInitMemberTypeAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-        }
 
         /// <summary>
         /// New and modified rows are stamped with the current operator and time. Nothing else from
@@ -61,19 +55,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             };
 
             return entity;
-        }
-
-        protected override void BeforeModify(t_vip_init_member_type entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-            entity.oper_date = DateTime.Now;
-            entity.oper_id = operId;
-        }
-
-        protected override Expression<Func<OLVipInitMemberTypeListDTO, object>> CreateDefaultOrderByExpression()
-        {
-            Expression<Func<OLVipInitMemberTypeListDTO, object>> expression = t => t.branch_no;
-            return expression;
         }
 
 
@@ -131,52 +112,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// </summary>
         protected virtual void HandleExportDatas(List<OLVipInitMemberTypeListDTO> lst)
         {
-        }
-
-        /// <summary>
-        /// 创建Excel
-        /// </summary>
-        /// <param name="rows">数据源</param>
-        /// <param name="columns">列</param>
-        /// <param name="formatters">列数据格式化器</param>
-        /// <param name="styles">列样式</param>
-        /// <returns></returns>
-        protected virtual string createExcel(List<OLVipInitMemberTypeListDTO> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
-        {
-            // Very large exports go to .xlsx, because the .xls format is limited to 65536 rows per
-            // sheet.
-            bool is2007 = rows.Count() >= 65535;
-
-            string reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
-            // Only the file-name part of the client-supplied report name is kept, so that name
-            // cannot point to another directory.
-            reportName = Path.GetFileName(reportName);
-
-            //生成报表名
-            string fileName = CreateFileName(reportName, is2007);
-
-            //得到本服务器得绝对路径
-            string directory = GetServerExportPath();
-
-            //生成文件名称：报表名_年月日_时分秒.xls
-            string fileNameServer = Path.Combine(directory, fileName);
-
-            List<ExcelColumn> cols = columns.OrderBy(e => e.orderIndex).ToList();
-            //文件过大2007excel无法打开
-            if (is2007)
-            {
-                //写入XLSX文件
-                ExcelHelper.GenerateExcelXLSX(rows, cols, formatters, styles, fileNameServer);
-            }
-            else
-            {
-                //写入Excel文件
-                ExcelHelper.GenerateExcel(rows, cols, formatters, styles, fileNameServer, false);
-            }
-
-            //返回前台客户端路径
-            string fileNameClient = GetClientExportFilePath(fileName);
-            return fileNameClient;
         }
 
         /// <summary>

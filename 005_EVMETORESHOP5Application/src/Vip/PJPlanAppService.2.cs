@@ -24,30 +24,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Plan master with its cert detail rows. Status moves from 未审核 to 已审核 to 已终止, and each change
     /// is checked before it is saved.
     /// </summary>
-    public class PJPlanAppService : BaseInfoAppService<PJPlanDTO, PJPlanDetailDTO, t_vip_pj_plan_master>
+    public partial class PJPlanAppService : BaseInfoAppService<PJPlanDTO, PJPlanDetailDTO, t_vip_pj_plan_master>
     {
 
-        protected ISysSettingService _sysSetSrv;
-
-        private IOperGrantService _operGrant;
-        protected ISheetNoService _sheetNoSrv;
-
-        public PJPlanAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-            _sheetNoSrv = new SheetNoService();
-        }
-
-
-        /// <summary>
-        /// Insert and Modify below build their own entities through CreateNewMaster and
-        /// CreateUpdateMaster and do not call this.
-        /// </summary>
-        protected override t_vip_pj_plan_master CreateEntity(PJPlanDetailDTO dto, string operId)
-        {
-            return new t_vip_pj_plan_master();
-        }
 
         /// <summary>
         /// Only the key is set here. Delete copies the stored approve_flag onto it afterwards so
@@ -69,18 +48,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // These run after the base hook, so they override any operator or date the base sets.
             entity.oper_man = operId;
             entity.oper_date = DateTime.Now;
-        }
-
-        protected override void BeforeModify(t_vip_pj_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-            entity.oper_date = DateTime.Now;
-            entity.oper_man = operId;
-        }
-
-        protected override Expression<Func<PJPlanDTO, object>> CreateDefaultOrderByExpression()
-        {
-            return t => t.plan_no;
         }
 
         public override PJPlanDetailDTO Insert(PJPlanDetailDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
@@ -195,24 +162,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        /// <summary>
-        /// Approved and stopped plans cannot be deleted. Any other status passes.
-        /// </summary>
-        protected override bool ValidateBeforeDelete(t_vip_pj_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            if (entity.approve_flag == pj_approve_flag.已审核)
-            {
-                message = "根据业务规则，方案为已审核状态，不允许删除！";
-                return false;
-            }
-            if (entity.approve_flag == pj_approve_flag.已终止)
-            {
-                message = "根据业务规则，方案为已终止状态，不允许删除！";
-                return false;
-            }
-            return true;
-        }
-
         public override bool Delete(PJPlanDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
         {
             if (data == null)
@@ -299,19 +248,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        /// <summary>
-        /// A plan can be approved only while it is 未审核.
-        /// </summary>
-        protected bool ValidateBeforeApprove(t_vip_pj_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            if (entity.approve_flag != pj_approve_flag.未审核)
-            {
-                message = "单据状态不符合审核条件，请检查！";
-                return false;
-            }
-            return true;
-        }
-
         public bool StopSheet(PJPlanDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
         {
             if (data == null)
@@ -349,134 +285,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        /// <summary>
-        /// Any plan not already 已终止 can be stopped, including one that was never approved.
-        /// </summary>
-        protected bool ValidateBeforeStop(t_vip_pj_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            if (entity.approve_flag == pj_approve_flag.已终止)
-            {
-                message = "单据状态不符合终止条件，请检查！";
-                return false;
-            }
-            return true;
-        }
 
 
-        /// <summary>
-        /// New plans always start as 未审核, with a plan number that uses the "PJ" prefix for the
-        /// given branch.
-        /// </summary>
-        public virtual t_vip_pj_plan_master CreateNewMaster(PJPlanDetailDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-
-            return new t_vip_pj_plan_master()
-            {
-                plan_name = dto.plan_name,
-                begin_date = dto.begin_date,
-                end_date = dto.end_date,
-                chk_acc = dto.chk_acc,
-                chk_amt = dto.chk_amt,
-                chk_cert = dto.chk_cert,
-                plan_memo = dto.plan_memo,
-                send_acc = dto.send_acc,
-                send_amt = dto.send_amt,
-                vip_type = dto.vip_type,
-                oper_man = operId,
-                approve_flag = pj_approve_flag.未审核,
-                plan_no = _sheetNoSrv.GetSheetNo("PJ", branchNo),//前缀PJ表示配券方案
-                oper_date = DateTime.Now
-            };
-        }
-
-
-        protected override void DealReturnDTOAfterInsert(PJPlanDetailDTO dto, t_vip_pj_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.DealReturnDTOAfterInsert(dto, entity, operId, operName, branchNo, branchName);
-
-            // plan_no is generated on the server, so the caller learns it only from here.
-            dto.plan_no = entity.plan_no;
-            dto.oper_man = operId;
-            dto.oper_name = operName;
-            dto.oper_date = entity.oper_date;
-        }
-
-        /// <summary>
-        /// The status, confirm and stop fields are left unset, and oper_man is filled in by
-        /// BeforeModify.
-        /// </summary>
-        public virtual t_vip_pj_plan_master CreateUpdateMaster(PJPlanDetailDTO dto)
-        {
-            if (dto == null) return null;
-
-            return new t_vip_pj_plan_master()
-            {
-                begin_date = dto.begin_date,
-                end_date = dto.end_date,
-                chk_acc = dto.chk_acc,
-                chk_amt = dto.chk_amt,
-                chk_cert = dto.chk_cert,
-                plan_memo = dto.plan_memo,
-                plan_name = dto.plan_name,
-                send_acc = dto.send_acc,
-                send_amt = dto.send_amt,
-                vip_type = dto.vip_type,
-                oper_date = DateTime.Now,
-                plan_no = dto.plan_no
-            };
-        }
-
-
-        /// <summary>
-        /// This mutates and returns the same instance. A null input gives a null result.
-        /// </summary>
-        public t_vip_pj_plan_master CreateApproveMaster(t_vip_pj_plan_master master, string operId)
-        {
-            if (master == null)
-            {
-                return null;
-            }
-            master.approve_flag = pj_approve_flag.已审核;
-            master.confirm_man = operId;
-            master.confirm_date = DateTime.Now;
-            return master;
-        }
-
-        /// <summary>
-        /// This mutates and returns the same instance, recording who stopped the plan and when. A
-        /// null input gives a null result.
-        /// </summary>
-        public t_vip_pj_plan_master CreateStopMaster(t_vip_pj_plan_master master, string operId)
-        {
-            if (master == null)
-            {
-                return null;
-            }
-            master.approve_flag = pj_approve_flag.已终止;
-            master.stop_man = operId;
-            master.stop_date = DateTime.Now;
-            return master;
-        }
-
-        /// <summary>
-        /// Only plan_no, the trimmed cert_code and send_num are stored. cert_type and
-        /// cert_facevalue are not copied.
-        /// </summary>
-        public t_vip_pj_plan_cert CreateDetails(PJPlanDetailCodeDTO detailDto, string plan_no)
-        {
-            if (detailDto == null)
-            {
-                return null;
-            }
-            var newObj = new t_vip_pj_plan_cert()
-            {
-                plan_no = plan_no,
-                cert_code = detailDto.cert_code.Trim(),
-                send_num = detailDto.send_num
-            };
-            return newObj;
-        }
 
 
     }

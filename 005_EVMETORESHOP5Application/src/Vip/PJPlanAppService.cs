@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员评价抽奖方案维护
     /// </summary>
-    public class PJPlanAppService : BaseInfoAppService<PJPlanDTO, PJPlanDetailDTO, t_vip_pj_plan_master>
+    public partial class PJPlanAppService : BaseInfoAppService<PJPlanDTO, PJPlanDetailDTO, t_vip_pj_plan_master>
     {
         /// <summary>
         /// 系参服务
@@ -50,26 +50,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override t_vip_pj_plan_master CreateEntity(PJPlanDetailDTO dto, string operId)
         {
             return new t_vip_pj_plan_master();
-        }
-
-        /// <summary>
-        /// Deleting needs only the plan number.
-        /// </summary>
-        protected override t_vip_pj_plan_master CreateEntityForDelete(PJPlanDTO dto)
-        {
-            var entity = new t_vip_pj_plan_master
-            {
-                plan_no = dto.plan_no
-            };
-
-            return entity;
-        }
-
-        protected override void BeforeInsert(t_vip_pj_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-            entity.oper_man = operId;
-            entity.oper_date = DateTime.Now;
         }
 
         protected override void BeforeModify(t_vip_pj_plan_master entity, string operId, string operName, string branchNo, string branchName)
@@ -293,11 +273,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
         public int send_num { get; set; } //发行数量
     }
 
-    public class PJPlanDetailDTO : BaseEntityDTO
+    public partial class PJPlanDetailDTO : BaseEntityDTO
     {
-        public DateTime oper_date { get; set; }
-        public string oper_name { get; set; }
-        public string oper_man { get; set; }
         /// <summary>
         /// 方案号
         /// </summary>
@@ -365,7 +342,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// 终止人
         /// </summary>
         public string stop_man { get; set; }
-        public string stop_man_name { get; set; }
 
         /// <summary>
         /// 审核日期
@@ -375,12 +351,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// 审核人
         /// </summary>
         public string confirm_man { get; set; }
-        public string confirm_man_name { get; set; }
 
-        /// <summary>
-        /// 券编码列表
-        /// </summary>
-        public List<PJPlanDetailCodeDTO> detail { get; set; }
     }
 
 

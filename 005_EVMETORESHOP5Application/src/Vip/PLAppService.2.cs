@@ -16,17 +16,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Plan sheets pair a t_rm_vip_plusmaster header with t_rm_vip_plusdetail rows keyed by
     /// sheet_no. Each row holds a plus price and monthly and yearly quantity and spending limits.
     /// </summary>
-    public class PLAppService
+    public partial class PLAppService
         : BaseBusinessAppService<PLMasterDTO, PLDetailDTO, PLOrderDTO, PLItemDTO,
         BaseBarcodeQtyDTO, t_rm_vip_plusmaster, t_rm_vip_plusdetail>
     {
-        /// <summary>
-        /// PLValidator is handed to the base class, which checks sheets before they are saved.
-        /// </summary>
-        public PLAppService()
-            : base(new PLValidator())
-        {
-        }
         #region 
         public override List<t_rm_vip_plusdetail> GetDetailBySheetNo(string sheetNo)
         {
@@ -53,59 +46,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
         #endregion
 
         #region overwrite Import
-        protected override void RefreshImportDetailDTO(PLDetailDTO detDTO)
-        {
-
-        }
-        /// <summary>
-        /// Only the five listed destination names are read, and any other dest is ignored. If two
-        /// maps share a dest, the later one overwrites the earlier.
-        /// </summary>
-        protected override void RefreshImportDetailDTO(PLDetailDTO detDTO, List<ImportColumnMap> columnMaps, DataRow importData)
-        {
-            foreach (ImportColumnMap item in columnMaps)
-            {
-                switch (item.dest)
-                {
-                    case "plus_price":
-                        detDTO.plus_price = importData[item.source].TryDec();
-                        break;
-                    case "limit_month_qty":
-                        detDTO.limit_month_qty = importData[item.source].TryDec();
-                        break;
-                    case "limit_month_consume":
-                        detDTO.limit_month_consume = importData[item.source].TryDec();
-                        break;
-                    case "limit_year_qty":
-                        detDTO.limit_year_qty = importData[item.source].TryDec();
-                        break;
-                    case "limit_year_consume":
-                        detDTO.limit_year_consume = importData[item.source].TryDec();
-                        break;
-                }
-            }
-        }
         #endregion
 
 
         #region override scan
-        protected override void RefreshScanDetailDTO(PLDetailDTO d)
-        {
-
-        }
         #endregion
 
         #region override completePrice And ItemInfo
 
-        protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo,
-            Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-        }
-        public override void CompletePriceInfo(List<PLDetailDTO> items, string stockNo,
-            Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            base.CompletePriceInfo(items, stockNo, queryParams, curOperId, curBranchNo);
-        }
         /// <summary>
         /// Returns no extra filters, so item entry is not narrowed beyond what the base class
         /// applies. The scan, select and import builders below do the same.
@@ -137,10 +85,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return filters;
         }
 
-        protected override void RefreshItemDTO(PLItemDTO d)
-        {
-
-        }
         #endregion
 
         #region override convert2DTO
@@ -157,12 +101,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             item.item_brandname = brandObj != null ? brandObj.item_brandname : "";
             var itemDTO = AutoMapperHelper.MapTo<PLItemDTO>(item);
             return itemDTO;
-        }
-        protected override List<PLDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)
-        {
-            var listItems = items.ToList();
-            var list = AutoMapperHelper.MapToList<PLDetailDTO>(listItems);
-            return list;
         }
         /// <summary>
         /// Uses the same name filling as Convert2ItemDTO before mapping to a detail row.
@@ -194,43 +132,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         #region abstract custom function
 
-        protected override PLMasterDTO GetMasterDTO(t_rm_vip_plusmaster master)
-        {
-            return new PLMasterDTO();
-        }
-
         #region override GetFooter
-        /// <summary>
-        /// Always returns exactly one total row. Null sale and VIP prices count as 0. For example,
-        /// plus prices 10 and 12.5 total 22.5. A null or empty list gives a total row holding only
-        /// the label.
-        /// </summary>
-        public override List<PLDetailDTO> GetFooterDTO(List<PLDetailDTO> details)
-        {
-            List<PLDetailDTO> lists = new List<PLDetailDTO>();
-
-            if (details != null && details.Count > 0)
-            {
-                PLDetailDTO det = new PLDetailDTO();
-                det.item_no = "合计";
-                det.sale_price = details.Sum(o => o.sale_price ?? 0);
-                det.vip_price = details.Sum(o => o.vip_price ?? 0);
-                det.plus_price = details.Sum(o => o.plus_price);
-                det.limit_month_qty = details.Sum(o => o.limit_month_qty);
-                det.limit_month_consume = details.Sum(o => o.limit_month_consume);
-                det.limit_year_qty = details.Sum(o => o.limit_year_qty);
-                det.limit_year_consume = details.Sum(o => o.limit_year_consume);
-
-                lists.Add(det);
-            }
-            if (lists.Count == 0)
-            {
-                PLDetailDTO det = new PLDetailDTO();
-                det.item_no = "合计";
-                lists.Add(det);
-            }
-            return lists;
-        }
         #endregion
 
         #region overwrite DeleteSheet
@@ -251,43 +153,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         #endregion
 
         #region overwrite create
-        protected override t_rm_vip_plusmaster CreateNewMaster(PLMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
 
-            var obj = new t_rm_vip_plusmaster();
-
-            obj.plan_name = dto.plan_name;
-            obj.branch_no = branchNo;
-            obj.memo = dto.memo;
-            obj.approve_flag = ApproveFlag.NotApproved;
-            obj.oper_date = DateTime.Now;
-            obj.oper_id = dto.oper_id;
-            // The sheet number comes from the shared numbering service with the "PL" prefix per
-            // branch. trans_no below uses the same prefix.
-            obj.sheet_no = new SheetNoService().GetSheetNo("PL", branchNo);
-            obj.trans_no = "PL";
-            obj.branch_flag = branchNo;
-            obj.start_date = dto.start_date;
-            // A chosen end date keeps its day but moves to 23:59:59. For example, any time on the
-            // last day becomes one second before the next midnight, so the plan covers that whole
-            // day. A null end date stays null.
-            obj.end_date = dto.end_date.HasValue ? dto.end_date.Value.Date.AddDays(1).AddSeconds(-1) : dto.end_date;
-
-            return obj;
-        }
-
-        protected override void DealNewReturnMasterDTO(PLMasterDTO mstDTO, t_rm_vip_plusmaster master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = master.oper_id;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.print_num = master.print_num;
-        }
         #endregion
 
         #region overwrite Update
@@ -357,143 +223,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         #endregion
 
         #region overwrite export
-        public override string GenerateItemDetailsExportFileName(string sheetNo)
-        {
-            var fileName = base.GenerateItemDetailsExportFileName(sheetNo);
-            fileName = "优惠方案" + fileName;
-            return fileName;
-        }
-        public override string GenerateItemNoExportFileName(string sheetNo)
-        {
-            var fileName = base.GenerateItemNoExportFileName(sheetNo);
-            fileName = "优惠方案" + fileName;
-            return fileName;
-        }
-        public override bool Convert2ItemNoExportDataTable(string sheetNo, DataTable dt, ref string error)
-        {
-            // An empty or blank sheet number is rejected. A null one throws at Trim.
-            if (string.IsNullOrEmpty(sheetNo.Trim()))
-            {
-                error = "导出单据编号获取失败！";
-                return false;
-            }
-            var list = GetDetailBySheetNo(sheetNo.Trim());
-            if (list.Count == 0)
-            {
-                error = "没有查询到任何数据！";
-                return false;
-            }
-            // The item number export reuses the real_qty column to carry plus_price. Its caption
-            // is relabelled below.
-            var data = list.Select(d => new ExportItemNoDTO
-            {
-                item_no = d.item_no,
-                real_qty = d.plus_price,
 
-            }).ToDataTable();
-            // Merges into the caller's table, so rows already in dt count toward the empty check
-            // below.
-            dt.Merge(data);
-            if (dt.Rows.Count == 0)
-            {
-                error = "没有查询到任何数据！"; return false;
-            }
-            #region check插入字段
-            if (dt.Columns.Contains("item_no"))
-            {
-                dt.Columns["item_no"].Caption = "款号";
-            }
-            if (dt.Columns.Contains("real_qty"))
-            {
-                dt.Columns["real_qty"].Caption = "PLUS价格";
-            }
-
-            #endregion
-            return true;
-        }
-
-        public override bool Convert2ItemDetailExportDataTable(string sheetNo, DataTable dt, ref string error)
-        {
-            if (string.IsNullOrEmpty(sheetNo.Trim()))
-            {
-                error = "导出单据编号获取失败！";
-                return false;
-            }
-            var list = GetDetailDTO(sheetNo.Trim());
-            if (list.Count == 0)
-            {
-                error = "没有查询到任何数据！";
-                return false;
-            }
-            dt.Merge(list.ToDataTable());
-            if (dt.Rows.Count == 0)
-            {
-                error = "没有查询到任何数据！"; return false;
-            }
-
-            #region check插入字段
-            // Columns are placed at fixed positions 0 to 13 in ascending order, so each move
-            // leaves the columns already placed untouched. If a column is absent, the next one
-            // still takes its fixed index.
-            if (dt.Columns.Contains("item_no"))
-            {
-                dt.Columns["item_no"].SetOrdinal(0);
-            }
-            if (dt.Columns.Contains("item_subno"))
-            {
-                dt.Columns["item_subno"].SetOrdinal(1);
-            }
-            if (dt.Columns.Contains("item_name"))
-            {
-                dt.Columns["item_name"].SetOrdinal(2);
-            }
-            if (dt.Columns.Contains("unit_no"))
-            {
-                dt.Columns["unit_no"].SetOrdinal(3);
-            }
-            if (dt.Columns.Contains("item_size"))
-            {
-                dt.Columns["item_size"].SetOrdinal(4);
-            }
-            if (dt.Columns.Contains("item_clsname"))
-            {
-                dt.Columns["item_clsname"].SetOrdinal(5);
-            }
-            if (dt.Columns.Contains("item_brandname"))
-            {
-                dt.Columns["item_brandname"].SetOrdinal(6);
-            }
-            if (dt.Columns.Contains("sale_price"))
-            {
-                dt.Columns["sale_price"].SetOrdinal(7);
-            }
-            if (dt.Columns.Contains("vip_price"))
-            {
-                dt.Columns["vip_price"].SetOrdinal(8);
-            }
-            if (dt.Columns.Contains("plus_price"))
-            {
-                dt.Columns["plus_price"].SetOrdinal(9);
-            }
-            if (dt.Columns.Contains("limit_month_qty"))
-            {
-                dt.Columns["limit_month_qty"].SetOrdinal(10);
-            }
-            if (dt.Columns.Contains("limit_month_consume"))
-            {
-                dt.Columns["limit_month_consume"].SetOrdinal(11);
-            }
-            if (dt.Columns.Contains("limit_year_qty"))
-            {
-                dt.Columns["limit_year_qty"].SetOrdinal(12);
-            }
-            if (dt.Columns.Contains("limit_year_consume"))
-            {
-                dt.Columns["limit_year_consume"].SetOrdinal(13);
-            }
-            #endregion
-            return true;
-        }
         #endregion
 
         #region overwrite approve
@@ -514,14 +244,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // The approver recorded is the operator making the call, not the sheet's own oper_id.
             exist.approve_flag = ApproveFlag.Approved;
             return exist;
-        }
-        protected override void DealApproveReturnMasterDTO(PLMasterDTO mstDTO, t_rm_vip_plusmaster master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.work_date = master.work_date;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
         }
         /// <summary>
         /// Runs after the sheet is approved. If the procedure fails, err is set, false is returned
@@ -572,33 +294,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return exist;
         }
 
-        protected override void DealStopReturnMasterDTO(PLMasterDTO mstDTO, t_rm_vip_plusmaster master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.stop_date = master.stop_date;
-            mstDTO.stop_flag = master.stop_flag;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-        /// <summary>
-        /// This hook returns nothing, so a failed update of the discount table is reported by
-        /// throwing rather than through err.
-        /// </summary>
-        protected override void AfterStop(t_rm_vip_plusmaster master, List<t_rm_vip_plusdetail> details, string operId, string branchNo)
-        {
-            var paramters = new List<SqlParameter>();
-            paramters.Add(new SqlParameter("@sheet_no", SqlDbType.VarChar) { Value = master.sheet_no });
-            paramters.Add(new SqlParameter("@flow_id", SqlDbType.Decimal) { Value = (Decimal)0 });
-            // Uses the Draw update type where approval uses Insert. The same procedure is called
-            // with the same sheet and flow arguments.
-            paramters.Add(new SqlParameter("@update_type", SqlDbType.Char) { Value = PlusItemUpdateType.Draw.ToString("d") });
-            try
-            {
-                Repository.Database.ExecuteSqlCommand(" exec pr_vip_plus_iteminfo_update @sheet_no, @flow_id, @update_type ", paramters.ToArray());
-            }
-            catch (Exception )
-            {
-                throw new Exception("更新商品优惠表失败");
-            }
-        }
         #endregion
         #endregion
     }

@@ -113,28 +113,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         #endregion
 
         #region 查询条件信息
-        protected  override  List<Expression<Func<InnerItemInfo, bool>>> CreateOnItemEnterWhereExpr(Dictionary<string, Object> dicQueryParams)
-        {
-            // No extra item filters for plan sheets; an empty list leaves item entry unrestricted
-            // beyond the base query.
-            List<Expression<Func<InnerItemInfo, bool>>> conditionList = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return conditionList;
-        }
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateSelectItemWhereExpr(Dictionary<string, Object> dicQueryParams)
-        {
-            List<Expression<Func<InnerItemInfo, bool>>> conditionList = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return conditionList;
-        }
-        protected  override  List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, Object> dicQueryParams)
-        {
-            List<Expression<Func<InnerItemInfo, bool>>> conditionList = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return conditionList;
-        }
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, Object> dicQueryParams)
-        {
-            List<Expression<Func<InnerItemInfo, bool>>> conditionList = new List<Expression<Func<InnerItemInfo, bool>>>();
-            return conditionList;
-        }
         #endregion
 
         #region 数据转换
@@ -230,27 +208,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             mstDTO.print_num = master.print_num;
         }
 
-        /// <summary>
-        /// row_id and flow_id are copied from the DTO, so the caller decides the row order and
-        /// identity.
-        /// </summary>
-        protected override t_rm_vip_plusdetail CreateDetail(string sheetNo, PLDetailDTO dto)
-        {
-            t_rm_vip_plusdetail detail = new t_rm_vip_plusdetail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                sheet_no = sheetNo,
-                item_no = dto.item_no,           
-                plus_price = dto.plus_price,
-                limit_month_consume = dto.limit_month_consume,
-                limit_month_qty = dto.limit_month_qty,
-                limit_year_consume = dto.limit_year_consume,
-                limit_year_qty = dto.limit_year_qty,
-                memo = dto.memo
-            };
-            return detail;
-        }
         #endregion
 
         #region 导出

@@ -12,14 +12,13 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.IRepositories;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Services.Extension;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
     /// <summary>
     /// PLUS会员方案 
     /// </summary>
-    public class PlusVipPlanAppService : BaseInfoAppService<PlusVipPlanListDTO, PlusVipPlanDTO, t_rm_vip_plus>
+    public partial class PlusVipPlanAppService : BaseInfoAppService<PlusVipPlanListDTO, PlusVipPlanDTO, t_rm_vip_plus>
     {
         /// <summary>
         /// 获取VIP功能开启参数
@@ -33,60 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 var op = this.SysSettingSrv.GetSystemValByVarId("vafunc_19", "0");
                 return !"0".Equals(op);
             }
-        }
-
-        /// <summary>
-        /// 根据条件查询单一对象
-        /// </summary>
-        /// <param name="lstWhere"></param>
-        /// <returns></returns>
-        public override PlusVipPlanDTO QueryEntity(List<Expression<Func<t_rm_vip_plus, bool>>> lstWhere)
-        {
-            // Null predicates are dropped, so callers may pass optional conditions. With no
-            // conditions left, the first plan the query returns is used.
-            var lstWhereFilter = lstWhere.Where(e => e != null).ToList();
-
-            IQueryable<t_rm_vip_plus> query = Repository.Set<t_rm_vip_plus>().AsQueryable();
-            foreach (var we in lstWhereFilter)
-            {
-                query = query.Where(we);
-            }
-
-            var result = CreateBaseDetailEntityDTO(query).FirstOrDefault();
-            if (result != null)
-            {
-                // Each coupon type label is looked up only when its code is present. '0' and '1'
-                // map to named types, and any other cert_type maps to the discount-coupon label. A
-                // code with no matching row leaves the label null.
-                if (!string.IsNullOrEmpty(result.new_cert_no))
-                {
-                    result.new_cert_type = Repository.Database.SqlQuery<string>(
-                        "SELECT CASE cert_type WHEN '0' THEN '代金券' WHEN '1' THEN '领用券' ELSE '折扣券' END FROM t_rm_giftcert_baseinfo WHERE cert_code=@cert_code",
-                        new SqlParameter("@cert_code", result.new_cert_no)).FirstOrDefault();
-                }
-                if (!string.IsNullOrEmpty(result.static_cert_no))
-                {
-                    result.static_cert_type = Repository.Database.SqlQuery<string>(
-                        "SELECT CASE cert_type WHEN '0' THEN '代金券' WHEN '1' THEN '领用券' ELSE '折扣券' END FROM t_rm_giftcert_baseinfo WHERE cert_code=@cert_code",
-                        new SqlParameter("@cert_code", result.static_cert_no)).FirstOrDefault();
-                }
-
-                // The bundle "type" fields are filled with the bundle name looked up by id. They
-                // stay null when no row matches.
-                if (!string.IsNullOrEmpty(result.new_certbag_no))
-                {
-                    result.new_certbag_type = Repository.Database.SqlQuery<string>(
-                        "SELECT certbags_name FROM t_vip_certbags_set WHERE certbags_id = @certbags_id",
-                        new SqlParameter("@certbags_id", result.new_certbag_no)).FirstOrDefault();
-                }
-                if (!string.IsNullOrEmpty(result.static_certbag_no))
-                {
-                    result.static_certbag_type = Repository.Database.SqlQuery<string>(
-                        "SELECT certbags_name FROM t_vip_certbags_set WHERE certbags_id = @certbags_id",
-                        new SqlParameter("@certbags_id", result.static_certbag_no)).FirstOrDefault();
-                }
-            }
-            return result;
         }
 
         #region Private
@@ -261,158 +206,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return entity;
         }
 
-        /// <summary>
-        /// Builds one gift row per enabled option: new-member and monthly coupons and bundles each
-        /// with a quantity of 1, points multiplier, the three discount-stacking rights, and one
-        /// Birthday goods row for each goods entry. The flow_id values come from the DTO, so
-        /// existing rows keep their ids.
-        /// </summary>
-        private List<t_rm_vip_plus_gift_set> CreateDetails(PlusVipPlanDTO dto, string operId)
-        {
-            var list = new List<t_rm_vip_plus_gift_set>();
-            if (dto.new_flag)
-            {
-                list.Add(new t_rm_vip_plus_gift_set
-                {
-                    flow_id = dto.new_flow_id,
-                    plus_no = dto.plus_no,
-                    plan_type = PlusPlanType.New,
-                    gift_type = PlanGiftType.Cert,
-                    gift_no = dto.new_cert_no,
-                    gift_date = dto.new_date,
-                    gift_qty = 1
-                });
-            }
-            if (dto.static_flag)
-            {
-                list.Add(new t_rm_vip_plus_gift_set
-                {
-                    flow_id = dto.static_flow_id,
-                    plus_no = dto.plus_no,
-                    plan_type = PlusPlanType.Static,
-                    gift_type = PlanGiftType.Cert,
-                    gift_no = dto.static_cert_no,
-                    gift_date = dto.static_date,
-                    gift_qty = 1
-                });
-            }
-            if (dto.new_bag_flag)
-            {
-                list.Add(new t_rm_vip_plus_gift_set
-                {
-                    flow_id = dto.new_bag_flow_id,
-                    plus_no = dto.plus_no,
-                    plan_type = PlusPlanType.New,
-                    gift_type = PlanGiftType.CertBag,
-                    gift_no = dto.new_certbag_no,
-                    gift_date = dto.new_bag_date,
-                    gift_qty = 1,
-                });
-            }
-            if (dto.static_bag_flag)
-            {
-                list.Add(new t_rm_vip_plus_gift_set
-                {
-                    flow_id = dto.static_bag_flow_id,
-                    plus_no = dto.plus_no,
-                    plan_type = PlusPlanType.Static,
-                    gift_type = PlanGiftType.CertBag,
-                    gift_no = dto.static_certbag_no,
-                    gift_date = dto.static_bag_date,
-                    gift_qty = 1,
-                });
-            }
-            if (dto.integralFlag)
-            {
-                // The points multiplier is stored in gift_acctime and may be null because integral
-                // is nullable.
-                list.Add(new t_rm_vip_plus_gift_set
-                {
-                    flow_id = dto.static_integral_id,
-                    plus_no = dto.plus_no,
-                    plan_type = PlusPlanType.RightNow,
-                    gift_type = PlanGiftType.Jifen,
-                    gift_acctime = dto.integral,
-                });
-            }
-            if (dto.discountFlag1)
-            {
-                list.Add(new t_rm_vip_plus_gift_set
-                {
-                    flow_id = dto.static_discount1_id,
-                    plus_no = dto.plus_no,
-                    plan_type = PlusPlanType.RightNow,
-                    gift_type = PlanGiftType.Amount,
-                    gift_amttype = PlusgiftAmtType.VipDiscount,
-                });
-            }
-            if (dto.discountFlag2)
-            {
-                list.Add(new t_rm_vip_plus_gift_set
-                {
-                    flow_id = dto.static_discount2_id,
-                    plus_no = dto.plus_no,
-                    plan_type = PlusPlanType.RightNow,
-                    gift_type = PlanGiftType.Amount,
-                    gift_amttype = PlusgiftAmtType.VipPrice,
-                });
-            }
-            if (dto.discountFlag3)
-            {
-                list.Add(new t_rm_vip_plus_gift_set
-                {
-                    flow_id = dto.static_discount3_id,
-                    plus_no = dto.plus_no,
-                    plan_type = PlusPlanType.RightNow,
-                    gift_type = PlanGiftType.Amount,
-                    gift_amttype = PlusgiftAmtType.PlusPrice,
-                });
-            }
-
-            // A null or empty goods list adds no goods rows.
-            if (dto.detailsForGoods != null && dto.detailsForGoods.Count > 0)
-            {
-                foreach (var obj in dto.detailsForGoods)
-                {
-                    list.Add(new t_rm_vip_plus_gift_set()
-                    {
-                        flow_id = obj.flow_id,
-                        plus_no = dto.plus_no,
-                        plan_type = PlusPlanType.Birthday,
-                        gift_type = PlanGiftType.Goods,
-                        gift_no = obj.item_no,
-                        gift_qty = obj.send_num
-                    });
-                }
-            }
-            return list;
-        }
-
-        /// <summary>
-        /// 建立用来删除数据的实体
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <returns></returns>
-        protected override t_rm_vip_plus CreateEntityForDelete(PlusVipPlanListDTO dto)
-        {
-            var entity = new t_rm_vip_plus
-            {
-                flow_id = dto.flow_id,
-                plus_no = dto.plus_no,
-            };
-            return entity;
-        }
-
-        protected override void BeforeModify(t_rm_vip_plus entity, string operId, string operName, string branchNo,
-            string branchName)
-        {
-            // The member-side limit is rewritten only when the stored plan's limit_consume differs
-            // from the incoming one. This runs before the modify is saved, so the comparison still
-            // sees the old value; moving it after the save would make the check never fire.
-            var check = Repository.Database.SqlQuery<int>("select top 1 1 from t_rm_vip_plus where plus_no=@p0 and limit_consume<>@p1",entity.plus_no,entity.limit_consume).SingleOrDefault();
-            if (check > 0)
-                Repository.Database.ExecuteSqlCommand("update t_rm_vip_plusinfo set limit_consume=@p1 where plus_no=@p0", entity.plus_no,entity.limit_consume);
-        }
         #endregion
     }
 

@@ -14,13 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 营销活动效果报表——促销员单号
     /// </summary>
-    public class PreMarketEffectVipNoSaleManAppService : BaseReportAppService<PreMarketEffectVipNoSaleManDTO>
+    public partial class PreMarketEffectVipNoSaleManAppService : BaseReportAppService<PreMarketEffectVipNoSaleManDTO>
     {
-        private IVipSettingService _sysVipSet;
-        public PreMarketEffectVipNoSaleManAppService()
-        {
-            _sysVipSet = new VipSettingService();
-        }
         #region 重写方法
         /// <summary>
         /// Builds the per-campaign query. {0} holds the plan, date and branch filters, {1} the
@@ -175,13 +170,6 @@ group by a.plan_no, a.plan_name, a.send_type, ct.cert_code, ct.cert_type, ct.cer
             return sqlString;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // The total gift_rate is the mean of the row rates, not total buyers over total
-            // receivers. Rows of 1/2 and 1/4 give 0.375 whatever their sizes.
-            return "SUM(gift_cnt) AS gift_cnt, sum(sale_cnt) as sale_cnt, sum(sale_amount) as sale_amount, avg(gift_rate) as gift_rate";
-        }
-
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
@@ -240,25 +228,7 @@ group by a.plan_no, a.plan_name, a.send_type, ct.cert_code, ct.cert_type, ct.cer
             #endregion
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "plan_no desc";
-        }
         #endregion
     }
 
-    public class PreMarketEffectVipNoSaleManDTO : BaseReportDTO
-    {
-        public string plan_no { get; set; }
-        public string plan_name { get; set; }
-        public string send_type { get; set; }
-        public string cert_code { get; set; }
-        public string cert_typename { get; set; }
-
-        public int gift_cnt { get; set; }
-        public int sale_cnt { get; set; }
-        public decimal? sale_amount { get; set; }
-        public decimal? send_amt { get; set; }
-        public decimal? gift_rate { get; set; }
-    }
 }

@@ -14,13 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 营销活动效果报表——促销员分单号
     /// </summary>
-    public class PreMarketEffectVipSaleManAppService : BaseGroupReportAppService<PreMarketEffectVipSaleManDTO>
+    public partial class PreMarketEffectVipSaleManAppService : BaseGroupReportAppService<PreMarketEffectVipSaleManDTO>
     {
-        private IVipSettingService _sysVipSet;
-        public PreMarketEffectVipSaleManAppService()
-        {
-            _sysVipSet = new VipSettingService();
-        }
 
         #region 重写方法
         /// <summary>
@@ -180,15 +175,6 @@ group by c.sale_id, s.sale_name, a.plan_no, a.plan_name, a.send_type, ct.cert_co
             return sqlString;
         }
 
-        /// <summary>
-        /// No gift_rate here. A sum of rates would have no meaning, and subtotals come from
-        /// GetSumDictionary.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(gift_cnt) AS gift_cnt, sum(sale_cnt) as sale_cnt, sum(sale_amount) as sale_amount";
-        }
-
 
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
@@ -252,53 +238,7 @@ group by c.sale_id, s.sale_name, a.plan_no, a.plan_name, a.send_type, ct.cert_co
             return parameters;
         }
 
-        protected override string GetDefaultSort()
-        {
-            // Sorted by salesperson ascending, then by newest plan number. This keeps each
-            // salesperson's rows together for the grouping below.
-            return "sale_id,plan_no desc";
-        }
-
-        protected override List<string> GetGroupByFields()
-        {
-            // Groups rows by salesperson. The key must be a column returned by the query above.
-            return new List<string> { "sale_id" };
-        }
-
-        protected override List<string> GetOrderByFields()
-        {
-            return new List<string> { "sale_id" };
-        }
-
-        protected override Dictionary<string, SumExpression> GetSumDictionary()
-        {
-            // Subtotals per salesperson. These keys must match the column aliases in the query,
-            // and gift_rate is left out because rates do not add.
-            return new Dictionary<string, SumExpression>()
-            {
-                { "gift_cnt" , new SumExpression("SUM(gift_cnt)")},
-                { "sale_cnt" , new SumExpression("SUM(sale_cnt)")},
-                { "sale_amount" , new SumExpression("SUM(sale_amount)")}
-
-            };
-        }
         #endregion
     }
 
-    public class PreMarketEffectVipSaleManDTO : BaseReportDTO
-    {
-        public string sale_id { get; set; }
-        public string sale_name { get; set; }
-        public string plan_no { get; set; }
-        public string plan_name { get; set; }
-        public string send_type { get; set; }
-        public string cert_code { get; set; }
-        public string cert_typename { get; set; }
-
-        public int gift_cnt { get; set; }
-        public int sale_cnt { get; set; }
-        public decimal? sale_amount { get; set; }
-        public decimal? send_amt { get; set; }
-        public decimal? gift_rate { get; set; }
-    }
 }

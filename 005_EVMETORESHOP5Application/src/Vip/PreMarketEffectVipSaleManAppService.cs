@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// The same report as the overall one, but grouped by salesperson (sale_id), with subtotals per
     /// group.
     /// </summary>
-    public class PreMarketEffectVipSaleManAppService : BaseGroupReportAppService<PreMarketEffectVipSaleManDTO>
+    public partial class PreMarketEffectVipSaleManAppService : BaseGroupReportAppService<PreMarketEffectVipSaleManDTO>
     {
         private IVipSettingService _sysVipSet;
 
@@ -29,59 +29,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override string GetSumSqlString()
         {
             return "SUM(gift_cnt) AS gift_cnt, sum(sale_cnt) as sale_cnt, sum(sale_amount) as sale_amount";
-        }
-
-        /// <summary>
-        /// Same date and plan rules as the overall report, plus a salesperson filter.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> parms = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? begin = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime dtBegin = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (begin.HasValue)
-                {
-                    dtBegin = begin.Value;
-                }
-                parms.Add(new SqlParameter("@beginDate", dtBegin));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? end = conditions["endDate"].ToObject<DateTime?>();
-                DateTime dtEnd = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (end.HasValue)
-                {
-                    // A current or future end date uses the supplied time, and a past one is
-                    // extended to 23:59:59.
-                    if (DateTime.Compare(end.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        dtEnd = time.Value;
-                    }
-                    else
-                    {
-                        dtEnd = end.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                parms.Add(new SqlParameter("@endDate", dtEnd));
-            }
-            if (conditions.ContainsKey("plan_no") && !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@plan_no", conditions["plan_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("plan_name") && !string.IsNullOrEmpty(conditions["plan_name"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@plan_name", conditions["plan_name"].ToObject<string>().Trim() + "%"));
-            }
-
-            // Prefix match on the salesperson, like the plan filters.
-            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
-            }
-            return parms;
         }
 
         /// <summary>

@@ -13,33 +13,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 计次卡充值统计
     /// </summary>
-    public class RptJCQueryRechargeDetailDTO : BaseReportDTO
+    public partial class RptJCQueryRechargeDetailDTO : BaseReportDTO
     {
-        /// <summary>
-        /// Column names must match the query aliases. consum_count is a string because the query
-        /// returns '不限' for unlimited cards.
-        /// </summary>
-        public string sheet_no { set; get; }
-        public string cust_no { set; get; }
-        public string cust_name { set; get; }
-        public string server_id { set; get; }
-        public string server_name { set; get; }
-        public decimal? real_money { set; get; }
         public int ret_num { set; get; }
-        public string recharge_branch_no { set; get; }
-        public string recharge_branch_name { set; get; }
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? recharge_date { set; get; }
-        [JsonConverter(typeof(EvmetorDateTimeYMDConverter))]
-        public DateTime? valid_date { set; get; }
-        public string tel_no { set; get; }
-        public string consum_count { set; get; }
-        public string sale_man { set; get; }
-        public string sale_man_name { set; get; }
-        public string oper_id { set; get; }
-        public string oper_name { set; get; }
-        public string memo { set; get; }
-        public string pay_way { set; get; }
     }
     /// <summary>
     /// Card recharge detail report. It covers approved and returned recharge sheets, along with the

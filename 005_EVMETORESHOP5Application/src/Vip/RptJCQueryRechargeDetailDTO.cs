@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 {
 
     // 自动生成类
-    public class RptJCQueryRechargeDetailDTO : BaseReportDTO
+    public partial class RptJCQueryRechargeDetailDTO : BaseReportDTO
     {
         /// <summary>
         /// 充值单号

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Lists each approved recharge sheet for limited-use (stored flag '0') services, with uses
     /// consumed and remaining, in the branches the user may see.
     /// </summary>
-    public class RptJCQueryRemainProjectAppService : BaseReportAppService<RptJCQueryRemainProjectDTO>
+    public partial class RptJCQueryRemainProjectAppService : BaseReportAppService<RptJCQueryRemainProjectDTO>
     {
         /// <summary>
         /// 根据查询条件，根据操作人员的权限获取相应的sql脚本
@@ -174,90 +174,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override string GetDefaultSort()
         {
             return "sheet_no desc";
-        }
-
-        /// <summary>
-        /// Placeholder and parameter names must stay paired with GetSqlString; ret_num has no
-        /// parameter because its condition has none.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var list = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? time1 = conditions["beginDate"].ToObject<DateTime?>();
-                // An unreadable begin date falls back to 1900-01-01, which has no filtering
-                // effect.
-                DateTime date1 = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (time1.HasValue)
-                {
-                    date1 = time1.Value;
-                }
-
-                list.Add(new SqlParameter("@beginDate", date1));
-            }
-
-            if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? time1 = conditions["endDate"].ToObject<DateTime?>();
-                DateTime date1 = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (time1.HasValue)
-                {
-                    // 如果查询时间是今天，则查询结束时间为当前时间
-                    if (DateTime.Compare(time1.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        date1 = time.Value;
-                    }
-                    else
-                    {
-                        // A past end date is closed at 23:59:59, e.g. 2020-03-05 becomes
-                        // 2020-03-05 23:59:59.
-                        date1 = time1.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-
-                list.Add(new SqlParameter("@endDate", date1));
-            }
-            if (conditions.ContainsKey("cust_name") && !String.IsNullOrEmpty(conditions["cust_name"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@cust_name", conditions["cust_name"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("sheet_no") && !String.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("tel_no") && !String.IsNullOrEmpty(conditions["tel_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@tel_no", conditions["tel_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("server_id") && !String.IsNullOrEmpty(conditions["server_id"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@server_id", conditions["server_id"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("server_no") && !String.IsNullOrEmpty(conditions["server_no"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@server_no", conditions["server_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("stored_flag") && !String.IsNullOrEmpty(conditions["stored_flag"].ToObject<string>().Trim()))
-            {
-                // The stored flag becomes a prefix match such as "0%", and it sits on top of the
-                // fixed stored_flag='0' condition.
-                list.Add(new SqlParameter("@stored_flag", conditions["stored_flag"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("oper_id") && !String.IsNullOrEmpty(conditions["oper_id"].ToObject<string>().Trim()))
-            {
-                list.Add(new SqlParameter("@oper_id", conditions["oper_id"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
-            {
-                // A missing or null sale_id becomes an empty string; the SQL compares sale_man
-                // with '=', not LIKE.
-                string saleId = conditions.ContainsKey("sale_id") ? conditions["sale_id"].ToObject<string>() : "";
-                list.Add(new SqlParameter("@sale_id", saleId ?? ""));
-            }
-            return list;
         }
 
     }

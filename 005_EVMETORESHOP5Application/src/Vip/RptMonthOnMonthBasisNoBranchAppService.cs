@@ -244,7 +244,7 @@ from #__RptMonthOnMonthBasisNoBranch as a
 			}
 			if (String.IsNullOrEmpty(sqlString))
 			{
-				throw new ArgumentNullException("sql查询语句", Common.Message.ArgNull);
+				throw new ArgumentNullException("sql查询语句", EVMETOR.ESHOP5.Common.Message.ArgNull);
 			}
 
 			var actualSort = defaultSort;
@@ -315,7 +315,7 @@ from #__RptMonthOnMonthBasisNoBranch as a
 			List<SqlParameter> paramList = GetParams(conditions, null);
 			if (String.IsNullOrEmpty(sqlString))
 			{
-				throw new ArgumentNullException("sql查询语句", Common.Message.ArgNull);
+				throw new ArgumentNullException("sql查询语句", EVMETOR.ESHOP5.Common.Message.ArgNull);
 			}
 
 			string sql = string.Format(@"set ARITHABORT ON; {0} ;WITH det AS({1}) SELECT COUNT(1) AS total {2} FROM det WHERE 1=1 {3} ;set ARITHABORT OFF  ",

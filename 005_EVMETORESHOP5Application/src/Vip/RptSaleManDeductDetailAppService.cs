@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Common.Helper;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

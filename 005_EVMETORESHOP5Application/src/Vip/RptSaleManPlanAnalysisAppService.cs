@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Serialize;
-using EVMETOR.ESHOP5.Common.Utility;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;

@@ -11,14 +11,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class RptVipCanDetailAppService : BaseReportAppService<RptVipCanDetailDTO>
+    public partial class RptVipCanDetailAppService : BaseReportAppService<RptVipCanDetailDTO>
     {
-        EVMETOR.ESHOP5.Domain.Vip.Contract.IVipSettingService _sysVipSet;
-
-        public RptVipCanDetailAppService()
-        {
-            _sysVipSet = new EVMETOR.ESHOP5.Domain.Vip.Implement.VipSettingService();
-        }
 
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -220,11 +214,6 @@ FROM    t_rm_saleflow AS b ,
             return sql1;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt,SUM(discount_amt) AS discount_amt";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> paraCollection = new List<SqlParameter>();
@@ -295,50 +284,6 @@ FROM    t_rm_saleflow AS b ,
             return paraCollection;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "card_id";
-        }
-
     }
 
-    public class RptVipCanDetailDTO : EVMETOR.ESHOP5.Application.Core.BaseReportDTO
-    {
-        public string card_id { get; set; }
-
-        public string card_no { get; set; }
-
-        public string branch_no { get; set; }
-
-        public string branch_name { get; set; }
-
-        public string flow_no { get; set; }
-
-        public string item_no { get; set; }
-
-        public string item_name { get; set; }
-
-        public string item_barcode { get; set; }
-
-        public string produce_date { get; set; }
-
-        public string valid_date { get; set; }
-
-        public decimal? source_price { get; set; }
-
-        public decimal? sale_price { get; set; }
-
-        public decimal? sale_qty { get; set; }
-
-        public decimal? sale_amt { get; set; }
-
-        public decimal? discount_amt { get; set; }
-
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? oper_date { get; set; }
-
-        public string item_clsname { get; set; }
-
-        public string item_brandname { get; set; }
-    }
 }

@@ -11,14 +11,8 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class RptVipCanSumAppService : BaseReportAppService<RptVipCanSumDTO>
+    public partial class RptVipCanSumAppService : BaseReportAppService<RptVipCanSumDTO>
     {
-        EVMETOR.ESHOP5.Domain.Vip.Contract.IVipSettingService _sysVipSet;
-
-        public RptVipCanSumAppService()
-        {
-            _sysVipSet = new EVMETOR.ESHOP5.Domain.Vip.Implement.VipSettingService();
-        }
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -211,11 +205,6 @@ GROUP BY a.card_type ,
             return sql1;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_money) AS sale_money,SUM(discount_amt) AS discount_amt";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> paraCollection = new List<SqlParameter>();
@@ -281,36 +270,6 @@ GROUP BY a.card_type ,
             return paraCollection;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "card_id";
-        }
-
     }
 
-    public class RptVipCanSumDTO : EVMETOR.ESHOP5.Application.Core.BaseReportDTO
-    {
-        public string card_no { get; set; }
-
-        public string vip_name { get; set; }
-
-        public decimal? sale_money { get; set; }
-
-        public decimal? discount_amt { get; set; }
-
-        public string type_name { get; set; }
-
-        public string card_id { get; set; }
-
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? birthday { get; set; }
-
-        public string vip_add { get; set; }
-
-        public string vip_tel { get; set; }
-
-        public string mobile { get; set; }
-
-        public string oper_name { get; set; }
-    }
 }

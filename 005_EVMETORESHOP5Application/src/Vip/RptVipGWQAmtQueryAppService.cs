@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Enum;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 

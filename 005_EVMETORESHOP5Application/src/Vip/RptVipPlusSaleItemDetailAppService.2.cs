@@ -22,13 +22,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员销售统计
     /// </summary>
-    public class RptVipPlusSaleItemDetailAppService : BaseReportAppService<RptVipPlusSaleItemDetailDTO>
+    public partial class RptVipPlusSaleItemDetailAppService : BaseReportAppService<RptVipPlusSaleItemDetailDTO>
     {
-        private IVipSettingService _sysVipSet;
-        public RptVipPlusSaleItemDetailAppService()
-        {
-            this._sysVipSet = new VipSettingService();
-        }
 
         /// <summary>
         /// 获取sql语句
@@ -330,17 +325,6 @@ FROM    t_rm_saleflow a
         }
 
         /// <summary>
-        /// 获取求和sql语句
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // The totals use the sign-adjusted sale_qnty and sale_money, so returns subtract and
-            // 'C' rows add nothing to money. cost_amt is not totalled.
-            return @"SUM(sale_qnty) AS sale_qnty,SUM(sale_money) AS sale_money,SUM(avg_amt) AS avg_amt";
-        }
-
-        /// <summary>
         /// 根据查询条件对象获取参数
         /// </summary>
         /// <param name="conditions"></param>
@@ -453,145 +437,16 @@ FROM    t_rm_saleflow a
             return paramList;
         }
 
-        /// <summary>
-        /// 获取默认的排序
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetDefaultSort()
-        {
-            // sale_money is negative for 'B' rows, so returns sort after all sales.
-            return "sale_money desc";
-        }
     }
 
-    /// <summary>
-    /// 会员销售统计
-    /// </summary>
-    public class RptVipPlusSaleItemDetailDTO : BaseReportDTO
+    public partial class RptVipPlusSaleItemDetailGridColumnCtrl : BaseGridColumnCtrl
     {
-
-        /// <summary>
-        /// This is the first four characters of the branch where the sale was made.
-        /// </summary>
-        public string branch_no { get; set; }//经营门店编码
-        public string branch_name { get; set; }//经营门店
-        public string flow_no { get; set; }//销售单号
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? oper_date { get; set; }//交易时间
-        public string item_brandname { get; set; }//商品品牌
-        public string item_clsname { get; set; }//商品类型
-        public string item_no { get; set; }//商品编码
-        public string item_name { get; set; }//商品名称
-        public string item_barcode { get; set; }//商品条码
-        public string produce_date { get; set; }//生产日期
-        public string valid_date { get; set; }//有效日期
-        public decimal? source_price { get; set; }//原价
-        public decimal? sale_price { get; set; }//售价
-        public decimal? sale_qnty { get; set; }//数量
-        public decimal? sale_money { get; set; }//金额
-        public string oper_id { get; set; }//操作员
-        public string oper_name { get; set; }//操作员
-        public string sale_man { get; set; }//店员
-        public string card_no { get; set; }//会员卡号
-        public string vip_name { get; set; }//姓名
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? birthday { get; set; }//出生日期
-        public string vip_add { get; set; }//地址
-        public string vip_tel { get; set; }//电话
-        public string mobile { get; set; }//手机
-        public string oper_name1 { get; set; }//发卡员
-        /// <summary>
-        /// This is the branch that issued the member's card, which can differ from the branch of
-        /// the sale.
-        /// </summary>
-        public string card_issuer_branch_name { get; set; }//发卡店
-        public string sale_name { get; set; }//专柜
-        /// <summary>
-        /// cost_amt holds the unit cost price, not the cost multiplied by quantity.
-        /// </summary>
-        public decimal? cost_amt { get; set; }//参考成本价
-        public decimal? avg_amt { get; set; }//参考毛利
-        public DateTime? oper_dtdate { get; set; }//开卡日期
-        public string color_name { get; set; }  //颜色
-        public string size_name { get; set; } //尺码
-
-
-
-    }
-    public class RptVipPlusSaleItemDetailGridColumnCtrl : BaseGridColumnCtrl
-    {
-        /// <summary>
-        /// Only the constructor that takes gridFlag sets it. After the parameterless constructor,
-        /// the added columns carry a null flag.
-        /// </summary>
-        private String gridFlag;
 
         public RptVipPlusSaleItemDetailGridColumnCtrl() : base() { }
 
         public RptVipPlusSaleItemDetailGridColumnCtrl(String gridFlag) : base()
         {
             this.gridFlag = gridFlag;
-        }
-        /// <summary>
-        /// The cost and margin columns are added after the base processing. They are added only for
-        /// operators holding the source price right or the cost price right. Without either right,
-        /// the columns are absent from the grid, not merely hidden.
-        /// </summary>
-        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
-        {
-            base.DealColumnsWithOperRights(operId, cols);
-
-            // These are the fixed positions of the cost column and the margin column in the grid
-            // order.
-            int ordIndex1 = 15;
-            int ordIndex2 = 16;
-
-            OperGrantService bllOPS = new OperGrantService();
-            var priceGrantTypes = bllOPS.GetPriceRights(operId);
-
-            t_sys_grid_column_setting tcCost = new t_sys_grid_column_setting()
-            {
-                flag = gridFlag,
-                field = "cost_amt",
-                title = "参考成本价",
-                width = 90,
-                align = "right",
-                halign = "center",
-                formatter = "price",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = ordIndex1,
-                operId = ""
-            };
-
-            t_sys_grid_column_setting tcAvg = new t_sys_grid_column_setting()
-            {
-                flag = gridFlag,
-                field = "avg_amt",
-                title = "参考毛利",
-                width = 90,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "0",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = ordIndex2,
-                operId = ""
-            };
-
-            if (priceGrantTypes.Contains(PriceGrantType.SourcePrice) || priceGrantTypes.Contains(PriceGrantType.CostPrice))
-            {
-                cols.Add(tcCost);
-                cols.Add(tcAvg);
-            }
         }
     }
 }

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员-PLUS业绩明细（详细）表AppService
     /// </summary>  
-    public class RptVipPlusSaleItemDetailAppService : Core.BaseReportAppService<RptVipPlusSaleItemDetailDTO>
+    public partial class RptVipPlusSaleItemDetailAppService : Core.BaseReportAppService<RptVipPlusSaleItemDetailDTO>
     {
         /// <summary>
         /// Not used anywhere in this class.
@@ -32,102 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             //需要统计(合计)的列
             return "SUM(sale_qnty) AS sale_qnty,SUM(sale_money) AS sale_money,SUM(avg_amt) AS avg_amt";
-        }
-
-        /// <summary>
-        /// 获取SQL参数
-        /// </summary>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> parameters = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dtmBeginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime parBeginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (dtmBeginDate != null)
-                {
-                    parBeginDate = dtmBeginDate.Value;
-                }
-                parameters.Add(new SqlParameter("@beginDate", parBeginDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dtmEndDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime parEndDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (dtmEndDate != null)
-                {
-                    ///结束日期为当前日期：查询当前时间，结束日期为之前：时间精确到23:59:59
-                    if (DateTime.Compare(dtmEndDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        parEndDate = time.Value;
-                    }
-                    else
-                    {
-                        parEndDate = dtmEndDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                parameters.Add(new SqlParameter("@endDate", parEndDate));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("vipbranch_no") && !string.IsNullOrEmpty(conditions["vipbranch_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@vipbranch_no", conditions["vipbranch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                string brand = conditions["item_brand"].ToObject<string>().Trim();
-                // "1" in brand_one_level_6bit passes false to GetExactOrPartParam; anything else,
-                // including the "0" default, passes true.
-                bool brandOneLevel6bit = "1".Equals(this._sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0"));
-                parameters.Add(new SqlParameter("@item_brand", GetExactOrPartParam(brand, !brandOneLevel6bit)));
-            }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("oper_id") && !string.IsNullOrEmpty(conditions["oper_id"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@oper_id", conditions["oper_id"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@card_no", conditions["card_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@card_id", conditions["card_id"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("card_type") && !string.IsNullOrEmpty(conditions["card_type"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@card_type", conditions["card_type"].ToObject<string>().Trim() + "%"));
-            }
-            // Mobile is matched as a prefix, e.g. "138" matches every number starting with 138.
-            if (conditions.ContainsKey("mobile") && !string.IsNullOrEmpty(conditions["mobile"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@mobile", conditions["mobile"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + "%"));
-            }
-
-            return parameters;
         }
 
         /// <summary>
@@ -281,27 +185,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员-PLUS业绩明细(详细)表查询列显示设置
     /// </summary>
-    public class RptVipPlusSaleItemDetailGridColumnCtrl : BaseGridColumnCtrl
+    public partial class RptVipPlusSaleItemDetailGridColumnCtrl : BaseGridColumnCtrl
     {
         /// <summary>
         /// Null when the parameterless constructor is used, and then the added columns carry a null
         /// flag.
         /// </summary>
         string gridFlag;
-
-        /// <summary>
-        /// 构造方法
-        /// </summary>
-        public RptVipPlusSaleItemDetailGridColumnCtrl()
-        {}
-
-        /// <summary>
-        /// 构造方法
-        /// </summary>
-        public RptVipPlusSaleItemDetailGridColumnCtrl(string gridFlag)
-        {
-            this.gridFlag = gridFlag;
-        }
 
         /// <summary>
         /// 处理表格列权限

@@ -11,10 +11,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// This is the per-card, per-receipt detail report for sales whose spec_flag is 'VPS'.
     /// </summary>
-    public class RptVipPlusSaleVipDetailAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptVipPlusSaleVipDetailDTO>
+    public partial class RptVipPlusSaleVipDetailAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptVipPlusSaleVipDetailDTO>
     {
-        //增加区域会员设置
-        private EVMETOR.ESHOP5.Domain.Vip.Contract.IVipSettingService _sysVipSet;
 
         public RptVipPlusSaleVipDetailAppService()
             : base()
@@ -336,12 +334,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // These names must match the outer SELECT aliases, since the totals are taken over the
-            // grouped rows.
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money";
-        }
         /// <summary>
         /// time is the comparison moment used when the end date is today or later.
         /// </summary>
@@ -465,12 +457,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
            
             return result;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            // The sort names the outer sale_money column, giving the largest receipt totals first.
-            return "sale_money desc";
         }
 
     }

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.PublicComponent.Dtos;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -14,15 +13,8 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class RptVipPortraitAnalysisAppService : BaseAppService
+    public partial class RptVipPortraitAnalysisAppService : BaseAppService
     {
-        private IOperGrantService _grantSrv;
-        protected IOperGrantService GrantSrv { get { return _grantSrv; } }
-
-        public RptVipPortraitAnalysisAppService()
-        {
-            _grantSrv = new OperGrantService();
-        }
 
         protected virtual List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
@@ -149,43 +141,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             return false;
-        }
-
-        /// <summary>
-        /// 限定查询时间范围
-        /// </summary>
-        public virtual int QueryDayRange { get { return SysSettingSrv.ReportQueryDayRange(); } }
-
-        /// <summary>
-        /// 查询
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <returns></returns>
-        public virtual RptVipPortraitAnalysisDTO Query(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType,
-            bool isAreaLogin, string currentAreaNo, DateTime? time, ref string error)
-        {
-            var dto = new RptVipPortraitAnalysisDTO();
-            //分别处理
-            try
-            {
-                var _error = string.Empty;
-                dto.Base = QueryByBase(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time, ref _error);//基本信息
-                // Messages from the three parts are appended with a trailing ", ". The same _error
-                // variable is reused and overwritten by each call.
-                if (_error != null && _error != string.Empty) error += _error + ", ";
-                dto.Sale = QueryBySale(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time, ref _error);//常购品
-                if (_error != null && _error != string.Empty) error += _error + ", ";
-                dto.Acc = QueryByAcc(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time, ref _error);//账户信息
-                if (_error != null && _error != string.Empty) error += _error + ", ";
-            }
-            catch (Exception ex)
-            {
-                // Any exception from any part discards everything already loaded. It also replaces
-                // the collected messages with the exception text.
-                dto = null;
-                error = ex.Message;
-            }
-            return dto;
         }
 
         public RptVipPortraitAnalysisBaseDTO QueryByBase(Dictionary<string, JToken> conditions, string CurrentOperId, string CurrentBranchNo, string CurrentBranchTradeType, bool IsAreaLogin, string CurrentAreaNo, DateTime? time, ref string error)

@@ -139,7 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// <summary>
         /// 上次购物日
         /// </summary>
-        [Newtonsoft.Json.JsonConverter(typeof(Common.EvmetorDateTimeConverter))]
+        [Newtonsoft.Json.JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDateTimeConverter))]
         public DateTime? last_sale_date
         {
             get;

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using Evmetor.Common.Attributes;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

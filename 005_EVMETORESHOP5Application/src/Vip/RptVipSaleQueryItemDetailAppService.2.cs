@@ -12,16 +12,11 @@ using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class RptVipSaleQueryItemDetailAppService : BaseReportAppService<RptVipSaleQueryItemDetailDTO>
+    public partial class RptVipSaleQueryItemDetailAppService : BaseReportAppService<RptVipSaleQueryItemDetailDTO>
     {
         //会员系统参数服务接口
 
         IVipSettingService _sysVipSet;
-
-        public RptVipSaleQueryItemDetailAppService()
-        {
-            _sysVipSet = new VipSettingService();
-        }
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -285,11 +280,6 @@ FROM    t_rm_saleflow a
             return finallySql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qnty) AS sale_qnty,SUM(sale_money) AS sale_money";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> pars = new List<SqlParameter>();
@@ -395,9 +385,5 @@ FROM    t_rm_saleflow a
             return pars;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "sale_money desc";
-        }
     }
 }

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class RptVipSaleQueryItemDetailDTO : Core.BaseReportDTO
+    public partial class RptVipSaleQueryItemDetailDTO : Core.BaseReportDTO
     {
         /// <summary>
         /// 门店编码
@@ -90,10 +90,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// 零售价
         /// </summary>
         public decimal? sale_price { get; set; }
-        /// <summary>
-        /// 数量
-        /// </summary>
-        public decimal? sale_qnty { get; set; }
         /// <summary>
         ///销售金额
         /// </summary>

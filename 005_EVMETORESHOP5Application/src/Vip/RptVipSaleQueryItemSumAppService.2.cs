@@ -15,7 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员分商品汇总报表查询服务类
     /// </summary>
-    public class RptVipSaleQueryItemSumAppService : BaseReportAppService<RptVipSaleQueryItemSumDTO>
+    public partial class RptVipSaleQueryItemSumAppService : BaseReportAppService<RptVipSaleQueryItemSumDTO>
     {
         /// <summary>
         /// 会员设置
@@ -287,15 +287,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
-        /// 获取汇总行查询脚本SUM字段查询语句部分
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money";
-        }
-
-        /// <summary>
         /// 获取参数
         /// </summary>
         /// <param name="conditions"></param>
@@ -427,23 +418,4 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
     }
 
-    /// <summary>
-    /// 会员分商品汇总报表实体类
-    /// </summary>
-    public class RptVipSaleQueryItemSumDTO : BaseReportDTO
-    {
-        public string item_no { get; set; }
-
-        public string item_name { get; set; }
-
-        public decimal? sale_qty { get; set; }
-
-        public decimal? sale_money { get; set; }
-
-        public string item_size { get; set; }
-
-        public string unit_no { get; set; }
-
-        public string branch_name { get; set; }
-    }
 }

@@ -14,14 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// Item summary report: member sales totalled per item, with an optional money range.
     /// </summary>
-    public class RptVipSaleQueryItemSumAppService : BaseReportAppService<RptVipSaleQueryItemSumDTO>
+    public partial class RptVipSaleQueryItemSumAppService : BaseReportAppService<RptVipSaleQueryItemSumDTO>
     {
-        private IVipSettingService _sysVipSet;
-
-        public RptVipSaleQueryItemSumAppService()
-        {
-            _sysVipSet = new VipSettingService();
-        }
 
         /// <summary>
         /// Totals quantity and money over the filtered rows; the names must match the DTO's
@@ -31,102 +25,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money";
         }
-        /// <summary>
-        /// Builds the SQL parameters; blank or absent conditions add nothing.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> param = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? begindate = conditions["beginDate"].ToObject<DateTime?>();
-                var _beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (begindate.HasValue)
-                {
-                    _beginDate = begindate.Value;
-                }
-                param.Add(new SqlParameter("@beginDate", _beginDate));
-            }
-            if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? enddate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime _endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (enddate.HasValue)
-                {
-                    // When the end date reaches today and a time is given, that time is the upper
-                    // bound instead of the end of the day.
-                    if (DateTime.Compare(enddate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        _endDate = time.Value;
-                    }
-                    else
-                    {
-                        // Adds 23:59:59 so the whole final day is included, e.g. 5 May becomes 5
-                        // May 23:59:59.
-                        _endDate = enddate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                param.Add(new SqlParameter("@endDate", _endDate));
-            }
-            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Text filters get a trailing % so they match by prefix.
-                param.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("vipbranch_no") && !String.IsNullOrEmpty(conditions["vipbranch_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@vipbranch_no", conditions["vipbranch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("oper_id") && !String.IsNullOrEmpty(conditions["oper_id"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@oper_id", conditions["oper_id"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sale_man") && !String.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("card_no") && !String.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@card_no", conditions["card_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("card_id") && !String.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@card_id", conditions["card_id"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("card_type") && !String.IsNullOrEmpty(conditions["card_type"].ToObject<string>().Trim()))
-            {
-                param.Add(new SqlParameter("@card_type", conditions["card_type"].ToObject<string>().Trim() + "%"));
-            }
-            // A value of exactly "0" is treated as no lower bound; "0.00" is not caught and
-            // becomes a real bound of zero.
-            if (conditions.ContainsKey("min_money") && !String.IsNullOrEmpty(conditions["min_money"].ToObject<string>().Trim()) && conditions["min_money"].ToObject<string>().Trim() != "0")
-            {
-                // ToObject<decimal>() throws if the text is not a number.
-                param.Add(new SqlParameter("@min_money", conditions["min_money"].ToObject<decimal>()));
-            }
-            // As with the minimum, "0" means no upper bound.
-            if (conditions.ContainsKey("max_money") && !String.IsNullOrEmpty(conditions["max_money"].ToObject<string>().Trim()) && conditions["max_money"].ToObject<string>().Trim() != "0")
-            {
-                param.Add(new SqlParameter("@max_money", conditions["max_money"].ToObject<decimal>()));
-            }
-            return param;
-        }
 
-        protected override string GetDefaultSort()
-        {
-            return "sale_money desc";
-        }
     }
 }

@@ -10,15 +10,8 @@ using EVMETOR.ESHOP5.Domain.Vip.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class RptVipSaleQueryVipDetailAppService : BaseReportAppService<RptVipSaleQueryVipDetailDTO>
+    public partial class RptVipSaleQueryVipDetailAppService : BaseReportAppService<RptVipSaleQueryVipDetailDTO>
     {
-        IVipSettingService _sysVipSet;
-
-        public RptVipSaleQueryVipDetailAppService()
-        {
-            _sysVipSet = new VipSettingService();
-            
-        }
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -282,11 +275,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return resSql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> res = new List<SqlParameter>();
@@ -384,21 +372,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
     }
 
-    public class RptVipSaleQueryVipDetailDTO : ESHOP5.Application.Core.BaseReportDTO
+    public partial class RptVipSaleQueryVipDetailDTO : ESHOP5.Application.Core.BaseReportDTO
     {
-        public string card_no { get; set; }
-        public string vip_name { get; set; }
-        public string flow_no { get; set; }       
         [Newtonsoft.Json.JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDateTimeConverter))]
         public DateTime? oper_date { get; set; }
 
-        public decimal? sale_qty { get; set; }
-        public decimal? sale_money { get; set; }
-
-        public string type_name { get; set; }
-        public string card_id { get; set; }
-
-        public string branch_name { get; set; }
-        
     }
 }

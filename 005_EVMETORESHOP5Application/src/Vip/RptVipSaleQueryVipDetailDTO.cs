@@ -2,20 +2,17 @@ using Newtonsoft.Json;
 using System;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using Evmetor.Common.Attributes;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
     /// <summary>
     /// One member receipt row; like the history row but with a branch name.
     /// </summary>
-    public class RptVipSaleQueryVipDetailDTO : BaseReportDTO
+    public partial class RptVipSaleQueryVipDetailDTO : BaseReportDTO
     {
         public string card_no { get; set; }
         public string vip_name { get; set; }
         public string flow_no { get; set; }
-        [JsonConverter(typeof(EvmetorDateTimeConverter))]
-        public DateTime? oper_date { get; set; }
         public decimal? sale_qty { get; set; }
         public decimal? sale_money { get; set; }
         public string type_name { get; set; }

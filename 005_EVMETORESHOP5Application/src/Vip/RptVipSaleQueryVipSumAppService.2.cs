@@ -16,9 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员消费汇总查询/列表
     /// </summary>
-    public class RptVipSaleQueryVipSumAppService : BaseReportAppService<RptVipSaleQueryVipSumDTO>
+    public partial class RptVipSaleQueryVipSumAppService : BaseReportAppService<RptVipSaleQueryVipSumDTO>
     {
-        private IVipSettingService _sysVipSet;
         public RptVipSaleQueryVipSumAppService()
         {
             _sysVipSet = new VipSettingService();//会员赠送规则service
@@ -277,14 +276,6 @@ SELECT card_type ,
         }
         #endregion
         #region GetSumSqlString
-        /// <summary>
-        /// Aggregates the outer select's sale_money column, so renaming it there requires the same
-        /// change here.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_money) AS sale_money";
-        }
         #endregion
         #region GetParams
         /// <summary>

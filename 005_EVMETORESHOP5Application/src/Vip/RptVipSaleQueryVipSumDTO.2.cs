@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员消费汇总
     /// </summary>
-    public class RptVipSaleQueryVipSumDTO : BaseReportDTO
+    public partial class RptVipSaleQueryVipSumDTO : BaseReportDTO
     {
         #region 列属性
         /// <summary>
@@ -26,10 +26,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// 卡种名称
         /// </summary>
         public string type_name { get; set; }
-        /// <summary>
-        /// 销售额
-        /// </summary>
-        public decimal? sale_money { get; set; }
         /// <summary>
         /// 会员生日
         /// </summary>

@@ -14,13 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员销售排行(按门店)
     /// </summary>
-    public class RptVipSaleRankBranchAppService : BaseReportAppService<RptVipSaleRankBranchDTO>
+    public partial class RptVipSaleRankBranchAppService : BaseReportAppService<RptVipSaleRankBranchDTO>
     {
-        private IVipSettingService _sysVipSet;
-        public RptVipSaleRankBranchAppService()
-        {
-            _sysVipSet = new VipSettingService();//会员赠送规则service
-        }
         #region GetSqlString
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -201,13 +196,6 @@ GROUP BY a.branch_no,d.card_type";
         }
         #endregion
         #region GetSumSqlString
-        /// <summary>
-        /// Names must match the sale_qty and sale_money columns of the select list.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money";
-        }
         #endregion
         #region GetParams
         /// <summary>
@@ -282,11 +270,6 @@ GROUP BY a.branch_no,d.card_type";
         }
         #endregion
         #region 默认排序
-        protected override string GetDefaultSort()
-        {
-            // Lowest sale_money first, then card_type descending.
-            return "sale_money asc,card_type desc";
-        }
         #endregion
     }
 }

@@ -10,11 +10,9 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class RptVipSaleRankBrandAppService : BaseReportAppService<RptVipSaleRankBrandDTO>
+    public partial class RptVipSaleRankBrandAppService : BaseReportAppService<RptVipSaleRankBrandDTO>
     {
         #region 属性和服务
-
-        private IVipSettingService _sysVipSet;
 
         #endregion
 
@@ -206,11 +204,6 @@ GROUP BY b.item_brand,d.card_type";
             return sqlstr;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             var sqlParams = new List<SqlParameter>();
@@ -272,16 +265,11 @@ GROUP BY b.item_brand,d.card_type";
             return sqlParams;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "sale_money asc,card_type desc";
-        }
         #endregion
     }
 
-    public class RptVipSaleRankBrandDTO : BaseReportDTO
+    public partial class RptVipSaleRankBrandDTO : BaseReportDTO
     {
-        public string type_name { get; set; }
         /// <summary>
         /// 会员品牌排行类型编号
         /// </summary>

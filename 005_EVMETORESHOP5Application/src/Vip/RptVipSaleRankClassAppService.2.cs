@@ -10,11 +10,9 @@ using System.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class RptVipSaleRankClassAppService : BaseReportAppService<RptVipSaleRankClassDTO>
+    public partial class RptVipSaleRankClassAppService : BaseReportAppService<RptVipSaleRankClassDTO>
     {
         #region 属性和服务
-
-        private IVipSettingService _sysVipSet;
 
         #endregion
 
@@ -206,11 +204,6 @@ GROUP BY b.item_clsno,d.card_type";
             return sqlstr;
         }
 
-        protected override string GetSumSqlString()
-        {
-            return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money";
-        }
-
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             var sqlParams = new List<SqlParameter>();
@@ -272,18 +265,11 @@ GROUP BY b.item_clsno,d.card_type";
             return sqlParams;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "sale_money asc,card_type desc";
-        }
         #endregion
     }
 
-    public class RptVipSaleRankClassDTO : BaseReportDTO
+    public partial class RptVipSaleRankClassDTO : BaseReportDTO
     {
-        public string type_name { get; set; }
-        public string item_clsno { get; set; }
-        public string item_clsname { get; set; }
         /// <summary>
         /// 销售数量
         /// </summary>

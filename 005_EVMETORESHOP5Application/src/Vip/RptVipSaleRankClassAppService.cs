@@ -13,14 +13,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 会员类别销售排行 Application/service
     /// </summary>
-    public class RptVipSaleRankClassAppService : BaseReportAppService<RptVipSaleRankClassDTO>
+    public partial class RptVipSaleRankClassAppService : BaseReportAppService<RptVipSaleRankClassDTO>
     {
         private IVipSettingService _sysVipSet;
-        public RptVipSaleRankClassAppService()
-            : base()
-        {
-            _sysVipSet = new VipSettingService();
-        }
 
         /// <summary>
         /// Summed columns must keep these aliases, because the DTO reads back sale_qty and
@@ -31,85 +26,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return "SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money";
         }
 
-        /// <summary>
-        /// Each condition adds a parameter only when its key is present and its trimmed text is
-        /// non-empty, so a blank field adds no filter at all.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var lstParam = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? fromDate = conditions["beginDate"].ToObject<DateTime?>();
-                // If the text does not parse to a date, 1900-01-01 is used, which leaves the range
-                // open at the start.
-                var fromDateParam = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (fromDate.HasValue)
-                {
-                    fromDateParam = fromDate.Value;
-                }
-                lstParam.Add(new SqlParameter("@beginDate", fromDateParam));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? toDate = conditions["endDate"].ToObject<DateTime?>();
-                // If the text does not parse to a date, 9999-01-01 is used, which leaves the range
-                // open at the end.
-                var toDateParam = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (toDate.HasValue)
-                {
-                    //当查询结束日期>=当前日期时,改为指定查询日期。避免当前日期时区作为查询范围。
-                    //查询结束时间只能取到时间戳为查询开始时间为止。
-                    if (DateTime.Compare(toDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        toDateParam = (DateTime)time;
-                    }
-                    else
-                    {
-                        // A past end date is widened to the last second of that day, so 2015-03-10
-                        // becomes 2015-03-10 23:59:59.
-                        toDateParam = toDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                lstParam.Add(new SqlParameter("@endDate", toDateParam));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                lstParam.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim()+"%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // A category prefix also matches its subcategories, so "01" matches 0101 and 0102.
-                lstParam.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                lstParam.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            #region VIP卡条件
-
-            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
-            {
-                lstParam.Add(new SqlParameter("@card_no", conditions["card_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
-            {
-                lstParam.Add(new SqlParameter("@card_id", conditions["card_id"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("card_type") && !string.IsNullOrEmpty(conditions["card_type"].ToObject<string>().Trim()))
-            {
-                lstParam.Add(new SqlParameter("@card_type", conditions["card_type"].ToObject<string>().Trim() + "%"));
-            }
-            #endregion
-
-            return lstParam;
-        }
-
         protected override string GetDefaultSort()
         {
             // Rows come back smallest sale_money first; card_type is only a tie-breaker.
@@ -117,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
     }
 
-    public class RptVipSaleRankClassDTO : BaseReportDTO
+    public partial class RptVipSaleRankClassDTO : BaseReportDTO
     {
         public string type_name { get; set; }
 
@@ -125,8 +41,5 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         public string item_clsname { get; set; }
 
-        public decimal? sale_qty { get; set; }
-
-        public decimal? sale_money { get; set; }
     }
 }

@@ -14,9 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 储值卡消耗明细表app
     /// </summary>
-    public class RptVipTendSumQueryGetAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptVipTendSumQueryGetDTO>
+    public partial class RptVipTendSumQueryGetAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptVipTendSumQueryGetDTO>
     {
-        private IVipSettingService _sysVipSet;
         public RptVipTendSumQueryGetAppService()
         {
             _sysVipSet = new EVMETOR.ESHOP5.Domain.Vip.Implement.VipSettingService();

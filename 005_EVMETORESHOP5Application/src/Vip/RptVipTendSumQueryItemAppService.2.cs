@@ -14,9 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 储值卡消耗明细表签约项目APP
     /// </summary>
-    public class RptVipTendSumQueryItemAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptVipTendSumQueryItemDTO>
+    public partial class RptVipTendSumQueryItemAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptVipTendSumQueryItemDTO>
     {
-        private IVipSettingService _sysVipSet;
         public RptVipTendSumQueryItemAppService()
         {
             _sysVipSet = new EVMETOR.ESHOP5.Domain.Vip.Implement.VipSettingService();

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 储值卡导购签约统计表app
     /// </summary>
-    public class RptVipTendSumQuerySalemanAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptVipTendSumQuerySalemanDTO>
+    public partial class RptVipTendSumQuerySalemanAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptVipTendSumQuerySalemanDTO>
     {
         /// <summary>
         /// Builds signing totals per store and guide, with commission.
@@ -97,69 +97,7 @@ group by a.branch_no,d.branch_name,f.sale_man_id,isnull(c.sale_name,''),c.return
             string strWhere = string.Format(sql, whereStr);
             return strWhere;
         }
-        protected override string GetSumSqlString()
-        {
-            return "SUM(num1) AS num1,SUM(tc) AS tc";
-        }
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions,DateTime? time)
-        {
-            List<SqlParameter> sqlParams = new List<SqlParameter>();
-            //若查询开始日期存在,查询大于开始日期
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime tmptendate = new DateTime(1900,1,1,0,0,0);
-                if (beginDate != null)
-                {
-                    tmptendate = beginDate.Value;
-                }
-                sqlParams.Add(new SqlParameter("@beginDate", tmptendate));
-            }
-            //若查询结束日期存在,查询少于结束日期
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime tmptendate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate != null)
-                {
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                        tmptendate = time.Value;
-                    else
-                        tmptendate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                }
 
-                sqlParams.Add(new SqlParameter("@endDate", tmptendate));
-            }
-            //若门店存在,按门店查询
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            //若导购存在,按导购编码查询
-            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
-            }
-            // @tc is added only when tc is sent and not blank, yet the SQL always uses it. Callers
-            // must send "0" to fall back to each guide's own rate. A non-numeric value fails the
-            // DECIMAL conversion.
-            if (conditions.ContainsKey("tc") && !string.IsNullOrEmpty(conditions["tc"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@tc", conditions["tc"].ToObject<string>().Trim()));
-            }
-            //若按导购查询,传入导购编码
-            if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
-            {
-                // Without sale_id the parameter is "", which matches only guides with an empty id.
-                sqlParams.Add(new SqlParameter("@sale_id", conditions.ContainsKey("sale_id") ? Convert.ToString(conditions["sale_id"]) : ""));
-            }
-            return sqlParams;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no desc";
-        }
     }
 
     public class RptVipTendSumQuerySalemanDTO : EVMETOR.ESHOP5.Application.Core.BaseReportDTO

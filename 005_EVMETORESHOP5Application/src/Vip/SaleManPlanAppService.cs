@@ -14,9 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Maintains each salesperson's targets (the _n and _o variants of each figure) and their
     /// commission settings.
     /// </summary>
-    public class SaleManPlanAppService : BaseInfoAppService<SaleManPlanDTO, SaleManPlanDetailDTO, t_vip_saleman_plan>
+    public partial class SaleManPlanAppService : BaseInfoAppService<SaleManPlanDTO, SaleManPlanDetailDTO, t_vip_saleman_plan>
     {
-        private ISysSettingService _sysSetSrv;
         private IOperGrantService _operGrant;
         public SaleManPlanAppService()
         {

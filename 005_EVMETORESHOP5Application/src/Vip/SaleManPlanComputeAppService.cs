@@ -2,7 +2,6 @@ using System;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Enum;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;

@@ -14,69 +14,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
 {
     public partial class VBAppService: BaseDataAppService<VBMasterDTO, t_vip_birthday_plan_master>
     {
-        private ISheetNoService _sheetNoSrv;
-        private VBValidator _vbValidator;
 
         public VBAppService()
         {
             _sheetNoSrv = new Domain.Common.Implement.SheetNoService();
             _vbValidator = new VBValidator();
-        }
-
-        /// <summary>
-        /// 转义为VBMasterDTO（单据号，操作员和确认员转展示字段），
-        /// 不处理查询分店时使用的BranchNoList
-        /// </summary>
-        /// <returns></returns>
-        protected VBMasterDTO GetMasterDto(t_vip_birthday_plan_master master)
-        {
-            var dto = new VBMasterDTO()
-            {
-                PlanNo = master.plan_no,
-                PlanName = master.plan_name,
-                PlanMemo = master.plan_memo,
-                BeginDate = master.begin_date,
-                EndDate = master.end_date,
-                Weeks = master.weeks,
-                VipType = master.vip_type,
-
-                // OperDate为datetime类型
-                OperDate = master.oper_date,
-                OperMan = master.oper_man,
-                ConfirmDate = master.confirm_date,
-                ConfirmMan = master.confirm_man,
-                StopDate = master.stop_date,
-                StopMan = master.stop_man,
-                PlanType = master.plan_type,
-                DayType = master.day_type,
-                DiscountValue = master.discount_value,
-                MaxNum = master.max_num
-            };
-            // An id that is blank leaves the name null. An id that is set but not found in
-            // t_sys_operator gives an empty name. Each id that is set costs one Find, so a plan
-            // can need up to four lookups.
-            if (!String.IsNullOrWhiteSpace(dto.OperMan))
-            {
-                var oper = Repository.t_sys_operator.Find(dto.OperMan);
-                dto.OperManName = oper == null ? String.Empty : oper.oper_name;
-            }
-            if (!String.IsNullOrWhiteSpace(dto.ConfirmMan))
-            {
-                var confirm = Repository.t_sys_operator.Find(dto.ConfirmMan);
-                dto.ConfirmManName = confirm == null ? String.Empty : confirm.oper_name;
-            }
-            if (!String.IsNullOrWhiteSpace(dto.StopMan))
-            {
-                var stop = Repository.t_sys_operator.Find(dto.StopMan);
-                dto.StopManName = stop == null ? String.Empty : stop.oper_name;
-            }
-            // An unknown vip_type gives an empty VipTypeName; a blank one leaves it null.
-            if (!String.IsNullOrWhiteSpace(dto.VipType))
-            {
-                var vipType = Repository.t_rm_vip_type.Find(dto.VipType);
-                dto.VipTypeName = vipType == null ? String.Empty : vipType.type_name;
-            }
-            return dto;
         }
 
         protected List<VBDetailDTO> GetDetailDto(IQueryable<t_vip_birthday_plan_detail> details)
@@ -88,12 +30,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 PlanNo = u.plan_no,
                 PlanType = u.plan_type,
             }).ToList();
-        }
-
-        public List<VBDetailDTO> GetFooterDTO(List<VBDetailDTO> details)
-        {
-            // Always returns an empty list; detail lists have no footer row.
-            return new List<VBDetailDTO>();
         }
 
         public List<string> QueryBranchList(string planNo)
@@ -190,42 +126,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }).ToList();
         }
 
-        /// <summary>
-        /// Every row of a new plan carries the plan_no from CreateNewMaster, so details and
-        /// branches can be saved before the master. Each Save runs inside the transaction Insert
-        /// opened, so the three writes commit together with that transaction. An exception here is
-        /// turned into err and a false return instead of reaching Insert's catch.
-        /// </summary>
-        protected virtual bool SaveNewEntity(t_vip_birthday_plan_master master, List<t_vip_birthday_plan_detail> details, List<t_vip_birthday_plan_branch> branches,
-            string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                // Attention: 不要改变此顺序
-                if (details != null && details.Count > 0)
-                {
-                    Repository.Add(details);
-                    Repository.Save();
-                }
-
-                if (branches != null && branches.Count > 0)
-                {
-                    Repository.Add(branches);
-                    Repository.Save();
-                }
-
-                Repository.Add(master);
-                Repository.Save();
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                err = ex.Message;
-                return false;
-            }
-        }
-
         protected t_vip_birthday_plan_master CreateNewMaster(VBMasterDTO dto, string operId, string branchNo)
         {
             var master = new t_vip_birthday_plan_master()
@@ -288,32 +188,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        protected t_vip_birthday_plan_master CreateUpdateEntity(VBMasterDTO dto, string operId, string branchNo)
-        {
-            var master = new t_vip_birthday_plan_master
-            {
-                plan_no = dto.PlanNo,
-                plan_name = dto.PlanName,
-                plan_memo = dto.PlanMemo,
-                begin_date = dto.BeginDate,
-                end_date = dto.EndDate,
-                weeks = dto.Weeks,
-                oper_man = operId,
-                oper_date = DateTime.Now,
-                vip_type = dto.VipType,
-                plan_type = dto.PlanType,
-                discount_value = dto.DiscountValue,
-                max_num = dto.MaxNum,
-                confirm_man = dto.ConfirmMan,
-                confirm_date = dto.ConfirmDate,
-                stop_man = dto.StopMan,
-                stop_date = dto.StopDate,
-                day_type = dto.DayType
-            };
-
-            return master;
-        }
-
         /// <summary>
         /// Edits replace everything: all stored detail and branch rows for the plan are removed and
         /// the lists built from the DTO are added. An empty list therefore leaves the plan with no
@@ -346,177 +220,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             Repository.Save();
 
             return true;
-        }
-
-        public bool Delete(List<string> planNoList, string operId, string operName,
-            string branchNo, string branchName, ref string error)
-        {
-            if (planNoList == null)
-                throw new ArgumentNullException("planNoList");
-
-            try
-            {
-                using (var trans = Repository.Database.BeginTransaction())
-                {
-                    Delete(planNoList);
-
-                    trans.Commit();
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.ToString();
-                return false;
-            }
-        }
-
-        public bool Delete(List<string> planNoList)
-        {
-            // Masters are removed through stub entities that carry only the key, without loading
-            // them. Branches and details are loaded and removed. One Save writes all three.
-            var masters = planNoList.Select(planNo=> new t_vip_birthday_plan_master{ plan_no=planNo }).ToList();
-            Repository.Remove(masters);
-
-            var branches = Repository.t_vip_birthday_plan_branch.Where(planNo => planNoList.Contains(planNo.plan_no)).ToList();
-            Repository.Remove(branches);
-
-            var details = Repository.t_vip_birthday_plan_detail.Where(u => planNoList.Contains(u.plan_no)).ToList();
-            Repository.Remove(details);
-
-            Repository.Save();
-            return true;
-        }
-
-        public bool StopSheet(List<string> planNoList, string operId, string operName,
-            string branchNo, string branchName, ref string error)
-        {
-            if (planNoList == null)
-                throw new ArgumentNullException("planNoList");
-
-            try
-            {
-                using (var trans = Repository.Database.BeginTransaction())
-                {
-                    StopSheet(planNoList, operId);
-                    trans.Commit();
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.ToString();
-                return false;
-            }
-        }
-
-        public void StopSheet(List<string> planNoList, string operId)
-        {
-            // Plan numbers that match no row are skipped without error. The current approve_flag
-            // is not checked, so any matching plan is marked stopped.
-            var masters = Repository.t_vip_birthday_plan_master.Where(u => planNoList.Contains(u.plan_no)).ToList();
-
-            // Every plan in one call gets the same stop timestamp.
-            var stopDate = DateTime.Now;
-            masters.ForEach(u =>
-            {
-                u.stop_date = stopDate;
-                u.stop_man = operId;
-                u.approve_flag = ApprovalStatus.Stopped;
-            });
-            Repository.Update(masters);
-            Repository.Save();
-        }
-
-        public bool ApproveSheet(List<string> planNoList, string operId, string operName,
-            string branchNo, string branchName, ref string error)
-        {
-            if (planNoList == null)
-                throw new ArgumentNullException("planNoList");
-
-            try
-            {
-                using (var trans = Repository.Database.BeginTransaction())
-                {
-                    ApproveSheet(planNoList, operId);
-                    trans.Commit();
-                }
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.ToString();
-                return false;
-            }
-        }
-
-        public void ApproveSheet(List<string> planNoList, string operId)
-        {
-            // The current approve_flag is not checked, so approving again overwrites confirm_date
-            // and confirm_man.
-            var masters = Repository.t_vip_birthday_plan_master.Where(u => planNoList.Contains(u.plan_no)).ToList();
-
-            // Every plan in one call shares a single confirm timestamp.
-            var confirmDate = DateTime.Now;
-            masters.ForEach(u =>
-            {
-                u.confirm_date = confirmDate;
-                u.confirm_man = operId;
-                u.approve_flag = ApprovalStatus.Approved;
-            });
-            Repository.Update(masters);
-            Repository.Save();
-        }
-
-        protected t_vip_birthday_plan_detail CreateDetail(string planNo, VBDetailDTO dto)
-        {
-            return new t_vip_birthday_plan_detail()
-            {
-                plan_no = planNo,
-                plan_type = dto.PlanType,
-                code_no = dto.CodeNo,
-            };
-        }
-
-        private List<t_vip_birthday_plan_branch> CreateBranches(VBMasterDTO masterDto, string planNo)
-        {
-            var branches = new List<t_vip_birthday_plan_branch>();
-            // BranchNoList must not be null. Duplicate branch numbers produce duplicate branch
-            // rows.
-            branches.AddRange(masterDto.BranchNoList.Select(
-                u => new t_vip_birthday_plan_branch
-                {
-                    plan_no = planNo,
-                    branch_no = u.BranchNo
-                }));
-            return branches;
-        }
-
-        protected override t_vip_birthday_plan_master CreateEntity(VBMasterDTO dto)
-        {
-            var entity = new t_vip_birthday_plan_master();
-            entity.plan_no = dto.PlanNo;
-            entity.plan_name = dto.PlanName;
-            entity.plan_memo = dto.PlanMemo;
-            entity.begin_date = dto.BeginDate;
-            entity.end_date = dto.EndDate;
-            entity.weeks = dto.Weeks;
-            entity.vip_type = dto.VipType;
-            entity.oper_man = dto.OperMan;
-            // A missing OperDate is filled with the current time, so oper_date is never left null.
-            entity.oper_date = dto.OperDate == null ? DateTime.Now :
-                                    dto.OperDate.GetValueOrDefault();
-            entity.confirm_man = dto.ConfirmMan;
-            entity.confirm_date = dto.ConfirmDate;
-            entity.stop_man = dto.StopMan;
-            entity.stop_date = dto.StopDate;
-            entity.plan_type = dto.PlanType;
-            entity.discount_value = dto.DiscountValue;
-            entity.max_num = dto.MaxNum;
-            return entity;
         }
 
         public List<VBOrderDTO> GetOrders(List<Expression<Func<t_vip_birthday_plan_master, bool>>> wheres,

@@ -20,12 +20,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         private ISheetNoService _sheetNoSrv;
         private VBValidator _vbValidator;
 
-        public VBAppService()
-        {
-            this._sheetNoSrv = new SheetNoService();
-            this._vbValidator = new VBValidator();
-        }
-
         #region GetMasterDTO 单据头转换
 
         protected VBMasterDTO GetMasterDto(t_vip_birthday_plan_master master)
@@ -98,19 +92,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         #region CreateEntityDTO
 
-        protected override IQueryable<VBMasterDTO> CreateEntityDTO(IQueryable<t_vip_birthday_plan_master> entities, string query)
-        {
-            return null;
-        }
-
         #endregion
 
         #region CreateDefaultOrderByExpression
-
-        protected override Expression<Func<VBMasterDTO, object>> CreateDefaultOrderByExpression()
-        {
-            return null;
-        }
 
         #endregion
 
@@ -153,29 +137,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         #endregion
 
         #region CreateNewMaster
-
-        protected t_vip_birthday_plan_master CreateNewMaster(VBMasterDTO dto, string operId, string branchNo)
-        {
-            var v = new t_vip_birthday_plan_master
-            {
-                plan_no = _sheetNoSrv.GetSheetNo("VB", branchNo),
-                plan_name = dto.PlanName,
-                plan_memo = dto.PlanMemo,
-                begin_date = dto.BeginDate,
-                end_date = dto.EndDate,
-                weeks = dto.Weeks,
-                oper_man = operId,
-                oper_date = DateTime.Now,
-                vip_type = dto.VipType,
-
-                plan_type = dto.PlanType,
-                discount_value = dto.DiscountValue,
-                max_num = dto.MaxNum,
-                day_type=dto.DayType
-            };
-
-            return v;
-        }
 
         #endregion
 
@@ -436,72 +397,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         #region GetOrders 单据头解析
 
-        /// <summary>
-        /// pageIndex must be 0 or more and pageSize greater than 0. Null for either is passed
-        /// through to the repository. Paging is done first, ordered by oper_date descending. The
-        /// optional orderBy then sorts only the rows of that page, not the whole result.
-        /// </summary>
-        public List<VBOrderDTO> GetOrders(List<Expression<Func<t_vip_birthday_plan_master, bool>>> wheres,
-           int? pageIndex, int? pageSize, Expression<Func<VBOrderDTO, object>> orderBy, bool asc, out int total)
-        {
-            if (pageIndex != null && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(EVMETOR.ESHOP5.Common.Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize != null && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(EVMETOR.ESHOP5.Common.Message.ArgOutOfRange, ">0"));
-
-            //结果
-            var list = new List<VBOrderDTO>();
-
-            var entities = base.Repository.Query<t_vip_birthday_plan_master, DateTime?>(wheres, it => it.oper_date, false, pageIndex, pageSize, out total);
-
-            //将Entity转换为DTO
-            IQueryable<VBOrderDTO> orders = this.GetOrderDTO(entities);
-
-            //添加排序
-            if (orderBy != null)
-            {
-                orders = asc ? orders.OrderBy(orderBy) : orders.OrderByDescending(orderBy);
-            }
-
-            var tmp = orders.ToList();
-            if (tmp.Count > 0)
-            {
-                list.AddRange(tmp);
-            }
-            return list;
-
-        }
-
         #endregion
 
         #region GetDetails 单据明细解析
-
-        //获取生日计划明细
-        public List<VBDetailDTO> GetDetails(string planNo, string branchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            if (string.IsNullOrEmpty(planNo))
-                throw new ArgumentNullException("planNo");
-
-            if (pageIndex != null && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(EVMETOR.ESHOP5.Common.Message.ArgOutOfRange, ">=0"));
-
-            if (pageSize != null && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(EVMETOR.ESHOP5.Common.Message.ArgOutOfRange, ">0"));
-
-            //结果
-            var list = new List<VBDetailDTO>();
-
-            var entities = this.GetInnerDetails(planNo, pageIndex, pageSize, out total);
-
-            var innerList = GetDetailDTO(entities);
-            if (innerList != null && innerList.Any())
-            {
-                list.AddRange(innerList);
-            }
-
-            return list;
-        }
 
         #endregion
     }

@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.WCFEntity;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
@@ -11,8 +10,6 @@ using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.Vip;
-using EVMETOR.ESHOP5.Infrastructure.EFRepository;
-using EVMETOR.ESHOP5.PublicComponent.ExceptionEX;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -23,8 +20,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 {
     public partial class VSAppService : BaseDataAppService<VSMasterDTO, t_rm_vip_speprice_master>
     {
-        private ISheetNoService _sheetNoSrv;
-        private VBValidator _vbValidator;
 
         public VSAppService()
             : base()
@@ -35,54 +30,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         #region 会员专柜-保存报头
         #region 数据Enttity与DTO转换
-        protected VSMasterDTO GetMasterDto(t_rm_vip_speprice_master master)
-        {
-            VSMasterDTO dto = new VSMasterDTO
-            {
-                SheetNo = master.sheet_no,
-                SheetMemo = master.sheet_memo,
-                BeginDate = master.begin_date,
-                EndDate = master.end_date,
-                VipType = master.vip_type,
-                OperDate = master.oper_date,
-                OperMan = master.oper_man,
-                ConfirmDate = master.confirm_date,
-                ConfirmMan = master.confirm_man,
-                StopDate = master.stop_date,
-                StopMan = master.stop_man,
-                total_limit_qty = master.total_limit_qty,
-                vip_limit_qty = master.vip_limit_qty,
-                day_limit_qty = master.day_limit_qty
-            };
-
-            // Each name is looked up only when its code is present. A code with no matching record
-            // gives an empty name instead of null.
-            if (!string.IsNullOrWhiteSpace(dto.OperMan))
-            {
-                var oper = Repository.t_sys_operator.Find(dto.OperMan);
-                dto.OperManName = oper == null ? string.Empty : oper.oper_name;
-            }
-
-            if (!string.IsNullOrWhiteSpace(dto.ConfirmMan))
-            {
-                var oper = Repository.t_sys_operator.Find(dto.ConfirmMan);
-                dto.ConfirmManName = oper == null ? string.Empty : oper.oper_name;
-            }
-
-            if (!string.IsNullOrWhiteSpace(dto.StopMan))
-            {
-                var oper = Repository.t_sys_operator.Find(dto.StopMan);
-                dto.StopManName = oper == null ? string.Empty : oper.oper_name;
-            }
-
-            if (!string.IsNullOrWhiteSpace(dto.VipType))
-            {
-                var type = Repository.t_rm_vip_type.Find(dto.VipType);
-                dto.VipTypeName = type == null ? string.Empty : type.type_name;
-            }
-
-            return dto;
-        }
 
         protected List<VSDetailDTO> GetDetailDto(IQueryable<t_rm_vip_speprice_detail> details)
         {
@@ -234,55 +181,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         }
 
-        protected virtual bool SaveNewEntity(t_rm_vip_speprice_master master, List<t_rm_vip_speprice_detail> details, List<t_rm_vip_speprice_branch> branches, string operId, string branchNo, ref string err)
-        {
-            try
-            {
-                // Items and stores are written before the master. Each Save runs inside the
-                // transaction opened by Insert, and it is committed only after AfterInsert.
-                if (details != null && details.Count > 0)
-                {
-                    Repository.Add<t_rm_vip_speprice_detail>(details);
-                    Repository.Save();
-                }
-
-                if (branches != null && branches.Count > 0)
-                {
-                    Repository.Add<t_rm_vip_speprice_branch>(branches);
-                    Repository.Save();
-                }
-
-                Repository.Add<t_rm_vip_speprice_master>(master);
-                Repository.Save();
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                err = ex.Message;
-                return false;
-            }
-        }
-
-        protected t_rm_vip_speprice_master CreateNewMaster(VSMasterDTO dto, string operId, string branchNo)
-        {
-            // The sheet number is built by the sheet-number service from the "VS" prefix and the
-            // creating store. Confirm, stop and approve fields are left unset on a new sheet.
-            return new t_rm_vip_speprice_master
-            {
-                sheet_no = _sheetNoSrv.GetSheetNo("VS", branchNo),//编服务获取单号，
-                sheet_memo = dto.SheetMemo,
-                begin_date = dto.BeginDate,
-                end_date = dto.EndDate,
-                oper_man = operId,
-                oper_date = DateTime.Now,
-                vip_type = dto.VipType,
-                day_limit_qty = dto.day_limit_qty,
-                total_limit_qty = dto.total_limit_qty,
-                vip_limit_qty = dto.vip_limit_qty,
-                mode_type = dto.model_type,
-            };
-        }
         #endregion
 
         #region 修改
@@ -355,28 +253,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
 
-        protected t_rm_vip_speprice_master CreateUpdateEntity(VSMasterDTO dto, string operId, string branchNo)
-        {
-            return new t_rm_vip_speprice_master
-            {
-                sheet_no = dto.SheetNo,
-                sheet_memo = dto.SheetMemo,
-                begin_date = dto.BeginDate,
-                end_date = dto.EndDate,
-                oper_man = operId,
-                oper_date = DateTime.Now,
-                vip_type = dto.VipType,
-                confirm_man = dto.ConfirmMan,
-                confirm_date = dto.ConfirmDate,
-                stop_man = dto.StopMan,
-                stop_date = dto.StopDate,
-                mode_type = dto.model_type,
-                day_limit_qty = dto.day_limit_qty,
-                total_limit_qty = dto.total_limit_qty,
-                vip_limit_qty = dto.vip_limit_qty,
-            };
-        }
-
         protected bool SaveUpdate(t_rm_vip_speprice_master master, List<t_rm_vip_speprice_branch> branches, List<t_rm_vip_speprice_detail> details, string operId, string branchNo, ref string err)
         {
             // Every stored line for the sheet is deleted and the posted list is inserted in its
@@ -403,118 +279,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return true;
         }
         #endregion
-
-        /// <summary>
-        /// 删除专柜价格单【报头 ，报体 】
-        /// </summary>
-        /// <param name="planNoList"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        /// <param name="error"></param>
-        /// <returns></returns>
-        public bool Delete(List<string> planNoList, string operId, string operName, string branchNo, string branchName, ref string error)
-        {
-            if (planNoList == null)
-            {
-                throw new ArgumentNullException("planNoList");
-            }
-
-            try
-            {
-                using (var trans = Repository.Database.BeginTransaction())
-                {
-                    Delete(planNoList);
-                    trans.Commit();
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                // Unlike Insert and Modify, the error text here is ex.ToString(), including the
-                // stack trace.
-                error = ex.ToString();
-                return false;
-            }
-        }
-
-        public bool Delete(List<string> planNoList)
-        {
-            #region 创建Master实体
-            // Masters are removed through key-only instances holding just sheet_no, without
-            // loading them first. Stores and items are loaded and removed, and one Save writes all
-            // three.
-            var masts = planNoList.Select(planNo => new t_rm_vip_speprice_master { sheet_no = planNo }).ToList();
-            Repository.Remove<t_rm_vip_speprice_master>(masts);
-            #endregion
-
-            #region
-            var branches = Repository.t_rm_vip_speprice_branch.Where(planNo => planNoList.Contains(planNo.sheet_no)).ToList();
-            Repository.Remove<t_rm_vip_speprice_branch>(branches);
-
-            #endregion
-            #region 创建Detail实体
-            var details = Repository.t_rm_vip_speprice_detail.Where(u => planNoList.Contains(u.sheet_no)).ToList();
-            Repository.Remove<t_rm_vip_speprice_detail>(details);
-            #endregion
-
-            Repository.Save();
-            return true;
-        }
-
-        /// <summary>
-        /// 终止专柜价格单
-        /// </summary>
-        /// <param name="planNoList"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        /// <param name="error"></param>
-        /// <returns></returns>
-        public bool StopSheet(List<string> planNoList, string operId, string operName, string branchNo, string branchName, ref string error)
-        {
-            if (planNoList == null)
-            {
-                throw new ArgumentNullException("planNoList");
-            }
-
-            try
-            {
-                using (var trans = Repository.Database.BeginTransaction())
-                {
-                    StopSheet(planNoList, operId);
-                    trans.Commit();
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.ToString();
-                return false;
-            }
-        }
-
-        public void StopSheet(List<string> planNoList, string operId)
-        {
-            // Sheet numbers that match no master are skipped without error. The current approval
-            // state is not checked, so any listed sheet is marked as stopped.
-            var masters = Repository.t_rm_vip_speprice_master.Where(u => planNoList.Contains(u.sheet_no)).ToList();
-
-            // One timestamp is shared by every sheet stopped in the same call.
-            var stopDate = DateTime.Now;
-
-            masters.ForEach(u =>
-            {
-                u.stop_date = stopDate;
-                u.stop_man = operId;
-                u.approve_flag = ApprovalStatus.Stoped; //已终止
-            });
-
-            Repository.Update(masters);
-            Repository.Save();
-        }
 
         /// <summary>
         /// 批准专柜价格单
@@ -549,81 +313,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        public void ApproveSheet(List<string> planNoList, string operId)
-        {
-            // As with stopping, missing sheet numbers are skipped. The current state is not
-            // checked, so a stopped sheet listed here gets the confirmed flag again.
-            var masters = Repository.t_rm_vip_speprice_master.Where(u => planNoList.Contains(u.sheet_no)).ToList();
-
-            // All sheets approved in one call get the same confirm time.
-            var confirmDate = DateTime.Now;
-
-            masters.ForEach(u =>
-            {
-                u.confirm_date = confirmDate;
-                u.confirm_man = operId;
-                u.approve_flag = ApprovalStatus.Confirm;
-            });
-
-            Repository.Update(masters);
-            Repository.Save();
-        }
         #endregion
 
         #region 创建报体
-        protected t_rm_vip_speprice_detail CreateDetail(string planNo, VSDetailDTO dto)
-        {
-            // The sale price and member quantity are copied from the DTO line as given.
-            return new t_rm_vip_speprice_detail
-            {
-                sheet_no = planNo,
-                item_no = dto.ItemNo,
-                sale_price = dto.SalePrice,
-                vip_sheet_qty = dto.VipQty
-            };
-        }
-
-        /// <summary>
-        /// 根据报头获取部门集合
-        /// </summary>
-        /// <param name="masterDto"></param>
-        /// <param name="planNo"></param>
-        /// <returns></returns>
-        private List<t_rm_vip_speprice_branch> CreateBranches(VSMasterDTO masterDto, string planNo)
-        {
-            List<t_rm_vip_speprice_branch> branchs = new List<t_rm_vip_speprice_branch>();
-
-            //new在下面的部门
-            branchs.AddRange(masterDto.BranchNoList.Select(u => new t_rm_vip_speprice_branch
-            {
-                sheet_no = planNo,
-                branch_no = u.BranchNo
-            }));
-
-            return branchs;
-        }
 
         #endregion
 
         #region --- 以下方法暂未修改 -------
         #region 报头新增，修改，删除
-        protected override t_rm_vip_speprice_master CreateEntity(VSMasterDTO dto)
-        {
-            return new t_rm_vip_speprice_master
-            {
-                sheet_no = dto.SheetNo,
-                sheet_memo = dto.SheetMemo,
-                begin_date = dto.BeginDate,
-                end_date = dto.EndDate,
-                vip_type = dto.VipType,
-                oper_man = dto.OperMan,
-                oper_date = dto.OperDate == null ? DateTime.Now : dto.OperDate.GetValueOrDefault(),
-                confirm_man = dto.ConfirmMan,
-                confirm_date = dto.ConfirmDate,
-                stop_man = dto.StopMan,
-                stop_date = dto.StopDate
-            };
-        }
         #endregion
 
         #region 获取报头
@@ -743,27 +440,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         #endregion
 
         #region 保存专柜价格
-        /// <summary>
-        /// 保存专柜价格流水
-        /// </summary>
-        /// <param name="sales"></param>
-        public void SaveSpeSaleFlow(List<SpcPriceSaleFlowDTO> sales)
-        {
-            // Each sale becomes one saleflow row, and a single Save writes them all. A null list
-            // throws.
-            var speSales = sales.Select(d => new t_rm_vip_speprice_saleflow
-            {
-                sheet_no = d.sheet_no,
-                card_id = d.card_id,
-                item_no = d.item_no,
-                sale_date = d.saleDate,
-                flow_no = d.flow_no,
-                qty = d.qty
-            }).ToList();
-
-            Repository.Add<t_rm_vip_speprice_saleflow>(speSales);
-            Repository.Save();
-        }
         #endregion
         #endregion
 

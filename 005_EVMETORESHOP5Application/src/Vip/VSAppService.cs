@@ -18,12 +18,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         private ISheetNoService _sheetNoSrv;
         private VBValidator _vbValidator;
 
-        public VSAppService()
-        {
-            _sheetNoSrv = new SheetNoService();
-            _vbValidator = new VBValidator();
-        }
-
         /// <summary>
         /// Builds the view DTO from a stored master. Each operator and member-type name is looked
         /// up only when its code is non-blank, and a code that no longer matches a row gives an
@@ -71,14 +65,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 dto.VipTypeName = vip_type == null ? String.Empty : vip_type.type_name;
             }
             return dto;
-        }
-
-        /// <summary>
-        /// Always returns an empty list, whatever details are passed in.
-        /// </summary>
-        public List<VSDetailDTO> GetFooterDTO(List<VSDetailDTO> details)
-        {
-            return new List<VSDetailDTO>();
         }
 
         /// <summary>
@@ -277,28 +263,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
 
 
-        public bool ApproveSheet(List<string> planNoList, string operId, string operName, string branchNo, string branchName, ref string error)
-        {
-            if (planNoList == null)
-            {
-                throw new ArgumentNullException("planNoList");
-            }
-            try
-            {
-                using (var transaction = Repository.Database.BeginTransaction())
-                {
-                    ApproveSheet(planNoList, operId);
-                    transaction.Commit();
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.ToString();
-                return false;
-            }
-        }
-
         /// <summary>
         /// Marks each matched sheet as confirmed (已确认) with one shared confirm time. The current
         /// flag is not checked, so stopped or already confirmed sheets are approved again.
@@ -367,79 +331,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
-        /// 根据条件查询VIP特价单单头
-        /// </summary>
-        /// <param name="wheres"></param>
-        /// <param name="pageIndex"></param>
-        /// <param name="pageSize"></param>
-        /// <param name="orderBy"></param>
-        /// <param name="asc"></param>
-        /// <param name="total"></param>
-        /// <returns></returns>
-        public List<VSOrderDTO> GetOrders(List<Expression<Func<t_rm_vip_speprice_master, bool>>> wheres, int? pageIndex, int? pageSize, Expression<Func<VSOrderDTO, object>> orderBy, bool asc, out int total)
-        {
-            #region 参数验证
-            // A null pageIndex or pageSize passes these checks and is handed to the repository
-            // query as is.
-            if (pageIndex.HasValue && pageIndex < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-            if (pageSize.HasValue && pageSize <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            } 
-            #endregion
-
-            List<VSOrderDTO> result = new List<VSOrderDTO>();
-            // Paging is done on the database in descending oper_date order. The caller's orderBy
-            // then only re-sorts rows within the page already fetched, not across all sheets.
-            var master_entities = Repository.Query<t_rm_vip_speprice_master, DateTime?>(wheres, e => e.oper_date, false, pageIndex, pageSize, out total);
-            var master_dtos = GetOrderDTO(master_entities);
-            if (orderBy != null)
-            {
-                master_dtos = asc ? master_dtos.OrderBy(orderBy) : master_dtos.OrderByDescending(orderBy);
-            }
-            var orders = master_dtos.ToList();
-            if (orders.Count > 0)
-                result.AddRange(orders);
-            return result;
-        }
-        /// <summary>
-        /// 根据单号查询明细信息
-        /// </summary>
-        /// <param name="planNo"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="pageIndex"></param>
-        /// <param name="pageSize"></param>
-        /// <param name="total"></param>
-        /// <returns></returns>
-        public List<VSDetailDTO> GetDetails(string planNo, string branchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            if (String.IsNullOrEmpty(planNo))
-                throw new ArgumentNullException("planNo");
-            #region 参数验证
-            if (pageIndex.HasValue && pageIndex < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-            if (pageSize.HasValue && pageSize <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            } 
-            #endregion
-
-            List<VSDetailDTO> result = new List<VSDetailDTO>();
-            // total comes from the paged query, so it counts all details of the sheet. branchNo is
-            // not used.
-            var details = GetInnerDetails(planNo, pageIndex, pageSize, out total);
-            var details_dto = GetDetailDTO(details);
-            if (details_dto != null && details_dto.Any())
-                result.AddRange(details_dto);
-            return result;
-        }
-
-        /// <summary>
         /// Throws if sales is null. Every row is added and saved in one Save, with no duplicate
         /// check on flow_no.
         /// </summary>
@@ -459,22 +350,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
 
-        /// <summary>
-        /// Reads at most one payment-info row only to see whether the database answers. Any
-        /// exception means false.
-        /// </summary>
-        public bool TestConnectionBD_NEW()
-        {
-            try
-            {
-                Repository.t_bd_payment_info.FirstOrDefault();
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
     }
 
     public class VSMasterDTO : Core.BaseEntityDTO

@@ -17,32 +17,10 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Common;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class VipBdMarketingAppService : BaseInfoAppService<VipBdMarketingDTO, VipBdMarketingDetailDTO, t_vip_bd_plan_master>
+    public partial class VipBdMarketingAppService : BaseInfoAppService<VipBdMarketingDTO, VipBdMarketingDetailDTO, t_vip_bd_plan_master>
     {
-        protected ISysSettingService _sysSetSrv;
-        private IOperGrantService _operGrant;
-
-        protected ISheetNoService _sheetNoSrv;
-
-        public VipBdMarketingAppService()
-        {
-            this._sysSetSrv = new SysSettingService();
-            this._operGrant = new OperGrantService();
-            this._sheetNoSrv = new SheetNoService();
-        }
 
         #region 实现重写的方法
-        protected override void BeforeInsert(t_vip_bd_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-            entity.oper_man = operId;
-            entity.oper_date = DateTime.Now;
-        }
-
-        protected override void BeforeModify(t_vip_bd_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-        }
 
         protected override System.Linq.Expressions.Expression<Func<VipBdMarketingDTO, object>> CreateDefaultOrderByExpression()
         {
@@ -257,20 +235,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        protected virtual bool ValidateBeforeApprove(t_vip_bd_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // Only a plan whose flag is empty, null or "0" can be approved. "1" means approved and
-            // "2" means stopped. A plan_no with no row gives a null entity here, and the resulting
-            // exception is reported through the caller's catch.
-            if (!String.IsNullOrEmpty(entity.approve_flag) && entity.approve_flag != "0")
-            {
-                message = "单据状态不符合审核条件，请检查！";
-                return false;
-            }
-
-            return true;
-        }
-
         /// <summary>
         /// 终止方法
         /// </summary>
@@ -309,58 +273,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        protected virtual bool ValidateBeforeStop(t_vip_bd_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // Stopping is allowed only from the approved state "1". Unapproved or already stopped
-            // plans are refused.
-            if (entity.approve_flag != "1")
-            {
-                message = "单据状态不符合终止条件，请检查！";
-                return false;
-            }
-
-            return true;
-        }
-
-        /// <summary>
-        /// 构建一个新的主实体
-        /// </summary>
-        public virtual t_vip_bd_plan_master CreateNewMaster(VipBdMarketingDetailDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) { return null; }
-            // end_date is moved to 23:59:59 of its day so the plan covers the whole last day, e.g.
-            // an end at 14:00 becomes 23:59:59 of that date. dto.end_date must have a value, or
-            // Value throws and the caller's catch returns the message as error.
-            t_vip_bd_plan_master entity = new t_vip_bd_plan_master
-            {
-                plan_no = _sheetNoSrv.GetSheetNo("BD", branchNo),
-                plan_name = dto.plan_name,
-                plan_memo = dto.plan_memo,
-                approve_flag = "0",
-                begin_date = dto.begin_date,
-                end_date = DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59"),
-                oper_man = operId,
-                oper_date = DateTime.Now,
-                vip_type = dto.vip_type,
-                chk_amt = dto.chk_amt,
-                chk_acc = dto.chk_acc,
-                chk_cert = dto.chk_cert,
-                send_acc = dto.send_acc,
-                send_amt = dto.send_amt
-            };
-            return entity;
-        }
-
-        protected override void DealReturnDTOAfterInsert(VipBdMarketingDetailDTO dto, t_vip_bd_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.DealReturnDTOAfterInsert(dto, entity, operId, operName, branchNo, branchName);
-            // The plan number is created on the server, and this is how the caller learns it.
-            dto.plan_no = entity.plan_no;
-            dto.oper_man = operId;
-            dto.oper_man_name = operName;
-            dto.oper_date = entity.oper_date;
-        }
-
         /// <summary>
         /// 修改状态下构建响应实体对象
         /// </summary>
@@ -390,48 +302,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return entity;
         }
 
-        /// <summary>
-        /// 审核方法中构建的实体对象实例，用于更改审核标记等信息
-        /// </summary>
-        public virtual t_vip_bd_plan_master CreateApproveMaster(t_vip_bd_plan_master master, string operId)
-        {
-            if (master == null) { return null; }
-            // master is the row loaded in ApproveSheet, so changing it in place and updating it
-            // records who approved the plan and when.
-            master.approve_flag = "1";
-            master.confirm_man = operId;
-            master.confirm_date = DateTime.Now;
-            return master;
-        }
-
-        /// <summary>
-        /// 终止方法中构建的实体对象实例，用于更改终止标记等信息
-        /// </summary>
-        public virtual t_vip_bd_plan_master CreateStopMaster(t_vip_bd_plan_master master, string operId)
-        {
-            if (master == null) { return null; }
-            // "2" is the stopped state, and stop_man and stop_date record who stopped the plan and
-            // when.
-            master.approve_flag = "2";
-            master.stop_man = operId;
-            master.stop_date = DateTime.Now;
-            return master;
-        }
-
-        /// <summary>
-        /// 构建细表对象数据
-        /// </summary>
-        public virtual t_vip_bd_plan_cert CreateDetails(VipBdMarketingCertDTO detailDto, string plan_no)
-        {
-            if (detailDto == null) { return null; }
-            t_vip_bd_plan_cert entity = new t_vip_bd_plan_cert
-            {
-                plan_no = plan_no,
-                cert_code = detailDto.cert_code,
-                send_num=detailDto.send_num
-            };
-            return entity;
-        }
         #endregion
 
         #region 虚方法
@@ -571,95 +441,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         #endregion
 
         #region 导出业务中使用的方法
-        public virtual bool Export(List<System.Linq.Expressions.Expression<Func<VipBdMarketingDTO, bool>>> exps, List<ExcelColumn> columns, Dictionary<string, JToken> conditions, System.Linq.Expressions.Expression<Func<VipBdMarketingDTO, object>> orderBy, bool? asc, ref string filePath, ref string error)
-        {
-            try
-            {
-                int total = 0;
-                // Null page values make LoadData return every matching row. total is 0 when
-                // nothing matches, and then no file is written.
-                var dataList = LoadData(exps, null, null, orderBy, asc, out total);//这里分页的两个参数为空，则查询所有满足条件的数据
-
-                if (total == 0)
-                {
-                    error = "没有数据导出！";
-                    return false;
-                }
-
-                //处理一下数据显示
-                HandleExportDatas(dataList);
-
-                Dictionary<string, ExcelColumnFormatter> formatDic = new Dictionary<string, ExcelColumnFormatter>();
-                //如果导出的字段包含的下拉框、日期等类型的数据格式问题，可在此处理
-                Dictionary<string, string> styles = CreateExcelColumnStyleDic();
-
-                //导出的字段是经过筛选的字典数据，需要按照指定顺序生成列
-                var orderedColumns = columns.OrderBy(e => e.orderIndex).ToList();
-
-                filePath = createExcel(dataList, orderedColumns, formatDic, styles, conditions);//调用虚方法生成Excel
-
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return false;
-            }
-        }
-
-        /// <summary>
-        /// 处理导出字段中需要转换显示的字段数据
-        /// </summary>
-        protected virtual void HandleExportDatas(List<VipBdMarketingDTO> lst)
-        {
-            foreach (var item in lst)
-            {
-                // Any flag other than "0", including the stopped value "2", is shown as approved.
-                // The text replaces the code in the DTO, so the list must not be reused afterwards
-                // as data.
-                item.approve_flag = item.approve_flag == "0" ? "未审核": "已审核";
-                item.stop_flag = item.stop_flag == "0" ? "未终止" : "已终止";
-            }
-        }
-
-        /// <summary>
-        /// 为需要格式化的列创建格式化风格
-        /// </summary>
-        protected Dictionary<string, string> CreateExcelColumnStyleDic()
-        {
-            return new Dictionary<string, string>
-            {
-                {"date", SysSettingSrv.GetDateFormat()},
-                {"datetime", "yyyy-MM-dd HH:mm:ss"}
-            };
-        }
-
-        protected virtual string createExcel(List<VipBdMarketingDTO> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
-        {
-            // The .xls format holds at most 65,536 rows per sheet, so 65,535 rows or more go to
-            // .xlsx, e.g. 70,000 rows give an .xlsx file and 1,000 rows an .xls file.
-            bool is2007 = rows.Count() >= 65535;
-            // Without a reportName condition, the file name starts with "report".
-            var reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
-            string fileName = CreateFileName(reportName, is2007);
-            string serverFilePath = GetServerExportPath();
-            string excelFile = Path.Combine(serverFilePath, fileName);
-
-            // Columns are sorted again here so callers other than Export also get them in
-            // orderIndex order.
-            var orderedColumns = columns.OrderBy(e => e.orderIndex).ToList();
-
-            if (is2007)
-            {
-                ExcelHelper.GenerateExcelXLSX(rows, orderedColumns, formatters, styles, excelFile);
-            }
-            else
-            {
-                ExcelHelper.GenerateExcel(rows, orderedColumns, formatters, styles, excelFile, false);
-            }
-            string clientFilePath = GetClientExportFilePath(fileName);
-            return clientFilePath;
-        }
 
         private string CreateFileName(string reportName, bool is2007 = false)
         {
@@ -691,26 +472,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return filePath;
         }
 
-        private string GetServerExportPath()
-        {
-            // HttpContext.Current must be set, so this runs only inside a web request.
-            string pathName = System.Web.HttpContext.Current.Server.MapPath("~/ExportFiles");
-            if (!Directory.Exists(pathName))
-            {
-                // The IIS_IUSRS rule is set only when this call creates the folder. An existing
-                // folder keeps its own permissions.
-                DirectoryInfo dir_info = Directory.CreateDirectory(pathName);
-                System.Security.AccessControl.DirectorySecurity dir_security = new System.Security.AccessControl.DirectorySecurity();
-                var dir_rule = new System.Security.AccessControl.FileSystemAccessRule("IIS_IUSRS",
-                    System.Security.AccessControl.FileSystemRights.Modify,
-                    System.Security.AccessControl.InheritanceFlags.ContainerInherit,
-                    System.Security.AccessControl.PropagationFlags.InheritOnly,
-                    System.Security.AccessControl.AccessControlType.Allow);
-                dir_security.AddAccessRule(dir_rule);
-                dir_info.SetAccessControl(dir_security);
-            }
-            return pathName;
-        }
         #endregion
     }
 }

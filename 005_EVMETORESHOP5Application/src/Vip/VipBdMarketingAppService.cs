@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Application service for member marketing plans (plan numbers prefixed "BD"): builds master
     /// and certificate rows for create, edit, approve and stop, and exports plan lists to Excel.
     /// </summary>
-    public class VipBdMarketingAppService : BaseInfoAppService<VipBdMarketingDTO
+    public partial class VipBdMarketingAppService : BaseInfoAppService<VipBdMarketingDTO
                                                       , VipBdMarketingDetailDTO
                                                       , EVMETOR.ESHOP5.Entity.t_vip_bd_plan_master>
     {
@@ -78,18 +78,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string operId, string operName, string branchNo, string branchName)
         {
             base.BeforeModify(entity, operId, operName, branchNo, branchName);
-        }
-
-        /// <summary>
-        ///  构造默认排序的表达式目录树
-        /// </summary>
-        /// <returns></returns>
-        protected override Expression<Func<VipBdMarketingDTO, object>> CreateDefaultOrderByExpression()
-        {
-            // Default sort is by plan number, which keeps exports and list pages in a stable order
-            // when no sort is given.
-            Expression<Func<VipBdMarketingDTO, object>> exp = t => t.plan_no;
-            return exp;
         }
 
         protected virtual bool ValidateBeforeApprove(EVMETOR.ESHOP5.Entity.t_vip_bd_plan_master entity,
@@ -169,38 +157,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             dto.oper_date = entity.oper_date;
         }
 
-        /// <summary>
-        /// 根据Dto生成主单实体
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <returns></returns>
-        public virtual EVMETOR.ESHOP5.Entity.t_vip_bd_plan_master CreateUpdateMaster(VipBdMarketingDetailDTO dto)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            return new EVMETOR.ESHOP5.Entity.t_vip_bd_plan_master
-            {
-                plan_no = dto.plan_no,
-                plan_name = dto.plan_name,
-                plan_memo = dto.plan_memo,
-                begin_date = dto.begin_date,
-                end_date = DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59"),
-                vip_type = dto.vip_type,
-                chk_acc = dto.chk_acc,
-                chk_amt = dto.chk_amt,
-                chk_cert = dto.chk_cert,
-                send_amt = dto.send_amt,
-                send_acc = dto.send_acc,
-                approve_flag = "0",
-                oper_date = dto.oper_date,
-                oper_man = dto.oper_man
-            };
-
-        }
-
 
         /// <summary>
         /// 根据dto生成审核待修改的主单实体
@@ -263,20 +219,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return entity;
         }
 
-
-        /// <summary>
-        /// Returns an empty entity; the real mapping for create is done by CreateNewMaster.
-        /// </summary>
-        protected override EVMETOR.ESHOP5.Entity.t_vip_bd_plan_master CreateEntity(VipBdMarketingDetailDTO dto, string operId)
-        {
-            return new t_vip_bd_plan_master();
-        }
-
-        protected override t_vip_bd_plan_master CreateEntityForDelete(VipBdMarketingDTO dto)
-        {
-            // Only the key is set, which is enough to identify the row to delete.
-            return new EVMETOR.ESHOP5.Entity.t_vip_bd_plan_master { plan_no = dto.plan_no };
-        }
 
         /// <summary>
         ///  导出的方法
@@ -372,20 +314,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return clientPath;
         }
 
-        private string CreateFileName(string reportName, bool is2007 = false)
-        {
-            string fileName = string.Empty;
-            string extension = "xls";
-            if (is2007)
-            {
-                extension = "xlsx";
-            }
-            // A second-level timestamp keeps names distinct, but two exports of the same report in
-            // the same second share one file name.
-            fileName += string.Format("{0}_{1}.{2}", ToFileNamePart(reportName), DateTime.Now.ToString("yyyy-MM-dd_HHmmss"), extension);
-            return fileName;
-        }
-
         private static string ToFileNamePart(string name)
         {
             if (string.IsNullOrEmpty(name))
@@ -396,12 +324,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // Characters that are invalid in file names become '_', so a report name such as "a/b"
             // becomes "a_b".
             return new string(name.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
-        }
-
-        private string GetClientExportFilePath(string fileName)
-        {
-            // A path relative to the site root, which the client uses to download the file.
-            return ("ExportFiles/" + fileName);
         }
 
         private string GetServerExportPath()

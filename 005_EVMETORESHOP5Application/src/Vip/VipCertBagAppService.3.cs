@@ -14,44 +14,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Service for coupon bundles: each master row in t_vip_certbags_set owns detail lines in
     /// t_vip_certbags_set_detail that share its certbags_id, and every write touches both tables.
     /// </summary>
-    public class VipCertBagAppService : BaseInfoAppService<VipCertBagDTO, VipCertBagDetailDTO, t_vip_certbags_set>
+    public partial class VipCertBagAppService : BaseInfoAppService<VipCertBagDTO, VipCertBagDetailDTO, t_vip_certbags_set>
     {
 
         #region 参数
 
         protected ISysSettingService _sysSetSrv;//系统参数服务类
-        private IOperGrantService _operGrant;
         protected ISheetNoService _sheetNoSrv;//单号服务类
 
         #endregion
 
 
-        public VipCertBagAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-            _sheetNoSrv = new SheetNoService();
-        }
-        /// <summary>
-        /// Insert之前数据的处理:设置操作人与操作时间
-        /// </summary>
-        /// <param name="entity"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void BeforeInsert(EVMETOR.ESHOP5.Entity.t_vip_certbags_set entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-            entity.oper_id = operId;
-            entity.oper_date = DateTime.Now;
-        }
-
-
-        protected override void BeforeModify(t_vip_certbags_set entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-        }
 
         protected override IQueryable<VipCertBagDTO> CreateBaseEntityDTO(IQueryable<t_vip_certbags_set> entities)
         {
@@ -364,30 +337,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return entity;
         }
 
-        protected override void DealReturnDTOAfterInsert(VipCertBagDetailDTO dto, t_vip_certbags_set entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.DealReturnDTOAfterInsert(dto, entity, operId, operName, branchNo, branchName);
-        }
-
-        public virtual t_vip_certbags_set CreateUpdateMaster(VipCertBagDetailDTO dto)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            // No oper fields are stamped here; the values from the DTO are written back unchanged.
-            return new t_vip_certbags_set
-            {
-                certbags_id = dto.certbags_id,
-                certbags_name = dto.certbags_name,
-                memo = dto.memo,
-                status = dto.status,
-                certbags_price = dto.certbags_price,
-                oper_id = dto.oper_id,
-                oper_date = dto.oper_date
-            };
-        }
-
         /// <summary>
         /// Links the line to the bundle through certbage_id; a null DTO gives a null line.
         /// </summary>
@@ -406,29 +355,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return detail;
         }
         #region 删除修改基础方法
-        /// <summary>
-        /// 根据数据transfer对象组装entity（一般用于Add操作）
-        /// </summary>
-        /// <param name="dto">数据transfer对象</param>
-        /// <param name="operId">操作员工号</param>
-        /// <returns></returns>
-        protected override t_vip_certbags_set CreateEntity(VipCertBagDetailDTO dto, string operId)
-        {
-            // Insert in this class builds its master with CreateNewMaster instead, so this returns
-            // an empty entity.
-            t_vip_certbags_set entity = new t_vip_certbags_set();
 
-            return entity;
-        }
-
-        protected override t_vip_certbags_set CreateEntityForDelete(VipCertBagDTO dto)
-        {
-            var entity = new t_vip_certbags_set
-            {
-                certbags_id = dto.certbags_id
-            };
-            return entity;
-        }
         #endregion
 
         #region 校验

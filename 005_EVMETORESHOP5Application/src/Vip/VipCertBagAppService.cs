@@ -6,9 +6,6 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Data;
-using EVMETOR.ESHOP5.Infrastructure.Specifications;
-using EVMETOR.ESHOP5.Infrastructure.SpecificationsExpression;
-using EVMETOR.ESHOP5.Infrastructure.SpecificationsExpression.Specifications;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core.Dtos;
@@ -20,11 +17,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Maintains gift packages (t_vip_certbags_set) and the coupons each one includes
     /// (t_vip_certbags_set_detail).
     /// </summary>
-    public class VipCertBagAppService : BaseInfoAppService<VipCertBagDTO, VipCertBagDetailDTO, t_vip_certbags_set>
+    public partial class VipCertBagAppService : BaseInfoAppService<VipCertBagDTO, VipCertBagDetailDTO, t_vip_certbags_set>
     {
-        protected ISysSettingService _sysSetSrv;
         private IOperGrantService _operGrant;
-        protected ISheetNoService _sheetNoSrv;
         public VipCertBagAppService()
         {
             _sysSetSrv = new SysSettingService();
@@ -44,25 +39,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override void BeforeModify(t_vip_certbags_set entity, string operId, string operName, string branchNo, string branchName)
         {
             base.BeforeModify(entity, operId, operName, branchNo, branchName);
-        }
-        /// <summary>
-        /// Builds a new package row from the DTO. The operator and time come from the caller and
-        /// the clock, not from the DTO. A null DTO gives null.
-        /// </summary>
-        public virtual t_vip_certbags_set CreateNewMaster(VipCertBagDetailDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            var request = new t_vip_certbags_set
-            {
-                certbags_id = dto.certbags_id,
-                certbags_name = dto.certbags_name,
-                certbags_price = dto.certbags_price,
-                oper_id = operId,
-                memo = dto.memo,
-                status = dto.status,
-                oper_date = DateTime.Now
-            };
-            return request;
         }
         protected override void DealReturnDTOAfterInsert(VipCertBagDetailDTO dto, t_vip_certbags_set entity, string operId, string operName, string branchNo, string branchName)
         {
@@ -84,21 +60,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 certbags_price = dto.certbags_price,
                 oper_id = dto.oper_id,
                 oper_date = dto.oper_date
-            };
-            return request;
-        }
-        /// <summary>
-        /// Builds one coupon line and ties it to the package by the given code instead of any code
-        /// in the DTO.
-        /// </summary>
-        public virtual t_vip_certbags_set_detail CreateDetails(VipCertBagCodeDTO detailDto,string certbage_id)
-        {
-            if (detailDto == null) return null;
-            var request = new t_vip_certbags_set_detail
-            {
-                cert_code = detailDto.cert_code,
-                cert_num = detailDto.cert_num,
-                certbags_id = certbage_id,
             };
             return request;
         }

@@ -17,37 +17,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// brand or item) keyed by plan_no. approve_flag runs from "0" (entered) to "1" (approved) to
     /// "2" (stopped).
     /// </summary>
-    public class VipFenxiaoTichengAppService : BaseInfoAppService<VipFenxiaoTichengDTO, VipFenxiaoTichengDetailDTO, t_vip_fa_plan_master>
+    public partial class VipFenxiaoTichengAppService : BaseInfoAppService<VipFenxiaoTichengDTO, VipFenxiaoTichengDetailDTO, t_vip_fa_plan_master>
     {
         protected ISysSettingService _sysSetSrv; //参数设置
         private IOperGrantService _operGrant;//操作员权限领域对象
         protected ISheetNoService _sheetNoSrv; //单据服务
-        public VipFenxiaoTichengAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-            _sheetNoSrv = new SheetNoService();
-        }
-
-        protected override void BeforeInsert(t_vip_fa_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-            // Set after the base call so these values win over anything the base sets.
-            entity.oper_man = operId;
-            entity.oper_date = DateTime.Now;
-        }
-
-        protected override void BeforeModify(t_vip_fa_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-        }
-
-        protected override Expression<Func<VipFenxiaoTichengDTO, object>> CreateDefaultOrderByExpression()
-        {
-            // Default list order is by plan number.
-            Expression<Func<VipFenxiaoTichengDTO, object>> d = t => t.plan_no;
-            return d;
-        }
 
         public override VipFenxiaoTichengDetailDTO Insert(VipFenxiaoTichengDetailDTO data, string operId, string operName, string branchNo, string branchName, ref string error)
         {
@@ -269,52 +243,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        protected virtual bool ValidateBeforeStop(t_vip_fa_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // Only approved plans ("1") can be stopped. A null flag is rejected too.
-            if (entity.approve_flag != "1")     //当前不在已审核状态
-            {
-                message = "单据状态不符合终止条件，请检查！";
-                return false;
-            }
-            return true;
-        }
-
-        public virtual t_vip_fa_plan_master CreateNewMaster(VipFenxiaoTichengDetailDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) return null;
-            // end_date is moved to 23:59:59 of its day so the plan covers the whole last day; a
-            // chosen day at 10:00 becomes that day at 23:59:59. The value passes through a
-            // short-date string, so it follows the current culture. A null end_date or push_type
-            // throws. push_type is upper-cased to match the C/B/I switch in LoadCodeDetail.
-            var master = new t_vip_fa_plan_master()
-            {
-                plan_no = _sheetNoSrv.GetSheetNo("FA",branchNo),              
-                plan_name = dto.plan_name,  
-                plan_memo = dto.plan_memo,
-                approve_flag = "0",
-                begin_date = dto.begin_date,
-                end_date = DateTime.Parse(dto.end_date.Value.ToShortDateString()+" 23:59:59"),
-                oper_man = operId,
-                oper_date = DateTime.Now,
-                push_type = dto.push_type.ToUpper(),
-                push_way = dto.push_way,
-                vip_type = dto.vip_type,
-                deduct_rate1 = dto.deduct_rate1,             
-                deduct_rate2 = dto.deduct_rate2
-            };          
-            return master;
-        }
-
-        protected override void DealReturnDTOAfterInsert(VipFenxiaoTichengDetailDTO dto, t_vip_fa_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.DealReturnDTOAfterInsert(dto, entity, operId, operName, branchNo, branchName);
-            dto.plan_no = entity.plan_no;
-            dto.oper_man = operId;
-            dto.oper_man_name = operName;
-            dto.oper_date = entity.oper_date;
-        }
-
         public virtual t_vip_fa_plan_master CreateUpdateMaster(VipFenxiaoTichengDetailDTO dto)
         {
             if (dto == null) return null;
@@ -338,26 +266,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return master;
         }
 
-        public virtual t_vip_fa_plan_master CreateApproveMaster(t_vip_fa_plan_master master, string operId)
-        {
-            if (master == null) return null;
-            // Changes and returns the same instance passed in.
-            master.approve_flag = "1";  //设置审核标志
-            master.confirm_man = operId;
-            master.confirm_date = DateTime.Now;
-            return master;
-        }
-
-        public virtual t_vip_fa_plan_master CreateStopMaster(t_vip_fa_plan_master master, string operId)
-        {
-            if (master == null) return null;
-            // Changes and returns the same instance passed in.
-            master.approve_flag = "2";  //设置终止标志
-            master.stop_man = operId;
-            master.stop_date = DateTime.Now;
-            return master;
-        }
-
         public virtual t_vip_fa_plan_detail CreateDetails(VipFenxiaoTichengCodeDTO detailDto, string plan_no)
         {
             if (detailDto == null) return null;
@@ -370,26 +278,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return detail;
         }
        
-        protected override t_vip_fa_plan_master CreateEntity(VipFenxiaoTichengDetailDTO dto, string operId)
-        {
-            t_vip_fa_plan_master master = new t_vip_fa_plan_master();
-            return master;
-        }
-
-        /// <summary>
-        /// 创建用于删除的领域模型
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <returns></returns>
-        protected override t_vip_fa_plan_master CreateEntityForDelete(VipFenxiaoTichengDTO dto)
-        {
-            t_vip_fa_plan_master master = new t_vip_fa_plan_master()
-            {
-                plan_no = dto.plan_no
-            };
-            return master;
-        }
-
         protected override bool ValidateBeforeInsert(t_vip_fa_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
         {
             return base.ValidateBeforeInsert(entity, operId, operName, branchNo, branchName, ref message);

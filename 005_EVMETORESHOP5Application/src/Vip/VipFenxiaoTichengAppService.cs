@@ -17,11 +17,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 普通会员分销提成方案业务处理类 [appService]
     /// </summary>
-    public class VipFenxiaoTichengAppService : BaseInfoAppService<VipFenxiaoTichengDTO, VipFenxiaoTichengDetailDTO, t_vip_fa_plan_master>
+    public partial class VipFenxiaoTichengAppService : BaseInfoAppService<VipFenxiaoTichengDTO, VipFenxiaoTichengDetailDTO, t_vip_fa_plan_master>
     {
-        protected ISysSettingService _sysSetSrv;
-        private IOperGrantService _operGrant;
-        protected ISheetNoService _sheetNoSrv;
            public VipFenxiaoTichengAppService()
            {
                _sysSetSrv = new SysSettingService();
@@ -49,30 +46,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // Lists sort by plan number unless the caller gives another order.
             Expression<Func<VipFenxiaoTichengDTO, object>> expression = t => t.plan_no;
             return expression;
-        }
-
-        /// <summary>
-        /// 当单据满足审核条件时可重载的函数
-        /// 默认的条件为：单据未生成审核
-        /// 可根据各个单据不同业务逻辑重载
-        /// </summary>
-        /// <param name="entity">单据实体基本信息</param>
-        /// <param name="operId">当前操作员工号</param>
-        /// <param name="operName">当前操作员姓名</param>
-        /// <param name="branchNo">当前操作员所在门店号</param>
-        /// <param name="branchName">当前操作员所在门店名称</param>
-        /// <param name="message">错误消息返回</param>
-        /// <returns>true=满足条件，false=不满足条件</returns>
-        protected virtual bool ValidateBeforeApprove(t_vip_fa_plan_master entity, string operId, string operName, string branchNo, string branchName,
-            ref string message)
-        {
-            // An empty or null flag counts as not yet approved, the same as "0".
-            if (!string.IsNullOrEmpty(entity.approve_flag) && entity.approve_flag != "0")
-            {
-                message = "单据状态不符合审核条件，请检查！";
-                return false;
-            }
-            return true;
         }
 
         /// <summary>
@@ -146,36 +119,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
-        /// 根据DTO创建一个更新的实体
-        /// </summary>
-        /// <param name="dto">单据DTO</param>
-        /// <returns>单据实体基本信息</returns>
-        public virtual t_vip_fa_plan_master CreateUpdateMaster(VipFenxiaoTichengDetailDTO dto)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-            // approve_flag, confirm and stop fields are not set here, so a plain edit carries no
-            // approval or stop state from the DTO.
-            return new t_vip_fa_plan_master()
-            {
-                plan_no = dto.plan_no,
-                plan_name = dto.plan_name,
-                plan_memo = dto.plan_memo,
-                begin_date = dto.begin_date,
-                end_date = DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59"),
-                push_type = dto.push_type.ToUpper(),
-                push_way = dto.push_way,
-                vip_type = dto.vip_type,
-                oper_date = dto.oper_date,//日期不可改
-                oper_man = dto.oper_man,
-                deduct_rate2 = dto.deduct_rate2,
-                deduct_rate1 = dto.deduct_rate1
-            };
-        }
-
-        /// <summary>
         /// 根据操作员信息及现存实体创建一个新的审核实体
         /// </summary>
         /// <param name="master">现有实体</param>
@@ -211,26 +154,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             master.stop_man = operId;
             master.stop_date = DateTime.Now;
             return master;
-        }
-
-        /// <summary>
-        /// 创建一条详细实体用于新增
-        /// </summary>
-        /// <param name="detailDto">明细DTO</param>
-        /// <param name="plan_no">方案编号</param>
-        /// <returns>要新增或修改的实体</returns>
-        public virtual t_vip_fa_plan_detail CreateDetails(VipFenxiaoTichengCodeDTO detailDto, string plan_no)
-        {
-            if (detailDto == null)
-            {
-                return null;
-            }
-            return new t_vip_fa_plan_detail
-            {
-                plan_no = plan_no,
-                code_no = detailDto.code_no.Trim(),
-                push_amt = detailDto.push_amt
-            };
         }
 
         protected override t_vip_fa_plan_master CreateEntity(VipFenxiaoTichengDetailDTO dto ,string operId)

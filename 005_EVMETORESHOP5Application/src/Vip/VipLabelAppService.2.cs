@@ -22,10 +22,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// 会员标签Service
     /// </summary>
     
-    public class VipLabelAppService : BaseInfoAppService<VipLabelYDTO, VipLabelTDTO, t_bd_vip_tag>
+    public partial class VipLabelAppService : BaseInfoAppService<VipLabelYDTO, VipLabelTDTO, t_bd_vip_tag>
     {
-        private ISysSettingService _sysSetSrv;
-        private IOperGrantService _operGrant;
 
         /// <summary>
         /// Both services are created directly here, so each instance of this class gets its own.
@@ -34,38 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             this._sysSetSrv = new SysSettingService();
             this._operGrant = new OperGrantService();
-        }
-
-        /// <summary>
-        /// Operator and time always come from the caller and the server clock. Any operator fields
-        /// in the DTO are not read.
-        /// </summary>
-        protected override t_bd_vip_tag CreateEntity(VipLabelTDTO dto, string operId)
-        {
-            var entity = new t_bd_vip_tag
-             {
-                 tag_id = dto.tag_id,
-                 tag_name = dto.tag_name,
-                 memo = dto.memo,
-                oper_id = operId,
-                oper_date = DateTime.Now,
-             };
-            return entity;
-        }
-
-        /// <summary>
-        /// Built from the DTO only, with no operator fields. Delete removes this instance, not a
-        /// row loaded from the database.
-        /// </summary>
-        protected override t_bd_vip_tag CreateEntityForDelete(VipLabelYDTO dto)
-        {
-            var entity = new t_bd_vip_tag
-            {
-                tag_id = dto.tag_id,
-                tag_name = dto.tag_name,
-                memo = dto.memo,
-            };
-            return entity;
         }
 
         /// <summary>
@@ -87,11 +53,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 tag_name = e.tag_name,
                 memo = e.memo,
             });
-        }
-
-        protected override Expression<Func<VipLabelYDTO, Object>> CreateDefaultOrderByExpression()
-        {
-            return (t) => t.tag_id;
         }
 
         /// <summary>
@@ -137,74 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
 
 
-        /// <summary>
-        /// 导出前处理数据
-        /// </summary>
-        /// <param name="lst"></param>
-        protected virtual void HandleExportDatas(List<VipLabelYDTO> lst)
-        {
-        }
 
-        /// <summary>
-        /// 导出excel
-        /// </summary>
-        /// <param name="rows"></param>
-        /// <param name="columns"></param>
-        /// <param name="formatters"></param>
-        /// <param name="styles"></param>
-        /// <returns></returns>
-        protected virtual string createExcel(List<VipLabelYDTO> rows,
-List<ExcelColumn> columns,
-Dictionary<string, ExcelColumnFormatter> formatters,
-Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
-        {
-            // 65,535 or more rows go to .xlsx and fewer go to .xls. For example, 65,534 rows gives
-            // .xls and 65,535 gives .xlsx. The same flag picks the file extension.
-            var is2007 = rows.Count() >= 65535;
-            // Falls back to "report" when the key is absent.
-            var reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
-            var fileName = CreateFileName(reportName, is2007);
-            var serverExportPath = GetServerExportPath();
-            var filePath = Path.Combine(serverExportPath, fileName);
-            var cols = columns
-                .OrderBy(e => e.orderIndex)
-                .ToList();
-            if (is2007)
-            {
-                ExcelHelper.GenerateExcelXLSX(rows, cols, formatters, styles, filePath);
-            }
-            else
-            {
-                ExcelHelper.GenerateExcel(rows, cols, formatters, styles, filePath, false);
-            }
-
-            // Relative URL without "~". It points into the same ExportFiles folder that
-            // GetServerExportPath maps on disk.
-            var cilentFilePath = GetClientExportFilePath(fileName);
-
-            return cilentFilePath;
-        }
-
-
-        private string CreateFileName(string reportName, bool is2007 = false)
-        {
-            string fileName = string.Empty;
-            var ext = "xls";
-            if (is2007) ext = "xlsx";
-            // Invalid file name characters become '_', so "a/b" gives
-            // "a_b_<yyyy-MM-dd_HHmmss>.xls". A null name skips this and yields "_<timestamp>.xls".
-            if (!string.IsNullOrEmpty(reportName))
-            {
-                foreach (var c in Path.GetInvalidFileNameChars())
-                {
-                    reportName = reportName.Replace(c, '_');
-                }
-            }
-            // The time is kept only to the second, so two exports of the same report within one
-            // second get the same file name.
-            fileName += (string.Format("{0}_{1}.", reportName, DateTime.Now.ToString("yyyy-MM-dd_HHmmss")) + ext);
-            return fileName;
-        }
         /// <summary>
         /// EXCEL路径 客户端调用参数 不带~
         /// </summary>

@@ -18,16 +18,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// Application service for member tags. Tags are keyed and sorted by tag_id, and the service
     /// records the operator and the time on create and on modify.
     /// </summary>
-    public class VipLabelAppService : BaseInfoAppService<VipLabelYDTO, VipLabelTDTO, t_bd_vip_tag>
+    public partial class VipLabelAppService : BaseInfoAppService<VipLabelYDTO, VipLabelTDTO, t_bd_vip_tag>
     {
         private ISysSettingService _sysSetSrv;
         private IOperGrantService _operGrant;
 
-        public VipLabelAppService()
-        {
-            this._sysSetSrv = new SysSettingService();
-            this._operGrant = new OperGrantService();
-        }
         /// <summary>
         /// Stamps the operator and the current time on every new tag.
         /// </summary>
@@ -58,51 +53,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return entity;
         }
 
-        protected override void BeforeModify(t_bd_vip_tag entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-            entity.oper_date = DateTime.Now;
-            entity.oper_id = operId;
-        }
-
         protected override Expression<Func<VipLabelYDTO, object>> CreateDefaultOrderByExpression()
         {
             Expression<Func<VipLabelYDTO, object>> exp = t => t.tag_id;
             return exp;
-        }
-
-        /// <summary>
-        /// Works the same way as the plan export: an empty result gives a message, and any
-        /// exception is reported through error. No style formats are passed, so the export helper's
-        /// defaults apply.
-        /// </summary>
-        public virtual bool Export(List<Expression<Func<VipLabelYDTO, bool>>> exps, List<ExcelColumn> columns, Dictionary<string, JToken> conditions, Expression<Func<VipLabelYDTO, object>> orderBy, bool? asc, ref string filePath, ref string error)
-        {
-            try
-            {
-                int count = -1;
-                var lst = this.LoadData(exps, null, null, orderBy, asc, out count);
-                if (count == 0)
-                {
-                    error = "没有数据导出！";
-                    return false;
-                }
-
-                //handle display data for exports
-                this.HandleExportDatas(lst);
-
-                var formatters = new Dictionary<string, ExcelColumnFormatter>();
-                var styles = new Dictionary<string, string>();
-
-                var exportColumns = columns.OrderBy(e => e.orderIndex).ToList();
-                filePath = createExcel(lst, exportColumns, formatters, styles, conditions);
-                return true;
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-                return false;
-            }
         }
 
         /// <summary>
@@ -160,26 +114,5 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return title;
         }
 
-        private string GetClientExportFilePath(string fileName)
-        {
-            return "ExportFiles/" + fileName;
-        }
-
-        /// <summary>
-        /// Creates "~/ExportFiles" on first use, with IIS_IUSRS Modify rights that are inherited by
-        /// subfolders only. This requires a current HTTP request.
-        /// </summary>
-        private string GetServerExportPath()
-        {
-            string serverPath = HttpContext.Current.Server.MapPath("~/ExportFiles");
-            if (!Directory.Exists(serverPath))
-            {
-                DirectoryInfo dirInfo = Directory.CreateDirectory(serverPath);
-                DirectorySecurity ds = new DirectorySecurity();
-                ds.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
-                dirInfo.SetAccessControl(ds);
-            }
-            return serverPath;
-        }
     }
 }

@@ -23,11 +23,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// flow_id, and a single member-count row. The member actions all go through
     /// pr_vip_marketing_group_vip_fetch.
     /// </summary>
-    public class VipMarketingGroupAppService : BaseInfoAppService<VipMarketingGroupDTO, VipMarketingGroupDetailDTO, t_vip_marketing_group_master>
+    public partial class VipMarketingGroupAppService : BaseInfoAppService<VipMarketingGroupDTO, VipMarketingGroupDetailDTO, t_vip_marketing_group_master>
     {
-        protected ISysSettingService _sysSetSrv;
-        private IOperGrantService _operGrant;
-        protected ISheetNoService _sheetNoSrv;
 
         public VipMarketingGroupAppService()
         {
@@ -284,33 +281,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return result;
         }
 
-        private string SendMessageForVips(VipMarketingGroupSendSMSRequest request, List<VipMarketingGroupVipsFetchResponse> response)
-        {
-            // With no members, the SMS service is not called and null is returned. The caller
-            // reads that as success.
-            if (response == null || response.Count == 0)
-            {
-                return null;
-            }
-
-            string msg = string.Empty;
-            ISMS sms = new SMSAppService();
-
-            SMSInfo smsInfo = new SMSInfo();
-            smsInfo.Title = request.title;
-            smsInfo.Content = request.content;
-            smsInfo.Loan = request.loan;
-            smsInfo.OperId = request.oper_id;
-            smsInfo.Vips = new List<SMSVipInfo>();
-
-            // One SMS recipient is built per returned row, carrying mobile, card id and name.
-            response.ForEach(x => smsInfo.Vips.Add(new SMSVipInfo() { Mobile = x.mobile, CardId = x.card_id, VipName = x.vip_name }));
-
-            sms.Send(smsInfo, out msg);
-
-            return msg;
-        }
-
         /// <summary>
         /// 刷新会员数
         /// </summary>
@@ -445,21 +415,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             return result;
-        }
-
-        /// <summary>
-        /// 新增群组前的操作
-        /// </summary>
-        /// <param name="entity"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void BeforeInsert(t_vip_marketing_group_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            // Inserts are stamped with the operator and the current time.
-            entity.modify_id = operId;
-            entity.modify_date = DateTime.Now;
         }
 
         /// <summary>
@@ -606,11 +561,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             result.details = detailsDTO;
 
             return result;
-        }
-
-        protected override bool IsAscOrderBy()
-        {
-            return false;
         }
 
         protected override Expression<Func<VipMarketingGroupDTO, object>> CreateDefaultOrderByExpression()
@@ -864,36 +814,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             };
         }
 
-        public virtual List<t_vip_marketing_group_detail> CreateNewDetails(VipMarketingGroupDetailDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            var details = new List<t_vip_marketing_group_detail>();
-
-            foreach (var detailDto in dto.details)
-            {
-                var detail = new t_vip_marketing_group_detail();
-                // group_no takes the flow_id that Insert copied into the DTO after saving the
-                // master, so this must run after that save.
-                detail.group_no = dto.master.flow_id;
-
-                detail.filter_no = detailDto.item_no;
-                detail.value_text_from = detailDto.value_text_from;
-                detail.value_text_to = detailDto.value_text_to;
-                detail.value_amt_from = detailDto.value_amt_from;
-                detail.value_amt_to = detailDto.value_amt_to;
-                detail.value_num_from = detailDto.value_num_from;
-                detail.value_num_to = detailDto.value_num_to;
-                detail.value_list = detailDto.value_list;
-                detail.type = detailDto.type;
-                details.Add(detail);
-            }
-            return details;
-        }
-
         public virtual t_vip_marketing_group_master CreateUpdateMaster(VipMarketingGroupDetailDTO dto)
         {
             if (dto == null)
@@ -934,15 +854,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 };
 
             return result;
-        }
-
-        /// <summary>
-        /// Insert here builds the master through CreateNewMaster, so this entity stays empty.
-        /// </summary>
-        protected override t_vip_marketing_group_master CreateEntity(VipMarketingGroupDetailDTO dto, string operId)
-        {
-            t_vip_marketing_group_master entity = new t_vip_marketing_group_master();
-            return entity;
         }
 
         protected override t_vip_marketing_group_master CreateEntityForDelete(VipMarketingGroupDTO dto)

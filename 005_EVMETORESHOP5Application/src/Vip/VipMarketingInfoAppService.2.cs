@@ -15,15 +15,8 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
-    public class VipMarketingInfoAppService:BaseAppService
+    public partial class VipMarketingInfoAppService:BaseAppService
     {
-        ISysSettingService _sysSetSrv;
-        IOperGrantService _operGrant;
-        public VipMarketingInfoAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-        }
         /// <summary>
         /// 查询会员类型
         /// </summary>
@@ -230,55 +223,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
-        /// 实体类到DTO的转换
-        /// </summary>
-        /// <param name="entity"></param>
-        /// <returns></returns>
-        private VipNormalMarketingsetDTO ConvertEntityToDTO(t_vip_normal_marketingset entity)
-        {
-            VipNormalMarketingsetDTO result = new VipNormalMarketingsetDTO();
-            result.card_type = entity.card_type;
-            result.New_chk_giftcert = entity.New_chk_giftcert;
-
-            result.New_chk_amt = entity.New_chk_amt;
-
-            result.New_amt = entity.New_amt;
-
-            result.New_chk_acc = entity.New_chk_acc;
-            result.New_acc_num = entity.New_acc_num;
-
-            result.Birth_send_day = entity.Birth_send_day;
-            result.Birth_chk_giftcert = entity.Birth_chk_giftcert;
-            result.Birth_chk_amt = entity.Birth_chk_amt;
-            result.Birth_amt = entity.Birth_amt;
-            result.Birth_chk_acc = entity.Birth_chk_acc;
-            result.Birth_acc_num = entity.Birth_acc_num;
-
-            result.Recom_chk_giftcert = entity.Recom_chk_giftcert;
-            result.Recom_chk_amt = entity.Recom_chk_amt;
-            result.Recom_amt = entity.Recom_amt;
-            result.Recom_chk_acc = entity.Recom_chk_acc;
-            result.Recom_acc_num = entity.Recom_acc_num;
-
-            result.Oper_date = entity.Oper_date;
-            result.Oper_id = entity.Oper_id;
-
-            result.New_gift_type = new List<VipNormalCertDTO>();
-
-            // Each reward reads its own coupon rows by send_type "new", "birth" or "recom". These
-            // keys must match the ones SaveNormalSett writes.
-            result.New_gift_type = QueryNormalCertList(result.card_type, "new");
-
-            result.Birth_gift_type = new List<VipNormalCertDTO>();
-            result.Birth_gift_type = QueryNormalCertList(result.card_type, "birth");
-
-            result.Recom_gift_type = new List<VipNormalCertDTO>();
-            result.Recom_gift_type = QueryNormalCertList(result.card_type, "recom");
-
-            return result;
-        }
-
-        /// <summary>
         /// 保存会员常规营销的设置
         /// </summary>
         public bool SaveNormalSett(VipNormalMarketingsetDTO dto, string CurrentOperId, ref string error)
@@ -351,42 +295,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 throw ex;
             }
-        }
-
-        /// <summary>
-        /// 会员常规营销设置保存之前的验证
-        /// </summary>
-        private bool ValidateBeforeSaveNormalSett(VipNormalMarketingsetDTO dto, ref string error)
-        {
-            if (dto.New_chk_giftcert == "1")
-            {
-                List<VipNormalCertDTO> lst = dto.New_gift_type;
-                if (!this.doValidateGift(lst, "新办会员卡", ref error))
-                {
-                    return false;
-                }
-
-            }
-            if (dto.Birth_chk_giftcert == "1")
-            {
-                List<VipNormalCertDTO> lst = dto.Birth_gift_type;
-                if (!this.doValidateGift(lst, "会员生日", ref error))
-                {
-                    return false;
-                }
-            }
-
-            if (dto.Recom_chk_giftcert == "1")
-            {
-                List<VipNormalCertDTO> lst = dto.Recom_gift_type;
-
-                if (!this.doValidateGift(lst, "会员推荐奖励", ref error))
-                {
-                    return false;
-                }
-
-            }
-            return true;
         }
 
         /// <summary>

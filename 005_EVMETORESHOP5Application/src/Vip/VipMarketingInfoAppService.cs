@@ -101,51 +101,5 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return true;
         }
 
-        /// <summary>
-        /// 将卡券dto转为Entity
-        /// </summary>
-        /// <param name="dtos"></param>
-        /// <param name="card_type"></param>
-        /// <param name="send_type"></param>
-        /// <returns></returns>
-        private List<t_vip_normal_cert> ConvertCertDTOtoEntity(List<VipNormalCertDTO> dtos, string card_type, string send_type)
-        {
-            List<t_vip_normal_cert> entitys = new List<t_vip_normal_cert>();
-            // A null dtos list throws here.
-            dtos.ForEach(dto => {
-                t_vip_normal_cert tnv = new t_vip_normal_cert();
-                // Values set on the item itself win; card_type and send_type from the arguments
-                // apply only when the item's own value is null.
-                tnv.card_type = dto.card_type ?? card_type;
-                tnv.cert_code = dto.cert_code;
-                tnv.send_type = dto.send_type ?? send_type;
-                tnv.send_num = dto.send_num;
-                entitys.Add(tnv);
-            });
-            return entitys;
-        }
-
-        /// <summary>
-        /// 查询卡券已送数量
-        /// </summary>
-        /// <param name="sId"></param>
-        /// <returns></returns>
-        public int QueryGiftCntBySend(string sId)
-        {
-            StringBuilder sb = new StringBuilder();
-            // Counts every certificate issued under this cert_code, whatever its state.
-            sb.Append(@"select count(giftcert_no) as cnt from t_rm_gift_certificate where cert_code=@cert_code");
-            int qty = Repository.Database.SqlQuery<int>(sb.ToString(), new SqlParameter("@cert_code", sId ?? string.Empty)).FirstOrDefault<int>();
-            return qty;
-        }
-
-        protected string GetDeleteCertSql(string card_type)
-        {
-            string tb = typeof(t_vip_normal_cert).Name;
-            // card_type is inserted as literal text, with single quotes doubled to keep it inside
-            // the string literal. A null card_type targets rows where card_type is ''.
-            string where = string.Format("DELETE FROM {0} WHERE card_type='{1}'", tb, (card_type ?? string.Empty).Replace("'", "''"));
-            return where;
-        }
     }
 }

@@ -21,30 +21,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// This service handles repurchase marketing plans, each a master row keyed by plan_no with
     /// cert rows holding coupon codes and send counts.
     /// </summary>
-    public class VipRepurchaseMarketingAppService : BaseInfoAppService<VipRepurchaseMarketingDTO, VipRepurchaseMarketingDetailDTO, t_vip_repurchase_plan_master>
+    public partial class VipRepurchaseMarketingAppService : BaseInfoAppService<VipRepurchaseMarketingDTO, VipRepurchaseMarketingDetailDTO, t_vip_repurchase_plan_master>
     {
-        protected ISysSettingService _sysSetSrv;
-        private IOperGrantService _operGrant;
-        protected ISheetNoService _sheetNoSrv;
-
-        public VipRepurchaseMarketingAppService()
-        {
-            _sysSetSrv = new SysSettingService();
-            _operGrant = new OperGrantService();
-            _sheetNoSrv = new SheetNoService();
-        }
 
 
-        protected override void BeforeInsert(t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-            entity.oper_man = operId;
-            entity.oper_date = DateTime.Now;
-        }
-        protected override void BeforeModify(t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-        }
         public override VipRepurchaseMarketingDetailDTO QueryEntity(List<System.Linq.Expressions.Expression<Func<t_vip_repurchase_plan_master, bool>>> lstWhere)
         {
             var result = base.QueryEntity(lstWhere);
@@ -278,18 +258,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        protected virtual bool ValidateBeforeApprove(t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // Approval is allowed only while the flag is null, empty or "0". "1" is approved and
-            // "2" is stopped, as set by CreateApproveMaster and CreateStopMaster.
-            if (!string.IsNullOrEmpty(entity.approve_flag) && entity.approve_flag != "0")
-            {
-                message = "单据状态不符合审核条件，请检查！";
-                return false;
-            }
-
-            return true;
-        }
         /// <summary>
         /// 终止
         /// </summary>
@@ -329,58 +297,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
         }
 
-        protected virtual bool ValidateBeforeStop(t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName, ref string message)
-        {
-            // Only an approved plan ("1") can be stopped. A new or already stopped plan is
-            // refused.
-            if (entity.approve_flag != "1")
-            {
-                message = "单据状态不符合终止条件，请检查！";
-                return false;
-            }
-
-            return true;
-        }
-
         #region 保存方法
-        //保存是的一些数据处理方法（需要处理entity，entity代表存储的数据）
-        public virtual t_vip_repurchase_plan_master CreateNewMaster(VipRepurchaseMarketingDetailDTO dto, string operId, string branchNo)
-        {
-            if (dto == null) { return null; }
-            // The plan number comes from the sheet-number service with prefix "RP" and the
-            // caller's branch. It is drawn here, before the insert transaction begins.
-            var entity = new t_vip_repurchase_plan_master()
-            {
-                plan_no = _sheetNoSrv.GetSheetNo("RP", branchNo),
-                plan_name = dto.plan_name,
-                plan_memo = dto.plan_memo,
-                approve_flag = "0",
-                begin_date = dto.begin_date,
-                end_date = DateTime.Parse(dto.end_date.Value.ToShortDateString() + " 23:59:59"),
-                branch_list = dto.branch_list,
-                oper_man = operId,
-                oper_date = DateTime.Now,
-                vip_type = dto.vip_type,
-                chk_amt = dto.chk_amt,
-                chk_acc = dto.chk_acc,
-                chk_cert = dto.chk_cert,
-                chk_jc = dto.chk_jc,
-                purchase_num = dto.purchase_num,
-                send_acc = dto.send_acc,
-                send_amt = dto.send_amt,
-            };
-            return entity;
-        }
-        protected override void DealReturnDTOAfterInsert(VipRepurchaseMarketingDetailDTO dto, t_vip_repurchase_plan_master entity, string operId, string operName, string branchNo, string branchName)
-        {
-
-            base.DealReturnDTOAfterInsert(dto, entity, operId, operName, branchNo, branchName);
-            dto.plan_no = entity.plan_no;
-            dto.oper_man = operId;
-            dto.oper_man_name = operName;
-            dto.oper_date = entity.oper_date;
-
-        }
         public virtual t_vip_repurchase_plan_master CreateUpdateMaster(VipRepurchaseMarketingDetailDTO dto)
         {
             if (dto == null) { return null; }
@@ -407,48 +324,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
             };
             return entity;
         }
-        public virtual t_vip_repurchase_plan_master CreateApproveMaster(t_vip_repurchase_plan_master master, string operId)
-        {
-            if (master == null) { return null; }
-            master.approve_flag = "1";
-            master.confirm_man = operId;
-            master.confirm_date = DateTime.Now;
-            return master;
-        }
-        public virtual t_vip_repurchase_plan_master CreateStopMaster(t_vip_repurchase_plan_master master, string operId)
-        {
-            if (master == null) { return null; }
-            master.approve_flag = "2";
-            master.stop_man = operId;
-            master.stop_date = DateTime.Now;
-            return master;
-        }
-        /// <summary>
-        /// Each cert row links one coupon code and its send count to the plan number.
-        /// </summary>
-        public virtual t_vip_repurchase_plan_cert CreateDetails(VipRepurchaseMarketingCertDTO detailDto, string plan_no)
-        {
-            if (detailDto == null) { return null; }
-            var entity = new t_vip_repurchase_plan_cert()
-            {
-                plan_no = plan_no,
-                cert_code = detailDto.cert_code,
-                send_num = detailDto.send_num
-            };
-            return entity;
-        }
         //创建Entity 对象
         protected override t_vip_repurchase_plan_master CreateEntity(VipRepurchaseMarketingDetailDTO dto, string operId)
         {
             var entity = new t_vip_repurchase_plan_master();
-            return entity;
-        }
-        protected override t_vip_repurchase_plan_master CreateEntityForDelete(VipRepurchaseMarketingDTO dto)
-        {
-            var entity = new t_vip_repurchase_plan_master()
-            {
-                plan_no = dto.plan_no
-            };
             return entity;
         }
 
@@ -611,36 +490,6 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
 
-        /// <summary>
-        /// 导出时处理状态
-        /// </summary>
-        /// <param name="lst"></param>
-        protected virtual void HandleExportDatas(List<VipRepurchaseMarketingDTO> lst)
-        {
-            foreach (var item in lst)
-            {
-                // Only "1" gets a label. Every other value, including null, is blanked in the
-                // exported copy of the rows.
-                if (item.approve_flag == "1")
-                {
-                    item.approve_flag = "已审核";
-                }
-                else
-                {
-                    item.approve_flag = string.Empty;
-                }
-
-                if (item.stop_flag == "1")
-                {
-                    item.stop_flag = "已终止";
-                }
-                else
-                {
-                    item.stop_flag = string.Empty;
-                }
-            }
-        }
-
         protected Dictionary<string, string> CreateExcelColumnStyleDic()
         {
             // Date, quantity, amount, price and rate formats follow the system settings. The
@@ -660,96 +509,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
 
-        /// <summary>
-        /// 导出实例方法
-        /// </summary>
-        /// <param name="rows"></param>
-        /// <param name="columns"></param>
-        /// <param name="formatters"></param>
-        /// <param name="styles"></param>
-        /// <returns></returns>
-        protected virtual string createExcel(List<VipRepurchaseMarketingDTO> rows, List<ExcelColumn> columns, Dictionary<string, ExcelColumnFormatter> formatters, Dictionary<string, string> styles, Dictionary<string, JToken> conditions)
-        {
-            // Old .xls sheets hold at most 65,536 rows. With 65,534 rows the file is .xls, and
-            // with 65,535 or more it is .xlsx.
-            bool is2007 = rows.Count() >= 65535;
-            // A reportName in the conditions names the file, and "report" is used when none is
-            // given.
-            var reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
-            var fileName = CreateFileName(reportName, is2007);
-            //取得服务器上存储文件的路径
-            var modelSavePath = GetServerExportPath();
-            //文件全名含路径
-            var path = Path.Combine(modelSavePath, fileName);
-            //确定列的顺序
-            var cols = columns.OrderBy(e => e.orderIndex).ToList();
-            if (is2007)
-            {
-                ExcelHelper.GenerateExcelXLSX(rows, cols, formatters, styles, path);
-            }
-            else
-            {
-                ExcelHelper.GenerateExcel(rows, cols, formatters, styles, path, false);
-            }
-            //返回客户端文件的路径
-            var result = GetClientExportFilePath(fileName);
-            return result;
-        }
-
-        private string CreateFileName(string reportName, bool is2007 = false)
-        {
-            string fileName = string.Empty;
-            var postFix = "xls";
-            if (is2007)
-            {
-                postFix = "xlsx";
-            }
-            // For example, reportName "a/b" yields "a_b_" followed by the timestamp and ".xls".
-            // The name has one-second resolution, so two exports of the same report within one
-            // second get the same name.
-            fileName += String.Format("{0}_{1}." + postFix, ToFileNamePart(reportName), System.DateTime.Now.ToString("yyyy-MM-dd_HHmmss"));
-            return fileName;
-        }
-
         private static string ToFileNamePart(string name)
         {
             // Null or empty is returned unchanged. The formatted file name then starts with "_".
             if (string.IsNullOrEmpty(name)) { return name; }
             var invalidChars = Path.GetInvalidFileNameChars();
             return new string(name.Select(c => invalidChars.Contains(c) ? '_' : c).ToArray());
-        }
-        /// <summary>
-        /// 返回前台的地址
-        /// </summary>
-        /// <param name="fileName"></param>
-        /// <returns></returns>
-        private string GetClientExportFilePath(string fileName)
-        {
-            // The relative client path points to the same folder that GetServerExportPath maps
-            // from "~/ExportFiles".
-            return "ExportFiles/" + fileName;
-        }
-        /// <summary>
-        /// 目标路径（服务器路径）
-        /// </summary>
-        /// <returns></returns>
-        private string GetServerExportPath()
-        {
-            // This needs HttpContext.Current, so it works only on a request thread. Any exception
-            // here surfaces through Export's error message.
-            var modelSavePath = HttpContext.Current.Server.MapPath("~/ExportFiles");
-            // The access rule for IIS_IUSRS is set only when the folder is first created. An
-            // existing folder keeps whatever permissions it already has.
-            if (!Directory.Exists(modelSavePath))
-            {
-                DirectoryInfo directoryInfo = Directory.CreateDirectory(modelSavePath);
-                DirectorySecurity SecurityRules = new DirectorySecurity();
-                SecurityRules.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.Modify, InheritanceFlags.ContainerInherit,
-                 PropagationFlags.InheritOnly, AccessControlType.Allow));
-                directoryInfo.SetAccessControl(SecurityRules);
-            }
-
-            return modelSavePath;
         }
     }
 }

@@ -361,48 +361,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 return _ssSetSrv.PromptPriceBelowCost();
             }
         }
-        public bool SOBySS
-        {
-            get
-            {
-                return _ssSetSrv.SOBySS();
-            }
-        }
-        public bool PayAfterApprove
-        {
-            get
-            {
-                return _ssSetSrv.PayAfterApprove();
-            }
-        }
-        public int PayValidDay
-        {
-            get
-            {
-                return _poSetSrv.PayValidDay();
-            }
-        }
-        public int SSValidDay
-        {
-            get
-            {
-                return _ssSetSrv.SSValidDay();
-            }
-        }
-        public bool AutoCalcPrice
-        {
-            get
-            {
-                return _ssSetSrv.AutoCalcPrice();
-            }
-        }
-        public bool SODisplayPresale
-        {
-            get
-            {
-                return _ssSetSrv.SODisplayPresale();
-            }
-        }
         #endregion 属性列表
     }
 }

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Stock-sheet service: converts combined goods into components, reports suspended or retired
     /// goods, checks account freeze state and loads paged sheet lines.
     /// </summary>
-    public class MMAppService : BaseBusinessAppService<MMMasterDTO, MMDetailDTO, MMOrderDTO, MMItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class MMAppService : BaseBusinessAppService<MMMasterDTO, MMDetailDTO, MMOrderDTO, MMItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
     {
     
         #region 转换捆绑商品
@@ -176,32 +176,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return false;
         }
         #endregion
-        public List<MMDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-            {
-                throw new ArgumentNullException("sheetNo");
-            }
-            // A null pageIndex or pageSize passes both checks, because lifted comparisons with
-            // null are false.
-            if (pageIndex < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            //商品所有明细DTO
-            List<MMDetailDTO> mmList = new List<MMDetailDTO>();
-
-            //查询单据明细表
-            var details = GetInnerDetails(sheetNo, pageIndex, pageSize,out total);
-
-            //得到商品所有DTO，不含市价，大库存
-            List<MMDetailDTO> listDetail = GetDetailDTO(details, branchNo);
-
-            if (listDetail != null && listDetail.Any())
-                mmList.AddRange(listDetail);
-
-            return mmList;
-        }
 
         public List<MMDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
         {
@@ -247,67 +221,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
       
 
-        /// <summary>
-        /// Sheet lines without an extension row are skipped, so the result can be shorter than the
-        /// page and than total.
-        /// </summary>
-        private List<MMDetailDTO> BindDetailDtos(IQueryable<t_wm_sheet_detail> details, IQueryable<t_wm_sheet_detail_extension> extensionDetails, string warehouseNo)
-        {
-            //商品所有明细DTO
-            List<MMDetailDTO> result = new List<MMDetailDTO>();
-
-            //遍历出所有单据明细
-            var detailsList = details.ToList();
-            //需要得到的扩展属性
-            var extensionDetailList = extensionDetails.ToList();
-
-            detailsList.ForEach(u =>
-            {
-                //商品扩展属性，没有则不继续
-                var extensionDetail = extensionDetailList.FirstOrDefault(n => n.flow_id == u.flow_id);
-                if (extensionDetail == null)
-                    return;
-
-                //t_wm_sheet_detail中的市价，大库存已经废弃，使用t_wm_sheet_detail_extension中的扩展属性
-                result.Add(new MMDetailDTO()
-                {
-                    DeliveryTime = extensionDetail.delivery_time,
-                    DeliveryTimeName = extensionDetail.delivery_time_name,
-                    plan_id=extensionDetail.plan_id,
-                    CardId = extensionDetail.vip_card_id,
-                    VipName = extensionDetail.vip_name,
-                    VipAddress = extensionDetail.vip_address,
-                    AreaId = extensionDetail.area_id,
-                    AreaName = extensionDetail.area_name,
-                    valid_date = u.valid_date,//有效期
-                    valid_price = u.valid_price,//商品会员价
-                    sale_price = u.sale_price,//销售
-                    send_qty = u.send_qty,//基本数量
-                    cost_price = u.cost_price,//商品含税单价(扣率后)
-                    num1 = u.num1,//扣率
-                    orgi_price = u.orgi_price,//单价（商品零售价，扣率前单价）
-                    produce_date = u.produce_date,//生产日期
-                    item_barcode = u.item_barcode,//商品条码
-                    package_ratio = u.package_ratio,//转换系数
-                    item_no = u.item_no,//商品编号
-                    tax = u.tax,//税额
-                    large_qty = u.large_qty,//大单位数量
-                    real_qty = u.real_qty, //委托数量
-                    sub_amt = u.sub_amt,//商品税前金额(最小包装单位出入库数量*含税单价）
-                    memo = u.memo,//备注
-                    flow_id = u.flow_id,//单据单号
-                    row_id = u.row_id
-                   
-                });
-            });
-
-            //补全商品名称，单位，规格，零售价，市价
-            CompleteItemInfo(ref result);
-
-            //商品库存，如果有大库存则是大库存数量，没有则显示0
-            CompleteItemStock(ref result, warehouseNo);
-
-            return result;
-        }
     }
 }

@@ -492,17 +492,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return m;
         }
 
-        protected override void DealNewReturnMasterDTO(MMMasterDTO mstDTO, t_wm_sheet_master master,String operId, string operName, String branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
-        }
-
         public List<t_wm_sheet_detail_extension> CreateExtensionDetail(List<MMDetailDTO> detDtos, List<t_wm_sheet_detail> details)
         {
             if (detDtos == null || details == null)
@@ -536,38 +525,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 plan_id = u.plan_id
             }).ToList();
             return masLst;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(MMMasterDTO mstDTO, t_wm_sheet_master master,String operId, string operName, String branchNo, string branchName)
-        {
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-        }
-
-        protected override t_wm_sheet_master CreateUpdateMaster(MMMasterDTO dto, String operId, String branchNo)
-        {
-            t_wm_sheet_master m = new t_wm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                valid_date = dto.valid_date,
-                pay_date = dto.pay_date,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                approve_flag = ApproveFlag.NotApproved,
-                pay_way = dto.pay_way,
-                other1 = dto.other1,
-                order_man = dto.order_man,
-                voucher_no = dto.voucher_no,
-                discount = dto.discount,
-                other = dto.deliveryAreaId
-            };
-            return m;
         }
 
         protected override t_wm_sheet_master CreateStopMaster(MMMasterDTO dto, String operId, String branchNo)
@@ -745,61 +702,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return detail;
         }
 
-        protected override t_wm_sheet_master CreateApproveMaster(MMMasterDTO dto, String operId, String branchNo)
-        {
-            if (dto == null)
-            {
-                return null;
-            }
-
-            t_wm_sheet_master m = new t_wm_sheet_master()
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                valid_date = dto.valid_date,
-                pay_date = dto.pay_date,
-                order_man = dto.order_man,
-                voucher_no = dto.voucher_no,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                confirm_man = operId,
-                work_date = DateTime.Now,
-                approve_flag = ApproveFlag.Approved,
-                other = dto.deliveryAreaId
-            };
-
-            return m;
-        }
-
-        protected override void DealApproveReturnMasterDTO(MMMasterDTO mstDTO, t_wm_sheet_master master,String operId, string operName, String branchNo, string branchName)
-        {
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-            mstDTO.sheet_amt = master.sheet_amt;
-        }
-
-        public List<EVMETOR.ESHOP5.Domain.Common.Contract.PriceDTO> GetValidBasePrice(String branchNo,
-                                                                                   Dictionary<String, Object> queryParams,
-                                                                                   List<String> itemNos)
-        {
-            //供应单位编号
-            String supplyNo = (String)queryParams["supplyNo"];
-            List<EVMETOR.ESHOP5.Domain.Common.Contract.PriceDTO> priceLst = this.GetBasePrice(branchNo, supplyNo, itemNos);
-            return priceLst;
-        }
         #endregion
 
         #region 服务方法
-        public Boolean PromptPriceBelowCost
-        {
-            get
-            {
-                return _ssSetSrv.PromptPriceBelowCost();
-            }
-        }
         public Boolean SOBySS
         {
             get
@@ -848,36 +753,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 lst.AddRange(dtos);
             }
 
-            return lst;
-        }
-        public List<MMDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-            {
-                throw new ArgumentNullException("sheetNo");
-            }
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-            {
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            }
-            if (pageSize.HasValue && pageSize.Value <= 0)
-            {
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-            }
-
-            List<MMDetailDTO> lst = new List<MMDetailDTO>();
-
-            var details = this.GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-
-            var extensionDetails = GetExtensionDetails(details);
-            var dtos = BindDetailDtos(details, extensionDetails, branchNo);
-            if (dtos != null && dtos.Any())
-            {
-                lst.AddRange(dtos);
-            }
-            // After paging in the query, the page is sorted again in memory by the same key,
-            // because the DTO rebuild does not keep the query order.
-            lst = OrderByDetailDTOList(lst)(sort)(asc);
             return lst;
         }
 

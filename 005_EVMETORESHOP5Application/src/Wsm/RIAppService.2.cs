@@ -143,14 +143,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return items;
         }
 
-        protected void RefreshImportPrice(RIDetailDTO detDTO,string stockNo,Dictionary<string, object> queryParams,string curOperId,string curBranchNo)
-        {
-            // CompletePriceInfo works on a list, so the single line is wrapped.
-            var list = new List<RIDetailDTO>() { detDTO };
-            CompletePriceInfo(list, stockNo,queryParams,curOperId,curBranchNo);
-            detDTO = list[0];
-        }
-
 
 
 

@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Service;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -129,25 +128,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         #endregion
 
         /// <summary>  
-        /// 终止返回主档DTO 
-        /// </summary>  
-        protected override t_wm_sheet_master CreateStopMaster(RIMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields a null master rather than an exception.
-            if (dto == null)
-            {
-                return null;
-            }
-            return new t_wm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                order_status = OrderStatus.Stop
-            };
-        }
-        /// <summary>  
         /// 返回主档终止字段
         /// </summary>  
         protected override List<Expression<Func<t_wm_sheet_master, object>>> GetMasterStopProperties()
@@ -161,56 +141,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
             return uppedProperties;
         }
-        /// <summary>
-        /// 返回主档的终止信息(返回DTO赋值)
-        /// </summary>  
-        protected override void DealStopReturnMasterDTO(RIMasterDTO mstDTO, t_wm_sheet_master master,
-            string operId, string operName, string branchNo, string branchName)
-        {
-            // The returned DTO takes its time_stamp and date from the master, but the operator id
-            // and name from the arguments.
-            mstDTO.isStop = true;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
-        /// <summary>
-        /// 参照信息带价格
-        /// </summary>
-        /// <param name="obj">参照信息</param>
-        /// <param name="loginBranchNo">当前登录机构编号</param>
-        /// <param name="queryParams">参照信息的其它参数</param>
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // A missing branchNo or supplyNo becomes an empty string, not null.
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var supplyNo = queryParams.ContainsKey("supplyNo") ? Convert.ToString(queryParams["supplyNo"]) : "";
-
-            List<PriceDTO> prices = GetValidPrice(branchNo, supplyNo, new List<string>() { obj.item_no });
-            // The purchase price uses the branch and supplier from queryParams, while the sale
-            // price uses the login branch.
-            List<PriceDTO> sprices = getItemPriceBase(new List<string> { obj.item_no }, loginBranchNo, "2");
-            // 指定时间段内有效价格
-            if (prices.Any())
-                obj.price = prices.First().price;
-            if (sprices.Any())
-                obj.sale_price = sprices.First().price;
-        }
-
-        /// <summary>
-        /// 参照信息带库存
-        /// </summary>
-        /// <param name="obj">参照信息</param>
-        /// <param name="loginBranchNo">当前登录机构编号</param>
-        /// <param name="queryParams">参照信息的其它参数</param>
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            var branchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-
-            // Stock is read for branchNo from queryParams, not for loginBranchNo.
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-        }
     }
 }

@@ -17,7 +17,7 @@ using EVMETOR.ESHOP5.Application.Wsb;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.ISHOP4.MODEL;
+using t_sys_customer = EVMETOR.ISHOP4.MODEL.t_sys_customer;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.Common;
@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 批发退货相关应用服务
     /// </summary>
-    public class RIAppService : BaseFSBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class RIAppService : BaseFSBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
     {
         #region Member Variable
         private ISSSetting _ssSetSrv;
@@ -546,120 +546,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                   ,
                 item_picture = item.item_picture
             };
-        }
-
-        /// <summary>
-        /// 覆盖父类方法，创建明细DTO
-        /// </summary>
-        /// <param name="item">商品(这里为什么是远古传下来的表扣信息，需要进一步重构)</param>
-        /// <param name="itemBarcode">条码</param>
-        /// <returns>明细DTO</returns>
-        protected override RIDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item, string itemBarcode)
-        {
-            return new RIDetailDTO
-            {
-                item_no = item.item_no                          //原商品编码，用于加载明细
-                ,
-                item_name = item.item_name
-                ,
-                item_subno = item.item_subno
-                ,
-                unit_no = item.unit_no
-                ,
-                item_size = item.item_size
-                ,
-                large_qty = 0                                   //件数没有初始化
-                ,
-                real_qty = 0                                    //数量没有初始化
-                ,
-                valid_price = item.num1 != null ? item.base_price * item.num1 : item.base_price
-                ,
-                num1 = item.num1 != null ? item.num1 : 1
-                ,
-                sub_amt = 0                                   //金额没有初始化
-                ,
-                tax = item.sale_tax
-                ,
-                tax_amt = 0                                   //税额没有初始化
-                ,
-                send_qty = 0                                  //赠送数量?
-                ,
-                total_qty = 0                                   //总数量?
-                ,
-                sale_price = item.sale_price
-                ,
-                sale_amt = 0                                  //零售金额没有初始化
-                ,
-                orgi_price = item.base_price
-                ,
-                orgi_amt = 0                                  //零售金额没有初始化
-                ,
-                spec = item.purchase_spec
-                ,
-                pro_code1 = item.pro_code1
-                ,
-                pro_code2 = item.pro_code2
-                ,
-                pro_code3 = item.pro_code3
-                ,
-                pro_code4 = item.pro_code4
-                ,
-                pro_code5 = item.pro_code5
-                ,
-                pro_code6 = item.pro_code6
-                ,
-                stock_type = item.stock_type
-                ,
-                item_clsno = item.item_clsno
-                ,
-                item_brand = item.item_brand
-                ,
-                cost_price = item.avg_cost
-                ,
-                main_supcust = item.main_supcust
-                ,
-                memo = ""                                     //备注默认为空
-                ,
-                place_no = item.place_no
-                ,
-                place_name = item.place_name
-                ,
-                package_ratio = item.package_ratio
-                ,
-                vip_price = item.vip_price
-
-                ,
-                item_barcode = itemBarcode  //条码
-
-                ,
-                color_id = item.color_id
-                ,
-                color_name = item.color_name
-                ,
-                size_id = item.size_id
-                ,
-                size_name = item.size_name
-                ,
-                fabric_no = item.fabric_no
-                ,
-                lining_no = item.lining_no
-                ,
-                item_picture = item.item_picture
-                ,
-                lining_name = item.lining_name
-                ,
-                fabric_name = item.fabric_name
-            };
-        }
-
-        /// <summary>
-        /// 覆盖父类方法，创建空主对象
-        /// </summary>
-        /// <param name="master">数据库主对象</param>
-        /// <returns>返回DTO的派生类</returns>
-        protected override RIMasterDTO GetMasterDTO(t_wm_sheet_master master)
-        {
-            return new RIMasterDTO();
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 厂商客户销售综合查询统计(类别汇总)
     /// </summary>
-    public class RptCustSaleQueryCusBigClsAppService : BaseReportAppService<RptCustSaleQueryCusClsDTO>
+    public partial class RptCustSaleQueryCusBigClsAppService : BaseReportAppService<RptCustSaleQueryCusClsDTO>
     {
         
         protected override string GetSqlString(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -343,40 +343,6 @@ select * ,
             return parames;
         }
 
-        /// <summary>
-        /// The export rate is recomputed in decimal rather than taken from the SQL string. A zero
-        /// sub_amt, or a null avg_amt or sub_amt, gives 0.
-        /// </summary>
-        protected override void HandleExportDatas(List<RptCustSaleQueryCusClsDTO> lst)
-        {
-            base.HandleExportDatas(lst);
-            foreach (RptCustSaleQueryCusClsDTO dto in lst)
-            {
-                decimal? avgAmt = dto.avg_amt;
-                decimal? subAmt = dto.sub_amt;
-                decimal? profitRate = subAmt.HasValue && subAmt.Value == 0 ? 0 : (avgAmt.HasValue && subAmt.HasValue ? (avgAmt / subAmt) : null);
-                decimal rate = 0;
-                if (profitRate != null)
-                {
-                    rate = profitRate.Value;
-                }
-                else
-                {
-                    rate = 0;
-                }
-                // "0.00%" multiplies by 100; 0.2534 becomes "25.34%".
-                dto.profit_per = rate.ToString("0.00%");
-            }
-        }
-
-        protected override void HandleExportSumDatas(RptCustSaleQueryCusClsDTO sum)
-        {
-            // The SQL gives a plain number string such as '0.25', which "p" turns into a
-            // percentage like "25.00%" using the current culture. decimal.Parse throws if the text
-            // is not numeric in that culture.
-            string strpro = decimal.Parse(sum.profit_per).ToString("p");
-            sum.profit_per = strpro;
-        }
     }
 
 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contracts;
 using System;
@@ -15,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Customer-by-brand sales report. It yields one row per customer and brand, with sales,
     /// returns, gifts, cost, gross profit, tax and margin.
     /// </summary>
-    public class RptCustSaleQueryCusBrandAppService : BaseReportAppService<RptCustSaleQueryCusBrandDTO>
+    public partial class RptCustSaleQueryCusBrandAppService : BaseReportAppService<RptCustSaleQueryCusBrandDTO>
     {
         /// <summary>
         /// Builds the complete report SQL. Filter values travel as parameters from GetParams, but
@@ -237,173 +236,6 @@ select * ,
             string querySql = string.Format(selSql, strWhereStr);
             return querySql;
         }
-        /// <summary>
-        /// profit_per is recomputed from the summed columns, not summed across rows. Rows of 10/100
-        /// and 30/50 give 40/150 = 0.27, not 0.1 + 0.6.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sml_qty) AS sml_qty,SUM(sml_amt) AS sml_amt,
-                     SUM(sub_amt_tax) AS sub_amt_tax,SUM(tax_amt) AS tax_amt,
-                     SUM(real_qty) AS real_qty
-                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
-                        else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
-                     as profit_per ";
-        }
-        /// <summary>
-        /// The sort key is the outer column alias, not the table column.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "sup_no";
-        }
-        /// <summary>
-        /// Each parameter here pairs with a placeholder added by the same key check in
-        /// GetSqlString. If the checks diverge, the query references an undeclared variable or
-        /// carries an unused parameter.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> array = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? startTime = conditions["beginDate"].ToObject<DateTime?>();
-                // This fallback only applies when the token converts to null. A non-empty string
-                // that is not a date makes ToObject throw.
-                DateTime fromTime = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (startTime.HasValue)
-                {
-                    fromTime = startTime.Value;
-                }
-                array.Add(new SqlParameter("@beginDate", fromTime));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endTime = conditions["endDate"].ToObject<DateTime?>();
-                DateTime toTime = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endTime.HasValue)
-                {
-                    // When the end date is today or later and a time is supplied, that time
-                    // becomes the upper bound. Otherwise the end date is stretched to 23:59:59 of
-                    // that day, so a date at midnight still includes the whole day.
-                    if (DateTime.Compare(endTime.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        toTime = time.Value;
-                    }
-                    else
-                    {
-                        toTime = endTime.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                array.Add(new SqlParameter("@endDate", toTime));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trimmed value gets a trailing %, so every LIKE filter matches by prefix. For
-                // example, "01" matches "0101" and "0102".
-                array.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                array.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                array.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                array.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                array.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
-            {
-                array.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            return array;
-        }
-        protected override void HandleExportDatas(List<RptCustSaleQueryCusBrandDTO> lst)
-        {
-            lst.ForEach(p =>
-            {
-                // ToString("p") multiplies by 100 and appends a culture-dependent percent sign.
-                // For example, "0.25" becomes about "25.00 %". Parsing also uses the current
-                // culture.
-                string temp = decimal.Parse(p.profit_per).ToString("p");
-                p.profit_per = temp;
-            });
-        }
-        protected override void HandleExportSumDatas(RptCustSaleQueryCusBrandDTO sum)
-        {
-            string temp1 = decimal.Parse(sum.profit_per).ToString("p");
-            sum.profit_per = temp1;
-        }
-    }
-
-    /// <summary>
-    /// Property names match the query's column aliases. profit_per is a string because the SQL
-    /// returns it as varchar.
-    /// </summary>
-    public class RptCustSaleQueryCusBrandDTO : BaseReportDTO
-    {
-        /// <summary>客户编码</summary>
-        public string sup_no { get; set; }
-
-        /// <summary>客户名称</summary>
-        public string sup_name { get; set; }
-
-        /// <summary>品牌编码</summary>
-        public string brand_no { get; set; }
-
-        /// <summary>品牌名称</summary>
-        public string brand_name { get; set; }
-
-        /// <summary>小计数量</summary>
-        public decimal? sml_qty { get; set; }
-
-        /// <summary>小计金额</summary>
-        public decimal? sml_amt { get; set; }
-
-        /// <summary>不含税售价金额</summary>
-        public decimal? sub_amt_tax { get; set; }
-
-        /// <summary>税额</summary>
-        public decimal? tax_amt { get; set; }
-
-        /// <summary>销售数量</summary>
-        public decimal? real_qty { get; set; }
-
-        /// <summary>销售金额</summary>
-        public decimal? sub_amt { get; set; }
-
-        /// <summary>退货数量</summary>
-        public decimal? return_qty { get; set; }
-
-        /// <summary>退货金额</summary>
-        public decimal? return_amt { get; set; }
-
-        /// <summary>赠送数量</summary>
-        public decimal? send_qty { get; set; }
-
-        /// <summary>赠送金额</summary>
-        public decimal? send_amt { get; set; }
-
-        /// <summary>成本金额</summary>
-        public decimal? cost_amt { get; set; }
-
-        /// <summary>毛利</summary>
-        public decimal? avg_amt { get; set; }
-        
-        /// <summary>毛利率</summary>
-        public string profit_per { get; set; }
-        
     }
 
 }

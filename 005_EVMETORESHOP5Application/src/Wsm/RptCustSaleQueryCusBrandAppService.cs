@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Report of supplier sales grouped by supplier and brand; rows carry the sums built below and
     /// a margin ratio as text.
     /// </summary>
-    public class RptCustSaleQueryCusBrandAppService : BaseReportAppService<RptCustSaleQueryCusBrandDTO>
+    public partial class RptCustSaleQueryCusBrandAppService : BaseReportAppService<RptCustSaleQueryCusBrandDTO>
     {
         protected override string GetSumSqlString()
         {

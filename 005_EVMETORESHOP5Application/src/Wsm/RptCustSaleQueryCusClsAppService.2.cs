@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class RptCustSaleQueryCusClsAppService : BaseReportAppService<RptCustSaleQueryCusClsDTO>
+    public partial class RptCustSaleQueryCusClsAppService : BaseReportAppService<RptCustSaleQueryCusClsDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -233,113 +233,6 @@ select * ,
 
         }
 
-        protected override string GetSumSqlString()
-        {
-            // The footer margin is a ratio of totals, not a sum of row margins. Example: rows
-            // 10/100 and 30/100 give 40/200 = '0.2', not 0.4. It returns '0' under the same
-            // zero-sales rule as the rows.
-            return @"SUM(sml_qty) AS sml_qty,SUM(sml_amt) AS sml_amt,
-                     SUM(sub_amt_tax) AS sub_amt_tax,SUM(tax_amt) AS tax_amt,
-                     SUM(real_qty) AS real_qty
-                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
-                        else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
-                     as profit_per ";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "sup_no";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> lstParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // An unparsable begin date leaves this floor, so the filter keeps every earlier
-                // sheet.
-                DateTime beginEndDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    beginEndDate = beginDate.Value;
-                }
-                lstParams.Add(new SqlParameter("@beginDate", beginEndDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime chosenEndDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {//如果查询时间超过或等于当天
-                    // An end date of today or later is capped at the time passed in, when there is
-                    // one. Any earlier end date is stretched to 23:59:59 of that day, so the whole
-                    // last day is included.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        chosenEndDate = time.Value; //按照该时间点之前的数据进行查询
-                    }
-                    else
-                    { //否则按照当天23：59：59结束时间进行查询
-                        chosenEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                lstParams.Add(new SqlParameter("@endDate", chosenEndDate));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            //销售方
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
-            {
-                lstParams.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            return lstParams;
-        }
-
-        protected override void HandleExportDatas(List<RptCustSaleQueryCusClsDTO> lst)
-        {
-            lst.ForEach(p =>
-            {
-                // The SQL margin text, such as '0.25', becomes percent text with the "p" format,
-                // like 25.00 % under the current culture.
-                string profit_per = decimal.Parse(p.profit_per).ToString("p");
-                p.profit_per = profit_per;
-            });
-        }
-
-        protected override void HandleExportSumDatas(RptCustSaleQueryCusClsDTO sum)
-        {
-            // The footer margin is formatted the same way as the rows.
-            string profit_per = decimal.Parse(sum.profit_per).ToString("p");
-            sum.profit_per = profit_per;
-        }
     }
 
 }

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Report of supplier sales grouped by supplier and item category, with the same sums and
     /// margin as the brand report.
     /// </summary>
-    public class RptCustSaleQueryCusClsAppService : BaseReportAppService<RptCustSaleQueryCusClsDTO>
+    public partial class RptCustSaleQueryCusClsAppService : BaseReportAppService<RptCustSaleQueryCusClsDTO>
     {
         protected override string GetSumSqlString()
         {

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Builds the customer-by-item sales report. The grouped rows come from GetSqlString, the
     /// totals row from GetSumSqlString, and export turns the profit_per fraction into a percentage.
     /// </summary>
-    public class RptCustSaleQueryCusItemAppService : BaseReportAppService<RptCustSaleQueryCusItemDTO>
+    public partial class RptCustSaleQueryCusItemAppService : BaseReportAppService<RptCustSaleQueryCusItemDTO>
     {
         /// <summary>
         /// The inner query groups approved SO (sale) and RI (return) sheets per customer and item.
@@ -349,95 +349,6 @@ select * ,
                             convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
                      as profit_per ";
             return tmpsql;
-        }
-        protected override string GetDefaultSort()
-        {
-            return "sup_no";
-        }
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paras = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // A value that parses to null falls back to the lower bound 1900-01-01.
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime minDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue) { minDate = beginDate.Value; }
-                paras.Add(new SqlParameter("@beginDate", minDate));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime maxDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // When the end date is today or later and a time is supplied, the range stops
-                    // at that moment. Otherwise it covers the whole end day up to 23:59:59.
-                    if (DateTime.Compare(endDate.Value, System.DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        maxDate = time.Value;
-                    }
-                    else
-                    {
-                        DateTime tempDate = endDate.Value;
-                        maxDate = tempDate.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                paras.Add(new SqlParameter("@endDate", maxDate));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing "%" turns each of these parameters into a prefix match for its
-                // LIKE.
-                paras.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-            return paras;
-        }
-        /// <summary>
-        /// The SQL returns profit_per as a fraction string. Format "p" multiplies it by 100, so
-        /// '0.25' is exported as 25 percent and '0' as 0 percent.
-        /// </summary>
-        protected override void HandleExportDatas(List<RptCustSaleQueryCusItemDTO> lst)
-        {
-            lst.ForEach(p =>
-            {
-                string profit_per = decimal.Parse(p.profit_per).ToString("p");
-                p.profit_per = profit_per;
-            });
-        }
-        /// <summary>
-        /// The totals row goes through the same fraction-to-percentage conversion as the data rows.
-        /// </summary>
-        protected override void HandleExportSumDatas(RptCustSaleQueryCusItemDTO sum)
-        {
-            string profit_per = decimal.Parse(sum.profit_per).ToString("p");
-            sum.profit_per = profit_per;
         }
     }
 }

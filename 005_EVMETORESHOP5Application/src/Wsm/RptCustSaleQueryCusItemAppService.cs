@@ -11,24 +11,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Report of supplier sales per item, with barcode, production date and expiry date columns
     /// besides the sums.
     /// </summary>
-    public class RptCustSaleQueryCusItemAppService : BaseReportAppService<RptCustSaleQueryCusItemDTO>
+    public partial class RptCustSaleQueryCusItemAppService : BaseReportAppService<RptCustSaleQueryCusItemDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            // Margin is avg_amt over sub_amt rounded to two places, e.g. 12 / 48 gives '0.25'. A
-            // zero sub_amt sum gives '0' so there is no divide-by-zero error.
-            return @"SUM(sml_qty) AS sml_qty,SUM(sml_amt) AS sml_amt,
-                     SUM(sub_amt_tax) AS sub_amt_tax,SUM(tax_amt) AS tax_amt,
-                     SUM(real_qty) AS real_qty
-                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
-                        else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
-                     as profit_per ";
-            
-        }
         protected override string GetDefaultSort()
         {
             return "sup_no";
@@ -127,53 +111,4 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
     }
 
-    /// <summary>
-    /// One row of the item report; each property must match a column returned by the query.
-    /// </summary>
-    public class RptCustSaleQueryCusItemDTO : BaseReportDTO
-    {
-        //厂商编号
-        public string sup_no { get; set; }
-        //厂商名称
-        public string sup_name { get; set; }
-        //商品条码
-        public string item_no { get; set; }
-        //商品品名
-        public string item_name { get; set; }
-        //商品规格
-        public string item_sub { get; set; }
-        //国际条码
-        public string item_barcode{ get; set; }
-        //产期分类
-        public string produce_date { get; set; }
-        //效期分类
-        public string valid_date { get; set; }
-        //发货总数量
-        public decimal? sml_qty { get; set; }
-        //发货总额
-        public decimal? sml_amt { get; set; }
-        //不含税合计
-        public decimal? sub_amt_tax { get; set; }
-        //进项税合计
-        public decimal? tax_amt { get; set; }
-        //实际发货数量
-        public decimal? real_qty { get; set; }
-
-        //含税合计
-        public decimal? sub_amt { get; set; }
-        //退货总数量
-        public decimal? return_qty { get; set; }
-        //退货总额
-        public decimal? return_amt { get; set; }
-        //领用总数量
-        public decimal? send_qty { get; set; }
-        //领用总额
-        public decimal? send_amt { get; set; }
-        //总成本
-        public decimal? cost_amt { get; set; }
-        //平均账面总价
-        public decimal? avg_amt { get; set; }
-        //毛利率
-        public string profit_per { get; set; }
-    }
 }

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 客户销售汇总创建
     /// </summary>
-    public class RptCustSaleQueryCusOperAppService : BaseReportAppService<RptCustSaleQueryCusOperDTO>
+    public partial class RptCustSaleQueryCusOperAppService : BaseReportAppService<RptCustSaleQueryCusOperDTO>
     {
         /// <summary>
         /// 获取sql语句
@@ -232,127 +232,5 @@ select * ,
             return sqlStr;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // The total row recomputes profit_per from the summed avg_amt and sub_amt instead of
-            // summing row rates. Rows of 0.5 on 100 and 0.1 on 900 give a total of 140/1000 =
-            // '0.14'.
-            return @"SUM(sml_qty) AS sml_qty,SUM(sml_amt) AS sml_amt,
-                     SUM(sub_amt_tax) AS sub_amt_tax,SUM(tax_amt) AS tax_amt,
-                     SUM(real_qty) AS real_qty
-                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
-                        else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
-                     as profit_per ";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "sup_no";
-        }
-
-        /// <summary>
-        /// 获取参数
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paramList = new List<SqlParameter>();
-
-            // 日期
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // This fallback applies only when the token yields no DateTime value.
-                DateTime paramBeginDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    paramBeginDate = beginDate.Value;
-                }
-                paramList.Add(new SqlParameter("@beginDate", paramBeginDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime paramEndDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // If the end date is today or later and a cutoff time is supplied, the bound
-                    // becomes that time. Otherwise it moves to 23:59:59 of the end day so the
-                    // whole day is included.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        paramEndDate = time.Value;
-                    }
-                    else
-                    {
-                        paramEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                paramList.Add(new SqlParameter("@endDate", paramEndDate));
-            }
-
-            // 机构
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % turns the LIKE filters above into prefix matches, so "01" also
-                // matches "0101".
-                paramList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            // 商户
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            // 商品编码
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            // 地区
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-
-            // 商户类型
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
-            {
-                paramList.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            return paramList;
-        }
-
-        /// <summary>
-        /// 处理导出数据
-        /// </summary>
-        /// <param name="lst"></param>
-        protected override void HandleExportDatas(List<RptCustSaleQueryCusOperDTO> lst)
-        {
-            //格式化毛利率
-            lst.ForEach(p =>
-            {
-                // The "p" format multiplies by 100, so "0.25" becomes 25.00 %. The symbol and
-                // separators follow the current culture, as does decimal.Parse.
-                string isProp = decimal.Parse(p.profit_per).ToString("p");
-                p.profit_per = isProp;
-            });
-        }
-
-        /// <summary>
-        /// 处理导出总计
-        /// </summary>
-        protected override void HandleExportSumDatas(RptCustSaleQueryCusOperDTO sum)
-        {
-            // The total row is formatted the same way as the data rows.
-            string isProp = decimal.Parse(sum.profit_per).ToString("p");
-            sum.profit_per = isProp;
-        }
     }
 }

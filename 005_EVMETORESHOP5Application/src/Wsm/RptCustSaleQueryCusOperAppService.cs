@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// Report of supplier sales per operator, with the same sums and margin as the other reports.
     /// </summary>
-    public class RptCustSaleQueryCusOperAppService : BaseReportAppService<RptCustSaleQueryCusOperDTO>
+    public partial class RptCustSaleQueryCusOperAppService : BaseReportAppService<RptCustSaleQueryCusOperDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -117,41 +117,4 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
     }
 
-    /// <summary>
-    /// One row of the operator report; it has no tax columns even though the sum query returns
-    /// them.
-    /// </summary>
-    public class RptCustSaleQueryCusOperDTO : BaseReportDTO
-    {
-        //厂商编号
-        public string sup_no { get; set; }
-        //厂商名称
-        public string sup_name { get; set; }
-        //操作人员
-        public string order_man { get; set; }
-        //操作员名称
-        public string oper_name { get; set; }
-        //发货总数量
-        public decimal? sml_qty { get; set; }
-        //发货总额
-        public decimal? sml_amt { get; set; }
-        //实际发货数量
-        public decimal? real_qty { get; set; }
-        //含税合计
-        public decimal? sub_amt { get; set; }
-        //退货总数量
-        public decimal? return_qty { get; set; }
-        //退货总额
-        public decimal? return_amt { get; set; }
-        //领用总数量
-        public decimal? send_qty { get; set; }
-        //领用总额
-        public decimal? send_amt { get; set; }
-        //总成本
-        public decimal? cost_amt { get; set; }
-        //平均账面总价
-        public decimal? avg_amt { get; set; }
-        //毛利率
-        public string profit_per { get; set; }
-    }
 }

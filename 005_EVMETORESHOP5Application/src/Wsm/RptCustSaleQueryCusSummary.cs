@@ -7,14 +7,12 @@ using Newtonsoft.Json.Serialization;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.PublicComponent.Dto;
-using EVMETOR.ESHOP5.Infrastructure.Interface;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class RptCustSaleQueryCusSummaryAppService: BaseReportAppService<RptCustSaleQueryCusSummaryDTO>
+    public partial class RptCustSaleQueryCusSummaryAppService: BaseReportAppService<RptCustSaleQueryCusSummaryDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -312,31 +310,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
 
         /// <summary>
-        /// The totals row recomputes profit_per from the summed avg_amt and sub_amt rather than
-        /// adding the row ratios. Rows of 10/100 and 30/100 give 40/200 = 0.2, not 0.4. A zero
-        /// total gives '0'.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sml_qty) AS sml_qty,SUM(sml_amt) AS sml_amt,
-                     SUM(sub_amt_tax) AS sub_amt_tax,SUM(tax_amt) AS tax_amt,
-                     SUM(real_qty) AS real_qty
-                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
-                        else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
-                     as profit_per ";
-
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return @"sup_no";
-        }
-
-        /// <summary>
         /// This must add exactly the parameters whose placeholders GetSqlString emitted, under the
         /// same conditions.
         /// </summary>
@@ -398,44 +371,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return paraList;
         }
 
-        /// <summary>
-        /// The SQL fraction in profit_per is only tested for being non-empty; the value is rebuilt
-        /// from sub_amt and avg_amt as a percent with two decimals. Rows with an empty profit_per
-        /// are left unchanged.
-        /// </summary>
-        protected override void HandleExportDatas(List<RptCustSaleQueryCusSummaryDTO> lst)
-        {
-            base.HandleExportDatas(lst);
-            foreach (var item in lst)
-            {
-                if (!string.IsNullOrEmpty(item.profit_per))
-                {
-                    var subAmtTmp = item.sub_amt.TryDec(1);
-                    var avgAmtTmp = item.avg_amt.TryDec(0);
-                    if (subAmtTmp != 0)
-                    {
-                        // avg_amt 25 on sub_amt 200 gives "12.50%".
-                        item.profit_per = (avgAmtTmp / subAmtTmp * 100).ToString("f2") + "%";
-                    }
-                    else
-                    {
-                        item.profit_per = "0.00%";
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// profit_per arrives here as the fraction string from GetSumSqlString, already rounded to
-        /// two places. The "p" format multiplies it by 100 and adds the percent sign in the current
-        /// culture's layout, so 0.13 shows as 13.00%. Per-row export recomputes from the amounts
-        /// instead, so 25 / 200 shows as 12.50% there.
-        /// </summary>
-        protected override void HandleExportSumDatas(RptCustSaleQueryCusSummaryDTO sum)
-        {
-            string strprofit_per = decimal.Parse(sum.profit_per).ToString("p");
-            sum.profit_per = strprofit_per;
-        }
     }
 
     /// <summary>

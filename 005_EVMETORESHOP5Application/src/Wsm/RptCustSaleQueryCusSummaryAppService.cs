@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Customer sales summary report; the base class supplies the main query and paging, this class
     /// adds the sum row, default sort, parameters and export formatting.
     /// </summary>
-    public class RptCustSaleQueryCusSummaryAppService : BaseReportAppService<RptCustSaleQueryCusSummaryDTO>
+    public partial class RptCustSaleQueryCusSummaryAppService : BaseReportAppService<RptCustSaleQueryCusSummaryDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -33,72 +33,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected override string GetDefaultSort()
         {
             return @"sup_no";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions,DateTime? time)
-        {
-            var pars = new List<SqlParameter>();
-
-
-            // A filter is only bound when its key is present and non-blank, so an empty box adds
-            // no parameter at all.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? dt = conditions["beginDate"].ToObject<DateTime?>();
-                // If the text does not convert to a date, the lower bound falls back to
-                // 1900-01-01, which leaves the start of the range open.
-                DateTime begintDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (dt != null) begintDate = (DateTime)dt;
-                pars.Add(new SqlParameter("@beginDate", begintDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endsDate = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate != null)
-                {
-                    // For an end date of today or later, the caller-supplied time is used as the
-                    // cut-off when one is given. An earlier end date is stretched to 23:59:59 of
-                    // that day so the whole day is included. Example: 2 March becomes 2 March
-                    // 23:59:59.
-                    if (DateTime.Compare((DateTime)endDate, DateTime.Now.Date) >= 0 && time != null)
-                        endsDate = (DateTime)time;
-                    else
-                        endsDate = ((DateTime)endDate).AddHours(23.0).AddMinutes(59.0).AddSeconds(59.0);
-                }
-                    
-                pars.Add(new SqlParameter("@endDate", endsDate));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // A trailing % is added so the value works as a prefix match with LIKE. "01"
-                // matches "01", "0101" and so on.
-                pars.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                pars.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                pars.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                pars.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
-            {
-                pars.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            return pars;
         }
 
         /// <summary>
@@ -138,24 +72,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             var v = decimal.Parse(sum.profit_per).ToString("p");
             sum.profit_per = v;
         }
-    }
-    public class RptCustSaleQueryCusSummaryDTO : BaseReportDTO
-    {
-        public string sup_no { set; get; }
-        public string sup_name { set; get; }
-
-        public decimal? sml_qty { set; get; }
-        public decimal? sml_amt { set; get; }
-        public decimal? sub_amt_tax { set; get; }
-        public decimal? tax_amt { set; get; }
-        public decimal? real_qty { set; get; }
-        public decimal? sub_amt { set; get; }
-        public decimal? return_qty { set; get; }
-        public decimal? return_amt { set; get; }
-        public decimal? send_qty { set; get; }
-        public decimal? send_amt { set; get; }
-        public decimal? cost_amt { set; get; }
-        public decimal? avg_amt { set; get; }
-        public string profit_per { set; get; }
     }
 }

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Report rows per customer and item barcode variant from approved wholesale sales and returns,
     /// with totals, a default sort and percent formatting of the margin ratio for export.
     /// </summary>
-    public class RptCustSaleQueryDetailAppService : BaseReportAppService<RptCustSaleQueryDetailDTO>
+    public partial class RptCustSaleQueryDetailAppService : BaseReportAppService<RptCustSaleQueryDetailDTO>
     {
         /// <summary>
         /// The {0} slot receives the WHERE text, the GROUP BY and the closing ") a", so the inner
@@ -321,134 +321,6 @@ select * ,
             string sqlStr = string.Format(sql, strWhere);
 
             return sqlStr;
-        }
-
-        /// <summary>
-        /// The totals row recomputes the ratio from the summed margin and sales. For example, rows
-        /// 50/100 and 10/900 total 0.06, not the average of the row ratios.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sml_qty) AS sml_qty,SUM(sml_amt) AS sml_amt,
-                     SUM(sub_amt_tax) AS sub_amt_tax,SUM(tax_amt) AS tax_amt,
-                     SUM(real_qty) AS real_qty
-                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
-                        else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
-                     as profit_per ";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "supcust_no";
-        }
-
-        /// <summary>
-        /// Keys and blank checks must stay in step with GetSqlString, or a clause will reference a
-        /// missing parameter.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> parameter = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // A value that does not convert to a date falls back to the earliest bound instead
-                // of being dropped.
-                DateTime startDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    startDate = beginDate.Value;
-                }
-                parameter.Add(new SqlParameter("@beginDate", startDate));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                // A null end date leaves the bound far in the future.
-                DateTime endDated = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // For an end date of today or later, the supplied time is used as the cutoff
-                    // when one is given. An earlier end date D becomes D 23:59:59.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDated = time.Value;
-                    }
-                    else
-                    {
-                        endDated = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                parameter.Add(new SqlParameter("@endDate", endDated));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing '%' gives a prefix match. Any % or _ typed by the user also acts as
-                // a wildcard.
-                parameter.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                parameter.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
-            {
-                parameter.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parameter.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                parameter.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parameter.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                parameter.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("color_id") && !string.IsNullOrEmpty(conditions["color_id"].ToObject<string>().Trim()))
-            {
-                // Color, size and season are bound without '%' to match their "=" clauses.
-                parameter.Add(new SqlParameter("@color_id", conditions["color_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("size_id") && !string.IsNullOrEmpty(conditions["size_id"].ToObject<string>().Trim()))
-            {
-                parameter.Add(new SqlParameter("@size_id", conditions["size_id"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                parameter.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                parameter.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return parameter;
-        }
-
-        protected override void HandleExportDatas(List<RptCustSaleQueryDetailDTO> lst)
-        {
-            lst.ForEach(p =>
-            {
-                // Export turns the ratio text into percent text, so '0.25' becomes 25.00% in the
-                // current culture's percent format.
-                string profit_per = decimal.Parse(p.profit_per).ToString("p");
-                p.profit_per = profit_per;
-            });
         }
 
         protected override void HandleExportSumDatas(RptCustSaleQueryDetailDTO sum)

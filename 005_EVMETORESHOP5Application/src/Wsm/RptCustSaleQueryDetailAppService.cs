@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Customer sales detail report per item, colour and size. It uses the same sum row and date
     /// rules as the customer summary.
     /// </summary>
-    public class RptCustSaleQueryDetailAppService : BaseReportAppService<RptCustSaleQueryDetailDTO>
+    public partial class RptCustSaleQueryDetailAppService : BaseReportAppService<RptCustSaleQueryDetailDTO>
     {
         protected override string GetSumSqlString()
         {
@@ -145,42 +145,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             });
         }
 
-        protected override void HandleExportSumDatas(RptCustSaleQueryDetailDTO sum)
-        {
-            var v = decimal.Parse(sum.profit_per).ToString("p");
-            sum.profit_per = v;
-        }
-    }
-    public class RptCustSaleQueryDetailDTO : BaseReportDTO
-    {
-        public string supcust_no { set; get; }
-        public string sup_name { set; get; }
-        public string supcust_clsno { set; get; }
-        public string supclsno_name { set; get; }
-        public string item_no { set; get; }
-        public string item_name { set; get; }
-        public string item_barcode { set; get; }
-        public string color_id { set; get; }
-        public string size_id { set; get; }
-        public string color_name { set; get; }
-        public string size_name { set; get; }
-        public string year_no { set; get; }
-        public string season_no { set; get; }
-        public string season_name { set; get; }
-        public string produce_date { set; get; }
-        public string valid_date { set; get; }
-        public decimal? sml_qty { set; get; }
-        public decimal? sml_amt { set; get; }
-        public decimal? sub_amt_tax { set; get; }
-        public decimal? tax_amt { set; get; }
-        public decimal? real_qty { set; get; }
-        public decimal? sub_amt { set; get; }
-        public decimal? return_qty { set; get; }
-        public decimal? return_amt { set; get; }
-        public decimal? send_qty { set; get; }
-        public decimal? send_amt { set; get; }
-        public decimal? cost_amt { set; get; }
-        public decimal? avg_amt { set; get; }
-        public string profit_per { set; get; }
     }
 }

@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Lists approved SS orders whose status is neither 2 nor 3. The base report class runs this
     /// SQL and applies the sum and sort fragments defined below.
     /// </summary>
-    public class RptExpiredOrderQueryAppService : BaseReportAppService<RptExpiredOrderQueryDTO>
+    public partial class RptExpiredOrderQueryAppService : BaseReportAppService<RptExpiredOrderQueryDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId,
             string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -164,60 +164,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return "sheet_no asc";
         }
 
-        /// <summary>
-        /// 参数化方式传递参数
-        /// </summary>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var res = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // A null date falls back to a low bound so the parameter always exists when the
-                // placeholder does.
-                DateTime queryDate = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate != null)
-                {
-                    queryDate = beginDate.Value;
-                }
-                res.Add(new SqlParameter("@beginDate", queryDate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime queryDate = new DateTime(9999, 1, 1, 0, 0, 0);
-
-                if (endDate != null)
-                {
-                    // If the end date is today or later and a time is given, that time is the
-                    // upper bound. Otherwise the whole end day counts: day D becomes D 23:59:59.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        queryDate = time.Value;
-                    }
-                    else
-                    {
-                        queryDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                res.Add(new SqlParameter("@endDate", queryDate));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % gives a prefix match: "01" matches "0101".
-                res.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                res.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                res.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-            return res;
-        }
         #region 获取单据号列表
         /// <summary>
         /// Paged lookup of approved order numbers for one sheet type. total receives the count from

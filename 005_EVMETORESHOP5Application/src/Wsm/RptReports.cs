@@ -425,14 +425,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// Gross profit by document, filtered by date range and branch prefix.
     /// </summary>
-    public class RptWholesaleProfitSheetSummaryAppService : BaseReportAppService<RptWholesaleProfitSheetSummaryDTO>
+    public partial class RptWholesaleProfitSheetSummaryAppService : BaseReportAppService<RptWholesaleProfitSheetSummaryDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            //根据实际情况定义汇总;
-            return @"SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt ,(case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
-        }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
@@ -481,13 +475,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return lst;
         }
 
-        protected override string GetDefaultSort()
-        {
-            return "branch_no asc";
-        }
     }
 
-    public class RptWholesaleProfitSheetSummaryDTO : BaseReportDTO
+    public partial class RptWholesaleProfitSheetSummaryDTO : BaseReportDTO
     {
         public string branch_no { get; set; }
 
@@ -503,19 +493,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         public decimal? profit_amt { get; set; }
 
-        public decimal? profit_per
-        {
-            get
-            {
-                // Computed on every read and any assigned value is dropped, so a value bound from
-                // the query's profit_per column is never kept. A null sub_amt gives null; only an
-                // exact zero gives 0.00.
-                return sub_amt == 0 ? 0.00m : profit_amt / sub_amt;
-            }
-            set
-            {
-            }
-        }
     }
     #endregion
 
@@ -524,20 +501,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Wholesale sales ranked by supplier amount, with a profit ratio column that exports as a
     /// percent.
     /// </summary>
-    public class RptWholesaleRankingByAmtAppService : BaseReportAppService<RptWholesaleRankingByAmtDTO>
+    public partial class RptWholesaleRankingByAmtAppService : BaseReportAppService<RptWholesaleRankingByAmtDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            //根据实际情况定义汇总;
-            return @"SUM(sub_qty) AS sub_qty,SUM(sml_amt) AS sml_amt,SUM(sub_amt_tax) AS sub_amt_tax,SUM(total_tax) AS total_tax,SUM(real_qty) AS real_qty
-                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
-                        else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
-                     as profit_per ";
-        }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
@@ -590,12 +555,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
 
             return lst;
-        }
-
-        protected override string GetDefaultSort()
-        {
-            // Ranks suppliers by sml_amt, largest first.
-            return "sml_amt desc";
         }
 
         #region 导出
@@ -605,50 +564,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// </summary>
         private static Action<RptWholesaleRankingByAmtDTO> mgn = new Action<RptWholesaleRankingByAmtDTO>(p => p.profit_per = (decimal.Parse(p.profit_per)).ToString("p"));
 
-        protected override void HandleExportDatas(List<RptWholesaleRankingByAmtDTO> lst)
-        {
-            lst.ForEach(mgn);
-
-        }
-
-        //最后合计列
-        protected override void HandleExportSumDatas(RptWholesaleRankingByAmtDTO sum)
-        {
-            // The total row's profit_per comes from the SQL as a ratio already rounded to 2
-            // places, so the "p" format shows whole percents, e.g. 0.1234 arrives as "0.12" and
-            // prints as 12.00 %.
-            sum.profit_per = (decimal.Parse(sum.profit_per)).ToString("p");
-        }
-
         #endregion
     }
 
-    public class RptWholesaleRankingByAmtDTO : BaseReportDTO
-    {
-        public string supcust_no { get; set; }
-        public string sup_name { get; set; }
-
-        public decimal? sub_qty { get; set; }
-
-        public decimal? sml_amt { get; set; }
-
-        public decimal? sub_amt_tax { get; set; }
-
-        public decimal? total_tax { get; set; }
-        public decimal? real_qty { get; set; }
-        public decimal? sub_amt { get; set; }
-        public decimal? return_qty { get; set; }
-        public decimal? return_amt { get; set; }
-        public decimal? send_qty { get; set; }
-
-        public decimal? send_amt { get; set; }
-
-        public decimal? cost_amt { get; set; }
-
-        public decimal? avg_amt { get; set; }
-
-        public string profit_per { get; set; }
-    }
     #endregion
 
   
@@ -657,20 +575,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Wholesale sales ranked by supplier quantity; totals and export formatting match the amount
     /// ranking.
     /// </summary>
-    public class RptWholesaleRankingByNumAppService : BaseReportAppService<RptWholesaleRankingByNumDTO>
+    public partial class RptWholesaleRankingByNumAppService : BaseReportAppService<RptWholesaleRankingByNumDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            //根据实际情况定义汇总;
-            return @"SUM(sub_qty) AS sub_qty,SUM(sml_amt) AS sml_amt,SUM(sub_amt_tax) AS sub_amt_tax,SUM(total_tax) AS total_tax,SUM(real_qty) AS real_qty
-                    ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
-                        else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
-                     as profit_per ";
-        }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
@@ -727,12 +633,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return lst;
         }
 
-        protected override string GetDefaultSort()
-        {
-            // Ranks suppliers by sub_qty, largest first.
-            return "sub_qty desc";
-        }
-
         #region 导出
         /// <summary>
         /// Same conversion as the amount ranking: the SQL ratio string becomes a percent, parsed
@@ -740,127 +640,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// </summary>
         private static Action<RptWholesaleRankingByNumDTO> mgp = new Action<RptWholesaleRankingByNumDTO>(p => p.profit_per = (decimal.Parse(p.profit_per)).ToString("p"));
 
-        protected override void HandleExportDatas(List<RptWholesaleRankingByNumDTO> lst)
-        {
-            lst.ForEach(mgp);
-
-        }
-
-        //最后合计列
-        protected override void HandleExportSumDatas(RptWholesaleRankingByNumDTO sum)
-        {
-            sum.profit_per = (decimal.Parse(sum.profit_per)).ToString("p");
-        }
-
         #endregion
     }
 
-    public class RptWholesaleRankingByNumDTO : BaseReportDTO
-    {
-        public string supcust_no { get; set; }
-        public string sup_name { get; set; }
-
-        public decimal? sub_qty { get; set; }
-
-        public decimal? sml_amt { get; set; }
-
-        public decimal? sub_amt_tax { get; set; }
-
-        public decimal? total_tax { get; set; }
-        public decimal? real_qty { get; set; }
-        public decimal? sub_amt { get; set; }
-        public decimal? return_qty { get; set; }
-        public decimal? return_amt { get; set; }
-        public decimal? send_qty { get; set; }
-
-        public decimal? send_amt { get; set; }
-
-        public decimal? cost_amt { get; set; }
-
-        public decimal? avg_amt { get; set; }
-
-        public string profit_per { get; set; }
-    }
-
-    /// <summary>
-    /// Adds cost and profit columns to the ranking grids for users holding price rights.
-    /// </summary>
-    public class RptWholesaleRankingGridColumnCtrl : BaseGridColumnCtrl
-    {
-        public RptWholesaleRankingGridColumnCtrl()
-        {
-
-        }
-        public RptWholesaleRankingGridColumnCtrl(string gridFlag)
-        {
-            this.gridFlag = gridFlag;
-        }
-
-        private string gridFlag;
-
-        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
-        {
-            base.DealColumnsWithOperRights(operId, cols);
-
-            // Fixed order positions for the cost and profit columns; unlike the item report, they
-            // are not placed after the current highest index.
-            int cost_amtord = 12;
-            int avg_costord =13;
-
-            //移动加权成本金额 head-branch,成本金额
-            OperGrantService operGrantSev = new OperGrantService();
-
-            List<PriceGrantType> priceRights = operGrantSev.GetPriceRights(operId);
-            t_sys_grid_column_setting _cost_amt = new t_sys_grid_column_setting
-            {
-                flag = gridFlag,
-                field = "cost_amt",
-                title = "成本金额",
-                width = 90,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "1",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = cost_amtord,
-                operId = "",
-            };
-            t_sys_grid_column_setting _avg_cost = new t_sys_grid_column_setting
-            {
-                flag = gridFlag,
-                field = "avg_amt",
-                title = "毛利",
-                width = 90,
-                align = "right",
-                halign = "center",
-                formatter = "amount",
-                editor = "",
-                sortable = "0",
-                hidden = "0",
-                checkbox = "0",
-                isPrint = "1",
-                styler = "",
-                orderIndex = avg_costord,
-                operId = "",
-            };
-            // Same price-rights rule as the item report: Normal or CostPrice rights show cost and
-            // profit, and any other rights hide them.
-            if (priceRights.Contains(PriceGrantType.Normal))
-            {
-                cols.Add(_cost_amt);
-                cols.Add(_avg_cost);
-            }
-            else if (priceRights.Contains(PriceGrantType.CostPrice))
-            {
-                cols.Add(_cost_amt);
-                cols.Add(_avg_cost);
-            }
-        }
-    }
     #endregion
 
 }

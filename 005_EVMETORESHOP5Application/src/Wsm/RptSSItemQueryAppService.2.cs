@@ -6,7 +6,6 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.EFContext;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
@@ -14,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 商品查询Application服务
     /// </summary>
-    public class RptSSItemQueryAppService : BaseReportAppService<RptSSItemQueryDTO>
+    public partial class RptSSItemQueryAppService : BaseReportAppService<RptSSItemQueryDTO>
     {
         #region override
 
@@ -231,97 +230,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return sql;
         }
 
-
-        /// <summary>
-        ///  获取合计统计Sql
-        /// </summary>
-        /// <returns>Sql</returns>
-        protected override string GetSumSqlString()
-        {
-            // These names must match the column aliases produced by GetSqlString.
-            return "SUM(send_qty) AS send_qty,SUM(sml_real_qty) AS sml_real_qty,SUM(sml_sub_amt) AS sml_sub_amt";
-        }
-
-        /// <summary>
-        /// 获取默认排序
-        /// </summary>
-        /// <returns>Sql</returns>
-        protected override string GetDefaultSort()
-        {
-            return "item_no asc";
-        }
-
-        /// <summary>
-        ///  获取参数
-        /// </summary>
-        /// <param name="conditions">查询条件</param>
-        /// <returns>参数</returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            // Parameters are added only under the same tests GetSqlString uses for its filters,
-            // and both methods must stay in step.
-            var paras = new List<SqlParameter>();
-
-            // 单据日期
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime beginDateValue = DateTime.Parse("1900-01-01 00:00:00");
-                if (beginDate.HasValue)
-                {
-                    beginDateValue = beginDate.Value;
-                }
-                paras.Add(new SqlParameter("@beginDate", beginDateValue));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endDateValue = DateTime.Parse("9999-01-01 00:00:00");
-                if (endDate.HasValue)
-                {
-                    // If the end date is today or later and a time was passed, that time is the
-                    // upper bound. Otherwise the bound is the end date at 23:59:59.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        endDateValue = time.Value;
-                    }
-                    else
-                    {
-                        endDateValue = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                paras.Add(new SqlParameter("@endDate", endDateValue));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % gives a prefix match. Any % or _ typed by the user still works as
-                // a wildcard.
-                paras.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            return paras;
-
-        }
 
 
         #endregion

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// Report of items sent to stores. Every text filter becomes a prefix LIKE parameter.
     /// </summary>
-    public class RptSSItemQueryAppService : BaseReportAppService<RptSSItemQueryDTO>
+    public partial class RptSSItemQueryAppService : BaseReportAppService<RptSSItemQueryDTO>
     {
         #region 产生SQL语句
         /// <summary>

@@ -8,16 +8,12 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// Row of the items-sent report.
     /// </summary>
-    public class RptSSItemQueryDTO : BaseReportDTO
+    public partial class RptSSItemQueryDTO : BaseReportDTO
     {
-		public String item_no { get; set; }
 		public String item_name { get; set; }
 		public String item_subno { get; set; }
 		public String item_clsno { get; set; }
 		public String item_clsname { get; set; }
-		public Decimal? send_qty { get; set; }
-		public Decimal? sml_real_qty { get; set; }
-		public Decimal? sml_sub_amt { get; set; }
 		public String pro_code1 { get; set; }
 		public String pro_code2 { get; set; }
 		public String pro_code3 { get; set; }

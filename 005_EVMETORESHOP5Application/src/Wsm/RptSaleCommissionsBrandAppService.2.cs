@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 品牌业务员提成报表
     /// </summary>
-    public class RptSaleCommissionsBrandAppService : BaseReportAppService<RptSaleCommissionsBrandDTO>
+    public partial class RptSaleCommissionsBrandAppService : BaseReportAppService<RptSaleCommissionsBrandDTO>
     {
         /// <summary>
         /// Builds the per-salesperson, per-brand query. The GROUP BY is appended to the same
@@ -184,11 +184,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // Totals over the grouped rows. Each name must match an alias in the SELECT.
             return @"SUM(sum_money) AS sum_money,SUM(dpfm_amt) AS dpfm_amt,
                      SUM(profit_amt) AS profit_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "order_man asc";
         }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions,

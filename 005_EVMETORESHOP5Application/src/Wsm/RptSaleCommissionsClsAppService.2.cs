@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 大类业务员提成报表
     /// </summary>
-    public class RptSaleCommissionsClsAppService : BaseReportAppService<RptSaleCommissionsClsDTO>
+    public partial class RptSaleCommissionsClsAppService : BaseReportAppService<RptSaleCommissionsClsDTO>
     {
         /// <summary>
         /// Builds the per-salesperson, per-class query. The GROUP BY is appended after all WHERE
@@ -173,73 +173,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return sql;
         }
 
-        protected override string GetSumSqlString()
-        {
-            // Total row; the aliases must match the SELECT column names.
-            return @"SUM(sum_money) AS sum_money,SUM(dpfm_amt) AS dpfm_amt,
-                     SUM(profit_amt) AS profit_amt";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "order_man asc";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions,
-            DateTime? time)
-        {
-            List<SqlParameter> para = new List<SqlParameter>();
-
-            //开始日期
-            if (conditions.ContainsKey("beginDate")
-                && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // A null conversion keeps this fixed floor.
-                DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
-
-                if (beginDate != null)
-                {
-                    beginTime = beginDate.Value;
-                }
-
-                para.Add(new SqlParameter("@beginDate", beginTime));
-            }
-
-            //结束日期
-            if (conditions.ContainsKey("endDate")
-                && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
-
-                if (endDate != null)
-                {
-                    //当日实时
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        endTime = time.Value;
-                    }
-                    else
-                    {
-                        // Otherwise the range ends at 23:59:59 of the end day.
-                        endTime = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-
-                para.Add(new SqlParameter("@endDate", endTime));
-            }
-
-            //操作员ID
-            if (conditions.ContainsKey("operId")
-                && !string.IsNullOrEmpty(conditions["operId"].ToObject<string>().Trim()))
-            {
-                // Trailing '%' turns the LIKE into a prefix match.
-                para.Add(new SqlParameter("@operId",
-                    conditions["operId"].ToObject<string>().Trim() + "%"));
-            }
-
-            return para;
-        }
     }
 }

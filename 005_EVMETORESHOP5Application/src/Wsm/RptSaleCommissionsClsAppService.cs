@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Commission report grouped by item category. Only the totals, default sort and parameters are
     /// set here; the base report service builds the rest of the query.
     /// </summary>
-    public class RptSaleCommissionsClsAppService : BaseReportAppService<RptSaleCommissionsClsDTO>
+    public partial class RptSaleCommissionsClsAppService : BaseReportAppService<RptSaleCommissionsClsDTO>
     {
         #region 产生SQL语句
         /// <summary>

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Commission detail report, one row per line of a sheet. The date and operator handling is the
     /// same as in the category report.
     /// </summary>
-    public class RptSaleCommissionsDetailAppService : BaseReportAppService<RptSaleCommissionsDetailDTO>
+    public partial class RptSaleCommissionsDetailAppService : BaseReportAppService<RptSaleCommissionsDetailDTO>
     {
         #region 产生SQL语句
         /// <summary>

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Commission summary report, one row per salesperson, with the same filters as the other
     /// commission reports.
     /// </summary>
-    public class RptSaleCommissionsSummaryAppService : BaseReportAppService<RptSaleCommissionsSummaryDTO>
+    public partial class RptSaleCommissionsSummaryAppService : BaseReportAppService<RptSaleCommissionsSummaryDTO>
     {
         #region 产生SQL语句
         /// <summary>

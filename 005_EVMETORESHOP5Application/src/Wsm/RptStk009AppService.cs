@@ -12,7 +12,7 @@ using System.Web.UI.WebControls;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class RptCustSaleQueryAreaSummaryAppService : BaseReportAppService<RptCustSaleQueryAreaSummaryDTO>
+    public partial class RptCustSaleQueryAreaSummaryAppService : BaseReportAppService<RptCustSaleQueryAreaSummaryDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -307,33 +307,14 @@ select * ,
             }
             return parms;
         }
-        protected override void HandleExportDatas(List<RptCustSaleQueryAreaSummaryDTO> lst)
-        {
-            lst.ForEach(p =>
-            {
-                // profit_per holds a plain ratio string, and "p" multiplies it by 100 and adds the
-                // current culture's percent sign. For example, "0.25" becomes 25.00% and "0"
-                // becomes 0.00%.
-                string tmp = decimal.Parse(p.profit_per).ToString("p");
-                p.profit_per = tmp;
-            });
-        }
-        protected override void HandleExportSumDatas(RptCustSaleQueryAreaSummaryDTO sum)
-        {
-            // The total row gets the same percentage conversion as the detail rows.
-            string tmp = decimal.Parse(sum.profit_per).ToString("p");
-            sum.profit_per = tmp;
-        }
     }
 
     /// <summary>
     /// profit_per is a string because SQL returns it as varchar and the export replaces it with
     /// formatted percentage text.
     /// </summary>
-    public class RptCustSaleQueryAreaSummaryDTO : BaseReportDTO
+    public partial class RptCustSaleQueryAreaSummaryDTO : BaseReportDTO
     {
-        public string area_no { get; set; }
-        public string area_name { get; set; }
         // # t_wm_sheet_detail 小计数量
         public decimal? sml_qty { get; set; }
         // # t_wm_sheet_detail 小计金额
@@ -342,23 +323,5 @@ select * ,
         public decimal? sub_amt_tax { get; set; }
         // # t_wm_sheet_detail 税额
         public decimal? tax_amt { get; set; }
-        // # t_wm_sheet_detail
-        public decimal? real_qty { get; set; }
-        // # t_wm_sheet_detail
-        public decimal? sub_amt { get; set; }
-        // # t_wm_sheet_detail
-        public decimal? return_qty { get; set; }
-        // # t_wm_sheet_detail
-        public decimal? return_amt { get; set; }
-        // # t_wm_sheet_detail 直送数量
-        public decimal? send_qty { get; set; }
-        // # t_wm_sheet_detail 直送金额
-        public decimal? send_amt { get; set; }
-        // # t_wm_sheet_detail 成本金额
-        public decimal? cost_amt { get; set; }
-        // # t_wm_sheet_detail 毛利额
-        public decimal? avg_amt { get; set; }
-        // # t_wm_sheet_detail 毛利率
-        public string profit_per { get; set; }
     }
 }

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Lists terminated ('3') store orders of type SS. The rows are limited by the current
     /// operator's branch rights.
     /// </summary>
-    public class RptStopOrderQueryAppService : BaseReportAppService<RptStopOrderQueryDTO>
+    public partial class RptStopOrderQueryAppService : BaseReportAppService<RptStopOrderQueryDTO>
     {
         #region 产生SQL语句
         /// <summary>

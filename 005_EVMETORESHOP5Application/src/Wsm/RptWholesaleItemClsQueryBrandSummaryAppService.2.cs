@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Brand and customer summary of approved wholesale sales (SO) and returns (RI). Rows are
     /// limited by branch and item data rights.
     /// </summary>
-    public class RptWholesaleItemClsQueryBrandSummaryAppService : BaseReportAppService<RptWholesaleItemClsQueryBrandSummaryDTO>
+    public partial class RptWholesaleItemClsQueryBrandSummaryAppService : BaseReportAppService<RptWholesaleItemClsQueryBrandSummaryDTO>
     {
         #region UI通过条件重写获得Sql语句和条件参数
 
@@ -261,27 +261,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             string strWhere = sbWhere.Length > 0 ? String.Format(" WHERE 1=1 {0}", sbWhere.ToString()) : "";
             sql = string.Format(sql, strWhere);
             return sql;
-        }
-
-        /// <summary>
-        /// Totals row expression. Every name must match a column alias produced by GetSqlString.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(sml_real_qty) AS sml_real_qty,SUM(sml_sub_amt) AS sml_sub_amt,
-                     SUM(sub_tax_amt) AS sub_tax_amt,SUM(tax_amt) AS tax_amt,
-                     SUM(real_qty) AS real_qty,
-                     SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt";
-        }
-
-        /// <summary>
-        /// The sort must name a column in the grouped output.
-        /// </summary>
-        protected override string GetDefaultSort()
-        {
-            return "item_brand asc";
         }
 
         /// <summary>

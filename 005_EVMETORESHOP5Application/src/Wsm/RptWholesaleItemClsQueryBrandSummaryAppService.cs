@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// Wholesale summary by brand. Every text filter becomes a prefix LIKE parameter.
     /// </summary>
-    public class RptWholesaleItemClsQueryBrandSummaryAppService : BaseReportAppService<RptWholesaleItemClsQueryBrandSummaryDTO>
+    public partial class RptWholesaleItemClsQueryBrandSummaryAppService : BaseReportAppService<RptWholesaleItemClsQueryBrandSummaryDTO>
     {
         #region 产生SQL语句
         /// <summary>
@@ -38,85 +38,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         #endregion
 
         #region 查询参数
-        /// <summary>
-        /// 获取SQL语句的参数
-        /// 格式:
-        /// var param = new SqlParameter("@CategoryName", CategoryName);
-        /// return new List<SqlParameter>(){param};
-        /// </summary>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> sqlparams = new List<SqlParameter>();
-            // A blank or missing beginDate adds no parameter. If it converts to null, the bound
-            // falls back to 1900-01-01.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? begintime = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime searchdate = new DateTime(1900, 01, 01, 00, 00, 00);
-                if (begintime != null)
-                {
-                    searchdate = begintime.Value;
-                }
-                sqlparams.Add(new SqlParameter("@beginDate", searchdate));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endtime = conditions["endDate"].ToObject<DateTime?>();
-                DateTime searchdate = new DateTime(9999, 01, 01, 00, 00, 00);
-                if (endtime != null)
-                {
-                    // If the end date is today or later and a time is given, that time is the
-                    // cut-off. Otherwise the bound is the end date plus 23:59:59.
-                    if (System.DateTime.Compare(endtime.Value, System.DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        searchdate = time.Value;
-                    }
-                    else
-                    {
-                        searchdate = endtime.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-
-                sqlparams.Add(new SqlParameter("@endDate", searchdate));
-            }
-            // Each filter is added only when it is not blank. Its value gets % for a prefix LIKE.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                sqlparams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                sqlparams.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
-            {
-                sqlparams.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                sqlparams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                sqlparams.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                sqlparams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("brand_no") && !string.IsNullOrEmpty(conditions["brand_no"].ToObject<string>().Trim()))
-            {
-                sqlparams.Add(new SqlParameter("@brand_no", conditions["brand_no"].ToObject<string>().Trim() + "%"));
-            }
-            // ddlSheetType is also a prefix match, so a short code matches every type that starts
-            // with it.
-            if (conditions.ContainsKey("ddlSheetType") && !string.IsNullOrEmpty(conditions["ddlSheetType"].ToObject<string>().Trim()))
-            {
-                sqlparams.Add(new SqlParameter("@ddlSheetType", conditions["ddlSheetType"].ToObject<string>().Trim() + "%"));
-            }
-            return sqlparams;
-        }
         #endregion
     }
 }

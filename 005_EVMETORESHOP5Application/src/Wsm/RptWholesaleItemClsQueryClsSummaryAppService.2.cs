@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 	/// sheets of types SO (sale) and RI (return) are counted, and all filters and access limits go
 	/// into one WHERE clause.
 	/// </summary>
-	public class RptWholesaleItemClsQueryClsSummaryAppService : BaseReportAppService<RptWholesaleItemClsQueryClsSummaryDTO>
+	public partial class RptWholesaleItemClsQueryClsSummaryAppService : BaseReportAppService<RptWholesaleItemClsQueryClsSummaryDTO>
 	{
 		protected override string GetSqlString(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
 		{
@@ -291,18 +291,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 			string reportSql = string.Format(sql, whereSql);
 
 			return reportSql;
-		}
-
-		protected override string GetSumSqlString()
-		{
-			// The column names must match the aliases in GetSqlString. The reverse_ columns have
-			// no total.
-			return "SUM(sml_real_qty) AS sml_real_qty,SUM(sml_sub_amt) AS sml_sub_amt,\r\n                     SUM(sub_tax_amt) AS sub_tax_amt,SUM(tax_amt) AS tax_amt,\r\n                     SUM(real_qty) AS real_qty,\r\n                     SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,\r\n                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,\r\n                     SUM(avg_amt) AS avg_amt";
-		}
-
-		protected override string GetDefaultSort()
-		{
-			return "item_clsno asc";
 		}
 
 		/// <summary>

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Components;
 using EVMETOR.ESHOP5.Domain.BasInfo;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure;
@@ -29,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Line-by-line detail report. Besides the shared filters, it adds sheet number, season, year
     /// and barcode, and it rewrites the margin percentage both for display and for export.
     /// </summary>
-    public class RptWholesaleItemClsQueryDetailAppService : BaseReportAppService<RptWholesaleItemClsQueryDetailDTO>
+    public partial class RptWholesaleItemClsQueryDetailAppService : BaseReportAppService<RptWholesaleItemClsQueryDetailDTO>
     {
         /// <summary>
         /// The sum list is shorter than in the summaries. Only these measures appear in the totals

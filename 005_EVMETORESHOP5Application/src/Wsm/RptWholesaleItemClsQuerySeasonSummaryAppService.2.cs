@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 后台销售商品类别汇总表应用程序
     /// </summary>
-    public class RptWholesaleItemClsQuerySeasonSummaryAppService : BaseReportAppService<RptWholesaleItemClsQuerySeasonSummaryDTO>
+    public partial class RptWholesaleItemClsQuerySeasonSummaryAppService : BaseReportAppService<RptWholesaleItemClsQuerySeasonSummaryDTO>
     {
         /// <summary>
         /// 获取 SQL 语句
@@ -276,112 +276,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return reSql;
         }
 
-        /// <summary>
-        /// 获取 SUM 聚合的 SQL 子句。用结算统计
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetSumSqlString()
-        {
-            // Each name here must be a column alias produced by GetSqlString, because these sums
-            // are taken over its result.
-            return @"SUM(sml_real_qty) AS sml_real_qty,SUM(sml_sub_amt) AS sml_sub_amt,
-                     SUM(sub_tax_amt) AS sub_tax_amt,SUM(tax_amt) AS tax_amt,
-                     SUM(real_qty) AS real_qty,
-                     SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
-                     SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
-                     SUM(avg_amt) AS avg_amt";
-        }
-
-        /// <summary>
-        /// 获取默认排序字符串
-        /// </summary>
-        /// <returns></returns>
-        protected override string GetDefaultSort()
-        {
-            // The sort column must be one of the output aliases.
-            return "season_no asc";
-        }
-
-        /// <summary>
-        /// 从查询条件中获取参数
-        /// </summary>
-        /// <param name="conditions"></param>
-        /// <returns></returns>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> paras = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                // When the value converts to null, the lower bound falls back to 1900-01-01.
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime beginDateNew = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate != null) beginDateNew = beginDate.Value;
-                paras.Add(new SqlParameter("@beginDate", beginDateNew));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                // When the value converts to null, the upper bound falls back to 9999-01-01.
-                DateTime endDateNew = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate != null)
-                {
-                    // If the end date is today or later and a time is supplied, that moment
-                    // becomes the upper bound. This is compared against the local clock.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        endDateNew = time.Value;
-                    }
-                    else
-                    {
-                        // A date-only value covers the whole day, so midnight becomes 23:59:59 of
-                        // that date.
-                        endDateNew = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                paras.Add(new SqlParameter("@endDate", endDateNew));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-            if (conditions.ContainsKey("brand_no") && !string.IsNullOrEmpty(conditions["brand_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@brand_no", conditions["brand_no"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-            if (conditions.ContainsKey("ddlSheetType") && !string.IsNullOrEmpty(conditions["ddlSheetType"].ToObject<string>().Trim()))
-            {
-                paras.Add(new SqlParameter("@ddlSheetType", conditions["ddlSheetType"].ToObject<string>().Trim() + "%"));//模糊查询
-            }
-
-            return paras;
-        }
     }
 }

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Components;
 using EVMETOR.ESHOP5.Domain.BasInfo;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure;
@@ -29,7 +28,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Season summary report: rows are grouped by customer and season, and filters arrive as a
     /// dictionary of JSON values.
     /// </summary>
-    public class RptWholesaleItemClsQuerySeasonSummaryAppService : BaseReportAppService<RptWholesaleItemClsQuerySeasonSummaryDTO>
+    public partial class RptWholesaleItemClsQuerySeasonSummaryAppService : BaseReportAppService<RptWholesaleItemClsQuerySeasonSummaryDTO>
     {
         /// <summary>
         /// Every measure column is summed, so each alias must match a nullable decimal property on
@@ -160,76 +159,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return ret;
         }
 
-    }
-    /// <summary>
-    /// The property names must match the column aliases returned by the query and the sum list
-    /// above.
-    /// </summary>
-    public class RptWholesaleItemClsQuerySeasonSummaryDTO : BaseReportDTO
-    {
-        /// <summary>
-        /// 供方/客户编号
-        /// </summary>
-        public string supcust_no { get; set; }
-        /// <summary>
-        /// 供方/客户名称
-        /// </summary>
-        public string sup_name { get; set; }
-        /// <summary>
-        /// 季节编号
-        /// </summary>
-        public string season_no { get; set; }
-        /// <summary>
-        /// 季节名称
-        /// </summary>
-        public string season_name { get; set; }
-        /// <summary>
-        /// 小单数量
-        /// </summary>
-        public decimal? sml_real_qty { get; set; }
-        /// <summary>
-        /// 小单金额
-        /// </summary>
-        public decimal? sml_sub_amt { get; set; }
-        /// <summary>
-        /// 小单税额
-        /// </summary>
-        public decimal? sub_tax_amt { get; set; }
-        /// <summary>
-        /// 小单发票额
-        /// </summary>
-        public decimal? tax_amt { get; set; }
-        /// <summary>
-        /// 销售数量
-        /// </summary>
-        public decimal? real_qty { get; set; }
-        /// <summary>
-        /// 销售金额
-        /// </summary>
-        public decimal? sub_amt { get; set; }
-        /// <summary>
-        /// 退货数量
-        /// </summary>
-        public decimal? return_qty { get; set; }
-        /// <summary>
-        /// 退货金额
-        /// </summary>
-        public decimal? return_amt { get; set; }
-        /// <summary>
-        /// 派单数量
-        /// </summary>
-        public decimal? send_qty { get; set; }
-        /// <summary>
-        /// 派单金额
-        /// </summary>
-        public decimal? send_amt { get; set; }
-        /// <summary>
-        /// 成本金额
-        /// </summary>
-        public decimal? cost_amt { get; set; }
-        /// <summary>
-        /// 平均金额
-        /// </summary>
-        public decimal? avg_amt { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// One row per warehouse and top-level category, the first two characters of item_clsno. SO
     /// sheets count as positive and RI sheets as negative.
     /// </summary>
-    public class RptWholesaleProfitBigClsSummaryAppService : BaseReportAppService<RptWholesaleProfitClsSummaryDTO>
+    public partial class RptWholesaleProfitBigClsSummaryAppService : BaseReportAppService<RptWholesaleProfitClsSummaryDTO>
     {
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -217,112 +217,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return result;
         }
 
-        /// <summary>
-        /// Total row expression. profit_per is the ratio as varchar, 0 when total sub_amt is 0.
-        /// HandleExportSumDatas replaces it on export.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,\r\n                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt ,convert(varchar,case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no asc";
-        }
-
-        /// <summary>
-        /// The parameter names must match the placeholders GetSqlString adds under the same
-        /// conditions.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var parameters = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // When the token converts to null, the lower bound falls back to this early value,
-                // so no date is cut off.
-                DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    beginTime = beginDate.Value;
-                }
-                parameters.Add(new SqlParameter("@beginDate", beginTime));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
-
-                if (endDate.HasValue)
-                {
-                    //查询的结束日期为当天时间
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        endTime = time.Value;
-                    }
-                    else
-                    {
-                        endTime = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                parameters.Add(new SqlParameter("@endDate", endTime));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing "%" turns the LIKE in GetSqlString into a prefix match.
-                parameters.Add(new SqlParameter("@branch_no", (conditions["branch_no"].ToObject<string>().Trim() + "%")));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@item_clsno", (conditions["item_clsno"].ToObject<string>().Trim() + "%")));
-            }
-            return parameters;
-        }
-
-        /// <summary>
-        /// Writes the margin text per row after the base handling. Example: profit 25 on sub_amt
-        /// 100 gives 0.25, shown as "25.00%". A sub_amt of 0, or a null that makes the division
-        /// null, gives "0.00%".
-        /// </summary>
-        protected override void HandleExportDatas(List<RptWholesaleProfitClsSummaryDTO> lst)
-        {
-            base.HandleExportDatas(lst);
-            foreach (var d in lst)
-            {
-                //计算毛利率
-                decimal? profit_per_0 = d.sub_amt == 0 ? 0 : (d.profit_amt / d.sub_amt);
-                decimal profit_per = 0;
-                if (profit_per_0 != null)
-                {
-                    profit_per = (decimal)profit_per_0;
-                }
-                else
-                {
-                    profit_per = 0;
-                }
-                d.profit_per = (profit_per).ToString("0.00%");
-            }
-        }
-
-        /// <summary>
-        /// Same rule for the total row, replacing the text produced by GetSumSqlString.
-        /// </summary>
-        protected override void HandleExportSumDatas(EVMETOR.ESHOP5.Application.Wsm.RptWholesaleProfitClsSummaryDTO sum)
-        {
-            decimal? profit_per_0 = sum.sub_amt == 0 ? 0 : (sum.profit_amt / sum.sub_amt);
-            decimal profit_per = 0;
-            if (profit_per_0 != null)
-            {
-                profit_per = (decimal)profit_per_0;
-            }
-            else
-            {
-                profit_per = 0;
-            }
-            sum.profit_per = (profit_per).ToString("0.00%");
-        }
     }
 }

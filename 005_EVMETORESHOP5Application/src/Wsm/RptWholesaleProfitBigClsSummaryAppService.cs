@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 批发毛利分析表(门店按商品品类分析)的应用服务
     /// </summary>
-    public class RptWholesaleProfitBigClsSummaryAppService : BaseReportAppService<RptWholesaleProfitClsSummaryDTO>
+    public partial class RptWholesaleProfitBigClsSummaryAppService : BaseReportAppService<RptWholesaleProfitClsSummaryDTO>
     {
         /// <summary>
         /// 要算总和的字段

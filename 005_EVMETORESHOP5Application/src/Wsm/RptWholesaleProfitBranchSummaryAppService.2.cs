@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Wholesale gross profit per warehouse. SO sheets count as positive and RI sheets as negative.
     /// There is no category filter or category join here.
     /// </summary>
-    public class RptWholesaleProfitBranchSummaryAppService : BaseReportAppService<RptWholesaleProfitBranchSummaryDTO>
+    public partial class RptWholesaleProfitBranchSummaryAppService : BaseReportAppService<RptWholesaleProfitBranchSummaryDTO>
     {
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -205,103 +205,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return result;
         }
 
-        /// <summary>
-        /// Total row. profit_per is 0 when total sub_amt is 0, and export replaces it.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return "SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,\r\n                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt ,convert(varchar,case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "branch_no asc";
-        }
-
-        /// <summary>
-        /// Parameters mirror the placeholders added by GetSqlString.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var parameters = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // Fallback lower bound for when the token converts to null.
-                DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    beginTime = beginDate.Value;
-                }
-                parameters.Add(new SqlParameter("@beginDate", beginTime));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
-
-                if (endDate.HasValue)
-                {
-                    //查询的结束日期为当天时间
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        endTime = time.Value;
-                    }
-                    else
-                    {
-                        endTime = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                parameters.Add(new SqlParameter("@endDate", endTime));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                parameters.Add(new SqlParameter("@branch_no", (conditions["branch_no"].ToObject<string>().Trim() + "%")));
-            }
-            return parameters;
-        }
-
-        /// <summary>
-        /// Example: profit 25 on sub_amt 100 becomes "25.00%". A zero or null sub_amt gives
-        /// "0.00%".
-        /// </summary>
-        protected override void HandleExportDatas(List<RptWholesaleProfitBranchSummaryDTO> lst)
-        {
-            base.HandleExportDatas(lst);
-            foreach (var d in lst)
-            {
-                //计算毛利率
-                decimal? profit_per_0 = d.sub_amt == 0 ? 0 : (d.profit_amt / d.sub_amt);
-                decimal profit_per = 0;
-                if (profit_per_0 != null)
-                {
-                    profit_per = (decimal)profit_per_0;
-                }
-                else
-                {
-                    profit_per = 0;
-                }
-                d.profit_per = (profit_per).ToString("0.00%");
-            }
-        }
-
-        /// <summary>
-        /// Same margin rule applied to the total row.
-        /// </summary>
-        protected override void HandleExportSumDatas(EVMETOR.ESHOP5.Application.Wsm.RptWholesaleProfitBranchSummaryDTO sum)
-        {
-            decimal? profit_per_0 = sum.sub_amt == 0 ? 0 : (sum.profit_amt / sum.sub_amt);
-            decimal profit_per = 0;
-            if (profit_per_0 != null)
-            {
-                profit_per = (decimal)profit_per_0;
-            }
-            else
-            {
-                profit_per = 0;
-            }
-            sum.profit_per = (profit_per).ToString("0.00%");
-        }
     }
 }

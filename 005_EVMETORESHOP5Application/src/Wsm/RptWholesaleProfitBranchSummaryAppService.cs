@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// 批发毛利分析表(门店汇总)的应用服务
     /// </summary>
-    public class RptWholesaleProfitBranchSummaryAppService: BaseReportAppService<RptWholesaleProfitBranchSummaryDTO>
+    public partial class RptWholesaleProfitBranchSummaryAppService: BaseReportAppService<RptWholesaleProfitBranchSummaryDTO>
     {
         /// <summary>
         /// 要算总和的字段

@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Wholesale profit summary with one row per warehouse and item class. Item-level columns are
     /// empty strings; only branch, class and the aggregates carry values.
     /// </summary>
-    public class RptWholesaleProfitClsSummaryAppService : BaseReportAppService<RptWholesaleProfitClsSummaryDTO>
+    public partial class RptWholesaleProfitClsSummaryAppService : BaseReportAppService<RptWholesaleProfitClsSummaryDTO>
     {
         /// <summary>
         /// Comma-joined FROM, so all join predicates sit in WHERE. {0} gets the WHERE clause
@@ -206,65 +205,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             var whereOfCondition = sb.Length > 0 ? string.Format(" WHERE 1=1 {0}", sb.ToString()) : "";
             var sqlWrapper = string.Format(sql, whereOfCondition);
             return sqlWrapper;
-        }
-        /// <summary>
-        /// Totals margin is total profit over total sales: 10 on 40 and 30 on 60 give 40/100 = 0.4,
-        /// not 0.375. Zero sales gives 0.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt ,convert(varchar,case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
-        }
-        protected override string GetDefaultSort()
-        {
-            return @"branch_no asc";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var sqlParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                var begin = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate != null)
-                {
-                    begin = beginDate.Value;
-                }
-                sqlParams.Add(new SqlParameter("@beginDate", begin));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                var end = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate != null)
-                {
-                    // Today or later with a time supplied ends at that time. Other end dates are
-                    // pushed to 23:59:59 to include that day.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        end = time.Value;
-                    }
-                    else
-                    {
-                        var input = endDate.Value;
-                        DateTime date = input.AddHours(23).AddMinutes(59).AddSeconds(59);
-                        end = date;
-                    }
-                }
-                sqlParams.Add(new SqlParameter("@endDate", end));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                // Trailing % turns the class code into a prefix match.
-                sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            return sqlParams;
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Product class profit summary, built the same way as the brand summary but filtered by a
     /// class prefix only.
     /// </summary>
-    public class RptWholesaleProfitClsSummaryAppService : BaseReportAppService<RptWholesaleProfitClsSummaryDTO>
+    public partial class RptWholesaleProfitClsSummaryAppService : BaseReportAppService<RptWholesaleProfitClsSummaryDTO>
     {
 
         protected override string GetSumSqlString()
@@ -75,24 +75,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
 
 
-        protected override void HandleExportDatas(List<RptWholesaleProfitClsSummaryDTO> lst)
-        {
-            base.HandleExportDatas(lst);
-            decimal? tmp;
-            foreach (RptWholesaleProfitClsSummaryDTO item in lst)
-            {
-                // A null sub_amt makes the quotient null, which is formatted as 0.00%.
-                tmp = item.sub_amt == 0 ? 0 : (item.profit_amt / item.sub_amt);
-                item.profit_per = (tmp ?? 0).ToString("0.00%");
-            }
-        }
-
-        protected override void HandleExportSumDatas(RptWholesaleProfitClsSummaryDTO sum)
-        {
-            decimal? tmp;
-            tmp = sum.sub_amt == 0 ? 0 : (sum.profit_amt / sum.sub_amt);
-            // The sum row is reformatted as a percentage, for example 0.3 becomes "30.00%".
-            sum.profit_per = (tmp ?? 0).ToString("0.00%");
-        }
     }
 }

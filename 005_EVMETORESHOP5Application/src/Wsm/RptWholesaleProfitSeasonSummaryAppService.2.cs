@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Core;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Wholesale profit summary with one row per warehouse and season. Item-level columns come back
     /// as empty strings; only branch, season and the aggregates carry values.
     /// </summary>
-    public class RptWholesaleProfitSeasonSummaryAppService : BaseReportAppService<RptWholesaleProfitSeasonSummaryDTO>
+    public partial class RptWholesaleProfitSeasonSummaryAppService : BaseReportAppService<RptWholesaleProfitSeasonSummaryDTO>
     {
         /// <summary>
         /// FROM is a comma join, so every join predicate lives in WHERE. The {0} slot receives both
@@ -210,65 +209,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             var whereOfCondition = sb.Length > 0 ? string.Format(" WHERE 1=1 {0}", sb.ToString()) : "";
             var sqlWrapper = string.Format(sql, whereOfCondition);
             return sqlWrapper;
-        }
-        /// <summary>
-        /// Totals margin is summed profit over summed sales, not a mean of row margins. Profit 20
-        /// on 100 and 30 on 50 give 50/150 ≈ 0.3333, not 0.4. Zero sales gives 0.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,
-                     SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt ,convert(varchar,case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
-        }
-        protected override string GetDefaultSort()
-        {
-            return @"branch_no asc";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var sqlParams = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                var begin = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate != null)
-                {
-                    begin = beginDate.Value;
-                }
-                sqlParams.Add(new SqlParameter("@beginDate", begin));
-            }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                var end = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate != null)
-                {
-                    // An end date of today or later, when time is supplied, ends at that time.
-                    // Otherwise the end moves to 23:59:59 of that day so the whole day counts.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        end = time.Value;
-                    }
-                    else
-                    {
-                        var input = endDate.Value;
-                        DateTime date = input.AddHours(23).AddMinutes(59).AddSeconds(59);
-                        end = date;
-                    }
-                }
-                sqlParams.Add(new SqlParameter("@endDate", end));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // The trailing % makes LIKE a prefix match: "01" matches "01" and "0105".
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_no") && !string.IsNullOrEmpty(conditions["season_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@season_no", conditions["season_no"].ToObject<string>().Trim() + "%"));
-            }
-            return sqlParams;
         }
 
         /// <summary>

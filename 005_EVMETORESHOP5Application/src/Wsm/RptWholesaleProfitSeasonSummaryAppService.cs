@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// Season profit summary, built the same way as the brand summary but filtered on season_no.
     /// </summary>
-    public class RptWholesaleProfitSeasonSummaryAppService : BaseReportAppService<RptWholesaleProfitSeasonSummaryDTO>
+    public partial class RptWholesaleProfitSeasonSummaryAppService : BaseReportAppService<RptWholesaleProfitSeasonSummaryDTO>
     {
 
         protected override string GetSumSqlString()
@@ -73,25 +73,5 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
 
 
-        protected override void HandleExportDatas(List<RptWholesaleProfitSeasonSummaryDTO> lst)
-        {
-            base.HandleExportDatas(lst);
-            decimal? tmp;
-            foreach (RptWholesaleProfitSeasonSummaryDTO item in lst)
-            {
-                // A null sub_amt makes the quotient null, which is then shown as 0.00%; 0.25 is
-                // shown as "25.00%".
-                tmp = item.sub_amt == 0 ? 0 : (item.profit_amt / item.sub_amt);
-                item.profit_per = (tmp ?? 0).ToString("0.00%");
-            }
-        }
-
-        protected override void HandleExportSumDatas(RptWholesaleProfitSeasonSummaryDTO sum)
-        {
-            decimal? tmp;
-            tmp = sum.sub_amt == 0 ? 0 : (sum.profit_amt / sum.sub_amt);
-            // The sum row is formatted the same way, replacing the SQL varchar value.
-            sum.profit_per = (tmp ?? 0).ToString("0.00%");
-        }
     }
 }

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// One row per approved SO or RI sheet. RI lines are negated throughout, so returns reduce
     /// quantity, amount, cost and profit.
     /// </summary>
-    public class RptWholesaleProfitSheetSummaryAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptWholesaleProfitSheetSummaryDTO>
+    public partial class RptWholesaleProfitSheetSummaryAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptWholesaleProfitSheetSummaryDTO>
     {
 
         /// <summary>
@@ -232,75 +232,12 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             return "branch_no asc";
         }
-        /// <summary>
-        /// Each parameter is added under exactly the same test that added its reference in
-        /// GetSqlString. Otherwise the SQL names an undeclared parameter.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> para = new List<SqlParameter>();
-            //origin_date 
-            if (conditions.ContainsKey("beginDate") && (!String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim())))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // A begin date that converts to null falls back to 1900-01-01, which leaves no
-                // real lower bound.
-                var st = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    st = beginDate.Value;
-                }
-                para.Add(new SqlParameter("@beginDate", st));
-            }
-
-            // end_date
-            if (conditions.ContainsKey("endDate") && (!String.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim())))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                var ed = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // When the end date is today or later and a time is given, that time is the
-                    // cut-off. Otherwise the end day is taken up to 23:59:59.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        ed = time.Value;
-                    }
-                    else
-                    {
-                        ed = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                para.Add(new SqlParameter("@endDate", ed));
-            }
-
-            // 门店编码
-            if (conditions.ContainsKey("branch_no") && (!String.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())))
-            {
-                // Example: "01" becomes "01%".
-                para.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            return para;
-        }
 
 
     }
-    public class RptWholesaleProfitSheetSummaryDTO : EVMETOR.ESHOP5.Application.Core.BaseReportDTO
+    public partial class RptWholesaleProfitSheetSummaryDTO : EVMETOR.ESHOP5.Application.Core.BaseReportDTO
     {
 
-        public string branch_no { get; set; }
-
-        public string branch_name { get; set; }
-        public string sheet_no { get; set; }
-
-        public decimal? real_qty { get; set; }
-
-        public decimal? sub_amt { get; set; }
-
-        public decimal? avg_cost_amt { get; set; }
-
-        public decimal? profit_amt { get; set; }
         /// <summary>
         /// Ratio as a fraction: profit_amt 25 on sub_amt 200 gives 0.125. Zero sales give 0, and a
         /// null field gives null. The setter ignores incoming values, so any profit_per column read

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.ReportHelper.Common;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
@@ -12,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// <summary>
     /// （批发）客户金额排行
     /// </summary>
-    public class RptWholesaleRankingByAmtAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptWholesaleRankingByAmtDTO>
+    public partial class RptWholesaleRankingByAmtAppService : EVMETOR.ESHOP5.Application.Core.BaseReportAppService<RptWholesaleRankingByAmtDTO>
     {
         /// <summary>
         /// The inner query totals per customer. The outer query adds profit_per as text rounded to
@@ -216,59 +215,6 @@ select * ,
         {
             // The ranking uses the net subtotal, not SO-only sub_amt.
             return "sml_amt desc";
-        }
-        /// <summary>
-        /// Each parameter must be added under the same test as its reference in GetSqlString.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            List<SqlParameter> para = new List<SqlParameter>();
-            // begin_date 
-            if (conditions.ContainsKey("beginDate") && (!String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim())))
-            {
-                DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                var st = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    st = beginDate.Value;
-                }
-                para.Add(new SqlParameter("@beginDate", st));
-            }
-
-            // end_date
-            if (conditions.ContainsKey("endDate") && (!String.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim())))
-            {
-                DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
-                var ed = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // An end date of today or later with a time given cuts off at that time.
-                    // Otherwise the day runs to 23:59:59.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time != null)
-                    {
-                        ed = time.Value;
-                    }
-                    else
-                    {
-                        ed = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                para.Add(new SqlParameter("@endDate", ed));
-            }
-
-            // 门店编码
-            if (conditions.ContainsKey("branch_no") && (!String.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())))
-            {
-                para.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            // 客户编码
-            if (conditions.ContainsKey("supcust_no") && (!String.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim())))
-            {
-                para.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            return para;
         }
 
         #region v1.0.0.0 导出的时候对毛利率单独处理

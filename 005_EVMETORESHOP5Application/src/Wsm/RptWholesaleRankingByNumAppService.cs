@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// Ranks customers by net quantity sold. Supplies the SQL text, its parameters, the sum row and
     /// the export formatting to the base report class.
     /// </summary>
-    public class RptWholesaleRankingByNumAppService : BaseReportAppService<RptWholesaleRankingByNumDTO>
+    public partial class RptWholesaleRankingByNumAppService : BaseReportAppService<RptWholesaleRankingByNumDTO>
     {
         /// <summary>
         /// The WHERE builder also carries the GROUP BY and the closing of the derived table, so
@@ -213,63 +213,6 @@ select * ,
         {
             // Net quantity descending is the ranking itself.
             return "sub_qty desc";
-        }
-
-        /// <summary>
-        /// The parameters must mirror the clauses built in GetSqlString.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var sqlParams = new List<SqlParameter>();
-
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                // A date that cannot be read falls back to 1900-01-01.
-                DateTime dateBeginTemp = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    dateBeginTemp = beginDate.Value;
-                }
-
-                sqlParams.Add(new SqlParameter("@beginDate", dateBeginTemp));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                // An unreadable end date falls back to 9999-01-01.
-                DateTime dateEndTempt = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // An end date of today or later is cut at the given time. An earlier day D
-                    // becomes D 23:59:59.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        dateEndTempt = time.Value;
-                    }
-                    else
-                    {
-                        var tmp = endDate.Value;
-                        dateEndTempt = tmp.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-
-                sqlParams.Add(new SqlParameter("@endDate", dateEndTempt));
-            }
-
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                // Input "01" becomes "01%", which matches "0101".
-                sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                sqlParams.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            return sqlParams;
         }
 
         protected override void HandleExportDatas(List<RptWholesaleRankingByNumDTO> lst)

@@ -11,68 +11,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         #region 扫描表头
 
         /// <summary>
-        /// Scan rows use the same base filter as imported rows.
-        /// </summary>
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateScanWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
-
-        /// <summary>
-        /// A positive fixed amount with bFreshItem overrides sub_amt. decFreshAmt &gt; 0 is false
-        /// for null, so a null amount always takes the else path.
-        /// </summary>
-        protected override void FreshDeatil(SODetailDTO d, bool bFreshItem = false, decimal? decFreshAmt = null, bool bFreshWgt = false)
-        {
-            d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);
-            if (bFreshItem && decFreshAmt > 0 && decFreshAmt != null)
-            {
-                d.sub_amt = decFreshAmt;
-                // With bFreshWgt the quantity is kept and the price derived from the amount, e.g.
-                // 30 over 2 units gives price 15. Otherwise the price is kept and the quantity
-                // derived. A zero divisor yields 0 instead of throwing.
-                if (bFreshWgt)
-                {
-                    d.valid_price = d.real_qty == 0 ? 0 : d.sub_amt / d.real_qty;
-                }
-                else
-                {
-                    d.real_qty = d.valid_price == 0 ? 0 : d.sub_amt / d.valid_price;
-                }
-            }
-            else
-            {
-                d.sub_amt = d.real_qty * d.valid_price;
-            }
-
-        }
-
-        /// <summary>
-        /// Same rules as FreshDeatil, applied to item rows.
-        /// </summary>
-        protected override void FreshItem(SOItemDTO d, bool bFreshItem = false, decimal? decFreshAmt = null, bool bFreshWgt = false)
-        {
-
-            d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);
-            if (bFreshItem && decFreshAmt > 0 && decFreshAmt != null)
-            {
-                d.sub_amt = decFreshAmt;
-                if (bFreshWgt)
-                {
-                    d.valid_price = d.real_qty == 0 ? 0 : d.sub_amt / d.real_qty;
-                }
-                else
-                {
-                    d.real_qty = d.valid_price == 0 ? 0 : d.sub_amt / d.valid_price;
-                }
-            }
-            else
-            {
-                d.sub_amt = d.real_qty * d.valid_price;
-            }
-        }
-
-        /// <summary>
         /// 刷扫描明细属性
         /// </summary>
         /// <param name="d"></param>
@@ -95,11 +33,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             d.cost_price = (d.cost_price ?? 0);
         }
         #endregion
-
-        protected override List<Expression<Func<InnerItemInfo, bool>>> CreateImportDataWhereExpr(Dictionary<string, object> dicQueryParams)
-        {
-            return CreateBaseWhereExpr(dicQueryParams);
-        }
 
         /// <summary>
         /// 刷货品明细属性

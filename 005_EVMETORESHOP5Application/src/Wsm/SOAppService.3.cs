@@ -157,16 +157,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
             return items;
         }
-        protected void RefreshImportPrice(SODetailDTO detDTO, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
-        {
-            var dic = new List<SODetailDTO>
-            {
-                detDTO
-            };
-
-            CompletePriceInfo(dic, stockNo, queryParams, curOperId, curBranchNo);
-            detDTO = dic[0];
-        }
 
         protected override void RefreshImportDetailDTO(SODetailDTO d, List<ImportColumnMap> columnMaps, DataRow importData)
         {

@@ -32,57 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     {     
 
         #region 更新相关
-        /// <summary>
-        /// 重写处理更新后返回的表头DTO
-        /// </summary>
-        /// <param name="mstDTO">表头DTO</param>
-        /// <param name="master">表头实体数据</param>
-        /// <param name="operId">操作员号</param>
-        /// <param name="operName">操作名称</param>
-        /// <param name="branchNo">网点号</param>
-        /// <param name="branchName">网点名称</param>
-        protected override void DealUpdateReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // modify_name comes from the operName argument because the entity holds only the
-            // operator id. time_stamp is copied back so the client holds the entity's value after
-            // the save.
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-        }
-
-        /// <summary>
-        /// 创建更新表头实体数据
-        /// </summary>
-        /// <param name="dto">前端传递的表头DTO</param>
-        /// <param name="operId">操作员号</param>
-        /// <param name="branchNo">网点号</param>
-        /// <returns></returns>
-        protected override t_wm_sheet_master CreateUpdateMaster(SOMasterDTO dto, string operId, string branchNo)
-        {
-            // The DTO's cust_no maps to supcust_no and sale_man maps to order_man. Every edit
-            // resets approve_flag to NotApproved on the entity built here.
-            return new t_wm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                memo = dto.memo,
-                supcust_no = dto.cust_no,
-                pay_date = dto.pay_date,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                approve_flag = ApproveFlag.NotApproved,
-                pay_way = dto.pay_way,
-                other1 = dto.other1,
-                order_man = dto.sale_man,
-                voucher_no = dto.voucher_no,
-                discount = dto.discount,
-                car_id=dto.car_id
-            };
-        }
 
         /// <summary>
         /// 获取更新的表头属性
@@ -179,29 +128,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         #region 作废相关
 
         /// <summary>
-        /// 作废时更新实体
-        /// </summary>
-        /// <param name="dto"></param>
-        /// <param name="operId"></param>
-        /// <param name="branchNo"></param>
-        /// <returns></returns>
-        protected override t_wm_sheet_master CreateStopMaster(SOMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields a null entity rather than an exception here.
-            if (dto == null) return null;
-            // The void entity carries only the key, time_stamp, the modifier fields and the Stop
-            // status, which is all the stop property list needs.
-            return new t_wm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                order_status = OrderStatus.Stop
-            };
-        }
-
-        /// <summary>
         /// 获取作废时更新的属性
         /// </summary>
         /// <returns></returns>
@@ -220,25 +146,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
 
 
-
-        /// <summary>
-        /// 作废后处理表头DTO
-        /// </summary>
-        /// <param name="mstDTO"></param>
-        /// <param name="master"></param>
-        /// <param name="operId"></param>
-        /// <param name="operName"></param>
-        /// <param name="branchNo"></param>
-        /// <param name="branchName"></param>
-        protected override void DealStopReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // modify_id is taken from operId, not from the entity as it is on update.
-            mstDTO.isStop = true;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.modify_id = operId;
-            mstDTO.modify_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-        }
 
         #endregion
 

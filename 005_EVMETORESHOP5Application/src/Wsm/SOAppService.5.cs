@@ -163,102 +163,10 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return orderBy;
         }
 
-        /// <summary>
-        /// Builds an "order by" clause for the SQL detail query. The aliases detail, barcode, cls
-        /// and brand must match the aliases in that query's joins.
-        /// </summary>
-        protected override string CreateDetailDTOOrderBy(string order, bool asc)
-        {
-            string orderStr = string.Empty;
-            string orderField = string.Empty;
-            // A missing sort key falls back to row_id, so the clause always has a field.
-            order = string.IsNullOrEmpty(order) ? "row_id" : order;
-            if (!string.IsNullOrEmpty(order))
-            {
-                switch (order)
-                {
-                    case "row_id":
-                    // size_group has no column of its own here and sorts by row id.
-                    case "size_group":
-                        orderField = "detail.row_id";
-                        break;
-                    case "flow_id":
-                        orderField = "detail.flow_id";
-                        break;
-                    case "sheet_no":
-                        orderField = "detail.sheet_no";
-                        break;
-                    case "item_no":
-                        orderField = "detail.item_no";
-                        break;
-                    case "item_barcode":
-                        orderField = "barcode.item_barcode";
-                        break;
-                    case "item_clsname":
-                        orderField = "cls.item_clsname";
-                        break;
-                    case "item_brandname":
-                        orderField = "brand.item_brandname";
-                        break;
-                    case "color_id":
-                        orderField = "barcode.color_id";
-                        break;
-                    case "size_id":
-                        orderField = "barcode.size_id";
-                        break;
-                    default:
-                        // Any other key goes into the SQL text as an identifier: each
-                        // dot-separated part is trimmed, wrapped in brackets and has "]" doubled,
-                        // so "detail.sale_price" becomes "[detail].[sale_price]" and "a]b" becomes
-                        // "[a]]b]".
-                        orderField = QuoteSqlName(order);
-                        break;
-                }
-            }
-            orderStr = string.Format("order by {0} {1}", orderField, asc ? "asc" : "desc");
-            return orderStr;
-        }
-
         private static string QuoteSqlName(string name)
         {
             return string.Join(".", name.Split('.').Select(p => "[" + p.Trim().Replace("]", "]]") + "]"));
         }
 
-        /// <summary>
-        /// Both totals are passed by ref and added to, not reset, so whatever they hold on entry is
-        /// included in the footer row and handed back to the caller.
-        /// </summary>
-        private void renderPosPrintQtyAndAmtCustom(PosPrintDTO printDto, SOMasterDTO master, List<SODetailDTO> details, StringBuilder sb, ref decimal qtytotal, ref decimal amttotal)
-        {
-            //设置表格样式
-            sb.Append("<table border=\"0\" class=\"posprint2\"  style=\"width:100%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr><td style=\"width:20%;\" align=\"center\">行号</td><td style=\"width:40%\" align=\"center\">品名</td><td style=\"width:20%\" align=\"center\">数量</td><td  style=\"width:20%\" align=\"center\">单价</td><td style=\"width:30%\" align=\"center\">金额</td></tr>");
-
-            int index = 0;
-            foreach (var item in details)
-            {
-                // Missing quantity, price or amount are printed and summed as 0.
-                var qty = item.real_qty ?? 0;
-                var price = item.valid_price ?? 0;
-                var amt = item.sub_amt ?? 0;
-                // Values are rounded to 2 places before they are added to the totals, so the
-                // footer is the sum of the printed figures. Math.Round on decimal rounds half to
-                // even: two lines of 0.125 each print as 0.12 and total 0.24, not 0.25.
-                qty = Math.Round(Convert.ToDecimal(qty), 2);
-                price = Math.Round(Convert.ToDecimal(price), 2);
-                amt = Math.Round(Convert.ToDecimal(amt), 2);
-
-                // Line numbers on the receipt start at 1.
-                index++;
-                // item_name is trimmed, so every detail line needs a non-null name. Numbers are
-                // formatted with the current culture.
-                sb.AppendFormat("<tr><td style=\"width:20%\" align=\"left\">{0}</td><td style=\"width:40%\" align=\"left\">{1}</td><td style=\"width:20%\" align=\"right\">{2}</td><td style=\"width:20%\" align=\"right\">{3}</td><td style=\"width:30%\" align=\"right\">{4}</td></tr>", index.ToString(), item.item_name.Trim()
-                    , qty.ToString(), price.ToString(), amt.ToString());
-                qtytotal += qty;
-                amttotal += amt;
-            }
-            sb.AppendFormat("<tr><td>总计：</td><td></td><td align=\"right\">{0}</td><td></td><td align=\"right\">{1}</td></tr>", qtytotal.ToString(), amttotal.ToString());
-            sb.Append("</table>");
-        }
     }
 }

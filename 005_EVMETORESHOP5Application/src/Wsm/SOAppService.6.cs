@@ -1,7 +1,6 @@
 using EVMETOR.Common.AppService;
 using EVMETOR.Common.Security;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.PriorityHandlers;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
@@ -28,121 +27,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     {
         #region 私有函数
 
-        /// <summary>
-        /// 生成小票(按数量打印)
-        /// </summary>
-        private void renderPosPrintQty(PosPrintDTO printDto, SOMasterDTO master, List<SODetailDTO> details, StringBuilder sb, ref decimal total)
-        {
-            sb.Append("<table border=\"0\"  style=\"width:100%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr><td style=\"width:70%\">款号/品名</td><td  style=\"width:30%\" align=\"right\">数量</td></tr>");
-            foreach (var det in details)
-            {
-                decimal real_qty = det.real_qty.HasValue ? det.real_qty.GetValueOrDefault() : 0;
-                decimal send_qty = det.send_qty.HasValue ? det.send_qty.GetValueOrDefault() : 0;
-                sb.AppendFormat("<tr><td  colspan=\"2\" align=\"left\">{0}/{1}</td></tr>", det.item_no.Trim(), det.item_name.Trim());
-                // Math.Round uses banker's rounding, so 2.345 prints 2.34 and 2.355 prints 2.36. A
-                // missing quantity prints 0.
-                sb.AppendFormat("<tr><td  colspan=\"2\" align=\"right\">{0}", Math.Round(Convert.ToDecimal(real_qty), 2).ToString().Trim());
-                if (send_qty > 0)
-                {
-                    sb.AppendFormat("(赠:{0})", Math.Round(Convert.ToDecimal(send_qty), 2).ToString().Trim());
-                }
-                sb.Append("</td></tr>");
-                // Only the rounded sold quantity adds to total; gift quantities never do. total is
-                // added to, not reset, so the caller's starting value carries through.
-                total = total + Math.Round(Convert.ToDecimal(real_qty), 2);
-            }
-            sb.Append("</table>");
-        }
-
-        /// <summary>
-        /// 生成小票(按金额打印)
-        /// </summary>
-        private void renderPosPrintAmt(PosPrintDTO printDto, SOMasterDTO master, List<SODetailDTO> details, StringBuilder sb, ref decimal total)
-        {
-            sb.Append("<table border=\"0\"  style=\"width:100%;font-size:" + printDto.fontSize + ";\" cellpadding=\"0\" cellspacing=\"0\">");
-            sb.Append("<tr><td style=\"width:35%\">款号/品名</td><td style=\"width:15%\" align=\"right\">单价</td><td style=\"width:50%\" align=\"right\">金额</td></tr>");
-            foreach (var det in details)
-            {
-                decimal valid_price = det.valid_price.HasValue ? det.valid_price.GetValueOrDefault() : 0;
-                decimal sub_amt = det.sub_amt.HasValue ? det.sub_amt.GetValueOrDefault() : 0;
-                sb.AppendFormat("<tr><td colspan=\"3\" align=\"left\">{0}/{1}</td></tr>",
-                    det.item_no.Trim(), det.item_name.Trim());
-
-                sb.AppendFormat("<tr><td colspan=\"2\" align=\"right\">{0}</td>", Math.Round(Convert.ToDecimal(valid_price), 2).ToString().Trim());
-                    sb.AppendFormat("                  <td align=\"right\">{0}</td></tr>", Math.Round(Convert.ToDecimal(sub_amt), 2).ToString().Trim());
-                // total sums the rounded line amounts, not price times quantity. For example,
-                // 10.005 adds 10.00 and 10.015 adds 10.02.
-                total = total + Math.Round(Convert.ToDecimal(sub_amt), 2);
-            }
-            sb.Append("</table>");
-        }
-
         #endregion 私有函数
 
         #region 本应用自身的虚方法重写
-
-        protected override t_wm_sheet_detail CreateDetail(string sheetNo, SODetailDTO dto)
-        {
-            return new t_wm_sheet_detail
-            {
-                flow_id = dto.flow_id,
-                row_id = dto.row_id,
-                item_no = dto.item_no,
-                large_qty = dto.large_qty,
-                order_qty = 0,
-                come_num=0,
-                memo = dto.memo,
-                real_qty = dto.real_qty,
-                send_qty = dto.send_qty,
-                sheet_no = sheetNo,
-                sub_amt = dto.sub_amt,
-                tax = dto.tax,
-                valid_price = dto.valid_price,
-                sale_price = dto.sale_price,
-                orgi_price = dto.orgi_price,
-                num1 = dto.num1,
-                produce_date = dto.produce_date,
-                valid_date = dto.valid_date,
-                cost_price = dto.cost_price,
-                package_ratio = dto.package_ratio,
-                item_subno = dto.item_subno
-            };
-        }
-        protected override t_wm_sheet_master CreateApproveMaster(SOMasterDTO dto, string operId, string branchNo)
-        {
-            // A null DTO yields a null master.
-            if (dto == null)
-                return null;
-            return  new t_wm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                supcust_no = dto.cust_no,
-                pay_way=dto.pay_way,
-                pay_date=dto.pay_date,
-                order_man = dto.sale_man,
-                voucher_no=dto.voucher_no,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                confirm_man=operId,
-                work_date = DateTime.Now,
-                car_id=dto.car_id,
-                approve_flag=ApproveFlag.Approved
-            };
-        }
-
-        protected override void DealApproveReturnMasterDTO(SOMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            // Values stamped at approval are copied back so the caller sees the approval time and
-            // stamp without reloading.
-            mstDTO.work_date = master.work_date;
-            mstDTO.confirm_man = operId;
-            mstDTO.confirm_manName = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.isApproved = true;
-            mstDTO.sheet_amt = master.sheet_amt;
-        }
 
         protected override List<Expression<Func<t_wm_sheet_master, Object>>> GetMasterApproveProperties()
         {

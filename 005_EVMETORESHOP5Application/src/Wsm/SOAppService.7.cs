@@ -117,26 +117,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
 
         /// <summary>
-        /// 低于成本入库熔断
-        /// </summary>
-        public bool PromptPriceBelowCost
-        {
-            get
-            {
-                return _ssSetSrv.PromptPriceBelowCost();
-            }
-        }
-        /// <summary>
-        /// 是否启用会员
-        /// </summary>
-        public bool Iswmusevip
-        {
-            get
-            {
-                return _ssSetSrv.Iswmusevip();
-            }
-        }
-        /// <summary>
         /// 会员是否区域管理
         /// </summary>
         public string VipManageByArea
@@ -144,16 +124,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             get
             {
                 return _ssSetSrv.VipManageByArea();
-            }
-        }
-        /// <summary>
-        /// 是否门店订货
-        /// </summary>
-        public bool SOBySS
-        {
-            get
-            {
-                return this._ssSetSrv.SOBySS();
             }
         }
         /// <summary>

@@ -22,7 +22,7 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class SOAppService : BaseFSBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, BaseBarcodeQtyDTO, 
+    public partial class SOAppService : BaseFSBusinessAppService<SOMasterDTO, SODetailDTO, SOOrderDTO, SOItemDTO, BaseBarcodeQtyDTO, 
         t_wm_sheet_master, t_wm_sheet_detail>
     {
         private ISSSetting _ssSetSrv;
@@ -691,31 +691,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         #endregion
 
         #region reference info
-        public override void UpdatePriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // A missing "branchNo" or "supplyNo" key counts as an empty string.
-            var branchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            var supplyNo = Convert.ToString(queryParams.ContainsKey("supplyNo") ? queryParams["supplyNo"] : "");
-            // The price is looked up for the query's branch, but the sale price uses the login
-            // branch.
-            var priceLst = GetValidPrice(branchNo, supplyNo, new List<string>() { obj.item_no });
-            var costPriceLst = getItemPriceBase(new List<string>() { obj.item_no }, loginBranchNo, "2");
-            if (priceLst.Any())
-            {
-                obj.price = priceLst.First().price;
-            }
-            if (costPriceLst.Any())
-            {
-                obj.sale_price = costPriceLst.First().price;
-            }
-        }
 
-        public override void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
-        {
-            // Stock is read for the branch in the query parameters, which is empty when absent.
-            var branchNo = Convert.ToString(queryParams.ContainsKey("branchNo") ? queryParams["branchNo"] : "");
-            obj.stock_qty = getBranchStockQty(obj.item_no, branchNo);
-        }
         #endregion
         #endregion
 
@@ -791,10 +767,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             get { return _ssSetSrv.Iswmusevip(); }
         }
 
-        public string VipManageByArea
-        {
-            get { return _ssSetSrv.VipManageByArea(); }
-        }
         /// <summary>
         /// 批发销售是否按款式控制
         /// </summary>
@@ -802,28 +774,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             get { return _ssSetSrv.SOBySS(); }
         }
-        public bool PayAfterApprove
-        {
-            get { return _ssSetSrv.PayAfterApprove(); }
-        }
-        public int PayValidDay
-        {
-            get { return _poSetSrv.PayValidDay(); }
-        }
-        public int SSValidDay
-        {
-            get { return _ssSetSrv.SSValidDay(); }
-        }
 
-        public bool AutoCalcPrice
-        { 
-            get { return _ssSetSrv.AutoCalcPrice(); }
-        }
-
-        public bool SODisplayPresale
-        {
-            get { return _ssSetSrv.SODisplayPresale(); }
-        }
         #endregion
         #region 明细增删改查
         #region 查询明细

@@ -11,17 +11,14 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Wsm;
-using EVMETOR.ESHOP5.PublicComponent.Contract;
-using EVMETOR.ESHOP5.PublicComponent.Implement;
 using EVMETOR.ESHOP5.Infrastructure.Repository;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.PublicComponent.Wsm.Implement;
 using EVMETOR.ESHOP5.Application.Core.CacheImpl;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
     //ex:EVMETOR.ESHOP5.Application.Wsm.SOAppService
-    public class SOAppServiceForPos : SOAppService
+    public partial class SOAppServiceForPos : SOAppService
     {
         /// <summary>
         /// One validator instance serves every save and approval call made through this service.
@@ -212,56 +209,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         #region 完善商品的其他信息（含税,规格商品大包装数量）
 
-        /// <summary>
-        /// 完善商品的其他信息（含税,规格商品大包装数量）
-        /// </summary>
-        /// <param name="item"></param>
-        public void CompleteItemInfo(SODetailDTO item)
-        {
-            // 声明商品编号变量
-            var itemNo = item.item_no;
-            // 根据商品编号查找商品信息
-            var itemInfo = Repository.t_bd_item_info.Find(itemNo);
-            //商品信息不为空
-            if (itemInfo != null)
-            {
-                item.tax = itemInfo.purchase_tax;
-                item.item_size = itemInfo.item_size;
-                //商品的大包装数量为【当前的完成数量-商品的采购信息-包装规格】
-                var purchaseSpec = itemInfo.purchase_spec == 0 ? 1 : itemInfo.purchase_spec;
-                item.large_qty = (item.real_qty ?? 0) / (purchaseSpec ?? 1);
-
-                item.product_area = item.product_area;
-            }
-        }
         #endregion
         #region 创建审核单主表Model
-        /// <summary>
-        /// 创建审核单主表Model
-        /// </summary>
-        /// <param name="master"></param>
-        /// <returns></returns>
-        public t_wm_sheet_master CreateApproveMasterForPos(SOMasterDTO master)
-        {
-
-            String code = String.Empty;
-            if (master != null)
-            {
-                code = master.sheet_no;
-            }
-            // Find returns the context-tracked entity, or null when no sheet has this number. The
-            // approval fields set below are saved later by ApproveSheet.
-            t_wm_sheet_master Model = Repository.t_wm_sheet_master.Find(code);
-            if (Model != null)
-            {
-                Model.confirm_man = master.confirm_man;
-                Model.work_date = DateTime.Now;
-                Model.approve_flag = ApproveFlag.Approved;
-                // Approval clears voucher_no.
-                Model.voucher_no = string.Empty;//业务单据号码保存的是选择后的商品目的单个
-            }
-            return Model;
-        }
         #endregion
         #region 创建详单列表Model
 

@@ -6,7 +6,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Core.Contract.Param;
 using EVMETOR.ESHOP5.Domain.Core.Contract.PO;
-using EVMETOR.ESHOP5.Common.Constant;
 using EVMETOR.ESHOP5.Domain.Core.Contract.DTO.BC;
 using EVMETOR.ESHOP5.Domain.Core.Interface.QP;
 using EVMETOR.ESHOP5.Domain.Basic.Contract.CustSup;
@@ -18,45 +17,9 @@ using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class SOAppServiceForPos : SOAppService
+    public partial class SOAppServiceForPos : SOAppService
     {
         
-        private SOValidatorForPos _sheetVal = new SOValidatorForPos();
-
-        /// <summary>
-        /// Fills base, valid, original, sale and cost prices for one line at the given stock and
-        /// supplier. Each lookup gets only this line's item, so only the first row returned is
-        /// used. A lookup that returns nothing leaves the matching fields as they were.
-        /// </summary>
-        public void CompletePriceInfoForPos(SODetailDTO item,string stockNo,string supplyNo)
-        {
-            //基础价
-            var price1= GetBasePrice(stockNo, supplyNo, new List<string>() { item.item_no });
-            //销售价
-            var price2=this.getItemPriceBase(new List<string>() { item.item_no }, stockNo, "2");
-            //进价GetAvgCost
-            var price3 = GetAvgCost(new List<string>() { item.item_no }, stockNo);
-
-            // The base price also seeds the valid and original prices, so all three start equal.
-            if (price1.Any())
-            {
-                 item.base_price = price1.First().price;
-                 item.valid_price = price1.First().price;
-                 item.orgi_price = price1.First().price;
-            }
-            if (price2.Any())
-            {
-                item.sale_price = price2.First().price;
-            }
-            if (price3.Any())
-            {
-                item.cost_price = price3.First().price;
-                // The multiplication happens before the ?? fallback, so a null quantity or cost
-                // gives a cost amount of 0. Example: cost 2.5 × real_qty 4 = 10.
-                item.cost_amt = price3.First().price * item.real_qty ?? 0;
-            }
-        }
-
         /// <summary>
         /// 补充完整Item信息
         /// </summary>

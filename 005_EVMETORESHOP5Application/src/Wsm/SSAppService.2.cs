@@ -13,7 +13,7 @@ using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class SSAppService : BaseFSBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService : BaseFSBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
     {
         /// <summary>
         /// Builds detail lines from an .xls, .xlsx or .txt file. Codes that match no valid item, or
@@ -155,13 +155,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         }
 
-        protected void RefreshImportPrice(SSDetailDTO detDTO, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo) {
-            // Wraps the single line so the list-based price completion can be reused.
-            List<SSDetailDTO> lstDet = new List<SSDetailDTO>() { detDTO };
-            CompletePriceInfo(lstDet, stockNo, queryParams, curOperId, curBranchNo);
-            detDTO = lstDet[0];
-        }
-
         protected override void RefreshItemDTO(SSItemDTO d)
         {
             d.large_qty = d.real_qty.GetValueOrDefault() / d.spec.GetValueOrDefault(1);
@@ -231,14 +224,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             var lstDet = GetDetailDTOBySheetNo(sheetNo);
             List<t_wm_sheet_detail> lstResult = lstDet.Select(d => CreateDetail(sheetNo, d)).ToList();
             return lstResult;
-        }
-        public DataTable GetDetailDataBySheetNo(string sheetNo)
-        {
-            // The query takes its sheet number only through the @sheetNo parameter.
-            string sql = this.GetDetailsSqlString(null);
-            SqlParameter sheetNoParam = new SqlParameter("@sheetNo", SqlDbType.VarChar);
-            sheetNoParam.Value = sheetNo;
-            return base.Repository.Database.SqlQueryForDatatable(sql, CommandType.Text, new SqlParameter[] { sheetNoParam });
         }
     }
 }

@@ -15,7 +15,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 {
     public partial class SSAppService : BaseFSBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
     {
-        private ISheetNoService _sheetNoSrv;
 
         /// <summary>
         /// Quantities and amounts start at zero and are filled in as the line is entered. The price
@@ -167,20 +166,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 car_id = dto.car_id,
             };
             return sm;
-        }
-
-        /// <summary>
-        /// Hands the values assigned during the save, such as the sheet number and time_stamp, back
-        /// to the client.
-        /// </summary>
-        protected override void DealNewReturnMasterDTO(SSMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.sheet_no = master.sheet_no;
-            mstDTO.oper_id = operId;
-            mstDTO.oper_name = operName;
-            mstDTO.time_stamp = master.time_stamp;
-            mstDTO.sheet_amt = master.sheet_amt;
-            mstDTO.print_num = master.print_num;
         }
 
         /// <summary>

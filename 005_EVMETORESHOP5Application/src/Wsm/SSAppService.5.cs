@@ -108,13 +108,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             return flag;
         }
         /// <summary>
-        /// 会员单据强制会员收银
-        /// </summary>
-        public bool Iswmusevip
-        {
-            get { return _ssSetSrv.Iswmusevip(); }
-        }
-        /// <summary>
         /// 会员管理方式
         /// </summary>
         public string VipManageByArea
@@ -248,24 +241,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             retval = OrderByDetailDTOList(retval)(sort)(asc);
 
             return retval;
-        }
-        /// <summary>
-        /// 刷新条码明细表信息
-        /// </summary>
-        /// <param name="bdTable">条码明细表</param>
-        protected override void RefreshBarcodeDetailTable(DataTable bdTable)
-        {
-            // Rows are updated in place. real_qty is always reset to qty. A value that cannot be
-            // read falls back to 0, so the amount becomes 0. For example, qty 3 at valid_price
-            // 2.50 gives real_qty 3 and sub_amt 7.50.
-            for (int i = 0; i < bdTable.Rows.Count; i++)
-            {
-                DataRow row = bdTable.Rows[i];
-                decimal qty = row["qty"].TryDec(0);
-                decimal validPriceQty = row["valid_price"].TryDec(0);
-                row["real_qty"] = qty;
-                row["sub_amt"] = qty * validPriceQty;
-            }
         }
     }
 }

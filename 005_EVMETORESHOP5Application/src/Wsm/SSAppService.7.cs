@@ -13,7 +13,6 @@ using EVMETOR.ESHOP5.Application.Wsm.Order;
 using EVMETOR.ESHOP5.Cache;
 using EVMETOR.ESHOP5.Cache.Base;
 using EVMETOR.ESHOP5.Cache.Setting;
-using EVMETOR.ESHOP5.Common.Db;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Core.TransBalanceSet;
@@ -25,7 +24,6 @@ using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
 using System.Xml.Serialization;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.MessageBoard.Container;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

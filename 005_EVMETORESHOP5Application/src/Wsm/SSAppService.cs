@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// into order lines, totals them, builds master records for each step of an order's life, and
     /// lays out printed receipts.
     /// </summary>
-    public class SSAppService : BaseFSBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public partial class SSAppService : BaseFSBusinessAppService<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
     {
         private ISSSetting _ssSetSrv;
         private ISheetNoService _sheetNoSrv;
@@ -367,149 +367,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
 
         /// <summary>
-        /// Same as the overload above, but also carries the barcode, colour and size, so that the
-        /// line stands for one barcode of the item.
-        /// </summary>
-        protected override SSDetailDTO Convert2TDetailDTO(DistinctInnerItemInfo item, string itemBarcode)
-        {
-            SSDetailDTO d = new SSDetailDTO
-            {
-                item_no = item.item_no,
-                item_name = item.item_name,
-                item_subno = item.item_subno,
-                unit_no = item.unit_no,                
-                item_size = item.item_size,
-                large_qty = 0,
-                real_qty = 0,
-                valid_price = item.num1 == null ? item.base_price : item.base_price * item.num1,
-                num1=item.num1.HasValue?item.num1:1,
-                sub_amt = 0,
-                tax = item.sale_tax,
-                tax_amt = 0,
-                send_qty = 0,
-                total_qty = 0,
-                sale_price = item.sale_price,
-                sale_amt = 0,
-                orgi_price = item.base_price,
-                orgi_amt = 0,
-                spec = item.purchase_spec,
-                pro_code1 = item.pro_code1,
-                pro_code2 = item.pro_code2,
-                pro_code3 = item.pro_code3,
-                pro_code4 = item.pro_code4,
-                pro_code5 = item.pro_code5,
-                pro_code6 = item.pro_code6,
-                stock_type = item.stock_type,
-                item_clsno = item.item_clsno,
-                item_brand = item.item_brand,
-                cost_price = item.avg_cost,
-                main_supcust = item.main_supcust,
-                memo = "",
-                place_no = item.place_no,
-                place_name = item.place_name,
-                package_ratio = item.package_ratio,
-                vip_price = item.vip_price,
-                item_barcode = itemBarcode,
-                color_id = item.color_id,
-                color_name = item.color_name,
-                size_id = item.size_id,
-                size_name = item.size_name,
-                fabric_no = item.fabric_no,
-                lining_no = item.lining_no,
-                item_picture = item.item_picture,
-                lining_name = item.lining_name,
-                fabric_name=item.fabric_name,
-            };
-            return d;
-        }
-
-        protected override SSMasterDTO GetMasterDTO(t_wm_sheet_master master)
-        {
-            return new SSMasterDTO();
-        }
-
-        /// <summary>
-        /// Builds the footer total row. Null values count as 0, and a null or empty list still
-        /// yields one "合计" row with no totals. The result always holds exactly one row.
-        /// </summary>
-        public override List<SSDetailDTO> GetFooterDTO(List<SSDetailDTO> details)
-        {
-            var footInfo = new List<SSDetailDTO>();
-
-            if (details != null && details.Count > 0)
-            {
-                decimal large_qty = 0.0M;
-                decimal real_qty = 0.0M;
-                decimal send_qty = 0.0M;
-                decimal total_qty = 0.0M;
-                decimal sub_amt = 0.0M;
-                decimal sale_amt = 0.0M;
-                decimal tax_amt = 0.0M;
-                decimal orgi_amt = 0.0M;
-                foreach (var d in details)
-                {
-                    large_qty += d.large_qty.GetValueOrDefault(0);
-                    real_qty += d.real_qty.GetValueOrDefault(0);
-                    send_qty += d.send_qty.GetValueOrDefault(0);
-                    total_qty += d.total_qty.GetValueOrDefault(0);
-                    sub_amt += d.sub_amt.GetValueOrDefault(0);
-                    sale_amt += d.sale_amt.GetValueOrDefault(0);
-                    tax_amt += d.tax_amt.GetValueOrDefault(0);
-                    orgi_amt += d.orgi_amt.GetValueOrDefault(0);
-                }
-                footInfo.Add(new SSDetailDTO
-                {
-                    item_no = "合计",
-                    large_qty = large_qty,
-                    real_qty = real_qty,
-                    send_qty = send_qty,
-                    total_qty = total_qty,
-                    sub_amt = sub_amt,
-                    sale_amt = sale_amt,
-                    tax_amt = tax_amt,
-                    orgi_amt = orgi_amt,
-                });
-            }
-            if (footInfo.Count == 0)
-            {
-                footInfo.Add(new SSDetailDTO
-                {
-                    item_no = "合计"
-                });
-            }
-            return footInfo;
-        }
-
-        /// <summary>
-        /// Builds a new, unapproved and not yet ordered master. It returns null for a null DTO.
-        /// </summary>
-        protected override t_wm_sheet_master CreateNewMaster(SSMasterDTO dto, string operId, string branchNo)
-        {
-            if (dto == null)
-                return null;
-            var model = new t_wm_sheet_master
-            {
-                branch_no = dto.branch_no,
-                order_man = dto.sale_man,
-                memo = dto.memo,
-                supcust_no = dto.cust_no,
-                valid_date = dto.valid_date,
-                oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
-                time_stamp = dto.time_stamp,
-                sheet_no = _sheetNoSrv.GetSheetNo("SS", branchNo),
-                branch_flag = branchNo,
-                approve_flag = ApproveFlag.NotApproved,
-                order_status = OrderStatus.Not,
-                discount = dto.discount,
-                db_no = "-",
-                trans_no = "SS",
-                car_id = dto.car_id,
-            };
-            return model;
-        }
-
-        /// <summary>
         /// Copies back the values the save produced (sheet number, time stamp, amount, print count)
         /// so the caller can show them without reloading.
         /// </summary>
@@ -521,39 +378,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             mstDTO.time_stamp = master.time_stamp;
             mstDTO.sheet_amt = master.sheet_amt;
             mstDTO.print_num = master.print_num;
-        }
-
-        protected override void DealUpdateReturnMasterDTO(SSMasterDTO mstDTO, t_wm_sheet_master master, string operId, string operName, string branchNo, string branchName)
-        {
-            mstDTO.modify_id = master.modified_id;
-            mstDTO.modify_name = operName;
-            mstDTO.modify_date = master.modified_date;
-            mstDTO.time_stamp = master.time_stamp;
-        }
-
-        /// <summary>
-        /// An update always resets approve_flag to not approved, so an edited sheet needs approval
-        /// again. The time stamp is passed through from the DTO.
-        /// </summary>
-        protected override t_wm_sheet_master CreateUpdateMaster(SSMasterDTO dto, string operId, string branchNo)
-        {
-            var model = new t_wm_sheet_master
-            {
-                sheet_no = dto.sheet_no,
-                branch_no = dto.branch_no,
-                branch_flag = branchNo,
-                memo = dto.memo,
-                supcust_no = dto.cust_no,
-                valid_date = dto.valid_date,
-                time_stamp = dto.time_stamp,
-                modified_id = operId,
-                modified_date = DateTime.Now,
-                approve_flag = ApproveFlag.NotApproved,
-                order_man = dto.sale_man,
-                discount = dto.discount,
-                car_id = dto.car_id,
-            };
-            return model;
         }
 
         /// <summary>
@@ -813,90 +637,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public bool Iswmusevip
         {
             get { return _ssSetSrv.Iswmusevip(); }
-        }
-        public string VipManageByArea
-        {
-            get { return _ssSetSrv.VipManageByArea(); }
-        }
-        public int SSValidDay
-        {
-            get { return _ssSetSrv.SSValidDay(); }
-        }
-
-        public bool PromptPriceBelowCost
-        {
-            get { return _ssSetSrv.PromptPriceBelowCost(); }
-        }
-
-        public int PayValidDay
-        {
-            get { return _poSetSrv.PayValidDay(); }
-        }
-
-        public bool AutoCalcPrice
-        {
-            get { return _ssSetSrv.AutoCalcPrice(); }
-        }
-
-        public bool isOverCredit(string custId)
-        {
-            return _custValid.ValidOverCredit(custId);
-        }
-
-        /// <summary>
-        /// Checks the arguments before querying. sheetNo must be non-empty, pageIndex must be 0 or
-        /// more and pageSize more than 0 when given. Violations throw argument exceptions.
-        /// </summary>
-        public List<SSDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            var list = new List<SSDetailDTO>();
-
-            var models = this.GetInnerDetails(sheetNo, pageIndex, pageSize, out total);
-
-            var dtoList = GetDetailDTO(models, branchNo);
-
-            if (dtoList != null && dtoList.Any())
-            {
-                list.AddRange(dtoList);
-            }
-
-            return list;
-        }
-
-        /// <summary>
-        /// Same checks as the overload above. The page is read with the requested sort and then
-        /// sorted again in memory with the same key, since the DTO mapping may not keep row order.
-        /// </summary>
-        public List<SSDetailDTO> GetDetails(string sheetNo, string branchNo, int? pageIndex, int? pageSize, string sort, bool asc, out int total)
-        {
-            if (string.IsNullOrEmpty(sheetNo))
-                throw new ArgumentNullException("sheetNo");
-            if (pageIndex.HasValue && pageIndex.Value < 0)
-                throw new ArgumentOutOfRangeException("pageIndex", string.Format(Message.ArgOutOfRange, ">=0"));
-            if (pageSize.HasValue && pageSize.Value <= 0)
-                throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
-
-            var list = new List<SSDetailDTO>();
-
-            var models = this.GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
-
-            var dtoList = GetDetailDTO(models, branchNo);
-            
-            if (dtoList != null && dtoList.Any())
-            {
-                list.AddRange(dtoList);
-            }
-
-            list = this.OrderByDetailDTOList(list)(sort)(asc);
-
-            return list;
         }
 
        

@@ -9,7 +9,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class WsmOrderStatusAppService : BaseReportAppService<WsmOrderStatusDTO>
+    public partial class WsmOrderStatusAppService : BaseReportAppService<WsmOrderStatusDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -273,96 +273,6 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             string sql = string.Format(str, strWhere);
             return sql;
         }
-        /// <summary>
-        /// The totals refer to the column aliases of the report query, so those aliases must not be
-        /// renamed.
-        /// </summary>
-        protected override string GetSumSqlString()
-        {
-            return @"SUM(real_qty) AS real_qty,SUM(real_amt) AS real_amt,
-                     SUM(order_qty) AS order_qty,SUM(unreal_qty) AS unreal_qty,SUM(send_qty) AS send_qty";
-        }
-        protected override string GetDefaultSort()
-        {
-            return "branch_no";
-        }
 
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var parms = new List<SqlParameter>();
-            // If the value converts to null, the lower bound falls back to 1900-01-01.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
-            {
-                var beginDate = conditions["beginDate"].ToObject<DateTime?>();
-                DateTime begin_Date = new DateTime(1900, 1, 1, 0, 0, 0);
-                if (beginDate.HasValue)
-                {
-                    begin_Date = beginDate.Value;
-                }
-                parms.Add(new SqlParameter("@beginDate", begin_Date));
-            }
-
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
-            {
-                var endDate = conditions["endDate"].ToObject<DateTime?>();
-                DateTime end_Date = new DateTime(9999, 1, 1, 0, 0, 0);
-                if (endDate.HasValue)
-                {
-                    // When the end date is today or later and a time is supplied, that time is the
-                    // upper bound. Otherwise, the bound moves to 23:59:59 of the end date, so the
-                    // whole day is included.
-                    if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && time.HasValue)
-                    {
-                        end_Date = time.Value;
-                    }
-                    else
-                    {
-                        end_Date = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
-                    }
-                }
-                parms.Add(new SqlParameter("@endDate", end_Date));
-            }
-
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                // The trailing "%" turns the LIKE into a prefix match. order_Status and season_id
-                // are passed without it and are compared with "=".
-                parms.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("order_Status") && !string.IsNullOrEmpty(conditions["order_Status"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@order_Status", conditions["order_Status"].ToObject<string>().Trim()));
-            }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
-            {
-                parms.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
-            }
-            return parms;
-        }
     }
 }

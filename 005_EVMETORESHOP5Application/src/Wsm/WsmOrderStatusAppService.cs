@@ -8,7 +8,7 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
-    public class WsmOrderStatusAppService : BaseReportAppService<WsmOrderStatusDTO>  
+    public partial class WsmOrderStatusAppService : BaseReportAppService<WsmOrderStatusDTO>  
     {
         /// <summary>
         /// 获取求合的列，若无则返回string.Empty

@@ -147,7 +147,7 @@ namespace EVMETOR.ESHOP5.Application.Yun
             }
             catch (Exception exc)
             {
-                Common.Logger.Error(String.Format("系统列字典读取出错：{0}", exc.Message));
+                EVMETOR.ESHOP5.Common.Logger.Error(String.Format("系统列字典读取出错：{0}", exc.Message));
             }
         }
 
@@ -187,7 +187,7 @@ namespace EVMETOR.ESHOP5.Application.Yun
             }
             catch (Exception exc)
             {
-                Common.Logger.Error(String.Format("系统列字典读取出错：{0}", exc.Message));
+                EVMETOR.ESHOP5.Common.Logger.Error(String.Format("系统列字典读取出错：{0}", exc.Message));
                 return false;
             }
         }

@@ -97,7 +97,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 if (data == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "data");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return res;
                 }
              

@@ -49,31 +49,31 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 if (data == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "data");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return res;
                 }
                 if (data["id"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "id");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "id");
                     return res;
                 }
                 if (data["tradeType"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "tradeType");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "tradeType");
                     return res;
                 }
                 if (data["filterTradeType"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "filterTradeType");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "filterTradeType");
                     return res;
                 }
                 if (data["clsNo"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "clsNo");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "clsNo");
                     return res;
                 }
 
@@ -140,38 +140,38 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 if (data == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "data");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return res;
                 }
                 if (data["rows"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "rows");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "rows");
                     return res;
                 }
                 if (data["page"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "page");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "page");
                     return res;
                 }
                 if (data["tradeType"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "tradeType");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "tradeType");
                     return res;
                 }
                 if (data["filterTradeType"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "tradeType");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "tradeType");
                     return res;
                 }
 
                 if (data["clsNo"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "clsNo");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "clsNo");
                     return res;
                 }
 

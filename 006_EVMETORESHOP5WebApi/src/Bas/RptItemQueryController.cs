@@ -26,19 +26,19 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 if (data == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "data");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return res;
                 }
                 if (data["gridFlag"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "gridFlag");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "gridFlag");
                     return res;
                 }
                 if (data["columns"] == null)
                 {
                     res.success = false;
-                    res.message = string.Format(Common.Message.ArgNull, "columns");
+                    res.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "columns");
                     return res;
                 }
                 string filePath = string.Empty;

@@ -14,7 +14,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Web.Http;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 namespace EVMETOR.ESHOP5.WebApi.Bas
 {
 	public class SelfpurchaseAppController : BaseController

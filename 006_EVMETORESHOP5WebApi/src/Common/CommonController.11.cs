@@ -6,18 +6,16 @@ using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Caching.Cache;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Logging;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using EVMETOR.ESHOP5.WebApi.Controllers;
 using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.WebApi.Common
 {
-    public class CommonController : BaseController
+    public partial class CommonController : BaseController
     {
         /// <summary>
         /// Each access asks the factory for the service again, so callers should not expect one

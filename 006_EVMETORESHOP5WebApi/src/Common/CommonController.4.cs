@@ -19,7 +19,6 @@ using EVMETOR.ESHOP5.Domain.ProductionQuotation;
 using Evmetor.Payments;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Infrastructure.Adapter;
 using EVMETOR.ESHOP5.WebApi.Client.Apple.DTOs;
 using EVMETOR.ESHOP5.WebApi.Client.Apple;
 using EVMETOR.ESHOP5.Entity;

@@ -34,15 +34,6 @@ namespace EVMETOR.ESHOP5.WebApi.Common
         {
         }
 
-        protected CommonAppService ComAS
-        {
-            get
-            {
-                // The cast holds because the constructor always passes a CommonAppService to the
-                // base class.
-                return (CommonAppService)BaseAS;
-            }
-        }
         /// <summary>
         /// 根据分店编码查询分店详细信息
         /// </summary>

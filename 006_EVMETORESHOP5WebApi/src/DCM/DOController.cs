@@ -391,25 +391,25 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
                 if (data["branch"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "branch");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "branch");
                     return response;
                 }
                 if (data["dbranch"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "dbranch");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "dbranch");
                     return response;
                 }
                 if (data["itemNos"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "itemNos");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "itemNos");
                     return response;
                 }
                 var itemNos = data["itemNos"].ToObject<List<string>>();
@@ -440,13 +440,13 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
                 if (data["branch_no"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "branch_no");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "branch_no");
                     return response;
                 }
                 var branchNo = data["branch_no"].ToObject<string>();
@@ -474,13 +474,13 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
                 if (data["branch_no"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "branch_no");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "branch_no");
                     return response;
                 }
                 var branchNo = data["branch_no"].ToObject<string>();
@@ -519,25 +519,25 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
                 if (data["rows"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "rows");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "rows");
                     return response;
                 }
                 if (data["page"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "page");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "page");
                     return response;
                 }
                 if (data["sheetType"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "sheetType");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "sheetType");
                     return response;
                 }
                 var rows = data["rows"].ToObject<int?>();
@@ -596,7 +596,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                     if (data["branch_no"] == null)
                     {
                         response.success = false;
-                        response.message = string.Format(Common.Message.ArgNull, "branch_no");
+                        response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "branch_no");
                         return response;
                     }
                     var branchNo = data["branch_no"].ToObject<string>();
@@ -646,25 +646,25 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
                 if (data["voucherNo"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "voucherNo");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "voucherNo");
                     return response;
                 }
                 if (data["sheetType"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "sheetType");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "sheetType");
                     return response;
                 }
                 if (data["gridPattern"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "gridPattern");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "gridPattern");
                     return response;
                 }
                 var voucherNo = data["voucherNo"].ToObject<string>();
@@ -788,7 +788,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
             if (data == null)
             {
                 response.success = false;
-                response.message = string.Format(Common.Message.ArgNull, "data");
+                response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                 return response;
             }
             //branch_no传过来， 3001号调拨单新增时，调拨来源为总2部时，向总部采购时的打印信息中的分公司编号取成了总部，应该取成总2

@@ -15,7 +15,7 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Web.Http;
-using Gvar = EVMETOR.ESHOP5.PublicComponent.GlobalContext.Gvar;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 
 namespace EVMETOR.ESHOP5.WebApi.DCM
 {

@@ -8,8 +8,6 @@ using EVMETOR.ESHOP5.Application.ItemDetail;
 using EVMETOR.ESHOP5.Application.Reports;
 using EVMETOR.ESHOP5.Application.Settlement;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Excel;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Member.Contract;

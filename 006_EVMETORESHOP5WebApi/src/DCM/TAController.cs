@@ -12,7 +12,6 @@ using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Config;
 using EVMETOR.ESHOP5.Application.DCM;
 
 namespace EVMETOR.ESHOP5.WebApi.DCM

@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
     using System.Linq.Expressions;
     using System.Web;
     using System.Web.Http;
-    using Common;
+    using EVMETOR.ESHOP5.Common;
     using Domain.Pur.Contract;
     using Domain.Pur.Implement;
     using Entity;

@@ -7,7 +7,6 @@ using System.Web.Http;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Fim;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.Exceptions;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.PublicComponent;

@@ -8,7 +8,7 @@ using EVMETOR.ESHOP5.Application.Fim;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.WebApi.Fim
 {

@@ -7,7 +7,6 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
 
     using EVMETOR.ESHOP5.Application.Phone;
     using EVMETOR.ESHOP5.Application.Purchase.Order;
-    using EVMETOR.ESHOP5.Common.Http;
     using EVMETOR.ESHOP5.WebApi;
 
     /// <summary>

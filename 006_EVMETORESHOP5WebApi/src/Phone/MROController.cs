@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
                 if (data == null)
                 {
                     result.success = false;
-                    result.message = string.Format(Common.Message.ArgNull, "data");
+                    result.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return result;
                 }
                 int total;

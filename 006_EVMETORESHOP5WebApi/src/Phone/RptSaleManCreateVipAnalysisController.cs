@@ -1,5 +1,5 @@
 using EVMETOR.ESHOP5.Application.Phone;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.WebApi.Phone

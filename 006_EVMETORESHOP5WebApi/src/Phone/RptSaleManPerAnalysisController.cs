@@ -3,8 +3,6 @@ using EVMETOR.ESHOP5.Application.Phone;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.PublicComponent.HtmlPrintTools.Models;
-using EVMETOR.ESHOP5.PublicComponent.WebConfigTools;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;

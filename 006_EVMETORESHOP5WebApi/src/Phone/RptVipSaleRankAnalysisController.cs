@@ -10,9 +10,7 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.PublicComponent.HtmlPrintTools.Models;
 using System.Web;
-using EVMETOR.ESHOP5.PublicComponent.WebConfigTools;
 
 namespace EVMETOR.ESHOP5.WebApi.Phone
 {

@@ -3,8 +3,6 @@ using EVMETOR.ESHOP5.Application.Prc;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
-using EVMETOR.ESHOP5.PublicComponent.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

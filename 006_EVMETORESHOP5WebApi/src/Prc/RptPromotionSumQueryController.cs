@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Prc;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using System.Web.Http;
 using static EVMETOR.ESHOP5.Application.ReportAppService;
 

@@ -216,14 +216,14 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
             {
                 _result.success = false;
                 _result.filePath = string.Empty;
-                _result.message = string.Format(Common.Message.ArgNull, "sheetNo");
+                _result.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "sheetNo");
                 return _result;
             }
             if (string.IsNullOrEmpty(flag))
             {
                 _result.success = false;
                 _result.filePath = string.Empty;
-                _result.message = string.Format(Common.Message.ArgNull, "flag");
+                _result.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "flag");
                 return _result;
             }
             List<PFMasterDTO> masterDTOs = this.BusAS.GetMasterDTOBySheetNo(sheetNo.Trim());
@@ -358,13 +358,13 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
                         _dataTable.Rows.Add(newRow);
                 }
                 //根据名称和OrderIdex修改列的标题，要设置表列
-                List<Common.ExcelColumn> ec = new List<Common.ExcelColumn>();
+                List<EVMETOR.ESHOP5.Common.ExcelColumn> ec = new List<EVMETOR.ESHOP5.Common.ExcelColumn>();
                 foreach (var item in _grids)
                 {
                     // Renaming happens after all rows are filled, because filling looks columns up
                     // by field name. Two fields with the same title would make the rename throw.
                     _dataTable.Columns[item.field].ColumnName = item.title;
-                    ec.Add(new Common.ExcelColumn() { title = item.title, field = item.field, formatter = item.formatter, orderIndex = item.orderIndex });
+                    ec.Add(new EVMETOR.ESHOP5.Common.ExcelColumn() { title = item.title, field = item.field, formatter = item.formatter, orderIndex = item.orderIndex });
                 }
 
                 var colDic = CreateExcelColumnStyleDic();
@@ -397,19 +397,19 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
                 if (data == null)
                 {
                     _result.success = false;
-                    _result.message = string.Format(Common.Message.ArgNull, "data");
+                    _result.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return _result;
                 }
                 if (data["rows"] == null)
                 {
                     _result.success = false;
-                    _result.message = string.Format(Common.Message.ArgNull, "rows");
+                    _result.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "rows");
                     return _result;
                 }
                 if (data["page"] == null)
                 {
                     _result.success = false;
-                    _result.message = string.Format(Common.Message.ArgNull, "page");
+                    _result.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "page");
                     return _result;
                 }
                 int? rows = data["rows"].ToObject<int?>();

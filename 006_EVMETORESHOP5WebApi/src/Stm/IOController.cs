@@ -9,9 +9,6 @@ using System.Linq.Expressions;
 using System.Web.Http;
 
 
-using Gext.Data;
-using model_json;
-using sell_requestinfo;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;

@@ -1,10 +1,7 @@
-using EVMETOR.ESharp.CrossCutting.Validator;
-using EVMETOR.ESharp.CrossCutting.Validator.Specification;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Domain.Repository;
 using EVMETOR.ESHOP5.Domain.Stm;
-using EVMETOR.ESHOP5.Infrastructure.Stm;
 
 namespace EVMETOR.ESHOP5.WebApi.Stm
 {

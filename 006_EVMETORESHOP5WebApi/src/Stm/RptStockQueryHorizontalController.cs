@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Application.Stm.Interfaces;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.DbAccessor;
 using EVMETOR.ESHOP5.Domain.Sdm;
 using EVMETOR.ESHOP5.Domain.Stm;
 using EVMETOR.ESHOP5.Entity;

@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Stm;
 using System.Web;
 
 namespace EVMETOR.ESHOP5.WebApi.Stm

@@ -12,9 +12,7 @@ using System.Web.Http.Description;
 using System.Web.UI;
 
 
-using Evmetor.Payments.Utility;
 using Evmetor.Payments;
-using Evmetor.Payments.Client.Bank;
 using EVMETOR.Common;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.WEBSERVICE;

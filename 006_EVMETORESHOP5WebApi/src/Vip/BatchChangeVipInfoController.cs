@@ -57,21 +57,21 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
 
                 if (data["rows"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "rows");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "rows");
                     return response;
                 }
 
                 if (data["page"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "page");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "page");
                     return response;
                 }
 
@@ -304,21 +304,21 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
 
                 if (data["oldSaleMan"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "oldSaleMan");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "oldSaleMan");
                     return response;
                 }
 
                 if (data["newSaleMan"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "newSaleMan");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "newSaleMan");
                     return response;
                 }
 
@@ -361,21 +361,21 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
 
                 if (data["isAll"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "isAll");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "isAll");
                     return response;
                 }
 
                 if (data["prop"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "prop");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "prop");
                     return response;
                 }
                 #endregion
@@ -395,7 +395,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                     if (data["queryParams"] == null)
                     {
                         response.success = false;
-                        response.message = string.Format(Common.Message.ArgNull, "queryParams");
+                        response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "queryParams");
                         return response;
                     }
 
@@ -409,7 +409,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                     if (data["cards"] == null)
                     {
                         response.success = false;
-                        response.message = string.Format(Common.Message.ArgNull, "cards");
+                        response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "cards");
                         return response;
                     }
 

@@ -160,7 +160,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
                 if(data["page"] != null && data["page"].ToString() == "2")
@@ -232,13 +232,13 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
                 if (data["payAmt"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "payAmt");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "payAmt");
                     return response;
                 }
                 string currentBranchNo = CurrentBranchNo;
@@ -266,19 +266,19 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data["sheet_no"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "sheet_no");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "sheet_no");
                     return response;
                 }
                 if (data["pay_barcode"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "pay_barcode");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "pay_barcode");
                     return response;
                 }
                 if(data["pay_money"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "pay_money");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "pay_money");
                     return response;
                 }
                 string sheetNo = data["sheet_no"].ToObject<string>();
@@ -331,19 +331,19 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data["sheet_no"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "sheet_no");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "sheet_no");
                     return response;
                 }
                 if (data["payJson"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "payJson");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "payJson");
                     return response;
                 }
                 if (data["pay_way"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "pay_way");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "pay_way");
                     return response;
                 }
                 string sheetNo = data["sheet_no"].ToObject<string>();
@@ -1009,13 +1009,13 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
                 if (data["sheetNo"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "sheetNo");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "sheetNo");
                     return response;
                 }
                 string sheetNo = data["sheetNo"].ToObject<string>();

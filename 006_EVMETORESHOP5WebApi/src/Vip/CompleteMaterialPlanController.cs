@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Vip;
-using EVMETOR.ESHOP5.Infrastructure.OperatingLog;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.PublicComponent;
 
@@ -35,7 +34,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// and ApproveSheet.
         /// </summary>
         [ValueAddedActionFilter(ValueAdded = "vafunc_19")]
-        public override PublicComponent.GridResponseDTO<CompleteMaterialPlanDTO> LoadData(JObject data)
+        public override GridResponseDTO<CompleteMaterialPlanDTO> LoadData(JObject data)
         {
             return base.LoadData(data);
         }

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Vip;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Infrastructure.OperatingLog;
 
 namespace EVMETOR.ESHOP5.WebApi.Vip
 {
@@ -22,7 +21,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// the base query runs. JObject.Add throws if the request already has one of these keys, so
         /// the server values cannot be overridden.
         /// </summary>
-        public override PublicComponent.GridResponseDTO<RptSpecSaveComsumQueryDTO> Query(JObject data)
+        public override GridResponseDTO<RptSpecSaveComsumQueryDTO> Query(JObject data)
         {
 
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
@@ -34,7 +33,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// <summary>
         /// Printing uses the same injected settings as Query, so the two results match.
         /// </summary>
-        public override PublicComponent.QueryListResponseDTO<RptSpecSaveComsumQueryDTO> QueryPrintData(Newtonsoft.Json.Linq.JObject data)
+        public override QueryListResponseDTO<RptSpecSaveComsumQueryDTO> QueryPrintData(Newtonsoft.Json.Linq.JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
@@ -44,7 +43,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// <summary>
         /// The export is filtered by the same sales settings as the grid.
         /// </summary>
-        public override PublicComponent.ExportResponseDTO Export(JObject data)
+        public override ExportResponseDTO Export(JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
@@ -55,7 +54,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// <summary>
         /// The summary is built with the same settings, so its totals match the listed rows.
         /// </summary>
-        public override PublicComponent.QueryOneResponseDTO<bool> CreateReportSum(JObject data)
+        public override QueryOneResponseDTO<bool> CreateReportSum(JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Vip;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Infrastructure.OperatingLog;
 
 namespace EVMETOR.ESHOP5.WebApi.Vip
 {
@@ -22,7 +21,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// report service filters by the present sales settings. JObject.Add throws if the client
         /// already sent any of these keys, so a request cannot supply its own values.
         /// </summary>
-        public override PublicComponent.GridResponseDTO<RptSpecSaveComsumRechargeFlowDTO> Query(JObject data)
+        public override GridResponseDTO<RptSpecSaveComsumRechargeFlowDTO> Query(JObject data)
         {
 
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
@@ -34,7 +33,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// <summary>
         /// Print data gets the same three settings as Query, so the printout matches the grid.
         /// </summary>
-        public override PublicComponent.QueryListResponseDTO<RptSpecSaveComsumRechargeFlowDTO> QueryPrintData(Newtonsoft.Json.Linq.JObject data)
+        public override QueryListResponseDTO<RptSpecSaveComsumRechargeFlowDTO> QueryPrintData(Newtonsoft.Json.Linq.JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
@@ -44,7 +43,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// <summary>
         /// The export is filtered by the same settings as the grid.
         /// </summary>
-        public override PublicComponent.ExportResponseDTO Export(JObject data)
+        public override ExportResponseDTO Export(JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
@@ -56,7 +55,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// The summary is built with the same settings, so its totals agree with the rows that are
         /// listed.
         /// </summary>
-        public override PublicComponent.QueryOneResponseDTO<bool> CreateReportSum(JObject data)
+        public override QueryOneResponseDTO<bool> CreateReportSum(JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Vip;
-using EVMETOR.ESHOP5.Infrastructure.OperatingLog;
 using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.WebApi.Vip
@@ -23,7 +22,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// query runs. JObject.Add rejects a key that already exists, so a client cannot send its
         /// own values for them.
         /// </summary>
-        public override PublicComponent.GridResponseDTO<RptSpecSaveComsumSaveQueryDTO> Query(JObject data)
+        public override GridResponseDTO<RptSpecSaveComsumSaveQueryDTO> Query(JObject data)
         {
 
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
@@ -35,7 +34,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// <summary>
         /// Print data carries the same three settings, keeping it in line with the grid.
         /// </summary>
-        public override PublicComponent.QueryListResponseDTO<RptSpecSaveComsumSaveQueryDTO> QueryPrintData(Newtonsoft.Json.Linq.JObject data)
+        public override QueryListResponseDTO<RptSpecSaveComsumSaveQueryDTO> QueryPrintData(Newtonsoft.Json.Linq.JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
@@ -45,7 +44,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// <summary>
         /// The export applies the same sales settings as Query.
         /// </summary>
-        public override PublicComponent.ExportResponseDTO Export(JObject data)
+        public override ExportResponseDTO Export(JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));
@@ -56,7 +55,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// <summary>
         /// The summary is built with the same settings, so its totals agree with the listed rows.
         /// </summary>
-        public override PublicComponent.QueryOneResponseDTO<bool> CreateReportSum(JObject data)
+        public override QueryOneResponseDTO<bool> CreateReportSum(JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));

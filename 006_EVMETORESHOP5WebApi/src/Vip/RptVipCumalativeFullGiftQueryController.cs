@@ -1,11 +1,7 @@
 using System.Web.Http;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Common.Config;
-using EVMETOR.ESHOP5.Common.Export;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Application.Vip;
-using EVMETOR.ESHOP5.Common.Enums;
-using EVMETOR.ESHOP5.Common.Helper;
 using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.WebApi.Vip

@@ -5,13 +5,10 @@ using System.Web.Http;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core.Repository;
 using EVMETOR.ESHOP5.Common;
-using EntityState = EVMETOR.ESHOP5.Common.EntityState;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Application.Core.DataRights;
-using EVMETOR.ESHOP5.PublicComponent.DataRights;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Common.Extension;
 using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.WebApi.Vip

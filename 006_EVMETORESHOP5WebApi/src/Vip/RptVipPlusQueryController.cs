@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Vip;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using System;
 using System.Web.Http;
 

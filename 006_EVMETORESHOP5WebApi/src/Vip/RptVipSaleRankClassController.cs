@@ -1,7 +1,7 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Vip;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using EVMETOR.ESHOP5.WebApi.Error;
 using System.Net.Http;
 

@@ -58,28 +58,28 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "data");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return response;
                 }
 
                 if (data["date"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "date");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "date");
                     return response;
                 }
 
                 if (data["sale_id"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "sale_id");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "sale_id");
                     return response;
                 }
 
                 if (data["branch_no"] == null)
                 {
                     response.success = false;
-                    response.message = string.Format(Common.Message.ArgNull, "branch_no");
+                    response.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "branch_no");
                     return response;
                 }
 

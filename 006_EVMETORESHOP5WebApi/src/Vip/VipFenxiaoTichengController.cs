@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Pur;
 using EVMETOR.ESHOP5.Application.Vip;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Common.BD;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -131,31 +130,31 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "data");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return re;
                 }
                 if (data["rows"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "rows");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "rows");
                     return re;
                 }
                 if (data["page"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "page");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "page");
                     return re;
                 }
                 if (data["plan_no"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "plan_no");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "plan_no");
                     return re;
                 }
                 if (data["push_type"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "push_type");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "push_type");
                     return re;
                 }
 
@@ -212,13 +211,13 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "data");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return re;
                 }
                 if (data["entity"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "entity");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "entity");
                     return re;
                 }
 
@@ -257,13 +256,13 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "data");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return re;
                 }
                 if (data["entity"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "entity");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "entity");
                     return re;
                 }
 
@@ -302,31 +301,31 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (data == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "data");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "data");
                     return re;
                 }
                 if (data["rows"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "rows");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "rows");
                     return re;
                 }
                 if (data["page"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "page");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "page");
                     return re;
                 }
                 if (data["id"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "id");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "id");
                     return re;
                 }
                 if (data["type"] == null)
                 {
                     re.success = false;
-                    re.message = string.Format(Common.Message.ArgNull, "type");
+                    re.message = string.Format(EVMETOR.ESHOP5.Common.Message.ArgNull, "type");
                     return re;
                 }
 

@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string message = string.Empty;
                 // columns decides which fields go into the spreadsheet and in what order, so it is
                 // checked above before anything is built.
-                List<Common.ExcelColumn> columns = data["columns"].ToObject<List<Common.ExcelColumn>>();
+                List<EVMETOR.ESHOP5.Common.ExcelColumn> columns = data["columns"].ToObject<List<EVMETOR.ESHOP5.Common.ExcelColumn>>();
                 var query = "";
                 if (data["query"] != null)
                     query = data["query"].ToObject<string>();

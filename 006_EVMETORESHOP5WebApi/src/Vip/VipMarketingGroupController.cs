@@ -1,10 +1,8 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Vip;
-using EVMETOR.ESHOP5.Common.Lang;
-using EVMETOR.ESHOP5.Common.Utils;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.PublicComponent.GlobalContext;
+using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using EVMETOR.ESHOP5.WebApi.Common;
 using System;
 using System.Collections.Generic;
@@ -19,7 +17,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Ticket.Handler;
 using EVMETOR.ESHOP5.Application.Ticket;
 using EVMETOR.ESHOP5.WebApi.Common.Utils;
-using EVMETOR.ESHOP5.Common.Ticket;
 using System.Data;
 
 namespace EVMETOR.ESHOP5.WebApi.Vip

@@ -7,8 +7,6 @@ using EVMETOR.ESHOP5.Domain.User;
 using EVMETOR.ESHOP5.Domain.WeiXin;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Infrastructure.Relational;
-using EVMETOR.ESHOP5.Infrastructure.Relational.Builder;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Web.Http;

@@ -9,8 +9,6 @@ using System.Web.Http;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Core.Mapper;
-using EVMETOR.ESHOP5.Infrastructure.Relational;
-using EVMETOR.ESHOP5.Infrastructure.Relational.Builder;
 using EVMETOR.ESHOP5.Domain.User;
 using EVMETOR.ESHOP5.Domain.WeiXin;
 using EVMETOR.ESHOP5.PublicComponent;

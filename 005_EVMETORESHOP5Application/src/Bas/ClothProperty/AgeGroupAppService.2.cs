@@ -11,40 +11,8 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// <summary>
     /// 年龄组
     /// </summary>
-    public class AgeGroupAppService : BaseInfoAppService<AgeGroupDTO, AgeGroupDTO, t_bd_age_group>
+    public partial class AgeGroupAppService : BaseInfoAppService<AgeGroupDTO, AgeGroupDTO, t_bd_age_group>
     {
-        /// <summary>
-        /// 创建字典对象
-        /// </summary>
-        /// <param name="dto">传输对象</param>
-        /// <returns>字典对象</returns>
-        protected override t_bd_age_group CreateEntity(AgeGroupDTO dto, String operId)
-        {
-            // The operator and date copied here do not survive a save: BeforeInsert and
-            // BeforeModify overwrite them with the caller's operId and the current time.
-            return new t_bd_age_group
-            {
-                age_id = dto.age_id,
-                age_name = dto.age_name,
-                oper_id = dto.oper_id,
-                oper_date = dto.oper_date,
-                memo = dto.memo
-            };
-        }
-        /// <summary>
-        /// 创建仅删除使用的字典对象
-        /// </summary>
-        /// <param name="dto">传输对象</param>
-        /// <returns>字典对象</returns>
-        protected override t_bd_age_group CreateEntityForDelete(AgeGroupDTO dto)
-        {
-            // Only the key is set, because deletion finds the row by age_id alone; other fields on
-            // the request are ignored.
-            return new t_bd_age_group
-            {
-                age_id = dto.age_id
-            };
-        }
         /// <summary>
         /// 创建字典业务传输对象
         /// PS：重写此方法时，首先调用基类方法

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// <summary>
     /// 年份组app服务层
     /// </summary>
-    public class AgeGroupAppService : BaseInfoAppService<AgeGroupDTO, AgeGroupDTO, t_bd_age_group>
+    public partial class AgeGroupAppService : BaseInfoAppService<AgeGroupDTO, AgeGroupDTO, t_bd_age_group>
     {
         protected override t_bd_age_group CreateEntity(AgeGroupDTO dto, string operId)
         {
@@ -33,24 +33,5 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
             };
         }
 
-        protected override Expression<Func<AgeGroupDTO, object>> CreateDefaultOrderByExpression()
-        {
-            Expression<Func<AgeGroupDTO, object>> expression = t => t.age_id;
-            return expression;
-        }
-
-        protected override void BeforeInsert(t_bd_age_group entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-            entity.oper_id = operId;
-            entity.oper_date = DateTime.Now;
-        }
-
-        protected override void BeforeModify(t_bd_age_group entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-            entity.oper_id = operId;
-            entity.oper_date = DateTime.Now;
-        }
     }
 }

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// <remarks>
     /// 包括业务实体到业务传输对象的转换，校验
     /// </remarks>
-    public class ClothColorAppService : BaseInfoAppService<ClothColorDTO, ClothColorDetailDTO, t_bd_color_code>
+    public partial class ClothColorAppService : BaseInfoAppService<ClothColorDTO, ClothColorDetailDTO, t_bd_color_code>
     {
         /// <summary>
         /// 创建字典业务传输对象
@@ -59,38 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
             Expression<Func<ClothColorDTO, object>> expression = t => t.color_id;
             return expression;
         }
-        /// <summary>
-        /// 创建字典对象
-        /// </summary>
-        /// <param name="dto">传输对象</param>
-        /// <returns>字典对象</returns>
-        protected override t_bd_color_code CreateEntity(ClothColorDetailDTO dto, String operId)
-        {
-            // Only the code, name and memo are taken from the request.
-            t_bd_color_code entity = new t_bd_color_code
-            {
-                color_id = dto.color_id,
-                color_name = dto.color_name,
-                memo = dto.memo
-            };
-            return entity;
-        }
 
-        /// <summary>
-        /// 创建仅删除使用的字典对象
-        /// </summary>
-        /// <param name="dto">传输对象</param>
-        /// <returns>字典对象</returns>
-        protected override t_bd_color_code CreateEntityForDelete(ClothColorDTO dto)
-        {
-            // Only the key is needed, because both the delete check and the removal work by
-            // color_id.
-            t_bd_color_code entity = new t_bd_color_code
-            {
-                color_id = dto.color_id
-            };
-            return entity;
-        }
         protected override bool ValidateBeforeInsert(t_bd_color_code entity,
             string operId, string operName, string branchNo, string branchName, ref string message)
         {
@@ -141,16 +110,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
         }
 
 
-        /// <summary>
-        /// The input code is trimmed, and the match asks to ignore case.
-        /// </summary>
-        bool IsExistsColor(string colorID)
-        {
-            var query = from t in this.Repository.t_bd_color_code
-                        where t.color_id.Equals(colorID.Trim(), StringComparison.CurrentCultureIgnoreCase)
-                        select t.color_id;
-            return query.Count() > 0;
-        }
         bool IsExistsColorName(string colorName, string color_id = "")
         {
             // A null or empty color_id means an insert, where any row with the same trimmed name

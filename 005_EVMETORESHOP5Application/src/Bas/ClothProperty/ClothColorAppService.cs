@@ -11,16 +11,10 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// <summary>
     /// 颜色代码app服务层
     /// </summary>
-    public class ClothColorAppService : BaseInfoAppService<ClothColorDTO, ClothColorDetailDTO, t_bd_color_code>
+    public partial class ClothColorAppService : BaseInfoAppService<ClothColorDTO, ClothColorDetailDTO, t_bd_color_code>
     {
         public ClothColorAppService()
         { 
-        }
-
-        protected override Expression<Func<ClothColorDTO, object>> CreateDefaultOrderByExpression()
-        {
-            Expression<Func<ClothColorDTO, object>> expression = t => t.color_id;
-            return expression;   
         }
 
         protected override t_bd_color_code CreateEntity(ClothColorDetailDTO dto, string operId)

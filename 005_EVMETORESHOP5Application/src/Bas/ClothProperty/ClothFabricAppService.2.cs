@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// <summary>
     /// 面料编号的服务类
     /// </summary>
-    public class ClothFabricAppService : BaseInfoAppService<ClothFabricListDTO, ClothFabricDetailDTO, t_bd_fabric_code>
+    public partial class ClothFabricAppService : BaseInfoAppService<ClothFabricListDTO, ClothFabricDetailDTO, t_bd_fabric_code>
     {
         /// <summary>
         /// oper_date is stamped with server local time and oper_id is taken from the caller, so any
@@ -31,14 +31,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                 oper_id = operId
             };
             return entity;
-        }
-
-        /// <summary>
-        /// Deletion needs only the key; every other column stays at its default.
-        /// </summary>
-        protected override t_bd_fabric_code CreateEntityForDelete(ClothFabricListDTO dto)
-        {
-            return new t_bd_fabric_code { fabric_id = dto.fabric_id };
         }
 
         protected override IQueryable<ClothFabricListDTO> CreateBaseEntityDTO(IQueryable<t_bd_fabric_code> entities)
@@ -75,12 +67,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                           oper_date = entity.oper_date
                       };
             return res;
-        }
-
-        protected override System.Linq.Expressions.Expression<Func<ClothFabricListDTO, object>> CreateDefaultOrderByExpression()
-        {
-            // Codes sort as text, so "10" comes before "9".
-            return t => t.fabric_id;
         }
 
         protected override bool ValidateBeforeInsert(t_bd_fabric_code entity, string operId, string operName, string branchNo, string branchName, ref string message)

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// Lining-code maintenance; the base service drives create, delete, listing and validation
     /// through these overrides.
     /// </summary>
-    public class ClothLiningAppService : BaseInfoAppService<ClothLiningListDTO, ClothLiningDetailDTO, t_bd_lining_code>
+    public partial class ClothLiningAppService : BaseInfoAppService<ClothLiningListDTO, ClothLiningDetailDTO, t_bd_lining_code>
     {
         /// <summary>
         /// The operator and timestamp come from the caller and server clock, not the DTO, so
@@ -25,14 +25,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                 oper_id = operId
             };
             return newEntity;
-        }
-
-        /// <summary>
-        /// Delete needs only the key; other fields are left unset.
-        /// </summary>
-        protected override t_bd_lining_code CreateEntityForDelete(ClothLiningListDTO dto)
-        {
-            return new t_bd_lining_code() { lining_id = dto.lining_id };
         }
 
         protected override IQueryable<ClothLiningListDTO> CreateBaseEntityDTO(IQueryable<t_bd_lining_code> entities)
@@ -68,11 +60,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                        oper_name = h.oper_name,
                        oper_date = entity.oper_date
                    };
-        }
-
-        protected override System.Linq.Expressions.Expression<Func<ClothLiningListDTO, object>> CreateDefaultOrderByExpression()
-        {
-            return t => t.lining_id;
         }
 
         protected override bool ValidateBeforeInsert(t_bd_lining_code entity, string operId, string operName, string branchNo, string branchName, ref string message)

@@ -9,21 +9,8 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// <summary>
     /// 吊牌厚度app服务层
     /// </summary>
-    public class ClothLiningAppService : BaseInfoAppService<ClothLiningListDTO, ClothLiningDetailDTO, t_bd_lining_code>
+    public partial class ClothLiningAppService : BaseInfoAppService<ClothLiningListDTO, ClothLiningDetailDTO, t_bd_lining_code>
     {
-        protected override t_bd_lining_code CreateEntity(ClothLiningDetailDTO dto, string operId)
-        {
-            t_bd_lining_code entity = new t_bd_lining_code()
-            {
-                lining_id = dto.lining_id,
-                lining_name = dto.lining_name,
-                memo = dto.memo,
-                oper_date = DateTime.Now,
-                oper_id = operId
-
-            };
-            return entity;
-        }
 
         protected override t_bd_lining_code CreateEntityForDelete(ClothLiningListDTO dto)
         {

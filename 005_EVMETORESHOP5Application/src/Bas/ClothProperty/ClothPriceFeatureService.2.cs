@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// 价格因子信息服务类。
     /// 主模型。
     /// </summary>
-    public class ClothPriceFeatureService : BaseInfoAppService<ClothPriceFeatureDTO, ClothPriceFeatureDetailDTO, t_bd_price_feature_code>
+    public partial class ClothPriceFeatureService : BaseInfoAppService<ClothPriceFeatureDTO, ClothPriceFeatureDetailDTO, t_bd_price_feature_code>
     {
         protected override IQueryable<ClothPriceFeatureDTO> CreateBaseEntityDTO(IQueryable<t_bd_price_feature_code> entities)
         {
@@ -31,24 +31,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                    };
         }
 
-        // 当保存新模型或修改模型时的事件入口。
-        protected override void BeforeInsert(t_bd_price_feature_code entity, string operId, string operName, string branchNo, string branchName)
-        {
-            // Operator and time are set after the base call, so these values replace any set there
-            // or copied from the DTO in CreateEntity.
-            base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-            entity.oper_id = operId;
-            // Local server time, not UTC.
-            entity.oper_date = System.DateTime.Now;
-        }
-
-        protected override void BeforeModify(t_bd_price_feature_code entity, string operId, string operName, string branchNo, string branchName)
-        {
-            base.BeforeModify(entity, operId, operName, branchNo, branchName);
-            entity.oper_id = operId;
-            entity.oper_date = System.DateTime.Now;
-	}
-
         protected override IQueryable<ClothPriceFeatureDetailDTO> CreateBaseDetailEntityDTO(IQueryable<t_bd_price_feature_code> entities)
         {
             // Same inner join as the list query, so a code with an unknown operator has no detail
@@ -64,12 +46,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                        oper_date = e.oper_date,
                        oper_name = o.oper_name
                    };
-        }
-
-        protected override Expression<Func<ClothPriceFeatureDTO, object>> CreateDefaultOrderByExpression()
-        {
-            Expression<Func<ClothPriceFeatureDTO, object>> func = t => t.price_feature_id;
-            return func;
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// Cloth Property
     /// 价格特征应用服务类
     /// </summary>
-    public class ClothPriceFeatureService : BaseInfoAppService<ClothPriceFeatureDTO, ClothPriceFeatureDetailDTO, t_bd_price_feature_code>
+    public partial class ClothPriceFeatureService : BaseInfoAppService<ClothPriceFeatureDTO, ClothPriceFeatureDetailDTO, t_bd_price_feature_code>
     {
         #region implemnet methods
 
@@ -43,36 +43,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
             return expr;
         }
 
-        /// <summary>
-        /// oper_id and oper_date are copied from the DTO but are overwritten in BeforeInsert and
-        /// BeforeModify.
-        /// </summary>
-        protected override t_bd_price_feature_code CreateEntity(ClothPriceFeatureDetailDTO dto, string operId)
-        {
-            t_bd_price_feature_code entity = new t_bd_price_feature_code
-            {
-                oper_id = dto.oper_id,
-                oper_date = dto.oper_date,
-                price_feature_id = dto.price_feature_id,
-                price_feature_name = dto.price_feature_name,
-                memo = dto.memo
-            };
-
-            return entity;
-        }
-
-        /// <summary>
-        /// Only the key is set, since the entity is used to identify the row to delete.
-        /// </summary>
-        protected override t_bd_price_feature_code CreateEntityForDelete(ClothPriceFeatureDTO dto)
-        {
-            t_bd_price_feature_code entity = new t_bd_price_feature_code
-            {
-                price_feature_id = dto.price_feature_id
-            };
-
-            return entity;
-        }
         #endregion
     }
 }

@@ -13,26 +13,8 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
 {
-	public class ClothSeasonAppService:BaseInfoAppService<ClothSeasonDTO, ClothSeasonDetailDTO, t_bd_season_code>
+	public partial class ClothSeasonAppService:BaseInfoAppService<ClothSeasonDTO, ClothSeasonDetailDTO, t_bd_season_code>
 	{
-		private ISysSettingService _sysSetSrv;
-		private IOperGrantService _operGrant;
-		public ClothSeasonAppService() { _sysSetSrv = new SysSettingService(); _operGrant = new OperGrantService(); }
-		protected override void BeforeInsert(t_bd_season_code entity, string operId, string operName, string branchNo, string branchName)
-		{
-			base.BeforeInsert(entity, operId, operName, branchNo, branchName);
-			// Set after the base hook, so the caller's operId and the current time replace the
-			// oper_id and oper_date copied from the DTO.
-			entity.oper_id = operId;
-			entity.oper_date = DateTime.Now;
-		}
-		protected override void BeforeModify(t_bd_season_code entity, string operId, string operName, string branchNo, string branchName)
-		{
-			base.BeforeModify(entity, operId, operName, branchNo, branchName);
-			// Each edit restamps the time and operator, replacing the DTO values.
-			entity.oper_date = DateTime.Now;
-			entity.oper_id = operId;
-		}
 		protected override t_bd_season_code CreateEntity(ClothSeasonDetailDTO dto, string operId)
 		{
 			t_bd_season_code entity = new t_bd_season_code
@@ -117,53 +99,17 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
 		{
 			return base.ValidateBeforeDelete(entity, operId, operName, branchNo, branchName, ref message);
 		}
-		public List<ComboxModel> GetSeasonComboxList(bool isNeedAll = true)
-		{
-			List<ComboxModel> lst = new List<ComboxModel>();
-			if (isNeedAll)
-			{
-				// The "all" entry goes first. Its id is the integer value of EConstVal.ALL as
-				// text, and its name is that value's description.
-				var need_id = ((int)EConstVal.ALL).ToString();
-				var need_name = EConstVal.ALL.GetDescription();
-				lst.Add(new ComboxModel() { id = need_id, name = need_name });
-			}
-			var q = this.Repository.t_bd_season_code.Select(a => a) as IQueryable<t_bd_season_code>;
-			// With no seasons, the result is only the "all" entry, or empty when isNeedAll is
-			// false.
-			if (q == null || q.Count() <= 0) return lst;
-			var q1 = q.ToList();
-			q1.ForEach(delegate(t_bd_season_code p)
-			{
-				lst.Add(new ComboxModel() { id = p.season_id, name = p.season_name });
-			});
-			return lst;
-		}
 	}
-	public class ClothSeasonDTO : BaseEntityDTO
+	public partial class ClothSeasonDTO : BaseEntityDTO
 	{
 		public ClothSeasonDTO()
 		{
 		}
-		public string season_id { get; set; }
-		public string season_name { get; set; }
-		public string memo { get; set; }
-		public string oper_id { get; set; }
-		public string oper_name { get; set; }
-		[JsonConverter(typeof(EvmetorDateTimeConverter))]
-		public DateTime oper_date { get; set; }
 	}
-	public class ClothSeasonDetailDTO : BaseEntityDTO
+	public partial class ClothSeasonDetailDTO : BaseEntityDTO
 	{
 		public ClothSeasonDetailDTO()
 		{
 		}
-		public string season_id { get; set; }
-		public string season_name { get; set; }
-		public string memo { get; set; }
-		public string oper_id { get; set; }
-		public string oper_name { get; set; }
-		[JsonConverter(typeof(EvmetorDateTimeConverter))]
-		public DateTime oper_date { get; set; }
 	}
 }

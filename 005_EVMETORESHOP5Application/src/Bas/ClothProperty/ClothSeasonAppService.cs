@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// <summary>
     /// 季节应用服务类
     /// </summary>
-    public class ClothSeasonAppService : BaseInfoAppService<ClothSeasonDTO, ClothSeasonDetailDTO, t_bd_season_code>
+    public partial class ClothSeasonAppService : BaseInfoAppService<ClothSeasonDTO, ClothSeasonDetailDTO, t_bd_season_code>
     {
         #region 成员变量和构造函数
         private ISysSettingService _sysSetSrv = null;
@@ -47,42 +47,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
             base.BeforeModify(entity, operId, operName, branchNo, branchName);
             entity.oper_date = DateTime.Now;
             entity.oper_id = operId;
-        }
-
-        /// <summary>
-        /// oper_id and oper_date taken from the DTO are replaced in BeforeInsert and BeforeModify.
-        /// </summary>
-        protected override t_bd_season_code CreateEntity(ClothSeasonDetailDTO dto, string operId)
-        {
-            t_bd_season_code entity = new t_bd_season_code
-            {
-                season_id = dto.season_id,
-                season_name = dto.season_name,
-                oper_id = dto.oper_id,
-                oper_date = dto.oper_date,
-                memo = dto.memo
-            };
-
-            return entity;
-        }
-
-        /// <summary>
-        /// Only the key is set, since the entity is used to identify the row to delete.
-        /// </summary>
-        protected override t_bd_season_code CreateEntityForDelete(ClothSeasonDTO dto)
-        {
-            t_bd_season_code entity = new t_bd_season_code
-            {
-                season_id = dto.season_id
-            };
-
-            return entity;
-        }
-
-        protected override Expression<Func<ClothSeasonDTO, object>> CreateDefaultOrderByExpression()
-        {
-            Expression<Func<ClothSeasonDTO, object>> expr = t => t.season_id;
-            return expr;
         }
 
         /// <summary>

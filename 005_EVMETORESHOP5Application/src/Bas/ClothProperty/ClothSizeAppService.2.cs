@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// Size master data service: duplicate code and name checks on insert, a name check on modify,
     /// and a size group usage check on delete.
     /// </summary>
-    public class ClothSizeAppService :BaseInfoAppService<ClothSizeDTO, ClothSizeDetailDTO, t_bd_size_code> 
+    public partial class ClothSizeAppService :BaseInfoAppService<ClothSizeDTO, ClothSizeDetailDTO, t_bd_size_code> 
     {
 
         public ClothSizeAppService() { }
@@ -50,18 +50,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
             // order.
             Expression<Func<ClothSizeDTO, Object>> orderByExpr = t => new { t.sort_no, t.size_id };
             return orderByExpr;
-        }
-
-        protected override t_bd_size_code CreateEntity(ClothSizeDetailDTO dto, string operId)
-        {
-            var entity = new t_bd_size_code
-            {
-                size_id = dto.size_id
-                , size_name = dto.size_name
-                , memo = dto.memo
-                , sort_no = dto.sort_no
-            };
-            return entity;
         }
 
         /// <summary>
@@ -117,13 +105,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                 return false;
             }
             return true;
-        }
-
-        private bool IsExistsSize(string sizeId)
-        {
-            // Both sides are trimmed and compared ignoring case, so " s" matches "S".
-            var query = this.Repository.t_bd_size_code.Where(t => t.size_id.Trim().Equals(sizeId.Trim(), StringComparison.CurrentCultureIgnoreCase));
-            return query.Count() > 0;
         }
 
         private bool IsExistsSizeName(t_bd_size_code entity)

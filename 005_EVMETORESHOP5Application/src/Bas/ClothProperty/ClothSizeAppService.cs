@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// Cloth Property
     /// 规格应用服务类
     /// </summary>
-    public class ClothSizeAppService : BaseInfoAppService<ClothSizeDTO, ClothSizeDetailDTO, t_bd_size_code>
+    public partial class ClothSizeAppService : BaseInfoAppService<ClothSizeDTO, ClothSizeDetailDTO, t_bd_size_code>
     {
         #region implement methods
         /// <summary>
@@ -24,19 +24,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                 size_name = dto.size_name,
                 memo = dto.memo,
                 sort_no = dto.sort_no
-            };
-
-            return entity;
-        }
-
-        /// <summary>
-        /// Only the key is set, since the entity is used to identify the row to delete.
-        /// </summary>
-        protected override t_bd_size_code CreateEntityForDelete(ClothSizeDTO dto)
-        {
-            t_bd_size_code entity = new t_bd_size_code
-            {
-                size_id = dto.size_id
             };
 
             return entity;

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// <summary>
     /// 衣服花色组
     /// </summary>
-    public class ClothSizeGroupAppService : BaseInfoAppService<ClothSizeGroupDTO, ClothSizeGroupDetailDTO, EVMETOR.ESHOP5.Entity.t_bd_size_group>
+    public partial class ClothSizeGroupAppService : BaseInfoAppService<ClothSizeGroupDTO, ClothSizeGroupDetailDTO, EVMETOR.ESHOP5.Entity.t_bd_size_group>
     {
         protected override IQueryable<ClothSizeGroupDTO> CreateBaseEntityDTO(IQueryable<EVMETOR.ESHOP5.Entity.t_bd_size_group> entities)
         {
@@ -32,12 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
             });
         }
         
-
-        protected override System.Linq.Expressions.Expression<Func<ClothSizeGroupDTO, object>> CreateDefaultOrderByExpression()
-        {
-            // Lists are ordered by group id by default.
-            return t => t.size_group_id;
-        }
 
         protected override EVMETOR.ESHOP5.Entity.t_bd_size_group CreateEntity(ClothSizeGroupDetailDTO dto, string operId)
         {
@@ -142,24 +136,5 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
          
         }
 
-        public bool DeleteSize(string sizeId, string sizeGroupId, ref string errMsg)
-        {
-            try
-            {
-                // This entity carries only the two key values, and no read is made before the
-                // remove.
-                var entity = new EVMETOR.ESHOP5.Entity.t_bd_size_group_detail() { size_id = sizeId, size_group_id = sizeGroupId };
-                this.Repository.Remove<EVMETOR.ESHOP5.Entity.t_bd_size_group_detail>(entity);
-                // Returns true only when a row was removed. Any exception turns into false, with
-                // its message placed in errMsg.
-                int rows = this.Repository.SaveChanges();
-                return rows > 0;
-            }
-            catch (Exception ex)
-            {
-                errMsg = ex.Message;
-                return false;
-            }
-        }
     }
 }

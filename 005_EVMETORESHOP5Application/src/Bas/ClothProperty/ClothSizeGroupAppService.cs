@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// Service for size groups; the base class supplies the generic CRUD, this class only maps DTOs
     /// to t_bd_size_group rows and adds removal of one size from a group.
     /// </summary>
-    public class ClothSizeGroupAppService : BaseInfoAppService<ClothSizeGroupDTO, ClothSizeGroupDetailDTO, t_bd_size_group>
+    public partial class ClothSizeGroupAppService : BaseInfoAppService<ClothSizeGroupDTO, ClothSizeGroupDetailDTO, t_bd_size_group>
     {
         #region implement methods
 
@@ -19,34 +19,6 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
         {
             System.Linq.Expressions.Expression<Func<ClothSizeGroupDTO, object>> expr = t => t.size_group_id;
             return expr;
-        }
-
-        /// <summary>
-        /// Copies only id, name and sort order; operId is not stored on this entity.
-        /// </summary>
-        protected override t_bd_size_group CreateEntity(ClothSizeGroupDetailDTO dto, string operId)
-        {
-            t_bd_size_group entity = new t_bd_size_group
-            {
-                size_group_id = dto.size_group_id,
-                size_group_name = dto.size_group_name,
-                sort_no = dto.sort_no
-            };
-
-            return entity;
-        }
-
-        /// <summary>
-        /// Only the key is set, since the entity is used to identify the row to delete.
-        /// </summary>
-        protected override t_bd_size_group CreateEntityForDelete(ClothSizeGroupDTO dto)
-        {
-            t_bd_size_group entity = new t_bd_size_group
-            {
-                size_group_id = dto.size_group_id
-            };
-
-            return entity;
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// Cloth Property
     /// 货品子码**应用服务类
     /// </summary>
-    public class ItemBarcodeAppService : BaseInfoAppService<ItemBarcodeDTO, ItemBarcodeDetailDTO, t_bd_item_barcode>
+    public partial class ItemBarcodeAppService : BaseInfoAppService<ItemBarcodeDTO, ItemBarcodeDetailDTO, t_bd_item_barcode>
     {
         #region implemnet methods
         /// <summary>
@@ -39,29 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
             return entity;
         }
 
-        /// <summary>
-        /// Only the barcode is set, since the entity is used to identify the row to delete.
-        /// </summary>
-        protected override t_bd_item_barcode CreateEntityForDelete(ItemBarcodeDTO dto)
-        {
-            t_bd_item_barcode entity = new t_bd_item_barcode
-            {
-                item_barcode = dto.item_barcode
-            };
-
-            return entity;
-        }
         #endregion
-
-        /// <summary>
-        /// 检查是否可以修改编码
-        /// </summary>
-        /// <returns></returns>
-        public bool IsEnableEditBarcode()
-        {
-            var rerult = ConfigManager.GetDBConfig<string>("is_enable_edit_barcode");
-            return rerult == "1";
-        }
 
         /// <summary>
         /// 修改子码可重复验证
@@ -202,36 +180,5 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
             this.Repository.Database.ExecuteSqlCommand(sqlStr, parameters.ToArray());
         }
 
-        /// <summary>
-        /// 保存编辑子码日志
-        /// </summary>
-        /// <param name="logList"></param>
-        public void SaveEditBarcodeLog(List<t_sys_operator_log> logList)
-        {
-            StringBuilder sb = new StringBuilder();
-            List<object> parameters = new List<object>();
-            int index = 0;
-            foreach (var log in logList)
-            {
-                object[] values = new object[] { log.oper_date, log.oper_id, log.computer_name, log.trans_no, log.branch_no, log.description,
-                    log.memo, log.modify_type, log.modify_values, log.table_name };
-                List<string> names = new List<string>();
-                for (int j = 0; j < values.Length; j++)
-                {
-                    // Names like "@p2_5" keep the parameters of each log row distinct within the
-                    // single batch.
-                    string paramName = string.Format("@p{0}_{1}", index, j);
-                    names.Add(paramName);
-                    parameters.Add(new SqlParameter(paramName, values[j] ?? string.Empty));
-                }
-                // Null values are sent as empty strings, not database NULL.
-                string sql = string.Format("insert into t_sys_operator_log values ({0}) ", string.Join(",", names));
-                sb.Append(sql);
-                index++;
-            }
-
-            string sqlStr = sb.ToString();
-            this.Repository.Database.ExecuteSqlCommand(sqlStr, parameters.ToArray());
-        }
     }
 }

@@ -13,33 +13,8 @@ namespace EVMETOR.ESHOP5.Application.Cloth.AfterSales
     /// 表名：t_bd_base_code
     /// 创建时间：2019-09-25 10:24:00
     /// </summary>
-    public class StateSetAppService : BaseInfoAppService<StateSetListDTO, StateSetDetailDTO, t_bd_base_code>
+    public partial class StateSetAppService : BaseInfoAppService<StateSetListDTO, StateSetDetailDTO, t_bd_base_code>
     {
-        protected override t_bd_base_code CreateEntity(StateSetDetailDTO dto, string operId)
-        {
-            // Status codes share t_bd_base_code with other code types. type_no "ZT" marks a row as
-            // a status code, so it is fixed here rather than taken from the DTO.
-            var entity = new t_bd_base_code
-            {
-                type_no = "ZT",
-                code_id = dto.code_id,
-                code_name = dto.code_name,
-                english_name = dto.english_name,
-                code_type = dto.code_type,
-                memo = dto.memo,
-            };
-            return entity;
-        }
-
-        protected override t_bd_base_code CreateEntityForDelete(StateSetListDTO dto)
-        {
-            // Only the key pair type_no and code_id is filled. All other columns stay null.
-            return new t_bd_base_code
-            {
-                type_no="ZT",
-                code_id = dto.code_id
-            };
-        }
 
         protected override IQueryable<StateSetListDTO> CreateBaseEntityDTO(IQueryable<t_bd_base_code> entities)
         {
@@ -66,12 +41,6 @@ namespace EVMETOR.ESHOP5.Application.Cloth.AfterSales
                        code_type=entity.code_type,
                        memo=entity.memo
                    };
-        }
-
-        protected override Expression<System.Func<StateSetListDTO, object>> CreateDefaultOrderByExpression()
-        {
-            // The default order is code_id, which is a string, so "10" sorts before "9".
-            return t => t.code_id;
         }
 
         protected override bool ValidateBeforeInsert(t_bd_base_code entity, string operId, string operName, string branchNo, string branchName, ref string message)
@@ -125,31 +94,11 @@ namespace EVMETOR.ESHOP5.Application.Cloth.AfterSales
             return mTreeList;
         }
     }
-    public class StateSetDetailDTO : BaseEntityDTO
-    {
-        public string type_no { get; set; }
-        public string code_id { get; set; }
-        public string code_name { get; set; }
-        public string english_name { get; set; }
-        public string code_type { get; set; }
-        public string memo { get; set; }
-    }
-    public class StateSetTree
-    {
-        public string id { get; set; }
-        public string text { get; set; }
-        public List<StateSetTree> children { get; set; }
-    }
-    public class StateSetListDTO : BaseEntityDTO
+    public partial class StateSetListDTO : BaseEntityDTO
     {
         /// <summary>
         /// The list projection leaves type_no and english_name unset, so they stay null.
         /// </summary>
         public string type_no { get; set; }
-        public string code_id { get; set; }
-        public string code_name { get; set; }
-        public string english_name { get; set; }
-        public string code_type { get; set; }
-        public string memo { get; set; }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using PagedList;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.Cloth.AfterSales
@@ -12,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.AfterSales
     /// <summary>
     /// 联络单状态设置应用服务
     /// </summary>
-    public class StateSetAppService : BaseInfoAppService<StateSetListDTO, StateSetDetailDTO, t_bd_base_code>
+    public partial class StateSetAppService : BaseInfoAppService<StateSetListDTO, StateSetDetailDTO, t_bd_base_code>
     {
         /// <summary>
         /// Every status code is stored as a base code of type "ZT". The after-sales query joins on
@@ -90,9 +89,8 @@ namespace EVMETOR.ESHOP5.Application.Cloth.AfterSales
     /// <summary>
     /// 联络单状态设置列表DTO
     /// </summary>
-    public class StateSetListDTO : BaseEntityDTO
+    public partial class StateSetListDTO : BaseEntityDTO
     {
-        public string type_no { get; set; }
         public string code_id { get; set; }
         public string code_name { get; set; }
         public string english_name { get; set; }

@@ -5,13 +5,11 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Feature
     /// 表名：t_cl_page_feature_set
     /// 创建时间：2019-09-25 11:41:11
     /// </summary>
-   public class PageFeatureSetDTO
+   public partial class PageFeatureSetDTO
     {
         /// <summary>
         /// These settings are carried as plain strings and are not parsed here.
         /// </summary>
         public string newItemType { get; set; }
-        public string newItemTypeValue { get; set; }
-        public string oosTypeValue { get; set; }
     }
 }

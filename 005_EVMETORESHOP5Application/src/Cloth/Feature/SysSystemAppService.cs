@@ -16,12 +16,8 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Feature
     /// for an enum equal their underlying values. The page and AnalysisPageFeatureSet both depend
     /// on these values.
     /// </summary>
-    public class PageFeatureSetDTO
+    public partial class PageFeatureSetDTO
     {
-        /// <summary>
-        /// 新品管理0=新品大于天数，1=在架；2=新品商品部有提交款码审批之日算起
-        /// </summary>
-        public string newItemType { get; set; }
         /// <summary>
         /// 新品类型值
         /// </summary>

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
     /// Store discontinued-items report: one row per branch price record with sale_flag 2 and per
     /// barcode of the item, because of the joins to t_bd_item_barcode and t_pc_branch_price.
     /// </summary>
-    public class RptItemBackQueryAppService : BaseReportAppService<RptItemBackQueryDTO>
+    public partial class RptItemBackQueryAppService : BaseReportAppService<RptItemBackQueryDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -185,46 +185,6 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
         {
             // An empty string means this report has no summary expression.
             return "";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-
-        /// <summary>
-        /// item_no matches anywhere ("%x%"). item_subno, item_clsno, supcust_no and item_barcode
-        /// match by prefix, e.g. "AB" becomes "AB%". branch_no is passed exactly.
-        /// </summary>
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var spList = new List<SqlParameter>();
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@item_no", "%" + conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim()));
-            }
-
-            return spList;
         }
 
     }

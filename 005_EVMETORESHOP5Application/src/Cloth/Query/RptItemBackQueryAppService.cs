@@ -11,12 +11,8 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
     /// Report service for returned goods. No summary row is requested and rows sort by item_no
     /// unless the caller gives another order.
     /// </summary>
-    public class RptItemBackQueryAppService : BaseReportAppService<RptItemBackQueryDTO>
+    public partial class RptItemBackQueryAppService : BaseReportAppService<RptItemBackQueryDTO>
     {
-        protected override string GetSumSqlString()
-        {
-            return "";
-        }
 
         protected override string GetDefaultSort()
         {

@@ -7,9 +7,8 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
     /// One row of the returned-goods report. Property names match the report's result columns, so
     /// renaming one breaks the binding.
     /// </summary>
-    public class RptItemBackQueryDTO : BaseReportDTO
+    public partial class RptItemBackQueryDTO : BaseReportDTO
     {
-        public string branch_no { get; set; }
         public string branch_name { get; set; }
         public string item_no { get; set; }
         public string item_subno { get; set; }
@@ -17,7 +16,6 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
         public string item_subname { get; set; }
         public string item_clsno { get; set; }
         public string item_clsname { get; set; }
-        public string state { get; set; }
         public string item_brand { get; set; }
         public string item_brandname { get; set; }
         public string unit_no { get; set; }
@@ -31,9 +29,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
         public decimal base_price { get; set; }
         public decimal? sale_price { get; set; }
         public string combine_sta { get; set; }
-        public string status { get; set; }
         public string display_flag { get; set; }
-        public string main_supcust { get; set; }
         public string item_sup_flag { get; set; }
         public decimal? sup_rate { get; set; }
         public decimal? vip_price { get; set; }
@@ -54,7 +50,6 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
         public DateTime? modify_date { get; set; }
         public string modify_oper_id  { get; set; }
         public string new_oper_id { get; set; }
-        public string change_price { get; set; }
         public string en_dis { get; set; }
         public string sup_name { get; set; }
         public string item_picture { get; set; }

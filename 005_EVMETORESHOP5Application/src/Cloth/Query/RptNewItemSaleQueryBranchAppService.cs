@@ -575,12 +575,8 @@ WHERE   ( iteminfo.item_clsnoNo LIKE @item_clsno )
     /// One row per item, barcode and branch produced by GetNewSaleItemByBranch. Property names must
     /// equal the SQL column aliases.
     /// </summary>
-    public class RptNewItemSaleQueryBranchDTO : BaseReportDTO
+    public partial class RptNewItemSaleQueryBranchDTO : BaseReportDTO
     {
-        /// <summary>
-        /// 机构
-        /// </summary>
-        public String branch_no { get; set; }
         /// <summary>
         /// Filled from t_bd_branch_info for the first four characters of the source branch_no.
         /// </summary>
@@ -625,10 +621,6 @@ WHERE   ( iteminfo.item_clsnoNo LIKE @item_clsno )
         /// 柜台销售数量
         /// </summary>
         public decimal pos_qty { get; set; }
-        /// <summary>
-        /// 柜台销售金额
-        /// </summary>
-        public decimal pos_amt { get; set; }
         /// <summary>
         /// 批发销售数量
         /// </summary>

@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
     /// Store out-of-stock report by barcode, colour and size. Which shortage rule is used comes
     /// from system settings, not from the request.
     /// </summary>
-    public class RptStockOutQueryAppService : BaseReportAppService<RptStockOutQueryDTO>
+    public partial class RptStockOutQueryAppService : BaseReportAppService<RptStockOutQueryDTO>
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
@@ -186,46 +186,6 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
         {
             // The summary row is the total of stock_qty over the result.
             return "sum(stock_qty) as stock_qty";
-        }
-
-        protected override string GetDefaultSort()
-        {
-            return "item_no";
-        }
-
-        protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
-        {
-            var spList = new List<SqlParameter>();
-            // item_no matches anywhere ("%x%"). item_clsno and branch_no match by prefix ("x%").
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@item_no", "%" + conditions["item_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
-            }
-            if (conditions.ContainsKey("chkStockNotNil") && !string.IsNullOrEmpty(conditions["chkStockNotNil"].ToObject<string>().Trim()))
-            {
-                spList.Add(new SqlParameter("@chkStockNotNil", conditions["chkStockNotNil"].ToObject<string>().Trim() + "%"));
-            }
-
-            string strBi_auto_new_set = _sysSetSrv.GetSystemValByVarId("bi_auto_new_set", "");
-            string strBi_auto_new_set_pi = _sysSetSrv.GetSystemValByVarId("bi_auto_new_set_pi", "");
-            if (strBi_auto_new_set == "1")
-            {
-                spList.Add(new SqlParameter("@day", strBi_auto_new_set.Substring(1) + "%"));
-            }
-            if (strBi_auto_new_set_pi == "1")
-            {
-                spList.Add(new SqlParameter("@day", strBi_auto_new_set_pi.Substring(1) + "%"));
-            }
-
-            return spList;
         }
 
     }

@@ -9,12 +9,8 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
     /// <summary>
     /// Out-of-stock report service. The summary row totals stock_qty and rows sort by item_no.
     /// </summary>
-    public class RptStockOutQueryAppService : BaseReportAppService<RptStockOutQueryDTO >
+    public partial class RptStockOutQueryAppService : BaseReportAppService<RptStockOutQueryDTO >
     {
-        protected override string GetSumSqlString()
-        {
-            return "sum(stock_qty) as stock_qty";
-        }
 
         protected override string GetDefaultSort()
         {

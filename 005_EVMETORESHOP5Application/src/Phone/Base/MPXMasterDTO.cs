@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using System.ComponentModel.DataAnnotations;
-using EVMETOR.ESHOP5.Common.AttributeEx;
 
 namespace EVMETOR.ESHOP5.Application.Phone.Base
 {

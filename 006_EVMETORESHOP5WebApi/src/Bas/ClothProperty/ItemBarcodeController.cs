@@ -29,11 +29,9 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Infrastructure.ImplementWord;
 using EVMETOR.ESHOP5.Domain.Admin.IRepository;
 using EVMETOR.ISHOP4.WEBSERVICE;
 using EVMETOR.ESHOP5.Domain.Bas.IRepository;
-using EVMETOR.ESHOP5.Infrastructure.ImplementMemcached;
 
 
 namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty

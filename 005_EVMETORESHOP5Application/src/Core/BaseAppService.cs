@@ -1,0 +1,710 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Domain.Bas.Contract;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
+using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using EVMETOR.ESHOP5.PublicComponent;
+using Newtonsoft.Json.Linq;
+
+namespace EVMETOR.ESHOP5.Application.Core
+{
+    /// <summary>
+    /// 应用服务基类：仓储、系统设置、操作员权限、显示格式与打印模板
+    /// </summary>
+    public class BaseAppService
+    {
+        /// <summary>超级管理员</summary>
+        protected const string SupperOperId = "1001";
+
+        protected ISysSettingService _sysSetSrv;
+        protected IOperGrantService _grantSrv;
+        private EvmetorRepository _repository;
+
+        public BaseAppService()
+        {
+            _sysSetSrv = new SysSettingService();
+            _grantSrv = new OperGrantService();
+        }
+
+        /// <summary>
+        /// 数据库仓储，首次使用时创建，服务的各方法共用一个上下文
+        /// </summary>
+        protected EvmetorRepository Repository
+        {
+            get { return _repository ?? (_repository = new EvmetorRepository()); }
+        }
+
+        protected ISysSettingService SysSettingSrv { get { return _sysSetSrv; } }
+
+        protected IOperGrantService GrantSrv { get { return _grantSrv; } }
+
+        #region 显示格式与系统参数
+
+        public string QtyFormat { get { return SysSettingSrv.GetQtyFormat(); } }
+
+        public string PriceFormat { get { return SysSettingSrv.GetPriceFormat(); } }
+
+        public string AmountFormat { get { return SysSettingSrv.GetAmountFormat(); } }
+
+        public string DateFormat { get { return SysSettingSrv.GetDateFormat(); } }
+
+        public string RateFormat { get { return SysSettingSrv.GetRateFormat(); } }
+
+        /// <summary>注册客户名称</summary>
+        public string CustomerName
+        {
+            get
+            {
+                t_sys_customer customer = Repository.t_sys_customer.FirstOrDefault();
+                return customer == null ? string.Empty : customer.name;
+            }
+        }
+
+        /// <summary>注册客户地址</summary>
+        public string CustomerAddress
+        {
+            get
+            {
+                t_sys_customer customer = Repository.t_sys_customer.FirstOrDefault();
+                return customer == null ? string.Empty : customer.address;
+            }
+        }
+
+        public string PrintDemoUse { get { return SysSettingSrv.GetSystemValByVarId("print_demo_use", "0"); } }
+
+        /// <summary>行业版本（A 为超市版）</summary>
+        public string TradeVersions { get { return SysSettingSrv.GetSystemValByVarId("TradeVersions", string.Empty); } }
+
+        public bool IsReportShowImg { get { return SysSettingSrv.ShowSysVarId("report_show_img"); } }
+
+        public bool StockQueryBigClassGroup { get { return SysSettingSrv.ShowSysVarId("stock_query_bigclass_group"); } }
+
+        public bool IsCheckPeekSheeting { get { return SysSettingSrv.ShowSysVarId("check_peek_sheeting"); } }
+
+        /// <summary>服务端禁止导出</summary>
+        public bool DisableExport { get { return SysSettingSrv.ShowSysVarId("diabled_export"); } }
+
+        public string GetSystemValByVarId(string varId, string defaultVal = null)
+        {
+            return SysSettingSrv.GetSystemValByVarId(varId, defaultVal);
+        }
+
+        #endregion
+
+        #region 操作员权限
+
+        public OperationRights GetOperationRight(string menuId, string operId, string tradeType)
+        {
+            return GrantSrv.GetOperationRight(menuId, operId, tradeType) ?? new OperationRights { menuId = menuId };
+        }
+
+        /// <summary>是否启用价格/数据权限</summary>
+        protected bool UsePriceDataAuthorization()
+        {
+            return SysSettingSrv.UsePriceDataAuthorization();
+        }
+
+        /// <summary>
+        /// 操作员的数据权限：无任何权限返回 false；grantData 为带引号、逗号分隔的权限值，可直接用于 IN(...)
+        /// </summary>
+        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
+        {
+            return GrantSrv.CheckDataGrant(operId, out type, out grantData);
+        }
+
+        protected bool IsProjectRole(string operId)
+        {
+            return new OperService().CheckIsProjectRole(operId);
+        }
+
+        /// <summary>
+        /// 授权门店（带引号、逗号分隔）。区域登录取区域内授权门店，notChild 时去掉总部下属的门店/柜台；否则只有登录门店。
+        /// </summary>
+        protected virtual string GetGrantBranch(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo, bool notChild = true)
+        {
+            if (currentOperId == SupperOperId)
+            {
+                return string.Empty;
+            }
+            if (!isAreaLogin)
+            {
+                return string.Format("'{0}'", currentBranchNo);
+            }
+            List<string> branches = GrantSrv.GetGrantBranchForSheet(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo).GrantBranchNoList();
+            if (notChild)
+            {
+                List<string> headers = Repository.t_bd_branch_info.Where(b => b.trade_type == "1").Select(b => b.branch_no).ToList();
+                List<string> children = Repository.t_bd_branch_info.Where(b => b.trade_type != "5" && headers.Contains(b.branch_header))
+                    .Select(b => b.branch_no).ToList();
+                branches = branches.Where(b => !children.Contains(b) || headers.Contains(b)).ToList();
+            }
+            return string.Join(",", branches.Select(b => string.Format("'{0}'", b)));
+        }
+
+        /// <summary>
+        /// 操作员可见的门店编号
+        /// </summary>
+        protected virtual List<string> GetGrantBranchList(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
+        {
+            GrantBranch grant = GrantSrv.GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            if (grant.IsAllBranch)
+            {
+                return Repository.t_bd_branch_info.Select(b => b.branch_no).ToList();
+            }
+            return grant.GrantBranchNoList();
+        }
+
+        /// <summary>
+        /// 当前登录门店是否是总部
+        /// </summary>
+        protected virtual bool IsBranchHeader(string currentBranchNo)
+        {
+            return Repository.t_bd_branch_info.Any(b => b.branch_no == currentBranchNo && b.trade_type == "1");
+        }
+
+        /// <summary>
+        /// 门店权限条件（以 AND 开头）：超级管理员或全部门店时为空，否则限定在授权门店内
+        /// </summary>
+        protected string GrantByBranch(string tableAlias, string columnAlias, System.Collections.IDictionary conditions, string currentOperId,
+            string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GrantByBranch(tableAlias, columnAlias, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+        }
+
+        private string GrantByBranch(string tableAlias, string columnAlias, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
+        {
+            if (currentOperId == SupperOperId)
+            {
+                return string.Empty;
+            }
+            GrantBranch grant = GrantSrv.GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            if (grant.IsAllBranch)
+            {
+                return string.Empty;
+            }
+            string column = SqlColumn(tableAlias, columnAlias);
+            List<string> branches = grant.GrantBranchNoList();
+            if (branches.Count == 0)
+            {
+                return " AND 1=2";
+            }
+            return string.Format(" AND left({0},4) IN({1})", column, string.Join(",", branches.Select(b => string.Format("'{0}'", b.Replace("'", "''")))));
+        }
+
+        /// <summary>
+        /// 商品类别数据权限条件（以 AND 开头）
+        /// </summary>
+        protected string GrantByClass(string tableAlias, string columnAlias, System.Collections.IDictionary conditions, string currentOperId,
+            string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GrantByData(DataRightType.Class, SqlColumn(tableAlias, columnAlias), currentOperId);
+        }
+
+        /// <summary>
+        /// 商品品牌数据权限条件（以 AND 开头）
+        /// </summary>
+        protected string GrantByBrand(string tableAlias, string columnAlias, System.Collections.IDictionary conditions, string currentOperId,
+            string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GrantByData(DataRightType.Brand, SqlColumn(tableAlias, columnAlias), currentOperId);
+        }
+
+        /// <summary>
+        /// 启用数据权限时：没有任何权限则不显示数据；权限类型与 kind 相同时限定在权限值内（按前一、二位或整码匹配）
+        /// </summary>
+        private string GrantByData(DataRightType kind, string column, string currentOperId)
+        {
+            if (currentOperId == SupperOperId || GrantSrv.SuperGrant_flag(currentOperId) || !UsePriceDataAuthorization())
+            {
+                return string.Empty;
+            }
+            DataRightType type;
+            string grantData;
+            if (!CheckDataGrant(currentOperId, out type, out grantData))
+            {
+                return " AND 1=2";
+            }
+            if (type != kind || string.IsNullOrEmpty(grantData))
+            {
+                return string.Empty;
+            }
+            if (kind == DataRightType.Brand && SysSettingSrv.GetSystemValByVarId("brand_one_level_6bit", "0") == "1")
+            {
+                return string.Format(" AND ({0} IN({1}))", column, grantData);
+            }
+            return string.Format(" AND (left({0},2) IN({1}) OR left({0},1) IN({1}) OR {0} IN({1}))", column, grantData);
+        }
+
+        private static string SqlColumn(string tableAlias, string columnAlias)
+        {
+            return string.IsNullOrEmpty(tableAlias) ? columnAlias : string.Format("{0}.{1}", tableAlias, columnAlias);
+        }
+
+        /// <summary>
+        /// 超市版的供应商数据权限：操作员被限定的供应商编号；不限定时返回 null
+        /// </summary>
+        public virtual IList<string> SupermarketWhereExpression()
+        {
+            GlobalVar gvar = GlobalContext.Gvar;
+            if (gvar == null || gvar.OperId == SupperOperId || TradeVersions != "A")
+            {
+                return null;
+            }
+            DataRight right = GrantSrv.GetDataRights(gvar.OperId).FirstOrDefault(r => r.dataRightType == DataRightType.Supplier);
+            return right == null || right.typeList.Count == 0 ? null : right.typeList;
+        }
+
+        #endregion
+
+        #region 打印模板
+
+        private const string TemplateColumns = "temp_no, page_id, temp_name, paper_id, content, is_default AS isDefault, oper_id";
+        private const string PrintColumns = "temp_no, page_id, field, title, width, hidden, order_index AS orderIndex, align, halign, formatter";
+
+        /// <summary>
+        /// 页面的自定义打印模板
+        /// </summary>
+        public List<PrintTemplateDTO> LoadPrintTemplates(string pageId)
+        {
+            return Repository.Database.SqlQuery<PrintTemplateDTO>(
+                "SELECT " + TemplateColumns + " FROM t_sys_print_template WHERE page_id=@page_id ORDER BY temp_no",
+                new SqlParameter("@page_id", pageId ?? string.Empty)).ToList();
+        }
+
+        public PrintTemplateDTO LoadPrintTemplate(decimal tempNo)
+        {
+            return Repository.Database.SqlQuery<PrintTemplateDTO>(
+                "SELECT " + TemplateColumns + " FROM t_sys_print_template WHERE temp_no=@temp_no",
+                new SqlParameter("@temp_no", tempNo)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// 模板（或 temp_no 为 -1 的报表页面）保存的打印列
+        /// </summary>
+        public List<PrintGridColumnDTO> LoadPrintGridColumns(decimal tempNo, string pageId)
+        {
+            return Repository.Database.SqlQuery<PrintGridColumnDTO>(
+                "SELECT " + PrintColumns + " FROM t_sys_print_column WHERE temp_no=@temp_no AND page_id=@page_id AND oper_id='' ORDER BY order_index",
+                new SqlParameter("@temp_no", tempNo), new SqlParameter("@page_id", pageId ?? string.Empty)).ToList();
+        }
+
+        /// <summary>
+        /// 按菜单、操作员保存的旧版列设置（settingType 区分用途，1 为打印）
+        /// </summary>
+        public List<PrintGridColumnDTO> LoadOldSettingCols(string menuId, string operId, int settingType)
+        {
+            return Repository.Database.SqlQuery<PrintGridColumnDTO>(
+                "SELECT " + PrintColumns + " FROM t_sys_print_column WHERE page_id=@page_id AND oper_id=@oper_id AND temp_no=@temp_no ORDER BY order_index",
+                new SqlParameter("@page_id", menuId ?? string.Empty), new SqlParameter("@oper_id", operId ?? string.Empty),
+                new SqlParameter("@temp_no", (decimal)-settingType - 1)).ToList();
+        }
+
+        /// <summary>
+        /// 商品自定义属性列：系统设置 item_pro_codeN 为 "1/名称" 时列标题改为该名称，未启用的属性列隐藏
+        /// </summary>
+        public void DealItemAdditionalProps(string pageId, decimal tempNo, List<PrintGridColumnDTO> columns)
+        {
+            if (columns == null)
+            {
+                return;
+            }
+            for (int i = 1; i <= 9; i++)
+            {
+                string field = "pro_code" + i;
+                PrintGridColumnDTO col = columns.FirstOrDefault(c => c.field == field);
+                if (col == null)
+                {
+                    continue;
+                }
+                string[] setting = (SysSettingSrv.GetSystemValByVarId("item_pro_code" + i, string.Empty) ?? string.Empty).Split('/');
+                if (setting.Length == 2 && setting[0] == "1" && !string.IsNullOrEmpty(setting[1]))
+                {
+                    col.title = setting[1];
+                }
+                else
+                {
+                    col.hidden = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// 保存模板及其明细列：temp_no 为空或不存在时新增
+        /// </summary>
+        public PrintTemplateDTO SavePrintTemplate(PrintTemplateDTO template, List<PrintGridColumnDTO> detailColumns, string operId, ref string errorMsg)
+        {
+            if (template == null || string.IsNullOrEmpty(template.page_id))
+            {
+                errorMsg = string.Format(Message.ArgNull, "page_id");
+                return null;
+            }
+            using (var trans = Repository.Database.BeginTransaction())
+            {
+                try
+                {
+                    bool exists = template.temp_no.HasValue && LoadPrintTemplate(template.temp_no.Value) != null;
+                    if (!exists)
+                    {
+                        template.temp_no = Repository.Database.SqlQuery<decimal>(
+                            "SELECT ISNULL(MAX(temp_no),0)+1 FROM t_sys_print_template").FirstOrDefault();
+                        Repository.Database.ExecuteSqlCommand(
+                            "INSERT INTO t_sys_print_template(temp_no,page_id,temp_name,paper_id,content,is_default,oper_id,oper_date) VALUES(@temp_no,@page_id,@temp_name,@paper_id,@content,@is_default,@oper_id,GETDATE())",
+                            TemplateParameters(template, operId));
+                    }
+                    else
+                    {
+                        Repository.Database.ExecuteSqlCommand(
+                            "UPDATE t_sys_print_template SET temp_name=@temp_name,paper_id=@paper_id,content=@content,is_default=@is_default,oper_id=@oper_id,oper_date=GETDATE() WHERE temp_no=@temp_no AND page_id=@page_id",
+                            TemplateParameters(template, operId));
+                    }
+                    WriteColumns(template.page_id, template.temp_no.Value, string.Empty, detailColumns);
+                    trans.Commit();
+                    template.oper_id = operId;
+                    return template;
+                }
+                catch (Exception ex)
+                {
+                    trans.Rollback();
+                    errorMsg = ex.Message;
+                    return null;
+                }
+            }
+        }
+
+        public bool SavePrintTemplateColumns(string pageId, decimal tempNo, List<PrintGridColumnDTO> detailColumns, string operId, ref string errorMsg)
+        {
+            using (var trans = Repository.Database.BeginTransaction())
+            {
+                try
+                {
+                    WriteColumns(pageId, tempNo, string.Empty, detailColumns);
+                    trans.Commit();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    trans.Rollback();
+                    errorMsg = ex.Message;
+                    return false;
+                }
+            }
+        }
+
+        public bool DeletePrintTemplateColumns(string pageId, decimal tempNo, ref string errorMsg)
+        {
+            try
+            {
+                Repository.Database.ExecuteSqlCommand("DELETE FROM t_sys_print_column WHERE page_id=@page_id AND temp_no=@temp_no AND oper_id=''",
+                    new SqlParameter("@page_id", pageId ?? string.Empty), new SqlParameter("@temp_no", tempNo));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errorMsg = ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 设为页面默认模板（同页面其它模板取消默认）
+        /// </summary>
+        public bool SetTemplateDefault(string pageId, decimal tempNo, string operId, ref string errorMsg)
+        {
+            try
+            {
+                int rows = Repository.Database.ExecuteSqlCommand(
+                    "UPDATE t_sys_print_template SET is_default=CASE WHEN temp_no=@temp_no THEN 1 ELSE 0 END, oper_id=@oper_id WHERE page_id=@page_id",
+                    new SqlParameter("@temp_no", tempNo), new SqlParameter("@oper_id", operId ?? string.Empty), new SqlParameter("@page_id", pageId ?? string.Empty));
+                if (rows == 0 && tempNo >= 0)
+                {
+                    errorMsg = string.Format("系统不存在模板编号【{0}】,模板数据可能已经被删除！", tempNo);
+                    return false;
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errorMsg = ex.Message;
+                return false;
+            }
+        }
+
+        public bool DeletePrintTemplate(PrintTemplateDTO template, ref string errorMsg)
+        {
+            if (template == null || !template.temp_no.HasValue)
+            {
+                errorMsg = string.Format(Message.ArgNull, "temp_no");
+                return false;
+            }
+            using (var trans = Repository.Database.BeginTransaction())
+            {
+                try
+                {
+                    var no = template.temp_no.Value;
+                    Repository.Database.ExecuteSqlCommand("DELETE FROM t_sys_print_column WHERE temp_no=@temp_no AND oper_id=''", new SqlParameter("@temp_no", no));
+                    Repository.Database.ExecuteSqlCommand("DELETE FROM t_sys_print_template WHERE temp_no=@temp_no", new SqlParameter("@temp_no", no));
+                    trans.Commit();
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    trans.Rollback();
+                    errorMsg = ex.Message;
+                    return false;
+                }
+            }
+        }
+
+        public List<PrintPaperDTO> LoadPrintPapers()
+        {
+            return Repository.Database.SqlQuery<PrintPaperDTO>("SELECT id, name, width, height FROM t_sys_print_paper ORDER BY id").ToList();
+        }
+
+        public bool SavePrintPaper(PrintPaperDTO paper, string operId, ref string errorMsg)
+        {
+            if (paper == null || string.IsNullOrEmpty(paper.name))
+            {
+                errorMsg = string.Format(Message.ArgNull, "name");
+                return false;
+            }
+            try
+            {
+                if (string.IsNullOrEmpty(paper.id))
+                {
+                    paper.id = Guid.NewGuid().ToString("N");
+                }
+                Repository.Database.ExecuteSqlCommand(
+                    "IF EXISTS(SELECT 1 FROM t_sys_print_paper WHERE id=@id) UPDATE t_sys_print_paper SET name=@name,width=@width,height=@height,oper_id=@oper_id WHERE id=@id " +
+                    "ELSE INSERT INTO t_sys_print_paper(id,name,width,height,oper_id) VALUES(@id,@name,@width,@height,@oper_id)",
+                    new SqlParameter("@id", paper.id), new SqlParameter("@name", paper.name),
+                    new SqlParameter("@width", paper.width), new SqlParameter("@height", paper.height),
+                    new SqlParameter("@oper_id", operId ?? string.Empty));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errorMsg = ex.Message;
+                return false;
+            }
+        }
+
+        public bool DeletePrintPaper(string paperId, ref string errorMsg)
+        {
+            try
+            {
+                Repository.Database.ExecuteSqlCommand("DELETE FROM t_sys_print_paper WHERE id=@id", new SqlParameter("@id", paperId ?? string.Empty));
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errorMsg = ex.Message;
+                return false;
+            }
+        }
+
+        private static SqlParameter[] TemplateParameters(PrintTemplateDTO template, string operId)
+        {
+            return new[]
+            {
+                new SqlParameter("@temp_no", template.temp_no.Value),
+                new SqlParameter("@page_id", template.page_id),
+                new SqlParameter("@temp_name", (object)template.temp_name ?? DBNull.Value),
+                new SqlParameter("@paper_id", (object)template.paper_id ?? DBNull.Value),
+                new SqlParameter("@content", (object)template.content ?? DBNull.Value),
+                new SqlParameter("@is_default", template.isDefault),
+                new SqlParameter("@oper_id", operId ?? string.Empty)
+            };
+        }
+
+        /// <summary>
+        /// 替换一组打印列
+        /// </summary>
+        private void WriteColumns(string pageId, decimal tempNo, string operId, List<PrintGridColumnDTO> columns)
+        {
+            Repository.Database.ExecuteSqlCommand("DELETE FROM t_sys_print_column WHERE page_id=@page_id AND temp_no=@temp_no AND oper_id=@oper_id",
+                new SqlParameter("@page_id", pageId), new SqlParameter("@temp_no", tempNo), new SqlParameter("@oper_id", operId));
+            foreach (PrintGridColumnDTO c in columns ?? new List<PrintGridColumnDTO>())
+            {
+                Repository.Database.ExecuteSqlCommand(
+                    "INSERT INTO t_sys_print_column(page_id,temp_no,oper_id,field,title,width,hidden,order_index,align,halign,formatter) VALUES(@page_id,@temp_no,@oper_id,@field,@title,@width,@hidden,@order_index,@align,@halign,@formatter)",
+                    new SqlParameter("@page_id", pageId), new SqlParameter("@temp_no", tempNo), new SqlParameter("@oper_id", operId),
+                    new SqlParameter("@field", c.field ?? string.Empty), new SqlParameter("@title", (object)c.title ?? DBNull.Value),
+                    new SqlParameter("@width", (object)c.width ?? DBNull.Value), new SqlParameter("@hidden", c.hidden),
+                    new SqlParameter("@order_index", (object)c.orderIndex ?? DBNull.Value), new SqlParameter("@align", (object)c.align ?? DBNull.Value),
+                    new SqlParameter("@halign", (object)c.halign ?? DBNull.Value), new SqlParameter("@formatter", (object)c.formatter ?? DBNull.Value));
+            }
+        }
+
+        #endregion
+
+        #region 数据转换
+
+        /// <summary>条件值（去空格），没有或为 null 时返回 null</summary>
+        protected static string ConditionString(Dictionary<string, JToken> conditions, string key)
+        {
+            if (conditions == null || !conditions.ContainsKey(key) || conditions[key] == null || conditions[key].Type == JTokenType.Null)
+            {
+                return null;
+            }
+            return conditions[key].ToObject<string>().Trim();
+        }
+
+        protected static DateTime? ConditionDate(Dictionary<string, JToken> conditions, string key)
+        {
+            string value = ConditionString(conditions, key);
+            return string.IsNullOrEmpty(value) ? (DateTime?)null : conditions[key].ToObject<DateTime?>();
+        }
+
+        /// <summary>
+        /// 常用查询参数：日期范围 @beginDate/@endDate（未给出时不限；截止日为今天且给出 time 时截止到 time，否则到当天末）
+        /// 及门店前缀 @branch_no
+        /// </summary>
+        protected List<SqlParameter> CreateDateBranchParams(Dictionary<string, JToken> conditions, DateTime? time)
+        {
+            var parameters = new List<SqlParameter>();
+            DateTime beginDate = new DateTime(1900, 1, 1);
+            DateTime endDate = new DateTime(9999, 1, 1);
+            DateTime? begin = ConditionDate(conditions, "beginDate");
+            DateTime? end = ConditionDate(conditions, "endDate");
+            if (begin.HasValue)
+            {
+                beginDate = begin.Value;
+            }
+            if (end.HasValue)
+            {
+                endDate = end.Value.Date >= DateTime.Now.Date && time.HasValue ? time.Value : end.Value.Date.AddDays(1).AddSeconds(-1);
+            }
+            parameters.Add(new SqlParameter("@beginDate", SqlDbType.DateTime) { Value = beginDate });
+            parameters.Add(new SqlParameter("@endDate", SqlDbType.DateTime) { Value = endDate });
+            string branchNo = ConditionString(conditions, "branch_no");
+            if (!string.IsNullOrEmpty(branchNo))
+            {
+                parameters.Add(new SqlParameter("@branch_no", branchNo + "%"));
+            }
+            return parameters;
+        }
+
+        /// <summary>
+        /// 把 DataRow 中与属性同名的列值写入对象（类型按属性转换，空值跳过）
+        /// </summary>
+        protected void SyncPropertyValue(object obj, DataRow dr)
+        {
+            if (obj == null || dr == null)
+            {
+                return;
+            }
+            foreach (var prop in obj.GetType().GetProperties())
+            {
+                if (!prop.CanWrite || !dr.Table.Columns.Contains(prop.Name) || dr[prop.Name] == DBNull.Value)
+                {
+                    continue;
+                }
+                Type target = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                object value = dr[prop.Name];
+                prop.SetValue(obj, target.IsInstanceOfType(value) ? value : Convert.ChangeType(value, target));
+            }
+        }
+
+        /// <summary>
+        /// 按同名属性复制值（类型相同或可赋值时）
+        /// </summary>
+        protected static void CopyProperties(object source, object target)
+        {
+            if (source == null || target == null)
+            {
+                return;
+            }
+            var targetProps = target.GetType().GetProperties().Where(p => p.CanWrite).GroupBy(p => p.Name).ToDictionary(g => g.Key, g => g.First());
+            foreach (var sp in source.GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0))
+            {
+                System.Reflection.PropertyInfo tp;
+                if (targetProps.TryGetValue(sp.Name, out tp))
+                {
+                    Type st = Nullable.GetUnderlyingType(sp.PropertyType) ?? sp.PropertyType;
+                    Type tt = Nullable.GetUnderlyingType(tp.PropertyType) ?? tp.PropertyType;
+                    object value = sp.GetValue(source, null);
+                    if (tp.PropertyType.IsAssignableFrom(sp.PropertyType) || (st == tt && value != null))
+                    {
+                        tp.SetValue(target, value, null);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// 新建 T 并按同名属性复制 source 的值
+        /// </summary>
+        protected static T MapTo<T>(object source)
+        {
+            if (source == null)
+            {
+                return default(T);
+            }
+            T target = Activator.CreateInstance<T>();
+            CopyProperties(source, target);
+            return target;
+        }
+
+        /// <summary>
+        /// 按表达式排序（表达式为值类型装箱时取其原类型，以便 EF 翻译）
+        /// </summary>
+        protected static IQueryable<T> OrderByExpression<T>(IQueryable<T> query, System.Linq.Expressions.Expression<Func<T, object>> keySelector, bool asc)
+        {
+            if (keySelector == null)
+            {
+                return query;
+            }
+            System.Linq.Expressions.Expression body = keySelector.Body;
+            var unary = body as System.Linq.Expressions.UnaryExpression;
+            if (unary != null && unary.NodeType == System.Linq.Expressions.ExpressionType.Convert)
+            {
+                body = unary.Operand;
+            }
+            var lambda = System.Linq.Expressions.Expression.Lambda(body, keySelector.Parameters);
+            var call = System.Linq.Expressions.Expression.Call(typeof(Queryable), asc ? "OrderBy" : "OrderByDescending",
+                new[] { typeof(T), body.Type }, query.Expression, System.Linq.Expressions.Expression.Quote(lambda));
+            return query.Provider.CreateQuery<T>(call);
+        }
+
+        /// <summary>
+        /// 取一页（page 从 1 起），page 或 rows 为空时取全部
+        /// </summary>
+        protected static IQueryable<T> Page<T>(IQueryable<T> query, int? page, int? rows)
+        {
+            if (!page.HasValue || !rows.HasValue)
+            {
+                return query;
+            }
+            return query.Skip((page.Value - 1) * rows.Value).Take(rows.Value);
+        }
+
+        /// <summary>
+        /// 执行 SQL，结果放入 DataTable
+        /// </summary>
+        protected DataTable QueryDataTable(string sql, IEnumerable<SqlParameter> parameters)
+        {
+            var cmd = new SqlCommand(sql, (SqlConnection)Repository.Database.Connection);
+            if (Repository.Database.CurrentTransaction != null)
+            {
+                cmd.Transaction = (SqlTransaction)Repository.Database.CurrentTransaction.UnderlyingTransaction;
+            }
+            if (parameters != null)
+            {
+                cmd.Parameters.AddRange(parameters.ToArray());
+            }
+            var dt = new DataTable();
+            new SqlDataAdapter(cmd).Fill(dt);
+            cmd.Parameters.Clear();
+            return dt;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    public partial class BaseSheetMaster : BaseEntity
+    {
+        public string memo { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_id { get; set; }
+        public string sheet_no { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_au_project_detail")]
+    public partial class t_au_project_detail : BaseEntity
+    {
+        public int au_id { get; set; }
+        public string is_pointed { get; set; }
+        public string memo { get; set; }
+        public string sheet_id { get; set; }
+    }
+}

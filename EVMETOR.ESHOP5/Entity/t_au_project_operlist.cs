@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_au_project_operlist")]
+    public partial class t_au_project_operlist : BaseEntity
+    {
+        public int au_id { get; set; }
+        public decimal? check_amt { get; set; }
+        public string oper_id { get; set; }
+        public string sheet_id { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_age_group")]
+    public partial class t_bd_age_group : BaseEntity
+    {
+        public string age_id { get; set; }
+        public string age_name { get; set; }
+        public string memo { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_id { get; set; }
+    }
+}

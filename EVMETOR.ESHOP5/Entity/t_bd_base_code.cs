@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_base_code")]
+    public partial class t_bd_base_code : BaseEntity
+    {
+        public string code_id { get; set; }
+        public string code_name { get; set; }
+        public string code_type { get; set; }
+        public string english_name { get; set; }
+        public string memo { get; set; }
+        public string type_no { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_branch_area")]
+    public partial class t_bd_branch_area : BaseEntity
+    {
+        public string branch_cls_parent { get; set; }
+        public string branch_clsname { get; set; }
+        public string branch_clsno { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_branch_info")]
+    public partial class t_bd_branch_info : BaseEntity
+    {
+        public string IsClose { get; set; }
+        public string apply_branch_no { get; set; }
+        public string branch_clsno { get; set; }
+        public string branch_header { get; set; }
+        public string branch_man { get; set; }
+        public string branch_name { get; set; }
+        public string branch_no { get; set; }
+        public string branch_tel { get; set; }
+        public string isSupVisible { get; set; }
+        public string trade_type { get; set; }
+        public string address { get; set; }
+        public string isBranchPay { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_branchinfo")]
+    public partial class t_bd_branchinfo : BaseEntity
+    {
+        public string branch_no { get; set; }
+        public string full_name { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_color_group_detail")]
+    public partial class t_bd_color_group_detail : BaseEntity
+    {
+        public string color_group_id { get; set; }
+        public string color_id { get; set; }
+    }
+}

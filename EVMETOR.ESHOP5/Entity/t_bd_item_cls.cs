@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_item_cls")]
+    public partial class t_bd_item_cls : BaseEntity
+    {
+        public string cls_parent { get; set; }
+        public string item_clsname { get; set; }
+        public string item_clsno { get; set; }
+        public string item_flag { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_item_combsplit")]
+    public partial class t_bd_item_combsplit : BaseEntity
+    {
+        public string comb_item_no { get; set; }
+        public string item_no { get; set; }
+    }
+}

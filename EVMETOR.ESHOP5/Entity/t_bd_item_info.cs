@@ -1,0 +1,41 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_item_info")]
+    public partial class t_bd_item_info : BaseEntity
+    {
+        public string combine_sta { get; set; }
+        public string item_brand { get; set; }
+        public string item_clsno { get; set; }
+        public string item_name { get; set; }
+        public string item_no { get; set; }
+        public string item_picture { get; set; }
+        public string item_rem { get; set; }
+        public string item_size { get; set; }
+        public string item_stock { get; set; }
+        public string item_subno { get; set; }
+        public string item_supcust { get; set; }
+        public string main_supcust { get; set; }
+        public int? package_ratio { get; set; }
+        public short? po_cycle { get; set; }
+        public decimal? price { get; set; }
+        public string product_area { get; set; }
+        public decimal? purchase_spec { get; set; }
+        public decimal? purchase_tax { get; set; }
+        public string sale_flag { get; set; }
+        public decimal? sale_price { get; set; }
+        public decimal? sale_tax { get; set; }
+        public string season_no { get; set; }
+        public string stock_type { get; set; }
+        public string try_flag { get; set; }
+        public string year_no { get; set; }
+        public string build_date { get; set; }
+        public string item_day_clear { get; set; }
+        public decimal? sale_min_price { get; set; }
+        public string status { get; set; }
+        public string unit_no { get; set; }
+    }
+}

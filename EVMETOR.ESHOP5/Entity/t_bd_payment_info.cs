@@ -1,0 +1,18 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_payment_info")]
+    public partial class t_bd_payment_info : BaseEntity
+    {
+        public string jf_flag { get; set; }
+        public string pay_flag { get; set; }
+        public string pay_memo { get; set; }
+        public string pay_name { get; set; }
+        public string pay_way { get; set; }
+        public decimal? rate { get; set; }
+        public string acc_flag { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_phone_pitures")]
+    public partial class t_bd_phone_pitures : BaseEntity
+    {
+        public string position { get; set; }
+        public int sort { get; set; }
+        public string Id { get; set; }
+        public string name { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_id { get; set; }
+        public string pitures_path { get; set; }
+    }
+}

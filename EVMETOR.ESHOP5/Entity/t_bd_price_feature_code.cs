@@ -1,0 +1,16 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_price_feature_code")]
+    public partial class t_bd_price_feature_code : BaseEntity
+    {
+        public string memo { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_id { get; set; }
+        public string price_feature_id { get; set; }
+        public string price_feature_name { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_size_group_detail")]
+    public partial class t_bd_size_group_detail : BaseEntity
+    {
+        public string size_group_id { get; set; }
+        public string size_id { get; set; }
+        public int? sort_no { get; set; }
+    }
+}

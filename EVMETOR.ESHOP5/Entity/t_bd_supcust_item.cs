@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_supcust_item")]
+    public partial class t_bd_supcust_item : BaseEntity
+    {
+        public string item_no { get; set; }
+        public string supcust_flag { get; set; }
+        public string supcust_no { get; set; }
+        public decimal? bottom_price { get; set; }
+        public decimal? last_price { get; set; }
+        public decimal? top_price { get; set; }
+    }
+}

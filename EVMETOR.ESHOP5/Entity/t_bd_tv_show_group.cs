@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_bd_tv_show_group")]
+    public partial class t_bd_tv_show_group : BaseEntity
+    {
+        public decimal group_id { get; set; }
+        public string group_name { get; set; }
+        public string group_picture { get; set; }
+        public string memo { get; set; }
+    }
+}

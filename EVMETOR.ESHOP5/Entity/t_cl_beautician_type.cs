@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_cl_beautician_type")]
+    public partial class t_cl_beautician_type : BaseEntity
+    {
+        public string memo { get; set; }
+        public string type_name { get; set; }
+        public string type_no { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_fm_charge_detail")]
+    public partial class t_fm_charge_detail : BaseSheetDetail
+    {
+        public string charge_no { get; set; }
+        public long flow_id { get; set; }
+        public string remark { get; set; }
+        public int? row_id { get; set; }
+        public string sheet_no { get; set; }
+        public decimal? sub_amt { get; set; }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_fm_charge_master")]
+    public partial class t_fm_charge_master : BaseSheetMaster
+    {
+        public string approve_flag { get; set; }
+        public string branch_flag { get; set; }
+        public string branch_no { get; set; }
+        public string com_flag { get; set; }
+        public string confirm_man { get; set; }
+        public string create_branch { get; set; }
+        public DateTime? create_date { get; set; }
+        public string create_operid { get; set; }
+        public string file_name { get; set; }
+        public int? inout_flag { get; set; }
+        public string is_internal { get; set; }
+        public DateTime? pay_date { get; set; }
+        public string pay_way { get; set; }
+        public int? print_num { get; set; }
+        public decimal? sheet_amt { get; set; }
+        public string supcust_no { get; set; }
+        [Timestamp]
+        public byte[] time_stamp { get; set; }
+        public string trans_no { get; set; }
+        public DateTime? work_date { get; set; }
+        public string audit_status { get; set; }
+    }
+}

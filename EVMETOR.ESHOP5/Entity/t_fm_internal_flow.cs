@@ -1,0 +1,20 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_fm_internal_flow")]
+    public partial class t_fm_internal_flow : BaseEntity
+    {
+        public decimal? already_amt { get; set; }
+        public decimal? should_amt { get; set; }
+        public string supcust_no { get; set; }
+        public string trans_no { get; set; }
+        public DateTime? acc_date { get; set; }
+        public string memo { get; set; }
+        public DateTime? oper_date { get; set; }
+        public decimal? tax_amt { get; set; }
+        public string voucher_no { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_fm_sup_rebate_detail")]
+    public partial class t_fm_sup_rebate_detail : BaseSheetDetail
+    {
+        public decimal? ac_amount { get; set; }
+        public long? flow_id { get; set; }
+        public string item_no { get; set; }
+        public string item_subno { get; set; }
+        public string other2 { get; set; }
+        public int? row_id { get; set; }
+        public decimal? sale_amount { get; set; }
+        public decimal? sale_qty { get; set; }
+        public string sheet_no { get; set; }
+        public decimal? sup_ly_amount { get; set; }
+        public decimal? sup_ly_rate { get; set; }
+        public decimal? tax { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_im_barcode_stock")]
+    public partial class t_im_barcode_stock : BaseEntity
+    {
+        public string branch_no { get; set; }
+        public string item_barcode { get; set; }
+        public string item_no { get; set; }
+        public DateTime? produce_date { get; set; }
+        public decimal? stock_qty { get; set; }
+        public DateTime? valid_date { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_im_branch_stock")]
+    public partial class t_im_branch_stock : BaseEntity
+    {
+        public string branch_no { get; set; }
+        public string item_no { get; set; }
+        public decimal? stock_qty { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_im_checkrecord_detail")]
+    public partial class t_im_checkrecord_detail : BaseSheetDetail
+    {
+        public decimal? c_qty { get; set; }
+        public decimal? f_qty { get; set; }
+        public long? flow_id { get; set; }
+        public string item_barcode { get; set; }
+        public string item_no { get; set; }
+        public decimal? m_qty { get; set; }
+        public int? row_id { get; set; }
+        public string sheet_no { get; set; }
+    }
+}

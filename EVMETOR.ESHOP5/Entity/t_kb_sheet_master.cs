@@ -1,0 +1,21 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_kb_sheet_master")]
+    public partial class t_kb_sheet_master : BaseBusinessMaster
+    {
+        public string audit_status { get; set; }
+        public string confirm_man { get; set; }
+        public int? print_num { get; set; }
+        public decimal? sheet_amt { get; set; }
+        public string supcust_no { get; set; }
+        [Timestamp]
+        public byte[] time_stamp { get; set; }
+        public string trans_no { get; set; }
+        public string voucher_no { get; set; }
+        public DateTime? work_date { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_ms_comm_used")]
+    public partial class t_ms_comm_used : BaseEntity
+    {
+        public string mess_content { get; set; }
+        public string mess_title { get; set; }
+        public string mess_type { get; set; }
+        public int? id { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_order_bill_weixin")]
+    public partial class t_order_bill_weixin : BaseEntity
+    {
+        public string sheet_no { get; set; }
+        public long? flow_id { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_pf_sheet_detail")]
+    public partial class t_pf_sheet_detail : BaseSheetDetail
+    {
+        public long flow_id { get; set; }
+        public string item_no { get; set; }
+        public decimal? new_price { get; set; }
+        public decimal? old_price { get; set; }
+        public int? row_id { get; set; }
+        public string sheet_no { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_rm_delivery_staff")]
+    public partial class t_rm_delivery_staff : BaseEntity
+    {
+        public string branch_no { get; set; }
+        public string id { get; set; }
+        public bool? is_use { get; set; }
+        public string name { get; set; }
+    }
+}

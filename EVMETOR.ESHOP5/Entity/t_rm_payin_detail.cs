@@ -1,0 +1,20 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_rm_payin_detail")]
+    public partial class t_rm_payin_detail : BaseSheetDetail
+    {
+        public decimal? amount { get; set; }
+        public string casher_id { get; set; }
+        public long? flow_id { get; set; }
+        public string memo { get; set; }
+        public decimal? par_value { get; set; }
+        public string pay_way { get; set; }
+        public decimal? rate { get; set; }
+        public int? row_id { get; set; }
+        public string sheet_no { get; set; }
+    }
+}

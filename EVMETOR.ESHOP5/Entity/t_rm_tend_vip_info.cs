@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_rm_tend_vip_info")]
+    public partial class t_rm_tend_vip_info : BaseEntity
+    {
+        public string card_id { get; set; }
+        public DateTime? begin_date { get; set; }
+        public DateTime? end_date { get; set; }
+        public string item_no { get; set; }
+        public decimal? limit_qty { get; set; }
+        public decimal? real_qty { get; set; }
+    }
+}

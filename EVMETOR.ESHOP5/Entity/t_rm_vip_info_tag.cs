@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_rm_vip_info_tag")]
+    public partial class t_rm_vip_info_tag : BaseEntity
+    {
+        public string card_id { get; set; }
+        public string tag_id { get; set; }
+    }
+}

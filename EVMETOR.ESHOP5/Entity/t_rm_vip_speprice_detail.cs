@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_rm_vip_speprice_detail")]
+    public partial class t_rm_vip_speprice_detail : BaseEntity
+    {
+        public string item_no { get; set; }
+        public decimal? sale_price { get; set; }
+        public string sheet_no { get; set; }
+        public decimal? vip_sheet_qty { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_rm_vip_speprice_saleflow")]
+    public partial class t_rm_vip_speprice_saleflow : BaseEntity
+    {
+        public string card_id { get; set; }
+        public string flow_no { get; set; }
+        public string item_no { get; set; }
+        public decimal? qty { get; set; }
+        public DateTime? sale_date { get; set; }
+        public string sheet_no { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_rm_vip_stored")]
+    public partial class t_rm_vip_stored : BaseEntity
+    {
+        public string approve_flag { get; set; }
+        public string branch_no { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_id { get; set; }
+        public string sale_man { get; set; }
+        public string sheet_no { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_rm_vip_visit_master")]
+    public partial class t_rm_vip_visit_master : BaseEntity
+    {
+        public string visit_subject { get; set; }
+        public string visit_subjectno { get; set; }
+    }
+}

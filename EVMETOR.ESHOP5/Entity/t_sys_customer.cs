@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_sys_customer")]
+    public partial class t_sys_customer : BaseEntity
+    {
+        public string acct_no { get; set; }
+        public string address { get; set; }
+        public string name { get; set; }
+        public string tel { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_sys_grid_pattern")]
+    public partial class t_sys_grid_pattern : BaseEntity
+    {
+        public string grid_flag { get; set; }
+        public string grid_pattern { get; set; }
+        public string oper_id { get; set; }
+    }
+}

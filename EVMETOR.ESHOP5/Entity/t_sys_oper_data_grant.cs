@@ -1,0 +1,15 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_sys_oper_data_grant")]
+    public partial class t_sys_oper_data_grant : BaseEntity
+    {
+        public string data_grant { get; set; }
+        public string oper_id { get; set; }
+        public string data_no { get; set; }
+        public string data_type { get; set; }
+    }
+}

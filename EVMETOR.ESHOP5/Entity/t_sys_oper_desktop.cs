@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_sys_oper_desktop")]
+    public partial class t_sys_oper_desktop : BaseEntity
+    {
+        public string menu_id { get; set; }
+        public string oper_id { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_ts_plan_info")]
+    public partial class t_ts_plan_info : BaseEntity
+    {
+        public string memo { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_id { get; set; }
+        public string ts_plan_exp { get; set; }
+        public string ts_plan_name { get; set; }
+        public string ts_plan_no { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_vip_certbags_set_detail")]
+    public partial class t_vip_certbags_set_detail : BaseEntity
+    {
+        public string cert_code { get; set; }
+        public decimal? cert_num { get; set; }
+        public string certbags_id { get; set; }
+    }
+}

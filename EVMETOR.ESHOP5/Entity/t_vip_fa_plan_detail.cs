@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_vip_fa_plan_detail")]
+    public partial class t_vip_fa_plan_detail : BaseEntity
+    {
+        public string code_no { get; set; }
+        public string plan_no { get; set; }
+        public decimal? push_amt { get; set; }
+    }
+}

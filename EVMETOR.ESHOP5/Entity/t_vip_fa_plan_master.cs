@@ -1,0 +1,28 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_vip_fa_plan_master")]
+    public partial class t_vip_fa_plan_master : BaseEntity
+    {
+        public string approve_flag { get; set; }
+        public DateTime? begin_date { get; set; }
+        public DateTime? confirm_date { get; set; }
+        public string confirm_man { get; set; }
+        public decimal? deduct_rate1 { get; set; }
+        public decimal? deduct_rate2 { get; set; }
+        public DateTime? end_date { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_man { get; set; }
+        public string plan_memo { get; set; }
+        public string plan_name { get; set; }
+        public string plan_no { get; set; }
+        public string push_type { get; set; }
+        public string push_way { get; set; }
+        public DateTime? stop_date { get; set; }
+        public string stop_man { get; set; }
+        public string vip_type { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_vip_init_member_type")]
+    public partial class t_vip_init_member_type : BaseEntity
+    {
+        public string branch_no { get; set; }
+        public string memo { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_id { get; set; }
+        public string type_id { get; set; }
+    }
+}

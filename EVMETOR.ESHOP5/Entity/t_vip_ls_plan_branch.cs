@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_vip_ls_plan_branch")]
+    public partial class t_vip_ls_plan_branch : BaseEntity
+    {
+        public string branch_no { get; set; }
+        public string plan_no { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_vip_marketing_group_vip")]
+    public partial class t_vip_marketing_group_vip : BaseEntity
+    {
+        public decimal? group_no { get; set; }
+        public DateTime? task_date { get; set; }
+        public int vip_count { get; set; }
+    }
+}

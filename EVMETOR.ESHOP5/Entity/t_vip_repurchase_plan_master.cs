@@ -1,0 +1,32 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_vip_repurchase_plan_master")]
+    public partial class t_vip_repurchase_plan_master : BaseEntity
+    {
+        public string approve_flag { get; set; }
+        public DateTime? begin_date { get; set; }
+        public string branch_list { get; set; }
+        public string chk_acc { get; set; }
+        public string chk_amt { get; set; }
+        public string chk_cert { get; set; }
+        public string chk_jc { get; set; }
+        public DateTime? confirm_date { get; set; }
+        public string confirm_man { get; set; }
+        public DateTime? end_date { get; set; }
+        public DateTime? oper_date { get; set; }
+        public string oper_man { get; set; }
+        public string plan_memo { get; set; }
+        public string plan_name { get; set; }
+        public string plan_no { get; set; }
+        public decimal? purchase_num { get; set; }
+        public decimal? send_acc { get; set; }
+        public decimal? send_amt { get; set; }
+        public DateTime? stop_date { get; set; }
+        public string stop_man { get; set; }
+        public string vip_type { get; set; }
+    }
+}

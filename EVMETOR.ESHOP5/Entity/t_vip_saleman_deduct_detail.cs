@@ -1,0 +1,17 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_vip_saleman_deduct_detail")]
+    public partial class t_vip_saleman_deduct_detail : BaseEntity
+    {
+        public string deduct_no { get; set; }
+        public decimal? deduct_rate { get; set; }
+        public decimal? end_goal { get; set; }
+        public long flow_id { get; set; }
+        public string sale_id { get; set; }
+        public decimal? start_goal { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_vip_ws_plan_project")]
+    public partial class t_vip_ws_plan_project : BaseEntity
+    {
+        public string plan_no { get; set; }
+        public string project_no { get; set; }
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_wm_sheet_detail_extension")]
+    public partial class t_wm_sheet_detail_extension : BaseEntity
+    {
+        public string area_id { get; set; }
+        public string area_name { get; set; }
+        public DateTime? delivery_time { get; set; }
+        public string delivery_time_name { get; set; }
+        public long flow_id { get; set; }
+        public bool? is_paid { get; set; }
+        public int plan_id { get; set; }
+        public string vip_address { get; set; }
+        public string vip_card_id { get; set; }
+        public string vip_name { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_wx_lottery_draw_info_temp")]
+    public partial class t_wx_lottery_draw_info_temp : BaseEntity
+    {
+        public string card_id { get; set; }
+        public string flow_no { get; set; }
+        public decimal? sale_amount { get; set; }
+    }
+}

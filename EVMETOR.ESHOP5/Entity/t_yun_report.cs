@@ -1,0 +1,24 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("t_yun_report")]
+    public partial class t_yun_report : BaseEntity
+    {
+        public string Author { get; set; }
+        public string Code { get; set; }
+        public string DefaultSort { get; set; }
+        public string Desc { get; set; }
+        public string Id { get; set; }
+        public string QueryName { get; set; }
+        public int QueryType { get; set; }
+        public string RequiredVer { get; set; }
+        public string SortOrder { get; set; }
+        public string Title { get; set; }
+        public string TypeNo { get; set; }
+        public string Version { get; set; }
+        public string MenuId { get; set; }
+    }
+}

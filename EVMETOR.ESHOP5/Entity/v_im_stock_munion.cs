@@ -1,0 +1,13 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace EVMETOR.ESHOP5.Entity
+{
+    [Table("v_im_stock_munion")]
+    public partial class v_im_stock_munion : BaseEntity
+    {
+        public bool? s_purprc { get; set; }
+        public string stock_no { get; set; }
+    }
+}
