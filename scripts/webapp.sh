@@ -3,33 +3,27 @@
 # and nginx on 127.0.0.1, and says the port.
 #   scripts/webapp.sh [start|stop]
 # WEBAPP_PORT: nginx's port (default 8080); WEBAPP_FCGI_PORT: fastcgi-mono-server4's port (default 9000);
-# WEBAPP_RUN_DIR: where the pid, log and nginx files go (default /tmp/eshop5-webapp).
-# The connection string in 006's Web.config points at the stand-in's default port 14330.
+# WEBAPP_RUN_DIR: where the pid, log and nginx files go (default run/webapp).
+# 006's Web.config points the connection string at the stand-in's default port, 14330.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 APP="$ROOT/006_EVMETORESHOP5WebApi"
 PORT="${WEBAPP_PORT:-8080}"
 FCGI_PORT="${WEBAPP_FCGI_PORT:-9000}"
-RUN="${WEBAPP_RUN_DIR:-/tmp/eshop5-webapp}"
+RUN="${WEBAPP_RUN_DIR:-$ROOT/run/webapp}"
 FCGI_PID="$RUN/fastcgi.pid"
+export MONO_IOMAP=all
 mkdir -p "$RUN"
 
 running() { [ -f "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
 listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 
-stop() {
-    if running "$RUN/nginx.pid"; then nginx -c "$RUN/nginx.conf" -p "$RUN" -e "$RUN/nginx-error.log" -s stop 2>/dev/null; echo "nginx stopped"; fi
-    if running "$FCGI_PID"; then kill "$(cat "$FCGI_PID")"; echo "fastcgi-mono-server4 stopped"; fi
-    rm -f "$FCGI_PID"
-    "$ROOT/scripts/sqlserver-standin.sh" stop
-}
-
 case "${1:-start}" in
   start)
-    dotnet build "$APP/EVMETOR.ESHOP5.WebApi.csproj" -v q -nologo
+    dotnet build -nologo -v q "$APP/EVMETOR.ESHOP5.WebApi.csproj"
     "$ROOT/scripts/sqlserver-standin.sh" start
     if ! running "$FCGI_PID"; then
-        MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$APP" /socket=tcp:127.0.0.1:"$FCGI_PORT" \
+        nohup fastcgi-mono-server4 /applications=/:"$APP" /socket=tcp:127.0.0.1:"$FCGI_PORT" \
             /logfile="$RUN/fastcgi.log" /loglevels=Standard >"$RUN/fastcgi.out" 2>&1 &
         echo $! >"$FCGI_PID"
         for _ in $(seq 50); do listening "$FCGI_PORT" && break; sleep 0.2; done
@@ -38,10 +32,19 @@ case "${1:-start}" in
     if ! running "$RUN/nginx.pid"; then
         sed -e "s|@PORT@|$PORT|g" -e "s|@FCGI_PORT@|$FCGI_PORT|g" -e "s|@ROOT@|$APP|g" -e "s|@RUN@|$RUN|g" \
             "$ROOT/scripts/nginx.conf" >"$RUN/nginx.conf"
-        nginx -c "$RUN/nginx.conf" -p "$RUN" -e "$RUN/nginx-error.log" 2>>"$RUN/nginx-error.log" || { echo "nginx failed to start, see $RUN/nginx-error.log"; exit 1; }
+        nginx -c "$RUN/nginx.conf" -p "$RUN" -e "$RUN/nginx-error.log" || { echo "nginx failed to start, see $RUN/nginx-error.log"; exit 1; }
     fi
-    echo "web app on http://127.0.0.1:$PORT/ (e.g. POST /api/{controller}/{action}), logs in $RUN"
+    echo "web app on http://127.0.0.1:$PORT/ (POST /api/{controller}/{action}), logs in $RUN"
     ;;
-  stop) stop ;;
+  stop)
+    if running "$RUN/nginx.pid"; then nginx -c "$RUN/nginx.conf" -p "$RUN" -e "$RUN/nginx-error.log" -s stop; echo "nginx stopped"; fi
+    if running "$FCGI_PID"; then
+        pid="$(cat "$FCGI_PID")"; kill "$pid"
+        for _ in $(seq 40); do kill -0 "$pid" 2>/dev/null || break; sleep 0.25; done
+        echo "fastcgi-mono-server4 stopped"
+    fi
+    rm -f "$FCGI_PID"
+    "$ROOT/scripts/sqlserver-standin.sh" stop
+    ;;
   *) echo "usage: $0 [start|stop]"; exit 2 ;;
 esac

@@ -7,7 +7,7 @@ file left in has an error; each left-out file is listed with the first error tha
 LeftOut/Repeats.props (pieces that repeat a class) is written by hand and kept as it is.
 usage: python3 tools/leftout.py PROJECT_FOLDER...   (in build order: 003 004 001 002 005 006)
 """
-import glob, json, os, re, subprocess, sys, collections
+import glob, json, os, re, subprocess, sys, collections, tempfile
 from xml.sax.saxutils import escape
 
 ROOT = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
@@ -48,7 +48,7 @@ def main():
                 os.remove(old)
         run(["dotnet", "build", csproj, "-v", "q"])  # restores, and builds the projects it references
         refs = references(csproj)
-        reffile = "/tmp/leftout-refs.txt"
+        reffile = tempfile.mktemp(suffix="-refs.txt")
         open(reffile, "w").write("\n".join(refs) + "\n")
         skip = repeats(proj)
         base = os.path.join(proj, "src") if os.path.isdir(os.path.join(proj, "src")) else proj
@@ -56,7 +56,7 @@ def main():
                        if os.path.normpath(f) not in skip and "/obj/" not in f and "/bin/" not in f)
         out, reasons = set(), {}
         while True:
-            listfile = "/tmp/leftout-files.txt"
+            listfile = tempfile.mktemp(suffix="-files.txt")
             open(listfile, "w").write("\n".join(f for f in files if f not in out) + "\n")
             res = run(["dotnet", DIAG, reffile, listfile])
             bad = collections.OrderedDict()

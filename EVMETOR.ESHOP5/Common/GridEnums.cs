@@ -49,4 +49,27 @@ namespace EVMETOR.ESHOP5.Common
         price,
         amount,
     }
+
+    /// <summary>
+    /// 表格列开关（是/否），存为 "1"/"0"
+    /// </summary>
+    public enum EnableType
+    {
+        否 = 0,
+        是 = 1,
+    }
+
+    /// <summary>
+    /// EnableType 扩展
+    /// </summary>
+    public static class EnableTypeExtension
+    {
+        /// <summary>
+        /// 表格列设置中的取值："1" 或 "0"
+        /// </summary>
+        public static string GetEnableString(this EnableType value)
+        {
+            return ((int)value).ToString();
+        }
+    }
 }

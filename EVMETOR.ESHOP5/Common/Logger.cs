@@ -52,4 +52,26 @@ namespace EVMETOR.ESHOP5.Common
             }
         }
     }
+
+    /// <summary>
+    /// 日志工厂：返回写入 Logger 的日志对象
+    /// </summary>
+    public static class LogerFactory
+    {
+        public static Log CreateLog()
+        {
+            return new Log();
+        }
+
+        /// <summary>
+        /// 日志对象
+        /// </summary>
+        public class Log
+        {
+            public void Error(Exception ex, string message)
+            {
+                Logger.Error(message, ex);
+            }
+        }
+    }
 }

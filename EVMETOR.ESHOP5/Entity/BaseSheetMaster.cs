@@ -6,9 +6,10 @@ namespace EVMETOR.ESHOP5.Entity
 {
     public partial class BaseSheetMaster : BaseEntity
     {
+        [Key]
+        public string sheet_no { get; set; }
         public string memo { get; set; }
         public DateTime? oper_date { get; set; }
         public string oper_id { get; set; }
-        public string sheet_no { get; set; }
     }
 }

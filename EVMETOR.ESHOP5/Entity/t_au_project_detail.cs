@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_au_project_detail")]
     public partial class t_au_project_detail : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public string sheet_id { get; set; }
+        [Key, Column(Order = 1)]
         public int au_id { get; set; }
         public string is_pointed { get; set; }
         public string memo { get; set; }
-        public string sheet_id { get; set; }
     }
 }

@@ -7,9 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_au_project_operlist")]
     public partial class t_au_project_operlist : BaseEntity
     {
-        public int au_id { get; set; }
-        public decimal? check_amt { get; set; }
-        public string oper_id { get; set; }
+        [Key, Column(Order = 0)]
         public string sheet_id { get; set; }
+        [Key, Column(Order = 1)]
+        public int au_id { get; set; }
+        [Key, Column(Order = 2)]
+        public string oper_id { get; set; }
+        public decimal? check_amt { get; set; }
     }
 }

@@ -7,10 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_au_sheet_auditflow")]
     public partial class t_au_sheet_auditflow : BaseEntity
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public int? au_id { get; set; }
         public DateTime? create_date { get; set; }
         public string creator { get; set; }
-        public long? flow_id { get; set; }
         public string is_audited { get; set; }
         public string is_pass { get; set; }
         public string memo { get; set; }

@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_appitem_info")]
     public partial class t_bd_appitem_info : BaseEntity
     {
+        [Key]
+        public string item_no { get; set; }
         public string app_branch_no { get; set; }
         public string approve_flag { get; set; }
         public decimal? base_price { get; set; }
@@ -25,7 +27,6 @@ namespace EVMETOR.ESHOP5.Entity
         public string item_brandname { get; set; }
         public string item_clsno { get; set; }
         public string item_name { get; set; }
-        public string item_no { get; set; }
         public string item_picture { get; set; }
         public string item_rem { get; set; }
         public string item_size { get; set; }

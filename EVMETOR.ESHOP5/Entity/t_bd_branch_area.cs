@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_branch_area")]
     public partial class t_bd_branch_area : BaseEntity
     {
+        [Key]
+        public string branch_clsno { get; set; }
         public string branch_cls_parent { get; set; }
         public string branch_clsname { get; set; }
-        public string branch_clsno { get; set; }
     }
 }

@@ -7,7 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_branch_info_his")]
     public partial class t_bd_branch_info_his : BaseEntity
     {
-        public string branch_name { get; set; }
+        [Key]
         public string branch_no { get; set; }
+        public string branch_name { get; set; }
     }
 }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_color_group_detail")]
     public partial class t_bd_color_group_detail : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string color_group_id { get; set; }
+        [Key, Column(Order = 1)]
         public string color_id { get; set; }
     }
 }

@@ -7,6 +7,7 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_fabric_code")]
     public partial class t_bd_fabric_code : BaseEntity
     {
+        [Key]
         public string fabric_id { get; set; }
         public string fabric_name { get; set; }
         public string memo { get; set; }

@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_item_brand")]
     public partial class t_bd_item_brand : BaseEntity
     {
-        public string brand_parent { get; set; }
+        [Key]
         public string item_brand { get; set; }
+        public string brand_parent { get; set; }
         public string item_brandname { get; set; }
     }
 }

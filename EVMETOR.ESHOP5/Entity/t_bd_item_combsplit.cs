@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_item_combsplit")]
     public partial class t_bd_item_combsplit : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string comb_item_no { get; set; }
+        [Key, Column(Order = 1)]
         public string item_no { get; set; }
     }
 }

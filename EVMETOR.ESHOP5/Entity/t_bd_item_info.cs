@@ -7,11 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_item_info")]
     public partial class t_bd_item_info : BaseEntity
     {
+        [Key]
+        public string item_no { get; set; }
         public string combine_sta { get; set; }
         public string item_brand { get; set; }
         public string item_clsno { get; set; }
         public string item_name { get; set; }
-        public string item_no { get; set; }
         public string item_picture { get; set; }
         public string item_rem { get; set; }
         public string item_size { get; set; }
@@ -37,5 +38,13 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? sale_min_price { get; set; }
         public string status { get; set; }
         public string unit_no { get; set; }
+        public decimal? base_price { get; set; }
+        public string item_subname { get; set; }
+        public string pro_code1 { get; set; }
+        public string pro_code2 { get; set; }
+        public string pro_code3 { get; set; }
+        public string pro_code4 { get; set; }
+        public string pro_code5 { get; set; }
+        public string pro_code6 { get; set; }
     }
 }

@@ -7,7 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_item_place")]
     public partial class t_bd_item_place : BaseEntity
     {
-        public string place_name { get; set; }
+        [Key]
         public string place_no { get; set; }
+        public string place_name { get; set; }
     }
 }

@@ -7,10 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_lining_code")]
     public partial class t_bd_lining_code : BaseEntity
     {
+        [Key]
         public string lining_id { get; set; }
         public string lining_name { get; set; }
         public string memo { get; set; }
-        public DateTime? oper_date { get; set; }
+        public DateTime oper_date { get; set; }
         public string oper_id { get; set; }
     }
 }

@@ -7,10 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_season_code")]
     public partial class t_bd_season_code : BaseEntity
     {
-        public string memo { get; set; }
-        public DateTime? oper_date { get; set; }
-        public string oper_id { get; set; }
+        [Key]
         public string season_id { get; set; }
+        public string memo { get; set; }
+        public DateTime oper_date { get; set; }
+        public string oper_id { get; set; }
         public string season_name { get; set; }
     }
 }

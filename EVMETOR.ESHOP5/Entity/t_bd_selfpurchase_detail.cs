@@ -7,8 +7,10 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_selfpurchase_detail")]
     public partial class t_bd_selfpurchase_detail : BaseEntity
     {
-        public string item_no { get; set; }
+        [Key, Column(Order = 0)]
         public string sp_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string item_no { get; set; }
         public decimal? sup_rate { get; set; }
     }
 }

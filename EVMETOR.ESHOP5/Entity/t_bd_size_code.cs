@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_size_code")]
     public partial class t_bd_size_code : BaseEntity
     {
-        public string memo { get; set; }
+        [Key]
         public string size_id { get; set; }
+        public string memo { get; set; }
         public string size_name { get; set; }
         public int? sort_no { get; set; }
     }

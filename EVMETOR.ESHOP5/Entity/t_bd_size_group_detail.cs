@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_size_group_detail")]
     public partial class t_bd_size_group_detail : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string size_group_id { get; set; }
+        [Key, Column(Order = 1)]
         public string size_id { get; set; }
         public int? sort_no { get; set; }
     }

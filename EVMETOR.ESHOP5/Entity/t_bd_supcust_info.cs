@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_supcust_info")]
     public partial class t_bd_supcust_info : BaseEntity
     {
+        [Key]
+        public string supcust_no { get; set; }
         public string acc_level { get; set; }
         public decimal? backup_amt { get; set; }
         public string branch_grant { get; set; }
@@ -34,7 +36,6 @@ namespace EVMETOR.ESHOP5.Entity
         public string sup_type { get; set; }
         public string supcust_clsno { get; set; }
         public string supcust_flag { get; set; }
-        public string supcust_no { get; set; }
         public string trans_flag { get; set; }
         public string item_cls_no { get; set; }
     }

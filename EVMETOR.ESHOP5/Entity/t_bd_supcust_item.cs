@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_supcust_item")]
     public partial class t_bd_supcust_item : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public string supcust_no { get; set; }
+        [Key, Column(Order = 1)]
         public string item_no { get; set; }
         public string supcust_flag { get; set; }
-        public string supcust_no { get; set; }
         public decimal? bottom_price { get; set; }
         public decimal? last_price { get; set; }
         public decimal? top_price { get; set; }

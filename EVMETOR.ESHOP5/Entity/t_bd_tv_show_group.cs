@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_tv_show_group")]
     public partial class t_bd_tv_show_group : BaseEntity
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public decimal group_id { get; set; }
         public string group_name { get; set; }
         public string group_picture { get; set; }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_bd_tv_show_item")]
     public partial class t_bd_tv_show_item : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public decimal group_id { get; set; }
+        [Key, Column(Order = 1)]
         public string item_no { get; set; }
     }
 }

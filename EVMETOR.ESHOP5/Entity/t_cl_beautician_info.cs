@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_cl_beautician_info")]
     public partial class t_cl_beautician_info : BaseEntity
     {
-        public string beautician_name { get; set; }
+        [Key]
         public string beautician_no { get; set; }
+        public string beautician_name { get; set; }
         public string branch_no { get; set; }
         public string memo { get; set; }
         public string status { get; set; }

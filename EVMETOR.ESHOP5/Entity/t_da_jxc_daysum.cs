@@ -7,8 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_da_jxc_daysum")]
     public partial class t_da_jxc_daysum : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string branch_no { get; set; }
+        [Key, Column(Order = 1)]
         public string item_no { get; set; }
+        [Key, Column(Order = 2)]
         public string oper_date { get; set; }
         public decimal? pos_qty { get; set; }
         public decimal? pos_ret_qty { get; set; }

@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_fm_cash_detail")]
     public partial class t_fm_cash_detail : BaseSheetDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? fee_amount { get; set; }
         public string fee_code { get; set; }
-        public long flow_id { get; set; }
         public string memo { get; set; }
         public int? row_id { get; set; }
         public string sheet_no { get; set; }

@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string order_man { get; set; }
         public DateTime? pay_date { get; set; }
         public string pay_way { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public decimal? sheet_amount { get; set; }
         [Timestamp]
         public byte[] time_stamp { get; set; }

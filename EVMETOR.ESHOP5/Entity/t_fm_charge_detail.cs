@@ -7,8 +7,10 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_fm_charge_detail")]
     public partial class t_fm_charge_detail : BaseSheetDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string charge_no { get; set; }
-        public long flow_id { get; set; }
         public string remark { get; set; }
         public int? row_id { get; set; }
         public string sheet_no { get; set; }

@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string is_internal { get; set; }
         public DateTime? pay_date { get; set; }
         public string pay_way { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public decimal? sheet_amt { get; set; }
         public string supcust_no { get; set; }
         [Timestamp]

@@ -7,14 +7,17 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_fm_internal_flow")]
     public partial class t_fm_internal_flow : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public string voucher_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string supcust_no { get; set; }
+        [Key, Column(Order = 2)]
+        public string trans_no { get; set; }
         public decimal? already_amt { get; set; }
         public decimal? should_amt { get; set; }
-        public string supcust_no { get; set; }
-        public string trans_no { get; set; }
         public DateTime? acc_date { get; set; }
         public string memo { get; set; }
         public DateTime? oper_date { get; set; }
         public decimal? tax_amt { get; set; }
-        public string voucher_no { get; set; }
     }
 }

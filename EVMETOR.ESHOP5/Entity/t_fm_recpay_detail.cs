@@ -7,11 +7,13 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_fm_recpay_detail")]
     public partial class t_fm_recpay_detail : BaseSheetDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string branch_no { get; set; }
         public string chr_selected { get; set; }
         public string coin_no { get; set; }
         public decimal? discount { get; set; }
-        public long flow_id { get; set; }
         public decimal? num1 { get; set; }
         public decimal? num2 { get; set; }
         public string other1 { get; set; }

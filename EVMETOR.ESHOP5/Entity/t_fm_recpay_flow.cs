@@ -7,6 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_fm_recpay_flow")]
     public partial class t_fm_recpay_flow : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public string voucher_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string supcust_no { get; set; }
+        [Key, Column(Order = 2)]
+        public string trans_no { get; set; }
         public string acc_type { get; set; }
         public decimal? already_amt { get; set; }
         public decimal? already_amt2 { get; set; }
@@ -22,9 +28,6 @@ namespace EVMETOR.ESHOP5.Entity
         public string settle_flag { get; set; }
         public decimal? sheet_amt { get; set; }
         public decimal? should_amt { get; set; }
-        public string supcust_no { get; set; }
         public decimal? tax_amt { get; set; }
-        public string trans_no { get; set; }
-        public string voucher_no { get; set; }
     }
 }

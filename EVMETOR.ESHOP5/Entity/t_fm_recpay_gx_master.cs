@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Entity
         public int? num2 { get; set; }
         public string other2 { get; set; }
         public string pay_way { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public decimal? sheet_amt { get; set; }
         public DateTime? start_date { get; set; }
         public decimal? sub_amt { get; set; }

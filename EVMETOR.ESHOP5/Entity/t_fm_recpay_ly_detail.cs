@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_fm_recpay_ly_detail")]
     public partial class t_fm_recpay_ly_detail : BaseSheetDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? ac_amount { get; set; }
         public string branch_no { get; set; }
-        public long? flow_id { get; set; }
         public string item_no { get; set; }
         public int? num1 { get; set; }
         public int? num2 { get; set; }

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? num1 { get; set; }
         public decimal? num2 { get; set; }
         public string other2 { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public decimal? sheet_amt { get; set; }
         public DateTime? start_date { get; set; }
         public decimal? sub_amt { get; set; }

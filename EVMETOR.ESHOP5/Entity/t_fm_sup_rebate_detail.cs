@@ -7,8 +7,10 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_fm_sup_rebate_detail")]
     public partial class t_fm_sup_rebate_detail : BaseSheetDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? ac_amount { get; set; }
-        public long? flow_id { get; set; }
         public string item_no { get; set; }
         public string item_subno { get; set; }
         public string other2 { get; set; }

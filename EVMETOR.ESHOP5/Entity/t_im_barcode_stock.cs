@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_im_barcode_stock")]
     public partial class t_im_barcode_stock : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string branch_no { get; set; }
+        [Key, Column(Order = 1)]
         public string item_barcode { get; set; }
         public string item_no { get; set; }
         public DateTime? produce_date { get; set; }

@@ -7,8 +7,10 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_im_check_detail")]
     public partial class t_im_check_detail : BaseSheetDetail
     {
-        public DateTime? check_date { get; set; }
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public decimal flow_id { get; set; }
+        public DateTime? check_date { get; set; }
         public decimal? in_price { get; set; }
         public string item_barcode { get; set; }
         public string item_no { get; set; }

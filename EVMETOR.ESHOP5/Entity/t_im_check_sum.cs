@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_im_check_sum")]
     public partial class t_im_check_sum : BaseSheetDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? balance_qty { get; set; }
         public decimal? check_qty { get; set; }
-        public long? flow_id { get; set; }
         public string item_no { get; set; }
         public string memo { get; set; }
         public string memo1 { get; set; }

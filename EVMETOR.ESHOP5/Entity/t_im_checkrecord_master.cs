@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string branch_no { get; set; }
         public string check_id { get; set; }
         public int? num2 { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         [Timestamp]
         public byte[] time_stamp { get; set; }
         public string trans_no { get; set; }

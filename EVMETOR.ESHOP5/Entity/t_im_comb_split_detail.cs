@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_im_comb_split_detail")]
     public partial class t_im_comb_split_detail : BaseSheetDetail
     {
-        public long? flow_id { get; set; }
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? hide_qty { get; set; }
         public string item_barcode { get; set; }
         public string item_no { get; set; }

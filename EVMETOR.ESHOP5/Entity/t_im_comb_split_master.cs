@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string item_barcode { get; set; }
         public string item_no { get; set; }
         public decimal? price { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public DateTime? produce_date { get; set; }
         public decimal? qty { get; set; }
         public decimal? sheet_amt { get; set; }

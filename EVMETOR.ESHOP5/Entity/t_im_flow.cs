@@ -7,6 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_im_flow")]
     public partial class t_im_flow : BaseEntity
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string branch_no { get; set; }
         public string com_flag { get; set; }
         public decimal? cost_price { get; set; }

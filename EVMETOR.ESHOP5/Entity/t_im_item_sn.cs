@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_im_item_sn")]
     public partial class t_im_item_sn : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string item_no { get; set; }
+        [Key, Column(Order = 1)]
         public string item_sn { get; set; }
     }
 }

@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_im_sheet_barcode_qty")]
     public partial class t_im_sheet_barcode_qty : BaseEntity
     {
+        [Key]
+        public long flow_id { get; set; }
         public string client_id { get; set; }
         public DateTime? create_date { get; set; }
         public string item_barcode { get; set; }

@@ -8,13 +8,15 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_im_sheet_detail")]
     public partial class t_im_sheet_detail : BaseBusinessDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? apprv_price { get; set; }
         public string area_name { get; set; }
         public string area_no { get; set; }
         public string bar_code { get; set; }
         public string branch_no { get; set; }
         public decimal? cost_price { get; set; }
-        public long? flow_id { get; set; }
         public string id { get; set; }
         public string item_barcode { get; set; }
         public string item_name { get; set; }
@@ -59,5 +61,13 @@ namespace EVMETOR.ESHOP5.Entity
         public DateTime? valid_date { get; set; }
         public decimal? valid_price { get; set; }
         public decimal? wms_qty { get; set; }
+        public decimal? amt { get; set; }
+        public string colorsize_no { get; set; }
+        public string data_from { get; set; }
+        public int? detail_id { get; set; }
+        public decimal? hqr_qty { get; set; }
+        public decimal? item_price { get; set; }
+        public DateTime? oper_date { get; set; }
+        public decimal? qty { get; set; }
     }
 }

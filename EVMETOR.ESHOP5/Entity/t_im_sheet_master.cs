@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string other_appr_flag { get; set; }
         public string other_appr_man { get; set; }
         public DateTime? pay_date { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public string reason_no { get; set; }
         public string sale_way { get; set; }
         public decimal? sheet_amt { get; set; }

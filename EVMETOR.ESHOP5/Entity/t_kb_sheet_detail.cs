@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_kb_sheet_detail")]
     public partial class t_kb_sheet_detail : BaseBusinessDetail
     {
-        public long flow_id { get; set; }
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string item_no { get; set; }
         public decimal? kb_amt { get; set; }
         public decimal? kb_qty { get; set; }

@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Entity
     {
         public string audit_status { get; set; }
         public string confirm_man { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public decimal? sheet_amt { get; set; }
         public string supcust_no { get; set; }
         [Timestamp]

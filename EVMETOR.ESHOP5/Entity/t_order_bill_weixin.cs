@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_order_bill_weixin")]
     public partial class t_order_bill_weixin : BaseEntity
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string sheet_no { get; set; }
-        public long? flow_id { get; set; }
     }
 }

@@ -7,13 +7,15 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_pc_price_flow_detail")]
     public partial class t_pc_price_flow_detail : BaseBusinessDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public DateTime? begin_time { get; set; }
         public decimal? buy_qty { get; set; }
         public decimal? dec_rate { get; set; }
         public decimal? discount { get; set; }
         public DateTime? end_date { get; set; }
         public DateTime? end_time { get; set; }
-        public long? flow_id { get; set; }
         public string group_no { get; set; }
         public string item_no { get; set; }
         public decimal? limited_qty { get; set; }

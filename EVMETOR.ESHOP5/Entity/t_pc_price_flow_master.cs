@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string confirm_man { get; set; }
         public string import_flag { get; set; }
         public string price_list { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public decimal? sheet_amt { get; set; }
         [Timestamp]
         public byte[] time_stamp { get; set; }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_pf_sheet_detail")]
     public partial class t_pf_sheet_detail : BaseSheetDetail
     {
-        public long flow_id { get; set; }
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string item_no { get; set; }
         public decimal? new_price { get; set; }
         public decimal? old_price { get; set; }

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string confirm_man { get; set; }
         public DateTime? end_date { get; set; }
         public string order_status { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public decimal? sheet_amt { get; set; }
         public DateTime? start_date { get; set; }
         public string supcust_no { get; set; }

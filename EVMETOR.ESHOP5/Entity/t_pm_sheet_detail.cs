@@ -7,8 +7,10 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_pm_sheet_detail")]
     public partial class t_pm_sheet_detail : BaseBusinessDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? come_num { get; set; }
-        public long? flow_id { get; set; }
         public string item_barcode { get; set; }
         public string item_no { get; set; }
         public decimal? large_qty { get; set; }

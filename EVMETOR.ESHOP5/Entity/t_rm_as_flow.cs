@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_as_flow")]
     public partial class t_rm_as_flow : BaseEntity
     {
-        public string code_id { get; set; }
+        [Key, Column(Order = 0)]
         public string flow_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string code_id { get; set; }
     }
 }

@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_delivery_staff")]
     public partial class t_rm_delivery_staff : BaseEntity
     {
-        public string branch_no { get; set; }
+        [Key]
         public string id { get; set; }
+        public string branch_no { get; set; }
         public bool? is_use { get; set; }
         public string name { get; set; }
     }

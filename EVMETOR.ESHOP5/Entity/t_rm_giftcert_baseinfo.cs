@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_giftcert_baseinfo")]
     public partial class t_rm_giftcert_baseinfo : BaseEntity
     {
-        public DateTime? begin_date { get; set; }
+        [Key]
         public string cert_code { get; set; }
+        public DateTime? begin_date { get; set; }
         public string cert_type { get; set; }
         public DateTime? end_date { get; set; }
         public string limit_sendbranch { get; set; }

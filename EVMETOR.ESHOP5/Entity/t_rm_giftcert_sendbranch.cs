@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_giftcert_sendbranch")]
     public partial class t_rm_giftcert_sendbranch : BaseEntity
     {
-        public string branch_no { get; set; }
+        [Key, Column(Order = 0)]
         public string cert_code { get; set; }
+        [Key, Column(Order = 1)]
+        public string branch_no { get; set; }
     }
 }

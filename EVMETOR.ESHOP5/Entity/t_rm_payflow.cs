@@ -7,13 +7,14 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_payflow")]
     public partial class t_rm_payflow : BaseEntity
     {
+        [Key]
+        public int flow_id { get; set; }
         public string branch_no { get; set; }
         public string card_id { get; set; }
         public string card_no { get; set; }
         public string coin_no { get; set; }
         public decimal? coin_rate { get; set; }
         public string com_flag { get; set; }
-        public long? flow_id { get; set; }
         public string flow_no { get; set; }
         public string memo { get; set; }
         public DateTime? oper_date { get; set; }

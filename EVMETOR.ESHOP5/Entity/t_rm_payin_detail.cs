@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_payin_detail")]
     public partial class t_rm_payin_detail : BaseSheetDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? amount { get; set; }
         public string casher_id { get; set; }
-        public long? flow_id { get; set; }
         public string memo { get; set; }
         public decimal? par_value { get; set; }
         public string pay_way { get; set; }

@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Entity
         public int? oncd { get; set; }
         public int? opay { get; set; }
         public DateTime? payin_date { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public DateTime? selldate { get; set; }
         public decimal? sheet_amt { get; set; }
         [Timestamp]

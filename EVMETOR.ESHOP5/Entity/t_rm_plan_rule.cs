@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_plan_rule")]
     public partial class t_rm_plan_rule : BaseEntity
     {
-        public string rule_describe { get; set; }
+        [Key]
         public string rule_no { get; set; }
+        public string rule_describe { get; set; }
         public string range_flag { get; set; }
     }
 }

@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_saleman")]
     public partial class t_rm_saleman : BaseEntity
     {
-        public string branch_no { get; set; }
+        [Key]
         public string sale_id { get; set; }
+        public string branch_no { get; set; }
         public string sale_name { get; set; }
         public string sale_status { get; set; }
     }

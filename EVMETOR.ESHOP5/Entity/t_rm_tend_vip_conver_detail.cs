@@ -7,10 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_tend_vip_conver_detail")]
     public partial class t_rm_tend_vip_conver_detail : BaseSheetDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public DateTime? begin_date { get; set; }
         public string comments { get; set; }
         public DateTime? end_date { get; set; }
-        public long flow_id { get; set; }
         public string item_no { get; set; }
         public decimal? num1 { get; set; }
         public decimal? old_amt { get; set; }

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string comments { get; set; }
         public string confirm_man { get; set; }
         public string pay_way { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public string sale_man_id { get; set; }
         public decimal? sheet_amt { get; set; }
         [Timestamp]

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_tend_vip_item_info")]
     public partial class t_rm_tend_vip_item_info : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string card_type { get; set; }
+        [Key, Column(Order = 1)]
         public string item_no { get; set; }
     }
 }

@@ -7,9 +7,14 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_acclist")]
     public partial class t_rm_vip_acclist : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public string flow_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string card_id { get; set; }
+        [Key, Column(Order = 2)]
+        public string oper_type { get; set; }
         public decimal? acc_num { get; set; }
         public string branch_no { get; set; }
-        public string card_id { get; set; }
         public string card_no { get; set; }
         public string card_type { get; set; }
         public int? db_flag { get; set; }
@@ -17,7 +22,6 @@ namespace EVMETOR.ESHOP5.Entity
         public DateTime? ope_date { get; set; }
         public string oper_des { get; set; }
         public string oper_id { get; set; }
-        public string oper_type { get; set; }
         public decimal? remain_acc { get; set; }
     }
 }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_delivery_time")]
     public partial class t_rm_vip_delivery_time : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public int plan_id { get; set; }
+        [Key, Column(Order = 1)]
         public DeliveryTime delivery_time { get; set; }
-        public int? plan_id { get; set; }
     }
 }

@@ -7,6 +7,7 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_info")]
     public partial class t_rm_vip_info : BaseEntity
     {
+        [Key]
         public string card_id { get; set; }
         public string card_type { get; set; }
         public decimal? consum_amt { get; set; }

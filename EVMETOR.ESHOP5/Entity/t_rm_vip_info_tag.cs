@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_info_tag")]
     public partial class t_rm_vip_info_tag : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string card_id { get; set; }
+        [Key, Column(Order = 1)]
         public string tag_id { get; set; }
     }
 }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_notdelivery_week")]
     public partial class t_rm_vip_notdelivery_week : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public int plan_id { get; set; }
+        [Key, Column(Order = 1)]
         public DayOfWeek notdelivery_week { get; set; }
-        public int? plan_id { get; set; }
     }
 }

@@ -7,16 +7,17 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_plus")]
     public partial class t_rm_vip_plus : BaseEntity
     {
+        [Key]
+        public string plus_no { get; set; }
         public string check_flag { get; set; }
         public string check_items { get; set; }
         public decimal? consume_rate { get; set; }
         public string demo_flag { get; set; }
         public string dpfm_type { get; set; }
-        public long flow_id { get; set; }
+        public decimal flow_id { get; set; }
         public decimal? limit_consume { get; set; }
         public string memo { get; set; }
         public string plus_name { get; set; }
-        public string plus_no { get; set; }
         public decimal? return_rate { get; set; }
         public decimal sale_price { get; set; }
         public decimal? source_price { get; set; }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_plus_gift_set")]
     public partial class t_rm_vip_plus_gift_set : BaseEntity
     {
-        public long? flow_id { get; set; }
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? gift_acctime { get; set; }
         public decimal? gift_amttype { get; set; }
         public int? gift_date { get; set; }

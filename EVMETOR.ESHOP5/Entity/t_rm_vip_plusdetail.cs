@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_plusdetail")]
     public partial class t_rm_vip_plusdetail : BaseBusinessDetail
     {
-        public long? flow_id { get; set; }
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string item_no { get; set; }
         public decimal? limit_month_consume { get; set; }
         public decimal? limit_month_qty { get; set; }

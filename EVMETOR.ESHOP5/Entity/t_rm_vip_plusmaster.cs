@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Entity
     {
         public DateTime? end_date { get; set; }
         public string plan_name { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public DateTime? start_date { get; set; }
         public DateTime? stop_date { get; set; }
         public string stop_flag { get; set; }

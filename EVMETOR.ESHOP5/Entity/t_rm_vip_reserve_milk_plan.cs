@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_reserve_milk_plan")]
     public partial class t_rm_vip_reserve_milk_plan : BaseEntity
     {
+        [Key]
+        public int id { get; set; }
         public DateTime begin_date { get; set; }
         public string branch_no { get; set; }
         public string card_id { get; set; }
@@ -15,7 +17,6 @@ namespace EVMETOR.ESHOP5.Entity
         public int delivery_once_quantity { get; set; }
         public DeliveryType delivery_type { get; set; }
         public DateTime end_date { get; set; }
-        public int id { get; set; }
         public int interval_days { get; set; }
         public string item_no { get; set; }
         public int item_quantity { get; set; }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_speprice_branch")]
     public partial class t_rm_vip_speprice_branch : BaseEntity
     {
-        public string branch_no { get; set; }
+        [Key, Column(Order = 0)]
         public string sheet_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string branch_no { get; set; }
     }
 }

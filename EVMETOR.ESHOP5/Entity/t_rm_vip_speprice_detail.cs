@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_speprice_detail")]
     public partial class t_rm_vip_speprice_detail : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public string sheet_no { get; set; }
+        [Key, Column(Order = 1)]
         public string item_no { get; set; }
         public decimal? sale_price { get; set; }
-        public string sheet_no { get; set; }
         public decimal? vip_sheet_qty { get; set; }
     }
 }

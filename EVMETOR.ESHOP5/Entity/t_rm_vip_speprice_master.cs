@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_speprice_master")]
     public partial class t_rm_vip_speprice_master : BaseEntity
     {
+        [Key]
+        public string sheet_no { get; set; }
         public int? approve_flag { get; set; }
         public DateTime begin_date { get; set; }
         public DateTime? confirm_date { get; set; }
@@ -17,7 +19,6 @@ namespace EVMETOR.ESHOP5.Entity
         public DateTime? oper_date { get; set; }
         public string oper_man { get; set; }
         public string sheet_memo { get; set; }
-        public string sheet_no { get; set; }
         public DateTime? stop_date { get; set; }
         public string stop_man { get; set; }
         public decimal? total_limit_qty { get; set; }

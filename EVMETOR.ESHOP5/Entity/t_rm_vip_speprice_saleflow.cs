@@ -7,11 +7,14 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_speprice_saleflow")]
     public partial class t_rm_vip_speprice_saleflow : BaseEntity
     {
-        public string card_id { get; set; }
+        [Key, Column(Order = 0)]
         public string flow_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string sheet_no { get; set; }
+        [Key, Column(Order = 2)]
         public string item_no { get; set; }
+        public string card_id { get; set; }
         public decimal? qty { get; set; }
         public DateTime? sale_date { get; set; }
-        public string sheet_no { get; set; }
     }
 }

@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_storedinfo")]
     public partial class t_rm_vip_storedinfo : BaseEntity
     {
+        [Key]
+        public string server_no { get; set; }
         public string branch_no { get; set; }
         public string server_name { get; set; }
-        public string server_no { get; set; }
     }
 }

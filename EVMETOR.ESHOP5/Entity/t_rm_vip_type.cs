@@ -7,8 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_type")]
     public partial class t_rm_vip_type : BaseEntity
     {
-        public string branch_clsno { get; set; }
+        [Key]
         public string type_id { get; set; }
+        public string branch_clsno { get; set; }
         public string type_name { get; set; }
         public string memo { get; set; }
     }

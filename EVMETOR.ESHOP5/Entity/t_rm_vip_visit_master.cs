@@ -7,7 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_rm_vip_visit_master")]
     public partial class t_rm_vip_visit_master : BaseEntity
     {
-        public string visit_subject { get; set; }
+        [Key]
         public string visit_subjectno { get; set; }
+        public string visit_subject { get; set; }
     }
 }

@@ -7,8 +7,10 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_sys_grid_pattern")]
     public partial class t_sys_grid_pattern : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string grid_flag { get; set; }
-        public string grid_pattern { get; set; }
+        [Key, Column(Order = 1)]
         public string oper_id { get; set; }
+        public string grid_pattern { get; set; }
     }
 }

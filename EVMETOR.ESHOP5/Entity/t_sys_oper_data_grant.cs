@@ -7,9 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_sys_oper_data_grant")]
     public partial class t_sys_oper_data_grant : BaseEntity
     {
-        public string data_grant { get; set; }
+        [Key, Column(Order = 0)]
         public string oper_id { get; set; }
-        public string data_no { get; set; }
+        [Key, Column(Order = 1)]
         public string data_type { get; set; }
+        [Key, Column(Order = 2)]
+        public string data_no { get; set; }
+        public string data_grant { get; set; }
     }
 }

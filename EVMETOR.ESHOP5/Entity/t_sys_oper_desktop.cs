@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_sys_oper_desktop")]
     public partial class t_sys_oper_desktop : BaseEntity
     {
-        public string menu_id { get; set; }
+        [Key, Column(Order = 0)]
         public string oper_id { get; set; }
+        [Key, Column(Order = 1)]
+        public string menu_id { get; set; }
     }
 }

@@ -7,11 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_sys_operator")]
     public partial class t_sys_operator : BaseEntity
     {
+        [Key]
+        public string oper_id { get; set; }
         public string branch_no { get; set; }
         public string cashier_flag { get; set; }
         public string data_grant { get; set; }
         public string home_data_flag { get; set; }
-        public string oper_id { get; set; }
         public string oper_name { get; set; }
         public string oper_status { get; set; }
         public string sopen_flag { get; set; }
@@ -25,5 +26,6 @@ namespace EVMETOR.ESHOP5.Entity
         public string openid { get; set; }
         public string other_stock_flag { get; set; }
         public string stock_flag { get; set; }
+        public string get_licesence_flag { get; set; }
     }
 }

@@ -7,8 +7,10 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_birthday_plan_detail")]
     public partial class t_vip_birthday_plan_detail : BaseEntity
     {
-        public string code_no { get; set; }
+        [Key, Column(Order = 0)]
         public string plan_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string code_no { get; set; }
         public PlanType plan_type { get; set; }
     }
 }

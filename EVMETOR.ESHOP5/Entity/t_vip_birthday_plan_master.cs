@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_birthday_plan_master")]
     public partial class t_vip_birthday_plan_master : BaseEntity
     {
+        [Key]
+        public string plan_no { get; set; }
         public int? approve_flag { get; set; }
         public DateTime begin_date { get; set; }
         public DateTime? confirm_date { get; set; }
@@ -19,8 +21,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string oper_man { get; set; }
         public string plan_memo { get; set; }
         public string plan_name { get; set; }
-        public string plan_no { get; set; }
-        public string plan_type { get; set; }
+        public PlanType plan_type { get; set; }
         public DateTime? stop_date { get; set; }
         public string stop_man { get; set; }
         public string vip_type { get; set; }

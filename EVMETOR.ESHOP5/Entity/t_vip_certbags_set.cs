@@ -7,6 +7,7 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_certbags_set")]
     public partial class t_vip_certbags_set : BaseEntity
     {
+        [Key]
         public string certbags_id { get; set; }
         public string certbags_name { get; set; }
         public decimal? certbags_price { get; set; }

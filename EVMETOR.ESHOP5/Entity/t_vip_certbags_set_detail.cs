@@ -7,8 +7,10 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_certbags_set_detail")]
     public partial class t_vip_certbags_set_detail : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public string certbags_id { get; set; }
+        [Key, Column(Order = 1)]
         public string cert_code { get; set; }
         public decimal? cert_num { get; set; }
-        public string certbags_id { get; set; }
     }
 }

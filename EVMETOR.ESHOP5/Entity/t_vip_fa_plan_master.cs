@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_fa_plan_master")]
     public partial class t_vip_fa_plan_master : BaseEntity
     {
+        [Key]
+        public string plan_no { get; set; }
         public string approve_flag { get; set; }
         public DateTime? begin_date { get; set; }
         public DateTime? confirm_date { get; set; }
@@ -18,7 +20,6 @@ namespace EVMETOR.ESHOP5.Entity
         public string oper_man { get; set; }
         public string plan_memo { get; set; }
         public string plan_name { get; set; }
-        public string plan_no { get; set; }
         public string push_type { get; set; }
         public string push_way { get; set; }
         public DateTime? stop_date { get; set; }

@@ -7,10 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_init_member_type")]
     public partial class t_vip_init_member_type : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string branch_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string type_id { get; set; }
         public string memo { get; set; }
         public DateTime? oper_date { get; set; }
         public string oper_id { get; set; }
-        public string type_id { get; set; }
     }
 }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_ls_plan_branch")]
     public partial class t_vip_ls_plan_branch : BaseEntity
     {
-        public string branch_no { get; set; }
+        [Key, Column(Order = 0)]
         public string plan_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string branch_no { get; set; }
     }
 }

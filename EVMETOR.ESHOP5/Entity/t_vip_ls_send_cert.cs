@@ -7,8 +7,10 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_ls_send_cert")]
     public partial class t_vip_ls_send_cert : BaseEntity
     {
-        public string cert_code { get; set; }
+        [Key, Column(Order = 0)]
         public string plan_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string cert_code { get; set; }
         public decimal? send_num { get; set; }
     }
 }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_ls_statistics_cert")]
     public partial class t_vip_ls_statistics_cert : BaseEntity
     {
-        public string cert_code { get; set; }
+        [Key, Column(Order = 0)]
         public string plan_no { get; set; }
+        [Key, Column(Order = 1)]
+        public string cert_code { get; set; }
     }
 }

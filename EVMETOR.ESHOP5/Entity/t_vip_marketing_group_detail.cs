@@ -7,6 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_marketing_group_detail")]
     public partial class t_vip_marketing_group_detail : BaseEntity
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string filter_no { get; set; }
         public decimal group_no { get; set; }
         public string type { get; set; }
@@ -17,6 +20,5 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? value_num_to { get; set; }
         public string value_text_from { get; set; }
         public string value_text_to { get; set; }
-        public long flow_id { get; set; }
     }
 }

@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_marketing_group_master")]
     public partial class t_vip_marketing_group_master : BaseEntity
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string brief_desc { get; set; }
         public string english_name { get; set; }
-        public long flow_id { get; set; }
         public string group_name { get; set; }
         public string group_type { get; set; }
         public DateTime? modify_date { get; set; }

@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_marketing_group_vip")]
     public partial class t_vip_marketing_group_vip : BaseEntity
     {
-        public decimal? group_no { get; set; }
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal group_no { get; set; }
         public DateTime? task_date { get; set; }
         public int vip_count { get; set; }
     }

@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_normal_marketingset")]
     public partial class t_vip_normal_marketingset : BaseEntity
     {
+        [Key]
+        public string card_type { get; set; }
         public decimal? Birth_acc_num { get; set; }
         public decimal? Birth_amt { get; set; }
         public string Birth_chk_acc { get; set; }
@@ -31,6 +33,5 @@ namespace EVMETOR.ESHOP5.Entity
         public string Recom_chk_giftcert { get; set; }
         public string Recom_gift_type { get; set; }
         public decimal? Recom_send_qty { get; set; }
-        public string card_type { get; set; }
     }
 }

@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_saleman_deduct_set")]
     public partial class t_vip_saleman_deduct_set : BaseEntity
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string deduct_no { get; set; }
         public string deduct_way { get; set; }
-        public long? flow_id { get; set; }
         public string ladder_flag { get; set; }
         public string memo { get; set; }
         public DateTime? oper_date { get; set; }

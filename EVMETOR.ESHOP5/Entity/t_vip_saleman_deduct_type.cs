@@ -7,7 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_saleman_deduct_type")]
     public partial class t_vip_saleman_deduct_type : BaseEntity
     {
-        public string deduct_name { get; set; }
+        [Key]
         public string deduct_no { get; set; }
+        public string deduct_name { get; set; }
     }
 }

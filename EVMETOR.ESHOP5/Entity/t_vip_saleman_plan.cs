@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_saleman_plan")]
     public partial class t_vip_saleman_plan : BaseEntity
     {
+        [Key]
+        public string sale_id { get; set; }
         public decimal? allsale_amt { get; set; }
         public decimal? allsale_amt_n { get; set; }
         public decimal? allsale_amt_o { get; set; }
@@ -25,7 +27,6 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? sale_amt { get; set; }
         public decimal? sale_amt_n { get; set; }
         public decimal? sale_amt_o { get; set; }
-        public string sale_id { get; set; }
         public decimal? sale_qty { get; set; }
         public decimal? sale_qty_n { get; set; }
         public decimal? sale_qty_o { get; set; }

@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_ws_plan_master")]
     public partial class t_vip_ws_plan_master : BaseEntity
     {
+        [Key]
+        public string plan_no { get; set; }
         public string approve_flag { get; set; }
         public DateTime? begin_date { get; set; }
         public string chk_acc { get; set; }
@@ -20,7 +22,6 @@ namespace EVMETOR.ESHOP5.Entity
         public string oper_man { get; set; }
         public string plan_memo { get; set; }
         public string plan_name { get; set; }
-        public string plan_no { get; set; }
         public decimal? send_acc { get; set; }
         public decimal? send_amt { get; set; }
         public int? send_type { get; set; }

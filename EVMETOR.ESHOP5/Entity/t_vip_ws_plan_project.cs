@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_vip_ws_plan_project")]
     public partial class t_vip_ws_plan_project : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string plan_no { get; set; }
+        [Key, Column(Order = 1)]
         public string project_no { get; set; }
     }
 }

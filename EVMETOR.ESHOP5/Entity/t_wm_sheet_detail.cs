@@ -7,9 +7,11 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_wm_sheet_detail")]
     public partial class t_wm_sheet_detail : BaseBusinessDetail
     {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public decimal? come_num { get; set; }
         public decimal? cost_price { get; set; }
-        public long flow_id { get; set; }
         public string item_barcode { get; set; }
         public string item_no { get; set; }
         public string item_subno { get; set; }

@@ -7,11 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_wm_sheet_detail_extension")]
     public partial class t_wm_sheet_detail_extension : BaseEntity
     {
+        [Key]
+        public long flow_id { get; set; }
         public string area_id { get; set; }
         public string area_name { get; set; }
-        public DateTime? delivery_time { get; set; }
+        public DeliveryTime delivery_time { get; set; }
         public string delivery_time_name { get; set; }
-        public long flow_id { get; set; }
         public bool? is_paid { get; set; }
         public int plan_id { get; set; }
         public string vip_address { get; set; }

@@ -19,7 +19,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string other1 { get; set; }
         public DateTime? pay_date { get; set; }
         public string pay_way { get; set; }
-        public int? print_num { get; set; }
+        public decimal? print_num { get; set; }
         public decimal? sheet_amt { get; set; }
         public string supcust_no { get; set; }
         [Timestamp]

@@ -7,6 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_wx_lottery_draw_info")]
     public partial class t_wx_lottery_draw_info : BaseEntity
     {
+        [Key]
+        public long id { get; set; }
         public int? award_id { get; set; }
         public int? award_id2 { get; set; }
         public int? award_id3 { get; set; }
@@ -21,7 +23,6 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? fullmoney4 { get; set; }
         public decimal? fullmoney5 { get; set; }
         public decimal? fullmoney6 { get; set; }
-        public long id { get; set; }
         public decimal? num { get; set; }
         public decimal? num2 { get; set; }
         public decimal? num3 { get; set; }

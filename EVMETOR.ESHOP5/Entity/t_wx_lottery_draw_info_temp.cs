@@ -7,7 +7,9 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_wx_lottery_draw_info_temp")]
     public partial class t_wx_lottery_draw_info_temp : BaseEntity
     {
+        [Key, Column(Order = 0)]
         public string card_id { get; set; }
+        [Key, Column(Order = 1)]
         public string flow_no { get; set; }
         public decimal? sale_amount { get; set; }
     }

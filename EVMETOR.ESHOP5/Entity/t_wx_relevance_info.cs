@@ -7,7 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_wx_relevance_info")]
     public partial class t_wx_relevance_info : BaseEntity
     {
-        public long? awardorder_id { get; set; }
+        [Key]
+        public long awardorder_id { get; set; }
         public string item_no { get; set; }
         public string shopid { get; set; }
     }

@@ -7,11 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_yun_report")]
     public partial class t_yun_report : BaseEntity
     {
+        [Key]
+        public string Id { get; set; }
         public string Author { get; set; }
         public string Code { get; set; }
         public string DefaultSort { get; set; }
         public string Desc { get; set; }
-        public string Id { get; set; }
         public string QueryName { get; set; }
         public int QueryType { get; set; }
         public string RequiredVer { get; set; }

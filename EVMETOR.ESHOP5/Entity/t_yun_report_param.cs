@@ -7,10 +7,12 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("t_yun_report_param")]
     public partial class t_yun_report_param : BaseEntity
     {
+        [Key, Column(Order = 0)]
+        public string ReportId { get; set; }
+        [Key, Column(Order = 1)]
+        public string Name { get; set; }
         public string DataType { get; set; }
         public string Desc { get; set; }
         public bool IsUserInput { get; set; }
-        public string Name { get; set; }
-        public string ReportId { get; set; }
     }
 }

@@ -7,7 +7,8 @@ namespace EVMETOR.ESHOP5.Entity
     [Table("v_im_stock_munion")]
     public partial class v_im_stock_munion : BaseEntity
     {
-        public bool? s_purprc { get; set; }
+        [Key]
         public string stock_no { get; set; }
+        public bool s_purprc { get; set; }
     }
 }

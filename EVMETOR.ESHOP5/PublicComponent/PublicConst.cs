@@ -20,4 +20,13 @@ namespace EVMETOR.ESHOP5.PublicComponent
         /// <summary>单据审核标志：已审核</summary>
         public const string SHEET_NOR = "1";
     }
+
+    /// <summary>
+    /// 单据类型（trans_no）
+    /// </summary>
+    public static class TransNoConst
+    {
+        /// <summary>AO 单</summary>
+        public const string AO = "AO";
+    }
 }

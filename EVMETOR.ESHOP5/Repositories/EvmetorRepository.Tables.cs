@@ -29,7 +29,6 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
         public virtual DbSet<t_bd_item_info> t_bd_item_info { get; set; }
         public virtual DbSet<t_bd_item_place> t_bd_item_place { get; set; }
         public virtual DbSet<t_bd_item_self> t_bd_item_self { get; set; }
-        public virtual DbSet<t_bd_item_setup> t_bd_item_setup { get; set; }
         public virtual DbSet<t_bd_lining_code> t_bd_lining_code { get; set; }
         public virtual DbSet<t_bd_payment_info> t_bd_payment_info { get; set; }
         public virtual DbSet<t_bd_phone_pitures> t_bd_phone_pitures { get; set; }
@@ -123,7 +122,6 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
         public virtual DbSet<t_rm_vip_rebate> t_rm_vip_rebate { get; set; }
         public virtual DbSet<t_rm_vip_reserve_milk_plan> t_rm_vip_reserve_milk_plan { get; set; }
         public virtual DbSet<t_rm_vip_savelist> t_rm_vip_savelist { get; set; }
-        public virtual DbSet<t_rm_vip_saveset> t_rm_vip_saveset { get; set; }
         public virtual DbSet<t_rm_vip_speprice_branch> t_rm_vip_speprice_branch { get; set; }
         public virtual DbSet<t_rm_vip_speprice_detail> t_rm_vip_speprice_detail { get; set; }
         public virtual DbSet<t_rm_vip_speprice_master> t_rm_vip_speprice_master { get; set; }

@@ -50,7 +50,8 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
             modelBuilder.Ignore<BaseSheetDetail>();
             modelBuilder.Ignore<BaseBusinessMaster>();
             modelBuilder.Ignore<BaseBusinessDetail>();
-            // SQL Server 的 decimal 列多为 (16,4)
+            // 金额、数量、单价列为 numeric(16,4):参数按 4 位小数传,不按默认的 (18,2) 截断
+            modelBuilder.Conventions.Remove<DecimalPropertyConvention>();
             modelBuilder.Conventions.Add(new DecimalPropertyConvention(16, 4));
             base.OnModelCreating(modelBuilder);
         }

@@ -790,7 +790,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
             {
                 string boss3guid = base.SysSettingSrv.GetSystemValByVarId("boss3autoreg_guid", "");
                 string reqPostUrl = "http://boss.cloud-service.example/api/services/app/ShopInfoService/OfflineGetShopIsBind";
-                string json = Common.HttpHelper.PostJson(reqPostUrl, "{\"dogno\":\"" + lockno + "_" + boss3guid + "\"}");
+                string json = EVMETOR.ESHOP5.Common.HttpHelper.PostJson(reqPostUrl, "{\"dogno\":\"" + lockno + "_" + boss3guid + "\"}");
                 if (!string.IsNullOrEmpty(json))
                 {
                     var jsonObj = JObject.Parse(json);

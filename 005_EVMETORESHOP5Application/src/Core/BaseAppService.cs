@@ -91,6 +91,12 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>服务端禁止导出</summary>
         public bool DisableExport { get { return SysSettingSrv.ShowSysVarId("diabled_export"); } }
 
+        /// <summary>系统设置 varId 是否开启（值为 1）</summary>
+        public bool IsShowSysSetFunc(string varId)
+        {
+            return SysSettingSrv.ShowSysVarId(varId);
+        }
+
         public string GetSystemValByVarId(string varId, string defaultVal = null)
         {
             return SysSettingSrv.GetSystemValByVarId(varId, defaultVal);

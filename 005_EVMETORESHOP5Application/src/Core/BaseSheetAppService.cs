@@ -43,6 +43,20 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         public bool ItemBatch { get { return SysSettingSrv.ItemBatch(); } }
 
+        #region 单据参数
+
+        public bool PrintAfterApprove { get { return SysSettingSrv.ShowSysVarId("print_after_approve"); } }
+
+        public bool PromptApproveAfterSave { get { return SysSettingSrv.ShowSysVarId("prompt_approve_after_save"); } }
+
+        public bool InvalidSaveWhenLargeNum { get { return SysSettingSrv.ShowSysVarId("invalid_save_when_large_num"); } }
+
+        public bool PrintBranch { get { return SysSettingSrv.ShowSysVarId("print_branch"); } }
+
+        public bool AutoSave { get { return SysSettingSrv.ShowSysVarId("auto_save"); } }
+
+        #endregion
+
         #region 子类提供：转换
 
         protected virtual TMasterDTO GetMasterDTO(TMaster master)

@@ -29,7 +29,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
         private IDYSetting _dySetSrv = new DYSetting();
         private ISheetNoService _sheetNoSrv = new SheetNoService();
         private IOperGrantService _grantSrv = new OperGrantService();
-        private ICache _cache = new Cache.Cache();
+        private ICache _cache = new Cache();
 
         protected virtual IDYValidator Validator
         {

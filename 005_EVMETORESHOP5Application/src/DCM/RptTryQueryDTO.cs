@@ -2,6 +2,8 @@ using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
 using System;
 
+using EVMETOR.ESHOP5.Application.Core;
+
 namespace EVMETOR.ESHOP5.Application.DCM
 {
     /// <summary>

@@ -1,3 +1,5 @@
+using EVMETOR.ESHOP5.Application.Core;
+
 namespace EVMETOR.ESHOP5.Application.DCM
 {
     /// <summary>

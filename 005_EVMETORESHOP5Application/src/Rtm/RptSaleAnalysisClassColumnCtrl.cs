@@ -5,6 +5,8 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
 
+using EVMETOR.ESHOP5.Application.Core;
+
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
     /// <summary>

@@ -58,10 +58,10 @@ INNER JOIN t_bd_item_info b WITH(NOLOCK) ON a.item_no = b.item_no
                 {
                     if (dt != null && dt.Rows.Count > 0)
                     {
-                        totalSaleAmt = Common.Converter.Get(dt.Rows[0]["sale_amt"], 0M);
+                        totalSaleAmt = EVMETOR.ESHOP5.Common.Converter.Get(dt.Rows[0]["sale_amt"], 0M);
                         // A null SUM, when no rows match, is read as 0 by the converter, so the
                         // total profit is then zero too.
-                        totalProfit = totalSaleAmt - Common.Converter.Get(dt.Rows[0]["cost_amt"], 0M);
+                        totalProfit = totalSaleAmt - EVMETOR.ESHOP5.Common.Converter.Get(dt.Rows[0]["cost_amt"], 0M);
                     }
                 }
 

@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
 using EVMETOR.ESHOP5.Common.Extensions;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;

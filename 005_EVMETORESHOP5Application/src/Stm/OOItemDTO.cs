@@ -1,5 +1,7 @@
 using System;
 
+using EVMETOR.ESHOP5.Application.Core;
+
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     /// <summary>

@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                     return result;
                 }
                 var clsNo = data["clsNo"] == null ? "" : data["clsNo"].ToObject<string>();
-                var branchHeader = Gvar.BranchHeader;
+                var branchHeader = GlobalContext.Gvar.BranchHeader;
                 var extra = new Dictionary<string, JToken>() { 
                             { "chainStoreType", data["chainStoreType"] == null? "0" : data["chainStoreType"].ToObject<string>()},
                             { "CurrentOperId", JToken.FromObject(CurrentOperId)}, //   述职账号
@@ -186,7 +186,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                 }
                 var clsNo = data["clsNo"] == null ? "" : data["clsNo"].ToObject<string>();
                 int total = 0;
-                var branchHeader = Gvar.BranchHeader;
+                var branchHeader = GlobalContext.Gvar.BranchHeader;
                 var extra = new Dictionary<string, JToken>() { 
                             { "chainStoreType", data["chainStoreType"] == null? "0" : data["chainStoreType"].ToObject<string>()},
                             { "CurrentOperId", JToken.FromObject(CurrentOperId)}, //   述职账号
@@ -392,7 +392,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                 var supcustNo = obj["supcustNo"] != null ? obj["supcustNo"].ToObject<string>() : "";
                 var branchNo = obj["branchNo"] != null ? obj["branchNo"].ToObject<string>() : "";
                 string errorMsg = string.Empty;
-                var branchHeader = Gvar.BranchHeader;
+                var branchHeader = GlobalContext.Gvar.BranchHeader;
                 var list = DPAS.GetDPDTOBySelectedSupcustNo(supcustNo, branchNo, branchHeader, 
                                                                 CurrentBranchNo, CurrentBranchTradeType, ref errorMsg);
                 // Rows are returned even when errorMsg is set; success only reflects whether the

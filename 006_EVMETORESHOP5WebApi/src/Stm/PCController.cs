@@ -11,7 +11,6 @@ using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
 using System.Web.Http;
-using Function = EVMETOR.ESHOP5.Common.Util.Function;
 
 namespace EVMETOR.ESHOP5.WebApi.Stm
 {

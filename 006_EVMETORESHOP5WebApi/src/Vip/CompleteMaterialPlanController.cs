@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         }
 
         [ValueAddedActionFilter(ValueAdded = "vafunc_19")]
-        public override PublicComponent.InsertResponseDTO<CompleteMaterialPlanDetailDTO> Insert(JObject data)
+        public override InsertResponseDTO<CompleteMaterialPlanDetailDTO> Insert(JObject data)
         {
             return base.Insert(data);
         }

@@ -3,10 +3,24 @@ using System.Collections.Generic;
 namespace EVMETOR.ESHOP5.Domain.Core
 {
     /// <summary>
+    /// 单据校验：新增保存、修改保存、审核、终止前的校验，失败时 err 给出原因并返回 false
+    /// </summary>
+    public interface ISheetValidator<TMaster, TDetail>
+        where TMaster : class
+        where TDetail : class
+    {
+        bool ValidateBeforeNewSave(TMaster master, List<TDetail> details, ref string err, FocusHelper focus = null);
+        bool ValidateBeforeUpdateSave(TMaster master, List<TDetail> details, List<TDetail> addedDetails,
+            List<TDetail> updatedDetails, List<TDetail> deletedDetails, ref string err, FocusHelper focus = null);
+        bool ValidateBeforeApprove(TMaster master, List<TDetail> details, ref string err, FocusHelper focus = null);
+        bool ValidateBeforeStop(TMaster master, List<TDetail> details, ref string err);
+    }
+
+    /// <summary>
     /// 单据校验基类：新增保存、修改保存、审核、终止前的校验。
     /// 各单据的校验器从此派生并补充本单据的规则；校验失败时 err 给出原因并返回 false。
     /// </summary>
-    public class BaseSheetValidator<TMaster, TDetail>
+    public class BaseSheetValidator<TMaster, TDetail> : ISheetValidator<TMaster, TDetail>
         where TMaster : class
         where TDetail : class
     {
@@ -79,9 +93,18 @@ namespace EVMETOR.ESHOP5.Domain.Core
     }
 
     /// <summary>
+    /// 业务单据的校验基类
+    /// </summary>
+    public class BaseBusinessValidator<TMaster, TDetail> : BaseSheetValidator<TMaster, TDetail>
+        where TMaster : class
+        where TDetail : class
+    {
+    }
+
+    /// <summary>
     /// 进销存业务单据(采购、配送、批发等)的校验基类
     /// </summary>
-    public class BaseFSBusinessValidator<TMaster, TDetail> : BaseSheetValidator<TMaster, TDetail>
+    public class BaseFSBusinessValidator<TMaster, TDetail> : BaseBusinessValidator<TMaster, TDetail>
         where TMaster : class
         where TDetail : class
     {

@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
-using EVMETOR.ESHOP5.Application.Core.DTO;
+using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
 namespace EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt
