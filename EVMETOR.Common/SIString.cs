@@ -27,6 +27,15 @@ namespace EVMETOR.Common
         }
 
         /// <summary>
+        /// 转数值（小数点为“.”），转换不了返回默认值
+        /// </summary>
+        public static decimal TryDec(object value, decimal defaultValue)
+        {
+            decimal result;
+            return decimal.TryParse(TryStr(value).Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out result) ? result : defaultValue;
+        }
+
+        /// <summary>
         /// 转整数（四舍五入），转换不了返回 0
         /// </summary>
         public static int TryInt(this object value)

@@ -8,7 +8,6 @@ using System.IO;
 using System.Web;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.Data.Entity;

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Domain.Implement.Contract.PickingVoucher;
 using System;
 
 namespace EVMETOR.ESHOP5.Application

@@ -721,7 +721,7 @@ namespace EVMETOR.ESHOP5.WebApi
                     branchNo = data[branchNoParam].ToObject<string>();
                 }
                 var queryParams = CreateQueryParamDic(data);
-                int itemCount = BusAS.GetItems(branchNo, queryParams, CurrentOperId, CurrentBranchNo, ref item, ref message);
+                int itemCount = BusAS.GetItems(branchNo, queryParams, CurrentOperId, CurrentBranchNo, out item, ref message);
                 if (itemCount == 1)
                 {
                     retDTO.item = item;
@@ -853,7 +853,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 }
                 var queryParams = CreateQueryParamDic(data);
                 int totalCount = 0;
-                var list = BusAS.LoadSelectItems(type, id, branchNo, queryParams, CurrentOperId, CurrentBranchNo, page, rows, ref totalCount, "Standard");
+                var list = BusAS.LoadSelectItems(type, id, branchNo, queryParams, CurrentOperId, CurrentBranchNo, page, rows, out totalCount, "Standard");
 
                 if (loadAll)//loadsheet must know how many items loaded
                 {
@@ -921,7 +921,7 @@ namespace EVMETOR.ESHOP5.WebApi
             List<string> failItemNos = null;
             string errItemNo = string.Empty;
             string additionalMessage = string.Empty;
-            List<TDetailDTO> details = BusAS.GetImportData(fileServerPath, hasColumnHeader, columnMaps, branchNo, paramsDic, CurrentOperId, CurrentBranchNo, ref failItemNos, ref additionalMessage, savePath, ref errItemNo);
+            List<TDetailDTO> details = BusAS.GetImportData(fileServerPath, hasColumnHeader, columnMaps, branchNo, paramsDic, CurrentOperId, CurrentBranchNo, out failItemNos, out additionalMessage, savePath, out errItemNo);
             if (details == null || details.Count == 0)
             {
                 retDTO.message = String.Format("导入文件中都为无效记录，没有数据导入，请确认！");
@@ -1134,7 +1134,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 {
                     var itemBarcode = itemTemp.item_no;
                     decimal? qty = itemTemp.real_qty;
-                    int itemCount = BusAS.GetScanDetail(branchNo, itemBarcode, qty, queryParamsDic, CurrentOperId, CurrentBranchNo, ref detail, ref message);
+                    int itemCount = BusAS.GetScanDetail(branchNo, itemBarcode, qty, queryParamsDic, CurrentOperId, CurrentBranchNo, out detail, ref message);
                     if (itemCount == 1)
                     {
                         retDTO.details.Add(detail);
@@ -1622,7 +1622,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 }
                 string message = "";
                 var queryParamsDic = CreateQueryParamDic(data);
-                int itemCount = BusAS.GetScanDetail(branchNo, itemBarcode, qty, queryParamsDic, CurrentOperId, CurrentBranchNo, ref detail, ref message);
+                int itemCount = BusAS.GetScanDetail(branchNo, itemBarcode, qty, queryParamsDic, CurrentOperId, CurrentBranchNo, out detail, ref message);
                 if (itemCount == 1)
                 {
                     retDTO.data = detail;
@@ -1763,7 +1763,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 var branchNo = data["branchNo"].ToObject<string>();
                 var totalCount = 0;
                 var queryParams = CreateQueryParamDic(data);
-                var query = BusAS.LoadBarcodeStock(branchNo, queryParams, page, rows, ref totalCount);
+                var query = BusAS.LoadBarcodeStock(branchNo, queryParams, page, rows, out totalCount);
                 var arr = query.ToList();
                 if (loadAll)//loadsheet must know how many items loaded
                 {

@@ -173,7 +173,7 @@ namespace EVMETOR.ESHOP5.WebApi
 
                 string err = "";
                 //调用业务逻辑处理新建请求
-                TEntityDTO newData = _dataAS.Insert(entity, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, out err);
+                TEntityDTO newData = _dataAS.Insert(entity, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, ref err);
                 // A null result is the service's failure signal, with the reason in err.
                 if (newData == null)
                 {
@@ -221,7 +221,7 @@ namespace EVMETOR.ESHOP5.WebApi
 
                 string err = "";
                 //调用业务逻辑处理修改请求
-                TEntityDTO modifiedData = _dataAS.Modify(entity, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, out err);
+                TEntityDTO modifiedData = _dataAS.Modify(entity, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, ref err);
                 if (modifiedData == null)
                 {
                     result.success = false;
@@ -276,7 +276,7 @@ namespace EVMETOR.ESHOP5.WebApi
 
                 string err = "";
                 //调用业务逻辑处理删除请求
-                bool deleteResult = _dataAS.Delete(entity, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, out err);
+                bool deleteResult = _dataAS.Delete(entity, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, ref err);
                 if (!deleteResult)
                 {
                     result.success = false;

@@ -179,7 +179,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 TEntityDTO dto = data["entity"].ToObject<TEntityDTO>();
 
                 string errorMsg = "";
-                TEntityDTO entity = _dataAS.Insert(dto, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out errorMsg);
+                TEntityDTO entity = _dataAS.Insert(dto, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref errorMsg);
                 if (entity == null)
                 {
                     response.success = false;
@@ -222,7 +222,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 }
                 TEntityDTO dto = data["entity"].ToObject<TEntityDTO>();
                 string errorMsg = "";
-                TEntityDTO entity = _dataAS.Modify(dto, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out errorMsg);
+                TEntityDTO entity = _dataAS.Modify(dto, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref errorMsg);
                 if (entity == null)
                 {
                     response.success = false;
@@ -264,7 +264,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 }
                 TEntityListDTO entityList = data["entity"].ToObject<TEntityListDTO>();
                 string errorMsg = "";
-                bool isOk = _dataAS.Delete(entityList, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out errorMsg);
+                bool isOk = _dataAS.Delete(entityList, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref errorMsg);
                 if (!isOk)
                 {
                     response.success = false;

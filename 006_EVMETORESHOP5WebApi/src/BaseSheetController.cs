@@ -437,7 +437,7 @@ namespace EVMETOR.ESHOP5.WebApi
 
                 int total = 0;
 
-                List<TDetailDTO> detDTOs = _sheetAS.GetDetails(sheetNo, page, rows, sort, asc, ref total);
+                List<TDetailDTO> detDTOs = _sheetAS.GetDetails(sheetNo, page, rows, sort, asc, out total);
 
                 // Voucher rows ("1") go through handleDetail before total and footer are computed,
                 // so both reflect the handled rows.

@@ -23,5 +23,7 @@ namespace EVMETOR.ESHOP5.WebApi
         public List<T> rows { get; set; }
 
         public int total { get; set; }
+
+        public List<T> Data { get; set; }
     }
 }

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Support;
-using EVMETOR.ESHOP5.Domain.Admin.CommandResult;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 

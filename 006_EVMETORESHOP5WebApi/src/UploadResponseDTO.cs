@@ -12,7 +12,6 @@ using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Application;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Vip;
-using EVMETOR.ESHOP5.Domain.Vip.IService;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 
 namespace EVMETOR.ESHOP5.WebApi

@@ -1,7 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Service;
-using EVMETOR.ESHOP5.Domain.Core.Vip;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Net.Http;
 using System.Web;

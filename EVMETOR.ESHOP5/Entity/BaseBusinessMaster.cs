@@ -1,9 +1,8 @@
-using System;
-using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace EVMETOR.ESHOP5.Entity
 {
+    /// <summary>
+    /// 业务单据主表基类
+    /// </summary>
     public partial class BaseBusinessMaster : BaseSheetMaster
     {
         public string approve_flag { get; set; }

@@ -1,9 +1,8 @@
-using System;
-using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace EVMETOR.ESHOP5.Entity
 {
+    /// <summary>
+    /// 单据明细基类
+    /// </summary>
     public partial class BaseSheetDetail : BaseEntity
     {
     }

@@ -1,9 +1,11 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
+    /// <summary>
+    /// 单据主表基类
+    /// </summary>
     public partial class BaseSheetMaster : BaseEntity
     {
         [Key]

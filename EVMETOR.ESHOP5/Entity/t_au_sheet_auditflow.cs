@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_au_sheet_auditflow")]
     public partial class t_au_sheet_auditflow : BaseEntity
     {
         [Key]

@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_bd_base_code")]
     public partial class t_bd_base_code : BaseEntity
     {
         [Key, Column(Order = 0)]

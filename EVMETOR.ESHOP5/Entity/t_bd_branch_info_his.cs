@@ -1,10 +1,7 @@
-using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_bd_branch_info_his")]
     public partial class t_bd_branch_info_his : BaseEntity
     {
         [Key]

@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_bd_item_self")]
     public partial class t_bd_item_self : BaseEntity
     {
         [Key, Column(Order = 0)]

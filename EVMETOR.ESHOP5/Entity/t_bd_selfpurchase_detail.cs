@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_bd_selfpurchase_detail")]
     public partial class t_bd_selfpurchase_detail : BaseEntity
     {
         [Key, Column(Order = 0)]

@@ -1,10 +1,7 @@
-using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_bd_supcust_cls")]
     public partial class t_bd_supcust_cls : BaseEntity
     {
         [Key]

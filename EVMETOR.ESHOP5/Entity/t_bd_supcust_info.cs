@@ -1,10 +1,7 @@
-using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_bd_supcust_info")]
     public partial class t_bd_supcust_info : BaseEntity
     {
         [Key]
@@ -38,5 +35,9 @@ namespace EVMETOR.ESHOP5.Entity
         public string supcust_flag { get; set; }
         public string trans_flag { get; set; }
         public string item_cls_no { get; set; }
+        public string frozen_flag { get; set; }
+        public string other2 { get; set; }
+        public string sup_addr { get; set; }
+        public string sup_fax { get; set; }
     }
 }

@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_da_jxc_daysum")]
     public partial class t_da_jxc_daysum : BaseEntity
     {
         [Key, Column(Order = 0)]

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_fm_recpay_ly_detail")]
     public partial class t_fm_recpay_ly_detail : BaseSheetDetail
     {
         [Key]

@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_fm_sup_rebate_detail")]
     public partial class t_fm_sup_rebate_detail : BaseSheetDetail
     {
         [Key]

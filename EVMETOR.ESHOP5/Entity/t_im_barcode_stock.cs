@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_im_barcode_stock")]
     public partial class t_im_barcode_stock : BaseEntity
     {
         [Key, Column(Order = 0)]

@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_im_branch_stock")]
     public partial class t_im_branch_stock : BaseEntity
     {
         [Key, Column(Order = 0)]

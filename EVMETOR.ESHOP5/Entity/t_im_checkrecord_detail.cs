@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_im_checkrecord_detail")]
     public partial class t_im_checkrecord_detail : BaseSheetDetail
     {
         [Key]

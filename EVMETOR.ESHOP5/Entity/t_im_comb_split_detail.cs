@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_im_comb_split_detail")]
     public partial class t_im_comb_split_detail : BaseSheetDetail
     {
         [Key]

@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_im_comb_split_master")]
     public partial class t_im_comb_split_master : BaseSheetMaster
     {
         public string approve_flag { get; set; }

@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_im_item_sn")]
     public partial class t_im_item_sn : BaseEntity
     {
         [Key, Column(Order = 0)]

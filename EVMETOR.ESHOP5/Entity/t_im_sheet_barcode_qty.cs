@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_im_sheet_barcode_qty")]
     public partial class t_im_sheet_barcode_qty : BaseEntity
     {
         [Key]

@@ -5,7 +5,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_im_sheet_detail")]
     public partial class t_im_sheet_detail : BaseBusinessDetail
     {
         [Key]

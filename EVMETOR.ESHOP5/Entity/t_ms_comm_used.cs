@@ -1,10 +1,7 @@
-using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_ms_comm_used")]
     public partial class t_ms_comm_used : BaseEntity
     {
         [Key]

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_pc_branch_price")]
     public partial class t_pc_branch_price : BaseEntity
     {
         [Key, Column(Order = 0)]

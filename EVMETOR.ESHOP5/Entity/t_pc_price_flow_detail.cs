@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_pc_price_flow_detail")]
     public partial class t_pc_price_flow_detail : BaseBusinessDetail
     {
         [Key]

@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_pc_price_flow_master")]
     public partial class t_pc_price_flow_master : BaseBusinessMaster
     {
         public string branch_list { get; set; }

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_pm_sheet_detail")]
     public partial class t_pm_sheet_detail : BaseBusinessDetail
     {
         [Key]

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_rm_as_info")]
     public partial class t_rm_as_info : BaseEntity
     {
         [Key, Column(Order = 0)]

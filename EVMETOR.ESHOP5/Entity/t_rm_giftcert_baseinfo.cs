@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_rm_giftcert_baseinfo")]
     public partial class t_rm_giftcert_baseinfo : BaseEntity
     {
         [Key]

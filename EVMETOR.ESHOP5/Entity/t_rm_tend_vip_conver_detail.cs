@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_rm_tend_vip_conver_detail")]
     public partial class t_rm_tend_vip_conver_detail : BaseSheetDetail
     {
         [Key]

@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_rm_tend_vip_item_info")]
     public partial class t_rm_tend_vip_item_info : BaseEntity
     {
         [Key, Column(Order = 0)]

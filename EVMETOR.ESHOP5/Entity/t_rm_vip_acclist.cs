@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_rm_vip_acclist")]
     public partial class t_rm_vip_acclist : BaseEntity
     {
         [Key, Column(Order = 0)]

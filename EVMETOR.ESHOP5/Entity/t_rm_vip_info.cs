@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_rm_vip_info")]
     public partial class t_rm_vip_info : BaseEntity
     {
         [Key]
@@ -27,5 +25,9 @@ namespace EVMETOR.ESHOP5.Entity
         public DateTime? vip_start_date { get; set; }
         public string vip_tel { get; set; }
         public string sale_id { get; set; }
+        public int? acc_num { get; set; }
+        public int? dec_num { get; set; }
+        public DateTime? sav_end_date { get; set; }
+        public decimal? vip_creditamt { get; set; }
     }
 }

@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_rm_vip_reserve_milk_plan")]
     public partial class t_rm_vip_reserve_milk_plan : BaseEntity
     {
         [Key]

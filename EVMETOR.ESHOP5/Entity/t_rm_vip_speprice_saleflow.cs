@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_rm_vip_speprice_saleflow")]
     public partial class t_rm_vip_speprice_saleflow : BaseEntity
     {
         [Key, Column(Order = 0)]

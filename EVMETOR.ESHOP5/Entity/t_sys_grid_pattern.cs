@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_sys_grid_pattern")]
     public partial class t_sys_grid_pattern : BaseEntity
     {
         [Key, Column(Order = 0)]

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_sys_operator_log")]
     public partial class t_sys_operator_log : BaseEntity
     {
         [Key, Column(Order = 0)]

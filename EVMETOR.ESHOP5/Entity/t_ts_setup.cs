@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_ts_setup")]
     public partial class t_ts_setup : BaseEntity
     {
         [Key]

@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_vip_fa_plan_detail")]
     public partial class t_vip_fa_plan_detail : BaseEntity
     {
         [Key, Column(Order = 0)]

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_vip_init_member_type")]
     public partial class t_vip_init_member_type : BaseEntity
     {
         [Key, Column(Order = 0)]

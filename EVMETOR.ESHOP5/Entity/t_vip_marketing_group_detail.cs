@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_vip_marketing_group_detail")]
     public partial class t_vip_marketing_group_detail : BaseEntity
     {
         [Key]

@@ -1,10 +1,7 @@
-using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_vip_marketing_group_items")]
     public partial class t_vip_marketing_group_items : BaseEntity
     {
         [Key]

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_vip_marketing_group_master")]
     public partial class t_vip_marketing_group_master : BaseEntity
     {
         [Key]

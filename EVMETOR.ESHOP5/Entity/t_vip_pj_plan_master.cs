@@ -1,19 +1,17 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_vip_pj_plan_master")]
     public partial class t_vip_pj_plan_master : BaseEntity
     {
         [Key]
         public string plan_no { get; set; }
         public string approve_flag { get; set; }
         public DateTime? begin_date { get; set; }
-        public string chk_acc { get; set; }
-        public string chk_amt { get; set; }
-        public string chk_cert { get; set; }
+        public bool? chk_acc { get; set; }
+        public bool? chk_amt { get; set; }
+        public bool? chk_cert { get; set; }
         public DateTime? confirm_date { get; set; }
         public string confirm_man { get; set; }
         public DateTime? end_date { get; set; }

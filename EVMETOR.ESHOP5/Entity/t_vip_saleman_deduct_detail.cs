@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_vip_saleman_deduct_detail")]
     public partial class t_vip_saleman_deduct_detail : BaseEntity
     {
         [Key]

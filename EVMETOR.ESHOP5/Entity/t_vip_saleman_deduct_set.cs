@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_vip_saleman_deduct_set")]
     public partial class t_vip_saleman_deduct_set : BaseEntity
     {
         [Key]

@@ -1,14 +1,13 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_wm_sheet_detail_extension")]
     public partial class t_wm_sheet_detail_extension : BaseEntity
     {
         [Key]
-        public long flow_id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public decimal flow_id { get; set; }
         public string area_id { get; set; }
         public string area_name { get; set; }
         public DeliveryTime delivery_time { get; set; }

@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_wm_sheet_master")]
     public partial class t_wm_sheet_master : BaseBusinessMaster
     {
         public string car_id { get; set; }

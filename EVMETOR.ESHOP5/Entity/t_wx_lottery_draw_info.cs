@@ -1,20 +1,18 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_wx_lottery_draw_info")]
     public partial class t_wx_lottery_draw_info : BaseEntity
     {
         [Key]
         public long id { get; set; }
-        public int? award_id { get; set; }
-        public int? award_id2 { get; set; }
-        public int? award_id3 { get; set; }
-        public int? award_id4 { get; set; }
-        public int? award_id5 { get; set; }
-        public int? award_id6 { get; set; }
+        public long? award_id { get; set; }
+        public long? award_id2 { get; set; }
+        public long? award_id3 { get; set; }
+        public long? award_id4 { get; set; }
+        public long? award_id5 { get; set; }
+        public long? award_id6 { get; set; }
         public string award_name { get; set; }
         public DateTime? endtime { get; set; }
         public decimal? fullmoney { get; set; }

@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_wx_lottery_draw_info_temp")]
     public partial class t_wx_lottery_draw_info_temp : BaseEntity
     {
         [Key, Column(Order = 0)]
@@ -12,5 +11,6 @@ namespace EVMETOR.ESHOP5.Entity
         [Key, Column(Order = 1)]
         public string flow_no { get; set; }
         public decimal? sale_amount { get; set; }
+        public DateTime? oper_date { get; set; }
     }
 }

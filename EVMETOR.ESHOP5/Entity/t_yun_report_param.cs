@@ -1,10 +1,8 @@
-using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("t_yun_report_param")]
     public partial class t_yun_report_param : BaseEntity
     {
         [Key, Column(Order = 0)]

@@ -1,10 +1,7 @@
-using System;
 using System.ComponentModel.DataAnnotations;
-using System.ComponentModel.DataAnnotations.Schema;
 
 namespace EVMETOR.ESHOP5.Entity
 {
-    [Table("v_im_stock_munion")]
     public partial class v_im_stock_munion : BaseEntity
     {
         [Key]

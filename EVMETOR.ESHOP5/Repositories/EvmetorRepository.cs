@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
     /// <summary>
     /// ESHOP5 数据库仓储:EF6 DbContext,每张表一个 DbSet(属性名即表名)
     /// </summary>
-    public partial class EvmetorRepository : DbContext
+    public partial class EvmetorRepository : DbContext, IEvmetorRepository
     {
         /// <summary>
         /// 连接串名称(Web.config connectionStrings,内容为 Base64 编码的 SQL Server 连接串)
@@ -44,6 +44,8 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
 
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
+            // 表名即类名
+            modelBuilder.Conventions.Remove<PluralizingTableNameConvention>();
             // 基类不是表:其属性归各派生实体所在的表
             modelBuilder.Ignore<BaseEntity>();
             modelBuilder.Ignore<BaseSheetMaster>();
@@ -73,7 +75,9 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
         /// </summary>
         public void Update<T>(T entity) where T : BaseEntity
         {
-            Attach(entity).State = EntityState.Modified;
+            var entry = Attach(entity);
+            if (entry.State != EntityState.Added)
+                entry.State = EntityState.Modified;
         }
 
         public void Update<T>(IEnumerable<T> entities) where T : BaseEntity
@@ -94,10 +98,18 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
                 entry.Property(MemberName(property)).IsModified = true;
         }
 
+        public void UpdateProperties<T>(IEnumerable<T> entities, IEnumerable<Expression<Func<T, object>>> properties) where T : BaseEntity
+        {
+            var list = properties.ToList();
+            foreach (var entity in entities.ToList())
+                UpdateProperties(entity, list);
+        }
+
         public void Remove<T>(T entity) where T : BaseEntity
         {
-            Attach(entity);
-            Set<T>().Remove(entity);
+            var entry = Attach(entity);
+            // 尚未保存的新增实体直接丢弃
+            entry.State = entry.State == EntityState.Added ? EntityState.Detached : EntityState.Deleted;
         }
 
         public void Remove<T>(IEnumerable<T> entities) where T : BaseEntity
@@ -164,14 +176,7 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
 
         public IQueryable<T> Query<T, TKey>(Expression<Func<T, bool>> where, Expression<Func<T, TKey>> orderBy, bool isAsc = true) where T : BaseEntity
         {
-            int total;
-            return Query(new[] { where }, orderBy, isAsc, null, null, out total);
-        }
-
-        public IQueryable<T> Query<T, TKey>(IEnumerable<Expression<Func<T, bool>>> wheres, Expression<Func<T, TKey>> orderBy, bool isAsc = true) where T : BaseEntity
-        {
-            int total;
-            return Query(wheres, orderBy, isAsc, null, null, out total);
+            return Query(new[] { where }, orderBy, isAsc);
         }
 
         public IQueryable<T> Query<T>(Expression<Func<T, bool>> where, Expression<Func<T, object>> orderBy, bool isAsc = true) where T : BaseEntity
@@ -179,15 +184,10 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
             return Query<T, object>(where, orderBy, isAsc);
         }
 
-        public IQueryable<T> Query<T, TKey>(Expression<Func<T, bool>> where, Expression<Func<T, TKey>> orderBy, bool isAsc, int? pageIndex, int? pageSize, out int total) where T : BaseEntity
-        {
-            return Query(new[] { where }, orderBy, isAsc, pageIndex, pageSize, out total);
-        }
-
         /// <summary>
-        /// 按条件(全部成立)过滤,按 orderBy 排序(可为空),pageIndex 从 1 起;两者都给时分页。total 为过滤后的总行数。
+        /// 按条件(全部成立)过滤,按 orderBy 排序(可为空)
         /// </summary>
-        public IQueryable<T> Query<T, TKey>(IEnumerable<Expression<Func<T, bool>>> wheres, Expression<Func<T, TKey>> orderBy, bool isAsc, int? pageIndex, int? pageSize, out int total) where T : BaseEntity
+        public IQueryable<T> Query<T, TKey>(IEnumerable<Expression<Func<T, bool>>> wheres, Expression<Func<T, TKey>> orderBy, bool isAsc = true) where T : BaseEntity
         {
             IQueryable<T> query = Set<T>();
             if (wheres != null)
@@ -198,9 +198,21 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
                         query = query.Where(where);
                 }
             }
+            return orderBy == null ? query : OrderBy(query, orderBy, isAsc);
+        }
+
+        public IQueryable<T> Query<T, TKey>(Expression<Func<T, bool>> where, Expression<Func<T, TKey>> orderBy, bool isAsc, int? pageIndex, int? pageSize, out int total) where T : BaseEntity
+        {
+            return Query(new[] { where }, orderBy, isAsc, pageIndex, pageSize, out total);
+        }
+
+        /// <summary>
+        /// 过滤、排序后分页:pageIndex 从 1 起,两者都给时才分页(未给排序时按主键排);total 为过滤后的总行数
+        /// </summary>
+        public IQueryable<T> Query<T, TKey>(IEnumerable<Expression<Func<T, bool>>> wheres, Expression<Func<T, TKey>> orderBy, bool asc, int? pageIndex, int? pageSize, out int total) where T : BaseEntity
+        {
+            var query = Query(wheres, orderBy, asc);
             total = query.Count();
-            if (orderBy != null)
-                query = OrderBy(query, orderBy, isAsc);
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 if (orderBy == null)

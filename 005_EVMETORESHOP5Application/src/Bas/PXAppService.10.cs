@@ -7,9 +7,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
 using System.Data;
-using EVMETOR.ESHOP5.Domain.IRepository;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Repository;
 using EVMETOR.ESHOP5.Configuration;
 using EVMETOR.ESHOP5.Entity.Core;
 

@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Services;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

@@ -10,10 +10,6 @@ using System.Data.Entity;
 
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.POS.Contract;
-using EVMETOR.ESHOP5.Domain.POS;
-using EVMETOR.ESHOP5.Domain.Bas.Rule;
-using EVMETOR.ESHOP5.Domain.Common.Rule;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 

@@ -13,7 +13,6 @@ using EVMETOR.ESHOP5.Application.Bas.AutoMapper;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {

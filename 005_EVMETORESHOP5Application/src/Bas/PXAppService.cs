@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.Ensure;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Cache;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -122,7 +122,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             var dataRightType = Domain.Admin.Contract.DataRightType.Item;
             var idStr = "";
             var usePriceDataAuthorization = UsePriceDataAuthorization();
-            var cdgFlg = CheckDataGrant(currentOperId, ref dataRightType, ref idStr);
+            var cdgFlg = CheckDataGrant(currentOperId, out dataRightType, out idStr);
             //是否采用价格役 价格体系分类授权
             if (usePriceDataAuthorization)
             {

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Core.Utilities;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 

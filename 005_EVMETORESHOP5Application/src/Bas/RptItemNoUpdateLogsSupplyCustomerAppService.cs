@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core.Utilities;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Bas

@@ -1,34 +1,23 @@
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Example;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Admin.Example;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Model;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Pur.Example;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Model;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Admin;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Sys.Contract;
-using EVMETOR.ESHOP5.Domain.Sys.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Contract.Model;
 using Newtonsoft.Json.Linq;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.DAL.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.DAL.Pur.Implement;
 using System.Net.Http;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Enum;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {

@@ -4,7 +4,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Repositories;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Collections.Generic;
 namespace EVMETOR.ESHOP5.Application.CL

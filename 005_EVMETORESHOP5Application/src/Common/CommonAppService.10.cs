@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.CommonUtility;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.BCMS;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
 using EVMETOR.Common.Log;

@@ -8,7 +8,6 @@ using EVMETOR.Common;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.ESHOP5.Domain.Summary.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur;
 namespace EVMETOR.ESHOP5.Application.Common

@@ -1,17 +1,12 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core.Cashier;
-using EVMETOR.ESHOP5.Domain.Core.DTO;
-using EVMETOR.ESHOP5.Domain.Core.Enum;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Core.Shop.Sms;
 using System.Security.Cryptography;
 using System.Drawing.Imaging;
 using EVMETOR.ESHOP5.Application.Common.Verify;
-using EVMETOR.ESHOP5.Domain.Core.Shop.System;
 using EVMETOR.Common.PublicClass;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 using EVMETOR.ESHOP5.Application.Order.Data;

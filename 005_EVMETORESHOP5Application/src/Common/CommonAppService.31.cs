@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Runtime.Remoting.Contexts;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Contract.CriteriaExpression;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {

@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Fin.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using System.Transactions;
 

@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application.Interface;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Interface;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Application.UsbDevice;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.DataAuth.Contract;
 using EVMETOR.ESHOP5.Domain.Pur;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Entity;
@@ -19,13 +18,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Card;
-using EVMETOR.ESHOP5.Domain.Card.Contract;
 using EVMETOR.ESHOP5.Application.Promotion;
-using EVMETOR.ESHOP5.Domain.Promotion.Contract;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Promotion.Contract.Vos;
-using EVMETOR.ESHOP5.Domain.User.Contract;
 namespace EVMETOR.ESHOP5.Application.Common
 {
     public partial class CommonAppService : BaseAppService

@@ -12,7 +12,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Net.Http;
 using System.Web;
-using EVMETOR.ESHOP5.Domain.公共服务;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.Common;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data;
-using EVMETOR.ESHOP5.Application.Core.Admin;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
 

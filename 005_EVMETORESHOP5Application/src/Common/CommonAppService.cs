@@ -14,7 +14,6 @@ using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Transfer;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;

@@ -144,12 +144,25 @@ namespace EVMETOR.ESHOP5.Application.Core
                 return string.Format("'{0}'", currentBranchNo);
             }
             List<string> branches = GrantSrv.GetGrantBranchForSheet(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo).GrantBranchNoList();
-            if (notChild)
+            // 总部（trade_type 1）的门店/柜台，及以这些门店为总部的（非 5 类）机构的门店/柜台
+            List<string> related = (from a in Repository.t_bd_branch_info
+                                    join b in Repository.t_bd_branch_info on a.branch_no equals b.branch_no.Substring(0, 4)
+                                    where a.trade_type == "1"
+                                    select b.branch_no).ToList();
+            if (related.Any())
             {
-                List<string> headers = Repository.t_bd_branch_info.Where(b => b.trade_type == "1").Select(b => b.branch_no).ToList();
-                List<string> children = Repository.t_bd_branch_info.Where(b => b.trade_type != "5" && headers.Contains(b.branch_header))
-                    .Select(b => b.branch_no).ToList();
-                branches = branches.Where(b => !children.Contains(b) || headers.Contains(b)).ToList();
+                List<string> counters = (from a in Repository.t_bd_branch_info
+                                         where a.trade_type != "5" && related.Contains(a.branch_header)
+                                         join b in Repository.t_bd_branch_info on a.branch_no equals b.branch_no.Substring(0, 4)
+                                         select b.branch_no).ToList();
+                if (counters.Any())
+                {
+                    related = counters;
+                }
+                if (notChild)
+                {
+                    branches = branches.FindAll(b => !related.Contains(b));
+                }
             }
             return string.Join(",", branches.Select(b => string.Format("'{0}'", b)));
         }
@@ -165,6 +178,18 @@ namespace EVMETOR.ESHOP5.Application.Core
                 return Repository.t_bd_branch_info.Select(b => b.branch_no).ToList();
             }
             return grant.GrantBranchNoList();
+        }
+
+        /// <summary>全部门店档案</summary>
+        protected List<t_bd_branch_info> GetBranchInfo()
+        {
+            return Repository.t_bd_branch_info.ToList();
+        }
+
+        /// <summary>门店档案，不存在时为 null</summary>
+        public t_bd_branch_info GetBranchInfo(string branchNo)
+        {
+            return Repository.t_bd_branch_info.FirstOrDefault(b => b.branch_no == branchNo);
         }
 
         /// <summary>
@@ -304,7 +329,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>
         /// 按菜单、操作员保存的旧版列设置（settingType 区分用途，1 为打印）
         /// </summary>
-        public List<PrintGridColumnDTO> LoadOldSettingCols(string menuId, string operId, int settingType)
+        public List<PrintGridColumnDTO> LoadOldSettingCols(string menuId, string operId, int settingType = 1)
         {
             return Repository.Database.SqlQuery<PrintGridColumnDTO>(
                 "SELECT " + PrintColumns + " FROM t_sys_print_column WHERE page_id=@page_id AND oper_id=@oper_id AND temp_no=@temp_no ORDER BY order_index",
@@ -642,6 +667,12 @@ namespace EVMETOR.ESHOP5.Application.Core
                     }
                 }
             }
+        }
+
+        /// <summary>按同名属性把 source 的值写到 target</summary>
+        protected void Mapper(object source, object target)
+        {
+            CopyProperties(source, target);
         }
 
         /// <summary>

@@ -243,14 +243,6 @@ namespace EVMETOR.ESHOP5.Application.Core
             }).ToList();
         }
 
-        /// <summary>门店档案（全部，或编号为 branchNo 的门店）</summary>
-        protected List<t_bd_branch_info> GetBranchInfo(string branchNo = null)
-        {
-            return string.IsNullOrEmpty(branchNo)
-                ? Repository.t_bd_branch_info.ToList()
-                : Repository.t_bd_branch_info.Where(b => b.branch_no == branchNo).ToList();
-        }
-
         #endregion
 
         #region 导出
@@ -471,7 +463,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                 && (string.IsNullOrEmpty(sheetType) || GetString(m, "trans_no") == null || GetString(m, "trans_no") == sheetType)).ToList();
             total = list.Count;
             IEnumerable<TMaster> paged = page.HasValue && rows.HasValue ? list.Skip((page.Value - 1) * rows.Value).Take(rows.Value) : list;
-            return paged.Select(m => (object)GetMasterDTO(m)).ToList();
+            return Convert2SheetNoDTO(paged.AsQueryable());
         }
 
         public virtual List<object> QuerySheetNoList(string sheetType, string tradeType, string branchNo, int? page, int? rows, out int total)
@@ -486,20 +478,91 @@ namespace EVMETOR.ESHOP5.Application.Core
             return QuerySheetNoList(sheetType, tradeType, where, page, rows, out total);
         }
 
+        /// <summary>条码库存的条件（默认：条件 itemNo 为商品编号）</summary>
+        protected virtual List<Expression<Func<t_im_barcode_stock, bool>>> CreateLoadBarcodeStockWhereExpr(Dictionary<string, object> dicQueryParams)
+        {
+            var list = new List<Expression<Func<t_im_barcode_stock, bool>>>();
+            string itemNo = ParamString(dicQueryParams, "itemNo");
+            if (!string.IsNullOrEmpty(itemNo))
+            {
+                list.Add(s => s.item_no == itemNo);
+            }
+            return list;
+        }
+
         /// <summary>门店的条码库存（有库存的），page 从 1 起</summary>
         public virtual IQueryable<t_im_barcode_stock> LoadBarcodeStock(string branchNo, Dictionary<string, object> queryParams, int? page, int? rows, out int total)
         {
-            string itemNo = ParamString(queryParams, "itemNo");
             IQueryable<t_im_barcode_stock> query = Repository.t_im_barcode_stock.Where(s => s.branch_no == branchNo && s.stock_qty != 0);
-            if (!string.IsNullOrEmpty(itemNo))
+            foreach (var exp in CreateLoadBarcodeStockWhereExpr(queryParams))
             {
-                query = query.Where(s => s.item_no == itemNo);
+                query = query.Where(exp);
             }
             total = query.Count();
             return Page(query.OrderBy(s => s.item_no).ThenBy(s => s.item_barcode), page, rows);
         }
 
         #endregion
+
+        /// <summary>可引用的单据转为单号列表的项（默认为主表 DTO）</summary>
+        public virtual List<object> Convert2SheetNoDTO(IQueryable<TMaster> masters)
+        {
+            return masters.ToList().Select(m => (object)GetMasterDTO(m)).ToList();
+        }
+
+        /// <summary>
+        /// 明细按列排序：OrderByDetailDTOList(明细)(列名)(是否升序)，列名为空或不是明细的属性时不排序
+        /// </summary>
+        protected Func<string, Func<bool, List<TDetailDTO>>> OrderByDetailDTOList(List<TDetailDTO> details)
+        {
+            return sort => asc =>
+            {
+                var p = string.IsNullOrEmpty(sort) ? null : typeof(TDetailDTO).GetProperty(sort);
+                if (p == null || details == null)
+                {
+                    return details;
+                }
+                return (asc ? details.OrderBy(d => p.GetValue(d, null)) : details.OrderByDescending(d => p.GetValue(d, null))).ToList();
+            };
+        }
+
+        /// <summary>
+        /// 解析电子秤打印的生鲜条码：以 prefix 开头，其后 5 位为商品码（PLU）、5 位为金额（分）、
+        /// 18 位码再有 5 位重量（克），最后一位校验位。是生鲜码时 isFresh 为 true，18 位码 isWeight 为 true。
+        /// </summary>
+        protected void FreshItemParse(string prefix, string code, ref string itemNo, ref bool isFresh, ref bool isWeight, ref decimal amt, ref decimal qty)
+        {
+            isFresh = false;
+            isWeight = false;
+            prefix = prefix ?? string.Empty;
+            code = (code ?? string.Empty).Trim();
+            int start = prefix.Length;
+            if (prefix.Length == 0 || !code.StartsWith(prefix) || !code.All(char.IsDigit)
+                || (code.Length != start + 11 && code.Length != start + 16))
+            {
+                return;
+            }
+            itemNo = code.Substring(start, 5);
+            amt = decimal.Parse(code.Substring(start + 5, 5)) / 100m;
+            if (code.Length == start + 16)
+            {
+                qty = decimal.Parse(code.Substring(start + 10, 5)) / 1000m;
+                isWeight = true;
+            }
+            isFresh = true;
+        }
+
+        /// <summary>引用单据的明细转为本单据的明细 DTO（按同名属性）</summary>
+        protected List<TDetailDTO> ConvertVoucher2DetailDTO<TVoucher>(IQueryable<TVoucher> details, string branchNo = null)
+        {
+            return details.ToList().Select(d => MapTo<TDetailDTO>(d)).ToList();
+        }
+
+        /// <summary>转为 SQL 的 IN 列表：'a','b'（单引号加倍）</summary>
+        protected string ListToString(List<string> strList)
+        {
+            return string.Join(",", (strList ?? new List<string>()).Select(e => "'" + (e ?? string.Empty).Trim().Replace("'", "''") + "'"));
+        }
 
         /// <summary>参数值（JToken 或普通值）转为去空格的字符串，没有时为 null</summary>
         protected static string ParamString(Dictionary<string, object> queryParams, string key)

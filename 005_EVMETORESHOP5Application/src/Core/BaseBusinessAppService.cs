@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
-using EVMETOR.ESHOP5.Application.Bas.ClothProperty;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
@@ -218,6 +217,11 @@ namespace EVMETOR.ESHOP5.Application.Core
             return items.Distinct(new InnerItemInfoComparer()).Select(e => MapTo<DistinctInnerItemInfo>(e)).ToList();
         }
 
+        protected IQueryable<DistinctInnerItemInfo> DistinctQueryableItems(IQueryable<InnerItemInfo> items)
+        {
+            return DistinctQueryableItems(items.ToList()).AsQueryable();
+        }
+
         protected List<DistinctInnerItemInfo> DistinctQueryableItems(List<InnerItemInfo> items, string gridPattern)
         {
             return DistinctQueryableItems(items);
@@ -372,7 +376,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             return _priceSrv.GetProcodeName(itemNos ?? new List<string>());
         }
 
-        protected void CompleteProCodeName(InnerItemInfo item)
+        protected void CompleteProCodeName(DistinctInnerItemInfo item)
         {
             ProCodeDTO names = GetProcodeName(new List<string> { item.item_no }).FirstOrDefault();
             if (names != null)
@@ -434,20 +438,29 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
-        /// 按条码查询：唯一时 item 为该条码，返回匹配数
+        /// 按条码查询门店的条码批次（条件 itemNo 为条码或商品编号的开头）：唯一时 item 为该条码，返回匹配数
         /// </summary>
-        public virtual int GetBarcodes(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, out ItemBarcodeDTO item, ref string msg)
+        public virtual int GetBarcodes(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, ref ItemBarcodeDTO item, ref string msg)
         {
             item = null;
             string code = ParamString(queryParams, "itemNo") ?? string.Empty;
-            List<t_bd_item_barcode> barcodes = Repository.t_bd_item_barcode.Where(b => b.item_barcode.StartsWith(code) || b.item_no == code).ToList();
+            List<ItemBarcodeDTO> barcodes = Repository.t_im_barcode_stock
+                .Where(b => b.branch_no == stockNo && (b.item_barcode.StartsWith(code) || b.item_no.StartsWith(code)))
+                .Select(b => new ItemBarcodeDTO
+                {
+                    item_no = b.item_no,
+                    item_barcode = b.item_barcode,
+                    produce_date = b.produce_date,
+                    valid_date = b.valid_date,
+                    branch_no = b.branch_no
+                }).ToList();
             if (barcodes.Count == 0)
             {
                 msg = string.Format("条码【{0}】不存在！", code);
             }
             else if (barcodes.Count == 1)
             {
-                item = MapTo<ItemBarcodeDTO>(barcodes[0]);
+                item = barcodes[0];
             }
             return barcodes.Count;
         }
@@ -456,7 +469,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// 选择商品：type 为 cls（类别）、brand（品牌）、supply（供应商）时 id 为其编号，否则 id 为编号/名称；page 从 1 起
         /// </summary>
         public virtual List<TItemDTO> LoadSelectItems(string type, string id, string stockNo, Dictionary<string, object> queryParams, string curOperId,
-            string curBranchNo, int? page, int? rows, ref int totalCount, string gridPattern)
+            string curBranchNo, int? page, int? rows, out int totalCount, string gridPattern)
         {
             IQueryable<InnerItemInfo> items = GetAllQueryableItems(stockNo, curOperId);
             id = (id ?? string.Empty).Trim();
@@ -485,6 +498,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             items = GetValidQueryableItems(items);
             List<DistinctInnerItemInfo> distinct = DistinctQueryableItems(items.OrderBy(e => e.item_no).ToList());
             totalCount = distinct.Count;
+
             if (page.HasValue && rows.HasValue)
             {
                 distinct = distinct.Skip((page.Value - 1) * rows.Value).Take(rows.Value).ToList();
@@ -497,7 +511,38 @@ namespace EVMETOR.ESHOP5.Application.Core
                 RefreshItemDTO(dto);
                 result.Add(dto);
             }
-            return result;
+            return SortList(result, queryParams);
+        }
+
+        /// <summary>选择商品的排序（默认不变）</summary>
+        protected virtual List<TItemDTO> SortList(List<TItemDTO> items, Dictionary<string, object> dicQueryParams)
+        {
+            return items;
+        }
+
+        /// <summary>
+        /// 按编号查询商品：返回匹配数，itemDTO 为全部匹配的商品
+        /// </summary>
+        public virtual int GetItems(string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo, out List<TItemDTO> itemDTO,
+            ref string msg, string gridPattern = "Standard")
+        {
+            itemDTO = FindItems(ParamString(queryParams, "itemNo"), stockNo, queryParams, curOperId, curBranchNo, CreateOnItemEnterWhereExpr(queryParams), ref msg)
+                .Select(Convert2ItemDTO).ToList();
+            itemDTO.ForEach(RefreshItemDTO);
+            itemDTO = SortList(itemDTO, queryParams);
+            return itemDTO.Count;
+        }
+
+        /// <summary>商品查询 SQL 的参数：门店 @branchno、编号 @item_no（非精确匹配时为 %编号%）</summary>
+        public virtual List<System.Data.SqlClient.SqlParameter> GetParameter(string stockNo, Dictionary<string, object> queryParams)
+        {
+            string itemNo = ParamString(queryParams, "itemNo") ?? string.Empty;
+            bool exact = ParamString(queryParams, "isItemExactMatch") == "1" || string.Equals(ParamString(queryParams, "isItemExactMatch"), "true", StringComparison.OrdinalIgnoreCase);
+            return new List<System.Data.SqlClient.SqlParameter>
+            {
+                new System.Data.SqlClient.SqlParameter("@branchno", stockNo ?? string.Empty),
+                new System.Data.SqlClient.SqlParameter("@item_no", exact ? itemNo : "%" + itemNo + "%")
+            };
         }
 
         /// <summary>查询、校验、去重并补全价格</summary>
@@ -740,6 +785,8 @@ namespace EVMETOR.ESHOP5.Application.Core
             };
             UpdatePriceInfoForReferenceInfo(obj, branchNo, queryParams);
             UpdateStockInfoForReferenceInfo(obj, branchNo, queryParams);
+            UpdateUncollectedForReferenceInfo(obj, branchNo, itemNo, queryParams);
+            UpdateHistoryPriceInfoForReferenceInfo(obj, branchNo, queryParams);
             PriceRightsFilter(obj);
             return obj;
         }
@@ -756,6 +803,16 @@ namespace EVMETOR.ESHOP5.Application.Core
         public virtual void UpdateStockInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
         {
             obj.stock_qty = getBranchStockQty(obj.item_no, loginBranchNo);
+        }
+
+        /// <summary>订货未交数量（默认无）</summary>
+        public virtual void UpdateUncollectedForReferenceInfo(ReferenceInfoDTO obj, string branchNo, string itemNo, Dictionary<string, object> queryParams)
+        {
+        }
+
+        /// <summary>历史价格（默认无）</summary>
+        public virtual void UpdateHistoryPriceInfoForReferenceInfo(ReferenceInfoDTO obj, string loginBranchNo, Dictionary<string, object> queryParams)
+        {
         }
 
         /// <summary>没有进价权限时不显示进价</summary>

@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         public decimal? print_num { get; set; }
         public string branch_flag { get; set; }
         public string modify_name { get; set; }
-        public string time_stamp { get; set; }
+        public byte[] time_stamp { get; set; }
     }
 
     /// <summary>
@@ -152,6 +152,13 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string lining_no { get; set; }
         public string lining_name { get; set; }
         public string item_picture { get; set; }
+        /// <summary>件数</summary>
+        public decimal? num1 { get; set; }
+        public int? sort_no { get; set; }
+        /// <summary>本店库存</summary>
+        public decimal? my_stock { get; set; }
+        /// <summary>对方门店库存</summary>
+        public decimal? other_stock { get; set; }
     }
 
     /// <summary>

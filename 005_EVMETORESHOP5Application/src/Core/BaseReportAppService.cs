@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Core
@@ -213,18 +212,6 @@ namespace EVMETOR.ESHOP5.Application.Core
         public virtual bool CheckIsPeekSheeting()
         {
             return !IsCheckPeekSheeting || !Repository.t_im_check_master.Any(m => m.approve_flag == ApproveFlag.NotApproved);
-        }
-
-        /// <summary>横排报表的多行表头（普通报表没有）</summary>
-        public virtual List<t_sys_grid_column_setting[]> GetHorizontalColumns(string operId)
-        {
-            return new List<t_sys_grid_column_setting[]>();
-        }
-
-        /// <summary>横排报表的列（普通报表没有）</summary>
-        public virtual List<t_sys_grid_column_setting[]> GetColumns(string operId)
-        {
-            return new List<t_sys_grid_column_setting[]>();
         }
 
         #region 内部

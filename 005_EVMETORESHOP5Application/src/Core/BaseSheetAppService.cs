@@ -495,6 +495,13 @@ namespace EVMETOR.ESHOP5.Application.Core
             return Page(OrderByExpression(orders, orderBy, asc), page, rows).ToList();
         }
 
+        /// <summary>按区域等条件的单据列表（默认同 GetOrders）</summary>
+        public virtual List<TOrderDTO> GetOrdersByWhere(List<Expression<Func<TMaster, bool>>> wheres, string areaNo, int? page, int? rows,
+            Expression<Func<TOrderDTO, object>> orderBy, bool asc, out int total)
+        {
+            return GetOrders(wheres, page, rows, orderBy, asc, out total);
+        }
+
         /// <summary>打印时的报表标题：菜单名称</summary>
         public virtual string LoadOldSettingReportName(string menuId, string operId)
         {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 namespace EVMETOR.ESHOP5.Application.Core
 {
     /// <summary>
-    /// 单据录入时查询到的商品（商品档案加条码、颜色尺码、库存与价格）
+    /// 按商品编号去重后的商品（商品档案加条码、颜色尺码、库存与价格）
     /// </summary>
-    public class InnerItemInfo
+    public class DistinctInnerItemInfo
     {
         public string item_no { get; set; }
         public string item_subno { get; set; }
@@ -94,21 +94,53 @@ namespace EVMETOR.ESHOP5.Application.Core
         public decimal? total_amt { get; set; }
         public decimal? money { get; set; }
         public string branch_price { get; set; }
+        public string barcode { get; set; }
+        public string price_code { get; set; }
+        public string supply_no1 { get; set; }
+        public string supply_no2 { get; set; }
+        public string supply_no3 { get; set; }
+        /// <summary>是否按面积计价商品</summary>
+        public bool? is_pf { get; set; }
+        public decimal? pf_num { get; set; }
+        public decimal? pf_qty { get; set; }
+        public decimal? pf_discount { get; set; }
+        public decimal? pf_purchase_price { get; set; }
+        public decimal? pf_avg_cost { get; set; }
+        public decimal? uprice { get; set; }
+        public decimal? uprice_rate { get; set; }
+        public decimal? unit_price { get; set; }
+        public decimal? purchase_price { get; set; }
+        public decimal? invalid_purchase_price { get; set; }
+        public decimal? retail_price { get; set; }
+        public decimal? origin_price { get; set; }
+        public decimal? old_price { get; set; }
+        public decimal? maxprice { get; set; }
+        public decimal? fixed_rate { get; set; }
+        public decimal? in_tax_rate { get; set; }
+        public decimal? recent_invalid_rate { get; set; }
+        public decimal? discount { get; set; }
+        public decimal? sale_amt { get; set; }
+        public decimal? sub_amt { get; set; }
+        public decimal? orgi_amt { get; set; }
+        public decimal? cost_amt { get; set; }
+        public decimal? fre_amt { get; set; }
+        public System.DateTime? no_cl_start_date { get; set; }
+        public System.DateTime? no_cl_end_date { get; set; }
     }
 
     /// <summary>
-    /// 按商品编号去重后的商品
+    /// 单据录入时查询到的商品（同一商品可有多行，如各条码）
     /// </summary>
-    public class DistinctInnerItemInfo : InnerItemInfo
+    public class InnerItemInfo : DistinctInnerItemInfo
     {
     }
 
     /// <summary>
     /// 按商品编号比较
     /// </summary>
-    public class InnerItemInfoComparer : IEqualityComparer<InnerItemInfo>
+    public class InnerItemInfoComparer : IEqualityComparer<DistinctInnerItemInfo>
     {
-        public bool Equals(InnerItemInfo x, InnerItemInfo y)
+        public bool Equals(DistinctInnerItemInfo x, DistinctInnerItemInfo y)
         {
             if (ReferenceEquals(x, y))
             {
@@ -117,7 +149,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             return x != null && y != null && x.item_no == y.item_no;
         }
 
-        public int GetHashCode(InnerItemInfo obj)
+        public int GetHashCode(DistinctInnerItemInfo obj)
         {
             return obj == null || obj.item_no == null ? 0 : obj.item_no.GetHashCode();
         }

@@ -43,6 +43,12 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string align { get; set; }
         public string halign { get; set; }
         public string formatter { get; set; }
+
+        /// <summary>复制一份（默认列表被修改时不影响共享的默认值）</summary>
+        public PrintGridColumnDTO DeepClone()
+        {
+            return (PrintGridColumnDTO)MemberwiseClone();
+        }
     }
 
     /// <summary>

@@ -11,8 +11,6 @@ using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.DCM.Implement;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Sysx.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Implement;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

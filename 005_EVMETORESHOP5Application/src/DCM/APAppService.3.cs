@@ -4,8 +4,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.DCM;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.DTO;
-using EVMETOR.ESHOP5.Entity.Enum;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,17 +1,9 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.AntiFake;
-using EVMETOR.ESHOP5.Domain.BasicData;
-using EVMETOR.ESHOP5.Domain.Warehouse;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Service.DCM;
-using EVMETOR.ESHOP5.Service.Encryption;
-using EVMETOR.ESHOP5.Service.PublicComponent.File;
-using EVMETOR.ESHOP5.Application.AntiFake;
 
-using EVMETOR.ESHOP5.Service.Manage;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

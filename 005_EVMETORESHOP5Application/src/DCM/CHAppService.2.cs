@@ -8,9 +8,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.DCM.Implement;
-using EVMETOR.ESHOP5.Entity.POJO;
-using EVMETOR.ESHOP5.Entity.DC;
-using EVMETOR.ESHOP5.Entity.DC.DTO;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

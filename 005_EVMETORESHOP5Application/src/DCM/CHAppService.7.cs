@@ -152,7 +152,7 @@ from base;
                 }
             }
             List<InnerItemInfo> selectedInfoList = null;
-            if (ValidateItems(infoList, itemNo, ref selectedInfoList, ref msg) == 0)
+            if (ValidateItems(infoList, itemNo, out selectedInfoList, ref msg) == 0)
             {
                 return 0;
             }

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.DCM;
-using EVMETOR.ESHOP5.Services;
-using EVMETOR.ESHOP5.LINQ;
 using System.Data;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Linq.Expressions;
@@ -91,7 +88,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
             List<InnerItemInfo> internalList = null;
             // A zero result means validation failed and msg has been set.
-            var validateOK = this.ValidateItems(itemList, itemNo, ref internalList, ref msg);
+            var validateOK = this.ValidateItems(itemList, itemNo, out internalList, ref msg);
             if (validateOK == 0) return 0;
             var resultList = this.DistinctQueryableItems(internalList);
 

@@ -4,12 +4,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Core.Service;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Number.Contract;
-using EVMETOR.ESHOP5.Domain.Number.Implement;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Application.Core;
 

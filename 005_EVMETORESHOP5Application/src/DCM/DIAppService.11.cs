@@ -130,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             decimal totQty = 0, totAmt = 0;
             // The detail rows are rendered inside a single four-column cell. totQty and totAmt are
             // filled by that call, not summed here.
-            renderPosPrintQtyAndAmt80(printDto, master, details, content, isShowPrice, out totQty, out totAmt);
+            renderPosPrintQtyAndAmt80(printDto, master, details, content, isShowPrice, ref totQty, ref totAmt);
             content.Append("</td></tr>");
 
             content.Append("<tr><td  colspan=\"4\" style=\"white-space: nowrap;overflow:hidden\"\">---------------------------------------------------------------------------</td></tr>");

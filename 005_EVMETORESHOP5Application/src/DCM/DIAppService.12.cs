@@ -4,15 +4,10 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.EventBus.Abstract;
-using EVMETOR.ESHOP5.Application.Core.EventBus.Event;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Bus;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Application.Core.Notifications;
-using EVMETOR.ESHOP5.Domain.Core.Interface.DbLink;
 using EVMETOR.ISHOP4.BLL;
 
 namespace EVMETOR.ESHOP5.Application.DCM

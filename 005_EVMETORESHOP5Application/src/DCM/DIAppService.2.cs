@@ -11,8 +11,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
 using EVMETOR.ESHOP5.Domain.DCM.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Data;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

@@ -1,12 +1,10 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Persistence;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.BaseDAL.Query;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
 
 namespace EVMETOR.ESHOP5.Application.DCM

@@ -1,13 +1,9 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Message.ERPResponse.DTO;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.DCM;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
-using EVMETOR.ESHOP5.Domain.DCM.Dto;
-using EVMETOR.ESHOP5.Domain.DCM.Service;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Publicshared.PublicObject.Bases;
 using System;
 using System.Collections.Generic;
 using System.Data;

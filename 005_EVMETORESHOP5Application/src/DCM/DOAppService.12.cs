@@ -4,18 +4,11 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Badge.Contract;
-using EVMETOR.ESHOP5.Domain.Badge.Entities;
-using EVMETOR.ESHOP5.Domain.Badge.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Admin.Entities;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Application.Pur;
-using EVMETOR.ESHOP5.Domain.PayMisc.Implement;
-using EVMETOR.ESHOP5.Domain.Setting.Contract;
-using EVMETOR.ESHOP5.Domain.Setting.Implement;
 using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.DCM

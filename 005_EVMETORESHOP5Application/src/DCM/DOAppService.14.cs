@@ -4,7 +4,6 @@ namespace EVMETOR.ESHOP5.Application.DCM
     using System.Data.Entity;
     using System.Linq;
     using EVMETOR.ESHOP5.Application.Core;
-    using EVMETOR.ESHOP5.Application.DCM.Interface;
     using EVMETOR.ESHOP5.Common;
     using EVMETOR.ESHOP5.Entity;
 

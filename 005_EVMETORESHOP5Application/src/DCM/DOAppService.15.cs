@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.BD.DTO;
 using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.DCM

@@ -4,13 +4,10 @@ using System.Data.Entity;
 
 using Newtonsoft.Json;
 
-using EVMETOR.Common.SDataSet;
 using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.FM;
-using EVMETOR.ESHOP5.Application.Forder;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Application.Wsm;

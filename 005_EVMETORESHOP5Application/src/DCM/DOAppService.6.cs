@@ -1,15 +1,9 @@
-using EVMETOR.Common.Utility;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Dtos;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
-using EVMETOR.ESHOP5.Domain.DCM.Models;
-using EVMETOR.ESHOP5.Domain.PSI.DomainService;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Data.Repositorys;
-using EVMETOR.ESHOP5.Infrastructure.Data.Repositorys.Impl;
 using EVMETOR.ISHOP4.BLL;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.DCM;
-using EVMETOR.ESHOP5.Domain.Common.Enum;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ISHOP4.BLL;
 using System;

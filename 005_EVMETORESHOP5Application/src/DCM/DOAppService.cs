@@ -17,7 +17,6 @@ using EVMETOR.ESHOP5.Domain.SendBack.Contract;
 using EVMETOR.ESHOP5.Domain.SendBack.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Application.Core.Utils;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Data.Entity;
-using EVMETOR.Common.Attribute;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application.Core;

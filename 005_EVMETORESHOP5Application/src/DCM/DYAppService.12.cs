@@ -5,7 +5,6 @@ using System.Data.Entity;
 
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.DCM;
-using EVMETOR.ESHOP5.Domain.Core.DomainServiceParams;
 
 using EVMETOR.ESHOP5.Entity;
 

@@ -14,13 +14,9 @@ using Quartz;
 
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Stock.Implement;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Stock.Contract;
-using EVMETOR.ESHOP5.ServiceContract;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Entity;
-using PendingStockInfo = EVMETOR.ESHOP5.Application.Core.PendingStockInfo;
 
 #endregion
 

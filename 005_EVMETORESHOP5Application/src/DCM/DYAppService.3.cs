@@ -1,4 +1,3 @@
-using EVMETOR.Common.Extensions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Common.Interface;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 namespace EVMETOR.ESHOP5.Application.DCM
 {

@@ -1,8 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DbManager.DbConfigs;
-using EVMETOR.ESHOP5.DbManager.LayerTransaction;
-using EVMETOR.ESHOP5.Domain.Core.IRepository;
 using EVMETOR.ESHOP5.Entity;
 
 
@@ -15,7 +12,6 @@ using Newtonsoft.Json;
 using Quartz;
 using EVMETOR.ESHOP5.Domain;
 using System.Net.Http;
-using EVMETOR.ESHOP5.DbManager.SQLPagination;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

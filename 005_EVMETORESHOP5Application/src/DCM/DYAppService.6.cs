@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using System.Data;
-using EVMETOR.ESHOP5.Entity.Enum;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.Common;

@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Sm;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

@@ -96,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
             List<InnerItemInfo> cmdQueryableItems = null;
             Int32 itemCounts;
-            itemCounts = isCTMOpen ? ValidateItems(queryableItemsInfo, itemNo, stockNo, ref cmdQueryableItems, ref msg) : ValidateItems(queryableItemsInfo, itemNo, ref cmdQueryableItems, ref msg);
+            itemCounts = isCTMOpen ? ValidateItems(queryableItemsInfo, itemNo, stockNo, out cmdQueryableItems, ref msg) : ValidateItems(queryableItemsInfo, itemNo, out cmdQueryableItems, ref msg);
             if (itemCounts == 0)
             {
                 return 0;

@@ -12,7 +12,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Contract.QueryFullInventory;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.NetCenter.CCM;
 using System.Data.SqlClient;
@@ -20,7 +19,6 @@ using System.Data;
 using System.Dynamic;
 using System.Text;
 using System.Text.RegularExpressions;
-using EVMETOR.ESHOP5.Domain.DCM.Implement.Enum;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

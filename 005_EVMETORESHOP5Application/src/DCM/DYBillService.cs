@@ -1,7 +1,5 @@
 using JALVINO.Mall.Service;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.DCM.Validators;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -10,8 +8,6 @@ using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.DCM;
 using EVMETOR.ESHOP5.Domain.DCM.Implement;
-using EVMETOR.ESHOP5.Domain.Wechat.Contract;
-using EVMETOR.ESHOP5.Domain.Wechat.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ISHOP4.MODEL;
@@ -20,8 +16,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Web;
-using EVMETOR.ESHOP5.Domain.Payment.Contract;
-using EVMETOR.ESHOP5.Domain.Payment.Implement;
 
 
 namespace EVMETOR.ESHOP5.Application.DCM

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Business;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Common;

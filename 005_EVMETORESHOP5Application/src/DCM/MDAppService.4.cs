@@ -1,7 +1,5 @@
-using EVMETOR.ESHOP5.Application.Common.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DataPager;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
 using System;

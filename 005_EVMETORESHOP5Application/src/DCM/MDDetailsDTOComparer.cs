@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Domain.DCM.Models;
 using System.Collections.Generic;
 
 namespace EVMETOR.ESHOP5.Application.DCM

@@ -1,8 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.cfg;
-using EVMETOR.ESHOP5.Domain.Core.DTO;
-using EVMETOR.ESHOP5.Domain.Core.Service;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

@@ -2,8 +2,6 @@ using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.DTO;
-using EVMETOR.ESHOP5.Domain.DCM.Models;
 using System;
 
 namespace EVMETOR.ESHOP5.Application.DCM

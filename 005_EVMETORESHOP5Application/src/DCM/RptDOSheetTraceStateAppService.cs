@@ -7,10 +7,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
-using EVMETOR.ESHOP5.Domain.Report.Implement;
-using EVMETOR.ESHOP5.Domain.Basic.Implement;
-using EVMETOR.ESHOP5.Domain.Basic.Contract;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

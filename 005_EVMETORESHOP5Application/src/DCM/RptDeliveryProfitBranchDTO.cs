@@ -1,21 +1,13 @@
 using System.Web;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Specification;
-using EVMETOR.ESHOP5.Specification.Core;
 using JALVINO.Mall.Service;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Customer;
-using EVMETOR.ESHOP5.Domain.Customer.Implement;
-using EVMETOR.ESHOP5.Application.POS;
 using EVMETOR.ESHOP5.Entity;
 using System.Transactions;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Admin;
-using EVMETOR.ESHOP5.Entity.View;
-using EVMETOR.ESHOP5.Domain.Item;
 using EVMETOR.ESHOP5.Domain.DCM;
-using EVMETOR.ESHOP5.Domain.Item.Implement;
 using EVMETOR.ESHOP5.Domain.DCM.Implement;
 using Newtonsoft.Json.Linq;
 

@@ -128,7 +128,7 @@ Having  sum(di_qty + mi_qty ) <> 0 OR sum(mo_qty + do_qty) <> 0";
             string dataGrantInState = null;
             bool usePriceDataAuth = this.UsePriceDataAuthorization();
             //授权启用，有授权数据且不是超级管理员
-            bool hasDataGrant = this.CheckDataGrant(currentOperId, ref rightType, ref dataGrantInState);
+            bool hasDataGrant = this.CheckDataGrant(currentOperId, out rightType, out dataGrantInState);
 
             // 启用授权,且是授权用户（非超级管理员）
 

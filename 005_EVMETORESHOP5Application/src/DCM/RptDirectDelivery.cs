@@ -189,7 +189,7 @@ GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),i.item_clsno ";
             //确定使用[价格类商品数据权限控制 / (管理类商品)商品数据权限控制]
             bool usePriceDataAuthorization = UsePriceDataAuthorization();
             //查看当前操作员是否需要[使用商品数据权限控制：管理类商品or价格类商品]，如果需要得到[控制类型]和[相应数据集]
-            bool hasDataGrant = CheckDataGrant(currentOperId, ref dataRightType, ref dataValues);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out dataRightType, out dataValues);
 
             // Item data rights apply only when price-class authorization is switched on. With it
             // off, no item restriction is added.
@@ -414,7 +414,7 @@ GROUP BY i.item_no,i.item_subno,i.item_name,i.item_clsno,i.item_size,i.unit_no,i
             //确定使用[价格类商品数据权限控制 / (管理类商品)商品数据权限控制]
             bool usePriceDataAuthorization = UsePriceDataAuthorization();
             //查看当前操作员是否需要[使用商品数据权限控制：管理类商品or价格类商品]，如果需要得到[控制类型]和[相应数据集]
-            bool hasDataGrant = CheckDataGrant(currentOperId, ref dataRightType, ref dataValues);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out dataRightType, out dataValues);
 
             if (usePriceDataAuthorization)
             {

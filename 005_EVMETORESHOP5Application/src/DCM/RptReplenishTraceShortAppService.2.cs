@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Services;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

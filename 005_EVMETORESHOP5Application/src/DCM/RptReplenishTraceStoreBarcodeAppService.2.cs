@@ -305,7 +305,7 @@ item_picture=max(c.item_picture),
             bool useGrant = UsePriceDataAuthorization();
             // rightType and rightValue are filled through ref. rightValue goes verbatim into
             // IN(...) and must be a list of quoted codes.
-            bool checkDataGrant = CheckDataGrant(currentOperId, ref rightType, ref rightValue);
+            bool checkDataGrant = CheckDataGrant(currentOperId, out rightType, out rightValue);
             if (useGrant)
             {
                 if (checkDataGrant == true)

@@ -197,7 +197,7 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name ,
             string deptNoData = null;
 
             bool usePriceDataAuth = UsePriceDataAuthorization();
-            bool granting = CheckDataGrant(currentOperId, ref dataRigthType, ref deptNoData);
+            bool granting = CheckDataGrant(currentOperId, out dataRigthType, out deptNoData);
             //控制进价、零售价、批发价的数据权限
             if (usePriceDataAuth)
             {

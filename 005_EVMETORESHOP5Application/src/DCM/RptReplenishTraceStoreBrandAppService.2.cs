@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Entity.Core;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -209,7 +208,7 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_brand, item_bran
 
             // CheckDataGrant runs even when product rights are off. Its return value and ref
             // outputs are only read inside the block below.
-            var dc = CheckDataGrant(currentOperId, ref dataRightType, ref rightDatas);
+            var dc = CheckDataGrant(currentOperId, out dataRightType, out rightDatas);
             if (usePriceDataAudit)
             {
                 if (dc)   //门店工号登录，设置了权限才可以查询出相应的数据
@@ -506,7 +505,7 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_clsno, item_clsn
             var rightDatas = string.Empty;  //权限数据
             bool usePriceDataAudit = UsePriceDataAuthorization();   //是否启用商品管理权限
 
-            var dc = CheckDataGrant(currentOperId, ref dataRightType, ref rightDatas);
+            var dc = CheckDataGrant(currentOperId, out dataRightType, out rightDatas);
             if (usePriceDataAudit)
             {
                 if (dc)   //门店工号登录，设置了权限才可以查询出相应的数据

@@ -254,7 +254,7 @@ group by item_no,item_name,item_subno,item_clsno,item_size,item_brand, price,sal
             DataRightType dataRightType = default(DataRightType);
             string brandOrClsNo = null;
             bool useData = this.UsePriceDataAuthorization();
-            bool need = this.CheckDataGrant(currentOperId, ref dataRightType, ref brandOrClsNo);
+            bool need = this.CheckDataGrant(currentOperId, out dataRightType, out brandOrClsNo);
             if (useData)
             {
                 if (need)

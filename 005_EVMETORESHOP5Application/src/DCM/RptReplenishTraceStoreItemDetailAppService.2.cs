@@ -239,7 +239,7 @@ FROM    ( (SELECT   a.item_no , --款号
             string deptNoData = null;
 
             bool usePriceDataAuth = UsePriceDataAuthorization();
-            bool granting = CheckDataGrant(currentOperId, ref dataRigthType, ref deptNoData);
+            bool granting = CheckDataGrant(currentOperId, out dataRigthType, out deptNoData);
             //控制进价、零售价、批发价的数据权限
             if (usePriceDataAuth)
             {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Contract.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.DCM

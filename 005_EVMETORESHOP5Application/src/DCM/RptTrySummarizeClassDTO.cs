@@ -1,5 +1,4 @@
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Infrastructure;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;

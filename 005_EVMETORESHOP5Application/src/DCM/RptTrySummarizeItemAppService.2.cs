@@ -157,7 +157,7 @@ GROUP BY i.item_no,i.item_subno,i.item_name,i.item_clsno,i.item_size,i.unit_no,i
             bool isUsePriceDataAuthorization = UsePriceDataAuthorization();
             // CheckDataGrant is always called, but its result only matters when price data
             // authorization is on.
-            bool isgrant = CheckDataGrant(currentOperId, ref dataRightType, ref dataRightTypeValues);
+            bool isgrant = CheckDataGrant(currentOperId, out dataRightType, out dataRightTypeValues);
             if (isUsePriceDataAuthorization)
             {
                 if (isgrant)

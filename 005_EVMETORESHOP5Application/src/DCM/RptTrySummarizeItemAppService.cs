@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Infrastructure;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;

@@ -158,7 +158,7 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
             string dataRightTypeValues = null;
             bool isUsePriceDataAuthorization = UsePriceDataAuthorization();
             // The grant result is ignored unless price data authorization is switched on.
-            bool isgrant = CheckDataGrant(currentOperId, ref dataRightType, ref dataRightTypeValues);
+            bool isgrant = CheckDataGrant(currentOperId, out dataRightType, out dataRightTypeValues);
             if (isUsePriceDataAuthorization)
             {
                 if (isgrant)

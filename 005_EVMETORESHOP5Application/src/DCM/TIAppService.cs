@@ -8,8 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Core.ValueObject;
-using EVMETOR.ESHOP5.Application.Core.ValueObject;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
 

@@ -8,17 +8,10 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.DCM.Implement;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
-using EVMETOR.ESHOP5.Domain.Qry.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Domain.Qry.Implement;
-using EVMETOR.ESHOP5.Entity.DTO;
-using EVMETOR.ESHOP5.Entity.Qry;
-using EVMETOR.ESHOP5.Domain.Common.Implement.JXC;
 using System.Data;
-using EVMETOR.ESHOP5.Domain.DAM.Contract;
-using EVMETOR.ESHOP5.Domain.DAM.Implement;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

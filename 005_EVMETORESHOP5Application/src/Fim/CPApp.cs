@@ -453,6 +453,11 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public decimal ck_sheet_amt { get; set; }
         public string coin_no { get; set; }
         public DateTime? review_date { get; set; }
+        /// <summary>
+        /// 1 为门店小计行
+        /// </summary>
+        public int level_id { get; set; }
+        public string group_no { get; set; }
     }
 
     public class CPMasterDTO : BaseSheetMasterDTO

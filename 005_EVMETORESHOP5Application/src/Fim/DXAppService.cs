@@ -2,7 +2,6 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Exception;
 using EVMETOR.ESHOP5.Domain.Fim.Contract;
 using EVMETOR.ESHOP5.Domain.Fim.Implement;
 using EVMETOR.ESHOP5.Entity;
@@ -12,10 +11,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Fim;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.SalesAndReceipts.Implement;
-using EVMETOR.ESHOP5.Domain.SalesAndReceipts.ReportDTO;
-using EVMETOR.ESHOP5.Domain.SalesAndReceipts.Contract;
-using EVMETOR.ESHOP5.Domain.String;
 using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.Fim

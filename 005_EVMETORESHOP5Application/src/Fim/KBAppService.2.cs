@@ -462,7 +462,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             }
 
 
-            int validateFlag = this.ValidateItems(items, itemNo, out dis_items, out msg);
+            int validateFlag = this.ValidateItems(items, itemNo, out dis_items, ref msg);
             if (validateFlag == 0)
             {
                 return 0;
@@ -586,7 +586,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             }
 
             List<InnerItemInfo> dis_items;
-            int validateFlag = this.ValidateItems(items, itemNo, out dis_items, out msg);
+            int validateFlag = this.ValidateItems(items, itemNo, out dis_items, ref msg);
             if (validateFlag == 0)
             {
                 return 0;

@@ -7,8 +7,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Fim.Contract;
 using EVMETOR.ESHOP5.Domain.Fim.Implement;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.Common.DataAccess;
-using EVMETOR.Common.Utility;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Common.Implement;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.ViewModel;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Bas;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;

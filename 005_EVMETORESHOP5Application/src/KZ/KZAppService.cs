@@ -3,7 +3,6 @@ using System;
 using System.Text;
 
 using System.IO;
-using EVMETOR.ESHOP5.Application.Core.Hubs;
 
 namespace EVMETOR.ESHOP5.Application.KZ
 {

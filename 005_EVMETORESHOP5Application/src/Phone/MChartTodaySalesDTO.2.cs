@@ -1,10 +1,7 @@
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Base.Contract;
-using EVMETOR.ESHOP5.Domain.Report.Contract;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Service;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {

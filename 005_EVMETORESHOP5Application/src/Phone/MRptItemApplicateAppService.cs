@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Data.SqlClient;
 
-using EVMETOR.ESHOP5.Domain.Core.Repository;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 

@@ -1,11 +1,8 @@
-using EVMETOR.ESHOP5.Domain.Core.Repository;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Domain.System.Contract;
-using EVMETOR.ESHOP5.Domain.System.Implement;
 
 
 namespace EVMETOR.ESHOP5.Application.Phone

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Extensions;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
 using System.Data;

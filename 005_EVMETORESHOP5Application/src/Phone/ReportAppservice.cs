@@ -179,7 +179,7 @@ FROM    (
             DataRightType dataRightType = default(DataRightType);
             string authorizedVals = null;
             bool pluginFlag = UsePriceDataAuthorization();
-            bool grantFlag = CheckDataGrant(currentOperId, ref dataRightType, ref authorizedVals);
+            bool grantFlag = CheckDataGrant(currentOperId, out dataRightType, out authorizedVals);
             if (pluginFlag)
             {
                 if (grantFlag)
@@ -407,7 +407,7 @@ from (
             DataRightType dataRightType = default(DataRightType);
             string authorizedVals = null;
             bool pluginFlag = UsePriceDataAuthorization();
-            bool grantFlag = CheckDataGrant(currentOperId, ref dataRightType, ref authorizedVals);
+            bool grantFlag = CheckDataGrant(currentOperId, out dataRightType, out authorizedVals);
             if (pluginFlag)
             {
                 if (grantFlag)

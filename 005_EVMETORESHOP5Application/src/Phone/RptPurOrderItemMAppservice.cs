@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Implements;
 
 namespace EVMETOR.ESHOP5.Application.Phone {
     ///<summary>

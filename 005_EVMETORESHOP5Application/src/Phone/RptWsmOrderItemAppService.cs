@@ -8,7 +8,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
     using System.Data.SqlClient;
     using Newtonsoft.Json.Linq;
     using EVMETOR.ESHOP5.Application.Core;
-    using EVMETOR.ESHOP5.Domain.Core.Service;
     #endregion using
 
     /// <summary>

@@ -4,7 +4,6 @@ namespace EVMETOR.ESHOP5.Application.Phone
 
 
     using EVMETOR.ESHOP5.Application.Core;
-    using EVMETOR.ESHOP5.Domain.Core.Service;
     #endregion using
 
     /// <summary>

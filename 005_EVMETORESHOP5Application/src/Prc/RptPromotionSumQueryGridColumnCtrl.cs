@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Implement;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

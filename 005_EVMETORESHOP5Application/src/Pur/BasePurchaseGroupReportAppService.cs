@@ -1,13 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Enums;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.BaseData.dept;
-using EVMETOR.ESHOP5.Domain.Shop.Implement;
-using EVMETOR.ESHOP5.Domain.Shop.Contract;
-using EVMETOR.ESHOP5.Entity.extension;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -1,10 +1,7 @@
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Util;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.Common.Serialize;
-using EVMETOR.ESHOP5.Domain.Core.Entity;
 using EVMETOR.ESHOP5.Application.Pur;
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Core.BPMnager;
 using EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Pur
@@ -92,7 +91,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
 
             List<InnerItemInfo> distinctItems = null;
-            var validRes = this.ValidateItems(itemObjs, itemNo, ref distinctItems, ref msg);
+            var validRes = this.ValidateItems(itemObjs, itemNo, out distinctItems, ref msg);
             //验证商品信息
             if (validRes == (Int32)Constant.OpResult.Fail) return (Int32)Constant.OpResult.Fail;
             //取一个对象

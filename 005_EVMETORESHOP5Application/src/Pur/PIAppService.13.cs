@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Core.Repositories;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure.Cache;

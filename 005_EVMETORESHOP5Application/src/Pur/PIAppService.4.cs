@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             //校验商品
             List<InnerItemInfo> validItems = null;
             // A zero count returns 0 with whatever message ValidateItems left in msg.
-            int validCount = ValidateItems(resultInner, itemNo, ref validItems, ref msg);
+            int validCount = ValidateItems(resultInner, itemNo, out validItems, ref msg);
             if (validCount == 0)
             {
                 return 0;

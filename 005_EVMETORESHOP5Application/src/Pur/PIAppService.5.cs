@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Transactions;
-using EVMETOR.ESHOP5.Domain.Core.BusinessException;
 using Quartz;
 using System.Data;
 using System.Data.SqlClient;
@@ -13,16 +12,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Common.Extensions;
-using EVMETOR.ESHOP5.Domain.Pur.Impl;
-using EVMETOR.ESHOP5.Entity.Pur;
-using EVMETOR.ESHOP5.BusinessSetting.Domain.Contracts;
-using EVMETOR.ESHOP5.Domain.Contract;
-using EVMETOR.ESHOP5.Entity.WmsEnums;
-using EVMETOR.ESHOP5.Entity.SetEnums;
-using EVMETOR.ESHOP5.Entity.Enum;
-using EVMETOR.ESHOP5.Entity.ReportEnum;
-using EVMETOR.ESHOP5.Entity.PurEnum;
-using EVMETOR.ESHOP5.Entity.BaseEnum;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

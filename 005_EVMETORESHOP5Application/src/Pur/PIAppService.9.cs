@@ -4,9 +4,6 @@ using System.Linq;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.BLLService;
-using EVMETOR.ESHOP5.Models;
-using EVMETOR.ESHOP5.Domain.Pat;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

@@ -533,7 +533,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// <param name="type">数据权限方式</param>
         /// <param name="grantData">数据权限内容,多个以逗号分隔开来</param>
         /// <returns>是否有数据权限</returns>
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
+        protected override bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
         {
             type = DataRightType.None;
             grantData = string.Empty;

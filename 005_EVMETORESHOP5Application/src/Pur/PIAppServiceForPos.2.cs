@@ -4,10 +4,8 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Inventory;
 using EVMETOR.ESHOP5.Domain.Pur;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Pur.Service;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Entity;
 using System;
@@ -15,9 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Entity.DTO;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Domain.Common.Service;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

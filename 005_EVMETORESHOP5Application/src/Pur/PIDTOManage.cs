@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.SaleManager;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Application.Core;
@@ -15,6 +14,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// </summary>
     public class PIDetailDTO : BaseFSBusinessDetailDTO
     {
+        /// <summary>
+        /// 库存数量
+        /// </summary>
+        [JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDecimalConverter))]
+        public decimal? stock_qty { get; set; }
         /// <summary>
         /// Decimal and date fields carry custom Newtonsoft converters, which set their JSON form.
         /// Plain fields such as valid_days and difference_price use the default serialization.
@@ -117,6 +121,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
     /// </summary>
     public class PODetailDTO : BaseFSBusinessDetailDTO
     {
+        /// <summary>
+        /// 平均成本价
+        /// </summary>
+        [JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDecimalConverter))]
+        public decimal? prior_cost_price { get; set; }
         [JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDecimalConverter))]
         public decimal? sale_price { get; set; }
         [JsonConverter(typeof(EVMETOR.ESHOP5.Common.EvmetorDecimalConverter))]

@@ -1,21 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Biz.Core;
-using EVMETOR.ESHOP5.Application.Core.Common.Implement;
-using EVMETOR.ESHOP5.Application.Core.Common.Interface;
-using EVMETOR.ESHOP5.Application.Core.Contract;
-using EVMETOR.ESHOP5.Application.Core.Implement;
-using EVMETOR.ESHOP5.Application.Pur.Implement;
-using EVMETOR.ESHOP5.Application.Pur.Interface;
-using EVMETOR.ESHOP5.Application.Pur.Utility;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Contract.Input;
-using EVMETOR.ESHOP5.Domain.Common.Contract.Output;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Interface;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.Enum;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.DAL;
@@ -27,22 +14,9 @@ using System.Data;
 using System.Data.Entity;
 using System.Linq;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.Core.DataExchange;
-using EVMETOR.ESHOP5.Application.Core.Extension;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Application.Bms.Implement;
-using EVMETOR.ESHOP5.Application.Bsc.Implement;
-using EVMETOR.ESHOP5.Application.Bms.Utility;
-using EVMETOR.ESHOP5.Application.Bsc.SerialNo;
-using EVMETOR.ESHOP5.Application.Pmy.Interface;
-using EVMETOR.ESHOP5.Application.Pmy.Implement;
-using EVMETOR.ESHOP5.Application.Pmy;
-using EVMETOR.ESHOP5.Application.SysUtility;
 
-using EVMETOR.ESHOP5.Application.Evmetor.Implement;
 
-using EVMETOR.ESHOP5.Domain.Common.Dapper;
-using EVMETOR.Common.Contract;
 using System.Dynamic;
 
 namespace EVMETOR.ESHOP5.Application.Pur

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data;
 using System.Web;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Domain;
@@ -54,6 +55,49 @@ namespace EVMETOR.ESHOP5.Application.Pur
             string customerNo = ((dynamic)queryParams["SupcustNo"]).ToObject<string>();
             // Prices come from "PI" sheets rather than "PO", so past purchases are the reference.
             obj.HistoryPrice = GetHistoryPrice(itemNo, "PI", customerNo, branchNo);
+        }
+
+        /// <summary>
+        /// 重新构建导出数据：第二列加上品名，数量取整，单价保留两位小数
+        /// </summary>
+        public DataTable RebuildTable(DataTable table)
+        {
+            if (!table.Columns.Contains("item_name") && table.Columns.Contains("item_no"))
+            {
+                table.Columns.Add(new DataColumn { Caption = "品名", ColumnName = "item_name", DefaultValue = "" });
+                table.Columns["item_name"].SetOrdinal(1);
+                List<string> itemNos = table.Rows.Cast<DataRow>().Select(r => r["item_no"].ToString().Trim()).Distinct().ToList();
+                Dictionary<string, string> names = Repository.t_bd_item_info.Where(m => itemNos.Contains(m.item_no))
+                    .Select(m => new { m.item_no, m.item_name }).ToList()
+                    .GroupBy(m => m.item_no.Trim()).ToDictionary(g => g.Key, g => (g.First().item_name ?? "").Trim());
+                foreach (DataRow row in table.Rows)
+                {
+                    string name;
+                    if (names.TryGetValue(row["item_no"].ToString().Trim(), out name))
+                    {
+                        row["item_name"] = name;
+                    }
+                }
+            }
+            foreach (DataRow row in table.Rows)
+            {
+                if (table.Columns.Contains("real_qty")) row["real_qty"] = Math.Round(decimal.Parse(row["real_qty"].ToString()), 0);
+                if (table.Columns.Contains("price")) row["price"] = Math.Round(decimal.Parse(row["price"].ToString()), 2);
+            }
+            return table;
+        }
+
+        /// <summary>
+        /// 历史进价：该供应商在此机构已审核的 transNo 单据里此商品的单价，按制单日期从近到远
+        /// </summary>
+        private object GetHistoryPrice(string itemNo, string transNo, string supcustNo, string branchNo)
+        {
+            return (from d in Repository.t_pm_sheet_detail
+                    join m in Repository.t_pm_sheet_master on d.sheet_no equals m.sheet_no
+                    where d.item_no == itemNo && m.trans_no == transNo && m.supcust_no == supcustNo
+                        && m.branch_no == branchNo && m.approve_flag == "1"
+                    orderby m.oper_date descending
+                    select new { m.sheet_no, m.oper_date, price = d.valid_price }).ToList();
         }
         public override string GenerateItemDetailsExportFileName(string sheetNo)
         {

@@ -171,7 +171,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             //商品验证
             List<InnerItemInfo> queryableItems = null;
-            var valRes = ValidateItems(itemDTOLst, itemNo, ref queryableItems, ref msg);
+            var valRes = ValidateItems(itemDTOLst, itemNo, out queryableItems, ref msg);
             if (valRes == 0) return 0;
             var queryildq = DistinctQueryableItems(queryableItems, gridPattern);
 

@@ -1,13 +1,9 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Mrl.Menu;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Repositories.Mrl;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Infrastructure.Repositories.Mrl;
-using EVMETOR.ESHOP5.Infrastructure.Repositories.Pubinfo;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Collections.Generic;

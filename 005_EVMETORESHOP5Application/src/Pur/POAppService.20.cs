@@ -2,8 +2,6 @@ using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Contract;
-using EVMETOR.ESHOP5.Domain.TransService;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.PublicComponent;

@@ -10,8 +10,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Core.Spec;
-using EVMETOR.ESHOP5.Domain.Core.Inf;
 using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
@@ -90,7 +88,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
 
             List<InnerItemInfo> filterInfoList = null;
-            var conProv = ValidateItems(infoList, itemNoConv, ref filterInfoList, ref msg);
+            var conProv = ValidateItems(infoList, itemNoConv, out filterInfoList, ref msg);
             if (conProv == 0)
             {
                 detailDTO = null;

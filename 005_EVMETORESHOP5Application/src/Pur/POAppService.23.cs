@@ -3,29 +3,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.SheetConcrete;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.BasicData.BareItem.Model;
-using EVMETOR.ESHOP5.Domain.Control;
-using EVMETOR.ESHOP5.Domain.Control.Model;
-using EVMETOR.ESHOP5.Domain.BasicData.BareItem.Contract;
 using EVMETOR.ESHOP5.DTO;
 using EVMETOR.ESHOP5.Application.Enums;
-using EVMETOR.ESHOP5.Domain.BasicData.Costs.Model;
-using EVMETOR.ESHOP5.Domain.BasicData.Costs.Contract;
-using EVMETOR.ESHOP5.Domain.BillAfter.ElementModel;
 using EVMETOR.ESHOP5.Application.Scm;
 using EVMETOR.ESHOP5.Entity.Mapping;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Domain.Sale;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.Sale.Contract;
-using EVMETOR.ESHOP5.Domain.Sale.Model;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

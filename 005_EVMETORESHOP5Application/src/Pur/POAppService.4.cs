@@ -3,15 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.IAppService;
-using EVMETOR.ESHOP5.Helper;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.IRepository;
-using EVMETOR.ESHOP5.Domain.SqlRepository;
-using EVMETOR.ESHOP5.Domain.IService;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Base;
 using EVMETOR.ISHOP4.BLL;
 
 namespace EVMETOR.ESHOP5.Application.Pur

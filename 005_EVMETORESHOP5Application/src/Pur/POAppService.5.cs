@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// right wins at once and leaves type ALL with empty grantData; otherwise type and
         /// grantData describe a brand or category restriction.
         /// </summary>
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
+        protected override bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
         {
             type = DataRightType.ALL;
             grantData = string.Empty;

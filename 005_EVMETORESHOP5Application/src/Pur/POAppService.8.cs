@@ -142,6 +142,33 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
+        /// 订单列表：带出机构、供应商、制单人和审核人的名称
+        /// </summary>
+        private IQueryable<POOrderDTO> GetOrdersDTO(IQueryable<t_pm_sheet_master> masters)
+        {
+            return from m in masters
+                   from b in Repository.t_bd_branch_info.Where(e => e.branch_no == m.branch_no).DefaultIfEmpty()
+                   from s in Repository.t_bd_supcust_info.Where(e => e.supcust_no == m.supcust_no).DefaultIfEmpty()
+                   from o in Repository.t_sys_operator.Where(e => e.oper_id == m.oper_id).DefaultIfEmpty()
+                   from c in Repository.t_sys_operator.Where(e => e.oper_id == m.confirm_man).DefaultIfEmpty()
+                   select new POOrderDTO
+                   {
+                       sheet_no = m.sheet_no,
+                       approved = m.approve_flag == ApproveFlag.Approved,
+                       branch_name = b.branch_name,
+                       sup_no = m.supcust_no,
+                       sup_name = s.sup_name,
+                       sheet_amt = m.sheet_amt,
+                       oper_name = o.oper_name,
+                       oper_date = m.oper_date,
+                       confirm_manName = c.oper_name,
+                       order_status = m.order_status,
+                       memo = m.memo,
+                       audit_status = m.audit_status
+                   };
+        }
+
+        /// <summary>
         /// 新建单据前操作.
         /// </summary>
         /// <param name="master">t_pm_sheet_master.</param>

@@ -4,8 +4,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Linq.Expressions;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Interface.Pur;
-using EVMETOR.ESHOP5.Application.Interface.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data;
 using System.Data.SqlClient;

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Common;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Collections.Generic;

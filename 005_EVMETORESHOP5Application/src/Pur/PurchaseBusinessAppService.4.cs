@@ -164,7 +164,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 }
 
                 // A result of 0 means no usable item, and outputItems holds the candidates.
-                int exactCode = ValidateItems(queryableItems, itemNo, ref outputItems, ref msg);
+                int exactCode = ValidateItems(queryableItems, itemNo, out outputItems, ref msg);
 
                 if (exactCode != 0)
                 {
@@ -276,7 +276,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 }
 
 
-                int code = ValidateItems(queryableItemsFuzzy, itemNo, ref outputItems, ref msg);
+                int code = ValidateItems(queryableItemsFuzzy, itemNo, out outputItems, ref msg);
 
                 // Unlike the exact pass, finding nothing here ends the lookup.
                 if (code == 0) return QueryReturnCode.NoData;

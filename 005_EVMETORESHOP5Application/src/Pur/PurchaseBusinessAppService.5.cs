@@ -6,7 +6,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Entity.QueryViewObject;
 using EVMETOR.ESHOP5.Domain;
 
 namespace EVMETOR.ESHOP5.Application.Pur

@@ -1,14 +1,9 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.RetRep;
-using EVMETOR.ESHOP5.DbContext;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.QDF;
-using EVMETOR.ESHOP5.IApplication;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Entity.WBSB;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

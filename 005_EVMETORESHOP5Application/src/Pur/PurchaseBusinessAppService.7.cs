@@ -8,8 +8,6 @@ using EVMETOR.ESHOP5.Common;
 using System.Data.SqlClient;
 using System.Data;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Application.DailyStock.DTO;
-using EVMETOR.ESHOP5.Application.Pur.DTO;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
@@ -51,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // parsed as labels. An empty setting turns label parsing off.
             if (!string.IsNullOrEmpty(sSpecialitemNo) && itemNo.StartsWith(sSpecialitemNo))
             {
-                FreshItemParse(sSpecialitemNo, itemNo.Trim(), out sitemCode, out bscale, out bspecialitem, out decnum, out decprice);
+                FreshItemParse(sSpecialitemNo, itemNo.Trim(), ref sitemCode, ref bscale, ref bspecialitem, ref decnum, ref decprice);
 
                 if (bscale == true)
                 {

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using System.Transactions;
-using EVMETOR.ESHOP5.Application.Core.Dto;
 using System.IO;
 using System.Data;
 using System.Data.Entity;

@@ -46,7 +46,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// Reports whether the operator has data rights, and which kind limits the visible
         /// branches. Defaults are set first so both out values are filled on every path.
         /// </summary>
-        protected bool CheckDataGrant(string operId, out DOM.Admin.Contract.DataRightType type,out string grantData)
+        protected virtual bool CheckDataGrant(string operId, out DOM.Admin.Contract.DataRightType type,out string grantData)
         {
             type = DOM.Admin.Contract.DataRightType.Branch;
             grantData = string.Empty;

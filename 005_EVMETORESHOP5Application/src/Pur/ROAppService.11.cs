@@ -1,7 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Pur.Contract;
-using EVMETOR.ESHOP5.Application.Pur.MappingProfile;
-using EVMETOR.ESHOP5.Application.Shop.Contract;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;

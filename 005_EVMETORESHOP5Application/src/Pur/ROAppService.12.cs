@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
             // 校验商品基础资料是否完善
             InnerItemInfo innerItem = null;
-            if (ValidateItems(items, itemNo, ref innerItem, ref msg) == 0)
+            if (ValidateItems(items, itemNo, out innerItem, ref msg) == 0)
             {
                 return 0;
             }

@@ -1,21 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Domain.Core.Uow;
-using EVMETOR.ESHOP5.Domain.Core.Page;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Pur;
-using EVMETOR.ESHOP5.Domain.Base;
-using EVMETOR.ESHOP5.Domain.Inv;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Enum;
-using EVMETOR.ESHOP5.Domain.Sys;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Pay;
-using EVMETOR.ESHOP5.Application.Pay;
-using EVMETOR.ESHOP5.Application.Pay.DTO;
-using EVMETOR.ESHOP5.Domain.Pay.Pay;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Pur

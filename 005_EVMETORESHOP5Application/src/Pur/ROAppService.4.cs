@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 }
             }
 
-            var count = base.ValidateItems(qItems, itemNo, ref validItems, ref msg);
+            var count = base.ValidateItems(qItems, itemNo, out validItems, ref msg);
             if (count == 0)
             {
                 return 0;

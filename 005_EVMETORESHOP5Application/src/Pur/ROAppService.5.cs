@@ -9,13 +9,9 @@ using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
 using System.Data;
 using System.Transactions;
-using EVMETOR.ESHOP5.Application.Core.SIGN;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Exceptions;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Domain.Common.Enums;
-using EVMETOR.ESHOP5.Domain.Core.Extensions;
 
 
 namespace EVMETOR.ESHOP5.Application.Pur
@@ -198,6 +194,66 @@ namespace EVMETOR.ESHOP5.Application.Pur
             var queryResult = Repository.Query<t_im_sheet_master, dynamic>(andConditions, orderByExpression, isAsc, pageIndex, pageSize, out total);
             var result = Convert2DISheetNoDTO(queryResult, sort, isAsc);
             return result;
+        }
+
+        /// <summary>
+        /// 可引用的配送单转为单号列表的项（调出、调入仓库与供应商带出名称），按 sort 列排序
+        /// </summary>
+        private List<object> Convert2DISheetNoDTO(IQueryable<t_im_sheet_master> masters, string sort, bool isAsc)
+        {
+            var list = (from m in masters
+                        from b in Repository.t_bd_branch_info.Where(e => e.branch_no == m.branch_no).DefaultIfEmpty()
+                        from d in Repository.t_bd_branch_info.Where(e => e.branch_no == m.d_branch_no).DefaultIfEmpty()
+                        from s in Repository.t_bd_supcust_info.Where(e => e.supcust_no == m.supcust_no).DefaultIfEmpty()
+                        select new
+                        {
+                            sheet_no = m.sheet_no,
+                            oper_date = m.oper_date,
+                            branch_no = m.branch_no,
+                            branch_name = b.branch_name,
+                            d_branch_no = m.d_branch_no,
+                            d_branch_name = d.branch_name,
+                            supply_no = m.supcust_no,
+                            supply_name = s.sup_name,
+                            sheet_amt = m.sheet_amt,
+                            memo = m.memo
+                        }).ToList();
+            var prop = list.Count == 0 || string.IsNullOrEmpty(sort) ? null : list[0].GetType().GetProperty(sort);
+            if (prop != null)
+            {
+                list = (isAsc ? list.OrderBy(e => prop.GetValue(e, null)) : list.OrderByDescending(e => prop.GetValue(e, null))).ToList();
+            }
+            return list.ToList<object>();
+        }
+
+        /// <summary>
+        /// 配送单明细转为验收单明细，商品名称、规格、单位取自商品档案
+        /// </summary>
+        private List<RODetailDTO> ConvertVoucher2DIDetailDTO(IQueryable<t_im_sheet_detail> details)
+        {
+            return (from d in details
+                    from i in Repository.t_bd_item_info.Where(e => e.item_no == d.item_no).DefaultIfEmpty()
+                    orderby d.row_id
+                    select new RODetailDTO
+                    {
+                        item_no = d.item_no,
+                        item_barcode = d.item_barcode,
+                        item_name = i.item_name,
+                        item_subno = i.item_subno,
+                        item_size = i.item_size,
+                        item_rem = i.item_rem,
+                        unit_no = i.unit_no,
+                        spec = i.purchase_spec,
+                        row_id = d.row_id,
+                        real_qty = d.real_qty,
+                        large_qty = d.large_qty,
+                        price = d.price,
+                        sub_amt = d.sub_amt,
+                        tax = d.tax,
+                        produce_date = d.produce_date,
+                        valid_date = d.valid_date,
+                        memo = d.memo
+                    }).ToList();
         }
 
     }

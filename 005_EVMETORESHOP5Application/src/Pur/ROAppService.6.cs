@@ -1,24 +1,7 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Core.Common.Process;
-using EVMETOR.ESHOP5.Domain.Common.Service;
-using EVMETOR.ESHOP5.Domain.Com;
-using EVMETOR.ESHOP5.Domain.Com.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.Op;
-using EVMETOR.ESHOP5.Domain.Op.Contract;
-using EVMETOR.ESHOP5.Domain.Op.ISmartService;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Sale;
-using EVMETOR.ESHOP5.Domain.Sale.Contract;
-using EVMETOR.ESHOP5.Domain.Stock;
-using EVMETOR.ESHOP5.Domain.Stock.Common;
-using EVMETOR.ESHOP5.Domain.Stock.Contract;
-using EVMETOR.ESHOP5.Domain.Tct.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Messages.Mail;
-using EVMETOR.ESHOP5.Messages.Sms;
-using EVMETOR.ESHOP5.PublicSqlString;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
 using System;
@@ -31,15 +14,9 @@ using System.Net.Mail;
 using System.Web;
 
 
-using EVMETOR.ESHOP5.Domain.Com.Common;
-using EVMETOR.ESHOP5.Domain.Tct.Common;
-using EVMETOR.ESHOP5.Application.Core.Email;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Common;
-using EVMETOR.ESHOP5.Domain.Core.Dto;
 using Newtonsoft.Json.Linq;
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Domain.Common.Pager;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Pur

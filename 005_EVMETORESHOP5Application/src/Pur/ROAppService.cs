@@ -498,7 +498,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// the loop decides type, and grantData holds its codes quoted and comma-joined, for
         /// example 'A','B', ready to use in an IN list.
         /// </summary>
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
+        protected override bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
         {
             type = DataRightType.ALL;
             grantData = string.Empty;

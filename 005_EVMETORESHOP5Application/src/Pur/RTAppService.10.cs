@@ -61,7 +61,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
 
             List<InnerItemInfo> firstItems = null;
-            var validateResult = ValidateItems(items, itemNo, ref firstItems, ref msg);
+            var validateResult = ValidateItems(items, itemNo, out firstItems, ref msg);
             if (validateResult == 0)
                 return 0;
             var firstItem = GetFirstItem(itemNo, firstItems);

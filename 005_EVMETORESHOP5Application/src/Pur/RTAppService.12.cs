@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using System.Linq;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Data.SqlClient;

@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Pur;
 using System.Dynamic;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {
@@ -80,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
 
             List<InnerItemInfo> validItems = null;
-            var validateItemsResult = ValidateItems(items, itemNo, ref validItems, ref msg);
+            var validateItemsResult = ValidateItems(items, itemNo, out validItems, ref msg);
             if (validateItemsResult == 0) return 0;
 
             var distItems = DistinctQueryableItems(validItems, gridPattern);

@@ -2,20 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Dynamic;
 
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.BadCreditsHandle;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Data.Entity;
 using Evmetor.Payments;
 using System.Data.SqlClient;
 using System.Data;
-using EVMETOR.ESHOP5.Application.PublicComponent.Print;
-using EVMETOR.ESHOP5.Application.Business;
 
 
 namespace EVMETOR.ESHOP5.Application.Pur

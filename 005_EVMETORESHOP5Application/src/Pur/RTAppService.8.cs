@@ -7,12 +7,10 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Application.Engines;
 using EVMETOR.ESHOP5;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Data;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Domain.Core.Engines;
 
 namespace EVMETOR.ESHOP5.Application.Pur
 {

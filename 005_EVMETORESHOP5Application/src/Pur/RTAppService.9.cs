@@ -1,16 +1,12 @@
 using Newtonsoft.Json;
 using Quartz;
 using EVMETOR.Common;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Entity;
-using EVMETOR.ESHOP5.Domain.Provider;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.PublicComponent;

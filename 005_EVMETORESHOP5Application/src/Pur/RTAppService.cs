@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.SalePos;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
@@ -8,8 +7,6 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.SalePos.Contract;
-using EVMETOR.ESHOP5.Domain.SalePos.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
 using System;
@@ -347,7 +344,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// returns true with type NO and an empty grantData. Otherwise the last BRAND or LIST entry
         /// with values wins. grantData is a quoted comma list, e.g. A1, B2 becomes 'A1','B2'.
         /// </summary>
-        protected bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
+        protected override bool CheckDataGrant(string operId, out DataRightType type, out string grantData)
         {
             type = DataRightType.NO;
             grantData = string.Empty;

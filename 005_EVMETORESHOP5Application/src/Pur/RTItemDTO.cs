@@ -15,6 +15,13 @@ namespace EVMETOR.ESHOP5.Application.Pur
         public decimal? sale_price { get; set; }
 
         /// <summary>
+        /// 页面显示价格
+        /// </summary>
+        public decimal? page_show_price { get; set; }
+
+        public decimal? tax_rate { get; set; }
+
+        /// <summary>
         /// place_no, place_name, package_ratio, item_clsname and item_brandname match fields of the
         /// same name on RTDetailDTO.
         /// </summary>

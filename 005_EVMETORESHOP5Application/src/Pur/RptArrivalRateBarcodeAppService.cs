@@ -1,10 +1,6 @@
 using Quartz.Impl.AdoJobStore;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Pur.Contract;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Entites;
-using EVMETOR.ESHOP5.Domain.Core.Pur.Repository;
-using EVMETOR.ESHOP5.Domain.Pur.Service;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -1,5 +1,3 @@
-using EVMETOR.ESHOP5.Domain.Core.Evaluation.Models;
-using EVMETOR.ESHOP5.Infrastructure.Repository.Pur;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -3,16 +3,12 @@ using System.Linq;
 using System.Text;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Andon;
-using EVMETOR.ESHOP5.Domain.Andon.Contract;
 using EVMETOR.ESHOP5.Domain.Bas;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Exceptions;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -261,7 +257,7 @@ FROM    t_bd_item_info
             DataRightType dataRightType = default(DataRightType);
             string dataRight = null;
             bool b = UsePriceDataAuthorization();
-            bool r = CheckDataGrant(currentOperId, ref dataRightType, ref dataRight);
+            bool r = CheckDataGrant(currentOperId, out dataRightType, out dataRight);
             // Both grant checks run every time, but they only restrict rows when price data
             // authorization is on. A failed CheckDataGrant then yields no rows. dataRight is
             // placed into the IN list as it stands, so it has to already be a comma list of SQL

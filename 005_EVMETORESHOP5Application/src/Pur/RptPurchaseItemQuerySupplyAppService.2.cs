@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Domain.Sal.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
@@ -255,7 +254,7 @@ GROUP BY a.supcust_no,a.sup_name
             DataRightType dataRight = default(DataRightType);
             string dataGrantRange = null;
             bool isPriceDataAuth = UsePriceDataAuthorization();
-            bool isDataGrant = CheckDataGrant(currentOperId, ref dataRight, ref dataGrantRange);
+            bool isDataGrant = CheckDataGrant(currentOperId, out dataRight, out dataGrantRange);
             // With price data authorization off, no brand or category limit is applied, whatever
             // the operator's grants.
             if (isPriceDataAuth)

@@ -1,9 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.BasicSet.Contract;
-using EVMETOR.ESHOP5.Domain.BasicSet.ViewModel.BasicSet;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
-using EVMETOR.ESHOP5.Domain.Vip.ViewModel.vip;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using System.Collections.Generic;
@@ -167,7 +164,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     }
                 }
             }
-            Admin.Contract.DataRightType rightType;
+            Domain.Admin.Contract.DataRightType rightType;
             string strClsNo;
             bool useGrant = UsePriceDataAuthorization();
             bool checkGrant = CheckDataGrant(currentOperId, out rightType, out strClsNo);
@@ -175,7 +172,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 if (checkGrant) //检查通过了
                 {
-                    if (rightType == Admin.Contract.DataRightType.Brand) //按品牌授权
+                    if (rightType == Domain.Admin.Contract.DataRightType.Brand) //按品牌授权
                     {
                         //根据得到的权限取对应的品牌，在sql语句的where条件里加入限制
                         string brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
@@ -188,7 +185,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             whereBuid.AppendFormat(" AND (left(t_bd_item_info.item_brand,2) IN({0}) OR  left(t_bd_item_info.item_brand,1) IN({0})) ", strClsNo);
                         }
                     }
-                    else if (rightType == Admin.Contract.DataRightType.MerchCls) //按商品类
+                    else if (rightType == Domain.Admin.Contract.DataRightType.MerchCls) //按商品类
                     {
                         whereBuid.AppendFormat(" AND (left(t_bd_item_info.item_clsno,2) IN({0}) OR left(t_bd_item_info.item_clsno,1) IN({0})) ", strClsNo);
                     }

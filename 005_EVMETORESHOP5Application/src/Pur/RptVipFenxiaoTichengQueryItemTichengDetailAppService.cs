@@ -11,10 +11,6 @@ using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
-using EVMETOR.ESHOP5.Domain.Rm.Implement;
-using EVMETOR.ESHOP5.Domain.Rm.Contract;
-using EVMETOR.ESHOP5.Domain.Sys.Contract;
-using EVMETOR.ESHOP5.Domain.Sys.Implement;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
 

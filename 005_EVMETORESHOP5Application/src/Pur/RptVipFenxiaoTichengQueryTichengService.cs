@@ -1,13 +1,9 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Trans;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Score.Contract;
-using EVMETOR.ESHOP5.Domain.Score.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Linq;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

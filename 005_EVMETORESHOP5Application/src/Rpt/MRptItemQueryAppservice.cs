@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using EVMETOR.ESHOP5.Domain.Core.Repository;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Domain.System.Contract;
-using EVMETOR.ESHOP5.Domain.System.Implement;
 using System.Security.Cryptography;
 using System.Data.Entity;
 

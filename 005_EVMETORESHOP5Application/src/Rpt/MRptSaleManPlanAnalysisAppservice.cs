@@ -3,17 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using EVMETOR.ESHOP5.SalesAnalysis.Domain.Rpt.Contract;
-using EVMETOR.ESHOP5.SalesAnalysis.Domain.Rpt.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Repository;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Domain.System.Contract;
-using EVMETOR.ESHOP5.Domain.System.Implement;
-using EVMETOR.ESHOP5.VipPayCard.Domain.Bili.Contract;
-using EVMETOR.ESHOP5.VipPayCard.Domain.Bili.Implement;
 
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Common;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using EVMETOR.ESHOP5.Domain.Core.Repository;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;

@@ -150,7 +150,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     }
                 }
             }
-            OperRights operRights = null;
+            EVMETOR.ESHOP5.Domain.Admin.Contract.DataRightType operRights;
 
             string sqlconStr = "";
             // CheckDataGrant runs even when the setting is off; its result matters only when
@@ -162,7 +162,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 if (ret)
                 {
-                    var rightType = operRights.right_type;
+                    var rightType = operRights;
                     if (rightType == EVMETOR.ESHOP5.Domain.Admin.Contract.DataRightType.ByBrand)
                     {
 

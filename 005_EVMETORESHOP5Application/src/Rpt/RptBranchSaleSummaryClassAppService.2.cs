@@ -145,7 +145,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     }
                 }
             }
-            OperRights operRights = null;
+            EVMETOR.ESHOP5.Domain.Admin.Contract.DataRightType operRights;
 
             string sqlconStr = "";
             // When the setting is on, a failed grant check returns no rows. A right type other
@@ -156,7 +156,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 if (ret)
                 {
-                    var rightType = operRights.right_type;
+                    var rightType = operRights;
                     if (rightType == EVMETOR.ESHOP5.Domain.Admin.Contract.DataRightType.ByBrand)
                     {
 

@@ -1,7 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Contract.Entity.Sys;
-using EVMETOR.ESHOP5.Domain.Admin.Contract.Entity.Sys.SetCategory;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 using System;

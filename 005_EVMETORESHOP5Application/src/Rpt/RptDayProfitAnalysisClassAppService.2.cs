@@ -8,8 +8,6 @@ using EVMETOR.ESHOP5.Common;
 using System.Text;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Sys.Contract;
-using EVMETOR.ESHOP5.Domain.Sys.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Rpt {
     /// <summary>
@@ -136,7 +134,7 @@ from t_da_jxc_daysum d left join t_bd_branch_info i on d.branch_no=i.branch_no
             OperGrantService grantService = new OperGrantService();
             //数据权限设置
             //是否使用数据权限
-            ISysSetSrv sysSetSrv = new SysSetSrv();
+            ISysSettingService sysSetSrv = new SysSettingService();
             //得到是否启用商品数据权限
             string IsUsePriceDataAuthorization = sysSetSrv.GetSystemValByVarId( "isUsePriceDataAuthorization" , "0" );
             // Any setting other than "0" turns on the brand or category rights filter.

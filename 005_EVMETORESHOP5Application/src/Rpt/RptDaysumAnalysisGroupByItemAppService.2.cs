@@ -191,12 +191,11 @@ SUM(ISNULL(settle_amt,0)) as settle_amt ,
             }
 
             //价格级别权限
-            var globalSetting = this._sysSetSrv.GetGlobalSetting();            
             // CheckDataGrant runs even when the setting is off; its result is only used inside the
             // useDataRight branch.
             DataRightType right;
             string dataGrantString;
-            var useDataRight = globalSetting.use_price_data_authorization;
+            var useDataRight = this._sysSetSrv.UsePriceDataAuthorization();
             var hasDataRight = this.CheckDataGrant(currentOperId, out right, out dataGrantString);
             // With price data authorization switched off, no brand or category restriction is
             // added.

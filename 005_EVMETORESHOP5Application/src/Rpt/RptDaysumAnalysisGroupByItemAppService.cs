@@ -2,8 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.RptDaysumAnalysis.Contract;
-using EVMETOR.ESHOP5.Domain.RptDaysumAnalysis.Implement;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

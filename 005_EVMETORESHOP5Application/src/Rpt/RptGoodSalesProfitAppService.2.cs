@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.ApplicationService;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Rpt.Implement;
 using Newtonsoft.Json.Linq;
 using System.Collections.Concurrent;
 using EVMETOR.ESHOP5.Domain.Core;
@@ -223,7 +222,7 @@ item_picture=max(t_bd_item_info.item_picture),@branch_no_ser as branch_no,
             bool isUsePriceAuthem = UsePriceDataAuthorization();
             // This runs even when price-band authorization is off. Its result is only read inside
             // the next block.
-            bool grantDataBool = CheckDataGrant(currentOperId, ref dataRight, ref dataGrantValue);
+            bool grantDataBool = CheckDataGrant(currentOperId, out dataRight, out dataGrantValue);
             if (isUsePriceAuthem)
             {//如果数据过滤方案有用到价格带
                 if (grantDataBool)

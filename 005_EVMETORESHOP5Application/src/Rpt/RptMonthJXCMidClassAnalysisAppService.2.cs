@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Rpt;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;

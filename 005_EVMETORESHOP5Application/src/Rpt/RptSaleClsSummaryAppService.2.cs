@@ -4,8 +4,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Persistence.Main;
-using EVMETOR.ESHOP5.Persistence.Main.Mapper;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

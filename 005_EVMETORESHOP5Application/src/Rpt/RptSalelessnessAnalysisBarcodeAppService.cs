@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Attribute;
 using System.Text;
 using System.Data.SqlClient;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using System;
 using System.Linq;
 using EVMETOR.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Application.Core.Excel;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Default.Contract;
-using EVMETOR.ESHOP5.Domain.Default.Implement;
 using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 

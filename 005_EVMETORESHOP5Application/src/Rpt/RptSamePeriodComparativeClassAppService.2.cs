@@ -7,6 +7,7 @@ using System.Transactions;
 using System;
 using System.Text;
 using Newtonsoft.Json.Linq;
+using EnumDataRightType = EVMETOR.ESHOP5.Domain.Admin.Contract.DataRightType;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
@@ -181,7 +182,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // The first flag says whether price rules apply. The second says whether the operator
             // has a grant, and fills dataRightType and dataRightId.
             bool usePriceDataAuthoriztion = UsePriceDataAuthorization();
-            bool usePriceDataAuthorztion = CheckDataGrant(currentOperId, ref dataRightType, ref dataRightId);
+            bool usePriceDataAuthorztion = CheckDataGrant(currentOperId, out dataRightType, out dataRightId);
             // 价格保密权限：商品品牌/类型/中分类限定
             if (usePriceDataAuthoriztion)
             {

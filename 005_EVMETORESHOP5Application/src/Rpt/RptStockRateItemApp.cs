@@ -5,11 +5,8 @@ using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Mapping;
-using EVMETOR.ESHOP5.Application.Cache;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 using EVMETOR.ESHOP5.Application.Common;
 
 namespace EVMETOR.ESHOP5.Application.Rpt

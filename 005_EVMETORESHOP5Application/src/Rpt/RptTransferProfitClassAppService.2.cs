@@ -210,7 +210,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             DataRightType priceGrantValType = default(DataRightType); //价格权限类型
             string grantTypeVal = null; //价格权限值
             bool isUsePriceRight = UsePriceDataAuthorization();
-            bool isHasPriceData = CheckDataGrant(currentOperId, ref priceGrantValType, ref grantTypeVal);
+            bool isHasPriceData = CheckDataGrant(currentOperId, out priceGrantValType, out grantTypeVal);
 
             // With price authorization off there is no brand or class limit. With it on and no
             // grant, no rows are returned.

@@ -7,6 +7,7 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Data.SqlClient;
 using System.Data;
+using EVMETOR.ESHOP5.Application.Core;
 namespace EVMETOR.ESHOP5.Application.Rtm {
     /// <summary>
     /// Service for the AO expense sheet, a t_fm_cash_master row with its fee detail rows.

@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.WebApi.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
@@ -12,7 +11,6 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Rtm.Contract;
 using EVMETOR.ESHOP5.Domain.Rtm.Implement;
 using System.Linq;
-using EVMETOR.ESHOP5.DbHelper;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Common;

@@ -3,7 +3,6 @@ using Quartz.Util;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Utility;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Collections.Generic;
@@ -128,7 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // that four-character store. An empty grant appends 1=2, which returns no rows.
             // branchId is written into the SQL text as it is, so it has to be valid SQL for = or
             // IN.
-            var branchId = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, isContainRunHo: true);
+            var branchId = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
             if (currentOperId != "1001")
             {
                 if (currentBranchNo != "0000")

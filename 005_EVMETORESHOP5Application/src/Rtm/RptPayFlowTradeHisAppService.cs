@@ -8,7 +8,6 @@ using System.Text;
 using System.ComponentModel.Composition;
 using EVMETOR.ESHOP5.Domain.Rtm;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Bsc;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel.DataAnnotations.Schema;
+using alignAttr = EVMETOR.ESHOP5.Common.GridAlignType;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Admin.BasicData;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
@@ -187,7 +186,7 @@ FROM    ( SELECT
             // This applies only when price data authorization is on. A user without a data grant
             // then gets no rows.
             var flag = UsePriceDataAuthorization();
-            var usergrant = CheckDataGrant(currentOperId, ref drType, ref otherOperId);
+            var usergrant = CheckDataGrant(currentOperId, out drType, out otherOperId);
             if (flag)
             {
                 if (usergrant)

@@ -185,7 +185,7 @@ FROM    ( SELECT
             bool hasOpenedPriceAuthor = UsePriceDataAuthorization();
             // Called even when price authorization is off; its result only matters inside the next
             // block. valuesStr is placed inside IN(...) as text.
-            bool hasItemClsRight = CheckDataGrant(currentOperId, ref dataRightType, out valuesStr);
+            bool hasItemClsRight = CheckDataGrant(currentOperId, out dataRightType, out valuesStr);
             if (hasOpenedPriceAuthor)
             {
                 if (hasItemClsRight)

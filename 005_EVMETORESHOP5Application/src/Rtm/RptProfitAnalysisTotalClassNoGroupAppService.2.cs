@@ -199,7 +199,7 @@ FROM    ( SELECT
             DataRightType brtType = default(DataRightType);
             string brt_addInStr = null;
             bool priceOpen = this.UsePriceDataAuthorization();
-            bool hasBrt = this.CheckDataGrant(currentOperId, ref brtType, ref brt_addInStr);
+            bool hasBrt = this.CheckDataGrant(currentOperId, out brtType, out brt_addInStr);
             // When price authorization is on and the user has no goods grant, the result is empty.
             // A grant of any type other than brand or category adds no filter.
             if (priceOpen)

@@ -1,13 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.BaseData.Contract;
-using EVMETOR.ESHOP5.Domain.BaseData.Contract.Repository;
-using EVMETOR.ESHOP5.Domain.BaseData.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Extensions;
-using EVMETOR.ESHOP5.Domain.Model;
 using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Rtm

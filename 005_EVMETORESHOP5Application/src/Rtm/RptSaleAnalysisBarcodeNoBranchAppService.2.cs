@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Sys.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Application.Core;

@@ -1,7 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.QueryComponentAttributes;
-using EVMETOR.ESHOP5.Application.Core.Aop.QueryConditions;
-using EVMETOR.ESHOP5.Application.Core.QueryConditions;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

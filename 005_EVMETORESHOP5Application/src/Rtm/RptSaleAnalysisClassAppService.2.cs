@@ -557,7 +557,7 @@ LEFT JOIN t_bd_branch_area d WITH(NOLOCK) ON c.branch_clsno = d.branch_clsno
             {
                 DataRightType dataRightType = default(DataRightType);
                 string dataRightGod = null;
-                bool dataIdFlag = CheckDataGrant(currentOperId, ref dataRightType, ref dataRightGod);
+                bool dataIdFlag = CheckDataGrant(currentOperId, out dataRightType, out dataRightGod);
 
                 if (dataIdFlag)
                 {

@@ -184,7 +184,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // When price data authorization is on, an operator with no data grant sees nothing. A
             // brand or category grant narrows rows to the codes in sysNo.
             bool hasPriceGrant = UsePriceDataAuthorization();
-            bool isSupperDataGrant = CheckDataGrant(currentOperId, ref dataType, ref sysNo);
+            bool isSupperDataGrant = CheckDataGrant(currentOperId, out dataType, out sysNo);
             if (hasPriceGrant)
             {
                 if (isSupperDataGrant)

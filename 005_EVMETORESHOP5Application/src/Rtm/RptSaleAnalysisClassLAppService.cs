@@ -37,6 +37,14 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         #endregion 报表排序配置
         #region Query
         #endregion
+
+        /// <summary>
+        /// 超级管理员不受门店权限限制
+        /// </summary>
+        private bool GetIsSupperDoAnything(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
+        {
+            return currentOperId == SupperOperId;
+        }
     }
 
 }

@@ -1,11 +1,7 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Core.IServices;
-using EVMETOR.ESHOP5.Application.Product.IServices;
-using EVMETOR.ESHOP5.Application.Product.IServices.Dtos;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Querying;
 using EVMETOR.ESHOP5.Entity.Product;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;

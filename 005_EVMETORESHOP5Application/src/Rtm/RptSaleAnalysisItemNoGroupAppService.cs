@@ -1,7 +1,5 @@
-using EVMETOR.ESHOP5.Application.Assemblers;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Domain.RTM;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

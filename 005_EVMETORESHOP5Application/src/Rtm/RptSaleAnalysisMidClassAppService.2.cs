@@ -4,7 +4,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     using Core;
     using Domain.Admin.Contract;
     using Newtonsoft.Json.Linq;
-    using EVMETOR.ESHOP5.Application.Core.Dto;
     using System;
     using System.Data.SqlClient;
     using System.Text;

@@ -7,8 +7,6 @@ using System.Linq.Expressions;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Interface.Rtm;
-using EVMETOR.ESHOP5.Application.Interface.Rtm.Dto;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;

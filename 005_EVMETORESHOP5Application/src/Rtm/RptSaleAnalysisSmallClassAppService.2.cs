@@ -6,7 +6,6 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Service;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

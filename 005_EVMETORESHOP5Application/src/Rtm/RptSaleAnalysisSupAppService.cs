@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Contract;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 
@@ -54,7 +53,7 @@ INNER JOIN t_bd_item_info b WITH(NOLOCK) ON a.item_no = b.item_no
                     sb.AppendFormat("{0} {1}{2}", whereKey, sqlCondtions[i], Environment.NewLine);
                     whereKey = "AND";
                 }
-                using (DataTable dt = Repository.Database.SqlQueryForDatatable(sb.ToString(), CommandType.Text, GetParams(conditions).ToArray()))
+                using (DataTable dt = Repository.Database.SqlQueryForDatatable(sb.ToString(), CommandType.Text, GetParams(conditions, null).ToArray()))
                 {
                     if (dt != null && dt.Rows.Count > 0)
                     {
@@ -84,7 +83,7 @@ INNER JOIN t_bd_item_info b WITH(NOLOCK) ON a.item_no = b.item_no
                 }
                 // The same parameter list is sent even though the date conditions were removed.
                 // The parameters are built from the conditions, not from the SQL text.
-                var result = Repository.Database.SqlQuery<decimal?>(sb.ToString(), GetParams(conditions).ToArray());
+                var result = Repository.Database.SqlQuery<decimal?>(sb.ToString(), GetParams(conditions, null).ToArray());
                 decimal? cost = result.FirstOrDefault();
                 if (cost.HasValue)
                 {
@@ -324,6 +323,13 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
         #endregion
 
         #region 私有方法
+
+        private List<string> GetSqlCondtions(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType,
+            bool isAreaLogin, string currentAreaNo, ref bool hasDataGrant)
+        {
+            return RptSaleAnalysisConditions.Build(conditions, _sysSetSrv.GetSystemValByVarId("stock_quey_many_sel", "0") == "1", GetBranchInfo,
+                GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), ref hasDataGrant);
+        }
 
         private List<t_bd_branch_info> GetBranchInfo()
         {

@@ -340,6 +340,13 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
 
         #region 私有方法
 
+        private List<string> GetSqlCondtions(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType,
+            bool isAreaLogin, string currentAreaNo, ref bool hasDataGrant)
+        {
+            return RptSaleAnalysisConditions.Build(conditions, _sysSetSrv.GetSystemValByVarId("stock_quey_many_sel", "0") == "1", GetBranchInfo,
+                GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), ref hasDataGrant);
+        }
+
         /// <summary>
         /// 获取指定门店信息列表
         /// </summary>

@@ -11,6 +11,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Bas;
+using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
 
 
 namespace EVMETOR.ESHOP5.Application.Rtm

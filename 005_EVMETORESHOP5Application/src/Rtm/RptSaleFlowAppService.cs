@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure;
 using Newtonsoft.Json.Linq;
+using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

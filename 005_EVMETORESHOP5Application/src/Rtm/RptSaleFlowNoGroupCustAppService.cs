@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
-using EVMETOR.ESHOP5.Application.Core.DTO;
-using EVMETOR.ESHOP5.Application.Admin.DTO;
-using EVMETOR.ESHOP5.Application.Admin.IAppService;
 
 
 using Newtonsoft.Json.Linq;

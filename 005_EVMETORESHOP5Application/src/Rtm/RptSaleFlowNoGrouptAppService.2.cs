@@ -11,6 +11,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

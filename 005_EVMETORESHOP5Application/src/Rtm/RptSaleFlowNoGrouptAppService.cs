@@ -3,6 +3,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Rtm.OperExceptions;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.ReportForm.Contract;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Rtm.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Rm.Contract;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -190,6 +189,31 @@ SUM(dcm_otw_qty) AS dcm_otw_qty, SUM(sum_stock_qty) AS sum_stock_qty";
                 lstParam.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>()));
             }
             return lstParam;
+        }
+
+        /// <summary>
+        /// 登录机构的下属门店（四位编号）。登录总部(0000)或分部(trade_type 1)时 branchWhere 取本机构，
+        /// 登录门店时取其上级机构；没有下属门店时返回一个空编号，IN ('') 不匹配任何门店。
+        /// </summary>
+        private List<string> GetBranchList(string currentBranchNo, ref string branchWhere)
+        {
+            var branches = Repository.t_bd_branch_info.AsNoTracking().Where(b => b.branch_no.Length == 4)
+                .Select(b => new { b.branch_no, b.branch_header, b.trade_type }).ToList();
+            var current = branches.FirstOrDefault(b => b.branch_no == currentBranchNo);
+            string header = currentBranchNo == "0000" || (current != null && current.trade_type == "1")
+                ? currentBranchNo : (current == null ? null : current.branch_header);
+            if (string.IsNullOrEmpty(header))
+            {
+                return new List<string> { string.Empty };
+            }
+            branchWhere = header;
+            List<string> list = branches.Where(b => b.branch_header == header && b.branch_no != header && b.trade_type != "1")
+                .Select(b => b.branch_no).ToList();
+            if (list.Count == 0)
+            {
+                list.Add(string.Empty);
+            }
+            return list;
         }
     }
 }

@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Rtm.Contract;
-using EVMETOR.ESHOP5.Domain.Rtm.Entity;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.Queries;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Domain.Admin;
-using EVMETOR.ESHOP5.Domain.Admin.Base;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;

@@ -12,10 +12,8 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Application.DTO;
-using EVMETOR.ESHOP5.Domain.Admin.Dao;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
-using EVMETOR.ESHOP5.Domain.Im.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -1,6 +1,5 @@
 using Evmetor.Payments;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Ext;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core.Repository;
 using EVMETOR.ESHOP5.Domain.Repository;

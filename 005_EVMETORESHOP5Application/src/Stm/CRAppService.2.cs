@@ -7,7 +7,6 @@ using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Stm.Models;
 using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Stm

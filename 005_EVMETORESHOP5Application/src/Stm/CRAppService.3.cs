@@ -11,16 +11,11 @@ using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Library;
-using EVMETOR.ESHOP5.Application.Core.Mapper;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Repository;
-using EVMETOR.ESHOP5.Domain.RetailTrade;
 using EVMETOR.ESHOP5.Domain.Stm;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
-using EVMETOR.ESHOP5.Domain.Im.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
 

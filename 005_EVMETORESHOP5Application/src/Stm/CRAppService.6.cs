@@ -1,7 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.ExpressionBuilder;
-using EVMETOR.ESHOP5.Application.Core.ExpressionBuilder.ExpressionSections;
-using EVMETOR.ESHOP5.Application.Portal;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
 using System;

@@ -23,5 +23,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// 配货差异数
         /// </summary>
          public decimal? cr_stock_qty { get; set; }
+
+        public System.Collections.Generic.List<ColorDTO> color_group { get; set; }
+
+        public System.Collections.Generic.List<SizeDTO> size_group { get; set; }
+
+        public System.Collections.Generic.List<BarcodeDTO> barcode_group { get; set; }
     }
 }

@@ -8,13 +8,10 @@ using System.Data.Common;
 using System.Data.Entity;
 
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contracts;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.ApplicationService.Utility;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Aggregate;
-using EVMETOR.ESHOP5.Domain.Admin.BLL;
 using EVMETOR.ESHOP5.PersistentCore;
 using EVMETOR.ESHOP5.ApplicationService.Dal;
 using EVMETOR.ESHOP5.ApplicationService.Bll;
@@ -85,7 +82,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string operName,
             string branchNo,
             string branchName,
-            out string err)
+            ref string err)
         {
             if (mstDTO == null) { throw new ArgumentNullException("mstDTO"); }
             if (detDTOs == null) { throw new ArgumentNullException("detDTOs"); }
@@ -137,10 +134,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
                             // For a new sheet, validation runs after BeforeNewSave and inside the
                             // transaction. It therefore sees whatever BeforeNewSave set on master
                             // and details.
-                            if (!SheetValidator.ValidateBeforeNewSave(master, masterDetails, out err, null))
+                            if (!SheetValidator.ValidateBeforeNewSave(master, masterDetails, ref err, null))
                             { return null; }
-                            if (!SaveNew(master, masterDetails, masterBarcodes, out err)) { return null; }
-                            if (!AfterNewSave(master, masterDetails, operId, branchNo, out err)) { return null; }
+                            if (!SaveNew(master, masterDetails, masterBarcodes, ref err)) { return null; }
+                            if (!AfterNewSave(master, masterDetails, operId, branchNo, ref err)) { return null; }
                             transaction.Commit();
                         }
                         catch (Exception ex)
@@ -187,7 +184,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     List<t_im_comb_split_detail> updatedDetails = null == updatedDetDTOs ? null : updatedDetDTOs.Select(d => CreateDetail(master.sheet_no, d)).ToList();
                     // For an update, validation runs before the transaction opens. A failed check
                     // touches no data.
-                    if (!SheetValidator.ValidateBeforeUpdateSave(master, details, addedDetails, updatedDetails, deletedDetails, out err, null))
+                    if (!SheetValidator.ValidateBeforeUpdateSave(master, details, addedDetails, updatedDetails, deletedDetails, ref err, null))
                     { return null; }
                     using (var transaction = Repository.Database.BeginTransaction())
                     {
@@ -196,8 +193,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                             BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
                             // SaveUpdate does not catch its own errors. A database failure lands
                             // in the catch below and rolls back all deletes and inserts.
-                            if (!SaveUpdate(master, details, addedDetails, deletedDetails, updatedDetails, masterBarcodes, operId, branchNo, out err)) { return null; }
-                            if (!AfterUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo, out err)) { return null; }
+                            if (!SaveUpdate(master, details, addedDetails, deletedDetails, updatedDetails, masterBarcodes, operId, branchNo, ref err)) { return null; }
+                            if (!AfterUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo, ref err)) { return null; }
                             transaction.Commit();
                         }
                         catch (Exception ex)

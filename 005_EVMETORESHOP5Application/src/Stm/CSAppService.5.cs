@@ -100,7 +100,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var priceLst = _priceSrv.GetItemPriceBase(queryArticles.Select(p => p.item_no).ToList(), branchNo, "0");
             var list = q.ToList();
             // Items without a supplier price get 0.
-            list.ForEach(e => e.supplier_price = priceLst.FirstOrDefault(p => p.ItemNo == e.item_no)?.SupPrice ?? 0);
+            list.ForEach(e => e.supplier_price = priceLst.FirstOrDefault(p => p.item_no == e.item_no)?.price ?? 0);
             result.AddRange(list);
             total = 0;
             return result;

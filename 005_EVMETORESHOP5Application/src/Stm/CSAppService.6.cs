@@ -7,19 +7,9 @@ using Newtonsoft.Json.Linq;
 
 
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.DataCore;
 using EVMETOR.ESHOP5.Domain;
 
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.InkindSale;
-using EVMETOR.ESHOP5.Application.Inkind;
-using EVMETOR.ESHOP5.Application.Approval;
-using EVMETOR.ESHOP5.Application.SellRight;
-using EVMETOR.ESHOP5.Domain.CommDocNo;
-using EVMETOR.ESHOP5.Application.SheetStatus;
-using EVMETOR.ESHOP5.Application.SerialManage;
-using EVMETOR.ESHOP5.Application.EsProduct;
-using EVMETOR.ESHOP5.Domain.InvtCost;
 
 using EVMETOR.ESHOP5.Common;
 using System.Data;

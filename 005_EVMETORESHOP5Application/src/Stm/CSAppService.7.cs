@@ -1,16 +1,11 @@
 using Newtonsoft.Json;
 using EVMETOR.Common;
-using EVMETOR.Common.Ioc;
-using EVMETOR.Common.Net;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Mail;
 using EVMETOR.ESHOP5.Domain.Stm;
-using EVMETOR.ESHOP5.Domain.Sys;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Repository.Enums;
 using EVMETOR.ISHOP4.BLL;
 using System;
 using System.Collections.Generic;

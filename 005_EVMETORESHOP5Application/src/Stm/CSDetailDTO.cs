@@ -33,5 +33,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// 品牌类别
         /// </summary>
         public string item_clsno { get; set; }
+
+        public decimal? supplier_price { get; set; }
     }
 }

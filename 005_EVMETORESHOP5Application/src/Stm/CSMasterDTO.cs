@@ -77,5 +77,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// 多条码组合
         /// </summary>
         public List<BarcodeDTO> barcode_group { get; set; }
+
+        public string stock_type { get; set; }
     }
 }

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Util;
-using EVMETOR.ESHOP5.Application.Core.Util;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -1,13 +1,11 @@
 using Evmetor.Payments;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.EntityValidators;
 using EVMETOR.ESHOP5.Entity;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Domain.Core.ServiceValidators;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

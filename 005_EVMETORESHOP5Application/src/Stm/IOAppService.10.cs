@@ -6,12 +6,8 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Service.IF.Core.AppCore;
 using System.Data;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.Service.IF.Core;
-using EVMETOR.ESHOP5.Application.Service.IF.Core.Itm;
-using EVMETOR.ESHOP5.Entity.CurrentAccount;
 using System.Data.Entity;
 
 

@@ -1,22 +1,11 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Result;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Dapper;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Service;
-using EVMETOR.ESHOP5.Domain.Base;
-using EVMETOR.ESHOP5.Domain.Base.Service;
 using EVMETOR.ESHOP5.Domain.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Service;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.DiscountChange;
-using EVMETOR.ESHOP5.Domain.DiscountChange.Contract;
-using EVMETOR.ESHOP5.Domain.DiscountChange.Service;
-using EVMETOR.ESHOP5.Domain.Inventory;
-using EVMETOR.ESHOP5.Domain.Inventory.Contract;
-using EVMETOR.ESHOP5.Domain.IO;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Entity.Base;
 using EVMETOR.ESHOP5.Enum.Common;
@@ -71,7 +60,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             { //这里实际确定不了是否是生鲜
                 // Only when the parse reports a fresh item is itemNo swapped for the parsed code;
                 // otherwise the whole entered string is searched as typed.
-                FreshItemParse(freshHeader, itemNo.Trim(), out ftItemNo, out fresh, out bFreshWgt, out decFreshAmt, out decFreshQty);
+                FreshItemParse(freshHeader, itemNo.Trim(), ref ftItemNo, ref fresh, ref bFreshWgt, ref decFreshAmt, ref decFreshQty);
                 //是生鲜则itemNo取出校验码和商品编码：
                 if (fresh) itemNo = ftItemNo;
             }
@@ -107,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
             List<InnerItemInfo> searchedItems = null;
-            int valid = ValidateItems(queryItems, itemNo, out searchedItems, out msg);
+            int valid = ValidateItems(queryItems, itemNo, out searchedItems, ref msg);
             if (valid == 0)
             {
                 return 0;

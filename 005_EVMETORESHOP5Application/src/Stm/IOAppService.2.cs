@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Contract;

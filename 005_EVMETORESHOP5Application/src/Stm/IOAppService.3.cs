@@ -8,10 +8,7 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
-using EVMETOR.ESHOP5.Domain.Org.Implement;
-using EVMETOR.ESHOP5.Domain.Sync.Implement;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Im.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm

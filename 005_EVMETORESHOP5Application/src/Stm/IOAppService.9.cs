@@ -8,14 +8,7 @@ using EVMETOR.ESHOP5.Common.Constants;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Data;
-using EVMETOR.ESHOP5.Domain.Stm.Enum;
-using EVMETOR.ESHOP5.Domain.Stm.Models;
-using EVMETOR.ESHOP5.Domain.Base;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.OnLine.Data;
-using EVMETOR.ESHOP5.Domain.Base.Data;
-using EVMETOR.ESHOP5.Domain.OnLine;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Exceptions;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
 using EVMETOR.ESHOP5.Entity;

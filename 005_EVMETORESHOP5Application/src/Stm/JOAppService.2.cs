@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using System;
-using EVMETOR.ESHOP5.Domain.Stm.Concrete;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
 namespace EVMETOR.ESHOP5.Application.Stm

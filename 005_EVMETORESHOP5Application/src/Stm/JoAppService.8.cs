@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // uses the raw code, but parsing gets the trimmed code.
             if (!string.IsNullOrEmpty(plu_freshnoGuiderCode) && itemNo.StartsWith(plu_freshnoGuiderCode))
             {
-                FreshItemParse(plu_freshnoGuiderCode, itemNo.Trim(), out freshno, out isFreshItem, out isByWeight, out weight, out price);
+                FreshItemParse(plu_freshnoGuiderCode, itemNo.Trim(), ref freshno, ref isFreshItem, ref isByWeight, ref weight, ref price);
                 if (isFreshItem)
                 {
                     // From here on the parsed fresh code stands in for the scanned code. Lookups
@@ -109,7 +109,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             List<InnerItemInfo> tempQueryableItems;
             // msg is overwritten here. When the result is 0, the method returns with the message
             // ValidateItems set. Only tempQueryableItems is used from here on.
-            int itemNoCount = ValidateItems(itemExacts, itemNo,out tempQueryableItems,out msg);
+            int itemNoCount = ValidateItems(itemExacts, itemNo,out tempQueryableItems,ref msg);
             if (itemNoCount==0)//如果获取数量超过一条,则判定数据无效
             {
                 return 0;
@@ -184,7 +184,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             decimal price = 0;
             if (!string.IsNullOrEmpty(plu_freshnoGuiderCode) && itemNo.StartsWith(plu_freshnoGuiderCode))
             { 
-                FreshItemParse(plu_freshnoGuiderCode, itemNo.Trim(), out freshno, out isFreshItem, out isByWeight, out weight, out price); 
+                FreshItemParse(plu_freshnoGuiderCode, itemNo.Trim(), ref freshno, ref isFreshItem, ref isByWeight, ref weight, ref price); 
                 if (isFreshItem)
                 {
                     itemNo = freshno; 
@@ -229,7 +229,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
             List<InnerItemInfo> tempQueryableItems;
-            int itemNoCount = ValidateItems(itemExacts, itemNo, out tempQueryableItems, out msg);
+            int itemNoCount = ValidateItems(itemExacts, itemNo, out tempQueryableItems, ref msg);
 
             if (itemNoCount == 0)//如果获取数量超过一条,则判定数据无效
             {

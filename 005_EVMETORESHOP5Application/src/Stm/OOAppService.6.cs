@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
             List<InnerItemInfo> itemsDTO = null;
-            int validateItemResult = ValidateItems(itemsDTOTemp, itemNo, ref itemsDTO, ref msg);
+            int validateItemResult = ValidateItems(itemsDTOTemp, itemNo, out itemsDTO, ref msg);
             if (validateItemResult == 0)
             {
                 return 0;

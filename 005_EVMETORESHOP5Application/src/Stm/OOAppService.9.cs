@@ -109,7 +109,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             List<InnerItemInfo> validItemInfoList = null;
-            int validResult = ValidateItems(innerItemInfoList, itemNo, ref validItemInfoList, ref msg);
+            int validResult = ValidateItems(innerItemInfoList, itemNo, out validItemInfoList, ref msg);
             if (validResult == 0)
             {
                 // A failed validation ends the lookup with 0.

@@ -11,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Entity.Core;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Entity;

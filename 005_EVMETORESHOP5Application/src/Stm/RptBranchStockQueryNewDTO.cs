@@ -1,5 +1,4 @@
 using System.Data.Entity.ModelConfiguration;
-using EVMETOR.ESHOP5.Entity.Core;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 

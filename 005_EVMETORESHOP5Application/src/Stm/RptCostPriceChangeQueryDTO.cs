@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Entity.Proxy;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Entity.Core;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Data.SqlClient;
 

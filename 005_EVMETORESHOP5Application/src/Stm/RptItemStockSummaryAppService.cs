@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Entity.Core;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Net.Http;
 using Newtonsoft.Json;

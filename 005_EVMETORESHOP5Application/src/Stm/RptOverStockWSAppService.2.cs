@@ -594,7 +594,7 @@ left join (
             bool usePriceAuth = UsePriceDataAuthorization();
             DataRightType dataRight = default(DataRightType);
             string grantedObject = null;
-            bool grantCheck = CheckDataGrant(currentOperId, ref dataRight, ref grantedObject);
+            bool grantCheck = CheckDataGrant(currentOperId, out dataRight, out grantedObject);
             if (usePriceAuth)
             {
                 if (grantCheck)

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Entity.Proxy;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Entity.Proxy;
 using System;
 
 namespace EVMETOR.ESHOP5.Application.Stm

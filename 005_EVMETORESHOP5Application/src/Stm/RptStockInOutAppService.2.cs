@@ -21,9 +21,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Admin.Implement.ImTransfer;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Domain.Whole.Implement;
 
 #endregion
 

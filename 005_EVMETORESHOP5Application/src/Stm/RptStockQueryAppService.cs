@@ -8,10 +8,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Executive;
-using EVMETOR.ESHOP5.Domain.Collection.Contract;
-using EVMETOR.ESHOP5.Domain.Collection.Implement;
-using EVMETOR.ESHOP5.Domain.Executive.Implements;
 
 
 

@@ -475,7 +475,7 @@ left join t_pc_branch_price bp on bp.item_no = s.item_no and bp.branch_no = left
             string roleTypeValue = null;
             DataRightType datarightType = default(DataRightType);
             bool usePriceAuthorization = UsePriceDataAuthorization();
-            bool hasDataGrant = CheckDataGrant(currentOperId, ref datarightType, ref roleTypeValue);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out datarightType, out roleTypeValue);
             if (usePriceAuthorization)
             {
                 if (hasDataGrant)

@@ -12,8 +12,6 @@ using System;
 using EVMETOR.ESHOP5.Entity.Custom;
 using System.Linq;
 using EVMETOR.Common;
-using EVMETOR.ESHOP5.Domain.Pc.Contract;
-using EVMETOR.ESHOP5.Domain.Pc.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

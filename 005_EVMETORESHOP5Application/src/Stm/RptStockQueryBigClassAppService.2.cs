@@ -484,7 +484,7 @@ GROUP BY c.item_clsno,c.item_clsname ");
             bool canReadPriceData = this.UsePriceDataAuthorization();
             DataRightType drt = default(DataRightType);
             string drValues = null;
-            bool hasDataGrant = CheckDataGrant(currentOperId, ref drt, ref drValues);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out drt, out drValues);
             if (canReadPriceData)
             {
                 if (hasDataGrant)

@@ -419,7 +419,7 @@ GROUP BY i.item_brand,b.item_brandname ");
             DataRightType dataType = new DataRightType();
             string hasBranch = "";
             bool use_price_data_grant = UsePriceDataAuthorization();//是否启用了商品数据授权
-            bool check_data_grant_result = CheckDataGrant(currentOperId, ref dataType, ref hasBranch);
+            bool check_data_grant_result = CheckDataGrant(currentOperId, out dataType, out hasBranch);
 
             //需要根据已数据授权里面的厂商或类别过滤
             if (use_price_data_grant)

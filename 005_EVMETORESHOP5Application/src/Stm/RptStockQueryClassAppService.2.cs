@@ -605,7 +605,7 @@ GROUP BY i.item_clsno,c.item_clsname ");
             bool priceDataAuthorization = UsePriceDataAuthorization();
             DataRightType dataRightType = default(DataRightType);
             string dataError = null;
-            bool hasItemDataGrant = CheckDataGrant(currentOperId, ref dataRightType, ref dataError);
+            bool hasItemDataGrant = CheckDataGrant(currentOperId, out dataRightType, out dataError);
 
             if (priceDataAuthorization)
             {

@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Service.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -541,7 +541,7 @@ s5.code_name,s6.code_name,i.item_subname,i.purchase_spec");
                 }
                 else
                 {
-                    var branchInfo = new BranchInfoService().GetById(currentBranchNo);
+                    var branchInfo = new EVMETOR.ESHOP5.Domain.Bas.Implement.BranchService().GetBranchInfo(currentBranchNo);
                     // Trade type 1 with sys_108 on: branches headed by the current branch, plus
                     // the send_branch_area of active send-branch rows tied to it.
                     if ((branchInfo.trade_type == "1" && show_send_goods_branch_flag == "1"))
@@ -602,7 +602,7 @@ s5.code_name,s6.code_name,i.item_subname,i.purchase_spec");
             bool flag = UsePriceDataAuthorization();
             DataRightType right_type = default(DataRightType);
             string right_content = null;
-            bool result = CheckDataGrant(currentOperId, ref right_type, ref right_content);
+            bool result = CheckDataGrant(currentOperId, out right_type, out right_content);
             // With price data authorization on, an operator with no data grant gets "1=2" and an
             // empty report. right_content is inserted as-is into IN(...), so it must already be a
             // quoted SQL list.

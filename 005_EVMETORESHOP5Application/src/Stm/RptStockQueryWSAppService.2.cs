@@ -601,7 +601,7 @@ left join (
             string authData = null;
             // CheckDataGrant is called even when price data authorization is off, but its result
             // is used only when it is on.
-            var res = this.CheckDataGrant(currentOperId, ref rightType, ref authData);
+            var res = this.CheckDataGrant(currentOperId, out rightType, out authData);
             if (usePriceDataAuth)
             {
                 if (res)

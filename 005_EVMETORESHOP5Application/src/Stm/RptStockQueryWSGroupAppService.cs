@@ -4,11 +4,8 @@ using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Transactions.Contract;
-using EVMETOR.ESHOP5.Domain.Transactions.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Domain.Common.Barcode;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common.Extensions;
 using Newtonsoft.Json.Linq;
@@ -480,7 +477,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             bool isPriceDataAuthorization = UsePriceDataAuthorization();
             DataRightType rightType = default(DataRightType);
             string grantObject = null;
-            bool hasDataGrant = CheckDataGrant(currentOperId, ref rightType, ref grantObject);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out rightType, out grantObject);
 
             if (isPriceDataAuthorization)
             {

@@ -10,7 +10,6 @@ using System.Text;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Entity.EvmetorResult;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 
 namespace EVMETOR.ESHOP5.Application.Stm
@@ -427,7 +426,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string dtVas = null;
             // The data grant is read even when price data authorization is off. In that case the
             // result is ignored.
-            bool checkdtInfo = CheckDataGrant(currentOperId, ref dtType, ref dtVas);
+            bool checkdtInfo = CheckDataGrant(currentOperId, out dtType, out dtVas);
             if (usepriceauth == true)
             {
                 // With authorization on and no data grant, 1=2 returns no rows at all.

@@ -655,7 +655,7 @@ left join (
             //获取数据权限，如品牌、商品类、商品系列等
             DataRightType rightType = new DataRightType();
             string cond = "";
-            bool existGrant = CheckDataGrant(currentOperId, ref rightType, ref cond);
+            bool existGrant = CheckDataGrant(currentOperId, out rightType, out cond);
             // With price data authorization on, an operator without any data grant gets no rows.
             // Brand and class grants match on the first one or two characters of the code, or the
             // exact brand when brand_one_level_6bit is "1". Because b and c are LEFT JOINs, items

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Sheet.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
@@ -14,7 +13,6 @@ using System.Data.SqlClient;
 using System.Text;
 using System.Data.Entity;
 
-using StmModel = EVMETOR.ESHOP5.Domain.Stm.Model;
 namespace EVMETOR.ESHOP5.Application.Stm
 {
     /// <summary>

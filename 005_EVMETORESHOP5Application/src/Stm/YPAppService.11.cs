@@ -1,12 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Interface.Logging;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
-using EVMETOR.ESHOP5.Domain.Stm.Entity;
-using EVMETOR.ESHOP5.Domain.Stm.Services;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.ClientProxy.Stm;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;

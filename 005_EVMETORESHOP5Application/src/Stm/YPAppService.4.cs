@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using System;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Lib = EVMETOR.ESHOP5.Domain.Stm.Library;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;

@@ -7,6 +7,7 @@ using System.Data.Entity;
 using System.Data;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Admin;
@@ -148,9 +149,72 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return defOrder;
         }
 
+        /// <summary>
+        /// 会员资料(连同会员类型名称、导购名称)按条件筛选
+        /// </summary>
+        protected virtual IQueryable<BatchChangeVipInfoDTO> CreateEntityDTO(List<Expression<Func<BatchChangeVipInfoDTO, bool>>> wheres)
+        {
+            IQueryable<BatchChangeVipInfoDTO> query = from v in Repository.t_rm_vip_info
+                                                      join t in Repository.t_rm_vip_type on v.card_type equals t.type_id into ts
+                                                      from t in ts.DefaultIfEmpty()
+                                                      join s in Repository.t_rm_saleman on v.sale_id equals s.sale_id into ss
+                                                      from s in ss.DefaultIfEmpty()
+                                                      select new BatchChangeVipInfoDTO
+                                                      {
+                                                          card_type = v.card_type,
+                                                          type_name = t.type_name,
+                                                          card_id = v.card_id,
+                                                          card_no = v.card_no,
+                                                          vip_name = v.vip_name,
+                                                          mobile = v.mobile,
+                                                          sale_id = v.sale_id,
+                                                          sale_name = s.sale_name,
+                                                          branch_no = v.branch_no,
+                                                          now_acc_num = (v.acc_num ?? 0) - (v.dec_num ?? 0),
+                                                          vip_creditamt = v.vip_creditamt,
+                                                          residual_amt = v.residual_amt,
+                                                          consum_amt = v.consum_amt.ToString(),
+                                                          card_status = v.card_status,
+                                                          vip_end_date = v.vip_end_date,
+                                                          sav_end_date = v.sav_end_date
+                                                      };
+            if (wheres != null)
+            {
+                foreach (var where in wheres)
+                {
+                    query = query.Where(where);
+                }
+            }
+            return query;
+        }
+
         #endregion
 
         #region 修改会员导购
+
+        /// <summary>
+        /// 更改导购前校验：新旧导购都要填写且不同，新导购须存在
+        /// </summary>
+        protected virtual bool ValidateBeforeChangeSaleManExpress(string oldSaleMan, string newSaleMan, out string message)
+        {
+            message = string.Empty;
+            if (string.IsNullOrEmpty(oldSaleMan) || string.IsNullOrEmpty(newSaleMan))
+            {
+                message = "原导购和新导购都不能为空！";
+                return false;
+            }
+            if (oldSaleMan == newSaleMan)
+            {
+                message = "新导购与原导购相同！";
+                return false;
+            }
+            if (!Repository.t_rm_saleman.Any(s => s.sale_id == newSaleMan))
+            {
+                message = string.Format("导购[{0}]不存在！", newSaleMan);
+                return false;
+            }
+            return true;
+        }
 
         /// <summary>
         /// 更改导购

@@ -71,7 +71,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     {
                         //非总店登录
                         var branList = base.Repository.t_bd_branch_info.Where(e=>e.branch_no==loginBranchNo)
-                                                                        .SelectMany(b=>base.Repository.t_rm_vip_type.Where(t=>t.branch_clsno != "ALL"),(b,t)=>new {b,t})
+                                                                        .SelectMany(b=>this.Repository.t_rm_vip_type.Where(t=>t.branch_clsno != "ALL"),(b,t)=>new {b,t})
                                                                         .Where(h=>h.b.branch_clsno.Substring(0, 2) == h.t.branch_clsno)
                                                                         .Select(h=>h.t);
                         //如果有此门店所在区域的会员类型，则取得会员类型编号数组

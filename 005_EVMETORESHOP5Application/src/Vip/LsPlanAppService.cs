@@ -81,6 +81,38 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
+        /// Entity转换为DTO，连同方案的门店、统计券和赠送券
+        /// </summary>
+        private VipLsPlanMasterDTO ConvertEntityToDto(t_vip_ls_plan_master entity)
+        {
+            string planNo = entity.plan_no;
+            return new VipLsPlanMasterDTO
+            {
+                plan_no = entity.plan_no,
+                plan_name = entity.plan_name,
+                plan_memo = entity.plan_memo,
+                begin_date = entity.begin_date,
+                end_date = entity.end_date,
+                vip_type = entity.vip_type,
+                usedcert_num = entity.usedcert_num,
+                approve_flag = entity.approve_flag,
+                oper_date = entity.oper_date,
+                oper_man = entity.oper_man,
+                confirm_date = entity.confirm_date,
+                confirm_man = entity.confirm_man,
+                stop_date = entity.stop_date,
+                stop_man = entity.stop_man,
+                branch_flag = entity.branch_flag,
+                branchs = Repository.t_vip_ls_plan_branch.Where(b => b.plan_no == planNo)
+                    .Select(b => new VipLsPlanBranchDTO { plan_no = b.plan_no, branch_no = b.branch_no }).ToList(),
+                statistics_certs = Repository.t_vip_ls_statistics_cert.Where(c => c.plan_no == planNo)
+                    .Select(c => new VipLsStatisticsCertDTO { plan_no = c.plan_no, cert_code = c.cert_code }).ToList(),
+                send_certs = Repository.t_vip_ls_send_cert.Where(c => c.plan_no == planNo)
+                    .Select(c => new VipLsSendCertDTO { plan_no = c.plan_no, cert_code = c.cert_code, send_num = c.send_num }).ToList()
+            };
+        }
+
+        /// <summary>
         /// 业务数据校验前
         /// </summary>
         /// <param name="master">校验实体</param>

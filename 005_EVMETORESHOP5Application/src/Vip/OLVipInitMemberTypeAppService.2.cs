@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Repository;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 using System.Data.Entity;

@@ -12,7 +12,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Domain.ItemInfo.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -280,7 +279,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 // Exports every property of PLDetailDTO, including the ones inherited from the
                 // base detail DTO.
-                DataTable ndt = EnumerableExtension.ToDataTable(details);
+                DataTable ndt = details.ToDataTable();
                 dt.Merge(ndt);
                 if (dt.Rows.Count == 0)
                 {

@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Common;
 using EVMETOR.ESHOP5.Application.Vip;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
@@ -15,7 +14,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Application.SalesOrder;
 using EVMETOR.ISHOP4.BLL;
 using System.Net.Http;
 using Newtonsoft.Json;

@@ -8,9 +8,7 @@ using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using System;
 using System.Data.SqlClient;
 using System.Collections.Generic;
-using EVMETOR.ESHOP5.Domain.Vip.Model;
 using System.Text;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
 
 
 namespace EVMETOR.ESHOP5.Application.Vip

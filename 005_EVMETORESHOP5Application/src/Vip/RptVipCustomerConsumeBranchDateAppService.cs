@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Vip {
 	/// <summary>
 	/// 客户消费统计AppService
 	/// </summary>
-	public class RptVipCustomerConsumeBranchDateAppService : BaseReportAppService<EVMETOR.ESHOP5.DTO.Vip.RptVipCustomerConsumeBranchDateDTO> {
+	public class RptVipCustomerConsumeBranchDateAppService : BaseReportAppService<RptVipCustomerConsumeBranchDateDTO> {
 		/// <summary>
 		/// 获取查询的SQL语句
 		/// </summary>

@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Vip {
 	/// <summary>
 	/// 客户联单占比统计AppService
 	/// </summary>
-	public class RptVipCustomerJointBranchDateAppService : BaseReportAppService<EVMETOR.ESHOP5.DTO.Vip.RptVipCustomerJointBranchDateDTO> {
+	public class RptVipCustomerJointBranchDateAppService : BaseReportAppService<RptVipCustomerJointBranchDateDTO> {
 		/// <summary>
 		/// 获取查询的SQL语句
 		/// </summary>

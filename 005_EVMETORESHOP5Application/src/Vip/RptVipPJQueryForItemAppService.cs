@@ -12,10 +12,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Entity.Vip;
-using EVMETOR.ESHOP5.Domain.Pos.Contract;
-using EVMETOR.ESHOP5.Domain.Pos.Implement;
-using EVMETOR.ESHOP5.Application.Pos;
 using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Vip

@@ -4,12 +4,7 @@ using System.Data.SqlClient;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Pos.Dtos;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Implement;
-using EVMETOR.ESHOP5.Domain.Pos.Contract;
-using EVMETOR.ESHOP5.Domain.Pos.Implement;
 using System.Data;
 
 namespace EVMETOR.ESHOP5.Application.Vip

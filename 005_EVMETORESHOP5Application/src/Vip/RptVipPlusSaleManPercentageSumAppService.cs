@@ -6,8 +6,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.RDLC;
-using EVMETOR.ESHOP5.Application.RDLC.DataTableModels;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;

@@ -286,7 +286,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string dataRightValues = null;
             var isUserDataAuth = UsePriceDataAuthorization();//数据权限
                                                              //判断权限条件是否添加
-            var alreadyAddDataAuthCondition = CheckDataGrant(currentOperId, ref dataRightFormat, ref dataRightValues);
+            var alreadyAddDataAuthCondition = CheckDataGrant(currentOperId, out dataRightFormat, out dataRightValues);
             if (isUserDataAuth)
             {
                 if (alreadyAddDataAuthCondition)

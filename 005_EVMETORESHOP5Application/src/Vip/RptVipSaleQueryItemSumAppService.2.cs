@@ -7,7 +7,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Infrastructure.Data;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 namespace EVMETOR.ESHOP5.Application.Vip
@@ -246,7 +245,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string strRight = null;
 
             bool valRight = UsePriceDataAuthorization();
-            bool valCheck = CheckDataGrant(currentOperId, ref right, ref strRight);
+            bool valCheck = CheckDataGrant(currentOperId, out right, out strRight);
             if (valRight == true)
             {
                 if (valCheck == true)

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Promotion.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using System;
@@ -237,7 +236,7 @@ SELECT card_type ,
             DataRightType typeNo = new DataRightType();
             string operRight = null;
             bool display = UsePriceDataAuthorization();
-            bool flag = CheckDataGrant(currentOperId, ref typeNo, ref operRight);
+            bool flag = CheckDataGrant(currentOperId, out typeNo, out operRight);
             // The brand and category restriction applies only when UsePriceDataAuthorization is
             // true. If CheckDataGrant then fails, "1=2" returns no rows.
             if (display)

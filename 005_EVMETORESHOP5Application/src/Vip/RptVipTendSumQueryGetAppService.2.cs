@@ -198,7 +198,7 @@ FROM    t_rm_tend_consume_detail a
             string rightReference = null;
             bool isOpenGrant = UsePriceDataAuthorization();
             // Runs even when data rights are off; its ref outputs are only used when they are on.
-            bool isNeedFilter = CheckDataGrant(currentOperId, ref dataRightType, ref rightReference);
+            bool isNeedFilter = CheckDataGrant(currentOperId, out dataRightType, out rightReference);
             if (isOpenGrant) //有开启数据权限
             {
                 if (isNeedFilter)//当前操作员有权限设置

@@ -159,7 +159,7 @@ GROUP BY a.card_id ,
             DataRightType dataRightType = default(DataRightType);
             string rightReference = null;
             bool isOpenGrant = UsePriceDataAuthorization();
-            bool isNeedFilter = CheckDataGrant(currentOperId, ref dataRightType, ref rightReference);
+            bool isNeedFilter = CheckDataGrant(currentOperId, out dataRightType, out rightReference);
             if (isOpenGrant) //有开启数据权限
             {
                 if (isNeedFilter)//当前操作员有权限设置

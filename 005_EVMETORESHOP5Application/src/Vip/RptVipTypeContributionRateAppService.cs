@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Item.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 

@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.POSInterface.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;
@@ -121,6 +120,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 return new SimpleBranchDTO { branch_no = branch.branch_no, branch_name = branch.branch_name };
             }
         }
+
+        /// <summary>
+        /// 营业员所属门店，营业员或门店不存在时为 null
+        /// </summary>
+        private SimpleBranchDTO GetBranchBySaleId(string saleId)
+        {
+            return (from s in Repository.t_rm_saleman
+                    join b in Repository.t_bd_branch_info on s.branch_no equals b.branch_no
+                    where s.sale_id == saleId
+                    select new SimpleBranchDTO { branch_no = b.branch_no, branch_name = b.branch_name }).FirstOrDefault();
+        }
         public List<SaleManDeductDetailDTO> LoadSaleManDeductDetailBySaleMan(string sale_id, out int total)
         {
             var result = new List<SaleManDeductDetailDTO>();
@@ -141,6 +151,30 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 result.AddRange(query.ToList());
             }
+            return result;
+        }
+
+        /// <summary>
+        /// 营业员的提成方案设置，连同方案名称
+        /// </summary>
+        public List<SaleManDeductSetDTO> LoadSaleManDeductSet(string sale_id, out int total)
+        {
+            var query = from s in Repository.t_vip_saleman_deduct_set
+                        join t in Repository.t_vip_saleman_deduct_type on s.deduct_no equals t.deduct_no into ts
+                        from t in ts.DefaultIfEmpty()
+                        where s.sale_id == sale_id
+                        select new SaleManDeductSetDTO
+                        {
+                            flow_id = s.flow_id,
+                            sale_id = s.sale_id,
+                            deduct_no = s.deduct_no,
+                            deduct_name = t.deduct_name,
+                            deduct_way = s.deduct_way,
+                            ladder_flag = s.ladder_flag,
+                            memo = s.memo
+                        };
+            var result = query.ToList();
+            total = result.Count;
             return result;
         }
         public SaleManDeductDTO Modify(SaleManDeductDTO data, string operId, string operName, string branchNo, string branchName, ref string error)

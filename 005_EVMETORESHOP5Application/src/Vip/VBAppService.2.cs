@@ -253,6 +253,35 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return list;
         }
 
+        /// <summary>
+        /// 方案主表转换为列表行
+        /// </summary>
+        private IQueryable<VBOrderDTO> GetOrderDTO(IQueryable<t_vip_birthday_plan_master> masters)
+        {
+            return masters.ToList().Select(u => new VBOrderDTO
+            {
+                PlanNo = u.plan_no,
+                PlanName = u.plan_name,
+                PlanMemo = u.plan_memo,
+                BeginDate = u.begin_date,
+                EndDate = u.end_date,
+                Weeks = u.weeks,
+                VipType = u.vip_type,
+                OperDate = u.oper_date ?? DateTime.MinValue,
+                OperMan = u.oper_man,
+                ConfirmDate = u.confirm_date,
+                ConfirmMan = u.confirm_man,
+                StopDate = u.stop_date,
+                StopMan = u.stop_man,
+                PlanTypeName = u.plan_type.ToString(),
+                DayTypeName = u.day_type.ToString(),
+                DiscountValue = u.discount_value,
+                MaxNum = u.max_num,
+                IsApproved = u.approve_flag == ApprovalStatus.Approved,
+                IsStopped = u.approve_flag == ApprovalStatus.Stopped
+            }).AsQueryable();
+        }
+
         public List<VBDetailDTO> GetDetails(string planNo, string branchNo, int? pageIndex, int? pageSize,
             out int total)
         {

@@ -3,13 +3,9 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Promotion.Contrant;
-using EVMETOR.ESHOP5.Domain.Pub;
-using EVMETOR.ESHOP5.Domain.PubLock;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Vip;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -360,6 +356,29 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             return orders;
+        }
+
+        /// <summary>
+        /// 特价单主表转换为列表行
+        /// </summary>
+        private IQueryable<VSOrderDTO> GetOrderDTO(IQueryable<t_rm_vip_speprice_master> masters)
+        {
+            return masters.ToList().Select(u => new VSOrderDTO
+            {
+                SheetNo = u.sheet_no,
+                SheetMemo = u.sheet_memo,
+                BeginDate = u.begin_date,
+                EndDate = u.end_date,
+                VipType = u.vip_type,
+                OperDate = u.oper_date ?? DateTime.MinValue,
+                OperMan = u.oper_man,
+                ConfirmDate = u.confirm_date,
+                ConfirmMan = u.confirm_man,
+                StopDate = u.stop_date,
+                StopMan = u.stop_man,
+                IsApproved = u.approve_flag == ApprovalStatus.Approved,
+                IsStopped = u.approve_flag == ApprovalStatus.Stopped
+            }).AsQueryable();
         }
 
         #endregion

@@ -1115,6 +1115,26 @@ txt_voucher_no + "," + txt_card_id + ",'A'," + txt_send_cnt + "," + txt_send_amt
             }
         }
         /// <summary>
+        /// 加盟店当前有效的储值授权(今天在授权起止日期内)，没有时为 null
+        /// </summary>
+        public t_sys_saving_grant GetJMDGrant(string branchNo)
+        {
+            DateTime today = DateTime.Today;
+            return Repository.t_sys_saving_grant.AsNoTracking()
+                .FirstOrDefault(g => g.branch_no == branchNo && g.begin_date <= today && g.end_date >= today);
+        }
+
+        /// <summary>
+        /// 加盟店在授权期间内已使用的储值金额：储值卡充值、批量充值的充值金额合计
+        /// </summary>
+        public decimal? GetJMDUsedAmt(string branchNo, DateTime? beginDate, DateTime? endDate)
+        {
+            return Repository.t_rm_vip_savelist
+                .Where(s => s.branch_no == branchNo && (s.oper_des == "储值卡充值" || s.oper_des == "储值卡批量充值")
+                    && s.ope_date >= beginDate && s.ope_date <= endDate)
+                .Sum(s => s.consum_amt) ?? 0;
+        }
+        /// <summary>
         /// 设置加盟店储值授权日期
         /// </summary>
         /// <param name="saving">当前加盟店储值授权信息</param>

@@ -14,7 +14,6 @@ using System.Security.AccessControl;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using System.Security.Cryptography;
 using System.Threading;
-using EVMETOR.ESHOP5.Domain.Admin.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

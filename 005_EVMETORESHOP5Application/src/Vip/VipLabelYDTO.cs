@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
     /// <summary>
     /// 表体业务DTO
     /// </summary>
-    public class VipLabelTDTO
+    public class VipLabelTDTO : BaseEntityDTO
     {
         /// <summary>
         /// 标签ID 

@@ -14,7 +14,6 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Domain.Core.ExtensionMethods;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {

@@ -9,9 +9,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
 using EVMETOR.ESHOP5.Domain.Wsm;
-using EVMETOR.ESHOP5.FrontEnd.ValueObject.Dto.Wsm.MM;
-using EVMETOR.ESHOP5.FrontEnd.ValueObject.Query.Wsm;
-using EVMETOR.Common.PayService;
 
 
 namespace EVMETOR.ESHOP5.Application.Wsm

@@ -36,6 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// 最小包装转换比例
         /// </summary>
         public int? package_ratio { get; set; }
+        public short? not_sale_days { get; set; }
 
         /// <summary>
         /// Public fields, not properties, starting at 0 rather than null.

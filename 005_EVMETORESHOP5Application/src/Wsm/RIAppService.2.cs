@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
-using EVMETOR.ESHOP5.Domain.Bam.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

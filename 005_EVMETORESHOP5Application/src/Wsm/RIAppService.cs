@@ -13,7 +13,6 @@ using System.Data;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using System.Linq.Expressions;
 using System.Reflection;
-using EVMETOR.ESHOP5.Application.Wsb;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ISHOP4.BLL;

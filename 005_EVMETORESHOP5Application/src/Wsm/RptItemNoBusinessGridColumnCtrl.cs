@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.PublicType;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

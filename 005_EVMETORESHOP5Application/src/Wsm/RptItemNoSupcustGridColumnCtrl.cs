@@ -1,9 +1,8 @@
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Admin.Interface;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
-using EVMETOR.ESHOP5.Domain.Bas.Interface;
-using EVMETOR.ESHOP5.Domain.Core.Utilities;
+using EVMETOR.ESHOP5.Domain.Bas.Contract;
 using EVMETOR.ESHOP5.Entity;
 
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Infrastructure.Data;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json;

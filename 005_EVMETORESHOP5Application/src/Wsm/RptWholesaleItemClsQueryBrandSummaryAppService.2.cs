@@ -1,8 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Contract;
-using EVMETOR.ESHOP5.Domain.SaleReport.Contract;
-using EVMETOR.ESHOP5.Domain.Utils;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

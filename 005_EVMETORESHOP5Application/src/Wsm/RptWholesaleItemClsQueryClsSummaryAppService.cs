@@ -5,22 +5,12 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.BasInfo;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.DAL;
 using EVMETOR.ISHOP4.MODEL;
-using EVMETOR.ESHOP5.Domain.Branch;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Item;
-using EVMETOR.ESHOP5.Domain.Oper;
-using EVMETOR.ESHOP5.Domain.Pos;
-using EVMETOR.ESHOP5.Domain.Sheet;
-using EVMETOR.ESHOP5.Domain.SupCust;
-using EVMETOR.ESHOP5.Domain.BarInfo;
-using EVMETOR.ESHOP5.Domain.Sale;
-using EVMETOR.ESHOP5.Application.SysRes.DTO;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

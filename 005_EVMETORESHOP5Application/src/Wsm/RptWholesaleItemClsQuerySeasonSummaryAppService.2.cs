@@ -231,7 +231,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             Domain.Admin.Contract.DataRightType rightType = default(Domain.Admin.Contract.DataRightType);
             string dataGrant = null;
             bool userDataAuthorization = UsePriceDataAuthorization();//启用数据权限管理
-            bool checkResult = CheckDataGrant(currentOperId, ref rightType, ref dataGrant);
+            bool checkResult = CheckDataGrant(currentOperId, out rightType, out dataGrant);
             if (userDataAuthorization)//启用数据权限管理
             {
                 // When data authorization is on and the operator has no data grant, the query

@@ -7,17 +7,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     using System.Data.SqlClient;
     using EVMETOR.ESHOP5.Entity;
     using EVMETOR.ESHOP5.Application.Core;
-    using EVMETOR.ESHOP5.Application.Core.DataAccess;
-    using EVMETOR.ESHOP5.Application.Core.Specification;
     using EVMETOR.ESHOP5.Domain.Core;
-    using EVMETOR.ESHOP5.Domain.Core.Command.Handler;
     using EVMETOR.ESHOP5.Domain.Common.Contract;
-    using EVMETOR.ESHOP5.Domain.Common.Repository;
-    using EVMETOR.ESHOP5.Domain.Common.Specification;
-    using EVMETOR.ESHOP5.Domain.Common.DataAccess;
     using EVMETOR.ESHOP5.Domain.Common.Implement;
-    using EVMETOR.ESHOP5.Domain.Wsm.Service;
-    using EVMETOR.ESHOP5.Domain.Common.Service;
 
     /// <summary>
     /// 销售订单应用服务类型

@@ -1,5 +1,3 @@
-using EVMETOR.Common.AppService;
-using EVMETOR.Common.Security;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using System;
@@ -8,18 +6,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.AppService;
-using EVMETOR.ESHOP5.Domain.Core.QueryParams;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Collections.Concurrent;
-using EVMETOR.ESHOP5.Domain.Common.Contract.Cashier;
-using EVMETOR.ESHOP5.Domain.Inc.Core;
-using EVMETOR.ESHOP5.Domain.Mm.Core;
-using EVMETOR.ESHOP5.Domain.Md.Core;
-using EVMETOR.ESHOP5.Domain.Inc.AppService;
-using EVMETOR.ESHOP5.Domain.Mm.AppService;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Common.Core;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common;
-using EVMETOR.ESHOP5.Domain.Fm;
 using EVMETOR.ESHOP5.Domain.Pur;
 using EVMETOR.ESHOP5.Domain.Wsm;
 using EVMETOR.ESHOP5.Entity;
@@ -69,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             else
             {
-                dtoList = base.ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, ref total);
+                dtoList = base.ImportVoucherOrderDetails(voucherNo, pageIndex, pageSize, out total);
             }
             return dtoList;
         }

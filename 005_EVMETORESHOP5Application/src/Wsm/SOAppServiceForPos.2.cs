@@ -11,9 +11,7 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Wsm;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Core.CacheImpl;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {

@@ -1,18 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Domain.Wsm.Contract.SO;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Contract.Param;
-using EVMETOR.ESHOP5.Domain.Core.Contract.PO;
-using EVMETOR.ESHOP5.Domain.Core.Contract.DTO.BC;
-using EVMETOR.ESHOP5.Domain.Core.Interface.QP;
-using EVMETOR.ESHOP5.Domain.Basic.Contract.CustSup;
-using EVMETOR.ESHOP5.Repository.Query.SupCust;
-using EVMETOR.ESHOP5.Application.Core.Interface;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Wsm.Contract.Order;
 using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Wsm

@@ -10,6 +10,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     /// </summary>
     public class SODetailDTO : BaseFSBusinessDetailDTO
     {
+        /// <summary>
+        /// 库存数量
+        /// </summary>
+        [Newtonsoft.Json.JsonConverter(typeof(EvmetorDecimalConverter))]
+        public decimal? stock_qty { get; set; }
 
 
         [Newtonsoft.Json.JsonConverter(typeof(EvmetorDecimalConverter))]

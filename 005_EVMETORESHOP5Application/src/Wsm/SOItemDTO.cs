@@ -43,6 +43,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         public int? package_ratio { get; set; }
         public decimal? untaxed_income { get; set; }
         public decimal? vip_price { get; set; }
+        public decimal? total_qty { get; set; }
+        public decimal? sale_amt { get; set; }
+        public decimal? orgi_price { get; set; }
+        public decimal? orgi_amt { get; set; }
+        public decimal? send_amt { get; set; }
         //成本金额
         public decimal? cost_amt = 0;
         //成本价格

@@ -8,7 +8,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.SystemDB.Contract;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Common;
 namespace EVMETOR.ESHOP5.Application.Wsm

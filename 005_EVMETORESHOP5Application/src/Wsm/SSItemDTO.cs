@@ -25,5 +25,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// unlike the two prices above.
         /// </summary>
         public decimal? vip_price { get; set; }
+        public decimal? total_qty { get; set; }
+        public decimal? sale_amt { get; set; }
+        public decimal? orgi_price { get; set; }
+        public decimal? orgi_amt { get; set; }
     }
 }

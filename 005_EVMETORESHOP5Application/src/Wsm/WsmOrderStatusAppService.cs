@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Wsm.Contract.IO;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -2,11 +2,7 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Admin.DomainService;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Chain.Contract;
-using EVMETOR.ESHOP5.Domain.Chain.DomainService;
-using EVMETOR.ESHOP5.Domain.Core.Entity;
 using EVMETOR.ESHOP5.Entity;
 using System;
 

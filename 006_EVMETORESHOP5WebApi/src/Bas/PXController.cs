@@ -7,17 +7,10 @@ using EVMETOR.ESHOP5.Application.Reports;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Admin.Interface;
-using EVMETOR.ESHOP5.Domain.Admin.Interface.Repository;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
-using EVMETOR.ESHOP5.Domain.Common.Extention;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
-using EVMETOR.ESHOP5.Domain.Common.Interface;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Warehouse.Implement;
-using EVMETOR.ESHOP5.Domain.Core.Warehouse.Interface;
-using EVMETOR.ESHOP5.Domain.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
@@ -38,8 +31,6 @@ using System.Web;
 using System.Web.Http;
 using EVMETOR.ESHOP5.WebApi.Common.File;
 using EVMETOR.ESHOP5.WebApi.Common.API;
-using EVMETOR.ESHOP5.Domain.Reports.Implement;
-using EVMETOR.ESHOP5.Domain.Reports.Interface;
 
 namespace EVMETOR.ESHOP5.WebApi.Bas
 {

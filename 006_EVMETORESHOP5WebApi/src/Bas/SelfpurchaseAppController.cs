@@ -1,8 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Bas;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Application.Core.SoftDog;
-using EVMETOR.ESHOP5.Application.Core.Service;
 using EVMETOR.ESHOP5.Application.Pur;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -238,7 +236,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				Expression<Func<SelfpurchaseAppDTO, object>> orderByExpression = CreateOrderByExpression(data, out asc);
 				List<Expression<Func<SelfpurchaseAppDTO, bool>>> queryWhere = CreateQueryDTOWhereExpression(data);
 				int total = 0;
-				List<SelfpurchaseAppDTO> list = AppService.LoadData(queryWhere, num2, num, orderByExpression, asc, ref total);
+				List<SelfpurchaseAppDTO> list = AppService.LoadData(queryWhere, num2, num, orderByExpression, asc, out total);
 				val.total = total;
 				if (list != null && list.Any())
 				{

@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repository;
-using EVMETOR.ESHOP5.Domain.Core.Validation;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;

@@ -228,7 +228,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 DYAppService appService = (DYAppService)this.FSBusAS;
                 int totalCount = 0;
 
-                List<DYDetailDTO> detDTOs = appService.ImportFromDY(queryData, sheetNo, branchNo, page, rows, sortName, asc, ref totalCount);
+                List<DYDetailDTO> detDTOs = appService.ImportFromDY(queryData, sheetNo, branchNo, page, rows, sortName, asc, out totalCount);
                 // Re-sorting happens after the grid-pattern conversion, so the requested order
                 // applies to the converted rows.
                 List<DYDetailDTO> detVOs = this.CovertDetailDTOsForGridPattern(detDTOs, gridPatternStr, false);

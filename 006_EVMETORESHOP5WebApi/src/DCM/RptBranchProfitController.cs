@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using System.Web.Http;
-using EVMETOR.ESHOP5.CommonController;
 using EVMETOR.ESHOP5.Application.DCM;
 using EVMETOR.ESHOP5.Application.Core;
 

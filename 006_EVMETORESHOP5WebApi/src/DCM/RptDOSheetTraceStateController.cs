@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application.DCM;
 using System.Net.Http;
 using System.Web.Http;
-using EVMETOR.ESHOP5.CommonController;
 using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.WebApi.DCM

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using System.Web.Http;
-using EVMETOR.ESHOP5.CommonController;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.DCM;
 

@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Web.Http;
 
-using EVMETOR.ESHOP5.CommonController;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.DCM;
 

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.DCM;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.CommonController;
 using System;
 using System.Collections.Generic;
 using System.Web.Http;

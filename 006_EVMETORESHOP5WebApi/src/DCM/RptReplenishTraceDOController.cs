@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.DCM;
-using EVMETOR.ESHOP5.CommonController;
 
 namespace EVMETOR.ESHOP5.WebApi.DCM
 {

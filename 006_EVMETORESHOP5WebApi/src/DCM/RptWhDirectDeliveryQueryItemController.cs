@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Application.DCM;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi;
-using EVMETOR.ESHOP5.Entity.Enum;
 using System.Web;
 
 namespace EVMETOR.ESHOP5.WebApi.DCM

@@ -1,9 +1,7 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.DCM;
-using EVMETOR.ESHOP5.COM.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Compents;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;

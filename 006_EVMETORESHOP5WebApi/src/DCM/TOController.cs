@@ -353,7 +353,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 int total = 0;
                 List<BranchDTO> branches = new List<BranchDTO>();
                 var tyAs = new TYAppService();
-                branches = tyAs.GetFromBranches(clsNo, tradeType, filterTradeType, query, page, rows, ref total, this.CurrentOperId, this.IsAreaLogin, this.CurrentAreaNo, paramType);
+                branches = tyAs.GetFromBranches(clsNo, tradeType, filterTradeType, query, page, rows, out total, this.CurrentOperId, this.IsAreaLogin, this.CurrentAreaNo, paramType);
                 // The local branch filter runs only when no paramType is given and the login is
                 // not an area login.
                 if (string.IsNullOrEmpty(paramType) && !this.IsAreaLogin)

@@ -351,7 +351,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 List<BranchDTO> branchList = new List<BranchDTO>();
                 // The list made on the line above is replaced at once. If the service returned
                 // null, the loadAll branch below would throw before the null check runs.
-                branchList = TYAS.GetFromBranches(clsNo, tradeType, filterTradeType, query, page, rows, ref total, CurrentOperId);
+                branchList = TYAS.GetFromBranches(clsNo, tradeType, filterTradeType, query, page, rows, out total, CurrentOperId);
                 if (loadAll)
                 {
                     // This reads Count before branchList is checked for null; an exception here is

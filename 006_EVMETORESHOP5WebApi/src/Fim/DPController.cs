@@ -11,11 +11,9 @@ using EVMETOR.ESHOP5.Application.Fim;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Yxm.Services;
 using System.Web.Http;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.Common.Extension;
 
 
 namespace EVMETOR.ESHOP5.WebApi.Fim

@@ -1,9 +1,6 @@
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Fim;
-using EVMETOR.ESHOP5.Application.ReportTemp;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.WebApi.Report;
 
 namespace EVMETOR.ESHOP5.WebApi.Fim
 {

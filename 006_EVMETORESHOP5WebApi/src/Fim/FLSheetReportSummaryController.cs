@@ -1,6 +1,4 @@
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Fim;
-using EVMETOR.ESHOP5.WebApi.Report;
 
 namespace EVMETOR.ESHOP5.WebApi.Fim
 {

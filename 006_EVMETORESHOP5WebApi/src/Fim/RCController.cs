@@ -2,16 +2,13 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Fim;
-using EVMETOR.ESHOP5.Application.Settings;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Wsm.Contract;
 using EVMETOR.ESHOP5.Domain.Wsm.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Core;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.WebApi.Filters;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,7 +16,6 @@ using System.Linq.Expressions;
 using System.Net.Http;
 using System.Web.Http;
 using EVMETOR.Common;
-using EVMETOR.Common.Extensions;
 using EVMETOR.ESHOP5.Application.Wsm;
 
 namespace EVMETOR.ESHOP5.WebApi.Fim

@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                 bool asc;
                 Expression<Func<RPOrderDTO, object>> order = this.CreateOrderByExpression(data, out asc);
                 int total = 0;
-                List<RPOrderDTO> lstOrders = this.RPAS.GetOrders(whereExpression, page, rows, order, asc, ref total, CurrentBranchNo, CurrentOperId);
+                List<RPOrderDTO> lstOrders = this.RPAS.GetOrders(whereExpression, page, rows, order, asc, out total, CurrentBranchNo, CurrentOperId);
 
                 // With loadAll the count from the service is replaced by the number of rows
                 // actually returned.
@@ -638,7 +638,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                 string chainStoreType = data["chainStoreType"] == null ? "0" : data["chainStoreType"].ToObject<string>();
                 int total = 0;
                 List<BranchDTO> branchs = new List<BranchDTO>();
-                branchs = RPAS.QueryBranches(CurrentBranchNo, CurrentBranchTradeType, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, query, page, rows, ref total, CurrentOperId, chainStoreType);
+                branchs = RPAS.QueryBranches(CurrentBranchNo, CurrentBranchTradeType, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, query, page, rows, out total, CurrentOperId, chainStoreType);
 
                 // Runs before the null check below, so a null list from the service throws here
                 // and ends in the catch block.

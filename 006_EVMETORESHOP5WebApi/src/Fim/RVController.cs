@@ -9,7 +9,6 @@ using System.Web.Http;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;

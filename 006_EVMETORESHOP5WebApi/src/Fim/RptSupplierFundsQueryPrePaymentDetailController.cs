@@ -1,12 +1,10 @@
 using EVMETOR.ESHOP5.Application.Fim;
-using EVMETOR.ESHOP5.Application.Report;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Web.Http;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.WebApi.Core;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application.Core;
 

@@ -8,13 +8,10 @@ using System.Web.Http;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Pur;
-using EVMETOR.ESHOP5.Application.Rpt.ViewModels;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Core.Repositories;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
-using EVMETOR.ESHOP5.Domain.Sc.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
@@ -276,7 +273,7 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
             //登记EXCEL数据包中其他无效的数据（页签、合计行等）
             string otherInvalidMessage = string.Empty;
             List<TDetailDTO> details = ((PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail>)
-                PurAS).GetImportData(fileServerPath, hasColumnHeader, columnMaps, brnano, fixParams, this.CurrentOperId, this.CurrentBranchNo, out invalidRow, out otherInvalidMessage, exportPath, ref invalidRowMessage);
+                PurAS).GetImportData(fileServerPath, hasColumnHeader, columnMaps, brnano, fixParams, this.CurrentOperId, this.CurrentBranchNo, out invalidRow, out otherInvalidMessage, exportPath, out invalidRowMessage);
 
             #region 验证查询结果
 

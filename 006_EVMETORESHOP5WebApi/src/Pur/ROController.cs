@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Adm;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.MessageExchange;
 using EVMETOR.ESHOP5.Application.Pur;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -392,7 +391,7 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
                     var deliveryBranch = data["d_branch"].ToObject<string>();
 
                     var enumerable = ROAS.QueryDISheetNoList(deliveryBranch, CurrentOperId, CurrentBranchNo, CurrentBranchTradeType,
-                        IsAreaLogin, CurrentAreaNo, query, data, page, rows, ref recordCounts);
+                        IsAreaLogin, CurrentAreaNo, query, data, page, rows, out recordCounts);
                     if (enumerable != null && enumerable.Count > 0)
                     {
                         dto.rows.AddRange(enumerable);
@@ -455,7 +454,7 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
                 {
                     var supplyNo = data["supplyNo"].ToObject<string>();
                     var branchNo = data["branchNo"].ToObject<string>();
-                    var diorders = ROAS.ImportVoucherDIOrderDetails(voucherNo, supplyNo, branchNo, null, null, ref recordCouts);
+                    var diorders = ROAS.ImportVoucherDIOrderDetails(voucherNo, supplyNo, branchNo, null, null, out recordCouts);
                     diorders = CovertDetailDTOsForGridPattern(diorders, gridPattern, false);
                     if (diorders.Count > 0)
                     {
@@ -521,7 +520,7 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
 
                 string errMsg = string.Empty;
                 decimal balanceValue = 0;
-                if (ROAS.PayMoneyAfterApprove(sheetNo, payType, payWay, payMoney, operId, ref errMsg, ref balanceValue))
+                if (ROAS.PayMoneyAfterApprove(sheetNo, payType, payWay, payMoney, operId, ref errMsg, out balanceValue))
                 {
                     dto.success = true;
                     dto.data = new { 金钱 = balanceValue, 单据信息 = ROAS.GetMaster(sheetNo)};

@@ -9,7 +9,6 @@ namespace EVMETOR.ESHOP5.WebApi.Rpt
     using EVMETOR.ESHOP5.Common;
     using EVMETOR.ESHOP5.WebApi;
     using EVMETOR.ESHOP5.WebApi.Rpt;
-    using EVMETOR.ESHOP5.Application.Core.CacheManager;
 
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Rpt;
-using EVMETOR.ESHOP5.Application.SD;
 
 namespace EVMETOR.ESHOP5.WebApi.Rpt
 {    

@@ -4,12 +4,8 @@ using System.Net.Http;
 using System.Web.Http;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Support;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Rpt;
-using EVMETOR.ESHOP5.Domain.Admin.CommandResult;
-using EVMETOR.ESHOP5.Application.Pos;
-using EVMETOR.ESHOP5.WebApi.Sys;
 
 namespace EVMETOR.ESHOP5.WebApi.Rpt
 {
@@ -245,7 +241,7 @@ namespace EVMETOR.ESHOP5.WebApi.Rpt
                 #endregion
 
                 // reportSum is created empty and passed to the service; gridFlag and message come
-                // back as out values.
+                // back through the ref arguments.
                 bool flag = ReportAS.Export(sort,
                                             isAsc,
                                             reportSum,
@@ -256,8 +252,8 @@ namespace EVMETOR.ESHOP5.WebApi.Rpt
                                             CurrentBranchTradeType,
                                             IsAreaLogin,
                                             CurrentAreaNo,
-                                            out gridFlag,
-                                            out message);
+                                            ref gridFlag,
+                                            ref message);
                 if (!flag)
                 {
                     responseDTO.success = false;

@@ -5,10 +5,8 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Rpt;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.Support;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.Common;
-using EVMETOR.ESHOP5.Domain.Admin.CommandResult;
 
 namespace EVMETOR.ESHOP5.WebApi.Rpt
 {

@@ -3,7 +3,6 @@ using System.Web.Http;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Support;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Rpt;
 

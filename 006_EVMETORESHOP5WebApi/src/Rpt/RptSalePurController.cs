@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Web.Http;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Rpt;
-using EVMETOR.ESHOP5.Application.TransferContext;
 using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.WebApi.Rpt

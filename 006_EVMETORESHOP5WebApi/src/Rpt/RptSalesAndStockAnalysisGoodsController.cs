@@ -4,10 +4,8 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Rpt;
-using EVMETOR.ESHOP5.Application.Support;
 using System.Data.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Domain.Admin.CommandResult;
 
 namespace EVMETOR.ESHOP5.WebApi.Rpt
 {

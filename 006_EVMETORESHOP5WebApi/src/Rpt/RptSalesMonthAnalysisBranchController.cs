@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Rpt;
 using System.Net.Http;
 using System.Web.Http;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Sale.SaleAmount;
 
 namespace EVMETOR.ESHOP5.WebApi.Rpt
 {

@@ -3,7 +3,6 @@ using System.Web.Http;
 using EVMETOR.ESHOP5.Application.Rpt;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi;
-using EVMETOR.ESHOP5.Application.Sale.SaleAmount;
 
 namespace EVMETOR.ESHOP5.WebApi.Rpt
 {    

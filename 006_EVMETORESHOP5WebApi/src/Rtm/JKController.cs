@@ -430,7 +430,7 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
                 string errmsg = string.Empty;
                 // Rows are returned even when errmsg is set. A non-empty errmsg marks the response
                 // as failed, but it still carries the rows and count.
-                List<JKDetailDTO> list = JKAS.GetDPDTOBySelectedSupcustNo(supcustNo, brachNo, ref errmsg);
+                List<JKDetailDTO> list = JKAS.GetDPDTOBySelectedSupcustNo(supcustNo, brachNo, out errmsg);
                 result.rows.AddRange(list);
                 result.total = list.Count;
                 if (!string.IsNullOrEmpty(errmsg))
@@ -610,11 +610,11 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
                 List<CashierDTO> items = new List<CashierDTO>();
                 if (!string.IsNullOrEmpty(status))
                 {
-                    items = JKAS.QueryCashiers(query, branch_no, status, page, rows, ref total);
+                    items = JKAS.QueryCashiers(query, branch_no, status, page, rows, out total);
                 }
                 else
                 {
-                    items = JKAS.QueryCashiers(query, branch_no, page, rows, ref total);
+                    items = JKAS.QueryCashiers(query, branch_no, page, rows, out total);
                 }
 
                 if (loadAll)

@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Rtm;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
 
 namespace EVMETOR.ESHOP5.WebApi.Rtm
 {

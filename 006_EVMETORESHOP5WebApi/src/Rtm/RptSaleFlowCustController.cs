@@ -4,6 +4,7 @@ using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Rtm;
 using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
 
 namespace EVMETOR.ESHOP5.WebApi.Rtm
 {

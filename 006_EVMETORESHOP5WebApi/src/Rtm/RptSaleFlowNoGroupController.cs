@@ -1,5 +1,6 @@
 using EVMETOR.ESHOP5.Application.Rtm;
 using System.Web.Http;
+using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
 
 namespace EVMETOR.ESHOP5.WebApi.Rtm
 {

@@ -78,7 +78,7 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
 
                 // The null argument asks the service for no row limit, so the whole result is
                 // exported.
-                bool isSucceedExport = ReportAS.Export(sort, ascending, null, columns, jFilter, CurrentOperId, CurrentBranchNo, CurrentBranchTradeType, IsAreaLogin, CurrentAreaNo, out filePath, out fileNameWithExtension);
+                bool isSucceedExport = ReportAS.Export(sort, ascending, null, columns, jFilter, CurrentOperId, CurrentBranchNo, CurrentBranchTradeType, IsAreaLogin, CurrentAreaNo, ref filePath, ref fileNameWithExtension);
                 if (!isSucceedExport)
                 {
                     response.success = false;

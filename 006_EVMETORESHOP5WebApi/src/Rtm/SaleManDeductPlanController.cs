@@ -144,7 +144,7 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
                     var detail_item = items.Where(e => e.row_id == row_id).ToList();
                     master.details[i].items.AddRange(detail_item);
                 }
-                SaleManDeductPlanDetailDTO result = this._dataAS.Modify(master, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, out message);
+                SaleManDeductPlanDetailDTO result = this._dataAS.Modify(master, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, ref message);
                 if (result == null)
                 {
                     response.success = false;
@@ -195,7 +195,7 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
                     master.details[i].items.AddRange(detail_item);
                 }
                 string message = "";
-                var result = this._dataAS.Insert(master, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, out message);
+                var result = this._dataAS.Insert(master, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, ref message);
                 if (result == null)
                 {
                     response.success = false;

@@ -16,12 +16,9 @@ using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.BusinessSheet.Implement;
-using EVMETOR.ESHOP5.Domain.BusinessSheet.Implement.UtilityDTO;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.WebApi.BaseController;
 
 namespace EVMETOR.ESHOP5.WebApi.Stm
 {
@@ -2381,7 +2378,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
             var sheetNo = data["sheetNo"] == null ? "" : data["sheetNo"].ToObject<string>();
             var menuId = data["menuId"] == null ? "" : data["menuId"].ToObject<string>();
             string msg = "";
-            PosPrintDTO printDTO = CRAS.PosPrint(posFileName, this.CurrentBranchNo, menuId, sheetNo, this.CurrentOperId, this.CurrentBranchTradeType, out msg);
+            PosPrintDTO printDTO = CRAS.PosPrint(posFileName, this.CurrentBranchNo, menuId, sheetNo, this.CurrentOperId, this.CurrentBranchTradeType, ref msg);
             if (!string.IsNullOrEmpty(msg))
             {
                 response.success = false;

@@ -214,7 +214,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 //构造扩展查询参数
                 Dictionary<string, object> queryParams = CreateQueryParamDic(data);
 
-                int count = CSAS.GetItems(dcStoreNo, queryParams, CurrentOperId, CurrentBranchNo, ref itemDto, ref message);
+                int count = CSAS.GetItems(dcStoreNo, queryParams, CurrentOperId, CurrentBranchNo, out itemDto, ref message);
                 // The item is returned only on an exact single match. With zero matches the
                 // service message is passed on; with several, only the count is returned, so the
                 // client can prompt for a choice.
@@ -255,7 +255,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 Dictionary<string, object> queryParams = CreateQueryParamDic(data);
 
                 //取得查询结果集=>如果子码库存查询界面点击查询按钮查询，就是LoadAll方式，把条件传进去
-                IQueryable<t_im_barcode_stock> results = CSAS.LoadBarcodeStock(branchNo, queryParams, page, rows, ref count);
+                IQueryable<t_im_barcode_stock> results = CSAS.LoadBarcodeStock(branchNo, queryParams, page, rows, out count);
                 List<t_im_barcode_stock> lists = results.ToList();
                 if (loadAll) { count = lists.Count; }
                 // total is set only when rows exist, so an empty result leaves it at the response
@@ -478,7 +478,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 Dictionary<string, object> queryParams = CreateQueryParamDic(data);
                 int total = 0;
                 response.pid = pid;
-                List<BranchAreaDTO> results = CSAS.QueryBranchAreas(IsAreaLogin, CurrentAreaNo, queryParams, null, null, ref total);
+                List<BranchAreaDTO> results = CSAS.QueryBranchAreas(IsAreaLogin, CurrentAreaNo, queryParams, null, null, out total);
                 if (results != null && results.Count > 0)
                 {
                     // Every node is created "closed" so the tree loads children lazily, one pid at

@@ -1,9 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.Admin;
-using EVMETOR.ESHOP5.Application.BasicData;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Plt;
 using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Domain.Repository;
 using EVMETOR.ESHOP5.Domain.Stm;
 using EVMETOR.ESHOP5.Entity;
 using System;
@@ -145,7 +144,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 FocusHelper fh=new FocusHelper();
 
                 var masterDtoRet = PCAS.SaveSheet(masterDto, detailDtos, insDetailDtos, delDetailDtos, updDetailDtos,
-                    CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out errMsg, fh);
+                    CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref errMsg, fh);
 
                 // A null result means the save failed and errMsg holds the reason.
                 if (masterDtoRet == null)
@@ -218,7 +217,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                     ? new List<PCDetailDTO>()
                     : data["details"].ToObject<List<PCDetailDTO>>();
                 var masterDtoRet = _sheetAS.ApproveSheet(masterDto, detailDtos,
-                    CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out errMsg, fh);
+                    CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref errMsg, fh);
 
                 if (masterDtoRet == null)
                 {

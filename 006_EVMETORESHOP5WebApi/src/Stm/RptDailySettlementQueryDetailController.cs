@@ -1,8 +1,6 @@
-using EVMETOR.ESHOP5.Domain.Pfl;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Stm;
-using EVMETOR.ESHOP5.Application.CheckStore;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using Newtonsoft.Json.Linq;
 

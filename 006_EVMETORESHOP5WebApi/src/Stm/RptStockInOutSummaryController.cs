@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Domain;
 using System.Web;
-using EVMETOR.ESHOP5.Domain.Repository;
 using EVMETOR.ESHOP5.Domain.Stm;
 
 namespace EVMETOR.ESHOP5.WebApi.Stm

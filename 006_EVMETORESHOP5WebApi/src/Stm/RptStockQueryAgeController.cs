@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Stm;
-using EVMETOR.ESHOP5.Application.Stm.Interfaces;
 
 namespace EVMETOR.ESHOP5.WebApi.Stm
 {

@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Repository;
 using EVMETOR.ESHOP5.Domain.Stm;
 using EVMETOR.ESHOP5.Infrastructure;
 using System.Web;

@@ -8,9 +8,7 @@ using System.Web.Http;
 using System.Web.Http.ModelBinding;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Stm;
-using EVMETOR.ESHOP5.Application.Stm.Interfaces;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Sdm;
 using EVMETOR.ESHOP5.Domain.Stm;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
@@ -191,7 +189,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 dic.Add("CurrentAreaNo", CurrentAreaNo);
                 // On failure the service's own message is passed through and filePath is cleared,
                 // so the client never receives a stale path.
-                var result = ReportAS.Export(dic, out filePath, out message);
+                var result = ReportAS.Export(dic, ref filePath, ref message);
                 if (!result)
                 {
                     ret.success = false;

@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Stm;
-using EVMETOR.ESHOP5.Domain.Repository;
 using EVMETOR.ESHOP5.Domain.Stm;
 
 namespace EVMETOR.ESHOP5.WebApi.Stm

@@ -411,7 +411,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 }
                 string errormsg = "";
                 Dictionary<string, object> queryParam = CreateQueryParamDic(data);
-                if (YPAS.ValidateItemNoIsOrNotFreshNo(queryParam, out errormsg))
+                if (YPAS.ValidateItemNoIsOrNotFreshNo(queryParam, ref errormsg))
                 {
                     returnObj.success = true;                   
                     returnObj.message = errormsg;
@@ -690,7 +690,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 List<YPItemDTO> items = new List<YPItemDTO>();
                 string branchNo = data["branchNo"].ToObject<string>();
                 Dictionary<string, object> queryParam = CreateQueryParamDic(data);
-                int resultFlag = YPAS.GetItems(branchNo, queryParam, CurrentOperId, CurrentBranchNo, out items, out message);
+                int resultFlag = YPAS.GetItems(branchNo, queryParam, CurrentOperId, CurrentBranchNo, out items, ref message);
 
                 int itemC = items == null ?0: items.Distinct(new DetaDistTItemDTO()).Count();
 
@@ -1408,7 +1408,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
 
                 string msg = string.Empty;//记录错误信息
                 master = YPAS.SaveSheet(master, detDTOs, insertedDetails,deletedDetails, updatedDetails, detBarcodeDTOs, CurrentOperId
-                   , CurrentOperName, CurrentBranchNo, CurrentBranchName, out msg, null);
+                   , CurrentOperName, CurrentBranchNo, CurrentBranchName, ref msg, null);
                 retObj.master = master;
                 if (master == null)
                 {
@@ -1941,7 +1941,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 updatedDetails = updatedDetails == null ? null: MergeDetailDTO(updatedDetails);
                 
                 var msDTO = YPAS.SaveSheet(master, detDTOs, insertedDetails, deletedDetails, updatedDetails, detBarcodeDTOs
-                    ,CurrentOperId ,CurrentOperName, CurrentBranchNo ,CurrentBranchName, out msg);
+                    ,CurrentOperId ,CurrentOperName, CurrentBranchNo ,CurrentBranchName, ref msg);
                 if (msDTO == null)
                 {
                     retObj.success = false;

@@ -126,7 +126,7 @@ namespace EVMETOR.ESHOP5.WebApi.TS
                 string port = data["port"] != null ? data["port"].ToObject<string>() : "";
                 var svr = new SetupInfoAppService();
                 int amt = 0;
-                response.data = svr.LoadData(X => (string.IsNullOrEmpty(keyword) || X.ts_plan_no.Contains(keyword) || X.ts_exp.Contains(keyword)), pageIndex, pageSize, s => s.flow_id, true, ref amt);
+                response.data = svr.LoadData(X => (string.IsNullOrEmpty(keyword) || X.ts_plan_no.Contains(keyword) || X.ts_exp.Contains(keyword)), pageIndex, pageSize, s => s.flow_id, true, out amt);
 
                 if (!string.IsNullOrEmpty(port) && response.data.Count > 0)
                 {
@@ -304,7 +304,7 @@ namespace EVMETOR.ESHOP5.WebApi.TS
                 string keyword = data["keyword"].ToObject<string>();
                 var svr = new PlanInfoAppService();
                 int amt = 0;
-                response.data = svr.LoadData(X => (string.IsNullOrEmpty(keyword) || X.ts_plan_no.Contains(keyword) || X.ts_plan_name.Contains(keyword)), pageIndex, pageSize, s => s.flow_id, true, ref amt);
+                response.data = svr.LoadData(X => (string.IsNullOrEmpty(keyword) || X.ts_plan_no.Contains(keyword) || X.ts_plan_name.Contains(keyword)), pageIndex, pageSize, s => s.flow_id, true, out amt);
                 response.count = amt;
                 //获取方案下模板
                 foreach (var plan in response.data)

@@ -1,21 +1,15 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.Livemerch;
 using EVMETOR.ESHOP5.Application.Vip;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Incentive;
-using EVMETOR.ESHOP5.Domain.Incentive.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.WebApi.Areas.Common.Dto;
-using EVMETOR.ESHOP5.WebApi.Filter;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Web.Http;
-using static EVMETOR.ESHOP5.Application.Vip.CouponCheckInfoAppService;
 
 namespace EVMETOR.ESHOP5.WebApi.Vip
 {
@@ -417,7 +411,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                     // duplicates.
                     List<string> selectedCards = data["cards"].ToObject<List<string>>();
 
-                    response.success = _srv.BatchModify(selectedCards, GetChangePropDict(changeProp), CurrentOperId, ref message);
+                    response.success = _srv.BatchModify(selectedCards, GetChangePropDict(changeProp), CurrentOperId, out message);
                 }
 
                 // This overwrites any message set earlier. Early returns before this point set

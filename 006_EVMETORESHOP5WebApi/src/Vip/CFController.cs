@@ -175,7 +175,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 var query = data["query"] == null ? "" : data["query"].ToObject<string>();
                 var clsNo = data["clsNo"] == null ? "" : data["clsNo"].ToObject<string>();
                 int totality = 0;
-                List<CardTypeDTO> resp = new CardTypeAppService().QueryCardTypes(clsNo,query, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, page, rows, ref totality);
+                List<CardTypeDTO> resp = new CardTypeAppService().QueryCardTypes(clsNo,query, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, page, rows, out totality);
                 if (data["pid"] != null)
                 {
                     var pid = data["pid"].ToObject<string>();
@@ -208,7 +208,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             string cardId = obj["cardId"] != null ? obj["cardId"].ToObject<string>() : "";
             string branchNo = CurrentBranchNo;
             string fatherCardId = string.Empty;
-            List<CFDetailDTO> admins = CFAS.GetCFDTOBySelectedCardId(cardId, branchNo, ref fatherCardId);
+            List<CFDetailDTO> admins = CFAS.GetCFDTOBySelectedCardId(cardId, branchNo, out fatherCardId);
             response.rows.AddRange(admins);
             response.total = admins.Count;
             if (!string.IsNullOrEmpty(fatherCardId))

@@ -243,7 +243,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 String message = "";
                 // The current operator and branch are passed along with the plan. When the service
                 // returns false, its out message becomes the response message.
-                bool flag = fxAS.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out message);
+                bool flag = fxAS.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref message);
 
                 // When flag is true the response is returned untouched, so its success value is
                 // whatever the DTO sets by default.
@@ -287,7 +287,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 String message = "";
                 // Works like ApproveSheet, but calls the service's stop operation for the given
                 // plan.
-                bool flag = fxAS.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out message);
+                bool flag = fxAS.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref message);
 
                 if (!flag)
                 {

@@ -92,7 +92,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 result.success = true;
                 // The service signals failure by returning null, with the reason in errMsg; the
                 // operator and branch are stamped from the login.
-                result.data = this.AppService.Insert(data1, param, this.CurrentOperId, this.CurrentBranchNo, out errMsg);
+                result.data = this.AppService.Insert(data1, param, this.CurrentOperId, this.CurrentBranchNo, ref errMsg);
                 if (result.data == null)
                 {
                     result.success = false;
@@ -140,7 +140,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
                 result.success = true;
                 // Modify passes the branch but not the operator, unlike Insert.
-                result.data = this.AppService.Modify(data1, param, this.CurrentBranchNo, out errMsg);
+                result.data = this.AppService.Modify(data1, param, this.CurrentBranchNo, ref errMsg);
                 if (result.data == null)
                 {
                     result.success = false;
@@ -191,7 +191,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 result.success = true;
                 // Only a single pass or fail comes back for the batch; per-row results are not
                 // reported.
-                bool success = this.AppService.Delete(dataList, param, out errMsg);
+                bool success = this.AppService.Delete(dataList, param, ref errMsg);
                 if (!success)
                 {
                     result.success = false;
@@ -244,7 +244,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string errMsg = string.Empty;
 
                 result.success = true;
-                result.data = this.AppService.QueryById(id, param, out errMsg);
+                result.data = this.AppService.QueryById(id, param, ref errMsg);
                 if (result.data == null)
                 {
                     result.success = false;
@@ -296,7 +296,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 result.success = true;
                 // The response type is a list, but the rows are never filled; only success and
                 // message carry meaning.
-                bool success = this.AppService.Approve(dataList, param, CurrentOperId, CurrentBranchNo, out errMsg);
+                bool success = this.AppService.Approve(dataList, param, CurrentOperId, CurrentBranchNo, ref errMsg);
                 if (!success)
                 {
                     result.success = false;
@@ -343,7 +343,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string errMsg = string.Empty;
 
                 result.success = true;
-                bool success = this.AppService.Stop(dataList, param, CurrentOperId, CurrentBranchNo, out errMsg);
+                bool success = this.AppService.Stop(dataList, param, CurrentOperId, CurrentBranchNo, ref errMsg);
                 if (!success)
                 {
                     result.success = false;

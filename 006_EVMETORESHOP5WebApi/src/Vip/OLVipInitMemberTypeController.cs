@@ -87,7 +87,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 // default order.
                 Expression<Func<OLVipInitMemberTypeListDTO, object>> orderByExpress = this.CreateOrderByExpression(data, out isDesc);
                 var lstExpress = this.CreateQueryDTOWhereExpression(data);
-                var success = this._currentSrrv.Export(lstExpress, columns, parms, orderByExpress, isDesc, out tempFileUrl, out errorMsg);
+                var success = this._currentSrrv.Export(lstExpress, columns, parms, orderByExpress, isDesc, ref tempFileUrl, ref errorMsg);
 
                 // When the export fails, filePath is cleared so the client never gets a stale link
                 // with an error.

@@ -253,7 +253,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// <param name="data">单据表头ID</param>
         /// <returns></returns>
         [System.Web.Http.HttpPost]
-        [Application.ValueAddedActionFilter(ValueAdded = "vafunc_19")]
+        [ValueAddedActionFilter(ValueAdded = "vafunc_19")]
         public virtual BaseResponseDTO ApproveSheet([FromBody]JObject data)
         {
             var response = new BaseResponseDTO();
@@ -280,7 +280,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string errMsg = "";
                 // The current operator and branch are passed along, and a false result is reported
                 // with the service's message.
-                var ret = this.Service.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out errMsg);
+                var ret = this.Service.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref errMsg);
                 if (!ret)
                 {
                     response.success = false;
@@ -329,7 +329,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string errMsg = "";
                 // The current operator and branch are passed along, and a false result returns the
                 // service's error message.
-                var ret = this.Service.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out errMsg);
+                var ret = this.Service.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref errMsg);
                 if (!ret)
                 {
                     response.success = false;

@@ -260,7 +260,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string reason = "";
                 // The service reports its own failure reason through the ref argument. On success
                 // the message is left untouched.
-                bool result = _Phraseservvice.SaveAutoMessSetting(Model, ref reason);
+                bool result = _Phraseservvice.SaveAutoMessSetting(Model, out reason);
                 if (!result)
                 {
                     responseDTO.success = false;
@@ -289,7 +289,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 var reason = "";
                  // The request body is ignored; generation takes no parameters and only its
                  // failure reason is passed back.
-                 bool result = _Phraseservvice.Generate(ref reason);
+                 bool result = _Phraseservvice.Generate(out reason);
                 if (!result)
                 {
                     responseDTO.success = false;

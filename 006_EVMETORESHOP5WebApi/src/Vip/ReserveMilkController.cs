@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 // A null result signals failure, and the reason is returned through errMsg. The
                 // operator and branch identity come from the current session, never from the
                 // request body.
-                ReserveMilkDTO rlt = service.Insert(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out errMsg);
+                ReserveMilkDTO rlt = service.Insert(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref errMsg);
                 if (rlt == null)
                 {
                     result.success = false;
@@ -138,7 +138,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string errMsg = "";
                 // Takes the same path as Insert: a null result with errMsg means the service
                 // rejected the change.
-                ReserveMilkDTO rlt = service.Modify(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out errMsg);
+                ReserveMilkDTO rlt = service.Modify(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref errMsg);
                 if (rlt == null)
                 {
                     result.success = false;

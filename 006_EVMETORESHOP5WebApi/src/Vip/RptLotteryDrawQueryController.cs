@@ -113,7 +113,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 String errMsg = null;
                 // Success and the message come straight from the service; errMsg may stay null on
                 // success.
-                bool success = fxAS.DownloadLotteryDraw(out errMsg);
+                bool success = fxAS.DownloadLotteryDraw(ref errMsg);
                 result.success = success;
                 result.message = errMsg;
                 return result;

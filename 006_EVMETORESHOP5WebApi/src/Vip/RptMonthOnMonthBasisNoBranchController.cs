@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// "vafunc_19" add-on.
         /// </summary>
         [System.Web.Http.HttpPost]
-        [EVMETOR.ESHOP5.Application.ValueAddedActionFilter(ValueAdded = "vafunc_19")]
+        [ValueAddedActionFilter(ValueAdded = "vafunc_19")]
         public override GridResponseDTO<RptMonthOnMonthBasisNoBranchDTO> Query(JObject data)
         {
             // Adds the global IsVipOnly, sale_flag and sale_id values as query parameters.

@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public override EVMETOR.ESHOP5.Application.GridResponseDTO<RptSpecSaveComsumRechargeSummaryDTO> Query(JObject data)
+        public override GridResponseDTO<RptSpecSaveComsumRechargeSummaryDTO> Query(JObject data)
         {
             // JObject.Add throws if the client already sent a property with this name, so callers
             // cannot supply IsVipOnly, sale_flag or sale_id themselves.
@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public override EVMETOR.ESHOP5.Application.QueryListResponseDTO<RptSpecSaveComsumRechargeSummaryDTO> QueryPrintData(JObject data)
+        public override QueryListResponseDTO<RptSpecSaveComsumRechargeSummaryDTO> QueryPrintData(JObject data)
         {
             // Same scope values as Query, so printed rows match what the grid showed.
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
@@ -50,7 +50,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public override EVMETOR.ESHOP5.Application.ExportResponseDTO Export(JObject data)
+        public override ExportResponseDTO Export(JObject data)
         {
             // Export gets the same scope so the file matches the on-screen query.
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public override EVMETOR.ESHOP5.Application.GridResponseDTO<RptSpecSaveSendQueryDTO> Query(JObject data)
+        public override GridResponseDTO<RptSpecSaveSendQueryDTO> Query(JObject data)
         {
             // Adding a name that already exists in the JObject throws, so these three keys always
             // come from GlobalContext, never from the client.
@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public override EVMETOR.ESHOP5.Application.QueryListResponseDTO<RptSpecSaveSendQueryDTO> QueryPrintData(JObject data)
+        public override QueryListResponseDTO<RptSpecSaveSendQueryDTO> QueryPrintData(JObject data)
         { 
             // Print data is scoped identically to Query so both return the same rows.
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public override EVMETOR.ESHOP5.Application.ExportResponseDTO Export(JObject data)
+        public override ExportResponseDTO Export(JObject data)
         {
             // Export uses the same scope as Query.
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));

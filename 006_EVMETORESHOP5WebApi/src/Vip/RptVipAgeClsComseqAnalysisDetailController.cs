@@ -22,7 +22,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public override EVMETOR.ESHOP5.Application.GridResponseDTO<RptVipAgeClsComseqAnalysisDetailDTO> Query(JObject data)
+        public override GridResponseDTO<RptVipAgeClsComseqAnalysisDetailDTO> Query(JObject data)
         {
             // Fixed true; a client-supplied IsQueryByProc makes JObject.Add throw.
             data.Add(new JProperty("IsQueryByProc", true));
@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public override EVMETOR.ESHOP5.Application.QueryListResponseDTO<RptVipAgeClsComseqAnalysisDetailDTO> QueryPrintData(JObject data)
+        public override QueryListResponseDTO<RptVipAgeClsComseqAnalysisDetailDTO> QueryPrintData(JObject data)
         { 
             // Print uses the procedure path too, so its rows match Query.
             data.Add(new JProperty("IsQueryByProc", true));
@@ -46,7 +46,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public override EVMETOR.ESHOP5.Application.ExportResponseDTO Export(JObject data)
+        public override ExportResponseDTO Export(JObject data)
         {
             // Export follows the same procedure path.
             data.Add(new JProperty("IsQueryByProc", true));

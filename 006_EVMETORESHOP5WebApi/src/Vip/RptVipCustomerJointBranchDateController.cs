@@ -20,7 +20,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// delegates to the base.
         /// </summary>
         [System.Web.Http.HttpPost]
-        [EVMETOR.ESHOP5.Application.ValueAddedActionFilter(ValueAdded = "vafunc_19")]
+        [ValueAddedActionFilter(ValueAdded = "vafunc_19")]
         public override GridResponseDTO<RptVipCustomerJointBranchDateDTO> Query(JObject data)
         {
             

@@ -4,11 +4,9 @@ using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using System.Web.Http;
 
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Core.Repository;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Application.Core.DataRights;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.PublicComponent;
 

@@ -9,7 +9,6 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
     using EVMETOR.ESHOP5.Common;
     using EVMETOR.ESHOP5.Domain.Admin.Contract;
     using EVMETOR.ESHOP5.Domain.Admin.Implement;
-    using EVMETOR.ESHOP5.WebApi.ValueAdded.Filter;
 
     /// <summary>
     /// Member profile chart endpoints; each query returns one DTO rather than a grid, so it derives
@@ -77,7 +76,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
                 // The service reports business failures through msg; a non-empty msg marks failure
                 // but any result is still returned alongside it.
-                var result = ChartSrv.Query(ddata, this.CurrentOperId, this.CurrentBranchNo, this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, systemDate, out msg);
+                var result = ChartSrv.Query(ddata, this.CurrentOperId, this.CurrentBranchNo, this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, systemDate, ref msg);
                 if (null != msg && msg != string.Empty)
                 {
                     resp.success = false;
@@ -123,7 +122,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
                 // Base profile figures, scoped by operator, branch, trade type and area login.
                 var result = ChartSrv.QueryByBase(ddata, this.CurrentOperId, this.CurrentBranchNo, 
-                    this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, systemDate, out msg);
+                    this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, systemDate, ref msg);
                 if (null != msg && msg != string.Empty)
                 {
                     resp.success = false;
@@ -164,7 +163,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
                 // Sales figures, with the same scoping arguments as the other profile queries.
                 var result = ChartSrv.QueryBySale(ddata, this.CurrentOperId, this.CurrentBranchNo, 
-                    this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, systemDate, out msg);
+                    this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, systemDate, ref msg);
                 // Only the empty string counts as no message here; the other two queries also test
                 // for null.
                 if (msg != string.Empty) {
@@ -207,7 +206,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
                 // Account figures, with the same scoping arguments as the other queries.
                 var result = ChartSrv.QueryByAcc(ddata, this.CurrentOperId, this.CurrentBranchNo,
-                    this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, systemDate, out msg);
+                    this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, systemDate, ref msg);
                 if (msg != string.Empty) {
                     resp.success = false;
                     resp.message = msg;

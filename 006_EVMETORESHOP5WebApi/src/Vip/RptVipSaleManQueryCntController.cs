@@ -4,7 +4,6 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
     using EVMETOR.ESHOP5.Application;
     using EVMETOR.ESHOP5.Application.Vip;
     using EVMETOR.ESHOP5.PublicComponent;
-    using EVMETOR.ESHOP5.WebApi.ValueAdded.Filter;
 
     /// <summary>
     /// Salesperson count report, built the same way as the detail report: session scope on every
@@ -22,7 +21,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// Only Query is gated by the add-on feature.
         /// </summary>
         [ValueAddedActionFilter(ValueAdded = "vafunc_19")]
-        public override EVMETOR.ESHOP5.Application.GridResponseDTO<RptVipSaleManQueryCntDTO> Query(JObject data)
+        public override GridResponseDTO<RptVipSaleManQueryCntDTO> Query(JObject data)
         {
             // Scope comes from GlobalContext; a client sending any of these names makes Add throw.
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
@@ -30,7 +29,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
             return base.Query(data);
         }
-        public override EVMETOR.ESHOP5.Application.QueryListResponseDTO<RptVipSaleManQueryCntDTO> QueryPrintData(JObject data)
+        public override QueryListResponseDTO<RptVipSaleManQueryCntDTO> QueryPrintData(JObject data)
         {
             // Identical scope on print, export and summary keeps their totals aligned with the
             // grid.
@@ -39,7 +38,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
             return base.QueryPrintData(data);
         }
-        public override EVMETOR.ESHOP5.Application.ExportResponseDTO Export(JObject data)
+        public override ExportResponseDTO Export(JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));

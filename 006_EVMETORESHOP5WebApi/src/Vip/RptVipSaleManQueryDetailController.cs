@@ -4,7 +4,6 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
     using EVMETOR.ESHOP5.Application;
     using EVMETOR.ESHOP5.Application.Vip;
     using EVMETOR.ESHOP5.PublicComponent;
-    using EVMETOR.ESHOP5.WebApi.ValueAdded.Filter;
 
     /// <summary>
     /// Salesperson detail report; adds session sale scope on every action, and the feature filter
@@ -23,7 +22,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// The add-on check covers the grid query, not the other three actions.
         /// </summary>
         [ValueAddedActionFilter(ValueAdded = "vafunc_19")]
-        public override EVMETOR.ESHOP5.Application.GridResponseDTO<RptVipSaleManQueryDetailDTO> Query(JObject data)
+        public override GridResponseDTO<RptVipSaleManQueryDetailDTO> Query(JObject data)
         {
             // The keys must be absent from the request, since JObject.Add rejects duplicate names.
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
@@ -31,7 +30,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
             return base.Query(data);
         }
-        public override EVMETOR.ESHOP5.Application.QueryListResponseDTO<RptVipSaleManQueryDetailDTO> QueryPrintData(JObject data)
+        public override QueryListResponseDTO<RptVipSaleManQueryDetailDTO> QueryPrintData(JObject data)
         {
             // Print, export and summary get the same three keys so their rows match Query.
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
@@ -39,7 +38,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             data.Add(new JProperty("sale_id", GlobalContext.Gvar.Sale_id));
             return base.QueryPrintData(data);
         }
-        public override EVMETOR.ESHOP5.Application.ExportResponseDTO Export(JObject data)
+        public override ExportResponseDTO Export(JObject data)
         {
             data.Add(new JProperty("IsVipOnly", GlobalContext.Gvar.IsVipOnly));
             data.Add(new JProperty("sale_flag", GlobalContext.Gvar.Sale_flag));

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Vip;
 using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
-using EVMETOR.ESHOP5.WebApi.Error;
 using System.Net.Http;
 
 namespace EVMETOR.ESHOP5.WebApi.Vip

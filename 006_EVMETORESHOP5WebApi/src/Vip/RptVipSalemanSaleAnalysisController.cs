@@ -3,7 +3,6 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
     using Newtonsoft.Json.Linq;
     using EVMETOR.ESHOP5.Application;
     using EVMETOR.ESHOP5.Application.Vip;
-    using EVMETOR.ESHOP5.WebApi.ValueAdded.Filter;
 
     /// <summary>
     /// 导购销售综合分析
@@ -22,20 +21,20 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// filtered here.
         /// </summary>
         [ValueAddedActionFilter(ValueAdded = "vafunc_19")]
-        public override EVMETOR.ESHOP5.Application.GridResponseDTO<RptVipSalemanSaleAnalysisDTO> Query(JObject data)
+        public override GridResponseDTO<RptVipSalemanSaleAnalysisDTO> Query(JObject data)
         {
             // Forces the procedure path; a duplicate key from the client throws.
             data.Add(new JProperty("IsQueryByProc", true));
             return base.Query(data);
         }
-        public override EVMETOR.ESHOP5.Application.QueryListResponseDTO<RptVipSalemanSaleAnalysisDTO> QueryPrintData(JObject data)
+        public override QueryListResponseDTO<RptVipSalemanSaleAnalysisDTO> QueryPrintData(JObject data)
         {
 
             // Same flag on every action keeps print, export and summary consistent with Query.
             data.Add(new JProperty("IsQueryByProc", true));
             return base.QueryPrintData(data);
         }
-        public override EVMETOR.ESHOP5.Application.ExportResponseDTO Export(JObject data)
+        public override ExportResponseDTO Export(JObject data)
         {
             data.Add(new JProperty("IsQueryByProc", true));
             return base.Export(data);

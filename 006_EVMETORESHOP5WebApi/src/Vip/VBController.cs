@@ -4,17 +4,13 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Web.Http;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Member;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Retailing;
 using EVMETOR.ESHOP5.Application.Vip;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
-using EVMETOR.ESHOP5.Application.Goods;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 
@@ -347,7 +343,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
                 // The service reports failure by returning false with its reason in message, which
                 // becomes the response text; success needs no message.
-                bool result = _service.Delete(planNoList, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out message);
+                bool result = _service.Delete(planNoList, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref message);
                 if (!result)
                 {
                     t.success = false;
@@ -675,7 +671,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
                 // Stopping records the current operator and branch; a false result carries the
                 // service's reason back to the caller.
-                bool result =_service.StopSheet(planNoList, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out message);
+                bool result =_service.StopSheet(planNoList, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref message);
                 if (!result)
                 {
                     t.success = false;
@@ -716,7 +712,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string message = "";
                 // Approval is all-or-reason: a false result returns the service's message, success
                 // returns an empty response.
-                bool result = _service.ApproveSheet(planNoList, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName,out message);
+                bool result = _service.ApproveSheet(planNoList, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName,ref message);
                 if (!result)
                 {
                     t.success = false;

@@ -332,7 +332,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                     branchNo,
                     page,
                     pageSize,
-                    ref totalCount
+                    out totalCount
                     );
 
                 if (loadAll)
@@ -562,7 +562,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                     pageSize,
                     orderCondition,
                     asc,
-                    ref totalCount);
+                    out totalCount);
 
                 if (loadAll)
                 {

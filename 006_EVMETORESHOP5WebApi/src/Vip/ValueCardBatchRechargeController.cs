@@ -139,7 +139,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                     if (CurrentBranchTradeType == "8")
                     {
                         // 积木盒
-                        bool bFlag = valueCardAppService.BatchRecharge(this.CurrentOperId, strBranchNo, strNo, lstItems, strMemo, flowno, out strErrMsg, this.CurrentBranchTradeType, strSaleID);
+                        bool bFlag = valueCardAppService.BatchRecharge(this.CurrentOperId, strBranchNo, strNo, lstItems, strMemo, flowno, ref strErrMsg, this.CurrentBranchTradeType, strSaleID);
                         // success is only set from the service result when an error message comes
                         // back. A false result with an empty message still returns the DTO's
                         // default success value.
@@ -151,7 +151,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                     }
                     else
                     {
-                        bool bFlag = valueCardAppService.BatchRecharge(this.CurrentOperId, strBranchNo, strNo, lstItems, strMemo, flowno, out strErrMsg, strSaleID);
+                        bool bFlag = valueCardAppService.BatchRecharge(this.CurrentOperId, strBranchNo, strNo, lstItems, strMemo, flowno, ref strErrMsg, strSaleID);
                         if (!string.IsNullOrEmpty(strErrMsg))
                         {
                             retDTO.message = strErrMsg;

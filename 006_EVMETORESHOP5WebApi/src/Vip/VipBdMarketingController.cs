@@ -349,7 +349,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string msg = "";
                 // On failure the service's message is passed back unchanged.
                 bool ok = fxAS.ApproveSheet(entity, CurrentOperId, CurrentOperName,
-                    CurrentBranchNo, CurrentBranchName, out msg);
+                    CurrentBranchNo, CurrentBranchName, ref msg);
                 if (!ok)
                 {
                     result.success = false;
@@ -402,7 +402,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 // Stopping follows the same pattern as approving. The current operator and branch
                 // are recorded by the service.
                 bool ok = fxAS.StopSheet(entity, CurrentOperId, CurrentOperName,
-                    CurrentBranchNo, CurrentBranchName, out msg);
+                    CurrentBranchNo, CurrentBranchName, ref msg);
                 if (!ok)
                 {
                     result.success = false;

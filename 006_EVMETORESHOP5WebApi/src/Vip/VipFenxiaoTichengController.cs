@@ -224,7 +224,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 var entity = data["entity"].ToObject<VipFenxiaoTichengDTO>();
                 string msg = "";
 
-                var line = fxAS.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out msg);
+                var line = fxAS.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref msg);
 
                 if (!line)
                 {
@@ -269,7 +269,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 var entity = data["entity"].ToObject<VipFenxiaoTichengDTO>();
                 string msg = "";
 
-                var line = fxAS.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out msg);
+                var line = fxAS.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref msg);
 
                 if (!line)
                 {

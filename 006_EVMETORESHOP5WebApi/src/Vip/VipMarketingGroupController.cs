@@ -281,7 +281,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 // A true result still counts as failure when checkResult comes back non-empty; the
                 // service can report a warning or rejection text through this ref value alongside
                 // a successful call.
-                result = fxAS.SendSMS(request, ref checkResult);
+                result = fxAS.SendSMS(request, out checkResult);
                 if (result)
                 {
                     if (String.IsNullOrEmpty(checkResult))
@@ -425,7 +425,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 // total_count from the service reflects its own query only; the exceptAll and
                 // branch_no filters below run in memory afterwards, so with paging on the total
                 // can exceed the rows actually returned.
-                var list = fxAS.QuerySaleMans(query, pageIndex, rowsNum, ref total_count);
+                var list = fxAS.QuerySaleMans(query, pageIndex, rowsNum, out total_count);
 
                 // Drops the entries whose branch_no is the literal "ALL", leaving only
                 // branch-specific salespeople.

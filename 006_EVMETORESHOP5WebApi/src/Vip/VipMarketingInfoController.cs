@@ -420,7 +420,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
                 // On success the settings are read back by card_type, so the client receives the
                 // stored state rather than the object it sent.
-                result = AppService.SaveNormalSett(Entity, CurrentOperId, out message);
+                result = AppService.SaveNormalSett(Entity, CurrentOperId, ref message);
 
                 if (result)
                 {

@@ -309,7 +309,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string msg = "";
                 // The current operator and branch are passed from the session context, not from
                 // the request body.
-                bool state = fxAS.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out msg);
+                bool state = fxAS.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref msg);
                 if (!state)
                 {
                     res.success = false;
@@ -354,7 +354,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 string msg = "";
                 // Voiding goes through the same session operator and branch as approval; the
                 // outcome and message come from the service.
-                bool state = fxAS.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out msg);
+                bool state = fxAS.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref msg);
                 if (!state)
                 {
                     res.success = false;
@@ -493,7 +493,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 #endregion
 
                 //导出excel
-                var isExport = fxAS.Export(whereExpression, columns, reportPropertys, orderByExpression, descending, out filePath, out errMsg);
+                var isExport = fxAS.Export(whereExpression, columns, reportPropertys, orderByExpression, descending, ref filePath, ref errMsg);
                 if (!isExport)
                 {
                     res.success = false;

@@ -1,10 +1,7 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Core.Mapper;
 using EVMETOR.ESHOP5.Application.WeiXin;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.User;
-using EVMETOR.ESHOP5.Domain.WeiXin;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.PublicComponent;

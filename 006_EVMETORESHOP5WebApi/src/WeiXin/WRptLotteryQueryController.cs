@@ -8,9 +8,6 @@ using System.Data.Entity.Infrastructure;
 using System.Web.Http;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.Core.Mapper;
-using EVMETOR.ESHOP5.Domain.User;
-using EVMETOR.ESHOP5.Domain.WeiXin;
 using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.WebApi.WeiXin

@@ -4,7 +4,6 @@ using System.Web.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.WeiXin;
-using EVMETOR.ESHOP5.Domain.WeiXin;
 using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.WebApi.WeiXin

@@ -1,12 +1,9 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Adm;
-using EVMETOR.ESHOP5.Application.Basic;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.ImpexpRelated;
 using EVMETOR.ESHOP5.Application.Wsm;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.PrintEntitys;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Collections.Generic;
@@ -560,11 +557,11 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 // service reads them with the branch.
                 if (string.IsNullOrEmpty(branchNo))
                 {
-                    rows1 = _sheetAS.GetDetails(sheetNo, page, rows, sort, asc, ref total);
+                    rows1 = _sheetAS.GetDetails(sheetNo, page, rows, sort, asc, out total);
                 }
                 else
                 {
-                    rows1 = MmAppService.GetDetails(sheetNo, branchNo, page, rows, sort, asc, ref total);
+                    rows1 = MmAppService.GetDetails(sheetNo, branchNo, page, rows, sort, asc, out total);
                 }
 
                 if (loadAll)

@@ -532,7 +532,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 string query = data["query"] == null ? "" : data["query"].ToObject<string>();
                 string clsNo = data["clsNo"] == null ? "" : data["clsNo"].ToObject<string>();
                 int total = 0;
-                var list = new CardTypeAppService().QueryCardTypes(clsNo, query, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, pageIndex, rowNum, ref total);
+                var list = new CardTypeAppService().QueryCardTypes(clsNo, query, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, pageIndex, rowNum, out total);
                 // The pid filter runs in memory after paging. Without loadAll, total still counts
                 // rows from before this filter and can be larger than the rows returned.
                 if (data["pid"] != null)

@@ -468,7 +468,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
 
                     var asc = order == "asc";
                     var transNo = "SS";
-                    var resultList = SOSRV.QuerySheetNoList(transNo, CurrentBranchTradeType, whereExp, sort, asc, page, rows, ref total);
+                    var resultList = SOSRV.QuerySheetNoList(transNo, CurrentBranchTradeType, whereExp, sort, asc, page, rows, out total);
                     if (resultList != null && resultList.Count > 0)
                     {
                         retDTO.rows.AddRange(resultList);
@@ -604,7 +604,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 string errorMsg = string.Empty;
                 decimal refundMoney = 0;
 
-                if (SOSRV.PayMoneyAfterApprove(sheetNo, payType, payMoney, operId, ref errorMsg, ref refundMoney))
+                if (SOSRV.PayMoneyAfterApprove(sheetNo, payType, payMoney, operId, ref errorMsg, out refundMoney))
                 {
                     retDTO.success = true;
                     retDTO.data = new { refundMoney = refundMoney, master = this.SOSRV.GetMaster(sheetNo) };
@@ -655,7 +655,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 var IsSupply = data["isSupply"].ToObject<bool>();
 
                 retDTO.success = true;
-                retDTO.data = SOSRV.isNotFrozenMoney(custNo, IsSupply);
+                retDTO.data = new MMAppService().isNotFrozenMoney(custNo, IsSupply);
                 return retDTO;
             }
             catch (Exception ex)
@@ -814,7 +814,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 var query = data["query"] == null ? "" : data["query"].ToObject<string>();
                 var clsNo = data["clsNo"] == null ? "" : data["clsNo"].ToObject<string>();
                 int total = 0;
-                var resultList = new CardTypeAppService().QueryCardTypes(clsNo, query, this.IsAreaLogin, this.CurrentAreaNo,this.CurrentBranchNo, page, rows, ref total);
+                var resultList = new CardTypeAppService().QueryCardTypes(clsNo, query, this.IsAreaLogin, this.CurrentAreaNo,this.CurrentBranchNo, page, rows, out total);
                 if (data["pid"] != null)
                 {
                     var pid = data["pid"].ToObject<string>();

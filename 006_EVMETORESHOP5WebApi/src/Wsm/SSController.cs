@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
     /// Controller for SS wholesale sales sheets. It adapts the shared sheet controller with SS
     /// filters, sorting, export and lookups.
     /// </summary>
-    public class SSController : Core.BaseFSBusinessController<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
+    public class SSController : BaseFSBusinessController<SSMasterDTO, SSDetailDTO, SSOrderDTO, SSItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
     {
         private ISSSetting _poSet; 
 

@@ -29,7 +29,16 @@ namespace EVMETOR.ESHOP5.Domain.Core
     /// </summary>
     public class FocusHelper
     {
-        public string key { get; set; }
+        public System.Collections.Generic.Dictionary<string, string> key { get; set; }
         public string field { get; set; }
+    }
+
+    /// <summary>
+    /// 领域通用常量：开关类参数、标志的取值
+    /// </summary>
+    public static class CommonDomainConst
+    {
+        public const string Zero = "0";
+        public const string One = "1";
     }
 }

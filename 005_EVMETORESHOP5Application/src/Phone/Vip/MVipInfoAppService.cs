@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Domain.Core.Service;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data;

@@ -28,9 +28,7 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Admin.IRepository;
 using EVMETOR.ISHOP4.WEBSERVICE;
-using EVMETOR.ESHOP5.Domain.Bas.IRepository;
 
 
 namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty

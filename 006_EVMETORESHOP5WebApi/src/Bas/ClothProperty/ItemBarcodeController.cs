@@ -24,14 +24,13 @@ using EVMETOR.ESHOP5.Common;
 using System.Data.Entity;
 using EVMETOR.ISHOP4;
 using EVMETOR.ESHOP5.Application.Bas.ClothProperty;
+using ItemBarcodeDTO = EVMETOR.ESHOP5.Application.Bas.ClothProperty.ItemBarcodeDTO;
 
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Domain.Admin.IRepository;
 using EVMETOR.ISHOP4.WEBSERVICE;
-using EVMETOR.ESHOP5.Domain.Bas.IRepository;
 
 
 namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty

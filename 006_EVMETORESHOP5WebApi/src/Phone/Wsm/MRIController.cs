@@ -337,7 +337,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Wsm
                 // return-order service reads the details for that branch.
                 if (string.IsNullOrEmpty(branchNo))
                 {
-                    detailsDTOs = _sheetAS.GetDetails(sheetNo, page, rows, sortColName, asc, ref totalCount);
+                    detailsDTOs = _sheetAS.GetDetails(sheetNo, page, rows, sortColName, asc, out totalCount);
                 }
                 else
                 {

@@ -374,7 +374,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Wsm
                 // service reads details that include that branch's stock.
                 if (string.IsNullOrEmpty(branchNo))
                 {
-                    sheetList = _sheetAS.GetDetails(sheetNo, page, rows, sort, asc, ref total);
+                    sheetList = _sheetAS.GetDetails(sheetNo, page, rows, sort, asc, out total);
                 }
                 else // 查找门店库存相关数据
                 {

@@ -73,5 +73,15 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         public bool settingGrant { get; set; }
         public bool changePriceGrant { get; set; }
         public bool printSetGrant { get; set; }
+        public bool stopSheet { get; set; }
+    }
+
+    /// <summary>
+    /// 全局参数
+    /// </summary>
+    public class GlobalSetting
+    {
+        /// <summary>是否启用价格数据权限(price_data_grant)</summary>
+        public bool use_price_data_authorization { get; set; }
     }
 }

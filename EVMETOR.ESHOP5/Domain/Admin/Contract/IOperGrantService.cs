@@ -29,5 +29,15 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         List<OperationRights> GetOperationRights(List<string> menuIds, string operId, string tradeType);
         /// <summary>单个菜单的操作权限，无权进入该菜单时返回 null</summary>
         OperationRights GetOperationRight(string menuId, string operId, string tradeType);
+        /// <summary>微小店店铺号(参数 wx_shopid)，未开通时为空</summary>
+        string GetWxdShopId();
+        /// <summary>是否开通微小店</summary>
+        bool IsWxdEnabled { get; }
+        /// <summary>是否启用微信第三版接口(参数 is_wx3)</summary>
+        bool IsWx3();
+        /// <summary>微小店二维码图片的文件路径(网站下 Photo/wxdQrCode/店铺号_类型.png)</summary>
+        bool GetWxdQrCodeName(string qrcodeType, ref string picFile, ref string msg);
+        /// <summary>按最近一次 GetWxdQrCodeName 的类型生成并保存二维码图片</summary>
+        bool SaveWxdQrCode(ref string msg);
     }
 }

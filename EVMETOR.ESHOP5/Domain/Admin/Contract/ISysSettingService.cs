@@ -7,8 +7,8 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
     /// </summary>
     public interface ISysSettingService
     {
-        /// <summary>读取参数值，参数不存在或值为空时返回 defaultVal</summary>
-        string GetSystemValByVarId(string varId, string defaultVal = null, bool fromCache = true);
+        /// <summary>读取参数值，参数不存在或值为空时返回 defVal</summary>
+        string GetSystemValByVarId(string varId, string defVal = null, bool fromCache = true);
         /// <summary>读取门店参数(t_sys_branch_option)，门店未设置时返回 defaultVal</summary>
         string GetWxSystemValByVarId(string branchNo, string varId, string defaultVal = null);
         /// <summary>参数值为 "1" 时返回 true</summary>
@@ -40,5 +40,11 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         string GetPriceFormat();
         string GetAmountFormat();
         string GetRateFormat();
+        /// <summary>商品列表中编码、名称、规格、自编码列的显示：0 隐藏，1 默认宽度，大于 1 为列宽</summary>
+        int ItemNoSetting();
+        int ItemNameSetting();
+        int ItemSizeSetting();
+        int ItemSubnoSetting();
+        GlobalSetting GetGlobalSetting();
     }
 }

@@ -1,6 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Web.Hosting;
+using Gma.QrCodeNet.Encoding;
+using Gma.QrCodeNet.Encoding.Windows.Render;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
@@ -256,7 +262,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
         /// <summary>
         /// 菜单操作权限：操作员各角色(t_sys_oper_roles)在 t_sys_role_grant 中的授权合并，
         /// grant0 进入，grant1 新增修改，grant2 删除，grant3 审核，grant4 打印，grant5 导出，
-        /// grant6 设置，grant7 改价，grant8 打印设置。管理员拥有全部菜单的全部权限。
+        /// grant6 设置，grant7 改价，grant8 打印设置，grant9 终止。管理员拥有全部菜单的全部权限。
         /// </summary>
         private List<OperationRights> QueryOperationRights(List<string> menuIds, string operId)
         {
@@ -281,7 +287,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
             {
                 sql = "select m.menu_id as menuId, m.menu_name as menuName, cast(1 as bit) as openGrant, cast(1 as bit) as editGrant,"
                     + " cast(1 as bit) as deleteGrant, cast(1 as bit) as approveGrant, cast(1 as bit) as printGrant, cast(1 as bit) as exportGrant,"
-                    + " cast(1 as bit) as settingGrant, cast(1 as bit) as changePriceGrant, cast(1 as bit) as printSetGrant"
+                    + " cast(1 as bit) as settingGrant, cast(1 as bit) as changePriceGrant, cast(1 as bit) as printSetGrant, cast(1 as bit) as stopSheet"
                     + " from t_sys_menu m where 1=1" + menuFilter + " order by m.menu_id";
             }
             else
@@ -290,7 +296,8 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
                     + " cast(max(case when g.grant1='1' then 1 else 0 end) as bit) as editGrant, cast(max(case when g.grant2='1' then 1 else 0 end) as bit) as deleteGrant,"
                     + " cast(max(case when g.grant3='1' then 1 else 0 end) as bit) as approveGrant, cast(max(case when g.grant4='1' then 1 else 0 end) as bit) as printGrant,"
                     + " cast(max(case when g.grant5='1' then 1 else 0 end) as bit) as exportGrant, cast(max(case when g.grant6='1' then 1 else 0 end) as bit) as settingGrant,"
-                    + " cast(max(case when g.grant7='1' then 1 else 0 end) as bit) as changePriceGrant, cast(max(case when g.grant8='1' then 1 else 0 end) as bit) as printSetGrant"
+                    + " cast(max(case when g.grant7='1' then 1 else 0 end) as bit) as changePriceGrant, cast(max(case when g.grant8='1' then 1 else 0 end) as bit) as printSetGrant,"
+                    + " cast(max(case when g.grant9='1' then 1 else 0 end) as bit) as stopSheet"
                     + " from t_sys_menu m inner join t_sys_role_grant g on g.menu_id=m.menu_id"
                     + " inner join t_sys_oper_roles r on r.role_id=g.role_id"
                     + " where r.oper_id=@oper_id" + menuFilter
@@ -301,6 +308,71 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
             {
                 return rep.Database.SqlQuery<OperationRights>(sql, ps.ToArray()).ToList();
             }
+        }
+
+        /// <summary>最近一次取二维码文件名时的类型与文件</summary>
+        private string _wxdQrType;
+        private string _wxdQrFile;
+
+        public string GetWxdShopId()
+        {
+            return new SysSettingService().GetSystemValByVarId("wx_shopid", string.Empty, false);
+        }
+
+        public bool IsWxdEnabled
+        {
+            get { return !string.IsNullOrEmpty(GetWxdShopId()); }
+        }
+
+        public bool IsWx3()
+        {
+            return new SysSettingService().ShowSysVarId("is_wx3");
+        }
+
+        public bool GetWxdQrCodeName(string qrcodeType, ref string picFile, ref string msg)
+        {
+            string shopId = GetWxdShopId();
+            if (string.IsNullOrEmpty(shopId))
+            {
+                msg = "未开通微小店";
+                return false;
+            }
+            string root = HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory;
+            _wxdQrType = string.IsNullOrEmpty(qrcodeType) ? "0" : qrcodeType;
+            _wxdQrFile = Path.Combine(root, "Photo", "wxdQrCode", string.Format("{0}_{1}.png", shopId, _wxdQrType));
+            picFile = _wxdQrFile;
+            return true;
+        }
+
+        /// <summary>
+        /// 二维码内容为微小店地址：参数 wxd_qrcode_url(含 {0} 店铺号、{1} 类型)
+        /// </summary>
+        public bool SaveWxdQrCode(ref string msg)
+        {
+            if (string.IsNullOrEmpty(_wxdQrFile))
+            {
+                msg = "未取得二维码文件名";
+                return false;
+            }
+            string url = new SysSettingService().GetSystemValByVarId("wxd_qrcode_url", string.Empty);
+            if (string.IsNullOrEmpty(url))
+            {
+                msg = "未设置微小店地址(wxd_qrcode_url)";
+                return false;
+            }
+            QrCode qrCode;
+            if (!new QrEncoder(ErrorCorrectionLevel.M).TryEncode(string.Format(url, GetWxdShopId(), _wxdQrType), out qrCode))
+            {
+                msg = "二维码生成失败";
+                return false;
+            }
+            Directory.CreateDirectory(Path.GetDirectoryName(_wxdQrFile));
+            using (FileStream fs = new FileStream(_wxdQrFile, FileMode.Create))
+            {
+                new GraphicsRenderer(new FixedModuleSize(6, QuietZoneModules.Two), Brushes.Black, Brushes.White)
+                    .WriteToStream(qrCode.Matrix, ImageFormat.Png, fs);
+            }
+            return true;
         }
 
         private static t_sys_operator GetOperator(string operId)

@@ -13,12 +13,12 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
     /// </summary>
     public class SysSettingService : ISysSettingService
     {
-        public string GetSystemValByVarId(string varId, string defaultVal = null, bool fromCache = true)
+        public string GetSystemValByVarId(string varId, string defVal = null, bool fromCache = true)
         {
             t_sys_system sys = ConfigManager.GetConfig(varId, fromCache);
             if (sys == null || string.IsNullOrEmpty(sys.sys_var_value))
             {
-                return defaultVal;
+                return defVal;
             }
             return sys.sys_var_value.Trim();
         }
@@ -158,6 +158,31 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
         public string GetRateFormat()
         {
             return DecimalFormat("rate_decimal");
+        }
+
+        public int ItemNoSetting()
+        {
+            return GetInt("item_no_setting", 1);
+        }
+
+        public int ItemNameSetting()
+        {
+            return GetInt("item_name_setting", 1);
+        }
+
+        public int ItemSizeSetting()
+        {
+            return GetInt("item_size_setting", 1);
+        }
+
+        public int ItemSubnoSetting()
+        {
+            return GetInt("item_subno_setting", 1);
+        }
+
+        public GlobalSetting GetGlobalSetting()
+        {
+            return new GlobalSetting { use_price_data_authorization = UsePriceDataAuthorization() };
         }
 
         private int GetInt(string varId, int defaultVal)

@@ -15,6 +15,8 @@ namespace EVMETOR.ESHOP5.Domain.Bas.Contract
         bool IsExisits(string branchNo);
         /// <summary>门店是否为配送中心(交易类型 "0" 或 "6")</summary>
         bool IsExisitsCenter(string branchNo);
+        /// <summary>商品在门店(仓库)的库存数量，无库存记录时为 null</summary>
+        decimal? GetBranchStock(string itemNo, string branchNo);
     }
 
     /// <summary>

@@ -42,6 +42,14 @@ namespace EVMETOR.ESHOP5.Domain.Bas.Implement
                 return rep.t_bd_branch_info.Any(b => b.branch_no == branchNo && CenterTradeTypes.Contains(b.trade_type));
             }
         }
+
+        public decimal? GetBranchStock(string itemNo, string branchNo)
+        {
+            using (EvmetorRepository rep = new EvmetorRepository())
+            {
+                return rep.t_im_branch_stock.Where(s => s.item_no == itemNo && s.branch_no == branchNo).Sum(s => s.stock_qty);
+            }
+        }
     }
 
     /// <summary>

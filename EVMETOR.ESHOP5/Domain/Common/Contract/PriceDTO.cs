@@ -12,6 +12,15 @@ namespace EVMETOR.ESHOP5.Domain.Common.Contract
         public bool? is_pf { get; set; }
         public decimal? pf_discount { get; set; }
         public decimal? pf_num { get; set; }
+        public decimal? pf_price { get; set; }
+        public decimal? pfprice_rate { get; set; }
+        public decimal? avg_cost { get; set; }
+        public decimal? fixed_rate { get; set; }
+        public string price_code { get; set; }
+        public string barcode { get; set; }
+        public decimal? tax_rate { get; set; }
+        public decimal? maxprice { get; set; }
+        public decimal? recent_invalid_rate { get; set; }
     }
 
     /// <summary>

@@ -3,13 +3,14 @@ using System.Linq;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Domain.Common.Implement
 {
     /// <summary>
-    /// 单据商品的参考信息
+    /// 采购单的商品目录与商品参考信息
     /// </summary>
-    public class POItemService
+    public class POItemService : IItemService
     {
         private readonly IPriceService _priceSrv = new PriceService();
 
@@ -44,6 +45,47 @@ namespace EVMETOR.ESHOP5.Domain.Common.Implement
             dto.price = inPrice == null ? null : inPrice.price;
             dto.sale_price = salePrice == null ? null : salePrice.price;
             return dto;
+        }
+    
+        public List<JObject> GetItems(string type, string id, Dictionary<string, object> queryParams, string operId, string itemNo,
+            int? pageIndex, int? pageSize, ref int total)
+        {
+            using (EvmetorRepository rep = new EvmetorRepository())
+            {
+                IQueryable<t_bd_item_info> query = rep.t_bd_item_info.AsNoTracking();
+                string key = (id ?? string.Empty).Trim();
+                if (key.Length > 0)
+                {
+                    switch (type)
+                    {
+                        case "cls":
+                            query = query.Where(i => i.item_clsno.StartsWith(key));
+                            break;
+                        case "brand":
+                            query = query.Where(i => i.item_brand == key);
+                            break;
+                        case "sup":
+                            query = query.Where(i => i.main_supcust == key);
+                            break;
+                    }
+                }
+                string no = (itemNo ?? string.Empty).Trim();
+                if (no.Length > 0)
+                {
+                    query = query.Where(i => i.item_no.Contains(no) || i.item_subno.Contains(no) || i.item_name.Contains(no));
+                }
+                total = query.Count();
+                query = query.OrderBy(i => i.item_no);
+                if (pageIndex.HasValue && pageSize.HasValue && pageSize.Value > 0)
+                {
+                    query = query.Skip(System.Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value);
+                }
+                return query.ToList().Select(i => JObject.FromObject(new
+                {
+                    i.item_no, i.item_subno, i.item_name, i.item_clsno, i.item_brand, i.unit_no, i.item_size,
+                    i.main_supcust, i.price, i.sale_price
+                })).ToList();
+            }
         }
     }
 }

@@ -15,6 +15,8 @@ namespace EVMETOR.ESHOP5.Domain.Common.Implement
         /// <summary>参考进价</summary>
         public decimal? price { get; set; }
         public decimal? sale_price { get; set; }
+        /// <summary>最低售价</summary>
+        public decimal? sale_min_price { get; set; }
         public decimal? scheme_price { get; set; }
         public decimal? last_price { get; set; }
         public decimal? top_price { get; set; }

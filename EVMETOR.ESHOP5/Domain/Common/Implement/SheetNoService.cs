@@ -7,7 +7,7 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 namespace EVMETOR.ESHOP5.Domain.Common.Implement
 {
     /// <summary>
-    /// 单据编号服务。流水号按 单据类型 + 门店 + 日期 存放在 t_sys_sheet_no_flow 中，
+    /// 单据编号服务。流水号按 单据类型 + 门店 + 日期 存放在 t_sys_sheet_no_flow 中(建表见 t_sys_sheet_no_flow.sql)，
     /// 取号在一个事务中完成，同一天同一门店同类单据的流水号依次加一。
     /// </summary>
     public class SheetNoService : ISheetNoService

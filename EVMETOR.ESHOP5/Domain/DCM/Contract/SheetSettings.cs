@@ -19,6 +19,10 @@ namespace EVMETOR.ESHOP5.Domain.DCM.Contract
         bool NoPriceWarning();
         bool AutoCalcPrice();
         bool DOCanStopSheet();
+        bool TransferInChainStores();
+        bool CurStockDisplay();
+        bool TargetStockDisplay();
+        bool DoSheetVipprice();
     }
 
     /// <summary>
@@ -42,6 +46,7 @@ namespace EVMETOR.ESHOP5.Domain.DCM.Contract
         bool TransApprArea();
         bool TransApprHQ();
         bool OnlyShowAreaBranch();
+        bool TransferInChainStores();
     }
 
     /// <summary>

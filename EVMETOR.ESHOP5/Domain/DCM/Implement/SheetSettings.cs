@@ -40,7 +40,7 @@ namespace EVMETOR.ESHOP5.Domain.DCM.Implement
 
         public bool DoCheck()
         {
-            return Flag("do_do_check");
+            return Flag("do_check");
         }
 
         public bool DcmFastIn()
@@ -75,7 +75,12 @@ namespace EVMETOR.ESHOP5.Domain.DCM.Implement
 
         public bool DOCanStopSheet()
         {
-            return Flag("do_do_can_stop_sheet");
+            return Flag("do_can_stop_sheet");
+        }
+
+        public bool TransferInChainStores()
+        {
+            return Flag("do_transfer_in_chain_stores");
         }
 
         public bool CurStockDisplay()
@@ -90,7 +95,7 @@ namespace EVMETOR.ESHOP5.Domain.DCM.Implement
 
         public bool DoSheetVipprice()
         {
-            return Flag("do_do_sheet_vipprice");
+            return Flag("do_sheet_vipprice");
         }
     }
 
@@ -148,6 +153,11 @@ namespace EVMETOR.ESHOP5.Domain.DCM.Implement
         public bool OnlyShowAreaBranch()
         {
             return Flag("ap_only_show_area_branch");
+        }
+
+        public bool TransferInChainStores()
+        {
+            return Flag("ap_transfer_in_chain_stores");
         }
     }
 

@@ -27,5 +27,7 @@ namespace EVMETOR.ESHOP5.Domain.Pur.Contract
         int PurBuildDaysItem();
         bool ReturnBySheetOnlyOne();
         bool RoQtyLimitByOrder();
+        int POValidDay();
+        bool PosPluFreshNo();
     }
 }

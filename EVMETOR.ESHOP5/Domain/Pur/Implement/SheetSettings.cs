@@ -117,5 +117,15 @@ namespace EVMETOR.ESHOP5.Domain.Pur.Implement
         {
             return Flag("po_ro_qty_limit_by_order");
         }
+
+        public int POValidDay()
+        {
+            return Number("po_valid_day", 0);
+        }
+
+        public bool PosPluFreshNo()
+        {
+            return Flag("po_pos_plu_fresh_no");
+        }
     }
 }

@@ -6,6 +6,10 @@ namespace EVMETOR.ESHOP5.Domain.Stm.Contract
     public interface ICRSetting
     {
         bool YPOneRef();
+        bool CRRepeatItemAllowed();
+        bool CRShowStandard();
+        bool CRCheckBarcode();
+        bool CRBracodeDefaultZero();
     }
 
     /// <summary>

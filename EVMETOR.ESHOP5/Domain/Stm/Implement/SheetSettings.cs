@@ -12,6 +12,26 @@ namespace EVMETOR.ESHOP5.Domain.Stm.Implement
         {
             return Flag("cr_yp_one_ref");
         }
+
+        public bool CRRepeatItemAllowed()
+        {
+            return Flag("cr_repeat_item_allowed");
+        }
+
+        public bool CRShowStandard()
+        {
+            return Flag("cr_show_standard");
+        }
+
+        public bool CRCheckBarcode()
+        {
+            return Flag("cr_check_barcode");
+        }
+
+        public bool CRBracodeDefaultZero()
+        {
+            return Flag("cr_bracode_default_zero");
+        }
     }
 
     /// <summary>

@@ -15,5 +15,6 @@ namespace EVMETOR.ESHOP5.Domain.Wsm.Contract
         bool SODisplayPresale();
         bool SOBySS();
         bool RIBySO();
+        bool IgnoreItemBatch();
     }
 }

@@ -35,7 +35,7 @@ namespace EVMETOR.ESHOP5.Domain.Wsm.Implement
 
         public int SSValidDay()
         {
-            return Number("ss_ss_valid_day", 0);
+            return Number("ss_valid_day", 0);
         }
 
         public bool AutoCalcPrice()
@@ -56,6 +56,11 @@ namespace EVMETOR.ESHOP5.Domain.Wsm.Implement
         public bool RIBySO()
         {
             return Flag("ss_ri_by_so");
+        }
+
+        public bool IgnoreItemBatch()
+        {
+            return Flag("ss_ignore_item_batch");
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations.Schema;
-using EVMETOR.ESHOP5.Application.Core.DTO;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Common;
 namespace EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.Vip;
+using EVMETOR.ESHOP5.Domain.Vip;
+using EVMETOR.ESHOP5.Entity;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.Tests.Vip
+{
+    /// <summary>
+    /// Member (VIP) jobs through their application services, against the SQL Server stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class VipServiceTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public VipServiceTests(SqlStandIn sql)
+        {
+            _sql = sql;
+        }
+
+        private static Dictionary<string, JToken> Conditions(object values)
+        {
+            return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
+        }
+
+        /// <summary>
+        /// A member report sends the SQL built from the request's conditions; a store login without area
+        /// management (no vip_manage_by_area setting) is limited to its own members and sales, not to card types.
+        /// </summary>
+        [Fact]
+        public void MemberSaleReport_SendsConditionsAndStoreLimits()
+        {
+            var service = new RptVipSaleQueryVipSumAppService();
+            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", card_type = "01", IsVipOnly = "1" });
+
+            List<RptVipSaleQueryVipSumDTO> rows = null;
+            string log = _sql.LogOf(() => rows = service.Query(1, 20, "card_id", true, conditions, "1002", "0001", "0", false, "", null));
+
+            Assert.Empty(rows);
+            string query = log.Split('\n').Single(l => l.Contains("FROM t_rm_saleflow a"));
+            Assert.Contains("AND c.card_type LIKE @card_type", query);
+            Assert.Contains("@card_type=N'01%'", query);
+            Assert.Contains("@beginDate='2024-01-01 00:00:00.000'", query);
+            Assert.Contains("@endDate='2024-01-31 23:59:59.000'", query);
+            Assert.Contains("AND bd.isviponly='1' AND c.branch_no IN('0001')", query);
+            Assert.Contains("AND left(a.branch_no,4) IN('0001')", query);
+            Assert.DoesNotContain("c.card_type in (", query);
+            Assert.DoesNotContain("t_rm_vip_type", log);
+        }
+
+        /// <summary>
+        /// Saving a member evaluation plan writes the plan and its coupons in one transaction.
+        /// </summary>
+        [Fact]
+        public void EvaluationPlanInsert_WritesPlanAndCouponsInOneTransaction()
+        {
+            var plan = new PJPlanDetailDTO
+            {
+                plan_name = "评价有礼",
+                begin_date = new DateTime(2024, 3, 1),
+                end_date = new DateTime(2024, 3, 31),
+                vip_type = "01",
+                chk_acc = true,
+                send_acc = 5,
+                detail = new List<PJPlanDetailCodeDTO> { new PJPlanDetailCodeDTO { cert_code = "C01", send_num = 2 } }
+            };
+            string error = null;
+
+            string log = _sql.LogOf(() => Assert.NotNull(new PJPlanAppService().Insert(plan, "1002", "张三", "0001", "一店", ref error)));
+
+            Assert.Null(error);
+            string[] lines = log.Split('\n');
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int master = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_pj_plan_master]"));
+            int cert = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_pj_plan_cert]"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            Assert.True(begin >= 0 && begin < master && master < cert && cert < commit, log);
+            Assert.Contains("N'评价有礼'", lines[master]);
+            Assert.Contains("N'0'", lines[master]);
+            Assert.Contains("N'C01'", lines[cert]);
+        }
+
+        /// <summary>
+        /// A coupon-use plan the database doesn't hold is reported by its number.
+        /// </summary>
+        [Fact]
+        public void CouponPlanQueryById_UnknownPlan_ReturnsTheCodesMessage()
+        {
+            string error = null;
+
+            string log = _sql.LogOf(() => Assert.Null(new LsPlanAppService().QueryById("LS0001240101", new Dictionary<string, object>(), ref error)));
+
+            Assert.Equal("券使用营销方案LS0001240101不存在！", error);
+            Assert.Contains("N'LS0001240101'", log);
+        }
+
+        /// <summary>
+        /// Moving members to another salesman is refused, with no update sent, when the new salesman doesn't exist.
+        /// </summary>
+        [Fact]
+        public void ChangeSalesman_UnknownNewSalesman_SendsNoUpdate()
+        {
+            string message = null;
+            bool ok = true;
+
+            string log = _sql.LogOf(() => ok = new BatchChangeVipInfoAppService().ChangeSaleManExpress("S01", "S02", "1002", out message));
+
+            Assert.False(ok);
+            Assert.Equal("导购[S02]不存在！", message);
+            Assert.DoesNotContain("update t_rm_vip_info", log);
+        }
+    }
+
+    /// <summary>
+    /// The delivery days of a milk reservation plan.
+    /// </summary>
+    public class DeliveryCountTests
+    {
+        [Fact]
+        public void DeliversInRunsAndSkipsNonDeliveryWeekdays()
+        {
+            var plan = new t_rm_vip_reserve_milk_plan
+            {
+                begin_date = new DateTime(2024, 1, 1),   // a Monday
+                end_date = new DateTime(2024, 1, 14),
+                continuity_delivery_days = 2,
+                interval_days = 1
+            };
+
+            var count = new DeliveryCount().CountForDeliveryDate(plan, new List<DayOfWeek> { DayOfWeek.Sunday }, new List<DeliveryTime>());
+
+            Assert.Equal(new[] { 1, 2, 4, 5, 8, 10, 11, 13 }, count.DeliveryDate.Select(d => d.Day));
+        }
+    }
+}
