@@ -80,5 +80,73 @@ namespace EVMETOR.Common
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(amount ?? ""));
         }
+
+        /// <summary>
+        /// 金额(文本，小数点为“.”)转中文大写，如 1005.3 为“壹仟零伍元叁角”，整数金额以“整”结尾；转换不了按 0 计
+        /// </summary>
+        public static string MoneyToChinese(this string amount)
+        {
+            const string digits = "零壹贰叁肆伍陆柒捌玖";
+            string[] units = { "", "拾", "佰", "仟" };
+            string[] groups = { "元", "万", "亿", "万" };
+            decimal value = Math.Round(TryDec(amount), 2, MidpointRounding.AwayFromZero);
+            if (value == 0)
+            {
+                return "零元整";
+            }
+            StringBuilder sb = new StringBuilder(value < 0 ? "负" : "");
+            value = Math.Abs(value);
+            long integer = (long)Math.Truncate(value);
+            int cents = (int)((value - integer) * 100);
+            if (integer > 0)
+            {
+                string text = integer.ToString(CultureInfo.InvariantCulture);
+                bool zero = false, groupHasDigit = false;
+                for (int i = 0; i < text.Length; i++)
+                {
+                    int d = text[i] - '0';
+                    int pos = text.Length - 1 - i;
+                    if (d == 0)
+                    {
+                        zero = true;
+                    }
+                    else
+                    {
+                        if (zero)
+                        {
+                            sb.Append('零');
+                        }
+                        zero = false;
+                        groupHasDigit = true;
+                        sb.Append(digits[d]).Append(units[pos % 4]);
+                    }
+                    if (pos % 4 == 0)
+                    {
+                        if (groupHasDigit || pos == 0)
+                        {
+                            sb.Append(groups[pos / 4 % 4]);
+                        }
+                        groupHasDigit = false;
+                    }
+                }
+            }
+            if (cents == 0)
+            {
+                return sb.Append('整').ToString();
+            }
+            if (cents / 10 > 0)
+            {
+                sb.Append(digits[cents / 10]).Append('角');
+            }
+            else if (integer > 0)
+            {
+                sb.Append('零');
+            }
+            if (cents % 10 > 0)
+            {
+                sb.Append(digits[cents % 10]).Append('分');
+            }
+            return sb.ToString();
+        }
     }
 }

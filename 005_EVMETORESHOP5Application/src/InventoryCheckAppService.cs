@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.Common;
 using EVMETOR.ISHOP4.MODEL;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Application.Splitting;
 
 namespace EVMETOR.ESHOP5.Application
 {

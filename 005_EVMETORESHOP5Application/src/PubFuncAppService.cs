@@ -3,8 +3,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Enums;
-using EVMETOR.ESHOP5.Entity.SyncDatKu;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using EVMETOR.ESHOP5.Api;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;

@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.Common.Extends;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ISHOP4.BLL;
 using System.Web;

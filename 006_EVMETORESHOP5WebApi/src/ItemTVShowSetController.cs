@@ -327,7 +327,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 //查询结果总数量
                 int totalCount = 0;
                 //查询
-                var list = this.CurrentAppService.LoadSelectItems(type, id, branchNo, paramDic, this.CurrentOperId, CurrentBranchNo, page, rows, ref totalCount);
+                var list = this.CurrentAppService.LoadSelectItems(type, id, branchNo, paramDic, this.CurrentOperId, CurrentBranchNo, page, rows, out totalCount);
                 if (loadAll)
                     totalCount = list.Count;
 

@@ -10,18 +10,11 @@ using Evmetor.Payments.Model;
 using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.eShopAPI;
-using EVMETOR.ESHOP5.Application.MainFrame;
-using EVMETOR.ESHOP5.Application.Sip.dto;
-using EVMETOR.ESHOP5.Application.Sip.dto.Response.Balance;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Application.InterfaceSystem;
 using EVMETOR.ESHOP5.Domain.Admin;
-using EVMETOR.ESHOP5.Application.WMS;
-using EVMETOR.ESHOP5.Application.Admin;
-using EVMETOR.ESHOP5.Application.Mobile.Consts;
 
 namespace EVMETOR.ESHOP5.WebApi
 {
@@ -193,7 +186,7 @@ namespace EVMETOR.ESHOP5.WebApi
             }
             if (string.IsNullOrEmpty(vafunc_36))
             {
-                vafunc_36 = _currentSrrv.GetSysVarValue("vafunc_36", out strRetMsg);
+                vafunc_36 = _currentSrrv.GetSysVarValue("vafunc_36", ref strRetMsg);
             }
             if (!string.IsNullOrEmpty(vafunc_36))
             {
@@ -239,7 +232,7 @@ namespace EVMETOR.ESHOP5.WebApi
             ApiResponse _dto = new ApiResponse();
 
             string strRetMsg = string.Empty;
-            var bol = _currentSrrv.ReportDogInfo(out strRetMsg);
+            var bol = _currentSrrv.ReportDogInfo(ref strRetMsg);
             if (!bol)
             {
                 _dto= new ApiResponse()

@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Common
         /// <summary>列标题</summary>
         public string title { get; set; }
         /// <summary>列顺序</summary>
-        public int orderIndex { get; set; }
+        public int? orderIndex { get; set; }
         /// <summary>列宽（像素）</summary>
         public int width { get; set; }
         /// <summary>格式类型，如 amount、price、qty、date、datetime，对应样式字典与格式化字典的键</summary>

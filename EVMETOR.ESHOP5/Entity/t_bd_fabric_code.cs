@@ -9,7 +9,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string fabric_id { get; set; }
         public string fabric_name { get; set; }
         public string memo { get; set; }
-        public DateTime? oper_date { get; set; }
+        public DateTime oper_date { get; set; }
         public string oper_id { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel.DataAnnotations;
 
 namespace EVMETOR.ESHOP5.Entity
@@ -30,7 +31,7 @@ namespace EVMETOR.ESHOP5.Entity
         public string stock_type { get; set; }
         public string try_flag { get; set; }
         public string year_no { get; set; }
-        public string build_date { get; set; }
+        public DateTime? build_date { get; set; }
         public string item_day_clear { get; set; }
         public decimal? sale_min_price { get; set; }
         public string status { get; set; }

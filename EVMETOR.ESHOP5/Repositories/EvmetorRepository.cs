@@ -87,13 +87,14 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
         }
 
         /// <summary>
-        /// 只更新列出的属性
+        /// 只更新列出的属性(新增中的实体照常整行插入)
         /// </summary>
         public void UpdateProperties<T>(T entity, IEnumerable<Expression<Func<T, object>>> properties) where T : BaseEntity
         {
             var entry = Attach(entity);
-            if (entry.State == EntityState.Added || entry.State == EntityState.Modified)
+            if (entry.State == EntityState.Added)
                 return;
+            entry.State = EntityState.Unchanged;
             foreach (var property in properties)
                 entry.Property(MemberName(property)).IsModified = true;
         }

@@ -204,6 +204,8 @@ namespace SqlServerStandIn
                 exprs.Add(expr);
             }
             if (one) a.Row = exprs.Select(e => Eval(e, env, s)).ToArray();
+            // EF's read-back of a key it had the INSERT write to a table variable: OUTPUT inserted.[id] INTO @generated_keys
+            if (one && from >= 0 && U(from + 1).StartsWith("@") && s.LastCount > 0) a.Row = exprs.Select(e => (object)s.Identity).ToArray();
             // SELECT ... INTO and SELECT @var = ... give no result set
             if (Find(t, j, end, d, "INTO") >= 0 || items[0].Count > 1 && items[0][0].T.StartsWith("@") && items[0][1].T == "=") a.Names = null;
             return a;

@@ -53,35 +53,25 @@ namespace EVMETOR.Tests.Vip
         }
 
         /// <summary>
-        /// Saving a member evaluation plan writes the plan and its coupons in one transaction.
+        /// Changing the data of several members sends the field update and the label replacement in one transaction.
         /// </summary>
         [Fact]
-        public void EvaluationPlanInsert_WritesPlanAndCouponsInOneTransaction()
+        public void BatchChangeMemberInfo_SendsUpdatesInOneTransaction()
         {
-            var plan = new PJPlanDetailDTO
-            {
-                plan_name = "评价有礼",
-                begin_date = new DateTime(2024, 3, 1),
-                end_date = new DateTime(2024, 3, 31),
-                vip_type = "01",
-                chk_acc = true,
-                send_acc = 5,
-                detail = new List<PJPlanDetailCodeDTO> { new PJPlanDetailCodeDTO { cert_code = "C01", send_num = 2 } }
-            };
-            string error = null;
+            var props = new Dictionary<string, object> { { "guazhang", 500m }, { "vip_label", new List<string> { "T1" } } };
+            string message = null;
+            bool ok = false;
 
-            string log = _sql.LogOf(() => Assert.NotNull(new PJPlanAppService().Insert(plan, "1002", "张三", "0001", "一店", ref error)));
+            string log = _sql.LogOf(() => ok = new BatchChangeVipInfoAppService().BatchModify(new List<string> { "V001", "V'2" }, props, "1002", out message));
 
-            Assert.Null(error);
+            Assert.True(ok, message);
             string[] lines = log.Split('\n');
             int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
-            int master = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_pj_plan_master]"));
-            int cert = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_pj_plan_cert]"));
+            int update = Array.FindIndex(lines, l => l.Contains("update t_rm_vip_info set vip_creditamt='500'"));
+            int label = Array.FindIndex(lines, l => l.Contains("insert into t_rm_vip_info_tag") && l.Contains("'T1'"));
             int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
-            Assert.True(begin >= 0 && begin < master && master < cert && cert < commit, log);
-            Assert.Contains("N'评价有礼'", lines[master]);
-            Assert.Contains("N'0'", lines[master]);
-            Assert.Contains("N'C01'", lines[cert]);
+            Assert.True(begin >= 0 && begin < update && update < label && label < commit, log);
+            Assert.Contains("where card_id in ('V001','V''2')", lines[update]);
         }
 
         /// <summary>

@@ -20,9 +20,14 @@ namespace EVMETOR.Tests.WebApi
     [Collection("HttpContext")]
     public class LicenceCheckTests : IDisposable
     {
+        public LicenceCheckTests()
+        {
+            TestSession.End();
+        }
+
         public void Dispose()
         {
-            HttpContext.Current = null;
+            TestSession.End();
         }
 
         private static HttpActionContext Authorize(string action)
@@ -43,10 +48,7 @@ namespace EVMETOR.Tests.WebApi
         /// <summary>An operator logged in to a session, as the login leaves GlobalContext.Gvar.</summary>
         private static void LogIn(DateTime lastOnlineCheck)
         {
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
-            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("test",
-                new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-            GlobalContext.Gvar = new GlobalVar { OperId = "1001", LoginBranchNo = "0000", OperGuid = Guid.NewGuid().ToString() };
+            TestSession.LogIn();
             HttpContext.Current.Session["doOnlineTime"] = lastOnlineCheck;
         }
 

@@ -13,6 +13,11 @@ namespace EVMETOR.Tests.WebApi
     /// </summary>
     public class WebApiStartTests
     {
+        public WebApiStartTests()
+        {
+            TestSession.End();
+        }
+
         private class Request : HttpRequestBase
         {
             private readonly string _path;

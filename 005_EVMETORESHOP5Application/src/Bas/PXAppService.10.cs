@@ -8,8 +8,6 @@ using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Configuration;
-using EVMETOR.ESHOP5.Entity.Core;
 
 namespace EVMETOR.ESHOP5.Application.Bas
 {

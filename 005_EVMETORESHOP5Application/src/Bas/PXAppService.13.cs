@@ -1,16 +1,11 @@
 using Newtonsoft.Json;
 using Evmetor.Payments;
 using EVMETOR.Common;
-using EVMETOR.Common.VeltevikUtils.file;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.DTO;
-using EVMETOR.ESHOP5.Application.DTO.Common;
-using EVMETOR.ESHOP5.Application.DTO.wxMall;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using Gma.QrCodeNet.Encoding;
 using Gma.QrCodeNet.Encoding.Windows.Render;
-using EVMETOR.ESHOP5.Application.DTO.Core;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -23,19 +18,11 @@ using EVMETOR.ESHOP5.Common.Attributes;
 using System.Web;
 using System.Web.Hosting;
 using System.Net.Mail;
-using EVMETOR.ESHOP5.Application.Security;
 using System.Transactions;
 using System.ServiceProcess;
-using EVMETOR.ESHOP5.Application.DTO.Bas;
 using System.Net.Http;
-using EVMETOR.ESHOP5.Application.Bas.Service;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.Application.DTO.Sys;
-using EVMETOR.ESHOP5.Application.MISC.Service;
-using EVMETOR.ESHOP5.Application.DTO.Doc;
-using EVMETOR.ESHOP5.Application.DTO.Doc.Search;
-using EVMETOR.ESHOP5.Entity.Doc;
 using EVMETOR.ESHOP5.Application.Common;
 
 namespace EVMETOR.ESHOP5.Application.Bas

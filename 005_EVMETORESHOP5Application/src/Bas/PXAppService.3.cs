@@ -8,10 +8,7 @@ using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Application.Bas.Dto;
-using EVMETOR.ESHOP5.Application.Bas.AutoMapper;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Entity.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
 
 namespace EVMETOR.ESHOP5.Application.Bas

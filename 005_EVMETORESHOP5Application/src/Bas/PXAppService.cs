@@ -6,7 +6,6 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Ensure;
 using EVMETOR.ESHOP5.Application.Core;
 using System;
 using System.Collections.Generic;

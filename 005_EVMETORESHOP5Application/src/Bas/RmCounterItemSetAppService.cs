@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Common.Extensions;
-using EVMETOR.ESHOP5.Contract.Bas;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

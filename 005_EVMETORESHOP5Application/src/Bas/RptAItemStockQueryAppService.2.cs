@@ -4,12 +4,10 @@ using System.Linq;
 using System.Text;
 
 using System.Data.SqlClient;
-using EVMETOR.Common.Utility;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.DataAccess;
 using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Bas

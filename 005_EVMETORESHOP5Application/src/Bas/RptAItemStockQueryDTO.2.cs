@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.DataAccess;
 using EVMETOR.ESHOP5.Application.Core;
 
 namespace EVMETOR.ESHOP5.Application.Bas

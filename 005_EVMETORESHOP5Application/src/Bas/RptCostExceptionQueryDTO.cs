@@ -1,7 +1,6 @@
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Entity.PublicType;
 using Newtonsoft.Json.Linq;
 
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Entity.PublicType;
 using System.Data.SqlClient;
 using System;
 using Newtonsoft.Json;

@@ -12,7 +12,6 @@ using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Application.Admin;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using System.Data.Entity;

@@ -1,14 +1,11 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Utility.ExpressionUtilities;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Utility.CommonUtilities;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Application.SysMan;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Infrastructure;
 

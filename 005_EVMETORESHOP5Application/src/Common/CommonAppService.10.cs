@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.CommonUtility;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System.Data.Entity;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
-using EVMETOR.Common.Log;
-using EVMETOR.ESHOP5.ViewModel.BCMS;
 using System.Net.Http;
 
 namespace EVMETOR.ESHOP5.Application.Common

@@ -24,7 +24,6 @@ using System.Data.Entity.SqlServer;
 using System.Web.Script.Serialization;
 using System.Xml.Serialization;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Entity.EnumType;
 using Quartz.Impl.Matchers;
 using Quartz.Impl;
 using Quartz;

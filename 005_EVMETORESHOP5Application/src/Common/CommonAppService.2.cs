@@ -6,10 +6,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.Drawing.Imaging;
-using EVMETOR.ESHOP5.Application.Common.Verify;
-using EVMETOR.Common.PublicClass;
 using Gma.QrCodeNet.Encoding.Windows.Render;
-using EVMETOR.ESHOP5.Application.Order.Data;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
 
@@ -67,16 +64,16 @@ namespace EVMETOR.ESHOP5.Application.Common
             // time is kept, so "2020-01-01 08:30/21:00" gives "08:30" and "21:00".
             if (sms_sale != null && sms_sale.sys_var_value != "/")
             {
-                autoMessSetting.saleSMS_sendbgTitem = Convert.ToDateTime(sms_sale.sys_var_value.Split('/')[0]).ToString("HH:mm");
-                autoMessSetting.saleSMS_sendedTitem = Convert.ToDateTime(sms_sale.sys_var_value.Split('/')[1]).ToString("HH:mm");
+                autoMessSetting.saleSMS_sendbgTitem = System.Convert.ToDateTime(sms_sale.sys_var_value.Split('/')[0]).ToString("HH:mm");
+                autoMessSetting.saleSMS_sendedTitem = System.Convert.ToDateTime(sms_sale.sys_var_value.Split('/')[1]).ToString("HH:mm");
             }
             else
             {
                 // Moving back 24 hours or forward 100 years keeps the clock time of now, so both
                 // ends of the fallback window come out as the current time. For example, at 14:05
                 // both fields are "14:05".
-                autoMessSetting.saleSMS_sendbgTitem = Convert.ToDateTime(DateTime.Now.AddHours(-24)).ToString("HH:mm");
-                autoMessSetting.saleSMS_sendedTitem = Convert.ToDateTime(DateTime.Now.AddYears(100)).ToString("HH:mm");
+                autoMessSetting.saleSMS_sendbgTitem = System.Convert.ToDateTime(DateTime.Now.AddHours(-24)).ToString("HH:mm");
+                autoMessSetting.saleSMS_sendedTitem = System.Convert.ToDateTime(DateTime.Now.AddYears(100)).ToString("HH:mm");
             }
 
             var sysClearmsg = Repository.mess_t_sys_system.Where(t => t.sys_var_id.Equals("clearmsg_save"));

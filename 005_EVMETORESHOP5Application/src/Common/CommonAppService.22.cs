@@ -53,7 +53,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 total = result.Count();
                 // pageIndex is 1-based. For example, pageIndex 3 with pageSize 20 skips 40 rows
                 // and takes 20.
-                result = result.Skip((Convert.ToInt32(pageIndex) - 1) * Convert.ToInt32(pageSize)).Take(Convert.ToInt32(pageSize));
+                result = result.Skip((System.Convert.ToInt32(pageIndex) - 1) * System.Convert.ToInt32(pageSize)).Take(System.Convert.ToInt32(pageSize));
             }
 
             // The query runs only here. All filters above are applied in the database.
@@ -93,7 +93,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 // Same paging rule as the single-code overload.
                 total = result.Count();
-                result = result.Skip((Convert.ToInt32(pageIndex) - 1) * Convert.ToInt32(pageSize)).Take(Convert.ToInt32(pageSize));
+                result = result.Skip((System.Convert.ToInt32(pageIndex) - 1) * System.Convert.ToInt32(pageSize)).Take(System.Convert.ToInt32(pageSize));
             }
 
             return result.ToList();

@@ -58,16 +58,16 @@ namespace EVMETOR.ESHOP5.Application.Common
             // a time.
             if (sysmsm != null && sysmsm.sys_var_value != "/")
             {
-                dto.saleSMS_sendbgTitem = Convert.ToDateTime(sysmsm.sys_var_value.Split('/')[0]).ToString("HH:mm");
-                dto.saleSMS_sendedTitem = Convert.ToDateTime(sysmsm.sys_var_value.Split('/')[1]).ToString("HH:mm"); ;
+                dto.saleSMS_sendbgTitem = System.Convert.ToDateTime(sysmsm.sys_var_value.Split('/')[0]).ToString("HH:mm");
+                dto.saleSMS_sendedTitem = System.Convert.ToDateTime(sysmsm.sys_var_value.Split('/')[1]).ToString("HH:mm"); ;
             }
             else
             {
                 // Both defaults are derived from the current clock, and adding whole hours or
                 // years keeps the time of day. At 14:30, for example, begin and end both become
                 // "14:30".
-                dto.saleSMS_sendbgTitem = Convert.ToDateTime(DateTime.Now.AddHours(-24)).ToString("HH:mm");
-                dto.saleSMS_sendedTitem = Convert.ToDateTime(DateTime.Now.AddYears(100)).ToString("HH:mm"); ;
+                dto.saleSMS_sendbgTitem = System.Convert.ToDateTime(DateTime.Now.AddHours(-24)).ToString("HH:mm");
+                dto.saleSMS_sendedTitem = System.Convert.ToDateTime(DateTime.Now.AddYears(100)).ToString("HH:mm"); ;
             }
 
             var sysms12 = Repository.mess_t_sys_system.Where(t => t.sys_var_id.Equals("clearmsg_save"));

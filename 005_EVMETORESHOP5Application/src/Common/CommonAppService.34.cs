@@ -4,9 +4,7 @@ using System.Linq;
 using System.Web;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.DTO5;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.DTO5.UserCenter;
 
 namespace EVMETOR.ESHOP5.Application.Common {
     public partial class CommonAppService : BaseAppService {

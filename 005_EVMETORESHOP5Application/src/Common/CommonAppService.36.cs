@@ -89,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             query = GetItemsByBaseWhere(dicQueryParams, curOperId, curBranchNo);
 
             // A missing "query" key means no keyword filter.
-            string query1 = dicQueryParams.ContainsKey("query") ? Convert.ToString(dicQueryParams["query"]) : "";
+            string query1 = dicQueryParams.ContainsKey("query") ? System.Convert.ToString(dicQueryParams["query"]) : "";
 
             if (!string.IsNullOrEmpty(query1))
             {

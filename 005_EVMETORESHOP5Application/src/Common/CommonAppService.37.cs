@@ -14,9 +14,9 @@ namespace EVMETOR.ESHOP5.Application.Common
         #region "根据where条件获取商品信息"
         protected virtual IQueryable<t_bd_item_info> GetItemsByBaseWhere(Dictionary<string, Object> dicQueryParams, string curOperId, string curBranchNo)
         {
-            string itemNo = Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? dicQueryParams["itemNo"] : "");
-            string tryFlag = Convert.ToString(dicQueryParams.ContainsKey("try_flag") ? dicQueryParams["try_flag"] : "");
-            string itemNoType= Convert.ToString(dicQueryParams.ContainsKey("itemNoType") ? dicQueryParams["itemNoType"] : "");
+            string itemNo = System.Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? dicQueryParams["itemNo"] : "");
+            string tryFlag = System.Convert.ToString(dicQueryParams.ContainsKey("try_flag") ? dicQueryParams["try_flag"] : "");
+            string itemNoType= System.Convert.ToString(dicQueryParams.ContainsKey("itemNoType") ? dicQueryParams["itemNoType"] : "");
 
             IQueryable<t_bd_item_info> queryableItems = GetLikeQueryableItemsWithItemNameQuery(curOperId, itemNo);
             queryableItems = queryableItems.Where(i => i.sale_flag != "2");
@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 queryableItems = queryableItems.Where(t => itemNoType.Contains(t.combine_sta));
             }
 
-           string transNo= Convert.ToString(dicQueryParams.ContainsKey("transNo") ? dicQueryParams["transNo"] : "");
+           string transNo= System.Convert.ToString(dicQueryParams.ContainsKey("transNo") ? dicQueryParams["transNo"] : "");
             // Case and surrounding spaces are ignored, so " po " also counts.
             if (!string.IsNullOrWhiteSpace(transNo)&& transNo.ToUpper().Trim()=="PO")
             {

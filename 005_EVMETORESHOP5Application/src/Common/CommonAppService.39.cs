@@ -6,8 +6,6 @@ using System.Data.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Common
 {
-    using Admin.BLL;
-    using Admin.Contract;
     using Core;
     using Domain.Core;
     using Entity;
@@ -17,7 +15,6 @@ namespace EVMETOR.ESHOP5.Application.Common
     using System.Net.Http.Headers;
     using System.Security.Cryptography;
     using System.Web;
-    using Util;
     public partial class CommonAppService : BaseAppService
     {
 

@@ -1,15 +1,9 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Quartz;
-using EVMETOR.ESHOP5.Application.ActOrderSer;
-using EVMETOR.ESHOP5.Application.ActTrade;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Logic;
-using EVMETOR.ESHOP5.Application.OpenApi.Fshsmallprogram;
-using EVMETOR.ESHOP5.Application.WeChat;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.Domain.Core.Variable;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ISHOP4.BLL;

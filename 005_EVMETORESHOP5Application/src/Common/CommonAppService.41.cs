@@ -11,7 +11,6 @@ using System.Data;
 using EVMETOR.ESHOP5.Common;
 using System.Security.Cryptography;
 using System.Runtime.Serialization.Json;
-using EVMETOR.ESHOP5.Entity.DTOS;
 namespace EVMETOR.ESHOP5.Application.Common
 {
     public partial class CommonAppService : BaseAppService
@@ -91,7 +90,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                         saleMans.Add(item.sale_man);
                     }
 
-                    result.sale_items.Add(item as SaleItemDTO);
+                    result.sale_items.Add(item);
                     result.pos_qty += item.sale_qty;
                     result.pos_amt += item.sale_money;
                     // For a line with source price 10, sale price 8 and quantity 3, this adds 6.

@@ -1,10 +1,7 @@
 using EVMETOR.ESHOP5.Application.Bas;
-using EVMETOR.ESHOP5.Application.CrmVip;
-using EVMETOR.ESHOP5.Application.Pos;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common.Extensions;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Dto;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.Interface;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;

@@ -11,10 +11,7 @@ using System.Web.UI.WebControls;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ISHOP4.BLL;
 using Evmetor.Payments;
-using EVMETOR.ESHOP5.Application.ApplicationDTO;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Entity.PartialModels;
-using EVMETOR.ESHOP5.Application.ApplicationEntity;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.PublicComponent;
 

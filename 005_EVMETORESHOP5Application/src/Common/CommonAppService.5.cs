@@ -1,6 +1,5 @@
 using Evmetor.Payments;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Direction.Model;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;

@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             // Defaults to 20 rows when "topNum" is not passed.
             int iTopNum = 20;
             if (dicQueryParams.ContainsKey("topNum"))
-                iTopNum = Convert.ToInt32(dicQueryParams["topNum"]);
+                iTopNum = System.Convert.ToInt32(dicQueryParams["topNum"]);
 
             string supNo = "";
             if (dicQueryParams.ContainsKey("supNo"))
@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             if (dicQueryParams.ContainsKey("transNo"))
                 sTransNo = dicQueryParams["transNo"];
 
-            string sItemNo = Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "");
+            string sItemNo = System.Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? System.Convert.ToString(dicQueryParams["itemNo"]) : "");
 
             queryItems = GetItemsByBaseWhere(dicQueryParams, currentOperId, currentBranchNo);
 

@@ -1,10 +1,6 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Pur;
-using EVMETOR.ESHOP5.Application.Report.Dto;
-using EVMETOR.ESHOP5.Application.ScheduleTask;
-using EVMETOR.ESHOP5.Application.UsbDevice;
 using EVMETOR.ESHOP5.Domain.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Core;
@@ -18,7 +14,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Promotion;
 using System.Linq.Expressions;
 namespace EVMETOR.ESHOP5.Application.Common
 {

@@ -25,7 +25,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Pur;
 using Evmetor.Payments;
 using JALVINO.Mall.Service;
-using EVMETOR.ESHOP5.Application.Api.Wsm;
 namespace EVMETOR.ESHOP5.Application.Common
 {
     public partial class CommonAppService : BaseAppService

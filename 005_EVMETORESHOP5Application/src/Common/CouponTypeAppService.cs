@@ -2,7 +2,6 @@ using System;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Utility.ExpressionUtilities;
 namespace EVMETOR.ESHOP5.Application.Common
 {
     /// <summary>

@@ -152,6 +152,8 @@ namespace EVMETOR.ESHOP5.Application.Core
         public string lining_no { get; set; }
         public string lining_name { get; set; }
         public string item_picture { get; set; }
+        /// <summary>条码格式（查凭证明细时只取 "2"）</summary>
+        public string barcode_format { get; set; }
         /// <summary>件数</summary>
         public decimal? num1 { get; set; }
         public int? sort_no { get; set; }

@@ -5,6 +5,7 @@ using System.Linq.Expressions;
 using System.Net;
 using System.Text;
 
+using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 

@@ -87,6 +87,11 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// </summary>
         public string item_brandname { get; set; }
 
+        public decimal? buy_qty { get; set; }
+
+        public decimal? buy_fee { get; set; }
+
+        public decimal? sale_fee { get; set; }
     }
 
 }

@@ -1,4 +1,4 @@
-using EVMETOR.ESHOP5.Application.Admin;
+using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;

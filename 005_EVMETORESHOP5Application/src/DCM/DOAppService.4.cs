@@ -8,7 +8,6 @@ using System.Data;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Entity.EF;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.DCM.Contract;
 

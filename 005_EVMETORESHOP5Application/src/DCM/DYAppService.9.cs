@@ -1,10 +1,6 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Commands;
-using EVMETOR.ESHOP5.Entity.Extensions;
-using EVMETOR.ESHOP5.Entity.Queries;
-using EVMETOR.ESHOP5.Entity.QueryModels;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;

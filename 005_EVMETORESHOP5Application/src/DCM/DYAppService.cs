@@ -13,7 +13,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.NetCenter.CCM;
 using System.Data.SqlClient;
 using System.Data;
 using System.Dynamic;

@@ -151,6 +151,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
         public string main_supcust { set; get; }
 
         public string main_supcustname { set; get; }
+        public decimal? my_stock { set; get; }
+        public decimal? other_stock { set; get; }
+        public decimal? dyqty { set; get; }
     }
     public class DYDetailsDTOComparer : IEqualityComparer<DYDetailDTO>
     {
@@ -353,6 +356,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// </summary>
         public string main_supcust { set; get; }
         public string main_supcustname { set; get; }
+        public string sup_name { set; get; }
     }
 
     /// <summary>

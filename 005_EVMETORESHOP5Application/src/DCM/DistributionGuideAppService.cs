@@ -14,7 +14,7 @@ using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class DistributionGuideAppService:BaseAppService
+    public partial class DistributionGuideAppService:BaseAppService
     {
         private ISheetNoService _sheetNoSrv = new SheetNoService();
         private IPriceService _priceSrv = new PriceService();

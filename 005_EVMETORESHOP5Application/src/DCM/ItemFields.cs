@@ -26,6 +26,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     {
         public decimal? sale_price { get; set; }
         public decimal? base_price { get; set; }
+        public string sup_name { get; set; }
     }
 
     /// <summary>

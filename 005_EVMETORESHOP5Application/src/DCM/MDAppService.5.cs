@@ -19,7 +19,6 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ISHOP4.MODEL;
 using EVMETOR.ESHOP5.DTO.PM;
-using EVMETOR.ESHOP5.Entity.PM;
 using EVMETOR.ESHOP5.PmMash.Application.LP;
 using EVMETOR.ESHOP5.PmMash.Infrastructure.LP;
 using EVMETOR.ESHOP5.PmMash.Domain.LP;

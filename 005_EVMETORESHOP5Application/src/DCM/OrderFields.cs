@@ -246,6 +246,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
         /// 品牌名
         /// </summary>
         public string item_brandname { get; set; }
+        public decimal? orgi_price { get; set; }
+        public decimal? apprv_price { get; set; }
 
 
     }

@@ -42,6 +42,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
         public string order_status { get; set; }
         public String confirm_manName { get; set; }
         public string memo { get; set; }
+        public string create_operid { get; set; }
+        public string create_opername { get; set; }
     }
     /// <summary>
     /// Row of the delivery order list. It adds check_flag, audit_status and the retail sale_amt to

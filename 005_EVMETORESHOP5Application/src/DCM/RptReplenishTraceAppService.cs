@@ -12,7 +12,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Builds parameters, totals and default sort for the automatic replenishment trace report.
     /// Parameter names must match those used by the report SQL.
     /// </summary>
-    public class RptReplenishTraceAppService : Core.BaseReportAppService<RptReplenishTraceDTO>
+    public partial class RptReplenishTraceAppService : Core.BaseReportAppService<RptReplenishTraceDTO>
     {
         public RptReplenishTraceAppService()
         {

@@ -48,6 +48,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
         public string item_no { get; set; }
         public string item_name { get; set; }
         public string item_subno { get; set; }
+        public string item_picture { get; set; }
         public decimal? real_qty { get; set; }
         public decimal? order_qty { get; set; }
         public decimal? num1 { get; set; }

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Data.Entity;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Entity.Ext;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

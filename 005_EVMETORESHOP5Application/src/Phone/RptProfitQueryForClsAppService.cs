@@ -7,8 +7,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Entity.Admin;
-using EVMETOR.ESHOP5.Entity.Core;
 
 namespace EVMETOR.ESHOP5.Application.Phone
 {

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.DTO.Core;
 using System;
 using System.Collections.Generic;
 using System.Data;

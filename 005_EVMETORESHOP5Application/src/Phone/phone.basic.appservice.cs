@@ -7,7 +7,6 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Data.Entity.Core.Objects;
 using System.Linq;
-using EVMETOR.Common.MethodExpand;
 using System.Text.RegularExpressions;
 using EVMETOR.ESHOP5.Common;
 using System.Text;

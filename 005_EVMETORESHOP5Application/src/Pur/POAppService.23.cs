@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.DTO;
 using EVMETOR.ESHOP5.Application.Enums;
 using EVMETOR.ESHOP5.Application.Scm;
-using EVMETOR.ESHOP5.Entity.Mapping;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
 using EVMETOR.ISHOP4.DAL;

@@ -10,7 +10,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
     using DATA = EVMETOR.ESHOP5.Common;
     using DOM = EVMETOR.ESHOP5.Domain;
     using DOMPur = EVMETOR.ESHOP5.Domain.Pur;
-    using ENTPur = EVMETOR.ESHOP5.Entity.Pur;
     using ENT = EVMETOR.ESHOP5.Entity;
     using EVMETOR.ESHOP5.Application.Core;
     public abstract partial class PurchaseBusinessAppService<TMasterDTO, TDetailDTO, TOrderDTO, TItemDTO, TBarcodeDTO, TMaster, TDetail>

@@ -4,7 +4,6 @@ using EVMETOR.ESHOP5.DomainSrv;
 using EVMETOR.ESHOP5.DomainSrv.Pur;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Cache;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

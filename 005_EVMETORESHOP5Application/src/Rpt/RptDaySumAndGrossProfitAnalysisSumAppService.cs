@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Entity.Core;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
 using Newtonsoft.Json.Linq;
 using System.Data;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

@@ -1,5 +1,4 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Infrastructure.Repositories.MappingConfigurations;
 
 namespace EVMETOR.ESHOP5.Application.Rpt
 {

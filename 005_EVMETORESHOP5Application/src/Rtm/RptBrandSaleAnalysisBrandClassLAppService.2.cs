@@ -10,7 +10,6 @@ using System.Data.SqlClient;
 using System.Data.Entity;
 using System.Linq;
 using System.Text;
-using EVMETOR.ESHOP5.Entity.Bd;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {

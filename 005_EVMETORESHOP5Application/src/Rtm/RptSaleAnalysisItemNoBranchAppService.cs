@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Entity.Product;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Domain.Rtm.Contract;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Entity.Queries;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.PublicComponent;
 using System;

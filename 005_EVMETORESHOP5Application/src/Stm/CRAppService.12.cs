@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.Common.Utilitys;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ISHOP4.BLL;

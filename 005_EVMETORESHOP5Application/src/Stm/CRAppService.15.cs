@@ -11,7 +11,6 @@ using EVMETOR.ESHOP5.Domain.Stm.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Application.DTO;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Bas.Contract;
 

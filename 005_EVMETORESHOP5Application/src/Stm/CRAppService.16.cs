@@ -1,14 +1,8 @@
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.AppServices.DataReports.Export.stm_cr_fina;
-using EVMETOR.ESHOP5.BLL.FormID.Base;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Stm;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
-using EVMETOR.ESHOP5.Dto;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.ReportService.Core;
-using EVMETOR.ESHOP5.ReportService.Core.Contract;
-using EVMETOR.ESHOP5.ReportService.StkIM.CR;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,8 +1,6 @@
 using Evmetor.Payments;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Domain.Core.Repository;
-using EVMETOR.ESHOP5.Domain.Repository;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;

@@ -24,6 +24,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// </summary>
          public decimal? cr_stock_qty { get; set; }
 
+        public decimal? bstock_qty { get; set; }
+
         public System.Collections.Generic.List<ColorDTO> color_group { get; set; }
 
         public System.Collections.Generic.List<SizeDTO> size_group { get; set; }

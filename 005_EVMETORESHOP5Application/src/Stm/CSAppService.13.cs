@@ -10,11 +10,7 @@ using System.Data.Entity;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.ApplicationService.Utility;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
-using EVMETOR.ESHOP5.PersistentCore;
-using EVMETOR.ESHOP5.ApplicationService.Dal;
-using EVMETOR.ESHOP5.ApplicationService.Bll;
 using EVMETOR.ESHOP5.Infrastructure;
 namespace EVMETOR.ESHOP5.Application.Stm
 {

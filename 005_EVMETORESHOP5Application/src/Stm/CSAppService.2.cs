@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Stm.Contract;
 using EVMETOR.ESHOP5.Domain.Stm.Implement;
-using EVMETOR.ESHOP5.Infrastructure.Data;
 using System.Collections;
 using System.Data.SqlClient;
 using System.Data;

@@ -208,7 +208,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             parameters.Add(new SqlParameter("@itemBarcode", itemBarcode ?? string.Empty));
 
             // base.Repository must be a DbContext here, or the cast throws InvalidCastException.
-            var query = Common.EFExtensions.SqlQueryForDatatable(((DbContext)base.Repository).Database, sql, CommandType.Text, parameters.ToArray());
+            var query = EFExtensions.SqlQueryForDatatable(((DbContext)base.Repository).Database, sql, CommandType.Text, parameters.ToArray());
             List<InnerItemInfo> result = new List<InnerItemInfo>();
             // One InnerItemInfo is created per result row. Extra rows from several barcodes or
             // several branch_info rows are kept, not merged.

@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Domain.Bas.Implement;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.Entity;
 using System;
-using EVMETOR.ESHOP5.Entity.Custom;
 using System.Linq;
 using EVMETOR.Common;
 

@@ -9,14 +9,10 @@ using EVMETOR.ESHOP5.Entity;
 using Quartz;
 using System.Data;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Entity.InFrame;
 using EVMETOR.ISHOP4.BLL;
-using EVMETOR.ESHOP5.Application.SaleAboutDTO;
 using EVMETOR.ISHOP4.MODEL;
-using EVMETOR.ESHOP5.Entity.Const;
 using BLL=EVMETOR.ISHOP4.BLL;
 using MODEL=EVMETOR.ISHOP4.MODEL;
-using EVMETOR.ESHOP5.Entity.SaleAboutEnum;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {

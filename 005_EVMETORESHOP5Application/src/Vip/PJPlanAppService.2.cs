@@ -29,6 +29,31 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
 
         /// <summary>
+        /// 方案的领用券，连同券类型与面额
+        /// </summary>
+        public List<PJPlanDetailCodeDTO> LoadCodeDetail(string planNo, int? pageIndex, int? pageSize, out int total)
+        {
+            var query = from c in Repository.t_vip_pj_plan_cert
+                        join g in Repository.t_rm_giftcert_baseinfo on c.cert_code equals g.cert_code into gs
+                        from g in gs.DefaultIfEmpty()
+                        where c.plan_no == planNo
+                        orderby c.cert_code
+                        select new { c.cert_code, g.cert_type, g.cert_amt, c.send_num };
+            total = query.Count();
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                query = query.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+            }
+            return query.ToList().Select(c => new PJPlanDetailCodeDTO
+            {
+                cert_code = c.cert_code,
+                cert_type = c.cert_type,
+                cert_facevalue = c.cert_amt ?? 0,
+                send_num = (int)(c.send_num ?? 0)
+            }).ToList();
+        }
+
+        /// <summary>
         /// Only the key is set here. Delete copies the stored approve_flag onto it afterwards so
         /// that ValidateBeforeDelete can check the real status.
         /// </summary>

@@ -206,6 +206,30 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             }
         }
+        /// <summary>
+        /// 按编号取话术
+        /// </summary>
+        public List<PhraseQueryDTO> QueryMast(int id)
+        {
+            return Repository.t_ms_comm_used.Where(t => t.id == id)
+                .Select(t => new PhraseQueryDTO { id = t.id, mess_title = t.mess_title, mess_content = t.mess_content, mess_type = t.mess_type })
+                .ToList();
+        }
+
+        /// <summary>
+        /// 标题或内容含查询串的话术，按标题排序；查询串为空时取全部
+        /// </summary>
+        public List<PhraseQueryDTO> GetPhrasMessing(string query)
+        {
+            IQueryable<t_ms_comm_used> phrases = Repository.t_ms_comm_used;
+            if (!string.IsNullOrEmpty(query))
+            {
+                phrases = phrases.Where(t => t.mess_title.Contains(query) || t.mess_content.Contains(query));
+            }
+            return phrases.OrderBy(t => t.mess_title)
+                .Select(t => new PhraseQueryDTO { id = t.id, mess_title = t.mess_title, mess_content = t.mess_content, mess_type = t.mess_type })
+                .ToList();
+        }
         //删除
         public bool DeletePhreseSetting(int id)
         {

@@ -91,6 +91,55 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return query;
         }
 
+        /// <summary>
+        /// 可赠送的礼品：giftType 为礼券(1)时取券种，否则取券包
+        /// </summary>
+        public List<PlusVipPlanGiftDTO> LoadGift(int giftType)
+        {
+            if (giftType.ToString() == PlanGiftType.Cert)
+            {
+                return Repository.t_rm_giftcert_baseinfo.OrderBy(g => g.cert_code).ToList().Select(g => new PlusVipPlanGiftDTO
+                {
+                    cert_code = g.cert_code,
+                    cert_name = g.memo,
+                    cert_amt = g.cert_amt,
+                    cert_type = g.cert_type == "0" ? "代金券" : g.cert_type == "1" ? "领用券" : "折扣券"
+                }).ToList();
+            }
+            return Repository.t_vip_certbags_set.OrderBy(b => b.certbags_id).Select(b => new PlusVipPlanGiftDTO
+            {
+                cert_code = b.certbags_id,
+                cert_name = b.certbags_name,
+                cert_amt = b.certbags_price
+            }).ToList();
+        }
+
+        /// <summary>
+        /// 方案赠送的商品(gift_type 为商品的赠送设置)，连同商品名称
+        /// </summary>
+        public List<PlusVipPlanForGoodsDTO> LoadDetailsForGoods(string plusNo, int? pageIndex, int? pageSize, ref int total)
+        {
+            var query = from g in Repository.t_rm_vip_plus_gift_set
+                        join i in Repository.t_bd_item_info on g.gift_no equals i.item_no into items
+                        from i in items.DefaultIfEmpty()
+                        where g.plus_no == plusNo && g.gift_type == PlanGiftType.Goods
+                        orderby g.flow_id
+                        select new { g.flow_id, g.gift_no, i.item_subno, i.item_name, g.gift_qty };
+            total = query.Count();
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                query = query.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+            }
+            return query.ToList().Select(g => new PlusVipPlanForGoodsDTO
+            {
+                flow_id = g.flow_id,
+                item_no = g.gift_no,
+                item_subno = g.item_subno,
+                item_name = g.item_name,
+                send_num = g.gift_qty.HasValue ? (int?)g.gift_qty.Value : null
+            }).ToList();
+        }
+
         private List<t_rm_vip_plus_gift_set> CreateDetails(PlusVipPlanDTO dto, string operId)
         {
             // Every flag turned on adds one row. Coupon and pack gifts always have quantity 1.

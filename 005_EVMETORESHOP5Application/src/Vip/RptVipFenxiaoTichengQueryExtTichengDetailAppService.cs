@@ -363,6 +363,33 @@ rv.vip_name,res.referer_id,res.deduct_rate2";
         /// when the procedure reports "0" or when any exception is thrown. messing then carries the
         /// procedure's text or the exception message.
         /// </summary>
+        /// <summary>
+        /// 废弃待处理(Fa_status 为空或 0)的提成记录：Fa_status 置 2(已废弃)
+        /// </summary>
+        public bool batchStop(List<string> flow_nos, string operid, out string messing)
+        {
+            messing = "";
+            try
+            {
+                List<SqlParameter> para = flow_nos.Select((f, i) => new SqlParameter("@flow_no" + i, f)).ToList();
+                if (para.Count == 0)
+                {
+                    messing = "请选择要废弃的提成记录！";
+                    return false;
+                }
+                string sql = "update t_vip_fa_plan_result set Fa_status='2', fa_date=getdate() where isnull(Fa_status,'0')='0' and flow_no in ("
+                    + string.Join(",", para.Select(p => p.ParameterName)) + ")";
+                int count = base.Repository.Database.ExecuteSqlCommand(sql, para.ToArray());
+                messing = count > 0 ? string.Format("已废弃{0}条提成记录！", count) : "没有可废弃的提成记录！";
+                return count > 0;
+            }
+            catch (Exception err)
+            {
+                messing = err.Message;
+                return false;
+            }
+        }
+
         public bool batchStored(List<string> flow_nos, string operid, out string messing)
         {
             bool rs = true;

@@ -199,6 +199,35 @@ namespace EVMETOR.ESHOP5.Application.Vip
             sum.time = DateTime.Now;
             return sum;
         }
+
+        /// <summary>
+        /// 券号由系统生成(gen_type 不为 0，非手工录入)的券种，按券种代码或描述过滤
+        /// </summary>
+        public List<CouponTypeDTO> GetSystemGeneratesNumberOfCouponTypes(string query, int? pageIndex, int? pageSize, out int total)
+        {
+            var types = from g in Repository.t_rm_giftcert_baseinfo
+                        where Repository.t_rm_giftcert_genset.Any(s => s.cert_code == g.cert_code && s.gen_type != "0")
+                        select g;
+            if (!string.IsNullOrEmpty(query.Trim()))
+            {
+                string text = query.Trim();
+                types = types.Where(g => g.cert_code.Contains(text) || g.memo.Contains(text));
+            }
+            total = types.Count();
+            var ordered = types.OrderBy(g => g.cert_code).AsQueryable();
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                ordered = ordered.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+            }
+            return ordered.ToList().Select(g => new CouponTypeDTO
+            {
+                id = g.cert_code,
+                name = g.cert_type.Trim() == "0" ? "代金券" : (g.cert_type.Trim() == "1" ? "领用券" : (g.cert_type.Trim() == "2" ? "折扣券" : "未知券类型")),
+                memo = g.memo,
+                cert_amt = g.cert_amt,
+                FaceValue = g.cert_amt
+            }).ToList();
+        }
     }
 
 

@@ -254,6 +254,48 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
+        /// 按方案号取生日方案，不存在时返回 null
+        /// </summary>
+        public VBMasterDTO QueryEntity(string planNo)
+        {
+            t_vip_birthday_plan_master master = Repository.t_vip_birthday_plan_master.Find(planNo);
+            return master == null ? null : GetMasterDto(master);
+        }
+
+        /// <summary>
+        /// 选择生日方案：按会员类型、适用门店、方案号或名称过滤；不含全部状态时只取未审核的方案
+        /// </summary>
+        public List<object> QuerySheetNoList(string vipType, string currentBranchNo, string branchNo, string query, int? pageIndex, int? pageSize,
+            out int total, bool allStatus)
+        {
+            IQueryable<t_vip_birthday_plan_master> masters = Repository.t_vip_birthday_plan_master;
+            if (!string.IsNullOrEmpty(vipType))
+            {
+                masters = masters.Where(m => m.vip_type == vipType);
+            }
+            if (!string.IsNullOrEmpty(branchNo))
+            {
+                masters = masters.Where(m => Repository.t_vip_birthday_plan_branch.Any(b => b.plan_no == m.plan_no && b.branch_no == branchNo));
+            }
+            if (!string.IsNullOrEmpty(query))
+            {
+                masters = masters.Where(m => m.plan_no.Contains(query) || m.plan_name.Contains(query));
+            }
+            if (!allStatus)
+            {
+                masters = masters.Where(m => m.approve_flag == null || (m.approve_flag != ApprovalStatus.Approved && m.approve_flag != ApprovalStatus.Stopped));
+            }
+            total = masters.Count();
+            IQueryable<t_vip_birthday_plan_master> ordered = masters.OrderByDescending(m => m.plan_no);
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                ordered = ordered.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+            }
+            return ordered.Select(m => new { plan_no = m.plan_no, plan_name = m.plan_name, vip_type = m.vip_type, begin_date = m.begin_date, end_date = m.end_date })
+                .ToList().Cast<object>().ToList();
+        }
+
+        /// <summary>
         /// 方案主表转换为列表行
         /// </summary>
         private IQueryable<VBOrderDTO> GetOrderDTO(IQueryable<t_vip_birthday_plan_master> masters)

@@ -349,6 +349,67 @@ namespace EVMETOR.ESHOP5.Application.Vip
             Repository.Save();
         }
 
+        /// <summary>
+        /// 某会员类型的特价单已记录的销售流水
+        /// </summary>
+        public List<SpcPriceSaleFlowDTO> getSaleFlow(string vipType)
+        {
+            return (from f in Repository.t_rm_vip_speprice_saleflow
+                    join m in Repository.t_rm_vip_speprice_master on f.sheet_no equals m.sheet_no
+                    where m.vip_type == vipType
+                    select new SpcPriceSaleFlowDTO
+                    {
+                        sheet_no = f.sheet_no,
+                        card_id = f.card_id,
+                        item_no = f.item_no,
+                        saleDate = f.sale_date,
+                        flow_no = f.flow_no,
+                        qty = f.qty
+                    }).ToList();
+        }
+
+        /// <summary>
+        /// 按单号取特价单，不存在时返回 null
+        /// </summary>
+        public VSMasterDTO QueryEntity(string sheetNo)
+        {
+            t_rm_vip_speprice_master master = Repository.t_rm_vip_speprice_master.Find(sheetNo);
+            return master == null ? null : GetMasterDto(master);
+        }
+
+        /// <summary>
+        /// 选择特价单：按会员类型、适用门店、单号过滤；不含全部状态时只取未审核的单据
+        /// </summary>
+        public List<object> QuerySheetNoList(string vipType, string currentBranchNo, string branchNo, string query, int? pageIndex, int? pageSize,
+            out int total, bool allStatus, string areaNo = null)
+        {
+            IQueryable<t_rm_vip_speprice_master> masters = Repository.t_rm_vip_speprice_master;
+            if (!string.IsNullOrEmpty(vipType))
+            {
+                masters = masters.Where(m => m.vip_type == vipType);
+            }
+            if (!string.IsNullOrEmpty(branchNo))
+            {
+                masters = masters.Where(m => Repository.t_rm_vip_speprice_branch.Any(b => b.sheet_no == m.sheet_no && b.branch_no == branchNo));
+            }
+            if (!string.IsNullOrEmpty(query))
+            {
+                masters = masters.Where(m => m.sheet_no.Contains(query) || m.sheet_memo.Contains(query));
+            }
+            if (!allStatus)
+            {
+                masters = masters.Where(m => m.approve_flag == null || (m.approve_flag != ApprovalStatus.Approved && m.approve_flag != ApprovalStatus.Stopped));
+            }
+            total = masters.Count();
+            IQueryable<t_rm_vip_speprice_master> ordered = masters.OrderByDescending(m => m.sheet_no);
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                ordered = ordered.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+            }
+            return ordered.Select(m => new { sheet_no = m.sheet_no, sheet_memo = m.sheet_memo, vip_type = m.vip_type, begin_date = m.begin_date, end_date = m.end_date })
+                .ToList().Cast<object>().ToList();
+        }
+
 
     }
 

@@ -1115,6 +1115,142 @@ txt_voucher_no + "," + txt_card_id + ",'A'," + txt_send_cnt + "," + txt_send_amt
             }
         }
         /// <summary>
+        /// 营业员须存在，否则抛出异常，整批不充值
+        /// </summary>
+        public void checkSaleman(string saleId)
+        {
+            if (!Repository.t_rm_saleman.Any(s => s.sale_id == saleId))
+            {
+                throw new Exception(string.Format("营业员[{0}]不存在！", saleId));
+            }
+        }
+
+        /// <summary>
+        /// 充值行校验：会员卡须存在，充值金额须大于 0，否则抛出异常
+        /// </summary>
+        public void vipValidator(ValueCardBatchRechargeDTO dto)
+        {
+            if (!Repository.t_rm_vip_info.Any(v => v.card_id == dto.card_id))
+            {
+                throw new Exception(string.Format("会员卡[{0}]不存在！", dto.card_id));
+            }
+            if (!(dto.recharge_amt > 0))
+            {
+                throw new Exception(string.Format("会员卡[{0}]的充值金额必须大于0！", dto.card_id));
+            }
+        }
+
+        /// <summary>
+        /// 门店今天有效的充值赠送规则，按起充金额排序。储值卡为会员卡时只取指定本门店的规则，否则也取 ALL 的规则
+        /// </summary>
+        public List<t_rm_vip_saveset> GetSendAmtAndAcc(string branchNo, bool isVip)
+        {
+            string sql = "select branch_no, start_amt, send_amt, send_acc, send_cnt, begin_date, end_date from t_rm_vip_saveset where "
+                + (isVip ? "charindex(@BranchNo,branch_no)>0" : "(branch_no='ALL' or charindex(@BranchNo,branch_no)>0)")
+                + " and datediff(day,getdate(),begin_date) <=0 and datediff(day,getdate(),end_date) >=0 order by start_amt";
+            return Repository.Database.SqlQuery<t_rm_vip_saveset>(sql, new SqlParameter("@BranchNo", branchNo ?? string.Empty)).ToList();
+        }
+
+        /// <summary>
+        /// 可充值的会员：按会员类型、卡号/卡面号/姓名/手机过滤，限登录门店权限；姓名按系统规则隐藏
+        /// </summary>
+        public List<ValueCardBatchRechargeVipDTO> QueryVipInfos(string operId, string isVipOnly, string branchNo, bool isAreaLogin, string areaNo,
+            string vipManageByArea, string clsNo, string query, int? pageIndex, int? pageSize, Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, out int total)
+        {
+            IQueryable<t_rm_vip_info> vips = FilterVips(operId, isVipOnly, branchNo, isAreaLogin, areaNo, vipManageByArea, conditions);
+            if (!string.IsNullOrEmpty(clsNo))
+            {
+                vips = vips.Where(v => v.card_type == clsNo);
+            }
+            if (!string.IsNullOrEmpty(query))
+            {
+                vips = vips.Where(v => v.card_id.Contains(query) || v.card_no.Contains(query) || v.vip_name.Contains(query) || v.mobile.Contains(query));
+            }
+            total = vips.Count();
+            var rows = from v in vips
+                       join b in Repository.t_bd_branch_info on v.branch_no equals b.branch_no into bs
+                       from b in bs.DefaultIfEmpty()
+                       orderby v.card_id
+                       select new ValueCardBatchRechargeVipDTO
+                       {
+                           id = v.card_id,
+                           name = v.vip_name,
+                           card_no = v.card_no,
+                           tel = v.mobile,
+                           branch_no = v.branch_no,
+                           branch_name = b.branch_name,
+                           now_acc_num = (v.acc_num ?? 0) - (v.dec_num ?? 0)
+                       };
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                rows = rows.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+            }
+            List<ValueCardBatchRechargeVipDTO> list = rows.ToList();
+            Get_vip_nameShowType(list);
+            return list;
+        }
+
+        /// <summary>
+        /// 导入批量充值的 Excel(第 1 列卡号，第 2 列充值金额)：dataCount 为读到的行数，返回在权限内存在的会员的充值行
+        /// </summary>
+        public List<ValueCardBatchRechargeDTO> ValueCardBatchImport(string excelPath, Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, out int dataCount)
+        {
+            DataTable dt = ExcelHelper.GetDataTable(excelPath, true);
+            dataCount = dt.Rows.Count;
+            List<ValueCardBatchRechargeDTO> rows = ConvertDt2RechargeDTO(dt);
+            List<string> cardIds = rows.Select(r => r.card_id).ToList();
+            var vips = FilterVips(conditions["CurrentOperId"].ToObject<string>(), conditions["IsVipOnly"].ToObject<string>(),
+                    conditions["CurrentBranchNo"].ToObject<string>(), conditions["IsAreaLogin"].ToObject<bool>(),
+                    conditions["CurrentAreaNo"].ToObject<string>(), conditions["VipManageByArea"].ToObject<string>(), conditions)
+                .Where(v => cardIds.Contains(v.card_id)).ToList().ToDictionary(v => v.card_id);
+            List<ValueCardBatchRechargeDTO> result = rows.Where(r => vips.ContainsKey(r.card_id)).ToList();
+            result.ForEach(r =>
+            {
+                t_rm_vip_info vip = vips[r.card_id];
+                r.card_no = vip.card_no;
+                r.card_type = vip.card_type;
+                r.vip_name = vip.vip_name;
+                r.branch_no = vip.branch_no;
+                r.now_acc_num = (vip.acc_num ?? 0) - (vip.dec_num ?? 0);
+            });
+            Get_vip_nameShowType(result);
+            return result;
+        }
+
+        /// <summary>
+        /// 登录者可充值的会员：超级管理员不限；营业员只看自己的会员；按地区管理会员时限地区的会员类型，
+        /// 只能本店消费(IsVipOnly 为 1)时限本门店的会员
+        /// </summary>
+        private IQueryable<t_rm_vip_info> FilterVips(string operId, string isVipOnly, string branchNo, bool isAreaLogin, string areaNo,
+            string vipManageByArea, Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions)
+        {
+            IQueryable<t_rm_vip_info> vips = Repository.t_rm_vip_info;
+            if (operId == "1001")
+            {
+                return vips;
+            }
+            if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
+            {
+                string saleId = conditions["sale_id"].ToObject<string>();
+                return vips.Where(v => v.sale_id == saleId);
+            }
+            if (vipManageByArea == "1")
+            {
+                string types = new Domain.Vip.Implement.VipSettingService().IsVipManageByAreaActive(operId, branchNo, isAreaLogin, areaNo);
+                if (!string.IsNullOrEmpty(types))
+                {
+                    List<string> typeIds = types.Split(',').Select(t => t.Trim('\'')).ToList();
+                    return vips.Where(v => typeIds.Contains(v.card_type));
+                }
+            }
+            if (isVipOnly == "1")
+            {
+                vips = vips.Where(v => v.branch_no == branchNo);
+            }
+            return vips;
+        }
+
+        /// <summary>
         /// 加盟店当前有效的储值授权(今天在授权起止日期内)，没有时为 null
         /// </summary>
         public t_sys_saving_grant GetJMDGrant(string branchNo)

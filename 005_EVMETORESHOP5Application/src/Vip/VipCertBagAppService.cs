@@ -24,6 +24,15 @@ namespace EVMETOR.ESHOP5.Application.Vip
             _operGrant = new OperGrantService();
             _sheetNoSrv = new SheetNoService();
         }
+
+        /// <summary>
+        /// 券种选择，与公用服务的券种查询相同
+        /// </summary>
+        public System.Collections.Generic.List<Common.CouponTypeDTO> QueryCouponTypes(string query, int? pageIndex, int? pageSize, out int total,
+            string currentAreaNo, string loginBranchNo, bool isAreaLogin)
+        {
+            return new Common.CommonAppService().QueryCouponTypes(query, pageIndex, pageSize, out total, currentAreaNo, loginBranchNo, isAreaLogin);
+        }
         /// <summary>
         /// Stamps the creating operator and time on top of the base handling.
         /// </summary>

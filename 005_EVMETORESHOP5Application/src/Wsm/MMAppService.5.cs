@@ -138,6 +138,15 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         #endregion
 
+        /// <summary>
+        /// 可引用的微订单，同批发订单的引用列表
+        /// </summary>
+        public List<object> QuerySheetNoListForWO(string transNo, string tradeType, string query, string branchNo,
+            int? pageIndex, int? pageSize, ref int total)
+        {
+            return new SOAppService().QuerySheetNoListForWO(transNo, tradeType, query, branchNo, pageIndex, pageSize, ref total);
+        }
+
         #region 收货或二验供应商是否是冻结账款
         /// <summary>
         /// True only when a matching record exists with pay_flag "0". Any other flag, or an unknown

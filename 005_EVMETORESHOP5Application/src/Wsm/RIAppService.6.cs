@@ -11,6 +11,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 {
     public partial class RIAppService : BaseFSBusinessAppService<RIMasterDTO, RIDetailDTO, RIOrderDTO, RIItemDTO, BaseBarcodeQtyDTO, t_wm_sheet_master, t_wm_sheet_detail>
     {
+        /// <summary>
+        /// 单据审核后支付：与批发订单相同，生成并审核一张按单收付款单，累加单据的已付金额
+        /// </summary>
+        public bool PayMoneyAfterApprove(string sheet_no, string pay_type, decimal pay_money, string operId, ref string err, ref decimal payMoney)
+        {
+            return new SOAppService().PayMoneyAfterApprove(sheet_no, pay_type, pay_money, operId, ref err, out payMoney);
+        }
+
       public List<BranchDTO> MoQueryBranches(bool isArea, string areaNo, Dictionary<string, dynamic> queryParams, int? pageIndex, int? pageSize, out int total)
         {
             string query = (queryParams.ContainsKey("specialPara") ? queryParams["specialPara"] : "");

@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Text;
+using System.Data;
+using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using System.Collections.Concurrent;
@@ -138,6 +140,49 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             IQueryable<t_wm_sheet_master> queryResult = Repository.Query<t_wm_sheet_master, object>(queryExp, sortExpress, isASC, pageIndex, pageSize, out total);
             List<object> list = this.Convert2SheetNoDTOByOrder(queryResult, sort, isASC);
             return list;
+        }
+
+        /// <summary>
+        /// 可引用的微订单：未下载、状态为 0 或 3、属本机构且尚未生成 transNo 批发单据的微信订单，
+        /// query 模糊匹配单号、订货人或电话；按制单日期从近到远，page 从 1 起
+        /// </summary>
+        public List<object> QuerySheetNoListForWO(string transNo, string tradeType, string query, string branchNo,
+            int? pageIndex, int? pageSize, ref int total)
+        {
+            var sql = new StringBuilder(@"SELECT a.sheet_no, a.orderman, a.ordertel, a.oper_date, a.send_address, a.memo, a.branch_no, b.branch_name
+FROM t_order_bill_weixin a WITH(NOLOCK)
+LEFT JOIN t_bd_branch_info b WITH(NOLOCK) ON a.branch_no = b.branch_no
+WHERE a.IsDownload = '0' AND ISNULL(a.status, 0) IN (0, 3) AND a.branch_no LIKE @branch_no
+AND NOT EXISTS (SELECT 1 FROM t_wm_sheet_master m WITH(NOLOCK) WHERE m.voucher_no = a.sheet_no AND m.trans_no = @trans_no) ");
+            if (!string.IsNullOrEmpty(query))
+            {
+                sql.Append("AND (a.sheet_no LIKE @con OR a.orderman LIKE @con OR a.ordertel LIKE @con) ");
+            }
+            sql.Append("ORDER BY a.oper_date DESC");
+            var rows = new List<object>();
+            using (DataTable table = Repository.Database.SqlQueryForDatatable(sql.ToString(), CommandType.Text,
+                new SqlParameter("@branch_no", (branchNo ?? string.Empty) + "%"),
+                new SqlParameter("@trans_no", transNo ?? string.Empty),
+                new SqlParameter("@con", "%" + (query ?? string.Empty) + "%")))
+            {
+                foreach (DataRow row in table.Rows)
+                {
+                    rows.Add(new
+                    {
+                        sheet_no = row["sheet_no"].ToString().Trim(),
+                        orderman = row["orderman"].ToString().Trim(),
+                        ordertel = row["ordertel"].ToString().Trim(),
+                        oper_date = row["oper_date"],
+                        send_address = row["send_address"].ToString().Trim(),
+                        memo = row["memo"].ToString().Trim(),
+                        sheet_type = "引用微订单",
+                        branch_no = row["branch_no"].ToString().Trim(),
+                        branch_name = row["branch_name"].ToString().Trim()
+                    });
+                }
+            }
+            total = rows.Count;
+            return pageIndex.HasValue && pageSize.HasValue ? rows.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value).ToList() : rows;
         }
 
         protected override Expression<Func<t_wm_sheet_master, object>> CreateOrderByExpressionByVoucher(string sort)

@@ -50,8 +50,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 throw new ArgumentOutOfRangeException("pageSize", string.Format(Message.ArgOutOfRange, ">0"));
             }
             List<SODetailDTO> dtoList = new List<SODetailDTO>();
-            // total is an out parameter, so it must be assigned here before the base overload can
-            // take it by ref.
+            // total is an out parameter; it starts at 0 and each branch below sets it.
             total = 0;
             if (sheetType == "WO")
             {
@@ -177,6 +176,28 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 return this._ssSetSrv.SODisplayPresale();
             }
+        }
+
+        /// <summary>
+        /// 商品的预售（已订未发）数量：本机构已审核、未终止且未过期的批发订单中订货数减已发数。
+        /// 竖排条码模式下 itemNos 为条码，按条码统计；结果与 itemNos 一一对应
+        /// </summary>
+        public List<PresellHelp> GetPresellItems(string branchNo, List<string> itemNos, string pattern)
+        {
+            bool byBarcode = pattern == GridPattern.V_BarCode.ToString();
+            DateTime date = DateTime.Now.Date;
+            var lines = from d in Repository.t_wm_sheet_detail
+                        join m in Repository.t_wm_sheet_master on d.sheet_no equals m.sheet_no
+                        where m.branch_no == branchNo && m.trans_no == "SO" && m.approve_flag == "1"
+                            && m.order_status != "3" && m.valid_date >= date
+                            && itemNos.Contains(byBarcode ? d.item_barcode : d.item_no)
+                        select new { key = byBarcode ? d.item_barcode : d.item_no, qty = (d.real_qty ?? 0) - (d.order_qty ?? 0) };
+            var sums = lines.ToList().GroupBy(l => l.key).ToDictionary(g => g.Key, g => g.Sum(l => l.qty));
+            return itemNos.Select(no => new PresellHelp
+            {
+                item_no = no,
+                presell_qty = sums.ContainsKey(no) ? sums[no] : 0
+            }).ToList();
         }
 
 

@@ -162,6 +162,36 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             return _custValid.ValidOverCredit(custId);
         }
+
+        /// <summary>
+        /// 客户的信用额度与往来欠款：本单已付、本单欠款、上一张未结清单据的欠款、累计欠款，剩余额度为额度减累计欠款
+        /// </summary>
+        public FmRecpayFlowAndCreditDTO GetFmRecpayFlowAndCreditDTO(string custNo, string sheetNo)
+        {
+            var dto = new FmRecpayFlowAndCreditDTO { supcust_no = custNo, isJMDShop = false };
+            var cust = Repository.t_bd_supcust_info.FirstOrDefault(c => c.supcust_no == custNo && c.supcust_flag == "C");
+            dto.credit_amt = cust == null ? 0 : (cust.credit_amt ?? 0);
+            //已审核的费用单
+            dto.pri_amt = Repository.t_fm_charge_master.Where(c => c.supcust_no == custNo && c.approve_flag == "1").Sum(c => c.sheet_amt) ?? 0;
+            var flows = Repository.t_fm_recpay_flow.Where(f => f.supcust_no == custNo);
+            //本单往来流水，之前的未结清单据以本单流水的日期为界
+            DateTime? cutoff = DateTime.Now;
+            dto.already_amt = 0;
+            dto.should_amt = 0;
+            if (!string.IsNullOrEmpty(sheetNo))
+            {
+                var own = flows.Where(f => f.voucher_no == sheetNo);
+                dto.already_amt = own.Sum(f => f.already_amt) ?? 0;
+                dto.should_amt = own.Sum(f => f.should_amt - f.already_amt) ?? 0;
+                cutoff = own.Max(f => f.oper_date) ?? cutoff;
+            }
+            //上一笔未结清单据
+            string lastSheetNo = flows.Where(f => f.oper_date < cutoff && f.should_amt > f.already_amt).Max(f => f.voucher_no);
+            dto.last_amt = flows.Where(f => f.voucher_no == lastSheetNo).Sum(f => f.should_amt - f.already_amt) ?? 0;
+            dto.total_amt = flows.Sum(f => f.should_amt - f.already_amt) ?? 0;
+            dto.credit_use_amt = dto.credit_amt - dto.total_amt;
+            return dto;
+        }
         /// <summary>
         /// 查询销售单据下的所有明细,当商品编号存在重复的时候，不自动合并
         /// </summary>

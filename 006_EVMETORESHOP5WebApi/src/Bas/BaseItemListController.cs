@@ -1,11 +1,9 @@
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Bas;
-using EVMETOR.ESHOP5.Application.FuzzySearch;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.WebApi.Base;
 using System;
 using System.Collections.Generic;
 using System.Data;

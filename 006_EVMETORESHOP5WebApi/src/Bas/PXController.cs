@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Bas;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Reports;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -14,7 +13,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.WebApi.ActionResult;
 using EVMETOR.ESHOP5.WebApi.Common;
 using System;
 using System.Collections.Generic;
@@ -29,8 +27,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
-using EVMETOR.ESHOP5.WebApi.Common.File;
-using EVMETOR.ESHOP5.WebApi.Common.API;
 
 namespace EVMETOR.ESHOP5.WebApi.Bas
 {
@@ -847,7 +843,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 queryParams.Add("isSupermarketMode", PublicComponent.GlobalContext.Gvar.IsSupermarketMode ? "1" : "0");
 
                 int totalCount = 0;
-                List<PXItemDTO> items = PXAS.LoadSelectItems(type, id, branchNo,queryParams, CurrentOperId, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, page, rows, ref totalCount);
+                List<PXItemDTO> items = PXAS.LoadSelectItems(type, id, branchNo,queryParams, CurrentOperId, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, page, rows, out totalCount);
 
                 if (loadAll)
                 {
@@ -992,7 +988,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 //扩展属性
                 var queryParams = CreateQueryParamDic(data);
 
-                var count = PXAS.GetItems(branchNo, CurrentAreaNo, IsAreaLogin, queryParams, CurrentOperId, CurrentBranchNo, ref itemInfo, ref message);
+                var count = PXAS.GetItems(branchNo, CurrentAreaNo, IsAreaLogin, queryParams, CurrentOperId, CurrentBranchNo, out itemInfo, ref message);
                 if (count == 1)
                 {
                     ret.item = itemInfo;

@@ -192,7 +192,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 string clsNo = data["clsNo"] == null ? "" : data["clsNo"].ToObject<string>();
                 int records = 0;
                 // records is filled by the service with the total match count for paging.
-                var DtoList = this.rptAs.QueryBranches(CurrentBranchNo, IsAreaLogin, CurrentAreaNo,clsNo,tradeType,filterTradeType, query, page, rows, ref records);
+                var DtoList = this.rptAs.QueryBranches(CurrentBranchNo, IsAreaLogin, CurrentAreaNo,clsNo,tradeType,filterTradeType, query, page, rows, out records);
                 if (loadAll)
                 {
                     // Without paging the total is simply the list length.

@@ -177,7 +177,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				}
 				SupplyDTO data2 = new SupplyDTO();
 				string message = "";
-				int num = AppService.QuerySupplyById(text, CurrentBranchNo, ref data2, ref message);
+				int num = AppService.QuerySupplyById(text, CurrentBranchNo, out data2, ref message);
 				// Zero matches and more than one match both return no data, with the service's
 				// message. success is left unchanged, so the caller has to check count.
 				if (num == 0 || num > 1)
@@ -510,7 +510,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				// and id fields already read above.
 				Dictionary<string, object> queryParam = CreateQueryParamDic(data);
 				int total = 0;
-				List<POItemDTO> list = AppService.LoadSelectItems(text2, text, text3, queryParam, CurrentOperId, CurrentBranchNo, num2, num, ref total);
+				List<POItemDTO> list = AppService.LoadSelectItems(text2, text, text3, queryParam, CurrentOperId, CurrentBranchNo, num2, num, out total);
 				if (arg)
 				{
 					total = list.Count;

@@ -357,7 +357,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 
                 var dto = new SupplyDTO();
                 var message = "";
-                var total = AppService.QuerySupplyById(id, CurrentBranchNo, out dto, out message);
+                var total = AppService.QuerySupplyById(id, CurrentBranchNo, out dto, ref message);
                 // Zero or several matches leave success true and data unset; the client must check
                 // count, and message carries the service's reason.
                 if (total == 0 || total > 1)
@@ -420,7 +420,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 var msg = "";
                 // A false result is turned into success = false with the service's message;
                 // exceptions go to the catch.
-                var b = AppService.Update(queryParam, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out msg);
+                var b = AppService.Update(queryParam, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref msg);
                 if (!b)
                 {
                     response.success = false;
@@ -465,7 +465,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 // Unlike Update, supcust_no is not required here.
                 var queryParam = CreateQueryParam(data);
                 var msg = "";
-                var b = AppService.Recover(queryParam, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out msg);
+                var b = AppService.Recover(queryParam, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref msg);
                 if (!b)
                 {
                     response.success = false;

@@ -171,7 +171,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 #region  获取送奶员信息列表
                 List<DeliveryStaffDTO> ls = new List<DeliveryStaffDTO>();
                 // total is filled by the service through ref when paging applies.
-                ls = ComAS.QueryDeliveryStaffs(queryKey, true, page, rows, _branchNo, ref total);
+                ls = ComAS.QueryDeliveryStaffs(queryKey, true, page, rows, _branchNo, out total);
                 if (loadAll)
                 {
                     // With paging off, the total is simply the number of records returned, for
@@ -242,7 +242,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 
                 // The area login flag, area number and branch number all shape which card types
                 // come back.
-                List<CardTypeDTO> ls = new CardTypeAppService().QueryCardTypes(clsNo, queryKey, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, page, rows, ref total);
+                List<CardTypeDTO> ls = new CardTypeAppService().QueryCardTypes(clsNo, queryKey, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, page, rows, out total);
                 // The parent filter runs after the service call, so it narrows only the records
                 // already returned for the requested page.
                 if(data["pid"] != null) // 有parent的过滤
@@ -425,7 +425,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 }
                 string queryKey = data["query"] == null ? "" : data["query"].ToObject<string>();
                 // Voucher bundles are listed without branch filtering.
-                List<CertBagDTO> ls = ComAS.QueryCertBags(queryKey, page, rows, ref total);
+                List<CertBagDTO> ls = ComAS.QueryCertBags(queryKey, page, rows, out total);
                 if (loadAll)
                 {
                     // With loadAll the total equals the number of records returned.
@@ -492,7 +492,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 }
                 string queryKey = data["query"] == null ? "" : data["query"].ToObject<string>();
                 // The service fills total for a paged request.
-                List<GiftGoodsDTO> ls = ComAS.QueryGiftGoods(queryKey, page, rows, ref total);
+                List<GiftGoodsDTO> ls = ComAS.QueryGiftGoods(queryKey, page, rows, out total);
                 if (loadAll)
                 {
                     total = ls.Count;//查询全部数据
@@ -697,7 +697,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 string info = string.Empty;
                 // The service returns the record and an info text through out parameters; info is
                 // not used here.
-                ComAS.QueryPayWayByIdWithType(_id, _type, out ls, out info);
+                ComAS.QueryPayWayByIdWithType(_id, _type, out ls, ref info);
 
                 // A record only counts as found when its pay_way is non-empty, so an empty shell
                 // object counts as missing.

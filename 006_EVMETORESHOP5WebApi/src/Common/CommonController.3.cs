@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
@@ -250,7 +249,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 // text.
                 string query = data["query"] == null ? "" : data["query"].ToObject<string>();
                 int total = 0;
-                List<ItemBrandDTO> items = ComAS.QueryBrands(query, CurrentOperId, page, rows, ref total);
+                List<ItemBrandDTO> items = ComAS.QueryBrands(query, CurrentOperId, page, rows, out total);
                 // When everything is loaded, total is taken from the returned row count instead of
                 // the value the service wrote through ref.
                 if (loadAll)
@@ -392,7 +391,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 page = loadAll ? null : page;
                 string query = data["query"] == null ? "" : data["query"].ToObject<string>();
                 int total = 0;
-                List<ItemCounterDTO> items = ComAS.QueryCounter(query, CurrentOperId, page, rows, ref total);
+                List<ItemCounterDTO> items = ComAS.QueryCounter(query, CurrentOperId, page, rows, out total);
                 if (loadAll)
                 {
                     total = items.Count;
@@ -468,7 +467,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 int? page = data["page"].ToObject<int?>();
                 string query = data["query"] == null ? "" : data["query"].ToObject<string>();
                 int total = 0;
-                List<ItemBrandDTO> items = ComAS.QuerySeasons(query, CurrentOperId, page, rows, ref total);
+                List<ItemBrandDTO> items = ComAS.QuerySeasons(query, CurrentOperId, page, rows, out total);
                 if (items != null && items.Count > 0)
                 {
                     response.rows.AddRange(items);
@@ -538,7 +537,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 int? page = data["page"].ToObject<int?>();
                 string query = data["query"] == null ? "" : data["query"].ToObject<string>();
                 int total = 0;
-                List<ItemUnitDTO> items = ComAS.QueryUnit(query, CurrentOperId, page, rows, ref total);
+                List<ItemUnitDTO> items = ComAS.QueryUnit(query, CurrentOperId, page, rows, out total);
                 if (items != null && items.Count > 0)
                 {
                     response.rows.AddRange(items);
@@ -613,7 +612,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 page = loadAll ? null : page;
                 var query = data["query"] == null ? "" : data["query"].ToObject<string>();
                 var total = 0;
-                var items = ComAS.QueryBrands(query, CurrentOperId, page, rows, ref total);
+                var items = ComAS.QueryBrands(query, CurrentOperId, page, rows, out total);
                 if (items != null && items.Count > 0)
                 {
                     response.rows.AddRange(items);
@@ -695,7 +694,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 
                 int total = 0;
 
-                List<ItemClassDTO> items = ComAS.QueryItemCls(CurrentOperId, clsNo, query, page, rows, ref total);
+                List<ItemClassDTO> items = ComAS.QueryItemCls(CurrentOperId, clsNo, query, page, rows, out total);
                 // The filter only runs when onlyparent is the string "1". Any other value, or an
                 // absent key, leaves the rows as returned.
                 if (items != null && items.Count > 0 && onlyparent == "1")
@@ -834,7 +833,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 }
                 else
                 {
-                    items = ComAS.QueryBranches(branchNo, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, status, query, page, rows, ref total, currentBranchTradeType, isRptQuery, queryType);
+                    items = ComAS.QueryBranches(branchNo, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, status, query, page, rows, out total, currentBranchTradeType, isRptQuery, queryType);
                 }
 
                 // Rows are re-sorted by id after they come back from the service, so the order is

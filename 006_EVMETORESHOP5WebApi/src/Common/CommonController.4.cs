@@ -6,21 +6,15 @@ using System.Web.Http;
 using System.Web.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.Base;
-using EVMETOR.ESHOP5.Application.Client;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.Domain.Client;
 using EVMETOR.ESHOP5.PublicComponent;
 using System.Web.Http.Results;
-using EVMETOR.ESHOP5.Domain.ProductionQuotation;
 using Evmetor.Payments;
 using EVMETOR.ESHOP5.Infrastructure;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.WebApi.Client.Apple.DTOs;
-using EVMETOR.ESHOP5.WebApi.Client.Apple;
 using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.WebApi.Common
@@ -305,11 +299,11 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 // while any status value selects the one keyed by IsBranchLeague and the status.
                 if (string.IsNullOrEmpty(status) || status == null)
                 {
-                    list = ComAS.QueryBranchesStockQuery(CurrentBranchNo, TradeType, BranchHeader, CurrentOperId, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, query, page, rows, ref totalCount);
+                    list = ComAS.QueryBranchesStockQuery(CurrentBranchNo, TradeType, BranchHeader, CurrentOperId, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, query, page, rows, out totalCount);
                 }
                 else
                 {
-                    list = ComAS.QueryBranchesStockQuery(CurrentBranchNo, IsBranchLeague, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, status, query, page, rows, ref totalCount);
+                    list = ComAS.QueryBranchesStockQuery(CurrentBranchNo, IsBranchLeague, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, status, query, page, rows, out totalCount);
                 }
 
                 // With paging on, total keeps the service count so the grid can page; with loadAll
@@ -496,7 +490,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 
                 // Unlike QueryBranchesStockQuery, no operator, trade type or branch header is
                 // passed, so results depend only on branch, area and the request filters.
-                list = ComAS.QueryBranchesNotlimited(CurrentBranchNo, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, query, page, rows, ref totalCount);
+                list = ComAS.QueryBranchesNotlimited(CurrentBranchNo, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, query, page, rows, out totalCount);
                 if (loadAll)
                 {
                     totalCount = list.Count;
@@ -575,7 +569,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 
                 // The returned index is the number of matches: only exactly 1 fills data, while 0
                 // or several return the count with the service message and no data.
-                var index = ComAS.QuerySupplyById(id, CurrentBranchNo, isProjectRole, isSupermarketMode, operId, ref model, ref msg, paramD);
+                var index = ComAS.QuerySupplyById(id, CurrentBranchNo, isProjectRole, isSupermarketMode, operId, out model, ref msg, paramD);
 
                 // A negative index falls into the else branch and is reported as a single match
                 // with the model left as filled by the service.
@@ -645,7 +639,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 var isSupermarketMode = GlobalContext.Gvar.IsSupermarketMode ? "1" : "0";
                 var operId = EVMETOR.ESHOP5.PublicComponent.GlobalContext.Gvar.OperId;
 
-                var index = ComAS.QueryBalanceSupplyById(id, saleWay, balanceFlag, CurrentBranchNo, isProjectRole, isSupermarketMode, operId, ref model, ref msg);
+                var index = ComAS.QueryBalanceSupplyById(id, saleWay, balanceFlag, CurrentBranchNo, isProjectRole, isSupermarketMode, operId, out model, ref msg);
 
                 if (index == 0 || index > 1)
                 {
@@ -708,7 +702,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 string msg = "";
 
                 // Matching depends only on id here, with no branch, role or operator context.
-                var index = ComAS.QuerySupplyCustomerById(id, ref model, ref msg);
+                var index = ComAS.QuerySupplyCustomerById(id, out model, ref msg);
 
                 if (index == 0 || index > 1)
                 {

@@ -9,7 +9,6 @@ using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Infrastructure.Repository;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Domain.Common.Implement;
@@ -473,7 +472,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 
                 CustomerDTO customerDTO = new CustomerDTO();
                 string message = "";
-                int count = ComAS.QueryCustomerById(customerId, CurrentOperId, CurrentBranchNo, IsAreaLogin, branchNo, CurrentAreaNo, out customerDTO, out message);
+                int count = ComAS.QueryCustomerById(customerId, CurrentOperId, CurrentBranchNo, IsAreaLogin, branchNo, CurrentAreaNo, out customerDTO, ref message);
 
                 // A lookup that matches no customer or several customers is not a failure. success
                 // keeps its default value, data is not set, count reports the number of matches,

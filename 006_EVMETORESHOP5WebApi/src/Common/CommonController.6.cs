@@ -6,10 +6,7 @@ using System.Web.Http;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
-using EVMETOR.ESHOP5.Entity.Common;
-using EVMETOR.ESHOP5.Entity.Commons;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Entity.Common.DTO;
 
 namespace EVMETOR.ESHOP5.WebApi.Common
 {

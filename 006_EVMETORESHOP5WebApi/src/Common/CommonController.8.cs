@@ -2,13 +2,11 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Common;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.PublicComponent;
-using EVMETOR.ESHOP5.WebApi.Filter;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
-using EVMETOR.ESHOP5.WebApi.Common.DTO;
 
 namespace EVMETOR.ESHOP5.WebApi.Common
 {
@@ -56,7 +54,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 // The backend reports how many records match the code. Only exactly one match
                 // fills data. Zero and several both leave data unset and pass the backend's
                 // message through.
-                var queryCount = ComAS.QueryPayWayById(id, out queryData,out queryMsg);
+                var queryCount = ComAS.QueryPayWayById(id, out queryData,ref queryMsg);
                 // With no match, success is not set to false here. The caller has to look at
                 // count, not success, to detect a missing code.
                 if (queryCount == 0)
@@ -181,7 +179,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 PayWayDTO queryData;
                 // payFlag is optional and becomes an empty string when absent. It further narrows
                 // the lookup by bank type.
-                var queryCount = ComAS.QueryPayWayByIdWithType(id, payFlag, out queryData, out queryMsg);
+                var queryCount = ComAS.QueryPayWayByIdWithType(id, payFlag, out queryData, ref queryMsg);
                 if (queryCount == 0)
                 {
                     rsp.count = queryCount;
@@ -336,7 +334,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 BranchCostDTO queryData;
                 // As with payment methods, exactly one match fills data. Zero or several only set
                 // count and the backend message.
-                var queryCount = ComAS.QueryBranchCostWayById(id, out queryData, out queryMsg);
+                var queryCount = ComAS.QueryBranchCostWayById(id, out queryData, ref queryMsg);
                 if (queryCount == 0)
                 {
                     rsp.count = queryCount;
@@ -441,7 +439,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 }
                 var queryMsg = "";
                 CustomerCostDTO queryData;
-                var queryCount = ComAS.QueryCustomerCostWayById(id, out queryData, out queryMsg);
+                var queryCount = ComAS.QueryCustomerCostWayById(id, out queryData, ref queryMsg);
                 if (queryCount == 0)
                 {
                     rsp.count = queryCount;

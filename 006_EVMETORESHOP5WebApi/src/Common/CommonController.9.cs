@@ -677,7 +677,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
             string msg = "";
             var flow_no = data["flow_no"].ToObject<string>();
             var result = ComAS.QueryPos(flow_no, this.CurrentOperId, this.CurrentBranchNo, this.CurrentBranchTradeType,
-                IsAreaLogin, CurrentAreaNo, out msg);
+                IsAreaLogin, CurrentAreaNo, ref msg);
             // A null result means the lookup failed. The service's out message is returned as the
             // error text.
             if (result == null)
@@ -750,7 +750,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 string msg = "";
                 // The return value is the number of matching suppliers. The supplier is delivered
                 // through the out parameter only when exactly one matched.
-                var result = ComAS.QueryPurchaseSupplyById(id, this.CurrentBranchNo, out list, out msg, dcParam);
+                var result = ComAS.QueryPurchaseSupplyById(id, this.CurrentBranchNo, out list, ref msg, dcParam);
                 // Zero or several matches return the count and the service message, and data is
                 // left unset. Only a single match fills data. success keeps its default in every
                 // case.

@@ -6,17 +6,10 @@ using EVMETOR.ESHOP5.Application.Common;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.DCM.Implement;
-using EVMETOR.ESHOP5.Application.Utility;
-using EVMETOR.ESHOP5.Domain.Storage.Implement;
 using System.Web;
-using EVMETOR.ESHOP5.Domain.Core.Implement;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.UnitOfWorks;
-using EVMETOR.ESHOP5.Domain.Cache;
-using EVMETOR.ESHOP5.Utils;
 
 namespace EVMETOR.ESHOP5.WebApi.Common
 {
@@ -299,7 +292,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 // Only query and operType reach the service. loadAll, status and branchno are read
                 // but not passed on, so paging and status filtering depend entirely on the service
                 // defaults for the two null arguments.
-                list = ComAS.QueryOpers(query, operType, null, null, ref count);
+                list = ComAS.QueryOpers(query, operType, null, null, out count);
                 if (list != null && list.Count > 0)
                 {
                     result.data.AddRange(list);
@@ -491,7 +484,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 string errormsg = "";
                 // The service reports failure through its return value and errormsg. Exceptions
                 // from it are caught below, and both paths end with success false and a message.
-                bool b = ComAS.SendMessageByJxt(NoteContent, NotePhone, ref errormsg);
+                bool b = ComAS.SendMessageByJxt(NoteContent, NotePhone, out errormsg);
                 result.success = b;
                 if (!b)
                 {
@@ -615,7 +608,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 string q = data["query"] == null ? "" : data["query"].ToObject<string>();
                 int count = 0;
                 List<BranchHisDTO> list = new List<BranchHisDTO>();
-                list = ComAS.QueryBranchHises(q, page, rows, ref count);
+                list = ComAS.QueryBranchHises(q, page, rows, out count);
                 // With loadAll, paging is switched off, so the count reported by the service is
                 // replaced by the number of rows actually returned. This runs before the null
                 // check below; a null list would raise here and end in the catch block.

@@ -212,7 +212,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 string branchTradeType = this.CurrentBranchTradeType;
                 int totalCount = 0;
                 List<BranchDTO> branchDtos = new List<BranchDTO>();
-                branchDtos = this.AppService.QueryBranches(this.CurrentBranchNo, branchTradeType, this.IsAreaLogin, this.CurrentAreaNo, clsNo, sheetTradeType, filterTradeType, query, page, rows, ref totalCount, this.CurrentOperId, chainStoreType);
+                branchDtos = this.AppService.QueryBranches(this.CurrentBranchNo, branchTradeType, this.IsAreaLogin, this.CurrentAreaNo, clsNo, sheetTradeType, filterTradeType, query, page, rows, out totalCount, this.CurrentOperId, chainStoreType);
                 // This dereferences branchDtos before the null check below, so a null result from
                 // the service ends in the catch block.
                 if (loadAll)

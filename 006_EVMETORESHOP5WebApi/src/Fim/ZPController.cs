@@ -212,7 +212,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
             string branchNo = CurrentBranchNo;
             string message = string.Empty;
 
-            List<ZPDetailDTO> grdDetailDto = ZPAS.GetZPDTOBySelectedSupcustNo(supcustNo, branchNo, ref message);
+            List<ZPDetailDTO> grdDetailDto = ZPAS.GetZPDTOBySelectedSupcustNo(supcustNo, branchNo, out message);
             result.rows.AddRange(grdDetailDto);
             result.total = grdDetailDto.Count;
 

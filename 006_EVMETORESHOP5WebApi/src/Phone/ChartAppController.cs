@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.ModelView;
 using EVMETOR.ESHOP5.Application.Phone;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi.Rpt;

@@ -5,7 +5,6 @@ using EVMETOR.ESHOP5.PublicComponent;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web.Http;
-using CustomerDTO = EVMETOR.ESHOP5.Application.Phone.CustomerDTO;
 
 namespace EVMETOR.ESHOP5.WebApi.Phone
 {

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Stm;
 using EVMETOR.ESHOP5.Common;

@@ -6,7 +6,6 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
     using System.Net.Http;
 
     using EVMETOR.ESHOP5.Application.Phone;
-    using EVMETOR.ESHOP5.Application.Purchase.Order;
     using EVMETOR.ESHOP5.WebApi;
 
     /// <summary>

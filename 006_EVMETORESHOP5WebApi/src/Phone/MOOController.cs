@@ -223,7 +223,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
                 var details = _sheetAS.GetDetails(sheetNos);
                 // A null result means approval was refused; msg holds the reason and focus may
                 // name the field to highlight.
-                var masterInfo = OOAS.ApproveSheet(master, details, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, out msg, focus);
+                var masterInfo = OOAS.ApproveSheet(master, details, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref msg, focus);
 
                 if (masterInfo == null)
                 {

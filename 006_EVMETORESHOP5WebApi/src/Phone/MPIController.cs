@@ -1,12 +1,10 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.Acc;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Pur;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Infrastructure.Repositories.CommonRepo;
 using EVMETOR.ESHOP5.WebApi;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using EVMETOR.ESHOP5.Domain.Pur.Contract;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
-using EVMETOR.ESHOP5.Infrastructure.Repositories.CommonRepo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.ModelView;
 using EVMETOR.ESHOP5.Application.Phone;
 using EVMETOR.ESHOP5.Common;
 using System;

@@ -10,9 +10,7 @@ using System.Web.Http;
 using static EVMETOR.ESHOP5.Application.ReportAppService;
 using EVMETOR.ESHOP5.Domain.Prc.Contract;
 using EVMETOR.ESHOP5.Domain.Prc.Implement;
-using EVMETOR.ESHOP5.Application.MainFrame;
 using EVMETOR.ESHOP5.Domain.Admin;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.Common;
 
 namespace EVMETOR.ESHOP5.WebApi.Prc

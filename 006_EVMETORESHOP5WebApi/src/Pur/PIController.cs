@@ -51,7 +51,7 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
 
             itemNos.ForEach(p => { retDTO.Add(new PIDetailDTO { item_no = p }); });
 
-            BaseAS.CompletePriceInfo(retDTO, branchNo, queryParams, curOperId, curBranchNo);
+            PIAS.CompletePriceInfo(retDTO, branchNo, queryParams, curOperId, curBranchNo);
 
             return retDTO;
         }
@@ -775,7 +775,7 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
             try
             {
                 //解析头单号
-                var data = CreateUploadParamsDic();
+                Dictionary<string, dynamic> data = CreateUploadParamsDic();
                 if (!data.ContainsKey("sheet_no"))
                 {
                     result.Content = new StringContent("参数【" + "sheet_no" + "】缺失！"
@@ -911,7 +911,7 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
             var response = new ImportResponseDTO<PIDetailDTO>();
             try
             {
-                var param = this.CreateUploadParamsDic();
+                Dictionary<string, dynamic> param = this.CreateUploadParamsDic();
                 string operId = GlobalContext.Gvar.OperId;
                 string tradeType = GlobalContext.Gvar.TradeType;
                 string branchNo = GlobalContext.Gvar.LoginBranchNo;

@@ -9,7 +9,6 @@ namespace EVMETOR.ESHOP5.WebApi.Rpt
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Application.Rpt;
     using EVMETOR.ESHOP5.Common;
-    using EVMETOR.ESHOP5.Entity.Stores.Implement;
     using EVMETOR.ESHOP5.WebApi;
     using EVMETOR.ESHOP5.WebApi.Rpt;
 

@@ -4,8 +4,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application.Rpt;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Entity.Enums;
-using EVMETOR.ESHOP5.Entity.V2Metering;
 
 namespace EVMETOR.ESHOP5.WebApi.Rpt
 {

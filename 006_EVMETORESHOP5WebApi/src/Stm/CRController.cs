@@ -409,7 +409,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 }
                 var errMsg = "";
                 Dictionary<string, object> queryDic = this.CreateQueryParamDic(data);
-                if (!CRAS.ValidateBeforeBatchInputDetails(queryDic, this.CurrentOperId, localStoreNo: CurrentBranchNo, errMsg: ref errMsg))
+                if (!CRAS.ValidateBeforeBatchInputDetails(queryDic, this.CurrentOperId, CurrentBranchNo, ref errMsg))
                 {
                     response.success = false;
                     response.message = errMsg;
@@ -439,7 +439,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 }
                 var errMsg = "";
                 Dictionary<string, object> queryDic = this.CreateQueryParamDic(data);
-                if (CRAS.ValidateItemNoIsOrNotFreshNo(queryDic, errMsg: ref errMsg))
+                if (CRAS.ValidateItemNoIsOrNotFreshNo(queryDic, ref errMsg))
                 {
                     response.success = true;
                     response.message = errMsg;

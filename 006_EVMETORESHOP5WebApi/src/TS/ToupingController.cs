@@ -20,9 +20,7 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.TS;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Common;
-using EVMETOR.ESHOP5.Application.Common.Validates;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.AccessoryManage;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.PublicComponent;
 

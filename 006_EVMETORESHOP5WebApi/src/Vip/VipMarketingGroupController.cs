@@ -12,11 +12,7 @@ using System.Text;
 using System.Web.Http;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
-using EVMETOR.ESHOP5.WebApi.Common.Filter;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.Application.Ticket.Handler;
-using EVMETOR.ESHOP5.Application.Ticket;
-using EVMETOR.ESHOP5.WebApi.Common.Utils;
 using System.Data;
 
 namespace EVMETOR.ESHOP5.WebApi.Vip

@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.WebApi.WeiXin
                 #region 调用AppService
                 // A false result returns the service message and leaves data unset; the token is
                 // returned only on success.
-                bool state = WPAS.GetToken(func,out resData, out msg);
+                bool state = WPAS.GetToken(func,ref resData, ref msg);
 
                 if (!state)
                 {

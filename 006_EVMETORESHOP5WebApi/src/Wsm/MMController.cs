@@ -355,11 +355,11 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 // pages, so total is not reported back.
                 if (string.IsNullOrEmpty(branchNo))
                 {
-                    data1 = MmAppService.ImportVoucherOrderDetails(voucherNo, sheetType, page: null, rows: null, total: out total);
+                    data1 = MmAppService.ImportVoucherOrderDetails(voucherNo, sheetType, null, null, out total);
                 }
                 else
                 {
-                    data1 = MmAppService.ImportVoucherOrderDetails(voucherNo, sheetType, branchNo, page: null, rows: null, total: out total);
+                    data1 = MmAppService.ImportVoucherOrderDetails(voucherNo, sheetType, branchNo, null, null, out total);
                 }
 
 

@@ -763,7 +763,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
 
                 CardTypeAppService srv = new CardTypeAppService();
 
-                var lst = srv.QueryCardTypes(clsNo, queryStr, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, page, rows, ref total);
+                var lst = srv.QueryCardTypes(clsNo, queryStr, IsAreaLogin, CurrentAreaNo, CurrentBranchNo, page, rows, out total);
 
                 // The pid filter compares trimmed values and is applied to the rows already
                 // fetched for the page.

@@ -3,6 +3,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 
@@ -15,6 +16,14 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     {
         public ClothColorAppService()
         { 
+        }
+
+        /// <summary>
+        /// 按花色编码取花色，不存在时返回 null
+        /// </summary>
+        public ClothColorDetailDTO QueryById(string id)
+        {
+            return QueryEntity(new List<Expression<Func<t_bd_color_code, bool>>> { e => e.color_id == id });
         }
 
         protected override t_bd_color_code CreateEntity(ClothColorDetailDTO dto, string operId)

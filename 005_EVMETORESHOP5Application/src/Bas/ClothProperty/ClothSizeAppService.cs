@@ -1,6 +1,7 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 
@@ -12,6 +13,14 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
     /// </summary>
     public partial class ClothSizeAppService : BaseInfoAppService<ClothSizeDTO, ClothSizeDetailDTO, t_bd_size_code>
     {
+        /// <summary>
+        /// 按尺码编码取尺码，不存在时返回 null
+        /// </summary>
+        public ClothSizeDetailDTO QueryById(string id)
+        {
+            return QueryEntity(new List<Expression<Func<t_bd_size_code, bool>>> { e => e.size_id == id });
+        }
+
         #region implement methods
         /// <summary>
         /// Copies id, name, memo and sort order; operId is not stored on this entity.

@@ -1,6 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.Utility.ExpressionUtilities;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
             StringBuilder sb = new StringBuilder();
             // Which date decides that an item is new depends on the system setting; a setting
             // matching none of the three branches yields an empty query string.
-            if (sysSetting.sys_var_id == EFeature.按建档时间查看.ToString())
+            if (sysSetting.sys_var_id == EFeature.NewProductFeatureFirst.ToString())
             {
                 // Here an item counts as new when its build date is no more than the given number
                 // of days ago. A missing build date is treated as 1900-01-01, so such items drop
@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
                                      WHERE 1=1 
                             ", strDay));
             }
-            else if (sysSetting.sys_var_id == EFeature.按商品档案录入时间查看.ToString())
+            else if (sysSetting.sys_var_id == EFeature.NewProductFeatureSecond.ToString())
             {
                 // Here the date is the earliest work date of an approved PI sheet containing the
                 // item. Items with no such sheet fall back to 1900-01-01 and are excluded. The day
@@ -166,7 +166,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
                                  ) as info  where DATEDIFF( day, IsNull(info.work_date,'1900-01-01'), GetDate() ) <= {0}) as itemInfo  
                            WHERE 1=1 ", strDay));
             }
-            else if (sysSetting.sys_var_id == EFeature.按新品天数查看.ToString())
+            else if (sysSetting.sys_var_id == EFeature.NewProductFeatureThird.ToString())
             {
                 // Here the date is the item's newprod_tiem value. Unlike the other two branches,
                 // wm_qty and wm_amt are not limited by @branchNo, while till sales and stock are.

@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
 
             // Size-and-color mode. The new-product date is the item's build_date, and a null
             // build_date is treated as 1900-01-01, so such items fall outside any ordinary window.
-            if (sysSetting.sys_var_id == ((int)EFeature.A).ToString())
+            if (sysSetting.sys_var_id == EFeature.NewProductFeatureFirst.ToString())
             {
                 // The inner "info" set is every item, barcode and branch that appears in counter
                 // sales or in wholesale out sheets (trans_no 'SO'). UNION removes duplicate rows,
@@ -130,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
             #endregion
 
             #region 尺码
-            else if (sysSetting.sys_var_id == ((int)EFeature.B).ToString())
+            else if (sysSetting.sys_var_id == EFeature.NewProductFeatureSecond.ToString())
             {
                 // Size-only mode. The new-product date here is the earliest approved purchase
                 // sheet (trans_no 'PI') work_date for the item, not build_date. Items never
@@ -325,7 +325,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
             #endregion
 
             #region 纯码
-            else if (sysSetting.sys_var_id == ((int)EFeature.C).ToString())
+            else if (sysSetting.sys_var_id == EFeature.NewProductFeatureThird.ToString())
             {
                 // Plain-code mode. Color and size names come from t_bd_base_code with type 'CO'
                 // and 'SI'. The window is driven by newprod_tiem. Items with null or empty

@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
-using EVMETOR.ESHOP5.Application.Authorization.Query;
 using System.Linq;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 

@@ -6,7 +6,6 @@ using EVMETOR.ESHOP5.Common;
 using System.Data.SqlClient;
 using System.Data;
 using EVMETOR.Common;
-using EVMETOR.ESHOP5.Application.CommonDTO;
 namespace EVMETOR.ESHOP5.Application.Phone.Base
 {
     /// <summary>

@@ -2,7 +2,6 @@ using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Bas.ClothProperty;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
-using EVMETOR.ESHOP5.WebApi.Core.Controller;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -121,7 +121,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
             var self = BaseAS as ClothColorGroupAppService;
             // The service reports why a delete failed through message, which is passed to the
             // client unchanged together with its result.
-            var result = self.DeleteColor(data["colorId"].ToObject<string>(), data["colorGroupId"].ToObject<string>(), out message);
+            var result = self.DeleteColor(data["colorId"].ToObject<string>(), data["colorGroupId"].ToObject<string>(), ref message);
 
             return new DeleteResponseDTO { success = result, message = message };
         }

@@ -7,20 +7,9 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Bas;
-using EVMETOR.ESHOP5.Application.Bas.Bill;
 using EVMETOR.ESHOP5.Application.Bas.ClothProperty;
-using EVMETOR.ESHOP5.Application.BlackList;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Job;
-using EVMETOR.ESHOP5.Application.Job.LargessRule;
-using EVMETOR.ESHOP5.Application.LargessRule;
-using EVMETOR.ESHOP5.Application.Marketing.Ticket;
-using EVMETOR.ESHOP5.Application.ModelOld;
-using EVMETOR.ESHOP5.Application.RightCenter;
-using EVMETOR.ESHOP5.Application.Servicer;
-using EVMETOR.ESHOP5.Application.Sys;
 using EVMETOR.ESHOP5.Common;
 using System.Data.Entity;
 using EVMETOR.ISHOP4;
@@ -157,7 +146,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
                     response.message = string.Format("请输入尺码编码！", id);
                     return response;
                 }
-                var entity = BaseAS.QueryById(id);
+                var entity = (BaseAS as ClothSizeAppService).QueryById(id);
                 if (entity != null)
                 {
                     response.success = true;

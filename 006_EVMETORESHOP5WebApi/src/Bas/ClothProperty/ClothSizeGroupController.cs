@@ -122,7 +122,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
             var self = BaseAS as ClothSizeGroupAppService;
             // The service reports why a delete failed through message, which is passed to the
             // client unchanged together with its result.
-            var result = self.DeleteSize(data["sizeId"].ToObject<string>(), data["sizeGroupId"].ToObject<string>(), out message);
+            var result = self.DeleteSize(data["sizeId"].ToObject<string>(), data["sizeGroupId"].ToObject<string>(), ref message);
 
             return new DeleteResponseDTO { success = result, message = message };
         }

@@ -7,19 +7,8 @@ using System.Net.Http;
 using System.Web;
 using System.Web.Http;
 using EVMETOR.ESHOP5.Application;
-using EVMETOR.ESHOP5.Application.Admin;
 using EVMETOR.ESHOP5.Application.Bas;
-using EVMETOR.ESHOP5.Application.Bas.Bill;
-using EVMETOR.ESHOP5.Application.BlackList;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Job;
-using EVMETOR.ESHOP5.Application.Job.LargessRule;
-using EVMETOR.ESHOP5.Application.LargessRule;
-using EVMETOR.ESHOP5.Application.Marketing.Ticket;
-using EVMETOR.ESHOP5.Application.ModelOld;
-using EVMETOR.ESHOP5.Application.RightCenter;
-using EVMETOR.ESHOP5.Application.Servicer;
-using EVMETOR.ESHOP5.Application.Sys;
 using EVMETOR.ESHOP5.Common;
 using System.Data.Entity;
 using EVMETOR.ISHOP4;
@@ -168,13 +157,13 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
 
                 // Further checks of the new barcodes. The service writes its own failure text into
                 // msg through the ref parameter.
-                if (result && !itemAS.CheckEditBarcode(newBarCodes, ref msg))
+                if (result && !itemAS.CheckEditBarcode(newBarCodes, out msg))
                 {
                     result = false;
                 }
 
                 //子码是否已经被使用
-                if (result && !itemAS.CheckBusinessForBarCode(idLists, ref msg))
+                if (result && !itemAS.CheckBusinessForBarCode(idLists, out msg))
                 {
                     result = false;
                 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Cloth.AfterSales;
-using EVMETOR.ESHOP5.Application.Cloth.Store;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Cloth.AfterSales;
-using EVMETOR.ESHOP5.Application.Cloth.Store;
-using EVMETOR.ESHOP5.Application.Mys;
 using System.Linq.Expressions;
 using System.Web.Http;
 

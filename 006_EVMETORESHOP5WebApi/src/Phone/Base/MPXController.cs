@@ -183,7 +183,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Base
         [HttpPost]
         public QueryListResponseDTO<PXOrderDTO> MQueryOrders([FromBody] JObject data)
         {
-            QueryListResponseDTO<PXOrderDTO> repdata = new Application.Phone.Base.QueryListResponseDTO<PXOrderDTO>();
+            QueryListResponseDTO<PXOrderDTO> repdata = new QueryListResponseDTO<PXOrderDTO>();
             try
             {
                 // A missing body returns a failure response rather than throwing.
@@ -218,7 +218,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Base
         [HttpPost]
         public QueryListResponseDTO<MPXMasterDTO> QueryBranchList([FromBody] JObject data)
         {
-            QueryListResponseDTO<MPXMasterDTO> repdata = new Application.Phone.Base.QueryListResponseDTO<MPXMasterDTO>();
+            QueryListResponseDTO<MPXMasterDTO> repdata = new QueryListResponseDTO<MPXMasterDTO>();
             try
             {
                  MPXAppservice appservice = new Application.Phone.Base.MPXAppservice();

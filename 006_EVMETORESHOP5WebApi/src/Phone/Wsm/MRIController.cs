@@ -247,7 +247,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Wsm
                 Expression<Func<RIOrderDTO, object>> orderBy = CreateOrderByExpression(data, out asc);
 
                 // totalCount is produced here, but only the rows are put in the response.
-                List<RIOrderDTO> orderList = _sheetAS.GetOrders(predicates, orderBy: orderBy, asc: asc, totalCount: out totalCount);
+                List<RIOrderDTO> orderList = _sheetAS.GetOrders(predicates, null, null, orderBy, asc, out totalCount);
 
 
                 resultSet.data.AddRange(orderList);
@@ -341,7 +341,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Wsm
                 }
                 else
                 {
-                    detailsDTOs = RISRV.GetDetails(sheetNo, branchNo, page, rows, sortColName, asc, ref totalCount);
+                    detailsDTOs = RISRV.GetDetails(sheetNo, branchNo, page, rows, sortColName, asc, out totalCount);
                 }
                 if (loadAll)
                 {

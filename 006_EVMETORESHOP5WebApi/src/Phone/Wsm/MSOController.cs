@@ -378,7 +378,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Wsm
                 }
                 else // 查找门店库存相关数据
                 {
-                    sheetList = SOSRV.GetDetails(sheetNo, branchNo, page, rows, sort, asc, ref total);
+                    sheetList = SOSRV.GetDetails(sheetNo, branchNo, page, rows, sort, asc, out total);
                 }
 
                 if (loadAll)

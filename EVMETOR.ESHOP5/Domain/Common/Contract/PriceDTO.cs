@@ -6,7 +6,7 @@ namespace EVMETOR.ESHOP5.Domain.Common.Contract
     public class PriceDTO
     {
         public string item_no { get; set; }
-        public decimal? price { get; set; }
+        public decimal price { get; set; }
         public decimal? purchase_price { get; set; }
         /// <summary>是否平方(按面积计价)商品</summary>
         public bool? is_pf { get; set; }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Entity;
 
-using EVMETOR.ESHOP5.WebApi.Models;
 
 using EVMETOR.ESHOP5.Application;
 

@@ -1,0 +1,49 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
+using System.Web;
+using System.Web.SessionState;
+using EVMETOR.ESHOP5.PublicComponent;
+
+namespace EVMETOR.Tests
+{
+    /// <summary>
+    /// Logs an operator in for a test as the web app's login leaves it: an HttpContext whose ASP.NET session holds
+    /// GlobalContext.Gvar. Every test that touches System.Web goes through here first.
+    /// </summary>
+    public static class TestSession
+    {
+        static TestSession()
+        {
+            // Mono's System.Web takes over the configuration system the first time it starts, and outside a web host
+            // that one can't read the test host's config file: the test host's own is put back.
+            FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            object own = configSystem?.GetValue(null);
+            new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
+            if (configSystem != null) configSystem.SetValue(null, own);
+        }
+
+        /// <summary>A request with an empty session and nobody logged in.</summary>
+        public static void Start()
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("test",
+                new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+        }
+
+        /// <summary>A request whose session holds a logged-in operator (the administrator at head office by default).</summary>
+        public static GlobalVar LogIn(string operId = GlobalVar.AdminId, string branchNo = GlobalVar.HeadBranchId)
+        {
+            Start();
+            var gvar = new GlobalVar { OperId = operId, OperName = "test", LoginBranchNo = branchNo, OperGuid = Guid.NewGuid().ToString() };
+            GlobalContext.Gvar = gvar;
+            return gvar;
+        }
+
+        public static void End()
+        {
+            HttpContext.Current = null;
+        }
+    }
+}
