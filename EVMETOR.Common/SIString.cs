@@ -44,6 +44,16 @@ namespace EVMETOR.Common
         }
 
         /// <summary>
+        /// 转整数（四舍五入），转换不了返回默认值
+        /// </summary>
+        public static int TryInt(object value, int defaultValue)
+        {
+            decimal result;
+            return decimal.TryParse(TryStr(value).Trim(), NumberStyles.Number, CultureInfo.InvariantCulture, out result)
+                ? (int)Math.Round(result, MidpointRounding.AwayFromZero) : defaultValue;
+        }
+
+        /// <summary>
         /// 转长整数（四舍五入），转换不了返回 0
         /// </summary>
         public static long TryLong(this object value)
@@ -79,6 +89,46 @@ namespace EVMETOR.Common
         public static string SaveEncrypt(string amount)
         {
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(amount ?? ""));
+        }
+
+        /// <summary>
+        /// DES 解密十六进制密文（密钥与向量均为 sKey 的 MD5 十六进制串前 8 位，与 EvmetorDES.TEncrypt 对应）；
+        /// 密文不合法或解不开时返回空串
+        /// </summary>
+        public static string DESDecrypt(string text, string sKey)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(text) || text.Length % 2 != 0)
+                {
+                    return "";
+                }
+                byte[] input = new byte[text.Length / 2];
+                for (int i = 0; i < input.Length; i++)
+                {
+                    input[i] = Convert.ToByte(text.Substring(i * 2, 2), 16);
+                }
+                byte[] hash;
+                using (var md5 = System.Security.Cryptography.MD5.Create())
+                {
+                    hash = md5.ComputeHash(Encoding.UTF8.GetBytes(sKey ?? ""));
+                }
+                StringBuilder hex = new StringBuilder();
+                foreach (byte b in hash)
+                {
+                    hex.AppendFormat("{0:X2}", b);
+                }
+                byte[] key = Encoding.ASCII.GetBytes(hex.ToString().Substring(0, 8));
+                using (var des = new System.Security.Cryptography.DESCryptoServiceProvider { Key = key, IV = key })
+                using (var decryptor = des.CreateDecryptor())
+                {
+                    return Encoding.Default.GetString(decryptor.TransformFinalBlock(input, 0, input.Length));
+                }
+            }
+            catch (Exception)
+            {
+                return "";
+            }
         }
 
         /// <summary>

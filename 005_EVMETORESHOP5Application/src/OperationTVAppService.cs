@@ -40,6 +40,32 @@ namespace EVMETOR.ESHOP5.Application
             _operAppSRV = new OperAppService();
         }
 
+        /// <summary>
+        /// 运营指挥中心的注册码（增值功能 vafunc_27）
+        /// </summary>
+        public string GetCode()
+        {
+            return _sysSetSrv.GetSystemValByVarId("vafunc_27", "");
+        }
+
+        /// <summary>
+        /// 门店定位与今日销售额（地图取 zk_map_name，形如“编码|名称”）
+        /// </summary>
+        public GeoInfoDTO GetGeoInfo()
+        {
+            string map = _sysSetSrv.GetSystemValByVarId("zk_map_name", "china|中国");
+            string sql = @"select b.branch_name BranchName,b.geocode Geocode,isnull(sum(case d.sell_way when 'A' then d.sale_money else -d.sale_money end),0) SaleAmount
+                        from t_bd_branch_info b with(nolock)
+                        left join t_rm_saleflow d on LEFT(d.branch_no,4) = b.branch_no and DATEDIFF(day,d.oper_date,GETDATE()) = 0
+                        where b.geocode is not null
+                        group by b.branch_name,b.geocode";
+            return new GeoInfoDTO
+            {
+                MapName = map.Split('|')[0] == "china" ? "china" : map.Split('|').Last(),
+                List = _rep.Database.SqlQuery<GeoInfo>(sql).ToList()
+            };
+        }
+
         //************************门店销量*************************
         /// <summary>
         /// 获取今日新增会员

@@ -42,6 +42,41 @@ namespace EVMETOR.ESHOP5.Application
         }
 
         /// <summary>
+        /// 获取公共报表数据：执行名为 spName 的存储过程，输入参数按参数名（去掉 @）从 data 取值，取不到传 NULL
+        /// </summary>
+        public DataTable GetPubFuncData(string spName, Newtonsoft.Json.Linq.JObject data, out string msg)
+        {
+            msg = string.Empty;
+            try
+            {
+                DataTable info = GetProcedureInfo(spName);
+                if (info.Rows.Count == 0)
+                {
+                    msg = string.Format("存储过程{0}不存在", spName);
+                    return null;
+                }
+                List<SqlParameter> param = new List<SqlParameter>();
+                foreach (DataRow row in info.Rows)
+                {
+                    string name = row["param_name"].ToString();
+                    if (name == "")
+                    {
+                        continue;
+                    }
+                    var value = data[name.TrimStart('@')];
+                    param.Add(new SqlParameter(name, value == null || value.Type == Newtonsoft.Json.Linq.JTokenType.Null ? (object)DBNull.Value : value.ToString()));
+                }
+                string sql = "exec " + info.Rows[0]["pr_name"] + " " + string.Join(",", param.Select(p => p.ParameterName + "=" + p.ParameterName));
+                return this.Repository.SqlQueryForDataTable(sql, param.ToArray()).Tables[0];
+            }
+            catch (Exception ex)
+            {
+                msg = ex.Message;
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Returns an empty string both for a missing setting and for a query error, and msg is set
         /// only on error. Callers must check msg to tell the two apart.
         /// </summary>

@@ -112,7 +112,7 @@ namespace EVMETOR.ESHOP5.WebApi
 
         private IHttpActionResult GetActionResult(DataTable dt, ResponseType ret_type)
         {
-            if (ret_type == ResponseType.others)//ret_type=0
+            if (ret_type == ResponseType.str)//ret_type=0
             {
                 var rtnString = dt.Rows[0][0].ToString();
                 return Ok(rtnString);

@@ -29,5 +29,10 @@ namespace EVMETOR.ESHOP5.Entity
         public int? dec_num { get; set; }
         public DateTime? sav_end_date { get; set; }
         public decimal? vip_creditamt { get; set; }
+        public DateTime? sav_start_date { get; set; }
+        public string father_card { get; set; }
+        public string social_id { get; set; }
+        public string oper_id { get; set; }
+        public string oper_date { get; set; }
     }
 }

@@ -279,6 +279,7 @@ namespace SqlServerStandIn
                 else if (v is bool) w.Write(new byte[] { 0x68, 1 });
                 else if (v is decimal d) w.Write(new byte[] { 0x6A, 17, 38, (byte)(decimal.GetBits(d)[3] >> 16) });
                 else if (v is DateTime) w.Write(new byte[] { 0x6F, 8 });
+                else if (v is byte[]) { w.Write((byte)0xA5); w.Write((ushort)8000); }
                 else if (v == TSql.NullNumber) w.Write(new byte[] { 0x6A, 17, 38, 0 });
                 else { w.Write((byte)0xE7); w.Write((ushort)8000); w.Write(Program.Collation); }
                 BVarChar(w, a.Names[i]);
@@ -291,6 +292,7 @@ namespace SqlServerStandIn
                 else if (v is bool b) { w.Write((byte)1); w.Write(b); }
                 else if (v is decimal d) { var bits = decimal.GetBits(d); w.Write((byte)17); w.Write((byte)(d < 0 ? 0 : 1)); w.Write(bits[0]); w.Write(bits[1]); w.Write(bits[2]); w.Write(0); }
                 else if (v is DateTime t) { w.Write((byte)8); w.Write((t - new DateTime(1900, 1, 1)).Days); w.Write((int)(t.TimeOfDay.Ticks * 3 / 100000)); }
+                else if (v is byte[] bv) { w.Write((ushort)bv.Length); w.Write(bv); }
                 else if (v == TSql.NullNumber) w.Write((byte)0);
                 else if (v == null) w.Write(ushort.MaxValue);
                 else { var s = Encoding.Unicode.GetBytes(v.ToString()); w.Write((ushort)s.Length); w.Write(s); }

@@ -187,7 +187,8 @@ namespace SqlServerStandIn
             }
             else one = Find(t, j, end, d, "GROUP") < 0 && items.Any(HasAggregate);
             // the row read back right after an INSERT: ... WHERE @@ROWCOUNT > 0 AND [id] = scope_identity()
-            if (where >= 0 && s.LastCount > 0 && t.Skip(where).Take(end - where).Any(x => x.U == "@@ROWCOUNT" || x.U == "SCOPE_IDENTITY"))
+            bool readBack = where >= 0 && s.LastCount > 0 && t.Skip(where).Take(end - where).Any(x => x.U == "@@ROWCOUNT" || x.U == "SCOPE_IDENTITY");
+            if (readBack)
             {
                 one = true;
                 for (int x = where; x + 2 < end; x++)
@@ -204,6 +205,8 @@ namespace SqlServerStandIn
                 exprs.Add(expr);
             }
             if (one) a.Row = exprs.Select(e => Eval(e, env, s)).ToArray();
+            // the other store-generated columns read back: a rowversion (timestamp) the server stamps on the row
+            if (readBack) for (int x = 0; x < a.Row.Length; x++) if (a.Row[x] == null) a.Row[x] = BitConverter.GetBytes(Interlocked.Increment(ref Program.Identities)).Reverse().ToArray();
             // EF's read-back of a key it had the INSERT write to a table variable: OUTPUT inserted.[id] INTO @generated_keys
             if (one && from >= 0 && U(from + 1).StartsWith("@") && s.LastCount > 0) a.Row = exprs.Select(e => (object)s.Identity).ToArray();
             // SELECT ... INTO and SELECT @var = ... give no result set

@@ -75,6 +75,63 @@ namespace EVMETOR.Tests.Vip
         }
 
         /// <summary>
+        /// Clearing points of a branch's member types logs a deduction per member and zeroes the balance in one
+        /// transaction, limited to the branch prefix and the types asked for.
+        /// </summary>
+        [Fact]
+        public void ClearPoints_WritesDeductionsAndZeroesBalanceInOneTransaction()
+        {
+            var progress = new VipAccClearProgressDTO { oper_id = "1002" };
+
+            string log = _sql.LogOf(() => new VipAccAppService().ClearPoint("0001", new List<string> { "01", "02" }, progress));
+
+            Assert.True(progress.success, progress.message);
+            Assert.False(progress.running);
+            string[] lines = log.Split('\n');
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int deduct = Array.FindIndex(lines, l => l.Contains("insert into t_rm_vip_acclist"));
+            int zero = Array.FindIndex(lines, l => l.Contains("update t_rm_vip_info set dec_num=isnull(acc_num,0)"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            Assert.True(begin >= 0 && begin < deduct && deduct < zero && zero < commit, log);
+            Assert.Contains("card_type in (@type0,@type1)", lines[zero]);
+            Assert.Contains("@branch_no=N'0001%'", lines[zero]);
+            Assert.Contains("@type1=N'02'", lines[deduct]);
+        }
+
+        /// <summary>
+        /// Saving a member evaluation plan writes the unapproved plan and its coupons in one transaction.
+        /// </summary>
+        [Fact]
+        public void EvaluationPlanInsert_WritesPlanAndCouponsInOneTransaction()
+        {
+            var plan = new PJPlanDetailDTO
+            {
+                plan_name = "评价有礼",
+                begin_date = new DateTime(2024, 3, 1),
+                end_date = new DateTime(2024, 3, 31),
+                vip_type = "01",
+                chk_acc = true,
+                send_acc = 5,
+                detail = new List<PJPlanDetailCodeDTO> { new PJPlanDetailCodeDTO { cert_code = "C01", send_num = 2 } }
+            };
+            string error = null;
+            PJPlanDetailDTO saved = null;
+
+            string log = _sql.LogOf(() => saved = new PJPlanAppService().Insert(plan, "1002", "张三", "0001", "一店", ref error));
+
+            Assert.True(saved != null, error);
+            string[] lines = log.Split('\n');
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int master = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_pj_plan_master]"));
+            int cert = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_pj_plan_cert]"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            Assert.True(begin >= 0 && begin < master && begin < cert && master < commit && cert < commit, log);
+            Assert.Contains("N'评价有礼'", lines[master]);
+            Assert.Contains("N'PJ0001", lines[master]);
+            Assert.Contains("N'C01'", lines[cert]);
+        }
+
+        /// <summary>
         /// A coupon-use plan the database doesn't hold is reported by its number.
         /// </summary>
         [Fact]

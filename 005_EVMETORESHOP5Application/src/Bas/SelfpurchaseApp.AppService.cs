@@ -132,6 +132,56 @@ namespace EVMETOR.ESHOP5.Application.Bas
             return orderByExpression;
         }
 
+        /// <summary>
+        /// 申请单主表转为 DTO(带供应商、机构名称)
+        /// </summary>
+        protected IQueryable<SelfpurchaseAppDTO> CreateBaseEntityDTO(IQueryable<t_bd_selfpurchase_master> masters)
+        {
+            return from m in masters
+                   join s in Repository.t_bd_supcust_info on m.supcust_no equals s.supcust_no into sups
+                   from s in sups.DefaultIfEmpty()
+                   join b in Repository.t_bd_branch_info on m.branch_no equals b.branch_no into branches
+                   from b in branches.DefaultIfEmpty()
+                   select new SelfpurchaseAppDTO
+                   {
+                       sp_no = m.sp_no, sp_memo = m.sp_memo, supcust_no = m.supcust_no, supcust_name = s.sup_name, approve_flag = m.approve_flag,
+                       branch_no = m.branch_no, branch_name = b.branch_name, oper_id = m.oper_id, oper_date = m.oper_date,
+                       confirm_id = m.confirm_id, confirm_date = m.confirm_date
+                   };
+        }
+
+        /// <summary>
+        /// 申请单的商品明细(带商品档案信息)
+        /// </summary>
+        protected IQueryable<SelfpurchaseAppDetailDTO> CreateBaseDetailEntityDTO(IQueryable<t_bd_selfpurchase_master> masters)
+        {
+            return from m in masters
+                   join d in Repository.t_bd_selfpurchase_detail on m.sp_no equals d.sp_no
+                   join i in Repository.t_bd_item_info on d.item_no equals i.item_no into items
+                   from i in items.DefaultIfEmpty()
+                   select new SelfpurchaseAppDetailDTO
+                   {
+                       sp_no = d.sp_no, item_no = d.item_no, sup_rate = d.sup_rate, item_subno = i.item_subno, item_name = i.item_name,
+                       unit_no = i.unit_no, item_size = i.item_size
+                   };
+        }
+
+        /// <summary>
+        /// 按单号取申请单，不存在时为 null
+        /// </summary>
+        public SelfpurchaseAppDTO GetMasterDTO(string spNo)
+        {
+            return CreateBaseEntityDTO(Repository.t_bd_selfpurchase_master.Where(m => m.sp_no == spNo)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// 选择商品转为采购选择商品 DTO(按同名属性)
+        /// </summary>
+        protected List<POItemDTO> Convert2ItemDTO(IQueryable<DistinctInnerItemInfo> items)
+        {
+            return items.ToList().Select(i => MapTo<POItemDTO>(i)).ToList();
+        }
+
         protected IQueryable<SelfpurchaseAppDTO> CreateEntityDTO(IQueryable<SelfpurchaseAppDTO> baseDto, List<System.Linq.Expressions.Expression<Func<SelfpurchaseAppDTO, bool>>> exps)
         {
             IQueryable<SelfpurchaseAppDTO> rlt = baseDto;

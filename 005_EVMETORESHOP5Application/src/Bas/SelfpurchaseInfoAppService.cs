@@ -79,6 +79,32 @@ namespace EVMETOR.ESHOP5.Application.Bas
         }
 
         /// <summary>
+        /// 门店(条件 branch_no)启用自采(t_bd_item_self.status 为 1)的商品，及其门店价格上的自采供应商与扣率；
+        /// where 为前台条件，total 为符合条件的总数，page 从 1 起
+        /// </summary>
+        public List<SelfpurchaseInfoDTO> LoadData(Dictionary<string, JToken> queryParam, List<System.Linq.Expressions.Expression<Func<SelfpurchaseInfoDTO, bool>>> where,
+            int? page, int? rows, System.Linq.Expressions.Expression<Func<SelfpurchaseInfoDTO, object>> orderBy, bool? asc, out int total)
+        {
+            string sql = @"select pc.branch_no, b.branch_name, pc.item_no, i.item_subno, i.item_name, i.item_rem, i.unit_no, pc.supcust_no, s.sup_name as supcust_name,
+                sw.code_name as sale_wayname, pc.sup_rate, i.item_clsno, cls.item_clsname, i.item_brand, brand.item_brandname
+                from t_pc_branch_price as pc
+                inner join t_bd_item_self as si on si.status = '1' and si.item_no = pc.item_no and si.branch_no = pc.branch_no
+                inner join t_bd_branch_info as b on b.branch_no = pc.branch_no
+                inner join t_bd_item_info as i on i.item_no = pc.item_no
+                left join t_bd_supcust_info as s on s.supcust_no = pc.supcust_no
+                left join (select code_id, code_name from t_bd_base_code where type_no = 'SW') as sw on sw.code_id = s.sale_way
+                left join t_bd_item_cls as cls on cls.item_clsno = i.item_clsno
+                left join t_bd_item_brand as brand on brand.item_brand = i.item_brand
+                where pc.branch_no = @branch_no";
+            string branchNo = queryParam.ContainsKey("branch_no") ? queryParam["branch_no"].ToObject<string>() : string.Empty;
+            var all = Repository.Database.SqlQuery<SelfpurchaseInfoDTO>(sql, new SqlParameter("@branch_no", branchNo ?? string.Empty)).ToList();
+            IQueryable<SelfpurchaseInfoDTO> dtos = CreateEntityDTO(all.AsQueryable(), where ?? new List<System.Linq.Expressions.Expression<Func<SelfpurchaseInfoDTO, bool>>>());
+            total = dtos.Count();
+            dtos = OrderByExpression(dtos, orderBy ?? (e => e.item_no), asc ?? IsAscOrderBy());
+            return Page(dtos, page, rows).ToList();
+        }
+
+        /// <summary>
         /// Applies every filter expression in turn, so the result is the AND of all of them; an
         /// empty list returns the query unchanged.
         /// </summary>
@@ -118,7 +144,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             else
             {
                 // Called for its effect only; its result is not used in the checks below.
-                branchIsSupVisible(currentBranchNo);
+                new CommonAppService().branchIsSupVisible(currentBranchNo);
 
                 // With exactly one match, a frozen or joint-venture supplier gets its own message
                 // rather than the generic one below.

@@ -147,6 +147,26 @@ namespace EVMETOR.ESHOP5.Application.Common
         /// 供应商返点比例 sup_rate
         /// </summary>
         public decimal? sup_rate { get; set; }
+
+        /// <summary>
+        /// 是否显示供应商名称（分店的 IsSupVisible）
+        /// </summary>
+        public bool blShowSupName { get; set; }
+
+        /// <summary>
+        /// 授权状态（TradeSchemeSupplyConst.NoGranted/Granted）
+        /// </summary>
+        public int a { get; set; }
+
+        /// <summary>
+        /// 是否已授权 1是 0否
+        /// </summary>
+        public string authorized { get; set; }
+
+        /// <summary>
+        /// 授权记录
+        /// </summary>
+        public BranchSupplierAuthDTO auth { get; set; }
     }
 
     /// <summary>

@@ -45,6 +45,11 @@ namespace EVMETOR.ESHOP5.Application.Core
             return string.Empty;
         }
 
+        /// <summary>按操作员权限调整报表列（默认不变）</summary>
+        public virtual void DealColumnsWithOperRights(string operId, List<Entity.t_sys_grid_column_setting> cols)
+        {
+        }
+
         /// <summary>默认排序（ORDER BY 片段）</summary>
         protected virtual string GetDefaultSort()
         {

@@ -55,6 +55,12 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         public bool AutoSave { get { return SysSettingSrv.ShowSysVarId("auto_save"); } }
 
+        /// <summary>单据可上传附件（图片）</summary>
+        public bool UploadFile { get { return SysSettingSrv.ShowSysVarId("upload_file"); } }
+
+        /// <summary>付款单保存后生成核销单</summary>
+        public bool CPAfterDP { get { return SysSettingSrv.ShowSysVarId("cp_after_dp"); } }
+
         #endregion
 
         #region 子类提供：转换
@@ -67,6 +73,12 @@ namespace EVMETOR.ESHOP5.Application.Core
         protected virtual List<TDetailDTO> GetDetailDTO(IQueryable<TDetail> details)
         {
             return details.ToList().Select(d => MapTo<TDetailDTO>(d)).ToList();
+        }
+
+        /// <summary>明细分组（如按门店加小计行），默认不变</summary>
+        protected virtual List<TDetailDTO> GroupByList(List<TDetailDTO> details)
+        {
+            return details;
         }
 
         protected virtual IQueryable<TOrderDTO> GetOrderDTO(IQueryable<TMaster> masters)

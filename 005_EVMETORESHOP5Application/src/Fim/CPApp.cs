@@ -33,6 +33,23 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return new CPMasterDTO();
         }
 
+        /// <summary>
+        /// 选中往来单位后带出其在日期范围内未结清的往来流水作为核销明细（按参数可分门店小计）；
+        /// 该单位有未审核的核销单时只返回提示
+        /// </summary>
+        public List<CPDetailDTO> GetCPDTOBySelectedSupcustNo(string supcustNo, string branchNo, DateTime? beginDate, DateTime? endDate, ref string msg)
+        {
+            string unapproved = Repository.t_fm_recpay_gx_master
+                .Where(m => m.sup_no == supcustNo && m.trans_no == "CP" && m.approve_flag == "0").Select(m => m.sheet_no).FirstOrDefault();
+            msg = OpenFlowLine.UnapprovedSheetMessage(supcustNo, unapproved);
+            if (unapproved != null)
+            {
+                return new List<CPDetailDTO>();
+            }
+            DateTime? end = endDate.HasValue ? endDate.Value.Date.AddDays(1).AddSeconds(-1) : endDate;
+            return GroupByList(OpenFlowLine.Lines<CPDetailDTO>(Repository, supcustNo, branchNo, beginDate, end));
+        }
+
         protected override List<Expression<Func<t_fm_recpay_gx_master, object>>> GetMasterApproveProperties()
         {
             return new List<Expression<Func<t_fm_recpay_gx_master, object>>>()

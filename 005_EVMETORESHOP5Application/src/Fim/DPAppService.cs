@@ -55,6 +55,22 @@ namespace EVMETOR.ESHOP5.Application.Fim
         }
 
         /// <summary>
+        /// 选中供应商后带出其未结清的往来流水作为对账明细；该供应商有未审核的对账单时只返回提示
+        /// </summary>
+        public List<DPDetailDTO> GetDPDTOBySelectedSupcustNo(string supcustNo, string branchNo, string branchHeader,
+            string currentBranchNo, string tradeType, ref string msg)
+        {
+            string unapproved = Repository.t_fm_recpay_gx_master
+                .Where(m => m.sup_no == supcustNo && m.trans_no == "DP" && m.approve_flag == "0").Select(m => m.sheet_no).FirstOrDefault();
+            msg = OpenFlowLine.UnapprovedSheetMessage(supcustNo, unapproved);
+            if (unapproved != null)
+            {
+                return new List<DPDetailDTO>();
+            }
+            return OpenFlowLine.Lines<DPDetailDTO>(Repository, supcustNo, branchNo, null, null);
+        }
+
+        /// <summary>
         /// Returns an empty DTO with nothing copied from the master.
         /// </summary>
         protected override DPMasterDTO GetMasterDTO(t_fm_recpay_gx_master master)

@@ -28,6 +28,29 @@ namespace EVMETOR.ESHOP5.Application.Fim
         private ISheetNoService _sheetNoSrv;
         #endregion
 
+        #region 门店
+        /// <summary>
+        /// 可选门店：同公共门店查询
+        /// </summary>
+        public List<BranchDTO> QueryBranches(string loginBranchNo, string loginTradeType, bool isArea, string areaNo, string clsNo,
+            string contrainTradeTypes, string filterTradeTypes, string query, int? pageIndex, int? pageSize, ref int total,
+            string currentOperId, string chainStoreType = "0")
+        {
+            return new Common.CommonAppService().QueryBranches(loginBranchNo, loginTradeType, isArea, areaNo, clsNo,
+                contrainTradeTypes, filterTradeTypes, query, pageIndex, pageSize, out total, currentOperId, chainStoreType);
+        }
+
+        /// <summary>
+        /// 按编号查门店：同公共门店查询
+        /// </summary>
+        public List<BranchDTO> QueryBranchById(string id, string loginTradeType, string tradeType, string filterTradeType, string clsNo,
+            string branchNo, bool isArea, string areaNo, string currentOperId, string chainStoreType = "0")
+        {
+            return new Common.CommonAppService().QueryBranchById(id, loginTradeType, tradeType, filterTradeType, clsNo,
+                branchNo, isArea, areaNo, currentOperId, chainStoreType);
+        }
+        #endregion
+
         #region ctor
         public HBAppService()
             : base(new HBValidator())

@@ -55,6 +55,30 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return list;
         }
 
+        /// <summary>
+        /// 单据列表：带出机构（制单机构）、往来单位、制单人和审核人的名称
+        /// </summary>
+        private IQueryable<RPOrderDTO> GetOrderDTO(IQueryable<t_fm_recpay_master> masters, string currentBranchNo, string currentOperId)
+        {
+            return from m in masters
+                   from b in Repository.t_bd_branch_info.Where(e => e.branch_no == m.branch_flag).DefaultIfEmpty()
+                   from s in Repository.t_bd_supcust_info.Where(e => e.supcust_no == m.supcust_no).DefaultIfEmpty()
+                   from o in Repository.t_sys_operator.Where(e => e.oper_id == m.oper_id).DefaultIfEmpty()
+                   from c in Repository.t_sys_operator.Where(e => e.oper_id == m.confirm_man).DefaultIfEmpty()
+                   select new RPOrderDTO
+                   {
+                       sheet_no = m.sheet_no,
+                       approved = m.approve_flag == "1",
+                       branch_name = b.branch_name,
+                       sheet_amt = m.sheet_amt,
+                       oper_name = o.oper_name,
+                       oper_date = m.oper_date,
+                       confirm_manName = c.oper_name,
+                       memo = m.memo,
+                       sup_name = s.sup_name
+                   };
+        }
+
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
@@ -139,6 +163,22 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 footerAmount = num3;
             }
             master.sheet_amt = footerAmount;
+        }
+
+        /// <summary>
+        /// 选中往来单位后带出其未结清的往来流水作为收付款明细；该单位有未审核的收付款单时只返回提示
+        /// </summary>
+        public List<RPDetailDTO> GetRPDTOBySelectedSupcustNo(string supcustNo, string branchNo, ref string msg, string currentOperId,
+            string currentBranchNo, string tradeType, bool isArea, string areaNo, bool isBranchLeague, string branchHeader)
+        {
+            string unapproved = Repository.t_fm_recpay_master
+                .Where(m => m.supcust_no == supcustNo && m.trans_no == "RP" && m.approve_flag == "0").Select(m => m.sheet_no).FirstOrDefault();
+            msg = OpenFlowLine.UnapprovedSheetMessage(supcustNo, unapproved);
+            if (unapproved != null)
+            {
+                return new List<RPDetailDTO>();
+            }
+            return OpenFlowLine.Lines<RPDetailDTO>(Repository, supcustNo, branchNo, null, null);
         }
 
         public List<BranchDTO> QueryBranchById(string id, string loginTradeType, string tradeType, string filterTradeType, string clsNo, string branchNo, bool isArea, string areaNo, string currentOperId, string chainStoreType = "0")

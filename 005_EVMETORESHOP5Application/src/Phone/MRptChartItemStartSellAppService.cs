@@ -15,6 +15,29 @@ namespace EVMETOR.ESHOP5.Application.Phone
     public class MRptChartItemStartSellAppService : BasePhoneReportAppService<MRptChartItemStartSellDTO>
     {
         /// <summary>
+        /// 按商品汇总日结(t_da_jxc_daysum)的销售额与毛利，条件与授权同门店销售图表(MRptChartBranchStartSellAppService)：
+        /// {0} 为商品类别、品牌授权(别名 B)，{1} 为门店授权(别名 C)
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            var sqlString = @" SELECT A.item_no, B.item_name,
+sum(A.so_amt + pos_amt - pos_ret_amt) AS sale_amt,
+isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) AS profit_amt
+FROM t_da_jxc_daysum A with(nolock)
+INNER join t_bd_item_info B with(nolock) on B.item_no = A.item_no {0}
+INNER join t_bd_branch_info C with(nolock) on A.branch_no = C.branch_no AND C.trade_type in ('0','3','8','1') {1}
+WHERE A.oper_date between @beginDate and @endDate AND (@branch_no is null or A.branch_no like @branch_no)
+and not (A.pos_qty = 0 and pos_amt = 0 and pos_ret_qty = 0 and pos_send_qty = 0 and so_qty = 0 and so_amt = 0 )
+AND (@branch_clsno is null or C.branch_clsno=@branch_clsno)
+GROUP BY A.item_no, B.item_name ";
+            string itemGrant = this.GrantByClass("B", "item_clsno", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + this.GrantByBrand("B", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            string branchGrant = this.GrantByBranch("C", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            return string.Format(sqlString, itemGrant, branchGrant);
+        }
+
+        /// <summary>
         /// Adds all four parameters every time, with DBNull when a condition is missing or blank.
         /// </summary>
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)

@@ -15,6 +15,30 @@ namespace EVMETOR.ESHOP5.Application.Phone
     public class MRptChartSellManStartSellAppService : BasePhoneReportAppService<MRptChartSellManStartSellDTO>
     {
         /// <summary>
+        /// 按营业员汇总营业员日结(t_da_saleman_daysum)的销售额与毛利(成本取进销存日结的成本价，无则日结自身的)，
+        /// 条件与授权同门店销售图表(MRptChartBranchStartSellAppService)：{0} 为商品类别、品牌授权(别名 B)，{1} 为门店授权(别名 C)
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            var sqlString = @" SELECT A.sale_id, S.sale_name,
+sum(A.pos_amt - A.pos_ret_amt) AS sale_amt,
+sum(A.pos_amt - A.pos_ret_amt) - sum((A.pos_qty - A.pos_ret_qty + A.pos_send_qty) * isnull(M.cost_price, isnull(A.cost_price,0))) AS profit_amt
+FROM t_da_saleman_daysum A with(nolock)
+INNER join t_bd_item_info B with(nolock) on B.item_no = A.item_no {0}
+INNER join t_bd_branch_info C with(nolock) on left(A.branch_no,4) = C.branch_no AND C.trade_type in ('0','3','8','1') {1}
+LEFT join t_rm_saleman S with(nolock) on S.sale_id = A.sale_id
+LEFT join t_da_jxc_daysum M with(nolock) on M.item_no = A.item_no and M.branch_no = left(A.branch_no,4) and M.oper_date = A.oper_date
+WHERE A.oper_date between @beginDate and @endDate AND (@branch_no is null or A.branch_no like @branch_no)
+AND (@branch_clsno is null or C.branch_clsno=@branch_clsno)
+GROUP BY A.sale_id, S.sale_name ";
+            string itemGrant = this.GrantByClass("B", "item_clsno", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + this.GrantByBrand("B", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            string branchGrant = this.GrantByBranch("C", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            return string.Format(sqlString, itemGrant, branchGrant);
+        }
+
+        /// <summary>
         /// All four parameters are always added, with DBNull for a missing or blank condition.
         /// </summary>
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)

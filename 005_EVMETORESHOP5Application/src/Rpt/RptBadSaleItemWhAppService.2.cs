@@ -5,7 +5,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Entity.Models;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Rpt

@@ -124,7 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// </summary>
         private bool checkSupplyNo(string supcust_no, string supcust_flag)
         {
-            Infrastructure.Repositories.EvmetorRepository repo = new Infrastructure.Repositories.EvmetorRepository();
+            EVMETOR.ESHOP5.Infrastructure.Repositories.EvmetorRepository repo = new EVMETOR.ESHOP5.Infrastructure.Repositories.EvmetorRepository();
             string sql = @"SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no"
               + " AND supcust_flag=@supcust_flag ";
             List<t_bd_supcust_info> supply = repo.Database.SqlQuery<t_bd_supcust_info>(sql,

@@ -205,7 +205,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// <returns></returns>
         private Boolean checkSupplyNo(string supcust_no,string supcust_flag)
         {
-            EVMETOR.ESHOP5.Infrastructure.Repositories.EvmetorRepository evmetorRepository = new Infrastructure.Repositories.EvmetorRepository();
+            EVMETOR.ESHOP5.Infrastructure.Repositories.EvmetorRepository evmetorRepository = new EVMETOR.ESHOP5.Infrastructure.Repositories.EvmetorRepository();
             var sqlString = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
             List<t_bd_supcust_info> list = evmetorRepository.Database.SqlQuery<t_bd_supcust_info>(sqlString,
                 new SqlParameter("@supcust_no", supcust_no ?? string.Empty),

@@ -207,7 +207,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// </summary>
         private bool checkSupplyNo(string supcust_no, string supcust_flag)
         {
-            EVMETOR.ESHOP5.Infrastructure.Repositories.EvmetorRepository supcust_infoRepository = new Infrastructure.Repositories.EvmetorRepository();
+            EVMETOR.ESHOP5.Infrastructure.Repositories.EvmetorRepository supcust_infoRepository = new EVMETOR.ESHOP5.Infrastructure.Repositories.EvmetorRepository();
             string sql = "SELECT * FROM dbo.t_bd_supcust_info WHERE supcust_no=@supcust_no AND supcust_flag=@supcust_flag ";
             List<EVMETOR.ESHOP5.Entity.t_bd_supcust_info> supplyList = supcust_infoRepository.Database.SqlQuery<EVMETOR.ESHOP5.Entity.t_bd_supcust_info>(sql,
                 new SqlParameter("@supcust_no", supcust_no ?? string.Empty),

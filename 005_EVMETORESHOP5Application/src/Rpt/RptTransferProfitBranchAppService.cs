@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.Common.Json.JsonDataProvider;
 using EVMETOR.ESHOP5.Application.Core;
 
 using System;

@@ -1,10 +1,7 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.Common.Json.JsonDataProvider;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 
-using EVMETOR.Common.Excel;
-using EVMETOR.Common.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

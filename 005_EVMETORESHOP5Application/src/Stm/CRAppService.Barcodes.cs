@@ -40,26 +40,17 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// </summary>
         public virtual List<BarcodeInfoDTO> GetBarcodeDetailBySheetNo(string sheetNo)
         {
-            return (from q in Repository.t_im_sheet_barcode_qty
-                    where q.sheet_no == sheetNo
-                    join b in Repository.t_bd_item_barcode on q.item_barcode equals b.item_barcode into bs
-                    from b in bs.DefaultIfEmpty()
-                    join c in Repository.t_bd_color_code on b.color_id equals c.color_id into cs
-                    from c in cs.DefaultIfEmpty()
-                    join s in Repository.t_bd_size_code on b.size_id equals s.size_id into ss
-                    from s in ss.DefaultIfEmpty()
-                    orderby q.item_no, q.line_no, q.item_barcode
-                    select new BarcodeInfoDTO
-                    {
-                        item_no = q.item_no,
-                        item_barcode = q.item_barcode,
-                        color_id = b.color_id,
-                        color_name = c.color_name,
-                        size_id = b.size_id,
-                        size_name = s.size_name,
-                        real_qty = q.qty ?? 0,
-                        qty = q.qty ?? 0
-                    }).ToList();
+            return BarcodeInfoDTO.BySheet(Repository, sheetNo).Select(b => new BarcodeInfoDTO
+            {
+                item_no = b.item_no,
+                item_barcode = b.item_barcode,
+                color_id = b.color_id,
+                color_name = b.color_name,
+                size_id = b.size_id,
+                size_name = b.size_name,
+                real_qty = b.qty ?? 0,
+                qty = b.qty ?? 0
+            }).ToList();
         }
 
         /// <summary>

@@ -48,8 +48,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // item number.
             if (!string.IsNullOrEmpty(freshItemPreLength) && itemNo.StartsWith(freshItemPreLength))
             {
-                this.FreshItemParse(freshItemPreLength, itemNo.Trim(), out realItemNo, out isFreshItem, out isFreshWeightItem,
-                    out freshWeight, out freshPrice);
+                this.FreshItemParse(freshItemPreLength, itemNo.Trim(), ref realItemNo, ref isFreshItem, ref isFreshWeightItem,
+                    ref freshWeight, ref freshPrice);
                 if (isFreshItem)
                 {
                     itemNo = realItemNo;
@@ -184,8 +184,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // item number drives the fuzzy search.
             if (!string.IsNullOrEmpty(freshItemPreLength) && itemNo.StartsWith(freshItemPreLength))
             {
-                this.FreshItemParse(freshItemPreLength, itemNo.Trim(), out realItemNo, out isFreshItem, out isFreshWeightItem,
-                    out freshWeight, out freshPrice);
+                this.FreshItemParse(freshItemPreLength, itemNo.Trim(), ref realItemNo, ref isFreshItem, ref isFreshWeightItem,
+                    ref freshWeight, ref freshPrice);
                 if (isFreshItem)
                 {
                     itemNo = realItemNo;

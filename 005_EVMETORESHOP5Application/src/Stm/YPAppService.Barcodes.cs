@@ -79,27 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// </summary>
         public virtual List<YPBarcodeInfoDTO> GetBarcodeDetailBySheetNo(string sheetNo)
         {
-            return (from q in Repository.t_im_sheet_barcode_qty
-                    where q.sheet_no == sheetNo
-                    join b in Repository.t_bd_item_barcode on q.item_barcode equals b.item_barcode into bs
-                    from b in bs.DefaultIfEmpty()
-                    join c in Repository.t_bd_color_code on b.color_id equals c.color_id into cs
-                    from c in cs.DefaultIfEmpty()
-                    join s in Repository.t_bd_size_code on b.size_id equals s.size_id into ss
-                    from s in ss.DefaultIfEmpty()
-                    orderby q.item_no, q.line_no, q.item_barcode
-                    select new YPBarcodeInfoDTO
-                    {
-                        item_no = q.item_no,
-                        item_barcode = q.item_barcode,
-                        color_id = b.color_id,
-                        color_name = c.color_name,
-                        size_id = b.size_id,
-                        size_name = s.size_name,
-                        qty = q.qty,
-                        qty2 = q.qty2,
-                        qty3 = q.qty3
-                    }).ToList();
+            return BarcodeInfoDTO.BySheet(Repository, sheetNo);
         }
     }
 }

@@ -368,6 +368,15 @@ namespace EVMETOR.ESHOP5.Application.TS
         }
 
         /// <summary>
+        /// 投屏-操作员（未停用的）
+        /// </summary>
+        public List<EVMETOR.ESHOP5.Application.Common.OperDTO> QueryOpers()
+        {
+            return _rep.t_sys_operator.Where(o => o.oper_status != "停用").OrderBy(o => o.oper_id).ToList()
+                .Select(o => new EVMETOR.ESHOP5.Application.Common.OperDTO { id = o.oper_id, name = o.oper_name }).ToList();
+        }
+
+        /// <summary>
         /// 投屏-商品调价跟踪
         /// </summary>
         /// <param name="pageSize"></param>

@@ -57,7 +57,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
         }
     }
 
-    public class TimingTaskCore
+    public partial class TimingTaskCore
     {
         private static ISchedulerFactory sf = new StdSchedulerFactory();
         private static IScheduler scheduler;

@@ -125,5 +125,28 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
 
             return hasSuccess;
         }
+
+        /// <summary>
+        /// 刷新营销贵宾分类的会员数
+        /// </summary>
+        private void UpdateVipCount(decimal groupNo, List<VipMarketingGroupVipsFetchResponse> vips)
+        {
+            var count = _repository.t_vip_marketing_group_vip.Where(c => c.group_no == groupNo).SingleOrDefault();
+            if (count == null)
+            {
+                count = new t_vip_marketing_group_vip();
+                count.group_no = groupNo;
+                count.task_date = DateTime.Now;
+                count.vip_count = vips.Count();
+                _repository.Add(count);
+            }
+            else
+            {
+                count.vip_count = vips.Count();
+                count.task_date = DateTime.Now;
+                _repository.Update(count);
+            }
+            _repository.Save();
+        }
     }
 }

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.Application.UI;
+using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -59,7 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // The system administrator is treated as the head branch "0000" and sees the supplier
             // column without a branch lookup; for anyone else GetOperator must return a user, or
             // reading branch_no fails.
-            string headBranch = operId == SysAdminFixedInfo.UserId ? "0000" : userInfo.branch_no;
+            string headBranch = operId == GlobalVar.AdminId ? "0000" : userInfo.branch_no;
             if (headBranch == "0000" || branchServ.GetIsSupVisible(headBranch) == "1")
             {
                 // Added only for the head branch or a branch whose supplier-visibility flag is
@@ -327,7 +327,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             OperService oper = new OperService();
             t_sys_operator userInfo = oper.GetOperator(operId);
             // Same head-branch rule as the app service, but compared with the literal operator id
-            // "1001" instead of SysAdminFixedInfo.UserId.
+            // "1001" instead of GlobalVar.AdminId.
             string headBranch = operId == "1001" ? "0000" : userInfo.branch_no;
             //是否有主供应商
             t_sys_grid_column_setting _supcust_name = new t_sys_grid_column_setting

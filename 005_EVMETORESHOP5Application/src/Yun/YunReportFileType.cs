@@ -13,6 +13,16 @@ namespace EVMETOR.ESHOP5.Application.Yun
         /// <summary>
         /// 打印文件
         /// </summary>
-        PrintJson
+        PrintJson,
+
+        /// <summary>
+        /// 报表的查询语句
+        /// </summary>
+        RawSql,
+
+        /// <summary>
+        /// Stimulsoft 打印模板
+        /// </summary>
+        Stimulsoft
     }
 }

@@ -549,6 +549,16 @@ VALUES (@ReportId, @Name, @Desc, @DataType, @IsUserInput)";
                     f.LocalName = f.ServerName;
                     f.LocalFileBaseName = string.Format("Rpt{0}", code);
                     break;
+                case YunReportFileType.RawSql:
+                    f.ServerName = string.Format("Rpt{0}.sql", code);
+                    f.LocalName = f.ServerName;
+                    f.LocalFileBaseName = string.Format("Rpt{0}", code);
+                    break;
+                case YunReportFileType.Stimulsoft:
+                    f.ServerName = string.Format("Rpt{0}.mrt", code);
+                    f.LocalName = f.ServerName;
+                    f.LocalFileBaseName = string.Format("Rpt{0}", code);
+                    break;
             }
             return f;
         }

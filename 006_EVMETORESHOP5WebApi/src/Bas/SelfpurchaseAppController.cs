@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				dictionary.Add("OperId", CurrentOperId);
 				dictionary.Add("IsSupVisible", CurrentBranchSupVisible.ToString());
 				int arg2 = 0;
-				List<SupplyDTO> list = AppService.QuerySupplies(text2, text, num2, num, text3, CurrentBranchNo, ref arg2, dictionary);
+				List<SupplyDTO> list = new CommonAppService().QuerySupplies(text2, text, num2, num, text3, CurrentBranchNo, ref arg2, dictionary);
 				// When every row was loaded, the returned list size is used as the total in place
 				// of the service's count.
 				if (arg)

@@ -299,7 +299,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 param.Add("IsSupVisible", CurrentBranchSupVisible.ToString());//是否加载供应商权限
 
                 var total = 0;
-                var list = AppService.QuerySupplies(clsNo, query, page, rows, status, CurrentBranchNo, out total, param);
+                var list = new CommonAppService().QuerySupplies(clsNo, query, page, rows, status, CurrentBranchNo, ref total, param);
                 // With loadAll, total is taken from the returned list instead of the service
                 // count.
                 if (loadAll)

@@ -406,7 +406,8 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                     return response;
                 }
                 string pid = data["pid"].ToObject<string>();
-                List<SupplyAreaDTO> customerAreaDTOs = ComAS.QuerySupplyAreas(pid);
+                int areaTotal;
+                List<SupplyAreaDTO> customerAreaDTOs = ComAS.QuerySupplyAreas(pid, "", null, null, out areaTotal);
                 // pid is echoed back so the client can tell which parent node the returned
                 // children belong to.
                 response.pid = pid;

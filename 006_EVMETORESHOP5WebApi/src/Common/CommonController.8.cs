@@ -708,7 +708,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 }
                 else
                 {
-                    if (string.IsNullOrEmpty(para["itemNo"]))
+                    if (string.IsNullOrEmpty(System.Convert.ToString(para["itemNo"])))
                     {
                         para["itemNo"] = id;
                     }

@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
             // One detail row is made for each item number, in order, so repeated numbers give
             // repeated rows. The service fills in prices on these same objects.
             itemNos.ForEach(p => retDTO.Add(new TNDetailDTO() { item_no = p }));
-            base.BaseAS.CompletePriceInfo(retDTO, branchNo, queryParams, curOperId, curBranchNo);
+            base.BusAS.CompletePriceInfo(retDTO, branchNo, queryParams, curOperId, curBranchNo);
             return retDTO;
         }
 

@@ -170,7 +170,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                     // Outside area login the first four characters of branch_flag must equal the
                     // current branch number exactly, so this only matches when CurrentBranchNo is
                     // four characters long.
-                    funcWhere.Add(m => m.branch_flag.Substring(0, 4) == base.CurrentBranchNo); // 当前账套中的机构过滤条件
+                    funcWhere.Add(m => m.branch_flag.Substring(0, 4) == this.CurrentBranchNo); // 当前账套中的机构过滤条件
                 }
             }
             // This filter is added for every caller, the administrator included, so the list never

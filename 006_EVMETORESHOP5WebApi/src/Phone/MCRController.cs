@@ -302,7 +302,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
             {
                 if (isAreaLogin)
                 {   // 浏览多个部门
-                    GrantBranch gBranch = this.CRAS.GetGrantBranchForSheet(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+                    GrantBranch gBranch = new OperGrantService().GetGrantBranchForSheet(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
                     List<string> grantBraList = gBranch.GrantBranchNoList();
                     var sisRepository = new EvmetorRepository();
 
@@ -444,8 +444,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
                 // empty list.
                 if (lstSheetNo != null && lstSheetNo.Count > 0)
                 {
-                    result.data = new List<object>();
-                    result.data.AddRange(lstSheetNo);
+                    result.data = lstSheetNo;
                 }
 
                 return result;

@@ -3,7 +3,6 @@ using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Prc;
 using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
 using System.Web.Http;
-using static EVMETOR.ESHOP5.Application.ReportAppService;
 
 namespace EVMETOR.ESHOP5.WebApi.Prc
 {

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http;
-using static EVMETOR.ESHOP5.Application.ReportAppService;
 using EVMETOR.ESHOP5.Domain.Prc.Contract;
 using EVMETOR.ESHOP5.Domain.Prc.Implement;
 using EVMETOR.ESHOP5.Domain.Admin;

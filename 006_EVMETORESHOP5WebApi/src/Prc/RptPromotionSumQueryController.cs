@@ -1,7 +1,6 @@
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Prc;
 using System.Web.Http;
-using static EVMETOR.ESHOP5.Application.ReportAppService;
 
 namespace EVMETOR.ESHOP5.WebApi.Prc
 {

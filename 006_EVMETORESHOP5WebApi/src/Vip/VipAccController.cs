@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Vip;
-using EVMETOR.ESHOP5.Service.Core;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -47,7 +47,7 @@ namespace EVMETOR.ESHOP5.WebApi.WeiXin
                 string func = data["func"].ToObject<string>();
 
                 string msg = string.Empty;
-                string resData;
+                string resData = string.Empty;
 
                 #region 调用AppService
                 // A false result returns the service message and leaves data unset; the token is

@@ -527,7 +527,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 var detailsDTO = new List<SODetailDTO>();
                 if (String.IsNullOrEmpty(branchNo))
                 {
-                    detailsDTO = this.BaseAS.ImportVoucherOrderDetails(voucher_no, sheetType, null, null, out total);
+                    detailsDTO = this.SOSRV.ImportVoucherOrderDetails(voucher_no, sheetType, null, null, out total);
                 }
                 else
                 {

@@ -2,6 +2,7 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 
 namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
@@ -80,6 +81,42 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                 errMsg = ex.Message;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// 向颜色组加入颜色(组内已有的略过)，返回颜色组；组号取第一项的
+        /// </summary>
+        public ClothColorGroupDTO AddColor(IList<ClothColorGroupDetailDTO> colors)
+        {
+            if (colors == null || colors.Count <= 0)
+            {
+                throw new ArgumentException("没有需要添加的颜色");
+            }
+            var colorGroupId = colors.First().color_group_id;
+            var keys = colors.Select(c => c.color_id.Trim()).Distinct().ToList();
+            var exists = Repository.t_bd_color_group_detail.Where(e => e.color_group_id == colorGroupId && keys.Contains(e.color_id)).Select(e => e.color_id).ToList();
+            var details = colors.Where(c => !exists.Contains(c.color_id.Trim()))
+                .Select(c => new t_bd_color_group_detail { color_group_id = c.color_group_id, color_id = c.color_id.Trim() }).ToList();
+            if (details.Count > 0)
+            {
+                Repository.t_bd_color_group_detail.AddRange(details);
+                Repository.SaveChanges();
+            }
+            return CreateBaseEntityDTO(Repository.t_bd_color_group.Where(g => g.color_group_id == colorGroupId)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// 颜色组的颜色明细(按颜色编码排序)，total 为明细总数
+        /// </summary>
+        public List<ClothColorGroupDetailDTO> LoadGroupDetailData(string colorGroupId, int? page, int? rows, bool asc, out int total)
+        {
+            var query = from d in Repository.t_bd_color_group_detail
+                        join c in Repository.t_bd_color_code on d.color_id equals c.color_id into colors
+                        from c in colors.DefaultIfEmpty()
+                        where d.color_group_id == colorGroupId
+                        select new ClothColorGroupDetailDTO { color_group_id = d.color_group_id, color_id = d.color_id, color_name = c.color_name };
+            total = query.Count();
+            return Page(OrderByExpression(query, t => t.color_id, asc), page, rows).ToList();
         }
         #endregion
     }

@@ -136,5 +136,19 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
          
         }
 
+        /// <summary>
+        /// 尺码组的尺码明细(按组内序号排序)，total 为明细总数
+        /// </summary>
+        public List<ClothSizeGroupDetailDTO> LoadGroupDetailData(string sizeGroupId, int? page, int? rows, bool asc, out int total)
+        {
+            var query = from d in Repository.t_bd_size_group_detail
+                        join s in Repository.t_bd_size_code on d.size_id equals s.size_id into sizes
+                        from s in sizes.DefaultIfEmpty()
+                        where d.size_group_id == sizeGroupId
+                        select new ClothSizeGroupDetailDTO { size_group_id = d.size_group_id, size_id = d.size_id, size_name = s.size_name, sort_no = d.sort_no };
+            total = query.Count();
+            return Page(OrderByExpression(query, t => t.sort_no, asc), page, rows).ToList();
+        }
+
     }
 }

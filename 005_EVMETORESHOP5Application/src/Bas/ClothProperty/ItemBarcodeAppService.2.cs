@@ -65,6 +65,15 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
         }
 
         /// <summary>
+        /// 款号的全部子码(含颜色、尺码名称)，按颜色、尺码排序；isApp 为移动端调用，取同一列表
+        /// </summary>
+        public List<ItemBarcodeDetailDTO> LoadItemBarcodes(string itemNo, bool isApp)
+        {
+            return CreateBaseDetailEntityDTO(Repository.t_bd_item_barcode.Where(e => e.item_no == itemNo))
+                .OrderBy(e => e.color_id).ThenBy(e => e.size_id).ToList();
+        }
+
+        /// <summary>
         /// 获取已使用的子码
         /// </summary>
         public IList<string> GetUsedBarcodes(string itemNo)

@@ -2,6 +2,8 @@ using EVMETOR.ESHOP5.Domain;
 using EVMETOR.ESHOP5.Domain.Common.Contract;
 using EVMETOR.ESHOP5.Entity;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Pur.Contract;
@@ -87,6 +89,21 @@ namespace EVMETOR.ESHOP5.Application.Cloth.AfterSales
             // Default listing order is by flow_no.
             System.Linq.Expressions.Expression<Func<AfterSalesInfoListDTO, object>> ret = t => t.flow_no;
             return ret;
+        }
+
+        /// <summary>
+        /// 销售流水的商品明细(品名、颜色、尺码)，售后登记时按流水号带出
+        /// </summary>
+        public List<QuerySaleFlowDTO> QuerySaleflowByNo(string flowNo)
+        {
+            string sql = @"SELECT a.flow_no, a.item_no, a.item_barcode, b.item_name, c.color_id, d.color_name, c.size_id, e.size_name
+                FROM t_rm_saleflow a
+                LEFT JOIN t_bd_item_info b ON b.item_no = a.item_no
+                LEFT JOIN t_bd_item_barcode c ON c.item_barcode = a.item_barcode
+                LEFT JOIN t_bd_color_code d ON d.color_id = c.color_id
+                LEFT JOIN t_bd_size_code e ON e.size_id = c.size_id
+                WHERE a.flow_no = @flow_no";
+            return Repository.Database.SqlQuery<QuerySaleFlowDTO>(sql, new SqlParameter("@flow_no", flowNo)).ToList();
         }
     }
 }

@@ -93,6 +93,14 @@ namespace EVMETOR.ESHOP5.Application.Cloth.AfterSales
             #endregion
             return mTreeList;
         }
+
+        /// <summary>
+        /// 商品的全部条码(子码)，按条码排序
+        /// </summary>
+        public List<string> GetItembarcodeByItemNo(string itemNo)
+        {
+            return Repository.t_bd_item_barcode.Where(e => e.item_no == itemNo).Select(e => e.item_barcode).OrderBy(e => e).ToList();
+        }
     }
     public partial class StateSetListDTO : BaseEntityDTO
     {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.Cloth.Feature;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Core;
@@ -103,11 +104,12 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
             return txtSql.ToString();
         }
         /// <summary>
-        /// Returns an empty string, so the report SQL does not come from this override.
+        /// 按启用的新品规则(经营特性设置，值为“1/天数”)取 SQL
         /// </summary>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            return "";
+            t_sys_system setting = new SysSystemAppService().GetFeatureNewSet();
+            return setting == null ? "" : GetNewItem(setting, setting.sys_var_value.Substring(setting.sys_var_value.IndexOf('/') + 1));
         }
 
         protected override string GetSumSqlString()

@@ -1,4 +1,5 @@
 using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.Cloth.Feature;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
@@ -182,6 +183,15 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
                 sb.Append(") as info   WHERE ( info.item_no like @item_no) and  IsNull(info.newprod_tiem,'')<>'' and convert(char(10),info.newprod_tiem,121) <= convert(char(10),DATEADD(day,0,getdate()),121)) as iteminfo where  ( iteminfo.item_clsnoNo like @item_clsno	) and ( iteminfo.item_brandNo like @item_brand)  \r\n\t\t\t    ");
             }
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// 按启用的新品规则(经营特性设置，值为“1/天数”)取 SQL
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            t_sys_system setting = new SysSystemAppService().GetFeatureNewSet();
+            return setting == null ? "" : GetNewSaleItem(setting, setting.sys_var_value.Substring(setting.sys_var_value.IndexOf('/') + 1));
         }
 
         /// <summary>

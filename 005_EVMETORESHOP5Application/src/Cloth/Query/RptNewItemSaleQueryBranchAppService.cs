@@ -1,5 +1,6 @@
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.Cloth.Feature;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using System;
@@ -502,6 +503,15 @@ WHERE   ( iteminfo.item_clsnoNo LIKE @item_clsno )
             // be supplied by GetParams.
             return sqlsb.ToString();
         }
+        /// <summary>
+        /// 按启用的新品规则(经营特性设置，值为“1/天数”)取 SQL
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            t_sys_system setting = new SysSystemAppService().GetFeatureNewSet();
+            return setting == null ? "" : GetNewSaleItemByBranch(setting, setting.sys_var_value.Substring(setting.sys_var_value.IndexOf('/') + 1));
+        }
+
         /// <summary>
         /// Totals row. stock_qty is not summed and appears only per row.
         /// </summary>

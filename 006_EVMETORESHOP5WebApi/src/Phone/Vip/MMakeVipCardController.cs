@@ -1,5 +1,6 @@
 using EVMETOR.ESHOP5.Application.Phone.Vip;
 using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.Entity;
 using System;
 using System.Web.Http;
 using Newtonsoft.Json.Linq;

@@ -29,10 +29,11 @@ namespace EVMETOR.ESHOP5.Domain.Common.Implement
             int flowNo;
             using (EvmetorRepository rep = new EvmetorRepository())
             {
-                flowNo = rep.Database.SqlQuery<int>(NextFlowSql,
+                // 与取号语句相同：没有流水号时为当天第一号
+                flowNo = rep.Database.SqlQuery<int?>(NextFlowSql,
                     new SqlParameter("@sheet_id", trans),
                     new SqlParameter("@branch_no", branch),
-                    new SqlParameter("@oper_day", day)).FirstOrDefault();
+                    new SqlParameter("@oper_day", day)).FirstOrDefault() ?? 1;
             }
             return trans + branch + day + flowNo.ToString("0000");
         }

@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Domain.Vip.Implement
     }
 
     /// <summary>
-    /// 会员卡兑换单(t_rm_tend_vip_conver_master)的校验
+    /// 会员卡消费单(t_rm_tend_vip_conver_master)的校验
     /// </summary>
     public class CFValidator : BaseSheetValidator<t_rm_tend_vip_conver_master, t_rm_tend_vip_conver_detail>
     {

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using EVMETOR.ESHOP5.Entity;
+
+namespace EVMETOR.ESHOP5.Application.Prc
+{
+    /// <summary>
+    /// 促销方案查询的价格列：有售价权限时加促销价
+    /// </summary>
+    public class RptPromotionPlanQueryGridColumnCtrl : BaseGridColumnCtrl
+    {
+        public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
+        {
+            base.DealColumnsWithOperRights(operId, cols);
+            if (new OperGrantService().GetPriceRights(operId).Contains(PriceGrantType.SalePrice))
+            {
+                cols.Add(new t_sys_grid_column_setting { flag = "RptPromotionPlanQuery", field = "sale_price", title = "促销价", width = 80, align = "right", halign = "center", formatter = "amount", editor = "", sortable = "", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 9, operId = "" });
+            }
+        }
+    }
+}

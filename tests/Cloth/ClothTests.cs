@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.Cloth.AfterSales;
+using EVMETOR.ESHOP5.Application.Cloth.Feature;
+using Xunit;
+
+namespace EVMETOR.Tests.Cloth
+{
+    /// <summary>
+    /// Clothing jobs (business features, after-sales) through their application services, against the SQL Server
+    /// stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class ClothTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public ClothTests(SqlStandIn sql)
+        {
+            _sql = sql;
+        }
+
+        /// <summary>
+        /// The business-feature page's choice is written back as settings in one transaction: the chosen new-product
+        /// rule gets the page's value, the other two "0", and the out-of-stock pair 0/1.
+        /// </summary>
+        [Fact]
+        public void FeatureSet_WritesTheChosenRulesInOneTransaction()
+        {
+            var dto = new PageFeatureSetDTO { newItemType = "1", newItemTypeValue = "1/30", oosTypeValue = "4" };
+
+            string log = _sql.LogOf(() => Assert.True(new SysSystemAppService().AnalysisPageFeatureSet(dto)));
+
+            string[] lines = log.Split('\n');
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            var inserts = lines.Select((l, i) => new { l, i }).Where(x => x.l.Contains("INSERT [dbo].[t_sys_system]")).ToList();
+            Assert.Equal(5, inserts.Count);
+            Assert.True(begin >= 0 && begin < inserts.First().i && inserts.Last().i < commit, log);
+            Assert.Contains(inserts, x => x.l.Contains("N'NewProductFeatureSecond'") && x.l.Contains("N'1/30'"));
+            Assert.Contains(inserts, x => x.l.Contains("N'NewProductFeatureFirst'") && x.l.Contains("N'0'"));
+            Assert.Contains(inserts, x => x.l.Contains("N'OutOfStockPerSetFeature'") && x.l.Contains("N'1'"));
+        }
+
+        /// <summary>
+        /// An after-sales entry fetches the items of the sale by its flow number.
+        /// </summary>
+        [Fact]
+        public void AfterSalesSaleFlow_IsReadByFlowNumber()
+        {
+            List<QuerySaleFlowDTO> rows = null;
+
+            string log = _sql.LogOf(() => rows = new AfterSalesInfoListAppService().QuerySaleflowByNo("0001202401010001"));
+
+            Assert.Empty(rows);
+            string query = log.Split('\n').Single(l => l.Contains("FROM t_rm_saleflow a"));
+            Assert.Contains("WHERE a.flow_no = @flow_no", query);
+            Assert.Contains("@flow_no=N'0001202401010001'", query);
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.DCM;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.Tests.DCM
+{
+    /// <summary>
+    /// Distribution (DCM) jobs through their application services, against the SQL Server stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class DcmServiceTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public DcmServiceTests(SqlStandIn sql)
+        {
+            _sql = sql;
+            TestSession.LogIn();
+        }
+
+        private static Dictionary<string, JToken> Conditions(object values)
+        {
+            return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
+        }
+
+        /// <summary>
+        /// The direct-delivery report by branch sends the SQL built from the request's conditions and returns the grid.
+        /// </summary>
+        [Fact]
+        public void DirectDeliveryBranchReport_SendsConditionsAsParameters()
+        {
+            var service = new RptDirectDeliveryQueryBranchAppService();
+            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001", d_branch_no = "0002" });
+
+            List<RptDirectDeliveryQueryBranchDTO> rows = null;
+            string log = _sql.LogOf(() => rows = service.Query(1, 20, "branch_no", true, conditions, "1001", "0000", "0", false, "", null));
+
+            Assert.Empty(rows);
+            Assert.Contains("@branch_no=N'0001%'", log);
+            Assert.Contains("@d_branch_no=N'0002%'", log);
+        }
+
+        /// <summary>
+        /// Approving a transfer-apply (TA) sheet the database doesn't hold answers with the code's own message.
+        /// </summary>
+        [Fact]
+        public void TASheetApprove_UnknownSheet_AnswersNotExist()
+        {
+            string err = "";
+            TAMasterDTO approved = null;
+
+            string log = _sql.LogOf(() => approved = new TAAppService().ApproveSheet(new TAMasterDTO { sheet_no = "TA000124010001" },
+                new List<TADetailDTO>(), "1001", "管理员", "0001", "一店", ref err));
+
+            Assert.Null(approved);
+            Assert.Equal("单据TA000124010001不存在", err);
+        }
+    }
+}

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.Fim;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.Tests.Fim
+{
+    /// <summary>
+    /// Finance sheets and reports through their application services, against the SQL Server stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class FinanceTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public FinanceTests(SqlStandIn sql)
+        {
+            _sql = sql;
+            TestSession.LogIn();
+        }
+
+        /// <summary>
+        /// Saving a new charge sheet numbers it for the operator's branch, totals its lines and inserts master and
+        /// lines in one transaction.
+        /// </summary>
+        [Fact]
+        public void ChargeSheet_SaveNew_InsertsMasterAndLinesInOneTransaction()
+        {
+            var master = new FCMasterDTO { sup_no = "S01", branch_no = "0001", oper_id = "1001", inout_flag = 1 };
+            var lines = new List<FCDetailDTO>
+            {
+                new FCDetailDTO { row_id = 1, charge_no = "01", sub_amt = 12.5m },
+                new FCDetailDTO { row_id = 2, charge_no = "02", sub_amt = 7.5m }
+            };
+            string err = null;
+            FCMasterDTO saved = null;
+
+            string log = _sql.LogOf(() => saved = new FCAppService().SaveSheet(master, lines, null, null, null, "1001", "test", "0001", "总部", ref err));
+
+            Assert.True(saved != null, err);
+            Assert.StartsWith("FC0001" + DateTime.Now.ToString("yyMMdd"), saved.sheet_no);
+            Assert.Equal(20m, saved.sheet_amt);
+            string[] sql = log.Split('\n');
+            int begin = Array.FindIndex(sql, l => l.Contains("BEGIN TRANSACTION"));
+            int commit = Array.FindIndex(sql, l => l.Contains("COMMIT TRANSACTION"));
+            int[] inserts = Enumerable.Range(0, sql.Length).Where(i => sql[i].Contains("INSERT [dbo].[t_fm_charge_")).ToArray();
+            Assert.Equal(3, inserts.Length);
+            Assert.True(begin >= 0 && begin < inserts.First() && inserts.Last() < commit, log);
+            Assert.Contains(sql, l => l.Contains("INSERT [dbo].[t_fm_charge_detail]") && l.Contains("=12.5000"));
+        }
+
+        /// <summary>
+        /// Approving a charge sheet the database doesn't hold is refused with the sheet's number, and nothing is updated.
+        /// </summary>
+        [Fact]
+        public void ChargeSheet_ApproveUnknown_IsRefusedWithoutUpdate()
+        {
+            string err = null;
+            FCMasterDTO approved = null;
+
+            string log = _sql.LogOf(() => approved = new FCAppService().ApproveSheet(new FCMasterDTO { sheet_no = "FC00012401010001" },
+                new List<FCDetailDTO>(), "1001", "test", "0001", "总部", ref err));
+
+            Assert.Null(approved);
+            Assert.Equal("单据FC00012401010001不存在", err);
+            Assert.DoesNotContain("UPDATE [dbo].[t_fm_charge_master]", log);
+        }
+
+        /// <summary>
+        /// Deleting an HB charge sheet the database doesn't hold is refused with the sheet's number, and nothing is
+        /// deleted.
+        /// </summary>
+        [Fact]
+        public void HBChargeSheet_DeleteUnknown_IsRefusedWithoutDelete()
+        {
+            string err = null;
+
+            string log = _sql.LogOf(() => Assert.False(new HBAppService().DeleteSheet("HB00012401010001", "1001", "0001", ref err)));
+
+            Assert.Equal("单据HB00012401010001不存在", err);
+            Assert.DoesNotContain("DELETE", log);
+        }
+
+        /// <summary>
+        /// The payable detail report sends the supplier's open account entries filtered by the request's conditions.
+        /// </summary>
+        [Fact]
+        public void PayableDetailReport_SendsOpenEntriesOfTheSupplier()
+        {
+            var conditions = JObject.FromObject(new { sup_no = "S01", branch_no = "0001", memo = "月结" }).Properties().ToDictionary(p => p.Name, p => p.Value);
+            List<RptSupplierFundsQueryAccountsPayableDetailDTO> rows = null;
+
+            string log = _sql.LogOf(() => rows = new RptSupplierFundsQueryAccountsPayableDetailAppService()
+                .Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null));
+
+            Assert.Empty(rows);
+            string query = log.Split('\n').Single(l => l.Contains("FROM t_fm_recpay_flow"));
+            Assert.Contains("t_fm_recpay_flow.should_amt<>(t_fm_recpay_flow.already_amt+isnull(t_fm_recpay_flow.already_amt2,0))", query);
+            Assert.Contains("AND t_fm_recpay_flow.supcust_no = @sup_no", query);
+            Assert.Contains("@sup_no=N'S01'", query);
+            Assert.Contains("@branch_no=N'0001%'", query);
+            Assert.Contains("@memo=N'月结%'", query);
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.Pur;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.Tests.Pur
+{
+    /// <summary>
+    /// Purchasing reports through their application services, against the SQL Server stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class PurchaseReportTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public PurchaseReportTests(SqlStandIn sql)
+        {
+            _sql = sql;
+            TestSession.LogIn();
+        }
+
+        private static Dictionary<string, JToken> Conditions(object values)
+        {
+            return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
+        }
+
+        private string Query(object conditions, string operId, string branchNo)
+        {
+            List<RptPurchaseItemQueryItemDTO> rows = null;
+            string log = _sql.LogOf(() => rows = new RptPurchaseItemQueryItemAppService()
+                .Query(1, 20, "item_no", true, Conditions(conditions), operId, branchNo, "0", false, "", null));
+            Assert.Empty(rows);
+            return log.Split('\n').Single(l => l.Contains("INNER JOIN t_pm_sheet_master"));
+        }
+
+        /// <summary>
+        /// The purchase-by-item report sends the approved PI/RO sheets filtered by the request's conditions; a supplier
+        /// picked as "[code]name" is looked up by its code and the item code is a prefix match.
+        /// </summary>
+        [Fact]
+        public void ItemReport_SendsConditionsAsParameters()
+        {
+            string query = Query(new { beginDate = "2024-01-01", endDate = "2024-01-31", supcust_no = "[S01]供应商一", item_no = "1001" }, "1001", "0000");
+
+            Assert.Contains("t_pm_sheet_master.trans_no = 'PI' OR t_pm_sheet_master.trans_no = 'RO'", query);
+            Assert.Contains("AND t_pm_sheet_master.supcust_no = @supcust_no", query);
+            Assert.Contains("@supcust_no=N'S01'", query);
+            Assert.Contains("AND t_bd_item_info.item_no LIKE @item_no", query);
+            Assert.Contains("@item_no=N'1001%'", query);
+            Assert.Contains("@beginDate='2024-01-01 00:00:00.000'", query);
+            Assert.Contains("@endDate='2024-01-31 23:59:59.000'", query);
+            Assert.DoesNotContain("1=2", query);
+        }
+
+        /// <summary>
+        /// An operator other than the administrator is limited to the branches granted to him; with none (an empty
+        /// database) the report asks for no rows at all rather than for every branch.
+        /// </summary>
+        [Fact]
+        public void ItemReport_OperatorWithoutGrantedBranches_GetsNoRows()
+        {
+            string query = Query(new { beginDate = "2024-01-01" }, "1002", "0000");
+
+            Assert.Contains(" AND 1=2", query);
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.Stm;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.Tests.Stm
+{
+    /// <summary>
+    /// Stock (Stm) jobs through their application services, against the SQL Server stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class StmServiceTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public StmServiceTests(SqlStandIn sql)
+        {
+            _sql = sql;
+            TestSession.LogIn();
+        }
+
+        private static Dictionary<string, JToken> Conditions(object values)
+        {
+            return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
+        }
+
+        /// <summary>
+        /// The stock in/out report sends the SQL built from the request's conditions, read uncommitted, and returns the grid.
+        /// </summary>
+        [Fact]
+        public void StockInOutReport_SendsConditionsAsParameters()
+        {
+            var service = new RptStockInOutAppService();
+            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001", item_no = "A01", item_choice = "2" });
+
+            List<RptStockInOutDTO> rows = null;
+            string log = _sql.LogOf(() => rows = service.Query(1, 20, "item_no", true, conditions, "1001", "0000", "0", false, "", null));
+
+            Assert.Empty(rows);
+            string query = log.Split('\n').Single(l => l.Contains("WITH det AS("));
+            Assert.Contains("AND b.branch_no LIKE @branch_no", query);
+            Assert.Contains("@branch_no=N'0001%'", query);
+            Assert.Contains("(b.item_no LIKE @item_no or b.sheet_item LIKE @item_no )", query);
+            Assert.Contains("@item_no=N'A01%'", query);
+            Assert.Contains("AND b.db_no='+'", query);
+            Assert.Contains("rn >= 1", query);
+        }
+
+        /// <summary>
+        /// Saving a new other-in/out (IO) sheet numbers it and writes master and details in one transaction.
+        /// </summary>
+        [Fact]
+        public void IOSheetSave_NewSheet_WritesMasterAndDetailsInOneTransaction()
+        {
+            var master = new IOMasterDTO { branch_no = "0001", memo = "报溢" };
+            var details = new List<IODetailDTO> { new IODetailDTO { item_no = "A01", real_qty = 3, price = 10 } };
+            string err = "";
+            IOMasterDTO saved = null;
+
+            string log = _sql.LogOf(() => saved = new IOAppService().SaveSheet(master, details, null, null, null, "1001", "管理员", "0001", "一店", ref err));
+
+            Assert.True(saved != null, err);
+            Assert.StartsWith("IO0001", saved.sheet_no);
+            string[] lines = log.Split('\n');
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int detail = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_im_sheet_detail]"));
+            int sheet = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_im_sheet_master]"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            Assert.True(begin >= 0 && begin < detail && begin < sheet && detail < commit && sheet < commit, log);
+            Assert.Contains("N'A01'", lines[detail]);
+            Assert.Contains("N'" + saved.sheet_no + "'", lines[sheet]);
+            Assert.Contains("N'IO'", lines[sheet]);
+        }
+
+        /// <summary>
+        /// Approving an IO sheet the database doesn't hold answers with the code's own message and writes nothing.
+        /// </summary>
+        [Fact]
+        public void IOSheetApprove_UnknownSheet_AnswersNotExist()
+        {
+            string err = "";
+            IOMasterDTO approved = null;
+
+            string log = _sql.LogOf(() => approved = new IOAppService().ApproveSheet(new IOMasterDTO { sheet_no = "IO000124010001" },
+                new List<IODetailDTO>(), "1001", "管理员", "0001", "一店", ref err));
+
+            Assert.Null(approved);
+            Assert.Equal("单据IO000124010001不存在", err);
+            Assert.DoesNotContain("UPDATE", log);
+        }
+
+        /// <summary>
+        /// The barcode stock of an item (stock-count sheet) is read for the item and branch given.
+        /// </summary>
+        [Fact]
+        public void CountSheetItemBarcodeInfo_ReadsBarcodesWithBranchStock()
+        {
+            List<BarcodeStockInfoDTO> rows = null;
+
+            string log = _sql.LogOf(() => rows = new CRAppService().QueryItemBarcodeInfo("A01", "0001"));
+
+            Assert.Empty(rows);
+            Assert.Contains("t_im_barcode_stock", log);
+            Assert.Contains("N'A01'", log);
+            Assert.Contains("N'0001'", log);
+        }
+    }
+}

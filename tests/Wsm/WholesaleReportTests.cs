@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.Wsm;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.Tests.Wsm
+{
+    /// <summary>
+    /// Wholesale reports through their application services, against the SQL Server stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class WholesaleReportTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public WholesaleReportTests(SqlStandIn sql)
+        {
+            _sql = sql;
+            TestSession.LogIn();
+        }
+
+        private static Dictionary<string, JToken> Conditions(object values)
+        {
+            return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
+        }
+
+        private string Query(object conditions, string operId, string branchNo)
+        {
+            List<RptWholesaleItemClsQueryDetailDTO> rows = null;
+            string log = _sql.LogOf(() => rows = new RptWholesaleItemClsQueryDetailAppService()
+                .Query(1, 20, null, true, Conditions(conditions), operId, branchNo, "0", false, "", null));
+            Assert.Empty(rows);
+            return log.Split('\n').Single(l => l.Contains("a.trans_no in ('RI','SO')"));
+        }
+
+        /// <summary>
+        /// The wholesale detail report reads approved wholesale orders and returns, narrowed by the request's
+        /// customer, branch and sheet type, each sent as a parameter (customer and branch as prefixes).
+        /// </summary>
+        [Fact]
+        public void DetailReport_SendsConditionsAsParameters()
+        {
+            string query = Query(new { beginDate = "2024-03-01", endDate = "2024-03-31", supcust_no = "C01", branch_no = "0001", ddlSheetType = "RI" }, "1001", "0000");
+
+            Assert.Contains("a.approve_flag='1'", query);
+            Assert.Contains("AND a.supcust_no like @supcust_no", query);
+            Assert.Contains("@supcust_no=N'C01%'", query);
+            Assert.Contains("AND a.branch_no like @branch_no", query);
+            Assert.Contains("@branch_no=N'0001%'", query);
+            Assert.Contains("AND a.trans_no like @ddlSheetType", query);
+            Assert.Contains("@endDate='2024-03-31 23:59:59.000'", query);
+        }
+
+        /// <summary>
+        /// A store operator (not the administrator, not an area login) sees only his own store's sheets.
+        /// </summary>
+        [Fact]
+        public void DetailReport_StoreOperator_SeesOnlyHisStore()
+        {
+            string query = Query(new { beginDate = "2024-03-01" }, "1002", "0001");
+
+            Assert.Contains(" AND left(a.branch_no,4)='0001'", query);
+        }
+    }
+}
