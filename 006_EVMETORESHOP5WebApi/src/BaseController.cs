@@ -481,7 +481,7 @@ namespace EVMETOR.ESHOP5.WebApi
             // ToString is called on it directly.
             if (data["page_id"] != null && data["page_id"].ToString() == "YunReport")
             {
-                YunReportFile yrf = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.Template);
+                YunReportFile yrf = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.PrintJson);
                 template.page_id = yrf.LocalFileBaseName;
             }
 
@@ -540,7 +540,7 @@ namespace EVMETOR.ESHOP5.WebApi
             // the same page id as their template.
             if (pageId == "YunReport")
             {
-                YunReportFile yrf = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.Template);
+                YunReportFile yrf = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.PrintJson);
                 pageId = yrf.LocalFileBaseName;
             }
 
@@ -589,7 +589,7 @@ namespace EVMETOR.ESHOP5.WebApi
             // columns saved above could not be matched.
             if (pageId == "YunReport")
             {
-                YunReportFile yrf = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.Template);
+                YunReportFile yrf = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.PrintJson);
                 pageId = yrf.LocalFileBaseName;
             }
 

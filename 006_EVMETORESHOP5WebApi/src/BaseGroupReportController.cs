@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using EVMETOR.ESHOP5.Application.ReportAppService.PO;
 using System;
 using System.Collections.Generic;
 using System.Web;

@@ -551,7 +551,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 var template = PrintDefaultTemplates.DefaultTemplates["ReportCommon"];
                 if (pageID == "YunReport" && data["sheet_type"] != null)
                 {
-                    var file = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.报表);
+                    var file = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.PrintJson);
                     pageID = file.LocalFileBaseName;
                 }
                 template.page_id = pageID;
@@ -610,7 +610,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 // saved-settings lookups.
                 if (pageID == "YunReport" && data["sheet_type"] != null)
                 {
-                    var file = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.报表);
+                    var file = YunReportUtils.GetReportFileInfo(data["sheet_type"].ToString(), YunReportFileType.PrintJson);
                     pageID = file.LocalFileBaseName;
                 }
                 if (PrintDefaultTemplates.DefaultExists(pageID))

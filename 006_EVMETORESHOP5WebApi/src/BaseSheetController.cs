@@ -4,6 +4,7 @@ namespace EVMETOR.ESHOP5.WebApi
     #region 引用命名空间
 
     using Newtonsoft.Json.Linq;
+    using EVMETOR.ESHOP5.Application;
     using EVMETOR.ESHOP5.Application.Core;
     using EVMETOR.ESHOP5.Common;
     using EVMETOR.ESHOP5.Domain.Admin.Contract;

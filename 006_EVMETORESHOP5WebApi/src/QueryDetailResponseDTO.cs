@@ -4,7 +4,6 @@ using System.Web.Http;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Support;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 

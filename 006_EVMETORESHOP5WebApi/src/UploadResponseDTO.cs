@@ -4,7 +4,6 @@ using System.Web.Http.Filters;
 using System.Net.Http;
 using System.Net.Http.Headers;
 
-using EVMETOR.ESHOP5.Application.IService;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.TS;
 using EVMETOR.ESHOP5.Common;

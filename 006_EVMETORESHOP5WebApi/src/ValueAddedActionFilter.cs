@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.IService;
 using EVMETOR.ESHOP5.Application.Vip;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;

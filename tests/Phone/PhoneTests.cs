@@ -78,6 +78,27 @@ namespace EVMETOR.Tests.Phone
         }
 
         /// <summary>
+        /// The top-selling goods report needs a date range; with one it sends the brand and class filters as parameters.
+        /// </summary>
+        [Fact]
+        public void TopSellingGoods_NeedsDatesAndSendsFilters()
+        {
+            var service = new MRptGoodSalesOrderAppservice();
+            var error = Assert.Throws<System.Exception>(() => service.Query(Conditions(new { branch_no = "0001" }), "1001", "0000", "0", false, ""));
+            Assert.Equal("请选择时间条件进行查询！", error.Message);
+
+            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_brand = "NK", item_cls = "01" });
+            List<MRptGoodSalesOrderDTO> rows = null;
+            string log = _sql.LogOf(() => rows = service.Query(conditions, "1001", "0000", "0", false, ""));
+
+            Assert.Empty(rows);
+            string query = log.Split('\n').Single(l => l.Contains("FROM t_da_jxc_daysum A"));
+            Assert.Contains("AND B.item_brand like @item_brand AND B.item_clsno like @item_cls", query);
+            Assert.Contains("@item_brand=N'NK%'", query);
+            Assert.DoesNotContain("A.branch_no like", query);
+        }
+
+        /// <summary>
         /// Reading an item for the phone's edit form asks for that item; an item the database doesn't hold is null.
         /// </summary>
         [Fact]

@@ -144,9 +144,10 @@ namespace EVMETOR.Tests.Rtm
             string[] sql = log.Split('\n');
             int begin = Array.FindIndex(sql, l => l.Contains("BEGIN TRANSACTION"));
             int insertMaster = Array.FindIndex(sql, l => l.Contains("INSERT [dbo].[t_fm_cash_master]"));
-            int insertLine = Array.FindLastIndex(sql, l => l.Contains("INSERT [dbo].[t_fm_cash_detail]"));
+            int firstLine = Array.FindIndex(sql, l => l.Contains("INSERT [dbo].[t_fm_cash_detail]"));
+            int lastLine = Array.FindLastIndex(sql, l => l.Contains("INSERT [dbo].[t_fm_cash_detail]"));
             int commit = Array.FindIndex(sql, l => l.Contains("COMMIT TRANSACTION"));
-            Assert.True(begin >= 0 && begin < insertMaster && insertMaster < insertLine && insertLine < commit, log);
+            Assert.True(begin >= 0 && begin < insertMaster && insertMaster < commit && begin < firstLine && firstLine < lastLine && lastLine < commit, log);
         }
 
         /// <summary>

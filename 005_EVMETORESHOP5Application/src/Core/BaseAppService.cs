@@ -168,6 +168,20 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
+        /// 同上；isNeedHead 时区域登录的授权门店另含总部（0000）
+        /// </summary>
+        protected string GetGrantBranch(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo, bool isNeedHead, bool notChild = true)
+        {
+            string branches = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, notChild);
+            string head = string.Format("'{0}'", GlobalVar.HeadBranchId);
+            if (!isNeedHead || !isAreaLogin || currentOperId == SupperOperId || branches.Split(',').Contains(head))
+            {
+                return branches;
+            }
+            return string.IsNullOrEmpty(branches) ? head : head + "," + branches;
+        }
+
+        /// <summary>
         /// 操作员可见的门店编号
         /// </summary>
         protected virtual List<string> GetGrantBranchList(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
@@ -179,6 +193,69 @@ namespace EVMETOR.ESHOP5.Application.Core
             }
             return grant.GrantBranchNoList();
         }
+
+        #region 商品与数据库
+
+        /// <summary>全部商品（stockNo 为取库存、价格的门店）</summary>
+        protected virtual IQueryable<InnerItemInfo> GetAllQueryableItems(string stockNo, string curOperId)
+        {
+            return from i in Repository.t_bd_item_info
+                   select new InnerItemInfo
+                   {
+                       item_no = i.item_no,
+                       item_subno = i.item_subno,
+                       item_name = i.item_name,
+                       item_size = i.item_size,
+                       unit_no = i.unit_no,
+                       item_clsno = i.item_clsno,
+                       item_brand = i.item_brand,
+                       item_supcust = i.item_supcust,
+                       main_supcust = i.main_supcust,
+                       item_rem = i.item_rem,
+                       item_picture = i.item_picture,
+                       combine_sta = i.combine_sta,
+                       sale_flag = i.sale_flag,
+                       item_stock = i.item_stock,
+                       status = i.status,
+                       try_flag = i.try_flag,
+                       stock_type = i.stock_type,
+                       product_area = i.product_area,
+                       pro_code1 = i.pro_code1,
+                       pro_code2 = i.pro_code2,
+                       pro_code3 = i.pro_code3,
+                       pro_code4 = i.pro_code4,
+                       pro_code5 = i.pro_code5,
+                       pro_code6 = i.pro_code6,
+                       purchase_spec = i.purchase_spec,
+                       purchase_tax = i.purchase_tax,
+                       sale_tax = i.sale_tax,
+                       package_ratio = i.package_ratio,
+                       price = i.price,
+                       sale_price = i.sale_price,
+                       base_price = i.base_price,
+                       branch_no = stockNo
+                   };
+        }
+
+        /// <summary>全部商品（带货位）：商品档案不分货位，同 GetAllQueryableItems</summary>
+        protected virtual IQueryable<InnerItemInfo> GetAllQueryableItemsWithPlaces(string stockNo, string curOperId)
+        {
+            return GetAllQueryableItems(stockNo, curOperId);
+        }
+
+        /// <summary>数据库版本（如 11.0.3000.0）</summary>
+        protected string GetDBVerion()
+        {
+            return Repository.Database.SqlQuery<string>("SELECT CONVERT(varchar(32), SERVERPROPERTY('ProductVersion'))").FirstOrDefault();
+        }
+
+        /// <summary>存储过程 procName 是否存在</summary>
+        protected bool IsPRExist(string procName)
+        {
+            return Repository.Database.SqlQuery<int>("SELECT COUNT(1) FROM sys.procedures WHERE name = @name", new SqlParameter("@name", procName)).FirstOrDefault() > 0;
+        }
+
+        #endregion
 
         /// <summary>全部门店档案</summary>
         protected List<t_bd_branch_info> GetBranchInfo()

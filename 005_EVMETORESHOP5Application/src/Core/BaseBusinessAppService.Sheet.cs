@@ -383,100 +383,9 @@ namespace EVMETOR.ESHOP5.Application.Core
             return master == null ? string.Empty : CreateBluetoothPrintContent(master, GetDetailDTOBySheetNo(sheetNo));
         }
 
-        /// <summary>
-        /// 小票打印：字号、字体取系统设置 posprint_font_size、posprint_font_family，内容由 CreatePosPrintContent 生成
-        /// </summary>
-        public virtual PosPrintDTO PosPrint(string posPath, string branchNo, string menuId, string sheetNo, string operId, string tradeType, ref string message, string currentOperId)
-        {
-            TMasterDTO master = GetMaster(sheetNo);
-            if (master == null)
-            {
-                message = string.Format(Message.SheetNoNotExist, sheetNo);
-                return null;
-            }
-            var printDto = new PosPrintDTO
-            {
-                branchNo = branchNo,
-                title = LoadOldSettingReportName(menuId, operId) ?? string.Empty,
-                fontSize = SysSettingSrv.GetSystemValByVarId("posprint_font_size", "12") + "px",
-                fontFamily = SysSettingSrv.GetSystemValByVarId("posprint_font_family", string.Empty),
-                tbWidth = "280px",
-                titleHeight = "20px"
-            };
-            CreatePosPrintContent(printDto, master, GetDetailDTOBySheetNo(sheetNo), currentOperId);
-            return printDto;
-        }
-
-        /// <summary>小票内容（HTML 表格）</summary>
-        public virtual void CreatePosPrintContent(PosPrintDTO printDto, TMasterDTO master, List<TDetailDTO> details, string currentOperId = "")
-        {
-            var sb = new StringBuilder();
-            sb.AppendFormat("<table border=\"0\" class=\"posprint\" style=\"width:{0};font-size:{1};\" cellpadding=\"0\" cellspacing=\"0\">", printDto.tbWidth, printDto.fontSize);
-            sb.AppendFormat("<tr style=\"height:{0};\"><td align=\"center\">{1}</td></tr>", printDto.titleHeight, printDto.title);
-            sb.AppendFormat("<tr><td>单号：{0}</td></tr></table>", master.sheet_no);
-            decimal qty = 0, amt = 0;
-            renderPosPrintQtyAndAmt80(printDto, master, details, sb, true, ref qty, ref amt);
-            printDto.content = sb.ToString();
-        }
-
-        /// <summary>80 毫米纸的小票内容</summary>
-        public virtual void CreatePosPrintContent80(PosPrintDTO printDto, TMasterDTO master, List<TDetailDTO> details)
-        {
-            CreatePosPrintContent(printDto, master, details);
-        }
-
-        /// <summary>明细表格（有价格权限时含价格、金额），累计数量与金额</summary>
-        public virtual void renderPosPrintQtyAndAmt80(PosPrintDTO printDto, TMasterDTO master, List<TDetailDTO> details, StringBuilder sb, bool hasPriceGrant,
-            ref decimal qtytotal, ref decimal amttotal)
-        {
-            sb.AppendFormat("<table border=\"0\" style=\"width:100%;font-size:{0};\" cellpadding=\"0\" cellspacing=\"0\">", printDto.fontSize);
-            sb.Append(hasPriceGrant ? "<tr><td>品名</td><td>数量</td><td>单价</td><td>金额</td></tr>" : "<tr><td>品名</td><td>数量</td></tr>");
-            foreach (TDetailDTO d in details)
-            {
-                qtytotal += d.real_qty ?? 0;
-                amttotal += d.sub_amt ?? 0;
-                sb.Append(hasPriceGrant
-                    ? string.Format("<tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td></tr>", d.item_name, d.real_qty, d.price, d.sub_amt)
-                    : string.Format("<tr><td>{0}</td><td>{1}</td></tr>", d.item_name, d.real_qty));
-            }
-            sb.Append(hasPriceGrant
-                ? string.Format("<tr><td>合计</td><td>{0}</td><td></td><td>{1}</td></tr></table>", qtytotal, amttotal)
-                : string.Format("<tr><td>合计</td><td>{0}</td></tr></table>", qtytotal));
-        }
-
         #endregion
 
         #region 单据号与条码库存
-
-        /// <summary>
-        /// 可引用的单据号（默认：该类型已审核、未终止的单据），page 从 1 起
-        /// </summary>
-        public virtual List<object> QuerySheetNoList(string sheetType, string tradeType, List<Expression<Func<TMaster, bool>>> where, int? page, int? rows, out int total)
-        {
-            IQueryable<TMaster> masters = Repository.Set<TMaster>();
-            foreach (var exp in where ?? new List<Expression<Func<TMaster, bool>>>())
-            {
-                masters = masters.Where(exp);
-            }
-            List<TMaster> list = masters.ToList().Where(m => GetString(m, "approve_flag") == ApproveFlag.Approved
-                && GetString(m, "order_status") != OrderStatus.Stop
-                && (string.IsNullOrEmpty(sheetType) || GetString(m, "trans_no") == null || GetString(m, "trans_no") == sheetType)).ToList();
-            total = list.Count;
-            IEnumerable<TMaster> paged = page.HasValue && rows.HasValue ? list.Skip((page.Value - 1) * rows.Value).Take(rows.Value) : list;
-            return Convert2SheetNoDTO(paged.AsQueryable());
-        }
-
-        public virtual List<object> QuerySheetNoList(string sheetType, string tradeType, string branchNo, int? page, int? rows, out int total)
-        {
-            var where = new List<Expression<Func<TMaster, bool>>>();
-            if (!string.IsNullOrEmpty(branchNo) && typeof(TMaster).GetProperty("branch_no") != null)
-            {
-                ParameterExpression e = Expression.Parameter(typeof(TMaster), "e");
-                Expression<Func<string>> value = () => branchNo;
-                where.Add(Expression.Lambda<Func<TMaster, bool>>(Expression.Equal(Expression.Property(e, "branch_no"), value.Body), e));
-            }
-            return QuerySheetNoList(sheetType, tradeType, where, page, rows, out total);
-        }
 
         /// <summary>条码库存的条件（默认：条件 itemNo 为商品编号）</summary>
         protected virtual List<Expression<Func<t_im_barcode_stock, bool>>> CreateLoadBarcodeStockWhereExpr(Dictionary<string, object> dicQueryParams)
@@ -503,60 +412,6 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         #endregion
-
-        /// <summary>可引用的单据转为单号列表的项（默认为主表 DTO）</summary>
-        public virtual List<object> Convert2SheetNoDTO(IQueryable<TMaster> masters)
-        {
-            return masters.ToList().Select(m => (object)GetMasterDTO(m)).ToList();
-        }
-
-        /// <summary>
-        /// 明细按列排序：OrderByDetailDTOList(明细)(列名)(是否升序)，列名为空或不是明细的属性时不排序
-        /// </summary>
-        protected Func<string, Func<bool, List<TDetailDTO>>> OrderByDetailDTOList(List<TDetailDTO> details)
-        {
-            return sort => asc =>
-            {
-                var p = string.IsNullOrEmpty(sort) ? null : typeof(TDetailDTO).GetProperty(sort);
-                if (p == null || details == null)
-                {
-                    return details;
-                }
-                return (asc ? details.OrderBy(d => p.GetValue(d, null)) : details.OrderByDescending(d => p.GetValue(d, null))).ToList();
-            };
-        }
-
-        /// <summary>
-        /// 解析电子秤打印的生鲜条码：以 prefix 开头，其后 5 位为商品码（PLU）、5 位为金额（分）、
-        /// 18 位码再有 5 位重量（克），最后一位校验位。是生鲜码时 isFresh 为 true，18 位码 isWeight 为 true。
-        /// </summary>
-        protected void FreshItemParse(string prefix, string code, ref string itemNo, ref bool isFresh, ref bool isWeight, ref decimal amt, ref decimal qty)
-        {
-            isFresh = false;
-            isWeight = false;
-            prefix = prefix ?? string.Empty;
-            code = (code ?? string.Empty).Trim();
-            int start = prefix.Length;
-            if (prefix.Length == 0 || !code.StartsWith(prefix) || !code.All(char.IsDigit)
-                || (code.Length != start + 11 && code.Length != start + 16))
-            {
-                return;
-            }
-            itemNo = code.Substring(start, 5);
-            amt = decimal.Parse(code.Substring(start + 5, 5)) / 100m;
-            if (code.Length == start + 16)
-            {
-                qty = decimal.Parse(code.Substring(start + 10, 5)) / 1000m;
-                isWeight = true;
-            }
-            isFresh = true;
-        }
-
-        /// <summary>引用单据的明细转为本单据的明细 DTO（按同名属性）</summary>
-        protected List<TDetailDTO> ConvertVoucher2DetailDTO<TVoucher>(IQueryable<TVoucher> details, string branchNo = null)
-        {
-            return details.ToList().Select(d => MapTo<TDetailDTO>(d)).ToList();
-        }
 
         /// <summary>转为 SQL 的 IN 列表：'a','b'（单引号加倍）</summary>
         protected string ListToString(List<string> strList)

@@ -46,82 +46,6 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         #region 商品查询
 
-        /// <summary>全部商品（stockNo 为取库存、价格的门店）</summary>
-        protected virtual IQueryable<InnerItemInfo> GetAllQueryableItems(string stockNo, string curOperId)
-        {
-            return from i in Repository.t_bd_item_info
-                   select new InnerItemInfo
-                   {
-                       item_no = i.item_no,
-                       item_subno = i.item_subno,
-                       item_name = i.item_name,
-                       item_size = i.item_size,
-                       unit_no = i.unit_no,
-                       item_clsno = i.item_clsno,
-                       item_brand = i.item_brand,
-                       item_supcust = i.item_supcust,
-                       main_supcust = i.main_supcust,
-                       item_rem = i.item_rem,
-                       item_picture = i.item_picture,
-                       combine_sta = i.combine_sta,
-                       sale_flag = i.sale_flag,
-                       item_stock = i.item_stock,
-                       status = i.status,
-                       try_flag = i.try_flag,
-                       stock_type = i.stock_type,
-                       product_area = i.product_area,
-                       pro_code1 = i.pro_code1,
-                       pro_code2 = i.pro_code2,
-                       pro_code3 = i.pro_code3,
-                       pro_code4 = i.pro_code4,
-                       pro_code5 = i.pro_code5,
-                       pro_code6 = i.pro_code6,
-                       purchase_spec = i.purchase_spec,
-                       purchase_tax = i.purchase_tax,
-                       sale_tax = i.sale_tax,
-                       package_ratio = i.package_ratio,
-                       price = i.price,
-                       sale_price = i.sale_price,
-                       branch_no = stockNo
-                   };
-        }
-
-        protected IQueryable<InnerItemInfo> GetAllQueryableItems(string curOperId)
-        {
-            return GetAllQueryableItems(null, curOperId);
-        }
-
-        /// <summary>编号、自编码或条码以 itemNo 开头（exactMatch 时相等）的商品</summary>
-        protected virtual IQueryable<InnerItemInfo> GetLikeQueryableItems(string stockNo, string curOperId, string itemNo, bool exactMatch = false)
-        {
-            itemNo = (itemNo ?? string.Empty).Trim();
-            IQueryable<string> barcodeItems = Repository.t_bd_item_barcode.Where(b => exactMatch ? b.item_barcode == itemNo : b.item_barcode.StartsWith(itemNo))
-                .Select(b => b.item_no);
-            return GetAllQueryableItems(stockNo, curOperId).Where(e => exactMatch
-                ? (e.item_no == itemNo || e.item_subno == itemNo || barcodeItems.Contains(e.item_no))
-                : (e.item_no.StartsWith(itemNo) || e.item_subno.StartsWith(itemNo) || barcodeItems.Contains(e.item_no)));
-        }
-
-        /// <summary>同 GetLikeQueryableItems，另按品名模糊匹配</summary>
-        protected virtual IQueryable<InnerItemInfo> GetLikeQueryableItemsWithItemNameAndPlaceQuery(string stockNo, string curOperId, string itemNo, bool exactMatch = false)
-        {
-            string name = (itemNo ?? string.Empty).Trim();
-            return GetLikeQueryableItems(stockNo, curOperId, itemNo, exactMatch)
-                .Union(GetAllQueryableItems(stockNo, curOperId).Where(e => e.item_name.Contains(name)));
-        }
-
-        /// <summary>编号在 itemNos 中的商品</summary>
-        protected virtual IQueryable<InnerItemInfo> GetInQueryableItems(string stockNo, string curOperId, List<string> itemNos)
-        {
-            itemNos = itemNos ?? new List<string>();
-            return GetAllQueryableItems(stockNo, curOperId).Where(e => itemNos.Contains(e.item_no));
-        }
-
-        protected IQueryable<InnerItemInfo> GetInQueryableItemsWithPlaces(string stockNo, string curOperId, List<string> itemNos)
-        {
-            return GetInQueryableItems(stockNo, curOperId, itemNos);
-        }
-
         /// <summary>
         /// 基本条件：类别、品牌、供应商前缀（queryParams 的 item_clsno、item_brand、supcust_no）；
         /// excludeEliminated 时去掉淘汰商品
@@ -171,35 +95,6 @@ namespace EVMETOR.ESHOP5.Application.Core
             return CreateBaseWhereExpr(dicQueryParams);
         }
 
-        /// <summary>可用于本单据的商品</summary>
-        protected virtual IQueryable<InnerItemInfo> GetValidQueryableItems(IQueryable<InnerItemInfo> items)
-        {
-            return items;
-        }
-
-        /// <summary>查询到的商品是否全部不可用（是时 msg 为原因）</summary>
-        protected virtual bool GetInValidQueryableItems(IQueryable<InnerItemInfo> items, ref string msg)
-        {
-            return false;
-        }
-
-        protected virtual List<InnerItemInfo> GetValidItems(List<InnerItemInfo> items)
-        {
-            return items.Where(e => e.sale_flag != "2").ToList();
-        }
-
-        /// <summary>
-        /// 校验按 itemNo 查到的商品，返回可用的商品数；没有可用商品时 msg 为原因
-        /// </summary>
-        protected virtual int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)
-        {
-            validItems = GetValidItems(items ?? new List<InnerItemInfo>());
-            if (validItems.Count == 0)
-            {
-                msg = string.Format("商品【{0}】不存在或无效！", itemNo);
-            }
-            return validItems.Count;
-        }
 
         protected virtual bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
         {
@@ -209,22 +104,6 @@ namespace EVMETOR.ESHOP5.Application.Core
                 return false;
             }
             return true;
-        }
-
-        /// <summary>按商品编号去重</summary>
-        protected List<DistinctInnerItemInfo> DistinctQueryableItems(List<InnerItemInfo> items)
-        {
-            return items.Distinct(new InnerItemInfoComparer()).Select(e => MapTo<DistinctInnerItemInfo>(e)).ToList();
-        }
-
-        protected IQueryable<DistinctInnerItemInfo> DistinctQueryableItems(IQueryable<InnerItemInfo> items)
-        {
-            return DistinctQueryableItems(items.ToList()).AsQueryable();
-        }
-
-        protected List<DistinctInnerItemInfo> DistinctQueryableItems(List<InnerItemInfo> items, string gridPattern)
-        {
-            return DistinctQueryableItems(items);
         }
 
         /// <summary>补全商品的价格（默认：零售价、平均成本）与库存</summary>
@@ -749,9 +628,23 @@ namespace EVMETOR.ESHOP5.Application.Core
             return getItemPriceBase(itemNos, branchNo, "0");
         }
 
-        protected List<PriceDTO> GetValidPriceAfterPF(string branchNo, string supplyNo, List<string> itemNos)
+        /// <summary>
+        /// 平方（按面积计价）商品的进价：每个商品一行，平方商品为平方价，其余商品价格为空（保留有效进价）
+        /// </summary>
+        protected List<PriceDTON> GetValidPriceAfterPF(string branchNo, string supplyNo, List<string> itemNos)
         {
-            return GetValidPrice(branchNo, supplyNo, itemNos);
+            return GetValidPrice(branchNo, supplyNo, itemNos).Select(p => new PriceDTON
+            {
+                item_no = p.item_no,
+                price = p.is_pf == true ? p.pf_price : null,
+                purchase_price = p.purchase_price
+            }).ToList();
+        }
+
+        /// <summary>同上，供应商取自查询参数 supplyNo</summary>
+        protected List<PriceDTON> GetValidPriceAfterPF(string branchNo, Dictionary<string, object> queryParams, List<string> itemNos)
+        {
+            return GetValidPriceAfterPF(branchNo, ParamString(queryParams, "supplyNo") ?? string.Empty, itemNos);
         }
 
         /// <summary>门店（branchNo 前四位）的商品库存</summary>

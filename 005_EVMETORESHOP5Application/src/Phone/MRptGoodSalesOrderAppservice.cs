@@ -12,6 +12,39 @@ namespace EVMETOR.ESHOP5.Application.Phone
     /// </summary>
     public class MRptGoodSalesOrderAppservice : BasePhoneReportAppService<MRptGoodSalesOrderDTO>
     {
+        /// <summary>
+        /// 按商品汇总日结(t_da_jxc_daysum)的销量(批发+前台-退货+赠送)、销售额与毛利；门店、品牌、类别按给出的条件前缀匹配，
+        /// 另按操作员的门店与类别、品牌授权限定
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            var where = new System.Text.StringBuilder();
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND A.branch_no like @branch_no");
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND B.item_brand like @item_brand");
+            }
+            if (conditions.ContainsKey("item_cls") && !string.IsNullOrEmpty(conditions["item_cls"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND B.item_clsno like @item_cls");
+            }
+            where.Append(GrantByBranch("A", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+            where.Append(GrantByClass("B", "item_clsno", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+            where.Append(GrantByBrand("B", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+            return string.Format(@" SELECT A.item_no, B.item_name,
+sum(isnull(A.so_qty,0) + isnull(A.pos_qty,0) - isnull(A.pos_ret_qty,0) + isnull(A.pos_send_qty,0)) AS sale_qty,
+sum(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0)) AS sale_amt,
+sum(isnull(A.avg_profit_amt,0)) AS profit_amt
+FROM t_da_jxc_daysum A with(nolock)
+INNER join t_bd_item_info B with(nolock) on B.item_no = A.item_no
+WHERE A.oper_date between @beginDate and @endDate {0}
+GROUP BY A.item_no, B.item_name ", where);
+        }
+
       
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
         {

@@ -449,6 +449,14 @@ from (
             return executeSql;
         }
 
+        /// <summary>
+        /// 同一查询，供前台零售销售(RptSaleQueryByPosAppservice，@flag 固定为“前台零售”)使用
+        /// </summary>
+        internal string SaleSql(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
     }
     #endregion
 }

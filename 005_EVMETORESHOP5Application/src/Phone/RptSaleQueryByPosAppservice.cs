@@ -13,6 +13,15 @@ namespace EVMETOR.ESHOP5.Application.Phone
     public class RptSaleQueryByPosAppservice : BasePhoneReportAppService<RptSaleQueryByPosDTO>
     {
         /// <summary>
+        /// 商品销售查询(RptSaleQueryByItemAppservice)的语句，按 @flag 取前台零售
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return new RptSaleQueryByItemAppservice().SaleSql(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
+        /// <summary>
         /// 获取参数
         /// </summary>
         /// <param name="conditions"></param>

@@ -28,6 +28,20 @@ namespace EVMETOR.ESHOP5.Application.Pur
         where TDetail : BaseSheetDetail
     {
         /// <summary>
+        /// 采购业务构造：明细按 TDetail 校验（基类的明细是 BaseBusinessDetail，校验器不交给基类）
+        /// </summary>
+        /// <param name="validator">单据校验器</param>
+        protected PFBusinessAppService(BaseSheetValidator<TMaster, TDetail> validator)
+        {
+            DetailValidator = validator;
+        }
+
+        /// <summary>
+        /// 按 TDetail 明细的单据校验器
+        /// </summary>
+        protected BaseSheetValidator<TMaster, TDetail> DetailValidator { get; private set; }
+
+        /// <summary>
         /// 根据单据编号获取明细档
         /// </summary>
         /// <param name="sheetNo"></param>

@@ -6,7 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web.Hosting;
 
-namespace EVMETOR.ESHOP5.Application.Infrastructure
+namespace EVMETOR.ESHOP5.Application.Yun
 {
     /// <summary>
     /// 站点路径
@@ -37,22 +37,22 @@ namespace EVMETOR.ESHOP5.Application.Infrastructure
             {
                 return false;
             }
-            using (ZipArchive zip = ZipFile.OpenRead(zipFile))
+            string temp = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            try
             {
-                foreach (ZipArchiveEntry entry in zip.Entries)
+                ZipFile.ExtractToDirectory(zipFile, temp);
+                foreach (string file in Directory.GetFiles(temp, "*", SearchOption.AllDirectories))
                 {
-                    string target = Path.GetFullPath(Path.Combine(targetDir, entry.FullName));
-                    if (!target.StartsWith(Path.GetFullPath(targetDir), StringComparison.OrdinalIgnoreCase))
-                    {
-                        return false;
-                    }
-                    if (entry.Name == "")
-                    {
-                        Directory.CreateDirectory(target);
-                        continue;
-                    }
+                    string target = Path.Combine(targetDir, file.Substring(temp.Length + 1));
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
-                    entry.ExtractToFile(target, true);
+                    File.Copy(file, target, true);
+                }
+            }
+            finally
+            {
+                if (Directory.Exists(temp))
+                {
+                    Directory.Delete(temp, true);
                 }
             }
             return true;

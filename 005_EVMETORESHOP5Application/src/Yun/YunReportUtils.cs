@@ -11,7 +11,6 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.Common;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Core;
-using EVMETOR.ESHOP5.Application.Infrastructure;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
