@@ -3,14 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Bas;
 using EVMETOR.ESHOP5.Application.Bas.ClothProperty;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Bas;
+using EVMETOR.ESHOP5.WebApi.Bas.ClothProperty;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace EVMETOR.Tests.Bas
 {
     /// <summary>
-    /// Base-data jobs (item query, clothing properties) through their application services, against the SQL Server
-    /// stand-in (an empty database).
+    /// Base-data jobs (item query, self-purchase, clothing properties) through their controllers, called in process as
+    /// the route hands a request on behind the licence check (an operator logged in), against the SQL Server stand-in
+    /// (an empty database).
     /// </summary>
     [Collection("sql")]
     public class BasTests
@@ -20,45 +25,50 @@ namespace EVMETOR.Tests.Bas
         public BasTests(SqlStandIn sql)
         {
             _sql = sql;
+            var gvar = TestSession.LogIn();
+            gvar.BranchHeader = "0000";
+            gvar.TradeType = "0";
         }
 
         /// <summary>
-        /// The item query sends the SQL built from the request's conditions, with the prices of the chosen store.
+        /// The item query sends the SQL built from the request's conditions, with the prices of the chosen store,
+        /// and answers the grid; without rows it answers the code's own message.
         /// </summary>
         [Fact]
-        public void ItemQuery_SendsConditionsAsParameters()
+        public void ItemQuery_SendsConditionsAndReturnsTheGrid()
         {
-            var conditions = JObject.FromObject(new { item_no = "A1", item_clsno = "01", branch_no = "0002" })
-                .Properties().ToDictionary(p => p.Name, p => p.Value);
-            List<RptItemQueryDTO> rows = null;
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptItemQuery", item_no = "A1", item_clsno = "01", branch_no = "0002" });
+            GridResponseDTO<RptItemQueryDTO> res = null;
 
-            string log = _sql.LogOf(() => rows = new RptItemQueryAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null));
+            string log = _sql.LogOf(() => res = new RptItemQueryController().Query(data));
 
-            Assert.Empty(rows);
-            string query = log.Split('\n').Single(l => l.Contains("FROM t_bd_item_barcode x inner join t_bd_item_info a"));
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("FROM t_bd_item_barcode x inner join t_bd_item_info a"));
             Assert.Contains("b.branch_no like '0002%'", query);
             Assert.Contains("AND a.item_no like @item_no", query);
             Assert.Contains("@item_no=N'%A1%'", query);
             Assert.Contains("@item_clsno=N'01%'", query);
+            var noRows = new RptItemQueryController().Query(JObject.FromObject(new { page = 1, gridFlag = "RptItemQuery" }));
+            Assert.Equal(string.Format(Message.ArgNull, "rows"), noRows.message);
         }
 
         /// <summary>
-        /// The self-purchase list reads the store's items that are enabled for self-purchase.
+        /// The self-purchase list reads the login store's items that are enabled for self-purchase.
         /// </summary>
         [Fact]
         public void SelfpurchaseList_ReadsTheStoresEnabledItems()
         {
-            var param = new Dictionary<string, JToken> { { "branch_no", "0001" } };
-            int total = -1;
-            List<SelfpurchaseInfoDTO> rows = null;
+            GridResponseDTO<SelfpurchaseInfoDTO> res = null;
 
-            string log = _sql.LogOf(() => rows = new SelfpurchaseInfoAppService().LoadData(param, null, 1, 20, null, null, out total));
+            string log = _sql.LogOf(() => res = new SelfpurchaseInfoController().LoadData(JObject.FromObject(new { rows = 20, page = 1 })));
 
-            Assert.Empty(rows);
-            Assert.Equal(0, total);
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Equal(0, res.total);
             string query = log.Split('\n').Single(l => l.Contains("from t_pc_branch_price as pc"));
             Assert.Contains("si.status = '1'", query);
-            Assert.Contains("@branch_no=N'0001'", query);
+            Assert.Contains("@branch_no=N'0000'", query);
         }
 
         /// <summary>
@@ -67,18 +77,13 @@ namespace EVMETOR.Tests.Bas
         [Fact]
         public void SelfpurchaseUpdate_UnknownSupplier_IsRefused()
         {
-            var data = new Dictionary<string, JToken>
-            {
-                { "supcust_no", "G9" },
-                { "details", JArray.FromObject(new[] { new { item_no = "A1" } }) }
-            };
-            string err = null;
-            bool ok = true;
+            var data = JObject.FromObject(new { supcust_no = "G9", branchNo = "0000", details = new[] { new { item_no = "A1" } } });
+            BaseResponseDTO res = null;
 
-            string log = _sql.LogOf(() => ok = new SelfpurchaseInfoAppService().Update(data, "1002", "张三", "0001", "一店", ref err));
+            string log = _sql.LogOf(() => res = new SelfpurchaseInfoController().Update(data));
 
-            Assert.False(ok);
-            Assert.Equal("供应商[G9]不存在!", err);
+            Assert.False(res.success);
+            Assert.Equal("供应商[G9]不存在!", res.message);
             Assert.DoesNotContain("t_pc_branch_price", log);
         }
 
@@ -120,19 +125,17 @@ namespace EVMETOR.Tests.Bas
         }
 
         /// <summary>
-        /// Adding colours to a colour group writes the colours the group doesn't hold yet.
+        /// Adding colours to a colour group writes the colours the group doesn't hold yet; an empty list is refused.
         /// </summary>
         [Fact]
         public void ColourGroupAddColor_WritesTheNewColours()
         {
-            var colours = new List<ClothColorGroupDetailDTO>
-            {
-                new ClothColorGroupDetailDTO { color_group_id = "G1", color_id = "R1" },
-                new ClothColorGroupDetailDTO { color_group_id = "G1", color_id = "B2 " }
-            };
+            var data = JObject.FromObject(new { colors = new[] { new { color_group_id = "G1", color_id = "R1" }, new { color_group_id = "G1", color_id = "B2 " } } });
+            InsertResponseDTO<ClothColorGroupDTO> res = null;
 
-            string log = _sql.LogOf(() => new ClothColorGroupAppService().AddColor(colours));
+            string log = _sql.LogOf(() => res = new ClothColorGroupController().AddColor(data));
 
+            Assert.True(res.success);
             string[] inserts = log.Split('\n').Where(l => l.Contains("INSERT [dbo].[t_bd_color_group_detail]")).ToArray();
             Assert.Equal(2, inserts.Length);
             Assert.Contains(inserts, l => l.Contains("N'B2'"));
@@ -145,13 +148,12 @@ namespace EVMETOR.Tests.Bas
         [Fact]
         public void SizeGroupDeleteSize_UnknownSize_AnswersFalse()
         {
-            string err = "";
-            bool ok = true;
+            DeleteResponseDTO res = null;
 
-            string log = _sql.LogOf(() => ok = new ClothSizeGroupAppService().DeleteSize("M", "G1", ref err));
+            string log = _sql.LogOf(() => res = new ClothSizeGroupController().DeleteSize(JObject.FromObject(new { sizeId = "M", sizeGroupId = "G1" })));
 
-            Assert.False(ok);
-            Assert.NotEqual("", err);
+            Assert.False(res.success);
+            Assert.False(string.IsNullOrEmpty(res.message));
             Assert.Contains("DELETE [dbo].[t_bd_size_group_detail]", log);
         }
 
@@ -161,13 +163,13 @@ namespace EVMETOR.Tests.Bas
         [Fact]
         public void SizeGroupDetails_AreReadForTheGroup()
         {
-            int total = -1;
-            List<ClothSizeGroupDetailDTO> rows = null;
+            GridResponseDTO<ClothSizeGroupDetailDTO> res = null;
 
-            string log = _sql.LogOf(() => rows = new ClothSizeGroupAppService().LoadGroupDetailData("G1", 1, 10, true, out total));
+            string log = _sql.LogOf(() => res = new ClothSizeGroupController().LoadGroupDetailData(JObject.FromObject(new { sizeGroupId = "G1", rows = 10, page = 1 })));
 
-            Assert.Empty(rows);
-            Assert.Equal(0, total);
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Equal(0, res.total);
             Assert.Contains("t_bd_size_group_detail", log);
             Assert.Contains("N'G1'", log);
         }

@@ -1,15 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Cloth.AfterSales;
-using EVMETOR.ESHOP5.Application.Cloth.Feature;
+using EVMETOR.ESHOP5.WebApi.Cloth.AfterSales;
+using EVMETOR.ESHOP5.WebApi.Cloth.Feature;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace EVMETOR.Tests.Cloth
 {
     /// <summary>
-    /// Clothing jobs (business features, after-sales) through their application services, against the SQL Server
-    /// stand-in (an empty database).
+    /// Clothing jobs (business features, after-sales) through their controllers, called in process as the route hands
+    /// a request on behind the licence check (an operator logged in), against the SQL Server stand-in (an empty
+    /// database).
     /// </summary>
     [Collection("sql")]
     public class ClothTests
@@ -19,6 +21,7 @@ namespace EVMETOR.Tests.Cloth
         public ClothTests(SqlStandIn sql)
         {
             _sql = sql;
+            TestSession.LogIn();
         }
 
         /// <summary>
@@ -28,9 +31,9 @@ namespace EVMETOR.Tests.Cloth
         [Fact]
         public void FeatureSet_WritesTheChosenRulesInOneTransaction()
         {
-            var dto = new PageFeatureSetDTO { newItemType = "1", newItemTypeValue = "1/30", oosTypeValue = "4" };
+            var data = JObject.FromObject(new { newItemType = "1", newItemTypeValue = "1/30", oosTypeValue = "4" });
 
-            string log = _sql.LogOf(() => Assert.True(new SysSystemAppService().AnalysisPageFeatureSet(dto)));
+            string log = _sql.LogOf(() => Assert.True(new SysSystemController().SaveFeatureSet(data).success));
 
             string[] lines = log.Split('\n');
             int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
@@ -49,9 +52,9 @@ namespace EVMETOR.Tests.Cloth
         [Fact]
         public void AfterSalesSaleFlow_IsReadByFlowNumber()
         {
-            List<QuerySaleFlowDTO> rows = null;
+            List<object> rows = null;
 
-            string log = _sql.LogOf(() => rows = new AfterSalesInfoListAppService().QuerySaleflowByNo("0001202401010001"));
+            string log = _sql.LogOf(() => rows = new AfterSalesInfoListController().QuerySaleflowByNo(JObject.FromObject(new { flow_no = "0001202401010001" })));
 
             Assert.Empty(rows);
             string query = log.Split('\n').Single(l => l.Contains("FROM t_rm_saleflow a"));

@@ -1,13 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Phone;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Phone;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace EVMETOR.Tests.Phone
 {
     /// <summary>
-    /// The mobile app's jobs through their application services, against the SQL Server stand-in (an empty database).
+    /// The mobile app's jobs through their controllers, called in process as the route hands a request on behind the
+    /// licence check (an operator logged in), against the SQL Server stand-in (an empty database).
     /// </summary>
     [Collection("sql")]
     public class PhoneTests
@@ -17,6 +20,7 @@ namespace EVMETOR.Tests.Phone
         public PhoneTests(SqlStandIn sql)
         {
             _sql = sql;
+            TestSession.LogIn();
         }
 
         private static Dictionary<string, JToken> Conditions(object values)
@@ -24,23 +28,20 @@ namespace EVMETOR.Tests.Phone
             return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
         }
 
-        private string SaleByItemQuery(string operId, string branchNo, bool isAreaLogin)
-        {
-            var conditions = Conditions(new { flag = "全部", beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001", item_clsno = "01" });
-            List<RptSaleQueryByItemDTO> rows = null;
-            string log = _sql.LogOf(() => rows = new RptSaleQueryByItemAppservice().Query(conditions, operId, branchNo, "0", isAreaLogin, ""));
-            Assert.Empty(rows);
-            return log.Split('\n').Single(l => l.Contains("FROM t_da_jxc_daysum A"));
-        }
-
         /// <summary>
-        /// A phone report sends the SQL built from the request's conditions, the values as parameters.
+        /// A phone report's Query sends the SQL built from the request's conditions, the values as parameters.
         /// </summary>
         [Fact]
         public void SaleByItemReport_SendsConditionsAsParameters()
         {
-            string query = SaleByItemQuery("1001", "0000", false);
+            var data = JObject.FromObject(new { flag = "全部", beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001", item_clsno = "01" });
+            QueryListResponseDTO<RptSaleQueryByItemDTO> res = null;
 
+            string log = _sql.LogOf(() => res = new RptSaleQueryByItemController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.data);
+            string query = log.Split('\n').Last(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("FROM t_da_jxc_daysum A"));
             Assert.Contains("AND a.branch_no LIKE @branch_no", query);
             Assert.Contains("AND b.item_clsno LIKE @item_clsno", query);
             Assert.Contains("@branch_no=N'0001%'", query);
@@ -55,8 +56,15 @@ namespace EVMETOR.Tests.Phone
         [Fact]
         public void SaleByItemReport_LimitsToTheGrantedStores()
         {
-            Assert.Contains("AND left(a.branch_no,4)='0001'", SaleByItemQuery("1002", "0001", false));
-            Assert.Contains("AND 1=2", SaleByItemQuery("1002", "0000", true));
+            string Query(string branchNo, bool isAreaLogin)
+            {
+                var conditions = Conditions(new { flag = "全部", beginDate = "2024-01-01", endDate = "2024-01-31" });
+                string log = _sql.LogOf(() => new RptSaleQueryByItemAppservice().Query(conditions, "1002", branchNo, "0", isAreaLogin, ""));
+                return log.Split('\n').Single(l => l.Contains("FROM t_da_jxc_daysum A"));
+            }
+
+            Assert.Contains("AND left(a.branch_no,4)='0001'", Query("0001", false));
+            Assert.Contains("AND 1=2", Query("0000", true));
         }
 
         /// <summary>
@@ -65,52 +73,58 @@ namespace EVMETOR.Tests.Phone
         [Fact]
         public void BrandChart_SumsByBrandForTheConditions()
         {
-            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001" });
-            List<MRptChartBrandStartSellDTO> rows = null;
+            var data = JObject.FromObject(new { beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001" });
+            QueryListResponseDTO<MRptChartBrandStartSellDTO> res = null;
 
-            string log = _sql.LogOf(() => rows = new MRptChartBrandStartSellAppService().Query(conditions, "1001", "0000", "0", false, ""));
+            string log = _sql.LogOf(() => res = new MRptChartBrandStartSellController().Query(data));
 
-            Assert.Empty(rows);
-            string query = log.Split('\n').Single(l => l.Contains("FROM t_da_jxc_daysum A"));
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.data);
+            string query = log.Split('\n').Last(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("FROM t_da_jxc_daysum A"));
             Assert.Contains("GROUP BY B.item_brand, E.item_brandname", query);
             Assert.Contains("@branch_no=N'0001%'", query);
             Assert.Contains("@beginDate='2024-01-01 00:00:00.000'", query);
         }
 
         /// <summary>
-        /// The top-selling goods report needs a date range; with one it sends the brand and class filters as parameters.
+        /// The top-selling goods report answers the code's own message without a date range; with one it sends the
+        /// brand and class filters as parameters.
         /// </summary>
         [Fact]
         public void TopSellingGoods_NeedsDatesAndSendsFilters()
         {
-            var service = new MRptGoodSalesOrderAppservice();
-            var error = Assert.Throws<System.Exception>(() => service.Query(Conditions(new { branch_no = "0001" }), "1001", "0000", "0", false, ""));
-            Assert.Equal("请选择时间条件进行查询！", error.Message);
+            var noDates = new MRptGoodSalesOrderController().Query(JObject.FromObject(new { branch_no = "0001" }));
+            Assert.False(noDates.success);
+            Assert.Equal("请选择时间条件进行查询！", noDates.message);
 
-            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_brand = "NK", item_cls = "01" });
-            List<MRptGoodSalesOrderDTO> rows = null;
-            string log = _sql.LogOf(() => rows = service.Query(conditions, "1001", "0000", "0", false, ""));
+            var data = JObject.FromObject(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_brand = "NK", item_cls = "01" });
+            QueryListResponseDTO<MRptGoodSalesOrderDTO> res = null;
+            string log = _sql.LogOf(() => res = new MRptGoodSalesOrderController().Query(data));
 
-            Assert.Empty(rows);
-            string query = log.Split('\n').Single(l => l.Contains("FROM t_da_jxc_daysum A"));
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Last(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("FROM t_da_jxc_daysum A"));
             Assert.Contains("AND B.item_brand like @item_brand AND B.item_clsno like @item_cls", query);
             Assert.Contains("@item_brand=N'NK%'", query);
             Assert.DoesNotContain("A.branch_no like", query);
         }
 
         /// <summary>
-        /// Reading an item for the phone's edit form asks for that item; an item the database doesn't hold is null.
+        /// Reading an item for the phone's edit form asks for that item; an item the database doesn't hold comes back
+        /// as no data, and a request without item_no gets the code's own message.
         /// </summary>
         [Fact]
-        public void GoodInfo_UnknownItem_IsNull()
+        public void GoodInfo_UnknownItem_AnswersNoData()
         {
-            GoodApplicateDTO dto = new GoodApplicateDTO();
+            JObject res = null;
 
-            string log = _sql.LogOf(() => dto = new PhoneBasicAppService().FirstOrDefaultGoodInfo("A001"));
+            string log = _sql.LogOf(() => res = new PhoneBasicController().FirstOrDefaultGoodInfo(JObject.FromObject(new { item_no = "A001" })));
 
-            Assert.Null(dto);
+            Assert.True((bool)res["success"]);
+            Assert.Equal("null", (string)res["data"]);
             Assert.Contains("t_bd_item_info", log);
             Assert.Contains("N'A001'", log);
+            JObject missing = new PhoneBasicController().FirstOrDefaultGoodInfo(new JObject());
+            Assert.False((bool)missing["success"]);
         }
 
         /// <summary>
@@ -119,23 +133,22 @@ namespace EVMETOR.Tests.Phone
         [Fact]
         public void ModifyGoodInfo_UnknownSupplier_IsRefusedWithoutUpdate()
         {
-            var dto = new GoodApplicateDTO
+            var data = JObject.FromObject(new
             {
                 item_no = "A001", item_name = "衬衫", sub_no = "S1", item_clsno = "01", item_brand = "B1",
                 supplies_no = "G01", combine_sta = "0", purchase_tax = 0.13m, sale_tax = 0.13m
-            };
-            string err = null;
-            bool ok = true;
+            });
+            JObject res = null;
 
-            string log = _sql.LogOf(() => ok = new PhoneBasicAppService().ModifyGoodInfo(dto, ref err));
+            string log = _sql.LogOf(() => res = new PhoneBasicController().ModifyGoodInfo(data));
 
-            Assert.False(ok);
-            Assert.Equal("供应商不存在", err);
+            Assert.False((bool)res["success"]);
+            Assert.Equal("供应商不存在", (string)res["message"]);
             Assert.DoesNotContain("UPDATE", log);
         }
 
         /// <summary>
-        /// The required fields are checked in order before the database is asked.
+        /// The required fields and the tax range are checked before the database is asked.
         /// </summary>
         [Fact]
         public void ModifyGoodInfo_MissingFieldsAndBadTax_AreRefused()

@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Rpt;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Rpt;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -107,6 +111,94 @@ namespace EVMETOR.Tests.Rpt
             string query = log.Split('\n').Single(l => l.Contains("from t_da_jxc_daysum where oper_date>=@beginDate"));
             Assert.Contains("AND t_bd_item_info.item_no like @item_no", query);
             Assert.Contains("@beginDate='2024-01-01 00:00:00.000'", query);
+        }
+
+        /// <summary>
+        /// The yearly sales by item (a group report) maps its lines and year subtotals from the request's conditions
+        /// when the totals are made, then pages the grid through that mapping with the totals row as its footer.
+        /// </summary>
+        [Fact]
+        public void YearSalesByItem_GroupReport_MapsTheGroupsThenReturnsTheGrid()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptYearSalesAnalysisItem", beginDate = "2024-01-01", endDate = "2024-12-31", item_no = "10" });
+            var controller = new RptYearSalesAnalysisItemController();
+            QueryOneResponseDTO<bool> made = null;
+            GridResponseDTO<RptYearSalesAnalysisItemDTO> grid = null;
+
+            string log = _sql.LogOf(() => { made = controller.CreateReportSum(data); grid = controller.Query(data); });
+
+            Assert.True(made.success, made.message);
+            Assert.True(grid.success, grid.message);
+            Assert.Empty(grid.rows);
+            Assert.Equal(0, grid.total);
+            Assert.Equal(0, grid.footer.Single().level);
+            string[] lines = log.Split('\n');
+            string mapping = lines.Single(l => l.Contains("AS rn,year_no FROM det"));
+            Assert.Contains("a.item_no LIKE @item_no", mapping);
+            Assert.Contains("@item_no=N'10%'", mapping);
+            Assert.Contains(lines, l => l.Contains("GROUP BY year_no") && l.Contains("iif(SUM(sale_amt)=0,0,SUM(avg_profit_amt)/SUM(sale_amt)) AS profit_rate"));
+        }
+
+        /// <summary>
+        /// Today's sales (a phone report) covers the requested day, one day long, for the chosen store prefix, and
+        /// pages by sales amount, largest first.
+        /// </summary>
+        [Fact]
+        public void TodaySales_PhoneReport_CoversTheRequestedDay()
+        {
+            var data = JObject.FromObject(new { date = "2024-01-31", branch_no = "0001", pageIndex = 2, pageSize = 10 });
+            QueryListResponseDTO<MRptTodaySalesDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new MRptTodaySalesController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.data);
+            string page = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER(ORDER BY sale_amt desc)"));
+            Assert.Contains("@begin_date=N'2024-01-31'", page);
+            Assert.Contains("@end_date=N'2024-02-01'", page);
+            Assert.Contains("@branch_no=N'0001%'", page);
+            Assert.Contains("@__beginPosition=11", page);
+        }
+
+        /// <summary>
+        /// The sales quantity chart sums each item's quantity over the period for the chosen store, leaving out
+        /// items that sold nothing when asked to.
+        /// </summary>
+        [Fact]
+        public void SaleQtyChart_SumsByItemForTheConditions()
+        {
+            var data = JObject.FromObject(new { beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001", noZero = true });
+            QueryListResponseDTO<BaseChartWithNotCategoryDecDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new ChartSaleQtyAnalysisController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.data);
+            string query = log.Split('\n').Single(l => l.Contains("group by t_bd_item_info.item_name"));
+            Assert.Contains("AND t_da_jxc_daysum.branch_no like @branch_no", query);
+            Assert.Contains("having(SUM(", query);
+            Assert.Contains("@branch_no=N'0001%'", query);
+        }
+
+        /// <summary>
+        /// The sales analysis answers the code's own message for a missing or an unknown report type and queries nothing.
+        /// </summary>
+        [Fact]
+        public void SalesAnalysis_WithoutOrWithAnUnknownType_AnswersTheMessage()
+        {
+            QueryListResponseDTO<BaseChartWithNotCategoryDecDTO> missing = null, unknown = null;
+
+            string log = _sql.LogOf(() =>
+            {
+                missing = new MRptAnalysisController().Query(JObject.FromObject(new { beginDate = "2024-01-01" }));
+                unknown = new MRptAnalysisController().Query(JObject.FromObject(new { RptType = "4", beginDate = "2024-01-01" }));
+            });
+
+            Assert.False(missing.success);
+            Assert.Equal(string.Format(Message.ArgNull, "RptType"), missing.message);
+            Assert.False(unknown.success);
+            Assert.Equal("未知报表类型!", unknown.message);
+            Assert.DoesNotContain("t_da_jxc_daysum", log);
         }
     }
 }

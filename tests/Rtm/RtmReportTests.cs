@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Rtm;
+using EVMETOR.ESHOP5.Application.Rtm.DTO.Rpt;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.WebApi;
 using EVMETOR.ESHOP5.WebApi.Rtm;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -31,19 +34,22 @@ namespace EVMETOR.Tests.Rtm
 
         /// <summary>
         /// An operator with no granted branch sees nothing in the sales analysis by top class: the totals are not
-        /// asked for and the report's query matches no rows.
+        /// asked for and the report's query matches no rows. The administrator is not limited to any branch.
         /// </summary>
         [Fact]
-        public void SaleAnalysisByTopClass_OperatorWithoutGrantedBranches_GetsNoRows()
+        public void SaleAnalysisByTopClass_LimitsOperatorsWithoutGrantedBranchesButNotTheAdministrator()
         {
             List<RptSaleAnalysisClassDTO> rows = null;
+            string Query(string operId) => _sql.LogOf(() => rows = new RptSaleAnalysisTopClassAppService()
+                .Query(1, 20, null, true, Conditions(new { beginDate = "2024-01-01" }), operId, "0000", "0", false, "", null));
 
-            string log = _sql.LogOf(() => rows = new RptSaleAnalysisTopClassAppService()
-                .Query(1, 20, null, true, Conditions(new { beginDate = "2024-01-01" }), "1002", "0000", "0", false, "", null));
-
+            string oper = Query("1002");
             Assert.Empty(rows);
-            Assert.DoesNotContain("SELECT SUM(a.stock_qty * a.avg_cost) AS cost_amt", log);
-            Assert.Contains("WHERE 1 = 2", log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("LEFT(b.item_clsno, 2) AS item_clsno")));
+            Assert.DoesNotContain("SELECT SUM(a.stock_qty * a.avg_cost) AS cost_amt", oper);
+            Assert.Contains("WHERE 1 = 2", oper.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("LEFT(b.item_clsno, 2) AS item_clsno")));
+
+            string admin = Query("1001");
+            Assert.DoesNotContain("1 = 2", admin.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("LEFT(b.item_clsno, 2) AS item_clsno")));
         }
 
         /// <summary>
@@ -165,6 +171,70 @@ namespace EVMETOR.Tests.Rtm
             Assert.Null(approved);
             Assert.Equal("单据JK000124010001不存在", err);
             Assert.DoesNotContain("UPDATE [dbo].[t_rm_payin_master]", log);
+        }
+
+        /// <summary>
+        /// The sale flow (a group report) maps its lines under sell-way subtotals from the request's conditions when
+        /// the totals are made, then pages the grid through that mapping.
+        /// </summary>
+        [Fact]
+        public void SaleFlow_GroupReport_MapsSellWaySubtotalsThenReturnsTheGrid()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSaleFlow", beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001" });
+            var controller = new RptSaleFlowController();
+            QueryOneResponseDTO<bool> made = null;
+            GridResponseDTO<RptSaleFlowDTO> grid = null;
+
+            string log = _sql.LogOf(() => { made = controller.CreateReportSum(data); grid = controller.Query(data); });
+
+            Assert.True(made.success, made.message);
+            Assert.True(grid.success, grid.message);
+            Assert.Empty(grid.rows);
+            Assert.Single(grid.footer);
+            string[] lines = log.Split('\n');
+            string mapping = lines.Single(l => l.Contains("ROW_NUMBER() OVER(ORDER BY sell_way desc) AS rn,sell_way FROM det"));
+            Assert.Contains("AND a.branch_no LIKE @branch_no", mapping);
+            Assert.Contains("@branch_no=N'0001%'", mapping);
+            Assert.Contains(lines, l => l.Contains("GROUP BY sell_way"));
+        }
+
+        /// <summary>
+        /// The horizontal sales-and-stock grid hands the request's conditions and the login's branch grant to its
+        /// stored procedure and returns the table with its row count; without rows it answers which argument is
+        /// missing.
+        /// </summary>
+        [Fact]
+        public void SaleAndStockHorizontal_Grid_CallsItsProcedureWithTheConditions()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSaleSummaryAndStockHorizontal", beginDate = "2024-01-01", endDate = "2024-01-31", item_no = "10" });
+            object res = null;
+
+            string log = _sql.LogOf(() => res = new RptSaleSummaryAndStockHorizontalController().Query(data));
+
+            Assert.Equal(0, (int)JObject.FromObject(res)["total"]);
+            string call = log.Split('\n').Single(l => l.Contains("pr_sale_stock_special_barcodehorizontal"));
+            Assert.Contains("@item_no=N'10%'", call);
+            Assert.Contains("@beginDate=N'2024-01-01'", call);
+            Assert.Contains("@grantBranch=N''", call);
+            var missing = (GridResponseDTO<object>)new RptSaleSummaryAndStockHorizontalController().Query(JObject.FromObject(new { page = 1, gridFlag = "RptSaleSummaryAndStockHorizontal" }));
+            Assert.False(missing.success);
+            Assert.Equal(string.Format(Message.ArgNull, "rows"), missing.message);
+        }
+
+        /// <summary>
+        /// A ticket warning range whose upper bound is below its lower bound is refused with the range, and nothing
+        /// is stored.
+        /// </summary>
+        [Fact]
+        public void UnusualSaleFlow_SetWarningRangeUpsideDown_IsRefused()
+        {
+            QueryOneResponseDTO<string> res = null;
+
+            string log = _sql.LogOf(() => res = new RptUnusualSaleFlowController().SetSystemCustomConfig(JObject.FromObject(new { min = 500, max = 100 })));
+
+            Assert.False(res.success);
+            Assert.Equal(string.Format(Message.ArgOutOfRange, "500-100"), res.message);
+            Assert.DoesNotContain("t_sys_system", log);
         }
     }
 }

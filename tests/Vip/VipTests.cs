@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Vip;
+using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Vip;
 using EVMETOR.ESHOP5.Entity;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Vip;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -159,6 +162,134 @@ namespace EVMETOR.Tests.Vip
             Assert.False(ok);
             Assert.Equal("导购[S02]不存在！", message);
             Assert.DoesNotContain("update t_rm_vip_info", log);
+        }
+    }
+
+    /// <summary>
+    /// Member controllers called in process as the route hands a request on behind the licence: an operator logged in,
+    /// the SQL Server stand-in as an empty database.
+    /// </summary>
+    [Collection("sql")]
+    public class VipControllerTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public VipControllerTests(SqlStandIn sql)
+        {
+            _sql = sql;
+            TestSession.LogIn();
+        }
+
+        /// <summary>
+        /// A salesman's login reaches the report through the controller: the report lists only his own members.
+        /// </summary>
+        [Fact]
+        public void ReportQuery_OfASalesman_IsLimitedToHisMembers()
+        {
+            var gvar = TestSession.LogIn("1002", "0001");
+            gvar.Sale_flag = true;
+            gvar.Sale_id = "S01";
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptVipStructuralAnalysisQueryBaby", baby_sex = "F" });
+            GridResponseDTO<RptVipStructuralAnalysisQueryBabyDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptVipStructuralAnalysisQueryBabyController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string page = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("and( i.sale_id = @sale_id )", page);
+            Assert.Contains("@sale_id=N'S01'", page);
+            Assert.Contains("@baby_sex=N'F'", page);
+        }
+
+        [Fact]
+        public void GroupReportQuery_SendsTheConditionsAndReturnsTheGrid()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "PreMarketEffectVipSaleMan", beginDate = "2024-01-01", endDate = "2024-01-31", plan_no = "MK01" });
+            GridResponseDTO<PreMarketEffectVipSaleManDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new PreMarketEffectVipSaleManController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Single(res.footer);
+            Assert.Contains(log.Split('\n'), l => l.Contains("from t_vip_mk_plan_master") && l.Contains("@plan_no=N'MK01%'"));
+        }
+
+        /// <summary>
+        /// An info controller saves a plan with its coupons in one transaction, and its list asks for the page size.
+        /// </summary>
+        [Fact]
+        public void InfoInsert_WritesPlanAndCouponsInOneTransaction_AndLoadDataNeedsRows()
+        {
+            var data = JObject.FromObject(new { entity = new { plan_name = "完善资料", vip_type = "ALL", begin_date = "2024-03-01", end_date = "2024-03-31", chk_acc = "1", send_acc = 10, detail = new[] { new { cert_code = "C01", send_num = 1 } } } });
+            InsertResponseDTO<CompleteMaterialPlanDetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new CompleteMaterialPlanController().Insert(data));
+
+            Assert.True(res.success, res.message);
+            string[] lines = log.Split('\n');
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int master = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_ws_plan_master]"));
+            int cert = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_ws_plan_cert]"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            Assert.True(begin >= 0 && begin < master && begin < cert && master < commit && cert < commit, log);
+            Assert.Contains("N'" + res.Data.plan_no + "'", lines[master]);
+            Assert.Contains("N'完善资料'", lines[master]);
+
+            var list = new CompleteMaterialPlanController().LoadData(JObject.FromObject(new { page = 1 }));
+            Assert.False(list.success);
+            Assert.Equal(string.Format(Message.ArgNull, "rows"), list.message);
+        }
+
+        /// <summary>
+        /// A data controller saves a birthday plan with its items and branches in one transaction; approving a plan the
+        /// database doesn't hold writes nothing.
+        /// </summary>
+        [Fact]
+        public void DataInsert_WritesInOneTransaction_AndApprovingAnUnknownPlanWritesNothing()
+        {
+            var data = JObject.FromObject(new { entity = new { PlanName = "生日", BeginDate = "2024-03-01", EndDate = "2024-03-31", VipType = "01", DiscountValue = 9, MaxNum = 1, BranchNoList = new[] { new { BranchNo = "0001" } }, details = new[] { new { CodeNo = "I001" } } } });
+            InsertResponseDTO<VBMasterDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new VBController().Insert(data));
+
+            Assert.True(res.success, res.message);
+            string[] lines = log.Split('\n');
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int master = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_birthday_plan_master]"));
+            int branch = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_birthday_plan_branch]") && l.Contains("N'0001'"));
+            int detail = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_vip_birthday_plan_detail]") && l.Contains("N'I001'"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            Assert.True(begin >= 0 && begin < master && begin < branch && begin < detail && master < commit && branch < commit && detail < commit, log);
+
+            BaseResponseDTO approved = null;
+            log = _sql.LogOf(() => approved = new VBController().BatchApproveSheet(JObject.FromObject(new { planNoList = new[] { "VB0001240101" } })));
+
+            Assert.True(approved.success, approved.message);
+            Assert.Contains("N'VB0001240101'", log);
+            Assert.DoesNotContain("UPDATE", log);
+        }
+
+        /// <summary>
+        /// A milk reservation for a member the database doesn't hold is refused by name, and such a member has no
+        /// delivery area.
+        /// </summary>
+        [Fact]
+        public void MilkReservation_ForAnUnknownMember_IsRefused()
+        {
+            var plan = JObject.FromObject(new { CardId = "V001", ItemNo = "I1", SaleId = "S1", BranchNo = "0001", BeginDate = "2024-03-01", EndDate = "2024-03-31" });
+
+            string log = _sql.LogOf(() =>
+            {
+                var res = new ReserveMilkController().Insert(plan);
+                Assert.False(res.success);
+                Assert.Equal("会员[V001]不存在或无效！", res.message);
+                Assert.False(new ReserveMilkController().GetVipDeliveryZone(plan).success);
+            });
+
+            Assert.DoesNotContain("INSERT", log);
+            Assert.Contains(log.Split('\n'), l => l.Contains("t_wm_sheet_detail_extension") && l.Contains("N'V001'"));
         }
     }
 

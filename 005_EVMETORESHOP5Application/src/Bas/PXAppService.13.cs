@@ -105,5 +105,21 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             return dgvList;
         }
+
+        /// <summary>
+        /// 按商品编号去重，每个编号留第一条
+        /// </summary>
+        private IQueryable<DistinctInnerItemInfo> DistinctQueryableItemsPX(IQueryable<InnerItemInfo> items)
+        {
+            return items.ToList().GroupBy(i => i.item_no).Select(g => (DistinctInnerItemInfo)g.First()).AsQueryable();
+        }
+
+        /// <summary>
+        /// 选择的商品转为调价选择商品 DTO(按同名属性)
+        /// </summary>
+        private List<PXItemDTO> Convert2ItemDTO(IQueryable<DistinctInnerItemInfo> items)
+        {
+            return items.ToList().Select(i => MapTo<PXItemDTO>(i)).ToList();
+        }
     }
 }

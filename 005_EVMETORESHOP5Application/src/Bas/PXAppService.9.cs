@@ -134,6 +134,15 @@ namespace EVMETOR.ESHOP5.Application.Bas
         /// </summary>
         /// <param name="sheet_no"></param>
         /// <returns></returns>
+        /// <summary>
+        /// 按单号取单据主表(导出用)，单据不存在时为空表
+        /// </summary>
+        public List<PXMasterDTO> GetMasterBySheetNo(string sheet_no)
+        {
+            PXMasterDTO master = GetMaster(sheet_no);
+            return master == null ? new List<PXMasterDTO>() : new List<PXMasterDTO> { master };
+        }
+
         public List<PXDetailDTO> GetExcelDetailsBySheetNo(string sheet_no)
         {
             IQueryable<t_pc_price_flow_detail> q = Repository.t_pc_price_flow_detail.Where(x => x.sheet_no == sheet_no);

@@ -225,6 +225,35 @@ namespace EVMETOR.ESHOP5.Application.Bas
         }
 
 
+        /// <summary>
+        /// 导入行：复制商品明细，再按列映射填入导入文件中的值(映射到 item_no 的列与空值略过)
+        /// </summary>
+        protected PXDetailDTO Convert2TDetailDTO(PXDetailDTO item, List<ImportColumnMap> columnMaps, DataRow importData)
+        {
+            PXDetailDTO d = Convert2TDetailDTO(item);
+            foreach (ImportColumnMap map in columnMaps.Where(m => m.dest != "item_no" && importData.Table.Columns.Contains(m.source)))
+            {
+                var prop = typeof(PXDetailDTO).GetProperty(map.dest);
+                string value = SIConverter.TryStr(importData[map.source]);
+                if (prop == null || !prop.CanWrite || string.IsNullOrWhiteSpace(value))
+                {
+                    continue;
+                }
+                Type type = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                prop.SetValue(d, Convert.ChangeType(value.Trim(), type, System.Globalization.CultureInfo.InvariantCulture), null);
+            }
+            return d;
+        }
+
+        /// <summary>
+        /// 子编码对应的商品(编号、子编码)，每个匹配的商品一条
+        /// </summary>
+        protected List<InnerItemInfo> convertItemSubno2ItemNo(List<string> itemSubnos)
+        {
+            return Repository.t_bd_item_info.Where(i => itemSubnos.Contains(i.item_subno))
+                .Select(i => new InnerItemInfo { item_no = i.item_no, item_subno = i.item_subno }).ToList();
+        }
+
         protected PXDetailDTO Convert2TDetailDTO(PXDetailDTO item)
         {
             // Copies the DTO into a new instance, field by field, so the returned detail is a

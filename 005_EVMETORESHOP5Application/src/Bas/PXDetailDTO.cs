@@ -25,6 +25,11 @@ namespace EVMETOR.ESHOP5.Application.Bas
         }
 
         /// <summary>
+        /// 行状态：导入的明细为新增(Added)
+        /// </summary>
+        public System.Data.DataRowState _state { get; set; }
+
+        /// <summary>
         /// old_price pairs with price_dif. The sheet line itself carries no plain "price" field
         /// here, so the new retail value comes from the base type or from new_price.
         /// </summary>

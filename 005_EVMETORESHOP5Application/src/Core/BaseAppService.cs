@@ -182,14 +182,14 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
-        /// 操作员可见的门店编号
+        /// 操作员可见的门店编号；可见全部门店时为 null(不限门店)
         /// </summary>
         protected virtual List<string> GetGrantBranchList(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
         {
             GrantBranch grant = GrantSrv.GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
             if (grant.IsAllBranch)
             {
-                return Repository.t_bd_branch_info.Select(b => b.branch_no).ToList();
+                return null;
             }
             return grant.GrantBranchNoList();
         }

@@ -257,16 +257,13 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         protected void CompleteProCodeName(DistinctInnerItemInfo item)
         {
-            ProCodeDTO names = GetProcodeName(new List<string> { item.item_no }).FirstOrDefault();
-            if (names != null)
-            {
-                item.pro_code1 = names.pro_code1;
-                item.pro_code2 = names.pro_code2;
-                item.pro_code3 = names.pro_code3;
-                item.pro_code4 = names.pro_code4;
-                item.pro_code5 = names.pro_code5;
-                item.pro_code6 = names.pro_code6;
-            }
+            CopyProperties(GetProcodeName(new List<string> { item.item_no }).FirstOrDefault(), item);
+        }
+
+        /// <summary>同上，选择商品</summary>
+        protected virtual void CompleteProCodeName_new(TItemDTO item)
+        {
+            CopyProperties(GetProcodeName(new List<string> { item.item_no }).FirstOrDefault(), item);
         }
 
         /// <summary>商品编号类型的说明</summary>
@@ -558,6 +555,17 @@ namespace EVMETOR.ESHOP5.Application.Core
             }
             errItemNos = string.Join(",", errors);
             return result;
+        }
+
+        /// <summary>导入成本价：dtSrc 中首列为 itemNO 的行，第 colNum 列（从 0 起）为成本价</summary>
+        public virtual void HanderCostPrice(int colNum, DataTable dtSrc, TDetailDTO dto, string itemNO)
+        {
+            DataRow row = dtSrc.Rows.Cast<DataRow>().FirstOrDefault(r => Convert.ToString(r[0]).Trim() == itemNO);
+            decimal price;
+            if (row != null && colNum < dtSrc.Columns.Count && decimal.TryParse(Convert.ToString(row[colNum]), out price))
+            {
+                dto.cost_price = price;
+            }
         }
 
         /// <summary>批量录入明细前的校验（默认通过）</summary>

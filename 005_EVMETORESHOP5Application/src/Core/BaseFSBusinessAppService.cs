@@ -53,15 +53,21 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// </summary>
         public override List<TDetailDTO> GetDetails(string sheetNo, int? page, int? rows, string sort, bool asc, out int total)
         {
-            string sql = GetDetailsSqlString(new Dictionary<string, object>(), sheetNo, null, CreateDetailDTOOrderBy(sort, asc));
+            return GetDetails(new Dictionary<string, object>(), sheetNo, null, page, rows, sort, asc, out total);
+        }
+
+        /// <summary>同上，明细 SQL 取查询参数 dicParams 与门店 branchNo（为空时为单据的门店）</summary>
+        public override List<TDetailDTO> GetDetails(Dictionary<string, object> dicParams, string sheetNo, string branchNo, int? page, int? rows, string sort, bool asc,
+            out int total)
+        {
+            string sql = GetDetailsSqlString(dicParams ?? new Dictionary<string, object>(), sheetNo, branchNo, CreateDetailDTOOrderBy(sort, asc));
             if (string.IsNullOrEmpty(sql))
             {
                 return base.GetDetails(sheetNo, page, rows, sort, asc, out total);
             }
-            TMaster master = FindMaster(sheetNo);
             List<TDetailDTO> dtos = Repository.Database.SqlQuery<TDetailDTO>(sql,
                 new SqlParameter("@p_sheet_no", sheetNo ?? string.Empty),
-                new SqlParameter("@p_branch_no", (object)GetString(master, "branch_no") ?? string.Empty)).ToList();
+                new SqlParameter("@p_branch_no", (object)branchNo ?? GetString(FindMaster(sheetNo), "branch_no") ?? string.Empty)).ToList();
             QueryAfterHanddler(dtos);
             total = dtos.Count;
             return page.HasValue && rows.HasValue ? dtos.Skip((page.Value - 1) * rows.Value).Take(rows.Value).ToList() : dtos;
@@ -116,6 +122,21 @@ namespace EVMETOR.ESHOP5.Application.Core
         public virtual TDetail BuildDetailModel(TDetailDTO detailDTO, Dictionary<string, object> dicParams)
         {
             return CreateDetail(detailDTO.sheet_no, detailDTO);
+        }
+
+        /// <summary>写入新单据：主表、明细与条码数量</summary>
+        protected virtual bool SaveNew(TMaster master, List<TDetail> details, List<t_im_sheet_barcode_qty> barcodeDetails, string operId, string branchNo, ref string err)
+        {
+            if (!SaveNew(master, details, operId, branchNo, ref err))
+            {
+                return false;
+            }
+            if (barcodeDetails != null && barcodeDetails.Count > 0)
+            {
+                Repository.Add(barcodeDetails);
+                Repository.Save();
+            }
+            return true;
         }
 
         /// <summary>差异单据的保存（默认同新增保存）</summary>

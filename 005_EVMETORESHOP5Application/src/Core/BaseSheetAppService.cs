@@ -13,7 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Core
     /// 单据应用服务基类：主表与明细在一个事务中保存、审核、删除，查询单据、明细、合计与单据列表。
     /// 子类给出 DTO 与实体的转换（Create*Master、CreateDetail、Get*DTO）及各步骤前后的处理。
     /// </summary>
-    public class BaseSheetAppService<TMasterDTO, TDetailDTO, TOrderDTO, TMaster, TDetail> : BaseGridAppService
+    public partial class BaseSheetAppService<TMasterDTO, TDetailDTO, TOrderDTO, TMaster, TDetail> : BaseGridAppService
         where TMasterDTO : BaseSheetMasterDTO
         where TDetailDTO : BaseSheetDetailDTO
         where TMaster : BaseSheetMaster, new()
@@ -73,6 +73,12 @@ namespace EVMETOR.ESHOP5.Application.Core
         protected virtual List<TDetailDTO> GetDetailDTO(IQueryable<TDetail> details)
         {
             return details.ToList().Select(d => MapTo<TDetailDTO>(d)).ToList();
+        }
+
+        /// <summary>门店 branchNo 查看的明细 DTO（默认同 GetDetailDTO）</summary>
+        protected virtual List<TDetailDTO> GetDetailDTO(IQueryable<TDetail> details, string branchNo)
+        {
+            return GetDetailDTO(details);
         }
 
         /// <summary>明细分组（如按门店加小计行），默认不变</summary>
@@ -440,7 +446,16 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// </summary>
         public virtual List<TDetailDTO> GetDetails(string sheetNo, int? page, int? rows, string sort, bool asc, out int total)
         {
-            return GetInnerDetails(sheetNo, page, rows, sort, asc, out total);
+            List<TDetailDTO> dtos = GetDetailDTO(GetInnerDetails(sheetNo, page, rows, sort, asc, out total));
+            Func<TDetailDTO, object> orderBy = string.IsNullOrEmpty(sort) ? null : CreateDetailDTOOrderBy(sort);
+            return orderBy == null ? dtos : (asc ? dtos.OrderBy(orderBy) : dtos.OrderByDescending(orderBy)).ToList();
+        }
+
+        /// <summary>单据明细（查询参数 dicParams、查看门店 branchNo；默认同上）</summary>
+        public virtual List<TDetailDTO> GetDetails(Dictionary<string, object> dicParams, string sheetNo, string branchNo, int? page, int? rows, string sort, bool asc,
+            out int total)
+        {
+            return GetDetails(sheetNo, page, rows, sort, asc, out total);
         }
 
         public virtual List<TDetailDTO> GetDetails(List<string> sheetNos)
@@ -449,28 +464,22 @@ namespace EVMETOR.ESHOP5.Application.Core
             int total;
             foreach (string sheetNo in sheetNos ?? new List<string>())
             {
-                result.AddRange(GetInnerDetails(sheetNo, null, null, null, true, out total));
+                result.AddRange(GetDetails(sheetNo, null, null, null, true, out total));
             }
             return result;
         }
 
-        protected List<TDetailDTO> GetInnerDetails(string sheetNo, int? page, int? rows, out int total)
+        protected IQueryable<TDetail> GetInnerDetails(string sheetNo, int? page, int? rows, out int total)
         {
             return GetInnerDetails(sheetNo, page, rows, null, true, out total);
         }
 
-        protected List<TDetailDTO> GetInnerDetails(string sheetNo, int? page, int? rows, string sort, bool asc, out int total)
+        /// <summary>单据的明细实体：按 sort 排序（没有时按实体默认顺序）后取一页，total 为明细行数</summary>
+        protected IQueryable<TDetail> GetInnerDetails(string sheetNo, int? page, int? rows, string sort, bool asc, out int total)
         {
-            IQueryable<TDetail> details = OrderByExpression(Repository.Set<TDetail>().Where(SheetNoEquals<TDetail>(sheetNo)),
-                CreateDetailOrderByExpression(sort), string.IsNullOrEmpty(sort) || asc);
-            List<TDetailDTO> dtos = GetDetailDTO(details);
-            Func<TDetailDTO, object> orderBy = string.IsNullOrEmpty(sort) ? null : CreateDetailDTOOrderBy(sort);
-            if (orderBy != null)
-            {
-                dtos = (asc ? dtos.OrderBy(orderBy) : dtos.OrderByDescending(orderBy)).ToList();
-            }
-            total = dtos.Count;
-            return page.HasValue && rows.HasValue ? dtos.Skip((page.Value - 1) * rows.Value).Take(rows.Value).ToList() : dtos;
+            IQueryable<TDetail> details = Repository.Set<TDetail>().Where(SheetNoEquals<TDetail>(sheetNo));
+            total = details.Count();
+            return Page(OrderByExpression(details, CreateDetailOrderByExpression(sort), string.IsNullOrEmpty(sort) || asc), page, rows);
         }
 
         /// <summary>
@@ -589,9 +598,15 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>e => e.sheet_no == sheetNo</summary>
         protected static Expression<Func<T, bool>> SheetNoEquals<T>(string sheetNo)
         {
+            return PropertyEquals<T>("sheet_no", sheetNo);
+        }
+
+        /// <summary>e => e.property == value</summary>
+        protected static Expression<Func<T, bool>> PropertyEquals<T>(string property, string value)
+        {
             ParameterExpression e = Expression.Parameter(typeof(T), "e");
-            Expression<Func<string>> value = () => sheetNo;
-            return Expression.Lambda<Func<T, bool>>(Expression.Equal(Expression.Property(e, "sheet_no"), value.Body), e);
+            Expression<Func<string>> closure = () => value;
+            return Expression.Lambda<Func<T, bool>>(Expression.Equal(Expression.Property(e, property), closure.Body), e);
         }
 
         /// <summary>e => (object)e.property</summary>

@@ -133,6 +133,14 @@ namespace EVMETOR.ESHOP5.Application.Core
     /// </summary>
     public class InnerItemInfo : DistinctInnerItemInfo
     {
+        /// <summary>商品编号（同 item_no）</summary>
+        public string ItemNo { get { return item_no; } set { item_no = value; } }
+        /// <summary>主供应商（同 main_supcust）</summary>
+        public string SupplyNo { get { return main_supcust; } set { main_supcust = value; } }
+        public string SupplierNo { get { return main_supcust; } set { main_supcust = value; } }
+        /// <summary>商品编号类型（同 item_no_type）</summary>
+        public string ItemNoType { get { return item_no_type; } set { item_no_type = value; } }
+        public string FilterItemNO { get { return item_no_type; } set { item_no_type = value; } }
     }
 
     /// <summary>

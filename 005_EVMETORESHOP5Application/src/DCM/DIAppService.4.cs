@@ -7,8 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data.Entity;
-using EVMETOR.ESHOP5.Application.Models;
-using EVMETOR.ESHOP5.Domain.Models;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

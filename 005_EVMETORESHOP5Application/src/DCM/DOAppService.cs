@@ -313,7 +313,7 @@ ORDER BY a.flow_id";
             };
 
             List<DODetailDTO> detailList = new List<DODetailDTO>();
-            decimal rowId = 1;
+            int rowId = 1;
             using (DataTable table = Repository.Database.SqlQueryForDatatable(sql, CommandType.Text, parms))
             {
                 // When no order rows are found, an empty list is returned rather than null.
@@ -1062,7 +1062,7 @@ FROM (
             var details = GetInnerDetails(sheetNo, pageIndex, pageSize, sort, asc, out total);
 
             //转换为制单界面的明细数据
-            var detailDTO = GetDetailDTOFroDetail(details, branchNo);
+            var detailDTO = GetDetailDTO(details, branchNo);
             if (detailDTO != null && detailDTO.Any())
             {
                 detailList.AddRange(detailDTO);

@@ -286,7 +286,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
             // -1 marks a detail row that has not been stored yet.
             item.flow_id = -1;
-            item.row_id = dto.row_id;
+            item.row_id = (int)dto.row_id;
             item.sheet_no = sheetNo;
             item.item_no = dto.item_no;
             item.kb_amt = dto.kb_amt;

@@ -201,7 +201,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         /// </summary>
         protected override bool AfterApprove(t_fm_recpay_master master, List<t_fm_recpay_detail> details, string operId, string branchNo, ref string err)
         {
-            var flowIds = details.Select(u => u.row_id);
+            var flowIds = details.Select(u => (decimal?)u.row_id);
             List<t_wm_sheet_detail_extension> settles = Repository.t_wm_sheet_detail_extension.Where(u => flowIds.Contains(u.flow_id)).ToList();
             settles.ForEach(u => u.is_paid = true);
             Repository.Update<t_wm_sheet_detail_extension>(settles);

@@ -8,6 +8,7 @@ using EVMETOR.ESHOP5.Domain.Common.Implement;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Domain.Pur.Implement;
 using EVMETOR.ESHOP5.Common;
+using EVMETOR.Common;
 using System.Data;
 using System.Linq.Expressions;
 using System.Data.SqlClient;

@@ -6,8 +6,6 @@ using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Entity;
 using System.Data.SqlClient;
-using EVMETOR.ESHOP5.Application.Base;
-using EVMETOR.ESHOP5.Application.Message;
 using System.Web;
 using System.Drawing.Imaging;
 using Newtonsoft.Json;

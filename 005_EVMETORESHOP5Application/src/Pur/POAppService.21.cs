@@ -75,7 +75,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 // The type filter runs only when exactly one item matched; with several matches
                 // the list passes through unfiltered.
-                infoList = infoList.Where((item) => { return item.fGetItemNoTypeDesc() == filterItemNoType; }).ToList();
+                infoList = infoList.Where((item) => { return item.ItemNoType == filterItemNoType; }).ToList();
                 if (infoList.Count == 0)
                 {
 

@@ -1,4 +1,3 @@
-using EVMETOR.ESHOP5.Application.BasicData;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,9 +5,6 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DTO;
-using EVMETOR.ESHOP5.Application.Enums;
-using EVMETOR.ESHOP5.Application.Scm;
 using EVMETOR.ISHOP4.BLL;
 using EVMETOR.ISHOP4.MODEL;
 using EVMETOR.ISHOP4.DAL;

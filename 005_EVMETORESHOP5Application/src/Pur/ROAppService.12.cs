@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 items = GetItemsWithPlacesForPublic(stockNo, curOperId, itemNoList, itemBarcode);
             }
             // 校验商品基础资料是否完善
-            InnerItemInfo innerItem = null;
+            List<InnerItemInfo> innerItem = null;
             if (ValidateItems(items, itemNo, out innerItem, ref msg) == 0)
             {
                 return 0;

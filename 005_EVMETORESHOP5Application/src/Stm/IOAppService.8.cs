@@ -62,7 +62,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
             //对商品进行过滤验证,item_sta,gift_sta
-            List<DistinctInnerItemInfo> qualifyItems = new List<DistinctInnerItemInfo>();
+            List<InnerItemInfo> qualifyItems;
             int result = ValidateItems(items, itemNo, out qualifyItems, ref msg);
             if (result==0) {
                 return 0;

@@ -487,7 +487,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
                 var columnFormatter = CreateExcelColumnFormatterDic();
                 var columnStyle = CreateExcelColumnStyleDic();
-                filePath = CreateExcel(rows, columns, columnFormatter, columnStyle, conditions);
+                filePath = createExcel(rows, columns, columnFormatter, columnStyle, conditions);
                 return true;
             }
             catch (Exception ex)

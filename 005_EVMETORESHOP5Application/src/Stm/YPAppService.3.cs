@@ -203,7 +203,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             List<SqlParameter> sqlParameters = new List<SqlParameter>
             {
                 new SqlParameter("@branchno",stockNo),
-                new SqlParameter("@itemno",value)
+                new SqlParameter("@itemno",value),
+                new SqlParameter("@id",(id ?? string.Empty).Trim())
             };
 
             // The SQL text must use the parameter names @branchno and @itemno, because values are

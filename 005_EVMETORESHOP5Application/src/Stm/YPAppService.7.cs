@@ -258,6 +258,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 new SqlParameter("@branchno",  stockNo),
                 new SqlParameter("@itemno", itemNo),
+                new SqlParameter("@items", string.Join(",", lstItemNo))
             };
 
             var itemSql = GetItemsByBaseWhereSQL(stockNo, dicQueryParams, currentOperId, currentBranchNo, lstItemNo, true, GridPattern.MergeAttrGrid.ToString());

@@ -15,5 +15,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public decimal? sale_price { get; set; }
 
         public string product_area { get; set; }
+
+        public decimal? bstock_qty { get; set; }
     }
 }

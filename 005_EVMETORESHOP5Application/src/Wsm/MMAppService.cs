@@ -889,6 +889,41 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             DetailDtos = dtos.ToList();
         }
 
+        /// <summary>
+        /// 补充商品资料信息(名称、自编码、规格、单位、类别、品牌、属性)；找不到的商品保持原样
+        /// </summary>
+        public void CompleteItemInfo(ref List<MMDetailDTO> DetailDtos)
+        {
+            List<string> itemNos = DetailDtos.Select(u => u.item_no).Distinct().ToList();
+            Dictionary<string, t_bd_item_info> items = Repository.t_bd_item_info.AsNoTracking()
+                .Where(i => itemNos.Contains(i.item_no)).ToList().ToDictionary(i => i.item_no);
+            DetailDtos.ForEach(u =>
+            {
+                t_bd_item_info item;
+                if (u.item_no == null || !items.TryGetValue(u.item_no, out item))
+                {
+                    return;
+                }
+                u.item_subno = item.item_subno;
+                u.item_name = item.item_name;
+                u.item_size = item.item_size;
+                u.unit_no = item.unit_no;
+                u.item_rem = item.item_rem;
+                u.combine_sta = item.combine_sta;
+                u.spec = item.purchase_spec;
+                u.item_clsno = item.item_clsno;
+                u.item_brand = item.item_brand;
+                u.main_supcust = item.main_supcust;
+                u.product_area = item.product_area;
+                u.pro_code1 = item.pro_code1;
+                u.pro_code2 = item.pro_code2;
+                u.pro_code3 = item.pro_code3;
+                u.pro_code4 = item.pro_code4;
+                u.pro_code5 = item.pro_code5;
+                u.pro_code6 = item.pro_code6;
+            });
+        }
+
         public void CompleteItemStock(ref List<MMDetailDTO> DetailDtos, String warehouseNo)
         {
             DetailDtos.ForEach(u =>

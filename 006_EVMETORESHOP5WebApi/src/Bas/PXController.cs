@@ -1534,7 +1534,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 //分页参数				
                 var items = new List<PXDetailDTO>();
 
-                items = _sheetAS.GetDetails(queryParams, sheetNo, branchNo, page, rows, sort, isAsc, ref totalCnt);
+                items = _sheetAS.GetDetails(queryParams, sheetNo, branchNo, page, rows, sort, isAsc, out totalCnt);
 
                 if (loadAll)
                 {

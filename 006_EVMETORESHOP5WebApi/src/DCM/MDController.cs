@@ -533,7 +533,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 // one, the MD service filters them by branch.
                 if (string.IsNullOrEmpty(branchno))
                 {
-                    dtos = CovertDetailDTOsForGridPattern(_sheetAS.GetDetails(sheetNo, page, rows, out total), pattern: pattern);
+                    dtos = CovertDetailDTOsForGridPattern(_sheetAS.GetDetails(sheetNo, page, rows, null, true, out total), pattern: pattern);
                 }
                 else
                 {

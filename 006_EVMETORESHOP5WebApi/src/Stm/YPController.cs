@@ -1493,7 +1493,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                 string responseMessage = string.Empty;
                 bool getBox = false;
                 string dedifferMessage = string.Empty;
-                var details = YPAS.GetImportNo(fileServerPath, fileExtension, branchNo,queryParam, CurrentOperId,CurrentBranchNo, out total ,out responseMessage , root,out getBox , out dedifferMessage);
+                var details = YPAS.GetImportNo(fileServerPath, fileExtension, branchNo,queryParam, CurrentOperId,CurrentBranchNo, out total);
                 int rowCount = 0;
                 if (details != null && details.Count > 0)
                 {
