@@ -16,6 +16,7 @@ running() { [ -f "$PID" ] && kill -0 "$(cat "$PID")" 2>/dev/null; }
 case "${1:-start}" in
   start)
     if running; then echo "already running (pid $(cat "$PID")), log: $DIR/sql.log"; exit 0; fi
+    if (exec 3<>"/dev/tcp/127.0.0.1/$PORT") 2>/dev/null; then echo "port $PORT is already in use (another stand-in?): stop it or set SQL_STANDIN_PORT"; exit 1; fi
     if [ ! -f "$EXE" ] || [ -n "$(find "$ROOT/stubs/SqlServerStandIn" -name '*.cs' -newer "$EXE")" ]; then
       dotnet build "$ROOT/stubs/SqlServerStandIn/SqlServerStandIn.csproj" >/dev/null
     fi
@@ -26,7 +27,11 @@ case "${1:-start}" in
     echo "SQL Server stand-in on 127.0.0.1,$PORT (pid $(cat "$PID")), log: $DIR/sql.log"
     ;;
   stop)
-    if running; then kill "$(cat "$PID")"; echo "stopped"; else echo "not running"; fi
+    if running; then
+      kill "$(cat "$PID")"
+      for _ in $(seq 40); do running || break; sleep 0.25; done
+      echo "stopped"
+    else echo "not running"; fi
     rm -f "$PID"
     ;;
   *) echo "usage: $0 [start|stop]"; exit 2 ;;

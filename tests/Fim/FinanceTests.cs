@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Fim;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Fim;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -84,19 +86,20 @@ namespace EVMETOR.Tests.Fim
         }
 
         /// <summary>
-        /// The payable detail report sends the supplier's open account entries filtered by the request's conditions.
+        /// The payable detail report's Query, through its controller, sends the supplier's open account entries
+        /// filtered by the request's conditions.
         /// </summary>
         [Fact]
         public void PayableDetailReport_SendsOpenEntriesOfTheSupplier()
         {
-            var conditions = JObject.FromObject(new { sup_no = "S01", branch_no = "0001", memo = "月结" }).Properties().ToDictionary(p => p.Name, p => p.Value);
-            List<RptSupplierFundsQueryAccountsPayableDetailDTO> rows = null;
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSupplierFundsQueryAccountsPayableDetail", sup_no = "S01", branch_no = "0001", memo = "月结" });
+            GridResponseDTO<RptSupplierFundsQueryAccountsPayableDetailDTO> res = null;
 
-            string log = _sql.LogOf(() => rows = new RptSupplierFundsQueryAccountsPayableDetailAppService()
-                .Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null));
+            string log = _sql.LogOf(() => res = new RptSupplierFundsQueryAccountsPayableDetailController().Query(data));
 
-            Assert.Empty(rows);
-            string query = log.Split('\n').Single(l => l.Contains("FROM t_fm_recpay_flow"));
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("FROM t_fm_recpay_flow") && l.Contains("ROW_NUMBER"));
             Assert.Contains("t_fm_recpay_flow.should_amt<>(t_fm_recpay_flow.already_amt+isnull(t_fm_recpay_flow.already_amt2,0))", query);
             Assert.Contains("AND t_fm_recpay_flow.supcust_no = @sup_no", query);
             Assert.Contains("@sup_no=N'S01'", query);

@@ -1,6 +1,7 @@
-using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Pur;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Pur;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -20,18 +21,24 @@ namespace EVMETOR.Tests.Pur
             TestSession.LogIn();
         }
 
-        private static Dictionary<string, JToken> Conditions(object values)
+        private static JObject Request(string gridFlag, object conditions)
         {
-            return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
+            JObject data = JObject.FromObject(conditions);
+            data["rows"] = 20;
+            data["page"] = 1;
+            data["gridFlag"] = gridFlag;
+            return data;
         }
 
+        /// <summary>The purchase-by-item report's Query through its controller; the page's SQL.</summary>
         private string Query(object conditions, string operId, string branchNo)
         {
-            List<RptPurchaseItemQueryItemDTO> rows = null;
-            string log = _sql.LogOf(() => rows = new RptPurchaseItemQueryItemAppService()
-                .Query(1, 20, "item_no", true, Conditions(conditions), operId, branchNo, "0", false, "", null));
-            Assert.Empty(rows);
-            return log.Split('\n').Single(l => l.Contains("INNER JOIN t_pm_sheet_master"));
+            TestSession.LogIn(operId, branchNo);
+            GridResponseDTO<RptPurchaseItemQueryItemDTO> res = null;
+            string log = _sql.LogOf(() => res = new RptPurchaseItemQueryItemController().Query(Request("RptPurchaseItemQueryItem", conditions)));
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            return log.Split('\n').Single(l => l.Contains("INNER JOIN t_pm_sheet_master") && l.Contains("ROW_NUMBER"));
         }
 
         /// <summary>
@@ -63,6 +70,29 @@ namespace EVMETOR.Tests.Pur
             string query = Query(new { beginDate = "2024-01-01" }, "1002", "0000");
 
             Assert.Contains(" AND 1=2", query);
+        }
+
+        /// <summary>
+        /// The purchase order status summary (a group report) makes its totals from the request's conditions, then
+        /// pages the grid grouped by branch and order.
+        /// </summary>
+        [Fact]
+        public void OrderStatusSummary_GroupReport_MakesTotalsThenReturnsTheGrid()
+        {
+            JObject data = Request("PurOrderStatusSummary", new { beginDate = "2024-01-01", endDate = "2024-01-31", supcust_no = "S01", order_Status = "1" });
+            var controller = new PurOrderStatusSummaryController();
+            QueryOneResponseDTO<bool> made = null;
+            GridResponseDTO<PurOrderStatusSummaryDTO> grid = null;
+
+            string log = _sql.LogOf(() => { made = controller.CreateReportSum(data); grid = controller.Query(data); });
+
+            Assert.True(made.success, made.message);
+            Assert.True(grid.success, grid.message);
+            Assert.Empty(grid.rows);
+            string mapping = log.Split('\n').First(l => l.Contains("WHERE a.trans_no = 'PO' AND a.approve_flag = '1'"));
+            Assert.Contains("AND a.supcust_no LIKE @supcust_no AND a.order_status = '1'", mapping);
+            Assert.Contains("@supcust_no=N'S01%'", mapping);
+            Assert.Contains("@end_date='2024-01-31 23:59:59.000'", mapping);
         }
     }
 }

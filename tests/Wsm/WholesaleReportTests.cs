@@ -1,6 +1,7 @@
-using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Wsm;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Wsm;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -20,18 +21,19 @@ namespace EVMETOR.Tests.Wsm
             TestSession.LogIn();
         }
 
-        private static Dictionary<string, JToken> Conditions(object values)
-        {
-            return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
-        }
-
+        /// <summary>The wholesale detail report's Query through its controller; the page's SQL.</summary>
         private string Query(object conditions, string operId, string branchNo)
         {
-            List<RptWholesaleItemClsQueryDetailDTO> rows = null;
-            string log = _sql.LogOf(() => rows = new RptWholesaleItemClsQueryDetailAppService()
-                .Query(1, 20, null, true, Conditions(conditions), operId, branchNo, "0", false, "", null));
-            Assert.Empty(rows);
-            return log.Split('\n').Single(l => l.Contains("a.trans_no in ('RI','SO')"));
+            TestSession.LogIn(operId, branchNo);
+            JObject data = JObject.FromObject(conditions);
+            data["rows"] = 20;
+            data["page"] = 1;
+            data["gridFlag"] = "RptWholesaleItemClsQueryDetail";
+            GridResponseDTO<RptWholesaleItemClsQueryDetailDTO> res = null;
+            string log = _sql.LogOf(() => res = new RptWholesaleItemClsQueryDetailController().Query(data));
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            return log.Split('\n').Single(l => l.Contains("a.trans_no in ('RI','SO')") && l.Contains("ROW_NUMBER"));
         }
 
         /// <summary>

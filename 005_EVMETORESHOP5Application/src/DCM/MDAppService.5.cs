@@ -2,32 +2,15 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
-using EVMETOR.ESHOP5.DCM.Application.EA;
-using EVMETOR.ESHOP5.DCM.Application.SK;
-using EVMETOR.ESHOP5.Dcm.Domain.EA;
-using EVMETOR.ESHOP5.Dcm.Domain.OR;
-using EVMETOR.ESHOP5.Dcm.Domain.SK;
-using EVMETOR.ESHOP5.DCM.Infrastructure.SK;
 using EVMETOR.ESHOP5.Domain;
-using EVMETOR.ESHOP5.DTO;
-using EVMETOR.ESHOP5.DTO.Param;
-using EVMETOR.ESHOP5.DTO.SK;
-using EVMETOR.ESHOP5.DTO.SRM;
-using EVMETOR.ESHOP5.DTO.EA;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using EVMETOR.ESHOP5.PublicComponent;
 using EVMETOR.ISHOP4.MODEL;
-using EVMETOR.ESHOP5.DTO.PM;
-using EVMETOR.ESHOP5.PmMash.Application.LP;
-using EVMETOR.ESHOP5.PmMash.Infrastructure.LP;
-using EVMETOR.ESHOP5.PmMash.Domain.LP;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using EVMETOR.ESHOP5.Infrastructure;
-using EVMETOR.ESHOP5.DTO.PriceDisplay;
-using EVMETOR.ESHOP5.PmMash.Domain;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {

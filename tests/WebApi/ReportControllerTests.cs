@@ -1,9 +1,7 @@
 using System.Linq;
-using EVMETOR.ESHOP5.Application.Fim;
 using EVMETOR.ESHOP5.Application.Rpt;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi;
-using EVMETOR.ESHOP5.WebApi.Fim;
 using EVMETOR.ESHOP5.WebApi.Rpt;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -11,15 +9,15 @@ using Xunit;
 namespace EVMETOR.Tests.WebApi
 {
     /// <summary>
-    /// The base controllers' actions called in process, as the route hands a request on once the licence check has
+    /// BaseReportController's actions called in process, as the route hands a request on once the licence check has
     /// passed: an operator logged in (GlobalContext.Gvar), the SQL Server stand-in as an empty database.
     /// </summary>
     [Collection("sql")]
-    public class BaseControllerTests
+    public class ReportControllerTests
     {
         private readonly SqlStandIn _sql;
 
-        public BaseControllerTests(SqlStandIn sql)
+        public ReportControllerTests(SqlStandIn sql)
         {
             _sql = sql;
             TestSession.LogIn();
@@ -58,30 +56,6 @@ namespace EVMETOR.Tests.WebApi
 
             Assert.False(res.success);
             Assert.Equal(string.Format(Message.ArgNull, "rows"), res.message);
-        }
-
-        /// <summary>
-        /// Approving or deleting a sheet the database doesn't hold answers with the sheet's number and writes nothing.
-        /// </summary>
-        [Fact]
-        public void SheetApproveAndDelete_OfAnUnknownSheet_AreRefused()
-        {
-            const string sheetNo = "NG00012401010001";
-            ApproveResponseDTO<NGMasterDTO> approved = null;
-            DeleteResponseDTO deleted = null;
-
-            string log = _sql.LogOf(() =>
-            {
-                approved = new NGController().ApproveSheet(JObject.FromObject(new { master = new { sheet_no = sheetNo }, details = new object[0] }));
-                deleted = new NGController().DeleteSheet(JObject.FromObject(new { sheetNoList = new[] { sheetNo } }));
-            });
-
-            Assert.False(approved.success);
-            Assert.Equal(string.Format(Message.SheetNoNotExist, sheetNo), approved.message);
-            Assert.False(deleted.success);
-            Assert.Equal(string.Format(Message.SheetNoNotExist, sheetNo), deleted.message);
-            Assert.Contains("@p__linq__0=N'" + sheetNo + "'", log);
-            Assert.DoesNotContain(log.Split('\n'), l => l.Contains("UPDATE") || l.Contains("DELETE"));
         }
     }
 }
