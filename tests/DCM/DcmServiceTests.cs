@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.DCM;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.DCM;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -57,6 +60,46 @@ namespace EVMETOR.Tests.DCM
 
             Assert.Null(approved);
             Assert.Equal("单据TA000124010001不存在", err);
+        }
+
+        /// <summary>
+        /// The replenish-trace report with subtotals (controller) limits a store's operator to the rows of his own
+        /// store; the administrator is not limited.
+        /// </summary>
+        [Fact]
+        public void ReplenishTraceGroupReport_LimitsAStoreOperatorButNotTheAdministrator()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptReplenishTraceStoreItemWithSubSum", beginDate = "2024-01-01", endDate = "2024-01-31" });
+            const string ownStore = "left(aa.d_branch_no,4) = '0001'";
+
+            TestSession.LogIn("2001", "0001");
+            GridResponseDTO<RptReplenishTraceStoreBranchItemDTO> grid = null;
+            string store = _sql.LogOf(() => { var c = new RptReplenishTraceStoreItemWithSubSumController(); c.CreateReportSum(data); grid = c.Query(data); });
+            TestSession.LogIn(EVMETOR.ESHOP5.PublicComponent.GlobalVar.AdminId, "0001");
+            string admin = _sql.LogOf(() => { var c = new RptReplenishTraceStoreItemWithSubSumController(); c.CreateReportSum(data); c.Query(data); });
+
+            Assert.True(grid.success, grid.message);
+            Assert.Contains(ownStore, store);
+            Assert.Contains("@beginDate", store);
+            Assert.DoesNotContain(ownStore, admin);
+        }
+
+        /// <summary>
+        /// The distribution guide (controller) queries the out-branch's items for the in-branches given, with the
+        /// branches as parameters; without in-branches it answers which argument is missing.
+        /// </summary>
+        [Fact]
+        public void DistributionGuide_Query_SendsTheBranchesAndRequiresInBranches()
+        {
+            var controller = new DistributionGuideController();
+
+            var missing = (BaseResponseDTO)controller.Query(JObject.FromObject(new { outBranch = "0000" }));
+            string log = _sql.LogOf(() => controller.Query(JObject.FromObject(new { outBranch = "0000", inBranches = new[] { "0001", "0002" } })));
+
+            Assert.False(missing.success);
+            Assert.Equal(string.Format(Message.ArgNull, "inBranches"), missing.message);
+            Assert.Contains("[t_bd_branch_info]", log);
+            Assert.Contains("@out_branch='0000'", log);
         }
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Stm;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Stm;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -105,6 +107,64 @@ namespace EVMETOR.Tests.Stm
             Assert.Contains("t_im_barcode_stock", log);
             Assert.Contains("N'A01'", log);
             Assert.Contains("N'0001'", log);
+        }
+
+        /// <summary>
+        /// The stock-by-item report (controller) sends the request's conditions as parameters; with no auto-transfer
+        /// item in the database (combine_sta 4) the stock of component items is not converted to a main item.
+        /// </summary>
+        [Fact]
+        public void StockByItemReport_Query_SendsConditionsWithoutAutoTransferWhenNoneExists()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptStockQueryItem", item_no = "A01", item_name = "衬衫" });
+            GridResponseDTO<RptStockQueryItemDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptStockQueryItemController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string[] lines = log.Split('\n');
+            Assert.Contains(lines, l => l.Contains("[t_bd_item_info]") && l.Contains("N'4'"));
+            string page = lines.Single(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("t_im_branch_stock"));
+            Assert.Contains("@item_no=N'A01%'", page);
+            Assert.Contains("@item_name=N'%衬衫%'", page);
+            Assert.DoesNotContain("自动转货", page);
+        }
+
+        /// <summary>
+        /// The grouped stock report (controller) keeps only the stock below the given quantity, as a parameter.
+        /// </summary>
+        [Fact]
+        public void StockGroupReport_Query_FiltersStockBelowTheGivenQuantity()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptStockQueryWS", branch_no = "0001", stock_less = "5" });
+            var controller = new RptStockQueryWSController();
+            GridResponseDTO<RptStockQueryWSDTO> grid = null;
+
+            string log = _sql.LogOf(() => { controller.CreateReportSum(data); grid = controller.Query(data); });
+
+            Assert.True(grid.success, grid.message);
+            Assert.Empty(grid.rows);
+            string query = log.Split('\n').First(l => l.Contains("AND s.stock_qty < @stock_less"));
+            Assert.Contains("@stock_less=5", query);
+            Assert.Contains("@branch_no=N'0001%'", query);
+        }
+
+        /// <summary>
+        /// The horizontal stock grid (controller) hands the SQL built from the conditions to its stored procedure.
+        /// </summary>
+        [Fact]
+        public void StockHorizontalGrid_Query_CallsItsProcedureWithTheConditions()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptStockQueryHorizontal", item_barcode = "6901", color_id = "01" });
+            object res = null;
+
+            string log = _sql.LogOf(() => res = new RptStockQueryHorizontalController().Query(data));
+
+            Assert.Equal(0, (int)JObject.FromObject(res)["total"]);
+            string call = log.Split('\n').Single(l => l.Contains("pr_stock_horizontal"));
+            Assert.Contains("barcode.item_barcode like ''6901%''", call);
+            Assert.Contains("barcode.color_id like ''01%''", call);
         }
     }
 }

@@ -19,6 +19,8 @@ namespace EVMETOR.Tests
 
         public SqlStandIn()
         {
+            // before any test of the collection touches System.Web (see TestSession)
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(TestSession).TypeHandle);
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "EVMETOR.sln")))
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));

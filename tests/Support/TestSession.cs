@@ -10,7 +10,8 @@ namespace EVMETOR.Tests
 {
     /// <summary>
     /// Logs an operator in for a test as the web app's login leaves it: an HttpContext whose ASP.NET session holds
-    /// GlobalContext.Gvar. Every test that touches System.Web goes through here first.
+    /// GlobalContext.Gvar. Every test that touches System.Web goes through here first (the "sql" collection's
+    /// fixture does so for its tests).
     /// </summary>
     public static class TestSession
     {

@@ -7,6 +7,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Application.Core.Cache;
 using System;
 using System.Collections.Generic;
 using System.Linq;
