@@ -99,7 +99,29 @@ namespace EVMETOR.Tests.DCM
             Assert.False(missing.success);
             Assert.Equal(string.Format(Message.ArgNull, "inBranches"), missing.message);
             Assert.Contains("[t_bd_branch_info]", log);
-            Assert.Contains("@out_branch='0000'", log);
+            Assert.Contains("@out_branch=N'0000'", log);
+        }
+
+        /// <summary>
+        /// The sheets a direct delivery (DO) can take over for a store are the approved, open transfer sheets (DY) it
+        /// orders and the approved transfer applications (AP) it made, read in one query.
+        /// </summary>
+        [Fact]
+        public void DirectDeliveryVouchers_ForAStore_ReadOpenTransferSheetsAndApplicationsInOneQuery()
+        {
+            int total = 0;
+            List<DOVoucherNoDTO> rows = null;
+
+            string log = _sql.LogOf(() => rows = new DOAppService().QuerySheetNoListForDY("2", "0001", false, "", "DY01", null, true, 1, 20, out total));
+
+            Assert.Empty(rows);
+            string query = log.Split('\n').Single(l => l.Contains("[t_pm_sheet_master]"));
+            Assert.Contains("[t_im_sheet_master]", query);
+            Assert.Contains("UNION", query);
+            Assert.Contains("N'DY'", query);
+            Assert.Contains("N'AP'", query);
+            Assert.Contains("N'%DY01%'", query);
+            Assert.Contains("N'0001'", query);
         }
     }
 }

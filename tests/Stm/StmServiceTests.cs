@@ -162,9 +162,27 @@ namespace EVMETOR.Tests.Stm
             string log = _sql.LogOf(() => res = new RptStockQueryHorizontalController().Query(data));
 
             Assert.Equal(0, (int)JObject.FromObject(res)["total"]);
-            string call = log.Split('\n').Single(l => l.Contains("pr_stock_horizontal"));
+            string call = log.Substring(log.IndexOf("EXEC pr_stock_horizontal"));
             Assert.Contains("barcode.item_barcode like ''6901%''", call);
             Assert.Contains("barcode.color_id like ''01%''", call);
+        }
+
+        /// <summary>
+        /// The item picker of the count-record sheet (YP) by class sends the class as a parameter.
+        /// </summary>
+        [Fact]
+        public void CountRecordItemPicker_ByClass_SendsTheClassAsParameter()
+        {
+            int total = 0;
+            List<YPItemDTO> rows = null;
+            var query = new Dictionary<string, object> { { "itemNo", "" } };
+
+            string log = _sql.LogOf(() => rows = new YPAppService().LoadSelectItems("cls", "01", "0001", query, "1001", "0000", 1, 20, out total, "Detail"));
+
+            Assert.Empty(rows);
+            string sql = log.Substring(log.IndexOf("from t_bd_item_info ii"));
+            Assert.Contains("and ii.item_clsno like @id + '%'", sql);
+            Assert.Contains("@id=N'01'", sql);
         }
     }
 }

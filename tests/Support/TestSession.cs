@@ -17,12 +17,12 @@ namespace EVMETOR.Tests
     {
         static TestSession()
         {
-            // Mono's System.Web takes over the configuration system the first time it starts, and outside a web host
-            // that one can't read the test host's config file: the test host's own is put back.
-            FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
-            object own = configSystem?.GetValue(null);
+            // Mono's System.Web (and System.Web.Services) takes over the configuration system the first time it starts,
+            // and outside a web host that one can't read the test host's config file: a client one is put back.
             new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
-            if (configSystem != null) configSystem.SetValue(null, own);
+            FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            Type client = typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem");
+            if (configSystem != null && client != null) configSystem.SetValue(null, Activator.CreateInstance(client, true));
         }
 
         /// <summary>A request with an empty session and nobody logged in.</summary>
