@@ -8,7 +8,7 @@ using Xunit;
 namespace EVMETOR.Tests.Pur
 {
     /// <summary>
-    /// Purchasing reports and sheets through their controllers, against the SQL Server stand-in (an empty database).
+    /// Purchasing reports through their controllers, against the SQL Server stand-in (an empty database).
     /// </summary>
     [Collection("sql")]
     public class PurchaseReportTests
@@ -95,26 +95,5 @@ namespace EVMETOR.Tests.Pur
             Assert.Contains("@end_date='2024-01-31 23:59:59.000'", mapping);
         }
 
-        /// <summary>
-        /// A purchase order saved through its controller is numbered for the operator's branch and inserts master and
-        /// lines in one transaction.
-        /// </summary>
-        [Fact]
-        public void PurchaseOrder_SaveNew_InsertsInOneTransaction()
-        {
-            TestSession.LogIn("1001", "0001");
-            var data = JObject.FromObject(new
-            {
-                master = new { sup_no = "S01", branch_no = "0001", oper_id = "1001" },
-                details = new[] { new { row_id = 1, item_no = "1001", real_qty = 2m, price = 5m, sub_amt = 10m } }
-            });
-            SaveResponseDTO<POMasterDTO> res = null;
-
-            string log = _sql.LogOf(() => res = new POController().SaveSheet(data));
-
-            Assert.True(res.success, res.message);
-            Assert.StartsWith("PO0001", res.master.sheet_no);
-            Fim.FinanceTests.AssertOneTransaction(log, "t_pm_sheet_", 2);
-        }
     }
 }

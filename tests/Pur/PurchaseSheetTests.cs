@@ -1,0 +1,45 @@
+using EVMETOR.ESHOP5.Application.Pur;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Pur;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.Tests.Pur
+{
+    /// <summary>
+    /// Purchase sheets saved through their controllers in process, behind the licence (an operator logged
+    /// in), against the SQL Server stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class PurchaseSheetTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public PurchaseSheetTests(SqlStandIn sql)
+        {
+            _sql = sql;
+        }
+
+        /// <summary>
+        /// A purchase order saved through its controller is numbered for the operator's branch and inserts master and
+        /// lines in one transaction.
+        /// </summary>
+        [Fact]
+        public void PurchaseOrder_SaveNew_InsertsInOneTransaction()
+        {
+            TestSession.LogIn("1001", "0001");
+            var data = JObject.FromObject(new
+            {
+                master = new { sup_no = "S01", branch_no = "0001", oper_id = "1001" },
+                details = new[] { new { row_id = 1, item_no = "1001", real_qty = 2m, price = 5m, sub_amt = 10m } }
+            });
+            SaveResponseDTO<POMasterDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new POController().SaveSheet(data));
+
+            Assert.True(res.success, res.message);
+            Assert.StartsWith("PO0001", res.master.sheet_no);
+            Fim.FinanceTests.AssertOneTransaction(log, "t_pm_sheet_", 2);
+        }
+    }
+}
