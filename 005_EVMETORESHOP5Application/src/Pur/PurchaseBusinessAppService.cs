@@ -21,7 +21,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         where TMaster : ENT.BaseBusinessMaster,new()
         where TDetail : ENT.BaseBusinessDetail
     {
-        private DOM.Pur.Contract.IPOSetting _poSetSrv;
+        protected DOM.Pur.Contract.IPOSetting _poSetSrv;
         private DOM.Common.Contract.ISheetNoService _sheetNoSrv;
         private DOM.Admin.Contract.ISysSettingService _sysSrv;
         
