@@ -7,55 +7,6 @@ namespace EVMETOR.ESHOP5.Application
     public partial class ItemTVShowSetAppService
     {
         /// <summary>
-        /// 全部商品（stockNo 为取库存、价格的门店）
-        /// </summary>
-        private IQueryable<InnerItemInfo> GetAllQueryableItems(string stockNo, string curOperId)
-        {
-            return from i in Repository.t_bd_item_info
-                   select new InnerItemInfo
-                   {
-                       item_no = i.item_no,
-                       item_subno = i.item_subno,
-                       item_name = i.item_name,
-                       item_size = i.item_size,
-                       unit_no = i.unit_no,
-                       item_clsno = i.item_clsno,
-                       item_brand = i.item_brand,
-                       item_supcust = i.item_supcust,
-                       main_supcust = i.main_supcust,
-                       item_rem = i.item_rem,
-                       combine_sta = i.combine_sta,
-                       sale_flag = i.sale_flag,
-                       item_stock = i.item_stock,
-                       status = i.status,
-                       try_flag = i.try_flag,
-                       stock_type = i.stock_type,
-                       product_area = i.product_area,
-                       pro_code1 = i.pro_code1,
-                       pro_code2 = i.pro_code2,
-                       pro_code3 = i.pro_code3,
-                       pro_code4 = i.pro_code4,
-                       pro_code5 = i.pro_code5,
-                       pro_code6 = i.pro_code6,
-                       purchase_spec = i.purchase_spec,
-                       purchase_tax = i.purchase_tax,
-                       sale_tax = i.sale_tax,
-                       price = i.price,
-                       sale_price = i.sale_price,
-                       base_price = i.base_price,
-                       branch_no = stockNo
-                   };
-        }
-
-        /// <summary>
-        /// 全部商品（带货位）：商品资料不分货位，与 GetAllQueryableItems 相同
-        /// </summary>
-        private IQueryable<InnerItemInfo> GetAllQueryableItemsWithPlaces(string stockNo, string curOperId)
-        {
-            return GetAllQueryableItems(stockNo, curOperId);
-        }
-
-        /// <summary>
         /// 取出商品并转为电视商品DTO
         /// </summary>
         private List<ItemTVBaseDTO> Convert2ItemDTO(IQueryable<DistinctInnerItemInfo> items)
