@@ -88,17 +88,20 @@ namespace EVMETOR.Tests.Bas
         }
 
         /// <summary>
-        /// A new colour is checked for a repeated code and name, then written in one transaction.
+        /// A new colour (info controller) is checked for a repeated code and name, then written in one transaction;
+        /// the colour list is read from its table.
         /// </summary>
         [Fact]
         public void ColourInsert_ChecksThenWritesInOneTransaction()
         {
-            string err = null;
-            var dto = new ClothColorDetailDTO { color_id = "R1", color_name = "大红" };
+            var controller = new ClothColorController();
+            InsertResponseDTO<ClothColorDetailDTO> res = null;
+            GridResponseDTO<ClothColorDTO> list = null;
 
-            string log = _sql.LogOf(() => Assert.NotNull(new ClothColorAppService().Insert(dto, "1001", "管理员", "0000", "总部", ref err)));
+            string log = _sql.LogOf(() => res = controller.Insert(JObject.FromObject(new { entity = new { color_id = "R1", color_name = "大红" } })));
+            string read = _sql.LogOf(() => list = controller.LoadData(JObject.FromObject(new { rows = 20, page = 1 })));
 
-            Assert.Null(err);
+            Assert.True(res.success, res.message);
             string[] lines = log.Split('\n');
             int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
             int insert = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_bd_color_code]"));
@@ -106,6 +109,8 @@ namespace EVMETOR.Tests.Bas
             Assert.True(begin >= 0 && begin < insert && insert < commit, log);
             Assert.True(Array.FindIndex(lines, l => l.Contains("t_bd_color_code") && l.Contains("N'大红'")) < insert);
             Assert.Contains("N'R1'", lines[insert]);
+            Assert.True(list.success, list.message);
+            Assert.Contains("FROM [dbo].[t_bd_color_code]", read);
         }
 
         /// <summary>
@@ -172,6 +177,75 @@ namespace EVMETOR.Tests.Bas
             Assert.Equal(0, res.total);
             Assert.Contains("t_bd_size_group_detail", log);
             Assert.Contains("N'G1'", log);
+        }
+
+        /// <summary>
+        /// A price-change (PX) sheet saved through its controller writes master and lines in one transaction;
+        /// approving or deleting one the database doesn't hold fails on the missing row (the code has no check of its
+        /// own) and changes nothing.
+        /// </summary>
+        [Fact]
+        public void PriceSheet_SaveThenApproveAndDeleteUnknown()
+        {
+            var controller = new PXController();
+            var data = JObject.FromObject(new { master = new { branch_area = "0000", branch_list = "0001|0002", price_list = "1", start_date = "2024-01-01" }, details = new[] { new { row_id = 1, item_no = "A01", old_price = 5m, new_price = 6m } } });
+            SaveResponseDTO<PXMasterDTO> saved = null;
+            ApproveResponseDTO<PXMasterDTO> approved = null;
+            DeleteResponseDTO deleted = null;
+
+            string log = _sql.LogOf(() => saved = controller.SaveSheet(data));
+            string unknown = _sql.LogOf(() =>
+            {
+                approved = controller.ApproveSheet(JObject.FromObject(new { master = new { sheet_no = "PX000024010001" }, details = new object[0] }));
+                deleted = controller.DeleteSheet(JObject.FromObject(new { sheetNoList = new[] { "PX000024010001" } }));
+            });
+
+            Assert.True(saved.success, saved.message);
+            Assert.StartsWith("PX0000", saved.master.sheet_no);
+            EVMETOR.Tests.Fim.FinanceTests.AssertOneTransaction(log, "t_pc_price_flow_", 2);
+            Assert.False(approved.success);
+            Assert.NotEmpty(approved.message);
+            Assert.False(deleted.success);
+            Assert.NotEmpty(deleted.message);
+            Assert.DoesNotContain(unknown.Split('\n'), l => l.Contains("UPDATE") || l.Contains("DELETE"));
+        }
+
+        /// <summary>
+        /// The item export of an empty catalogue answers that there is nothing to export and starts nothing; a batch
+        /// of the export reads only the columns asked for, between the positions given.
+        /// </summary>
+        [Fact]
+        public void ItemExport_EmptyCatalogueAnswersNoData_ABatchReadsTheColumnsAskedFor()
+        {
+            ExportResponseDTO res = null;
+
+            string count = _sql.LogOf(() => res = new BaseItemListController().ExportItemInfo(new JObject()));
+            string batch = _sql.LogOf(() => new BaseItemListAppService().Query(20000, 30000, "1001", new List<string> { "item_no", "brand_name", "pro_code10" }));
+
+            Assert.Equal(2, res.state);
+            Assert.Equal("无导出数据", res.message);
+            Assert.Contains("SELECT COUNT(1) FROM t_bd_item_info", count);
+            string query = batch.Split('\n').Single(l => l.Contains("ROW_NUMBER()"));
+            Assert.Contains("SELECT item_no, brand_name, pro_code10 FROM", query);
+            Assert.Contains("type_no = 'SF' AND code_id = a.pro_code10", query);
+            Assert.Contains("@start=20000, @end=30000", query);
+        }
+
+        /// <summary>
+        /// The bundle item list (a plain Web API controller) reads the bundle-type items whose name or code holds the
+        /// text, with whether each has components.
+        /// </summary>
+        [Fact]
+        public void BundleItems_AreReadByNameOrCode()
+        {
+            List<object> rows = null;
+
+            string log = _sql.LogOf(() => rows = new ItemComposeController().QueryOrders("衬衫"));
+
+            Assert.Empty(rows);
+            string query = log.Split('\n').Single(l => l.Contains("[t_bd_item_combsplit]"));
+            Assert.Contains("IN (N'1', N'2', N'3', N'4')", query);
+            Assert.Contains("N'%衬衫%'", query);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using EVMETOR.ESHOP5.Application.Cloth.AfterSales;
+using EVMETOR.ESHOP5.WebApi;
 using EVMETOR.ESHOP5.WebApi.Cloth.AfterSales;
 using EVMETOR.ESHOP5.WebApi.Cloth.Feature;
 using Newtonsoft.Json.Linq;
@@ -60,6 +62,51 @@ namespace EVMETOR.Tests.Cloth
             string query = log.Split('\n').Single(l => l.Contains("FROM t_rm_saleflow a"));
             Assert.Contains("WHERE a.flow_no = @flow_no", query);
             Assert.Contains("@flow_no=N'0001202401010001'", query);
+        }
+
+        /// <summary>
+        /// The after-sales report sends the SQL built from the request's conditions and returns the grid.
+        /// </summary>
+        [Fact]
+        public void AfterSalesReport_SendsConditionsAsParameters()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "AfterSalesInfoQuery", beginDate = "2024-01-01", endDate = "2024-01-31", flow_no = "0001", code_id = "02" });
+            GridResponseDTO<AfterSalesInfoQueryDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new AfterSalesInfoQueryController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER()") && l.Contains("FROM dbo.t_rm_as_flow e"));
+            Assert.Contains("AND a.flow_no like @flow_no", query);
+            Assert.Contains("@flow_no=N'%0001%'", query);
+            Assert.Contains("AND e.code_id = @code_id", query);
+            Assert.Contains("@beginDate=N'2024-01-01 00:00:00'", query);
+        }
+
+        /// <summary>
+        /// An after-sales entry (info controller) is numbered and written in one transaction; the list reads its table.
+        /// </summary>
+        [Fact]
+        public void AfterSalesEntry_InsertWritesInOneTransactionAndListReadsTheTable()
+        {
+            var controller = new AfterSalesInfoListController();
+            InsertResponseDTO<AfterSalesInfoListDetailDTO> res = null;
+            GridResponseDTO<AfterSalesInfoListDTO> list = null;
+
+            string log = _sql.LogOf(() => res = controller.Insert(JObject.FromObject(new { entity = new { code_id = "01", item_no = "A01", item_barcode = "A0101", as_info = "开线" } })));
+            string read = _sql.LogOf(() => list = controller.LoadData(JObject.FromObject(new { rows = 20, page = 1, item_no = "A01" })));
+
+            Assert.True(res.success, res.message);
+            string[] lines = log.Split('\n');
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int insert = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_rm_as_info]"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            Assert.True(begin >= 0 && begin < insert && insert < commit, log);
+            Assert.Contains("N'SH", lines[insert]);
+            Assert.Contains("N'A0101'", lines[insert]);
+            Assert.True(list.success, list.message);
+            Assert.Contains("FROM [dbo].[t_rm_as_info]", read);
         }
     }
 }

@@ -1,16 +1,21 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Common;
+using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.TS;
+using EVMETOR.ESHOP5.Common;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.Common;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace EVMETOR.Tests.Common
 {
     /// <summary>
-    /// The common look-ups (CommonAppService), public functions and TV plans through their services, against the
-    /// SQL Server stand-in (an empty database).
+    /// The common look-ups, grid settings, TV groups, public functions and TV plans through their controllers and
+    /// services, against the SQL Server stand-in (an empty database).
     /// </summary>
     [Collection("sql")]
     public class CommonServiceTests
@@ -135,6 +140,97 @@ namespace EVMETOR.Tests.Common
 
             Assert.Contains("t_ts_plan_template", log);
             Assert.Contains("TS0001", log);
+        }
+
+        /// <summary>
+        /// The mobile stock-check look-up pages the unapproved checks that match the text (in sheet order, as paging
+        /// needs); without rows it answers the code's own message.
+        /// </summary>
+        [Fact]
+        public void CheckNoLookup_SendsTheTextAndPagesTheChecks()
+        {
+            QueryListResponseDTO<CheckNoDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new CommonController().MQueryCheckNos(JObject.FromObject(new { rows = 20, page = 2, query = "PD01" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.data);
+            string page = log.Split('\n').Single(l => l.Contains("t_im_check_init") && l.Contains("ORDER BY"));
+            Assert.Contains("CHARINDEX(LTRIM(RTRIM(@p__linq__0)), [Extent1].[sheet_no])", page);
+            Assert.Contains("@p__linq__0=N'PD01'", page);
+            Assert.Contains("ORDER BY [Project1].[sheet_no] ASC) OFFSET 20 ROWS", page);
+            var noRows = new CommonController().MQueryCheckNos(JObject.FromObject(new { page = 1 }));
+            Assert.Equal(string.Format(Message.ArgNull, "rows"), noRows.message);
+        }
+
+        /// <summary>
+        /// An operator's grid columns are written under his id; loading a grid in a display mode keeps the mode, and a
+        /// CR grid without a kept mode answers its own default.
+        /// </summary>
+        [Fact]
+        public void GridSettings_SaveColumnsAndKeepTheMode()
+        {
+            var data = JObject.FromObject(new { flag = "POGrid", configs = new[] { new { flag = "POGrid", field = "item_no", title = "货号", width = 120, orderIndex = 1 } } });
+            BaseResponseDTO saved = null, loaded = null;
+
+            string log = _sql.LogOf(() =>
+            {
+                saved = new GridCommonController().SaveGridConfig(data);
+                loaded = new GridCommonController().LoadGridColumns(JObject.FromObject(new { flag = "POGrid", gridPattern = "Multiple" }));
+            });
+
+            Assert.True(saved.success, saved.message);
+            Assert.True(loaded.success, loaded.message);
+            string[] lines = log.Split('\n');
+            Assert.Contains(lines, l => l.Contains("INSERT [dbo].[t_sys_grid_column_setting]") && l.Contains("N'item_no'") && l.Contains("N'1001'") && l.Contains("N'货号'"));
+            Assert.Contains(lines, l => l.Contains("INSERT [dbo].[t_sys_grid_pattern]") && l.Contains("N'Multiple'"));
+            Assert.Equal("retailPriceRebate", new GridCommonController().GetSheetPattern("CRGrid").message);
+        }
+
+        /// <summary>
+        /// The TV group list is queried with the search text, and a new group is checked and written in one
+        /// transaction.
+        /// </summary>
+        [Fact]
+        public void TvGroups_QueryAndInsert()
+        {
+            GridResponseDTO<ItemShowGroupYDTO> rows = null;
+            InsertResponseDTO<ItemShowGroupDTO> added = null;
+
+            string log = _sql.LogOf(() =>
+            {
+                rows = new ItemShowGroupController().LoadData(JObject.FromObject(new { rows = 20, page = 1, query = "新品" }));
+                added = new ItemShowGroupController().Insert(JObject.FromObject(new { entity = new { group_name = "新品", memo = "春季" } }));
+            });
+
+            Assert.True(rows.success, rows.message);
+            Assert.Empty(rows.rows);
+            Assert.True(added.success, added.message);
+            string[] lines = log.Split('\n');
+            Assert.Contains(lines, l => l.Contains("t_bd_tv_show_group") && l.Contains("N'%新品%'"));
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int insert = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_bd_tv_show_group]"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            Assert.True(begin >= 0 && begin < insert && insert < commit, log);
+            Assert.Contains("N'春季'", lines[insert]);
+        }
+
+        /// <summary>
+        /// Picking items for a TV screen by class reads the item archive with the class given; the prices and stock the
+        /// screen shows are part of the same query.
+        /// </summary>
+        [Fact]
+        public void TvItems_PickByClass_QueriesTheItemsOfTheClass()
+        {
+            GridResponseDTO<BaseItemDTO> dto = null;
+
+            string log = _sql.LogOf(() => dto = new ItemTVShowSetController().LoadSelectItems(
+                JObject.FromObject(new { rows = 20, page = 1, id = "0101", type = "cls", branchNo = "0001" })));
+
+            Assert.True(dto.success, dto.message);
+            Assert.Empty(dto.rows);
+            Assert.Contains("t_bd_item_info", log);
+            Assert.Contains("0101", log);
         }
     }
 }

@@ -24,42 +24,67 @@ namespace EVMETOR.Tests.DCM
             TestSession.LogIn();
         }
 
-        private static Dictionary<string, JToken> Conditions(object values)
-        {
-            return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
-        }
-
         /// <summary>
-        /// The direct-delivery report by branch sends the SQL built from the request's conditions and returns the grid.
+        /// The direct-delivery report by branch (controller) sends the SQL built from the request's conditions and
+        /// returns the grid.
         /// </summary>
         [Fact]
         public void DirectDeliveryBranchReport_SendsConditionsAsParameters()
         {
-            var service = new RptDirectDeliveryQueryBranchAppService();
-            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001", d_branch_no = "0002" });
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptDirectDeliveryQueryBranch", beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001", d_branch_no = "0002" });
+            GridResponseDTO<RptDirectDeliveryQueryBranchDTO> res = null;
 
-            List<RptDirectDeliveryQueryBranchDTO> rows = null;
-            string log = _sql.LogOf(() => rows = service.Query(1, 20, "branch_no", true, conditions, "1001", "0000", "0", false, "", null));
+            string log = _sql.LogOf(() => res = new RptDirectDeliveryQueryBranchController().Query(data));
 
-            Assert.Empty(rows);
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
             Assert.Contains("@branch_no=N'0001%'", log);
             Assert.Contains("@d_branch_no=N'0002%'", log);
         }
 
         /// <summary>
-        /// Approving a transfer-apply (TA) sheet the database doesn't hold answers with the code's own message.
+        /// A transfer-apply (TA) sheet, a business sheet, is saved through its controller in one transaction;
+        /// approving or deleting one the database doesn't hold answers with the code's own message.
         /// </summary>
         [Fact]
-        public void TASheetApprove_UnknownSheet_AnswersNotExist()
+        public void TASheet_SaveThenApproveAndDeleteUnknown()
         {
-            string err = "";
-            TAMasterDTO approved = null;
+            var controller = new TAController();
+            var data = JObject.FromObject(new { master = new { branch_no = "0001", d_branch_no = "0000" }, details = new[] { new { row_id = 1, item_no = "A01", real_qty = 2m, price = 5m, sub_amt = 10m } } });
+            SaveResponseDTO<TAMasterDTO> saved = null;
+            ApproveResponseDTO<TAMasterDTO> approved = null;
+            DeleteResponseDTO deleted = null;
 
-            string log = _sql.LogOf(() => approved = new TAAppService().ApproveSheet(new TAMasterDTO { sheet_no = "TA000124010001" },
-                new List<TADetailDTO>(), "1001", "管理员", "0001", "一店", ref err));
+            string log = _sql.LogOf(() => saved = controller.SaveSheet(data));
+            string unknown = _sql.LogOf(() =>
+            {
+                approved = controller.ApproveSheet(JObject.FromObject(new { master = new { sheet_no = "TA000124010001" }, details = new object[0] }));
+                deleted = controller.DeleteSheet(JObject.FromObject(new { sheetNoList = new[] { "TA000124010001" } }));
+            });
 
-            Assert.Null(approved);
-            Assert.Equal("单据TA000124010001不存在", err);
+            Assert.True(saved.success, saved.message);
+            Assert.StartsWith("TA", saved.master.sheet_no);
+            Fim.FinanceTests.AssertOneTransaction(log, "t_im_sheet_", 2);
+            Assert.Equal("单据TA000124010001不存在", approved.message);
+            Assert.Equal("单据TA000124010001不存在", deleted.message);
+            Assert.DoesNotContain(unknown.Split('\n'), l => l.Contains("UPDATE") || l.Contains("DELETE"));
+        }
+
+        /// <summary>
+        /// A direct delivery (DO), a clothing business sheet, saved through its controller writes master and lines in
+        /// one transaction.
+        /// </summary>
+        [Fact]
+        public void DOSheet_SaveNew_WritesInOneTransaction()
+        {
+            var data = JObject.FromObject(new { master = new { branch_no = "0000", d_branch_no = "0001" }, details = new[] { new { row_id = 1, item_no = "A01", real_qty = 2m, price = 5m, sub_amt = 10m } } });
+            SaveResponseDTO<DOMasterDTO> saved = null;
+
+            string log = _sql.LogOf(() => saved = new DOController().SaveSheet(data));
+
+            Assert.True(saved.success, saved.message);
+            Assert.StartsWith("DO", saved.master.sheet_no);
+            Fim.FinanceTests.AssertOneTransaction(log, "t_im_sheet_", 2);
         }
 
         /// <summary>
@@ -122,6 +147,20 @@ namespace EVMETOR.Tests.DCM
             Assert.Contains("N'AP'", query);
             Assert.Contains("N'%DY01%'", query);
             Assert.Contains("N'0001'", query);
+        }
+
+        /// <summary>
+        /// The delivery review (CH) sheet's reference info (controller) looks up the direct delivery it reviews.
+        /// </summary>
+        [Fact]
+        public void DeliveryReviewReferenceInfo_LooksUpTheReviewedDelivery()
+        {
+            BaseResponseDTO res = null;
+
+            string log = _sql.LogOf(() => res = new CHController().LoadReferenceInfo(JObject.FromObject(new { branchNo = "0001", itemNo = "A01", supplyNo = "", VoucherNo = "DO000124010001" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains(log.Split('\n'), l => l.Contains("[t_im_sheet_master]") && l.Contains("N'DO000124010001'"));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using EVMETOR.ESHOP5.Application.Fim;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi;
@@ -69,6 +70,59 @@ namespace EVMETOR.Tests.Fim
             SaveResponseDTO<KBMasterDTO> missing = new KBController().SaveSheet(JObject.FromObject(new { master = new { branch_no = "0001" } }));
             Assert.False(missing.success);
             Assert.Equal(string.Format(Message.ArgNull, "details"), missing.message);
+        }
+
+        /// <summary>
+        /// Choosing a member on a receipt voucher first looks for an unapproved voucher of his, then loads the approved
+        /// milk-delivery lines of his card that aren't paid yet, in the chosen store.
+        /// </summary>
+        [Fact]
+        public void MemberReceipt_LoadsTheUnpaidDeliveryLinesOfTheCard()
+        {
+            TestSession.LogIn();
+            GridResponseDTO<RVDetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RVController().GetRvDtoBySelectedVipId(JObject.FromObject(new { vipId = "V001", branchNo = "0001" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string[] sql = log.Split('\n');
+            Assert.Contains(sql, l => l.Contains("[t_fm_recpay_master]") && l.Contains("N'RV' = ") && l.Contains("=N'V001'"));
+            string lines = sql.Single(l => l.Contains("[t_wm_sheet_detail_extension]"));
+            Assert.Contains("N'1' = ", lines);
+            Assert.Contains("=N'V001'", lines);
+            Assert.Contains("N'0001%'", lines);
+        }
+
+        /// <summary>
+        /// Building from the price-change guide makes one sheet per store and supplier for the stores asked for, totals
+        /// its lines and books the supplier's payable, all in one transaction.
+        /// </summary>
+        [Fact]
+        public void PriceGuide_BuildsOneSheetPerStoreAndSupplier_AndBooksThePayable()
+        {
+            TestSession.LogIn("1001", "0001");
+            var data = JObject.FromObject(new
+            {
+                rows = 20, page = 1, voucher_no = "PC00012401010001", branch_list = new[] { "0001" },
+                list = new[]
+                {
+                    new { row_id = 1, branch_no = "0001", supcust_no = "S01", item_no = "I1", old_price = 10m, new_price = 8m, kb_qty = 3m, kb_amt = 6m },
+                    new { row_id = 2, branch_no = "0001", supcust_no = "S01", item_no = "I2", old_price = 5m, new_price = 4m, kb_qty = 2m, kb_amt = 2m },
+                    new { row_id = 3, branch_no = "0002", supcust_no = "S01", item_no = "I3", old_price = 5m, new_price = 4m, kb_qty = 1m, kb_amt = 1m }
+                }
+            });
+            GridResponseDTO<KBGuideOrderDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new KBGuideController().QueryGuideBuildKB(data));
+
+            Assert.True(res.success, res.message);
+            KBGuideOrderDTO sheet = Assert.Single(res.rows);
+            Assert.StartsWith("KB0001", sheet.sheet_no);
+            Assert.Equal(8m, sheet.sheet_amt);
+            string[] sql = FinanceTests.AssertOneTransaction(log, "t_kb_sheet_", 3);
+            Assert.Contains(sql, l => l.Contains("INSERT [dbo].[t_fm_recpay_flow]") && l.Contains("=-8"));
+            Assert.DoesNotContain("N'I3'", log);
         }
     }
 }

@@ -1,8 +1,14 @@
 using System.Collections.Generic;
 using System.Linq;
+using EVMETOR.ESHOP5.Application.DCM;
 using EVMETOR.ESHOP5.Application.Phone;
+using EVMETOR.ESHOP5.Application.Stm;
+using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi;
 using EVMETOR.ESHOP5.WebApi.Phone;
+using EVMETOR.ESHOP5.WebApi.Phone.Dcm;
+using EVMETOR.ESHOP5.WebApi.Phone.Vip;
+using EVMETOR.ESHOP5.WebApi.Phone.Wsm;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -166,6 +172,88 @@ namespace EVMETOR.Tests.Phone
             };
             Assert.False(service.ModifyGoodInfo(dto, ref err));
             Assert.Equal("进项税须大于0且小于1！", err);
+        }
+
+        /// <summary>
+        /// The member-structure chart runs its stored procedure for the operator and the chosen store.
+        /// </summary>
+        [Fact]
+        public void MemberStructureChart_RunsItsProcedureForOperatorAndStore()
+        {
+            QueryListResponseDTO<MChartVipStructAnalysisDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new MChartVipStructAnalysisController().Query(JObject.FromObject(new { branch_no = "0001" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains("exec pr_phone_vipstruct_analysis @oper_id,@branch_no  -- @branch_no=N'0001', @oper_id=N'1001'", log);
+        }
+
+        /// <summary>
+        /// A store's list of delivery sheets on the phone (a business sheet) keeps to DO sheets, the approved ones when
+        /// asked, sent by the store or, once approved, sent to it.
+        /// </summary>
+        [Fact]
+        public void DeliverySheets_MQueryOrders_FiltersByTypeApprovalAndStore()
+        {
+            TestSession.LogIn("1002", "0001");
+            QueryListResponseDTO<DOOrderDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new MDOController().MQueryOrders(JObject.FromObject(new { approved = "true" })));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("FROM [dbo].[t_im_sheet_master]"));
+            Assert.Contains("WHERE (N'1' = [Extent1].[approve_flag]) AND", query);
+            Assert.Contains("(SUBSTRING([Extent1].[branch_flag], 0 + 1, 4)) = @p__linq__0", query);
+            Assert.Contains("AND (N'DO' = [Extent1].[trans_no])", query);
+            Assert.Contains("@p__linq__0=N'0001', @p__linq__1=N'0001'", query);
+        }
+
+        /// <summary>
+        /// The wholesale-order number search (a clothing business sheet) lists approved, not stopped SS sheets whose
+        /// number holds the text typed, its dashes taken out; without rows it answers the code's own message.
+        /// </summary>
+        [Fact]
+        public void WholesaleOrderNumbers_SearchApprovedSheetsOfTheText()
+        {
+            GridResponseDTO<object> res = null;
+
+            string log = _sql.LogOf(() => res = new MSSController().QuerySheetNoList(JObject.FromObject(new { rows = 10, page = 1, query = "SS-0001" })));
+
+            Assert.True(res.success, res.message);
+            string count = log.Split('\n').Single(l => l.Contains("COUNT(1)") && l.Contains("FROM [dbo].[t_wm_sheet_master]"));
+            Assert.Contains("WHERE ([Extent1].[sheet_no] LIKE @p__linq__0 ESCAPE N'~')", count);
+            Assert.Contains("@p__linq__0=N'%SS0001%', @p__linq__1=N'SS', @p__linq__2=N'1', @p__linq__3=N'5'", count);
+            Assert.Equal(string.Format(Message.ArgNull, "rows"), new MSSController().QuerySheetNoList(JObject.FromObject(new { page = 1 })).message);
+        }
+
+        /// <summary>
+        /// The phone asks how many lines a stock-check sheet holds: one count of that sheet's detail rows.
+        /// </summary>
+        [Fact]
+        public void StockCheckSheet_DetailCount_CountsThatSheetsLines()
+        {
+            QueryOneResponseDTO<CRDetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new MCRController().QueryCrDetailCount(JObject.FromObject(new { sheet_no = "CR000124010001" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Equal(0, res.count);
+            Assert.Contains(log.Split('\n'), l => l.Contains("COUNT(1) AS [A1] FROM [dbo].[t_im_check_detail]") && l.Contains("@p__linq__0=N'CR000124010001'"));
+        }
+
+        /// <summary>
+        /// Redeeming a coupon sets it used and reads its status back: one the database doesn't hold is not redeemed.
+        /// </summary>
+        [Fact]
+        public void Coupon_VerifyUnknown_AnswersNotRedeemed()
+        {
+            BaseResponseDTO res = null;
+
+            string log = _sql.LogOf(() => res = new MCouponController().VerifyCoupon(JObject.FromObject(new { gift_no = "G0001" })));
+
+            Assert.False(res.success);
+            Assert.Equal("核销失败！", res.message);
+            Assert.Contains("WHERE giftcert_no = @giftcert_no  -- @status=N'3', @giftcert_no=N'G0001', @memo=N'已核销'", log);
         }
     }
 }

@@ -114,6 +114,49 @@ namespace EVMETOR.Tests.Rpt
         }
 
         /// <summary>
+        /// The monthly brand targets (a report) set each month's targets (time type 0) against that month's sales, for
+        /// the month asked; without rows the grid answers which argument is missing.
+        /// </summary>
+        [Fact]
+        public void BrandTargetsByMonth_Report_SetMonthlyTargetsAgainstTheMonthsSales()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptBrandTargetBrandMonth", year_month = "2024-01" });
+            var controller = new RptBrandTargetBrandMonthController();
+            GridResponseDTO<RptBrandTargetBrandMonthDTO> grid = null;
+
+            string log = _sql.LogOf(() => grid = controller.Query(data));
+
+            Assert.True(grid.success, grid.message);
+            Assert.Empty(grid.rows);
+            string page = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER(ORDER BY code_id)"));
+            Assert.Contains("group by i.item_brand,left(d.oper_date,7)", page);
+            Assert.Contains("t.time_type='0'", page);
+            Assert.Contains("and t.year_month like @year_month", page);
+            Assert.Contains("@year_month=N'2024-01'", page);
+            var missing = controller.Query(JObject.FromObject(new { page = 1, gridFlag = "RptBrandTargetBrandMonth" }));
+            Assert.Equal(string.Format(Message.ArgNull, "rows"), missing.message);
+        }
+
+        /// <summary>
+        /// The ABC analysis by amount reads the rows its procedure ranked by amount (type 1) for the operator, filtered
+        /// as asked.
+        /// </summary>
+        [Fact]
+        public void AbcByAmount_ReadsTheOperatorsAmountRanking()
+        {
+            List<RptABCSaleSummaryAmtDTO> rows = null;
+
+            string log = _sql.LogOf(() => rows = new RptABCSaleSummaryAmtAppService()
+                .Query(1, 20, null, true, Conditions(new { item_clsno = "01" }), "1002", "0001", "0", false, "", null));
+
+            Assert.Empty(rows);
+            string page = log.Split('\n').Single(l => l.Contains("from RptABCSaleSummary WHERE"));
+            Assert.Contains("rpttype='1' and oper_id='1002'", page);
+            Assert.Contains("AND item_clsno like @item_clsno", page);
+            Assert.Contains("@item_clsno=N'01%'", page);
+        }
+
+        /// <summary>
         /// The yearly sales by item (a group report) maps its lines and year subtotals from the request's conditions
         /// when the totals are made, then pages the grid through that mapping with the totals row as its footer.
         /// </summary>

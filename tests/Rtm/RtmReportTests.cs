@@ -53,18 +53,20 @@ namespace EVMETOR.Tests.Rtm
         }
 
         /// <summary>
-        /// The sales and stock summary counts head-office stock under the login's head office and store stock under
-        /// its stores; with none in the database the store stock matches no store instead of breaking the query.
+        /// The sales and stock summary (a report) counts head-office stock under the login's head office and store
+        /// stock under its stores; with none in the database the store stock matches no store instead of breaking the
+        /// query.
         /// </summary>
         [Fact]
         public void SaleStockSummary_HeadOfficeLogin_SplitsHeadOfficeAndStoreStock()
         {
-            List<RptSaleStockSummaryDTO> rows = null;
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSaleStockSummary", beginDate = "2024-01-01", endDate = "2024-01-31", item_no = "10" });
+            GridResponseDTO<RptSaleStockSummaryDTO> grid = null;
 
-            string log = _sql.LogOf(() => rows = new RptSaleStockSummaryAppService()
-                .Query(1, 20, null, true, Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_no = "10" }), "1001", "0000", "0", false, "", null));
+            string log = _sql.LogOf(() => grid = new RptSaleStockSummaryController().Query(data));
 
-            Assert.Empty(rows);
+            Assert.True(grid.success, grid.message);
+            Assert.Empty(grid.rows);
             string query = log.Split('\n').Single(l => l.Contains("hq_stock_qty") && l.Contains("ROW_NUMBER"));
             Assert.Contains("WHERE branch_no LIKE '0000%'", query);
             Assert.Contains("WHERE LEFT(branch_no, 4) IN ('')", query);
@@ -196,6 +198,40 @@ namespace EVMETOR.Tests.Rtm
             Assert.Contains("AND a.branch_no LIKE @branch_no", mapping);
             Assert.Contains("@branch_no=N'0001%'", mapping);
             Assert.Contains(lines, l => l.Contains("GROUP BY sell_way"));
+        }
+
+        /// <summary>
+        /// The profit analysis by top class (grouped by store) takes the ungrouped report's query, with its period as
+        /// parameters.
+        /// </summary>
+        [Fact]
+        public void ProfitByTopClass_TakesTheUngroupedQueryWithItsPeriod()
+        {
+            ReportSumDTO<RptProfitAnalysisTotalClassDTO> sum;
+
+            string log = _sql.LogOf(() => new RptProfitAnalysisTotalClassAppService()
+                .CreateReportMapping(Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31" }), "1001", "0000", "0", false, "", out sum));
+
+            string mapping = log.Split('\n').Single(l => l.Contains("AS rn,branch_no FROM det"));
+            Assert.Contains("LEFT(b.item_clsno,2)", mapping);
+            Assert.Contains("AND a.oper_date >= @beginDate AND a.oper_date <= @endDate", mapping);
+            Assert.Contains("@beginDate=N'2024-01-01'", mapping);
+        }
+
+        /// <summary>
+        /// The brand sales by middle class read the brand and class query at the four-character class level.
+        /// </summary>
+        [Fact]
+        public void BrandSalesByMidClass_TakeTheFourCharacterClass()
+        {
+            ReportSumDTO<RptBrandSaleAnalysisBrandClassMDTO> sum;
+
+            string log = _sql.LogOf(() => new RptBrandSaleAnalysisBrandClassMAppService()
+                .CreateReportMapping(Conditions(new { beginDate = "2024-01-01" }), "1001", "0000", "0", false, "", out sum));
+
+            string mapping = log.Split('\n').Single(l => l.Contains("AS rn,item_brand FROM det"));
+            Assert.Contains("left(t_bd_item_info.item_clsno,4)", mapping);
+            Assert.Contains("Len(t_bd_item_cls.item_clsno)>=4", mapping);
         }
 
         /// <summary>

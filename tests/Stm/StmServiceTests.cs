@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Stm;
+using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi;
 using EVMETOR.ESHOP5.WebApi.Stm;
 using Newtonsoft.Json.Linq;
@@ -51,46 +52,78 @@ namespace EVMETOR.Tests.Stm
         }
 
         /// <summary>
-        /// Saving a new other-in/out (IO) sheet numbers it and writes master and details in one transaction.
+        /// Saving a new other-in/out (IO) sheet (controller) numbers it and writes master and details in one transaction.
         /// </summary>
         [Fact]
         public void IOSheetSave_NewSheet_WritesMasterAndDetailsInOneTransaction()
         {
-            var master = new IOMasterDTO { branch_no = "0001", memo = "报溢" };
-            var details = new List<IODetailDTO> { new IODetailDTO { item_no = "A01", real_qty = 3, price = 10 } };
-            string err = "";
-            IOMasterDTO saved = null;
+            var data = JObject.FromObject(new { master = new { branch_no = "0001", memo = "报溢" }, details = new[] { new { item_no = "A01", real_qty = 3, price = 10 } } });
+            SaveResponseDTO<IOMasterDTO> res = null;
 
-            string log = _sql.LogOf(() => saved = new IOAppService().SaveSheet(master, details, null, null, null, "1001", "管理员", "0001", "一店", ref err));
+            string log = _sql.LogOf(() => res = new IOController().SaveSheet(data));
 
-            Assert.True(saved != null, err);
-            Assert.StartsWith("IO0001", saved.sheet_no);
-            string[] lines = log.Split('\n');
-            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
-            int detail = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_im_sheet_detail]"));
-            int sheet = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_im_sheet_master]"));
-            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
-            Assert.True(begin >= 0 && begin < detail && begin < sheet && detail < commit && sheet < commit, log);
-            Assert.Contains("N'A01'", lines[detail]);
-            Assert.Contains("N'" + saved.sheet_no + "'", lines[sheet]);
-            Assert.Contains("N'IO'", lines[sheet]);
+            Assert.True(res.success, res.message);
+            Assert.StartsWith("IO0000", res.master.sheet_no);
+            string[] lines = Fim.FinanceTests.AssertOneTransaction(log, "t_im_sheet_", 2);
+            Assert.Contains(lines, l => l.Contains("INSERT [dbo].[t_im_sheet_detail]") && l.Contains("N'A01'"));
+            Assert.Contains(lines, l => l.Contains("INSERT [dbo].[t_im_sheet_master]") && l.Contains("N'" + res.master.sheet_no + "'") && l.Contains("N'IO'"));
         }
 
         /// <summary>
-        /// Approving an IO sheet the database doesn't hold answers with the code's own message and writes nothing.
+        /// Approving or deleting an IO sheet (controller) the database doesn't hold answers with the code's own message
+        /// and writes nothing.
         /// </summary>
         [Fact]
-        public void IOSheetApprove_UnknownSheet_AnswersNotExist()
+        public void IOSheetApproveAndDelete_UnknownSheet_AnswerNotExist()
         {
-            string err = "";
-            IOMasterDTO approved = null;
+            var controller = new IOController();
+            ApproveResponseDTO<IOMasterDTO> approved = null;
+            DeleteResponseDTO deleted = null;
 
-            string log = _sql.LogOf(() => approved = new IOAppService().ApproveSheet(new IOMasterDTO { sheet_no = "IO000124010001" },
-                new List<IODetailDTO>(), "1001", "管理员", "0001", "一店", ref err));
+            string log = _sql.LogOf(() =>
+            {
+                approved = controller.ApproveSheet(JObject.FromObject(new { master = new { sheet_no = "IO000124010001" }, details = new object[0] }));
+                deleted = controller.DeleteSheet(JObject.FromObject(new { sheetNoList = new[] { "IO000124010001" } }));
+            });
 
-            Assert.Null(approved);
-            Assert.Equal("单据IO000124010001不存在", err);
-            Assert.DoesNotContain("UPDATE", log);
+            Assert.False(approved.success);
+            Assert.Equal("单据IO000124010001不存在", approved.message);
+            Assert.Equal("单据IO000124010001不存在", deleted.message);
+            Assert.DoesNotContain(log.Split('\n'), l => l.Contains("UPDATE") || l.Contains("DELETE"));
+        }
+
+        /// <summary>
+        /// A package split/combine sheet (CS, a plain sheet) saved through its controller writes master, lines and
+        /// barcode quantities in one transaction.
+        /// </summary>
+        [Fact]
+        public void PackageSheet_SaveNew_WritesInOneTransaction()
+        {
+            var data = JObject.FromObject(new { master = new { branch_no = "0001", item_no = "P01", qty = 2m, price = 5m }, details = new[] { new { row_id = 1, item_no = "A01", real_qty = 4m, qty = 2m, price = 5m } },
+                barcodeDetails = new[] { new { item_no = "A01", item_barcode = "A0101", qty = 4m } } });
+            SaveResponseDTO<CSMasterDTO> saved = null;
+
+            string log = _sql.LogOf(() => saved = new CSController().SaveSheet(data));
+
+            Assert.True(saved.success, saved.message);
+            string[] lines = Fim.FinanceTests.AssertOneTransaction(log, "t_im_", 3);
+            Assert.Contains(lines, l => l.Contains("INSERT [dbo].[t_im_sheet_barcode_qty]") && l.Contains("N'A0101'"));
+        }
+
+        /// <summary>
+        /// A business sheet (JO) saved through its controller is numbered and writes master and lines in one transaction.
+        /// </summary>
+        [Fact]
+        public void BusinessSheet_SaveNew_WritesInOneTransaction()
+        {
+            var data = JObject.FromObject(new { master = new { branch_no = "0001" }, details = new[] { new { row_id = 1, item_no = "A01", real_qty = 2m, price = 5m, sub_amt = 10m } } });
+            SaveResponseDTO<JOMasterDTO> saved = null;
+
+            string log = _sql.LogOf(() => saved = new JOController().SaveSheet(data));
+
+            Assert.True(saved.success, saved.message);
+            Assert.StartsWith("JO", saved.master.sheet_no);
+            Fim.FinanceTests.AssertOneTransaction(log, "t_im_sheet_", 2);
         }
 
         /// <summary>
@@ -151,7 +184,8 @@ namespace EVMETOR.Tests.Stm
         }
 
         /// <summary>
-        /// The horizontal stock grid (controller) hands the SQL built from the conditions to its stored procedure.
+        /// The horizontal stock grid (controller) hands the SQL built from the conditions to its stored procedure;
+        /// without rows it answers the code's own message.
         /// </summary>
         [Fact]
         public void StockHorizontalGrid_Query_CallsItsProcedureWithTheConditions()
@@ -165,6 +199,8 @@ namespace EVMETOR.Tests.Stm
             string call = log.Substring(log.IndexOf("EXEC pr_stock_horizontal"));
             Assert.Contains("barcode.item_barcode like ''6901%''", call);
             Assert.Contains("barcode.color_id like ''01%''", call);
+            var noRows = JObject.FromObject(new RptStockQueryHorizontalController().Query(JObject.FromObject(new { page = 1, gridFlag = "RptStockQueryHorizontal" })));
+            Assert.Equal(string.Format(Message.ArgNull, "rows"), (string)noRows["message"]);
         }
 
         /// <summary>
@@ -183,6 +219,20 @@ namespace EVMETOR.Tests.Stm
             string sql = log.Substring(log.IndexOf("from t_bd_item_info ii"));
             Assert.Contains("and ii.item_clsno like @id + '%'", sql);
             Assert.Contains("@id=N'01'", sql);
+        }
+
+        /// <summary>
+        /// The count-record sheet's reference info for a barcode (controller) reads that barcode's stock.
+        /// </summary>
+        [Fact]
+        public void CountRecordReferenceInfo_ForABarcode_ReadsTheBarcodeStock()
+        {
+            BaseResponseDTO res = null;
+
+            string log = _sql.LogOf(() => res = new YPController().LoadReferenceInfo(JObject.FromObject(new { branchNo = "0001", itemNo = "A01", itemBarcode = "A0101" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains(log.Split('\n'), l => l.Contains("[t_im_barcode_stock]") && l.Contains("N'A0101'"));
         }
     }
 }

@@ -291,6 +291,66 @@ namespace EVMETOR.Tests.Vip
             Assert.DoesNotContain("INSERT", log);
             Assert.Contains(log.Split('\n'), l => l.Contains("t_wm_sheet_detail_extension") && l.Contains("N'V001'"));
         }
+
+        /// <summary>
+        /// A member-plus plan (a business sheet) saved through its controller ends on the last second of its end day
+        /// and inserts master and items in one transaction.
+        /// </summary>
+        [Fact]
+        public void BusinessSave_InsertsPlanAndItemsInOneTransaction()
+        {
+            var data = JObject.FromObject(new
+            {
+                master = new { plan_name = "PLUS", oper_id = "1001", start_date = "2024-03-01", end_date = "2024-03-31" },
+                details = new[] { new { row_id = 1, item_no = "I001", plus_price = 9.5m } }
+            });
+            SaveResponseDTO<PLMasterDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new PLController().SaveSheet(data));
+
+            Assert.True(res.success, res.message);
+            string[] lines = log.Split('\n');
+            int begin = Array.FindIndex(lines, l => l.Contains("BEGIN TRANSACTION"));
+            int master = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_rm_vip_plusmaster]"));
+            int item = Array.FindIndex(lines, l => l.Contains("INSERT [dbo].[t_rm_vip_plusdetail]") && l.Contains("N'I001'"));
+            int commit = Array.FindIndex(lines, l => l.Contains("COMMIT TRANSACTION"));
+            Assert.True(begin >= 0 && begin < master && begin < item && master < commit && item < commit, log);
+            Assert.Contains("'2024-03-31 23:59:59", lines[master]);
+        }
+
+        /// <summary>
+        /// A member-card sheet looks its card up first: for a card the database doesn't hold, saving fails and
+        /// inserts nothing.
+        /// </summary>
+        [Fact]
+        public void SheetSave_ForAnUnknownCard_InsertsNothing()
+        {
+            var data = JObject.FromObject(new { master = new { card_id = "V001", pay_way = "RMB", sheet_amt = 10m }, details = new[] { new { row_id = 1, item_no = "I001", num2 = 1m } } });
+            SaveResponseDTO<CFMasterDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new CFController().SaveSheet(data));
+
+            Assert.False(res.success);
+            Assert.Contains(log.Split('\n'), l => l.Contains("[t_rm_vip_info]") && l.Contains("N'V001'"));
+            Assert.DoesNotContain("INSERT", log);
+        }
+
+        /// <summary>
+        /// A batch recharge of stored-value cards by a salesman the database doesn't hold is refused by name and
+        /// writes nothing.
+        /// </summary>
+        [Fact]
+        public void GridBatchRecharge_ByAnUnknownSalesman_IsRefused()
+        {
+            var data = JObject.FromObject(new { rows = new[] { new { card_id = "V001", recharge_amt = 100 } }, pay_way = "RMB", memo = "", sale_id = "S01" });
+            BaseResponseDTO res = null;
+
+            string log = _sql.LogOf(() => res = new ValueCardBatchRechargeController().ValueCardBatchRecharge(data));
+
+            Assert.False(res.success);
+            Assert.Equal("营业员[S01]不存在！", res.message);
+            Assert.DoesNotContain("INSERT", log);
+        }
     }
 
     /// <summary>

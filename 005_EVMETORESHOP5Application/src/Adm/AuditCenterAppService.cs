@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.Application.Adm
 {
@@ -259,6 +260,50 @@ namespace EVMETOR.ESHOP5.Application.Adm
 				result = true;
 			}
 			return result;
+		}
+		/// <summary>
+		/// 某交易类型的审批项目（单据类型）
+		/// </summary>
+		public List<ProjectDTO> LoadProjects(string transType)
+		{
+			return base.Repository.t_au_project_master.Where((t_au_project_master e) => e.trans_type == transType)
+				.OrderBy((t_au_project_master e) => e.sheet_id)
+				.Select((t_au_project_master e) => new ProjectDTO { sheet_id = e.sheet_id, sheet_name = e.sheet_name }).ToList<ProjectDTO>();
+		}
+		/// <summary>
+		/// 某类单据的审批流：按审批状态、单号（包含）过滤，只列操作员可审批的环节（未指定审批人的环节人人可审）
+		/// </summary>
+		public JArray LoadAuditFlows(string sheet_id, string operId, string branchNo, string is_audited, string sheet_no, string areaNo)
+		{
+			bool anyNo = string.IsNullOrEmpty(sheet_no);
+			var details = base.Repository.t_au_project_detail;
+			var opers = base.Repository.t_au_project_operlist;
+			var flows = from f in base.Repository.t_au_sheet_auditflow
+						where f.sheet_id == sheet_id && f.is_audited == is_audited && (anyNo || f.sheet_no.Contains(sheet_no))
+							&& (!details.Any((t_au_project_detail d) => d.sheet_id == f.sheet_id && d.au_id == f.au_id && d.is_pointed == "1")
+								|| opers.Any((t_au_project_operlist o) => o.sheet_id == f.sheet_id && o.au_id == f.au_id && o.oper_id == operId))
+						orderby f.sheet_no, f.au_id
+						select new { f.flow_id, f.sheet_id, f.sheet_no, f.au_id, f.is_audited, f.is_pass, f.memo, f.sheet_amt, f.creator, f.create_date, f.oper_id, f.oper_date };
+			return JArray.FromObject(flows.ToList());
+		}
+		/// <summary>
+		/// 打开单据某审批环节；流程不存在或操作员不是该环节审批人时返回 null，原因写入 message
+		/// </summary>
+		public AuditFlowDTO QueryFlow(string sheet_no, int au_id, string operId, string branchNo, ref string message)
+		{
+			t_au_sheet_auditflow flow = base.Repository.t_au_sheet_auditflow.FirstOrDefault((t_au_sheet_auditflow e) => e.sheet_no == sheet_no && e.au_id == au_id);
+			if (flow == null)
+			{
+				message = "【" + sheet_no + "-" + au_id + "】单据审批流数据不存在！";
+				return null;
+			}
+			bool pointed = base.Repository.t_au_project_detail.Any((t_au_project_detail d) => d.sheet_id == flow.sheet_id && d.au_id == au_id && d.is_pointed == "1");
+			if (pointed && !base.Repository.t_au_project_operlist.Any((t_au_project_operlist o) => o.sheet_id == flow.sheet_id && o.au_id == au_id && o.oper_id == operId))
+			{
+				message = "操作员【" + operId + "】不是当前环节审批人！";
+				return null;
+			}
+			return new AuditFlowDTO { flow_id = flow.flow_id, is_audited = flow.is_audited, is_pass = flow.is_pass, memo = flow.memo };
 		}
 		private t_au_sheet_auditflow CreateAuditFlow(AuditFlowDTO flow, string operId, string branchNo)
 		{

@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 // filled only when both paging values are given and stays 0 otherwise.
                 total = result.Count();
                 // pageIndex is 1-based: page 3 of size 20 skips 40 rows.
-                result = result.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+                result = result.OrderBy(t => t.sheet_no).Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
             }
 
             return result.ToList();

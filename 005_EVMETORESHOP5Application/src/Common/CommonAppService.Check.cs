@@ -115,7 +115,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             if (pageIndex != null && pageSize != null)
             {
                 total = q1.Count();
-                q1 = q1.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+                q1 = q1.OrderBy(t => t.sheet_no).Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
             }
             return q1.ToList();
         }

@@ -38,7 +38,15 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// </summary>
         protected EvmetorRepository Repository
         {
-            get { return _repository ?? (_repository = new EvmetorRepository()); }
+            get
+            {
+                // 报表合计常以 using (conn) 释放了上下文的连接：连接串已清空时换一个新的上下文
+                if (_repository == null || string.IsNullOrEmpty(_repository.Database.Connection.ConnectionString))
+                {
+                    _repository = new EvmetorRepository();
+                }
+                return _repository;
+            }
         }
 
         protected ISysSettingService SysSettingSrv { get { return _sysSetSrv; } }
@@ -233,7 +241,14 @@ namespace EVMETOR.ESHOP5.Application.Core
                        price = i.price,
                        sale_price = i.sale_price,
                        base_price = i.base_price,
-                       branch_no = stockNo
+                       branch_no = stockNo,
+                       // 商品档案之外的列（分店价、库存、货位、条码）此处不取，置空以便后续查询引用
+                       item_price = i.price,
+                       item_barcode = null, place_no = null, place_name = null, pro_code7 = null, pro_code8 = null, pro_code9 = null,
+                       shipment_spec = null, valid_days = null, stock_qty = null, avg_cost = null, not_sale_days = null, scheme_price = null,
+                       vip_price = null, vip_price2 = null, vip_price3 = null, vip_price4 = null, vip_price5 = null,
+                       base_price1 = null, base_price2 = null, base_price3 = null, base_price4 = null,
+                       base_price5 = null, base_price6 = null, base_price7 = null, base_price8 = null
                    };
         }
 

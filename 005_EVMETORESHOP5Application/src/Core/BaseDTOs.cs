@@ -211,6 +211,8 @@ namespace EVMETOR.ESHOP5.Application.Core
         public decimal? real_qty { get; set; }
         public decimal? send_qty { get; set; }
         public decimal? stock_qty { get; set; }
+        /// <summary>条码库存（扫描录入时为 stock_qty）</summary>
+        public decimal? bstock_qty { get; set; }
         public decimal? price { get; set; }
         public decimal? item_price { get; set; }
         public decimal? valid_price { get; set; }

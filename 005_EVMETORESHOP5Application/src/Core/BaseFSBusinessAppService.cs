@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         {
         }
 
-        /// <summary>明细查询 SQL（参数 @p_sheet_no、@p_branch_no），为空时按实体查询</summary>
+        /// <summary>明细查询 SQL（参数 @p_sheet_no 或 @sheetNo、@p_branch_no），为空时按实体查询</summary>
         protected virtual string GetDetailsSqlString(Dictionary<string, object> dicParams, string sheetNo, string branchNo, string orderBy)
         {
             return null;
@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                 return base.GetDetails(sheetNo, page, rows, sort, asc, out total);
             }
             List<TDetailDTO> dtos = Repository.Database.SqlQuery<TDetailDTO>(sql,
-                new SqlParameter("@p_sheet_no", sheetNo ?? string.Empty),
+                new SqlParameter("@p_sheet_no", sheetNo ?? string.Empty), new SqlParameter("@sheetNo", sheetNo ?? string.Empty),
                 new SqlParameter("@p_branch_no", (object)branchNo ?? GetString(FindMaster(sheetNo), "branch_no") ?? string.Empty)).ToList();
             QueryAfterHanddler(dtos);
             total = dtos.Count;

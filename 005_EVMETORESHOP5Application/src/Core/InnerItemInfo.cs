@@ -141,6 +141,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>商品编号类型（同 item_no_type）</summary>
         public string ItemNoType { get { return item_no_type; } set { item_no_type = value; } }
         public string FilterItemNO { get { return item_no_type; } set { item_no_type = value; } }
+        public string last_flag_new { get { return item_no_type; } set { item_no_type = value; } }
 
         /// <summary>逐成员复制（缓存中的对象不被调用方改动）</summary>
         public object Clone()

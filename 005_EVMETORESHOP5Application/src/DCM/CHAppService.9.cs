@@ -20,9 +20,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 refer = itemService.GetItemStockPrice(itemNo, branchNo, true);
             else
                 refer = itemService.GetItemStockPrice(itemNo, branchNo, false);
-            // queryParams must hold a string under "VoucherNo"; otherwise the lookup or cast
-            // throws.
-            string doSheetNo = (string)queryParams["VoucherNo"];
+            // queryParams must hold "VoucherNo"; otherwise the lookup throws.
+            string doSheetNo = Convert.ToString(queryParams["VoucherNo"]);
             var doMaster = Repository.t_im_sheet_master.FirstOrDefault(e => e.trans_no == "DO" && e.sheet_no.Trim() == doSheetNo);
             if (doMaster != null)
             {

@@ -248,6 +248,11 @@ namespace EVMETOR.ESHOP5.Application.DCM
         public string item_brandname { get; set; }
         public decimal? orgi_price { get; set; }
         public decimal? apprv_price { get; set; }
+        /// <summary>
+        /// 订单数量
+        /// </summary>
+        [JsonConverter(typeof(EvmetorDecimalConverter))]
+        public decimal? order_qty { get; set; }
 
 
     }

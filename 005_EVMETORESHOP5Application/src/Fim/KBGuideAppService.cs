@@ -141,6 +141,42 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
         #endregion
 
+        #region 生成调价单
+
+        /// <summary>
+        /// 按调价指导生成KB单：list 中属 branch_list 所列门店的商品，按门店+供应商各生成一张单据（来源单号 voucher_no），
+        /// 保存后记供应商账款；全部在一个事务内，失败时返回 null，message 为原因
+        /// </summary>
+        public List<KBGuideOrderDTO> QueryGuideBuildKB(Dictionary<string, dynamic> conditions, int? pageIndex, int? pageSize, string operId,
+            string CurrentAreaNo, string CurrentBranchNo, bool IsAreaLogin, ref string message, FocusHelper focus)
+        {
+            string voucherNo = conditions["voucher_no"].ToObject<string>();
+            List<string> branches = conditions["branch_list"].ToObject<List<string>>();
+            List<KBGuideItemDTO> items = conditions["list"].ToObject<List<KBGuideItemDTO>>();
+            string operName = Repository.t_sys_operator.Where(o => o.oper_id == operId).Select(o => o.oper_name).FirstOrDefault();
+            var results = new List<KBGuideOrderDTO>();
+            using (DbContextTransaction tran = Repository.Database.BeginTransaction())
+            {
+                foreach (var group in items.Where(i => branches.Contains(i.branch_no)).GroupBy(i => new { i.branch_no, i.supcust_no }))
+                {
+                    t_kb_sheet_master master = CreateNewMaster(new KBMasterDTO { voucher_no = voucherNo, branch_no = group.Key.branch_no, supcust_no = group.Key.supcust_no, oper_id = operId }, operId, CurrentBranchNo);
+                    List<t_kb_sheet_detail> details = group.Select(i => CreateDetail(master.sheet_no, i)).ToList();
+                    master.sheet_amt = details.Sum(d => d.kb_amt ?? 0);
+                    if (!SaveNew(master, details, operId, CurrentBranchNo, ref message) || !AfterApprove(master, details, operId, CurrentBranchNo, ref message))
+                    {
+                        tran.Rollback();
+                        return null;
+                    }
+                    KBGuideItemDTO first = group.First();
+                    results.Add(new KBGuideOrderDTO { row_id = results.Count + 1, sheet_no = master.sheet_no, branch_no = master.branch_no, branch_name = first.branch_name, sheet_amt = master.sheet_amt, oper_name = operName, oper_date = master.oper_date, supcust_name = first.supcust_name });
+                }
+                tran.Commit();
+            }
+            return results;
+        }
+
+        #endregion
+
         #region 只调价不确认审批处理
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public DateTime? review_date { get; set; }
 
         /// <summary>
-        /// 往来单位 supcustNo 在机构 branchNo（为空时不限）下、制单日期在 begin..end（为空时不限）内未结清的流水，
+        /// 往来单位 supcustNo 在机构 branchNo（为空或 "ALL" 所有分店时不限）下、制单日期在 begin..end（为空时不限）内未结清的流水，
         /// 按日期排序，转为明细 DTO：未结金额 = 应结 - 已结，折扣 1
         /// </summary>
         public static List<T> Lines<T>(EvmetorRepository rep, string supcustNo, string branchNo, DateTime? begin, DateTime? end) where T : new()
@@ -35,7 +35,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             var lines = (from f in rep.t_fm_recpay_flow
                          where f.supcust_no == supcustNo
                              && (f.should_amt ?? 0) != (f.already_amt ?? 0) + (f.already_amt2 ?? 0)
-                             && (branch == "" || f.branch_no.StartsWith(branch))
+                             && (branch == "" || branch == "ALL" || f.branch_no.StartsWith(branch))
                              && (begin == null || f.oper_date >= begin)
                              && (end == null || f.oper_date <= end)
                          from s in rep.t_sys_sheet_no.Where(e => e.sheet_id == f.trans_no).DefaultIfEmpty()

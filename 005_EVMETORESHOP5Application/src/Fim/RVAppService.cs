@@ -30,6 +30,42 @@ namespace EVMETOR.ESHOP5.Application.Fim
             sheet.print_num = (sheet.print_num ?? 0) + 1;
             Repository.SaveChanges();
         }
+        /// <summary>
+        /// 选中会员后带出其未付款的送奶明细（已审核 MM 单的行，t_wm_sheet_detail_extension.is_paid 未置）作为收款明细（branchNo 为空或 "ALL" 时不限分店），
+        /// row_id 为扩展行 flow_id（审核后据此置已付）；该会员有未审核的收款单时只返回提示
+        /// </summary>
+        public List<RVDetailDTO> GetRvdtoBySelectedVipId(string vipId, string branchNo, ref string msg)
+        {
+            string unapproved = Repository.t_fm_recpay_master
+                .Where(m => m.supcust_no == vipId && m.trans_no == "RV" && m.approve_flag == "0").Select(m => m.sheet_no).FirstOrDefault();
+            msg = unapproved == null ? string.Empty
+                : "会员[" + vipId.Trim() + "]存在单号为[" + unapproved.Trim() + "]的未审核单据，请先审核此单据！";
+            if (unapproved != null)
+            {
+                return new List<RVDetailDTO>();
+            }
+            string branch = (branchNo ?? string.Empty).Trim();
+            var lines = (from e in Repository.t_wm_sheet_detail_extension
+                         join d in Repository.t_wm_sheet_detail on e.flow_id equals d.flow_id
+                         join m in Repository.t_wm_sheet_master on d.sheet_no equals m.sheet_no
+                         where e.vip_card_id == vipId && e.is_paid != true && m.trans_no == "MM" && m.approve_flag == "1"
+                             && (branch == "" || branch == "ALL" || m.branch_no.StartsWith(branch))
+                         orderby m.oper_date, e.flow_id
+                         select new { e.flow_id, m.sheet_no, m.branch_no, m.oper_date, d.memo, amt = d.sub_amt ?? 0 }).ToList();
+            return lines.Select(l => new RVDetailDTO
+            {
+                row_id = (int)l.flow_id,
+                voucher_no = l.sheet_no,
+                branch_no = l.branch_no,
+                chr_selected = "",
+                memo = l.memo,
+                should_amt = l.amt,
+                not_amt = l.amt,
+                discount = 1,
+                review_date = l.oper_date
+            }).ToList();
+        }
+
         protected override RVMasterDTO GetMasterDTO(t_fm_recpay_master master)
         {
             RVMasterDTO mstDTO = new RVMasterDTO();

@@ -69,7 +69,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 List<SqlParameter> sqlParams = new List<SqlParameter>()
             {
                 new SqlParameter("@branchno",stockNo),
-                new SqlParameter("@itemno",like)
+                new SqlParameter("@itemno",like),
+                new SqlParameter("@id", id.Trim())
             };
                 tempList = Repository.Database.SqlQuery<PIItemDTO>(sqlText, sqlParams.ToArray())
                     .ToList();

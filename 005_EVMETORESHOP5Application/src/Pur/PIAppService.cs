@@ -32,8 +32,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         private ICache _cache;
         private bool isJiaMengPurchase;
 
-        private string _curOperId { get; set; }
-        private string _curBranchNo { get; set; }
         public PIAppService()
             : base(new PIValidator())
         {

@@ -55,7 +55,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 List<SqlParameter> parameters = new List<SqlParameter>()
                 {
                     new SqlParameter("@branchno", stockNo),
-                    new SqlParameter("@itemno", itemNos)
+                    new SqlParameter("@itemno", itemNos),
+                    new SqlParameter("@id", id.Trim())
                 };
                 list = Repository.Database.SqlQuery<POItemDTO>(sql, parameters.ToArray()).ToList();
                 // Stock per barcode is filled only for freshly queried lists.

@@ -122,14 +122,14 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     // Per-square-metre items are priced on pf_qty and pf_discount, and pf_discount
                     // also replaces the line's discount. For example, price 20 over 1.8 m² less 1
                     // gives 35.
-                    p.total_amt = Math.Round(((p.pf_purchase_price ?? 0) * p.pf_qty) - (p.pf_discount ?? 0), 2);
+                    p.total_amt = Math.Round(((p.pf_purchase_price ?? 0) * (p.pf_qty ?? 0)) - (p.pf_discount ?? 0), 2);
                     p.discount = p.pf_discount;
                 }
                 else
                 {
                     // Ordinary items use the unit purchase price times qty, less discount, rounded
                     // to 2 places. Null price or discount counts as zero.
-                    p.total_amt = Math.Round(((p.purchase_price ?? 0) * p.qty) - (p.discount ?? 0), 2);
+                    p.total_amt = Math.Round(((p.purchase_price ?? 0) * (p.qty ?? 0)) - (p.discount ?? 0), 2);
                 }
 
                 //零售价赋值,

@@ -54,16 +54,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
         private bool isJiaMengPurchase;
 
         /// <summary>
-        /// 当前操作员.
-        /// </summary>
-        private string _curOperId;
-
-        /// <summary>
-        /// 当前分支.
-        /// </summary>
-        private string _curBranchNo;
-
-        /// <summary>
         /// Initializes a new instance of the <see cref="POAppService" /> class.
         /// </summary>
         public POAppService()

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using EVMETOR.ESHOP5.Application.Core;
+using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 
 namespace EVMETOR.ESHOP5.Application.Pur
@@ -21,6 +23,20 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// </summary>
         protected virtual void SaveLastReocrd(TMaster master, List<TDetail> details)
         {
+        }
+
+        /// <summary>
+        /// 保存前：参数 check_over_order_in 开启时，明细各子码的数量不得超过所引用订单的子码数量
+        /// </summary>
+        public override TMasterDTO SaveSheet(TMasterDTO masterDTO, List<TDetailDTO> detailDTOs, List<TDetailDTO> insertedDetails, List<TDetailDTO> deletedDetails,
+            List<TDetailDTO> updatedDetails, string operId, string operName, string branchNo, string branchName, ref string err, FocusHelper focus = null)
+        {
+            if (masterDTO != null && _sysSrv.IsCheckOverOrderIn() && !CheckOverOrderIn(masterDTO, (detailDTOs ?? new List<TDetailDTO>())
+                .Select(d => new t_im_sheet_barcode_qty { sheet_no = masterDTO.sheet_no, item_no = d.item_no, item_barcode = d.item_barcode, qty = d.real_qty }).ToList(), ref err))
+            {
+                return null;
+            }
+            return base.SaveSheet(masterDTO, detailDTOs, insertedDetails, deletedDetails, updatedDetails, operId, operName, branchNo, branchName, ref err, focus);
         }
 
         /// <summary>

@@ -57,7 +57,8 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                 // @branchno takes the chosen warehouse stockNo, not currentBranchNo.
                 List<SqlParameter> sqlParameters = new List<SqlParameter> {
                     new SqlParameter("@branchno", stockNo),
-                    new SqlParameter("@itemno", strItemNo)
+                    new SqlParameter("@itemno", strItemNo),
+                    new SqlParameter("@id", id.Trim())
                 };
                 listItems = Repository.Database.SqlQuery<ROItemDTO>(sql, sqlParameters.ToArray()).ToList();
                 // Barcode stock quantities are filled only on a fresh query. A cached list is

@@ -35,10 +35,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         private bool isJiaMengPurchase = false;
 
-        private string _curOperId;
-
-        private string _curBranchNo;
-
         /// <summary>
         /// Collaborators are created directly, not injected, so each service instance has its own
         /// settings reader, sheet-number source, grant service and cache.

@@ -72,7 +72,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 var paramsList = new List<SqlParameter>
                     {
                         new SqlParameter("@branchno", stockNo),
-                        new SqlParameter("@itemno", itemno)
+                        new SqlParameter("@itemno", itemno),
+                        new SqlParameter("@id", id.Trim())
                     };
 
                 //获取条件匹配的商品列表

@@ -22,6 +22,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return "exec sp_RptABCSaleSummary @branch_no,@beginDate,@endDate,@item_clsno,@item_brand,@sup_no,@branch_area,@DataGrantBranch,@RtpTyle,@oper_id";
         }
 
+        /// <summary>
+        /// 行查询：存储过程按金额排行（@RtpTyle 1）写入的行，与毛利 ABC 报表（类型 2）同表同条件
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return new RptABCSaleSummaryProfitAppService().RowSql(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo).Replace("rpttype='2'", "rpttype='1'");
+        }
+
         protected override string GetSumSqlString()
         {
             return "SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt,SUM(profit_amt) AS profit_amt";

@@ -84,6 +84,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
 
         /// <summary>
+        /// 本报表的行查询，金额 ABC 报表（RptABCSaleSummaryAmt）取同表的另一类行
+        /// </summary>
+        internal string RowSql(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
+        /// <summary>
         /// 根据参数确定Sql参数
         /// </summary>
         /// <param name="conditions"></param>

@@ -13,6 +13,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         public class RptBrandTargetBrandMonthAppService : BaseReportAppService<RptBrandTargetBrandMonthDTO>
         {
         /// <summary>
+        /// 行查询：年度品牌目标的查询按月取：实绩取 oper_date 前 7 位，目标取 time_type 0，与类别目标的年、月报表之别相同
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return new RptBrandTargetBrandYearAppService().RowSql(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                .Replace("left(d.oper_date,4)", "left(d.oper_date,7)").Replace("t.time_type='1'", "t.time_type='0'");
+        }
+
+        /// <summary>
         /// The aliases summed here must match the columns the report query produces.
         /// </summary>
         protected override string GetSumSqlString()

@@ -97,6 +97,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return sqlString;
         }
 
+        /// <summary>
+        /// 本报表的行查询，月度品牌目标报表（RptBrandTargetBrandMonth）按月取同一查询
+        /// </summary>
+        internal string RowSql(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
         protected override string GetSumSqlString()
         {
             // The totals row sums the aliased amount columns. The percentage texts are strings and

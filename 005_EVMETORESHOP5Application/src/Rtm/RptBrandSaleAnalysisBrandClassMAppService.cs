@@ -38,6 +38,16 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     public class RptBrandSaleAnalysisBrandClassMAppService : BaseGroupReportAppService<RptBrandSaleAnalysisBrandClassMDTO>
     {
         /// <summary>
+        /// 行查询：品牌小类报表的查询按 4 位（中类）类别取，如小类取 6 位、大类取 2 位
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return new RptBrandSaleAnalysisBrandClassSAppService().RowSql(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                .Replace("left(t_bd_item_info.item_clsno,6)", "left(t_bd_item_info.item_clsno,4)").Replace("Len(t_bd_item_cls.item_clsno)>=6", "Len(t_bd_item_cls.item_clsno)>=4");
+        }
+
+        /// <summary>
         /// The SUM aliases must match the DTO property names and the keys in GetSumDictionary, or
         /// totals will not map back.
         /// </summary>

@@ -214,6 +214,15 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return resultSql;
         }
 
+        /// <summary>
+        /// 本报表的行查询，品牌中类报表（RptBrandSaleAnalysisBrandClassM）按 4 位类别取同一查询
+        /// </summary>
+        internal string RowSql(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
 	}
 
 	/// <summary>

@@ -229,6 +229,15 @@ FROM    ( SELECT
         }
 
         /// <summary>
+        /// 本报表的行查询，分组的同名报表（RptProfitAnalysisClassSale）用它
+        /// </summary>
+        internal string RowSql(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
+        /// <summary>
         /// profit_rate is recomputed from the totals, not summed from row rates. For example, rows
         /// with profit 50 on 100 and 90 on 900 give 140/1000 = 0.14, not 0.5 + 0.1.
         /// </summary>

@@ -47,6 +47,15 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
         /// <summary>
+        /// 行查询：与不分组的同名报表（RptProfitAnalysisTotalClassNoGroup）相同，在其上按门店小计
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return new RptProfitAnalysisTotalClassNoGroupAppService().RowSql(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
+        /// <summary>
         /// 获取条件设置
         /// </summary>
         /// <returns></returns>
@@ -55,6 +64,15 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // A condition that is absent, blank or only whitespace adds no parameter. The value is
             // trimmed before the check and before use.
             List<SqlParameter> sqlParams = new List<SqlParameter>();
+            // 行查询按日期取数，日期参数同不分组的同名报表
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@beginDate", conditions["beginDate"].ToObject<string>().Trim()));
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                sqlParams.Add(new SqlParameter("@endDate", conditions["endDate"].ToObject<string>().Trim()));
+            }
             //门店
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {

@@ -251,6 +251,15 @@ FROM    ( SELECT
         }
 
         /// <summary>
+        /// 本报表的行查询，分组的同名报表（RptProfitAnalysisTotalClass）用它
+        /// </summary>
+        internal string RowSql(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
+        /// <summary>
         /// Each test here must match its twin in GetSqlString, or the SQL names a parameter that
         /// was never added.
         /// </summary>

@@ -60,9 +60,27 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             };
         }
 
+        /// <summary>
+        /// 行查询：与不分组的同名报表（RptProfitAnalysisClassSaleNoGroup）相同，在其上按大类、中类小计
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return new RptProfitAnalysisClassSaleNoGroupAppService().RowSql(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> pars = new List<SqlParameter>();
+            // 行查询按日期取数，日期参数同不分组的同名报表
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                pars.Add(new SqlParameter("@beginDate", conditions["beginDate"].ToObject<string>().Trim()));
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                pars.Add(new SqlParameter("@endDate", conditions["endDate"].ToObject<string>().Trim()));
+            }
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {
                 //模糊

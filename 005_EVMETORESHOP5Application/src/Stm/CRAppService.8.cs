@@ -81,7 +81,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     SIConverter.TryStr(e[sourceItemNoCol]).ToUpper()
                 ).ToList();
             string filterItemNos = dicQueryParams.ContainsKey("filterItemNoType")
-                ? (string)dicQueryParams["filterItemNoType"] : "";
+                ? Convert.ToString(dicQueryParams["filterItemNoType"]) : "";
             List<System.Linq.Expressions.Expression<Func<InnerItemInfo, bool>>> whereArray = CreateImportDataWhereExpr(dicQueryParams);
             var itemNo = (dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "");
             bool isItemExactMatch = dicQueryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(dicQueryParams["isItemExactMatch"]) : false;

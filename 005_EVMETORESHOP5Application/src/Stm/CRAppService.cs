@@ -297,6 +297,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
         #endregion
 
+        /// <summary>
+        /// 盘点单的明细行数
+        /// </summary>
+        public int QueryCrDetailCount(string sheetNo)
+        {
+            return Repository.t_im_check_detail.Count(d => d.sheet_no == sheetNo);
+        }
+
         #endregion
     }
 }

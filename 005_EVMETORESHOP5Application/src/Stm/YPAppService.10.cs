@@ -207,10 +207,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // queryParams must hold the itemBarcode key even when its value is null, because the
             // indexer throws for a missing key. A non-empty barcode switches to the per-barcode
             // stock and price lookup.
-            if (queryParams["itemBarcode"] != null && !string.IsNullOrEmpty((string)queryParams["itemBarcode"]))
+            string itemBarcode = Convert.ToString(queryParams["itemBarcode"]);
+            if (!string.IsNullOrEmpty(itemBarcode))
             {
-                string itemBarcode = (string)queryParams["itemBarcode"];
-
                 dto = GetItemBatchStockPrice(itemNo, itemBarcode, branchNo);
             }
             else

@@ -73,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return false;
         }
 
-        protected override Func<VipMarketingGroupItemsDTO, bool> IsNeedAddSearchInDic()
+        protected virtual Func<VipMarketingGroupItemsDTO, bool> IsNeedAddSearchInDic()
         {
             // Ordinal comparison keeps the range as a plain string range. Item numbers "0031"
             // through "0039" inclusive match, and "0040" or "031" do not, because the comparison
@@ -81,14 +81,14 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return (x) => { return string.CompareOrdinal(x.item_no, "0031") >= 0 && string.CompareOrdinal(x.item_no, "0039") <= 0; };
         }
 
-        protected override Func<VipLabelTDTO, string> AddSearchValueInDic()
+        protected virtual Func<VipLabelTDTO, string> AddSearchValueInDic()
         {
             // Produces "name[id]" with both parts trimmed, for example "Gold[T01]". A null
             // tag_text or tag_id throws.
             return x => string.Format("{0}[{1}]", x.tag_text.Trim(), x.tag_id.Trim());
         }
 
-        protected override bool Post(Expression<Func<t_vip_marketing_group_master, bool>> e)
+        protected virtual bool Post(Expression<Func<t_vip_marketing_group_master, bool>> e)
         {
             // Any non-null filter expression counts as posted. The expression itself is never
             // evaluated.
@@ -125,44 +125,44 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return details;
         }
 
-        protected override Func<cwl<string, string>, string> GetBranchKeyValueStrFunc()
+        protected virtual Func<t_bd_branch_info, string> GetBranchKeyValueStrFunc()
         {
             // The branch, card type, class and brand formatters all render "name[code]". Their
             // paired functions join two rendered items with ";", for example "Main[01];East[02]".
             return x => string.Format("{0}[{1}]", x.branch_name.Trim(), x.branch_no.Trim());
         }
 
-        protected override Func<string, string, string> GetBranchKeyValueStrFunc2()
+        protected virtual Func<string, string, string> GetBranchKeyValueStrFunc2()
         {
             return (x, y) => string.Format("{0};{1}", x, y);
         }
 
-        protected override Func<cwm<string, string>, string> GetCardTypeKeyValueStrFunc()
+        protected virtual Func<t_bd_item_info, string> GetCardTypeKeyValueStrFunc()
         {
             return x => string.Format("{0}[{1}]", x.item_name.Trim(), x.item_no.Trim());
         }
 
-        protected override Func<string, string, string> GetCardTypeKeyValueStrFunc2()
+        protected virtual Func<string, string, string> GetCardTypeKeyValueStrFunc2()
         {
             return (x, y) => string.Format("{0};{1}", x, y);
         }
 
-        protected override Func<cwn<string, string>, string> GetClsKeyValueStrFunc()
+        protected virtual Func<t_bd_item_cls, string> GetClsKeyValueStrFunc()
         {
             return x => string.Format("{0}[{1}]", x.item_clsname.Trim(), x.item_clsno.Trim());
         }
 
-        protected override Func<string, string, string> GetClsKeyValueStrFunc2()
+        protected virtual Func<string, string, string> GetClsKeyValueStrFunc2()
         {
             return (x, y) => string.Format("{0};{1}", x, y);
         }
 
-        protected override Func<cwo<string, string>, string> GetBrandKeyValueStrFunc()
+        protected virtual Func<t_bd_item_brand, string> GetBrandKeyValueStrFunc()
         {
             return x => string.Format("{0}[{1}]", x.item_brandname.Trim(), x.item_brand.Trim());
         }
 
-        protected override Func<string, string, string> GetBrandKeyValueStrFunc2()
+        protected virtual Func<string, string, string> GetBrandKeyValueStrFunc2()
         {
             return (x, y) => string.Format("{0};{1}", x, y);
         }

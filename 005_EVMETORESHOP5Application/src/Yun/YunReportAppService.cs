@@ -236,8 +236,7 @@ WHERE a.id = OBJECT_ID(@name, 'P')";
                         break;
                     // 当前门店编号
                     case "_branch_no":
-                        // This sends the operator ID under the branch number parameter.
-                        sqlValue = queryParam.LoginOperId;
+                        sqlValue = queryParam.LoginBranchNo;
                         break;
                     // 经营方式
                     case "_trade_type":
@@ -316,11 +315,26 @@ WHERE a.id = OBJECT_ID(@name, 'P')";
                     reportName = data["reportName"].ToString();
                 }
 
-                string filePath = this.CreateExcel(queryResult.Rows, columnSet, formatterDic, styleDic, reportName);
+                string filePath = this.createExcel(queryResult.Rows, columnSet, formatterDic, styleDic, new Dictionary<string, JToken> { { "reportName", reportName } });
                 response.success = true;
                 response.message = filePath;
             }
             return response;
+        }
+
+        /// <summary>
+        /// 按菜单编号取本地云报表信息（含参数），没有时返回 null
+        /// </summary>
+        public YunReportDTO GetReportInfo(string menuId)
+        {
+            var entity = Repository.t_yun_report.FirstOrDefault(r => r.MenuId == menuId);
+            if (entity == null)
+            {
+                return null;
+            }
+            YunReportDTO report = (YunReportDTO)entity;
+            report.Parameters = Repository.t_yun_report_param.Where(p => p.ReportId == entity.Id).ToList().Select(p => (ReportParameter)p).ToList();
+            return report;
         }
 
         /// <summary>

@@ -17,12 +17,6 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 {
     public partial class CommonController : BaseController
     {
-        /// <summary>
-        /// Each access asks the factory for the service again, so callers should not expect one
-        /// shared instance across calls.
-        /// </summary>
-        protected CommonAppService ComAS { get { return CurrentServiceFactory.CreateService<CommonAppService>(); } }
-
         public JObject UpLoadFileMobbile2()
         {
             var outjson = new JObject();

@@ -19,6 +19,14 @@ namespace EVMETOR.ESHOP5.WebApi.Common
         /// One settings service instance is shared by every action on this controller instance.
         /// </summary>
         private SysSettingService _sysSetting = new SysSettingService();
+
+        private CommonAppService ComAS
+        {
+            get
+            {
+                return this.BaseAS as CommonAppService;
+            }
+        }
         /// <summary>
         /// Initializes a new instance of the <see cref="CommonController"/> class.
         /// </summary>

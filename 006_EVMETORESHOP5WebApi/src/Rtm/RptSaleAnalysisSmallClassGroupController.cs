@@ -9,8 +9,8 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
     public class RptSaleAnalysisSmallClassGroupController : BaseGroupReportController<RptSaleAnalysisClassDTO>
     {
         /// <summary>
-        /// Binds the brand-grouped small-class app service to the grouped base endpoints.
+        /// RptSaleAnalysisSmallClassGroupAppService 与门店小类报表的服务成员相同而缺行查询，用其全者。
         /// </summary>
-        public RptSaleAnalysisSmallClassGroupController() : base(new RptSaleAnalysisSmallClassGroupAppService()) { }
+        public RptSaleAnalysisSmallClassGroupController() : base(new RptSaleAnalysisSmallClassAppService()) { }
     }
 }

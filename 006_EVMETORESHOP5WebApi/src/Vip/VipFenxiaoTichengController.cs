@@ -356,7 +356,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 var param = CreateQueryParamDic(data);
                 var poAS = new POAppService();
                 int total;
-                var models = poAS.LoadSelectItems(type, id, branchNo, param, CurrentOperId, CurrentBranchNo, pageIndex, pageSize, out total);
+                var models = poAS.LoadSelectItems(type, id, branchNo, param, CurrentOperId, CurrentBranchNo, pageIndex, pageSize, out total, "Standard");
 
 
                 if (loadAll)

@@ -46,10 +46,9 @@ namespace EVMETOR.ESHOP5.WebApi.WeiXin
             // This cast depends on the constructor passing a WRptLotteryQueryAppService.
             var result = ((WRptLotteryQueryAppService) ReportAS).CashPrize(cashList);
             var res = new BaseResponseDTO();
-            // Only StateCode.EXCEPTION counts as failure; any other state code is reported as
-            // success. Failures here are not wrapped in try/catch, so exceptions from
-            // deserialization or the service reach the framework.
-            if (result.StateCode == StateCode.EXCEPTION)
+            // Failures here are not wrapped in try/catch, so exceptions from deserialization or
+            // the service reach the framework.
+            if (!result.Success)
             {
                 res.success = false;
                 res.message = result.Message;

@@ -293,7 +293,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Wsm
 
                 int totalRows = 0;
 
-                List<object> objList = SSAS.QuerySheetNoList(query, page, rows, out totalRows);
+                List<object> objList = SSAS.QuerySheetNoList("SS", CurrentBranchTradeType, query, page, rows, out totalRows);
 
                 if (objList != null && objList.Count > 0)
                 {
