@@ -195,6 +195,8 @@ namespace SqlServerStandIn
                     if (t[x + 1].T == "=" && t[x + 2].U == "SCOPE_IDENTITY") env[t[x].V] = s.Identity;
             }
 
+            // EF's empty set: ... FROM ( SELECT 1 AS X ) AS [SingleRowTable1] WHERE 1 = 0
+            if (where >= 0 && where + 3 < end && U(where + 1) == "1" && t[where + 2].T == "=" && U(where + 3) == "0") one = false;
             var a = new Answer { CurCmd = 0xC1, Names = new List<string>(), Count = one ? 1 : 0 };
             var exprs = new List<List<Tok>>();
             foreach (var it in items)

@@ -204,10 +204,11 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         #region 商品与数据库
 
-        /// <summary>全部商品（stockNo 为取库存、价格的门店）</summary>
+        /// <summary>全部商品，每个条码一行（stockNo 为取库存、价格的门店）</summary>
         protected virtual IQueryable<InnerItemInfo> GetAllQueryableItems(string stockNo, string curOperId)
         {
             return from i in Repository.t_bd_item_info
+                   join b in Repository.t_bd_item_barcode on i.item_no equals b.item_no
                    select new InnerItemInfo
                    {
                        item_no = i.item_no,
@@ -242,9 +243,10 @@ namespace EVMETOR.ESHOP5.Application.Core
                        sale_price = i.sale_price,
                        base_price = i.base_price,
                        branch_no = stockNo,
-                       // 商品档案之外的列（分店价、库存、货位、条码）此处不取，置空以便后续查询引用
+                       item_barcode = b.item_barcode,
+                       // 商品档案之外的列（分店价、库存、货位）此处不取，置空以便后续查询引用
                        item_price = i.price,
-                       item_barcode = null, place_no = null, place_name = null, pro_code7 = null, pro_code8 = null, pro_code9 = null,
+                       place_no = null, place_name = null, pro_code7 = null, pro_code8 = null, pro_code9 = null,
                        shipment_spec = null, valid_days = null, stock_qty = null, avg_cost = null, not_sale_days = null, scheme_price = null,
                        vip_price = null, vip_price2 = null, vip_price3 = null, vip_price4 = null, vip_price5 = null,
                        base_price1 = null, base_price2 = null, base_price3 = null, base_price4 = null,

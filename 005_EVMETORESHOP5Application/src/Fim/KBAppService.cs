@@ -267,7 +267,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
         protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
-            string supplyNo = (string)queryParams["supplyNo"];
+            string supplyNo = Convert.ToString(queryParams["supplyNo"]);
             var priceLst = GetValidPrice(stockNo, supplyNo, new List<string> { item.item_no });
             try
             {
@@ -316,7 +316,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
         protected virtual void CompletePriceInfo(KBDetailDTO item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
-            string supplyNo = (string)queryParams["supplyNo"];
+            string supplyNo = Convert.ToString(queryParams["supplyNo"]);
             var priceLst = GetValidPrice(stockNo, supplyNo, new List<string> { item.item_no });
             var pfPriceLst = GetValidPriceAfterPF(stockNo, supplyNo, new List<string> { item.item_no });
             getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");

@@ -117,7 +117,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // The indexer throws KeyNotFoundException when "supplyNo" is absent, and the cast
             // throws when the value is not a string. The list overload below tolerates a missing
             // key instead.
-            string supNo = (string)queryParams["supplyNo"];
+            string supNo = Convert.ToString(queryParams["supplyNo"]);
 
             List<PriceDTO> priceLst = GetValidPrice(stockNo, supNo, new List<string>() { item.item_no });
 

@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             // Throws if "supplyNo" is missing or not a string, unlike
             // UpdatePriceInfoForReferenceInfo, which falls back to "".
-            string supplyNo = (string)queryParams["supplyNo"];
+            string supplyNo = Convert.ToString(queryParams["supplyNo"]);
             var result = GetValidPrice(branchNo, supplyNo, itemNos);
             return result;
         }

@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
             // queryParams must hold "supplyNo" as a string or null; a missing key throws
             // KeyNotFoundException and another type throws InvalidCastException.
-            var supplyNo = (string)queryParams["supplyNo"];
+            var supplyNo = Convert.ToString(queryParams["supplyNo"]);
 
             var validPrices = this.GetValidPrice(branchNo, supplyNo, itemNos);
             return validPrices;

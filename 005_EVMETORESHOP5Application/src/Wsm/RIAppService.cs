@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// <param name="curBranchNo">当先操作网点</param>
         protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
-            string supplyNo = (string)queryParams["supplyNo"];
+            string supplyNo = Convert.ToString(queryParams["supplyNo"]);
             //根据商品取价格
             var privceList = GetBasePrice(stockNo, supplyNo, new List<string> { item.item_no });
             var salePriceLst = this.getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");

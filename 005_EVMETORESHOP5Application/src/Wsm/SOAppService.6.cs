@@ -96,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             // queryParams must hold a string under "supplyNo". A missing key or a non-string value
             // throws.
-            string supplyNo = (string)queryParams["supplyNo"];
+            string supplyNo = Convert.ToString(queryParams["supplyNo"]);
             List<PriceDTO> priceList = base.GetBasePrice(branchNo, supplyNo, itemNos);
             return priceList;
         }

@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             // Unlike the list overloads, this direct cast throws KeyNotFoundException when
             // "supplyNo" is absent. A null value passes through as null.
-            var supplyNo = (string)queryParams["supplyNo"];
+            var supplyNo = Convert.ToString(queryParams["supplyNo"]);
             // Each lookup is applied only when it returns a row, so a missing price leaves the
             // item's existing value in place.
             List<PriceDTO> priceLst = GetBasePrice(stockNo, supplyNo, new List<string>() { item.item_no });

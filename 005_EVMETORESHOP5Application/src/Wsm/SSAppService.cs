@@ -568,7 +568,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             // This overload casts queryParams["supplyNo"] directly, so that key must exist and
             // hold a string or null.
-            var supplyNo = (string)queryParams["supplyNo"];
+            var supplyNo = Convert.ToString(queryParams["supplyNo"]);
             var pblst = GetBasePrice(stockNo, supplyNo, new List<string> { item.item_no }); //获取核准价
             var pblst2 = getItemPriceBase(new List<string> { item.item_no }, stockNo, "2"); //零售价 
             var costPriceLst = GetAvgCost(new List<string> { item.item_no }, stockNo);//层顶价
