@@ -23,6 +23,8 @@ namespace EVMETOR.ESHOP5.Entity
         public decimal? price { get; set; }
         public string product_area { get; set; }
         public decimal? purchase_spec { get; set; }
+        public decimal? shipment_spec { get; set; }
+        public string item_sup_flag { get; set; }
         public decimal? purchase_tax { get; set; }
         public string sale_flag { get; set; }
         public decimal? sale_price { get; set; }

@@ -173,7 +173,7 @@ namespace SqlServerStandIn
 
             var env = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             int from = Find(t, j, end, d, "FROM"), where = Find(t, j, end, d, "WHERE");
-            bool one;
+            bool one = false;
             if (from < 0) one = true;
             else if (U(from + 1) == "(" && U(from + 2) == "SELECT")
             {
@@ -185,7 +185,8 @@ namespace SqlServerStandIn
                 one = sub.Row != null && !Words(", INNER JOIN CROSS RIGHT FULL").Contains(U(k));
                 for (int x = 0; one && x < sub.Names.Count; x++) env[sub.Names[x]] = sub.Row[x];
             }
-            else one = Find(t, j, end, d, "GROUP") < 0 && items.Any(HasAggregate);
+            bool aggregate = Find(t, j, end, d, "GROUP") < 0 && items.Any(HasAggregate);
+            if (from >= 0 && !one) one = aggregate;   // an aggregate without GROUP BY gives one row, whatever it reads
             // the row read back right after an INSERT: ... WHERE @@ROWCOUNT > 0 AND [id] = scope_identity()
             bool readBack = where >= 0 && s.LastCount > 0 && t.Skip(where).Take(end - where).Any(x => x.U == "@@ROWCOUNT" || x.U == "SCOPE_IDENTITY");
             if (readBack)
@@ -196,7 +197,7 @@ namespace SqlServerStandIn
             }
 
             // EF's empty set: ... FROM ( SELECT 1 AS X ) AS [SingleRowTable1] WHERE 1 = 0
-            if (where >= 0 && where + 3 < end && U(where + 1) == "1" && t[where + 2].T == "=" && U(where + 3) == "0") one = false;
+            if (!aggregate && where >= 0 && where + 3 < end && U(where + 1) == "1" && t[where + 2].T == "=" && U(where + 3) == "0") one = false;
             var a = new Answer { CurCmd = 0xC1, Names = new List<string>(), Count = one ? 1 : 0 };
             var exprs = new List<List<Tok>>();
             foreach (var it in items)

@@ -35,6 +35,22 @@ namespace EVMETOR.Tests.Phone
         }
 
         /// <summary>
+        /// The till-sales report runs the item report's statement for till sales; a class chosen is sent as its parameter.
+        /// </summary>
+        [Fact]
+        public void TillSalesReport_SendsTheClassAsParameter()
+        {
+            var data = JObject.FromObject(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_clsno = "01" });
+
+            string log = _sql.LogOf(() => Assert.True(new RptSaleQueryByPosController().Query(data).success));
+
+            string query = log.Split('\n').Last(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("FROM t_da_jxc_daysum A"));
+            Assert.Contains("AND b.item_clsno LIKE @item_clsno", query);
+            Assert.Contains("@flag=N'前台零售'", query);
+            Assert.Contains("@item_clsno=N'01%'", query);
+        }
+
+        /// <summary>
         /// A phone report's Query sends the SQL built from the request's conditions, the values as parameters.
         /// </summary>
         [Fact]

@@ -236,6 +236,8 @@ namespace EVMETOR.ESHOP5.Application.Core
                        pro_code5 = i.pro_code5,
                        pro_code6 = i.pro_code6,
                        purchase_spec = i.purchase_spec,
+                       shipment_spec = i.shipment_spec,
+                       item_sup_flag = i.item_sup_flag,
                        purchase_tax = i.purchase_tax,
                        sale_tax = i.sale_tax,
                        package_ratio = i.package_ratio,
@@ -247,7 +249,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                        // 商品档案之外的列（分店价、库存、货位）此处不取，置空以便后续查询引用
                        item_price = i.price,
                        place_no = null, place_name = null, pro_code7 = null, pro_code8 = null, pro_code9 = null,
-                       shipment_spec = null, valid_days = null, stock_qty = null, avg_cost = null, not_sale_days = null, scheme_price = null,
+                       valid_days = null, stock_qty = null, avg_cost = null, not_sale_days = null, scheme_price = null,
                        vip_price = null, vip_price2 = null, vip_price3 = null, vip_price4 = null, vip_price5 = null,
                        base_price1 = null, base_price2 = null, base_price3 = null, base_price4 = null,
                        base_price5 = null, base_price6 = null, base_price7 = null, base_price8 = null

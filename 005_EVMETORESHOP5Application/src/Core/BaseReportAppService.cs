@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo, DateTime? time)
         {
             string sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            if (string.IsNullOrEmpty(sql))
+            if (string.IsNullOrWhiteSpace(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
@@ -148,7 +148,7 @@ namespace EVMETOR.ESHOP5.Application.Core
             string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             string sql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            if (string.IsNullOrEmpty(sql))
+            if (string.IsNullOrWhiteSpace(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }

@@ -80,6 +80,12 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 sqlParams.Add(new SqlParameter() { ParameterName = "@branch_no", SqlDbType = SqlDbType.VarChar, Size = 8, Value = conditions["branch_no"].ToObject<string>().Trim() + "%" });
             }
 
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                // the item report's statement filters the class when one is given
+                sqlParams.Add(new SqlParameter() { ParameterName = "@item_clsno", SqlDbType = SqlDbType.VarChar, Size = 50, Value = conditions["item_clsno"].ToObject<string>().Trim() + "%" });
+            }
+
             if (conditions.ContainsKey("search") && !string.IsNullOrEmpty(conditions["search"].ToObject<string>().Trim()))
             {
                 // This is a substring match with "%" on both sides, capped at 48 input characters.
