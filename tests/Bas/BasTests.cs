@@ -54,6 +54,26 @@ namespace EVMETOR.Tests.Bas
         }
 
         /// <summary>
+        /// The price-change query (controller) reads the approved PX sheets with the request's branch (as a prefix of the
+        /// sheet's branch or within its branch list) and dates as parameters, and returns the grid.
+        /// </summary>
+        [Fact]
+        public void PriceChangeQuery_SendsConditionsAsParameters()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptPriceChangeQuery", beginDate = "2024-01-01", branch_no = "0002", sheet_no = "PX-01" });
+            GridResponseDTO<RptPriceChangeQueryDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptPriceChangeQueryController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Contains("t_pc_price_flow_master.trans_no='PX'", log);
+            Assert.Contains("charindex(@branch_no1,branch_list) > 0", log);
+            Assert.Contains("@branch_no1=N'0002'", log);
+            Assert.Contains("@sheet_no=N'PX01%'", log);
+        }
+
+        /// <summary>
         /// The self-purchase list reads the login store's items that are enabled for self-purchase.
         /// </summary>
         [Fact]

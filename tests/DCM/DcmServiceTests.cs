@@ -43,6 +43,25 @@ namespace EVMETOR.Tests.DCM
         }
 
         /// <summary>
+        /// The transfer summary by sheet (controller) filters the approved TO/TI sheets by the request's type and sheet
+        /// number, sent as parameters, and returns the grid.
+        /// </summary>
+        [Fact]
+        public void TransferSheetSummary_SendsConditionsAsParameters()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptTrySummarizeSheet", beginDate = "2024-01-01", trans_no = "TO", sheet_no = "TO-0012" });
+            GridResponseDTO<RptTrySummarizeSheetDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptTrySummarizeSheetController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Contains("m.trans_no = @trans_no", log);
+            Assert.Contains("@trans_no=N'TO'", log);
+            Assert.Contains("@sheet_no=N'TO0012%'", log);
+        }
+
+        /// <summary>
         /// A transfer-apply (TA) sheet, a business sheet, is saved through its controller in one transaction;
         /// approving or deleting one the database doesn't hold answers with the code's own message.
         /// </summary>

@@ -271,5 +271,26 @@ namespace EVMETOR.Tests.Phone
             Assert.Equal("核销失败！", res.message);
             Assert.Contains("WHERE giftcert_no = @giftcert_no  -- @status=N'3', @giftcert_no=N'G0001', @memo=N'已核销'", log);
         }
+
+        /// <summary>
+        /// The sales-by-class phone report sums the day totals by top class for till sales, the chosen class a prefix
+        /// parameter.
+        /// </summary>
+        [Fact]
+        public void SaleByBigClassReport_SendsConditionsAsParameters()
+        {
+            var data = JObject.FromObject(new { beginDate = "2024-01-01", endDate = "2024-01-31", cls_no = "01" });
+            QueryListResponseDTO<RptSaleAnalysisForBigClassDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptSaleAnalysisForBigClassController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.data);
+            string query = log.Split('\n').Last(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("t_da_jxc_daysum A LEFT JOIN t_bd_item_info B"));
+            Assert.Contains("GROUP BY LEFT(B.item_clsno,2)", query);
+            Assert.Contains("AND B.item_clsno LIKE @cls_no", query);
+            Assert.Contains("@cls_no=N'01%'", query);
+            Assert.Contains("@flag=N'前台零售'", query);
+        }
     }
 }

@@ -95,5 +95,26 @@ namespace EVMETOR.Tests.Pur
             Assert.Contains("@end_date='2024-01-31 23:59:59.000'", mapping);
         }
 
+        /// <summary>
+        /// The purchase-return-by-item report sends the approved RO sheets narrowed by the request's supplier and item,
+        /// each a prefix parameter.
+        /// </summary>
+        [Fact]
+        public void ReturnByItemReport_SendsConditionsAsParameters()
+        {
+            JObject data = Request("RptPurchaseROItemQueryItem", new { beginDate = "2024-01-01", endDate = "2024-01-31", supcust_no = "S01", item_no = "1001" });
+            GridResponseDTO<RptPurchaseROItemQueryItemDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptPurchaseROItemQueryItemController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("t_pm_sheet_master.trans_no = 'RO'") && l.Contains("ROW_NUMBER"));
+            Assert.Contains("AND t_pm_sheet_master.supcust_no LIKE @supcust_no", query);
+            Assert.Contains("@supcust_no=N'S01%'", query);
+            Assert.Contains("AND t_bd_item_info.item_no LIKE @item_no", query);
+            Assert.Contains("@item_no=N'1001%'", query);
+            Assert.Contains("@endDate='2024-01-31 23:59:59.000'", query);
+        }
     }
 }

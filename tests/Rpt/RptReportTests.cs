@@ -138,6 +138,27 @@ namespace EVMETOR.Tests.Rpt
         }
 
         /// <summary>
+        /// The monthly stock-flow report by item sums the month's rows of t_da_jxc_month per branch and item, filtered as asked.
+        /// </summary>
+        [Fact]
+        public void MonthJxcByItem_Report_SumsTheMonthsStockFlow()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptMonthJXCAnalysis", month = "202401", branch_no = "0001", season_id = "02" });
+            GridResponseDTO<RptMonthJXCAnalysisDTO> grid = null;
+
+            string log = _sql.LogOf(() => grid = new RptMonthJXCAnalysisController().Query(data));
+
+            Assert.True(grid.success, grid.message);
+            Assert.Empty(grid.rows);
+            string page = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER(ORDER BY item_no)"));
+            Assert.Contains("FROM t_da_jxc_month a, t_bd_item_info b, t_bd_branch_info", page);
+            Assert.Contains("AND a.oper_date = @month AND a.branch_no like @branch_no AND b.season_no = @season_id", page);
+            Assert.Contains("@month=N'202401'", page);
+            Assert.Contains("@branch_no=N'0001%'", page);
+            Assert.Contains("@season_id=N'02'", page);
+        }
+
+        /// <summary>
         /// The ABC analysis by amount reads the rows its procedure ranked by amount (type 1) for the operator, filtered
         /// as asked.
         /// </summary>

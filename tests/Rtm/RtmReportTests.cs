@@ -219,6 +219,27 @@ namespace EVMETOR.Tests.Rtm
         }
 
         /// <summary>
+        /// The profit by store (a report) reads the day sums of till sales and filters them by the request's store
+        /// and sales mode, sent as parameters.
+        /// </summary>
+        [Fact]
+        public void ProfitByStore_Grid_FiltersTheDaySumsByTheConditions()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptProfitAnalysisBranchNoGroup", branch_no = "0001", sale_way = "C" });
+            GridResponseDTO<RptProfitAnalysisBranchDTO> grid = null;
+
+            string log = _sql.LogOf(() => grid = new RptProfitAnalysisBranchNoGroupController().Query(data));
+
+            Assert.True(grid.success, grid.message);
+            Assert.Empty(grid.rows);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("t_da_jxc_daysum a"));
+            Assert.Contains("e.branch_no LIKE @branch_no", query);
+            Assert.Contains("b.item_sup_flag = @sale_way", query);
+            Assert.Contains("@branch_no=N'0001%'", query);
+            Assert.Contains("@sale_way=N'C'", query);
+        }
+
+        /// <summary>
         /// The brand sales by middle class read the brand and class query at the four-character class level.
         /// </summary>
         [Fact]

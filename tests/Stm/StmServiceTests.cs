@@ -204,6 +204,27 @@ namespace EVMETOR.Tests.Stm
         }
 
         /// <summary>
+        /// The purchase in-transit report (controller) sends its CTE with the request's conditions as parameters and
+        /// returns the grid.
+        /// </summary>
+        [Fact]
+        public void PurchaseInTransitReport_Query_SendsConditionsAsParameters()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptRoutingStockQueryPO", supply_no = "S01", item_barcode = "6901" });
+            GridResponseDTO<RptRoutingStockQueryPODTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptRoutingStockQueryPOController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("WITH det AS (") && l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("m.trans_no = 'PO'", query);
+            Assert.Contains("AND m.supcust_no LIKE @supply_no", query);
+            Assert.Contains("@supply_no=N'S01%'", query);
+            Assert.Contains("@item_barcode=N'6901%'", query);
+        }
+
+        /// <summary>
         /// The item picker of the count-record sheet (YP) by class sends the class as a parameter.
         /// </summary>
         [Fact]

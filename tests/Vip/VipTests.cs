@@ -217,6 +217,31 @@ namespace EVMETOR.Tests.Vip
         }
 
         /// <summary>
+        /// A member sales report with no SQL of its own in the first commit: its Query sends one condition for each
+        /// parameter (the amount limit on the summed rows) within the store's grant, and returns the grid.
+        /// </summary>
+        [Fact]
+        public void PlusSaleItemSumQuery_SendsEachConditionAsAParameter()
+        {
+            TestSession.LogIn("1002", "0001").IsVipOnly = "0";
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptVipPlusSaleItemSum", item_no = "I0", card_type = "01", min_money = "100" });
+            GridResponseDTO<RptVipPlusSaleItemSumDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptVipPlusSaleItemSumController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string page = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("a.spec_flag = 'VPS'", page);
+            Assert.Contains("a.item_no LIKE @item_no", page);
+            Assert.Contains("c.card_type LIKE @card_type", page);
+            Assert.Contains(") aa WHERE 1=1 AND sale_money >= @min_money", page);
+            Assert.Contains("bd.isviponly='0' AND left(a.branch_no,4) IN(", page);
+            Assert.Contains("@item_no=N'I0%'", page);
+            Assert.Contains("@min_money=100", page);
+        }
+
+        /// <summary>
         /// An info controller saves a plan with its coupons in one transaction, and its list asks for the page size.
         /// </summary>
         [Fact]

@@ -65,5 +65,26 @@ namespace EVMETOR.Tests.Wsm
             Assert.Contains(" AND left(a.branch_no,4)='0001'", query);
         }
 
+        /// <summary>
+        /// The wholesale profit-by-item report sends approved SO/RI sheets costed from the day totals, narrowed by the
+        /// request's main supplier (a prefix) and sale way, each a parameter.
+        /// </summary>
+        [Fact]
+        public void ProfitByItemReport_SendsConditionsAsParameters()
+        {
+            JObject data = JObject.FromObject(new { beginDate = "2024-03-01", endDate = "2024-03-31", main_supcust = "S01", sale_way = "A", rows = 20, page = 1, gridFlag = "RptWholesaleProfitItemSummary" });
+            GridResponseDTO<RptWholesaleProfitItemSummaryDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptWholesaleProfitItemSummaryController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("t_da_jxc_daysum") && l.Contains("ROW_NUMBER"));
+            Assert.Contains("t_wm_sheet_master.trans_no in ('SO','RI')", query);
+            Assert.Contains("AND t_bd_item_info.main_supcust like @main_supcust", query);
+            Assert.Contains("@main_supcust=N'S01%'", query);
+            Assert.Contains("t_bd_item_info.item_sup_flag = @sale_way", query);
+            Assert.Contains("@sale_way=N'A'", query);
+        }
     }
 }

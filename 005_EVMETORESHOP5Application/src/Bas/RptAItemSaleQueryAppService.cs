@@ -140,6 +140,139 @@ namespace EVMETOR.ESHOP5.Application.Bas
         }
 
         /// <summary>
+        /// 混售商品（combine_sta = 'A'）的销售流水，表、连接、条件与权限同销售流水报表；按 sell_way 分组小计
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            var where = new System.Text.StringBuilder(" AND b.combine_sta = 'A'");
+            if (HasCondition(conditions, "beginDate")) where.Append(" AND a.oper_date >= @beginDate ");
+            if (HasCondition(conditions, "endDate")) where.Append(" AND a.oper_date <= @endDate ");
+            if (HasCondition(conditions, "sheet_no")) where.Append(" AND a.flow_no LIKE @sheet_no");
+            if (HasCondition(conditions, "branch_no")) where.Append(" AND a.branch_no LIKE @branch_no");
+            if (HasCondition(conditions, "item_no")) where.Append(" AND a.item_no LIKE @item_no");
+            if (HasCondition(conditions, "item_name")) where.Append(" AND b.item_name LIKE @item_name");
+            if (HasCondition(conditions, "item_clsno")) where.Append(" AND b.item_clsno LIKE @item_clsno");
+            if (HasCondition(conditions, "item_brand"))
+            {
+                where.Append(_sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0") == "1" ? " AND b.item_brand = @item_brand" : " AND b.item_brand LIKE @item_brand");
+            }
+            if (HasCondition(conditions, "supcust_no")) where.Append(" AND b.main_supcust LIKE @supcust_no");
+            if (HasCondition(conditions, "oper_id")) where.Append(" AND a.oper_id LIKE @oper_id");
+            if (HasCondition(conditions, "sale_man")) where.Append(" AND (a.sale_man LIKE @sale_man)");
+            if (HasCondition(conditions, "card_no")) where.Append(" AND c.card_no LIKE @card_no");
+            if (HasCondition(conditions, "sell_way")) where.Append(" AND a.sell_way=@sell_way");
+            if (HasCondition(conditions, "pos_no")) where.Append(" AND RIGHT(LEFT(a.flow_no,8),4)=@pos_no");
+            if (HasCondition(conditions, "item_barcode")) where.Append(" AND  (a.item_barcode like @item_barcode)");
+            if (HasCondition(conditions, "branch_clsno")) where.Append(" AND d.branch_clsno LIKE @branch_clsno");
+
+            string grant = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            if (currentOperId != "1001" && !_grantSrv.SuperGrant_flag(currentOperId))
+            {
+                if (string.IsNullOrEmpty(grant))
+                {
+                    where.Append(" AND 1=2");
+                }
+                else if (currentBranchNo != "0000")
+                {
+                    where.Append(IsBranchHeader(currentBranchNo)
+                        ? " AND left(a.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grant + " or (trade_type = '1' and branch_no =" + grant + ") )"
+                        : " AND left(a.branch_no,4)=" + grant);
+                }
+                else if (isAreaLogin)
+                {
+                    where.Append(" AND left(a.branch_no,4) IN(" + grant + ")");
+                    where.Append(" AND left(a.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
+                }
+                else
+                {
+                    where.Append(" AND left(a.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
+                }
+            }
+
+            Domain.Admin.Contract.DataRightType dataRight;
+            string value;
+            bool isGrant = CheckDataGrant(currentOperId, out dataRight, out value);
+            if (UsePriceDataAuthorization())
+            {
+                if (!isGrant)
+                {
+                    where.Append(" AND 1=2");
+                }
+                else if (dataRight == Domain.Admin.Contract.DataRightType.BrandDataRight)
+                {
+                    where.AppendFormat(_sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0") == "1"
+                        ? " AND (b.item_brand IN({0})) " : " AND (left(b.item_brand,2) IN({0}) OR  left(b.item_brand,1) IN({0})) ", value);
+                }
+                else if (dataRight == Domain.Admin.Contract.DataRightType.CategoryDataRight)
+                {
+                    where.AppendFormat(" AND (left(b.item_clsno,2) IN({0}) OR left(b.item_clsno,1) IN({0})) ", value);
+                }
+            }
+
+            bool allowViewSup = currentBranchNo == "0000" || new Domain.Bas.Implement.BranchService().GetIsSupVisible(currentBranchNo) == "1";
+            return string.Format(@"
+SELECT  flow_no=a.flow_no , branch_no=a.branch_no , branch_name=d.branch_name , oper_date=a.oper_date ,
+        item_no=a.item_no , item_name=b.item_name , item_size=b.item_size , unit_no=b.unit_no ,
+        item_subno=b.item_subno , item_clsno=b.item_clsno , item_clsname=cls.item_clsname ,
+        item_brand=brand.item_brand , item_brandname=brand.item_brandname ,
+        supcust_no=b.main_supcust , sup_name={1} ,
+        sell_way = ( CASE a.sell_way
+                    WHEN  '{2}' THEN '{3}'
+                    WHEN  '{4}' THEN '{5}'
+                    WHEN  '{6}' THEN '{7}'
+                    END ) ,
+        sale_qty = ( CASE a.sell_way WHEN 'A' THEN a.sale_qnty WHEN 'B' THEN -( a.sale_qnty ) WHEN 'C' THEN a.sale_qnty WHEN 'D' THEN -( a.sale_qnty ) END ) ,
+        sale_price = a.sale_price ,
+        sale_amt = ( CASE a.sell_way WHEN 'A' THEN a.sale_money WHEN 'B' THEN -( a.sale_money ) WHEN 'C' THEN a.sale_money WHEN 'D' THEN -( a.sale_money ) END ) ,
+        source_price=a.source_price ,
+        source_amt=ISNULL(( a.source_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END )),0),
+        in_price= a.in_price,
+        in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
+        discount =( CASE a.source_price WHEN 0 THEN 0 ELSE ( a.sale_price / a.source_price )END ),
+        spec_name=( CASE ISNULL(a.spec_flag, '')
+            WHEN 'pc' THEN '议价'
+            WHEN 'pd' THEN '手工折扣'
+            WHEN 'pv' THEN '会员价'
+            WHEN '' THEN ( CASE WHEN LEN(ISNULL(a.plan_no, '')) > 0 THEN '方案促销' ELSE '' END )
+            ELSE ''
+          END ) ,
+        a.item_barcode , produce_date=a.produce_date , valid_date=a.valid_date ,
+        vip_no=c.card_id , card_no=c.card_no , vip_name=dbo.fn_getName_Tel_Show('0',ISNULL(i.vip_name, '')) ,
+        oper_id=a.oper_id , oper_name=o.oper_name , sale_man=a.sale_man , sale_name=ISNULL(sale.sale_name, '默认营业员') ,
+        memo=a.memo ,
+        ret_memo=( CASE a.sell_way
+            WHEN 'B' THEN ( SELECT TOP ( 1 ) code_name FROM t_bd_base_code WHERE type_no = 'RT' AND code_id = ISNULL(a.memo, '') )
+            ELSE ''
+          END ) ,
+        pro_code1 = s1.code_name, pro_code2 = s2.code_name, pro_code3 = s3.code_name,
+        pro_code4 = s4.code_name, pro_code5 = s5.code_name, pro_code6 = s6.code_name
+FROM    t_rm_saleflow a
+        inner JOIN t_bd_item_info b ON b.item_no=a.item_no
+        LEFT JOIN t_rm_payflow c ON a.flow_no = c.flow_no AND c.oper_id = a.oper_id AND c.flow_id = 1
+        LEFT JOIN t_bd_branch_info d ON a.branch_no = d.branch_no
+        LEFT JOIN t_bd_base_code s1 ON s1.type_no = 'S1' AND s1.code_id=b.pro_code1
+        LEFT JOIN t_bd_base_code s2 ON s2.type_no = 'S2' AND s2.code_id=b.pro_code2
+        LEFT JOIN t_bd_base_code s3 ON s3.type_no = 'S3' AND s3.code_id=b.pro_code3
+        LEFT JOIN t_bd_base_code s4 ON s4.type_no = 'S4' AND s4.code_id=b.pro_code4
+        LEFT JOIN t_bd_base_code s5 ON s5.type_no = 'S5' AND s5.code_id=b.pro_code5
+        LEFT JOIN t_bd_base_code s6 ON s6.type_no = 'S6' AND s6.code_id=b.pro_code6
+        LEFT JOIN t_rm_vip_info i ON a.card_id = i.card_id
+        LEFT JOIN t_sys_operator o ON a.oper_id = o.oper_id
+        LEFT JOIN t_bd_supcust_info sup ON sup.supcust_no=b.main_supcust AND sup.supcust_flag='S'
+        LEFT JOIN t_bd_item_brand brand ON brand.item_brand = b.item_brand
+        LEFT JOIN t_bd_item_cls cls ON cls.item_clsno=b.item_clsno
+        LEFT JOIN t_rm_saleman sale ON sale.sale_id=a.sale_man
+WHERE 1=1 {0}", where, allowViewSup ? "sup.sup_name" : "'****'",
+                Rtm.ESellWay.A, Rtm.ESellWay.A.GetDescription(), Rtm.ESellWay.B, Rtm.ESellWay.B.GetDescription(), Rtm.ESellWay.C, Rtm.ESellWay.C.GetDescription());
+        }
+
+        /// <summary>条件存在且去空格后非空（与 GetParams 的判断相同）</summary>
+        private static bool HasCondition(Dictionary<string, JToken> conditions, string key)
+        {
+            return conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+        }
+
+        /// <summary>
         /// sell_way must appear in the group fields, the selected fields and the order fields
         /// alike, or the grouped SQL and its sort would disagree.
         /// </summary>

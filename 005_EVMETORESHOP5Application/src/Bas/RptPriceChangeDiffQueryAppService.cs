@@ -1,4 +1,5 @@
 using System;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Entity;
@@ -10,8 +11,31 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// Query parameters, totals and default sort for the price-change difference report.
     /// </summary>
-    public class RptPriceChangeDiffQueryAppService : BaseReportAppService<RptPriceChangeDiffQueryDTO>
+    public class RptPriceChangeDiffQueryAppService : RptPriceChangeBaseAppService<RptPriceChangeDiffQueryDTO>
     {
+        /// <summary>
+        /// 调价差额 = (新价 - 原价) × 库存；没有查看库存权限时库存与差额为 0（同成本价变更查询）。
+        /// 售价、批发价、会员价、方案价依次为明细的 price1、price3、price2、price4（同调价单明细）。
+        /// </summary>
+        protected override string PriceChangeSelect(string currentOperId)
+        {
+            string stock = new OperGrantService().HasStockRight(currentOperId) ? "isnull(t_pc_price_flow_detail.stock_qty,0)" : "0.00";
+            return string.Format(@"DISTINCT t_pc_price_flow_detail.flow_id, t_pc_price_flow_detail.sheet_no, t_pc_price_flow_master.branch_no,
+                         t_bd_branch_info.branch_name, t_pc_price_flow_master.valid_flag, t_pc_price_flow_master.oper_date,
+                         t_pc_price_flow_detail.item_no, t_bd_item_info.item_name, t_bd_item_info.item_subno, t_bd_item_info.unit_no,
+                         t_bd_item_info.item_size, t_bd_item_info.item_clsno, stock_qty = {0},
+                         t_pc_price_flow_detail.old_price, t_pc_price_flow_detail.new_price,
+                         (t_pc_price_flow_detail.new_price - t_pc_price_flow_detail.old_price) * {0} AS diffprice,
+                         t_pc_price_flow_detail.old_price1 AS old_saleprice, t_pc_price_flow_detail.new_price1 AS new_saleprice,
+                         (t_pc_price_flow_detail.new_price1 - t_pc_price_flow_detail.old_price1) * {0} AS diffsaleprice,
+                         t_pc_price_flow_detail.old_price3 AS old_baseprice, t_pc_price_flow_detail.new_price3 AS new_baseprice,
+                         (t_pc_price_flow_detail.new_price3 - t_pc_price_flow_detail.old_price3) * {0} AS diffbaseprice,
+                         t_pc_price_flow_detail.old_price2 AS old_vipprice, t_pc_price_flow_detail.new_price2 AS new_vipprice,
+                         (t_pc_price_flow_detail.new_price2 - t_pc_price_flow_detail.old_price2) * {0} AS diffvipprice,
+                         isnull(t_pc_price_flow_detail.old_price4,0.0) AS old_schemeprice, isnull(t_pc_price_flow_detail.new_price4,0.0) AS new_schemeprice,
+                         (isnull(t_pc_price_flow_detail.new_price4,0.0) - isnull(t_pc_price_flow_detail.old_price4,0.0)) * {0} AS diffschemeprice", stock);
+        }
+
         protected override string GetSumSqlString()
         {
             // Each alias matches a DTO property name, so the totals row can fill the same fields

@@ -10,8 +10,33 @@ namespace EVMETOR.ESHOP5.Application.Bas
     /// <summary>
     /// 进售价变更查询
     /// </summary>
-    public class RptPriceChangeQueryAppService : BaseReportAppService<RptPriceChangeQueryDTO>
+    public class RptPriceChangeQueryAppService : RptPriceChangeBaseAppService<RptPriceChangeQueryDTO>
     {
+        /// <summary>
+        /// 调价单明细：原/新进价（price）、售价（price1）、会员价（price2）、批发价（price3）、方案价（price4）及会员价2～5
+        /// </summary>
+        protected override string PriceChangeSelect(string currentOperId)
+        {
+            return @"DISTINCT t_pc_price_flow_detail.item_no, t_bd_item_info.unit_no, t_bd_item_info.item_size, t_bd_item_info.item_name,
+                         t_pc_price_flow_master.branch_list, t_pc_price_flow_master.valid_date, t_pc_price_flow_master.valid_flag,
+                         t_pc_price_flow_detail.sheet_no, t_bd_item_info.item_clsno,
+                         t_pc_price_flow_detail.old_price, t_pc_price_flow_detail.new_price,
+                         t_pc_price_flow_detail.old_price1, t_pc_price_flow_detail.new_price1,
+                         t_pc_price_flow_detail.old_price2, t_pc_price_flow_detail.new_price2,
+                         t_pc_price_flow_detail.old_price3, t_pc_price_flow_detail.new_price3,
+                         t_pc_price_flow_detail.old_price4, t_pc_price_flow_detail.new_price4,
+                         t_pc_price_flow_detail.old_vip2, t_pc_price_flow_detail.new_vip2,
+                         t_pc_price_flow_detail.old_vip3, t_pc_price_flow_detail.new_vip3,
+                         t_pc_price_flow_detail.old_vip4, t_pc_price_flow_detail.new_vip4,
+                         t_pc_price_flow_detail.old_vip5, t_pc_price_flow_detail.new_vip5,
+                (select code_name from dbo.t_bd_base_code where type_no = 'S1' and code_id=t_bd_item_info.pro_code1) as pro_code1,
+                (select code_name from dbo.t_bd_base_code where type_no = 'S2' and code_id=t_bd_item_info.pro_code2) as pro_code2,
+                (select code_name from dbo.t_bd_base_code where type_no = 'S3' and code_id=t_bd_item_info.pro_code3) as pro_code3,
+                (select code_name from dbo.t_bd_base_code where type_no = 'S4' and code_id=t_bd_item_info.pro_code4) as pro_code4,
+                (select code_name from dbo.t_bd_base_code where type_no = 'S5' and code_id=t_bd_item_info.pro_code5) as pro_code5,
+                (select code_name from dbo.t_bd_base_code where type_no = 'S6' and code_id=t_bd_item_info.pro_code6) as pro_code6";
+        }
+
         /// <summary>
         /// This report has no summary row, so it returns an empty summary query.
         /// </summary>

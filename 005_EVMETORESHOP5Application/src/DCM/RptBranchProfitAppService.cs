@@ -6,8 +6,45 @@ using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.DCM
 {
-    public class RptBranchProfitAppService : BaseReportAppService<RptBranchProfitDTO>
+    public class RptBranchProfitAppService : RptTrySummarizeBaseAppService<RptBranchProfitDTO>
     {
+        /// <summary>
+        /// 调拨（TO/TI）按调出、调入分店汇总；调出毛利 = 调出金额 - 调出数量 × 调出店当日成本价（t_da_jxc_daysum）
+        /// </summary>
+        protected override string TrySelect
+        {
+            get
+            {
+                return TryBranchColumns + @"
+        SUM(CASE m.trans_no WHEN 'TO' THEN d.real_qty * d.valid_price - d.real_qty * c2.cost_price ELSE 0 END) AS mo_costprofit ,--调出毛利
+        ( CASE SUM(CASE m.trans_no WHEN 'TO' THEN d.real_qty * d.valid_price ELSE 0 END)
+            WHEN 0 THEN 0
+            ELSE SUM(CASE m.trans_no WHEN 'TO' THEN d.real_qty * d.valid_price - d.real_qty * c2.cost_price ELSE 0 END)
+                 / SUM(CASE m.trans_no WHEN 'TO' THEN d.real_qty * d.valid_price ELSE 0 END)
+          END ) AS mo_costrate ,--调出毛利率" + TrySumColumns;
+            }
+        }
+
+        protected override string TryGroupBy
+        {
+            get { return "LEFT(m.branch_no,4),LEFT(m.d_branch_no,4)"; }
+        }
+
+        protected override string TryTables
+        {
+            get { return ", t_da_jxc_daysum c2"; }
+        }
+
+        /// <summary>成本取调出店（TO 的 branch_no，TI 的 d_branch_no）单据日的日结成本价</summary>
+        protected override string TryTablesWhere
+        {
+            get
+            {
+                return @" AND c2.item_no = d.item_no AND c2.oper_date = CONVERT(CHAR(10), m.work_date, 121)
+                          AND c2.branch_no = ( CASE m.trans_no WHEN 'TO' THEN LEFT(m.branch_no, 4) ELSE LEFT(m.d_branch_no, 4) END )";
+            }
+        }
+
         protected override string GetSumSqlString()
         { 
             // Column names here must match the aliases produced by the base report query; each

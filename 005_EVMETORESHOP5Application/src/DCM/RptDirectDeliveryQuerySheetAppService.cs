@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 直配清单查询
     /// </summary>
-    public class RptDirectDeliveryQuerySheetAppService : Core.BaseReportAppService<RptDirectDeliveryQuerySheetDTO>
+    public class RptDirectDeliveryQuerySheetAppService : RptDirectDeliveryBaseAppService<RptDirectDeliveryQuerySheetDTO>
     {
         /// <summary>
         /// Builds the parameters, totals and default sort for the direct-delivery sheet report. The
@@ -133,6 +133,55 @@ namespace EVMETOR.ESHOP5.Application.DCM
         protected override string GetDefaultSort()
         {
             return "branch_no";
+        }
+
+        /// <summary>
+        /// 按单据汇总已审核的直配出（DO）/入（DI）单：表、连接、条件与数据权限同直送调货类别统计报表
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string tmpSql = @" 
+SELECT  LEFT(m.branch_no, 4) AS branch_no ,---调出分店编码
+        branch_name = ( SELECT  branch_name FROM t_bd_branch_info WHERE branch_no = LEFT(m.branch_no, 4)) ,--调出分店名称
+        LEFT(m.d_branch_no, 4) AS d_branch_no ,--调入分店编码
+        d_branch_name = ( SELECT branch_name FROM t_bd_branch_info WHERE branch_no = LEFT(m.d_branch_no, 4)) ,--调入分店名称
+        m.sheet_no , m.voucher_no , m.order_status , m.approve_flag , m.work_date , m.memo ,
+        SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty ELSE 0 END) AS mo_qty , --调出数量  
+        SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty ELSE 0 END) AS mi_qty ,
+        SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price ELSE 0 END) AS mo_amt ,
+        SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt ,
+        SUM(CASE m.trans_no 
+              WHEN 'DI' THEN d.real_qty * d.valid_price * d.tax / ( 1 + d.tax )
+              WHEN 'DO' THEN -d.real_qty * d.valid_price * d.tax / ( 1 + d.tax )
+              ELSE 0
+            END) AS tax_amt , --税额
+        SUM(CASE m.trans_no WHEN 'DO' THEN d.real_qty * d.valid_price / ( 1 + d.tax ) ELSE 0 END) AS notax_mo_amt ,--调出不含税金额
+        SUM(CASE m.trans_no WHEN 'DI' THEN d.real_qty * d.valid_price / ( 1 + d.tax ) ELSE 0 END) AS notax_mi_amt ---调入不含税金额
+FROM    t_im_sheet_master m ,
+        t_im_sheet_detail d ,
+		t_bd_branch_info e,
+		t_bd_item_info i 
+WHERE 1=1 {0}
+GROUP BY LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),m.sheet_no,m.voucher_no,m.order_status,m.approve_flag,m.work_date,m.memo ";
+
+            var where = new System.Text.StringBuilder();
+            where.Append(" AND m.sheet_no = d.sheet_no");
+            where.Append(" AND m.approve_flag = '1'");
+            where.Append(" AND ((m.trans_no = 'DO' AND ( LEFT(m.branch_no, 4)  = e.branch_no )) OR (m.trans_no = 'DI' AND LEFT(m.d_branch_no, 4) = e.branch_no) ) ");
+            where.Append(" AND d.item_no = i.item_no");
+            if (HasCondition(conditions, "beginDate")) where.Append(" AND m.work_date >= @beginDate ");
+            if (HasCondition(conditions, "endDate")) where.Append(" AND m.work_date <= @endDate ");
+            if (HasCondition(conditions, "trans_no")) where.Append(" AND m.trans_no = @trans_no");
+            if (HasCondition(conditions, "sheet_no")) where.Append(" AND m.sheet_no LIKE @sheet_no");
+            if (HasCondition(conditions, "branch_no")) where.Append(" AND m.branch_no LIKE @branch_no");
+            if (HasCondition(conditions, "d_branch_no")) where.Append(" AND m.d_branch_no LIKE @d_branch_no");
+            if (HasCondition(conditions, "branch_clsno")) where.Append(" AND e.branch_clsno LIKE @branch_clsno");
+            if (HasCondition(conditions, "item_no")) where.Append(" AND i.item_no LIKE @item_no");
+            if (HasCondition(conditions, "item_clsno")) where.Append(" AND i.item_clsno LIKE @item_clsno");
+            if (HasCondition(conditions, "item_brand")) where.Append(" AND i.item_brand LIKE @item_brand");
+
+            AppendDirectDeliveryGrant(where, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            return string.Format(tmpSql, where);
         }
     }
 }

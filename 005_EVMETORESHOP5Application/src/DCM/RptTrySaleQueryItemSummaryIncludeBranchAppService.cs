@@ -9,8 +9,20 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 按月商品销售表（含机构）
     /// </summary>
-    public class RptTrySaleQueryItemSummaryIncludeBranchAppService : BaseReportAppService<RptTrySaleQueryItemSummaryIncludeBranchDTO>
+    public class RptTrySaleQueryItemSummaryIncludeBranchAppService : RptTrySaleQueryBaseAppService<RptTrySaleQueryItemSummaryIncludeBranchDTO>
     {
+        /// <summary>分组列</summary>
+        protected override string SaleSelect
+        {
+            get { return @"e.branch_no , f.branch_name , e.item_no , e.source_price , e.sale_price ,
+            ( CASE e.source_price WHEN 0 THEN 0 ELSE e.sale_price / e.source_price END ) AS sale_rate ,"; }
+        }
+
+        protected override string SaleGroupBy
+        {
+            get { return "e.branch_no, f.branch_name, e.item_no, e.source_price, e.sale_price"; }
+        }
+
         /// <summary>
         /// Monthly item sales by branch. Every alias must match a DTO property so the totals row
         /// binds.

@@ -10,8 +10,19 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 按月商品销售表（不含门店信息） <seealso cref="RptTrySaleQueryItemSummaryNotIncludeBranchDTO"/>
     /// </summary>
-    public class RptTrySaleQueryItemSummaryNotIncludeBranchAppService : BaseReportAppService<RptTrySaleQueryItemSummaryNotIncludeBranchDTO>
+    public class RptTrySaleQueryItemSummaryNotIncludeBranchAppService : RptTrySaleQueryBaseAppService<RptTrySaleQueryItemSummaryNotIncludeBranchDTO>
     {
+        /// <summary>分组列</summary>
+        protected override string SaleSelect
+        {
+            get { return @"e.item_no ,"; }
+        }
+
+        protected override string SaleGroupBy
+        {
+            get { return "e.item_no"; }
+        }
+
         /// <summary>
         /// Monthly item sales without branch columns. Every alias must match a DTO property so the
         /// totals row binds.

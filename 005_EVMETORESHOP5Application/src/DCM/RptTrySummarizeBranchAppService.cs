@@ -9,7 +9,17 @@ namespace EVMETOR.ESHOP5.Application.DCM {
     /// Store transfer summary report, showing out and in quantities and amounts, untaxed amounts
     /// and tax, sorted by store number.
     /// </summary>
-    public class RptTrySummarizeBranchAppService : BaseReportAppService<RptTrySummarizeBranchDTO> {
+    public class RptTrySummarizeBranchAppService : RptTrySummarizeBaseAppService<RptTrySummarizeBranchDTO> {
+        protected override string TrySelect
+        {
+            get { return TryBranchColumns + TrySumColumns; }
+        }
+
+        protected override string TryGroupBy
+        {
+            get { return "LEFT(m.branch_no,4),LEFT(m.d_branch_no,4)"; }
+        }
+
         protected override string GetSumSqlString()
         {
             return @"SUM(mo_qty) AS mo_qty,SUM(mo_amt) AS mo_amt,SUM(notax_mo_amt) AS notax_mo_amt,

@@ -11,8 +11,20 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Transfer summary grouped by brand. The column aliases and parameter names here must match
     /// the SQL the base report runs.
     /// </summary>
-    public class RptTrySummarizeBrandAppService : BaseReportAppService<RptTrySummarizeBrandDTO>
+    public class RptTrySummarizeBrandAppService : RptTrySummarizeBaseAppService<RptTrySummarizeBrandDTO>
     {
+        protected override string TrySelect
+        {
+            get { return TryBranchColumns + @"
+        i.item_brand AS item_brand ,--品牌
+        item_brandname = ( SELECT item_brandname FROM t_bd_item_brand WHERE item_brand = i.item_brand) ," + TrySumColumns; }
+        }
+
+        protected override string TryGroupBy
+        {
+            get { return "LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),i.item_brand"; }
+        }
+
         /// <summary>
         /// Each alias must match a RptTrySummarizeBrandDTO property name, or that total is not
         /// filled in.

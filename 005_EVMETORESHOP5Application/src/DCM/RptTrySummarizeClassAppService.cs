@@ -11,8 +11,20 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Transfer summary grouped by item class. Its parameter names must match the placeholders in
     /// the SQL the base report runs.
     /// </summary>
-    public class RptTrySummarizeClassAppService : BaseReportAppService<RptTrySummarizeClassDTO>
+    public class RptTrySummarizeClassAppService : RptTrySummarizeBaseAppService<RptTrySummarizeClassDTO>
     {
+        protected override string TrySelect
+        {
+            get { return TryBranchColumns + @"
+        i.item_clsno AS item_clsno ,
+        ( SELECT item_clsname FROM t_bd_item_cls WHERE t_bd_item_cls.item_clsno = i.item_clsno) AS item_clsname ," + TrySumColumns; }
+        }
+
+        protected override string TryGroupBy
+        {
+            get { return "LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),i.item_clsno"; }
+        }
+
         /// <summary>
         /// The aliases must equal the RptTrySummarizeClassDTO property names for the totals row to
         /// be filled in.

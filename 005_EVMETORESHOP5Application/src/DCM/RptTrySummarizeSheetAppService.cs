@@ -11,8 +11,24 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// Per-sheet transfer summary. The totals row sums quantities and amounts only, since this
     /// report has no sale_total column.
     /// </summary>
-    public class RptTrySummarizeSheetAppService : BaseReportAppService<RptTrySummarizeSheetDTO>
+    public class RptTrySummarizeSheetAppService : RptTrySummarizeBaseAppService<RptTrySummarizeSheetDTO>
     {
+
+        protected override string TrySelect
+        {
+            get { return TryBranchColumns + @"
+        m.sheet_no , m.voucher_no , m.order_status , m.approve_flag , m.work_date , m.memo ," + TrySumColumns; }
+        }
+
+        protected override string TryGroupBy
+        {
+            get { return "LEFT(m.branch_no,4),LEFT(m.d_branch_no,4),m.sheet_no,m.voucher_no,m.order_status,m.approve_flag,m.work_date,m.memo"; }
+        }
+
+        protected override bool FilterTransNo
+        {
+            get { return true; }
+        }
 
         protected override string GetSumSqlString()
         {

@@ -2,6 +2,8 @@ using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;
+using System.Text;
+using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Web;
@@ -66,6 +68,26 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 sqlParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
             }
             return sqlParams;
+        }
+
+        /// <summary>
+        /// 按付款方式汇总收款（同收银对账），pay_rate 为占全部收款的比例
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT REPLACE(b.pay_name, '零钱包存款', '人民币现金') AS pay_name, SUM(CASE a.sell_way WHEN 'B' THEN -a.pay_amount WHEN 'D' THEN -a.pay_amount ELSE a.pay_amount END) AS real_amt,
+        CASE SUM(SUM(CASE a.sell_way WHEN 'B' THEN -a.pay_amount WHEN 'D' THEN -a.pay_amount ELSE a.pay_amount END)) OVER() WHEN 0 THEN 0 ELSE SUM(CASE a.sell_way WHEN 'B' THEN -a.pay_amount WHEN 'D' THEN -a.pay_amount ELSE a.pay_amount END) / SUM(SUM(CASE a.sell_way WHEN 'B' THEN -a.pay_amount WHEN 'D' THEN -a.pay_amount ELSE a.pay_amount END)) OVER() END AS pay_rate
+FROM    t_rm_payflow a LEFT JOIN t_bd_payment_info b ON b.pay_way = a.pay_way
+WHERE   a.sell_way <> 'C' AND a.pay_way NOT IN('RPA','GIF') AND b.pay_flag IN ('0','1','6') AND (a.memo <> 'ORD_PAY' OR a.memo IS NULL)
+        AND (a.pay_way <> 'CHG' OR a.pay_way IS NULL) {0}
+GROUP BY REPLACE(b.pay_name, '零钱包存款', '人民币现金')";
+            StringBuilder sb = new StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) sb.Append(" AND a.oper_date >= @beginDate");
+            if (has("endDate")) sb.Append(" AND a.oper_date <= @endDate");
+            if (has("branch_no")) sb.Append(" AND a.branch_no LIKE @branch_no");
+            Wsm.WsmReportSql.AppendGrant(sb, currentOperId, currentBranchNo, isAreaLogin, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true), () => IsBranchHeader(currentBranchNo), "a.branch_no");
+            return string.Format(sql, sb.ToString());
         }
 
         protected override string GetDefaultSort()

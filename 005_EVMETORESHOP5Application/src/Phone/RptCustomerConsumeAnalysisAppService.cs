@@ -1,6 +1,7 @@
 namespace EVMETOR.ESHOP5.Application.Phone
 {
     using System;
+    using System.Text;
     using System.Collections.Generic;
     using System.Data;
     using System.Data.SqlClient;
@@ -72,6 +73,30 @@ namespace EVMETOR.ESHOP5.Application.Phone
         /// 非手机端，返回空；手机端，默认排序方式
         /// </summary>
         /// <returns>排序方式</returns>
+        /// <summary>
+        /// 门店每日零售按会员（有卡号）与散客统计：金额、单数（不同流水号）、平均折扣（售价金额比原价金额）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT c.branch_name, CONVERT(varchar(10), a.oper_date, 120) AS oper_date,
+        SUM((case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money else 0 end)) AS pos_amt, COUNT(DISTINCT a.flow_no) AS sum_qty,
+        CASE SUM((case a.sell_way when 'A' then a.source_price * a.sale_qnty when 'B' then -a.source_price * a.sale_qnty else 0 end)) WHEN 0 THEN 0 ELSE SUM((case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money else 0 end)) / SUM((case a.sell_way when 'A' then a.source_price * a.sale_qnty when 'B' then -a.source_price * a.sale_qnty else 0 end)) END AS avg_price,
+        CASE SUM(CASE WHEN isnull(a.card_id,'') <> '' THEN (case a.sell_way when 'A' then a.source_price * a.sale_qnty when 'B' then -a.source_price * a.sale_qnty else 0 end) ELSE 0 END) WHEN 0 THEN 0 ELSE SUM(CASE WHEN isnull(a.card_id,'') <> '' THEN (case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money else 0 end) ELSE 0 END) / SUM(CASE WHEN isnull(a.card_id,'') <> '' THEN (case a.sell_way when 'A' then a.source_price * a.sale_qnty when 'B' then -a.source_price * a.sale_qnty else 0 end) ELSE 0 END) END AS vip_avg_price,
+        CASE SUM(CASE WHEN isnull(a.card_id,'') <> '' THEN 0 ELSE (case a.sell_way when 'A' then a.source_price * a.sale_qnty when 'B' then -a.source_price * a.sale_qnty else 0 end) END) WHEN 0 THEN 0 ELSE SUM(CASE WHEN isnull(a.card_id,'') <> '' THEN 0 ELSE (case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money else 0 end) END) / SUM(CASE WHEN isnull(a.card_id,'') <> '' THEN 0 ELSE (case a.sell_way when 'A' then a.source_price * a.sale_qnty when 'B' then -a.source_price * a.sale_qnty else 0 end) END) END AS sk_avg_price,
+        SUM(CASE WHEN isnull(a.card_id,'') <> '' THEN (case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money else 0 end) ELSE 0 END) AS vip_sale_amt, SUM(CASE WHEN isnull(a.card_id,'') <> '' THEN 0 ELSE (case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money else 0 end) END) AS sk_sale_amt,
+        COUNT(DISTINCT CASE WHEN isnull(a.card_id,'') <> '' THEN a.flow_no END) AS vip_sale_qty, COUNT(DISTINCT CASE WHEN isnull(a.card_id,'') <> '' THEN NULL ELSE a.flow_no END) AS sk_sale_qty
+FROM    t_rm_saleflow a JOIN t_bd_branch_info c ON c.branch_no = LEFT(a.branch_no,4)
+WHERE   1=1 {0}
+GROUP BY c.branch_name, CONVERT(varchar(10), a.oper_date, 120)";
+            StringBuilder sb = new StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) sb.Append(" AND a.oper_date >= @beginDate");
+            if (has("endDate")) sb.Append(" AND a.oper_date <= @endDate");
+            if (has("branch_no")) sb.Append(" AND a.branch_no LIKE @branch_no");
+            Wsm.WsmReportSql.AppendGrant(sb, currentOperId, currentBranchNo, isAreaLogin, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true), () => IsBranchHeader(currentBranchNo), "a.branch_no");
+            return string.Format(sql, sb.ToString());
+        }
+
         protected override string GetDefaultSort()
         {
             // Empty means no default ordering is supplied for this report.

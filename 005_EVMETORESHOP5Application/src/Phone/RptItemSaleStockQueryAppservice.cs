@@ -1,5 +1,7 @@
 using EVMETOR.ESHOP5.Application.Core;
 using System;
+using System.Text;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Collections.Generic;
 using System.Data;
 using Newtonsoft.Json.Linq;
@@ -97,6 +99,41 @@ namespace EVMETOR.ESHOP5.Application.Phone
         /// <summary>
         /// Default ordering when the caller gives none.
         /// </summary>
+        /// <summary>
+        /// 商品条码的零售数量金额（零售流水）与条码库存；price 为平均售价（无销售时为零售价），只列有销售或库存的条码
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT bc.item_no, i.item_name, bc.item_barcode, bc.size_id, sc.size_name, bc.color_id, cc.color_name, i.sale_price,
+        isnull(st.stock_qty,0) AS stock_qty, isnull(f.sale_qty,0) AS sale_qty, isnull(f.sale_amt,0) AS sale_amt,
+        CASE isnull(f.sale_qty,0) WHEN 0 THEN i.sale_price ELSE f.sale_amt / f.sale_qty END AS price
+FROM    t_bd_item_barcode bc JOIN t_bd_item_info i ON i.item_no = bc.item_no
+        LEFT JOIN t_bd_color_code cc ON cc.color_id = bc.color_id LEFT JOIN t_bd_size_code sc ON sc.size_id = bc.size_id
+        LEFT JOIN (SELECT a.item_no, a.item_barcode, SUM((case a.sell_way when 'B' then -a.sale_qnty else a.sale_qnty end)) AS sale_qty, SUM((case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money else 0 end)) AS sale_amt FROM t_rm_saleflow a
+                   WHERE 1=1 {1} GROUP BY a.item_no, a.item_barcode) f ON f.item_no = bc.item_no AND f.item_barcode = bc.item_barcode
+        LEFT JOIN (SELECT a.item_no, a.item_barcode, SUM(a.stock_qty) AS stock_qty FROM t_im_barcode_stock a
+                   WHERE 1=1 {2} GROUP BY a.item_no, a.item_barcode) st ON st.item_no = bc.item_no AND st.item_barcode = bc.item_barcode
+WHERE   (f.item_no IS NOT NULL OR st.item_no IS NOT NULL) {0}";
+            StringBuilder sb = new StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("search")) sb.Append(" AND (bc.item_no LIKE @search OR bc.item_barcode LIKE @search OR i.item_subno LIKE @search OR i.item_name LIKE @search)");
+            if (has("size")) sb.Append(" AND bc.size_id = @size");
+            if (has("color")) sb.Append(" AND bc.color_id = @color");
+            if (has("item_clsno")) sb.Append(" AND i.item_clsno LIKE @item_clsno");
+            if (has("item_brand")) sb.Append(" AND i.item_brand LIKE @item_brand");
+            DataRightType rightType;
+            string rights;
+            bool granted = CheckDataGrant(currentOperId, out rightType, out rights);
+            Wsm.WsmReportSql.AppendDataRight(sb, UsePriceDataAuthorization(), granted, rightType, rights, _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0"), "i");
+            StringBuilder branch = new StringBuilder();
+            if (has("branch_no")) branch.Append(" AND a.branch_no LIKE @branch_no");
+            Wsm.WsmReportSql.AppendGrant(branch, currentOperId, currentBranchNo, isAreaLogin, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true), () => IsBranchHeader(currentBranchNo), "a.branch_no");
+            StringBuilder flow = new StringBuilder(branch.ToString());
+            if (has("beginDate")) flow.Append(" AND a.oper_date >= @beginDate");
+            if (has("endDate")) flow.Append(" AND a.oper_date <= @endDate");
+            return string.Format(sql, sb.ToString(), flow.ToString(), branch.ToString());
+        }
+
         protected override string GetDefaultSort()
         {
             return "item_no ASC";

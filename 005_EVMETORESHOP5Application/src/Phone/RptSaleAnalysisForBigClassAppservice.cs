@@ -1,4 +1,6 @@
 using System;
+using System.Text;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -72,6 +74,30 @@ namespace EVMETOR.ESHOP5.Application.Phone
             }
 
             return paramList;
+        }
+
+        /// <summary>
+        /// 进销存日汇总按大类（类别前两位）统计 @flag 口径的销售与毛利（同商品销售分析）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT LEFT(B.item_clsno,2) AS item_clsno, (select top 1 item_clsname from t_bd_item_cls where item_clsno = LEFT(B.item_clsno,2)) AS item_clsname,
+        SUM(CASE @flag WHEN '前台零售' THEN isnull(A.pos_qty,0) - isnull(A.pos_ret_qty,0) + isnull(A.pos_send_qty,0) WHEN '后台批发' THEN isnull(A.so_qty,0) ELSE isnull(A.so_qty,0) + isnull(A.pos_qty,0) - isnull(A.pos_ret_qty,0) + isnull(A.pos_send_qty,0) END) AS sale_qty, SUM(CASE @flag WHEN '前台零售' THEN isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0) WHEN '后台批发' THEN isnull(A.so_amt,0) ELSE isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0) END) AS sale_amt, SUM(isnull(A.avg_profit_amt,0)) AS profit_amt,
+        CASE SUM(CASE @flag WHEN '前台零售' THEN isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0) WHEN '后台批发' THEN isnull(A.so_amt,0) ELSE isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0) END) WHEN 0 THEN 0 ELSE SUM(isnull(A.avg_profit_amt,0)) / SUM(CASE @flag WHEN '前台零售' THEN isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0) WHEN '后台批发' THEN isnull(A.so_amt,0) ELSE isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0) END) END AS profit_rate
+FROM    t_da_jxc_daysum A LEFT JOIN t_bd_item_info B ON A.item_no = B.item_no
+WHERE   A.branch_no LIKE @branch_no {0}
+GROUP BY LEFT(B.item_clsno,2)";
+            StringBuilder sb = new StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) sb.Append(" AND A.oper_date >= CONVERT(varchar(10), @beginDate, 120)");
+            if (has("endDate")) sb.Append(" AND A.oper_date <= CONVERT(varchar(10), @endDate, 120)");
+            if (has("cls_no")) sb.Append(" AND B.item_clsno LIKE @cls_no");
+            Wsm.WsmReportSql.AppendGrant(sb, currentOperId, currentBranchNo, isAreaLogin, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true), () => IsBranchHeader(currentBranchNo), "A.branch_no");
+            DataRightType rightType;
+            string rights;
+            bool granted = CheckDataGrant(currentOperId, out rightType, out rights);
+            Wsm.WsmReportSql.AppendDataRight(sb, UsePriceDataAuthorization(), granted, rightType, rights, _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0"), "B");
+            return string.Format(sql, sb.ToString());
         }
 
         protected override string GetDefaultSort()

@@ -336,6 +336,23 @@ namespace EVMETOR.ESHOP5.Application.Phone
         }
 
 
+        /// <summary>
+        /// 门店商品库存（门店库存表），search 匹配货号、自编码或品名
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT s.branch_no, b.branch_name, s.item_no, i.item_name, SUM(s.stock_qty) AS stock_qty
+FROM    t_im_branch_stock s with(nolock) JOIN t_bd_item_info i ON i.item_no = s.item_no JOIN t_bd_branch_info b ON b.branch_no = s.branch_no
+WHERE   1=1 {0}
+GROUP BY s.branch_no, b.branch_name, s.item_no, i.item_name";
+            StringBuilder sb = new StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("branch_no")) sb.Append(" AND s.branch_no LIKE @branch_no");
+            if (has("search")) sb.Append(" AND (s.item_no LIKE @search OR i.item_subno LIKE @search OR i.item_name LIKE @search)");
+            Wsm.WsmReportSql.AppendGrant(sb, currentOperId, currentBranchNo, isAreaLogin, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true), () => IsBranchHeader(currentBranchNo), "s.branch_no");
+            return string.Format(sql, sb.ToString());
+        }
+
         protected override string GetDefaultSort()
         {
             return string.Empty;

@@ -123,5 +123,42 @@ namespace EVMETOR.ESHOP5.Application.Pur
          return result;
         }
 
+        /// <summary>
+        /// 采购退货（RO）报表的 WHERE 子句：已审核退货单、请求的条件（参数见 GetParams）、机构授权与进价数据授权
+        /// </summary>
+        protected string GetROWhere(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
+        {
+            var strWhere = new System.Text.StringBuilder(@" WHERE t_pm_sheet_detail.sheet_no = t_pm_sheet_master.sheet_no AND t_bd_item_info.item_no = t_pm_sheet_detail.item_no
+                AND t_pm_sheet_master.trans_no = 'RO' AND t_pm_sheet_master.approve_flag='1'");
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) strWhere.Append(" AND t_pm_sheet_master.work_date >= @beginDate");
+            if (has("endDate")) strWhere.Append(" AND t_pm_sheet_master.work_date <= @endDate");
+            if (has("branch_no")) strWhere.Append(" AND t_pm_sheet_master.branch_no LIKE @branch_no");
+            if (has("item_no")) strWhere.Append(" AND t_bd_item_info.item_no LIKE @item_no");
+            if (has("item_clsno")) strWhere.Append(" AND t_bd_item_info.item_clsno LIKE @item_clsno");
+            if (has("item_brand")) strWhere.Append(" AND t_bd_item_info.item_brand LIKE @item_brand");
+            if (has("supcust_no")) strWhere.Append(" AND t_pm_sheet_master.supcust_no LIKE @supcust_no");
+            if (has("branch_area")) strWhere.Append(" AND LEFT(t_pm_sheet_master.branch_no,4) IN(SELECT branch_no FROM t_bd_branch_info WHERE branch_clsno like @branch_area)");
+            if (currentOperId != "1001")
+            {
+                string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+                strWhere.Append(string.IsNullOrEmpty(grantBranch) ? " AND 1=2" : " AND left(t_pm_sheet_master.branch_no,4) IN(" + grantBranch + ")");
+            }
+            DataRightType dataRightType;
+            string grantValue;
+            bool grant = CheckDataGrant(currentOperId, out dataRightType, out grantValue);
+            if (UsePriceDataAuthorization())
+            {
+                if (!grant)
+                    strWhere.Append(" AND 1=2");
+                else if (dataRightType == DataRightType.Brand && _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0") == "1")
+                    strWhere.AppendFormat(" AND (t_bd_item_info.item_brand IN({0})) ", grantValue);
+                else if (dataRightType == DataRightType.Brand)
+                    strWhere.AppendFormat(" AND (left(t_bd_item_info.item_brand,2) IN({0}) OR left(t_bd_item_info.item_brand,1) IN({0})) ", grantValue);
+                else if (dataRightType == DataRightType.Class)
+                    strWhere.AppendFormat(" AND (left(t_bd_item_info.item_clsno,2) IN({0}) OR left(t_bd_item_info.item_clsno,1) IN({0})) ", grantValue);
+            }
+            return strWhere.ToString();
+        }
     }
 }

@@ -2,6 +2,7 @@ using Quartz.Impl.AdoJobStore;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
 using System;
+using System.Text;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Web;
@@ -25,6 +26,41 @@ namespace EVMETOR.ESHOP5.Application.Pur
                        SUM(tax_amt) AS tax_amt,SUM(order_qty) AS order_qty,SUM(order_amt) AS order_amt,
                        SUM(unreal_qty) AS unreal_qty,SUM(unreal_amt) AS unreal_amt
                     ";
+        }
+
+        /// <summary>
+        /// 已审核采购订单（PO）按单据与商品逐行列出订货与到货，算法同到货率分商品报表
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT  d.item_no, b.item_name, b.item_subno, b.item_clsno, m.sheet_no, m.supcust_no,
+                                    sup_name = (select sup_name from t_bd_supcust_info where supcust_flag='S' and t_bd_supcust_info.supcust_no = m.supcust_no),
+                                    d.real_qty, d.real_qty*d.valid_price as real_amt,
+                                    d.order_qty, d.order_qty*d.valid_price as order_amt,
+                                    (case d.real_qty when 0 then 0 else d.order_qty/d.real_qty end) as real_rat,
+                                    d.real_qty - d.order_qty as unreal_qty, (d.real_qty-d.order_qty)*d.valid_price as unreal_amt,
+                                    d.real_qty * d.valid_price * d.tax / (1 + d.tax) as tax_amt,
+                                    d.real_qty * (d.sale_price - d.valid_price) as plus_amt,
+                                    m.valid_date
+                            FROM t_pm_sheet_detail d JOIN t_pm_sheet_master m ON d.sheet_no = m.sheet_no JOIN t_bd_item_info b ON d.item_no = b.item_no
+                            {0}";
+            StringBuilder sqlWhere = new StringBuilder(" WHERE m.trans_no = 'PO' AND m.approve_flag='1'");
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) sqlWhere.Append(" AND m.work_date >= @beginDate");
+            if (has("endDate")) sqlWhere.Append(" AND m.work_date <= @endDate");
+            if (has("supcust_no")) sqlWhere.Append(" AND m.supcust_no LIKE @supcust_no");
+            if (has("sheet_no")) sqlWhere.Append(" AND m.sheet_no LIKE @sheet_no");
+            if (has("item_no")) sqlWhere.Append(" AND d.item_no LIKE @item_no");
+            if (has("item_clsno")) sqlWhere.Append(" AND b.item_clsno LIKE @item_clsno");
+            if (has("valid_date")) sqlWhere.Append(" AND m.valid_date <= @valid_date");
+            // 已终止的订单（order_status 3）只在 orderStop 为非 "0" 的值时计入
+            if (!has("orderStop") || conditions["orderStop"].ToObject<string>().Trim() == "0") sqlWhere.Append(" AND m.order_status <> 3");
+            if (currentOperId != "1001")
+            {
+                string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+                sqlWhere.Append(string.IsNullOrEmpty(grantBranch) ? " AND 1=2" : " AND left(m.branch_no,4) IN(" + grantBranch + ")");
+            }
+            return string.Format(sql, sqlWhere.ToString());
         }
 
         protected override string GetDefaultSort()

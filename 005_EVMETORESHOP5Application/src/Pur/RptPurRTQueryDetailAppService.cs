@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
@@ -54,6 +55,39 @@ SUM(sub_amt2) AS sub_amt2,
 SUM(remain_qty) AS remain_qty,
 SUM(remain_amt) AS remain_amt,
 CASE WHEN SUM(qty) = 0 THEN 1.0 ELSE SUM(qty2) / SUM(qty) END AS return_rate";
+        }
+
+        /// <summary>
+        /// 已审核退货申请单（RT）按条码逐行：申请数量 qty，已退数量 qty2（条码数量表），未退与退货率
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo) {
+            string sql = @"SELECT m.branch_no, branch_name = (select branch_name from t_bd_branch_info where branch_no = m.branch_no),
+        m.sheet_no, m.order_status, m.supcust_no, dbo.fn_get_sup_name(m.supcust_no,'S') AS sup_name,
+        a.item_no, a.item_name, bq.item_barcode, cc.color_name, sc.size_name, a.item_clsno,
+        item_clsname = (select item_clsname from t_bd_item_cls where item_clsno = a.item_clsno),
+        a.item_brand, item_brandname = (select top 1 item_brandname from t_bd_item_brand where item_brand = a.item_brand),
+        isnull(bq.qty,0) AS qty, isnull(bq.qty,0)*d.valid_price AS sub_amt,
+        isnull(bq.qty2,0) AS qty2, isnull(bq.qty2,0)*d.valid_price AS sub_amt2,
+        isnull(bq.qty,0)-isnull(bq.qty2,0) AS remain_qty, (isnull(bq.qty,0)-isnull(bq.qty2,0))*d.valid_price AS remain_amt,
+        CASE WHEN isnull(bq.qty,0) = 0 THEN 1.0 ELSE isnull(bq.qty2,0)/bq.qty END AS return_rate
+FROM    t_bd_item_info a, t_pm_sheet_detail d, t_pm_sheet_master m, t_im_sheet_barcode_qty bq, t_bd_item_barcode bc, t_bd_color_code cc, t_bd_size_code sc
+WHERE   d.sheet_no = m.sheet_no AND a.item_no = d.item_no AND bq.sheet_no = d.sheet_no AND bq.item_no = d.item_no
+        AND bc.item_no = bq.item_no AND bc.item_barcode = bq.item_barcode AND cc.color_id = bc.color_id AND sc.size_id = bc.size_id {0}";
+            StringBuilder sqlWhere = new StringBuilder(" AND m.trans_no = 'RT' AND m.approve_flag='1' AND m.work_date BETWEEN @begin_date AND @end_date");
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("branch_no")) sqlWhere.Append(" AND m.branch_no LIKE @branch_no");
+            if (has("supcust_no")) sqlWhere.Append(" AND m.supcust_no LIKE @supcust_no");
+            if (has("sheet_no")) sqlWhere.Append(" AND m.sheet_no LIKE @sheet_no");
+            if (has("item_no")) sqlWhere.Append(" AND a.item_no LIKE @item_no");
+            if (has("item_clsno")) sqlWhere.Append(" AND a.item_clsno LIKE @item_clsno");
+            if (has("item_brand")) sqlWhere.Append(" AND a.item_brand LIKE @item_brand");
+            if (has("item_barcode")) sqlWhere.Append(" AND bq.item_barcode LIKE @item_barcode");
+            if (currentOperId != "1001")
+            {
+                string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+                sqlWhere.Append(string.IsNullOrEmpty(grantBranch) ? " AND 1=2" : " AND left(m.branch_no,4) IN(" + grantBranch + ")");
+            }
+            return string.Format(sql, sqlWhere.ToString());
         }
 
         protected override string GetDefaultSort() {

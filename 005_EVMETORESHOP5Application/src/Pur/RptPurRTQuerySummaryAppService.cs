@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
@@ -21,6 +22,43 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return @"AVG(real_qty) AS real_qty, AVG(sheet_amt) AS sheet_amt,
 AVG(ret_total_amt) AS ret_total_amt, AVG(diff_amt) AS diff_amt,
 SUM(return_qty) AS return_qty, SUM(return_amt) AS return_amt";
+        }
+
+        /// <summary>
+        /// 已审核退货申请单（RT）每单一行，另按引用它的已审核采购退货单（RO，voucher_no）各一行；
+        /// 退货数量金额取正（同采退报表），diff_amt 为申请金额减已退金额，终止人与时间取终止时记下的修改人与时间
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo) {
+            string sql = @"SELECT t.*, isnull(t.sheet_amt,0) - isnull(t.ret_total_amt,0) AS diff_amt FROM (
+SELECT  m.sheet_no, m.order_status, m.branch_no, branch_name = (select branch_name from t_bd_branch_info where branch_no = m.branch_no),
+        m.supcust_no, dbo.fn_get_sup_name(m.supcust_no,'S') AS sup_name, m.sheet_amt,
+        real_qty = (select sum(real_qty) from t_pm_sheet_detail where sheet_no = m.sheet_no),
+        ret_total_amt = (select sum(d2.real_qty * d2.valid_price)*-1 from t_pm_sheet_detail d2 join t_pm_sheet_master r2 on d2.sheet_no = r2.sheet_no
+                         where r2.trans_no = 'RO' and r2.approve_flag = '1' and r2.voucher_no = m.sheet_no),
+        m.pay_date, m.oper_id, dbo.fn_get_oper_name(m.oper_id) AS oper_name, m.oper_date,
+        m.confirm_man, dbo.fn_get_oper_name(m.confirm_man) AS confirm_name, m.work_date,
+        CASE m.order_status WHEN '3' THEN m.modified_id END AS stop_id,
+        CASE m.order_status WHEN '3' THEN dbo.fn_get_oper_name(m.modified_id) END AS stop_name,
+        CASE m.order_status WHEN '3' THEN m.modified_date END AS stop_date,
+        r.sheet_no AS ret_sheet_no, r.branch_no AS ret_branch_no,
+        ret_branch_name = (select branch_name from t_bd_branch_info where branch_no = r.branch_no),
+        return_amt = (select sum(real_qty * valid_price)*-1 from t_pm_sheet_detail where sheet_no = r.sheet_no),
+        return_qty = (select sum(real_qty)*-1 from t_pm_sheet_detail where sheet_no = r.sheet_no),
+        dbo.fn_get_oper_name(r.confirm_man) AS ret_confirm_name, r.work_date AS ret_work_date
+FROM    t_pm_sheet_master m
+        LEFT JOIN t_pm_sheet_master r ON r.voucher_no = m.sheet_no AND r.trans_no = 'RO' AND r.approve_flag = '1'
+WHERE   1=1 {0}) t";
+            StringBuilder sqlWhere = new StringBuilder(" AND m.trans_no = 'RT' AND m.approve_flag='1' AND m.work_date BETWEEN @begin_date AND @end_date");
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("branch_no")) sqlWhere.Append(" AND m.branch_no LIKE @branch_no");
+            if (has("supcust_no")) sqlWhere.Append(" AND m.supcust_no LIKE @supcust_no");
+            if (has("sheet_no")) sqlWhere.Append(" AND m.sheet_no LIKE @sheet_no");
+            if (currentOperId != "1001")
+            {
+                string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+                sqlWhere.Append(string.IsNullOrEmpty(grantBranch) ? " AND 1=2" : " AND left(m.branch_no,4) IN(" + grantBranch + ")");
+            }
+            return string.Format(sql, sqlWhere.ToString());
         }
 
         protected override string GetDefaultSort() {

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
@@ -29,6 +30,59 @@ namespace EVMETOR.ESHOP5.Application.Pur
             return @" sum(in_qty) as in_qty,sum(in_large_qty) as in_large_qty,sum(in_amt) as in_amt,
                       sum(ret_qty) as ret_qty,sum(ret_large_qty) as ret_large_qty,sum(ret_amt) as ret_amt
                    ";
+        }
+
+        /// <summary>
+        /// 已审核采购入库（PI）与采购退货（RO）单的明细逐行；退货数量金额取正（同采退报表）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT m.sheet_no, a.item_clsno, item_clsname = (select item_clsname from t_bd_item_cls where item_clsno = a.item_clsno),
+        m.branch_no, branch_name = (select branch_name from t_bd_branch_info where branch_no = m.branch_no),
+        a.item_no, a.item_name, a.item_subno, d.item_barcode,
+        brand_name = (select top 1 item_brandname from t_bd_item_brand where item_brand = a.item_brand),
+        a.item_size, a.unit_no,
+        CASE m.trans_no WHEN 'PI' THEN d.real_qty ELSE 0 END AS in_qty,
+        CASE m.trans_no WHEN 'PI' THEN d.large_qty ELSE 0 END AS in_large_qty,
+        CASE m.trans_no WHEN 'PI' THEN d.valid_price END AS in_price,
+        CASE m.trans_no WHEN 'PI' THEN d.real_qty * d.valid_price ELSE 0 END AS in_amt,
+        CASE m.trans_no WHEN 'RO' THEN -d.real_qty ELSE 0 END AS ret_qty,
+        CASE m.trans_no WHEN 'RO' THEN -d.large_qty ELSE 0 END AS ret_large_qty,
+        CASE m.trans_no WHEN 'RO' THEN d.valid_price END AS ret_price,
+        CASE m.trans_no WHEN 'RO' THEN -d.real_qty * d.valid_price ELSE 0 END AS ret_amt,
+        CASE m.trans_no WHEN 'PI' THEN d.send_qty ELSE -d.send_qty END AS give_qty,
+        m.oper_date, m.work_date, d.memo, m.memo AS sheetMemo,
+        (select code_name from dbo.t_bd_base_code where type_no = 'S1' and code_id = a.pro_code1) as pro_code1,
+        (select code_name from dbo.t_bd_base_code where type_no = 'S2' and code_id = a.pro_code2) as pro_code2,
+        (select code_name from dbo.t_bd_base_code where type_no = 'S3' and code_id = a.pro_code3) as pro_code3,
+        (select code_name from dbo.t_bd_base_code where type_no = 'S4' and code_id = a.pro_code4) as pro_code4,
+        (select season_name from t_bd_season_code where season_id = a.season_no) as season_name, a.year_no,
+        cc.color_name, sc.size_name, m.supcust_no, dbo.fn_get_sup_name(m.supcust_no,'S') AS sup_name
+FROM    t_pm_sheet_detail d JOIN t_pm_sheet_master m ON d.sheet_no = m.sheet_no JOIN t_bd_item_info a ON a.item_no = d.item_no
+        LEFT JOIN t_bd_item_barcode bc ON bc.item_no = d.item_no AND bc.item_barcode = d.item_barcode
+        LEFT JOIN t_bd_color_code cc ON cc.color_id = bc.color_id LEFT JOIN t_bd_size_code sc ON sc.size_id = bc.size_id
+WHERE   m.trans_no IN ('PI','RO') AND m.approve_flag = '1' {0}";
+            StringBuilder sqlWhere = new StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) sqlWhere.Append(" AND m.work_date >= @beginDate");
+            if (has("endDate")) sqlWhere.Append(" AND m.work_date <= @endDate");
+            if (has("branch_no")) sqlWhere.Append(" AND m.branch_no LIKE @branch_no");
+            if (has("item_no")) sqlWhere.Append(" AND a.item_no LIKE @item_no");
+            if (has("item_clsno")) sqlWhere.Append(" AND a.item_clsno LIKE @item_clsno");
+            if (has("item_brand")) sqlWhere.Append(" AND a.item_brand LIKE @item_brand");
+            if (has("supcust_no")) sqlWhere.Append(" AND m.supcust_no = @supcust_no");
+            if (has("branch_area")) sqlWhere.Append(" AND LEFT(m.branch_no,4) IN(SELECT branch_no FROM t_bd_branch_info WHERE branch_clsno like @branch_area)");
+            if (has("sheet_no")) sqlWhere.Append(" AND m.sheet_no LIKE @sheet_no");
+            if (has("trans_no")) sqlWhere.Append(" AND m.trans_no LIKE @trans_no");
+            if (has("item_barcode")) sqlWhere.Append(" AND d.item_barcode LIKE @item_barcode");
+            if (has("season_id")) sqlWhere.Append(" AND a.season_no LIKE @season_id");
+            if (has("year_no")) sqlWhere.Append(" AND a.year_no LIKE @year_no");
+            if (currentOperId != "1001")
+            {
+                string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+                sqlWhere.Append(string.IsNullOrEmpty(grantBranch) ? " AND 1=2" : " AND left(m.branch_no,4) IN(" + grantBranch + ")");
+            }
+            return string.Format(sql, sqlWhere.ToString());
         }
 
         /// <summary>

@@ -29,6 +29,33 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
+        /// 获取实体报表Sql语句：已审核采购退货单按商品与供应商汇总，数量金额取正（同品牌、类别退货报表）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT t_bd_item_info.item_no, t_bd_item_info.item_name, t_bd_item_info.item_subno, t_bd_item_info.item_clsno,
+                                    item_clsname=(select top 1 item_clsname from t_bd_item_cls where item_clsno=t_bd_item_info.item_clsno),
+                                    t_pm_sheet_master.supcust_no AS main_supcust,
+                                    sup_name=(select top 1 sup_name from t_bd_supcust_info where supcust_flag='S' and supcust_no=t_pm_sheet_master.supcust_no),
+                                    max(t_pm_sheet_detail.tax) AS tax,
+                                    sum(t_pm_sheet_detail.real_qty)*-1 as return_qty,
+                                    sum(t_pm_sheet_detail.real_qty * valid_price)*-1 as return_amt,
+                                    sum(t_pm_sheet_detail.send_qty)*-1 as send_qty,
+                                    sum(t_pm_sheet_detail.send_qty * valid_price)*-1 as send_amt,
+                                    (select code_name from dbo.t_bd_base_code where type_no = 'S1' and code_id=t_bd_item_info.pro_code1) as pro_code1,
+                                    (select code_name from dbo.t_bd_base_code where type_no = 'S2' and code_id=t_bd_item_info.pro_code2) as pro_code2,
+                                    (select code_name from dbo.t_bd_base_code where type_no = 'S3' and code_id=t_bd_item_info.pro_code3) as pro_code3,
+                                    (select code_name from dbo.t_bd_base_code where type_no = 'S4' and code_id=t_bd_item_info.pro_code4) as pro_code4,
+                                    (select code_name from dbo.t_bd_base_code where type_no = 'S5' and code_id=t_bd_item_info.pro_code5) as pro_code5,
+                                    (select code_name from dbo.t_bd_base_code where type_no = 'S6' and code_id=t_bd_item_info.pro_code6) as pro_code6
+                            FROM t_bd_item_info, t_pm_sheet_detail, t_pm_sheet_master
+                            {0}
+                            group by t_bd_item_info.item_no, t_bd_item_info.item_name, t_bd_item_info.item_subno, t_bd_item_info.item_clsno, t_pm_sheet_master.supcust_no,
+                                     t_bd_item_info.pro_code1, t_bd_item_info.pro_code2, t_bd_item_info.pro_code3, t_bd_item_info.pro_code4, t_bd_item_info.pro_code5, t_bd_item_info.pro_code6";
+            return string.Format(sql, GetROWhere(conditions, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+        }
+
+        /// <summary>
         /// 获取用于默认排序的字段名。
         /// </summary>
         /// <returns></returns>

@@ -26,6 +26,26 @@ namespace EVMETOR.ESHOP5.Application.Pur
         }
 
         /// <summary>
+        /// 获取实体报表Sql语句：已审核采购退货单按供应商与商品汇总，数量金额取正；tax_ro_amt 为退货金额所含税额
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT t_pm_sheet_master.supcust_no,
+                                    sup_name=(select top 1 sup_name from t_bd_supcust_info where supcust_flag='S' and supcust_no=t_pm_sheet_master.supcust_no),
+                                    t_bd_item_info.item_no, t_bd_item_info.item_clsno,
+                                    item_clsname=(select top 1 item_clsname from t_bd_item_cls where item_clsno=t_bd_item_info.item_clsno),
+                                    sum(t_pm_sheet_detail.real_qty)*-1 as return_qty,
+                                    sum(t_pm_sheet_detail.real_qty * valid_price)*-1 as return_amt,
+                                    sum(t_pm_sheet_detail.send_qty)*-1 as send_qty,
+                                    sum(t_pm_sheet_detail.send_qty * valid_price)*-1 as send_amt,
+                                    sum(t_pm_sheet_detail.real_qty * valid_price * t_pm_sheet_detail.tax / (1 + t_pm_sheet_detail.tax))*-1 as tax_ro_amt
+                            FROM t_bd_item_info, t_pm_sheet_detail, t_pm_sheet_master
+                            {0}
+                            group by t_pm_sheet_master.supcust_no, t_bd_item_info.item_no, t_bd_item_info.item_clsno";
+            return string.Format(sql, GetROWhere(conditions, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+        }
+
+        /// <summary>
         /// 获取用于默认排序的字段名。
         /// </summary>
         /// <returns></returns>

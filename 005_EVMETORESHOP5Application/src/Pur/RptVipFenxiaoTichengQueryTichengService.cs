@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text;
 using System.Web;
 
 namespace EVMETOR.ESHOP5.Application.Pur
@@ -30,6 +31,46 @@ SUM(deduct_amt) AS deduct_amt,
 sum(up_father1_deduct_amt) as up_father1_deduct_amt,
 sum(up_father2_deduct_amt) as up_father2_deduct_amt,
 (case  when SUM(sale_amt)=0 then 1 else SUM(deduct_amt)/SUM(sale_amt) end) as  deduct_rate";
+        }
+
+        /// <summary>
+        /// 分销提成结果按门店与推荐会员汇总（同品牌、类别提成报表，不分商品）；一级、二级上线提成按推荐层级分列
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT t_vip_fa_plan_result.branch_no,t_bd_branch_info.branch_name,t_rm_vip_info.card_id,t_rm_vip_info.card_no,
+		    dbo.fn_getName_Tel_Show('0',t_rm_vip_info.vip_name) as vip_name,t_rm_vip_type.[type_name] as card_type,
+		    SUM(sale_qty) as sale_qty,SUM(t_vip_fa_plan_result.sale_amt) as sale_amt,
+		    SUM(deduct_amt) as deduct_amt,
+		    deduct_rate=(case when SUM(isnull(t_vip_fa_plan_result.sale_amt,0))=0 then 1 else SUM(deduct_amt)/ SUM(isnull(t_vip_fa_plan_result.sale_amt,0)) end),
+            up_father1_deduct_amt=sum(case t_vip_fa_plan_result.vip_referer_level when 1 then isnull(t_vip_fa_plan_result.deduct_amt,0) else 0 end),
+            up_father2_deduct_amt=sum(case t_vip_fa_plan_result.vip_referer_level when 2 then isnull(t_vip_fa_plan_result.deduct_amt,0) else 0 end)
+            from t_vip_fa_plan_result join t_bd_branch_info on t_vip_fa_plan_result.branch_no=t_bd_branch_info.branch_no
+            join t_bd_item_info on t_bd_item_info.item_no=t_vip_fa_plan_result.item_no
+            join t_rm_vip_info on t_vip_fa_plan_result.referer_id=t_rm_vip_info.card_id
+            join t_rm_vip_type on t_rm_vip_info.card_type=t_rm_vip_type.[type_id]
+        WHERE 1=1 {0}
+        GROUP BY t_vip_fa_plan_result.branch_no,t_bd_branch_info.branch_name,t_rm_vip_info.card_id,t_rm_vip_info.card_no,t_rm_vip_info.vip_name,t_rm_vip_type.[type_name]";
+            StringBuilder where = new StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) where.Append(" AND t_vip_fa_plan_result.oper_date >= @beginDate");
+            if (has("endDate")) where.Append(" AND t_vip_fa_plan_result.oper_date <= @endDate");
+            if (has("branch_no")) where.Append(" AND t_vip_fa_plan_result.branch_no LIKE @branch_no");
+            if (has("item_no")) where.Append(" AND t_vip_fa_plan_result.item_no LIKE @item_no");
+            if (has("item_clsno")) where.Append(" AND t_bd_item_info.item_clsno LIKE @item_clsno");
+            if (has("item_brand")) where.Append(" AND t_bd_item_info.item_brand LIKE @item_brand");
+            if (has("vip_type")) where.Append(" AND t_rm_vip_info.card_type=@vip_type");
+            if (has("card_id")) where.Append(" AND t_vip_fa_plan_result.referer_id LIKE @card_id");
+            if (has("card_no")) where.Append(" AND t_rm_vip_info.card_no LIKE @card_no");
+            if (has("plan_no")) where.Append(" AND t_vip_fa_plan_result.plan_no LIKE @plan_no");
+            // 状态：直接比较 Fa_status，'ALL' 不限
+            if (has("status")) where.Append(" AND (isnull(t_vip_fa_plan_result.Fa_status,'0')=@status or @status='ALL')");
+            if (currentOperId != "1001")
+            {
+                string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, false);
+                where.Append(string.IsNullOrEmpty(grantBranch) ? " AND 1=2" : " AND left(t_vip_fa_plan_result.branch_no,4) IN(" + grantBranch + ")");
+            }
+            return string.Format(sql, where.ToString());
         }
 
         protected override string GetDefaultSort()

@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Collections.Generic;
 using System.Data.SqlClient;
@@ -9,6 +10,18 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// </summary>
     public class ChartConsumPeriodAnalysisAppService : BaseCategoryChartAppService<BaseChartWithCategoryDTO, ChartConsumPeriodAnalysisQueryBaseDTO>
     {
+        /// <summary>
+        /// 按销售小时统计 t_rm_saleflow 的销售笔数（不同的 flow_no），日期与门店取 GetParams 的 @beginDate/@endDate/@branch_no，限定授权门店
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string where = string.IsNullOrEmpty(ConditionString(conditions, "branch_no")) ? string.Empty : " AND branch_no like @branch_no";
+            return "SELECT DATEPART(hour, oper_date) AS hourTime, COUNT(DISTINCT flow_no) AS orderNum FROM t_rm_saleflow"
+                + " WHERE oper_date between @beginDate and @endDate" + where
+                + GrantByBranch(null, "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + " GROUP BY DATEPART(hour, oper_date) ORDER BY hourTime";
+        }
 
         /// <summary>
         /// 转换为category的图表对象 

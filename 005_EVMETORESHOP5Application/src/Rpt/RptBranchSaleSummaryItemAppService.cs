@@ -28,6 +28,39 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
 
         /// <summary>
+        /// 行查询：日进销存 t_da_jxc_daysum 按门店、商品的销售（同类别、品牌汇总表的口径；not_contain_ws 时只计前台销售），条件与 GetParams 相同
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            bool posOnly = conditions.ContainsKey("not_contain_ws") && conditions["not_contain_ws"].ToObject<bool>();
+            string where = string.Empty;
+            foreach (var pair in new[] { new[] { "branch_no", " AND A.branch_no like @branch_no" }, new[] { "item_clsno", " AND B.item_clsno like @item_clsno" },
+                new[] { "sup_no", " AND B.main_supcust like @sup_no" }, new[] { "item_brand", " AND B.item_brand like @item_brand" },
+                new[] { "branch_area", " AND C.branch_clsno like @branch_area" }, new[] { "item_no", " AND A.item_no like @item_no" } })
+            {
+                if (conditions.ContainsKey(pair[0]) && !string.IsNullOrEmpty(conditions[pair[0]].ToObject<string>().Trim()))
+                {
+                    where += pair[1];
+                }
+            }
+            where += GrantByBranch("A", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("B", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            return string.Format(@"SELECT left(A.branch_no,4) as branch_no, C.branch_name, A.item_no, B.item_name, B.item_subname,
+                    isnull(sum({0}isnull(A.pos_qty,0) - isnull(A.pos_ret_qty,0) + isnull(A.pos_send_qty,0)),0) as so_qty,
+                    isnull(sum({1}A.pos_amt - A.pos_ret_amt),0) as so_amt,
+                    isnull(sum(A.avg_cost_amt),0) as avg_cost_amt, isnull(sum(A.avg_profit_amt),0) as avg_profit_amt
+                FROM t_da_jxc_daysum A
+                    left join t_bd_item_info B on A.item_no = B.item_no
+                    left join t_bd_branch_info C on left(A.branch_no,4) = C.branch_no
+                WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate) {2} and
+                    (isnull(A.pos_qty,0) <> 0 or isnull(A.pos_amt,0) <> 0 or isnull(A.pos_ret_qty,0) <> 0 or isnull(A.pos_send_qty,0) <> 0{3})
+                GROUP BY left(A.branch_no,4), C.branch_name, A.item_no, B.item_name, B.item_subname",
+                posOnly ? string.Empty : "isnull(A.so_qty,0) + ", posOnly ? string.Empty : "A.so_amt + ", where,
+                posOnly ? string.Empty : " or isnull(A.so_amt,0) <> 0 or isnull(A.so_qty,0) <> 0");
+        }
+
+        /// <summary>
         /// Builds parameters only for filters that are present and non-blank after trimming. Every
         /// text filter except a bracketed supplier gets a trailing % for prefix matching.
         /// </summary>

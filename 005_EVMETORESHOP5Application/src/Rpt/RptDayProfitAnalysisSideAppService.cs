@@ -7,8 +7,7 @@ using EVMETOR.ESHOP5.Application.Core;
 namespace EVMETOR.ESHOP5.Application.Rpt
 {
     /// <summary>
-    /// Report service whose query comes from the base class; this type supplies only the total row,
-    /// the default sort and the parameters.
+    /// Daily profit by sale way (购销/联营/扣率代销) per branch and day.
     /// </summary>
     public class RptDayProfitAnalysisSideAppService : BaseReportAppService<RptDayProfitAnalysisSideDTO>
     {
@@ -21,6 +20,43 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         protected override string GetDefaultSort()
         {
             return "branch_no,oper_date";
+        }
+
+        /// <summary>
+        /// 行查询：日进销存 t_da_jxc_daysum 按门店、日期、经营方式的销售与毛利（同类别日毛利报表的口径），条件与 GetParams 相同
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string where = string.Empty;
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                where += " AND d.branch_no like @branch_no";
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                where += " AND b.item_clsno LIKE @item_clsno";
+            }
+            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()))
+            {
+                where += " AND d.item_sup_flag = @sale_way";
+            }
+            where += GrantByBranch("d", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            const string amt = "(isnull(d.so_amt,0)+isnull(d.pos_amt,0)-isnull(d.pos_ret_amt,0))";
+            const string profit = "(case isnull(d.item_sup_flag,'A') when 'A' then d.avg_profit_amt else " + amt + "*isnull(b.sup_rate,0) end)";
+            return @"select d.branch_no, i.branch_name, d.oper_date,
+                    (case isnull(d.item_sup_flag,'A') when 'A' then '购销' when 'C' then '联营' else '扣率代销' end) as item_sup_flag,
+                    sum(isnull(d.so_qty,0)+isnull(d.pos_qty,0)+isnull(d.pos_send_qty,0)-isnull(d.pos_ret_qty,0)) as sale_qty,
+                    sum(" + amt + @") as sale_amt,
+                    sum(case isnull(d.item_sup_flag,'A') when 'A' then d.avg_cost_amt else " + amt + @"*(1-isnull(b.sup_rate,0)) end) as avg_cost_amt,
+                    sum(" + profit + @") as avg_profit_amt,
+                    (case sum(" + amt + ") when 0 then 0 else sum(" + profit + ")/sum(" + amt + @") end) as avg_percent
+                from t_da_jxc_daysum d left join t_bd_branch_info i on d.branch_no=i.branch_no
+                    left join t_bd_item_info b on b.item_no=d.item_no
+                where d.oper_date between @beginDate and @endDate
+                    AND (d.so_qty<>0 or d.pos_qty<>0 or d.pos_send_qty<>0 or d.pos_ret_qty<>0)" + where + @"
+                GROUP BY d.branch_no, i.branch_name, isnull(d.item_sup_flag,'A'), d.oper_date";
         }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)

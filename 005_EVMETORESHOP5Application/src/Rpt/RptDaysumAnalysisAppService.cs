@@ -12,6 +12,60 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// </summary>
     public class RptDaysumAnalysisAppService : Application.Core.BaseReportAppService<RptDaysumAnalysisDTO>
     {
+        /// <summary>
+        /// 行查询：日进销存 t_da_jxc_daysum 每门店、每天、每商品一行（列同按商品汇总的日统计报表），条件与 GetParams 相同
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return RowSql(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
+        /// <summary>
+        /// 日统计的行，周统计（RptWeeksumAnalysis，同参数）取同样的行
+        /// </summary>
+        internal string RowSql(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string where = Where(conditions, "branch_no", " AND d.branch_no like @branch_no")
+                + Where(conditions, "item_clsno", " AND b.item_clsno like @item_clsno")
+                + Where(conditions, "item_no", " AND d.item_no like @item_no")
+                + Where(conditions, "sup_no", " AND b.main_supcust like @sup_no")
+                + Where(conditions, "branch_area", " AND isnull(t_bd_branch_info.branch_clsno, '') like @branch_area")
+                + GrantByBranch("d", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            return @"SELECT d.branch_no, t_bd_branch_info.branch_name, t_bd_branch_info.branch_clsno,
+                branch_clsname=(select top 1 branch_clsname from t_bd_branch_area where branch_clsno=t_bd_branch_info.branch_clsno),
+                d.oper_date, d.item_no, b.item_name, b.item_clsno, item_clsname=(select item_clsname from t_bd_item_cls where item_clsno=b.item_clsno),
+                b.item_brand, brand_name=(select top 1 item_brandname from t_bd_item_brand where item_brand=b.item_brand),
+                isnull(d.init_qty,0) as init_qty, isnull(d.init_amt,0) as init_amt, isnull(d.init_amt2,0) as init_amt2,
+                isnull(d.pi_qty,0) as pi_qty, isnull(d.pi_amt,0) as pi_amt, isnull(d.pi_amt,0)/(1+isnull(b.purchase_tax,0)) as pi_amt_notax,
+                isnull(d.so_qty,0) as so_qty, isnull(d.so_amt,0) as so_amt,
+                isnull(d.mi_qty,0) + isnull(d.di_qty,0) as mi_qty, isnull(d.mi_amt,0) + isnull(d.di_amt,0) as mi_amt,
+                isnull(d.mo_qty,0) + isnull(d.do_qty,0) as mo_qty, isnull(d.mo_amt,0) + isnull(d.do_amt,0) as mo_amt,
+                isnull(d.pos_qty,0) as pos_qty, isnull(d.pos_amt,0) as pos_amt, isnull(d.pos_ret_qty,0) as pos_ret_qty, isnull(d.pos_ret_amt,0) as pos_ret_amt,
+                isnull(d.pos_send_qty,0) as pos_send_qty,
+                pos_send_amt=isnull((select sum(source_price * sale_qnty) from t_rm_saleflow s where s.sell_way = 'C' and s.branch_no = d.branch_no
+                    and s.item_no = d.item_no and convert(char(10),s.oper_date,120) = d.oper_date),0),
+                isnull(d.oo_qty,0) as oo_qty, isnull(d.oo_amt,0) as oo_amt, isnull(d.settle_qty,0) as settle_qty,
+                isnull(d.settle_amt,0) as settle_amt, isnull(d.settle_amt2,0) as settle_amt2, isnull(d.settle_amt,0)/(1+isnull(b.purchase_tax,0)) as nosettle_amt,
+                compute_settle_amt=d.settle_amt - (d.init_amt + d.pi_amt - d.avg_cost_amt + (isnull(d.mi_amt,0) + isnull(d.di_amt,0)) - (isnull(d.mo_amt,0) + isnull(d.do_amt,0)) + d.oo_amt),
+                isnull(d.avg_cost_amt,0) as avg_cost_amt, isnull(d.avg_profit_amt,0) as avg_profit_amt, isnull(d.cost_change_amt,0) as cost_change_amt,
+                b.price as cost_price, b.sale_price, b.purchase_tax, b.main_supcust,
+                sup_name=(select sup_name from t_bd_supcust_info where supcust_flag='S' and supcust_no=b.main_supcust),
+                b.pro_code1, b.pro_code2, b.pro_code3, b.pro_code4, b.pro_code5, b.pro_code6, b.year_no,
+                season_no=(select season_name from t_bd_season_code where season_id=b.season_no),
+                sale_total=isnull(d.so_amt,0) + isnull(d.pos_amt,0) - isnull(d.pos_ret_amt,0)
+                FROM t_da_jxc_daysum d INNER JOIN t_bd_item_info b ON b.item_no = d.item_no
+                LEFT JOIN t_bd_branch_info ON t_bd_branch_info.branch_no = d.branch_no
+                WHERE d.oper_date >= @beginDate AND d.oper_date <= @endDate" + where;
+        }
+
+        private static string Where(Dictionary<string, JToken> conditions, string key, string where)
+        {
+            return conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim()) ? where : string.Empty;
+        }
+
         protected override string GetSumSqlString()
         {
             // Each alias must match a property of RptDaysumAnalysisDTO so the totals row binds; a

@@ -11,6 +11,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     public class RptMonthJXCAnalysisGroupAppService : BaseGroupReportAppService<RptMonthJXCAnalysisDTO>
     {
         /// <summary>
+        /// 行查询：月进销存 t_da_jxc_month 按门店、商品（按门店小计）汇总，条件与 GetParams 相同，限定授权门店与品牌
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return RptMonthJXCSql.Build(RptMonthJXCSql.Branch + "," + RptMonthJXCSql.BranchArea + "," + RptMonthJXCSql.Cls + "," + RptMonthJXCSql.Item + ", b.unit_no," + RptMonthJXCSql.Season, RptMonthJXCSql.BranchGroup + "," + RptMonthJXCSql.BranchAreaGroup + "," + RptMonthJXCSql.ClsGroup + "," + RptMonthJXCSql.ItemGroup + ", b.unit_no," + RptMonthJXCSql.SeasonGroup, conditions,
+                GrantByBranch("a", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo), RptMonthJXCSql.AllKeys);
+        }
+        /// <summary>
         /// Grand total row for the monthly movement report. It should list the same columns as
         /// GetSumDictionary.
         /// </summary>

@@ -8,6 +8,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 {
     public class RptMonthJXCBranchSumAnalysisAppService : BaseReportAppService<RptMonthJXCBranchSumAnalysisDTO>
     {
+        /// <summary>
+        /// 行查询：月进销存 t_da_jxc_month 按门店、商品汇总，条件与 GetParams 相同，限定授权门店与品牌
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return RptMonthJXCSql.Build(RptMonthJXCSql.Branch + "," + RptMonthJXCSql.Cls + "," + RptMonthJXCSql.Item + ", b.unit_no", RptMonthJXCSql.BranchGroup + "," + RptMonthJXCSql.ClsGroup + "," + RptMonthJXCSql.ItemGroup + ", b.unit_no", conditions,
+                GrantByBranch("a", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo), "month", "branch_no", "item_no", "sup_no", "item_clsno", "branch_area", "item_brand");
+        }
         protected override string GetSumSqlString()
         {
             return @"SUM(init_qty) AS init_qty,SUM(init_amt) AS init_amt,SUM(init_amt2) AS init_amt2,SUM(pi_qty) AS pi_qty,

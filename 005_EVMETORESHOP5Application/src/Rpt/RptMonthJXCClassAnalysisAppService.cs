@@ -13,6 +13,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// </summary>
     public class RptMonthJXCClassAnalysisAppService : BaseReportAppService<RptMonthJXCClassAnalysisDTO>
     {
+        /// <summary>
+        /// 行查询：月进销存 t_da_jxc_month 按门店、类别汇总，条件与 GetParams 相同，限定授权门店与品牌
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return RptMonthJXCSql.Build(RptMonthJXCSql.Branch + "," + RptMonthJXCSql.BranchArea + "," + RptMonthJXCSql.Cls, RptMonthJXCSql.BranchGroup + "," + RptMonthJXCSql.BranchAreaGroup + "," + RptMonthJXCSql.ClsGroup, conditions,
+                GrantByBranch("a", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo), "month", "branch_no", "item_clsno", "branch_area");
+        }
         protected override string GetSumSqlString()
         {
             var sql = @"SUM(init_qty) AS init_qty,SUM(init_amt) AS init_amt,SUM(init_amt2) AS init_amt2,SUM(pi_qty) AS pi_qty,

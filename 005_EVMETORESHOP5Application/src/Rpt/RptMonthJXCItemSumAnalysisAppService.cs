@@ -11,6 +11,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// </summary>
     public class RptMonthJXCItemSumAnalysisAppService : BaseReportAppService<RptMonthJXCItemSumAnalysisDTO>
     {
+        /// <summary>
+        /// 行查询：月进销存 t_da_jxc_month 按商品（各门店合计）汇总，条件与 GetParams 相同，限定授权门店与品牌
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return RptMonthJXCSql.Build(RptMonthJXCSql.Cls + "," + RptMonthJXCSql.Item + "," + RptMonthJXCSql.Season, RptMonthJXCSql.ClsGroup + "," + RptMonthJXCSql.ItemGroup + "," + RptMonthJXCSql.SeasonGroup, conditions,
+                GrantByBranch("a", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo), RptMonthJXCSql.AllKeys);
+        }
         #region 方法(3)
         /// <summary>
         /// 设置合计sql

@@ -15,6 +15,26 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     public class RptSamePeriodComparativeBranchAppService : BaseReportAppService<RptSamePeriodComparativeBranchDTO>
     {
         /// <summary>
+        /// 行查询：按门店的本月、去年同月、上月前台销售对比（与品牌、类别同期对比同表同口径），条件与 GetParams 相同
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string where = string.Empty;
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].Value<string>().Trim()))
+            {
+                where += " AND a.branch_no like @branch_no";
+            }
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].Value<string>().Trim()))
+            {
+                where += " AND d.branch_clsno like @branch_area";
+            }
+            return RptSamePeriodSql.Build("branch_no, branch_name", "a.branch_no, d.branch_name", where
+                + GrantByBranch("a", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+        }
+
+        /// <summary>
         /// Footer totals sum only amounts, quantities and profits; the rate columns are not
         /// aggregated here.
         /// </summary>

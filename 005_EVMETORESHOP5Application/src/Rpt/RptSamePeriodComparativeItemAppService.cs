@@ -14,6 +14,26 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     /// </summary>
     public class RptSamePeriodComparativeItemAppService : BaseReportAppService<RptSamePeriodComparativeItemDTO>
     {
+        /// <summary>
+        /// 行查询：按商品的本月、去年同月、上月前台销售对比（与品牌、类别同期对比同表同口径），条件与 GetParams 相同
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string where = string.Empty;
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].Value<string>().Trim()))
+            {
+                where += " AND a.branch_no like @branch_no";
+            }
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].Value<string>().Trim()))
+            {
+                where += " AND d.branch_clsno like @branch_area";
+            }
+            return RptSamePeriodSql.Build("item_no, item_name", "a.item_no, b.item_name", where
+                + GrantByBranch("a", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+        }
+
         protected override string GetSumSqlString()
         {
             return @"SUM(sameMonth_amt) AS sameMonth_amt,SUM(sameMonth_qty) AS sameMonth_qty,SUM(prevMonth_amt) AS prevMonth_amt,

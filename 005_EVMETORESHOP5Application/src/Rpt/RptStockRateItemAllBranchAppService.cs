@@ -90,6 +90,26 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     public class RptStockRateItemAllBranchAppService : BaseReportAppService<RptStockRateItemAllBranchDTO>
     {
         /// <summary>
+        /// 行查询：按商品（全连锁）的月销售与库存周转，条件与 GetParams 相同，限定授权门店与品牌
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string where = string.Empty;
+            if (conditions.ContainsKey("month") && !string.IsNullOrEmpty(conditions["month"].ToObject<string>().Trim()))
+            {
+                where += " AND (convert(varchar(6),a.oper_date) like @month)";
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                where += " AND a.branch_no like @branch_no";
+            }
+            return RptStockRateSql.Build(false, where
+                + GrantByBranch("a", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+        }
+
+        /// <summary>
         /// In the totals, the average sale price is total amount divided by total quantity. It
         /// falls back to 0 when either sum is 0, so there is no division by zero. For example, 500
         /// / 40 = 12.5.
@@ -105,7 +125,7 @@ SUM(sale_qty) AS sale_qty,SUM(sale_amt) AS sale_amt";
             return @" item_no";
         }
         /// <summary>
-        /// Only month and branch are bound here. The SQL that uses them is not built in this class.
+        /// Only month and branch are bound here.
         /// </summary>
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {

@@ -13,6 +13,26 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 {
     public class RptStockRateItemAppService : BaseReportAppService<RptStockRateItemDTO>
     {
+        /// <summary>
+        /// 行查询：按门店、商品的月销售与库存周转，条件与 GetParams 相同，限定授权门店与品牌
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string where = string.Empty;
+            if (conditions.ContainsKey("month") && !string.IsNullOrEmpty(conditions["month"].ToObject<string>().Trim()))
+            {
+                where += " AND (convert(varchar(6),a.oper_date) like @month)";
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                where += " AND a.branch_no like @branch_no";
+            }
+            return RptStockRateSql.Build(true, where
+                + GrantByBranch("a", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+        }
+
         protected override string GetSumSqlString()
         {
             return @"(case  when SUM(sale_amt)=0 or SUM(sale_qty)=0 then 0 else SUM(sale_amt)/SUM(sale_qty) end) AS c_sale_avgamt,SUM(in_qty) AS in_qty,SUM(cost_amt) AS cost_amt,

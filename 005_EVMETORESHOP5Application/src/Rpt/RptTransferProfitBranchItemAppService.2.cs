@@ -280,6 +280,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             return finaSql;
         }
 
+        /// <summary>
+        /// 本报表的行查询，按商品看让利（RptTransferProfitItem）按商品汇总这些行
+        /// </summary>
+        internal string RowSql(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
 
     }
 

@@ -15,6 +15,17 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     public class RptTransferProfitItemAppService : BaseReportAppService<RptTransferProfitItemDTO>
     {
         /// <summary>
+        /// 行查询：分店商品让利报表（同参数、同条件）的行按商品汇总
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return string.Format(@"SELECT item_no, item_name, SUM(sale_qty) AS sale_qty, SUM(source_amt) AS source_amt, SUM(sale_amt) AS sale_amt,
+                SUM(profit_amt) AS profit_amt FROM ({0}) t GROUP BY item_no, item_name",
+                new RptTransferProfitBranchItemAppService().RowSql(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+        }
+
+        /// <summary>
         /// 获得应拼接的sum的查询字段
         /// </summary>
         /// <returns></returns>

@@ -13,6 +13,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
     public class RptWeeksumAnalysisAppService : BaseReportAppService<RptWeeksumAnalysisDTO>
     {
         /// <summary>
+        /// 行查询：与日统计（同参数、同条件）相同的每门店、每天、每商品的日进销存行
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, Newtonsoft.Json.Linq.JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return new RptDaysumAnalysisAppService().RowSql(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+        }
+
+        /// <summary>
         /// Column names here must match the aliases the row query returns, since they are summed
         /// for the totals row.
         /// </summary>

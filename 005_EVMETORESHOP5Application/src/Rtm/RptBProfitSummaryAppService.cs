@@ -47,6 +47,30 @@ CASE WHEN SUM(sale_amt) = 0 THEN 0 ELSE SUM(profit_amt) / SUM(sale_amt) END AS p
             return "branch_no,oper_date";
         }
         /// <summary>
+        /// 行查询：按门店+日期汇总日进销存（t_da_jxc_daysum）的前台（POS）与批发销售、成本与毛利，
+        /// 算法同手机端月销售汇总（MMRptMonthSaleSum）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT t.*, profit_rate = (CASE t.sale_amt WHEN 0 THEN 0 ELSE t.profit_amt / t.sale_amt END)
+FROM ( SELECT a.branch_no, c.branch_name, a.oper_date,
+            SUM(a.so_amt + a.pos_amt - a.pos_ret_amt) AS sale_amt,
+            SUM((a.so_qty + a.pos_qty - a.pos_ret_qty + a.pos_send_qty) * a.cost_price) AS cost_amt,
+            SUM(a.pos_amt - a.pos_ret_amt) AS pos_amt,
+            SUM(a.so_amt) AS so_amt,
+            ISNULL(SUM(a.so_amt + a.pos_amt - a.pos_ret_amt),0) - ISNULL(SUM((a.so_qty + a.pos_qty - a.pos_ret_qty + a.pos_send_qty) * a.cost_price),0) AS profit_amt
+       FROM t_da_jxc_daysum a
+            INNER JOIN t_bd_branch_info c ON a.branch_no = c.branch_no
+            INNER JOIN t_bd_item_info b ON b.item_no = a.item_no
+       WHERE NOT (a.pos_qty = 0 AND a.pos_amt = 0 AND a.pos_ret_qty = 0 AND a.pos_send_qty = 0 AND a.so_qty = 0 AND a.so_amt = 0) {0}
+       GROUP BY a.branch_no, c.branch_name, a.oper_date ) t";
+            string where = conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())
+                ? " AND a.branch_no LIKE @branch_no" : "";
+            return string.Format(sql, where + new RptProfitAnalysisBranchNoGroupAppService().GrantWhere("a.branch_no", "b", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+        }
+
+        /// <summary>
         /// Only the branch filter is parameterised here, as a prefix match.
         /// </summary>
         protected override List<System.Data.SqlClient.SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)

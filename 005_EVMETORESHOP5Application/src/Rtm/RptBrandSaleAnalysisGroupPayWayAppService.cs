@@ -4,6 +4,7 @@ using EVMETOR.ESHOP5.Domain.Core;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Text;
 
 
 namespace EVMETOR.ESHOP5.Application.Rtm
@@ -30,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     }
 
     /// <summary>
-    /// Only the parameters and totals are built here; the query text comes from elsewhere.
+    /// 按门店、柜组、付款方式汇总：每行销售按其占小票金额的比例分得付款金额（同 RptSupcustPayWay）
     /// </summary>
     public class RptBrandSaleAnalysisGroupPayWayAppService : BaseReportAppService<RptBrandSaleAnalysisGroupPayWayDTO>
     {
@@ -112,6 +113,58 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         protected override string GetDefaultSort()
         {
             return "branch_no";
+        }
+
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sqlTemplate = @"select aa.branch_no,aa.branch_name,aa.counter_id,aa.counter_name,aa.pay_way,aa.pay_name,SUM(aa.assign_amount) as assign_amount from (
+		select
+         j.branch_no,j.branch_name,a.counter_id,o.counter_name,b.pay_way,i.pay_name,
+         convert(numeric(12,2),(case when b.sell_way='C' or b.sale_amount=0 then 0 else ((case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money when 'C' then a.sale_money else a.sale_money end)  
+		 /(case b.sell_way when 'A' then b.sale_amount when 'B' then -b.sale_amount when 'C' then 0 else b.sale_amount end )
+		 *(case b.sell_way when 'A' then b.pay_amount when 'B' then -b.pay_amount when 'C' then 0  when 'D' then -b.pay_amount else b.pay_amount end)) end)) as assign_amount         
+         from t_rm_saleflow a with(nolock) inner join t_rm_payflow b with(nolock) on a.flow_no=b.flow_no and a.branch_no=b.branch_no
+                              inner join t_bd_item_info c with(nolock) on a.item_no=c.item_no 
+                              left join t_rm_counter o with(nolock) on a.counter_id=o.counter_id
+                              left join t_bd_payment_info i with(nolock) on b.pay_way=i.pay_way and i.pay_flag='0'
+							  left join t_bd_branch_info j with(nolock) on a.branch_no=j.branch_no
+         {0}
+		 ) aa
+		 group by aa.branch_no,aa.branch_name,aa.counter_id,aa.counter_name,aa.pay_way,aa.pay_name";
+            StringBuilder sb = new StringBuilder();
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND a.oper_date >= @beginDate ");
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND a.oper_date <= @endDate ");
+            }
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND a.branch_no LIKE @branch_no ");
+            }
+            if (conditions.ContainsKey("counter_id") && !string.IsNullOrEmpty(conditions["counter_id"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND a.counter_id = @counter_id ");
+            }
+            if (conditions.ContainsKey("pay_way") && !string.IsNullOrEmpty(conditions["pay_way"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND b.pay_way = @pay_way ");
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND a.item_no = @item_no ");
+            }
+            if (conditions.ContainsKey("flow_no") && !string.IsNullOrEmpty(conditions["flow_no"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND a.flow_no = @flow_no ");
+            }
+            //权限
+            sb.Append(GrantByBranch("a", "branch_no", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+            sb.Append(GrantByClass("c", "item_clsno", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+            sb.Append(GrantByBrand("c", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo));
+            return string.Format(sqlTemplate, sb.Length > 0 ? string.Format(" WHERE 1=1 {0}", sb) : "");
         }
     }
 }

@@ -7,6 +7,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
@@ -33,6 +34,118 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         {
             // Rows default to ordering by luggage flow number.
             return "flow_no";
+        }
+
+        /// <summary>
+        /// 行查询：行李寄存/提货的每一行（列同 RptLuggageQueryQty，不汇总），{0} 为条件
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"
+            SELECT  t_rm_tend_luggage_info.flow_no,   
+                         t_rm_tend_luggage_info.branch_no, 
+                         t_bd_branch_info.branch_name as branch_name,
+                         t_rm_tend_luggage_info.item_no,       
+                         t_rm_tend_luggage_info.limit_qty,   
+                         t_rm_tend_luggage_info.oper_id,   
+                         t_sys_operator.oper_name as oper_name,
+                         t_rm_tend_luggage_info.oper_date, 
+                         t_rm_tend_luggage_info.card_no,   
+                         dbo.fn_getName_Tel_Show('0',t_rm_tend_luggage_info.cust_name) as cust_name,   
+                         dbo.fn_getName_Tel_Show('1',t_rm_tend_luggage_info.cust_tel ) as cust_tel,   
+                         t_rm_tend_luggage_info.memo,
+                         t_rm_tend_luggage_info.other2,
+                         (case  t_rm_tend_luggage_info.sell_way  when 'A' then '寄存'  when 'B' then '提货' else  '完结' end ) as  sell_way, 
+                         t_bd_item_info.item_name,  
+                         t_bd_item_info.item_subno, 
+                         t_bd_item_info.item_clsno,
+                         t_bd_item_cls.item_clsname  as item_clsname,
+                         t_bd_item_info.item_brand,
+                         t_bd_item_brand.item_brandname  as item_brandname,
+                         t_bd_item_info.unit_no,
+                         t_rm_tend_luggage_info.sale_man,
+                         t_rm_saleman.sale_name,
+                         t_rm_tend_luggage_info.item_barcode,
+                         case when isnull(t_rm_tend_luggage_info.item_barcode,'')<>'' 
+						 then 
+						 convert(varchar(10),
+						 (
+						    select top 1 produce_date from t_im_barcode_stock m
+							where  t_rm_tend_luggage_info.branch_no=m.branch_no
+							and m.item_barcode = t_rm_tend_luggage_info.item_barcode
+							and 
+							m.item_no = 
+						    isnull(
+						       (select top 1 c.comb_item_no
+								from t_bd_item_combsplit c inner join t_bd_item_info b 
+								on c.comb_item_no = b.item_no and b.combine_sta = '4'
+								where c.item_no = t_rm_tend_luggage_info.item_no
+							    ),t_rm_tend_luggage_info.item_no)
+					       ),121)
+							
+                         else
+						   convert(varchar(10),t_im_barcode_stock.produce_date,121)
+						 end as produce_date,
+						 
+						 
+						 case when isnull(t_rm_tend_luggage_info.item_barcode,'')<>'' 
+						 then 
+
+						  convert(varchar(10),
+						 (
+						    select top 1 valid_date from t_im_barcode_stock m
+							where  t_rm_tend_luggage_info.branch_no=m.branch_no
+							and m.item_barcode = t_rm_tend_luggage_info.item_barcode
+							and 
+							m.item_no = 
+						    isnull(
+						       (select top 1 c.comb_item_no
+								from t_bd_item_combsplit c inner join t_bd_item_info b 
+								on c.comb_item_no = b.item_no and b.combine_sta = '4'
+								where c.item_no = t_rm_tend_luggage_info.item_no
+							    ),t_rm_tend_luggage_info.item_no)
+					       ),121)
+
+                         else
+						   convert(varchar(10),t_im_barcode_stock.valid_date,121)
+						 end as valid_date
+            FROM t_rm_tend_luggage_info  
+            left join t_bd_item_info  on (t_rm_tend_luggage_info.item_no = t_bd_item_info.item_no)
+            left join t_rm_saleman on t_rm_tend_luggage_info.sale_man = t_rm_saleman.sale_id
+            left join t_im_barcode_stock on t_rm_tend_luggage_info.item_no=t_im_barcode_stock.item_no and t_rm_tend_luggage_info.branch_no=t_im_barcode_stock.branch_no and t_rm_tend_luggage_info.item_barcode=t_im_barcode_stock.item_barcode
+            LEFT JOIN t_bd_branch_info ON t_rm_tend_luggage_info.branch_no = t_bd_branch_info.branch_no
+            LEFT JOIN t_sys_operator ON t_rm_tend_luggage_info.oper_id = t_sys_operator.oper_id
+            LEFT JOIN t_bd_item_cls ON t_bd_item_info.item_clsno = t_bd_item_cls.item_clsno
+            LEFT JOIN t_bd_item_brand ON t_bd_item_info.item_brand = t_bd_item_brand.item_brand
+            {0}";
+            StringBuilder builder = new StringBuilder();
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                builder.Append(" AND t_rm_tend_luggage_info.oper_date >= @beginDate ");
+            }
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                builder.Append(" AND t_rm_tend_luggage_info.oper_date <= @endDate ");
+            }
+            // 其余条件都以 LIKE 比较（GetParams 加了 %）
+            string[][] likes =
+            {
+                new[] { "flow_no", "t_rm_tend_luggage_info.flow_no" }, new[] { "branch_no", "t_rm_tend_luggage_info.branch_no" },
+                new[] { "oper_id", "t_rm_tend_luggage_info.oper_id" }, new[] { "item_no", "t_bd_item_info.item_no" },
+                new[] { "item_clsno", "t_bd_item_info.item_clsno" }, new[] { "item_brand", "t_bd_item_info.item_brand" },
+                new[] { "other2", "t_rm_tend_luggage_info.other2" }, new[] { "card_no", "t_rm_tend_luggage_info.card_no" },
+                new[] { "cust_tel", "t_rm_tend_luggage_info.cust_tel" }, new[] { "sell_way", "t_rm_tend_luggage_info.sell_way" },
+                new[] { "item_barcode", "t_rm_tend_luggage_info.item_barcode" }
+            };
+            foreach (string[] like in likes)
+            {
+                if (conditions.ContainsKey(like[0]) && !string.IsNullOrEmpty(conditions[like[0]].ToObject<string>().Trim()))
+                {
+                    builder.AppendFormat(" AND {0} LIKE @{1}", like[1], like[0]);
+                }
+            }
+            builder.Append(new RptProfitAnalysisBranchNoGroupAppService().GrantWhere("t_rm_tend_luggage_info.branch_no", "t_bd_item_info", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+            return string.Format(sql, builder.Length > 0 ? string.Format(" WHERE 1=1 {0}", builder) : "");
         }
 
         /// <summary>

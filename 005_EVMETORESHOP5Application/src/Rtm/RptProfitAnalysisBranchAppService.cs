@@ -94,6 +94,17 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
         /// <summary>
+        /// 行查询：同不分组的同名报表（RptProfitAnalysisBranchNoGroup），wh_flag 为 1 时为仓店共享报表（GetBranchSql）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = conditions.ContainsKey("wh_flag") && conditions["wh_flag"].ToObject<string>() == "1"
+                ? GetBranchSql() : RptProfitAnalysisBranchNoGroupAppService.PosSql;
+            return string.Format(sql, new RptProfitAnalysisBranchNoGroupAppService().ProfitWhere(conditions, "f", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+        }
+
+        /// <summary>
         /// Per-store, per-sales-mode summary SQL. The {0} placeholder takes the WHERE clause and
         /// must sit before GROUP BY.
         /// </summary>

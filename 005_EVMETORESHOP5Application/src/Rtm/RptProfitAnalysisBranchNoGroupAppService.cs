@@ -6,6 +6,8 @@ using System.Data.SqlClient;
 using System.ComponentModel.Composition;
 using EVMETOR.ESHOP5.Domain.Rtm;
 using EVMETOR.ESHOP5.Domain.Core;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using System.Text;
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
     /// <summary>
@@ -91,6 +93,159 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         {
             return "branch_no";
         }
+
+        /// <summary>
+        /// 按门店+经营方式取日进销存（t_da_jxc_daysum）的前台销售，{0} 为条件；分组的同名报表也用它
+        /// </summary>
+        internal const string PosSql = @"SELECT t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_sup_flag as sale_way,
+t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,
+profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END)
+FROM    ( SELECT    
+                    f.branch_clsno,
+                    f.branch_clsname,
+                    a.branch_no AS branch_no ,
+                    e.branch_name AS branch_name ,
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,
+                    SUM(a.pos_qty - a.pos_ret_qty + a.pos_send_qty) AS so_qty ,
+                    SUM(a.pos_amt - a.pos_ret_amt) AS so_amt ,
+                    SUM(( a.pos_qty - a.pos_ret_qty + a.pos_send_qty ) * a.cost_price) AS avg_cost_amt ,
+                    SUM(a.pos_amt - a.pos_ret_amt - ( a.pos_qty - a.pos_ret_qty + a.pos_send_qty ) * a.cost_price) AS avg_profit_amt
+          FROM      t_da_jxc_daysum a
+                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.pos_qty <> 0 OR a.pos_ret_qty <> 0 OR a.pos_send_qty <> 0 )
+                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno
+                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
+                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no   
+                    INNER JOIN t_bd_branch_area f on f.branch_clsno = e.branch_clsno                             
+          {0}
+          GROUP BY  
+                    f.branch_clsno,
+                    f.branch_clsname,
+                    a.branch_no ,
+                    e.branch_name ,
+                    b.item_sup_flag                   
+        ) t   ";
+
+        /// <summary>
+        /// 行查询：wh_flag 为 1 时为仓店共享报表（GetBranchSql）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = conditions.ContainsKey("wh_flag") && conditions["wh_flag"].ToObject<string>() == "1" ? GetBranchSql() : PosSql;
+            return string.Format(sql, ProfitWhere(conditions, "f", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+        }
+
+        /// <summary>
+        /// 毛利分析（门店/商品）的条件：a 为日汇总、b 为商品、e 为门店、areaAlias 为门店区域，参数同 GetParams；
+        /// 再加门店授权与商品（品牌/类别）授权
+        /// </summary>
+        internal string ProfitWhere(Dictionary<string, JToken> conditions, string areaAlias, string currentOperId, string currentBranchNo,
+            bool isAreaLogin, string currentAreaNo)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND e.branch_no LIKE @branch_no");
+            }
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            {
+                sb.AppendFormat(" AND ISNULL({0}.branch_clsno,'') LIKE @branch_clsno", areaAlias);
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND b.item_no LIKE @item_no");
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND b.item_clsno LIKE @item_clsno");
+            }
+            string brandOneLevel = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                sb.Append(brandOneLevel == "1" ? " AND b.item_brand = @item_brand" : " AND b.item_brand LIKE @item_brand");
+            }
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND b.main_supcust LIKE @supcust_no");
+            }
+            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()) && conditions["sale_way"].ToObject<string>().Trim() != "ALL")
+            {
+                sb.Append(" AND ((b.item_sup_flag IS NULL AND 'A'=@sale_way) OR b.item_sup_flag = @sale_way)");
+            }
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND (b.year_no like @year_no)");
+            }
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND (b.season_no = @season_id)");
+            }
+            sb.Append(GrantWhere("a.branch_no", "b", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+            return sb.Length > 0 ? string.Format(" WHERE 1=1 {0}", sb) : "";
+        }
+
+        /// <summary>
+        /// 门店授权（branchCol 为门店列）与商品品牌/类别授权（item 为商品表别名）的条件，各以 AND 开头
+        /// </summary>
+        internal string GrantWhere(string branchCol, string item, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
+        {
+            StringBuilder sb = new StringBuilder();
+            string brandOneLevel = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+
+            #region 数据权限
+            string grant = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            if (currentOperId != "1001")
+            {
+                if (string.IsNullOrEmpty(grant))
+                {
+                    sb.Append(" AND 1=2");
+                }
+                else if (currentBranchNo != "0000")
+                {
+                    if (IsBranchHeader(currentBranchNo))
+                    {
+                        sb.Append(" AND left(" + branchCol + ",4) IN( select branch_no from t_bd_branch_info where branch_header = " + grant + " or (trade_type = '1' and branch_no =" + grant + ") )");
+                    }
+                    else
+                    {
+                        sb.Append(" AND left(" + branchCol + ",4)=" + grant);
+                    }
+                }
+                else if (isAreaLogin)
+                {
+                    sb.Append(" AND left(" + branchCol + ",4) IN(" + grant + ")");
+                    sb.Append(" AND left(" + branchCol + ",4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
+                }
+                else
+                {
+                    sb.Append(" AND left(" + branchCol + ",4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
+                }
+            }
+            #endregion
+
+            #region 商品权限
+            DataRightType rightType;
+            string rightIn;
+            bool hasRight = CheckDataGrant(currentOperId, out rightType, out rightIn);
+            if (UsePriceDataAuthorization())
+            {
+                if (!hasRight)
+                {
+                    sb.Append(" AND 1=2");
+                }
+                else if (rightType == DataRightType.Brand)
+                {
+                    sb.AppendFormat(brandOneLevel == "1" ? " AND ({1}.item_brand IN({0})) " : " AND (left({1}.item_brand,2) IN({0}) OR  left({1}.item_brand,1) IN({0})) ", rightIn, item);
+                }
+                else if (rightType == DataRightType.Class)
+                {
+                    sb.AppendFormat(" AND (left({1}.item_clsno,2) IN({0}) OR left({1}.item_clsno,1) IN({0})) ", rightIn, item);
+                }
+            }
+            #endregion
+            return sb.ToString();
+        }
+
         private string GetBranchSql()
         {
             // Net quantity counts gifted items as going out, sales minus returns plus gifts; cost

@@ -106,6 +106,18 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return "branch_no";
         }
 
+        /// <summary>
+        /// 行查询：同不分组的同名报表（RptProfitAnalysisItemNoGroup），wh_flag 为 1 时为仓店共享报表（GetBranchSql）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = conditions.ContainsKey("wh_flag") && conditions["wh_flag"].ToObject<string>() == "1"
+                ? GetBranchSql() : RptProfitAnalysisItemNoGroupAppService.PosSql;
+            return string.Format(sql, new RptProfitAnalysisBranchNoGroupAppService().ProfitWhere(conditions, "g", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo),
+                RptProfitAnalysisItemNoGroupAppService.SupName(currentBranchNo));
+        }
+
         private string GetBranchSql()
         {
             // Per-store, per-item rows. Inner query sums daily sales and costs them at

@@ -85,6 +85,15 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         {
             return "branch_no";
         }
+
+        /// <summary>
+        /// 行查询：按小票汇总 t_im_flow 的前台销售（GetBranchSql），条件同不分组的同名报表
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return string.Format(GetBranchSql(), new RptProfitAnalysisPosSumNoGroupAppService().PosSumWhere(conditions, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+        }
        
         private string GetBranchSql()
         {
@@ -129,7 +138,6 @@ t_im_flow.voucher_no,
 t_im_flow.oper_id,
 t_im_flow.memo
 ";
-            // Kept private; nothing in this class calls it.
             return strSql;
         }
     }

@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;
+using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
@@ -69,6 +70,45 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         protected override string GetDefaultSort()
         {
             return "branch_no";
+        }
+
+        /// <summary>
+        /// 行查询：按小票汇总 t_im_flow 的前台销售（GetBranchSql）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return string.Format(GetBranchSql(), PosSumWhere(conditions, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+        }
+
+        /// <summary>
+        /// 条件（以 AND 开头，参数同 GetParams）加门店与商品授权；分组的同名报表也用它
+        /// </summary>
+        internal string PosSumWhere(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND t_im_flow.branch_no LIKE @branch_no");
+            }
+            if (conditions.ContainsKey("sale_way") && !string.IsNullOrEmpty(conditions["sale_way"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND ((t_bd_item_info.item_sup_flag IS NULL AND 'A'=@sale_way) OR t_bd_item_info.item_sup_flag = @sale_way)");
+            }
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND ISNULL(t_bd_branch_info.branch_clsno,'') LIKE @branch_clsno");
+            }
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND (t_bd_item_info.year_no like @year_no)");
+            }
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND (t_bd_item_info.season_no = @season_id)");
+            }
+            sb.Append(new RptProfitAnalysisBranchNoGroupAppService().GrantWhere("t_im_flow.branch_no", "t_bd_item_info", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+            return sb.ToString();
         }
 
         /// <summary>

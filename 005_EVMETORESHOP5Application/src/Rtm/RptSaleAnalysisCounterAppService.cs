@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using System;
+using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
@@ -160,6 +161,76 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return "counter_id,branch_no";
         }
         #endregion 报表排序配置
+
+        /// <summary>
+        /// 行查询：同门店类别报表（RptSaleAnalysisClassL）取日汇总，按门店与柜组（门店价格的 counter_id）合计，
+        /// amt 为销售+退货+赠送金额
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            const string sql = @"select cnt.*,
+                               (cnt.sale_qty - cnt.ret_qty + cnt.giv_qty) as sum_qty,
+                               (cnt.sale_amt - cnt.ret_amt ) as sum_amt,
+                               (cnt.sale_amt + cnt.ret_amt + cnt.giv_amt) as amt
+                        FROM
+                        ( SELECT 
+                               t_bd_branch_info.branch_clsno,
+                               ba.branch_clsname,
+                               t_rm_daysum.branch_no,
+	                           t_bd_branch_info.branch_name,
+                               g.counter_id,
+                               o.counter_name,
+	                           isnull(sum(t_rm_daysum.sale_qty),0) as sale_qty,
+	                           isnull(sum(t_rm_daysum.sale_amt),0) as sale_amt,                             
+	                           isnull(sum(t_rm_daysum.ret_qty),0) as ret_qty,   
+	                           isnull(sum(t_rm_daysum.ret_amt),0) as ret_amt,                      
+	                           isnull(sum(t_rm_daysum.giv_qty),0) as giv_qty,
+                               isnull(sum(t_rm_daysum.giv_amt),0) as giv_amt,
+                               isnull(sum(t_rm_daysum.dct_amount),0) as pre_amt,
+                               isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1))),0) as not_tax_amt,
+                               isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1)))),0) as tax_amt
+                          FROM t_rm_daysum left join t_bd_item_info on t_rm_daysum.item_no = t_bd_item_info.item_no
+                            left join t_bd_branch_info on t_bd_branch_info.branch_no = t_rm_daysum.branch_no
+                            left join t_bd_branch_area ba on ba.branch_clsno = t_bd_branch_info.branch_clsno
+                            left join t_pc_branch_price g on g.branch_no = left(t_rm_daysum.branch_no,4) and g.item_no = t_rm_daysum.item_no
+                            left join t_rm_counter o on o.counter_id = g.counter_id
+                            {0}
+                               GROUP BY 
+                                t_bd_branch_info.branch_clsno,
+                                ba.branch_clsname,
+                                t_rm_daysum.branch_no,
+                                t_bd_branch_info.branch_name,
+                                g.counter_id,
+                                o.counter_name
+                        ) cnt";
+            StringBuilder builder = new StringBuilder();
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                builder.Append(" AND t_rm_daysum.oper_date >= @beginDate ");
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                builder.Append(" AND t_rm_daysum.oper_date <= @endDate ");
+            if (conditions.ContainsKey("rm_counter") && !string.IsNullOrEmpty(conditions["rm_counter"].ToObject<string>().Trim()))
+                builder.Append(" AND g.counter_id = @rm_counter ");
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+                builder.Append(" AND t_bd_item_info.season_no = @season_id");
+            if (conditions.ContainsKey("divOrganizationType") && !string.IsNullOrEmpty(conditions["divOrganizationType"].ToObject<string>().Trim()))
+                builder.Append(" AND LEFT(ISNULL(t_bd_branch_info.branch_no,''),4 ) in(select branch_no from dbo.t_bd_branch_info where trade_type=@trade_type)");
+            // 其余条件以 LIKE 比较（GetParams 按设置决定是否加 %）
+            string[][] likes =
+            {
+                new[] { "branch_no", "t_rm_daysum.branch_no" }, new[] { "item_no", "t_rm_daysum.item_no" },
+                new[] { "item_clsno", "t_bd_item_info.item_clsno" }, new[] { "item_brand", "t_bd_item_info.item_brand" },
+                new[] { "branch_clsno", "t_bd_branch_info.branch_clsno" }, new[] { "supcust_no", "t_bd_item_info.main_supcust" },
+                new[] { "item_subno", "t_bd_item_info.item_subno" }, new[] { "year_no", "t_bd_item_info.year_no" },
+                new[] { "online_year", "CONVERT(VARCHAR(15), t_bd_item_info.newprod_tiem, 23)" }, new[] { "combine_sta", "t_bd_item_info.combine_sta" }
+            };
+            foreach (string[] like in likes)
+            {
+                if (conditions.ContainsKey(like[0]) && !string.IsNullOrEmpty(conditions[like[0]].ToObject<string>().Trim()))
+                    builder.AppendFormat(" AND {0} LIKE @{1}", like[1], like[0]);
+            }
+            builder.Append(new RptProfitAnalysisBranchNoGroupAppService().GrantWhere("t_rm_daysum.branch_no", "t_bd_item_info", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+            return string.Format(sql, builder.Length > 0 ? string.Format(" WHERE 1=1 {0}", builder) : "");
+        }
         #region Query
         public override List<RptSaleAnalysisCounterDTO> Query(Dictionary<int, object> mapping, int? pageIndex, int? pageSize, string sort, bool asc, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo,DateTime? time)
         {

@@ -114,6 +114,26 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return pars;
         }
 
+        /// <summary>
+        /// 已审核未完成（order_status 0、1）采购订单按条码的订单数、到货数（qty2）与在途数（差额），金额按明细单价。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return @"WITH det AS (SELECT m.sheet_no, m.order_status, m.branch_no, dbo.fn_get_branch_name(m.branch_no) AS branch_name,
+                q.qty AS real_qty, q.qty * d.valid_price AS real_amt,
+                ISNULL(q.qty2, 0) AS order_qty, ISNULL(q.qty2, 0) * d.valid_price AS order_amt,
+                q.qty - ISNULL(q.qty2, 0) AS routing_po_qty, (q.qty - ISNULL(q.qty2, 0)) * d.valid_price AS routing_po_amt,
+                m.supcust_no, sup.sup_name AS supcust_name, " + RptRoutingStockQuerySql.ItemColumns + @"
+            FROM t_pm_sheet_master m
+            INNER JOIN t_im_sheet_barcode_qty q ON q.sheet_no = m.sheet_no
+            INNER JOIN t_pm_sheet_detail d ON d.sheet_no = q.sheet_no AND d.item_no = q.item_no" + RptRoutingStockQuerySql.ItemJoins + @"
+            LEFT JOIN t_bd_supcust_info sup ON sup.supcust_no = m.supcust_no AND sup.supcust_flag = 'S'
+            WHERE m.trans_no = 'PO' AND m.approve_flag = '1' AND m.order_status IN ('0','1')"
+                + (RptRoutingStockQuerySql.Has(conditions, "supply_no") ? " AND m.supcust_no LIKE @supply_no" : "")
+                + RptRoutingStockQuerySql.Where(conditions, "m.branch_no", grant) + ")";
+        }
+
         protected override string GetDefaultSort()
         {
             return "sheet_no asc,branch_no asc,item_no asc,item_barcode asc";

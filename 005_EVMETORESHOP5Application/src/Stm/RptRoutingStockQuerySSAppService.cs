@@ -173,6 +173,30 @@ namespace EVMETOR.ESHOP5.Application.Stm
             return lst;
         }
 
+        /// <summary>
+        /// 已审核未完成（order_status 0、1）批发订单按条码的订单数、出货数（以该订单为来源单号的批发销售单 SO）与未出货的在途数，金额按明细单价。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return @"WITH det AS (SELECT m.sheet_no, m.order_status, m.branch_no, dbo.fn_get_branch_name(m.branch_no) AS branch_name,
+                q.qty AS real_qty, q.qty * d.valid_price AS real_amt,
+                ISNULL(so.qty, 0) AS order_qty, ISNULL(so.qty, 0) * d.valid_price AS order_amt,
+                q.qty - ISNULL(so.qty, 0) AS routing_ss_qty, (q.qty - ISNULL(so.qty, 0)) * d.valid_price AS routing_ss_amt,
+                m.supcust_no, supcust_name = (select sup_name from t_bd_supcust_info where supcust_flag='C' and t_bd_supcust_info.supcust_no = m.supcust_no),
+                " + RptRoutingStockQuerySql.ItemColumns + @"
+            FROM t_wm_sheet_master m
+            INNER JOIN t_im_sheet_barcode_qty q ON q.sheet_no = m.sheet_no
+            INNER JOIN t_wm_sheet_detail d ON d.sheet_no = q.sheet_no AND d.item_no = q.item_no" + RptRoutingStockQuerySql.ItemJoins + @"
+            LEFT JOIN (SELECT s.voucher_no, s.branch_no, A.item_no, A.item_barcode, SUM(A.qty) AS qty
+                FROM t_wm_sheet_master s INNER JOIN t_im_sheet_barcode_qty A ON A.sheet_no = s.sheet_no
+                WHERE A.trans_no = 'SO' GROUP BY s.voucher_no, s.branch_no, A.item_no, A.item_barcode) so
+                ON so.voucher_no = m.sheet_no AND so.branch_no = m.branch_no AND so.item_no = q.item_no AND so.item_barcode = q.item_barcode
+            WHERE m.trans_no = 'SS' AND m.approve_flag = '1' AND m.order_status IN ('0','1')"
+                + (RptRoutingStockQuerySql.Has(conditions, "customer_no") ? " AND m.supcust_no LIKE @customer_no" : "")
+                + RptRoutingStockQuerySql.Where(conditions, "m.branch_no", grant) + ")";
+        }
+
         protected override string GetDefaultSort()
         {
             return "sheet_no asc,branch_no asc,item_no asc,item_barcode asc";

@@ -15,6 +15,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptStockAdjustQuerySumGroupAppService : BaseGroupReportAppService<RptStockAdjustQuerySumDTO>
     {
+        /// <summary>
+        /// 同按商品汇总的调整单查询，每个商品再按原因分行，基类按原因分组。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            return new RptStockAdjustQuerySumAppService().BuildSql(true, conditions, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+        }
+
         protected override string GetSumSqlString()
         {
             // These names must match the keys in GetSumDictionary and the DTO fields, or the

@@ -8,6 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
@@ -17,8 +19,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     public class RptStockInOutSummaryMidClassAppService : BaseReportAppService<RptStockInOutSummaryMidClassDTO>
     {
         /// <summary>
-        /// Not read by any member of this class; creating an instance of this service builds a
-        /// SysSettingService as a side effect.
+        /// 系统设置（品牌数据授权是否按整码比较）
         /// </summary>
         ISysSettingService sysSetSrv = new SysSettingService();
         protected override string GetSumSqlString()
@@ -26,6 +27,168 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // Only quantity and amount are summed for the total row; average prices are not part
             // of this list.
             string sql = "SUM(in_qty) AS in_qty,SUM(out_qty) AS out_qty,SUM(out_amt) AS out_amt,SUM(in_amt) AS in_amt";
+            return sql;
+        }
+        /// <summary>
+        /// 每店每中类（类别编码前四位）一行；条件、授权同大类报表，{0} 为 WHERE 子句。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            bool isSupVisible = false;
+            BranchService svc = new BranchService();
+            if (currentBranchNo == "0000" || svc.GetIsSupVisible(currentBranchNo) == "1")
+            {
+                isSupVisible = true;
+            }
+            var tmp = "";
+            tmp = @"
+            SELECT  b.branch_no ,
+                    c.branch_name ,  
+                    ABS(sum(case when b.db_no = '+' then b.real_qty else 0 end)) AS in_qty,
+					ABS(round((case when sum(case when b.db_no = '+' then b.real_qty else 0 end) = 0 then 0 else sum(case when b.db_no = '+' then b.real_qty * b.price else 0 end)/sum(case when b.db_no = '+' then b.real_qty else 0 end) end),2)) AS in_avg_price,
+                    ABS(round(sum(case when b.db_no = '+' then b.real_qty * b.price else 0 end),2)) AS in_amt,						                    
+					ABS(sum(case when b.db_no = '-' then b.real_qty else 0 end)) AS out_qty,
+					ABS(round(sum(case when b.db_no = '-' then b.real_qty * b.price else 0 end),2)) AS out_amt,
+					ABS(round((case when sum(case when b.db_no = '-' then b.real_qty else 0 end) = 0 then 0 else sum(case when b.db_no = '-' then b.real_qty * b.price else 0 end)/sum(case when b.db_no = '-' then b.real_qty else 0 end) end),2)) AS out_avg_price,   					
+                    cls.item_clsno ,
+                    cls.item_clsname AS item_clsname
+            FROM    t_im_flow b  with(nolock)
+                    INNER JOIN t_bd_item_info a  ON b.item_no=a.item_no
+                    left JOIN t_bd_branch_info c ON b.branch_no=c.branch_no
+                    LEFT JOIN t_bd_item_cls cls ON cls.item_clsno=LEFT(a.item_clsno,4) and LEN(cls.item_clsno)=4 
+                    LEFT JOIN t_bd_item_brand br ON br.item_brand=a.item_brand
+                    LEFT JOIN t_bd_supcust_info s ON s.supcust_no=a.main_supcust AND s.supcust_flag='S'
+                    {0}
+                     group by b.branch_no ,c.branch_name,cls.item_clsno ,
+                    cls.item_clsname";
+
+
+            StringBuilder sb11 = new StringBuilder();
+
+            sb11.Append(" AND a.item_stock = '1'");
+
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND b.oper_date >= @beginDate ");
+            }
+
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND b.oper_date <= @endDate ");
+            }
+
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND b.branch_no LIKE @branch_no");
+            }
+
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND (b.item_no LIKE @item_no or b.sheet_item LIKE @item_no )");
+            }
+
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND a.item_clsno LIKE @item_clsno");
+            }
+
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND a.item_brand LIKE @item_brand");
+            }
+
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND a.main_supcust LIKE @supcust_no");
+            }
+
+            if (conditions.ContainsKey("trans_no") && !string.IsNullOrEmpty(conditions["trans_no"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND (case when (b.memo='会员兑换礼品' or b.memo='前台会员兑换礼品') then 'LP' else b.trans_no end)=@trans_no");
+            }
+
+            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND b.item_barcode LIKE @item_barcode");
+            }
+
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND c.branch_clsno LIKE @branch_clsno");
+            }
+
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND a.season_no = @season_id");
+            }
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            {
+                sb11.Append(" AND a.year_no LIKE @year_no");
+            }
+
+            string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);//取出操作员授权
+            string safeBranchNo = (currentBranchNo + "").Replace("'", "''");
+            if (currentOperId != "1001")
+            {
+                if (isAreaLogin)
+                {
+                    sb11.Append(" AND left(b.branch_no,4) IN(" + grantBranch + ") and c.branch_header='0000' and c.trade_type!='1' ");
+                }
+                else
+                {
+                    if (currentBranchNo == "0000")
+                    {
+                        sb11.Append("  and c.branch_header='0000' and c.trade_type!='1'  ");
+                    }
+                    else
+                    {
+                        if (IsBranchHeader(currentBranchNo))
+                        {
+                            sb11.Append(" and left(b.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                        }
+                        else
+                        {
+                            sb11.Append(" and left(b.branch_no,4) = '" + safeBranchNo + "' ");
+                        }
+                    }
+                }
+            }
+
+            DataRightType rightType;
+            string rightValue;
+            bool useGrant = UsePriceDataAuthorization();
+            bool HasGrant = CheckDataGrant(currentOperId, out rightType, out rightValue);//判断当前用户是否有数据授权
+            if (useGrant)//判断系统是否使用数据授权
+            {
+                if (HasGrant)
+                {
+                    if (rightType == DataRightType.Item)
+                    {
+                        string flag = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        if (flag == "1")
+                        {
+                            sb11.AppendFormat(" AND (a.item_brand IN({0})) ", rightValue);
+                        }
+                        else
+                        {
+                            sb11.AppendFormat(" AND (left(a.item_brand,2) IN({0}) OR  left(a.item_brand,1) IN({0})) ", rightValue);
+                        }
+                    }
+                    else if (rightType == DataRightType.Cls)
+                    {
+                        sb11.AppendFormat(" AND (left(a.item_clsno,2) IN({0}) OR left(a.item_clsno,1) IN({0})) ", rightValue);
+                    }
+                }
+                else
+                {
+                    sb11.Append(" AND 1=2");
+                }
+            }
+
+            string where = sb11.Length > 0 ? string.Format(" WHERE 1=1 {0}", sb11.ToString()) : "";
+
+            string sql = string.Format(tmp, where, isSupVisible ? "s.sup_name" : "'****'");
+
             return sql;
         }
         /// <summary>

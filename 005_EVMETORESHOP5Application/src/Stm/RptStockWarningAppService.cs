@@ -5,6 +5,9 @@ using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Text;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Bas.Implement;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
@@ -13,6 +16,140 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptStockWarningAppService : BaseReportAppService<RptStockWarningDTO>
     {
+        /// <summary>
+        /// 条码库存低于库存上下限（t_im_stock_target）下限的为预警商品（stock_flag 1），高于上限的为呆滞商品（2）；
+        /// 进货在途取已审核未完成采购订单（PO）的未到货数量。{0} 为条件。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            bool isSupVisible = currentBranchNo == "0000" || new BranchService().GetIsSupVisible(currentBranchNo) == "1";
+            string sql = @"select c.branch_no, dbo.fn_get_branch_name(c.branch_no) as branch_name,
+                a.item_clsno, dbo.fn_get_cls_name(a.item_clsno) as item_clsname, a.item_no, a.item_subno, a.item_size, a.item_name,
+                c.stock_qty, t.max_qty, t.min_qty,
+                stock_flag = case when c.stock_qty < t.min_qty then '1' else '2' end,
+                pur_qty = isnull(pio.pur_qty, 0),
+                " + (isSupVisible ? "sup.sup_name" : "'****' as sup_name") + @",
+                s1.code_name as pro_code1, s2.code_name as pro_code2, s3.code_name as pro_code3,
+                s4.code_name as pro_code4, s5.code_name as pro_code5, s6.code_name as pro_code6,
+                c.item_barcode, b.color_id, b.size_id, clr.color_name, sz.size_name, a.year_no, a.season_no, ss.season_name
+            from t_im_barcode_stock c
+            inner join t_im_stock_target t on t.branch_no = c.branch_no and t.item_no = c.item_no and t.item_barcode = c.item_barcode
+            inner join t_bd_item_info a on a.item_no = c.item_no
+            inner join t_bd_branch_info h on h.branch_no = left(c.branch_no,4)
+            left join t_bd_item_barcode b on b.item_no = c.item_no and b.item_barcode = c.item_barcode
+            left join t_bd_color_code clr on clr.color_id = b.color_id
+            left join t_bd_size_code sz on sz.size_id = b.size_id
+            left join t_bd_season_code ss on ss.season_id = a.season_no
+            left join t_bd_supcust_info sup on sup.supcust_no = a.main_supcust and sup.supcust_flag = 'S'
+            left join t_bd_base_code s1 on s1.type_no = 'S1' and s1.code_id = a.pro_code1
+            left join t_bd_base_code s2 on s2.type_no = 'S2' and s2.code_id = a.pro_code2
+            left join t_bd_base_code s3 on s3.type_no = 'S3' and s3.code_id = a.pro_code3
+            left join t_bd_base_code s4 on s4.type_no = 'S4' and s4.code_id = a.pro_code4
+            left join t_bd_base_code s5 on s5.type_no = 'S5' and s5.code_id = a.pro_code5
+            left join t_bd_base_code s6 on s6.type_no = 'S6' and s6.code_id = a.pro_code6
+            left join (select m.branch_no, q.item_no, q.item_barcode, sum(q.qty - isnull(q.qty2, 0)) as pur_qty
+                from t_pm_sheet_master m inner join t_im_sheet_barcode_qty q on m.sheet_no = q.sheet_no
+                where m.trans_no = 'PO' and m.approve_flag = '1' and m.order_status in ('0','1')
+                group by m.branch_no, q.item_no, q.item_barcode) pio
+                on pio.branch_no = c.branch_no and pio.item_no = c.item_no and pio.item_barcode = c.item_barcode
+            where a.item_stock = '1' and (c.stock_qty < t.min_qty or c.stock_qty > t.max_qty) {0}";
+
+            StringBuilder where = new StringBuilder();
+            // 与 GetParams 的判断一致
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND c.branch_no LIKE @branch_no");
+            }
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND a.item_no LIKE @item_no");
+            }
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND a.item_clsno LIKE @item_clsno");
+            }
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND a.main_supcust LIKE @main_supcust");
+            }
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND a.item_brand LIKE @item_brand");
+            }
+            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND a.item_subno LIKE @item_subno");
+            }
+            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND c.item_barcode LIKE @item_barcode");
+            }
+            if (conditions.ContainsKey("color_id") && !string.IsNullOrEmpty(conditions["color_id"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND b.color_id = @color_id");
+            }
+            if (conditions.ContainsKey("size_id") && !string.IsNullOrEmpty(conditions["size_id"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND b.size_id = @size_id");
+            }
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND a.year_no LIKE @year_no");
+            }
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            {
+                where.Append(" AND a.season_no = @season_id");
+            }
+
+            string safeBranchNo = (currentBranchNo ?? string.Empty).Replace("'", "''");
+            if (currentOperId != "1001")
+            {
+                if (isAreaLogin)
+                {
+                    where.Append(" AND left(c.branch_no,4) IN(" + GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true) + ") and h.branch_header='0000' and h.trade_type!='1' ");
+                }
+                else if (currentBranchNo == "0000")
+                {
+                    where.Append("  and h.branch_header='0000' and h.trade_type!='1'  ");
+                }
+                else if (IsBranchHeader(currentBranchNo))
+                {
+                    where.Append(" and left(c.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                }
+                else
+                {
+                    where.Append(" and left(c.branch_no,4) = '" + safeBranchNo + "' ");
+                }
+            }
+
+            DataRightType rightType;
+            string rightValue;
+            bool hasGrant = CheckDataGrant(currentOperId, out rightType, out rightValue);
+            if (UsePriceDataAuthorization())
+            {
+                if (!hasGrant)
+                {
+                    where.Append(" AND 1=2");
+                }
+                else if (rightType == DataRightType.Brand)
+                {
+                    if (_sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0") == "1")
+                    {
+                        where.AppendFormat(" AND (a.item_brand IN({0})) ", rightValue);
+                    }
+                    else
+                    {
+                        where.AppendFormat(" AND (left(a.item_brand,2) IN({0}) OR  left(a.item_brand,1) IN({0})) ", rightValue);
+                    }
+                }
+                else if (rightType == DataRightType.Class)
+                {
+                    where.AppendFormat(" AND (left(a.item_clsno,2) IN({0}) OR left(a.item_clsno,1) IN({0})) ", rightValue);
+                }
+            }
+            return string.Format(sql, where);
+        }
+
         protected override string GetSumSqlString()
         {
             // Aliases must match the DTO properties stock_qty and pur_qty.

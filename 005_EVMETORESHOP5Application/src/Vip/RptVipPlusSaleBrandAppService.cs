@@ -5,6 +5,7 @@ using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using EVMETOR.ESHOP5.Infrastructure;
 using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Vip
@@ -15,14 +16,40 @@ namespace EVMETOR.ESHOP5.Application.Vip
     public class RptVipPlusSaleBrandAppService : BaseReportAppService<RptVipPlusSaleBrandDTO>
     {
         /// <summary>
-        /// This field is not read in this class; the brand setting comes through _sysSetSrv
-        /// instead.
+        /// Area card types for the member grant; the brand setting comes through _sysSetSrv.
         /// </summary>
         private IVipSettingService _sysVipSet;
         public RptVipPlusSaleBrandAppService()
             : base()
         {
             _sysVipSet = new VipSettingService();
+        }
+
+        /// <summary>
+        /// 查询 SQL：会员的销售流水（续费会员为 VPS 流水），条件按 GetParams 的参数，另加会员/门店与商品数据权限
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT b.item_brand, dbo.fn_get_brand_name(b.item_brand) AS item_brandname,
+        sale_qty = SUM(CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END),
+        sale_money = SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END),
+        dbo.fn_get_branch_name(LEFT(a.branch_no, 4)) AS branch_name
+FROM    t_rm_saleflow a, t_rm_vip_info c, t_bd_item_info b, t_bd_branch_info as bd
+WHERE   c.card_id = a.card_id AND b.item_no = a.item_no AND bd.branch_no = c.branch_no AND a.spec_flag = 'VPS' {0}
+GROUP BY b.item_brand, LEFT(a.branch_no, 4)";
+            StringBuilder where = new StringBuilder();
+            VipSaleReportWhere.Append(where, new StringBuilder(), GetParams(conditions, null));
+            if (currentOperId != "1001")
+            {
+                VipSaleReportWhere.AppendGrant(where, conditions, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, false),
+                    _sysVipSet.IsVipManageByAreaActive(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), currentBranchNo, currentBranchTradeType,
+                    isAreaLogin, SysSettingSrv.GetSystemValByVarId("vip_otherbranch_qty", "0") == "0", IsBranchHeader(currentBranchNo));
+            }
+            if (!SetItemGrant(currentOperId, where))
+            {
+                where.Append(" AND 1=2");
+            }
+            return string.Format(sql, where);
         }
 
         protected override string GetSumSqlString()
@@ -33,8 +60,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         }
 
         /// <summary>
-        /// Builds parameters only; the matching SQL with these @ names is provided outside this
-        /// class. Text filters get a trailing % for prefix LIKE.
+        /// Parameters of the query; GetSqlString adds one condition for each of them. Text filters get a trailing % for prefix LIKE.
         /// </summary>
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {

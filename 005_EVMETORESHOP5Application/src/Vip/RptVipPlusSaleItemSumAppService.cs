@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Data.SqlClient;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
@@ -20,6 +21,34 @@ namespace EVMETOR.ESHOP5.Application.Vip
         public RptVipPlusSaleItemSumAppService()
         {
             _sysVipSet = new VipSettingService();
+        }
+
+        /// <summary>
+        /// 查询 SQL：会员的销售流水（续费会员为 VPS 流水），条件按 GetParams 的参数，另加会员/门店与商品数据权限
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT * FROM (SELECT b.item_no, b.item_name, b.item_size, b.unit_no,
+        sale_qty = SUM(CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END),
+        sale_money = SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END),
+        dbo.fn_get_branch_name(LEFT(a.branch_no, 4)) AS branch_name
+FROM    t_rm_saleflow a, t_rm_vip_info c, t_bd_item_info b, t_bd_branch_info as bd
+WHERE   c.card_id = a.card_id AND b.item_no = a.item_no AND bd.branch_no = c.branch_no AND a.spec_flag = 'VPS' {0}
+GROUP BY b.item_no, b.item_name, b.item_size, b.unit_no, LEFT(a.branch_no, 4)) aa {1}";
+            StringBuilder where = new StringBuilder();
+            StringBuilder outer = new StringBuilder();
+            VipSaleReportWhere.Append(where, outer, GetParams(conditions, null));
+            if (currentOperId != "1001")
+            {
+                VipSaleReportWhere.AppendGrant(where, conditions, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, false),
+                    _sysVipSet.IsVipManageByAreaActive(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), currentBranchNo, currentBranchTradeType,
+                    isAreaLogin, SysSettingSrv.GetSystemValByVarId("vip_otherbranch_qty", "0") == "0", IsBranchHeader(currentBranchNo));
+            }
+            if (!SetItemGrant(currentOperId, where))
+            {
+                where.Append(" AND 1=2");
+            }
+            return string.Format(sql, where, outer.Length > 0 ? " WHERE 1=1" + outer : "");
         }
 
         /// <summary>

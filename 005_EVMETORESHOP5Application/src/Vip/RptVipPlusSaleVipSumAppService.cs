@@ -6,6 +6,7 @@ using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Vip
@@ -18,6 +19,42 @@ namespace EVMETOR.ESHOP5.Application.Vip
             _sysVipSet = new VipSettingService();
         }
         
+        /// <summary>
+        /// 查询 SQL：会员的销售流水（续费会员为 VPS 流水），条件按 GetParams 的参数，另加会员/门店与商品数据权限
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT c.card_id, c.card_no, dbo.fn_getName_Tel_Show('0', c.vip_name) AS vip_name,
+        dbo.fn_get_card_type_name(c.card_type) AS type_name,
+        sale_money = SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END),
+        c.birthday, c.vip_add, dbo.fn_getName_Tel_Show('1', c.vip_tel) AS vip_tel, dbo.fn_getName_Tel_Show('1', c.mobile) AS mobile,
+        dbo.fn_get_oper_name(c.oper_id) AS oper_name, ISNULL(e.sale_name, '') AS sale_name,
+        dbo.fn_get_branch_name(c.branch_no) AS branch_name,
+        sale_count = COUNT(DISTINCT a.flow_no),
+        day_notconsume = DATEDIFF(day, MAX(a.oper_date), GETDATE()),
+        oper_date = MAX(a.oper_date)
+FROM    t_rm_saleflow a
+        JOIN t_rm_vip_info c ON c.card_id = a.card_id
+        JOIN t_bd_item_info b ON b.item_no = a.item_no
+        JOIN t_bd_branch_info as bd ON bd.branch_no = c.branch_no
+        LEFT JOIN t_rm_saleman e ON e.sale_id = c.sale_id
+WHERE   a.spec_flag = 'VPS' {0}
+GROUP BY c.card_id, c.card_no, c.vip_name, c.card_type, c.birthday, c.vip_add, c.vip_tel, c.mobile, c.oper_id, e.sale_name, c.branch_no";
+            StringBuilder where = new StringBuilder();
+            VipSaleReportWhere.Append(where, new StringBuilder(), GetParams(conditions, null));
+            if (currentOperId != "1001")
+            {
+                VipSaleReportWhere.AppendGrant(where, conditions, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, false),
+                    _sysVipSet.IsVipManageByAreaActive(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), currentBranchNo, currentBranchTradeType,
+                    isAreaLogin, SysSettingSrv.GetSystemValByVarId("vip_otherbranch_qty", "0") == "0", IsBranchHeader(currentBranchNo));
+            }
+            if (!SetItemGrant(currentOperId, where))
+            {
+                where.Append(" AND 1=2");
+            }
+            return string.Format(sql, where);
+        }
+
         protected override string GetSumSqlString()
         { 
             return "SUM(sale_money) AS sale_money, SUM(sale_count) AS sale_count";

@@ -4,13 +4,14 @@ using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Domain.Vip.Implement;
 using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Data.SqlClient;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
     /// <summary>
-    /// Member purchases totalled by item class; the query text comes from the base class, and this
-    /// type gives its parameters, totals and sort.
+    /// Member purchases totalled by item class and sale branch: query text, parameters, totals
+    /// and sort.
     /// </summary>
     public class RptVipSaleQueryClassAppService : BaseReportAppService<RptVipSaleQueryClassDTO>
     {
@@ -19,6 +20,33 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             _sysVipSet = new VipSettingService();
         }
+        /// <summary>
+        /// 查询 SQL：会员的销售流水，条件按 GetParams 的参数，另加会员/门店与商品数据权限
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = @"SELECT b.item_clsno, dbo.fn_get_cls_name(b.item_clsno) AS item_clsname,
+        sale_qty = SUM(CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END),
+        sale_money = SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END),
+        dbo.fn_get_branch_name(LEFT(a.branch_no, 4)) AS branch_name
+FROM    t_rm_saleflow a, t_rm_vip_info c, t_bd_item_info b, t_bd_branch_info as bd
+WHERE   c.card_id = a.card_id AND b.item_no = a.item_no AND bd.branch_no = c.branch_no {0}
+GROUP BY b.item_clsno, LEFT(a.branch_no, 4)";
+            StringBuilder where = new StringBuilder();
+            VipSaleReportWhere.Append(where, new StringBuilder(), GetParams(conditions, null));
+            if (currentOperId != "1001")
+            {
+                VipSaleReportWhere.AppendGrant(where, conditions, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, false),
+                    _sysVipSet.IsVipManageByAreaActive(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), currentBranchNo, currentBranchTradeType,
+                    isAreaLogin, SysSettingSrv.GetSystemValByVarId("vip_otherbranch_qty", "0") == "0", IsBranchHeader(currentBranchNo));
+            }
+            if (!SetItemGrant(currentOperId, where))
+            {
+                where.Append(" AND 1=2");
+            }
+            return string.Format(sql, where);
+        }
+
         protected override string GetSumSqlString()
         {
             // The totals row adds up quantity and amount across all matched rows.

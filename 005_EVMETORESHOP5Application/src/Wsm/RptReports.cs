@@ -136,6 +136,40 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
         }
 
+        /// <summary>
+        /// 批发毛利按机构与商品汇总；主供应商为商品的主供应商，经营方式按商品的 item_sup_flag（空视为 'A'）
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = WsmReportSql.ProfitSql(@"t_bd_item_info.item_clsno,
+                    (select item_clsname from t_bd_item_cls where t_bd_item_cls.item_clsno = t_bd_item_info.item_clsno) as item_clsname,
+                    t_bd_item_info.item_no, t_bd_item_info.item_name, t_bd_item_info.item_subno,
+                    dbo.fn_get_sup_name(t_bd_item_info.main_supcust,'S') as supcust_name,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S1' and code_id=t_bd_item_info.pro_code1) as pro_code1,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S2' and code_id=t_bd_item_info.pro_code2) as pro_code2,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S3' and code_id=t_bd_item_info.pro_code3) as pro_code3,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S4' and code_id=t_bd_item_info.pro_code4) as pro_code4,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S5' and code_id=t_bd_item_info.pro_code5) as pro_code5,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S6' and code_id=t_bd_item_info.pro_code6) as pro_code6",
+                @"t_bd_item_info.item_clsno, t_bd_item_info.item_no, t_bd_item_info.item_name, t_bd_item_info.item_subno, t_bd_item_info.main_supcust,
+                    t_bd_item_info.pro_code1, t_bd_item_info.pro_code2, t_bd_item_info.pro_code3, t_bd_item_info.pro_code4, t_bd_item_info.pro_code5, t_bd_item_info.pro_code6");
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) sb.Append(" AND t_wm_sheet_master.work_date >= @beginDate");
+            if (has("endDate")) sb.Append(" AND t_wm_sheet_master.work_date <= @endDate");
+            if (has("branch_no")) sb.Append(" AND t_wm_sheet_master.branch_no like @branch_no");
+            if (has("item_no")) sb.Append(" AND t_bd_item_info.item_no like @item_no");
+            if (has("item_clsno")) sb.Append(" AND t_bd_item_info.item_clsno like @item_clsno");
+            if (has("main_supcust")) sb.Append(" AND t_bd_item_info.main_supcust like @main_supcust");
+            if (has("sale_way") && conditions["sale_way"].ToObject<string>().Trim() != "ALL") sb.Append(" AND ((t_bd_item_info.item_sup_flag IS NULL AND 'A'=@sale_way) OR t_bd_item_info.item_sup_flag = @sale_way)");
+            WsmReportSql.AppendGrant(sb, currentOperId, currentBranchNo, isAreaLogin, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true), () => IsBranchHeader(currentBranchNo));
+            DataRightType rightType;
+            string rights;
+            bool granted = CheckDataGrant(currentOperId, out rightType, out rights);
+            WsmReportSql.AppendDataRight(sb, UsePriceDataAuthorization(), granted, rightType, rights, _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0"), "t_bd_item_info");
+            return string.Format(sql, sb.ToString());
+        }
+
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             List<SqlParameter> lst = new List<SqlParameter>();

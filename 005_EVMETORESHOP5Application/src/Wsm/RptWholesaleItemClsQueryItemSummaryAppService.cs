@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Text;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Application.Core;
 using Newtonsoft.Json.Linq;
 
@@ -26,6 +28,61 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                      SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
                      SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
                      SUM(avg_amt) AS avg_amt,sum(sale_price) as sale_price,sum(sale_total_price) as sale_total_price";
+        }
+
+        /// <summary>
+        /// 已审核批发销售（SO）与退货（RI）按商品汇总，算法同批发品牌汇总；零售金额为零售价乘小计数量
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            const string so = "case t_wm_sheet_master.trans_no when 'SO' then 1 when 'RI' then -1 else 0 end";
+            const string cost = "isnull(t_wm_sheet_detail.cost_price,dbo.fn_get_avg_cost(t_wm_sheet_detail.item_no,t_wm_sheet_master.branch_no))";
+            string sql = @"SELECT a.item_no, a.item_name, a.item_subno, a.item_clsno,
+                    (select item_clsname from t_bd_item_cls where t_bd_item_cls.item_clsno = a.item_clsno) as item_clsname,
+                    a.item_size, a.unit_no, dbo.fn_get_sup_name(a.main_supcust,'S') as main_supcust, a.sale_price,
+                    sum((" + so + @")*(t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0))) as sml_real_qty,
+                    sum((" + so + @")*(t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0))) * a.sale_price as sale_total_price,
+                    sum((" + so + @")*t_wm_sheet_detail.real_qty * t_wm_sheet_detail.valid_price) as sml_sub_amt,
+                    sum((" + so + @")*t_wm_sheet_detail.real_qty * t_wm_sheet_detail.valid_price / (1 + t_wm_sheet_detail.tax)) as sub_tax_amt,
+                    sum((" + so + @")*t_wm_sheet_detail.real_qty * t_wm_sheet_detail.valid_price)
+                      - sum((" + so + @")*t_wm_sheet_detail.real_qty * t_wm_sheet_detail.valid_price / (1 + t_wm_sheet_detail.tax)) as tax_amt,
+                    sum(case t_wm_sheet_master.trans_no when 'SO' then t_wm_sheet_detail.real_qty else 0 end) as real_qty,
+                    sum(case t_wm_sheet_master.trans_no when 'SO' then t_wm_sheet_detail.real_qty * t_wm_sheet_detail.valid_price else 0 end) as sub_amt,
+                    sum(case t_wm_sheet_master.trans_no when 'RI' then t_wm_sheet_detail.real_qty else 0 end)*-1 as return_qty,
+                    sum(case t_wm_sheet_master.trans_no when 'RI' then t_wm_sheet_detail.real_qty * t_wm_sheet_detail.valid_price else 0 end)*-1 as return_amt,
+                    sum((" + so + @")*isnull(t_wm_sheet_detail.send_qty,0)) as send_qty,
+                    sum((" + so + @")*isnull(t_wm_sheet_detail.send_qty,0) * t_wm_sheet_detail.valid_price) as send_amt,
+                    sum((" + so + ")*" + cost + @"*(t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0))) as cost_amt,
+                    sum((" + so + ")*(t_wm_sheet_detail.sub_amt - " + cost + @"*(t_wm_sheet_detail.real_qty + isnull(t_wm_sheet_detail.send_qty,0)))) as avg_amt,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S1' and code_id=a.pro_code1) as pro_code1,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S2' and code_id=a.pro_code2) as pro_code2,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S3' and code_id=a.pro_code3) as pro_code3,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S4' and code_id=a.pro_code4) as pro_code4,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S5' and code_id=a.pro_code5) as pro_code5,
+                    (select code_name from dbo.t_bd_base_code where type_no = 'S6' and code_id=a.pro_code6) as pro_code6
+            FROM t_bd_item_info as a, " + WsmReportSql.Detail + @", t_wm_sheet_master
+            WHERE t_wm_sheet_detail.sheet_no = t_wm_sheet_master.sheet_no AND a.item_no = t_wm_sheet_detail.item_no
+                AND t_wm_sheet_master.trans_no in ('SO','RI') AND t_wm_sheet_master.approve_flag='1' {0}
+            GROUP BY a.item_no, a.item_name, a.item_subno, a.item_clsno, a.item_size, a.unit_no, a.main_supcust, a.sale_price,
+                a.pro_code1, a.pro_code2, a.pro_code3, a.pro_code4, a.pro_code5, a.pro_code6";
+            StringBuilder sb = new StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) sb.Append(" AND t_wm_sheet_master.work_date >= @beginDate");
+            if (has("endDate")) sb.Append(" AND t_wm_sheet_master.work_date <= @endDate");
+            if (has("branch_no")) sb.Append(" AND t_wm_sheet_master.branch_no like @branch_no");
+            if (has("supcust_no")) sb.Append(" AND t_wm_sheet_master.supcust_no like @supcust_no");
+            if (has("supcust_clsno")) sb.Append(" AND t_wm_sheet_master.supcust_no in (select supcust_no from t_bd_supcust_info where supcust_flag ='C' and supcust_clsno like @supcust_clsno)");
+            if (has("item_no")) sb.Append(" AND a.item_no like @item_no");
+            if (has("branch_area")) sb.Append(" AND left(t_wm_sheet_master.branch_no,4) in(select branch_no from t_bd_branch_info where branch_clsno like @branch_area)");
+            if (has("item_clsno")) sb.Append(" AND a.item_clsno like @item_clsno");
+            if (has("brand_no")) sb.Append(" AND a.item_brand like @brand_no");
+            if (has("ddlSheetType")) sb.Append(" AND t_wm_sheet_master.trans_no like @ddlSheetType");
+            WsmReportSql.AppendGrant(sb, currentOperId, currentBranchNo, isAreaLogin, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true), () => IsBranchHeader(currentBranchNo));
+            DataRightType rightType;
+            string rights;
+            bool granted = CheckDataGrant(currentOperId, out rightType, out rights);
+            WsmReportSql.AppendDataRight(sb, UsePriceDataAuthorization(), granted, rightType, rights, _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0"), "a");
+            return string.Format(sql, sb.ToString());
         }
 
         /// <summary>

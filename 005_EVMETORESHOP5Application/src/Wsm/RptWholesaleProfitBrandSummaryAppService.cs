@@ -3,12 +3,14 @@ using EVMETOR.ESHOP5.Application.Core;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Text;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
 
 namespace EVMETOR.ESHOP5.Application.Wsm
 {
     /// <summary>
-    /// Supplies only the sum row, sort and parameters for the brand profit summary; the main query
-    /// comes from the base report service.
+    /// Brand profit summary: its query (WsmReportSql.ProfitSql by branch and brand), sum row, sort and
+    /// parameters.
     /// </summary>
     public class RptWholesaleProfitBrandSummaryAppService : BaseReportAppService<RptWholesaleProfitBrandSummaryDTO>
     {
@@ -19,6 +21,28 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // the DTO's profit_per; a zero sales total gives 0 instead of a divide-by-zero error.
             return @"SUM(real_qty) AS real_qty,SUM(sub_amt) AS sub_amt,
                      SUM(avg_cost_amt) AS avg_cost_amt,SUM(profit_amt) AS profit_amt ,convert(varchar,case when sum(sub_amt)<>0 then SUM(profit_amt)/SUM(sub_amt) else 0 end) as profit_per  ";
+        }
+
+        /// <summary>
+        /// 批发毛利按机构与品牌汇总
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sql = WsmReportSql.ProfitSql(@"t_bd_item_info.item_brand,
+                    (select top 1 item_brandname from t_bd_item_brand where t_bd_item_brand.item_brand = t_bd_item_info.item_brand) as item_brandname", "t_bd_item_info.item_brand");
+            StringBuilder sb = new StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) sb.Append(" AND t_wm_sheet_master.work_date >= @beginDate");
+            if (has("endDate")) sb.Append(" AND t_wm_sheet_master.work_date <= @endDate");
+            if (has("branch_no")) sb.Append(" AND t_wm_sheet_master.branch_no like @branch_no");
+            if (has("item_clsno")) sb.Append(" AND t_bd_item_info.item_clsno like @item_clsno");
+            if (has("item_brand")) sb.Append(" AND t_bd_item_info.item_brand like @item_brand");
+            WsmReportSql.AppendGrant(sb, currentOperId, currentBranchNo, isAreaLogin, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true), () => IsBranchHeader(currentBranchNo));
+            DataRightType rightType;
+            string rights;
+            bool granted = CheckDataGrant(currentOperId, out rightType, out rights);
+            WsmReportSql.AppendDataRight(sb, UsePriceDataAuthorization(), granted, rightType, rights, _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0"), "t_bd_item_info");
+            return string.Format(sql, sb.ToString());
         }
 
         protected override string GetDefaultSort()

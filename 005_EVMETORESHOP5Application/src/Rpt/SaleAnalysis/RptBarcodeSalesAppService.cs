@@ -10,8 +10,7 @@ using System.Data.SqlClient;
 namespace EVMETOR.ESHOP5.Application.Rpt.SaleAnalysis
 {
     /// <summary>
-    /// Barcode-level sales report; only its parameters, totals and sort are set here, and the SQL
-    /// is built elsewhere.
+    /// Barcode-level sales report.
     /// </summary>
     public class RptBarcodeSalesAppService : BaseReportAppService<RptBarcodeSalesDTO>
     {
@@ -24,6 +23,53 @@ namespace EVMETOR.ESHOP5.Application.Rpt.SaleAnalysis
         protected override string GetDefaultSort()
         {
             return "item_no";
+        }
+
+        /// <summary>
+        /// 行查询：前台销售流水 t_rm_saleflow 按门店、条码（颜色、尺码）汇总（退货 B 为负，金额不计赠送 C），
+        /// 柜组取门店商品价格的 counter_id，毛利按档案进价 price 计；条件与 GetParams 相同
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string where = string.Empty;
+            foreach (var pair in new[] { new[] { "beginDate", " AND a.oper_date >= @beginDate" }, new[] { "endDate", " AND a.oper_date <= @endDate" },
+                new[] { "branch_no", " AND a.branch_no like @branch_no" }, new[] { "rm_counter", " AND p.counter_id like @rm_counter" },
+                new[] { "branch_area", " AND c.branch_clsno like @branch_area" }, new[] { "item_clsno", " AND b.item_clsno like @item_clsno" },
+                new[] { "item_barcode", " AND a.item_barcode like @item_barcode" }, new[] { "year_no", " AND b.year_no like @year_no" },
+                new[] { "season_id", " AND b.season_no = @season_id" } })
+            {
+                if (conditions.ContainsKey(pair[0]) && !string.IsNullOrEmpty(conditions[pair[0]].ToObject<string>().Trim()))
+                {
+                    where += pair[1];
+                }
+            }
+            where += GrantByBranch("a", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
+                + GrantByBrand("b", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            const string qty = "sum(case a.sell_way when 'B' then -a.sale_qnty else a.sale_qnty end)";
+            const string amt = "sum(case a.sell_way when 'A' then a.sale_money when 'B' then -a.sale_money else 0 end)";
+            return @"SELECT a.item_no, b.item_name, b.item_subno, left(a.branch_no,4) as branch_no, c.branch_name,
+                    p.counter_id, counter_name=(select top 1 counter_name from t_rm_counter where counter_id=p.counter_id),
+                    b.item_clsno, item_clsname=(select top 1 item_clsname from t_bd_item_cls where item_clsno=b.item_clsno),
+                    b.item_brand, item_brandname=(select top 1 item_brandname from t_bd_item_brand where item_brand=b.item_brand),
+                    a.item_barcode, bc.color_id, bc.size_id,
+                    color_name=(select top 1 color_name from t_bd_color_code where color_id=bc.color_id),
+                    size_name=(select top 1 size_name from t_bd_size_code where size_id=bc.size_id),
+                    b.year_no, b.season_no, season_name=(select top 1 season_name from t_bd_season_code where season_id=b.season_no),
+                    fabric_name=(select top 1 fabric_name from t_bd_fabric_code where fabric_id=b.fabric_no),
+                    sup_name=(select top 1 sup_name from t_bd_supcust_info where supcust_no=b.main_supcust),
+                    " + qty + " as sale_num, " + qty + " as sale_qty, " + amt + @" as sale_amt, b.price,
+                    case when " + qty + " = 0 then 0 else " + amt + " / " + qty + @" end as avg_saleprice,
+                    " + amt + " - " + qty + @" * isnull(b.price,0) as avg_profitamt,
+                    case when " + amt + " = 0 then 0 else (" + amt + " - " + qty + " * isnull(b.price,0)) / " + amt + @" end as avg_rate
+                FROM t_rm_saleflow a
+                    inner join t_bd_item_info b on a.item_no = b.item_no
+                    left join t_bd_item_barcode bc on bc.item_no = a.item_no and bc.item_barcode = a.item_barcode
+                    left join t_bd_branch_info c on left(a.branch_no,4) = c.branch_no
+                    left join t_pc_branch_price p on p.branch_no = left(a.branch_no,4) and p.item_no = a.item_no
+                WHERE 1=1" + where + @"
+                GROUP BY a.item_no, b.item_name, b.item_subno, left(a.branch_no,4), c.branch_name, p.counter_id, b.item_clsno, b.item_brand,
+                    a.item_barcode, bc.color_id, bc.size_id, b.year_no, b.season_no, b.fabric_no, b.main_supcust, b.price";
         }
         protected override List<System.Data.SqlClient.SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {

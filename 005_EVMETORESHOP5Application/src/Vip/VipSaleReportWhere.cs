@@ -1,0 +1,82 @@
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+namespace EVMETOR.ESHOP5.Application.Vip
+{
+    /// <summary>
+    /// 会员销售类报表（销售流水 a、商品 b、会员 c、会员机构 bd）的查询条件：每个参数一个条件，会员/门店权限同会员分商品汇总报表
+    /// </summary>
+    internal static class VipSaleReportWhere
+    {
+        private static readonly Dictionary<string, string> Filters = new Dictionary<string, string>
+        {
+            { "@beginDate", "a.oper_date >= @beginDate" },
+            { "@endDate", "a.oper_date <= @endDate" },
+            { "@branch_no", "a.branch_no LIKE @branch_no" },
+            { "@vipbranch_no", "c.branch_no LIKE @vipbranch_no" },
+            { "@item_no", "a.item_no LIKE @item_no" },
+            { "@item_clsno", "b.item_clsno LIKE @item_clsno" },
+            { "@item_brand", "b.item_brand LIKE @item_brand" },
+            { "@oper_id", "a.oper_id LIKE @oper_id" },
+            { "@sale_man", "a.sale_man LIKE @sale_man" },
+            { "@card_no", "c.card_no LIKE @card_no" },
+            { "@card_id", "c.card_id LIKE @card_id" },
+            { "@card_type", "c.card_type LIKE @card_type" },
+            { "@mobile", "c.mobile LIKE @mobile" },
+            { "@branch_clsno", "a.branch_no IN (SELECT branch_no FROM t_bd_branch_info WHERE branch_no=a.branch_no and branch_clsno like @branch_clsno)" },
+        };
+
+        /// <summary>按参数追加条件；消费金额上下限（@min_money/@max_money）比较合计的 sale_money，追加到外层条件 outer</summary>
+        public static void Append(StringBuilder where, StringBuilder outer, IEnumerable<SqlParameter> parameters)
+        {
+            foreach (SqlParameter p in parameters)
+            {
+                if (p.ParameterName == "@min_money" || p.ParameterName == "@max_money")
+                {
+                    outer.Append(p.ParameterName == "@min_money" ? " AND sale_money >= @min_money" : " AND sale_money <= @max_money");
+                }
+                else
+                {
+                    where.Append(" AND ").Append(Filters[p.ParameterName]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 会员与销售门店权限：branchs 为操作员可查机构，cardTypes 为区域营销管理的卡类型，
+        /// limitSaleBranch 为不可查看其他门店的会员消费（vip_otherbranch_qty=0）
+        /// </summary>
+        public static void AppendGrant(StringBuilder where, Dictionary<string, JToken> conditions, string branchs, string cardTypes,
+            string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, bool limitSaleBranch, bool isBranchHeader)
+        {
+            string underHeader = " IN( select branch_no from t_bd_branch_info where branch_header = " + branchs + " or (trade_type = '1' and branch_no =" + branchs + ") )";
+            bool vipOnly = conditions["IsVipOnly"].ToObject<string>().Trim() == "1";
+            if (currentBranchNo == "0000" && !isAreaLogin)
+            {
+                return;
+            }
+            if (!string.IsNullOrEmpty(cardTypes))
+            {
+                where.Append(" and c.card_type in (" + cardTypes + ") ");
+            }
+            else if (currentBranchNo == "0000")
+            {
+                where.Append(string.IsNullOrEmpty(branchs) ? " AND 1=2" : " AND left(c.branch_no,4) IN(" + branchs + ")");
+            }
+            else if (currentBranchTradeType == "1")
+            {
+                where.Append(vipOnly ? " AND c.branch_no" + underHeader : " AND ( bd.isviponly='0' or c.branch_no" + underHeader + ")");
+            }
+            else
+            {
+                where.Append(vipOnly ? " AND bd.isviponly='1' AND c.branch_no IN(" + branchs + ")" : " AND bd.isviponly='0'");
+            }
+            if (limitSaleBranch || vipOnly)
+            {
+                where.Append(string.IsNullOrEmpty(branchs) ? " AND 1=2" : " AND left(a.branch_no,4)" + (isBranchHeader ? underHeader : " IN(" + branchs + ")"));
+            }
+        }
+    }
+}
