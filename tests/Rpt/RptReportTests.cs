@@ -245,6 +245,23 @@ namespace EVMETOR.Tests.Rpt
         }
 
         /// <summary>
+        /// The member payment chart filters the items and stores it is asked to and binds each such condition.
+        /// </summary>
+        [Fact]
+        public void VipSaleAmtChart_BindsTheItemAndStoreConditions()
+        {
+            var data = JObject.FromObject(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_clsno = "01", divOrganizationType = "1" });
+            QueryListResponseDTO<BaseChartWithNotCategoryDecDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new ChartVipSaleRateAmtAnalysisController().Query(data));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("group by t_rm_vip_type.type_name"));
+            Assert.Contains("@item_clsno=N'01%'", query);
+            Assert.Contains("@divOrganizationType=N'1'", query);
+        }
+
+        /// <summary>
         /// The sales analysis answers the code's own message for a missing or an unknown report type and queries nothing.
         /// </summary>
         [Fact]

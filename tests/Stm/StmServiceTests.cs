@@ -149,7 +149,7 @@ namespace EVMETOR.Tests.Stm
         [Fact]
         public void StockByItemReport_Query_SendsConditionsWithoutAutoTransferWhenNoneExists()
         {
-            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptStockQueryItem", item_no = "A01", item_name = "衬衫" });
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptStockQueryItem", item_no = "A01", item_name = "衬衫", unit_no = "件" });
             GridResponseDTO<RptStockQueryItemDTO> res = null;
 
             string log = _sql.LogOf(() => res = new RptStockQueryItemController().Query(data));
@@ -161,6 +161,7 @@ namespace EVMETOR.Tests.Stm
             string page = lines.Single(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("t_im_branch_stock"));
             Assert.Contains("@item_no=N'A01%'", page);
             Assert.Contains("@item_name=N'%衬衫%'", page);
+            Assert.Contains("@unit_no=N'件%'", page);
             Assert.DoesNotContain("自动转货", page);
         }
 

@@ -202,6 +202,22 @@ namespace EVMETOR.Tests.Vip
             Assert.Contains("@baby_sex=N'F'", page);
         }
 
+        /// <summary>
+        /// The salesman commission report without a rate of its own sends rate 0, so the guide's return rate applies.
+        /// </summary>
+        [Fact]
+        public void SalesmanCommissionReport_WithoutARate_SendsRateZero()
+        {
+            TestSession.LogIn();
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptVipTendSumQuerySaleman", beginDate = "2024-01-01", endDate = "2024-01-31" });
+            GridResponseDTO<RptVipTendSumQuerySalemanDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptVipTendSumQuerySalemanController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains(log.Split('\n'), l => l.Contains("CONVERT(DECIMAL(16,2),@tc)") && l.Contains("@tc=N'0'"));
+        }
+
         [Fact]
         public void GroupReportQuery_SendsTheConditionsAndReturnsTheGrid()
         {

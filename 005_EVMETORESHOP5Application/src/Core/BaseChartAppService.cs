@@ -18,10 +18,18 @@ namespace EVMETOR.ESHOP5.Application.Core
             return null;
         }
 
-        /// <summary>查询参数：日期范围、门店前缀与当前操作员 @oper_id</summary>
+        /// <summary>查询参数：日期范围、门店前缀、当前操作员 @oper_id，及给出时的商品类别/品牌/渠道分类前缀与机构类型</summary>
         protected virtual List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time, string currentOperId)
         {
             List<SqlParameter> parameters = CreateDateBranchParams(conditions, time);
+            foreach (string key in new[] { "item_clsno", "item_brand", "branch_clsno", "divOrganizationType" })
+            {
+                string value = ConditionString(conditions, key);
+                if (!string.IsNullOrEmpty(value))
+                {
+                    parameters.Add(new SqlParameter("@" + key, key == "divOrganizationType" ? value : value + "%"));
+                }
+            }
             parameters.Add(new SqlParameter("@oper_id", currentOperId ?? string.Empty));
             return parameters;
         }

@@ -688,6 +688,11 @@ s5.code_name,s6.code_name,i.item_subname,i.purchase_spec");
                 parameters.Add(new SqlParameter("@item_supcust", conditions["item_supcust"].ToObject<string>().Trim() + "%"));
             }
 
+            if (conditions.ContainsKey("unit_no") && !string.IsNullOrEmpty(conditions["unit_no"].ToObject<string>().Trim()))
+            {
+                parameters.Add(new SqlParameter("@unit_no", conditions["unit_no"].ToObject<string>().Trim() + "%"));
+            }
+
             //渠道分类
             if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
             {

@@ -65,6 +65,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 parms.Add(new SqlParameter("@tc", conditions["tc"].ToObject<string>().Trim()));
             }
+            else
+            {
+                parms.Add(new SqlParameter("@tc", "0"));
+            }
 
             if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
             {
