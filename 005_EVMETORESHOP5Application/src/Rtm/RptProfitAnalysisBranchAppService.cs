@@ -100,7 +100,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             string sql = conditions.ContainsKey("wh_flag") && conditions["wh_flag"].ToObject<string>() == "1"
-                ? GetBranchSql() : RptProfitAnalysisBranchNoGroupAppService.PosSql;
+                ? GetBranchSql() : new RptProfitAnalysisBranchNoGroupAppService().PosSql;
             return string.Format(sql, new RptProfitAnalysisBranchNoGroupAppService().ProfitWhere(conditions, "f", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
         }
 

@@ -95,35 +95,25 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         }
 
         /// <summary>
-        /// 按门店+经营方式取日进销存（t_da_jxc_daysum）的前台销售，{0} 为条件；分组的同名报表也用它
+        /// 前台销售的行查询：仓店共享报表的 SQL（GetBranchSql，t_rm_daysum 连日进销存取成本价）改为日进销存（t_da_jxc_daysum）
+        /// 的前台销售列（pos_*）与同一行的成本价，{0} 为条件；分组的同名报表也用它
         /// </summary>
-        internal const string PosSql = @"SELECT t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_sup_flag as sale_way,
-t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,
-profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END)
-FROM    ( SELECT    
-                    f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no AS branch_no ,
-                    e.branch_name AS branch_name ,
-                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS item_sup_flag ,
-                    SUM(a.pos_qty - a.pos_ret_qty + a.pos_send_qty) AS so_qty ,
-                    SUM(a.pos_amt - a.pos_ret_amt) AS so_amt ,
-                    SUM(( a.pos_qty - a.pos_ret_qty + a.pos_send_qty ) * a.cost_price) AS avg_cost_amt ,
-                    SUM(a.pos_amt - a.pos_ret_amt - ( a.pos_qty - a.pos_ret_qty + a.pos_send_qty ) * a.cost_price) AS avg_profit_amt
-          FROM      t_da_jxc_daysum a
-                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.pos_qty <> 0 OR a.pos_ret_qty <> 0 OR a.pos_send_qty <> 0 )
-                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno
-                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
-                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no   
-                    INNER JOIN t_bd_branch_area f on f.branch_clsno = e.branch_clsno                             
-          {0}
-          GROUP BY  
-                    f.branch_clsno,
-                    f.branch_clsname,
-                    a.branch_no ,
-                    e.branch_name ,
-                    b.item_sup_flag                   
-        ) t   ";
+        internal string PosSql
+        {
+            get { return ToPosSql(GetBranchSql()); }
+        }
+
+        /// <summary>
+        /// 仓店共享报表的 SQL 改为日进销存的前台销售（见 PosSql）；商品毛利报表也用它
+        /// </summary>
+        internal static string ToPosSql(string branchSql)
+        {
+            return branchSql.Replace("INNER JOIN t_da_jxc_daysum x ON a.item_no = x.item_no AND a.oper_date = x.oper_date AND LEFT(a.branch_no, 4) = x.branch_no", "")
+                .Replace("t_rm_daysum a", "t_da_jxc_daysum a").Replace("x.cost_price", "a.cost_price")
+                .Replace("a.sale_qty - a.ret_qty + a.giv_qty", "a.pos_qty - a.pos_ret_qty + a.pos_send_qty")
+                .Replace("a.sale_amt - a.ret_amt", "a.pos_amt - a.pos_ret_amt")
+                .Replace("a.sale_qty <> 0 OR a.ret_qty <> 0 OR a.giv_qty <> 0", "a.pos_qty <> 0 OR a.pos_ret_qty <> 0 OR a.pos_send_qty <> 0");
+        }
 
         /// <summary>
         /// 行查询：wh_flag 为 1 时为仓店共享报表（GetBranchSql）

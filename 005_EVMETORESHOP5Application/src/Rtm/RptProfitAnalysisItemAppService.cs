@@ -113,7 +113,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             string sql = conditions.ContainsKey("wh_flag") && conditions["wh_flag"].ToObject<string>() == "1"
-                ? GetBranchSql() : RptProfitAnalysisItemNoGroupAppService.PosSql;
+                ? GetBranchSql() : new RptProfitAnalysisItemNoGroupAppService().PosSql;
             return string.Format(sql, new RptProfitAnalysisBranchNoGroupAppService().ProfitWhere(conditions, "g", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo),
                 RptProfitAnalysisItemNoGroupAppService.SupName(currentBranchNo));
         }

@@ -95,87 +95,13 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         /// extra stock rows cannot multiply them.
         /// </summary>
         /// <summary>
-        /// 按门店+商品取日进销存（t_da_jxc_daysum）的前台销售与库存，{0} 为条件，{1} 为供应商名称；分组的同名报表也用它
+        /// 前台销售的行查询：仓店共享报表的 SQL（GetBranchSql，t_rm_daysum 连日进销存取成本价）改为日进销存（t_da_jxc_daysum）
+        /// 的前台销售列（pos_*）与同一行的成本价，{0} 为条件；分组的同名报表也用它
         /// </summary>
-        internal const string PosSql = @"SELECT  
-t.branch_clsno,t.branch_clsname,t.branch_no,t.branch_name,t.item_no,t.item_name,t.item_subno,
-t.sale_way,t.item_clsno,t.item_clsname,t.item_brand,
-t.item_brandname,t.supcust_no,supcust_name={1},t.unit_no,t.item_size,
-t.so_qty,t.so_amt,t.avg_cost_amt,t.avg_profit_amt,t.year_no,t.season_name,
-profit_rate = (CASE t.so_amt WHEN 0 THEN 0 ELSE t.avg_profit_amt / t.so_amt END),
-t.pro_code1,t.pro_code2,t.pro_code3,t.pro_code4,t.pro_code5,t.pro_code6,t.stock_qty ,t.newprod_tiem
-FROM    
-    ( 
-    select 
-        b.branch_clsno,b.branch_clsname,
-        b.branch_no,b.branch_name,b.item_no,b.item_name,b.item_subno,
-		b.sale_way,b.item_clsno,b.item_clsname,b.item_brand,
-		b.item_brandname,b.supcust_no,b.supcust_name,b.unit_no,b.item_size,
-		b.so_qty,b.so_amt,b.avg_cost_amt,b.avg_profit_amt,
-		b.pro_code1,b.pro_code2,b.pro_code3,b.pro_code4,b.pro_code5,b.pro_code6,
-		sum(s.stock_qty) as stock_qty, b.newprod_tiem,b.year_no,b.season_name
-	from (
-        SELECT    
-                    g.branch_clsno,
-                    g.branch_clsname,
-                    a.branch_no AS branch_no ,
-                    e.branch_name AS branch_name ,
-                    a.item_no AS item_no ,
-                    b.item_name AS item_name ,
-                    b.item_subno AS item_subno ,
-                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END ) AS sale_way ,
-                    SUM(a.pos_qty - a.pos_ret_qty + a.pos_send_qty) AS so_qty,
-                    SUM(a.pos_amt - a.pos_ret_amt) AS so_amt,
-                    SUM(( a.pos_qty - a.pos_ret_qty + a.pos_send_qty ) * a.cost_price) AS avg_cost_amt,
-                    SUM(a.pos_amt - a.pos_ret_amt - ( a.pos_qty - a.pos_ret_qty + a.pos_send_qty ) * a.cost_price) AS avg_profit_amt,               
-                    b.item_clsno AS item_clsno ,
-                    c.item_clsname AS item_clsname ,
-                    d.item_brand AS item_brand ,
-                    d.item_brandname AS item_brandname ,
-                    b.main_supcust AS supcust_no ,
-                    b.unit_no AS unit_no,
-                    b.item_size AS item_size,  
-                    b.year_no,sn.season_name,  
-                    f.sup_name AS supcust_name,
-                    (select code_name from dbo.t_bd_base_code where type_no = 'S1' and code_id=max(b.pro_code1)) as pro_code1,
-                    (select code_name from dbo.t_bd_base_code where type_no = 'S2' and code_id=max(b.pro_code2)) as pro_code2,  
-                    (select code_name from dbo.t_bd_base_code where type_no = 'S3' and code_id=max(b.pro_code3)) as pro_code3,  
-                    (select code_name from dbo.t_bd_base_code where type_no = 'S4' and code_id=max(b.pro_code4)) as pro_code4,  
-                    (select code_name from dbo.t_bd_base_code where type_no = 'S5' and code_id=max(b.pro_code5)) as pro_code5,  
-                    (select code_name from dbo.t_bd_base_code where type_no = 'S6' and code_id=max(b.pro_code6)) as pro_code6,CONVERT(VARCHAR(15), b.newprod_tiem, 23) AS newprod_tiem
-          FROM      t_da_jxc_daysum a
-                    INNER JOIN t_bd_item_info b ON a.item_no = b.item_no AND ( a.pos_qty <> 0 OR a.pos_ret_qty <> 0 OR a.pos_send_qty <> 0 )
-                    INNER JOIN t_bd_item_cls c ON b.item_clsno = c.item_clsno
-                    INNER JOIN t_bd_item_brand d ON b.item_brand = d.item_brand
-                    INNER JOIN t_bd_branch_info e ON a.branch_no = e.branch_no
-                    INNER JOIN t_bd_supcust_info f ON b.main_supcust = f.supcust_no AND f.supcust_flag = 'S'
-                    INNER JOIN t_bd_branch_area g on g.branch_clsno = e.branch_clsno   
-                    left join t_bd_season_code sn  ON sn.season_id=b.season_no           
-          {0}
-          GROUP BY  a.branch_no ,
-                    e.branch_name ,
-                    a.item_no ,
-                    b.item_name ,
-                    b.item_subno ,
-                    b.item_sup_flag ,
-                    b.item_clsno ,
-                    c.item_clsname ,
-                    d.item_brand ,
-                    d.item_brandname ,
-                    b.main_supcust ,
-                    f.sup_name,
-                    b.unit_no,
-                    b.item_size,
-                    g.branch_clsno,
-                    g.branch_clsname,b.newprod_tiem,
-                    b.year_no,sn.season_name
-        ) b left join t_im_branch_stock as s on b.branch_no = left(s.branch_no,4) and s.item_no = b.item_no
-            group by b.branch_clsno,b.branch_clsname,b.branch_no,b.branch_name,b.item_no,b.item_name,b.item_subno,
-		        b.sale_way,b.item_clsno,b.item_clsname,b.item_brand,
-		        b.item_brandname,b.supcust_no,b.supcust_name,
-		        b.so_qty,b.so_amt,b.avg_cost_amt,b.avg_profit_amt,b.unit_no,b.item_size,
-		        b.pro_code1,b.pro_code2,b.pro_code3,b.pro_code4,b.pro_code5,b.pro_code6, b.newprod_tiem,b.year_no,b.season_name
-        ) t   ";
+        internal string PosSql
+        {
+            get { return RptProfitAnalysisBranchNoGroupAppService.ToPosSql(GetBranchSql()); }
+        }
 
         /// <summary>
         /// 行查询：wh_flag 为 1 时为仓店共享报表（GetBranchSql）
