@@ -164,6 +164,41 @@ namespace EVMETOR.Tests.Common
         }
 
         /// <summary>
+        /// The phone's item look-ups send what was typed as parameters: the item search (capped at the rows asked
+        /// for), the scan that first tries the text as a barcode, the store stock and sales of an item, and the colours
+        /// and sizes of an item's barcodes; an empty database answers the code's own not-found messages.
+        /// </summary>
+        [Fact]
+        public void MobileItemLookups_SendTheirConditionsAsParameters()
+        {
+            QueryListResponseDTO<MItemDTO> items = null;
+            ResultResponse<MItemDTO> scanned = null;
+            QueryListResponseDTO<MSaleInfoDTO> sales = null;
+            QueryListResponseDTO<object> colors = null;
+
+            string log = _sql.LogOf(() =>
+            {
+                items = new CommonController().MQueryItems(JObject.FromObject(new { searchVal = "6901", topNum = "5", transNo = "SO" }));
+                scanned = new CommonController().MQueryItemsOrOneItemBarcode(JObject.FromObject(new { searchVal = "6902", topNum = "5", transNo = "SO" }));
+                sales = new CommonController().MQueryItemSaleInfo(JObject.FromObject(new { item_no = "6903", branch_no = "" }));
+                colors = new CommonController().GetColorAndSizeByIteimNo(JObject.FromObject(new { item_no = "6904" }));
+            });
+
+            Assert.Null(items.data);
+            Assert.Equal("商品【6901】不存在！", items.message);
+            Assert.False(scanned.IsSuccess);
+            Assert.Equal("商品【6902】不存在！", scanned.Message);
+            Assert.Null(sales.data);
+            Assert.True(colors.success, colors.message);
+            Assert.Equal(5, colors.data.Count);
+            string[] lines = log.Split('\n');
+            Assert.Contains(lines, l => l.Contains("TOP (5)") && l.Contains("[item_no] LIKE @p__linq__0") && l.Contains("@p__linq__0=N'%6901%'"));
+            Assert.Contains(lines, l => l.Contains("FROM [dbo].[t_bd_item_barcode]") && l.Contains("@p__linq__0=N'6902'"));
+            Assert.Contains(lines, l => l.Contains("t_im_branch_stock") && l.Contains("@item_no=N'6903'") && l.Contains("@branch_no=N'0000'"));
+            Assert.Contains(lines, l => l.Contains("[dbo].[t_bd_size_group_detail]") && l.Contains("@p__linq__0=N'6904'"));
+        }
+
+        /// <summary>
         /// An operator's grid columns are written under his id; loading a grid in a display mode keeps the mode, and a
         /// CR grid without a kept mode answers its own default.
         /// </summary>

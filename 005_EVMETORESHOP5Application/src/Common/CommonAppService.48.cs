@@ -154,6 +154,56 @@ namespace EVMETOR.ESHOP5.Application.Common
         }
 
         /// <summary>
+        /// 根据商品编码获取颜色尺码信息（网页）：GetColorAndSizeInfo 的五项，只留该商品条码(t_bd_item_barcode)上的颜色、尺码
+        /// </summary>
+        public List<object> GetColorAndSizeByIteimNo(string itemNo)
+        {
+            var barcodes = Repository.t_bd_item_barcode.Where(b => b.item_no == itemNo);
+            return GetColorAndSizeInfo(barcodes.Select(b => b.color_id), barcodes.Select(b => b.size_id));
+        }
+
+        /// <summary>
+        /// 手机获取颜色尺码信息：款号快速申请(t_bd_appitem_info)的条码(t_bd_item_barcode_request)上的颜色、尺码
+        /// </summary>
+        public List<object> GetColorAndSizeByAppItemNo(string itemNo)
+        {
+            var barcodes = Repository.t_bd_item_barcode_request.Where(b => b.item_no == itemNo);
+            return GetColorAndSizeInfo(barcodes.Select(b => b.color_id), barcodes.Select(b => b.size_id));
+        }
+
+        /// <summary>
+        /// 手机修改款号快速申请时的颜色尺码信息，同 GetColorAndSizeByAppItemNo
+        /// </summary>
+        public List<object> GetColorAndSizeInfoAppEdit(string itemNo)
+        {
+            return GetColorAndSizeByAppItemNo(itemNo);
+        }
+
+        /// <summary>
+        /// GetColorAndSizeInfo 的五项，尺码组明细、颜色组明细只留给定的尺码、颜色，组只留含有它们的
+        /// </summary>
+        private List<object> GetColorAndSizeInfo(IQueryable<string> colorIds, IQueryable<string> sizeIds)
+        {
+            var sizeDetails = Repository.t_bd_size_group_detail.Where(a => sizeIds.Contains(a.size_id));
+            var sizeGroup = Repository.t_bd_size_group.Where(g => sizeDetails.Any(a => a.size_group_id == g.size_group_id))
+                .Select(a => new { size_group_id = a.size_group_id, size_group_name = a.size_group_name }).ToList();
+            var sizeGroupCode = sizeDetails.GroupJoin(Repository.t_bd_size_code, a => a.size_id, c => c.size_id, (a, cc) => new { a = a, cc = cc })
+                .SelectMany(h => h.cc.DefaultIfEmpty(), (h, d) => new { size_group_id = h.a.size_group_id, size_id = h.a.size_id, size_name = d.size_name }).ToList();
+
+            var colorDetails = Repository.t_bd_color_group_detail.Where(a => colorIds.Contains(a.color_id));
+            var colorGroup = Repository.t_bd_color_group.Where(g => colorDetails.Any(a => a.color_group_id == g.color_group_id))
+                .Select(a => new { color_group_id = a.color_group_id, color_group_name = a.color_group_name }).ToList();
+            var colorGroupCode = (from a in colorDetails
+                                  join c in Repository.t_bd_color_code
+                                   on a.color_id equals c.color_id
+                                  select new { color_group_id = a.color_group_id, color_id = a.color_id, color_name = c.color_name }).ToList();
+
+            string automaticItemNo = ConfigManager.GetDBConfig<string>("bi_auto_itemno_set");
+            bool automatic = !string.IsNullOrEmpty(automaticItemNo) && automaticItemNo.Trim() != "0";
+            return new List<object> { sizeGroup, sizeGroupCode, colorGroup, colorGroupCode, automatic ? "1" : "0" };
+        }
+
+        /// <summary>
         /// 获取颜色信息
         /// </summary>
         /// <returns></returns>

@@ -1,3 +1,4 @@
+using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Entity;
 using System;
@@ -69,6 +70,40 @@ namespace EVMETOR.ESHOP5.Application.Common
 
             var constryItems = queryItems;
 
+            return ToMItems(constryItems, iTopNum, lstItems);
+        }
+
+        /// <summary>
+        /// 查询物料（MQueryItems），查询值是商品条码时只答条码所属的这一个商品；没有商品时置为业务错误
+        /// </summary>
+        public virtual ResultResponse<MItemDTO> MQueryItemsOrOneItemBarcode(Dictionary<string, dynamic> dicQueryParams, string currentOperId, string currentBranchNo)
+        {
+            var response = new ResultResponse<MItemDTO>();
+            string sItemNo = System.Convert.ToString(dicQueryParams.ContainsKey("itemNo") ? System.Convert.ToString(dicQueryParams["itemNo"]) : "");
+
+            string barcodeItemNo = string.IsNullOrEmpty(sItemNo) ? null
+                : Repository.t_bd_item_barcode.Where(b => b.item_barcode == sItemNo).Select(b => b.item_no).FirstOrDefault();
+            if (barcodeItemNo != null)
+            {
+                var byBarcode = new Dictionary<string, dynamic>(dicQueryParams);
+                byBarcode["itemNo"] = "";
+                response.Rows = ToMItems(GetItemsByBaseWhere(byBarcode, currentOperId, currentBranchNo).Where(i => i.item_no == barcodeItemNo), 1, new List<MItemDTO>());
+            }
+            else
+            {
+                response.Rows = MQueryItems(dicQueryParams, currentOperId, currentBranchNo);
+            }
+            response.Total = response.Rows.Count;
+
+            if (response.Total == 0)
+            {
+                response.SetError(sItemNo == "" ? "不存在相应的商品！" : string.Format("商品【{0}】不存在！", sItemNo));
+            }
+            return response;
+        }
+
+        private List<MItemDTO> ToMItems(IQueryable<t_bd_item_info> constryItems, int iTopNum, List<MItemDTO> lstItems)
+        {
             var items = constryItems.Select(i => new MItemDTO()
             {
                 item_no = i.item_no,

@@ -10,7 +10,6 @@ using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.PublicComponent;
 using static EVMETOR.ESHOP5.PublicComponent.GlobalContext;
-using EVMETOR.ESHOP5.WebApi.Controllers;
 using Newtonsoft.Json.Linq;
 
 namespace EVMETOR.ESHOP5.WebApi.Common
