@@ -1,6 +1,7 @@
 // Stands in for SQL Server (part 2 of 2): reads T-SQL text far enough to split a batch into statements and to answer
 // each statement as an empty database would (SELECT: no rows, except where an empty database still gives one row,
-// such as COUNT(*) or SELECT GETDATE(); INSERT: its rows; UPDATE, DELETE: 0).
+// such as COUNT(*) or SELECT GETDATE(), whose values it computes: COUNT 0, SUM/AVG/MIN/MAX NULL, ISNULL/COALESCE
+// their fallback, + and -; INSERT: its rows; UPDATE, DELETE: 0).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -250,6 +251,16 @@ namespace SqlServerStandIn
             int n = e.Count;
             if (n == 0) return null;
             var f = e[0];
+            // + and -, left to right: the last one at the top level (outside CASE ... END) that follows an operand
+            for (int k = n - 1, cases = 0; k > 0; k--)
+            {
+                if (e[k].Depth != f.Depth) continue;
+                if (e[k].U == "END") cases++;
+                else if (e[k].U == "CASE") cases--;
+                else if (cases == 0 && (e[k].T == "+" || e[k].T == "-") && (e[k - 1].Kind != 'p' || e[k - 1].T == ")"))
+                    return Arith(Eval(e.GetRange(0, k), env, s), e[k].T, Eval(e.GetRange(k + 1, n - k - 1), env, s));
+            }
+            if (n > 1 && (f.T == "-" || f.T == "+")) return Arith(0, f.T, Eval(e.GetRange(1, n - 1), env, s));
             if (n == 1 && f.Kind == 'n')
                 return int.TryParse(f.T, out int iv) ? iv : decimal.TryParse(f.T, NumberStyles.Float, CultureInfo.InvariantCulture, out decimal dv) ? (object)dv : null;
             if (n == 1 && f.Kind == 's') return f.V;
@@ -290,6 +301,22 @@ namespace SqlServerStandIn
             }
             var last = e[n - 1];
             return (last.Kind == 'w' || last.Kind == 'q') && env.TryGetValue(last.V, out object v2) ? v2 : null;
+        }
+
+        /// <summary>a + b or a - b as SQL Server computes them: NULL in, NULL out; numbers widen to decimal; '+' joins strings; a date moves by days.</summary>
+        static object Arith(object a, string op, object b)
+        {
+            int sign = op == "+" ? 1 : -1;
+            if (a is string x && b is string y) return sign > 0 ? x + y : null;
+            if (a == null || b == null) return null;
+            if (a == NullNumber || b == NullNumber) return NullNumber;
+            bool Number(object v) => v is int || v is long || v is decimal;
+            var c = CultureInfo.InvariantCulture;
+            if (a is DateTime d && Number(b)) return d.AddDays(sign * Convert.ToDouble(b, c));
+            if (!Number(a) || !Number(b)) return null;
+            if (a is decimal || b is decimal) return Convert.ToDecimal(a, c) + sign * Convert.ToDecimal(b, c);
+            if (a is long || b is long) return Convert.ToInt64(a, c) + sign * Convert.ToInt64(b, c);
+            return (int)a + sign * (int)b;
         }
 
         static object Conv(object v, string type)
