@@ -571,8 +571,7 @@ namespace EVMETOR.ESHOP5.WebApi
             }
             catch (Exception ex)
             {
-                result.Add(new JProperty("success", false));
-                result.Add(new JProperty("message", ex.Message));
+                result.Add(new JObject(new JProperty("success", false), new JProperty("message", ex.Message)));
                 return result;
             }
             return result;
