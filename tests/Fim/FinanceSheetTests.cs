@@ -73,6 +73,52 @@ namespace EVMETOR.Tests.Fim
         }
 
         /// <summary>
+        /// Choosing a supplier on a consignment settlement sheet loads his till-sale lines of consignment (B) and
+        /// rate-consignment (F) in the store and dates asked that no settlement sheet holds yet; without a supplier
+        /// the controller answers which argument is missing.
+        /// </summary>
+        [Fact]
+        public void ConsignmentSheet_LoadsTheSuppliersUnsettledConsignmentSales()
+        {
+            TestSession.LogIn("1001", "0001");
+            GridResponseDTO<DXDetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new DXController().GetDXDTOBySelectedSupcustNo(JObject.FromObject(
+                new { supcustNo = "S01", branchNo = "0001", startDate = "2024-01-01", endDate = "2024-01-31" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("FROM t_im_flow"));
+            Assert.Contains("NOT EXISTS (SELECT 1 FROM t_fm_recpay_ly_detail WHERE t_fm_recpay_ly_detail.flow_id = t_im_flow.flow_id)", query);
+            Assert.Contains("@supcust_no=N'S01', @sale_way0=N'B', @sale_way1=N'F'", query);
+            Assert.Contains("@start_date='2024-01-01 00:00:00.000', @end_date='2024-02-01 00:00:00.000', @branch_no=N'0001%'", query);
+            GridResponseDTO<DXDetailDTO> missing = new DXController().GetDXDTOBySelectedSupcustNo(JObject.FromObject(
+                new { branchNo = "0001", startDate = "2024-01-01", endDate = "2024-01-31" }));
+            Assert.False(missing.success);
+            Assert.Equal(string.Format(Message.ArgNull, "supcustNo"), missing.message);
+        }
+
+        /// <summary>
+        /// On a joint-operation settlement sheet, all stores (ALL) are the stores of the operator's head office, and
+        /// only the supplier's joint-operation (C) lines are loaded.
+        /// </summary>
+        [Fact]
+        public void JointSheet_AllStores_LoadsTheHeadOfficesStoresJointSales()
+        {
+            TestSession.LogIn("1001", "0001").BranchHeader = "0000";
+            GridResponseDTO<LYDetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new LYController().GetDXDTOBySelectedSupcustNo(JObject.FromObject(
+                new { supcustNo = "S02", branchNo = "ALL", startDate = "2024-02-01", endDate = (string)null })));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("FROM t_im_flow"));
+            Assert.Contains("LEFT(t_im_flow.branch_no,4) IN (SELECT branch_no FROM t_bd_branch_info WHERE branch_header = @branch_header", query);
+            Assert.Contains("@supcust_no=N'S02', @sale_way0=N'C', @start_date='2024-02-01 00:00:00.000', @branch_header=N'0000'", query);
+            Assert.DoesNotContain("@end_date", query);
+        }
+
+        /// <summary>
         /// Choosing a member on a receipt voucher first looks for an unapproved voucher of his, then loads the approved
         /// milk-delivery lines of his card that aren't paid yet, in the chosen store.
         /// </summary>

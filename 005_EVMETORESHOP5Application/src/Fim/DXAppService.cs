@@ -32,6 +32,17 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return new DXMasterDTO();
         }
 
+        /// <summary>
+        /// 选中供应商后带出其在所选分店、日期内尚未结算的代销（B）与扣率代销（F）销售流水；汇总模式下按分店、商品合计
+        /// </summary>
+        public List<DXDetailDTO> GetDXDTOBySelectedSupcustNo(string supNo, DateTime? start, DateTime? end, string branchNo,
+            string branchHeader, ref string msg)
+        {
+            msg = string.Empty;
+            List<DXDetailDTO> lines = SupplierSaleLine.Lines<DXDetailDTO>(Repository, supNo, start, end, branchNo, branchHeader, "B", "F");
+            return _lySetSrv.BillSummaryMode() ? getSummaryDetailGroups(lines) : lines;
+        }
+
 
         /// <summary>  
         /// 对List按指定的字段列表进行分组,返回分组后的列表  

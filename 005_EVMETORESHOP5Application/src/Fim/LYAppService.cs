@@ -43,6 +43,17 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return mstDTO;
         }
 
+        /// <summary>
+        /// 選中供應商後帶出其在所選分店、日期內尚未結算的聯營（C）銷售流水；匯總模式下按分店、商品合計
+        /// </summary>
+        public List<LYDetailDTO> GetLYDTOBySelectedSupcustNo(string supNo, DateTime? start, DateTime? end, string branchNo,
+            string branchHeader, ref string msg)
+        {
+            msg = string.Empty;
+            List<LYDetailDTO> lines = SupplierSaleLine.Lines<LYDetailDTO>(Repository, supNo, start, end, branchNo, branchHeader, "C");
+            return _lySetSrv.BillSummaryMode() ? getSummaryDetailGroups(lines) : lines;
+        }
+
         #region 私有方法
 
         /// <summary>
