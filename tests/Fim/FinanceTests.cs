@@ -89,5 +89,26 @@ namespace EVMETOR.Tests.Fim
             Assert.Contains("@branch_no=N'0001%'", query);
             Assert.Contains("@memo=N'月结%'", query);
         }
+
+        /// <summary>
+        /// The joint-sale report's Query sends the till-sale lines of t_im_flow summed per store, supplier, item and
+        /// rate, filtered by the request's conditions.
+        /// </summary>
+        [Fact]
+        public void JointSaleReport_SendsTheTillSalesOfTheConditions()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptJointSale", beginDate = "2024-01-01", endDate = "2024-01-31",
+                branch_no = "0001", sup_no = "S01", item_no = "I", sup_sale_way = "C" });
+            GridResponseDTO<RptJointSaleDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptJointSaleController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("FROM t_im_flow") && l.Contains("ROW_NUMBER"));
+            Assert.Contains("GROUP BY t_im_flow.branch_no, t_im_flow.supcust_no, t_im_flow.item_no, t_im_flow.sup_ly_rate", query);
+            Assert.Contains("AND t_im_flow.sup_sale_way = @sup_sale_way", query);
+            Assert.Contains("@endDate='2024-01-31 23:59:59.000', @branch_no=N'0001%', @item_no=N'I%', @sup_no=N'S01%', @sup_sale_way=N'C'", query);
+        }
     }
 }

@@ -28,6 +28,35 @@ namespace EVMETOR.ESHOP5.Application.Fim
             return "item_no";
         }
 
+        /// <summary>
+        /// 行查询：t_im_flow 的前台销售（PT/LP，退货 sale_way = 'B' 取负，同利润报表）按分店、供应商、商品与流水的联营扣率汇总；
+        /// 条件同 GetParams，分店与商品权限同利润报表。提成金额与结算标志无规则可依，为空
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            var where = new System.Text.StringBuilder();
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            if (has("beginDate")) where.Append(" AND t_im_flow.oper_date >= @beginDate");
+            if (has("endDate")) where.Append(" AND t_im_flow.oper_date <= @endDate");
+            if (has("branch_no")) where.Append(" AND t_im_flow.branch_no LIKE @branch_no");
+            if (has("item_clsno")) where.Append(" AND t_bd_item_info.item_clsno LIKE @item_clsno");
+            if (has("item_no")) where.Append(" AND t_im_flow.item_no LIKE @item_no");
+            if (has("sup_no")) where.Append(" AND t_im_flow.supcust_no LIKE @sup_no");
+            if (has("sup_sale_way")) where.Append(" AND t_im_flow.sup_sale_way = @sup_sale_way");
+            where.Append(new Rtm.RptProfitAnalysisBranchNoGroupAppService().GrantWhere("t_im_flow.branch_no", "t_bd_item_info", currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+            return string.Format(@"SELECT t_im_flow.branch_no, t_im_flow.supcust_no, MAX(t_bd_supcust_info.sup_name) AS supcust_name,
+       t_im_flow.item_no, MAX(t_bd_item_info.item_name) AS item_name, MAX(t_bd_item_info.item_subno) AS item_subno, MAX(t_bd_item_info.item_size) AS item_size,
+       SUM(CASE WHEN t_im_flow.sale_way = 'B' THEN -t_im_flow.real_qty ELSE t_im_flow.real_qty END) AS sale_qty,
+       SUM(CASE WHEN t_im_flow.sale_way = 'B' THEN -t_im_flow.sheet_amt ELSE t_im_flow.sheet_amt END) AS sale_amt,
+       t_im_flow.sup_ly_rate, CAST(NULL AS numeric(16,4)) AS rate_amt, CAST(NULL AS varchar(1)) AS pay_flag
+FROM t_im_flow WITH(NOLOCK)
+INNER JOIN t_bd_item_info WITH(NOLOCK) ON t_bd_item_info.item_no = t_im_flow.item_no
+LEFT JOIN t_bd_supcust_info WITH(NOLOCK) ON t_bd_supcust_info.supcust_no = t_im_flow.supcust_no AND t_bd_supcust_info.supcust_flag = 'S'
+WHERE (t_im_flow.trans_no = 'PT' OR t_im_flow.trans_no = 'LP') {0}
+GROUP BY t_im_flow.branch_no, t_im_flow.supcust_no, t_im_flow.item_no, t_im_flow.sup_ly_rate", where);
+        }
+
         protected override List<System.Data.SqlClient.SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
             var paramsList = new List<System.Data.SqlClient.SqlParameter>();
