@@ -217,8 +217,6 @@ namespace EVMETOR.ESHOP5.WebApi
             {
                 string pageId = data["page_id"].ToObject<string>();
 
-                // An unknown page_id makes the dictionary indexer throw KeyNotFoundException, and
-                // this method does not catch it.
                 PrintTemplateDTO defaultTemp = PrintDefaultTemplates.DefaultTemplates[pageId];
                 // The built-in template is marked as default first and loses the mark only if some
                 // user template is flagged as default, so exactly one source of "default" is

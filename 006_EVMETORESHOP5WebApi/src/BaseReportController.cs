@@ -527,17 +527,13 @@ namespace EVMETOR.ESHOP5.WebApi
             JArray result = new JArray();
             if (data == null)
             {
-                // JArray cannot hold a JProperty directly, so these error branches throw from Add
-                // instead of returning a message.
-                result.Add(new JProperty("success", false));
-                result.Add(new JProperty("message", string.Format(Message.ArgNull, "data")));
+                result.Add(new JObject(new JProperty("success", false), new JProperty("message", string.Format(Message.ArgNull, "data"))));
                 return result;
             }
 
             if (data["page_id"] == null)
             {
-                result.Add(new JProperty("success", false));
-                result.Add(new JProperty("message", string.Format(Message.ArgNull, "page_id")));
+                result.Add(new JObject(new JProperty("success", false), new JProperty("message", string.Format(Message.ArgNull, "page_id"))));
                 return result;
             }
 

@@ -7,7 +7,7 @@ namespace EVMETOR.ESHOP5.Entity
     public partial class t_fm_recpay_ly_detail : BaseSheetDetail
     {
         [Key]
-        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        [DatabaseGenerated(DatabaseGeneratedOption.None)] // 结算的销售流水号（t_im_flow.flow_id）
         public decimal flow_id { get; set; }
         public decimal? ac_amount { get; set; }
         public string branch_no { get; set; }

@@ -74,6 +74,8 @@ namespace SqlServerStandIn
         public bool NoCount;
         public int LastCount = -1;
         public decimal? Identity;
+        /// <summary>The values of the RPC's parameters, by name, while its statements are answered.</summary>
+        public readonly Dictionary<string, object> Params = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
         public Session(TcpClient client, int id) { this.client = client; net = client.GetStream(); this.id = id; }
 
@@ -227,12 +229,14 @@ namespace SqlServerStandIn
                     var v = r.Value();
                     if (ps.Count == 0) first = v;
                     ps.Add(new[] { name, Format(v) });
+                    Params[name] = v;
                 }
                 if (r.More) r.U8();   // batch separator
                 if (string.Equals(proc, "sp_executesql", StringComparison.OrdinalIgnoreCase) && first is string sql)
                     Run(sql, ps.Skip(2).ToList(), w, 0xFF);
                 else
                     Program.Log(id, "EXEC " + proc + " " + string.Join(", ", ps.Select(p => (p[0] == "" ? "" : p[0] + "=") + p[1])));
+                Params.Clear();
                 w.Write((byte)0x79); w.Write(0);   // return status 0
                 Done(w, 0xFE, (ushort)(r.More ? 1 : 0), 0, 0);
             }

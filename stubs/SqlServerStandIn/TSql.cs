@@ -273,6 +273,12 @@ namespace SqlServerStandIn
                     int el = e.FindLastIndex(x => x.Depth == f.Depth && x.U == "ELSE");
                     return el < 0 ? null : Eval(e.GetRange(el + 1, n - el - 2), env, s);
             }
+            // the program's own scalar function dbo.f_get_zjm (005/src/Common/f_get_zjm.sql): the pinyin initials of a text
+            if (n > 4 && f.U == "DBO" && e[2].U == "F_GET_ZJM" && e[3].T == "(" && Close(e, 3) == n - 1)
+            {
+                var arg = e.GetRange(4, n - 5);
+                return Zjm((arg.Count == 1 && s.Params.TryGetValue(arg[0].T, out object text) ? text : Eval(arg, env, s)) as string);
+            }
             if (n > 2 && e[1].T == "(" && Close(e, 1) == n - 1)
             {
                 var args = new List<List<Tok>> { new List<Tok>() };
@@ -317,6 +323,25 @@ namespace SqlServerStandIn
             if (a is decimal || b is decimal) return Convert.ToDecimal(a, c) + sign * Convert.ToDecimal(b, c);
             if (a is long || b is long) return Convert.ToInt64(a, c) + sign * Convert.ToInt64(b, c);
             return (int)a + sign * (int)b;
+        }
+
+        static readonly int[] ZjmStarts = { 0xB0A1, 0xB0C5, 0xB2C1, 0xB4EE, 0xB6EA, 0xB7A2, 0xB8C1, 0xB9FE, 0xBBF7, 0xBFA6, 0xC0AC, 0xC2E8,
+            0xC4C3, 0xC5B6, 0xC5BE, 0xC6DA, 0xC8BB, 0xC8F6, 0xCBFA, 0xCDDA, 0xCEF4, 0xD1B9, 0xD4D1 };
+
+        /// <summary>What dbo.f_get_zjm gives: each hanzi of GB2312's first level (ordered by pinyin) as the initial of its
+        /// range, any other character as it is.</summary>
+        static string Zjm(string text)
+        {
+            if (text == null) return null;
+            var gb = Encoding.GetEncoding(936);
+            var r = new StringBuilder();
+            foreach (char c in text)
+            {
+                byte[] b = gb.GetBytes(c.ToString());
+                int code = b.Length == 2 ? b[0] << 8 | b[1] : 0;
+                r.Append(code >= 0xB0A1 && code <= 0xD7F9 ? "ABCDEFGHJKLMNOPQRSTWXYZ"[Array.FindLastIndex(ZjmStarts, x => x <= code)] : c);
+            }
+            return r.ToString();
         }
 
         static object Conv(object v, string type)

@@ -182,6 +182,7 @@ namespace EVMETOR.Tests.Common
                 scanned = new CommonController().MQueryItemsOrOneItemBarcode(JObject.FromObject(new { searchVal = "6902", topNum = "5", transNo = "SO" }));
                 sales = new CommonController().MQueryItemSaleInfo(JObject.FromObject(new { item_no = "6903", branch_no = "" }));
                 colors = new CommonController().GetColorAndSizeByIteimNo(JObject.FromObject(new { item_no = "6904" }));
+                new CommonController().GetChineseCap(JObject.FromObject(new { chrstr = " 超市商品 " }));
             });
 
             Assert.Null(items.data);
@@ -196,6 +197,8 @@ namespace EVMETOR.Tests.Common
             Assert.Contains(lines, l => l.Contains("FROM [dbo].[t_bd_item_barcode]") && l.Contains("@p__linq__0=N'6902'"));
             Assert.Contains(lines, l => l.Contains("t_im_branch_stock") && l.Contains("@item_no=N'6903'") && l.Contains("@branch_no=N'0000'"));
             Assert.Contains(lines, l => l.Contains("[dbo].[t_bd_size_group_detail]") && l.Contains("@p__linq__0=N'6904'"));
+            Assert.Contains(lines, l => l.Contains("dbo.f_get_zjm(@strchar)") && l.Contains("@strchar=N'超市商品'"));
+            Assert.Equal(new[] { "" }, new CommonController().GetChineseCap(new JObject()).data);
         }
 
         /// <summary>

@@ -39,6 +39,10 @@ namespace EVMETOR.Tests.WebApi
             Assert.Contains(log.Split('\n'), l => l.Contains("FROM t_sys_print_template WHERE page_id=@page_id") && l.Contains("@page_id=N'RptBadsaleItem'"));
             Assert.False((bool)common["success"]);
             Assert.Equal("没有设置默认打印列信息！", (string)common["message"]);
+
+            // a sheet page with no template of its own lists the plain built-in one under its page id
+            JToken sheetBuiltIn = Assert.Single(new EVMETOR.ESHOP5.WebApi.Pur.PIController().LoadPrintTemplates(JObject.FromObject(new { page_id = "PI" })));
+            Assert.Equal("PI", (string)sheetBuiltIn["page_id"]);
         }
 
         /// <summary>

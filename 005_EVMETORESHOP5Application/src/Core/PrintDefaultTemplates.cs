@@ -14,7 +14,7 @@ namespace EVMETOR.ESHOP5.Application.Core
     /// PrintData/页面编号.template.json（模板）、PrintData/页面编号.columns.json（单据打印列）、PrintData/papers.json（纸张），
     /// 报表打印列为 ColumnsData/Print/页面编号.json（云报表的打印文件也写在那里，见 YunReportFile.LocalBasePath）。
     /// 打印列文件为打印单元格数组（fld、title、width、hidden、idx、fmt、valign、halign，同 YunReportUtils.CreateGridFile 写出的）。
-    /// 每次取得的是新的副本；没有该页面的文件时索引器抛出 KeyNotFoundException。
+    /// 每次取得的是新的副本；页面没有自己的模板时取通用的空白模板（SheetQuery），没有该页面的打印列文件时索引器抛出 KeyNotFoundException。
     /// </summary>
     public static class PrintDefaultTemplates
     {
@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         private static readonly ConcurrentDictionary<string, string> Files = new ConcurrentDictionary<string, string>();
 
-        public static readonly DefaultSet<PrintTemplateDTO> DefaultTemplates = new DefaultSet<PrintTemplateDTO>(TemplateFile, Load<PrintTemplateDTO>);
+        public static readonly DefaultSet<PrintTemplateDTO> DefaultTemplates = new DefaultSet<PrintTemplateDTO>(TemplateFile, Load<PrintTemplateDTO>, PlainTemplate);
 
         public static readonly DefaultSet<List<PrintGridColumnDTO>> DefaultColumns = new DefaultSet<List<PrintGridColumnDTO>>(ColumnsFile, LoadCells);
 
@@ -75,6 +75,17 @@ namespace EVMETOR.ESHOP5.Application.Core
             return json == null ? null : JsonConvert.DeserializeObject<T>(json);
         }
 
+        /// <summary>页面没有自己的内置模板时：通用的空白模板，归属该页面</summary>
+        private static PrintTemplateDTO PlainTemplate(string pageId)
+        {
+            PrintTemplateDTO template = Load<PrintTemplateDTO>(string.Format(TemplateFile, "SheetQuery"));
+            if (template != null)
+            {
+                template.page_id = pageId;
+            }
+            return template;
+        }
+
         private static List<PrintGridColumnDTO> LoadCells(string fileName)
         {
             List<PrintCell> cells = Load<List<PrintCell>>(fileName);
@@ -109,18 +120,20 @@ namespace EVMETOR.ESHOP5.Application.Core
         {
             private readonly string _file;
             private readonly Func<string, T> _load;
+            private readonly Func<string, T> _plain;
 
-            public DefaultSet(string file, Func<string, T> load)
+            public DefaultSet(string file, Func<string, T> load, Func<string, T> plain = null)
             {
                 _file = file;
                 _load = load;
+                _plain = plain;
             }
 
             public T this[string pageId]
             {
                 get
                 {
-                    T value = _load(string.Format(_file, pageId));
+                    T value = _load(string.Format(_file, pageId)) ?? (_plain == null ? null : _plain(pageId));
                     if (value == null)
                     {
                         throw new KeyNotFoundException(string.Format("没有页面【{0}】的内置打印设置", pageId));
