@@ -139,7 +139,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
-        /// 授权门店（带引号、逗号分隔）。区域登录取区域内授权门店，notChild 时去掉总部下属的门店/柜台；否则只有登录门店。
+        /// 授权门店（带引号、逗号分隔）。区域登录取区域内授权门店，notChild 时去掉加盟总部（交易类型 1）及其下属的门店/柜台；否则只有登录门店。
         /// </summary>
         protected virtual string GetGrantBranch(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo, bool notChild = true)
         {
@@ -149,10 +149,10 @@ namespace EVMETOR.ESHOP5.Application.Core
             }
             if (!isAreaLogin)
             {
-                return string.Format("'{0}'", currentBranchNo);
+                return QuoteBranch(currentBranchNo);
             }
             List<string> branches = GrantSrv.GetGrantBranchForSheet(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo).GrantBranchNoList();
-            // 总部（trade_type 1）的门店/柜台，及以这些门店为总部的（非 5 类）机构的门店/柜台
+            // 加盟总部（trade_type 1）的门店/柜台，及以这些门店为总部的（非 5 类）机构的门店/柜台
             List<string> related = (from a in Repository.t_bd_branch_info
                                     join b in Repository.t_bd_branch_info on a.branch_no equals b.branch_no.Substring(0, 4)
                                     where a.trade_type == "1"
@@ -172,7 +172,7 @@ namespace EVMETOR.ESHOP5.Application.Core
                     branches = branches.FindAll(b => !related.Contains(b));
                 }
             }
-            return string.Join(",", branches.Select(b => string.Format("'{0}'", b)));
+            return string.Join(",", branches.Select(QuoteBranch));
         }
 
         /// <summary>
@@ -181,12 +181,18 @@ namespace EVMETOR.ESHOP5.Application.Core
         protected string GetGrantBranch(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo, bool isNeedHead, bool notChild = true)
         {
             string branches = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, notChild);
-            string head = string.Format("'{0}'", GlobalVar.HeadBranchId);
+            string head = QuoteBranch(GlobalVar.HeadBranchId);
             if (!isNeedHead || !isAreaLogin || currentOperId == SupperOperId || branches.Split(',').Contains(head))
             {
                 return branches;
             }
             return string.IsNullOrEmpty(branches) ? head : head + "," + branches;
+        }
+
+        /// <summary>门店编号加引号（其中的引号双写），用于 IN (...)</summary>
+        private static string QuoteBranch(string branchNo)
+        {
+            return string.Format("'{0}'", (branchNo ?? string.Empty).Replace("'", "''"));
         }
 
         /// <summary>
@@ -204,62 +210,110 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         #region 商品与数据库
 
-        /// <summary>全部商品，每个条码一行（stockNo 为取库存、价格的门店）</summary>
+        /// <summary>
+        /// 全部商品，每个条码一行：库存、成本取仓库 stockNo 的，分店价取其门店（前 4 位）的；
+        /// 没有分店价时取商品档案的价格（交易类型 8 的门店 price、base_price、sale_price 为 0）
+        /// </summary>
         protected virtual IQueryable<InnerItemInfo> GetAllQueryableItems(string stockNo, string curOperId)
         {
-            return from i in Repository.t_bd_item_info
-                   join b in Repository.t_bd_item_barcode on i.item_no equals b.item_no
-                   select new InnerItemInfo
-                   {
-                       item_no = i.item_no,
-                       item_subno = i.item_subno,
-                       item_name = i.item_name,
-                       item_size = i.item_size,
-                       unit_no = i.unit_no,
-                       item_clsno = i.item_clsno,
-                       item_brand = i.item_brand,
-                       item_supcust = i.item_supcust,
-                       main_supcust = i.main_supcust,
-                       item_rem = i.item_rem,
-                       item_picture = i.item_picture,
-                       combine_sta = i.combine_sta,
-                       sale_flag = i.sale_flag,
-                       item_stock = i.item_stock,
-                       status = i.status,
-                       try_flag = i.try_flag,
-                       stock_type = i.stock_type,
-                       product_area = i.product_area,
-                       pro_code1 = i.pro_code1,
-                       pro_code2 = i.pro_code2,
-                       pro_code3 = i.pro_code3,
-                       pro_code4 = i.pro_code4,
-                       pro_code5 = i.pro_code5,
-                       pro_code6 = i.pro_code6,
-                       purchase_spec = i.purchase_spec,
-                       shipment_spec = i.shipment_spec,
-                       item_sup_flag = i.item_sup_flag,
-                       purchase_tax = i.purchase_tax,
-                       sale_tax = i.sale_tax,
-                       package_ratio = i.package_ratio,
-                       price = i.price,
-                       sale_price = i.sale_price,
-                       base_price = i.base_price,
-                       branch_no = stockNo,
-                       item_barcode = b.item_barcode,
-                       // 商品档案之外的列（分店价、库存、货位）此处不取，置空以便后续查询引用
-                       item_price = i.price,
-                       place_no = null, place_name = null, pro_code7 = null, pro_code8 = null, pro_code9 = null,
-                       valid_days = null, stock_qty = null, avg_cost = null, not_sale_days = null, scheme_price = null,
-                       vip_price = null, vip_price2 = null, vip_price3 = null, vip_price4 = null, vip_price5 = null,
-                       base_price1 = null, base_price2 = null, base_price3 = null, base_price4 = null,
-                       base_price5 = null, base_price6 = null, base_price7 = null, base_price8 = null
-                   };
+            return QueryItems(stockNo, false);
         }
 
-        /// <summary>全部商品（带货位）：商品档案不分货位，同 GetAllQueryableItems</summary>
+        /// <summary>全部商品（带货位）：另取仓库 stockNo 中商品的货位（状态最小的一个）</summary>
         protected virtual IQueryable<InnerItemInfo> GetAllQueryableItemsWithPlaces(string stockNo, string curOperId)
         {
-            return GetAllQueryableItems(stockNo, curOperId);
+            return QueryItems(stockNo, true);
+        }
+
+        private IQueryable<InnerItemInfo> QueryItems(string stockNo, bool withPlaces)
+        {
+            string shopNo = stockNo != null && stockNo.Length > 4 ? stockNo.Substring(0, 4) : stockNo;
+            var rows = from i in Repository.t_bd_item_info
+                       join b in Repository.t_bd_item_barcode on i.item_no equals b.item_no
+                       join s in Repository.t_im_branch_stock.Where(s => s.branch_no == stockNo) on i.item_no equals s.item_no into stocks
+                       from s in stocks.DefaultIfEmpty()
+                       join p in Repository.t_pc_branch_price.Where(p => p.branch_no == shopNo) on i.item_no equals p.item_no into prices
+                       from p in prices.DefaultIfEmpty()
+                       from br in Repository.t_bd_branch_info.Where(br => br.branch_no == shopNo).DefaultIfEmpty()
+                       select new { i, barcode = b.item_barcode, s, p, trade_type = br.trade_type, place_no = (string)null, place_name = (string)null };
+            if (withPlaces)
+            {
+                var placed = from t in Repository.t_im_stock_target
+                             join pl in Repository.t_bd_item_place on t.place_no equals pl.place_no
+                             where t.branch_no == stockNo
+                             select t.item_no;
+                var places = from item_no in placed.Distinct()
+                             let top = (from t in Repository.t_im_stock_target
+                                        join pl in Repository.t_bd_item_place on t.place_no equals pl.place_no
+                                        where t.branch_no == stockNo && t.item_no == item_no
+                                        orderby pl.status
+                                        select pl).FirstOrDefault()
+                             select new { item_no, top.place_no, top.place_name };
+                rows = from r in rows
+                       join pl in places on r.i.item_no equals pl.item_no into found
+                       from pl in found.DefaultIfEmpty()
+                       select new { r.i, r.barcode, r.s, r.p, r.trade_type, place_no = pl.place_no, place_name = pl.place_name };
+            }
+            return from r in rows
+                   select new InnerItemInfo
+                   {
+                       item_no = r.i.item_no,
+                       item_subno = r.i.item_subno,
+                       item_name = r.i.item_name,
+                       item_size = r.i.item_size,
+                       unit_no = r.i.unit_no,
+                       item_clsno = r.i.item_clsno,
+                       item_brand = r.i.item_brand,
+                       item_supcust = r.i.item_supcust,
+                       main_supcust = r.i.main_supcust,
+                       item_rem = r.i.item_rem,
+                       item_picture = r.i.item_picture,
+                       combine_sta = r.i.combine_sta,
+                       sale_flag = r.p.sale_flag ?? r.i.sale_flag,
+                       item_stock = r.i.item_stock,
+                       status = r.i.status,
+                       try_flag = r.i.try_flag,
+                       stock_type = r.i.stock_type,
+                       product_area = r.i.product_area,
+                       pro_code1 = r.i.pro_code1,
+                       pro_code2 = r.i.pro_code2,
+                       pro_code3 = r.i.pro_code3,
+                       pro_code4 = r.i.pro_code4,
+                       pro_code5 = r.i.pro_code5,
+                       pro_code6 = r.i.pro_code6,
+                       purchase_spec = r.i.purchase_spec,
+                       shipment_spec = r.i.shipment_spec,
+                       item_sup_flag = r.i.item_sup_flag,
+                       purchase_tax = r.i.purchase_tax,
+                       sale_tax = r.i.sale_tax,
+                       package_ratio = r.i.package_ratio,
+                       item_price = r.i.price,
+                       price = r.p.price ?? (r.trade_type == "8" ? (decimal?)0 : r.i.price),
+                       sale_price = r.p.sale_price ?? (r.trade_type == "8" ? (decimal?)0 : r.i.sale_price),
+                       base_price = r.p.base_price ?? (r.trade_type == "8" ? (decimal?)0 : r.i.base_price),
+                       scheme_price = r.p.scheme_price ?? r.i.scheme_price,
+                       vip_price = r.p.vip_price ?? r.i.vip_price,
+                       vip_price2 = r.p.vip_price2 ?? r.i.vip_price2,
+                       vip_price3 = r.p.vip_price3 ?? r.i.vip_price3,
+                       vip_price4 = r.p.vip_price4 ?? r.i.vip_price4,
+                       vip_price5 = r.p.vip_price5 ?? r.i.vip_price5,
+                       base_price1 = r.p.base_price1 ?? r.i.base_price1,
+                       base_price2 = r.p.base_price2 ?? r.i.base_price2,
+                       base_price3 = r.p.base_price3 ?? r.i.base_price3,
+                       base_price4 = r.p.base_price4 ?? r.i.base_price4,
+                       base_price5 = r.p.base_price5 ?? r.i.base_price5,
+                       base_price6 = r.p.base_price6 ?? r.i.base_price6,
+                       base_price7 = r.p.base_price7 ?? r.i.base_price7,
+                       base_price8 = r.p.base_price8 ?? r.i.base_price8,
+                       stock_qty = r.s.stock_qty ?? 0,
+                       avg_cost = r.s.avg_cost ?? 0,
+                       branch_no = stockNo,
+                       item_barcode = r.barcode,
+                       place_no = r.place_no,
+                       place_name = r.place_name,
+                       // 商品档案中未映射的列，置空以便后续查询引用
+                       pro_code7 = null, pro_code8 = null, pro_code9 = null, valid_days = null, not_sale_days = null
+                   };
         }
 
         /// <summary>数据库版本（如 11.0.3000.0）</summary>

@@ -20,20 +20,25 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>编号、自编码或条码以 itemNo 开头（exactMatch 时相等）的商品</summary>
         protected virtual IQueryable<InnerItemInfo> GetLikeQueryableItems(string stockNo, string curOperId, string itemNo, bool exactMatch = false)
         {
-            itemNo = (itemNo ?? string.Empty).Trim();
-            IQueryable<string> barcodeItems = Repository.t_bd_item_barcode.Where(b => exactMatch ? b.item_barcode == itemNo : b.item_barcode.StartsWith(itemNo))
-                .Select(b => b.item_no);
-            return GetAllQueryableItems(stockNo, curOperId).Where(e => exactMatch
-                ? (e.item_no == itemNo || e.item_subno == itemNo || barcodeItems.Contains(e.item_no))
-                : (e.item_no.StartsWith(itemNo) || e.item_subno.StartsWith(itemNo) || barcodeItems.Contains(e.item_no)));
+            return LikeItems(GetAllQueryableItems(stockNo, curOperId), itemNo, exactMatch);
         }
 
-        /// <summary>同 GetLikeQueryableItems，另按品名模糊匹配</summary>
+        /// <summary>同 GetLikeQueryableItems，另按品名模糊匹配；带货位</summary>
         protected virtual IQueryable<InnerItemInfo> GetLikeQueryableItemsWithItemNameAndPlaceQuery(string stockNo, string curOperId, string itemNo, bool exactMatch = false)
         {
             string name = (itemNo ?? string.Empty).Trim();
-            return GetLikeQueryableItems(stockNo, curOperId, itemNo, exactMatch)
-                .Union(GetAllQueryableItems(stockNo, curOperId).Where(e => e.item_name.Contains(name)));
+            return LikeItems(GetAllQueryableItemsWithPlaces(stockNo, curOperId), itemNo, exactMatch)
+                .Union(GetAllQueryableItemsWithPlaces(stockNo, curOperId).Where(e => e.item_name.Contains(name)));
+        }
+
+        private IQueryable<InnerItemInfo> LikeItems(IQueryable<InnerItemInfo> items, string itemNo, bool exactMatch)
+        {
+            itemNo = (itemNo ?? string.Empty).Trim();
+            IQueryable<string> barcodeItems = Repository.t_bd_item_barcode.Where(b => exactMatch ? b.item_barcode == itemNo : b.item_barcode.StartsWith(itemNo))
+                .Select(b => b.item_no);
+            return items.Where(e => exactMatch
+                ? (e.item_no == itemNo || e.item_subno == itemNo || barcodeItems.Contains(e.item_no))
+                : (e.item_no.StartsWith(itemNo) || e.item_subno.StartsWith(itemNo) || barcodeItems.Contains(e.item_no)));
         }
 
         /// <summary>编号在 itemNos 中的商品</summary>
@@ -43,9 +48,11 @@ namespace EVMETOR.ESHOP5.Application.Core
             return GetAllQueryableItems(stockNo, curOperId).Where(e => itemNos.Contains(e.item_no));
         }
 
+        /// <summary>同 GetInQueryableItems，带货位</summary>
         protected IQueryable<InnerItemInfo> GetInQueryableItemsWithPlaces(string stockNo, string curOperId, List<string> itemNos)
         {
-            return GetInQueryableItems(stockNo, curOperId, itemNos);
+            itemNos = itemNos ?? new List<string>();
+            return GetAllQueryableItemsWithPlaces(stockNo, curOperId).Where(e => itemNos.Contains(e.item_no));
         }
 
         /// <summary>编号、自编码、货号、备注、条码或品名含 itemNo 的商品（itemNo 为空时全部）</summary>
