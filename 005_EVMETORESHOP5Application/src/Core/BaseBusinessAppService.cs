@@ -431,14 +431,16 @@ namespace EVMETOR.ESHOP5.Application.Core
             {
                 query = query.Where(exp);
             }
-            query = GetValidQueryableItems(query);
-            if (GetInValidQueryableItems(query, ref msg))
-            {
-                return new List<DistinctInnerItemInfo>();
-            }
+            // 不可用商品的原因取自查到的全部商品（已读出的行，单据可按类型判断），再按可用条件筛选
+            string invalidMsg = string.Empty;
+            GetInValidQueryableItems(query.ToList().AsQueryable(), ref invalidMsg);
             List<InnerItemInfo> validItems;
-            if (ValidateItems(query.ToList(), itemNo, out validItems, ref msg) == 0)
+            if (ValidateItems(GetValidQueryableItems(query).ToList(), itemNo, out validItems, ref msg) == 0)
             {
+                if (!string.IsNullOrEmpty(invalidMsg))
+                {
+                    msg = invalidMsg;
+                }
                 return new List<DistinctInnerItemInfo>();
             }
             var result = new List<DistinctInnerItemInfo>();
