@@ -22,6 +22,9 @@ namespace EVMETOR.ESHOP5.Application.Core
 
         private static readonly Regex SortPattern = new Regex(@"^[\w\.\[\], ]+$");
 
+        /// <summary>语句中的参数名（@name，不含 @@ 全局变量）</summary>
+        private static readonly Regex SqlParameterPattern = new Regex(@"(?<![@\w])@[A-Za-z_]\w*");
+
         #region 子类提供
 
         /// <summary>查询 SQL（不含排序）</summary>
@@ -197,6 +200,14 @@ namespace EVMETOR.ESHOP5.Application.Core
                 throw new ArgumentNullException("没有存储过程", Message.ArgNull);
             }
             List<SqlParameter> parameters = GetSPParams(conditions, time, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo) ?? new List<SqlParameter>();
+            // 存储过程的分页与合计参数（@sumFlag、@beginPosition、@endPosition 等）只有报表自己的查询给出：生成时为 NULL（全部行）
+            foreach (string name in SqlParameterPattern.Matches(sp).Cast<Match>().Select(m => m.Value).Distinct(StringComparer.OrdinalIgnoreCase).ToList())
+            {
+                if (!parameters.Any(p => string.Equals("@" + p.ParameterName.TrimStart('@'), name, StringComparison.OrdinalIgnoreCase)))
+                {
+                    parameters.Add(new SqlParameter(name, DBNull.Value));
+                }
+            }
             Repository.Database.ExecuteSqlCommand(sp, parameters.Cast<object>().ToArray());
             string rptType = ConditionString(conditions, "rptType");
             CreateTimes[CreateKey(string.IsNullOrEmpty(rptType) ? GetType().Name : rptType, currentBranchNo)] = time;
@@ -220,6 +231,16 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         #region 内部
+
+        /// <summary>
+        /// 报表的授权门店（同基类，默认 notChild）：isContainRunHo 时含加盟总部经营的门店，expandArea 时区域登录展开为区域内的全部门店，
+        /// 两者都不去掉加盟总部及其下属的门店。按名给出 isNeedHead 的调用取基类的重载，本方法经它调用（可被重写的）基类方法。
+        /// </summary>
+        protected string GetGrantBranch(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo, bool notChild = true,
+            bool isContainRunHo = false, bool expandArea = false)
+        {
+            return GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, isNeedHead: false, notChild: notChild && !isContainRunHo && !expandArea);
+        }
 
         /// <summary>
         /// 排序：合法的指定列加方向，否则默认排序，都没有时按原顺序

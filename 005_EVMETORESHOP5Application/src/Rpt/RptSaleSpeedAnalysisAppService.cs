@@ -325,7 +325,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // limited to its granted branches.
             if (currentBranchNo != "0000" || (currentBranchNo == "0000" && isAreaLogin != false))
             {
-                String grant_branch = this.GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+                String grant_branch = this.GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, expandArea: true);
 
                 // When there are no granted branches, "'0'" is used so the procedure matches
                 // nothing instead of treating empty as "all".

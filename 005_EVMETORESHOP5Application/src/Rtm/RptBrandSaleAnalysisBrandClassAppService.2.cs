@@ -125,7 +125,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // that four-character store. An empty grant appends 1=2, which returns no rows.
             // branchId is written into the SQL text as it is, so it has to be valid SQL for = or
             // IN.
-            var branchId = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            var branchId = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, isContainRunHo: true);
             if (currentOperId != "1001")
             {
                 if (currentBranchNo != "0000")

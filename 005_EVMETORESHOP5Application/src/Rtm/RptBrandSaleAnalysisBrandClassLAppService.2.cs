@@ -123,7 +123,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // Operator 1001 skips the store scope. Stores compare on their first four characters.
             // An empty branchId gives 1=2, which means no rows. branchId is pasted into the SQL
             // text, so it must already be valid SQL for = or IN.
-            var branchId = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            var branchId = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, isContainRunHo: true);
             if (currentOperId != "1001")
             {
                 if (currentBranchNo != "0000")
