@@ -39,6 +39,20 @@ namespace EVMETOR.ESHOP5.Entity
         public string status { get; set; }
         public string unit_no { get; set; }
         public decimal? base_price { get; set; }
+        public decimal? vip_price { get; set; }
+        public decimal? vip_price2 { get; set; }
+        public decimal? vip_price3 { get; set; }
+        public decimal? vip_price4 { get; set; }
+        public decimal? vip_price5 { get; set; }
+        public decimal? scheme_price { get; set; }
+        public decimal? base_price1 { get; set; }
+        public decimal? base_price2 { get; set; }
+        public decimal? base_price3 { get; set; }
+        public decimal? base_price4 { get; set; }
+        public decimal? base_price5 { get; set; }
+        public decimal? base_price6 { get; set; }
+        public decimal? base_price7 { get; set; }
+        public decimal? base_price8 { get; set; }
         public string item_subname { get; set; }
         public string pro_code1 { get; set; }
         public string pro_code2 { get; set; }

@@ -7,5 +7,6 @@ namespace EVMETOR.ESHOP5.Entity
         [Key]
         public string place_no { get; set; }
         public string place_name { get; set; }
+        public string status { get; set; }
     }
 }

@@ -10,5 +10,6 @@ namespace EVMETOR.ESHOP5.Entity
         [Key, Column(Order = 1)]
         public string item_no { get; set; }
         public decimal? stock_qty { get; set; }
+        public decimal? avg_cost { get; set; }
     }
 }

@@ -80,6 +80,7 @@ namespace EVMETOR.ESHOP5.Infrastructure.Repositories
         public virtual DbSet<t_im_sheet_barcode_qty> t_im_sheet_barcode_qty { get; set; }
         public virtual DbSet<t_im_sheet_detail> t_im_sheet_detail { get; set; }
         public virtual DbSet<t_im_sheet_master> t_im_sheet_master { get; set; }
+        public virtual DbSet<t_im_stock_target> t_im_stock_target { get; set; }
         public virtual DbSet<t_kb_sheet_detail> t_kb_sheet_detail { get; set; }
         public virtual DbSet<t_kb_sheet_master> t_kb_sheet_master { get; set; }
         public virtual DbSet<t_ms_comm_used> t_ms_comm_used { get; set; }
