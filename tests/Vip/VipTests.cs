@@ -313,6 +313,43 @@ namespace EVMETOR.Tests.Vip
         }
 
         /// <summary>
+        /// The birthday plans' list matches the query against the plan number and name and pages the plans.
+        /// </summary>
+        [Fact]
+        public void BirthdayPlanList_MatchesNumberOrName()
+        {
+            GridResponseDTO<VBMasterDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new VBController().LoadData(JObject.FromObject(new { rows = 20, page = 1, query = "生日" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Equal(0, res.total);
+            string query = log.Split('\n').Single(l => l.Contains("FROM [dbo].[t_vip_birthday_plan_master]"));
+            Assert.Contains("[plan_no] LIKE @p__linq__0", query);
+            Assert.Contains("[plan_name] LIKE @p__linq__1", query);
+            Assert.Contains("N'%生日%'", query);
+        }
+
+        /// <summary>
+        /// The milk reservations' list matches the query against card, item, store and salesman.
+        /// </summary>
+        [Fact]
+        public void MilkReservationList_MatchesCardItemStoreOrSalesman()
+        {
+            GridResponseDTO<ReserveMilkDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new ReserveMilkController().LoadData(JObject.FromObject(new { rows = 20, page = 1, query = "V01" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string plans = log.Split('\n').Single(l => l.Contains("FROM [dbo].[t_rm_vip_reserve_milk_plan]"));
+            Assert.Contains("[card_id] LIKE", plans);
+            Assert.Contains("[sale_id] LIKE", plans);
+            Assert.Contains("N'%V01%'", plans);
+        }
+
+        /// <summary>
         /// A milk reservation for a member the database doesn't hold is refused by name, and such a member has no
         /// delivery area.
         /// </summary>

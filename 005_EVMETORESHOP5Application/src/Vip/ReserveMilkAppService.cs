@@ -19,9 +19,22 @@ namespace EVMETOR.ESHOP5.Application.Vip
             return new t_rm_vip_reserve_milk_plan();
         }
 
+        /// <summary>
+        /// 计划列表：查询文本匹配会员卡、商品、门店或营业员（同预约订奶报表的条件），新计划在前；
+        /// 每个计划带其不配送星期与配送时段（同 QueryEntity）
+        /// </summary>
         protected override IQueryable<ReserveMilkDTO> CreateEntityDTO(IQueryable<t_rm_vip_reserve_milk_plan> entities, string query)
         {
-           return null;
+            if (!string.IsNullOrEmpty(query))
+            {
+                entities = entities.Where(e => e.card_id.Contains(query) || e.item_no.Contains(query) || e.branch_no.Contains(query) || e.sale_id.Contains(query));
+            }
+            List<t_rm_vip_reserve_milk_plan> plans = entities.OrderByDescending(e => e.id).ToList();
+            List<int> ids = plans.Select(e => e.id).ToList();
+            List<t_rm_vip_notdelivery_week> weeks = Repository.t_rm_vip_notdelivery_week.Where(w => ids.Contains(w.plan_id)).ToList();
+            List<t_rm_vip_delivery_time> times = Repository.t_rm_vip_delivery_time.Where(t => ids.Contains(t.plan_id)).ToList();
+            return plans.Select(p => EntityConvertToDto(p, weeks.Where(w => w.plan_id == p.id).AsQueryable(),
+                times.Where(t => t.plan_id == p.id).AsQueryable())).ToList().AsQueryable();
         }
         protected override System.Linq.Expressions.Expression<Func<ReserveMilkDTO, object>> CreateDefaultOrderByExpression()
         {

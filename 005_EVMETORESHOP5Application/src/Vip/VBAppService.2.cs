@@ -40,9 +40,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 .ToList();
         }
 
+        /// <summary>
+        /// 方案列表：查询文本匹配方案号或名称（同 QuerySheetNoList），方案号大的在前，
+        /// 每行同 QueryEntity 的方案头（操作员、审批员、终止员与会员类型名称）
+        /// </summary>
         protected override IQueryable<VBMasterDTO> CreateEntityDTO(IQueryable<t_vip_birthday_plan_master> entities, string query)
         {
-            return default(IQueryable<VBMasterDTO>);
+            if (!string.IsNullOrEmpty(query))
+            {
+                entities = entities.Where(m => m.plan_no.Contains(query) || m.plan_name.Contains(query));
+            }
+            return entities.OrderByDescending(m => m.plan_no).ToList().Select(GetMasterDto).ToList().AsQueryable();
         }
 
         protected override System.Linq.Expressions.Expression<Func<VBMasterDTO, object>> CreateDefaultOrderByExpression()
