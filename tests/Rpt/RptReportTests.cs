@@ -178,6 +178,28 @@ namespace EVMETOR.Tests.Rpt
         }
 
         /// <summary>
+        /// The stock and sales summary by item adds up, per store and item, the period's barcode receipts and sales and
+        /// the current barcode stock, with each condition bound, and returns the grid.
+        /// </summary>
+        [Fact]
+        public void SkuSummaryByItem_AddsUpTheBarcodeMovementsOfEachItem()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSKUAnalysisSummaryItem", beginDate = "2024-01-01", endDate = "2024-01-31", item_clsno = "01" });
+            GridResponseDTO<RptSKUAnalysisSummaryDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptSKUAnalysisSummaryItemController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string page = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("FROM t_da_jxc_daysum_barcode m", page);
+            Assert.Contains("AND m.branch_no LIKE @branch_no AND info.item_clsno LIKE @item_clsno", page);
+            Assert.Contains(") t GROUP BY branch_no, branch_name, item_no", page);
+            Assert.Contains("@branch_no=N'%'", page);
+            Assert.Contains("@item_clsno=N'01%'", page);
+        }
+
+        /// <summary>
         /// The yearly sales by item (a group report) maps its lines and year subtotals from the request's conditions
         /// when the totals are made, then pages the grid through that mapping with the totals row as its footer.
         /// </summary>

@@ -350,6 +350,33 @@ namespace EVMETOR.Tests.Vip
         }
 
         /// <summary>
+        /// The stored-value spending by item reads the sale lines of the sheets paid by stored value, shares each
+        /// sheet's stored-value payment out over its lines and binds each condition; a salesman sees his own members.
+        /// </summary>
+        [Fact]
+        public void StoredValueSpendingByItem_SharesThePaymentOverTheLines()
+        {
+            var gvar = TestSession.LogIn("1002", "0001");
+            gvar.IsVipOnly = "0";
+            gvar.Sale_flag = true;
+            gvar.Sale_id = "S01";
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSaveComsumItemDetail", beginDate = "2024-01-01", endDate = "2024-01-31", fakabranch_no = "01" });
+            GridResponseDTO<RptSaveComsumItemDetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptSaveComsumItemDetailController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string page = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("WHERE pay_way = 'SAV' AND memo NOT LIKE '专项%'", page);
+            Assert.Contains("a.sale_money / p.sale_amount END) * isnull(p.pay_amount,0),4) AS pay_amount", page);
+            Assert.Contains("AND c.branch_no LIKE @fakabranch_no", page);
+            Assert.Contains("AND c.sale_id = @sale_flag_id", page);
+            Assert.Contains("@fakabranch_no=N'01%'", page);
+            Assert.Contains("@sale_flag_id=N'S01'", page);
+        }
+
+        /// <summary>
         /// A milk reservation for a member the database doesn't hold is refused by name, and such a member has no
         /// delivery area.
         /// </summary>

@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -20,6 +21,34 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override String GetSumSqlString()
         {
             return @"SUM(sale_qty) AS sale_qty,SUM(sale_money) AS sale_money,SUM(pay_amount) AS pay_amount";
+        }
+
+        /// <summary>
+        /// 行查询：储值付款单据的销售流水按商品汇总，储值付款额为各行分摊之和（VipSaleReportWhere.SavePayFrom）；
+        /// 条件与权限同储值消费商品明细
+        /// </summary>
+        protected override String GetSqlString(Dictionary<String, JToken> conditions, String currentOperId, String currentBranchNo,
+            String currentBranchTradeType, bool isAreaLogin, String currentAreaNo)
+        {
+            StringBuilder where = new StringBuilder();
+            VipSaleReportWhere.Append(where, GetParams(conditions, null), VipSaleReportWhere.SavePayFilters);
+            if (currentOperId != "1001")
+            {
+                VipSaleReportWhere.AppendGrant(where, conditions, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, false),
+                    _sysVipSet.IsVipManageByAreaActive(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), currentBranchNo, currentBranchTradeType,
+                    isAreaLogin, SysSettingSrv.GetSystemValByVarId("vip_otherbranch_qty", "0") == "0", IsBranchHeader(currentBranchNo));
+            }
+            if (!SetItemGrant(currentOperId, where))
+            {
+                where.Append(" AND 1=2");
+            }
+            return @"SELECT a.item_no, b.item_name, b.item_size, b.unit_no,
+        SUM(CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END) AS sale_qty,
+        SUM(CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END) AS sale_money,
+        SUM(" + VipSaleReportWhere.SavePayAmount + @") AS pay_amount
+" + VipSaleReportWhere.SavePayFrom + @"
+WHERE 1=1" + where + @"
+GROUP BY a.item_no, b.item_name, b.item_size, b.unit_no";
         }
 
         protected override List<SqlParameter> GetParams(Dictionary<String, JToken> conditions, DateTime? time)
@@ -79,6 +108,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
             if (conditions.ContainsKey("referrer_no") && !String.IsNullOrEmpty(conditions["referrer_no"].ToObject<String>().Trim()))
             {
                 parameters.Add(new SqlParameter("@referrer_no", conditions["referrer_no"].ToObject<String>().Trim()));
+            }
+            if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
+            {
+                // 导购登录只看自己的会员（同储值消费按单报表）
+                parameters.Add(new SqlParameter("@sale_flag_id", conditions.ContainsKey("sale_id") ? conditions["sale_id"].ToString() : ""));
             }
             return parameters;
         }

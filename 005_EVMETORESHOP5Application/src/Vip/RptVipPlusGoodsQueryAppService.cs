@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Core;
 using System.Data;
+using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -23,6 +24,45 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             return "plan_no,item_no";
         }
+
+        /// <summary>
+        /// 行查询：已审核的会员赠品方案（t_rm_vip_plusmaster，审核时生效）的商品行（t_rm_vip_plusdetail，flow_id 为停用时的行号），
+        /// 方案有效期（start_date～end_date）与查询期间相交；其余条件与 GetParams 相同，限定商品数据权限
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            StringBuilder where = new StringBuilder();
+            foreach (SqlParameter p in GetParams(conditions, null))
+            {
+                where.Append(Filters[p.ParameterName]);
+            }
+            if (!SetItemGrant(currentOperId, where))
+            {
+                where.Append(" AND 1=2");
+            }
+            return @"SELECT d.flow_id, m.sheet_no AS plan_no, m.plan_name, d.item_no, b.item_name, b.item_subno, b.unit_no, b.item_size,
+                    b.item_clsno, item_clsname=(select top 1 item_clsname from t_bd_item_cls where item_clsno=b.item_clsno),
+                    b.item_brand, item_brandname=(select top 1 item_brandname from t_bd_item_brand where item_brand=b.item_brand),
+                    b.sale_price, b.vip_price, d.plus_price, m.start_date, m.end_date, d.limit_month_qty, d.limit_month_consume,
+                    d.limit_year_qty, d.limit_year_consume, m.work_date, m.confirm_man
+                FROM t_rm_vip_plusmaster m
+                    INNER JOIN t_rm_vip_plusdetail d ON d.sheet_no = m.sheet_no
+                    LEFT JOIN t_bd_item_info b ON b.item_no = d.item_no
+                WHERE m.approve_flag = '1'" + where;
+        }
+
+        /// <summary>GetParams 的每个参数一个条件</summary>
+        private static readonly Dictionary<string, string> Filters = new Dictionary<string, string>
+        {
+            { "@beginDate", " AND m.end_date >= @beginDate" },
+            { "@endDate", " AND m.start_date <= @endDate" },
+            { "@plan_no", " AND m.sheet_no LIKE @plan_no" },
+            { "@item_brand", " AND b.item_brand LIKE @item_brand" },
+            { "@item_no", " AND d.item_no LIKE @item_no" },
+            { "@item_clsno", " AND b.item_clsno LIKE @item_clsno" },
+            { "@item_subno", " AND b.item_subno LIKE @item_subno" },
+        };
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
         {
