@@ -200,6 +200,23 @@ namespace EVMETOR.Tests.Rpt
         }
 
         /// <summary>
+        /// The new items' sales by warehouse price the items at the login store, which is sent as a parameter.
+        /// </summary>
+        [Fact]
+        public void NewItemSalesByWarehouse_PricesAtTheLoginStoreAsAParameter()
+        {
+            ReportSumDTO<RptNewItemSaleWhSummaryDTO> sum = null;
+
+            string log = _sql.LogOf(() => new RptNewItemSaleWhSummaryAppService()
+                .CreateReportMapping(Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31" }), "1001", "00'1", "0", false, "", out sum));
+
+            Assert.Equal(0, sum.total);
+            string rows = log.Split('\n').First(l => l.Contains("WITH det AS("));
+            Assert.Contains("dbo.fn_get_sale_price(A.item_no,@login_branch_no)", rows);
+            Assert.Contains("@login_branch_no=N'00''1'", rows);
+        }
+
+        /// <summary>
         /// The yearly sales by item (a group report) maps its lines and year subtotals from the request's conditions
         /// when the totals are made, then pages the grid through that mapping with the totals row as its footer.
         /// </summary>

@@ -26,10 +26,8 @@ CASE WHEN SUM(so_amt) = 0 THEN 0.0 ELSE SUM(avg_profit_amt) / SUM(so_amt) END AS
         }
 
         /// <summary>
-        /// Sorted by warehouse first so that rows of the same warehouse sit together.
-        /// </summary>
-        /// <summary>
-        /// 行查询：新品（建档 @create_day 天内）在各仓库（t_da_jxc_daysum 的 branch_no）的销售与库存（同新品销售汇总表的口径），条件与 GetParams 相同
+        /// 行查询：新品（建档 @create_day 天内）在各仓库（t_da_jxc_daysum 的 branch_no）的销售与库存（同新品销售汇总表的口径），条件与 GetParams 相同；
+        /// 零售价取登录门店的价（@login_branch_no）
         /// </summary>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
             string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
@@ -46,27 +44,31 @@ CASE WHEN SUM(so_amt) = 0 THEN 0.0 ELSE SUM(avg_profit_amt) / SUM(so_amt) END AS
             }
             where += GrantByBranch("A", "branch_no", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo)
                 + GrantByBrand("B", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            conditions["loginBranchNo"] = currentBranchNo ?? string.Empty;
             const string qty = "(isnull(A.so_qty,0) + isnull(A.pos_qty,0) - isnull(A.pos_ret_qty,0) + isnull(A.pos_send_qty,0))";
             const string amt = "(isnull(A.so_amt,0) + isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0))";
             return string.Format(@"select AA.*, case when AA.so_amt=0 then 0 else AA.avg_profit_amt/AA.so_amt end as avg_rate,
                     case when AA.so_qty=0 then 0 else AA.so_amt/AA.so_qty end as avg_sale_price,
                     isnull((select sum(stock_qty) from t_im_branch_stock s where s.branch_no=AA.wh_no and s.item_no=AA.item_no),0) as stock_qty from (
                 SELECT A.branch_no as wh_no, W.branch_name as wh_name, left(A.branch_no,4) as branch_no, A.item_no, B.item_name,
-                    dbo.fn_get_sale_price(A.item_no,'{0}') as sale_price, CONVERT(VARCHAR(15), B.build_date, 23) AS build_date,
-                    sum({1}) as so_qty, sum({2}) as so_amt, sum({1} * isnull(A.cost_price,0)) as avg_cost_amt,
-                    sum({2} - {1} * isnull(A.cost_price,0)) as avg_profit_amt
+                    dbo.fn_get_sale_price(A.item_no,@login_branch_no) as sale_price, CONVERT(VARCHAR(15), B.build_date, 23) AS build_date,
+                    sum({0}) as so_qty, sum({1}) as so_amt, sum({0} * isnull(A.cost_price,0)) as avg_cost_amt,
+                    sum({1} - {0} * isnull(A.cost_price,0)) as avg_profit_amt
                 FROM t_da_jxc_daysum A
                     left join t_bd_item_info B on A.item_no = B.item_no
                     left join t_bd_branch_info C on left(A.branch_no,4) = C.branch_no
                     left join t_bd_branch_info W on A.branch_no = W.branch_no
-                WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate) {3} and
+                WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate) {2} and
                     CONVERT(varchar(10),B.build_date,20) >= CONVERT(varchar(10),dateAdd(day,-@create_day,getdate()),20) and
                     (isnull(A.pos_qty,0) <> 0 or isnull(A.so_amt,0) <> 0 or isnull(A.pos_amt,0) <> 0 or isnull(A.pos_ret_qty,0) <> 0 or isnull(A.so_qty,0) <> 0 or isnull(A.pos_send_qty,0) <> 0)
                 GROUP BY A.branch_no, W.branch_name, A.item_no, B.item_name, B.build_date) AA
                 where (so_qty<>0 or so_amt<>0 or avg_cost_amt<>0 or avg_profit_amt<>0)",
-                (currentBranchNo ?? string.Empty).Replace("'", "''"), qty, amt, where);
+                qty, amt, where);
         }
 
+        /// <summary>
+        /// Sorted by warehouse first so that rows of the same warehouse sit together.
+        /// </summary>
         protected override string GetDefaultSort()
         {
             return "wh_no, item_no";
@@ -137,6 +139,10 @@ CASE WHEN SUM(so_amt) = 0 THEN 0.0 ELSE SUM(avg_profit_amt) / SUM(so_amt) END AS
             if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
             {
                 ls.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
+            }
+            if (conditions.ContainsKey("loginBranchNo"))
+            {
+                ls.Add(new SqlParameter("@login_branch_no", conditions["loginBranchNo"].ToObject<string>()));
             }
             return ls;
         }
