@@ -313,6 +313,70 @@ namespace EVMETOR.Tests.Vip
         }
 
         /// <summary>
+        /// The birthday plans' list matches the query against the plan number and name and pages the plans.
+        /// </summary>
+        [Fact]
+        public void BirthdayPlanList_MatchesNumberOrName()
+        {
+            GridResponseDTO<VBMasterDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new VBController().LoadData(JObject.FromObject(new { rows = 20, page = 1, query = "生日" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Equal(0, res.total);
+            string query = log.Split('\n').Single(l => l.Contains("FROM [dbo].[t_vip_birthday_plan_master]"));
+            Assert.Contains("[plan_no] LIKE @p__linq__0", query);
+            Assert.Contains("[plan_name] LIKE @p__linq__1", query);
+            Assert.Contains("N'%生日%'", query);
+        }
+
+        /// <summary>
+        /// The milk reservations' list matches the query against card, item, store and salesman.
+        /// </summary>
+        [Fact]
+        public void MilkReservationList_MatchesCardItemStoreOrSalesman()
+        {
+            GridResponseDTO<ReserveMilkDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new ReserveMilkController().LoadData(JObject.FromObject(new { rows = 20, page = 1, query = "V01" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string plans = log.Split('\n').Single(l => l.Contains("FROM [dbo].[t_rm_vip_reserve_milk_plan]"));
+            Assert.Contains("[card_id] LIKE", plans);
+            Assert.Contains("[sale_id] LIKE", plans);
+            Assert.Contains("N'%V01%'", plans);
+        }
+
+        /// <summary>
+        /// The stored-value spending by item reads the sale lines of the sheets paid by stored value, shares each
+        /// sheet's stored-value payment out over its lines and binds each condition; a salesman sees his own members.
+        /// </summary>
+        [Fact]
+        public void StoredValueSpendingByItem_SharesThePaymentOverTheLines()
+        {
+            var gvar = TestSession.LogIn("1002", "0001");
+            gvar.IsVipOnly = "0";
+            gvar.Sale_flag = true;
+            gvar.Sale_id = "S01";
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSaveComsumItemDetail", beginDate = "2024-01-01", endDate = "2024-01-31", fakabranch_no = "01" });
+            GridResponseDTO<RptSaveComsumItemDetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptSaveComsumItemDetailController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string page = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("WHERE pay_way = 'SAV' AND memo NOT LIKE '专项%'", page);
+            Assert.Contains("a.sale_money / p.sale_amount END) * isnull(p.pay_amount,0),4) AS pay_amount", page);
+            Assert.Contains("AND c.branch_no LIKE @fakabranch_no", page);
+            Assert.Contains("AND c.sale_id = @sale_flag_id", page);
+            Assert.Contains("@fakabranch_no=N'01%'", page);
+            Assert.Contains("@sale_flag_id=N'S01'", page);
+        }
+
+        /// <summary>
         /// A milk reservation for a member the database doesn't hold is refused by name, and such a member has no
         /// delivery area.
         /// </summary>
