@@ -114,9 +114,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// <param name="curBranchNo">当前登录用户所在门店编号</param>
         protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
-            // The indexer throws KeyNotFoundException when "supplyNo" is absent, and the cast
-            // throws when the value is not a string. The list overload below tolerates a missing
-            // key instead.
+            // The indexer throws KeyNotFoundException when "supplyNo" is absent; any value it holds
+            // is taken as its text. The list overload tolerates a missing key instead.
             string supNo = Convert.ToString(queryParams["supplyNo"]);
 
             List<PriceDTO> priceLst = GetValidPrice(stockNo, supNo, new List<string>() { item.item_no });

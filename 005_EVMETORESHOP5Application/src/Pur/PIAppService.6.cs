@@ -14,8 +14,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
 
         public List<PriceDTO> GetValidPurchasePrice(string branchNo, Dictionary<string, object> queryParams, List<string> itemNos)
         {
-            // Throws if "supplyNo" is missing or not a string, unlike
-            // UpdatePriceInfoForReferenceInfo, which falls back to "".
+            // Throws if "supplyNo" is missing, unlike UpdatePriceInfoForReferenceInfo, which
+            // falls back to "".
             string supplyNo = Convert.ToString(queryParams["supplyNo"]);
             var result = GetValidPrice(branchNo, supplyNo, itemNos);
             return result;

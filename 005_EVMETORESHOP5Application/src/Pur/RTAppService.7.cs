@@ -125,8 +125,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
         public List<PriceDTO> GetValidPurchasePrice(string branchNo, Dictionary<string, object> queryParams, List<string> itemNos)
         {
 
-            // queryParams must hold "supplyNo" as a string or null; a missing key throws
-            // KeyNotFoundException and another type throws InvalidCastException.
+            // queryParams must hold "supplyNo"; a missing key throws KeyNotFoundException. Its
+            // value is taken as text, null as "".
             var supplyNo = Convert.ToString(queryParams["supplyNo"]);
 
             var validPrices = this.GetValidPrice(branchNo, supplyNo, itemNos);

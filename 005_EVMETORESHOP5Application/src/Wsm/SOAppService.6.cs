@@ -94,8 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         public List<PriceDTO> GetValidBasePrice(string branchNo, Dictionary<string, object> queryParams, List<string> itemNos)
         {
-            // queryParams must hold a string under "supplyNo". A missing key or a non-string value
-            // throws.
+            // queryParams must hold "supplyNo": a missing key throws. Its value is taken as text.
             string supplyNo = Convert.ToString(queryParams["supplyNo"]);
             List<PriceDTO> priceList = base.GetBasePrice(branchNo, supplyNo, itemNos);
             return priceList;

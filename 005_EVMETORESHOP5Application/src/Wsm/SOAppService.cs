@@ -61,8 +61,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// <param name="stockNo"></param>
         protected override void CompletePriceInfo(DistinctInnerItemInfo item, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
-            // Unlike the list overloads, this direct cast throws KeyNotFoundException when
-            // "supplyNo" is absent. A null value passes through as null.
+            // Unlike the list overloads, this lookup throws KeyNotFoundException when
+            // "supplyNo" is absent. A null value becomes "".
             var supplyNo = Convert.ToString(queryParams["supplyNo"]);
             // Each lookup is applied only when it returns a row, so a missing price leaves the
             // item's existing value in place.
