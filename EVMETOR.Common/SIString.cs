@@ -92,43 +92,12 @@ namespace EVMETOR.Common
         }
 
         /// <summary>
-        /// DES 解密十六进制密文（密钥与向量均为 sKey 的 MD5 十六进制串前 8 位，与 EvmetorDES.TEncrypt 对应）；
-        /// 密文不合法或解不开时返回空串
+        /// 运营指挥中心（电视屏）注册码的解码。注册码是产品隐藏的授权码，这里不写它的解码器：任何注册码都解成空串，
+        /// 调用方（OperationTVController.CheckRegistry）按无效码处理，即未注册。
         /// </summary>
         public static string DESDecrypt(string text, string sKey)
         {
-            try
-            {
-                if (string.IsNullOrEmpty(text) || text.Length % 2 != 0)
-                {
-                    return "";
-                }
-                byte[] input = new byte[text.Length / 2];
-                for (int i = 0; i < input.Length; i++)
-                {
-                    input[i] = Convert.ToByte(text.Substring(i * 2, 2), 16);
-                }
-                byte[] hash;
-                using (var md5 = System.Security.Cryptography.MD5.Create())
-                {
-                    hash = md5.ComputeHash(Encoding.UTF8.GetBytes(sKey ?? ""));
-                }
-                StringBuilder hex = new StringBuilder();
-                foreach (byte b in hash)
-                {
-                    hex.AppendFormat("{0:X2}", b);
-                }
-                byte[] key = Encoding.ASCII.GetBytes(hex.ToString().Substring(0, 8));
-                using (var des = new System.Security.Cryptography.DESCryptoServiceProvider { Key = key, IV = key })
-                using (var decryptor = des.CreateDecryptor())
-                {
-                    return Encoding.Default.GetString(decryptor.TransformFinalBlock(input, 0, input.Length));
-                }
-            }
-            catch (Exception)
-            {
-                return "";
-            }
+            return "";
         }
 
         /// <summary>

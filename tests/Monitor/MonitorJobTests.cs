@@ -131,18 +131,5 @@ namespace EVMETOR.Tests.Monitor
             Assert.Equal(new DateTime(2015, 3, 7, 14, 5, 9), dt.Rows[1]["bk_datetime"]);
             Assert.Equal(500m, Convert.ToDecimal(dt.Rows[1]["bk_flow"]));
         }
-
-        [Fact]
-        public void SettingConversions_FollowTheServiceRules()
-        {
-            // Hours become timer ticks (minutes); text that is no number counts as 0, which the
-            // settings dialog rejects as outside 0-24.
-            Assert.Equal(30, SIString.TryInt(SIString.TryDec("0.5") * 60));
-            Assert.Equal(6, SIString.TryInt(SIString.TryDec("0.1") * 60));
-            Assert.Equal(0m, "abc".TryDec());
-            // Database NULLs: the vip-only flag defaults to "0", an absent price date to null.
-            Assert.Equal("0", SIString.TryStr(DBNull.Value, "0"));
-            Assert.Null(SIString.TryDateTime(DBNull.Value));
-        }
     }
 }

@@ -6,7 +6,6 @@ using EVMETOR.ESHOP5.Application.WeiXin;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi;
 using EVMETOR.ESHOP5.WebApi.Adm;
-using EVMETOR.ESHOP5.WebApi.eShopAPI;
 using EVMETOR.ESHOP5.WebApi.Prc;
 using EVMETOR.ESHOP5.WebApi.TS;
 using EVMETOR.ESHOP5.WebApi.WeiXin;
@@ -17,7 +16,7 @@ using Xunit;
 namespace EVMETOR.Tests.Small
 {
     /// <summary>
-    /// The small modules (Adm, Prc, TS, WeiXin, Yun, eShopAPI) through their controllers, called in process behind the
+    /// The small modules (Adm, Prc, TS, WeiXin, Yun) through their controllers, called in process behind the
     /// licence check (an operator logged in), against the SQL Server stand-in (an empty database).
     /// </summary>
     [Collection("sql")]
@@ -166,15 +165,20 @@ namespace EVMETOR.Tests.Small
         }
 
         /// <summary>
-        /// The connection test answers code 1 with the code's message when the POS server can't be reached.
+        /// The TV screens' map comes only with a registration: the code (vafunc_27) is read and, none being stored,
+        /// the screen answers unregistered without loading the shops.
         /// </summary>
         [Fact]
-        public void EShopApi_TestConnection_NoPosServer_AnswersError()
+        public void TSOperationTV_GetGeoInfo_Unregistered_IsNotAuthorised()
         {
-            var result = (System.Web.Http.Results.JsonResult<EVMETOR.ESHOP5.Application.eShopAPI.ApiResponse>)new eShopAPIController().TestConnection();
+            EVMETOR.ESHOP5.Application.GeoInfoDTO dto = null;
 
-            Assert.Equal(1, result.Content.Code);
-            Assert.Equal("连接错误", result.Content.Message);
+            string log = _sql.LogOf(() => dto = new OperationTVController().GetGeoInfo());
+
+            Assert.False(dto.IsAuthorize);
+            Assert.Null(dto.List);
+            Assert.Contains(log.Split('\n'), l => l.Contains("[t_sys_system]") && l.Contains("N'vafunc_27'"));
+            Assert.DoesNotContain(log.Split('\n'), l => l.Contains("t_bd_branch_info"));
         }
     }
 }
