@@ -1,41 +1,34 @@
 namespace EVMETOR.ESHOP5.Domain.Admin.Contract
 {
     /// <summary>
-    /// 操作员数据权限类型。取值即 t_sys_oper_data_grant.data_type。
+    /// 操作员数据权限类型。取值即 t_sys_oper_data_grant.data_type（OperGrantService.GetDataRights 按数字转换）。
+    /// 调用方区分三种：类别权限、品牌权限各按授权编码限定商品；不限商品的权限在场时，类别与品牌的限定都不加。
     /// </summary>
     public enum DataRightType
     {
-        /// <summary>无数据权限</summary>
-        None = -1,
-        /// <summary>商品类别权限(data_type 0)</summary>
+        /// <summary>商品类别权限(data_type "0")：按类别编码的前一、二位限定商品</summary>
         Class = 0,
-        /// <summary>商品品牌权限(data_type 1)</summary>
+        /// <summary>商品品牌权限(data_type "1")：按品牌编码限定商品</summary>
         Brand = 1,
-        /// <summary>供应商权限(data_type 2)</summary>
-        Supplier = 2,
-        /// <summary>门店权限(data_type 3)</summary>
-        Branch = 3,
-        /// <summary>门店类型权限(data_type 4)</summary>
-        BranchType = 4,
-        /// <summary>区域权限(data_type 5)</summary>
-        Area = 5,
-        /// <summary>不限数据</summary>
+        /// <summary>不限商品(data_type "9")：有此权限时不加类别、品牌的限定；CheckDataGrant 无编码可限定时也答此值</summary>
         All = 9,
 
-        // 调用方使用的其它名称，与上面的取值相同
-        EMPTY = None,
-        NO = None,
-        NO_AUTHORIZATION = None,
-        Undefine = None,
-        noRight = None,
-        noUse = None,
+        // 调用方对同一权限的其它称呼。各文件按自己的名字比较，取值由它们在调用处的用途定：
+        // 其后跟 item_clsno 条件的为类别，跟 item_brand 条件的为品牌，
+        // 出现在 “!rights.Any(e => e.dataRightType == X)” 之中、或作 CheckDataGrant 起始值的为不限商品。
+        // 类别权限
         A = Class,
+        Area = Class,
+        BTYP = Class,
+        BYTYPE = Class,
+        Branch = Class,
         BranchRight = Class,
         ByClass = Class,
         ByItemCategory = Class,
         ByItemClass = Class,
         CATEGORY = Class,
         CATEGORY_ONLY = Class,
+        CENTER = Class,
         CLASS = Class,
         CLS = Class,
         CLSAuthorization = Class,
@@ -65,6 +58,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         Goods = Class,
         I = Class,
         ITEMCATEGORY = Class,
+        Item = Class,
         ItemCategory = Class,
         ItemClass = Class,
         ItemCls = Class,
@@ -80,6 +74,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         Product = Class,
         QualifyKind = Class,
         SalesCategory = Class,
+        SupClass = Class,
         Tag6 = Class,
         TheClass = Class,
         Top2ClassNo = Class,
@@ -96,9 +91,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         item_grant = Class,
         type = Class,
         品类 = Class,
-        商品 = Class,
         商品分类 = Class,
-        商品大类权限 = Class,
         商品类别权限 = Class,
         商品类型 = Class,
         大类 = Class,
@@ -109,11 +102,15 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         款式分类 = Class,
         类别 = Class,
         类型 = Class,
+        // 品牌权限
         B = Brand,
         BNAM = Brand,
+        BRANCH = Brand,
         BRAND = Brand,
         BRAND_ONLY = Brand,
         BRNAD = Brand,
+        BTTYPE = Brand,
+        BranchType = Brand,
         BrandAuthority = Brand,
         BrandAuthorization = Brand,
         BrandBranch = Brand,
@@ -128,50 +125,54 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         BrandsGrant = Brand,
         ByBrand = Brand,
         C = Brand,
-        CLSANDBRAND = Brand,
         ClassBrand = Brand,
         DataRightBrand = Brand,
         DataRightType_Brand = Brand,
         ItemBrand = Brand,
         Item_Brand = Brand,
-        N = Brand,
-        NoDiscount = Brand,
         OnLyBrand = Brand,
         P = Brand,
-        Price = Brand,
         QH = Brand,
-        SaleClassificationAndBrandRight = Brand,
         SalesCost = Brand,
+        Supply = Brand,
         TagBrand = Brand,
         TheBrand = Brand,
         Top2BrandNo = Brand,
         _01 = Brand,
         brand = Brand,
         brand_grant = Brand,
-        price = Brand,
         secondWrite = Brand,
-        special = Brand,
         公司品牌 = Brand,
         品牌 = Brand,
         商品品牌 = Brand,
         商品品牌权限 = Brand,
-        DataRightSupplier = Supplier,
-        SupClass = Supplier,
-        Supcust = Supplier,
-        Supply = Supplier,
-        BRANCH = Branch,
-        CENTER = Branch,
-        thirdWrite = Branch,
-        BTTYPE = BranchType,
-        BTYP = BranchType,
-        BYTYPE = BranchType,
+        商品大类权限 = Brand,
+        // 不限商品
         ALL = All,
         AllAuthority = All,
+        CLSANDBRAND = All,
+        DataRightSupplier = All,
+        EMPTY = All,
         FullAccess = All,
-        Item = All,
+        N = All,
         NFALL = All,
+        NO = All,
+        NO_AUTHORIZATION = All,
         NO_TYPE_LIMIT = All,
+        NoDiscount = All,
+        None = All,
+        Price = All,
+        SaleClassificationAndBrandRight = All,
+        Supcust = All,
+        Supplier = All,
+        Undefine = All,
         all = All,
-        全部 = All
+        noRight = All,
+        noUse = All,
+        price = All,
+        special = All,
+        thirdWrite = All,
+        全部 = All,
+        商品 = All
     }
 }

@@ -26,8 +26,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
 
         public List<PriceGrantType> GetPriceRights(string operId)
         {
-            List<PriceGrantType> all = Enum.GetValues(typeof(PriceGrantType)).Cast<PriceGrantType>()
-                .Where(p => p != PriceGrantType.None).Distinct().ToList();
+            List<PriceGrantType> all = Enum.GetValues(typeof(PriceGrantType)).Cast<PriceGrantType>().Distinct().ToList();
             if (operId == AdminOperId)
             {
                 return all;
@@ -48,18 +47,11 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
                     rights.Add((PriceGrantType)i);
                 }
             }
-            if (rights.Count == (int)PriceGrantType.DeliveryPrice + 1)
-            {
-                return all;
-            }
-            if (rights.Count == 0)
-            {
-                rights.Add(PriceGrantType.None);
-            }
-            return rights;
+            // 一位也没有时答空表：调用方称 None 的是全部价格权限，不能拿来表示没有权限
+            return rights.Count == (int)PriceGrantType.DeliveryPrice + 1 ? all : rights;
         }
 
-        public List<DataRight> GetDataRights(string operId)
+        public virtual List<DataRight> GetDataRights(string operId)
         {
             using (EvmetorRepository rep = new EvmetorRepository())
             {
@@ -94,8 +86,12 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
             {
                 return false;
             }
-            // 多类权限都有编码时以最后一类为准
-            foreach (DataRight r in rights.Where(r => r.typeList.Count > 0))
+            // 有不限商品的权限时不限定；否则类别、品牌权限都有编码时以最后一类为准
+            if (rights.Any(r => r.dataRightType == DataRightType.All))
+            {
+                return true;
+            }
+            foreach (DataRight r in rights.Where(r => (r.dataRightType == DataRightType.Class || r.dataRightType == DataRightType.Brand) && r.typeList.Count > 0))
             {
                 type = r.dataRightType;
                 grantData = string.Join(",", r.typeList.Select(e => "'" + e.Replace("'", "''") + "'"));
