@@ -429,17 +429,21 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
-        /// 超市版的供应商数据权限：操作员被限定的供应商编号；不限定时返回 null
+        /// 超市版的供应商数据权限：项目制角色的操作员只见特批的商品类别（data_type "0"）所对应的供应商（item_cls_no 以 | 分隔），
+        /// 同 CommonAppService.QuerySupplyById；不限定时返回 null
         /// </summary>
         public virtual IList<string> SupermarketWhereExpression()
         {
             GlobalVar gvar = GlobalContext.Gvar;
-            if (gvar == null || gvar.OperId == SupperOperId || TradeVersions != "A")
+            if (gvar == null || gvar.OperId == SupperOperId || TradeVersions != "A" || !IsProjectRole(gvar.OperId))
             {
                 return null;
             }
-            DataRight right = GrantSrv.GetDataRights(gvar.OperId).FirstOrDefault(r => r.dataRightType == DataRightType.Supplier);
-            return right == null || right.typeList.Count == 0 ? null : right.typeList;
+            string operId = gvar.OperId;
+            List<string> classes = Repository.t_sys_oper_data_grant.Where(e => e.oper_id == operId && e.data_type == "0" && e.data_grant == "1")
+                .Select(e => e.data_no.Trim()).ToList();
+            return Repository.t_bd_supcust_info.Where(e => e.item_cls_no != null).ToList()
+                .Where(e => e.item_cls_no.Split('|').Any(classes.Contains)).Select(e => e.supcust_no).ToList();
         }
 
         #endregion

@@ -103,10 +103,6 @@ namespace EVMETOR.ESHOP5.Application.Core
             {
                 where.AppendFormat(" AND (b.item_brand IN({0}) OR left(b.item_brand,2) IN({0}) OR left(b.item_brand,1) IN({0})) ", grantData);
             }
-            else if (type == DataRightType.Supplier)
-            {
-                where.AppendFormat(" AND b.main_supcust IN({0}) ", grantData);
-            }
             return true;
         }
 

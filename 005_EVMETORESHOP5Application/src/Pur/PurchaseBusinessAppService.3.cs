@@ -149,7 +149,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                         else
                             return string.Empty;
                     }
-                    else if (type == DataRightType.Item)
+                    else if (type == DataRightType.All)
                     {
                         if (model == null)
                             return string.Empty;
