@@ -648,9 +648,69 @@ GROUP BY a.fbranch_no ,a.tbranch_no ,a.trans_no ,a.sheet_no";
         }
     }
 
-    public class RptDirectDeliveryQueryBarcodeAppService : BaseReportAppService<RptDirectDeliveryQueryBarcodeDTO>
+    public class RptDirectDeliveryQueryBarcodeAppService : RptDirectDeliveryBaseAppService<RptDirectDeliveryQueryBarcodeDTO>
     {
         ISysSettingService sysSetSrv = new SysSettingService();
+
+        /// <summary>
+        /// 已审核直配出（DO）/入（DI）单按调出、调入分店（四位）、商品与条码汇总：数量取单据条码数量，
+        /// 金额 = 数量 × 单价，进价金额 = 数量 × 商品进价；表、连接与分店、数据权限同直配单明细查询
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string tmpSql = @" 
+SELECT  LEFT(m.branch_no, 4) AS branch_no ,
+        branch_name = ( SELECT branch_name FROM t_bd_branch_info WHERE branch_no = LEFT(m.branch_no, 4)) ,
+        LEFT(m.d_branch_no, 4) AS d_branch_no ,
+        d_branch_name = ( SELECT branch_name FROM t_bd_branch_info WHERE branch_no = LEFT(m.d_branch_no, 4)) ,
+        i.item_no , i.item_name , i.item_brand ,
+        item_brandname = ( SELECT item_brandname FROM t_bd_item_brand WHERE item_brand = i.item_brand) ,
+        i.price AS item_in_price ,
+        bq.item_barcode , bc.color_id , bc.size_id , cc.color_name , sc.size_name ,
+        i.year_no , i.season_no , sn.season_name , fb.fabric_name ,
+        SUM(CASE m.trans_no WHEN 'DO' THEN bq.qty ELSE 0 END) AS mo_qty ,
+        SUM(CASE m.trans_no WHEN 'DO' THEN bq.qty * d.valid_price ELSE 0 END) AS mo_amt ,
+        SUM(CASE m.trans_no WHEN 'DI' THEN bq.qty ELSE 0 END) AS mi_qty ,
+        SUM(CASE m.trans_no WHEN 'DI' THEN bq.qty * d.valid_price ELSE 0 END) AS mi_amt ,
+        SUM(CASE m.trans_no WHEN 'DO' THEN bq.qty * i.price ELSE 0 END) AS mo_inprice_amt ,
+        SUM(CASE m.trans_no WHEN 'DI' THEN bq.qty * i.price ELSE 0 END) AS mi_inprice_amt
+FROM    t_im_sheet_master m ,
+        t_im_sheet_detail d ,
+        t_bd_branch_info e ,
+        t_bd_item_info i LEFT JOIN t_bd_season_code sn ON sn.season_id = i.season_no
+                         LEFT JOIN t_bd_fabric_code fb ON fb.fabric_id = i.fabric_no ,
+        t_im_sheet_barcode_qty bq , t_bd_item_barcode bc , t_bd_size_code sc , t_bd_color_code cc
+WHERE 1=1 {0}
+GROUP BY LEFT(m.branch_no, 4) , LEFT(m.d_branch_no, 4) , i.item_no , i.item_name , i.item_brand , i.price ,
+        bq.item_barcode , bc.color_id , bc.size_id , cc.color_name , sc.size_name ,
+        i.year_no , i.season_no , sn.season_name , fb.fabric_name";
+
+            var where = new StringBuilder();
+            where.Append(" AND m.sheet_no = d.sheet_no");
+            where.Append(" AND m.approve_flag = '1'");
+            where.Append(" AND ((m.trans_no = 'DO' AND ( LEFT(m.branch_no, 4)  = e.branch_no )) OR (m.trans_no = 'DI' AND LEFT(m.d_branch_no, 4) = e.branch_no) ) ");
+            where.Append(" AND d.item_no = i.item_no");
+            where.Append(" AND bq.sheet_no = d.sheet_no AND bq.item_no = d.item_no");
+            where.Append(" AND bc.item_barcode = bq.item_barcode AND bc.item_no = bq.item_no");
+            where.Append(" AND sc.size_id = bc.size_id AND cc.color_id = bc.color_id");
+            if (HasCondition(conditions, "beginDate")) where.Append(" AND m.work_date >= @beginDate ");
+            if (HasCondition(conditions, "endDate")) where.Append(" AND m.work_date <= @endDate ");
+            if (HasCondition(conditions, "branch_no")) where.Append(" AND m.branch_no LIKE @branch_no");
+            if (HasCondition(conditions, "d_branch_no")) where.Append(" AND m.d_branch_no LIKE @d_branch_no");
+            if (HasCondition(conditions, "branch_clsno")) where.Append(" AND e.branch_clsno LIKE @branch_clsno");
+            if (HasCondition(conditions, "sheet_no")) where.Append(" AND m.sheet_no LIKE @sheet_no");
+            if (HasCondition(conditions, "item_no")) where.Append(" AND i.item_no LIKE @item_no");
+            if (HasCondition(conditions, "item_clsno")) where.Append(" AND i.item_clsno LIKE @item_clsno");
+            if (HasCondition(conditions, "item_brand")) where.Append(" AND i.item_brand LIKE @item_brand");
+            if (HasCondition(conditions, "item_subno")) where.Append(" AND i.item_subno LIKE @item_subno");
+            if (HasCondition(conditions, "item_barcode")) where.Append(" AND bq.item_barcode LIKE @item_barcode");
+            if (HasCondition(conditions, "year_no")) where.Append(" AND i.year_no LIKE @year_no");
+            if (HasCondition(conditions, "season_id")) where.Append(" AND i.season_no = @season_id");
+
+            AppendDirectDeliveryGrant(where, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            return string.Format(tmpSql, where);
+        }
+
        /// <summary>
        /// The totals must use the column names of the query this service builds.
        /// </summary>
@@ -755,6 +815,7 @@ GROUP BY a.fbranch_no ,a.tbranch_no ,a.trans_no ,a.sheet_no";
                 // season_id is matched exactly and gets no trailing "%", unlike the other filters.
                 paraList.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
             }
+            AddLoginBranchParam(paraList);
             return paraList;
         }
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -18,12 +19,15 @@ namespace EVMETOR.ESHOP5.Application.DCM
             return conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
         }
 
+        /// <summary>条件中登录分店的值（参数 @login_branch_no，由 AddLoginBranchParam 加入 GetParams 的参数）</summary>
+        private string _loginBranchNo;
+
         /// <summary>按登录分店与操作员的商品数据权限追加条件</summary>
         protected void AppendDirectDeliveryGrant(StringBuilder where, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
         {
             string dcm_in_out = _sysSetSrv.GetSystemValByVarId("dcm_in_out", "0");
             string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
-            string safeBranchNo = (currentBranchNo ?? "").Replace("'", "''");
+            _loginBranchNo = currentBranchNo ?? "";
             const string otherHeader = " and ((m.trans_no='DI' and m.branch_no not in (select branch_no from t_bd_branch_info where branch_header!='0000' and len(branch_no)=4 )) or (m.trans_no='DO' and m.d_branch_no not in (select branch_no from t_bd_branch_info where branch_header!='0000' and len(branch_no)=4 )))";
             if (currentOperId != "1001")
             {
@@ -37,15 +41,15 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 }
                 else if (IsBranchHeader(currentBranchNo))
                 {
-                    where.Append(" and left(m.branch_flag,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                    where.Append(" and left(m.branch_flag,4) in (select branch_no from t_bd_branch_info where branch_header=@login_branch_no or ( trade_type='1' and branch_no=@login_branch_no)) ");
                 }
                 else if (dcm_in_out == "1")
                 {
-                    where.Append("  and ((m.trans_no = 'DO' and left(m.branch_no,4) = '" + safeBranchNo + "') or (m.trans_no = 'DI' and left(m.d_branch_no,4) = '" + safeBranchNo + "')) ");
+                    where.Append("  and ((m.trans_no = 'DO' and left(m.branch_no,4) = @login_branch_no) or (m.trans_no = 'DI' and left(m.d_branch_no,4) = @login_branch_no)) ");
                 }
                 else
                 {
-                    where.Append(" and left(m.branch_flag,4) = '" + safeBranchNo + "' ");
+                    where.Append(" and left(m.branch_flag,4) = @login_branch_no ");
                 }
             }
 
@@ -67,6 +71,15 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 {
                     where.AppendFormat(" AND (left(i.item_clsno,2) IN({0}) OR left(i.item_clsno,1) IN({0})) ", dataValues);
                 }
+            }
+        }
+
+        /// <summary>AppendDirectDeliveryGrant 写下的登录分店参数，加入 GetParams 的参数</summary>
+        protected void AddLoginBranchParam(List<SqlParameter> parms)
+        {
+            if (_loginBranchNo != null)
+            {
+                parms.Add(new SqlParameter("@login_branch_no", _loginBranchNo));
             }
         }
     }

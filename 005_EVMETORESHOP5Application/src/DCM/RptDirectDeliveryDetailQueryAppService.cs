@@ -140,6 +140,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             {
                 returnParams.Add(new System.Data.SqlClient.SqlParameter("@size_id", conditions["size_id"].ToObject<string>().Trim()));
             }
+            AddLoginBranchParam(returnParams);
             return returnParams;
         }
 

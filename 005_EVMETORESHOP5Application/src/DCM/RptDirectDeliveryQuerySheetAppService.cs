@@ -110,6 +110,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             {
                 result.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
             }
+            AddLoginBranchParam(result);
             return result;
         }
 

@@ -106,6 +106,10 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 result.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
             }
 
+            if (_loginBranchNo != null)
+            {
+                result.Add(new SqlParameter("@login_branch_no", _loginBranchNo));
+            }
             return result;
         }
 
@@ -201,7 +205,7 @@ FROM    ( SELECT  a.d_branch_no ,  --配送分店编号
             if (HasCondition(conditions, "season_id")) inner.Append(" AND  (c.season_no = @season_id)");
 
             string dataRightBranches = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
-            string branchNoSql = (currentBranchNo ?? string.Empty).Replace("'", "''");
+            _loginBranchNo = currentBranchNo ?? string.Empty;
             if (currentOperId != "1001")
             {
                 if (isAreaLogin)
@@ -214,11 +218,11 @@ FROM    ( SELECT  a.d_branch_no ,  --配送分店编号
                 }
                 else if (IsBranchHeader(currentBranchNo))
                 {
-                    outer.Append($" and left(aa.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='{branchNoSql}' or ( trade_type='1' and branch_no='{branchNoSql}')) ");
+                    outer.Append(" and left(aa.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header=@login_branch_no or ( trade_type='1' and branch_no=@login_branch_no)) ");
                 }
                 else
                 {
-                    outer.Append($" and left(aa.branch_no,4) = '{branchNoSql}' ");
+                    outer.Append(" and left(aa.branch_no,4) = @login_branch_no ");
                 }
             }
 
@@ -245,6 +249,9 @@ FROM    ( SELECT  a.d_branch_no ,  --配送分店编号
             }
             return string.Format(strSQL, " WHERE 1=1 " + inner, outer.Length > 0 ? " WHERE 1=1 " + outer : "");
         }
+
+        /// <summary>条件中登录分店的值（参数 @login_branch_no，GetParams 加入）</summary>
+        private string _loginBranchNo;
 
         /// <summary>条件存在且去空格后非空（与 GetParams 的判断相同）</summary>
         private static bool HasCondition(Dictionary<string, JToken> conditions, string key)

@@ -109,6 +109,7 @@ SUM(notax_mi_amt) AS notax_mi_amt, SUM(tax_amt) AS tax_amt";
             {
                 paramList.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
             }
+            AddLoginBranchParam(paramList);
             return paramList;
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 using Newtonsoft.Json;
 using EVMETOR.ESHOP5.Application.Core;
@@ -184,14 +185,15 @@ namespace EVMETOR.ESHOP5.Application.Rtm
       
 
         /// <summary>
-        /// 获取进货对应DP
+        /// 获取进货对应DP：供应商对账单（DP）的查找带出的未结清往来流水，各作一行交款明细
+        /// （付款方式取流水的币别，面额为未结金额，汇率与张数为 1）；有未审核对账单时只返回其提示
         /// </summary>
         /// <returns></returns>
         public List<JKDetailDTO> GetDPDTOBySelectedSupcustNo(string supcustNo ,string branch_no,out string msg)
         {
-            // Always returns null with an empty message.
             msg = string.Empty;
-            return null;
+            var lines = new EVMETOR.ESHOP5.Application.Fim.DPAppService().GetDPDTOBySelectedSupcustNo(supcustNo, branch_no, null, null, null, ref msg);
+            return lines.Select(l => new JKDetailDTO { pay_way = l.coin_no, par_value = l.not_amt, rate = 1, amount = 1, memo = l.memo }).ToList();
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Entity;
@@ -8,7 +9,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 {
     /// <summary>
     /// 销售分析（t_rm_daysum a / t_im_branch_stock a 连 t_bd_item_info b）的查询条件：先日期，再商品条件，最后门店限制。
-    /// 参数名与各服务的 GetParams 一致。返回空列表且 hasDataGrant 为 false 时无可见数据。
+    /// 参数名与各服务的 GetParams 一致；GetParams 不带的值（日期、门店与多选的列表）记入 values，由 Parameters 转为参数。
+    /// 返回空列表且 hasDataGrant 为 false 时无可见数据。
     /// </summary>
     internal static class RptSaleAnalysisConditions
     {
@@ -31,18 +33,22 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         /// <param name="multiSelect">参数 stock_quey_many_sel 为 "1" 时类别、品牌为分号分隔的列表，按 IN 精确匹配</param>
         /// <param name="getBranchInfo">四位门店（编号、门店类别、经营类型）</param>
         /// <param name="grantBranches">操作员的授权门店，null 为不限</param>
+        /// <param name="values">条件用到的参数名与值（先清空）</param>
         public static List<string> Build(Dictionary<string, JToken> conditions, bool multiSelect, Func<List<t_bd_branch_info>> getBranchInfo,
-            List<string> grantBranches, ref bool hasDataGrant)
+            List<string> grantBranches, ref bool hasDataGrant, Dictionary<string, object> values)
         {
+            values.Clear();
             List<string> sqlConditions = new List<string>();
             DateTime date;
             if (DateTime.TryParse(Text(conditions, "beginDate"), out date))
             {
-                sqlConditions.Add(string.Format("a.oper_date >= '{0:yyyy-MM-dd}'", date));
+                values["@sa_begin_date"] = date.Date;
+                sqlConditions.Add("a.oper_date >= @sa_begin_date");
             }
             if (DateTime.TryParse(Text(conditions, "endDate"), out date))
             {
-                sqlConditions.Add(string.Format("a.oper_date <= '{0:yyyy-MM-dd}'", date));
+                values["@sa_end_date"] = date.Date;
+                sqlConditions.Add("a.oper_date <= @sa_end_date");
             }
             foreach (string[] filter in ItemFilters)
             {
@@ -51,8 +57,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                     sqlConditions.Add(filter[1]);
                 }
             }
-            AddListFilter(sqlConditions, Text(conditions, "item_clsno"), "b.item_clsno", multiSelect);
-            AddListFilter(sqlConditions, Text(conditions, "item_brand"), "b.item_brand", multiSelect);
+            AddListFilter(sqlConditions, values, Text(conditions, "item_clsno"), "b.item_clsno", multiSelect);
+            AddListFilter(sqlConditions, values, Text(conditions, "item_brand"), "b.item_brand", multiSelect);
 
             // 门店类别、经营类型与授权门店逐个取交集，任一为空则无数据
             List<string> branchNos = null;
@@ -82,9 +88,25 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                     hasDataGrant = false;
                     return sqlConditions;
                 }
-                sqlConditions.Add(string.Format("LEFT(a.branch_no, 4) IN ({0})", string.Join(",", branchNos.Select(b => string.Format("'{0}'", b)))));
+                sqlConditions.Add(string.Format("LEFT(a.branch_no, 4) IN ({0})", InList(values, "@sa_branch", branchNos)));
             }
             return sqlConditions;
+        }
+
+        /// <summary>Build 记下的值，每次新建参数（同一参数对象不能进两条命令）</summary>
+        public static IEnumerable<SqlParameter> Parameters(Dictionary<string, object> values)
+        {
+            return values.Select(v => new SqlParameter(v.Key, v.Value));
+        }
+
+        /// <summary>列表的每个值记为 prefix0、prefix1 …，返回这些参数名（逗号分隔）</summary>
+        private static string InList(Dictionary<string, object> values, string prefix, IEnumerable<string> list)
+        {
+            return string.Join(",", list.Select((v, i) =>
+            {
+                values[prefix + i] = v;
+                return prefix + i;
+            }));
         }
 
         private static string Text(Dictionary<string, JToken> conditions, string key)
@@ -97,7 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             return branchNos == null ? others : branchNos.Intersect(others).ToList();
         }
 
-        private static void AddListFilter(List<string> sqlConditions, string value, string column, bool multiSelect)
+        private static void AddListFilter(List<string> sqlConditions, Dictionary<string, object> values, string value, string column, bool multiSelect)
         {
             if (value.Length == 0)
             {
@@ -105,9 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
             if (multiSelect)
             {
-                // 值直接写入 SQL，单引号加倍
-                sqlConditions.Add(string.Format("{0} IN ({1})", column,
-                    string.Join(",", value.Split(';').Select(c => string.Format("'{0}'", c.Replace("'", "''"))))));
+                sqlConditions.Add(string.Format("{0} IN ({1})", column, InList(values, "@sa_" + column.Substring(2), value.Split(';'))));
             }
             else
             {

@@ -315,6 +315,7 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
                 pars.Add(new SqlParameter("@age_id", conditions["age_id"].ToObject<string>().Trim()));
             }
 
+            pars.AddRange(RptSaleAnalysisConditions.Parameters(_conditionValues));
             FilterExactQueryFields(conditions, pars);
 
             return pars;
@@ -328,8 +329,11 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
             bool isAreaLogin, string currentAreaNo, ref bool hasDataGrant)
         {
             return RptSaleAnalysisConditions.Build(conditions, _sysSetSrv.GetSystemValByVarId("stock_quey_many_sel", "0") == "1", GetBranchInfo,
-                GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), ref hasDataGrant);
+                GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), ref hasDataGrant, _conditionValues);
         }
+
+        /// <summary>GetSqlCondtions 的条件所用、GetParams 另加的参数值</summary>
+        private readonly Dictionary<string, object> _conditionValues = new Dictionary<string, object>();
 
         private List<t_bd_branch_info> GetBranchInfo()
         {

@@ -331,6 +331,7 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
                 result.Add(new SqlParameter("@age_id", conditions["age_id"].ToObject<string>().Trim()));
             }
 
+            result.AddRange(RptSaleAnalysisConditions.Parameters(_conditionValues));
             // This applies after the wildcards are added, so it can override a prefix match on the
             // same parameter.
             this.FilterExactQueryFields(conditions, result);
@@ -344,8 +345,11 @@ CASE WHEN SUM(sale_amt - ret_amt) <> 0 THEN SUM(profit_amt) / SUM(sale_amt - ret
             bool isAreaLogin, string currentAreaNo, ref bool hasDataGrant)
         {
             return RptSaleAnalysisConditions.Build(conditions, _sysSetSrv.GetSystemValByVarId("stock_quey_many_sel", "0") == "1", GetBranchInfo,
-                GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), ref hasDataGrant);
+                GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo), ref hasDataGrant, _conditionValues);
         }
+
+        /// <summary>GetSqlCondtions 的条件所用、GetParams 另加的参数值</summary>
+        private readonly Dictionary<string, object> _conditionValues = new Dictionary<string, object>();
 
         /// <summary>
         /// 获取指定门店信息列表

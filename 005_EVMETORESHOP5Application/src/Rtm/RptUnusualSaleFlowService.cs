@@ -17,6 +17,9 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         private const string MinVarId = "unusual_sale_min_amt";
         private const string MaxVarId = "unusual_sale_max_amt";
 
+        /// <summary>GetSqlString 所取的授权门店（null 为不限），GetParams 逐个作参数 @grant_branch0 …</summary>
+        private List<string> _grantBranches;
+
         /// <summary>
         /// 保存客单价预警上下限
         /// </summary>
@@ -43,11 +46,11 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             {
                 where.Append(" AND a.branch_no LIKE @branch_no");
             }
-            List<string> grantBranches = GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
-            if (grantBranches != null)
+            _grantBranches = GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            if (_grantBranches != null)
             {
-                where.Append(grantBranches.Count == 0 ? " AND 1 = 2"
-                    : string.Format(" AND LEFT(a.branch_no, 4) IN ({0})", string.Join(",", grantBranches.Select(b => string.Format("'{0}'", b.Replace("'", "''"))))));
+                where.Append(_grantBranches.Count == 0 ? " AND 1 = 2"
+                    : string.Format(" AND LEFT(a.branch_no, 4) IN ({0})", string.Join(",", _grantBranches.Select((b, i) => "@grant_branch" + i))));
             }
             StringBuilder limit = new StringBuilder();
             if (ConfigAmount(MinVarId).HasValue)
@@ -84,6 +87,10 @@ LEFT JOIN t_sys_operator o WITH(NOLOCK) ON o.oper_id = f.oper_id
             if (max.HasValue)
             {
                 pars.Add(new SqlParameter("@max_amt", max.Value));
+            }
+            if (_grantBranches != null)
+            {
+                pars.AddRange(_grantBranches.Select((b, i) => new SqlParameter("@grant_branch" + i, b)));
             }
             return pars;
         }

@@ -175,7 +175,8 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
             }
             // This filter is added for every caller, the administrator included, so the list never
             // returns sheets of another transaction type from the shared sheet table.
-            funcWhere.Add(m => m.trans_no == AppEnum.TY.GetStringValue()); // 退货过滤
+            string transNo = AppEnum.TY.GetStringValue();
+            funcWhere.Add(m => m.trans_no == transNo); // 退货过滤
             #endregion
             #region 精职查询
 
