@@ -4,6 +4,7 @@ using EVMETOR.ESHOP5.Domain.Core;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Text;
 
 namespace EVMETOR.ESHOP5.Application.DCM {
     /// <summary>
@@ -17,6 +18,32 @@ namespace EVMETOR.ESHOP5.Application.DCM {
         /// </summary>
         public string LookOtherStock {
             get { return ConfigManager.GetDBConfig<string>("Look_Other_Stock", "0"); }
+        }
+
+        /// <summary>
+        /// 商品库存合计（不分门店）：库存表、商品条件与门店、数据权限同门店库存汇总表，数量与成本金额按商品汇总，
+        /// 库存上下限比较商品的合计数量
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo) {
+            string sql = @"
+SELECT  i.item_no , i.item_name , i.item_subno , i.item_rem , i.item_supcust , i.unit_no , i.item_size ,
+        SUM(s.stock_qty) AS stock_qty ,
+        SUM(CASE WHEN i.purchase_spec = 1 or i.purchase_spec <= 0 THEN s.stock_qty ELSE CONVERT(NUMERIC(16,4), s.stock_qty / i.purchase_spec) END) AS large_qty ,
+        SUM(s.stock_qty * s.avg_cost) AS stock_amt ,
+        i.item_clsno , cls.item_clsname , i.item_brand , brand.item_brandname
+FROM    t_im_branch_stock s
+        INNER JOIN t_bd_item_info i ON i.item_no = s.item_no
+        LEFT JOIN t_bd_item_cls cls ON cls.item_clsno = i.item_clsno
+        LEFT JOIN t_bd_item_brand brand ON brand.item_brand = i.item_brand
+WHERE 1=1 {0}
+GROUP BY i.item_no , i.item_name , i.item_subno , i.item_rem , i.item_supcust , i.unit_no , i.item_size ,
+        i.item_clsno , cls.item_clsname , i.item_brand , brand.item_brandname
+{1}";
+            StringBuilder having = new StringBuilder();
+            if(RptTryStockQueryStockSummaryAppService.HasCondition(conditions, "stock_great")) having.Append(" AND SUM(s.stock_qty) > @stock_great");
+            if(RptTryStockQueryStockSummaryAppService.HasCondition(conditions, "stock_less")) having.Append(" AND SUM(s.stock_qty) < @stock_less");
+            return string.Format(sql, new RptTryStockQueryStockSummaryAppService().StockWhere(conditions, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo),
+                having.Length > 0 ? "HAVING 1=1" + having : string.Empty);
         }
 
         protected override string GetSumSqlString() {

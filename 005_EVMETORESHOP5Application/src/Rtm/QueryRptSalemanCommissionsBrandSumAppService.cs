@@ -12,6 +12,28 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     /// </summary>
     public class RptSalemanCommissionsBrandSumAppService : BaseReportAppService<RptSalemanCommissionsBrandSumDTO>
     {
+        /// <summary>
+        /// 品牌业务员提成按门店（四位）、营业员合计（同类别提成合计 RptSalemanCommissionsClassSum），条件同品牌业务员提成
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string sqlTemple = @"
+ SELECT br.branch_no ,
+        br.branch_name ,
+        sale_man = a.sale_man ,
+        sale_name = ISNULL(sm.sale_name, '默认营业员') ,
+        SUM(( CASE a.sell_way WHEN 'B' THEN ( ( -1 ) * a.sale_money ) ELSE a.sale_money END ) * ISNULL(a.brand_rate, 0)) AS dpfm_amt ,
+        SUM(( CASE a.sell_way WHEN 'B' THEN ( ( -1 ) * a.sale_money ) ELSE a.sale_money END )) AS sale_money ,
+        SUM(( CASE a.sell_way WHEN 'B' THEN ( ( -1 ) * a.sale_qnty ) ELSE a.sale_qnty END )) AS sale_qty
+ FROM   t_rm_saleflow a
+        INNER JOIN t_bd_item_info b ON b.item_no = a.item_no
+        INNER JOIN t_bd_branch_info br ON br.branch_no = SUBSTRING(a.branch_no,1, 4)
+        LEFT JOIN t_rm_saleman sm ON sm.sale_id = a.sale_man
+{0}
+GROUP BY br.branch_no,a.sale_man,sm.sale_name,br.branch_name";
+            return string.Format(sqlTemple, new RptSalemanCommissionsBrandAppService().CommissionWhere(conditions, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo));
+        }
+
         protected override string GetDefaultSort()
         {
             return "sale_man";
