@@ -181,5 +181,68 @@ namespace EVMETOR.Tests.DCM
             Assert.True(res.success, res.message);
             Assert.Contains(log.Split('\n'), l => l.Contains("[t_im_sheet_master]") && l.Contains("N'DO000124010001'"));
         }
+
+        /// <summary>
+        /// The transfer-return (TY) sheets' list (controller) keeps to TY sheets, the type sent as a value EF binds.
+        /// </summary>
+        [Fact]
+        public void TYSheets_QueryOrders_KeepsToTheSheetType()
+        {
+            GridResponseDTO<TYOrderDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new TYController().QueryOrders(JObject.FromObject(new { rows = 20, page = 1, approved = "ALL" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Contains(log.Split('\n'), l => l.Contains("[t_im_sheet_master]") && l.Contains("[trans_no] = @p__linq__0") && l.Contains("@p__linq__0=N'TY'"));
+        }
+
+        /// <summary>
+        /// The direct-delivery barcode report (controller) sums the barcode quantities of the sheets; a store's operator
+        /// sees his store's sheets, the store bound as a parameter.
+        /// </summary>
+        [Fact]
+        public void DirectDeliveryBarcodeReport_StoreOperator_BindsConditionsAndStore()
+        {
+            TestSession.LogIn("2001", "0001");
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptDirectDeliveryQueryBarcode", beginDate = "2024-01-01", item_barcode = "69", season_id = "S1" });
+            GridResponseDTO<RptDirectDeliveryQueryBarcodeDTO> grid = null;
+
+            string log = _sql.LogOf(() => { var c = new RptDirectDeliveryQueryBarcodeController(); c.CreateReportSum(data); grid = c.Query(data); });
+
+            Assert.True(grid.success, grid.message);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("t_im_sheet_barcode_qty"));
+            Assert.Contains("SUM(CASE m.trans_no WHEN 'DO' THEN bq.qty * i.price ELSE 0 END) AS mo_inprice_amt", query);
+            Assert.Contains("left(m.branch_flag,4) = @login_branch_no", query);
+            Assert.Contains("@login_branch_no=N'0001'", query);
+            Assert.Contains("@item_barcode=N'69%'", query);
+            Assert.Contains("@season_id=N'S1'", query);
+        }
+
+        /// <summary>
+        /// The stock summaries by store and by item (controllers) read the store stock with the item conditions bound;
+        /// the item summary compares the bounds with an item's total.
+        /// </summary>
+        [Fact]
+        public void TryStockSummaries_ReadStoreStockWithConditions()
+        {
+            JObject Data(string gridFlag) => JObject.FromObject(new { rows = 20, page = 1, gridFlag, branch_area = "01", item_name = "T", stock_great = "0" });
+            GridResponseDTO<RptTryStockQueryStockSummaryDTO> store = null;
+            GridResponseDTO<RptTryStockQueryItemStockSummaryDTO> item = null;
+
+            string log = _sql.LogOf(() => store = new RptTryStockQueryStockSummaryController().Query(Data("RptTryStockQueryStockSummary")));
+            string items = _sql.LogOf(() => item = new RptTryStockQueryItemStockSummaryController().Query(Data("RptTryStockQueryItemStockSummary")));
+
+            Assert.True(store.success, store.message);
+            Assert.True(item.success, item.message);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("FROM t_im_branch_stock s"));
+            Assert.Contains("br.branch_clsno LIKE @branch_area", query);
+            Assert.Contains("@branch_area=N'01%'", query);
+            Assert.Contains("s.stock_qty > @stock_great", query);
+            Assert.Contains("@item_name=N'T%'", query);
+            string itemQuery = items.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("FROM t_im_branch_stock s"));
+            Assert.Contains("HAVING 1=1 AND SUM(s.stock_qty) > @stock_great", itemQuery);
+            Assert.DoesNotContain("@branch_area", itemQuery);
+        }
     }
 }

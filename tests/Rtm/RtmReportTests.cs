@@ -49,7 +49,10 @@ namespace EVMETOR.Tests.Rtm
             Assert.Contains("WHERE 1 = 2", oper.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("LEFT(b.item_clsno, 2) AS item_clsno")));
 
             string admin = Query("1001");
-            Assert.DoesNotContain("1 = 2", admin.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("LEFT(b.item_clsno, 2) AS item_clsno")));
+            string query = admin.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("LEFT(b.item_clsno, 2) AS item_clsno"));
+            Assert.DoesNotContain("1 = 2", query);
+            Assert.Contains("a.oper_date >= @sa_begin_date", query);
+            Assert.Contains("@sa_begin_date=", query);
         }
 
         /// <summary>
@@ -292,6 +295,53 @@ namespace EVMETOR.Tests.Rtm
             Assert.False(res.success);
             Assert.Equal(string.Format(Message.ArgOutOfRange, "500-100"), res.message);
             Assert.DoesNotContain("t_sys_system", log);
+        }
+
+        /// <summary>
+        /// The salesman commissions by brand and their sums per salesman (controllers) take the sale flow's brand rate,
+        /// with the request's conditions bound.
+        /// </summary>
+        [Fact]
+        public void SalemanCommissionsByBrand_TakeTheFlowsBrandRate()
+        {
+            JObject Data(string gridFlag) => JObject.FromObject(new { rows = 20, page = 1, gridFlag, beginDate = "2024-01-01", sale_man = "07", item_brand = "B1" });
+            GridResponseDTO<RptSalemanCommissionsBrandDTO> brand = null;
+            GridResponseDTO<RptSalemanCommissionsBrandSumDTO> sum = null;
+
+            string log = _sql.LogOf(() => brand = new RptSalemanCommissionsBrandController().Query(Data("RptSalemanCommissionsBrand")));
+            string sums = _sql.LogOf(() => sum = new RptSalemanCommissionsBrandSumController().Query(Data("RptSalemanCommissionsBrandSum")));
+
+            Assert.True(brand.success, brand.message);
+            Assert.True(sum.success, sum.message);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("t_rm_saleflow a"));
+            Assert.Contains("isnull(a.brand_rate,0)) as dpfm_amt", query);
+            Assert.Contains("b.item_brand,brand.item_brandname", query);
+            Assert.Contains("@sale_man=N'07%'", query);
+            Assert.Contains("@item_brand=N'B1%'", query);
+            string sumQuery = sums.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("t_rm_saleflow a"));
+            Assert.Contains("GROUP BY br.branch_no,a.sale_man,sm.sale_name,br.branch_name", sumQuery);
+            Assert.Contains("AND a.sale_man LIKE @sale_man", sumQuery);
+        }
+
+        /// <summary>
+        /// The salesman profit (controller) reads the salesmen's day sums by store and warehouse; a store's operator
+        /// sees his store.
+        /// </summary>
+        [Fact]
+        public void SalemanProfit_ReadsTheSalesmensDaySums()
+        {
+            TestSession.LogIn("2001", "0001");
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSalemanProfit", beginDate = "2024-01-01", sale_man = "07" });
+            GridResponseDTO<RptSalemanProfitDTO> grid = null;
+
+            string log = _sql.LogOf(() => grid = new RptSalemanProfitController().Query(data));
+
+            Assert.True(grid.success, grid.message);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("t_da_saleman_daysum a"));
+            Assert.Contains("a.branch_no AS ck_branch_no", query);
+            Assert.Contains("a.sale_id LIKE @sale_id", query);
+            Assert.Contains("@sale_id=N'%07%'", query);
+            Assert.Contains("left(a.branch_no,4) IN('0001')", query);
         }
     }
 }

@@ -67,5 +67,23 @@ namespace EVMETOR.Tests.Rtm
             Assert.False(deleted.success);
             Assert.DoesNotContain(log.Split('\n'), l => l.Contains("DELETE") || l.Contains("INSERT"));
         }
+
+        /// <summary>
+        /// A payment-in sheet's look-up for a supplier (controller) takes the supplier statement's look-up: no
+        /// unapproved statement, then the supplier's unsettled flows of the store, none in an empty database.
+        /// </summary>
+        [Fact]
+        public void PayInSheet_SupplierLookUp_ReadsTheSuppliersOpenFlows()
+        {
+            TestSession.LogIn();
+            GridResponseDTO<JKDetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new JKController().GetDPDTOBySelectedSupcustNo(JObject.FromObject(new { supcustNo = "S01", branchNo = "0001" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Contains(log.Split('\n'), l => l.Contains("[t_fm_recpay_gx_master]") && l.Contains("N'S01'"));
+            Assert.Contains(log.Split('\n'), l => l.Contains("[t_fm_recpay_flow]") && l.Contains("N'S01'") && l.Contains("N'0001'"));
+        }
     }
 }
