@@ -204,6 +204,23 @@ namespace EVMETOR.Tests.Rtm
         }
 
         /// <summary>
+        /// The sales by hour report makes its totals through its own procedure batch (a temporary table per call), not
+        /// wrapped in the base's totals query.
+        /// </summary>
+        [Fact]
+        public void SaleByHour_Totals_RunTheReportsOwnProcedureBatch()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptTimeSale", beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001" });
+            QueryOneResponseDTO<bool> made = null;
+
+            string log = _sql.LogOf(() => made = new RptTimeSaleController().CreateReportSum(data));
+
+            Assert.True(made.success, made.message);
+            Assert.DoesNotContain("WITH det AS", log);
+            Assert.Contains(log.Split('\n'), l => l.Contains("EXEC pr_get_sale_forhour @beginDate,@endDate,@branch_no") && l.Contains("@branch_no=N'0001%'"));
+        }
+
+        /// <summary>
         /// The profit analysis by top class (grouped by store) takes the ungrouped report's query, with its period as
         /// parameters.
         /// </summary>

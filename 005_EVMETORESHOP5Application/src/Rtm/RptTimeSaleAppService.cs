@@ -56,6 +56,22 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
 
         }
+        /// <summary>
+        /// 合计：存储过程的合计行与行数（查询语句是 QueryProc 展开的模板，不能套在基类的合计查询中）
+        /// </summary>
+        public override ReportSumDTO<RptTimeSaleDTO> CreateReportSum(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,
+            string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            var result = new ReportSumDTO<RptTimeSaleDTO> { time = DateTime.Now };
+            var ds = QueryProc(null, null, null, true, conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, result.time);
+            if (ds.Tables.Count > 2)
+            {
+                result.row = ds.Tables[1].ConvertToModel<RptTimeSaleDTO>().FirstOrDefault() ?? result.row;
+                result.total = ds.Tables[2].Rows.Count > 0 ? SIConverter.TryInt(ds.Tables[2].Rows[0][0]) : 0;
+            }
+            result.row.level = 0;
+            return result;
+        }
         public DataSet QueryProc(int? beginPosition, int? endPosition,
             string sort, bool asc, Dictionary<string, JToken> conditions,
             string currentOperId, string currentBranchNo, string currentBranchTradeType,
