@@ -74,6 +74,29 @@ namespace EVMETOR.Tests.Bas
         }
 
         /// <summary>
+        /// The branch item list (controller) reads each store's price row with its item, the store's sale state and the
+        /// promotion flag from the store row before the item, with the request's conditions as parameters, and returns the
+        /// grid.
+        /// </summary>
+        [Fact]
+        public void BranchItemQuery_ReadsStorePricesWithConditionsAsParameters()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptBranchItemQuery", branch_no = "0002", item_no = "A1", supcust_no = "S9" });
+            GridResponseDTO<RptBranchItemQueryDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptBranchItemQueryController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("t_pc_branch_price bp") && l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("INNER JOIN t_bd_item_info a ON a.item_no = bp.item_no", query);
+            Assert.Contains("ISNULL(ISNULL(bp.promote_flag, a.promote_flag), '1') AS promote_flag", query);
+            Assert.Contains("AND a.main_supcust LIKE @supcust_no AND bp.branch_no LIKE @branch_no AND a.item_no LIKE @item_no", query);
+            Assert.Contains("@item_no=N'%A1%'", query);
+            Assert.Contains("@branch_no=N'0002%'", query);
+        }
+
+        /// <summary>
         /// The self-purchase list reads the login store's items that are enabled for self-purchase.
         /// </summary>
         [Fact]

@@ -10,6 +10,17 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public  class RptPDSheetAnalysisBranchAppService : Core.BaseReportAppService<RptPDSheetAnalysisBranchDTO>
     {
+        /// <summary>
+        /// 已审核盘点单按门店（仓库编号前四位）汇总账存、盘点与盈亏数量，盈亏与盘点金额按进价、售价（见 RptPDSheetAnalysisSql）。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return "SELECT LEFT(m.branch_no,4) AS branch_no, dbo.fn_get_branch_name(LEFT(m.branch_no,4)) AS branch_name, " + RptPDSheetAnalysisSql.SumColumns
+                + RptPDSheetAnalysisSql.SumLines + RptPDSheetAnalysisSql.Where(conditions, "@begindate", "@enddate", grant, "branch_no", "sheet_no")
+                + " GROUP BY LEFT(m.branch_no,4)";
+        }
+
         protected override string GetSumSqlString()
         {
             // Every numeric column goes into the totals row, including the count amounts inPrice

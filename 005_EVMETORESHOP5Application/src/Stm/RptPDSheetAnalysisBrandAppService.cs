@@ -11,6 +11,20 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptPDSheetAnalysisBrandAppService : BaseReportAppService<RptPDSheetAnalysisBrandDTO>
     {
+        /// <summary>
+        /// 已审核盘点单按门店（仓库编号前四位）与品牌汇总：盘点金额按进价（另不含进项税）与售价，盈亏金额按进价与售价（见 RptPDSheetAnalysisSql）。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return @"SELECT LEFT(m.branch_no,4) AS branch_no, dbo.fn_get_branch_name(LEFT(m.branch_no,4)) AS branch_name, i.item_brand, br.item_brandname,
+                SUM(q.check_qty) AS check_qty, SUM(q.check_qty * i.price) AS check_amt, SUM(q.check_qty * i.price / (1 + ISNULL(i.purchase_tax, 0))) AS check_notax_amt,
+                SUM(q.check_qty * i.sale_price) AS check_sale_amt, SUM(q.balance_qty * i.price) AS plus_amt,
+                SUM(q.stock_qty) AS stock_qty, SUM(q.balance_qty) AS balance_qty, SUM(q.balance_qty * i.price) AS balance_amt, SUM(q.balance_qty * i.sale_price) AS balance_sale_amt"
+                + RptPDSheetAnalysisSql.SumLines + RptPDSheetAnalysisSql.Where(conditions, "@begindate", "@enddate", grant, "branch_no", "sheet_no", "item_brand")
+                + " GROUP BY LEFT(m.branch_no,4), i.item_brand, br.item_brandname";
+        }
+
         protected override string GetSumSqlString()
         {
             // Only quantity and balance amount totals are produced; check amounts get no total

@@ -12,6 +12,18 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptPDSheetAnalysisClsAppService : BaseReportAppService<RptPDSheetAnalysisClsDTO>
     {
+        /// <summary>
+        /// 已审核盘点单按门店（仓库编号前四位）与商品类别汇总，列同按门店汇总（见 RptPDSheetAnalysisSql）。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return "SELECT LEFT(m.branch_no,4) AS branch_no, dbo.fn_get_branch_name(LEFT(m.branch_no,4)) AS branch_name, i.item_clsno, cls.item_clsname, "
+                + RptPDSheetAnalysisSql.SumColumns + RptPDSheetAnalysisSql.SumLines
+                + RptPDSheetAnalysisSql.Where(conditions, "@begindate", "@enddate", grant, "branch_no", "sheet_no", "item_clsno")
+                + " GROUP BY LEFT(m.branch_no,4), i.item_clsno, cls.item_clsname";
+        }
+
         protected override string GetSumSqlString()
         {
             // The totals include summed price columns (inPrice and salePrice) as well as amounts.

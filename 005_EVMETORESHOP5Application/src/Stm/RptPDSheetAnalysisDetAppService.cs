@@ -16,6 +16,24 @@ namespace EVMETOR.ESHOP5.Application.Stm
     public class RptPDSheetAnalysisDetAppService : BaseReportAppService<RptPDSheetAnalysisDetDTO>
     {
         /// <summary>
+        /// 已审核盘点单所属的已审核盘点记录单（check_no 为盘点单号，sheet_no 为记录单号）的每一记录行：盘点数为记录行数量，
+        /// 账存、售价为记录行所记，盈亏为两者之差，盘点金额按记录行售价；处理状态取盘点单的同商品条码汇总行。
+        /// @sheet_no 与其他盘点分析一样按盘点单号。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return @"SELECT m.branch_no, dbo.fn_get_branch_name(m.branch_no) AS branch_name, cm.check_no, cm.sheet_no,
+                q.item_no, i.item_subno, i.item_name, i.item_size, q.sale_price, q.stock_qty, q.real_qty AS check_qty,
+                ISNULL(q.real_qty, 0) - ISNULL(q.stock_qty, 0) AS balance_qty, s.process_status, q.real_qty * q.sale_price AS check_amt,
+                q.item_barcode, b.color_id, b.size_id, clr.color_name, sz.size_name, i.year_no, i.season_no, sn.season_name"
+                + RptPDSheetAnalysisSql.CountLines + @"
+            LEFT JOIN t_im_check_sum s ON s.sheet_no = m.sheet_no AND s.item_no = q.item_no AND ISNULL(s.item_barcode, '') = ISNULL(q.item_barcode, '')"
+                + RptPDSheetAnalysisSql.Where(conditions, "@begindate", "@enddate", grant,
+                    "branch_no", "sheet_no", "item_clsno", "item_brand", "item_no", "item_barcode", "color_id", "size_id", "year_no", "season_id");
+        }
+
+        /// <summary>
         /// Only quantity columns and check_amt are summed. The sale price is per unit, and summing
         /// it would be meaningless.
         /// </summary>

@@ -12,6 +12,21 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptPDSheetAnalysisItemAppService : Core.BaseReportAppService<RptPDSheetAnalysisItemDTO>
     {
+        /// <summary>
+        /// 已审核盘点单的盘点行（按商品条码），带审核人、处理状态与摘要，盈亏与盘点金额按进价、售价；
+        /// 盘点行不带生产日期与保质期，为空（见 RptPDSheetAnalysisSql）。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return "SELECT " + RptPDSheetAnalysisSql.LineColumns + @", m.confirm_man, (SELECT oper_name FROM t_sys_operator WHERE oper_id = m.confirm_man) AS confirm_name,
+                q.stock_qty, q.check_qty, q.balance_qty, q.process_status, q.memo, i.sale_price,
+                q.balance_qty * i.price AS in_amt, q.balance_qty * i.sale_price AS sale_amt, q.check_qty * i.price AS inPrice, q.check_qty * i.sale_price AS salePrice,
+                CAST(NULL AS datetime) AS produce_date, CAST(NULL AS datetime) AS valid_date"
+                + RptPDSheetAnalysisSql.SumLines + RptPDSheetAnalysisSql.Where(conditions, "@begindate", "@enddate", grant,
+                    "item_no", "branch_no", "item_clsno", "item_brand", "sheet_no", "item_barcode", "color_id", "size_id", "year_no", "season_id");
+        }
+
         protected override string GetSumSqlString()
         {
             return @"SUM(stock_qty) AS stock_qty,SUM(check_qty) AS check_qty,

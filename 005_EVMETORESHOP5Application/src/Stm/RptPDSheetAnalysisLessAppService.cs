@@ -13,6 +13,18 @@ namespace EVMETOR.ESHOP5.Application.Stm
     public class RptPDSheetAnalysisLessAppService : BaseReportAppService<RptPDSheetAnalysisLessDTO>
     {
         /// <summary>
+        /// 已审核盘点单中盘亏（盈亏数小于 0）的盘点行及其账存（见 RptPDSheetAnalysisSql）。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return "SELECT " + RptPDSheetAnalysisSql.LineColumns + ", q.stock_qty"
+                + RptPDSheetAnalysisSql.SumLines + RptPDSheetAnalysisSql.Where(conditions, "@begindate", "@enddate", grant,
+                    "branch_no", "sheet_no", "item_barcode", "color_id", "size_id", "year_no", "season_id")
+                + " AND q.balance_qty < 0";
+        }
+
+        /// <summary>
         /// The fragment goes into the report's total row, so each alias must match a numeric
         /// property on the row type for that total to bind.
         /// </summary>

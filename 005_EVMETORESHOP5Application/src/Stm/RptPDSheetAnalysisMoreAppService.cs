@@ -9,6 +9,18 @@ namespace EVMETOR.ESHOP5.Application.Stm
     public class RptPDSheetAnalysisMoreAppService : BaseReportAppService<RptPDSheetAnalysisMoreDTO>
     {
         /// <summary>
+        /// 已审核盘点单中盘盈（盈亏数大于 0）的盘点行（见 RptPDSheetAnalysisSql）。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return "SELECT " + RptPDSheetAnalysisSql.LineColumns
+                + RptPDSheetAnalysisSql.SumLines + RptPDSheetAnalysisSql.Where(conditions, "@beginDate", "@endDate", grant,
+                    "branch_no", "sheet_no", "item_barcode", "color_id", "size_id", "year_no", "season_id")
+                + " AND q.balance_qty > 0";
+        }
+
+        /// <summary>
         /// Empty string: this report defines no total columns.
         /// </summary>
         protected override string GetSumSqlString()

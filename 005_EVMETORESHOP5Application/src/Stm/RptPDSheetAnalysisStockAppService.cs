@@ -14,6 +14,21 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptPDSheetAnalysisStockAppService : BaseReportAppService<RptPDSheetAnalysisStockDTO>
     {
+        /// <summary>
+        /// 已审核盘点单按单据与商品汇总账存、盘点与盈亏数量，带进价与售价（见 RptPDSheetAnalysisSql）。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return @"SELECT m.branch_no, dbo.fn_get_branch_name(m.branch_no) AS branch_name, m.sheet_no, q.item_no, i.item_subno, i.item_name,
+                i.price AS in_price, i.sale_price, SUM(q.stock_qty) AS stock_qty, SUM(q.check_qty) AS check_qty, SUM(q.balance_qty) AS balance_qty,
+                i.item_clsno, cls.item_clsname, i.item_brand, br.item_brandname"
+                + RptPDSheetAnalysisSql.SumLines + RptPDSheetAnalysisSql.Where(conditions, "@begin_date", "@end_date", grant,
+                    "item_no", "branch_no", "item_clsno", "item_brand", "sheet_no")
+                + @" GROUP BY m.branch_no, m.sheet_no, q.item_no, i.item_subno, i.item_name, i.price, i.sale_price,
+                i.item_clsno, cls.item_clsname, i.item_brand, br.item_brandname";
+        }
+
         protected override string GetSumSqlString()
         {
             // These totals must use the column aliases stock_qty, check_qty and balance_qty so

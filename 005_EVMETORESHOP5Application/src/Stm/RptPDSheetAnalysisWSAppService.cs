@@ -12,6 +12,17 @@ namespace EVMETOR.ESHOP5.Application.Stm
     public class RptPDSheetAnalysisWSAppService : BaseReportAppService<RptPDSheetAnalysisWSDTO>
     {
         /// <summary>
+        /// 已审核盘点单按仓库汇总账存、盘点与盈亏数量，盈亏与盘点金额按进价、售价（见 RptPDSheetAnalysisSql）。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return "SELECT m.branch_no, dbo.fn_get_branch_name(m.branch_no) AS branch_name, " + RptPDSheetAnalysisSql.SumColumns
+                + RptPDSheetAnalysisSql.SumLines + RptPDSheetAnalysisSql.Where(conditions, "@begindate", "@enddate", grant, "branch_no", "sheet_no")
+                + " GROUP BY m.branch_no";
+        }
+
+        /// <summary>
         /// Totals for quantities and amounts. Each alias matches a nullable decimal on the row type
         /// so the total row can bind to it.
         /// </summary>

@@ -120,7 +120,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
-            return @"WITH det AS (SELECT m.sheet_no, m.order_status, m.branch_no, dbo.fn_get_branch_name(m.branch_no) AS branch_name,
+            return "WITH det AS (" + RowSql(conditions, grant)
+                + (RptRoutingStockQuerySql.Has(conditions, "supply_no") ? " AND m.supcust_no LIKE @supply_no" : "") + ")";
+        }
+
+        /// <summary>采购在途行（在途汇总也用），条件为在途查询共用的条件</summary>
+        internal static string RowSql(Dictionary<string, JToken> conditions, string grant)
+        {
+            return @"SELECT m.sheet_no, m.order_status, m.branch_no, dbo.fn_get_branch_name(m.branch_no) AS branch_name,
                 q.qty AS real_qty, q.qty * d.valid_price AS real_amt,
                 ISNULL(q.qty2, 0) AS order_qty, ISNULL(q.qty2, 0) * d.valid_price AS order_amt,
                 q.qty - ISNULL(q.qty2, 0) AS routing_po_qty, (q.qty - ISNULL(q.qty2, 0)) * d.valid_price AS routing_po_amt,
@@ -130,8 +137,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             INNER JOIN t_pm_sheet_detail d ON d.sheet_no = q.sheet_no AND d.item_no = q.item_no" + RptRoutingStockQuerySql.ItemJoins + @"
             LEFT JOIN t_bd_supcust_info sup ON sup.supcust_no = m.supcust_no AND sup.supcust_flag = 'S'
             WHERE m.trans_no = 'PO' AND m.approve_flag = '1' AND m.order_status IN ('0','1')"
-                + (RptRoutingStockQuerySql.Has(conditions, "supply_no") ? " AND m.supcust_no LIKE @supply_no" : "")
-                + RptRoutingStockQuerySql.Where(conditions, "m.branch_no", grant) + ")";
+                + RptRoutingStockQuerySql.Where(conditions, "m.branch_no", grant);
         }
 
         protected override string GetDefaultSort()
@@ -219,6 +225,32 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptRoutingStockQueryGroupAppService : BaseReportAppService<RptRoutingStockQueryGroupDTO>
     {
+        private const string GroupColumns = "branch_no, item_no, item_name, item_barcode, color_name, size_name, item_clsno, item_clsname, item_brand, item_brandname, season_name, year_no, item_subno, item_size, unit_no";
+
+        /// <summary>
+        /// 采购、调拨、批发在途行（同三张在途查询，条件为它们共用的条件）按门店与条码汇总，在途合计为三者之和，
+        /// 库存为该门店（及其下仓位）的条码库存。差异数没有文件说明由哪些数相减，为空。
+        /// </summary>
+        protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
+        {
+            string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            return @"WITH det AS (SELECT t.branch_no, dbo.fn_get_branch_name(t.branch_no) AS branch_name, t.item_no, t.item_name, t.item_barcode, t.color_name, t.size_name,
+                t.item_clsno, t.item_clsname, t.item_brand, t.item_brandname, t.season_name, t.year_no, t.item_subno, t.item_size, t.unit_no,
+                SUM(t.routing_po_qty) AS routing_po_qty, SUM(t.routing_po_amt) AS routing_po_amt, SUM(t.routing_do_qty) AS routing_do_qty,
+                SUM(t.routing_do_amt) AS routing_do_amt, SUM(t.routing_ss_qty) AS routing_ss_qty, SUM(t.routing_ss_amt) AS routing_ss_amt,
+                SUM(t.routing_po_qty + t.routing_do_qty + t.routing_ss_qty) AS total_routing_qty,
+                ISNULL((SELECT SUM(stock.stock_qty) FROM t_im_barcode_stock stock WHERE stock.branch_no LIKE RTRIM(t.branch_no) + '%' AND stock.item_barcode = t.item_barcode), 0) AS stock_qty,
+                CAST(NULL AS decimal(16,4)) AS diff_qty
+            FROM (SELECT " + GroupColumns + @", routing_po_qty, routing_po_amt, 0 AS routing_do_qty, 0 AS routing_do_amt, 0 AS routing_ss_qty, 0 AS routing_ss_amt
+                FROM (" + RptRoutingStockQueryPOAppService.RowSql(conditions, grant) + @") po
+                UNION ALL SELECT " + GroupColumns + @", 0, 0, routing_do_qty, routing_do_amt, 0, 0
+                FROM (" + RptRoutingStockQueryDOAppService.RowSql(conditions, grant) + @") dl
+                UNION ALL SELECT " + GroupColumns + @", 0, 0, 0, 0, routing_ss_qty, routing_ss_amt
+                FROM (" + RptRoutingStockQuerySSAppService.RowSql(conditions, grant) + @") ss) t
+            GROUP BY t.branch_no, t.item_no, t.item_name, t.item_barcode, t.color_name, t.size_name, t.item_clsno, t.item_clsname,
+                t.item_brand, t.item_brandname, t.season_name, t.year_no, t.item_subno, t.item_size, t.unit_no)";
+        }
+
         protected override string GetSumSqlString()
         {
             return @" sum(routing_po_qty) as routing_po_qty,sum(routing_po_amt) as routing_po_amt,

@@ -115,7 +115,13 @@ namespace EVMETOR.ESHOP5.Application.Stm
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
-            return @"WITH det AS (SELECT m.sheet_no, m.order_status, m.d_branch_no AS branch_no, dbo.fn_get_branch_name(m.d_branch_no) AS branch_name,
+            return "WITH det AS (" + RowSql(conditions, grant) + ")";
+        }
+
+        /// <summary>调拨在途行（在途汇总也用）</summary>
+        internal static string RowSql(Dictionary<string, JToken> conditions, string grant)
+        {
+            return @"SELECT m.sheet_no, m.order_status, m.d_branch_no AS branch_no, dbo.fn_get_branch_name(m.d_branch_no) AS branch_name,
                 q.qty AS real_qty, q.qty * d.valid_price AS real_amt,
                 ISNULL(q.qty2, 0) AS order_qty, ISNULL(q.qty2, 0) * d.valid_price AS order_amt,
                 q.qty - ISNULL(q.qty2, 0) AS routing_do_qty, (q.qty - ISNULL(q.qty2, 0)) * d.valid_price AS routing_do_amt,
@@ -124,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             INNER JOIN t_im_sheet_barcode_qty q ON q.sheet_no = m.sheet_no
             INNER JOIN t_im_sheet_detail d ON d.sheet_no = q.sheet_no AND d.item_no = q.item_no" + RptRoutingStockQuerySql.ItemJoins + @"
             WHERE m.trans_no = 'DO' AND m.approve_flag = '1' AND m.order_status IN ('0','3')"
-                + RptRoutingStockQuerySql.Where(conditions, "m.d_branch_no", grant) + ")";
+                + RptRoutingStockQuerySql.Where(conditions, "m.d_branch_no", grant);
         }
 
         protected override string GetDefaultSort()

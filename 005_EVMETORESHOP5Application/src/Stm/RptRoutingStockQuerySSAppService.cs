@@ -179,7 +179,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             string grant = currentOperId == "1001" || (currentBranchNo == "0000" && !isAreaLogin) ? null : GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
-            return @"WITH det AS (SELECT m.sheet_no, m.order_status, m.branch_no, dbo.fn_get_branch_name(m.branch_no) AS branch_name,
+            return "WITH det AS (" + RowSql(conditions, grant)
+                + (RptRoutingStockQuerySql.Has(conditions, "customer_no") ? " AND m.supcust_no LIKE @customer_no" : "") + ")";
+        }
+
+        /// <summary>批发在途行（在途汇总也用），条件为在途查询共用的条件</summary>
+        internal static string RowSql(Dictionary<string, JToken> conditions, string grant)
+        {
+            return @"SELECT m.sheet_no, m.order_status, m.branch_no, dbo.fn_get_branch_name(m.branch_no) AS branch_name,
                 q.qty AS real_qty, q.qty * d.valid_price AS real_amt,
                 ISNULL(so.qty, 0) AS order_qty, ISNULL(so.qty, 0) * d.valid_price AS order_amt,
                 q.qty - ISNULL(so.qty, 0) AS routing_ss_qty, (q.qty - ISNULL(so.qty, 0)) * d.valid_price AS routing_ss_amt,
@@ -193,8 +200,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 WHERE A.trans_no = 'SO' GROUP BY s.voucher_no, s.branch_no, A.item_no, A.item_barcode) so
                 ON so.voucher_no = m.sheet_no AND so.branch_no = m.branch_no AND so.item_no = q.item_no AND so.item_barcode = q.item_barcode
             WHERE m.trans_no = 'SS' AND m.approve_flag = '1' AND m.order_status IN ('0','1')"
-                + (RptRoutingStockQuerySql.Has(conditions, "customer_no") ? " AND m.supcust_no LIKE @customer_no" : "")
-                + RptRoutingStockQuerySql.Where(conditions, "m.branch_no", grant) + ")";
+                + RptRoutingStockQuerySql.Where(conditions, "m.branch_no", grant);
         }
 
         protected override string GetDefaultSort()
