@@ -226,6 +226,47 @@ namespace EVMETOR.Tests.Stm
         }
 
         /// <summary>
+        /// The stock-take analysis by item (controller) reads the approved stock-take sheets' sum lines in the date range
+        /// with the request's conditions as parameters, values the difference at the item's purchase and sale price, and
+        /// returns the grid.
+        /// </summary>
+        [Fact]
+        public void StockTakeAnalysisByItem_Query_ReadsApprovedSheetsWithConditionsAsParameters()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptPDSheetAnalysisItem", beginDate = "2024-03-01", endDate = "2024-03-31", branch_no = "0001", item_brand = "B1" });
+            GridResponseDTO<RptPDSheetAnalysisItemDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptPDSheetAnalysisItemController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            string query = log.Split('\n').Single(l => l.Contains("t_im_check_sum") && l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("INNER JOIN t_im_check_sum q ON q.sheet_no = m.sheet_no", query);
+            Assert.Contains("m.approve_flag = '1' AND m.work_date >= @begindate AND m.work_date <= @enddate", query);
+            Assert.Contains("q.balance_qty * i.price AS in_amt", query);
+            Assert.Contains("AND m.branch_no LIKE @branch_no AND i.item_brand LIKE @item_brand", query);
+            Assert.Contains("@branch_no=N'0001%'", query);
+            Assert.Contains("@item_brand=N'B1%'", query);
+            Assert.Contains("@enddate='2024-03-31 23:59:59", query);
+        }
+
+        /// <summary>
+        /// A store operator's over-stock report passes the login store to its branch condition as a parameter.
+        /// </summary>
+        [Fact]
+        public void OverStockReport_StoreLogin_PassesTheLoginStoreAsParameter()
+        {
+            var conditions = Conditions(new { item_clsno = "01" });
+
+            string log = _sql.LogOf(() => new RptOverStockAppService().Query(1, 20, null, true, conditions, "2001", "0002", "0", false, "", null));
+
+            string query = log.Split('\n').Single(l => l.Contains("t_da_jxc_daysum") && l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("and info.branch_no = @login_branch_no", query);
+            Assert.Contains("@login_branch_no=N'0002'", query);
+            Assert.DoesNotContain("'0002'", query.Substring(0, query.IndexOf("@login_branch_no=")));
+        }
+
+        /// <summary>
         /// The item picker of the count-record sheet (YP) by class sends the class as a parameter.
         /// </summary>
         [Fact]

@@ -175,8 +175,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 else if (currentBranchNo != "0000")
                 {
                     where.Append(IsBranchHeader(currentBranchNo)
-                        ? " AND left(a.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grant + " or (trade_type = '1' and branch_no =" + grant + ") )"
-                        : " AND left(a.branch_no,4)=" + grant);
+                        ? " AND left(a.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header IN(" + grant + ") or (trade_type = '1' and branch_no IN(" + grant + ")) )"
+                        : " AND left(a.branch_no,4) IN(" + grant + ")");
                 }
                 else if (isAreaLogin)
                 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
@@ -8,10 +9,20 @@ namespace EVMETOR.ESHOP5.Application.Bas
 {
     /// <summary>
     /// 进售价变更（调价单 PX）报表共用的查询：表、连接、条件与分店/商品数据权限同成本价变更查询
-    /// （t_pc_price_flow_master/detail），@参数与各报表 GetParams 一一对应；子类给出 SELECT 列。
+    /// （t_pc_price_flow_master/detail），@参数与各报表 GetParams 一一对应（登录门店为 @login_branch_no，见 LoginBranchParam）；
+    /// 子类给出 SELECT 列。
     /// </summary>
     public abstract class RptPriceChangeBaseAppService<TReportDTO> : BaseReportAppService<TReportDTO> where TReportDTO : BaseReportDTO, new()
     {
+        /// <summary>登录门店：GetSqlString 记下，子类的 GetParams 以 LoginBranchParam 传给 SQL</summary>
+        private string _loginBranchNo;
+
+        /// <summary>参数 @login_branch_no（登录门店）</summary>
+        protected SqlParameter LoginBranchParam()
+        {
+            return new SqlParameter("@login_branch_no", _loginBranchNo ?? string.Empty);
+        }
+
         /// <summary>SELECT 列（不含 SELECT）</summary>
         protected abstract string PriceChangeSelect(string currentOperId);
 
@@ -29,17 +40,14 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
 
             string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
-            string safeBranchNo = (currentBranchNo ?? string.Empty).Replace("'", "''");
+            _loginBranchNo = currentBranchNo;
             if (currentOperId != "1001")
             {
                 if (isAreaLogin)
                 {
-                    where.Append(" AND (left(t_pc_price_flow_master.branch_no,4) IN(" + grantBranch + ") or (1=2 ");
-                    foreach (string grant in grantBranch.Split(','))
-                    {
-                        where.Append($" or charindex({grant},branch_list) > 0 ");
-                    }
-                    where.Append("     ))");
+                    // 授权门店之一在调价单的门店列表 branch_list 中也算
+                    where.Append(" AND (left(t_pc_price_flow_master.branch_no,4) IN(" + grantBranch + ") or exists (select 1 from t_bd_branch_info g where g.branch_no IN("
+                        + grantBranch + ") and charindex(rtrim(g.branch_no),t_pc_price_flow_master.branch_list) > 0))");
                     where.Append(" and t_bd_branch_info.branch_header='0000' and t_bd_branch_info.trade_type!='1' ");
                 }
                 else if (currentBranchNo == "0000")
@@ -48,11 +56,11 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 }
                 else if (IsBranchHeader(currentBranchNo))
                 {
-                    where.Append(" and left(t_pc_price_flow_master.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                    where.Append(" and left(t_pc_price_flow_master.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header=@login_branch_no or ( trade_type='1' and branch_no=@login_branch_no)) ");
                 }
                 else
                 {
-                    where.Append(" and left(t_pc_price_flow_master.branch_no,4) = '" + safeBranchNo + "' ");
+                    where.Append(" and left(t_pc_price_flow_master.branch_no,4) = @login_branch_no ");
                 }
             }
 

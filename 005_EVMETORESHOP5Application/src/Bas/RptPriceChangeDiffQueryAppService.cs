@@ -117,6 +117,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 paras.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Replace("-", "").Trim() + "%"));
 
             }
+            paras.Add(LoginBranchParam());
             return paras;
         }
     }

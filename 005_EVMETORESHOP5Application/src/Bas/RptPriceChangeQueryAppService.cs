@@ -122,6 +122,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 // still matches the stored form. The trim happens after that.
                 ps.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Replace("-", "").Trim() + "%"));
             }
+            ps.Add(LoginBranchParam());
 
             return ps;
         }

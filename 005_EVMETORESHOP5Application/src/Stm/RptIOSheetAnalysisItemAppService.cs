@@ -84,7 +84,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 {
                     if (!string.IsNullOrEmpty(grantBranch))
                     {
-                        sql.AppendFormat(" AND left(a.branch_flag,4)={0}", grantBranch);
+                        sql.AppendFormat(" AND left(a.branch_flag,4) IN({0})", grantBranch);
                     }
                     else
                     {

@@ -14,6 +14,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptOverStockAppService : Core.BaseReportAppService<RptOverStockDTO>
     {
+        /// <summary>登录门店：GetSqlString 记下，GetParams 以 @login_branch_no 传给 SQL</summary>
+        private string _loginBranchNo;
+
         /// <summary>
         /// 门店库存（按前四位门店汇总）大于 0，且库存 / 近 @an_day 天销量（进销存日结）不小于 @an_qty（无销量时按 @an_qty 计）的商品；
         /// 带最近销售日期、数量与最近进货（PI 流水）日期、数量。{0} 为条件。
@@ -66,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 strWhere.Append(" AND i.item_clsno LIKE @item_clsno");
             }
 
-            string safeBranchNo = (currentBranchNo ?? string.Empty).Replace("'", "''");
+            _loginBranchNo = currentBranchNo;
             if (currentOperId != "1001")
             {
                 if (isAreaLogin)
@@ -79,11 +82,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
                 else if (IsBranchHeader(currentBranchNo))
                 {
-                    strWhere.Append(" and info.branch_no in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                    strWhere.Append(" and info.branch_no in (select branch_no from t_bd_branch_info where branch_header=@login_branch_no or ( trade_type='1' and branch_no=@login_branch_no)) ");
                 }
                 else
                 {
-                    strWhere.Append(" and info.branch_no = '" + safeBranchNo + "' ");
+                    strWhere.Append(" and info.branch_no = @login_branch_no ");
                 }
             }
 
@@ -164,6 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 // With no quantity filter, the quantity threshold defaults to 5.
                 parameters.Add(new SqlParameter("@an_qty", 5));
             }
+            parameters.Add(new SqlParameter("@login_branch_no", _loginBranchNo ?? string.Empty));
 
 
 

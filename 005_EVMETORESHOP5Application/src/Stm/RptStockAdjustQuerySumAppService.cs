@@ -13,14 +13,18 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptStockAdjustQuerySumAppService : BaseReportAppService<RptStockAdjustQuerySumDTO>
     {
+        /// <summary>登录门店：GetSqlString 记下，GetParams 以 @login_branch_no 传给 SQL</summary>
+        private string _loginBranchNo;
+
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
+            _loginBranchNo = currentBranchNo;
             return BuildSql(false, conditions, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
         }
 
         /// <summary>
         /// 已审核库存调整单（OO）按商品汇总出库（db_no '-'）、入库（'+'）与净额；byReason 时再按原因分行
-        /// （原因分组报表用）。{0} 为条件，插在 GROUP BY 之前。
+        /// （原因分组报表用）。{0} 为条件，插在 GROUP BY 之前；登录门店为参数 @login_branch_no。
         /// </summary>
         internal string BuildSql(bool byReason, Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
         {
@@ -67,7 +71,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             string grantBranchNos = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
-            string safeBranchNo = (currentBranchNo ?? string.Empty).Replace("'", "''");
             if (currentOperId != "1001")
             {
                 if (isAreaLogin)//区域登录只能查询本区域的数据
@@ -80,11 +83,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
                 else if (this.IsBranchHeader(currentBranchNo))
                 {
-                    sbFilter.Append(" and left(m.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                    sbFilter.Append(" and left(m.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header=@login_branch_no or ( trade_type='1' and branch_no=@login_branch_no)) ");
                 }
                 else
                 {
-                    sbFilter.Append(" and left(m.branch_no,4) = '" + safeBranchNo + "' ");
+                    sbFilter.Append(" and left(m.branch_no,4) = @login_branch_no ");
                 }
             }
 
@@ -201,6 +204,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             }
 
+            ps.Add(new SqlParameter("@login_branch_no", _loginBranchNo ?? string.Empty));
             return ps;
         }
     }

@@ -15,11 +15,15 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptStockAdjustQuerySumGroupAppService : BaseGroupReportAppService<RptStockAdjustQuerySumDTO>
     {
+        /// <summary>登录门店：GetSqlString 记下，GetParams 以 @login_branch_no 传给 SQL</summary>
+        private string _loginBranchNo;
+
         /// <summary>
         /// 同按商品汇总的调整单查询，每个商品再按原因分行，基类按原因分组。
         /// </summary>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
+            _loginBranchNo = currentBranchNo;
             return new RptStockAdjustQuerySumAppService().BuildSql(true, conditions, currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
         }
 
@@ -125,6 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 result.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
+            result.Add(new SqlParameter("@login_branch_no", _loginBranchNo ?? string.Empty));
             return result;
         }
 

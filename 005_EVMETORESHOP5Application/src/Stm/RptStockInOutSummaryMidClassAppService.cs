@@ -22,6 +22,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// 系统设置（品牌数据授权是否按整码比较）
         /// </summary>
         ISysSettingService sysSetSrv = new SysSettingService();
+
+        /// <summary>登录门店：GetSqlString 记下，GetParams 以 @login_branch_no 传给 SQL</summary>
+        private string _loginBranchNo;
         protected override string GetSumSqlString()
         {
             // Only quantity and amount are summed for the total row; average prices are not part
@@ -127,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);//取出操作员授权
-            string safeBranchNo = (currentBranchNo + "").Replace("'", "''");
+            _loginBranchNo = currentBranchNo;
             if (currentOperId != "1001")
             {
                 if (isAreaLogin)
@@ -144,11 +147,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     {
                         if (IsBranchHeader(currentBranchNo))
                         {
-                            sb11.Append(" and left(b.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                            sb11.Append(" and left(b.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header=@login_branch_no or ( trade_type='1' and branch_no=@login_branch_no)) ");
                         }
                         else
                         {
-                            sb11.Append(" and left(b.branch_no,4) = '" + safeBranchNo + "' ");
+                            sb11.Append(" and left(b.branch_no,4) = @login_branch_no ");
                         }
                     }
                 }
@@ -287,6 +290,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 sqlparamlist.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim() + '%'));
             }
+            sqlparamlist.Add(new SqlParameter("@login_branch_no", _loginBranchNo ?? string.Empty));
             return sqlparamlist;
         }
         protected override string GetDefaultSort()

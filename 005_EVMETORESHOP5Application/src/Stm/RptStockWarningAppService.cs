@@ -16,6 +16,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// </summary>
     public class RptStockWarningAppService : BaseReportAppService<RptStockWarningDTO>
     {
+        /// <summary>登录门店：GetSqlString 记下，GetParams 以 @login_branch_no 传给 SQL</summary>
+        private string _loginBranchNo;
+
         /// <summary>
         /// 条码库存低于库存上下限（t_im_stock_target）下限的为预警商品（stock_flag 1），高于上限的为呆滞商品（2）；
         /// 进货在途取已审核未完成采购订单（PO）的未到货数量。{0} 为条件。
@@ -101,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 where.Append(" AND a.season_no = @season_id");
             }
 
-            string safeBranchNo = (currentBranchNo ?? string.Empty).Replace("'", "''");
+            _loginBranchNo = currentBranchNo;
             if (currentOperId != "1001")
             {
                 if (isAreaLogin)
@@ -114,11 +117,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
                 else if (IsBranchHeader(currentBranchNo))
                 {
-                    where.Append(" and left(c.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header='" + safeBranchNo + "' or ( trade_type='1' and branch_no='" + safeBranchNo + "')) ");
+                    where.Append(" and left(c.branch_no,4) in (select branch_no from t_bd_branch_info where branch_header=@login_branch_no or ( trade_type='1' and branch_no=@login_branch_no)) ");
                 }
                 else
                 {
-                    where.Append(" and left(c.branch_no,4) = '" + safeBranchNo + "' ");
+                    where.Append(" and left(c.branch_no,4) = @login_branch_no ");
                 }
             }
 
@@ -253,6 +256,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 parms.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
             }
 
+            parms.Add(new SqlParameter("@login_branch_no", _loginBranchNo ?? string.Empty));
             return parms;
         }
     }
