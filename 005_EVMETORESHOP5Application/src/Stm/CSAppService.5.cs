@@ -86,7 +86,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                                 else
                                     q = q.Where(i => r.typeList.Contains(i.item_brand.Substring(0, 1)) || r.typeList.Contains(i.item_brand.Substring(0, 2)));
                             }
-                            if (r.dataRightType == DataRightType.P && r.typeList.Count > 0)
+                            if (r.dataRightType == DataRightType.Class && r.typeList.Count > 0)
                                 q = q.Where(i => r.typeList.Contains(i.item_clsno.Substring(0, 1)) || r.typeList.Contains(i.item_clsno.Substring(0, 2)));
                         }
                     }

@@ -233,7 +233,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 if (HasGrant)
                 {
-                    if (rightType == DataRightType.Item)
+                    if (rightType == DataRightType.Brand)
                     {
                         // "0" is used when the setting is absent.
                         string flag = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");

@@ -169,7 +169,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 if (HasGrant)
                 {
-                    if (rightType == DataRightType.Item)
+                    if (rightType == DataRightType.Brand)
                     {
                         string flag = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
                         if (flag == "1")
