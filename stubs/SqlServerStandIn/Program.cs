@@ -76,6 +76,8 @@ namespace SqlServerStandIn
         public decimal? Identity;
         /// <summary>The values of the RPC's parameters, by name, while its statements are answered.</summary>
         public readonly Dictionary<string, object> Params = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>The column names of the #temp tables this connection created, by name.</summary>
+        public readonly Dictionary<string, List<string>> Temps = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
 
         public Session(TcpClient client, int id) { this.client = client; net = client.GetStream(); this.id = id; }
 

@@ -1,7 +1,8 @@
 // Stands in for SQL Server (part 2 of 2): reads T-SQL text far enough to split a batch into statements and to answer
 // each statement as an empty database would (SELECT: no rows, except where an empty database still gives one row,
 // such as COUNT(*) or SELECT GETDATE(), whose values it computes: COUNT 0, SUM/AVG/MIN/MAX NULL, ISNULL/COALESCE
-// their fallback, + and -; INSERT: its rows; UPDATE, DELETE: 0).
+// their fallback, + and -; INSERT: its rows; UPDATE, DELETE: 0). A '*' or 'alias.*' gives the columns of what it selects
+// from where the statement or connection defines them: a derived table, a CTE (WITH), a #temp table (CREATE/DROP TABLE).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -132,15 +133,25 @@ namespace SqlServerStandIn
         {
             var a = new Answer();
             int m = st[0].U == "WITH" ? st.FindIndex(x => x.Depth == 0 && x.Kind == 'w' && Main.Contains(x.U)) : 0;
+            // the tables whose columns this statement knows: the connection's #temp tables and the CTEs, name [(cols)] AS (SELECT ...)
+            var known = new Dictionary<string, List<string>>(s.Temps, StringComparer.OrdinalIgnoreCase);
+            for (int k = 1; m > 0 && k + 3 < m; k = Close(st, k + 1) + 2)
+            {
+                string name = st[k].V;
+                List<string> cols = null;
+                if (st[++k].T == "(") { cols = st.GetRange(k + 1, Close(st, k) - k - 1).Where(x => x.T != ",").Select(x => x.V).ToList(); k = Close(st, k) + 1; }
+                if (st[k].U != "AS" || st[k + 2].U != "SELECT") break;
+                known[name] = cols ?? Select(st, k + 2, s, known).Names;
+            }
             switch (m < 0 ? "" : st[m].U)
             {
                 case "SELECT":
-                    a = Select(st, m, s);
+                    a = Select(st, m, s, known);
                     break;
                 case "INSERT":
                     a.CurCmd = 0xC3;
                     int values = Find(st, m, st.Count, 0, "VALUES"), select = Find(st, m, st.Count, 0, "SELECT");
-                    a.Count = values >= 0 ? Math.Max(1, st.Skip(values).Count(x => x.Depth == 0 && x.T == "(")) : select >= 0 ? Select(st, select, s).Count : 0;
+                    a.Count = values >= 0 ? Math.Max(1, st.Skip(values).Count(x => x.Depth == 0 && x.T == "(")) : select >= 0 ? Select(st, select, s, known).Count : 0;
                     if (a.Count > 0) s.Identity = Interlocked.Increment(ref Program.Identities);
                     break;
                 case "UPDATE": a.CurCmd = 0xC5; a.Count = 0; break;
@@ -149,13 +160,25 @@ namespace SqlServerStandIn
                 case "SET":
                     if (st.Count > 2 && st[1].U == "NOCOUNT") s.NoCount = st[2].U == "ON";
                     break;
+                case "CREATE":   // CREATE TABLE #name (col type, ..., [CONSTRAINT | PRIMARY KEY ...])
+                    if (st.Count > 3 && st[1].U == "TABLE" && st[2].T.StartsWith("#") && st[3].T == "(")
+                    {
+                        var cols = new List<string>();
+                        for (int k = 4; k < st.Count; k++)
+                            if (st[k].Depth == 1 && (k == 4 || st[k - 1].T == "," && st[k - 1].Depth == 1) && !Words("CONSTRAINT PRIMARY UNIQUE INDEX CHECK FOREIGN").Contains(st[k].U)) cols.Add(st[k].V);
+                        s.Temps[st[2].T] = cols;
+                    }
+                    break;
+                case "DROP":
+                    if (st.Count > 2 && st[1].U == "TABLE") foreach (var x in st.Skip(2)) s.Temps.Remove(x.T);
+                    break;
             }
             s.LastCount = a.Count;
             return a;
         }
 
         /// <summary>The SELECT at t[i], down to the end of its own parentheses.</summary>
-        static Answer Select(List<Tok> t, int i, Session s)
+        static Answer Select(List<Tok> t, int i, Session s, Dictionary<string, List<string>> known)
         {
             int d = t[i].Depth, j = i + 1, end = j;
             while (end < t.Count && t[end].Depth >= d) end++;
@@ -176,10 +199,11 @@ namespace SqlServerStandIn
             int from = Find(t, j, end, d, "FROM"), where = Find(t, j, end, d, "WHERE");
             bool one = false;
             if (from < 0) one = true;
-            else if (U(from + 1) == "(" && U(from + 2) == "SELECT")
+            var sources = Sources(t, from, end, d, s, known);
+            if (from >= 0 && U(from + 1) == "(" && U(from + 2) == "SELECT")
             {
                 // a derived table: as many rows as it has, unless joined to a table
-                var sub = Select(t, from + 2, s);
+                var sub = sources[0].Value;
                 int k = Close(t, from + 1) + 1;
                 if (U(k) == "AS") k++;
                 if (k < end && (t[k].Kind == 'q' || t[k].Kind == 'w' && !Clauses.Contains(t[k].U) && !Words("LEFT INNER JOIN CROSS RIGHT FULL OUTER").Contains(t[k].U))) k++;
@@ -204,7 +228,16 @@ namespace SqlServerStandIn
             foreach (var it in items)
             {
                 var name = Item(it, out var expr);
-                if (name == null) continue;   // '*': the columns of a table this stand-in doesn't know
+                if (name == null)   // '*' or 'alias.*': the columns of the sources this stand-in knows
+                {
+                    foreach (var src in sources.Where(x => x.Value != null && (it.Count < 3 || string.Equals(x.Key, it[it.Count - 3].V, StringComparison.OrdinalIgnoreCase))))
+                        foreach (var col in src.Value.Names)
+                        {
+                            a.Names.Add(col);
+                            exprs.Add(new List<Tok> { new Tok { Kind = 'q', T = col, V = col } });
+                        }
+                    continue;
+                }
                 a.Names.Add(name);
                 exprs.Add(expr);
             }
@@ -216,6 +249,28 @@ namespace SqlServerStandIn
             // SELECT ... INTO and SELECT @var = ... give no result set
             if (Find(t, j, end, d, "INTO") >= 0 || items[0].Count > 1 && items[0][0].T.StartsWith("@") && items[0][1].T == "=") a.Names = null;
             return a;
+        }
+
+        /// <summary>What FROM reads, by alias: a derived table's answer, a known table's columns, or null for a table this stand-in doesn't know.</summary>
+        static List<KeyValuePair<string, Answer>> Sources(List<Tok> t, int from, int end, int d, Session s, Dictionary<string, List<string>> known)
+        {
+            var r = new List<KeyValuePair<string, Answer>>();
+            for (int k = from + 1; from >= 0 && k < end && !(t[k].Depth == d && t[k].Kind == 'w' && Clauses.Contains(t[k].U)); k++)
+            {
+                if (k > from + 1 && !(t[k - 1].Depth == d && (t[k - 1].T == "," || t[k - 1].U == "JOIN" || t[k - 1].U == "APPLY"))) continue;
+                Answer a = null;
+                if (t[k].T == "(") { if (t[k + 1].U == "SELECT") a = Select(t, k + 1, s, known); k = Close(t, k); }
+                else
+                {
+                    while (k + 2 < end && t[k + 1].T == ".") k += 2;
+                    if (known.TryGetValue(t[k].V, out var cols)) a = new Answer { Names = cols };
+                }
+                string alias = t[k].V;
+                if (k + 1 < end && t[k + 1].U == "AS") k++;
+                if (k + 1 < end && (t[k + 1].Kind == 'q' || t[k + 1].Kind == 'w' && !Clauses.Contains(t[k + 1].U) && !Words("LEFT INNER JOIN CROSS OUTER RIGHT FULL ON WITH").Contains(t[k + 1].U))) alias = t[++k].V;
+                r.Add(new KeyValuePair<string, Answer>(alias, a));
+            }
+            return r;
         }
 
         /// <summary>The column name of a select item, and its expression; null for '*'.</summary>

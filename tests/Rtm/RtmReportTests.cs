@@ -221,6 +221,23 @@ namespace EVMETOR.Tests.Rtm
         }
 
         /// <summary>
+        /// The sales by hour page over an empty database: no rows, one footer of totals and a count of 0, each read
+        /// from its own result set of the report's temp-table batch.
+        /// </summary>
+        [Fact]
+        public void SaleByHour_Query_AnswersPageFooterAndCount()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptTimeSale", beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001" });
+
+            var page = new RptTimeSaleController().Query(data);
+
+            Assert.True(page.success, page.message);
+            Assert.Empty(page.rows);
+            Assert.Single(page.footer);
+            Assert.Equal(0, page.total);
+        }
+
+        /// <summary>
         /// The profit analysis by top class (grouped by store) takes the ungrouped report's query, with its period as
         /// parameters.
         /// </summary>
