@@ -36,12 +36,14 @@ namespace EVMETOR.eShop.Monitor
         /// of CheckMemberInfo.
         /// </summary>
         private decimal _intTimer = 1;
+        private int _saveCardRunning = 0;
         //监控参数
         public static string InitFile = AppDomain.CurrentDomain.BaseDirectory + "\\eShopConfig.ini";//SET系统运行参数文件
 
         /// <summary>
         /// Intervals in ticks (minutes). These start-up values hold until GetSysSetInfo first
-        /// succeeds, and each must stay non-zero because it is a modulo divisor.
+        /// succeeds; a value of zero leaves that interval job unscheduled, except the certificate
+        /// check, whose interval must stay non-zero because it is a modulo divisor.
         /// </summary>
         public static int _saveCardTime = 30;
         public static int _tempSheetTime = 1440;
@@ -73,7 +75,7 @@ namespace EVMETOR.eShop.Monitor
             _checkMemberTimer.Elapsed += CheckMemberInfo;
             _checkMemberTimer.Interval = _internal * 1000;//单位毫秒
             // Elapsed fires on a thread-pool thread every interval whether or not the previous
-            // call has returned, so jobs can overlap when one runs past a minute.
+            // call has returned; a stored-value repair still running is not started again.
             _checkMemberTimer.AutoReset = true;
             _checkMemberTimer.Enabled = true;
         }
@@ -118,7 +120,7 @@ namespace EVMETOR.eShop.Monitor
                }
                else
                {
-                   // A setting of "0" gives 0, which makes the % test in CheckMemberInfo throw.
+                   // A setting of "0" gives 0, which makes CheckMemberInfo skip this job.
                    _branchPriceTime = SIString.TryInt(SIString.TryDec(_v1) * 60);
                }
                 //临时单号清理
@@ -201,17 +203,24 @@ namespace EVMETOR.eShop.Monitor
             DateTime dt=DateTime.Now;
             string _time = GetDateTime(dt);
             //储值数据检查
-            if (_intTimer % _saveCardTime == 0)
+            if (_saveCardTime != 0 && _intTimer % _saveCardTime == 0 && System.Threading.Interlocked.CompareExchange(ref _saveCardRunning, 1, 0) == 0)
             {
-                SaveModify();
+                try
+                {
+                    SaveModify();
+                }
+                finally
+                {
+                    System.Threading.Interlocked.Exchange(ref _saveCardRunning, 0);
+                }
             }
             //机构价格不完整检查
-            if (_intTimer % _branchPriceTime == 0)
+            if (_branchPriceTime != 0 && _intTimer % _branchPriceTime == 0)
             {
                 BranchPirceMoify();
             }
             //临时单号清理
-            if (_intTimer % _tempSheetTime == 0)
+            if (_tempSheetTime != 0 && _intTimer % _tempSheetTime == 0)
             {
                 TempSheetMoify();
             }
