@@ -252,6 +252,29 @@ namespace EVMETOR.eShop.Tools
                 }
             }
 
+            //储值数据检查频率
+            if (txtSaveCard.Text.Trim() != "")
+            {
+                if (txtSaveCard.Text.Trim().TryDec() > 24 || txtSaveCard.Text.Trim().TryDec() <= 0)
+                {
+                    MessageBox.Show("执行间隔时间需在0至24之间！", Gfunc.AppTitle);
+                    txtSaveCard.Focus();
+                    return;
+                }
+                else
+                {
+                    if (txtSaveCard.Text.Trim().Split('.').Length > 1)
+                    {
+                        if (txtSaveCard.Text.Trim().Split('.')[1].Length >= 2)
+                        {
+                            MessageBox.Show("执行间隔时间不能存在两位小数！", Gfunc.AppTitle);
+                            txtSaveCard.Focus();
+                            return;
+                        }
+                    }
+                }
+            }
+
             //许可证服务自动检查频率
             if (txtCertificateCheckTime.Text.Trim() != "")
             {
