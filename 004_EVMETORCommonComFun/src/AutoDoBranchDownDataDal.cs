@@ -956,14 +956,14 @@ namespace EVMETOR.Common.ComFun
             int totalPage = totalRecord % pageSize == 0 ? totalRecord / pageSize : (totalRecord / pageSize) + 1;
             string strCmdFormat = "SELECT top {1} item.* FROM"
                                                 + " (SELECT ROW_NUMBER() OVER(ORDER BY item_no) AS id,* FROM t_bd_item_info) AS item"
-                                                + " WHERE item.id>={0}";
+                                                + " WHERE item.id>{0} ORDER BY item.id";
 
             DataTable dt = null;
             List<SqlLiteTranParam> ysSqlParam = new List<SqlLiteTranParam>();
             // Pages are fetched from SQL Server by ROW_NUMBER over item_no. With 250000 items and
-            // pageSize 100000, totalPage is 3, and the pages ask for id>=0, id>=100000 and
-            // id>=200000. ROW_NUMBER starts at 1, so each page after the first begins on the row
-            // that ended the page before it. The insert or ignore drops that repeated row.
+            // pageSize 100000, totalPage is 3, and the pages ask for id>0, id>100000 and
+            // id>200000. ROW_NUMBER starts at 1, so the pages follow row order and do not
+            // overlap.
             while (currentIndex < totalPage) //分页读取商品资料
             {
                 dt = DBCommon.db.GetData(string.Format(strCmdFormat, currentIndex * pageSize, pageSize));
@@ -1184,12 +1184,12 @@ namespace EVMETOR.Common.ComFun
             // and the page count describe one and the same set of rows.
             string strCmdFormat = "SELECT top {1} pc.* FROM" 
                                                 + " (SELECT ROW_NUMBER() OVER(ORDER BY branch_no,item_no) AS id,* FROM t_pc_branch_price where 1=1 and branch_no=@branch_no) AS pc"
-                                                + " WHERE pc.id>={0}";
+                                                + " WHERE pc.id>{0} ORDER BY pc.id";
 
             DataTable dt = null;
             List<SqlLiteTranParam> ysSqlParam = new List<SqlLiteTranParam>();
-            // This loop uses the same paging and 50000 flush rule as the item download, with the
-            // same single-row overlap between pages, which the insert or ignore absorbs.
+            // This loop uses the same paging and 50000 flush rule as the item download, with
+            // pages that do not overlap.
             while (currentIndex < totalPage) //分页读取商品门店价格
             {
                 dt = DBCommon.db.GetData(string.Format(strCmdFormat, currentIndex * pageSize, pageSize), new SqlParameter[] { new SqlParameter("@branch_no", branch_no ?? "") });
@@ -1912,7 +1912,7 @@ namespace EVMETOR.Common.ComFun
             {
                 if (isViponly == "0")
                 {
-                    sbSelect.Append(" and c.isviponly<>'1' ");
+                    sbSelect.Append(" and isnull(c.isviponly,'0')<>'1' ");
                 }
                 else
                 {
