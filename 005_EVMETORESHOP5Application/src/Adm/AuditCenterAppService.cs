@@ -143,7 +143,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
 							{
 								return true;
 							}
-							message = string.Format("您的审批额度【单据额度值：{0}】不足，不能进行审批！", t_au_project_operlist.check_amt.Value.ToString());
+							message = string.Format("您的审批额度【单据额度值：{0}】不足，不能进行审批！", check_amt3.ToString());
 							result = false;
 							return result;
 						}
@@ -250,7 +250,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
 									return true;
 								}
 							}
-							message = string.Format("您的审批额度【账款额度值：{0}】不足，不能进行审批！", t_au_project_operlist.check_amt.Value.ToString());
+							message = string.Format("您的审批额度【账款额度值：{0}】不足，不能进行审批！", check_amt6.ToString());
 							result = false;
 							return result;
 						}
