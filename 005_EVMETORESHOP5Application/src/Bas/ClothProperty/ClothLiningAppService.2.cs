@@ -58,7 +58,8 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                        lining_name = entity.lining_name,
                        oper_id = entity.oper_id,
                        oper_name = h.oper_name,
-                       oper_date = entity.oper_date
+                       oper_date = entity.oper_date,
+                       memo = entity.memo
                    };
         }
 
