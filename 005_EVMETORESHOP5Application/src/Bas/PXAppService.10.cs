@@ -131,8 +131,9 @@ namespace EVMETOR.ESHOP5.Application.Bas
         /// </summary>
         protected List<PXDetailDTO> getStock(List<PXDetailDTO> dtos,string sheet_no) {
             var item_nos = dtos.Select(t => t.item_no).ToList();//获取所有item
-            var branch_list = Repository.t_pc_price_flow_master.Where(t => t.sheet_no == sheet_no).FirstOrDefault().branch_list;
-            if (branch_list.Length >= 4)
+            var master = Repository.t_pc_price_flow_master.Where(t => t.sheet_no == sheet_no).FirstOrDefault();
+            var branch_list = master == null ? null : master.branch_list;
+            if (branch_list != null && branch_list.Length >= 4)
             {
                 List<tmpStock> stocks = getStockByItemAndBranch(item_nos, branch_list.Substring(0,4));//根据item列表查找库存
 
