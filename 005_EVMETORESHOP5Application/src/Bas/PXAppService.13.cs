@@ -96,6 +96,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             //输出查询结果
             var dgvList2 = qItems2;
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                dgvList2 = qItems2.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value);
+            }
 
             var list = Convert2ItemDTO(dgvList2).ToList();
             if (list != null && list.Count() > 0)
