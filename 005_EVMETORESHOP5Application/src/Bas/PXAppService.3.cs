@@ -173,8 +173,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 return 0;
             }
 
-            // The branch-price checks run only for a single match; with two rows both are passed
-            // on unchecked.
+            // The branch-price checks run on a single match; with two rows, on the exact code hit
+            // that the caller takes.
             if (items.Count == 1)
             {
                 var validItem = items.First();
@@ -203,6 +203,12 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 return 1;
             }
 
+            var hit = items.Find(c => c.item_no == itemNo || c.item_subno == itemNo || c.item_rem == itemNo);
+            if (hit != null && hit.branch_price == "0" && (branchNo != "0000" || isAreaLogin && areaNo != new Common.CommonAppService().QueryBranchAreasByBranchId("0000").id))
+            {
+                msg = string.Format("商品【{0}】不允许分店变价！", itemNo);
+                return 0;
+            }
             validItems = items;
             return 1;
         }
