@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     {
                         // A branch with no row for this item gets a new row, added before mapping
                         // so the mapped values are tracked.
-                        branchPrice = new t_pc_branch_price();
+                        branchPrice = new t_pc_branch_price { branch_no = branch_no, item_no = detailDto.item_no };
                         Repository.t_pc_branch_price.Add(branchPrice);
                     }
 
