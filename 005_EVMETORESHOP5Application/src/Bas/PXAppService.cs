@@ -171,11 +171,12 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 // Takes the first row whose primaryKey cell equals the item's code, sub-code,
                 // supplier code or size. The cell is compared as an object, so a non-string cell
                 // never matches.
+                var keyCol = primaryKey.Equals("item_no") ? sourceItemNoCol : primaryKey;
                 var importData = dt.AsEnumerable().Where(
-                    r => item.item_no.Equals(r[primaryKey]) ||
-                    item.item_supcust.Equals(r[primaryKey]) ||
-                    item.item_size.Equals(r[primaryKey]) ||
-                    item.item_subno.Equals(r[primaryKey]) 
+                    r => item.item_no.Equals(r[keyCol]) ||
+                    item.item_supcust.Equals(r[keyCol]) ||
+                    item.item_size.Equals(r[keyCol]) ||
+                    item.item_subno.Equals(r[keyCol]) 
                     ).FirstOrDefault();
                 // Details with no matching row are dropped from the result.
                 if (importData != null)
