@@ -50,8 +50,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
             #endregion 定义列
             OperGrantService operGrantService = new OperGrantService();
             List<PriceGrantType> setting = operGrantService.GetPriceRights(operId);
-            // The 全部 right returns before the supplier check, so such an operator never gets the
-            // main supplier column.
+            // The 全部 right returns early after adding all price columns and applying the supplier
+            // check.
             if(setting.Contains(PriceGrantType.全部))
             {
                 cols.Add(purchasePriceCol);
@@ -64,6 +64,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 cols.Add(vip3Col);
                 cols.Add(vip4Col);
                 cols.Add(vip5Col);
+                if(branchNO=="0000" || branchService.GetIsSupVisible(branchNO) == "1")
+                {
+                    cols.Add(mSupcustCol);
+                }
                 return;
             }
 
