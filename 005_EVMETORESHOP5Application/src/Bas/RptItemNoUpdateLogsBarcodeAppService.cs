@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // SQL datetime, but 0001-01-01 would not.
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var tempDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (tempDate != null)
@@ -92,7 +92,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 }
             }
             paras.Add(new SqlParameter("@oper_date_start", beginDate));
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var tempDate = conditions["endDate"].ToObject<DateTime?>();
                 if (tempDate != null)
