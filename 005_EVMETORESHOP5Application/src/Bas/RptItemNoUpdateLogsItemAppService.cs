@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // The date condition is always present. The item_no condition is added only when
             // GetParams also adds @item_no, and both must use the same test.
             StringBuilder where = new StringBuilder();
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND (t_bd_item_update_flow.old_itemno like @item_no or t_bd_item_update_flow.new_itemno like @item_no) ");
             }
@@ -75,7 +75,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // endDate is missing, blank, or null.
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var tempDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (tempDate != null)
@@ -84,7 +84,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 }
             }
             paras.Add(new SqlParameter("@oper_date_start", beginDate));
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var tempDate = conditions["endDate"].ToObject<DateTime?>();
                 if (tempDate != null)
@@ -106,7 +106,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             paras.Add(new SqlParameter("@oper_date_end", endDate));
 
 
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 // The value is wrapped in % on both sides, so a match anywhere in the old or new
                 // number counts.
