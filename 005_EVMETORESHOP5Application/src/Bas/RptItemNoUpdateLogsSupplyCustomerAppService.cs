@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // The date condition is always appended. The code filter is added under the same test
             // GetParams uses for @item_no, so both must change together.
             StringBuilder where = new StringBuilder();
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND (t_bd_item_update_flow.old_itemno like @item_no or t_bd_item_update_flow.new_itemno like @item_no) ");
             }
@@ -75,7 +75,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // searched.
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var tempDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (tempDate != null)
@@ -84,7 +84,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 }
             }
             paras.Add(new SqlParameter("@oper_date_start", beginDate));
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var tempDate = conditions["endDate"].ToObject<DateTime?>();
                 if (tempDate != null)
@@ -106,7 +106,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             paras.Add(new SqlParameter("@oper_date_end", endDate));
 
 
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 // A contains-match on the trimmed code, for example "A1" becomes "%A1%".
                 paras.Add(new SqlParameter("@item_no", "%" + conditions["item_no"].ToObject<string>().Trim() + "%"));
