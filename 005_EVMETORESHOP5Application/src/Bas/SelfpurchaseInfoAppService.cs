@@ -131,8 +131,8 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // The out value stays null on every early return, so callers must check the return
             // count before using it.
             supDTO = null;
-            // Calls Trim on id before the empty check, so a null id throws instead of returning 0.
-            if (string.IsNullOrEmpty(id.Trim())) return 0;
+            // A null id is passed on to query all suppliers; an empty or blank id returns 0.
+            if (id != null && string.IsNullOrEmpty(id.Trim())) return 0;
 
             var supList = _supSrv.GetSupplies(id);
             if (supList == null || supList.Count == 0)
