@@ -26,6 +26,10 @@ namespace EVMETOR.ESHOP5.Application.CL
             }
 
             var typeInfo = _evmetorRepository.t_cl_beautician_info.Find(beauticianNo);
+            if (typeInfo == null)
+            {
+                return new Result<BeauticianInfoDTO>(false.ToStateCode(), "技师信息不存在。");
+            }
             return new Result<BeauticianInfoDTO>
             {
                 Data = ToDto(typeInfo)
@@ -43,6 +47,10 @@ namespace EVMETOR.ESHOP5.Application.CL
             }
             // Unlike Find, the number is trimmed before the key lookup.
             var entity = _evmetorRepository.t_cl_beautician_info.Find(beauticianNo.Trim());
+            if (entity == null)
+            {
+                return new Result(false.ToStateCode(), "技师信息删除失败。");
+            }
             _evmetorRepository.t_cl_beautician_info.Remove(entity);
             // Success means SaveChanges wrote at least one row.
             var success = _evmetorRepository.SaveChanges()>0;
