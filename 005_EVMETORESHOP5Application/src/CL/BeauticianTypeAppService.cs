@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.CL
             var typeInfo = _evmetorRepository.t_cl_beautician_type.Find(typeNo);
             return new Result<BeauticianTypeDTO>
             {
-                Data = ToDto(typeInfo)
+                Data = typeInfo == null ? null : ToDto(typeInfo)
             };
         }
 
