@@ -34,10 +34,12 @@ namespace EVMETOR.ESHOP5.Application.Cloth.AfterSales
             return from entity in entities
                    join opernameFrom in Repository.t_sys_operator on entity.code_id equals opernameFrom.oper_id into opernameInto
                    from opernameFrom in opernameInto.DefaultIfEmpty()
+                   where entity.type_no.ToUpper() == "ZT"
                    select new StateSetDetailDTO
                    {
                        code_id=entity.code_id,
                        code_name=entity.code_name,
+                       english_name=entity.english_name,
                        code_type=entity.code_type,
                        memo=entity.memo
                    };
