@@ -49,8 +49,8 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
             }else if(sysSetting.sys_var_id == EFeature.NewProductFeatureSecond.ToString())
             {
                 // Rule two selects each item's earliest approved 'PI' sheet date as work_date. The
-                // day filter and the closing of the derived table are commented out in this SQL
-                // text.
+                // derived table keeps only items whose work_date is within strDay days of
+                // today.
                 txtSql.Append(@"select * 
                           from (SELECT (select item_clsname from t_bd_item_cls where item_clsno = a.item_clsno) as item_clsno,
        		              a.item_no,
@@ -74,8 +74,8 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
                       a.item_clsno like @item_clsno AND
                       a.main_supcust like @Suppliert 
                      and a.combine_sta='" + 0 + @"'
-                         --   ) t
-                        --  where  DATEDIFF( day, IsNull(t.work_date,'1900-01-01'), GetDate() ) <= @day
+                            ) t
+                          where  DATEDIFF( day, IsNull(t.work_date,'1900-01-01'), GetDate() ) <= " + strDay + @"
                 ");
             }else if(sysSetting.sys_var_id == EFeature.NewProductFeatureThird.ToString())
             {
