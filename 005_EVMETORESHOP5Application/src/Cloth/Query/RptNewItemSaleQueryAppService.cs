@@ -174,10 +174,9 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
                 // Category and brand are matched on item_brandNo and item_clsnoNo, the raw codes,
                 // because item_brand and item_clsno have been replaced by display names by then.
                 sb.Append("select * from ( SELECT distinct info.item_no,   \r\n                            info.item_name as item_name,info.item_picture,\r\n                            info.item_subno, item_brand AS item_brandNo, item_clsno AS item_clsnoNO,\r\n                            info.item_brand as item_brandCode,\r\n                             (select item_brandname from t_bd_item_brand where t_bd_item_brand.item_brand =  info.item_brand) as item_brand,\r\n\t\t\t                isnull((select top 1 item_clsname from t_bd_item_cls where item_clsno = info.item_clsno) , info.item_clsno) as item_clsno,\r\n                            info.item_barcode as item_barcode,\r\n\t\t\t                isnull( (select top 1 color_name from t_bd_color_code where  color_id = info.color_code ),info.color_code) as color_code,\r\n\t                        isnull( (select top 1 size_name from t_bd_size_code WHERE size_id = info.size_code ) ,info.size_code ) as size_code,\r\n\t\t\t                isnull( ( select sum(case pos.sell_way when 'A' then pos.sale_qnty \r\n\t\t\t\t\t        when 'C' then pos.sale_qnty \r\n\t\t\t\t\t        when 'B' then  -pos.sale_qnty   end)\r\n\t\t\t\t            from t_rm_saleflow pos\r\n\t\t\t\t            where pos.item_no = info.item_no and\r\n\t\t\t\t\t\t    pos.item_barcode = info.item_barcode and\r\n\t\t\t\t\t\t    pos.branch_no like @branchNo\r\n\t\t\t                ),0) as pos_qty,\r\n\t\t\t                isnull( ( select sum( case pos.sell_way when 'A' then pos.sale_money \r\n\t\t\t\t\t        when 'B' then  -pos.sale_money  else 0 end)\r\n\t\t\t\t            from t_rm_saleflow pos\r\n\t\t\t\t            where pos.item_no = info.item_no and\r\n\t\t\t\t\t\t    pos.item_barcode = info.item_barcode and\r\n\t\t\t\t\t\t    pos.branch_no like @branchNo\r\n\t\t\t                ),0) as pos_amt,\r\n\t\t\t                isnull(( select sum(case c.trans_no when 'SO' then e.qty \r\n\t\t\t\t\t\t    when 'RI' then -1 * e.qty else 0 end )\t\t\t\r\n\t\t\t\t            from t_wm_sheet_detail b,t_wm_sheet_master c ,t_im_sheet_barcode_qty e  \r\n\t\t\t\t            where ( b.sheet_no = c.sheet_no and b.item_no = e.item_no ) \r\n\t\t\t\t\t\t    and ( b.sheet_no = e.sheet_no ) \r\n\t\t\t\t\t\t    and c.approve_flag='1' \r\n\t\t\t\t\t\t    and ( c.trans_no = 'SO' or c.trans_no = 'RI' )\r\n\t\t\t\t\t\t    and b.item_no = info.item_no and e.item_barcode = info.item_barcode\r\n\t\t\t                ) ,0) as wm_qty,\r\n\t\t\t                isnull(( select sum(case c.trans_no when 'SO' then e.qty * b.valid_price * b.num1 \r\n\t\t\t\t\t\t\twhen 'RI' then -1*e.qty * b.valid_price * b.num1 else 0 end )\t\t\t\r\n\t\t\t\t            from t_wm_sheet_detail b,t_wm_sheet_master c ,t_im_sheet_barcode_qty e  \r\n\t\t\t\t            where ( b.sheet_no = c.sheet_no and b.item_no = e.item_no ) \r\n\t\t\t\t\t\t    and ( b.sheet_no = e.sheet_no ) \r\n\t\t\t\t\t\t    and c.approve_flag='1' \r\n\t\t\t\t\t\t    and ( c.trans_no = 'SO' or c.trans_no = 'RI' )\r\n\t\t\t\t\t\t    and b.item_no = info.item_no and e.item_barcode = info.item_barcode\r\n\t\t\t                ) ,0) as wm_amt,\r\n\t\t\t                isnull( ( select sum( stock_qty ) from t_im_barcode_stock stock\r\n\t\t\t\t\t\t    where stock.item_no = info.item_no and stock.item_barcode = info.item_barcode\r\n\t\t\t                and stock.branch_no like @branchNo\r\n\t\t\t\t\t\t     ) ,0) as stock_qty\r\n                            FROM ( select a.item_no,a.item_brand,a.newprod_tiem,a.item_name,a.item_subno,a.item_subname,a.item_clsno,\r\n\t\t\t\t\t\t    a.main_supcust,a.build_date,a.item_picture,\r\n\t\t\t\t\t\t    item_barcode = isnull(b.item_barcode,''),\r\n\t\t\t\t\t\t    color_code = isnull(b.color_id,''),\r\n\t\t\t\t\t\t    size_code  = isnull(b.size_id,'')\r\n                            from t_bd_item_info a  , t_bd_item_barcode b\r\n \t\t\t\t\t\t    where a.item_no = b.item_no  and ");
-                // The lower bound is newprod_tiem minus the day count, so this test holds for any
-                // item whose newprod_tiem is not in the future. The actual filtering is done by
-                // the date check on the next line.
-                sb.Append(" convert(char(10), a.newprod_tiem,121) between convert(char(10), DATEADD(day,-" + strDay + ",a.newprod_tiem),121) AND convert(char(10),DATEADD(day,0,getdate()),121)  ");
+                // The lower bound is today minus the day count, so only items whose newprod_tiem
+                // falls within that many days up to today pass this test.
+                sb.Append(" convert(char(10), a.newprod_tiem,121) between convert(char(10), DATEADD(day,-" + strDay + ",getdate()),121) AND convert(char(10),DATEADD(day,0,getdate()),121)  ");
                 // Rows with an empty or null newprod_tiem, or a newprod_tiem after today, are
                 // excluded. Dates are compared as yyyy-mm-dd text, so the time of day is ignored.
                 sb.Append(") as info   WHERE ( info.item_no like @item_no) and  IsNull(info.newprod_tiem,'')<>'' and convert(char(10),info.newprod_tiem,121) <= convert(char(10),DATEADD(day,0,getdate()),121)) as iteminfo where  ( iteminfo.item_clsnoNo like @item_clsno	) and ( iteminfo.item_brandNo like @item_brand)  \r\n\t\t\t    ");
@@ -215,10 +214,9 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
         {
             List<SqlParameter> parms = new List<SqlParameter>();
             string item_no = "";
-            // ToObject<string>() on a JSON null returns null, and the following Trim() then
-            // throws.
+            // ToObject<string>() on a JSON null returns null, which is treated as an absent value.
             if (conditions.ContainsKey("item_no")
-                  && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+                  && !string.IsNullOrEmpty(conditions["item_no"]?.ToObject<string>()?.Trim()))
             {
                 item_no = conditions["item_no"].ToObject<string>().Trim();
             }
@@ -230,7 +228,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
             // from one filter does not leak into the next.
             item_no = "";
             if (conditions.ContainsKey("item_clsno")
-                  && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+                  && !string.IsNullOrEmpty(conditions["item_clsno"]?.ToObject<string>()?.Trim()))
             {
                 item_no = conditions["item_clsno"].ToObject<string>().Trim();
             }
@@ -238,7 +236,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
 
             item_no = "";
             if (conditions.ContainsKey("item_brand")
-                  && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+                  && !string.IsNullOrEmpty(conditions["item_brand"]?.ToObject<string>()?.Trim()))
             {
                 item_no = conditions["item_brand"].ToObject<string>().Trim();
             }
@@ -247,9 +245,9 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
             item_no = "";
             // The branch filter applies only when QueryType is exactly "1". Otherwise @branchNo is
             // "%" and all branches are included, even when branch_no is supplied.
-            if (conditions.ContainsKey("QueryType") && !string.IsNullOrEmpty(conditions["QueryType"].ToObject<string>().Trim()) && conditions["QueryType"].ToObject<string>().Trim() == "1")
+            if (conditions.ContainsKey("QueryType") && !string.IsNullOrEmpty(conditions["QueryType"]?.ToObject<string>()?.Trim()) && conditions["QueryType"].ToObject<string>().Trim() == "1")
             {
-                if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+                if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"]?.ToObject<string>()?.Trim()))
                 {
                     item_no = conditions["branch_no"].ToObject<string>().Trim();
                 }
