@@ -112,7 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
 
                         UNION 
 
-                        SELECT a.item_no,b.item_subno,a.item_barcode,b.build_date,b.item_name,c.color_id,c.size_id,b.item_brand,e.item_clsno,b.item_picture,
+                        SELECT b.item_subno,a.item_no,a.item_barcode,b.build_date,b.item_name,c.color_id,c.size_id,b.item_brand,e.item_clsno,b.item_picture,
                         d.branch_name,d.branch_no
                          FROM t_im_sheet_barcode_qty a
                         LEFT JOIN t_bd_item_info b ON a.item_no = b.item_no 
@@ -279,8 +279,8 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
                                                   WHERE     d.branch_name IS NOT NULL
                                                             and  d.branch_no like @branchNo  
                                                   UNION
-                                                  SELECT    a.item_no ,
-                                                            b.item_subno ,
+                                                  SELECT    b.item_subno ,
+                                                            a.item_no ,
                                                             a.item_barcode ,
                                                             b.build_date ,
                                                             b.item_name ,b.item_picture,
@@ -487,7 +487,7 @@ FROM    ( SELECT DISTINCT
                     AND ( info.item_no LIKE @item_no )
                     AND CONVERT(CHAR(10), info.newprod_tiem, 121) BETWEEN CONVERT(CHAR(10), DATEADD(day,
                                                               -{0},
-                                                              info.newprod_tiem), 121)
+                                                              GETDATE()), 121)
                                                               AND
                                                               CONVERT(CHAR(10), DATEADD(day,
                                                               0, GETDATE()), 121)
