@@ -25,9 +25,9 @@ namespace EVMETOR.ESHOP5.Application
             {
                 return false;
             }
-            // Double-checked load: the outer check skips the lock once a key is cached, and the
+            // Double-checked load: the outer check skips the file load once a key is cached, and the
             // inner check stops two threads that both missed from adding the same key twice.
-            if (!_dic.ContainsKey(key))
+            if (!ContainsKeyLocked(key))
             {
                 lock (_locker)
                 {
@@ -56,7 +56,15 @@ namespace EVMETOR.ESHOP5.Application
                 }
             }
 
-            return _dic.ContainsKey(key);
+            return ContainsKeyLocked(key);
+        }
+
+        private static bool ContainsKeyLocked(string key)
+        {
+            lock (_locker)
+            {
+                return _dic.ContainsKey(key);
+            }
         }
 
         /// <summary>
@@ -68,9 +76,12 @@ namespace EVMETOR.ESHOP5.Application
             // An unknown or not-yet-loaded key gives an empty list. DefaultExists must be called
             // first to load it.
             var rst = new List<t_sys_grid_column_setting>();
-            if (_dic != null && _dic.Keys.Contains(key))
+            lock (_locker)
             {
-                rst.AddRange(_dic[key]);
+                if (_dic != null && _dic.Keys.Contains(key))
+                {
+                    rst.AddRange(_dic[key]);
+                }
             }
             return rst;
         }
@@ -80,9 +91,12 @@ namespace EVMETOR.ESHOP5.Application
         /// </summary>
         public static void Remove(string key)
         {
-            if (_dic != null && _dic.Keys.Contains(key))
+            lock (_locker)
             {
-                _dic.Remove(key);
+                if (_dic != null && _dic.Keys.Contains(key))
+                {
+                    _dic.Remove(key);
+                }
             }
         }
     }
