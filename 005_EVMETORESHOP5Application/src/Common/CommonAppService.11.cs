@@ -50,7 +50,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                         {
                             //获取用户可查看的门店号
                             var branch_header = Repository.t_bd_branch_info.Where(b => b.branch_no == loginBranchNo.Trim()).Select(b => b.branch_header);
-                            result = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0,4)) || branch_header.Contains(e.branch_no.Substring(0, 4))); 
+                            result = result.Where(e => branch_header.Contains(e.branch_header.Substring(0,4)) || branch_header.Contains(e.branch_no.Substring(0, 4))); 
                         }
 
                     }
@@ -87,6 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 apply_branch_name = l1.branch_name
             });
 
+            total = msg.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex counts from 1, so pageSize 20 with pageIndex 3 skips 40 rows. Entity
