@@ -130,6 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 // pageIndex counts from 1, so pageIndex 3 with pageSize 20 skips 40 rows. Entity
                 // Framework needs the OrderBy before Skip. Unless both values are given, every
                 // matching row is returned unordered.
+                total = bs.Count();
                 bs = bs.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
             return bs.ToList();
