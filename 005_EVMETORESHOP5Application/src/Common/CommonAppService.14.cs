@@ -92,7 +92,7 @@ namespace EVMETOR.ESHOP5.Application.Common
         {
             var t = Repository.t_bd_branch_info.Where(e => e.branch_no == branchNo).FirstOrDefault();
             var b = new BranchAreaDTO();
-            b.id = t.branch_clsno;
+            b.id = t == null ? null : t.branch_clsno;
             return b;
         }
     }
