@@ -102,7 +102,6 @@ namespace EVMETOR.ESHOP5.Application.Common
                 var p = rs.First();
                 supDTO.id = p.supcust_no;
                 supDTO.name = isVisible ? p.sup_name : "****";
-                supDTO.name = p.sup_name;
                 supDTO.pay_flag = p.pay_flag;
                 supDTO.check_out_flag = p.check_out_flag;
                 supDTO.check_out_date = p.check_out_date;
@@ -116,7 +115,6 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 supDTO.id = p1.supcust_no;
                 supDTO.name = isVisible ? p1.sup_name : "****";
-                supDTO.name = p1.sup_name;
                 supDTO.pay_flag = p1.pay_flag;
                 supDTO.check_out_flag = p1.check_out_flag;
                 supDTO.check_out_date = p1.check_out_date;
