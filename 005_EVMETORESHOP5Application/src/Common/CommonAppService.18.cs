@@ -39,14 +39,14 @@ namespace EVMETOR.ESHOP5.Application.Common {
                             // With no store chosen, the customer's store must be a branch whose
                             // class number starts with the area number; otherwise it must equal
                             // the chosen store.
-                            hasCus = b_branch == "" ? Repository.t_bd_branch_info.FirstOrDefault(e => e.branch_no == cusp.other1.Trim() && e.branch_clsno.StartsWith(areaNo.Trim())) != null : cusp.other1.Trim() == b_branch.Trim();
+                            hasCus = b_branch == "" ? Repository.t_bd_branch_info.FirstOrDefault(e => e.branch_no == (cusp.other1 ?? "").Trim() && e.branch_clsno.StartsWith(areaNo.Trim())) != null : (cusp.other1 ?? "").Trim() == b_branch.Trim();
                         } else {
                             if (loginBranch == "0000") {
                                 // Head office login sees customers of the chosen store and
                                 // customers with no store.
                                 hasCus = cusp.other1 == b_branch || string.IsNullOrEmpty(cusp.other1);
                             } else {//如果是收银员登录,则只能查看自己门店的客户
-                                hasCus = cusp.other1.Trim() == b_branch.Trim();
+                                hasCus = (cusp.other1 ?? "").Trim() == b_branch.Trim();
                             }
                         }
                     } else if (type == "3") {//管理区域和门店级联
@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Common {
                             } else {
                                 // The chosen store, customers with no store, and head office
                                 // "0000" customers are all visible.
-                                hasCus = cusp.other1.Trim() == b_branch.Trim() || string.IsNullOrEmpty(cusp.other1) || cusp.other1 == "0000";
+                                hasCus = string.IsNullOrEmpty(cusp.other1) || cusp.other1.Trim() == b_branch.Trim() || cusp.other1 == "0000";
                             }
 
                         } else {
