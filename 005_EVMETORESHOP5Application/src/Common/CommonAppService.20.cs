@@ -65,7 +65,8 @@ namespace EVMETOR.ESHOP5.Application.Common
                 query = Repository.t_bd_item_cls.AsQueryable()
                 .SelectMany(j => queryr, (j, r) => new { j = j, r = r })
                 .Where(t => t.j.item_clsno.Substring(0, t.r.data_no.Trim().Length) == t.r.data_no.Trim())
-                .Select(gc => gc.j);
+                .Select(gc => gc.j)
+                .Distinct();
 
                 total = 0;
                 if (exque != null)
