@@ -618,7 +618,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 //每天的12的时间执行一次
                 TodaysendTime1.sys_var_value = "12";
             }
-            dto.TodaysendTime = onlineorlinunder1.sys_var_value;
+            dto.TodaysendTime = TodaysendTime1.sys_var_value;
             #endregion
 
             #region 会员奖励积分消息
