@@ -161,9 +161,8 @@ namespace EVMETOR.ESHOP5.Application.Common
                     jf_flag = t.jf_flag,
                     rate = t.rate,//汇率
                 });
-                int index = !pageIndex.HasValue ? 1 : pageIndex.Value;
                 int size = !pageSize.HasValue ? 0 : pageSize.Value;
-                result = result.Skip((index - 1) * size).Take(size);
+                result = result.Take(size);
                 return result.ToList();
             }
             catch (Exception ex)
