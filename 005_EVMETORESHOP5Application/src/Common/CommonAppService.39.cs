@@ -38,12 +38,12 @@ namespace EVMETOR.ESHOP5.Application.Common
 
             // A card passes when its trimmed state occurs anywhere inside the trimmed card_status
             // text, so one parameter can name several states.
-            if (!string.IsNullOrEmpty(card_status.Trim()))
+            if (card_status != null && !string.IsNullOrEmpty(card_status.Trim()))
                 result = result.Where(e => card_status.Trim().Contains(e.card_status.Trim()));
 
             // Same substring test inverted: a card whose state occurs inside filter_card_status is
             // dropped.
-            if (!string.IsNullOrEmpty(filter_card_status.Trim()))
+            if (filter_card_status != null && !string.IsNullOrEmpty(filter_card_status.Trim()))
                 result = result.Where(e => !filter_card_status.Trim().Contains(e.card_status.Trim()));
 
             // Member types are limited by region only when vipManageByArea is "1", except for
