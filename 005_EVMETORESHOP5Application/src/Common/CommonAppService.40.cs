@@ -159,6 +159,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                                card_no = t.card_no,
                                tel = t.vip_tel
                            };
+            total = results2.Count();
             if (pageIndex != null && pageSize != null)
             {
                 // Pages are 1-based, and Entity Framework needs the OrderBy before Skip. With
