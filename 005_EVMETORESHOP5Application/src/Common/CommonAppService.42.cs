@@ -48,6 +48,15 @@ namespace EVMETOR.ESHOP5.Application.Common
         public List<GiftGoodsDTO> QueryGiftGoods(string query, int? pageIndex, int? pageSize, out int total)
         {
             List<System.Linq.Expressions.Expression<Func<t_rm_giftgoods, bool>>> filters = null;
+            if (!string.IsNullOrEmpty(query.Trim()))
+            {
+                var items = Repository.t_bd_item_info;
+                string text = query.Trim();
+                filters = new List<System.Linq.Expressions.Expression<Func<t_rm_giftgoods, bool>>>();
+                filters.Add(e => e.item_no.Contains(text)
+                                 || items.Any(i => i.item_no == e.item_no
+                                                   && (i.item_subno.Contains(text) || i.item_name.Contains(text))));
+            }
             var queryResult = Repository.Query(filters, e => e.item_no, true, pageIndex, pageSize, out total);
 
             var result = from e in queryResult
@@ -59,9 +68,9 @@ namespace EVMETOR.ESHOP5.Application.Common
                              item_subno = i.item_subno,
                              item_name = i.item_name
                          };
-            // This text filter is applied after Repository.Query has already received the paging
-            // arguments and set total, so total ignores the search text, and the search narrows
-            // only the rows handed back for that page.
+            // The search text is applied before paging through the filters passed to
+            // Repository.Query, so total reflects it; it is applied again here to the joined
+            // item details.
             if (!string.IsNullOrEmpty(query.Trim()))
             {
                 result = result.Where(x => x.item_no.Contains(query.Trim())
