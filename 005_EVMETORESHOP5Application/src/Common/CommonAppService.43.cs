@@ -87,7 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 }
             }
             // A blank query adds no text filter, so every type in scope is paged.
-            if (!string.IsNullOrEmpty(query.Trim()))
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 lstExpressions.Add(e => e.type_id.Contains(query.Trim()) || e.type_name.Contains(query.Trim()));
             }
