@@ -81,7 +81,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             }
             finally
             {
-                if (connection != null) connection.Dispose();
+                if (connection != null && connection.State != ConnectionState.Closed) connection.Close();
             }
             // ExecuteScalar gives null when no row comes back and DBNull when the function returns
             // NULL. Both become "".
@@ -320,8 +320,8 @@ namespace EVMETOR.ESHOP5.Application.Common
                     string showstore = args["showGrantBranchStock"].ToObject<string>();
                     string growsql = "";
                     string areaLike = "";
-                    // When granted branches are shown, stockWhere gets no branch clause and the
-                    // branch choice is left to growsql. A missing "showGrantBranchStock" key
+                    // When granted branches are shown, the branch choice comes from growsql,
+                    // applied to stock rows through stockWhere. A missing "showGrantBranchStock" key
                     // throws like item_no.
                     if (showstore == "1")
                     {
@@ -367,6 +367,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                             {
                                 growsql += " and left(info.branch_no,4)=@branch_no";
                             }
+                            stockWhere += " and exists (select 1 from dbo.t_bd_branch_info info where left(barcodestock.branch_no,4) = info.branch_no " + growsql + ")";
 
                         }
                     }
