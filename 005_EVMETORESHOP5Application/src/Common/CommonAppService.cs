@@ -454,12 +454,12 @@ namespace EVMETOR.ESHOP5.Application.Common
                 stream.Close();
                 sReader.Close();
 
-                // A reply that parses as an integer is treated as a gateway error code, including
-                // "0". Any non-numeric reply leaves ErrorRusult at 0, which maps to an empty
-                // reason and so reports success.
-                if (int.TryParse(resultCode, out ErrorRusult))
+                // A reply that does not parse as an integer is reported as a failure. A numeric
+                // reply is looked up as a gateway code, where "0" maps to an empty reason and so
+                // reports success.
+                if (!int.TryParse(resultCode, out ErrorRusult))
                 {
-                    errorMessage = "短信发送失败：" + getErrMsg(ErrorRusult) + "！";
+                    errorMessage = "短信发送失败！";
                     return false;
                 }
                 else
@@ -472,7 +472,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                     }
                     else
                     {
-                        errorMessage = "短信发送失败！";
+                        errorMessage = "短信发送失败：" + result + "！";
                         return false;
                     }
                 }
