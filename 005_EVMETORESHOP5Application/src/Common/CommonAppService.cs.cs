@@ -93,7 +93,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                                              where b.branch_no == loginBranchNo.Trim()
                                              select b.branch_header);
                         // 按分公司查询数据
-                        query1 = Repository.t_bd_branch_info.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) ||
+                        query1 = query1.Where(e => branch_header.Contains(e.branch_header.Substring(0, 4)) ||
                                           branch_header.Contains(e.branch_no.Substring(0, 4)));
                     }
                 }
@@ -157,6 +157,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                         apply_branch_no=branch.branch_no,
                         apply_branch_name=branch.branch_name
                     });
+            total = query3.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex starts at 1. pageIndex 3 with pageSize 20 skips 40 rows and takes 20.
