@@ -148,9 +148,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.d_branch_no = dto.d_branch_no;
             // The operation date is the server's local time, whatever the DTO holds.
             master.oper_date = DateTime.Now;
-            // The operator comes from the DTO here, while CreateUpdateMaster uses the operId
-            // argument.
-            master.oper_id = dto.oper_id;
+            // The operator comes from the operId argument, as in CreateUpdateMaster.
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             // The sheet number is drawn from the "CH" sequence of the caller's branchNo argument,
