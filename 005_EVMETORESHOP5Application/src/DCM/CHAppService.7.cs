@@ -61,8 +61,8 @@ where exists(select 1 from #item as item where item.item_no = a.item_no) and (b.
 ;with base as (
 	select item.item_no,bditem.item_subno,bditem.item_name,item.item_barcode,orgi_qty=isnull(sum(mt_do.real_qty),0),isnull(sum(mt_ch.real_qty),0)real_qty,mt_do.produce_date, mt_do.valid_date, bditem.unit_no, bditem.item_size,stock.place_no,stock.place_name 
 	from #item as item 
-	left join #mt_do as mt_do on mt_do.item_no = item.item_no and mt_do.item_barcode = item.item_barcode 
-	left join #mt_ch as mt_ch on mt_ch.item_no = item.item_no and mt_ch.item_barcode = item.item_barcode 
+	left join (select item_no,item_barcode,sum(real_qty) as real_qty,max(produce_date) as produce_date,max(valid_date) as valid_date from #mt_do group by item_no,item_barcode) as mt_do on mt_do.item_no = item.item_no and mt_do.item_barcode = item.item_barcode 
+	left join (select item_no,item_barcode,sum(real_qty) as real_qty from #mt_ch group by item_no,item_barcode) as mt_ch on mt_ch.item_no = item.item_no and mt_ch.item_barcode = item.item_barcode 
 	left join #stock as stock on stock.branch_no = item.branch_no and stock.item_no = item.item_no 
 	left join t_bd_item_info as bditem on item.item_no = bditem.item_no 
 	group by item.item_no, bditem.item_subno, bditem.item_name, item.item_barcode,mt_do.produce_date, mt_do.valid_date, bditem.unit_no, bditem.item_size,stock.place_no,stock.place_name
@@ -139,9 +139,9 @@ from base;
             }
             q = q.Where(t => t.item_barcode == itemBarcode);
             List<InnerItemInfo> infoList = q.ToList();
-            // The type check runs only when exactly one row is left. Rows with a null item_no_type
+            // The type check runs whenever at least one row is left. Rows with a null item_no_type
             // always pass, and a non-numeric filterItemNoType makes Convert.ToInt32 throw.
-            if (infoList.Count() == 1 && !string.IsNullOrEmpty(filterItemNoType))
+            if (infoList.Count() > 0 && !string.IsNullOrEmpty(filterItemNoType))
             {
                 infoList = infoList.Where(a => a.item_no_type == null || Convert.ToInt32(a.item_no_type) != Convert.ToInt32(filterItemNoType)).ToList();
                 if (infoList.Count == 0)
