@@ -213,7 +213,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 pro_code6 = item.pro_code6,
                 stock_type = item.stock_type,
                 price = item.price,
-                item_clsname = iqueryItemClsBox[0].item_clsname.ToString(),
+                item_clsname = iqueryItemClsBox.Select(c => c.item_clsname).FirstOrDefault(),
                 cost_price = item.avg_cost,
                 sale_price = item.sale_price,
                 product_area = item.product_area,
