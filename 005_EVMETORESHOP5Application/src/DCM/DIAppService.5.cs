@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                     {
                         string ItemNoI = items[0].item_no.Trim();   //商品编号
                         //分录明细同条码上修改数量
-                        items.ForEach(t => { t.qty = t.qty2 - t.qty; t.qty2 = null; });
+                        items.ForEach(t => { t.qty = (t.qty - t.qty2) ?? 0; t.qty2 = null; });
                         List<t_im_sheet_barcode_qty> qtyList = items.Where(t => t.qty > 0).ToList<t_im_sheet_barcode_qty>();    //入出库差异的条码数量（项）
                         t_im_sheet_detail d = details.FirstOrDefault(c => c.item_no == ItemNoI);    //入库单分录明细
                         if (d != null && qtyList.Count > 0)
@@ -123,7 +123,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
                             client_id = t.client_id,
                             sheet_no = t.sheet_no,
                             item_no = t.item_no.Trim(),
-                            item_barcode = t.item_barcode.Trim()
+                            item_barcode = t.item_barcode.Trim(),
+                            qty = t.qty
                         }).ToList<t_im_sheet_barcode_qty>();
 
                         List<t_im_sheet_barcode_qty> differ12 = itemOut.Where(t => t.qty > 0).Select(t => new t_im_sheet_barcode_qty()
