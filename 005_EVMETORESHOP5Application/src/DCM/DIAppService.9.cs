@@ -42,6 +42,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // the sending branch has a different four-character prefix. Otherwise the current
             // branch's scheme is used.
             if (this.DcmInOut && _curBranchNo.Trim().Substring(0, 4) == "0000"
+                && fromBranchNo.Trim().Length >= 4
                 && fromBranchNo.Trim().Substring(0, 4) != _curBranchNo.Trim().Substring(0, 4))
             {
                 t_bd_branch_info fromBranch = this.GetBranchInfo(fromBranchNo.Trim().Substring(0, 4));
@@ -155,8 +156,16 @@ namespace EVMETOR.ESHOP5.Application.DCM
             var salePriceLst = this.getItemPriceBase(itemNos, fromBranchNo, "2");
             items.ForEach(p =>
             {
-                p.price = allPriceLst.FirstOrDefault(q => q.item_no == p.item_no.Trim()).price;
-                p.sale_price = salePriceLst.FirstOrDefault(q => q.item_no == p.item_no.Trim()).price;
+                var priceItem = allPriceLst.FirstOrDefault(q => q.item_no == p.item_no.Trim());
+                if (priceItem != null)
+                {
+                    p.price = priceItem.price;
+                }
+                var salePriceItem = salePriceLst.FirstOrDefault(q => q.item_no == p.item_no.Trim());
+                if (salePriceItem != null)
+                {
+                    p.sale_price = salePriceItem.price;
+                }
                 // The quantity is rounded to two decimals before the fees are computed. For
                 // example, quantity 2.5 at price 4 gives buy_fee 10.
                 p.buy_qty = MathExt.Round(p.buy_qty, 2);
