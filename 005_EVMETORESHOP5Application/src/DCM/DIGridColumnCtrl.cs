@@ -121,7 +121,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             };
 
             // Each of the three rights is checked on its own, not as else-if, so an operator with
-            // several rights gets the columns of each.
+            // several rights gets the columns of each, with each column added only once.
             List<PriceGrantType> priceRights = service.GetPriceRights(operId);
 
             // PriceOperate alone brings in cost and retail columns. Retail price is orderIndex 12
@@ -134,14 +134,14 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 cols.Add(saleprice);
                 cols.Add(saletotal);
             }
-            if (priceRights.Contains(PriceGrantType.PriceView))
+            if (priceRights.Contains(PriceGrantType.PriceView) && !priceRights.Contains(PriceGrantType.PriceOperate))
             {
                 cols.Add(price);
                 cols.Add(taxAmt);
                 cols.Add(subAmt);
             }
             // SalePriceView alone shows only retail price and retail total, with no cost columns.
-            if (priceRights.Contains(PriceGrantType.SalePriceView))
+            if (priceRights.Contains(PriceGrantType.SalePriceView) && !priceRights.Contains(PriceGrantType.PriceOperate))
             {
                 cols.Add(saleprice);
                 cols.Add(saletotal);
