@@ -78,7 +78,14 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 result = result.OrderByDescending(e => new { work_date = e.work_date });
             }
 
-            return result.ToList();
+            var list = result.ToList();
+            if (pageIndex.HasValue && pageSize.HasValue)
+            {
+                total = list.Count;
+                list = list.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value).ToList();
+            }
+
+            return list;
         }
 
         public override void renderPosPrintQtyAndAmt80(PosPrintDTO printDto, DOMasterDTO master, List<DODetailDTO> details, StringBuilder sb, bool hasPriceGrant, ref decimal qtytotal, ref decimal amttotal)
