@@ -17,7 +17,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
         {
             // Cross join of the supplier rows matching main_supcust and the category rows matching
             // item_clsno. It runs only at ToList below. Either lookup having no match leaves it
-            // empty, and list2[0] then throws ArgumentOutOfRangeException.
+            // empty, and sup_name and item_clsname are then left null.
             var list = (from c in Repository.t_bd_supcust_info
                         where c.supcust_no == item.main_supcust
                         from d in Repository.t_bd_item_cls
@@ -60,8 +60,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 sale_price = item.sale_price,
                 product_area = item.product_area,
                 valid_days = item.valid_days,
-                sup_name = list2[0].sup_name.ToString(),
-                item_clsname = list2[0].item_clsname.ToString(),
+                sup_name = list2.Count > 0 ? list2[0].sup_name.ToString() : null,
+                item_clsname = list2.Count > 0 ? list2[0].item_clsname.ToString() : null,
                 stock_qty = item.stock_qty,
                 place_no = item.place_no,
                 place_name = item.place_name
