@@ -86,7 +86,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             mst.supcust_no = dto.sup_no;
             mst.d_branch_no = dto.d_branch_no;
             mst.oper_date = DateTime.Now;
-            mst.oper_id = dto.oper_id;
+            mst.oper_id = operId;
             mst.time_stamp = dto.time_stamp;
             mst.voucher_no = dto.voucher_no;
             // StartsWith is case- and culture-sensitive here. Without the "MD" prefix, md_flag is
