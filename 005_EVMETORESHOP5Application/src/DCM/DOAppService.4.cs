@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.order_man = dto.order_man;
             master.time_stamp = dto.time_stamp;
             master.oper_date = DateTime.Now;
-            master.order_status = "0";
+            master.order_status = master.order_status ?? "0";
             master.confirm_man = operId;
 
             master.work_date = System.DateTime.Now;
@@ -183,7 +183,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
                 //检查是否可以关闭出库单
                 //如果直调的复核单审核，将审核出库的复核的直调出库单，同时判断这些直调出库的数量是否可以关闭
-                if (master.voucher_no.Contains("MD"))
+                if (!string.IsNullOrEmpty(master.voucher_no) && master.voucher_no.Contains("MD"))
                 {
                     var details_qty = this.Repository.t_im_sheet_detail.Where(t => t.sheet_no == master.voucher_no).ToList();
                     // The MD sheet closes only if it has as many lines as this sheet and every one
