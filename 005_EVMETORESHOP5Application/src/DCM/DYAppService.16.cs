@@ -33,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 }
             }
             var dataSource0 = this.Repository.Query<t_bd_branch_info, string>(expList, e => e.branch_clsno, true);
-            var dataSource = this.Repository.t_bd_branch_info.Where(s => s.apply_branch_no != "" && s.apply_branch_no != null);
+            var dataSource = this.Repository.t_bd_branch_info;
             // This is a left join, so branches without a matching supplying branch are still
             // listed, with null apply_branch_no and apply_branch_name.
             var queryResult = from t in dataSource0
