@@ -35,9 +35,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
                     && p.branch_no != fromBranchNo).ToList();
             }
             #endregion
-            // branchNo needs at least four characters, or Substring throws, including for the
-            // empty default; daysum rows match on this four-character prefix.
-            string branchId = branchNo.Substring(0, 4);
+            // daysum rows match on the four-character prefix of branchNo; a shorter value,
+            // including the empty default, is used as it is.
+            string branchId = branchNo.Length >= 4 ? branchNo.Substring(0, 4) : branchNo;
             var nowDate = DateTime.Now.AddDays(-21);
             var yestordayDate = DateTime.Now.AddDays(-1);
             var listDays = new List<String>();
