@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             m.valid_date = dto.valid_date;
             m.order_man = dto.order_man;
             m.oper_date = DateTime.Now;
-            m.oper_id = dto.oper_id;
+            m.oper_id = operId;
             m.time_stamp = dto.time_stamp;
             // Calling GetSheetNo on a null dto is avoided by the early return above, so no number
             // is drawn for an empty request.
