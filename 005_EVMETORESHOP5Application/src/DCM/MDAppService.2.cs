@@ -116,10 +116,10 @@ namespace EVMETOR.ESHOP5.Application.DCM
             var branchSheetCountLst = Repository.t_im_sheet_barcode_qty.Where(p => p.sheet_no == orgDOSheetNo).ToList();
             branchSheetCountLst.ForEach(qse =>
             {
-                // The loaded rows are renumbered to the new receiving sheet and returned.
-                qse.sheet_no = NewDISheetNo;
+                // Each loaded row is copied, and the copy is renumbered to the new receiving sheet and returned.
                 var newqse = CloneToNew(qse);
-                detailLst.Add(qse);
+                newqse.sheet_no = NewDISheetNo;
+                detailLst.Add(newqse);
             }
             );
 
