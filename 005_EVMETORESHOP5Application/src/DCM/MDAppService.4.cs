@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
         {
             var toBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
             var fromBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
-            var schemePrices = this.GetSchemePrice(new List<string> { item.item_no }, fromBranchNo, toBranchNo, curBranchNo);
+            var schemePrices = this.GetSchemePrice(new List<string> { item.item_no }, toBranchNo, fromBranchNo, curBranchNo);
             var salePrices = this.getItemPriceBase(new List<string> { item.item_no }, stockNo, "2");
 
             // If no price is found, the item's existing price and sale price are left unchanged.
@@ -116,9 +116,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
             toBranchNo = toBranchNo.Trim().Substring(0, 4);
             var priceLst = base.GetSchemePrice(itemNos, fromBranchNo, toBranchNo, curBranchNo);
 
-            // Here the sale price is looked up by the "branchNo" value. The single-item overload
-            // looks it up by stockNo instead.
-            var salePriceLst = base.getItemPriceBase(itemNos, toBranchNo, "2");
+            // Here the sale price is looked up by stockNo, as in the single-item overload.
+            var salePriceLst = base.getItemPriceBase(itemNos, stockNo, "2");
             items.ForEach(p =>
             {
                 // First throws InvalidOperationException if an item has no scheme price or no sale
