@@ -22,9 +22,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 case "DY":///调拨单
                     List<Expression<Func<t_pm_sheet_master, bool>>> pridicatesDY = new List<Expression<Func<t_pm_sheet_master, bool>>>();
                     pridicatesDY.Add(m => m.trans_no == sheetType);
-                    // query must not be null, since Trim is called on it; blank or whitespace text
+                    // A null, blank or whitespace query
                     // adds no number filter.
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         pridicatesDY.Add(m => m.sheet_no.Contains(query.Trim()));
                     }
@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 case "PI":///盘点单
                     List<Expression<Func<t_pm_sheet_master, bool>>> pridicatesPID = new List<Expression<Func<t_pm_sheet_master, bool>>>();
                     pridicatesPID.Add(m => m.trans_no == sheetType);
-                    if (!string.IsNullOrEmpty(query.Trim()))
+                    if (!string.IsNullOrWhiteSpace(query))
                     {
                         pridicatesPID.Add(m => m.sheet_no.Contains(query.Trim()));
                     }
