@@ -34,23 +34,33 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 {
                     IOperGrantService OperGrantSrv = new OperGrantService();
                     var branchNoList = OperGrantSrv.GetGrantBranch(string.Empty, "0000", isArea, areaNo).GrantBranchNoList();
-                    return imVoucherNoPQueryable(query).Where(t => branchNoList.Contains(t.d_branch_no))
-                        .Union(imVoucherNoIQueryable(query).Where(t => branchNoList.Contains(t.branch_no))).ToList();
+                    return PageList(imVoucherNoPQueryable(query).Where(t => branchNoList.Contains(t.d_branch_no))
+                        .Union(imVoucherNoIQueryable(query).Where(t => branchNoList.Contains(t.branch_no))).ToList(), pageIndex, pageSize, out total);
 
                 }
                 if (DcmInOut)
                 {
-                    return imVoucherNoPQueryable(query).Union(imVoucherNoIQueryable(query)).ToList();
+                    return PageList(imVoucherNoPQueryable(query).Union(imVoucherNoIQueryable(query)).ToList(), pageIndex, pageSize, out total);
                 }
                 else
                 {
-                    return imVoucherNoPQueryable(query).Where(t => t.d_branch_no == curBranchNo).Union(imVoucherNoIQueryable(query).Where(t => t.branch_no == curBranchNo)).ToList();
+                    return PageList(imVoucherNoPQueryable(query).Where(t => t.d_branch_no == curBranchNo).Union(imVoucherNoIQueryable(query).Where(t => t.branch_no == curBranchNo)).ToList(), pageIndex, pageSize, out total);
                 }
 
             }
             {
-                return imVoucherNoPQueryable(query).Where(t => t.d_branch_no == curBranchNo).Union(imVoucherNoIQueryable(query).Where(t => t.branch_no == curBranchNo)).ToList();
+                return PageList(imVoucherNoPQueryable(query).Where(t => t.d_branch_no == curBranchNo).Union(imVoucherNoIQueryable(query).Where(t => t.branch_no == curBranchNo)).ToList(), pageIndex, pageSize, out total);
             }
+        }
+
+        private static List<MDVoucherNoDTO> PageList(List<MDVoucherNoDTO> list, int? pageIndex, int? pageSize, out int total)
+        {
+            total = list.Count;
+            if (pageIndex.HasValue && pageSize.HasValue && pageSize.Value > 0)
+            {
+                return list.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList();
+            }
+            return list;
         }
 
         /// <summary>
