@@ -220,11 +220,15 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.branch_no = dto.branch_no;
             master.d_branch_no = dto.d_branch_no;
             master.voucher_no = dto.voucher_no;
-            // An MD voucher also marks order_status OK. Otherwise order_status is left unset here.
+            // An MD voucher also marks order_status OK. Otherwise order_status stays Not.
             if (!string.IsNullOrEmpty(dto.voucher_no) && dto.voucher_no.StartsWith("MD"))
             {
                 master.md_flag = "1";
                 master.order_status = OrderStatus.OK;
+            }
+            else
+            {
+                master.order_status = OrderStatus.Not;
             }
             master.supcust_no = dto.sup_no;
             master.order_man = dto.order_man;
@@ -245,7 +249,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         /// <summary>
-        /// Only these three master columns are listed for the approval update.
+        /// Only these master columns are listed for the approval update.
         /// </summary>
         protected override List<System.Linq.Expressions.Expression<Func<t_im_sheet_master, object>>> GetMasterApproveProperties()
         {
@@ -253,6 +257,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
             list.Add(e => e.approve_flag);
             list.Add(e => e.confirm_man);
             list.Add(e => e.work_date);
+            list.Add(e => e.order_status);
+            list.Add(e => e.md_flag);
 
             return list;
         }
