@@ -345,16 +345,16 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 cols.Add(salePrice);
                 cols.Add(saleAmt);
             }
-            // These checks are separate ifs, not else-if, so each right present adds its own group
-            // of columns.
-            if (priceCols.Contains(PriceGrantType.hide_price_sale))//兼容参数：有进价金额权限
+            // The checks below add their own group of columns only when allow has not already
+            // added it.
+            else if (priceCols.Contains(PriceGrantType.hide_price_sale))//兼容参数：有进价金额权限
             {
                 cols.Add(buyPrice);
                 cols.Add(taxAmt);
                 cols.Add(buyAmt);
             }
             // hide_qty is the right that brings in the retail price and retail amount columns.
-            if (priceCols.Contains(PriceGrantType.hide_qty))
+            if (!priceCols.Contains(PriceGrantType.allow) && priceCols.Contains(PriceGrantType.hide_qty))
             {
                 cols.Add(salePrice);
                 cols.Add(saleAmt);
