@@ -85,7 +85,8 @@ FROM    ( SELECT    t_im_sheet_master.sheet_no ,
                     real_qty_di_total = ISNULL(( SELECT SUM(x.real_qty)
                                                  FROM   t_im_sheet_detail x
                                                  WHERE  x.sheet_no = a.sheet_no
-                                               ), 0)
+                                               ), 0) ,
+                    do_row_no = ROW_NUMBER() OVER ( PARTITION BY t_im_sheet_master.sheet_no ORDER BY a.sheet_no )
           FROM      t_im_sheet_master
                     LEFT JOIN ( SELECT  voucher_no ,
                                         sheet_no ,
@@ -224,8 +225,8 @@ FROM    ( SELECT    t_im_sheet_master.sheet_no ,
         protected override string GetSumSqlString()
         {
             // These sum columns of the outer result, which are defined in the SELECT of
-            // GetSqlString.
-            string sumSqlString = @"SUM(real_qty_total) AS real_qty_total,SUM(sheet_amt) AS sheet_amt,SUM(real_qty_di_total) AS real_qty_di_total,SUM(di_sheet_amt) AS di_sheet_amt";
+            // GetSqlString. DO totals count only the first row of each DO sheet.
+            string sumSqlString = @"SUM(CASE WHEN do_row_no = 1 THEN real_qty_total ELSE 0 END) AS real_qty_total,SUM(CASE WHEN do_row_no = 1 THEN sheet_amt ELSE 0 END) AS sheet_amt,SUM(real_qty_di_total) AS real_qty_di_total,SUM(di_sheet_amt) AS di_sheet_amt";
             return sumSqlString;
         }
 
