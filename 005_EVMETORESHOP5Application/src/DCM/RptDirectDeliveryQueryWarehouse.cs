@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }
             if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
             {
-                strSql.Append("AND a.item_no LIKE @item_no ");
+                strSql.Append("AND b.item_no LIKE @item_no ");
             }
             if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
             {
