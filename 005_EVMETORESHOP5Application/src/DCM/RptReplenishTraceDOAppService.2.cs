@@ -210,7 +210,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             {
                 // The WHERE clause of the first half does not reach this half, so each filter is
                 // appended again.
-                sb.Append(" AND DO_m.branch_no LIKE @branch_no");
+                sb.Append(" AND DO_m.d_branch_no LIKE @branch_no");
             }
 
             if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
@@ -270,7 +270,14 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 {
                     if (rightType == DataRightType.BrandInfo)
                     {
-                        sb.AppendFormat(" AND (left(item.item_brand,2) IN({0}) OR  left(item.item_brand,1) IN({0})) ", dataValue);
+                        if (_sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0") == "1")
+                        {
+                            sb.AppendFormat(" AND (item.item_brand IN({0})) ", dataValue);
+                        }
+                        else
+                        {
+                            sb.AppendFormat(" AND (left(item.item_brand,2) IN({0}) OR  left(item.item_brand,1) IN({0})) ", dataValue);
+                        }
                     }
                     else if (rightType == DataRightType.ClassInfo)
                     {
