@@ -665,6 +665,8 @@ FROM    ( ( SELECT  a.d_branch_no ,  --配送分店编号
                       apply_branch_name = l1.branch_name
                   });
 
+            total = list.Count();
+
             if (pageIndex != null && pageSize != null)
             {
                 // pageIndex is 1-based. Page 3 of size 20 skips 40 rows. Rows are ordered by id so
