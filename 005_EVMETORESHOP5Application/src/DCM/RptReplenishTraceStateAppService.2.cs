@@ -109,7 +109,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 sqlQuery = sqlQuery.Where(s => !arr.Contains(s.trade_type));
             }
             //连锁分店应调区域代配送中心发货，仓库补货单应收货门店排除0000总部，显示连锁分店
-            if (tradeType.Contains("5"))
+            if (!string.IsNullOrEmpty(tradeType) && tradeType.Contains("5"))
             {
                 // This joins the branch table to itself on branch_no. With unique branch numbers,
                 // it drops branches of trade type 8 or 6.
