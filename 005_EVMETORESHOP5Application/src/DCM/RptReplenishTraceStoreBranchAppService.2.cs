@@ -186,7 +186,7 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name ,
                 {
 
                     sbBranch.Append(" and ((trans_no='DY' and left(aa.branch_no,4) = '" + safeBranchNo + "')" +
-                    " or (trans_no='AP' and left(aa.branch_no,4) = '" + safeBranchNo + "')) ");
+                    " or (trans_no='AP' and left(aa.d_branch_no,4) = '" + safeBranchNo + "')) ");
 
 
 
