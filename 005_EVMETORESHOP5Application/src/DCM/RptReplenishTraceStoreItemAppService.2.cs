@@ -99,7 +99,7 @@ FROM    ( (SELECT   a.item_no , --款号
                     c.unit_no
                    
                           )
-          UNION
+          UNION ALL
           ( SELECT  a.item_no , --款号
                     b.d_branch_no AS branch_no , --要货分店
                     c.item_subno , ---自编码  
@@ -267,12 +267,14 @@ group by item_no,item_name,item_subno,item_clsno,item_size,item_brand, price,sal
                             // brandOrClsNo is inserted as-is into IN(...) and must be a ready
                             // quoted list. With the 6-bit setting, brands match exactly.
                             dwhere.AppendFormat(" AND (c.item_brand IN({0})) ", brandOrClsNo);
+                            swhere.AppendFormat(" AND (c.item_brand IN({0})) ", brandOrClsNo);
                         }
                         else
                         {
                             // Otherwise a granted code matches either the 1- or 2-character brand
                             // prefix. The same list is used for both.
                             dwhere.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", brandOrClsNo);
+                            swhere.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", brandOrClsNo);
                         }
 
                     }
@@ -281,12 +283,14 @@ group by item_no,item_name,item_subno,item_clsno,item_size,item_brand, price,sal
                         // Category rights match on the 1- or 2-character category prefix, in the
                         // same way as brands.
                         dwhere.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", brandOrClsNo);
+                        swhere.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", brandOrClsNo);
                     }
                 }
                 else
                 {
                     //如果使用数据权限 且 当前没有进行任何设定则 直接构造一个查询无数据的语句
                     dwhere.Append(" AND 1=2");
+                    swhere.Append(" AND 1=2");
                 }
             }
 
