@@ -380,8 +380,8 @@ FROM    ( (SELECT   a.item_no , --款号
             // only when the setting is on.
             bool isEnableDataAuthorization = UsePriceDataAuthorization();
             bool checkResult = CheckDataGrant(currentOperId, out dataRightType, out dataRightString);
-            // These rights conditions are appended to sbCondition1 only, so they restrict the DY
-            // half alone.
+            // These rights conditions are appended to sbCondition1 and sbCondition2, so they
+            // restrict both halves.
             if (isEnableDataAuthorization)
             {
                 if (checkResult)
@@ -397,10 +397,13 @@ FROM    ( (SELECT   a.item_no , --款号
                         if (brandOneLevel6Bit == "1")
                         {
                             sbCondition1.AppendFormat(" AND (c.item_brand IN({0})) ", dataRightString);
+                            sbCondition2.AppendFormat(" AND (c.item_brand IN({0})) ", dataRightString);
                         }
                         else
                         {
                             sbCondition1.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ",
+                                dataRightString);
+                            sbCondition2.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ",
                                 dataRightString);
                         }
                     }
@@ -410,12 +413,15 @@ FROM    ( (SELECT   a.item_no , --款号
                         // item_clsno.
                         sbCondition1.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ",
                             dataRightString);
+                        sbCondition2.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ",
+                            dataRightString);
                     }
                 }
                 else
                 {
-                    // Authorization on but no grant found: "1=2" makes the DY half return no rows.
+                    // Authorization on but no grant found: "1=2" makes both halves return no rows.
                     sbCondition1.Append(" AND 1=2");
+                    sbCondition2.Append(" AND 1=2");
                 }
             }
 
