@@ -474,6 +474,7 @@ GROUP BY b.item_clsno ,
                 // pageIndex is 1-based: page 3 with a size of 20 skips 40 rows. Entity Framework
                 // needs the OrderBy before Skip. Without both values, the rows come back unpaged
                 // and unordered.
+                total = qry.Count();
                 qry = qry.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
             return qry.ToList();
