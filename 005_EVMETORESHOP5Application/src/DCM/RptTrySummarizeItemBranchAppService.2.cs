@@ -130,7 +130,7 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
                 {
                     if (!string.IsNullOrEmpty(grBranchNoStr))
                     {
-                        where.AppendFormat(" AND left(m.branch_flag,4)={0}", grBranchNoStr);
+                        where.AppendFormat(" AND left(m.branch_flag,4) IN({0})", grBranchNoStr);
                     }
                     else //在数据权限设置中，完全没有权限
                     {
