@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.d_branch_no = dto.d_branch_no;
             // The operation time is taken from the server clock, not from the DTO.
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             // A new sheet number with prefix "TI" is drawn for the operating branch on every
@@ -282,11 +282,12 @@ namespace EVMETOR.ESHOP5.Application.DCM
             List<PriceDTO> salePriceLst = this.getItemPriceBase(itemNos, stockNo, "2");
             items.ForEach(p =>
             {
-                // Every item number must have an entry in both price lists, because First with a
-                // predicate throws InvalidOperationException when no entry matches; the
-                // single-item overload checks with Any instead and leaves the price untouched.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                // When an item number has no entry in a price list, that price is left untouched,
+                // as in the single-item overload.
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null) p.price = schemePrice.price;
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null) p.sale_price = salePrice.price;
             });
         }
 
