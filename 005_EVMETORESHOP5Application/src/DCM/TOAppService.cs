@@ -66,7 +66,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.supcust_no = dto.sup_no;
             master.d_branch_no = dto.d_branch_no;
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             // Every new sheet draws a fresh number from the "TO" sequence of the login branch. The
@@ -383,12 +383,19 @@ namespace EVMETOR.ESHOP5.Application.DCM
             List<PriceDTO> todaySprices = this.getItemPriceBase(itemNos,stockNo, "2");
             items.ForEach(p =>
             {
-                // Every item must have a matching entry in both price lists, because First throws
-                // InvalidOperationException when none matches. This differs from the single-item
-                // paths, which keep the old value when nothing is found. The lookup is linear per
+                // An item with no matching entry keeps its old value, as in the single-item
+                // paths. The lookup is linear per
                 // item, so with n items and n prices it makes about n×n comparisons.
-                p.price = prices.First(s => s.item_no == p.item_no).price;
-                p.sale_price = todaySprices.First(s => s.item_no == p.item_no).price;
+                var schemePrice = prices.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null)
+                {
+                    p.price = schemePrice.price;
+                }
+                var salePrice = todaySprices.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null)
+                {
+                    p.sale_price = salePrice.price;
+                }
             });
         }
         #endregion
