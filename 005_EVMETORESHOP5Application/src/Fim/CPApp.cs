@@ -293,7 +293,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             {
                 if (!a.review_date.HasValue)
                 {
-                    return -1;
+                    return b.review_date.HasValue ? -1 : 0;
                 }
                 if (!b.review_date.HasValue)
                 {
