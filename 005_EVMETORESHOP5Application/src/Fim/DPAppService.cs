@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         protected decimal getSumAmt(string sheet_no)
         {
             decimal sumamt = 0;
-            string getDetail = " select sum(isnull(b.should_amt,0)) as amt from t_fm_recpay_detail a " +
+            string getDetail = " select isnull(sum(isnull(b.should_amt,0)),0) as amt from t_fm_recpay_detail a " +
                            @" left join t_fm_recpay_flow b on a.voucher_no=b.voucher_no
                             where a.sheet_no in (@p0)";
             // A null sheet number is passed as an empty string, so the query still runs and simply
@@ -111,9 +111,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
                     shouldAmt += detail.should_amt;
                     alreadyAmt += detail.already_amt;
                     notAmt += detail.not_amt;
-                    // sheet_amt is assigned, not added, so the footer shows the last line's value;
-                    // with lines of 100 then 40 it shows 40.
-                    sheetAmt = detail.sheet_amt;
+                    // sheet_amt is added like the other amounts; with lines of 100 then 40 it shows 140.
+                    sheetAmt += detail.sheet_amt;
                     otherAmt += detail.other_amt;
                 }
 
