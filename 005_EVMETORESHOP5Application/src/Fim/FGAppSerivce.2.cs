@@ -64,8 +64,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
         protected override List<System.Linq.Expressions.Expression<Func<t_fm_charge_master, object>>> GetMasterUpdateProperties()
         {
-            // These master columns are handed to the base update. The approval fields are not
-            // among them.
+            // These master columns are handed to the base update. The approve flag is among them,
+            // but the confirming operator and approval time are not.
             var properties = new List<System.Linq.Expressions.Expression<Func<t_fm_charge_master, object>>>();
 
             properties.Add(e => e.branch_no);
@@ -76,6 +76,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
             properties.Add(e => e.pay_date);
             properties.Add(e => e.oper_id);
             properties.Add(e => e.oper_date);
+            properties.Add(e => e.inout_flag);
+            properties.Add(e => e.approve_flag);
 
             return properties;
         }
