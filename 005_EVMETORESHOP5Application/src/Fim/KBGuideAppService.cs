@@ -72,13 +72,12 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 // so longer input is cut to fit.
                 string voucherNo = conditions.ContainsKey("voucher_no") ? conditions["voucher_no"].ToObject<string>().Trim() : "";
 
-                // A missing key falls back to 1900-01-01. A key that is present but null turns the
-                // nullable into a non-nullable DateTime, which throws at runtime.
-                DateTime begDate = conditions.ContainsKey("begin_date") ? conditions["begin_date"].ToObject<DateTime?>() : DateTime.Parse("1900-01-01");
-                DateTime endDate = conditions.ContainsKey("end_date") ? conditions["end_date"].ToObject<DateTime?>() : DateTime.Parse("1900-01-01");
-                // A missing kb_type becomes 0. A key present with a null value throws when it is
-                // assigned to int.
-                int kb_type = conditions.ContainsKey("kb_type") ? conditions["kb_type"].ToObject<int?>() : 0;
+                // A missing key falls back to 1900-01-01. A key that is present but null also
+                // falls back to 1900-01-01.
+                DateTime begDate = conditions.ContainsKey("begin_date") ? (conditions["begin_date"].ToObject<DateTime?>() ?? DateTime.Parse("1900-01-01")) : DateTime.Parse("1900-01-01");
+                DateTime endDate = conditions.ContainsKey("end_date") ? (conditions["end_date"].ToObject<DateTime?>() ?? DateTime.Parse("1900-01-01")) : DateTime.Parse("1900-01-01");
+                // A missing kb_type becomes 0. A key present with a null value also becomes 0.
+                int kb_type = conditions.ContainsKey("kb_type") ? (conditions["kb_type"].ToObject<int?>() ?? 0) : 0;
                 dynamic chooseStock = conditions.ContainsKey("kbStock0") ? conditions["kbStock0"].ToObject<bool>() : false;
 
                 List<KBGuideItemDTO> results = null;
