@@ -216,12 +216,11 @@ namespace EVMETOR.ESHOP5.Application.Fim
         {
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
 
-            // Unlike the new-sheet sum, a null sub_amt is added as is, and null plus anything
-            // stays null. One null row therefore makes sheet_amt null.
+            // As in the new-sheet sum, a null sub_amt is counted as 0.
             decimal? sheetAmt = new decimal?(0);
             foreach (var d in details)
             {
-                sheetAmt += d.sub_amt;
+                sheetAmt += d.sub_amt.GetValueOrDefault(0);
             }
             master.sheet_amt = sheetAmt;
         }
