@@ -106,7 +106,11 @@ namespace EVMETOR.ESHOP5.Application.Fim
 		{
 			sheetNo = sheetNo.Trim();
 			var _m = this.Repository.t_fm_charge_master;
-			_m.Remove(_m.FirstOrDefault(x => x.sheet_no == sheetNo));// 删除单据表头
+			var _mModel = _m.FirstOrDefault(x => x.sheet_no == sheetNo);
+			if (_mModel != null)
+			{
+				_m.Remove(_mModel);// 删除单据表头
+			}
 			// The stored sheet_no is trimmed before comparing, so padded values still match the
 			// trimmed input.
 			var detailLst = this.Repository.t_fm_charge_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
