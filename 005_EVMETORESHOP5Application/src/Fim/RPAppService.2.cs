@@ -256,7 +256,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 // This tests the raw tradeType string, so any value containing the character 5
                 // takes this path. The self-join on branch_no drops trade types 8 and 6 and orders
                 // by branch_no.
-                if (tradeType.Contains("5"))
+                if (!string.IsNullOrEmpty(tradeType) && tradeType.Contains("5"))
                 {
                     var y = source.Join(Repository.t_bd_branch_info, b => b.branch_no, b1 => b1.branch_no, (b, b1) => new { b, b1}).Where(e => e.b1.trade_type != "8" && e.b1.trade_type != "6").OrderBy(e => e.b.branch_no).Select(e => e.b);
                     source = y;
@@ -373,6 +373,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                      apply_branch_no = l1.branch_no,
                      apply_branch_name = l1.branch_name
                  });
+                total = row1.Count();
                 if (pageIndex != null && pageSize != null)
                 {
                     // Paging is 1-based: pageIndex 3 with pageSize 20 skips 40 rows and takes 20.
