@@ -35,7 +35,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                         ( s.should_amt - s.already_amt
                           - ISNULL(s.already_amt2, 0) ) AS no_pay_amt ,---未收金额
                         s.voucher_no ,--单号
-                        dbo.fn_get_sheet_name(LEFT(s.voucher_no, 2), '') AS sheet_name ,
+                        dbo.fn_get_sheet_name(LEFT(s.voucher_no, 2), '') AS sheeet_name ,
                         s.oper_date , --操作日期  
                         s.acc_date ,  ---结算日期 
                         s.pay_date ,  --付款日期
