@@ -135,8 +135,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 else if (currentBranchNo == "0000" && !string.IsNullOrEmpty(grantbranch))//总公司用户
                 {
                     // Head-office users see only vouchers not belonging to a sub-branch or to a
-                    // trade type '1' branch; when grantbranch is empty this branch adds no filter
-                    // at all.
+                    // trade type '1' branch; when grantbranch is empty the else below returns no
+                    // rows.
                     paramsString.AppendFormat(@"  AND (
                                 not exists( select top 1 
                                                 branch_flag 
@@ -150,6 +150,10 @@ namespace EVMETOR.ESHOP5.Application.Fim
                                             where t_fm_charge_master.sheet_no = c.voucher_no 
                                                 and t_fm_charge_master.branch_no IN( select branch_no from t_bd_branch_info where (branch_header != '0000' or trade_type='1') )) 
                             ) ");
+                }
+                else//不可查看机构
+                {
+                    paramsString.Append(" AND 1=2");
                 }
             }
 
