@@ -48,8 +48,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
             if (conditions.ContainsKey("resFrom") && !string.IsNullOrEmpty(conditions["resFrom"].ToObject<string>().Trim()))
             {
                 // Keeps only entries not settled, comparing should_amt with already_amt plus
-                // should_amt2, each null taken as 0.
-                paramsString.Append(" AND ISNULL(t_fm_recpay_flow.should_amt,0) <> ISNULL(t_fm_recpay_flow.already_amt,0) + ISNULL(t_fm_recpay_flow.should_amt2,0) ");
+                // already_amt2, each null taken as 0.
+                paramsString.Append(" AND ISNULL(t_fm_recpay_flow.should_amt,0) <> ISNULL(t_fm_recpay_flow.already_amt,0) + ISNULL(t_fm_recpay_flow.already_amt2,0) ");
             }
 
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
