@@ -71,6 +71,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                                 LEFT JOIN t_bd_payment_info p ON p.pay_way = m.pay_way
                                                                  AND p.pay_flag = '2'
                        WHERE    a.supcust_no = t_bd_supcust_info.supcust_no
+                                AND a.voucher_no = m.sheet_no
                                 AND a.trans_no IN ( 'RC' )
                                 AND t_bd_supcust_info.supcust_flag = 'C'
                     {1}
@@ -106,7 +107,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
             //获取当前人的权限
             var grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
             // Operator 1001 skips branch scoping entirely and sees every branch. The scoping below
-            // goes into wheresql1 only, so it limits just the prepayment rows.
+            // is built in wheresql1 and then copied to wheresql2 on the settlement sheet's
+            // branch_flag, so it limits both row kinds.
+            var scopeStart = wheresql1.Length;
             if (currentOperId != "1001")
             {
                 if (currentBranchNo != "0000")
@@ -161,6 +164,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             }
 
             #endregion 数据权限
+            wheresql2.Append(wheresql1.ToString(scopeStart, wheresql1.Length - scopeStart).Replace("a.branch_no", "a.branch_flag"));
 
             // The argument order matters. wheresql2 goes to {0}, the settlement branch, and
             // wheresql1 goes to {1}, the prepayment branch.
