@@ -364,7 +364,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 e => e.sheet_amt,
                 e => e.sheet_amt_native,
                 e => e.other_amt,
-                e => e.other1
+                e => e.other1,
+                e => e.coin_no
             };
         }
 
@@ -381,6 +382,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                  // null amount makes the whole sum null.
                  sum += detail.sheet_amt;
             }
+            updatedDetails.ForEach(d => d.coin_no = master.pay_way);
             master.sheet_amt = sum;
         }
 
