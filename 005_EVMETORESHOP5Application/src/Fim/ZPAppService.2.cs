@@ -169,6 +169,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         protected override void BeforeUpdateSave(t_fm_recpay_master master, List<t_fm_recpay_detail> details, List<t_fm_recpay_detail> addedDetails, List<t_fm_recpay_detail> deletedDetails, List<t_fm_recpay_detail> updatedDetails, string operId, string branchNo)
         {
             base.BeforeUpdateSave(master, details, addedDetails, deletedDetails, updatedDetails, operId, branchNo);
+            updatedDetails.ForEach(d => d.coin_no = master.pay_way);
             decimal? sum = (decimal?)0;
             foreach (var item in details)
             {

@@ -109,13 +109,14 @@ namespace EVMETOR.ESHOP5.Application.Fim
         }
         protected override List<System.Linq.Expressions.Expression<Func<t_fm_recpay_detail, object>>> GetDetailUpdateProperties()
         {
-            // On update, existing lines have only these three columns written; edits to any other
+            // On update, existing lines have only these columns written; edits to any other
             // line field are not saved through this list.
             return new List<System.Linq.Expressions.Expression<Func<t_fm_recpay_detail, object>>>
             {
                 (e => e.sheet_amt),
                 (e => e.sheet_amt_native),
-                 (e => e.other1)
+                 (e => e.other1),
+                (e => e.coin_no)
             };
         }
 
