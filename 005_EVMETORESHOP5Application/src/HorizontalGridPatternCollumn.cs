@@ -118,11 +118,12 @@ namespace EVMETOR.ESHOP5.Application
                 }
                 else
                 {
-                    // size_group is removed before color_name. If color_name sits after
-                    // size_group, colorNameIdx is off by one after the first removal. If no
-                    // color_name was found, index 0 is removed.
-                    cols.RemoveAt(sizeGroupIdx);
-                    cols.RemoveAt(colorNameIdx);
+                    // size_name and the first color_name are removed, highest index first so the
+                    // other recorded index stays valid.
+                    foreach (int idx in new[] { sizeNameIdx, colorNameIdx }.Where(t => t > 0).OrderByDescending(t => t))
+                    {
+                        cols.RemoveAt(idx);
+                    }
                 }
             }
             #endregion
