@@ -132,7 +132,14 @@ namespace EVMETOR.ESHOP5.Application
                 // pageIndex is 1-based. With pageIndex 3 and pageSize 20, 40 rows are skipped and
                 // 20 are taken. Paging runs on the distinct rows so that page boundaries do not
                 // shift between requests.
-                distItemsDalTmp1 = distItems.OrderBy(i => i.item_no).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
+                if (!dicQueryParams.ContainsKey("sort"))
+                {
+                    distItemsDalTmp1 = distItems.OrderBy(i => i.item_no).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
+                }
+                else
+                {
+                    distItemsDalTmp1 = distItems.OrderBy(i => i.item_no);
+                }
             }
 
             //获得dal层的数据
@@ -195,13 +202,17 @@ namespace EVMETOR.ESHOP5.Application
                     distItemsDalResults = distItemsDalResults.OrderByDescending(keySelector).ToList();
                 }
                 #endregion
+
+                if (pageIndex != null && pageSize != null)
+                {
+                    distItemsDalResults = distItemsDalResults.Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value).ToList();
+                }
             }
             //获取总数
             if (distItemsDalResults != null && distItemsDalResults.Count > 0)
             {
-                // total counts the rows returned by this call, so it is at most pageSize when
-                // paging is used.
-                total = distItemsDalResults.Count;
+                // When paging is used, total counts all matching distinct rows, not only this page.
+                total = (pageIndex != null && pageSize != null) ? distItems.Count() : distItemsDalResults.Count;
                 dataObj.AddRange(distItemsDalResults);
             }
 
