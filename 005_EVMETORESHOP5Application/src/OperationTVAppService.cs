@@ -1003,8 +1003,8 @@ WHERE oper_date = CONVERT(varchar(10),getdate(),121)";
             dto.DayPoint = points;
             List<decimal> ss = new List<decimal>();
             List<decimal> sc = new List<decimal>();
-            // The first bucket is day 1 alone. Each later bucket runs from the previous point to
-            // the current one, and BETWEEN includes both ends.
+            // The first bucket is day 1 alone. Each later bucket runs from the day after the
+            // previous point to the current one, and BETWEEN includes both ends.
             for (int i = 0; i < points.Count; i++)
             {
                 if (i == 0)
@@ -1014,8 +1014,8 @@ WHERE oper_date = CONVERT(varchar(10),getdate(),121)";
                 }
                 else
                 {
-                    ss.Add(GetSalesTrend(points[i - 1], points[i]));
-                    sc.Add(GetStockTrend(points[i - 1], points[i]));
+                    ss.Add(GetSalesTrend(points[i - 1] + 1, points[i]));
+                    sc.Add(GetStockTrend(points[i - 1] + 1, points[i]));
                 }
             }
             dto.SaleAmtSplit = ss;
@@ -1029,12 +1029,12 @@ WHERE oper_date = CONVERT(varchar(10),getdate(),121)";
         /// <returns></returns>
         private decimal GetSalesTrend(int d1, int d2)
         {
-            // The filter matches this month number of any year, and only the day-of-month is
+            // The filter matches the current month of the current year, and the day-of-month is
             // checked against d1 and d2.
             string sql = string.Format(@"select isnull(sum(amt),0) amt from
                             (
                             select isnull(sum(isnull(pos_amt,0)- isnull(pos_ret_amt,0)),0) amt,oper_date from t_da_jxc_daysum with(nolock) 
-                            where MONTH(oper_date)=MONTH(GETDATE())
+                            where YEAR(oper_date)=YEAR(GETDATE()) and MONTH(oper_date)=MONTH(GETDATE())
                             group by oper_date
                             ) t where DAY(oper_date) between {0} and {1}", d1, d2);
             return _rep.Database.SqlQuery<decimal>(sql).ToList().FirstOrDefault();
@@ -1050,7 +1050,7 @@ WHERE oper_date = CONVERT(varchar(10),getdate(),121)";
             string sql = string.Format(@"select isnull(sum(amt),0) amt from
                             (
                             select isnull(sum(isnull(cost_amt,0)),0) amt,oper_date from t_im_branch_stock with(nolock) 
-                            where MONTH(oper_date)=MONTH(GETDATE())
+                            where YEAR(oper_date)=YEAR(GETDATE()) and MONTH(oper_date)=MONTH(GETDATE())
                             group by oper_date
                             ) t where DAY(oper_date) between {0} and {1}", d1, d2);
             return _rep.Database.SqlQuery<decimal>(sql).ToList().FirstOrDefault();
@@ -1079,7 +1079,7 @@ order by b.col";
             {
                 salesByMonth[i] = Math.Round(salesByMonth[i], 2, MidpointRounding.AwayFromZero);
             }
-            dto.SaleAmtByMonth = salesByMonth;
+            dto.SaleAmtByMonth = new List<decimal>(salesByMonth);
 
             // This reads last December's total so that January has a previous month.
             sql = @"select isnull(SUM(isnull(sale_amt,0)),0) as sale_amt 
@@ -1752,11 +1752,10 @@ where oper_date LIKE convert(varchar(4),DATEADD(YEAR,-1,GETDATE()),120) + '-12%'
             SqlParameter[] prs = new SqlParameter[] { new SqlParameter("@oper_date", today) };
             var sb = new StringBuilder();
             sb.Append(@"select ROW_NUMBER() OVER (ORDER BY a.SaleAmount desc) AS No,b.sale_name as SalesManName,a.SaleAmount");
-            // Only pos_amt is summed here, so returns are not subtracted. top has no ORDER BY, so
-            // which salespeople are picked is not fixed, although the row number ranks those that
-            // are picked.
+            // Only pos_amt is summed here, so returns are not subtracted. top picks the
+            // salespeople with the highest sums, and the row number ranks them.
             sb.Append(string.Format(" from(select top({0}) sale_id,sum(pos_amt) as SaleAmount from t_da_saleman_daysum", top));
-            sb.Append(" where 1=1  AND oper_date >= CONVERT(nvarchar(10),GETDATE(),121) group by sale_id");
+            sb.Append(" where 1=1  AND oper_date >= CONVERT(nvarchar(10),GETDATE(),121) group by sale_id order by sum(pos_amt) desc");
             sb.Append(")a left join t_rm_saleman b on b.sale_id = a.sale_id");
             string storeSql = sb.ToString();
             try
