@@ -130,9 +130,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
             // supplies.
             sbSql.Append(" AND t.year_month=@year_month ");
             // This branch filter follows the same order as the salesman service, but it tests
-            // b.branch_no. Because b comes from a LEFT JOIN, targets with no sales rows in the
-            // period are filtered out whenever one of these conditions applies. Operator "1001"
-            // gets no branch condition at all.
+            // t.code_id, so targets with no sales rows in the period are still reported.
+            // Operator "1001" gets no branch condition at all.
             string branchNo = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
             if (currentOperId != "1001")
             {
@@ -143,15 +142,15 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     if (!string.IsNullOrEmpty(branchNo))
                     {
                         // For a header branch, visibility covers the branches it heads plus itself
-                        // when its trade_type is '1'. Only the first four characters of the sales
-                        // branch number are compared.
+                        // when its trade_type is '1'. Only the first four characters of the target
+                        // code are compared.
                         if (IsBranchHeader(currentBranchNo))
                         {
-                            sbSql.Append(" AND left(b.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + branchNo + " or (trade_type = '1' and branch_no =" + branchNo + ") )");
+                            sbSql.Append(" AND left(t.code_id,4) IN( select branch_no from t_bd_branch_info where branch_header = " + branchNo + " or (trade_type = '1' and branch_no =" + branchNo + ") )");
                         }
                         else
                         {
-                            sbSql.Append(" AND left(b.branch_no,4)=" + branchNo);
+                            sbSql.Append(" AND left(t.code_id,4)=" + branchNo);
                         }
                     }
                     else
@@ -161,8 +160,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     if (!string.IsNullOrEmpty(branchNo))
                     {
-                        sbSql.Append(" AND left(b.branch_no,4) IN(" + branchNo + ")");
-                        sbSql.Append(" AND left(b.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
+                        sbSql.Append(" AND left(t.code_id,4) IN(" + branchNo + ")");
+                        sbSql.Append(" AND left(t.code_id,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
                     }
                     else
                         sbSql.Append(" AND 1=2");
@@ -174,7 +173,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                         // The plain "0000" login sees only branches whose header is "0000" and
                         // whose trade_type is not '1'. branchNo only gates the condition here and
                         // is not inserted into it.
-                        sbSql.Append(" AND left(b.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
+                        sbSql.Append(" AND left(t.code_id,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
                     }
                     else
                         sbSql.Append(" AND 1=2");
