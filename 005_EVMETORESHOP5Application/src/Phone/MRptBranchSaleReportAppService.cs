@@ -115,10 +115,10 @@ LEFT JOIN
 		and  (@branch_no is null or branch_no  like @branch_no)
 		group by t_im_flow.branch_no,convert(char(10),t_im_flow.oper_date,121)
 	) a,
-	(select branch_no,oper_date,sum(avg_profit_amt) as avg_profit_amt 
+	(select LEFT(branch_no,4) as branch_no,oper_date,sum(avg_profit_amt) as avg_profit_amt 
 		from  t_da_jxc_daysum with(nolock)  
 		where (@branch_no is null or branch_no like @branch_no) and (oper_date between @beginDate and @endDate ) 
-		group by branch_no,oper_date
+		group by LEFT(branch_no,4),oper_date
 	)b
 	WHERE 1=1 and LEFT(a.branch_no,4) = LEFT(b.branch_no,4) 
 	and (a.pi_amt <>0 or a.ro_amt <> 0 or a.so_amt <> 0 or a.ri_amt <>0 or a.pos_amt <> 0 or a.pos_sumsheet <> 0 or b.avg_profit_amt <> 0 )
@@ -312,13 +312,13 @@ where len(a.branch_no) = 4 AND (@branch_no is null or a.branch_no like @branch_n
         }
         /// <summary>
         /// Builds the totals row. rj_amt divides by oper_num counting 0 as 1; for example, 1000 of
-        /// sales with staff counts 0 and 4 gives 1000 / 5 = 200. branch_amt divides by SUM(area)
-        /// with no zero guard.
+        /// sales with staff counts 0 and 4 gives 1000 / 5 = 200. branch_amt divides by SUM(area),
+        /// counting a zero total as 1.
         /// </summary>
         protected override string GetSumSqlString()
         {
             return @"SUM(netprofit_amt) netprofit_amt,SUM(so_amt) so_amt,SUM(kb_sale_amt) kb_sale_amt,SUM(branch_cost) branch_cost,
-             (SUM(so_amt)/SUM(case oper_num when 0 then 1 else oper_num end)) rj_amt,(SUM(so_amt)/SUM(area))  branch_amt";
+             (SUM(so_amt)/SUM(case oper_num when 0 then 1 else oper_num end)) rj_amt,(SUM(so_amt)/(case SUM(area) when 0 then 1 else SUM(area) end))  branch_amt";
         }
         protected override string GetDefaultSort()
         {
