@@ -37,11 +37,15 @@ CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)
 WHEN 0 THEN 0  
 ELSE isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) / ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS profit_rate,
 --总营业额
-(SELECT sum(so_amt + pos_amt - pos_ret_amt ) FROM t_da_jxc_daysum sd with(nolock) INNER JOIN t_bd_branch_info br with(nolock)
-on sd.branch_no=br.branch_no WHERE  sd.oper_date 
+(SELECT sum(sd.so_amt + sd.pos_amt - sd.pos_ret_amt ) FROM t_da_jxc_daysum sd with(nolock)
+INNER join t_bd_item_info B with(nolock) on B.item_no = sd.item_no  
+{0}
+INNER JOIN t_bd_branch_info C with(nolock)
+on sd.branch_no=C.branch_no AND C.trade_type in ('0','3','8','1')  {1}
+WHERE  sd.oper_date 
 between @beginDate and @endDate AND (@branch_no is null or sd.branch_no like @branch_no)
 and not (sd.pos_qty = 0 and sd.pos_amt = 0 and sd.pos_ret_qty = 0 and sd.pos_send_qty = 0 and sd.so_qty = 0 and sd.so_amt = 0 )
-AND  (@branch_clsno is null or br.branch_clsno=@branch_clsno) )AS sumamt
+AND  (@branch_clsno is null or C.branch_clsno=@branch_clsno) )AS sumamt
 FROM t_da_jxc_daysum A with(nolock)  
 INNER join t_bd_item_info B with(nolock) on B.item_no = a.item_no  
 {0}
