@@ -301,7 +301,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     base.SysSettingSrv.GetSystemValByVarId("item_cls_level", null);
 
                     //次级编号
-                    int num = Repository.t_bd_item_cls.Where(p => p.item_clsno.Contains(entity.item_clsno)).Max(p => p.item_clsno.Length);
+                    int num = Repository.t_bd_item_cls.Where(p => p.item_clsno.StartsWith(entity.item_clsno)).Max(p => p.item_clsno.Length);
 
 
 
