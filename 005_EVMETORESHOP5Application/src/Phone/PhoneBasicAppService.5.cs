@@ -101,9 +101,9 @@ namespace EVMETOR.ESHOP5.Application.Phone
             if (SysSettingSrv.GetSystemValByVarId("item_cls_end", "0") == "1")
             {
                 var clslevel = SysSettingSrv.GetSystemValByVarId("item_cls_level", null);
-                // Longest category code that contains this one. E.g. "01" with "010203" present
+                // Longest category code that begins with this one. E.g. "01" with "010203" present
                 // gives 2 <= 6 - 2, so it is rejected. "010203" itself gives 6 <= 4, so it passes.
-                var maxclslevel = Repository.t_bd_item_cls.Where(p => p.item_clsno.Contains(query.item_clsno)).Max(p => p.item_clsno.Length);
+                var maxclslevel = Repository.t_bd_item_cls.Where(p => p.item_clsno.StartsWith(query.item_clsno)).Select(p => (int?)p.item_clsno.Length).Max() ?? 0;
                 if (query.item_clsno.Length <= maxclslevel - 2)
                 {
                     err = string.Format("系统设置了只能选择末级类别编码");
