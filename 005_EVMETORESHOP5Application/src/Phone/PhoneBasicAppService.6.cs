@@ -87,10 +87,10 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 if (SysSettingSrv.GetSystemValByVarId("item_cls_end", "0") == "1")
                 {
                     var levelstr = SysSettingSrv.GetSystemValByVarId("item_cls_level", null);
-                    // Contains is a substring match, not a prefix match. A class is treated as
+                    // Codes are matched by prefix. A class is treated as
                     // non-leaf when some matching code is at least two characters longer. For
                     // example, "01" against "0101" gives 2 <= 4 - 2, so it is rejected.
-                    var levelints = Repository.t_bd_item_cls.Where(p => p.item_clsno.Contains(query.item_clsno)).Max(p => p.item_clsno.Length);
+                    var levelints = Repository.t_bd_item_cls.Where(p => p.item_clsno.StartsWith(query.item_clsno)).Max(p => (int?)p.item_clsno.Length) ?? 0;
                     if (query.item_clsno.Length <= levelints - 2)
                     {
                         err += string.Format("系统设置了只能选择末级类别编码", new object[] { });
