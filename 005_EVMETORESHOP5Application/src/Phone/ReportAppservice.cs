@@ -121,7 +121,7 @@ FROM    (
             }
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
-                whereStr.Append(" AND LEFT(a.sale_id,4) LIKE @sale_man ");
+                whereStr.Append(" AND a.sale_id LIKE @sale_man ");
             }
 
             string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
