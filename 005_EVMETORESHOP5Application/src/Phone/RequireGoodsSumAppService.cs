@@ -135,13 +135,13 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     {
                         if (IsBranchHeader(currentBranchNo))
                         {
-                            // The permission filter still tests c.branch_no (the sending branch),
-                            // not d_branch_no, even though rows are grouped by d_branch_no.
-                            sbSql.Append(" AND left(c.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + varGrantBrn + " or (trade_type = '1' and branch_no =" + varGrantBrn + ") )");
+                            // The permission filter tests d_branch_no (the receiving branch),
+                            // the same branch the rows are grouped by.
+                            sbSql.Append(" AND left(c.d_branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + varGrantBrn + " or (trade_type = '1' and branch_no =" + varGrantBrn + ") )");
                         }
                         else
                         {
-                            sbSql.Append(" AND left(c.branch_no,4)=" + varGrantBrn);
+                            sbSql.Append(" AND left(c.d_branch_no,4)=" + varGrantBrn);
                         }
                     }
                     else
@@ -153,9 +153,9 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     if (!string.IsNullOrEmpty(varGrantBrn))
                     {
-                        sbSql.Append(" AND left(c.branch_no,4) IN(" + varGrantBrn + ")");
+                        sbSql.Append(" AND left(c.d_branch_no,4) IN(" + varGrantBrn + ")");
 
-                        sbSql.Append(" AND left(c.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
+                        sbSql.Append(" AND left(c.d_branch_no,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
                     }
                     else
                     {
@@ -167,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     if (!string.IsNullOrEmpty(varGrantBrn))
                     {
-                        sbSql.Append(" AND left(c.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
+                        sbSql.Append(" AND left(c.d_branch_no,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
                     }
                     else
                     {
