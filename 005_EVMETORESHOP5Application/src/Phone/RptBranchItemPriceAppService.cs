@@ -53,9 +53,9 @@ where 1=1 {0}";
             List<SqlParameter> sqlParams = new List<SqlParameter>();
             if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
             {
-                // The item code is sent as VarChar of size 6, so a longer code is cut short before
-                // the comparison.
-                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim()) { SqlDbType = SqlDbType.VarChar, Size = 6 });
+                // The item code is sent as VarChar sized from its value, so the whole code is
+                // compared.
+                sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim()) { SqlDbType = SqlDbType.VarChar });
             }
             return sqlParams;
         }
