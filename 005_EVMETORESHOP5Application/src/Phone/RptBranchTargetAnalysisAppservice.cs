@@ -134,14 +134,14 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     {
                         if (IsBranchHeader(currentBranchNo))
                         {
-                            // These filters are placed inside the outer WHERE and test the joined
-                            // b.branch_no, so a target row with no sales becomes NULL here and
-                            // drops out.
-                            sbSql.Append(" AND left(b.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + varGrantBrn + " or (trade_type = '1' and branch_no =" + varGrantBrn + ") )");
+                            // These filters are placed inside the outer WHERE and test the target's
+                            // t.code_id, so a target row with no sales is kept with zero
+                            // achievement.
+                            sbSql.Append(" AND left(t.code_id,4) IN( select branch_no from t_bd_branch_info where branch_header = " + varGrantBrn + " or (trade_type = '1' and branch_no =" + varGrantBrn + ") )");
                         }
                         else
                         {
-                            sbSql.Append(" AND left(b.branch_no,4)=" + varGrantBrn);
+                            sbSql.Append(" AND left(t.code_id,4)=" + varGrantBrn);
                         }
                     }
                     else
@@ -153,9 +153,9 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     if (!string.IsNullOrEmpty(varGrantBrn))
                     {
-                        sbSql.Append(" AND left(b.branch_no,4) IN(" + varGrantBrn + ")");
+                        sbSql.Append(" AND left(t.code_id,4) IN(" + varGrantBrn + ")");
 
-                        sbSql.Append(" AND left(b.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
+                        sbSql.Append(" AND left(t.code_id,4) NOT IN( select branch_no from t_bd_branch_info where trade_type='1' )");
                     }
                     else
                     {
@@ -167,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     if (!string.IsNullOrEmpty(varGrantBrn))
                     {
-                        sbSql.Append(" AND left(b.branch_no,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
+                        sbSql.Append(" AND left(t.code_id,4) NOT IN( select branch_no from t_bd_branch_info where branch_header != '0000' or trade_type='1' )");
                     }
                     else
                     {
