@@ -26,9 +26,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
         protected  override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             // Template slots: {0} is the WHERE for sales-sheet flows, {1} the WHERE for
-            // charge-sheet flows, {2} the GROUP BY. UNION (not UNION ALL) drops rows identical in
-            // all four columns, so two open flows for one customer with the same amounts are
-            // summed only once.
+            // charge-sheet flows, {2} the GROUP BY. UNION ALL keeps rows identical in all four
+            // columns, so two open flows for one customer with the same amounts are both summed.
             string sql = @" 
                         SELECT  
                         s.supcust_no ,
@@ -45,7 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                         t_wm_sheet_master
                         {0}
                         )
-                        UNION (
+                        UNION ALL (
                         SELECT  t_bd_supcust_info.supcust_no ,
                         t_bd_supcust_info.sup_name ,
                         t_fm_recpay_flow.should_amt,
@@ -220,9 +219,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     DateTime tmp = (DateTime)tmpDate;
                     // Extends a date-only end to the last second of that day, e.g. 2020-03-05
-                    // 00:00:00 becomes 2020-03-05 23:59:59; a value with a time part is shifted by
-                    // the same amount.
-                    endDate = tmp.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    // 00:00:00 becomes 2020-03-05 23:59:59; a value with a time part is used as sent.
+                    endDate = tmp.TimeOfDay == TimeSpan.Zero ? tmp.AddHours(23).AddMinutes(59).AddSeconds(59) : tmp;
                 }
                 parameters.Add(new SqlParameter("@endDate", endDate));
             }
