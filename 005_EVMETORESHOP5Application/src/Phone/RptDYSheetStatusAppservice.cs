@@ -111,7 +111,8 @@ select branch ,dbranch,sheet_no,order_status,in_flag,branch_no,d_branch_no
                 {
                     // Area login is checked before head office, so an area operator at 0000 gets
                     // this filter.
-                    sqlWhere3.Append(" AND ( left(aa.branch_no,4) IN(" + branchList + ")  or  left(aa.branch_no,4) in (" + branchList + ") )");
+                    string areaBranchList = string.IsNullOrEmpty(branchList) ? "''" : branchList;
+                    sqlWhere3.Append(" AND ( left(aa.branch_no,4) IN(" + areaBranchList + ")  or  left(aa.d_branch_no,4) in (" + areaBranchList + ") )");
                 }
                 else if (currentBranchNo == "0000")    //总部
                 {
