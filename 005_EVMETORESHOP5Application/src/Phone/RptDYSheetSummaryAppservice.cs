@@ -24,9 +24,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             // The DY half selects d_branch_no AS branch_no and branch_no AS d_branch_no, the
-            // reverse of the AP half. The branch filter below depends on this orientation. UNION
-            // drops rows identical in every column, so two equal detail lines on one sheet count
-            // once.
+            // reverse of the AP half. The branch filter below depends on this orientation. UNION ALL
+            // keeps rows identical in every column, so equal detail lines each count.
             string sql = @" 
                     select item_no,order_qty,real_qty,num1,item_name,branch_no,d_branch_no,trans_no from(SELECT b.item_no ,  --款号 
                     b.order_qty AS order_qty ,  ---发货数量  
@@ -40,7 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     LEFT JOIN t_pm_sheet_master c ON b.sheet_no = c.sheet_no
                     LEFT JOIN t_bd_item_info a ON  a.item_no =b.item_no 
                     {0}
-                    UNION
+                    UNION ALL
                     SELECT  b.item_no ,  --款号 
                     b.order_qty AS order_qty ,  ---发货数量  
                     b.real_qty AS real_qty , ---要货数量  
@@ -136,7 +135,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     }
                     else
                     {
-                        strWhereBra.Append(" and ((trans_no='DY' and left(aa.branch_no,4) = '" + safeBranchNo + "') or (trans_no='AP' and left(aa.branch_no,4) = '" + safeBranchNo + "')) ");
+                        strWhereBra.Append(" and ((trans_no='DY' and left(aa.branch_no,4) = '" + safeBranchNo + "') or (trans_no='AP' and left(aa.d_branch_no,4) = '" + safeBranchNo + "')) ");
                     }
                 }
 
