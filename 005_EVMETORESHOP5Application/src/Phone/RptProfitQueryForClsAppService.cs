@@ -187,7 +187,7 @@ FROM    ( SELECT
         }
 
         /// <summary>
-        /// The branch code must have at least four characters, or Substring throws. Longer codes
+        /// Branch codes of up to four characters are used as given. Longer codes
         /// are cut to four, so "80012" becomes "8001%" and matches every sub-branch of 8001.
         /// </summary>
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
@@ -196,7 +196,8 @@ FROM    ( SELECT
 
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {
-                paras.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim().Substring(0, 4) + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
+                string branchNo = conditions["branch_no"].ToObject<string>().Trim();
+                paras.Add(new SqlParameter("@branch_no", (branchNo.Length > 4 ? branchNo.Substring(0, 4) : branchNo) + "%") { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
             }
 
             return paras;
@@ -285,10 +286,10 @@ stock_amt = SUM(s.stock_qty*s.avg_cost),
 nottax_amt = SUM((s.stock_qty*s.avg_cost)/(1+isnull(i.purchase_tax,0))),                     
 large_qty = 
 	case when '" + operIdSql + @"' <> '1001' then
-		case '0'
+		case '" + isShowAny + @"'
 		when '1'	--不分是否是区域经理还是自营店用户 都必须判断是否有查看库存数量权限
 		then	    --库存数量(1001和操作员)             
-			sum(case '1'  
+			sum(case '" + _hasStockRight + @"'  
 					when '1' then 
 						(CASE 
 							WHEN i.purchase_spec = 1 or i.purchase_spec <= 0 
@@ -348,7 +349,7 @@ LEFT JOIN (
                 (select comb_item_no,tc.item_no,tc.item_qty from t_bd_item_info ti join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no where ti.combine_sta='4') as tr1
                 on t_rm_tend_luggage_info.item_no=tr1.item_no 
 				WHERE stock_flag='1' and sell_way='A'
-				GROUP BY branch_no,t_rm_tend_luggage_info.item_no,tr1.comb_item_no
+				GROUP BY branch_no,isnull(tr1.comb_item_no,t_rm_tend_luggage_info.item_no)
             ) jc ON jc.branch_no = s.branch_no AND jc.item_no = s.item_no                   
 LEFT JOIN t_bd_item_cls c ON  c.item_clsno = i.item_clsno 
 LEFT JOIN t_bd_item_brand b ON b.item_brand = i.item_brand   
