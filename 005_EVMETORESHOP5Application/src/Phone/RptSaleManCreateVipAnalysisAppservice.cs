@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                                 left join t_rm_vip_info b on a.sale_id=b.sale_id  
                                 where UPPER(a.branch_no)='ALL'  
                                 AND b.oper_date >= @beginDate  AND b.oper_date <= @endDate {0}  
-                                group by a.sale_id,a.sale_name
+                                group by UPPER(a.branch_no)
                                  UNION
                                 select  '未知门店'  AS  branch_no,
 						       '未知门店'  AS code_name,count(b.card_id) as vipnums 
