@@ -53,12 +53,12 @@ case (select isSupVisible from t_bd_branch_info where t_bd_branch_info.branch_no
 when '1' then left(sup.sup_name,14)
 end,
 stock_qty = 
-case when '1001' <> '1001' then
-    case '0'
+case when " + (currentOperId != "1001" ? "1=1" : "1=0") + @" then
+    case '" + (currentBranchNo != "0000" || isAreaLogin ? "1" : "0") + @"'
     when '1'   --不分是否是区域经理还是自营店用户 都必须判断是否有查看库存数量权限
     then
     --库存数量(1001和操作员)             
-    sum(case '1'  when '1' then s.stock_qty 
+    sum(case '" + (stockflag ? "1" : "0") + @"'  when '1' then s.stock_qty 
                             when '0' then 0 end )
     
     when '0'  --库存数量和其它库存数量权限 (总部操作员，1001不控制，有所有的权限)
@@ -66,9 +66,9 @@ case when '1001' <> '1001' then
     --库存数量(1001和操作员) (其它用户 自营店)   
             sum(
             case when left(s.branch_no,4) = '0000'
-            then  case '1'  when '1' then s.stock_qty 
+            then  case '" + (stockflag ? "1" : "0") + @"'  when '1' then s.stock_qty 
                             when '0' then 0 end 
-            else   case '1' when '1' then s.stock_qty 
+            else   case '" + (otherflag ? "1" : "0") + @"' when '1' then s.stock_qty 
                             when '0' then 0 end 
             end
             )
@@ -114,7 +114,6 @@ LEFT JOIN
 INNER JOIN t_bd_item_info i ON s.item_no = i.item_no
 INNER JOIN t_bd_branch_info info ON info.branch_no=s.branch_no
 left join t_bd_supcust_info sup on sup.supcust_no = i.main_supcust
-LEFT JOIN t_bd_item_element e on  e.item_no = s.item_no  and e.branch_no = left(s.branch_no,4)  
 WHERE 1=1 AND i.item_stock = '1'  AND (s.stock_qty <> 0 or jc.jcstock_qty <> 0) {0}
 GROUP BY s.item_no,i.item_name,i.item_subno,i.item_rem,i.item_supcust,i.price,i.sale_price,sup.sup_name,
 i.unit_no,i.item_size,i.item_clsno,i.item_brand,i.item_subname,i.purchase_spec,i.item_englishname " ;
@@ -133,7 +132,7 @@ i.unit_no,i.item_size,i.item_clsno,i.item_brand,i.item_subname,i.purchase_spec,i
             {
                 // Matches the text anywhere in the item number, combined item number, sub number
                 // or name. Barcodes are not searched in this report.
-                M.Append(" AND (( s.item_no LIKE @search or e.comb_item_no LiKE @search  ) or i.item_subno LIKE @search or i.item_name LIKE @search )  ");
+                M.Append(" AND (( s.item_no LIKE @search or EXISTS(SELECT 1 FROM t_bd_item_element e WHERE e.item_no = s.item_no and e.branch_no = left(s.branch_no,4) and e.comb_item_no LIKE @search) ) or i.item_subno LIKE @search or i.item_name LIKE @search )  ");
             }
             if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
             {
