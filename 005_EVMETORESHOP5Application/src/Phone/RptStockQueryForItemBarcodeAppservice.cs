@@ -30,6 +30,11 @@ namespace EVMETOR.ESHOP5.Application.Phone
             var grantService = new OperGrantService();
             bool stockflag = grantService.HasStockRight(currentOperId);
             bool otherflag = grantService.HasOtherStockRight(currentOperId);
+            string notAdmin = currentOperId != "1001" ? "1" : "0";
+            string storeUser = (currentBranchNo != "0000" || isAreaLogin) ? "1" : "0";
+            string stockRight = stockflag ? "1" : "0";
+            string otherRight = otherflag ? "1" : "0";
+            string hideCost = (currentBranchTradeType == "8" && !otherflag) ? "1" : "0";
 
             // Every fragment appended to M starts with AND, because it is placed at {0} after the
             // WHERE terms and before GROUP BY.
@@ -39,12 +44,12 @@ namespace EVMETOR.ESHOP5.Application.Phone
 SELECT                        
 item_no = s.item_no,item_name = LEFT(i.item_name,14),
 stock_qty = 
-case when '1001' <> '1001' then
-    case '0'
+case when '" + notAdmin + @"' = '1' then
+    case '" + storeUser + @"'
     when '1'   --不分是否是区域经理还是自营店用户 都必须判断是否有查看库存数量权限
     then
     --库存数量(1001和操作员)             
-    sum(case '1'  when '1' then a.stock_qty 
+    sum(case '" + stockRight + @"'  when '1' then a.stock_qty 
                             when '0' then 0 end )
     
     when '0'  --库存数量和其它库存数量权限 (总部操作员，1001不控制，有所有的权限)
@@ -52,9 +57,9 @@ case when '1001' <> '1001' then
     --库存数量(1001和操作员) (其它用户 自营店)   
             sum(
             case when left(a.branch_no,4) = '0000'
-            then  case '1'  when '1' then a.stock_qty 
+            then  case '" + stockRight + @"'  when '1' then a.stock_qty 
                             when '0' then 0 end 
-            else   case '1' when '1' then a.stock_qty 
+            else   case '" + otherRight + @"' when '1' then a.stock_qty 
                             when '0' then 0 end 
             end
             )
@@ -62,8 +67,8 @@ case when '1001' <> '1001' then
 else sum(a.stock_qty)
 end,
 
-stock_amt = SUM(a.stock_qty*(case when '0' = '8' 
-and '0' = '1' and info.trade_type <> '8'  then CONVERT(NUMERIC(16,4),0) else s.avg_cost end))
+stock_amt = SUM(a.stock_qty*(case when '" + hideCost + @"' = '1' 
+and info.trade_type <> '8'  then CONVERT(NUMERIC(16,4),0) else s.avg_cost end))
 ,a.item_barcode,g.size_id,g.size_name,h.color_id,h.color_name 
 FROM t_im_barcode_stock a with(nolock) 
 LEFT join t_im_branch_stock s with(nolock)   on a.item_no=s.item_no and a.branch_no=s.branch_no 
