@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -34,8 +35,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
             // windows compare yyyy-mm-dd text (style 23) inclusive at both ends: run on the 10th,
             // the 7-day figure counts rows dated the 3rd through the 10th.
             sqlString = @" 
-select s.item_no,s.item_barcode ,i.item_name,i.item_subno,b.branch_no,b.branch_name,isnull(sum(sale7.sale_qty),0) as week_sale_qty,
-isnull(sum(sale30.sale_qty),0) as month_sale_qty,
+select s.item_no,s.item_barcode ,i.item_name,i.item_subno,b.branch_no,b.branch_name,isnull(max(sale7.sale_qty),0) as week_sale_qty,
+isnull(max(sale30.sale_qty),0) as month_sale_qty,
 si.price,si.sale_price,si.base_price,isnull(sum(st.min_qty),0) as min_qty,isnull(sum(st.max_qty),0) as max_qty,
 stock_amt = SUM(s.stock_qty*(case when '0' = '8' 
 and '0' = '1' and b.trade_type <> '8'  then CONVERT(NUMERIC(16,4),0) else a.avg_cost end)),
@@ -70,23 +71,23 @@ left join t_bd_size_code g on f.size_id=g.size_id
 left join t_bd_color_code h on f.color_id=h.color_id
 left join t_bd_branch_info b with(nolock) on left(s.branch_no,4)=b.branch_no
 left join t_pc_branch_price si with(nolock) on i.item_no=si.item_no and b.branch_no=si.branch_no
-left join t_im_stock_target st with(nolock) on left(st.branch_no,4)=s.branch_no and st.item_barcode=s.item_barcode 
+left join t_im_stock_target st with(nolock) on st.branch_no=s.branch_no and st.item_barcode=s.item_barcode 
 left join (
-  select ds.item_no,ds.item_barcode,sum(sale_qty) sale_qty
+  select left(ds.branch_no,4) branch_no,ds.item_no,ds.item_barcode,sum(sale_qty) sale_qty
   from t_rm_daysum ds
-  where ds.item_no = @item_no
-  and ds.item_barcode = @item_barcode
+  where (@item_no is null or ds.item_no = @item_no)
+  and (@item_barcode is null or ds.item_barcode = @item_barcode)
   and ds.oper_date >= convert(char(10), dateadd(dd, -7, getdate()), 23) and ds.oper_date <= convert(char(10), getdate(), 23)
-  group by ds.item_no,ds.item_barcode
-) as sale7 on s.item_no = sale7.item_no and s.item_barcode = sale7.item_barcode 
+  group by left(ds.branch_no,4),ds.item_no,ds.item_barcode
+) as sale7 on s.item_no = sale7.item_no and s.item_barcode = sale7.item_barcode and left(s.branch_no,4) = sale7.branch_no 
 left join (
-  select ds.item_no,ds.item_barcode,sum(sale_qty) sale_qty
+  select left(ds.branch_no,4) branch_no,ds.item_no,ds.item_barcode,sum(sale_qty) sale_qty
   from t_rm_daysum ds
-  where ds.item_no = @item_no
-  and ds.item_barcode = @item_barcode
+  where (@item_no is null or ds.item_no = @item_no)
+  and (@item_barcode is null or ds.item_barcode = @item_barcode)
   and ds.oper_date >= convert(char(10), dateadd(dd, -30, getdate()), 23) and ds.oper_date <= convert(char(10), getdate(), 23)
-  group by ds.item_no,ds.item_barcode
-) as sale30 on s.item_no = sale30.item_no and s.item_barcode = sale30.item_barcode 
+  group by left(ds.branch_no,4),ds.item_no,ds.item_barcode
+) as sale30 on s.item_no = sale30.item_no and s.item_barcode = sale30.item_barcode and left(s.branch_no,4) = sale30.branch_no 
 where 1=1 {0}
 group by s.item_no, s.item_barcode,i.item_name,i.item_subno,b.branch_no,b.branch_name,si.price,si.sale_price,si.base_price,i.item_picture,g.size_name,h.color_name ";
 
@@ -94,8 +95,8 @@ group by s.item_no, s.item_barcode,i.item_name,i.item_subno,b.branch_no,b.branch
             //商品编码
             if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
             {
-                // GetParams adds @item_no under exactly this test, so the two checks must stay in
-                // step or the SQL names an undeclared parameter.
+                // GetParams gives @item_no a value under exactly this test, so the two checks must
+                // stay in step.
                 sqlWhere.Append(" AND s.item_no LIKE @item_no ");
             }
             if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
@@ -218,8 +219,8 @@ group by s.item_no, s.item_barcode,i.item_name,i.item_subno,b.branch_no,b.branch
         }
 
         /// <summary>
-        /// Parameters are added only for non-blank, trimmed values, under the same tests
-        /// GetSqlString uses.
+        /// Parameters carry non-blank, trimmed values, under the same tests GetSqlString uses;
+        /// otherwise they are NULL.
         /// </summary>
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions)
         {
@@ -232,6 +233,10 @@ group by s.item_no, s.item_barcode,i.item_name,i.item_subno,b.branch_no,b.branch
                     Size = 40
                 });
             }
+            else
+            {
+                sqlParams.Add(new SqlParameter("@item_no", SqlDbType.VarChar, 40) { Value = DBNull.Value });
+            }
             if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
             {
                 sqlParams.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim())
@@ -239,6 +244,10 @@ group by s.item_no, s.item_barcode,i.item_name,i.item_subno,b.branch_no,b.branch
                     SqlDbType = SqlDbType.VarChar,
                     Size = 40
                 });
+            }
+            else
+            {
+                sqlParams.Add(new SqlParameter("@item_barcode", SqlDbType.VarChar, 40) { Value = DBNull.Value });
             }
 
          
