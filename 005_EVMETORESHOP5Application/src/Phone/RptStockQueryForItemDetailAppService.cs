@@ -66,7 +66,7 @@ from t_im_branch_stock s with(nolock)
 left join t_bd_item_info i with(nolock) on s.item_no = i.item_no
 left join t_bd_branch_info b with(nolock) on left(s.branch_no,4)=b.branch_no
 left join t_pc_branch_price si with(nolock) on i.item_no=si.item_no and b.branch_no=si.branch_no
-left join t_im_stock_target st with(nolock) on left(st.branch_no,4)=b.branch_no
+left join t_im_stock_target st with(nolock) on left(st.branch_no,4)=b.branch_no and st.item_no=s.item_no
 left join 
 (
 select ds.item_no,left(ds.branch_no,4) as branch_no,sum(sale_qty) sale_qty from t_rm_daysum ds where ds.item_no=@item_no and ds.oper_date>= dateadd(dd,-7,getdate()) 
