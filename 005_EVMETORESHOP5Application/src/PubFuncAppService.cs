@@ -161,48 +161,58 @@ namespace EVMETOR.ESHOP5.Application
             DataTable dt = new DataTable();
             StringBuilder sb = new StringBuilder();
             List<SqlParameter> param = new List<SqlParameter>();
+            // The server accepts at most 2100 parameters per command and each line uses 11.
+            const int rowsPerBatch = 2100 / 11;
+            int start = 0;
             try
             {
-                sb.AppendLine("declare @maxFlowId numeric(16,0)");
-                // The current highest flow_id is captured before inserting so that the final
-                // select returns only rows added by this batch. This relies on flow_id increasing
-                // and on no concurrent inserts running in between.
-                sb.AppendLine("select @maxFlowId=ISNULL((select MAX(flow_id) from t_jh_sheet_detail with(nolock)),0.0)");
-                // 表身
-                if (list != null && list.Count > 0)
+                do
                 {
-                    // The per-row suffix starts at 1 and keeps parameter names unique within the
-                    // single batch. For example, the second line uses @sheet_no_2.
-                    int i = 1;
-                    foreach (var item in list)
+                    sb.Clear();
+                    param.Clear();
+                    sb.AppendLine("declare @maxFlowId numeric(16,0)");
+                    sb.AppendLine("declare @newIds table(flow_id numeric(16,0))");
+                    // The current highest flow_id is captured and the ids of rows inserted by this
+                    // batch are collected, so that the final select returns only rows added by this batch.
+                    sb.AppendLine("select @maxFlowId=ISNULL((select MAX(flow_id) from t_jh_sheet_detail with(nolock)),0.0)");
+                    // 表身
+                    if (list != null && list.Count > 0)
                     {
-                        sb.AppendLine("insert into t_jh_sheet_detail(sheet_no,voucher_no,d_branch_no,item_no,real_qty,large_qty,org_real_qty,branch_no,auto_sheettype,auto_custno,auto_dbranchno)");
-                        sb.AppendFormat("values(@sheet_no_{0},@voucher_no_{0},@d_branch_no_{0},@item_no_{0},@real_qty_{0},@large_qty_{0},@org_real_qty_{0},@branch_no_{0},@auto_sheettype_{0},@auto_custno_{0},@auto_dbranchno_{0})", i);
-                        sb.AppendLine();
+                        // The per-row suffix starts at 1 and keeps parameter names unique within the
+                        // single batch. For example, the second line uses @sheet_no_2.
+                        int i = 1;
+                        foreach (var item in list.Skip(start).Take(rowsPerBatch))
+                        {
+                            sb.AppendLine("insert into t_jh_sheet_detail(sheet_no,voucher_no,d_branch_no,item_no,real_qty,large_qty,org_real_qty,branch_no,auto_sheettype,auto_custno,auto_dbranchno)");
+                            sb.AppendLine("output inserted.flow_id into @newIds");
+                            sb.AppendFormat("values(@sheet_no_{0},@voucher_no_{0},@d_branch_no_{0},@item_no_{0},@real_qty_{0},@large_qty_{0},@org_real_qty_{0},@branch_no_{0},@auto_sheettype_{0},@auto_custno_{0},@auto_dbranchno_{0})", i);
+                            sb.AppendLine();
 
-                        param.Add(new SqlParameter(string.Format("@sheet_no_{0}", i), item.sheet_no ?? string.Empty));
-                        param.Add(new SqlParameter(string.Format("@voucher_no_{0}", i), item.voucher_no ?? string.Empty));
-                        param.Add(new SqlParameter(string.Format("@d_branch_no_{0}", i), item.d_branch_no ?? string.Empty));
-                        param.Add(new SqlParameter(string.Format("@item_no_{0}", i), item.item_no ?? string.Empty));
-                        // Null quantities are stored as 0 rather than NULL.
-                        param.Add(new SqlParameter(string.Format("@real_qty_{0}", i), item.real_qty ?? 0));
-                        param.Add(new SqlParameter(string.Format("@large_qty_{0}", i), item.large_qty ?? 0));
-                        param.Add(new SqlParameter(string.Format("@org_real_qty_{0}", i), item.org_real_qty ?? 0));
-                        param.Add(new SqlParameter(string.Format("@branch_no_{0}", i), item.branch_no ?? string.Empty));
-                        param.Add(new SqlParameter(string.Format("@auto_sheettype_{0}", i), item.auto_sheettype ?? string.Empty));
-                        param.Add(new SqlParameter(string.Format("@auto_custno_{0}", i), item.auto_custno ?? string.Empty));
-                        param.Add(new SqlParameter(string.Format("@auto_dbranchno_{0}", i), item.auto_dbranchno ?? string.Empty));
-                        i++;
+                            param.Add(new SqlParameter(string.Format("@sheet_no_{0}", i), item.sheet_no ?? string.Empty));
+                            param.Add(new SqlParameter(string.Format("@voucher_no_{0}", i), item.voucher_no ?? string.Empty));
+                            param.Add(new SqlParameter(string.Format("@d_branch_no_{0}", i), item.d_branch_no ?? string.Empty));
+                            param.Add(new SqlParameter(string.Format("@item_no_{0}", i), item.item_no ?? string.Empty));
+                            // Null quantities are stored as 0 rather than NULL.
+                            param.Add(new SqlParameter(string.Format("@real_qty_{0}", i), item.real_qty ?? 0));
+                            param.Add(new SqlParameter(string.Format("@large_qty_{0}", i), item.large_qty ?? 0));
+                            param.Add(new SqlParameter(string.Format("@org_real_qty_{0}", i), item.org_real_qty ?? 0));
+                            param.Add(new SqlParameter(string.Format("@branch_no_{0}", i), item.branch_no ?? string.Empty));
+                            param.Add(new SqlParameter(string.Format("@auto_sheettype_{0}", i), item.auto_sheettype ?? string.Empty));
+                            param.Add(new SqlParameter(string.Format("@auto_custno_{0}", i), item.auto_custno ?? string.Empty));
+                            param.Add(new SqlParameter(string.Format("@auto_dbranchno_{0}", i), item.auto_dbranchno ?? string.Empty));
+                            i++;
+                        }
                     }
-                }
-                // With an empty or null list, only the select runs, and it returns any rows whose
-                // flow_id is above the current maximum.
-                sb.AppendLine("select flow_id,sheet_no,voucher_no,d_branch_no,item_no,real_qty,large_qty,org_real_qty,branch_no,auto_sheettype,auto_custno,auto_dbranchno");
-                sb.AppendLine("from t_jh_sheet_detail with(nolock) where flow_id>@maxFlowId");
-                dt = this.Repository.SqlQueryForDataTable(sb.ToString(), param.ToArray()).Tables[0];
+                    // With an empty or null list, only the select runs, and it returns no rows.
+                    sb.AppendLine("select flow_id,sheet_no,voucher_no,d_branch_no,item_no,real_qty,large_qty,org_real_qty,branch_no,auto_sheettype,auto_custno,auto_dbranchno");
+                    sb.AppendLine("from t_jh_sheet_detail with(nolock) where flow_id>@maxFlowId and flow_id in (select flow_id from @newIds)");
+                    dt.Merge(this.Repository.SqlQueryForDataTable(sb.ToString(), param.ToArray()).Tables[0]);
+                    start += rowsPerBatch;
+                } while (list != null && start < list.Count);
             }
             catch (Exception ex)
             {
+                dt = new DataTable();
                 errorMsg = string.Format("执行异常:{0}", ex.Message);
             }
             return dt;
@@ -270,11 +280,13 @@ namespace EVMETOR.ESHOP5.Application
                     }
                     sb.AppendLine("commit transaction");
                     sb.AppendLine("end try");
-                    // A SQL error inside the batch is caught in SQL and rolled back, so it does
-                    // not raise an exception here. The method then returns true even though
-                    // nothing was saved.
+                    // A SQL error inside the batch is caught in SQL, rolled back and raised
+                    // again, so it reaches the exception handler here.
                     sb.AppendLine("begin catch");
+                    sb.AppendLine("declare @errMsg nvarchar(4000)");
+                    sb.AppendLine("select @errMsg=ERROR_MESSAGE()");
                     sb.AppendLine("rollback transaction");
+                    sb.AppendLine("raiserror(@errMsg,16,1)");
                     sb.AppendLine("end catch");
                     this.Repository.Database.ExecuteSqlCommand(sb.ToString(), param.ToArray());
                     result = true;
