@@ -120,7 +120,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             expressionList.Add(e => e.approve_flag);
             expressionList.Add(e => e.confirm_man);
             expressionList.Add(e => e.work_date);
-            expressionList.Add(e => e.sheet_amt);
             return expressionList;
         }
     }
