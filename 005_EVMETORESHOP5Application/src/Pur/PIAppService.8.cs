@@ -159,10 +159,10 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 select p).FirstOrDefault<t_bd_item_info>().package_ratio;
             dto.item_brandname = (from p in base.Repository.t_bd_item_brand
                 where p.item_brand == item.item_brand
-                select p).FirstOrDefault<t_bd_item_brand>().item_brandname;
+                select p.item_brandname).FirstOrDefault();
             dto.item_clsname = (from p in base.Repository.t_bd_item_cls
                 where p.item_clsno == item.item_clsno
-                select p).FirstOrDefault<t_bd_item_cls>().item_clsname;
+                select p.item_clsname).FirstOrDefault();
             return dto;
         }
     }
