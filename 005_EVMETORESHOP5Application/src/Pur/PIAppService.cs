@@ -1051,7 +1051,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     //是否允许通过出库报表管控
                     supDTO.check_out_flag = dt.Rows[0]["check_out_flag"].ToString();
                     //最多可出数量
-                    supDTO.check_out_date = SIString.TryInt(dt.Rows[0]["check_out_flag"]);
+                    supDTO.check_out_date = SIString.TryInt(dt.Rows[0]["check_out_date"]);
                     //可出数量天数
                     supDTO.check_out_day = SIString.TryInt(dt.Rows[0]["check_out_day"]);
                 }
