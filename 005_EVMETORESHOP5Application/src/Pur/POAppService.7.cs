@@ -70,11 +70,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     {
                         sb.AppendFormat("<tr><td colspan=\"3\" align=\"left\">花色：{0} 尺码：{1}</td></tr>",WebUtility.HtmlEncode(barcode.color_name),WebUtility.HtmlEncode(barcode.size_name));
                         sb.AppendFormat("<tr><td colspan=\"2\" align=\"right\">{0}</td>",
-                            Math.Round(Convert.ToDecimal(barcode.real_qty.Value), 2));
+                            Math.Round(Convert.ToDecimal(barcode.real_qty.GetValueOrDefault()), 2));
                         if (hasPriceGrant)
                         {
                             sb.AppendFormat("<td align=\"right\">{0}</td></tr>",
-                                Math.Round(Convert.ToDecimal(barcode.real_qty.Value * detail.valid_price.Value), 2));
+                                Math.Round(Convert.ToDecimal(barcode.real_qty.GetValueOrDefault() * detail.valid_price.GetValueOrDefault()), 2));
                         }
                         else
                         {
