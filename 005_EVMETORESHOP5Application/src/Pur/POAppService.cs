@@ -37,7 +37,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             newMaster.supcust_no = dto.sup_no;   //供应商编码
             newMaster.valid_date = dto.valid_date;  //有效日期
             newMaster.oper_date = DateTime.Now;   //创建时间
-            newMaster.oper_id = dto.oper_id;      //创建人
+            newMaster.oper_id = operId;      //创建人
             newMaster.time_stamp = dto.time_stamp;//时间戳
 
             // The sheet number comes from the login branch argument, not dto.branch_no, so an
