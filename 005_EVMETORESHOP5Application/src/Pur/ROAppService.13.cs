@@ -60,7 +60,7 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                     new SqlParameter("@itemno", strItemNo),
                     new SqlParameter("@id", id.Trim())
                 };
-                listItems = Repository.Database.SqlQuery<ROItemDTO>(sql, sqlParameters.ToArray()).ToList();
+                listItems = string.IsNullOrEmpty(sql) ? new List<ROItemDTO>() : Repository.Database.SqlQuery<ROItemDTO>(sql, sqlParameters.ToArray()).ToList();
                 // Barcode stock quantities are filled only on a fresh query. A cached list is
                 // taken with whatever quantities it already holds.
                 SetBarcodeStockQty(listItems, gridPattern);
