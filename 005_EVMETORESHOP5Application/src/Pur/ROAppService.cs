@@ -600,7 +600,6 @@ namespace EVMETOR.ESHOP5.Application.Pur
             branchNo = branchNo.Substring(0, 4);
             IQueryable<t_im_sheet_detail> innerDetails = this.GetDIInnerDetails(voucherNo, pageIndex, pageSize, out total);
             List<RODetailDTO> details = this.ChangeDIPrice(this.ConvertVoucher2DIDetailDTO(innerDetails), supplyNo, branchNo);
-            details = this.ConvertVoucher2DIDetailDTO(innerDetails);
             if (details != null && details.Count > 0)
             {
                 result.AddRange(details);
