@@ -400,7 +400,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 vDllPublicInitData.package_ratio = SIConverter.TryInt(item["package_ratio"]);
                 // The column's text must parse as a 16-bit integer, because Convert.ToInt16 throws
                 // FormatException or OverflowException on anything else.
-                vDllPublicInitData.not_sale_days = Convert.ToInt16(item["not_sale_days"] == null ? "0" : item["not_sale_days"].ToString());
+                vDllPublicInitData.not_sale_days = Convert.ToInt16(item["not_sale_days"] == null || Convert.IsDBNull(item["not_sale_days"]) ? "0" : item["not_sale_days"].ToString());
                 vDllPublicInitData.item_picture = SIConverter.TryStr(item["item_picture"]);
                 vDllPublicInitData.fabric_no = SIConverter.TryStr(item["fabric_no"]);
                 vDllPublicInitData.lining_no = SIConverter.TryStr(item["lining_no"]);
