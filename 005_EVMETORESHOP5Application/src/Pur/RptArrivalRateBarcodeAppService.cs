@@ -34,12 +34,12 @@ namespace EVMETOR.ESHOP5.Application.Pur
         item_name = dbo.fn_get_item_name(a.item_no),
 		bq.item_barcode,item_picture=max(a.item_picture),
         sum(isnull(bq.qty2,0.00)) as real_qty,  
-        sum(isnull(bq.qty,0.00)*sd.valid_price) as real_amt,
+        sum(isnull(bq.qty2,0.00)*sd.valid_price) as real_amt,
         sum(isnull(bq.qty,0.00)) as order_qty,
         (case sum(isnull(bq.qty,0.00)) when 0 then 0
         else (sum(isnull(bq.qty2,0.00)))/
         sum(isnull(bq.qty,0.00))end) as real_rat,
-        sum(isnull(bq.qty2,0.00)*sd.valid_price) as order_amt,
+        sum(isnull(bq.qty,0.00)*sd.valid_price) as order_amt,
         sum(isnull(bq.qty,0.00) - isnull(bq.qty2,0.00)) as unreal_qty, sum((isnull(bq.qty,0.00)-isnull(bq.qty2,0.00))*sd.valid_price) as unreal_amt,--未到货金额
         sum(isnull(bq.qty,0.00) * sd.valid_price * sd.tax / (1 + sd.tax)) as tax_amt, 
         sum(isnull(bq.qty,0.00) * (sd.sale_price - sd.valid_price)) as plus_amt,
