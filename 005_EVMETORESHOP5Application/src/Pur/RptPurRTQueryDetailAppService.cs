@@ -74,7 +74,7 @@ FROM    t_bd_item_info a, t_pm_sheet_detail d, t_pm_sheet_master m, t_im_sheet_b
 WHERE   d.sheet_no = m.sheet_no AND a.item_no = d.item_no AND bq.sheet_no = d.sheet_no AND bq.item_no = d.item_no
         AND bc.item_no = bq.item_no AND bc.item_barcode = bq.item_barcode AND cc.color_id = bc.color_id AND sc.size_id = bc.size_id {0}";
             StringBuilder sqlWhere = new StringBuilder(" AND m.trans_no = 'RT' AND m.approve_flag='1' AND m.work_date BETWEEN @begin_date AND @end_date");
-            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            Func<string, bool> has = key => conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>()?.Trim());
             if (has("branch_no")) sqlWhere.Append(" AND m.branch_no LIKE @branch_no");
             if (has("supcust_no")) sqlWhere.Append(" AND m.supcust_no LIKE @supcust_no");
             if (has("sheet_no")) sqlWhere.Append(" AND m.sheet_no LIKE @sheet_no");
@@ -101,12 +101,12 @@ WHERE   d.sheet_no = m.sheet_no AND a.item_no = d.item_no AND bq.sheet_no = d.sh
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time) {
             List<SqlParameter> sParams = new List<SqlParameter>();
 
-            // With no beginDate the range opens at 1900-01-01. An unparsable value makes TryParse
-            // set DateTime.MinValue, which still filters nothing out.
+            // With no beginDate the range opens at 1900-01-01. An unparsable value also falls back
+            // to 1900-01-01, which still filters nothing out.
             DateTime beginDate = new DateTime(1900, 1, 1);
             if(conditions.ContainsKey("beginDate")) {
                 string str = conditions["beginDate"].ToString().Trim();
-                DateTime.TryParse(str, out beginDate);
+                if(!DateTime.TryParse(str, out beginDate)) beginDate = new DateTime(1900, 1, 1);
             }
             sParams.Add(new SqlParameter("@begin_date", beginDate));
 
@@ -115,40 +115,40 @@ WHERE   d.sheet_no = m.sheet_no AND a.item_no = d.item_no AND bq.sheet_no = d.sh
             DateTime endDate = new DateTime(9000, 1, 1);
             if(conditions.ContainsKey("endDate")) {
                 string str = conditions["endDate"].ToString().Trim();
-                DateTime.TryParse(str, out endDate);
+                if(!DateTime.TryParse(str, out endDate)) endDate = new DateTime(9000, 1, 1);
             }
             // Stretched to 23:59:59 so rows timed later on the end day still match; for example,
             // an endDate of 2020-03-05 becomes 2020-03-05 23:59:59.
             sParams.Add(new SqlParameter("@end_date", new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59)));
 
             // Codes match by prefix, so "01" also finds "0101".
-            if(conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())) {
+            if(conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim())) {
                 sParams.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
 
-            if(conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim())) {
+            if(conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>()?.Trim())) {
                 sParams.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
             }
 
             // Sheet numbers match anywhere in the number, not only at the start, so a partial
             // number can be typed.
-            if(conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim())) {
+            if(conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>()?.Trim())) {
                 sParams.Add(new SqlParameter("@sheet_no", "%" + conditions["sheet_no"].ToObject<string>().Trim() + "%"));
             }
 
-            if(conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim())) {
+            if(conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim())) {
                 sParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
 
-            if(conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim())) {
+            if(conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim())) {
                 sParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
 
-            if(conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim())) {
+            if(conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>()?.Trim())) {
                 sParams.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
             }
             
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>()?.Trim()))
             {
                 sParams.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%"));
             }
