@@ -69,18 +69,20 @@ WHERE   1=1 {0}) t";
             List<SqlParameter> sParams = new List<SqlParameter>();
 
             // Same date defaults as the detail report: an open range from 1900 to 9000, and an
-            // unparsable date becomes DateTime.MinValue.
+            // empty or unparsable date keeps its default.
             DateTime beginDate = new DateTime(1900, 1, 1);
             if(conditions.ContainsKey("beginDate")) {
                 string str = conditions["beginDate"].ToString().Trim();
-                DateTime.TryParse(str, out beginDate);
+                DateTime parsedBegin;
+                if(DateTime.TryParse(str, out parsedBegin)) beginDate = parsedBegin;
             }
             sParams.Add(new SqlParameter("@begin_date", beginDate));
 
             DateTime endDate = new DateTime(9000, 1, 1);
             if(conditions.ContainsKey("endDate")) {
                 string str = conditions["endDate"].ToString().Trim();
-                DateTime.TryParse(str, out endDate);
+                DateTime parsedEnd;
+                if(DateTime.TryParse(str, out parsedEnd)) endDate = parsedEnd;
             }
             // The end date is moved to 23:59:59 so the whole final day is included.
             sParams.Add(new SqlParameter("@end_date", new DateTime(endDate.Year, endDate.Month, endDate.Day, 23, 59, 59)));
