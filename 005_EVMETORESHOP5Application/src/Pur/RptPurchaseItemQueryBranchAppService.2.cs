@@ -100,7 +100,7 @@ GROUP BY a.branch_no,a.branch_name
             if(readAnew)
             {
                 SqlMainBuilder.Append(@"LEFT JOIN (
-  SELECT a.branch_no,
+  SELECT LEFT(a.branch_no, 4) AS branch_no,
   SUM(a.so_qty + a.pos_qty - a.pos_ret_qty + a.pos_send_qty) AS total_sale_qty,
   SUM(a.so_amt + a.pos_amt - a.pos_ret_amt) AS total_sale_amt,
   SUM(a.so_amt + a.pos_amt - a.pos_ret_amt - a.avg_cost_amt) AS profit_amt
@@ -164,7 +164,7 @@ GROUP BY a.branch_no,a.branch_name
                 {
                     SqlMainBuilder.Append("AND b.age_id = @age_id ");
                 }
-                SqlMainBuilder.Append(@"GROUP BY a.branch_no
+                SqlMainBuilder.Append(@"GROUP BY LEFT(a.branch_no, 4)
 ) c ON a.branch_no = c.branch_no
 ");
             }
