@@ -42,8 +42,8 @@ CASE WHEN ISNULL(c.total_sale_amt, 0) <> 0 THEN ISNULL(c.profit_amt, 0) / ISNULL
             // RO line with real_qty 3 gives return_qty -3 and lowers sub_qty by 3. sub_amt_tax
             // takes the tax share out of a tax-inclusive price: qty 2 × 11.30 at tax 0.13 gives
             // 22.60 × 0.13 / 1.13 = 2.60. plus_amt is the markup: qty 2 × (15 − 10) = 10. The {0}
-            // placeholder gets whereString, so the filters and permission checks built below reach
-            // only this subquery.
+            // placeholder gets whereString, so the filters built below reach only this subquery; the
+            // permission checks also reach the sales subquery through {1}.
             strSql.Append(@"FROM (
 SELECT  t_bd_item_info.item_brand,
         t_bd_item_brand.item_brandname,
@@ -168,12 +168,14 @@ GROUP BY t_bd_item_info.item_brand,t_bd_item_brand.item_brandname
                 {
                     strSql.Append("AND b.age_id = @age_id ");
                 }
+                strSql.Append("{1} ");
                 strSql.Append(@"GROUP BY b.item_brand
 ) c ON a.item_brand = c.item_brand
 ");
             }
 
             StringBuilder whereString = new StringBuilder();
+            StringBuilder salesAuthString = new StringBuilder();
 
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
@@ -239,12 +241,14 @@ GROUP BY t_bd_item_info.item_brand,t_bd_item_brand.item_brandname
                     // comma-separated SQL literal list. Only the first four characters of the
                     // branch number are compared.
                     whereString.Append(" AND left(c.branch_no,4) IN(" + auth_branch + ")");
+                    salesAuthString.Append(" AND left(a.branch_no,4) IN(" + auth_branch + ")");
                 }
                 else
                 {
                     // An operator with no granted branches gets an empty result rather than all
                     // branches.
                     whereString.Append(" AND 1=2");
+                    salesAuthString.Append(" AND 1=2");
                 }
             }
 
@@ -267,15 +271,18 @@ GROUP BY t_bd_item_info.item_brand,t_bd_item_brand.item_brandname
                             // auth_data is also spliced in as a literal IN list. If dataAuth is
                             // neither Brand nor Category, no data filter is added.
                             whereString.AppendFormat(" AND (t_bd_item_info.item_brand IN({0})) ", auth_data);
+                            salesAuthString.AppendFormat(" AND (b.item_brand IN({0})) ", auth_data);
                         }
                         else
                         {
                             whereString.AppendFormat(" AND (left(t_bd_item_info.item_brand,2) IN({0}) OR  left(t_bd_item_info.item_brand,1) IN({0})) ", auth_data);
+                            salesAuthString.AppendFormat(" AND (left(b.item_brand,2) IN({0}) OR  left(b.item_brand,1) IN({0})) ", auth_data);
                         }
                     }
                     else if (dataAuth == DataRightType.Category)
                     {
                         whereString.AppendFormat(" AND (left(t_bd_item_info.item_clsno,2) IN({0}) OR left(t_bd_item_info.item_clsno,1) IN({0})) ", auth_data);
+                        salesAuthString.AppendFormat(" AND (left(b.item_clsno,2) IN({0}) OR left(b.item_clsno,1) IN({0})) ", auth_data);
                     }
                 }
                 else
@@ -283,12 +290,13 @@ GROUP BY t_bd_item_info.item_brand,t_bd_item_brand.item_brandname
                     // When price-data authorization is on but the operator has no grant, no rows
                     // are returned.
                     whereString.Append(" AND 1=2 ");
+                    salesAuthString.Append(" AND 1=2 ");
                 }
             }
 
-            // string.Format fills {0}, so any literal brace added to strSql would have to be
+            // string.Format fills {0} and {1}, so any literal brace added to strSql would have to be
             // doubled.
-            return string.Format(strSql.ToString(), whereString.ToString());
+            return string.Format(strSql.ToString(), whereString.ToString(), salesAuthString.ToString());
         }
 
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions, DateTime? time)
