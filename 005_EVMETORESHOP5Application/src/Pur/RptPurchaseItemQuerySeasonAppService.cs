@@ -193,7 +193,8 @@ GROUP BY t_bd_item_info.season_no,t_bd_season_code.season_name
                 }
 
                 // Grouping by season gives one sales row per season for the same reason.
-                sqlStr.Append(@"GROUP BY b.season_no
+                sqlStr.Append(@"{1}
+GROUP BY b.season_no
 ) c ON a.season_no = c.season_no
 ");
             }
@@ -201,6 +202,7 @@ GROUP BY t_bd_item_info.season_no,t_bd_season_code.season_name
             // Each condition here must be added under exactly the same test as its parameter in
             // GetParams. Otherwise the query references an undeclared parameter.
             StringBuilder condtionsSqlStr = new StringBuilder();
+            StringBuilder saleRightSqlStr = new StringBuilder();
 
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
@@ -280,12 +282,14 @@ GROUP BY t_bd_item_info.season_no,t_bd_season_code.season_name
                     // Grants are matched on the first four characters of the sheet's branch
                     // number.
                     condtionsSqlStr.Append(" AND left(c.branch_no,4) IN(" + strWhere + ")");
+                    saleRightSqlStr.Append(" AND left(a.branch_no,4) IN(" + strWhere + ")");
                 }
                 else
                 {
                     // With no granted branches, the report returns no rows instead of running
                     // unfiltered.
                     condtionsSqlStr.Append(" AND 1=2");
+                    saleRightSqlStr.Append(" AND 1=2");
                 }
             }
 
@@ -308,6 +312,7 @@ GROUP BY t_bd_item_info.season_no,t_bd_season_code.season_name
                             // dataRightValue is written into the IN list as it stands, so it must
                             // already be a quoted, comma-separated list.
                             condtionsSqlStr.AppendFormat(" AND (t_bd_item_info.item_brand IN({0})) ", dataRightValue);
+                            saleRightSqlStr.AppendFormat(" AND (b.item_brand IN({0})) ", dataRightValue);
                         }
                         else
                         {
@@ -315,6 +320,7 @@ GROUP BY t_bd_item_info.season_no,t_bd_season_code.season_name
                             // the brand code. For example, brand "0312" matches a grant of "03" or
                             // "0".
                             condtionsSqlStr.AppendFormat(" AND (left(t_bd_item_info.item_brand,2) IN({0}) OR  left(t_bd_item_info.item_brand,1) IN({0})) ", dataRightValue);
+                            saleRightSqlStr.AppendFormat(" AND (left(b.item_brand,2) IN({0}) OR  left(b.item_brand,1) IN({0})) ", dataRightValue);
                         }
                     }
                     else if (dataRightType == Domain.Admin.Contract.DataRightType.Class)
@@ -322,18 +328,20 @@ GROUP BY t_bd_item_info.season_no,t_bd_season_code.season_name
                         // Class rights use the same prefix match on the first two or one character
                         // of the class code.
                         condtionsSqlStr.AppendFormat(" AND (left(t_bd_item_info.item_clsno,2) IN({0}) OR left(t_bd_item_info.item_clsno,1) IN({0})) ", dataRightValue);
+                        saleRightSqlStr.AppendFormat(" AND (left(b.item_clsno,2) IN({0}) OR left(b.item_clsno,1) IN({0})) ", dataRightValue);
                     }
                 }
                 else
                 {
                     // When authorization is on but no grant is available, no rows are returned.
                     condtionsSqlStr.Append(" AND 1=2");
+                    saleRightSqlStr.Append(" AND 1=2");
                 }
             }
             // The built SQL is used as a format string, so the query text must hold no braces
-            // other than the single {0} placeholder. The condition text is passed as the argument,
-            // so braces inside it are not parsed.
-            return string.Format(sqlStr.ToString(), condtionsSqlStr.ToString());
+            // other than the {0} and {1} placeholders. The condition texts are passed as arguments,
+            // so braces inside them are not parsed.
+            return string.Format(sqlStr.ToString(), condtionsSqlStr.ToString(), saleRightSqlStr.ToString());
         }
 
         /// <summary>
