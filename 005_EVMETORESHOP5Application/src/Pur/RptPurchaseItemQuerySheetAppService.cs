@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                             SELECT   c.sheet_no,c.branch_no,
                             		 branch_name=(select top 1 branch_name from t_bd_branch_info where branch_no= c.branch_no),
                                      c.supcust_no,
-                            		 sup_name=( SELECT top 1 sup_name FROM t_bd_supcust_info WHERE  c.supcust_no=supcust_no ),
+                            		 sup_name=( SELECT top 1 {1} FROM t_bd_supcust_info WHERE  c.supcust_no=supcust_no ),
                                      c.voucher_no,c.oper_date,c.work_date,
                                      c.oper_id,
                                      oper_name=(select top 1 oper_name from t_sys_operator where oper_id=c.oper_id), 
@@ -138,8 +138,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // "1=1" lets every clause start with AND.
             string sqlWhere = sbWhere.Length > 0 ? string.Format(" WHERE 1=1 {0}", sbWhere.ToString()) : "";
 
-            // The query has only a {0} placeholder, so the second format argument is never placed
-            // in the SQL.
+            // The second format argument fills {1}, the supplier-name column, and masks it when
+            // supplier names may not be shown.
             string sResult = string.Format(querySql, sqlWhere, isShow ? "sup_name" : "'****'");
 
             return sResult;
