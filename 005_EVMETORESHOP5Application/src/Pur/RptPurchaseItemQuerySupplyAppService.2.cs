@@ -174,11 +174,13 @@ GROUP BY a.supcust_no,a.sup_name
                 {
                     sqlString.Append(@"AND b.age_id = @age_id ");
                 }
-                sqlString.Append(@"GROUP BY b.main_supcust
+                sqlString.Append(@"{1}
+GROUP BY b.main_supcust
 ) c ON a.supcust_no = c.main_supcust
 ");
             }
             StringBuilder conditionStr = new StringBuilder();
+            StringBuilder saleRightStr = new StringBuilder();
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
                 conditionStr.Append(@" AND c.work_date >= @beginDate ");
@@ -243,10 +245,12 @@ GROUP BY a.supcust_no,a.sup_name
                     // grantBranch is placed into the SQL as it is, so it must already be a
                     // finished list for IN().
                     conditionStr.Append(" AND left(c.branch_no,4) IN(" + grantBranch + ")");
+                    saleRightStr.Append(" AND left(a.branch_no,4) IN(" + grantBranch + ")");
                 }
                 else
                 {
                     conditionStr.Append(" AND 1=2");
+                    saleRightStr.Append(" AND 1=2");
                 }
             }
 
@@ -269,27 +273,31 @@ GROUP BY a.supcust_no,a.sup_name
                         if (brandOneLevel == "1")
                         {
                             conditionStr.AppendFormat(" AND (t_bd_item_info.item_brand IN({0})) ", dataGrantRange);
+                            saleRightStr.AppendFormat(" AND (b.item_brand IN({0})) ", dataGrantRange);
                         }
                         else
                         {
                             conditionStr.AppendFormat(" AND (left(t_bd_item_info.item_brand,2) IN({0}) OR  left(t_bd_item_info.item_brand,1) IN({0})) ", dataGrantRange);
+                            saleRightStr.AppendFormat(" AND (left(b.item_brand,2) IN({0}) OR  left(b.item_brand,1) IN({0})) ", dataGrantRange);
                         }
                     }
                     else if (dataRight == DataRightType.类别)
                     {
                         // Data rights other than brand and category add no limit here.
                         conditionStr.AppendFormat(" AND (left(t_bd_item_info.item_clsno,2) IN({0}) OR left(t_bd_item_info.item_clsno,1) IN({0})) ", dataGrantRange);
+                        saleRightStr.AppendFormat(" AND (left(b.item_clsno,2) IN({0}) OR left(b.item_clsno,1) IN({0})) ", dataGrantRange);
                     }
                 }
                 else
                 {
                     conditionStr.Append(" AND 1=2");// 没授权范围时，不返回任何数据
+                    saleRightStr.Append(" AND 1=2");
                 }
             }
             // This second Format fills the {0} left in the inner query with the collected filters.
             // If the inner query loses that placeholder, every filter, branch right and data right
             // is silently dropped.
-            return string.Format(sqlString.ToString(), conditionStr.ToString());
+            return string.Format(sqlString.ToString(), conditionStr.ToString(), saleRightStr.ToString());
         }
 
         protected override string GetDefaultSort()
