@@ -55,7 +55,7 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                 "  SUM(CASE a.trans_no WHEN 'PI' THEN b.real_qty ELSE -b.real_qty END * b.sale_price) AS sale_amt,\r\n" +
                 "  SUM(CASE a.trans_no WHEN 'PI' THEN b.real_qty + b.send_qty ELSE -(b.real_qty + b.send_qty) END) AS sub_qty,\r\n" +
                 "  SUM(CASE a.trans_no WHEN 'PI' THEN b.real_qty ELSE -b.real_qty END * b.valid_price) AS sub_amt,\r\n" +
-                "  SUM(CASE a.trans_no WHEN 'PI' THEN 1 ELSE -1 END * b.valid_price * b.tax / ( 1 + b.tax )) AS sub_amt_tax\r\n" +
+                "  SUM(CASE a.trans_no WHEN 'PI' THEN b.real_qty ELSE -b.real_qty END * b.valid_price * b.tax / ( 1 + b.tax )) AS sub_amt_tax\r\n" +
                 "  FROM t_pm_sheet_master a WITH(NOLOCK)\r\n" +
                 "  INNER JOIN t_pm_sheet_detail b WITH(NOLOCK) ON a.sheet_no = b.sheet_no\r\n" +
                 "  INNER JOIN t_bd_item_info c WITH(NOLOCK) ON b.item_no = c.item_no\r\n" +
