@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 	                                        where oper_date between  @beginDate and @endDate {0}
                                         ) tb1
                                         on left(tb1.item_clsno,2)=t_bd_item_cls.item_clsno
-                                        where 1=1 {2}
+                                        where 1=1 and len(t_bd_item_cls.item_clsno)=2 {2}
                                         group by t_bd_item_cls.item_clsname {1} ");
 
             StringBuilder selectCon = new StringBuilder();
