@@ -17,14 +17,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         public override void DealColumnsWithOperRights(string operId, List<t_sys_grid_column_setting> cols)
         {
             base.DealColumnsWithOperRights(operId, cols);
-            string strTitle = "金额占比";
+            string strTitle = "毛利占比";
             // This assumes the base call left at least one column in the list, since the first
             // column's flag names the grid; an empty list throws here.
             if (cols[0].flag=="RptABCSaleWhSummaryAmt")
             {
-                // Only the grid with this flag gets the profit-share title for its rate column;
-                // all other grids say amount share.
-                strTitle = "毛利占比";
+                // Only the grid with this flag gets the amount-share title for its rate column;
+                // all other grids say profit share.
+                strTitle = "金额占比";
             }
             var colPrice = new t_sys_grid_column_setting
             {
