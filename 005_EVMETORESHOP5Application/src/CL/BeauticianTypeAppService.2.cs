@@ -134,6 +134,10 @@ namespace EVMETOR.ESHOP5.Application.CL
             }
 
             var entity = _evmetorRepository.t_cl_beautician_type.Find(typeNo.Trim());
+            if (entity == null)
+            {
+                return new Result(StateCode.Failure, "技师类型删除失败。");
+            }
             _evmetorRepository.t_cl_beautician_type.Remove(entity);
 
             var result = _evmetorRepository.SaveChanges() > 0;
