@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.Application.CL
             var entity = _evmetorRepository.t_cl_service_type.Find(typeNo);
             return new Result<ServiceTypeDTO>
             {
-                Data = ToDto(entity)
+                Data = entity == null ? null : ToDto(entity)
             };
         }
 
