@@ -164,6 +164,10 @@ namespace EVMETOR.ESHOP5.Application.CL
             }
 
             t_cl_service_type entity = _evmetorRepository.t_cl_service_type.Find(typeNo.Trim());
+            if (entity == null)
+            {
+                return new Result(StateCode.Error, "服务类型删除失败。");
+            }
             _evmetorRepository.t_cl_service_type.Remove(entity);
             var success = _evmetorRepository.SaveChanges() > 0;
             string message = success ? "服务类型已成功删除。" : "服务类型删除失败。";
