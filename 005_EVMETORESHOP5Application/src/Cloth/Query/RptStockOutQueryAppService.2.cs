@@ -20,6 +20,7 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
+            string areaBranchFilter = string.Empty;
             #region 处理分区内门店登陆查询的情况
             if (isAreaLogin)
             {
@@ -32,12 +33,14 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
                     if (areaBranchNoList.Count > 0)
                     {
                         string UniqueBranchNo = areaBranchNoList.FirstOrDefault();
+                        areaBranchFilter = " AND left(c.branch_no,4) IN (" + string.Join(",", areaBranchNoList.Select(b => "'" + b.Replace("'", "''") + "'")) + ") ";
                     }
                 }
             }
             #endregion
 
             StringBuilder whereBuilder = new StringBuilder();
+            whereBuilder.Append(areaBranchFilter);
 
             // bi_oos_limit wins: if its first character is "1", the "item" rule (stock below
             // target) is used. Otherwise a "1" in bi_oos_zero picks the "stock" rule (stock of
