@@ -537,9 +537,8 @@ WHERE   ( iteminfo.item_clsnoNo LIKE @item_clsno )
         {
             List<SqlParameter> param = new List<SqlParameter>();
             string item_no = "";
-            // ToObject<string>() on a JSON null gives null, and Trim() on null throws. The key
-            // must therefore hold a string when present.
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            // ToObject<string>() on a JSON null returns null, which is treated as an absent value.
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"]?.ToObject<string>()?.Trim()))
             {
                 item_no = conditions["item_no"].ToObject<string>().Trim();
             }
@@ -548,14 +547,14 @@ WHERE   ( iteminfo.item_clsnoNo LIKE @item_clsno )
             // The same local variable is reused for each filter and reset to empty before each
             // one. Otherwise the previous filter's value would leak into the next parameter.
             item_no = "";
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"]?.ToObject<string>()?.Trim()))
             {
                 item_no = conditions["item_clsno"].ToObject<string>().Trim();
             }
             param.Add(new SqlParameter("@item_clsno", item_no + "%"));
 
             item_no = "";
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"]?.ToObject<string>()?.Trim()))
             {
                 item_no = conditions["item_brand"].ToObject<string>().Trim();
             } ;
@@ -565,10 +564,10 @@ WHERE   ( iteminfo.item_clsnoNo LIKE @item_clsno )
             // The branch filter applies only when QueryType equals EConstVal.B, compared
             // case-insensitively. Any other QueryType leaves @branchNo as "%", which covers all
             // branches.
-            if (conditions.ContainsKey("QueryType") && !string.IsNullOrEmpty(conditions["QueryType"].ToObject<string>().Trim())
+            if (conditions.ContainsKey("QueryType") && !string.IsNullOrEmpty(conditions["QueryType"]?.ToObject<string>()?.Trim())
                 && conditions["QueryType"].ToObject<string>().Trim().Equals(EConstVal.B.ToString(), StringComparison.InvariantCultureIgnoreCase))
             {
-                if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+                if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"]?.ToObject<string>()?.Trim()))
                 {
                     item_no = conditions["branch_no"].ToObject<string>().Trim();
                 } ;
