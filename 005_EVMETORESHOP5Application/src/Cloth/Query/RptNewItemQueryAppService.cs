@@ -132,28 +132,28 @@ namespace EVMETOR.ESHOP5.Application.Cloth.Query
             var lst = new List<SqlParameter>();
 
             string strTmp = "";
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"]?.ToObject<string>()?.Trim()))
             {
                 strTmp = conditions["item_no"].ToObject<string>().Trim();
             }
             lst.Add(new SqlParameter("@item_no", strTmp + "%"));
 
             strTmp = "";
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"]?.ToObject<string>()?.Trim()))
             {
                 strTmp = conditions["item_clsno"].ToObject<string>().Trim();
             }
             lst.Add(new SqlParameter("@item_clsno", strTmp + "%"));
 
             strTmp = "";
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"]?.ToObject<string>()?.Trim()))
             {
                 strTmp = conditions["item_brand"].ToObject<string>().Trim();
             }
             lst.Add(new SqlParameter("@item_brand", strTmp + "%"));  
 
             strTmp = "";
-            if (conditions.ContainsKey("supplier") && !string.IsNullOrEmpty(conditions["supplier"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supplier") && !string.IsNullOrEmpty(conditions["supplier"]?.ToObject<string>()?.Trim()))
             {
                 strTmp = conditions["supplier"].ToObject<string>().Trim();
             }
