@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using EVMETOR.Common;
 using EVMETOR.Common.ComFun;
 using EVMETOR.Common.DB;
@@ -18,9 +19,11 @@ namespace EVMETOR.Tests.Monitor
     public class MonitorJobTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "monitor-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly SqlStandIn _sql;
 
-        public MonitorJobTests()
+        public MonitorJobTests(SqlStandIn sql)
         {
+            _sql = sql;
             Directory.CreateDirectory(_dir);
             Connect(SqlStandIn.Port.ToString());
         }
@@ -75,6 +78,21 @@ namespace EVMETOR.Tests.Monitor
             List<string> tables = Tables(file);
             Assert.DoesNotContain("old_table", tables);
             Assert.Contains("t_bd_item_info", tables);
+        }
+
+        /// <summary>
+        /// A store not limited to its own members gets the members of every store not marked members-only, those of
+        /// stores whose flag was never set (NULL) included.
+        /// </summary>
+        [Fact]
+        public void MemberDownload_TakesTheMembersOfStoresWithoutTheMembersOnlyFlag()
+        {
+            string file = Path.Combine(_dir, "0003.db");
+
+            string log = _sql.LogOf(() => new AutoDoBranchDownDataDal().Down_t_rm_vip_info(new SqlLiteHelper("Data Source=" + file), "0003"));
+
+            string query = log.Split('\n').Single(l => l.Contains("select t_rm_vip_info.* from t_rm_vip_info"));
+            Assert.Contains("isnull(c.isviponly,'0')<>'1'", query);
         }
 
         [Fact]
