@@ -1,4 +1,5 @@
 using System.Linq;
+using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Adm;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Application.Prc;
@@ -179,6 +180,25 @@ namespace EVMETOR.Tests.Small
             Assert.Null(dto.List);
             Assert.Contains(log.Split('\n'), l => l.Contains("[t_sys_system]") && l.Contains("N'vafunc_27'"));
             Assert.DoesNotContain(log.Split('\n'), l => l.Contains("t_bd_branch_info"));
+        }
+
+        /// <summary>
+        /// A picking voucher of 200 lines goes to the server in commands within its limit of 2100 parameters (11 a
+        /// line), each line sent once.
+        /// </summary>
+        [Fact]
+        public void PickingInsert_LongVoucher_StaysWithinTheServersParameterLimit()
+        {
+            var lines = Enumerable.Range(1, 200).Select(n => new PickingVoucherDetail { sheet_no = "JH0001", item_no = "I" + n.ToString("000"), real_qty = 1 }).ToList();
+            string msg = null;
+
+            string log = _sql.LogOf(() => new PubFuncAppService().InsertPickingItemsFJXT(lines, out msg));
+
+            Assert.Equal(string.Empty, msg);
+            string[] inserts = log.Split('\n').Where(l => l.Contains("insert into t_jh_sheet_detail")).ToArray();
+            Assert.Equal(200, inserts.Length);
+            Assert.DoesNotContain(inserts, l => l.Contains("@item_no_191="));
+            Assert.All(lines, x => Assert.Single(inserts, l => l.Contains("=N'" + x.item_no + "'")));
         }
     }
 }
