@@ -320,5 +320,21 @@ namespace EVMETOR.Tests.Rpt
             Assert.Equal("未知报表类型!", unknown.message);
             Assert.DoesNotContain("t_da_jxc_daysum", log);
         }
+
+        /// <summary>
+        /// The category sales analysis (type 2) charts the top-level categories, the two-character ones the items roll
+        /// up to.
+        /// </summary>
+        [Fact]
+        public void CategorySalesAnalysis_ChartsOnlyTheTopLevelCategories()
+        {
+            QueryListResponseDTO<BaseChartWithNotCategoryDecDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new MRptAnalysisController().Query(JObject.FromObject(new { RptType = "2", beginDate = "2024-01-01", endDate = "2024-01-31" })));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("group by t_bd_item_cls.item_clsname"));
+            Assert.Contains("len(t_bd_item_cls.item_clsno)=2", query);
+        }
     }
 }
