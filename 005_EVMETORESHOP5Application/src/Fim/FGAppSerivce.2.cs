@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // The master lookup below compares this trimmed value exactly against the stored
             // number.
             sheetNo = sheetNo.Trim();
-            this.Repository.t_fm_charge_master.Remove(this.Repository.t_fm_charge_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            this.Repository.t_fm_charge_master.RemoveRange(this.Repository.t_fm_charge_master.Where(x => x.sheet_no == sheetNo));
             // The lines are loaded first and then trimmed in memory, so stored sheet numbers with
             // padding still match the trimmed input.
             var details = this.Repository.t_fm_charge_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
