@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         {
             sheetNo = sheetNo.Trim();
             var x = Repository.t_fm_recpay_master;
-            x.Remove(x.FirstOrDefault(e => e.sheet_no == sheetNo));
+            x.RemoveRange(x.Where(e => e.sheet_no == sheetNo));
             // Details are loaded into memory and compared after trimming, so stored sheet numbers
             // with padding still match the trimmed sheetNo. The master lookup above compares
             // without trimming the stored value.
