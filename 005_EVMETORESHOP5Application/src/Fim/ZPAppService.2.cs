@@ -77,7 +77,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             sheetNo = sheetNo.Trim();
 
             //删除指定单据号的主单
-            Repository.t_fm_recpay_master.Remove(Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            Repository.t_fm_recpay_master.RemoveRange(Repository.t_fm_recpay_master.Where(x => x.sheet_no == sheetNo));
 
             //获取指定单据号的明细
             var dtls = from c in Repository.t_fm_recpay_detail.ToList()
