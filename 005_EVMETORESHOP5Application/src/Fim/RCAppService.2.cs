@@ -100,7 +100,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // The master lookup compares the trimmed number exactly, while the line filter also
             // trims the stored sheet_no, so padded stored numbers still match their lines.
             sheetNo =sheetNo.Trim();
-            Repository.t_fm_charge_master.Remove(Repository.t_fm_charge_master.Where(x => x.sheet_no == sheetNo).FirstOrDefault());
+            Repository.t_fm_charge_master.RemoveRange(Repository.t_fm_charge_master.Where(x => x.sheet_no == sheetNo));
 
             // ToList loads the lines into memory so Trim runs in C#; the filter is applied
             // afterwards.
