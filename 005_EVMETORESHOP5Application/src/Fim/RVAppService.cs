@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            Repository.t_fm_recpay_master.Remove(Repository.t_fm_recpay_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            Repository.t_fm_recpay_master.RemoveRange(Repository.t_fm_recpay_master.Where(x => x.sheet_no == sheetNo));
             // Every detail row is loaded, then filtered in memory on the trimmed sheet_no, so
             // stored values with padding still match. The master lookup above compares the trimmed
             // number exactly.
