@@ -232,6 +232,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 e => e.sheet_amt_native,
                 e => e.other1,
                 e => e.other_amt,
+                e => e.coin_no,
             };
         }
 
@@ -247,6 +248,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 item.coin_no = master.pay_way; //币种在赋给明细
                 sheetAmt = sheetAmt + item.sheet_amt;
             }
+            updatedDetails.ForEach(d => d.coin_no = master.pay_way);
             master.sheet_amt = sheetAmt;
         }
 
