@@ -282,6 +282,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 d => d.other_amt,
                 d => d.other1,
                 d => d.num1,
+                d => d.coin_no,
             };
         }
 
@@ -299,6 +300,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 detail.coin_no = master.pay_way;
                 sheetAmt = sheetAmt + detail.sheet_amt;
             }
+            updatedDetails.ForEach(d => d.coin_no = master.pay_way);
             master.sheet_amt = sheetAmt;
         }
 
