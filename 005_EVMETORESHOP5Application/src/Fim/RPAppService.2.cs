@@ -162,6 +162,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 Decimal? num3=(num + num2);
                 footerAmount = num3;
             }
+            updatedDetails.ForEach(d => d.coin_no = master.pay_way);
             master.sheet_amt = footerAmount;
         }
 

@@ -167,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
         /// </summary>
         protected override List<System.Linq.Expressions.Expression<Func<t_fm_recpay_detail, object>>> GetDetailUpdateProperties()
         {
-            return new List<System.Linq.Expressions.Expression<Func<t_fm_recpay_detail, object>>>() { e => e.sheet_amt, e => e.sheet_amt_native, e => e.other_amt, e => e.other1 };
+            return new List<System.Linq.Expressions.Expression<Func<t_fm_recpay_detail, object>>>() { e => e.sheet_amt, e => e.sheet_amt_native, e => e.other_amt, e => e.other1, e => e.coin_no };
         }
         /// <summary>
         /// Returns null for a null dto; the approver is the calling operator with a server-side
