@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application.Fim;
 using EVMETOR.ESHOP5.Common;
@@ -169,6 +170,17 @@ namespace EVMETOR.Tests.Fim
             string[] sql = FinanceTests.AssertOneTransaction(log, "t_kb_sheet_", 3);
             Assert.Contains(sql, l => l.Contains("INSERT [dbo].[t_fm_recpay_flow]") && l.Contains("=-8"));
             Assert.DoesNotContain("N'I3'", log);
+        }
+
+        /// <summary>
+        /// The supplier statement's footer totals its lines' amounts: lines of 100 and 40 give 140.
+        /// </summary>
+        [Fact]
+        public void SupplierStatement_Footer_TotalsTheLinesAmounts()
+        {
+            List<DPDetailDTO> footer = new DPAppService().GetFooterDTO(new List<DPDetailDTO> { new DPDetailDTO { sheet_amt = 100m }, new DPDetailDTO { sheet_amt = 40m } });
+
+            Assert.Equal(140m, footer.Single().sheet_amt);
         }
     }
 }
