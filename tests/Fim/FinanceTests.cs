@@ -110,5 +110,58 @@ namespace EVMETOR.Tests.Fim
             Assert.Contains("AND t_im_flow.sup_sale_way = @sup_sale_way", query);
             Assert.Contains("@endDate='2024-01-31 23:59:59.000', @branch_no=N'0001%', @item_no=N'I%', @sup_no=N'S01%', @sup_sale_way=N'C'", query);
         }
+
+        /// <summary>
+        /// The price-guide query sent with null dates and type runs the search with the defaults (1900-01-01, type 0).
+        /// </summary>
+        [Fact]
+        public void PriceGuideQuery_NullDatesAndType_RunsWithTheDefaults()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, voucher_no = "", begin_date = (DateTime?)null, end_date = (DateTime?)null, kb_type = (int?)null });
+            GridResponseDTO<KBGuideItemDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new KBGuideController().QueryGuideItemData(data));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("exec pr_kbItem_searchData"));
+            Assert.Contains("@begin_date='1900-01-01", query);
+            Assert.Contains("@kb_type=0", query);
+        }
+
+        /// <summary>
+        /// The maturity report's open entries leave out those that the received amount and the discount (already_amt2)
+        /// settle.
+        /// </summary>
+        [Fact]
+        public void MaturityReport_OpenEntries_CountTheDiscountAsReceived()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptCustomerFundsQueryMaturityAccount", resFrom = "1" });
+            GridResponseDTO<RptCustomerFundsQueryMaturityAccountDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptCustomerFundsQueryMaturityAccountController().Query(data));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("FROM") && l.Contains("t_fm_recpay_flow") && l.Contains("ROW_NUMBER"));
+            Assert.Contains("ISNULL(t_fm_recpay_flow.already_amt,0) + ISNULL(t_fm_recpay_flow.already_amt2,0)", query);
+        }
+
+        /// <summary>
+        /// A store's operator gets the customer funds summary of his store only: its settlement sheets (by the sheet's
+        /// branch_flag) as well as its prepayments.
+        /// </summary>
+        [Fact]
+        public void CustomerFundsSummary_StoreOperator_SeesOnlyHisStoresRowsOfBothKinds()
+        {
+            TestSession.LogIn("2001", "0001");
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptCustomerFundsQuerySummary" });
+            GridResponseDTO<RptCustomerFundsQuerySummaryDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptCustomerFundsQuerySummaryController().Query(data));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("t_fm_recpay_master a") && l.Contains("ROW_NUMBER"));
+            Assert.Contains("AND left(a.branch_flag,4)='0001'", query);
+            Assert.Contains("AND left(a.branch_no,4)='0001'", query);
+        }
     }
 }
