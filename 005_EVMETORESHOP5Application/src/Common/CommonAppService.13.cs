@@ -106,6 +106,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 // Pages are 1-based, so pageIndex 3 with pageSize 20 skips 40 rows and takes 20.
                 // Entity Framework needs the OrderBy before Skip. Without both values, every row
                 // is returned.
+                total = all.Count();
                 all = all.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
 
