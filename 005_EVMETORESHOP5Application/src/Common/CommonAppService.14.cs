@@ -68,6 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 // Pages are 1-based: pageIndex 3 with pageSize 20 skips 40 rows and takes 20.
                 // Entity Framework needs the OrderBy before Skip. Paging applies only when both
                 // values are given.
+                total = query2.Count();
                 query2 = query2.OrderBy(i=>i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
             return query2.ToList();
