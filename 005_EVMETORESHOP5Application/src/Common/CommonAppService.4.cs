@@ -18,8 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Common
     public partial class CommonAppService : BaseAppService
     {
         /// <summary>
-        /// The result is filtered and paged in memory after loading the whole history table, and
-        /// total is always set to 1.
+        /// The result is filtered and paged in memory after loading the whole history table.
         /// </summary>
         public List<BranchHisDTO> QueryBranchHises(string query, int? pageIndex, int? pageSize, out int total)
         {
@@ -32,6 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Common
 
             // Paging applies only when both values are given; pageIndex is 1-based, so page 3 of
             // size 20 skips 40 rows.
+            total = dtos.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
                 dtos = dtos.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             return dtos.ToList();
