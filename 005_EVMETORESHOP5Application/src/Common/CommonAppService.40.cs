@@ -30,8 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             var now = DateTime.Now;
             // Only cards valid right now pass, and both date bounds are inclusive.
             var reps = Repository.t_rm_vip_info.Where(e => e.vip_start_date <= now && e.vip_end_date >= now);
-            // query, clsNo, card_status and filter_card_status must not be null, since each is
-            // trimmed unconditionally.
+            // query and clsNo must not be null, since each is trimmed unconditionally.
             if (!string.IsNullOrEmpty(query.Trim()) && !string.IsNullOrWhiteSpace(query.Trim()))
             {
                 reps = reps.Where(e => e.card_id.Contains(query.Trim()) || e.card_no.Contains(query.Trim()));
@@ -40,13 +39,13 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 reps = reps.Where(e => e.card_type.Equals(clsNo.Trim()));
             }
-            if (!string.IsNullOrEmpty(card_status.Trim()))
+            if (card_status != null && !string.IsNullOrEmpty(card_status.Trim()))
             {
                 // The card matches if its status text appears anywhere in card_status. With "0,1",
                 // statuses "0" and "1" both pass.
                 reps = reps.Where(e => card_status.Trim().Contains(e.card_status.Trim()));
             }
-            if (!string.IsNullOrEmpty(filter_card_status.Trim()))
+            if (filter_card_status != null && !string.IsNullOrEmpty(filter_card_status.Trim()))
             {
                 // This is the inverse of the card_status test. A card is dropped if its status
                 // appears anywhere in filter_card_status.
