@@ -115,7 +115,6 @@ namespace EVMETOR.ESHOP5.Application.Common
                 }
                 supDTO.id = entity.supcust_no;
                 supDTO.name = blShowSupName ? entity.sup_name : "****";
-                supDTO.name = entity.sup_name;
                 supDTO.pay_flag = entity.pay_flag;
                 supDTO.check_out_flag = entity.check_out_flag;
                 supDTO.check_out_date = entity.check_out_date;
@@ -131,7 +130,6 @@ namespace EVMETOR.ESHOP5.Application.Common
             {
                 supDTO.id = pEntity.supcust_no;
                 supDTO.name = blShowSupName ? pEntity.sup_name : "****";
-                supDTO.name = pEntity.sup_name;
                 supDTO.pay_flag = pEntity.pay_flag;
                 supDTO.check_out_flag = pEntity.check_out_flag;
                 supDTO.check_out_date = pEntity.check_out_date;
