@@ -270,5 +270,58 @@ namespace EVMETOR.Tests.Common
             Assert.Contains("t_bd_item_info", log);
             Assert.Contains("0101", log);
         }
+
+        /// <summary>
+        /// A store's report picker pages its stores: the total is the number of matches, and the search text and class
+        /// stay in the query that the store's own branch header narrows.
+        /// </summary>
+        [Fact]
+        public void BranchPicker_ReportQueryOfAStore_CountsTheMatchesOfTheText()
+        {
+            GridResponseDTO<BranchDTO> res = null;
+            TestSession.LogIn(branchNo: "0001");
+
+            string log = _sql.LogOf(() => res = new CommonController().QueryBranches(JObject.FromObject(
+                new { rows = 20, page = 2, query = "东门", clsNo = "01", tradeType = "", filterTradeType = "", isRptQuery = "1" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Equal(0, res.total);
+            string page = log.Split('\n').Single(l => l.Contains("t_bd_branch_info") && l.Contains("OFFSET"));
+            Assert.Contains("N'东门'", page);
+            Assert.Contains("N'0001'", page);
+        }
+
+        /// <summary>
+        /// The second page of pay ways is read once, 20 rows past the first.
+        /// </summary>
+        [Fact]
+        public void PayWays_SecondPage_SkipsOnePage()
+        {
+            GridResponseDTO<PayWayDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new CommonController().QueryPayWayWithType(JObject.FromObject(new { rows = 20, page = 2, payFlag = "0" })));
+
+            Assert.True(res.success, res.message);
+            string page = log.Split('\n').Single(l => l.Contains("t_bd_payment_info") && l.Contains("OFFSET"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(page, "OFFSET"));
+            Assert.Contains("OFFSET 20 ROWS", page);
+        }
+
+        /// <summary>
+        /// Without stored message settings, today's member messages go out at their own default hour (12), not at the
+        /// time of yesterday's messages.
+        /// </summary>
+        [Fact]
+        public void AutoMessSetting_Defaults_TodaysMessagesAtNoon()
+        {
+            QueryOneResponseDTO<AutoMessSettingDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new CommonController().QueryAutoMessSetting(new JObject()));
+
+            Assert.True(res.success, res.message);
+            Assert.Equal("12", res.data.TodaysendTime);
+            Assert.Equal("12:00:00", res.data.Giftime);
+            Assert.Contains("N'TodaysendTime'", log);
+        }
     }
 }
