@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             master.supcust_no = dto.sup_no;
             master.pay_date = dto.pay_date;
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             master.sale_way = dto.sale_way;
