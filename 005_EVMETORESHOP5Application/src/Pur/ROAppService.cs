@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // oper_date is stamped with the server clock here; any value sent by the client is not
             // used.
             model.oper_date = new DateTime?(DateTime.Now);
-            model.oper_id = dto.oper_id;
+            model.oper_id = operId;
             model.time_stamp = dto.time_stamp;
             model.voucher_no = dto.voucher_no;
             model.sale_way = dto.sale_way;
