@@ -142,7 +142,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             master.pay_date = dto.pay_date;
             // The operation date is taken from the server clock at creation, not from the DTO.
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             master.sale_way = dto.sale_way;
