@@ -181,7 +181,8 @@ GROUP BY t_bd_item_info.item_clsno,t_bd_item_cls.item_clsname
                 {
                     sql.Append("AND b.age_id = @age_id ");
                 }
-                sql.Append(@"GROUP BY b.item_clsno
+                sql.Append(@"{1}
+GROUP BY b.item_clsno
 ) c ON a.item_clsno = c.item_clsno
 ");
             }
@@ -189,6 +190,7 @@ GROUP BY t_bd_item_info.item_clsno,t_bd_item_cls.item_clsname
             // Each fragment starts with AND because it is appended after the existing WHERE
             // conditions.
             StringBuilder sWhere = new StringBuilder();
+            StringBuilder saleRight = new StringBuilder();
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
                 sWhere.Append(" AND c.work_date >= @beginDate ");
@@ -252,10 +254,12 @@ GROUP BY t_bd_item_info.item_clsno,t_bd_item_cls.item_clsname
                 if (!string.IsNullOrEmpty(grantedBranchs))
                 {
                     sWhere.Append(" AND left(c.branch_no,4) IN(" + grantedBranchs + ")");
+                    saleRight.Append(" AND left(a.branch_no,4) IN(" + grantedBranchs + ")");
                 }
                 else
                 {
                     sWhere.Append(" AND 1=2");
+                    saleRight.Append(" AND 1=2");
                 }
 
             }
@@ -278,10 +282,12 @@ GROUP BY t_bd_item_info.item_clsno,t_bd_item_cls.item_clsname
                         if (brand_one_level_6bit == "1")
                         {
                             sWhere.AppendFormat(@" AND (t_bd_item_info.item_brand IN({0})) ", masterBrands);
+                            saleRight.AppendFormat(@" AND (b.item_brand IN({0})) ", masterBrands);
                         }
                         else
                         {
                             sWhere.AppendFormat(@" AND (left(t_bd_item_info.item_brand,2) IN({0}) OR  left(t_bd_item_info.item_brand,1) IN({0})) ", masterBrands);
+                            saleRight.AppendFormat(@" AND (left(b.item_brand,2) IN({0}) OR  left(b.item_brand,1) IN({0})) ", masterBrands);
                         }
                     }
                     else if (dataRightType == DataRightType.Class)
@@ -289,18 +295,21 @@ GROUP BY t_bd_item_info.item_clsno,t_bd_item_cls.item_clsname
                         // Class rights match on the first two or first one characters of the class
                         // number.
                         sWhere.AppendFormat(@" AND (left(t_bd_item_info.item_clsno,2) IN({0}) OR left(t_bd_item_info.item_clsno,1) IN({0})) ", masterBrands);
+                        saleRight.AppendFormat(@" AND (left(b.item_clsno,2) IN({0}) OR left(b.item_clsno,1) IN({0})) ", masterBrands);
                     }
                 }
             }
             else
             {
                 sWhere.Append(" AND 1=2");
+                saleRight.Append(" AND 1=2");
             }
 
             // The purchase filters fill the {0} placeholder inside the inner subquery only, so
             // they never reach the new-item or sales joins. Those joins repeat their own filters
-            // above. Any literal brace added to the SQL text would break this Format call.
-            return string.Format(sql.ToString(), sWhere.ToString());
+            // above, and the rights reach the sales join through {1}. Any literal brace added to
+            // the SQL text would break this Format call.
+            return string.Format(sql.ToString(), sWhere.ToString(), saleRight.ToString());
         }
 
         /// <summary>
