@@ -111,18 +111,21 @@ namespace EVMETOR.ESHOP5.Application.Pur {
             }
             #endregion
             #region 权限
+            StringBuilder saleRight = new StringBuilder();
             List<string> grantBranchs = GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
             // A null list means no branch restriction at all. An empty list means no branch is
             // granted, and "1 = 2" then returns no rows.
             if (grantBranchs != null) {
                 if (grantBranchs.Count == 0) {
                     sb.Append("AND 1 = 2 ");
+                    saleRight.Append("AND 1 = 2 ");
                 }
                 else {
                     // Only the first four characters of the sheet's branch number are compared
                     // with the granted branches. The values are inlined rather than bound, so
                     // single quotes are doubled to keep each one a single SQL literal.
                     sb.AppendFormat("AND LEFT(a.branch_no, 4) IN ({0}) ", string.Join(",", grantBranchs.Select(b => string.Format("'{0}'", (b ?? string.Empty).Replace("'", "''")))));
+                    saleRight.AppendFormat("AND LEFT(a.branch_no, 4) IN ({0}) ", string.Join(",", grantBranchs.Select(b => string.Format("'{0}'", (b ?? string.Empty).Replace("'", "''")))));
                 }
             }
             if (UsePriceDataAuthorization()) {
@@ -135,11 +138,13 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                         // list of two-character top-level class codes. Other right types add no
                         // class filter.
                         sb.AppendFormat("AND LEFT(c.item_clsno, 2) IN ({0}) ", rightStr);
+                        saleRight.AppendFormat("AND LEFT(b.item_clsno, 2) IN ({0}) ", rightStr);
                     }
                 }
                 else {
                     // A failed data-rights check returns no rows rather than everything.
                     sb.Append("AND 1 = 2 ");
+                    saleRight.Append("AND 1 = 2 ");
                 }
             }
             #endregion
@@ -171,7 +176,7 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                     ") c ON a.item_clsno = c.item_clsno\r\n");
                 // Sales come from the daily summary table. The supplier filter maps to the item's
                 // main_supcust, and order_man and sheet_type are not applied. The branch and class
-                // grants added above do not restrict this subquery either.
+                // grants added above restrict this subquery too.
                 sb.Append("LEFT JOIN (\r\n" +
                     "  SELECT LEFT(b.item_clsno, 2) AS item_clsno,\r\n" +
                     "  SUM(a.so_qty + a.pos_qty - a.pos_ret_qty + a.pos_send_qty) AS total_sale_qty,\r\n" +
@@ -217,6 +222,7 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                     sb.Append("AND b.age_id = @age_id ");
                 }
                 #endregion
+                sb.Append(saleRight);
                 sb.Append("GROUP BY LEFT(b.item_clsno, 2)\r\n" +
                     ") d ON a.item_clsno = d.item_clsno\r\n");
             }
