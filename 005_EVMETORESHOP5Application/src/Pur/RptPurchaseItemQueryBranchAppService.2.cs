@@ -164,13 +164,15 @@ GROUP BY a.branch_no,a.branch_name
                 {
                     SqlMainBuilder.Append("AND b.age_id = @age_id ");
                 }
-                SqlMainBuilder.Append(@"GROUP BY LEFT(a.branch_no, 4)
+                SqlMainBuilder.Append(@"{1}
+GROUP BY LEFT(a.branch_no, 4)
 ) c ON a.branch_no = c.branch_no
 ");
             }
             // These filters land inside the inner WHERE, so they can use only the aliases a, b, c
             // and t_bd_item_info.
             var condBuilder = new StringBuilder();
+            var saleRight = new StringBuilder();
 
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
@@ -276,10 +278,12 @@ GROUP BY a.branch_no,a.branch_name
                         if (brandone == "1")
                         {
                             condBuilder.AppendFormat(" AND (t_bd_item_info.item_brand IN({0})) ", grantDatas);
+                            saleRight.AppendFormat(" AND (b.item_brand IN({0})) ", grantDatas);
                         }
                         else
                         {
                             condBuilder.AppendFormat(" AND (left(t_bd_item_info.item_brand,2) IN({0}) OR  left(t_bd_item_info.item_brand,1) IN({0})) ", grantDatas);
+                            saleRight.AppendFormat(" AND (left(b.item_brand,2) IN({0}) OR  left(b.item_brand,1) IN({0})) ", grantDatas);
                         }
                     }
                     else if (rightType == DataRightType.Class_Grant)
@@ -287,6 +291,7 @@ GROUP BY a.branch_no,a.branch_name
                         // Class grants match the first one or two characters of the class number,
                         // the same way brand grants do.
                         condBuilder.AppendFormat(" AND (left(t_bd_item_info.item_clsno,2) IN({0}) OR left(t_bd_item_info.item_clsno,1) IN({0})) ", grantDatas);
+                        saleRight.AppendFormat(" AND (left(b.item_clsno,2) IN({0}) OR left(b.item_clsno,1) IN({0})) ", grantDatas);
                     }
                 }
                 else
@@ -294,9 +299,9 @@ GROUP BY a.branch_no,a.branch_name
                     condBuilder.Append(" AND 1=2");
                 }
             }
-            // Only the main builder's text is parsed as a format. The filter text is inserted as
-            // it is, so braces inside it are harmless.
-            return string.Format(SqlMainBuilder.ToString(), condBuilder.ToString());
+            // Only the main builder's text is parsed as a format. The filter and data-right texts
+            // are inserted as they are, so braces inside them are harmless.
+            return string.Format(SqlMainBuilder.ToString(), condBuilder.ToString(), saleRight.ToString());
         }
 
         /// <summary>
