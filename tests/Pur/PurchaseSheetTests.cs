@@ -88,5 +88,29 @@ namespace EVMETOR.Tests.Pur
             Assert.Contains("from t_bd_licence_info l", log);
             Assert.Contains("@sheet_no=N'PI00012401010001'", log);
         }
+
+        /// <summary>
+        /// A receipt saved through its controller records the logged-in operator as its creator, whatever the page
+        /// sends in the master.
+        /// </summary>
+        [Fact]
+        public void Receipt_SaveNew_RecordsTheLoggedInOperatorAsCreator()
+        {
+            TestSession.LogIn("1001", "0001");
+            var data = JObject.FromObject(new
+            {
+                master = new { sup_no = "S01", branch_no = "0001" },
+                details = new[] { new { row_id = 1, item_no = "1001", real_qty = 2m, price = 5m, sub_amt = 10m } }
+            });
+            SaveResponseDTO<PIMasterDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new PIController().SaveSheet(data));
+
+            Assert.True(res.success, res.message);
+            string insert = log.Split('\n').Single(l => l.Contains("INSERT [dbo].[t_pm_sheet_master]"));
+            Assert.Contains("[oper_date], [oper_id]) VALUES (", insert);
+            Assert.Contains(", @9, @10)", insert);
+            Assert.Contains("@10=N'1001'", insert);
+        }
     }
 }
