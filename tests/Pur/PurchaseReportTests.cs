@@ -116,5 +116,61 @@ namespace EVMETOR.Tests.Pur
             Assert.Contains("@item_no=N'1001%'", query);
             Assert.Contains("@endDate='2024-01-31 23:59:59.000'", query);
         }
+
+        /// <summary>
+        /// The return-application summary (a group report) left with empty date fields runs over the open range
+        /// 1900-01-01 to 9000-01-01 rather than failing on a date SQL Server can't hold.
+        /// </summary>
+        [Fact]
+        public void ReturnApplicationSummary_EmptyDates_RunOverTheOpenRange()
+        {
+            JObject data = Request("RptPurRTQuerySummary", new { beginDate = "", endDate = "" });
+            var controller = new RptPurRTQuerySummaryController();
+            QueryOneResponseDTO<bool> made = null;
+            GridResponseDTO<RptPurRTQuerySummaryDTO> grid = null;
+
+            string log = _sql.LogOf(() => { made = controller.CreateReportSum(data); grid = controller.Query(data); });
+
+            Assert.True(made.success, made.message);
+            Assert.True(grid.success, grid.message);
+            string mapping = log.Split('\n').First(l => l.Contains("m.work_date BETWEEN @begin_date AND @end_date"));
+            Assert.Contains("@begin_date='1900-01-01 00:00:00.000'", mapping);
+            Assert.Contains("@end_date='9000-01-01 23:59:59.000'", mapping);
+        }
+
+        /// <summary>
+        /// A store whose supplier-visible setting is off sees the per-sheet report's supplier names masked.
+        /// </summary>
+        [Fact]
+        public void SheetReport_StoreWithoutSupplierVisibility_GetsMaskedSupplierNames()
+        {
+            TestSession.LogIn("1001", "0001");
+            GridResponseDTO<RptPurchaseItemQuerySheetDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptPurchaseItemQuerySheetController().Query(Request("RptPurchaseItemQuerySheet", new { beginDate = "2024-01-01" })));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').First(l => l.Contains("FROM t_bd_supcust_info WHERE c.supcust_no=supcust_no"));
+            Assert.Contains("sup_name=( SELECT top 1 '****' FROM t_bd_supcust_info", query);
+        }
+
+        /// <summary>
+        /// The arrival-rate-by-barcode report prices the arrived quantity (qty2) as the arrived amount and the ordered
+        /// quantity (qty) as the ordered amount, as its quantity columns are taken.
+        /// </summary>
+        [Fact]
+        public void ArrivalRateBarcode_PricesArrivedAndOrderedQuantities()
+        {
+            GridResponseDTO<RptArrivalRateBarcodeDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptArrivalRateBarcodeController().Query(Request("RptArrivalRateBarcode", new { beginDate = "2024-01-01" })));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("t_im_sheet_barcode_qty bq") && l.Contains("ROW_NUMBER"));
+            Assert.Contains("sum(isnull(bq.qty2,0.00)) as real_qty", query);
+            Assert.Contains("sum(isnull(bq.qty2,0.00)*sd.valid_price) as real_amt", query);
+            Assert.Contains("sum(isnull(bq.qty,0.00)) as order_qty", query);
+            Assert.Contains("sum(isnull(bq.qty,0.00)*sd.valid_price) as order_amt", query);
+        }
     }
 }
