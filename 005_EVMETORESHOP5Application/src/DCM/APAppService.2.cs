@@ -89,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // sent.
             t.d_branch_no = dto.d_branch_no.Substring(0, 4);//取专卖店前4位
             t.oper_date = DateTime.Now;
-            t.oper_id = dto.oper_id;
+            t.oper_id = operId;
             t.time_stamp = dto.time_stamp;
             // When the DTO has no other_appr_flag, it defaults to "0".
             t.other_appr_flag = dto.other_appr_flag ?? "0";
