@@ -45,7 +45,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             entity.d_branch_no = dto.d_branch_no;
             // The operation date comes from the server clock, never from the client.
             entity.oper_date = DateTime.Now;
-            entity.oper_id = dto.oper_id;
+            entity.oper_id = operId;
             entity.time_stamp = dto.time_stamp;
             entity.voucher_no = dto.voucher_no;
 
