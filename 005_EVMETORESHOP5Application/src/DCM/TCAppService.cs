@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 supcust_no = dto.sup_no,
                 d_branch_no = dto.d_branch_no,
                 oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 voucher_no = dto.voucher_no,
                 sheet_no = _sheetNoSrv.GetSheetNo("TC", branchNo),
