@@ -46,7 +46,7 @@ namespace EVMETOR.ESHOP5.Application.DCM {
 				supcust_no = dto.sup_no,
 				d_branch_no = dto.d_branch_no,
 				oper_date = DateTime.Now, //开单日期
-				oper_id = dto.oper_id,//开单操作员
+				oper_id = operId,//开单操作员
 				time_stamp = dto.time_stamp,
 				voucher_no = dto.voucher_no,
 				sheet_no = _sheetNoSrv.GetSheetNo("TN", branchNo),
