@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             master.supcust_no = dto.sup_no;
             master.d_branch_no = dto.d_branch_no;
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             master.voucher_no = dto.voucher_no;
             master.sheet_no = _sheetNoSrv.GetSheetNo("TY", branchNo);
