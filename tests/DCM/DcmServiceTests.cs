@@ -107,6 +107,25 @@ namespace EVMETOR.Tests.DCM
         }
 
         /// <summary>
+        /// A new transfer-out (TO) sheet saved through its controller stores the logged-in operator as its maker, not
+        /// the operator the request's master carries (none here).
+        /// </summary>
+        [Fact]
+        public void TOSheet_SaveNew_StoresTheLoggedInOperator()
+        {
+            TestSession.LogIn("2001", "0001");
+            var data = JObject.FromObject(new { master = new { branch_no = "0001", d_branch_no = "0002" }, details = new[] { new { row_id = 1, item_no = "A01", real_qty = 2m, price = 5m, sub_amt = 10m } } });
+            SaveResponseDTO<TOMasterDTO> saved = null;
+
+            string log = _sql.LogOf(() => saved = new TOController().SaveSheet(data));
+
+            Assert.True(saved.success, saved.message);
+            Assert.Equal("2001", saved.master.oper_id);
+            string insert = log.Split('\n').Single(l => l.Contains("INSERT [dbo].[t_im_sheet_master]"));
+            Assert.Contains("N'2001'", insert);
+        }
+
+        /// <summary>
         /// The replenish-trace report with subtotals (controller) limits a store's operator to the rows of his own
         /// store; the administrator is not limited.
         /// </summary>
