@@ -124,6 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                             apply_branch_no = l1.branch_no,
                             apply_branch_name = l1.branch_name
                         });
+            total = result.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex is 1-based: pageSize 20 and pageIndex 3 skip 40 rows and take 20.
