@@ -162,7 +162,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo, ref string err)
         {
             sheetNo = sheetNo.Trim();
-            Repository.t_fm_cash_master.Remove(Repository.t_fm_cash_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            Repository.t_fm_cash_master.RemoveRange(Repository.t_fm_cash_master.Where(x => x.sheet_no == sheetNo));
 
             // The detail filter runs in memory after ToList, so stored sheet numbers are compared
             // after trimming.
