@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // sheetNo must not be null. It is trimmed so it compares equal to the trimmed keys
             // used for the details below.
             sheetNo = sheetNo.Trim();
-            var master = Repository.t_rm_payin_master.Remove(Repository.t_rm_payin_master.FirstOrDefault(x => x.sheet_no == sheetNo));
+            var master = Repository.t_rm_payin_master.RemoveRange(Repository.t_rm_payin_master.Where(x => x.sheet_no == sheetNo));
             // Details are filtered in memory after trimming the stored sheet_no, so rows padded
             // with spaces still match the trimmed argument.
             var details = Repository.t_rm_payin_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo);
