@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         public override bool DeleteSheet(string sheetNo, string operId, string branchNo,ref string err)
         {
             sheetNo = sheetNo.Trim();
-            Repository.t_rm_tend_vip_conver_master.Remove(Repository.t_rm_tend_vip_conver_master.FirstOrDefault(x => x.sheet_no == sheetNo));// 直接删除主表
+            Repository.t_rm_tend_vip_conver_master.RemoveRange(Repository.t_rm_tend_vip_conver_master.Where(x => x.sheet_no == sheetNo));// 直接删除主表
             // Stored sheet numbers are trimmed before comparison, so padded values still match the
             // trimmed sheetNo. The comparison runs in memory after loading the rows.
             IEnumerable<Entity.t_rm_tend_vip_conver_detail> details = Repository.t_rm_tend_vip_conver_detail.ToList().Where(x => x.sheet_no.Trim() == sheetNo); // 直接删除明细表
