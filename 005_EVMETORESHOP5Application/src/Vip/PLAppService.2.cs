@@ -141,7 +141,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // The master is looked up by exact match on the trimmed number. A null sheetNo throws
             // here.
             sheetNo = sheetNo.Trim();
-            Repository.t_rm_vip_plusmaster.Remove(Repository.t_rm_vip_plusmaster.FirstOrDefault(x => x.sheet_no == sheetNo));
+            Repository.t_rm_vip_plusmaster.RemoveRange(Repository.t_rm_vip_plusmaster.Where(x => x.sheet_no == sheetNo));
             // Details are matched on the trimmed sheet_no, so stored values with trailing spaces
             // still match the trimmed input. The match runs in memory after the whole table is
             // loaded.
