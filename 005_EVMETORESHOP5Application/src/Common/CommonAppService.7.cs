@@ -113,7 +113,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             }
 
 
-            if (tradeType.Contains("5"))
+            if (!string.IsNullOrEmpty(tradeType) && tradeType.Contains("5"))
             {
                 // Only this path sorts by branch_no; the other paths give no guaranteed order.
                 result = from b in result
