@@ -64,7 +64,8 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                           fabric_name = entity.fabric_name,
                           oper_id = entity.oper_id,
                           oper_name = opernameFrom.oper_name,
-                          oper_date = entity.oper_date
+                          oper_date = entity.oper_date,
+                          memo = entity.memo
                       };
             return res;
         }
