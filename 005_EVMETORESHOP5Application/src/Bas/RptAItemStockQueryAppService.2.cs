@@ -94,48 +94,48 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             // Blank or whitespace-only values add no filter. GetParams uses the same test to
             // create @branch_no, so the two checks must stay identical.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND t_im_branch_stock.branch_no LIKE @branch_no");
             }
 
             // Matches by prefix either the stocked item or the bundle it belongs to.
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND (t_im_branch_stock.item_no LIKE @item_no or t_bd_item_element.comb_item_no Like @item_no ) ");
             }
 
-            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND t_bd_item_info.item_subno LIKE @item_subno");
             }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND t_bd_item_info.item_clsno LIKE @item_clsno");
             }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND t_bd_item_info.item_brand LIKE @item_brand");
             }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND t_bd_item_info.main_supcust LIKE @supcust_no");
             }
-            if (conditions.ContainsKey("item_rem") && !string.IsNullOrEmpty(conditions["item_rem"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_rem") && !string.IsNullOrEmpty(conditions["item_rem"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND t_bd_item_info.item_rem LIKE @item_rem");
             }
             // Matches the component name or the bundle name.
-            if (conditions.ContainsKey("item_name") && !string.IsNullOrEmpty(conditions["item_name"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_name") && !string.IsNullOrEmpty(conditions["item_name"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND (t_bd_item_info.item_name LIKE @item_name  or a.item_name like @item_name )");
             }
-            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_supcust") && !string.IsNullOrEmpty(conditions["item_supcust"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND t_bd_item_info.item_supcust LIKE @item_supcust");
             }
             // ISNULL lets stores with no class take part in the comparison as an empty string.
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND ISNULL(t_bd_branch_info.branch_clsno,'') LIKE @branch_clsno");
             }
