@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // The item_no filter is added only under the same test that GetParams uses to add
             // @item_no. If one test changes without the other, the query is left with an
             // undeclared parameter.
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 where.Append(" AND (t_bd_item_update_flow.old_itemno like @item_no or t_bd_item_update_flow.new_itemno like @item_no) ");
             }
@@ -118,7 +118,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             paras.Add(new SqlParameter("@oper_date_end", endDate));
 
 
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 // The trimmed text is wrapped in % on both sides, so a match anywhere in the old
                 // or new code counts. Any % or _ the user types also acts as a wildcard.
