@@ -54,6 +54,23 @@ namespace EVMETOR.Tests.Bas
         }
 
         /// <summary>
+        /// The branch stock report takes a filter cleared to JSON null as no filter, in its SQL and its parameters alike.
+        /// </summary>
+        [Fact]
+        public void ItemStockQuery_NullFilterIsSkipped()
+        {
+            var data = JObject.Parse("{ rows: 20, page: 1, gridFlag: 'RptAItemStockQuery', item_no: null, item_name: 'A' }");
+            GridResponseDTO<RptAItemStockQueryDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptAItemStockQueryController().Query(data));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER"));
+            Assert.Contains("@item_name=N'A%'", query);
+            Assert.DoesNotContain("@item_no", query);
+        }
+
+        /// <summary>
         /// The price-change query (controller) reads the approved PX sheets with the request's branch (as a prefix of the
         /// sheet's branch or within its branch list) and dates as parameters, and returns the grid.
         /// </summary>
@@ -251,6 +268,26 @@ namespace EVMETOR.Tests.Bas
             Assert.False(deleted.success);
             Assert.NotEmpty(deleted.message);
             Assert.DoesNotContain(unknown.Split('\n'), l => l.Contains("UPDATE") || l.Contains("DELETE"));
+        }
+
+        /// <summary>
+        /// The price sheet's lines are loaded for a sheet the database doesn't hold (no master row, no branch list) as
+        /// an empty grid; the item picker reads each item's scheme price from the store's price row first.
+        /// </summary>
+        [Fact]
+        public void PriceSheet_DetailsOfUnknownSheet_ItemPickerReadsStoreSchemePrice()
+        {
+            var controller = new PXController();
+            GridResponseDTO<PXDetailDTO> details = null;
+            GridResponseDTO<PXItemDTO> items = null;
+
+            _sql.LogOf(() => details = controller.QueryDetails(JObject.FromObject(new { sheetNo = "PX000024010009", rows = 20, page = 1 })));
+            string log = _sql.LogOf(() => items = controller.LoadSelectItems(JObject.FromObject(new { rows = 20, page = 1, id = "B1", type = "brand" })));
+
+            Assert.True(details.success, details.message);
+            Assert.Empty(details.rows);
+            Assert.True(items.success, items.message);
+            Assert.Contains("ISNULL(bp.scheme_price,ii.scheme_price) as scheme_price", log);
         }
 
         /// <summary>
