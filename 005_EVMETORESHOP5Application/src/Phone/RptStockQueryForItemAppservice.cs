@@ -76,8 +76,8 @@ case when " + (currentOperId != "1001" ? "1=1" : "1=0") + @" then
 else sum(s.stock_qty)
 end,
 
-stock_amt = SUM(s.stock_qty*(case when '0' = '8' 
-and '0' = '1' and info.trade_type <> '8'  then CONVERT(NUMERIC(16,4),0) else s.avg_cost end))
+stock_amt = SUM(s.stock_qty*(case when '" + (currentBranchTradeType == "8" && !otherflag ? "1" : "0") + @"' = '1' 
+and info.trade_type <> '8'  then CONVERT(NUMERIC(16,4),0) else s.avg_cost end))
 FROM t_im_branch_stock s with(nolock) 
 LEFT JOIN
 	 (
