@@ -77,7 +77,6 @@ LEFT JOIN t_bd_branch_info info ON info.branch_no=a.branch_no
 LEFT join t_bd_item_barcode f  on f.item_barcode = a.item_barcode
 left join t_bd_size_code g on f.size_id=g.size_id
 left join t_bd_color_code h on f.color_id=h.color_id
-LEFT JOIN t_bd_item_element e on  e.item_no = s.item_no  and e.branch_no = left(a.branch_no,4)  
 WHERE 1=1 AND i.item_stock = '1'  AND (a.stock_qty <> 0 ) {0}
 GROUP BY s.item_no,i.item_name,i.item_subno,i.item_rem,i.item_supcust,i.price,i.sale_price,
 i.unit_no,i.item_size,i.item_clsno,i.item_brand,i.item_subname,i.purchase_spec,i.item_englishname,a.item_barcode,g.size_id,g.size_name,h.color_id,h.color_name  " ;
@@ -95,7 +94,7 @@ i.unit_no,i.item_size,i.item_clsno,i.item_brand,i.item_subname,i.purchase_spec,i
             {
                 // Matches the text anywhere in the barcode, item number, combined item number, sub
                 // number or name.
-                M.Append(" AND (( a.item_barcode LIKE @search or s.item_no LIKE @search or e.comb_item_no LiKE @search  ) or i.item_subno LIKE @search or i.item_name LIKE @search )  ");
+                M.Append(" AND (( a.item_barcode LIKE @search or s.item_no LIKE @search or EXISTS(SELECT 1 FROM t_bd_item_element e WHERE e.item_no = s.item_no and e.branch_no = left(a.branch_no,4) and e.comb_item_no LIKE @search) ) or i.item_subno LIKE @search or i.item_name LIKE @search )  ");
             }
             if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
             {
