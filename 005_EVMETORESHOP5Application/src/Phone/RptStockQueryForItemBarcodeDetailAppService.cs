@@ -27,6 +27,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
             #region sql
 
             string sqlString = "";
+            bool stockflag = _grantSrv.HasStockRight(currentOperId);
+            bool otherflag = _grantSrv.HasOtherStockRight(currentOperId);
 
             //用来存储sql语言
             StringBuilder sqlWhere = new StringBuilder();
@@ -38,15 +40,15 @@ namespace EVMETOR.ESHOP5.Application.Phone
 select s.item_no,s.item_barcode ,i.item_name,i.item_subno,b.branch_no,b.branch_name,isnull(max(sale7.sale_qty),0) as week_sale_qty,
 isnull(max(sale30.sale_qty),0) as month_sale_qty,
 si.price,si.sale_price,si.base_price,isnull(sum(st.min_qty),0) as min_qty,isnull(sum(st.max_qty),0) as max_qty,
-stock_amt = SUM(s.stock_qty*(case when '0' = '8' 
-and '0' = '1' and b.trade_type <> '8'  then CONVERT(NUMERIC(16,4),0) else a.avg_cost end)),
+stock_amt = SUM(s.stock_qty*(case when '" + (currentBranchTradeType == "8" && !otherflag ? "1" : "0") + @"' = '1' 
+and b.trade_type <> '8'  then CONVERT(NUMERIC(16,4),0) else a.avg_cost end)),
 stock_qty = 
-case when '1001' <> '1001' then
-    case '0'
+case when " + (currentOperId != "1001" ? "1=1" : "1=0") + @" then
+    case '" + (currentBranchNo != "0000" || isAreaLogin ? "1" : "0") + @"'
     when '1'   --不分是否是区域经理还是自营店用户 都必须判断是否有查看库存数量权限
     then
     --库存数量(1001和操作员)             
-    sum(case '1'  when '1' then s.stock_qty 
+    sum(case '" + (stockflag ? "1" : "0") + @"'  when '1' then s.stock_qty 
                             when '0' then 0 end )
     
     when '0'  --库存数量和其它库存数量权限 (总部操作员，1001不控制，有所有的权限)
@@ -54,9 +56,9 @@ case when '1001' <> '1001' then
     --库存数量(1001和操作员) (其它用户 自营店)   
             sum(
             case when left(s.branch_no,4) = '0000'
-            then  case '1'  when '1' then s.stock_qty 
+            then  case '" + (stockflag ? "1" : "0") + @"'  when '1' then s.stock_qty 
                             when '0' then 0 end 
-            else   case '1' when '1' then s.stock_qty 
+            else   case '" + (otherflag ? "1" : "0") + @"' when '1' then s.stock_qty 
                             when '0' then 0 end 
             end
             )
