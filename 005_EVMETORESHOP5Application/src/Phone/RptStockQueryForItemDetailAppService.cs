@@ -33,8 +33,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
             // Sales are summed per item and per four-character branch, so each branch row gets its
             // own 7- and 30-day figures. The windows use datetime comparisons against the current
             // time, not whole days: run at 15:00 on the 10th, the 7-day figure counts from 15:00
-            // on the 3rd up to now. Both subqueries read @item_no, so the query needs that
-            // parameter. Stock value uses the avg_cost on each branch stock row.
+            // on the 3rd up to now. Both subqueries read @item_no, which is NULL when no item
+            // is chosen. Stock value uses the avg_cost on each branch stock row.
             sqlString = @" 
 select i.item_no,i.item_name,i.item_subno,b.branch_no,b.branch_name,isnull(sum(sale7.sale_qty),0) as week_sale_qty,
 isnull(sum(sale30.sale_qty),0) as month_sale_qty,
@@ -71,13 +71,13 @@ left join t_pc_branch_price si with(nolock) on i.item_no=si.item_no and b.branch
 left join t_im_stock_target st with(nolock) on left(st.branch_no,4)=b.branch_no and st.item_no=s.item_no
 left join 
 (
-select ds.item_no,left(ds.branch_no,4) as branch_no,sum(sale_qty) sale_qty from t_rm_daysum ds where ds.item_no=@item_no and ds.oper_date>= dateadd(dd,-7,getdate()) 
+select ds.item_no,left(ds.branch_no,4) as branch_no,sum(sale_qty) sale_qty from t_rm_daysum ds where (@item_no is null or ds.item_no=@item_no) and ds.oper_date>= dateadd(dd,-7,getdate()) 
 and  ds.oper_date<getdate() 
 group by ds.item_no,left(ds.branch_no,4)
 ) as sale7 on s.item_no=sale7.item_no and left(s.branch_no,4) = sale7.branch_no
 left join 
 (
-select ds.item_no,left(ds.branch_no,4) as branch_no,sum(sale_qty) sale_qty from t_rm_daysum ds where ds.item_no=@item_no and ds.oper_date>= dateadd(dd,-30,getdate()) 
+select ds.item_no,left(ds.branch_no,4) as branch_no,sum(sale_qty) sale_qty from t_rm_daysum ds where (@item_no is null or ds.item_no=@item_no) and ds.oper_date>= dateadd(dd,-30,getdate()) 
 and  ds.oper_date<getdate() 
 group by ds.item_no,left(ds.branch_no,4)
 ) as sale30 on s.item_no=sale30.item_no and left(s.branch_no,4) = sale30.branch_no
@@ -211,6 +211,10 @@ group by i.item_no,i.item_name,i.item_subno,b.branch_no,b.branch_name,si.price,s
                     SqlDbType = SqlDbType.VarChar,
                     Size = 40
                 });
+            }
+            else
+            {
+                sqlParams.Add(new SqlParameter("@item_no", SqlDbType.VarChar, 40) { Value = System.DBNull.Value });
             }
             return sqlParams;
         }
