@@ -129,7 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
 
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
-                sbWhere.Append(" AND LEFT(a.sale_id,4) LIKE @sale_man ");
+                sbWhere.Append(" AND a.sale_id LIKE @sale_man ");
             }
 
             // The permission string is spliced into the SQL text unquoted rather than passed as a
