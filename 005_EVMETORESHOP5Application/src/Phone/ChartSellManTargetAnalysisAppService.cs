@@ -137,11 +137,11 @@ FROM    t_da_sale_target as a,
             }
 
 
-            // Matches the first 4 characters of sale_id. The parameter value gets a trailing %
-            // appended, so this is a prefix match.
+            // Matches sale_id. The parameter value gets a trailing % appended, so this is a
+            // prefix match.
             if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
             {
-                sbWhere.Append(" AND LEFT(b.sale_id,4) LIKE @sale_man ");
+                sbWhere.Append(" AND b.sale_id LIKE @sale_man ");
             }
             // Operator "1001" gets no branch restriction at all.
             if (currentOperId != "1001")
