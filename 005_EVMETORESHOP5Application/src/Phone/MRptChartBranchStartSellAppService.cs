@@ -91,7 +91,7 @@ GROUP BY A.branch_no,C.branch_name
             List<SqlParameter> param = new List<SqlParameter>();
             // A missing or blank beginDate gives DBNull. A NULL in BETWEEN matches nothing, so
             // this query then returns no rows.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 // Used when the value is present but converts to null.
@@ -107,7 +107,7 @@ GROUP BY A.branch_no,C.branch_name
                 param.Add(new SqlParameter("@beginDate", DBNull.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var endDate = conditions["endDate"].ToObject<DateTime?>();
                 // Used when endDate is present but converts to null.
@@ -147,7 +147,7 @@ GROUP BY A.branch_no,C.branch_name
             {
                 param.Add(new SqlParameter("@endDate", DBNull.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 // The trimmed value plus "%" makes a prefix match for LIKE. Size 8 cuts longer
                 // input, and the wildcard counts toward that length.
@@ -157,7 +157,7 @@ GROUP BY A.branch_no,C.branch_name
             {
                 param.Add(new SqlParameter("@branch_no", DBNull.Value) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
             }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>()?.Trim()))
             {
                 // Exact match on branch class, with no wildcard added.
                 param.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
