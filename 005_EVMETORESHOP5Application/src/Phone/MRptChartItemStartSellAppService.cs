@@ -46,7 +46,7 @@ GROUP BY A.item_no, B.item_name ";
             var nowTime = new DateTime?(DateTime.Now);
             List<SqlParameter> param = new List<SqlParameter>();
             // A blank beginDate gives DBNull. A value that converts to null gives 1900-01-01.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 DateTime min = new DateTime(1900, 1, 1, 0, 0, 0);
@@ -61,7 +61,7 @@ GROUP BY A.item_no, B.item_name ";
                 param.Add(new SqlParameter("@beginDate", DBNull.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var endDate = conditions["endDate"].ToObject<DateTime?>();
                 DateTime max = new DateTime(9999, 1, 1, 0, 0, 0);
@@ -99,7 +99,7 @@ GROUP BY A.item_no, B.item_name ";
             {
                 param.Add(new SqlParameter("@endDate", DBNull.Value) { SqlDbType = System.Data.SqlDbType.DateTime });
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 // Trimmed value plus "%" for a prefix LIKE. Size 8 truncates, and the wildcard
                 // counts in that length.
@@ -109,7 +109,7 @@ GROUP BY A.item_no, B.item_name ";
             {
                 param.Add(new SqlParameter("@branch_no", DBNull.Value) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
             }
-            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>()?.Trim()))
             {
                 // Exact branch class, with no wildcard.
                 param.Add(new SqlParameter("@branch_clsno", conditions["branch_clsno"].ToObject<string>().Trim()) { SqlDbType = System.Data.SqlDbType.VarChar, Size = 8 });
