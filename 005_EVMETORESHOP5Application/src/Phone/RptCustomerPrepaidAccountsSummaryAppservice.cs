@@ -210,8 +210,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 {
                     DateTime tmp = (DateTime)tmpDate;
                     // Date-only end becomes 23:59:59 of that day, e.g. 2020-03-05 becomes
-                    // 2020-03-05 23:59:59.
-                    endDate = tmp.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    // 2020-03-05 23:59:59; a value with a time part is used as sent.
+                    endDate = tmp.TimeOfDay == TimeSpan.Zero ? tmp.AddHours(23).AddMinutes(59).AddSeconds(59) : tmp;
                 }
                 parameters.Add(new SqlParameter("@endDate", endDate));
             }
