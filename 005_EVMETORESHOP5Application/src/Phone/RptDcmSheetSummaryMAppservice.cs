@@ -182,7 +182,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 if (endDate.HasValue)
                 {
                     // Date-only end values are extended to 23:59:59 so the last day is included.
-                    paramEndDate = endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    paramEndDate = endDate.Value.TimeOfDay == TimeSpan.Zero ? endDate.Value.AddHours(23).AddMinutes(59).AddSeconds(59) : endDate.Value;
                 }
                 paramList.Add(new SqlParameter("@endDate", paramEndDate));
             }
