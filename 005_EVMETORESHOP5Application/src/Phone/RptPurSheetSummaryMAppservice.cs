@@ -164,9 +164,9 @@ namespace EVMETOR.ESHOP5.Application.Phone
 
                 if (reqDate2 != null)
                 {
-                    // Unlike the other reports, 23:59:59 is always added and the date is not
-                    // clamped to now. For example, 2020-05-03 10:00 becomes 2020-05-04 09:59:59.
-                    hEndDate = ((DateTime)reqDate2).AddHours(23).AddMinutes(59).AddSeconds(59);
+                    // Unlike the other reports, the date is not clamped to now. A date-only end
+                    // becomes 23:59:59 of that day; a value with a time part is used as sent.
+                    hEndDate = ((DateTime)reqDate2).TimeOfDay == TimeSpan.Zero ? ((DateTime)reqDate2).AddHours(23).AddMinutes(59).AddSeconds(59) : (DateTime)reqDate2;
                 }
                 sqlParams.Add(new SqlParameter() { ParameterName = "@endDate", Value = hEndDate });
             }
