@@ -146,7 +146,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
                 DateTime? dtEndTime = conditions["endDate"].ToObject<DateTime?>();
                 DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
                 if (dtEndTime.HasValue)
-                    endDate = dtEndTime.Value.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    endDate = dtEndTime.Value.TimeOfDay == TimeSpan.Zero ? dtEndTime.Value.AddHours(23).AddMinutes(59).AddSeconds(59) : dtEndTime.Value;
                 paramList.Add(new SqlParameter("@endDate", endDate));
             }
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
