@@ -292,5 +292,61 @@ namespace EVMETOR.Tests.Phone
             Assert.Contains("@cls_no=N'01%'", query);
             Assert.Contains("@flag=N'前台零售'", query);
         }
+
+        /// <summary>
+        /// The stock-by-item phone report shows quantities only as far as the operator's stock rights reach: an
+        /// operator without them, at a store or in an area login, sees none.
+        /// </summary>
+        [Fact]
+        public void StockByItemReport_FollowsTheOperatorsStockRights()
+        {
+            string Query(string branchNo, bool isAreaLogin)
+            {
+                var conditions = Conditions(new { branch_no = "0001" });
+                string log = _sql.LogOf(() => new RptStockQueryForItemAppservice().Query(conditions, "1002", branchNo, "0", isAreaLogin, ""));
+                return log.Split('\n').Single(l => l.Contains("FROM t_im_branch_stock s"));
+            }
+
+            foreach (string query in new[] { Query("0001", false), Query("0000", true) })
+            {
+                Assert.Contains("stock_qty = case when 1=1 then case '1' when '1'", query);
+                Assert.Contains("sum(case '0' when '1' then s.stock_qty", query);
+            }
+        }
+
+        /// <summary>
+        /// The barcode stock detail of an item, no barcode chosen, sends the barcode its sales columns test as NULL.
+        /// </summary>
+        [Fact]
+        public void BarcodeStockDetail_WithoutBarcode_SendsItAsNull()
+        {
+            QueryListResponseDTO<RptStockQueryForItemBarcodeDetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptStockQueryForItemBarcodeDetailController().Query(JObject.FromObject(new { item_no = "I0001" })));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Last(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("from t_im_barcode_stock s"));
+            Assert.Contains("(@item_barcode is null or ds.item_barcode = @item_barcode)", query);
+            Assert.Contains("@item_barcode=NULL", query);
+        }
+
+        /// <summary>
+        /// The profit-by-class report takes a store prefix shorter than a store number as its filter, and a JSON null
+        /// store in the brand chart leaves that filter unset.
+        /// </summary>
+        [Fact]
+        public void Reports_TakeShortOrNullStoreFilters()
+        {
+            QueryListResponseDTO<RptProfitQueryForClsDTO> profit = null;
+            string log = _sql.LogOf(() => profit = new RptProfitQueryForClsController().Query(JObject.FromObject(new { branch_no = "80" })));
+            Assert.True(profit.success, profit.message);
+            Assert.Contains("@branch_no=N'80%'", log);
+
+            var data = JObject.Parse("{ beginDate: '2024-01-01', endDate: '2024-01-31', branch_no: null }");
+            QueryListResponseDTO<MRptChartBrandStartSellDTO> brand = null;
+            log = _sql.LogOf(() => brand = new MRptChartBrandStartSellController().Query(data));
+            Assert.True(brand.success, brand.message);
+            Assert.Contains("@branch_no=NULL", log.Split('\n').Last(l => l.Contains("GROUP BY B.item_brand, E.item_brandname")));
+        }
     }
 }
