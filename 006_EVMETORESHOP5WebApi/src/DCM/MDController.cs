@@ -339,9 +339,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                         result.rows.AddRange(dtos);
                     }
                 }
-                // The reported total is the number of rows on this page, not the total returned by
-                // the service, so a grid sees only one page's worth.
-                result.total = result.rows.Count;
+                result.total = total;
                 return result;
             }
             catch (Exception ex)
