@@ -114,7 +114,7 @@ GROUP BY {2}", TrySelect, where, TryGroupBy, TryTables);
         /// <summary>条件存在且去空格后非空（与 GetParams 的判断相同）</summary>
         private static bool HasCondition(Dictionary<string, JToken> conditions, string key)
         {
-            return conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim());
+            return conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>()?.Trim());
         }
     }
 }
