@@ -151,31 +151,31 @@ FROM    ( (SELECT   a.item_no , --款号
             sb.Append(" AND b.approve_flag = '1'");
             sb.Append(" AND ISNULL(b.order_status, '') <> '3'");
 
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 sb.Append(" AND b.work_date >= @beginDate ");
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 sb.Append(" AND b.work_date <= @endDate ");
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 sb.Append(" AND b.branch_no LIKE @branch_no");
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrWhiteSpace(conditions["item_no"].ToObject<string>()))
             {
                 sb.Append(" AND a.item_no LIKE @item_no");
             }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrWhiteSpace(conditions["item_clsno"].ToObject<string>()))
             {
                 sb.Append(" AND c.item_clsno LIKE @item_clsno");
             }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrWhiteSpace(conditions["item_brand"].ToObject<string>()))
             {
                 sb.Append(" AND c.item_brand LIKE @item_brand");
             }
-            if (conditions.ContainsKey("supcust") && !string.IsNullOrEmpty(conditions["supcust"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust") && !string.IsNullOrWhiteSpace(conditions["supcust"].ToObject<string>()))
             {
                 // This filters on the supplier code c.main_supcust, while the main_supcust column
                 // returned is the supplier name.
@@ -185,12 +185,12 @@ FROM    ( (SELECT   a.item_no , --款号
 
 
             System.Text.StringBuilder sbitem = new System.Text.StringBuilder();
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrWhiteSpace(conditions["year_no"].ToObject<string>()))
             {
 
                 sbitem.Append(" AND  (c.year_no like @year_no)");
             }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrWhiteSpace(conditions["season_id"].ToObject<string>()))
             {
 
                 sbitem.Append(" AND  (c.season_no = @season_id)");
