@@ -203,8 +203,8 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name ,
             {
                 if (granting)
                 {
-                    // These filters go only into ptstr, so they narrow the 'DY' arm and leave the
-                    // 'AP' arm as it is. deptNoData is placed into IN() as is, so it must be a
+                    // These filters go into ptstr and istr, so they narrow both arms.
+                    // deptNoData is placed into IN() as is, so it must be a
                     // ready list of quoted codes.
                     if (dataRigthType == Domain.Admin.Contract.DataRightType.Brand)
                     {
@@ -213,6 +213,7 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name ,
                         if (brand6Bit == "1")
                         {
                             ptstr.AppendFormat(" AND (c.item_brand IN({0})) ", deptNoData);
+                            istr.AppendFormat(" AND (c.item_brand IN({0})) ", deptNoData);
 
                         }
                         else
@@ -220,6 +221,7 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name ,
                             // Matches a one- or two-character brand prefix: brand 'AB9' passes
                             // when the list holds 'AB' or 'A'.
                             ptstr.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", deptNoData);
+                            istr.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", deptNoData);
                         }
 
                     }
@@ -227,13 +229,15 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name ,
                     {
                         //类别数据权限
                         ptstr.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", deptNoData);
+                        istr.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", deptNoData);
                     }
                 }
                 else
                 {
-                    // Price authorization is on but the operator has no grant, so the 'DY' arm
-                    // returns no rows.
+                    // Price authorization is on but the operator has no grant, so both arms
+                    // return no rows.
                     ptstr.Append(" AND 1=2");
+                    istr.Append(" AND 1=2");
                 }
             }
 
