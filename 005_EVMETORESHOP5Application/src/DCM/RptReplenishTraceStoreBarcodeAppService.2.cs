@@ -299,7 +299,7 @@ item_picture=max(c.item_picture),
                 }
             }
             // The data-right limits apply only when price data authorization is on. They are
-            // appended to the DY clause only.
+            // appended to both halves' clauses.
             DataRightType rightType = default(DataRightType);
             string rightValue = null;
             bool useGrant = UsePriceDataAuthorization();
@@ -321,21 +321,25 @@ item_picture=max(c.item_picture),
                         if (oneLevelBrandFlag == "1")
                         {
                             where.AppendFormat(" AND (c.item_brand IN({0})) ", rightValue);
+                            where2.AppendFormat(" AND (c.item_brand IN({0})) ", rightValue);
                         }
                         else
                         {
                             where.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", rightValue);
+                            where2.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", rightValue);
                         }
 
                     }
                     else if (rightType == DataRightType.Category)
                     {
                         where.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", rightValue);
+                        where2.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", rightValue);
                     }
                 }
                 else
                 {
                     where.Append(" AND 1=2");
+                    where2.Append(" AND 1=2");
 
                 }
             }
