@@ -382,7 +382,7 @@ FROM    ( (SELECT   a.item_no , --款号
 			DataRightType dataRightType;
 			string grantCode;
 			// When price data authorization is on, an operator without a grant gets "1=2", which
-			// empties the request half. A grant narrows it by brand or category.
+			// empties both halves. A grant narrows them by brand or category.
 			bool isPriceRight = UsePriceDataAuthorization();
 			bool hasDataGrant = CheckDataGrant(currentOperId, out dataRightType, out grantCode);
 			if (isPriceRight)
@@ -399,12 +399,14 @@ FROM    ( (SELECT   a.item_no , --款号
 							// grantCode is pasted into IN(...) as-is, so it must already be a
 							// quoted SQL list.
 							sbWhereBranchDistributionOrder.AppendFormat(" AND (c.item_brand IN({0})) ", grantCode);
+							sbWhereBranchStockDelivery.AppendFormat(" AND (c.item_brand IN({0})) ", grantCode);
 						}
 						else  //  品牌编码规则是 一级1位,二级2位的,用母品牌判断 
 						{
 							// Matches the first two or the first character of the brand code. For
 							// example, brand '012345' passes a grant of '01' or of '0'.
 							sbWhereBranchDistributionOrder.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", grantCode);
+							sbWhereBranchStockDelivery.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", grantCode);
 						}
 					}
 					else if (dataRightType == DataRightType.CategoryRight)
@@ -412,11 +414,13 @@ FROM    ( (SELECT   a.item_no , --款号
 						// Same prefix rule for categories: class '0301' passes a grant of '03' or
 						// '0'.
 						sbWhereBranchDistributionOrder.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", grantCode);
+						sbWhereBranchStockDelivery.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", grantCode);
 					}
 				}
 				else
 				{
 					sbWhereBranchDistributionOrder.Append(" AND 1=2");
+					sbWhereBranchStockDelivery.Append(" AND 1=2");
 				}
 			}
 			#endregion
