@@ -223,10 +223,12 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_brand, item_bran
                         if (brand_one_level_6bit == "1")
                         {
                             sbDy.AppendFormat(" AND (c.item_brand IN({0})) ", rightDatas);
+                            sbAp.AppendFormat(" AND (c.item_brand IN({0})) ", rightDatas);
                         }
                         else
                         {
                             sbDy.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", rightDatas);
+                            sbAp.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", rightDatas);
                         }
                     }
                     else if (dataRightType == DataRightType.CLASS)   //按类别
@@ -234,12 +236,14 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_brand, item_bran
                         // Class rights match on the first one or two characters of item_clsno. For
                         // example, class "0305" passes with right '03' or '0'.
                         sbDy.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", rightDatas);
+                        sbAp.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", rightDatas);
                     }
                 }
                 else//总部登录，没有任何数据
                 {
-                    // AND 1=2 returns no DY rows and still leaves the WHERE clause valid.
+                    // AND 1=2 returns no DY or AP rows and still leaves the WHERE clause valid.
                     sbDy.Append(" AND 1=2");
+                    sbAp.Append(" AND 1=2");
                 }
             }
 
@@ -518,20 +522,24 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_clsno, item_clsn
                         if (brand_one_level_6bit == "1")
                         {
                             sbDy.AppendFormat(" AND (c.item_brand IN({0})) ", rightDatas);
+                            sbAp.AppendFormat(" AND (c.item_brand IN({0})) ", rightDatas);
                         }
                         else
                         {
                             sbDy.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", rightDatas);
+                            sbAp.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", rightDatas);
                         }
                     }
                     else if (dataRightType == DataRightType.CLASS)   //按类别
                     {
                         sbDy.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", rightDatas);
+                        sbAp.AppendFormat(" AND (left(c.item_clsno,2) IN({0}) OR left(c.item_clsno,1) IN({0})) ", rightDatas);
                     }
                 }
                 else//总部登录，没有任何数据
                 {
                     sbDy.Append(" AND 1=2");
+                    sbAp.Append(" AND 1=2");
                 }
             }
 
