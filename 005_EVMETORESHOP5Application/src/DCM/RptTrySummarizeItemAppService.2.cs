@@ -22,8 +22,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // With qty 2, price 113 and tax 0.13, the tax is 26 and the untaxed amount is 200. TO
             // adds -26 and TI adds +26, so a matching out and in pair nets to zero. Because
             // d.valid_price is in GROUP BY, one item moved at two prices gives two rows. Within a
-            // row, mo_sale_price is that price times the number of TO detail lines, so 3 lines at
-            // 50 give 150.
+            // row, mo_sale_price is that price.
             string sqlTemplate = @" 
 SELECT  i.item_no AS item_no ,  --款号 
         i.item_subno AS item_subno ,  --自编码 
@@ -38,8 +37,8 @@ SELECT  i.item_no AS item_no ,  --款号
         SUM(CASE m.trans_no WHEN 'TI' THEN d.real_qty ELSE 0 END) AS mi_qty ,  --调入数量 
         SUM(CASE m.trans_no WHEN 'TO' THEN d.real_qty * d.valid_price ELSE 0 END) AS mo_amt , --调出金额  
         SUM(CASE m.trans_no WHEN 'TI' THEN d.real_qty * d.valid_price ELSE 0 END) AS mi_amt , --调入金额  
-        SUM(CASE m.trans_no WHEN 'TO' THEN d.valid_price ELSE 0 END) AS mo_sale_price ,  ---调出价 
-        SUM(CASE m.trans_no WHEN 'TI' THEN d.valid_price ELSE 0 END) AS mi_sale_price , --调入价
+        MAX(CASE m.trans_no WHEN 'TO' THEN d.valid_price ELSE 0 END) AS mo_sale_price ,  ---调出价 
+        MAX(CASE m.trans_no WHEN 'TI' THEN d.valid_price ELSE 0 END) AS mi_sale_price , --调入价
         SUM(CASE m.trans_no WHEN 'TO' THEN d.real_qty * i.sale_price ELSE 0 END) AS mo_sale_amt , --调出零售金额  
         SUM(CASE m.trans_no WHEN 'TI' THEN d.real_qty * i.sale_price ELSE 0 END) AS mi_sale_amt ,  --调入零售金额   
         SUM(CASE m.trans_no
