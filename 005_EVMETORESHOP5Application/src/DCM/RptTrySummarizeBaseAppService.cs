@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             {
                 if (currentBranchNo != "0000")//不是总公司，只会看到本店或者授权给本店卖货的数据
                 {
-                    where.Append(string.IsNullOrEmpty(grBranchNoStr) ? " AND 1=2" : string.Format(" AND left(m.branch_flag,4)={0}", grBranchNoStr));
+                    where.Append(string.IsNullOrEmpty(grBranchNoStr) ? " AND 1=2" : string.Format(" AND left(m.branch_flag,4) IN({0})", grBranchNoStr));
                 }
                 else if (isAreaLogin)//总公司的区域人员
                 {
