@@ -122,11 +122,10 @@ GROUP BY i.item_no,i.item_subno,i.item_name,i.item_clsno,i.item_size,i.unit_no,i
             {
                 if (currentBranchNo != "0000")//不是总公司，只会看到本店或者授权给本店卖货的数据
                 {
-                    // grBranchNoStr is spliced in after "=", so here it must hold a single value
-                    // that is already valid SQL.
+                    // grBranchNoStr is spliced into IN(...), so it must already be valid SQL.
                     if (!string.IsNullOrEmpty(grBranchNoStr))
                     {
-                        where.AppendFormat(" AND left(m.branch_flag,4)={0}", grBranchNoStr);
+                        where.AppendFormat(" AND left(m.branch_flag,4) IN({0})", grBranchNoStr);
                     }
                     else //在数据权限设置中，完全没有权限
                     {
