@@ -85,12 +85,12 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 //门店登录特殊处理
                 if (currentBranchNo != "0000")
                 {
-                    // For a store login, flag is compared with '=' and written into the SQL text
-                    // as it stands. An empty flag appends 1=2 so the operator sees no rows rather
+                    // For a store login, flag is written into IN(...) in the SQL text as it
+                    // stands. An empty flag appends 1=2 so the operator sees no rows rather
                     // than every branch.
                     if (!string.IsNullOrEmpty(flag))
                     {
-                        sb.AppendFormat(" AND left(stock.branch_flag,4)={0}", flag);
+                        sb.AppendFormat(" AND left(stock.branch_flag,4) IN({0})", flag);
                     }
                     else
                     {
@@ -240,7 +240,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 {
                     if (!string.IsNullOrEmpty(flag))
                     {
-                        sb.AppendFormat(" AND left(DO_m.branch_flag,4)={0}", flag);
+                        sb.AppendFormat(" AND left(DO_m.branch_flag,4) IN({0})", flag);
                     }
                     else
                     {
