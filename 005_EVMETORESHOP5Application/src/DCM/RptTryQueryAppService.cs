@@ -117,7 +117,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                     // 如果是机构登录，需限定查询该机构和其下级机构的数据
                     if (!string.IsNullOrEmpty(grantBranch))
                     {
-                        wbGrant.AppendFormat(" AND (left(aa.branch_no,4)={0} or left(aa.d_branch_no,4)={0})", grantBranch);
+                        wbGrant.AppendFormat(" AND (left(aa.branch_no,4) IN({0}) or left(aa.d_branch_no,4) IN({0}))", grantBranch);
                     }
                     else
                     {
