@@ -79,7 +79,7 @@ Having  sum(di_qty + mi_qty ) <> 0 OR sum(mo_qty + do_qty) <> 0";
                     {
                         // Only the first four characters of the daysum branch are compared, so
                         // sub-branch codes roll up to their four-character parent.
-                        sbCondition.AppendFormat(" AND left(t_da_jxc_daysum.branch_no,4)={0}", branch_no);
+                        sbCondition.AppendFormat(" AND left(t_da_jxc_daysum.branch_no,4) IN({0})", branch_no);
                     }
                     else { sbCondition.Append(" AND 1=2"); }
                 }
