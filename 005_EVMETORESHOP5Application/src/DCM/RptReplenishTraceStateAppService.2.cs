@@ -261,6 +261,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // first. Without paging, the order is not fixed.
             if (pageIndex.HasValue && pageSize.HasValue)
             {
+                total = temp.Count();
                 temp = temp.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
             return temp.ToList();
