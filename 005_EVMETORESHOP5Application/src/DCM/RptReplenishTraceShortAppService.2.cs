@@ -522,9 +522,8 @@ FROM    ( ( SELECT  a.d_branch_no ,  --配送分店编号
                 result = result.Where(s => !arr.Contains(s.trade_type));
             }
 
-            // tradeType must not be null here even though it may be empty above. Contains matches
-            // any string containing the character 5.
-            if (tradeType.Contains("5"))
+            // Contains matches any string containing the character 5.
+            if (!string.IsNullOrEmpty(tradeType) && tradeType.Contains("5"))
             {
 
                 // The self-join on branch_no drops branches of trade_type '8' or '6' and sorts the
