@@ -1,0 +1,88 @@
+using EVMETOR.ESHOP5.Application.DCM;
+using EVMETOR.ESHOP5.WebApi;
+using EVMETOR.ESHOP5.WebApi.DCM;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.Tests.DCM
+{
+    /// <summary>
+    /// Distribution (DCM) reports through their controllers, against the SQL Server stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class DcmReportTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public DcmReportTests(SqlStandIn sql)
+        {
+            _sql = sql;
+            TestSession.LogIn();
+        }
+
+        /// <summary>
+        /// A filter the client cleared (sent as JSON null) is left out of the branch profit report, which still
+        /// answers with its grid.
+        /// </summary>
+        [Fact]
+        public void BranchProfitReport_ClearedFilter_IsLeftOut()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptBranchProfit", beginDate = "2024-01-01", branch_no = (string)null });
+            GridResponseDTO<RptBranchProfitDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptBranchProfitController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.DoesNotContain("@branch_no", log);
+        }
+
+        /// <summary>
+        /// The branch picker of the replenishment summary pages its branches with the total count of matches.
+        /// </summary>
+        [Fact]
+        public void ReplenishTraceSumBranches_Paged_GiveTheTotalCount()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, tradeType = "", filterTradeType = "", clsNo = "" });
+
+            var res = new RptReplenishTraceSumController().QueryBranches(data);
+
+            Assert.True(res.success, res.message);
+            Assert.Empty(res.rows);
+            Assert.Equal(0, res.total);
+        }
+
+        /// <summary>
+        /// The direct-delivery warehouse report filters an item on the sheet lines, which hold the item.
+        /// </summary>
+        [Fact]
+        public void DirectDeliveryWarehouseReport_FiltersTheItemOnTheSheetLines()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptDirectDeliveryQueryWarehouse", beginDate = "2024-01-01", item_no = "A01" });
+            GridResponseDTO<RptDirectDeliveryQueryWarehouseDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptDirectDeliveryQueryWarehouseController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains("b.item_no LIKE @item_no", log);
+            Assert.DoesNotContain("a.item_no LIKE", log);
+        }
+
+        /// <summary>
+        /// The DO sheet trace report's totals count each DO sheet's quantity and amount once, however many DI sheets
+        /// received it.
+        /// </summary>
+        [Fact]
+        public void DOSheetTraceTotals_CountEachDOSheetOnce()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptDOSheetTraceState", beginDate = "2024-01-01" });
+            GridResponseDTO<RptDOSheetTraceStateDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptDOSheetTraceStateController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains("do_row_no = ROW_NUMBER() OVER ( PARTITION BY t_im_sheet_master.sheet_no", log);
+            Assert.Contains("SUM(CASE WHEN do_row_no = 1 THEN sheet_amt ELSE 0 END) AS sheet_amt", log);
+        }
+    }
+}
