@@ -129,7 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             mst.sup_no = dto.sup_no;
             mst.approve_flag = ApproveFlag.NotApproved;
             mst.oper_date = DateTime.Now;
-            mst.oper_id = dto.oper_id;
+            mst.oper_id = operId;
             mst.com_flag = "0";
             mst.time_stamp = dto.time_stamp;
             mst.sheet_no = _sheetNoSrv.GetSheetNo("CP", branchNo);
