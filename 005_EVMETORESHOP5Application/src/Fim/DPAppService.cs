@@ -174,7 +174,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.sup_no = dto.sup_no;
             master.approve_flag = ApproveFlag.NotApproved;
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.com_flag = "0";       //是否配货单
             master.time_stamp = dto.time_stamp;
             // The number is drawn from the "DP" sequence for the branch when the master is built,
