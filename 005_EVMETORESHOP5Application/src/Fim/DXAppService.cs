@@ -162,7 +162,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 sup_no = dto.sup_no,
                 approve_flag = ApproveFlag.NotApproved,
                 oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 com_flag = "0",
                 time_stamp = dto.time_stamp,
                 sheet_no = _sheetNoSrv.GetSheetNo("DX", branchNo),
