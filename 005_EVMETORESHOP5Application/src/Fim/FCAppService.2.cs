@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // oper_date and create_date are both taken from the server clock at creation, so any
             // client value is ignored.
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.pay_date = dto.pay_date;
             master.com_flag = "0";
             master.time_stamp = dto.time_stamp;
