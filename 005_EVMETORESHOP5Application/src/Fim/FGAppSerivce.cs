@@ -132,7 +132,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.approve_flag = ApproveFlag.NotApproved;
             // oper_date and create_date both take server time, not a client value.
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.pay_date = dto.pay_date;
             master.com_flag = "0";
             master.time_stamp = dto.time_stamp;
