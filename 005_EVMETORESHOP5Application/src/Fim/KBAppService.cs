@@ -87,7 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // from the sheet-number service for type "KB" and the current branch.
             rtn.approve_flag = ApproveFlag.NotApproved;
             rtn.oper_date = DateTime.Now;
-            rtn.oper_id = dto.oper_id;
+            rtn.oper_id = operId;
             rtn.time_stamp = dto.time_stamp;
             rtn.sheet_no = _sheetNoSrv.GetSheetNo("KB", branchNo);
             rtn.trans_no = "KB";
