@@ -118,7 +118,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
                 is_internal = "0",
                 approve_flag = ApproveFlag.NotApproved,
                 oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 pay_date = dto.pay_date,
                 com_flag = "0",
                 time_stamp = dto.time_stamp,
