@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             // The business date and creation date are stamped from the server clock, not from the
             // client.
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.pay_date = dto.pay_date;
             master.com_flag = "0";
             master.time_stamp = dto.time_stamp;
