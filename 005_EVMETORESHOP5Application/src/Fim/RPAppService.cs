@@ -96,7 +96,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             master.is_internal = "0";
             master.approve_flag = ApproveFlag.NotApproved;
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.com_flag = "0";
             master.time_stamp = dto.time_stamp;
             master.sheet_no = _sheetNoSrv.GetSheetNo("RP", branchNo);
