@@ -122,7 +122,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             sheetMst.is_internal = "0";
             sheetMst.approve_flag = ApproveFlag.NotApproved;
             sheetMst.oper_date = DateTime.Now;
-            sheetMst.oper_id = dto.oper_id;
+            sheetMst.oper_id = operId;
             sheetMst.com_flag = "0";
             sheetMst.time_stamp = dto.time_stamp;
             // The number is drawn from the "RV" sequence of the operating branch. branch_flag
