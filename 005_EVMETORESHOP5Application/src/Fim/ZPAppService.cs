@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             mst.is_internal = "0";
             mst.approve_flag = ApproveFlag.NotApproved;
             mst.oper_date = System.DateTime.Now;
-            mst.oper_id = dto.oper_id;
+            mst.oper_id = operId;
             mst.com_flag = "0";
             mst.time_stamp = dto.time_stamp;
             // Numbers are drawn per branch under the "ZP" prefix; trans_no carries the same code.
