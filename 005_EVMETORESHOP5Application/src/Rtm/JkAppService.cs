@@ -95,7 +95,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             master.memo = dto.memo;
             master.approve_flag = ApproveFlag.NotApproved;
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.com_flag = "0";
             master.time_stamp = dto.time_stamp;
             // The sheet number is drawn from the number service with the "JK" prefix for this
