@@ -92,7 +92,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             master.check_cls = dto.check_cls;
             // The operation date is set on the server, so any date in the DTO is ignored.
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             // The sheet number is taken from the "CR" sequence for the saving branch, not for
             // dto.branch_no.
