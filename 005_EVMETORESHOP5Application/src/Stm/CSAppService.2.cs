@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             // The server's local time is used, not a time from the form.
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             // The number is drawn for the operator's branch, while branch_no still comes from the
             // form.
