@@ -101,7 +101,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             // oper_date uses the server clock, not a value from the client.
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
 
             master.sheet_no = _sheetNoSrv.GetSheetNo("DC", branchNo);
