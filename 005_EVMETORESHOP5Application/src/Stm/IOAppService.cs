@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // The operation time is the server clock at creation. Anything the client sent is
             // ignored.
             model.oper_date = DateTime.Now;
-            model.oper_id = dto.oper_id;
+            model.oper_id = operId;
             model.time_stamp = dto.time_stamp;
             model.voucher_no = dto.voucher_no;
             // The number comes from the sheet number service with the "IO" type and the login
