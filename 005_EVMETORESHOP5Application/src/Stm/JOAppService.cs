@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             jo.memo = dto.memo;
             jo.supcust_no = dto.sup_no;
             jo.oper_date = DateTime.Now;
-            jo.oper_id = dto.oper_id;
+            jo.oper_id = operId;
             jo.time_stamp = dto.time_stamp;
             // The sheet number is drawn from the "JO" series of the login branch, not of
             // dto.branch_no.
