@@ -96,9 +96,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             m.supcust_no = dto.sup_no;
             m.oper_date = DateTime.Now;
-            // The operator id comes from the DTO, while the operId parameter only feeds the sheet
-            // number branch.
-            m.oper_id = dto.oper_id;
+            // The operator id comes from the operId parameter.
+            m.oper_id = operId;
             m.time_stamp = dto.time_stamp;
 
             // New sheet numbers come from the sheet-number service with the "OO" prefix and the
