@@ -119,7 +119,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             //操作日期
             master.oper_date = DateTime.Now;
             //操作员
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
             // Each call takes a new number from the sheet-number service, so the master must be
             // built only once per save.
