@@ -44,7 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             master.check_id = dto.check_id;
             master.memo = dto.memo;
             master.oper_date = DateTime.Now;
-            master.oper_id = dto.oper_id;
+            master.oper_id = operId;
             master.time_stamp = dto.time_stamp;
 
             // The sheet number is drawn from the numbering service with prefix "YP" for the
