@@ -635,7 +635,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 model.supcust_no = dto.cust_no;
                 model.pay_date = dto.pay_date;
                 model.oper_date = DateTime.Now;
-                model.oper_id = dto.oper_id;
+                model.oper_id = operId;
                 model.time_stamp = dto.time_stamp;
                 model.sheet_no = _sheetNoSrv.GetSheetNo("RI", branchNo);
                 model.branch_flag = branchNo;
