@@ -548,7 +548,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 supcust_no = dto.cust_no,
                 pay_date = dto.pay_date,
                 oper_date = oper_date,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
 
                 sheet_no = sheetNo,
