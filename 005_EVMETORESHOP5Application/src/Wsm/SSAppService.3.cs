@@ -153,7 +153,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 supcust_no = dto.cust_no,
                 valid_date = dto.valid_date,
                 oper_date = DateTime.Now,
-                oper_id = dto.oper_id,
+                oper_id = operId,
                 time_stamp = dto.time_stamp,
                 sheet_no = _sheetNoSrv.GetSheetNo("SS", branchNo),
                 branch_flag = branchNo,
