@@ -534,12 +534,19 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
             var priceLst = GetSchemePrice(paramItems, dBranchNo, branchNo, curBranchNo);
             var salePriceLst = getItemPriceBase(paramItems, stockNo, "2");
-            // First() throws InvalidOperationException when either price list has no row for an
-            // item, so both lookups must return every item number passed in.
+            // An item with no row in a price list keeps its old price, as in the single-item paths.
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null)
+                {
+                    p.price = schemePrice.price;
+                }
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null)
+                {
+                    p.sale_price = salePrice.price;
+                }
             });
         }
 
@@ -565,8 +572,16 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null)
+                {
+                    p.price = schemePrice.price;
+                }
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null)
+                {
+                    p.sale_price = salePrice.price;
+                }
             });
         }
 
