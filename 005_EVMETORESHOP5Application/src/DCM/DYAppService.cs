@@ -532,10 +532,18 @@ WHERE detail.real_qty > ISNULL(detail.order_qty, 0)
             // own price from the cached lists, so duplicate item_no lines all get the same prices.
             items.ForEach(p =>
             {
-                // First throws InvalidOperationException if the price list has no entry for an
-                // item_no. Every item in the list must get a scheme price and a sale price row.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                // An item_no with no entry in a price list keeps its old price, as in the
+                // single-item paths.
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null)
+                {
+                    p.price = schemePrice.price;
+                }
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null)
+                {
+                    p.sale_price = salePrice.price;
+                }
             });
         }
 
@@ -549,12 +557,19 @@ WHERE detail.real_qty > ISNULL(detail.order_qty, 0)
             List<PriceDTO> priceLst = GetSchemePrice(itemNos, branchNo, dBranchNo, curBranchNo);
             var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
 
-            // Same rule as the DTO overload. Each item_no must appear in both price lists, or
-            // First throws.
+            // Same rule as the DTO overload.
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null)
+                {
+                    p.price = schemePrice.price;
+                }
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null)
+                {
+                    p.sale_price = salePrice.price;
+                }
             });
         }
 
