@@ -120,10 +120,18 @@ namespace EVMETOR.ESHOP5.Application.DCM
             var salePriceLst = base.getItemPriceBase(itemNos, stockNo, "2");
             items.ForEach(p =>
             {
-                // First throws InvalidOperationException if an item has no scheme price or no sale
-                // price row, so both lists must cover every item number.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                // An item with no scheme price or no sale price row keeps its old price, as in
+                // the single-item overload.
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null)
+                {
+                    p.price = schemePrice.price;
+                }
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null)
+                {
+                    p.sale_price = salePrice.price;
+                }
             });
 
         }
