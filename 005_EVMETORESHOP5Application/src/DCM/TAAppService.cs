@@ -293,11 +293,18 @@ namespace EVMETOR.ESHOP5.Application.DCM
             // both rows.
             items.ForEach(p =>
             {
-                // Every item must have a matching row in both price lists; First throws
-                // InvalidOperationException if either lookup finds none, and stops the loop
-                // part-way with earlier items already updated.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                // An item with no matching row in a price list keeps its old price, as in the
+                // single-item paths.
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null)
+                {
+                    p.price = schemePrice.price;
+                }
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null)
+                {
+                    p.sale_price = salePrice.price;
+                }
             });
         }
 
