@@ -317,10 +317,17 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 p => { 
                     string itemNo = p.item_no;
                     // Each imported row takes the first scheme price and the first retail price
-                    // whose item_no matches its own, so both lookups must return an entry for
-                    // every item in the list.
-                    p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                    p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                    // whose item_no matches its own; a row with no match keeps its old price.
+                    var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                    if (schemePrice != null)
+                    {
+                        p.price = schemePrice.price;
+                    }
+                    var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                    if (salePrice != null)
+                    {
+                        p.sale_price = salePrice.price;
+                    }
                 }
                 );
         }
