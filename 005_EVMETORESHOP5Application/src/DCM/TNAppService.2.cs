@@ -350,9 +350,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
         }
 
         /// <summary>
-        /// Every item must have an entry in both price lists. First throws
-        /// InvalidOperationException when an item_no has no match, and items processed before the
-        /// throw keep their new prices.
+        /// An item_no with no entry in a price list keeps its old price, as in the single-item
+        /// paths.
         /// </summary>
         public override void CompletePriceInfo(List<TNDetailDTO> items, string stockNo, Dictionary<string, object> queryParams
             , string curOperId, string curBranchNo)
@@ -366,8 +365,16 @@ namespace EVMETOR.ESHOP5.Application.DCM
             var salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null)
+                {
+                    p.price = schemePrice.price;
+                }
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null)
+                {
+                    p.sale_price = salePrice.price;
+                }
             });
         }
 
