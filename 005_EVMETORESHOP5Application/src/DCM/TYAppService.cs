@@ -179,8 +179,16 @@ namespace EVMETOR.ESHOP5.Application.DCM
             var salePriceLst = this.getItemPriceBase(itemNos, stockNo, "2");
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                var schemePrice = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (schemePrice != null)
+                {
+                    p.price = schemePrice.price;
+                }
+                var salePrice = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePrice != null)
+                {
+                    p.sale_price = salePrice.price;
+                }
             });
         }
 
