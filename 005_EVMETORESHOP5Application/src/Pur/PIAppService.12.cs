@@ -78,7 +78,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
 
             //过滤款号为订单款号但是在订单中并没有订购数量，直接过滤款号为订单款号的商品
-            if (itemObjs.Count() == 1 && !string.IsNullOrEmpty(filterItemNoType))
+            if (itemObjs.Count() > 0 && !string.IsNullOrEmpty(filterItemNoType))
             {
                 itemObjs = itemObjs.Where(c => c.last_flag_new != filterItemNoType).ToList();
                 if (itemObjs.Count == 0)
