@@ -66,47 +66,47 @@ namespace EVMETOR.ESHOP5.Application.Pur {
             // Each clause here must be added under exactly the same condition as its parameter in
             // GetParams. Otherwise the query references an undeclared variable or passes an unused
             // one.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim())) {
                 sb.Append("AND a.work_date >= @beginDate ");
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim())) {
                 sb.Append("AND a.work_date <= @endDate ");
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim())) {
                 sb.Append("AND a.branch_no LIKE @branch_no ");
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim())) {
                 sb.Append("AND c.item_no LIKE @item_no ");
             }
-            if (conditions.ContainsKey("sheet_type") && !string.IsNullOrEmpty(conditions["sheet_type"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("sheet_type") && !string.IsNullOrEmpty(conditions["sheet_type"].ToObject<string>()?.Trim())) {
                 sb.Append("AND a.trans_no = @sheet_type ");
             }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim())) {
                 sb.Append("AND c.item_clsno LIKE @item_clsno ");
             }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>()?.Trim())) {
                 sb.Append("AND c.item_brand LIKE @item_brand ");
             }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>()?.Trim())) {
                 sb.Append("AND a.supcust_no = @supcust_no ");
             }
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>()?.Trim())) {
                 sb.Append("AND a.order_man LIKE @order_man ");
             }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>()?.Trim())) {
                 // The first four characters of the sheet's branch are matched against
                 // branch_info.branch_no.
                 sb.Append("AND LEFT(a.branch_no,4) IN (SELECT branch_no FROM t_bd_branch_info WHERE branch_clsno LIKE @branch_area) ");
             }
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>()?.Trim())) {
                 sb.Append("AND c.season_no = @season_id ");
             }
-            if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>()?.Trim())) {
                 // The pricefea_id condition binds the @price_property parameter, and both names
                 // must stay paired with GetParams.
                 sb.Append("AND c.price_property = @price_property ");
             }
-            if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>().Trim())) {
+            if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>()?.Trim())) {
                 sb.Append("AND c.age_id = @age_id ");
             }
             #endregion
@@ -162,13 +162,13 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                 #region 条件
                 // New items are counted per class by build_date and class alone. Store, supplier,
                 // brand and the other filters do not apply here.
-                if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim())) {
                     sb.Append("AND item_clsno LIKE @item_clsno ");
                 }
-                if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim())) {
                     sb.Append("AND build_date >= @beginDate ");
                 }
-                if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim())) {
                     sb.Append("AND build_date <= @endDate ");
                 }
                 #endregion
@@ -186,39 +186,39 @@ namespace EVMETOR.ESHOP5.Application.Pur {
                     "  INNER JOIN t_bd_item_info b WITH(NOLOCK) ON a.item_no = b.item_no\r\n" +
                     "  WHERE 1 = 1\r\n");
                 #region 条件
-                if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>()?.Trim())) {
                     sb.Append("AND b.item_brand LIKE @item_brand ");
                 }
-                if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim())) {
                     sb.Append("AND b.item_clsno LIKE @item_clsno ");
                 }
-                if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim())) {
                     sb.Append("AND a.oper_date >= @beginDate ");
                 }
-                if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim())) {
                     sb.Append("AND a.oper_date <= @endDate ");
                 }
-                if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim())) {
                     sb.Append("AND a.branch_no LIKE @branch_no ");
                 }
-                if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim())) {
                     sb.Append("AND b.item_no LIKE @item_no ");
                 }
-                if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>()?.Trim())) {
                     sb.Append("AND b.main_supcust = @supcust_no ");
                 }
-                if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>()?.Trim())) {
                     // Unlike the purchase part, the full branch_no is compared here, not its first
                     // four characters.
                     sb.Append("AND a.branch_no IN (SELECT branch_no FROM t_bd_branch_info WHERE branch_clsno like @branch_area ) ");
                 }
-                if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>()?.Trim())) {
                     sb.Append("AND b.season_no = @season_id ");
                 }
-                if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("pricefea_id") && !string.IsNullOrEmpty(conditions["pricefea_id"].ToObject<string>()?.Trim())) {
                     sb.Append("AND b.price_property = @price_property ");
                 }
-                if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>().Trim())) {
+                if (conditions.ContainsKey("age_id") && !string.IsNullOrEmpty(conditions["age_id"].ToObject<string>()?.Trim())) {
                     sb.Append("AND b.age_id = @age_id ");
                 }
                 #endregion
