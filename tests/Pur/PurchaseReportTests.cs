@@ -139,6 +139,25 @@ namespace EVMETOR.Tests.Pur
         }
 
         /// <summary>
+        /// Filter fields that the page sends cleared (JSON null) are left out: the top-class report's Query and the
+        /// return-application detail's summary both run instead of failing on the null.
+        /// </summary>
+        [Fact]
+        public void Reports_ClearedFilters_AreLeftOut()
+        {
+            JObject topClass = Request("RptPurchaseItemQueryTopClass", new { beginDate = "2024-01-01", item_no = (string)null, branch_no = (string)null });
+            JObject detail = Request("RptPurRTQueryDetail", new { beginDate = "2024-01-01", item_no = (string)null, sheet_no = (string)null });
+            GridResponseDTO<RptPurchaseItemQueryClassDTO> grid = null;
+            QueryOneResponseDTO<bool> made = null;
+
+            string log = _sql.LogOf(() => { grid = new RptPurchaseItemQueryTopClassController().Query(topClass); made = new RptPurRTQueryDetailController().CreateReportSum(detail); });
+
+            Assert.True(grid.success, grid.message);
+            Assert.True(made.success, made.message);
+            Assert.DoesNotContain("@item_no", log);
+        }
+
+        /// <summary>
         /// A store whose supplier-visible setting is off sees the per-sheet report's supplier names masked.
         /// </summary>
         [Fact]
