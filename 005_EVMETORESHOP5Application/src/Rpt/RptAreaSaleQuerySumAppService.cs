@@ -154,7 +154,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // A date that is absent, blank or null keeps these defaults.
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !String.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 var date = conditions["beginDate"].ToObject<DateTime?>();
                 if (date.HasValue)
@@ -164,7 +164,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             // An end date of today or later, when time is given, ends at that time. Any other end
             // date ends at 23:59:59 of the same day.
-            if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !String.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 var date = conditions["endDate"].ToObject<DateTime?>();
                 if (date.HasValue)
