@@ -32,12 +32,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             if (is_show_zero)
             {
                 // POS-only figures. Here so_qty = pos_qty - pos_ret_qty + pos_send_qty, with each
-                // null read as 0: 10 sold, 2 returned and 1 sent gives 9. so_amt has no inner
-                // isnull, so a row with a null pos_amt or pos_ret_amt adds nothing to SUM. The
-                // outer isnull turns an all-null group into 0.
+                // null read as 0: 10 sold, 2 returned and 1 sent gives 9. so_amt reads a null
+                // pos_amt or pos_ret_amt as 0 too. The outer isnull turns an all-null group into 0.
                 sqlstr = @"SELECT left(A.branch_no,4) as branch_no,C.branch_name,B.item_brand,D.item_brandname,
                                isnull(sum(isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)  as avg_cost_amt,   
                              isnull(sum(A.avg_profit_amt),0) as avg_profit_amt
                         FROM t_da_jxc_daysum A 
@@ -51,11 +50,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             else
             {
                 // Same shape as the POS-only query, plus A.so_qty and A.so_amt. In so_amt, a null
-                // in any of the three fields drops that row from the sum. The last WHERE test also
+                // in any of the three fields is read as 0. The last WHERE test also
                 // drops rows where all six movement fields are zero or null.
                 sqlstr = @"SELECT left(A.branch_no,4) as branch_no,C.branch_name,B.item_brand,D.item_brandname,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)  as avg_cost_amt,   
                              isnull(sum(A.avg_profit_amt),0) as avg_profit_amt
                         FROM t_da_jxc_daysum A 
