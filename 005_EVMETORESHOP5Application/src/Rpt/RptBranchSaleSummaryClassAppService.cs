@@ -38,7 +38,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
 
             if (conditions.ContainsKey("beginDate")
-                && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? tmpBeginDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (tmpBeginDate.HasValue)
@@ -51,7 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             //时间，2015-09-01格式
             if (conditions.ContainsKey("endDate")
-                && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? tmpEndDate = conditions["endDate"].ToObject<DateTime?>();
                 if (tmpEndDate.HasValue)
@@ -74,20 +74,20 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             ret.Add(new SqlParameter("@endDate", endDate));
             //门店代码，如果传空则为查询所有的门店
             if (conditions.ContainsKey("branch_no")
-                && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 ret.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
 
             //品牌，如果传空则为查询所有的品牌
             if (conditions.ContainsKey("item_brand")
-                && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["item_brand"].ToObject<string>()))
             {
                 ret.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
             }
 
             if (conditions.ContainsKey("sup_no")
-                && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["sup_no"].ToObject<string>()))
             {
                 string supNo = conditions["sup_no"].ToObject<string>().Trim();
                 // 供应商多选暂时只支持选中一个[供应商]或则选中存在相似的供应商
@@ -103,7 +103,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             //商品分类
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrWhiteSpace(conditions["item_clsno"].ToObject<string>()))
             {
                 // Category codes are prefix matched, so a parent code also selects every category
                 // under it.
@@ -111,7 +111,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             //分公司
             if (conditions.ContainsKey("branch_area")
-                && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["branch_area"].ToObject<string>()))
             {
                 ret.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
             }
