@@ -67,7 +67,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     if (!string.IsNullOrEmpty(grantBranch))
                     {
                         //授权门店不为空
-                        where.AppendFormat(" and t.code_id={0}", grantBranch);
+                        where.AppendFormat(" and t.code_id IN({0})", grantBranch);
                     }
                     else
                     {
