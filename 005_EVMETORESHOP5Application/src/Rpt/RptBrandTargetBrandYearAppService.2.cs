@@ -79,11 +79,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                         // quoted, comma-separated list.
                         if (brand_one_level_6bit == "1")
                         {
-                            sbSqlWhere.AppendFormat(" AND (b.item_brand IN({0})) ", dataRightTypeVals);
+                            sbSqlWhere.AppendFormat(" AND (t.code_id IN({0})) ", dataRightTypeVals);
                         }
                         else
                         {
-                            sbSqlWhere.AppendFormat(" AND (left(b.item_brand,2) IN({0}) OR  left(b.item_brand,1) IN({0})) ", dataRightTypeVals);
+                            sbSqlWhere.AppendFormat(" AND (left(t.code_id,2) IN({0}) OR  left(t.code_id,1) IN({0})) ", dataRightTypeVals);
                         }
                     }
                 }
