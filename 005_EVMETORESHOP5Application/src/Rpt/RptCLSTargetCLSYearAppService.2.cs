@@ -73,7 +73,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     {
                         // Granted values are compared with the one- or two-character category
                         // prefix. They go in as SQL text and must already be a quoted list.
-                        sbSqlWhere.AppendFormat(" AND (left(b.item_clsno,2) IN({0}) OR left(b.item_clsno,1) IN({0})) ", dataRightTypeVals);
+                        sbSqlWhere.AppendFormat(" AND (left(t.code_id,2) IN({0}) OR left(t.code_id,1) IN({0})) ", dataRightTypeVals);
                     }
                 }
 
