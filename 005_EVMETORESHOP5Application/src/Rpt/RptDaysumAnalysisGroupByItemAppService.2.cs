@@ -111,17 +111,17 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                                                          SUM(ISNULL(t_da_jxc_daysum.cost_change_amt,0)) as cost_change_amt,
                                                          SUM(ISNULL(t_da_jxc_daysum.settle_amt2,0)) as settle_amt2
                                        
-                             from  t_da_jxc_daysum where oper_date>=@beginDate and oper_date <= @endDate group by item_no) d
+                             from  t_da_jxc_daysum where oper_date>=@beginDate and oper_date <= @endDate {1} group by item_no) d
 left join 
 (select item_no,
                                 SUM(ISNULL(t_da_jxc_daysum.init_qty,0)) as init_qty   
-                             from  t_da_jxc_daysum where oper_date=convert(char(10),@beginDate,120)  group by item_no) f on  f.item_no = d.item_no 
+                             from  t_da_jxc_daysum where oper_date=convert(char(10),@beginDate,120) {1} group by item_no) f on  f.item_no = d.item_no 
                               left join  
 			                        (
 				                        select item_no,sum(source_price * sale_qnty) giv_amt
 				                        from t_rm_saleflow
 				                        where sell_way = 'C'
-                                        and oper_date>=@beginDate and oper_date <= @endDate
+                                        and oper_date>=@beginDate and oper_date <= @endDate {1}
 				                        group by item_no
 			                        ) e 
 			                         on d.item_no = e.item_no 
@@ -136,7 +136,7 @@ SUM(ISNULL(settle_amt,0)) as settle_amt ,
                                 where exists  
                              ( select * from (select item_no,branch_no,MAX(oper_date) as oper_date
                                 from t_da_jxc_daysum where  oper_date<=convert(char(10),@endDate,120)                                
-                                group by item_no,branch_no )a   where a.item_no= t_da_jxc_daysum.item_no
+                                {1} group by item_no,branch_no )a   where a.item_no= t_da_jxc_daysum.item_no
                                 and a.branch_no=t_da_jxc_daysum.branch_no and a.oper_date=t_da_jxc_daysum.oper_date)
                                group by item_no
                              )g on  g.item_no = d.item_no
@@ -245,9 +245,10 @@ SUM(ISNULL(settle_amt,0)) as settle_amt ,
             // whereSql always holds at least the join condition, so this always yields "Where 1=1
             // ...". The 1=1 lets every appended clause start with AND.
             var whereSqlStr = whereSql.Length > 0 ? string.Format("Where 1=1 {0}", whereSql.ToString()) : "";
+            var branchSql = conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()) ? " and branch_no like @branch_no" : "";
             // The SQL text goes through string.Format, so any literal brace added to it must be
             // doubled.
-            var sqlStr = string.Format(sql.ToString(), whereSqlStr);
+            var sqlStr = string.Format(sql.ToString(), whereSqlStr, branchSql);
 
             return sqlStr;
         }
