@@ -38,9 +38,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
 
-            // The string test throws if the field's token is JSON null, because ToObject<string>
-            // returns null and then Trim is called on it.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            // A field whose token is JSON null gives a null string from ToObject<string>,
+            // and is treated as blank.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? strBeginDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (strBeginDate.HasValue)
@@ -50,7 +50,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             sqlParams.Add(new SqlParameter("@beginDate", beginDate));
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? strEndDate = conditions["endDate"].ToObject<DateTime?>();
 
@@ -72,7 +72,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             sqlParams.Add(new SqlParameter("@endDate", endDate));
 
             //门店型号查询
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 // The trailing "%" makes this a prefix match for LIKE. For example, "01" matches
                 // branches 01, 011, 0123 and so on.
@@ -80,44 +80,44 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             //商品类型查询
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 sqlParams.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
 
             //商品货号
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 sqlParams.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
 
             //供应商号查询
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>()?.Trim()))
             {
                 sqlParams.Add(new SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
             }
 
             //年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>()?.Trim()))
             {
                 // Year, season and attributes get no "%", so they are matched exactly as entered.
                 sqlParams.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim()));
             }
 
             //季节
-            if (conditions.ContainsKey("season_no") && !string.IsNullOrEmpty(conditions["season_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("season_no") && !string.IsNullOrEmpty(conditions["season_no"].ToObject<string>()?.Trim()))
             {
                 sqlParams.Add(new SqlParameter("@season_no", conditions["season_no"].ToObject<string>().Trim()));
             }
 
             //属性1
-            if (conditions.ContainsKey("pro_code1") && !string.IsNullOrEmpty(conditions["pro_code1"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("pro_code1") && !string.IsNullOrEmpty(conditions["pro_code1"].ToObject<string>()?.Trim()))
             {
                 sqlParams.Add(new SqlParameter("@pro_code1", conditions["pro_code1"].ToObject<string>().Trim()));
             }
 
             //属性2
-            if (conditions.ContainsKey("pro_code2") && !string.IsNullOrEmpty(conditions["pro_code2"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("pro_code2") && !string.IsNullOrEmpty(conditions["pro_code2"].ToObject<string>()?.Trim()))
             {
                 sqlParams.Add(new SqlParameter("@pro_code2", conditions["pro_code2"].ToObject<string>().Trim()));
             }
