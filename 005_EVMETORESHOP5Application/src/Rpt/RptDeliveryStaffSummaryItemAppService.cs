@@ -23,16 +23,20 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // total_price is the commission: SUM(sheet_amt) times the staff member's return_rate,
             // e.g. 1000 × 0.05 = 50.
             string sqlString =
-                                @"SELECT  m.branch_no, x.branch_name,m.other,f.supcust_clsname,m.order_man,g.name ,SUM(t.real_qty) AS real_qty,SUM(m.sheet_amt) AS sheet_amt
-,g.return_rate,
-SUM(m.sheet_amt)*g.return_rate AS total_price ,COUNT( DISTINCT m.sheet_no) AS qty
+                                @"SELECT  s.branch_no, s.branch_name,s.other,s.supcust_clsname,s.order_man,s.name ,SUM(s.real_qty) AS real_qty,SUM(s.sheet_amt) AS sheet_amt
+,s.return_rate,
+SUM(s.sheet_amt)*s.return_rate AS total_price ,COUNT( DISTINCT s.sheet_no) AS qty
+  FROM (
+SELECT m.sheet_no, m.branch_no, x.branch_name, m.other, f.supcust_clsname, m.order_man, g.name, g.return_rate, MAX(m.sheet_amt) AS sheet_amt, SUM(t.real_qty) AS real_qty
   FROM  
 t_wm_sheet_master m INNER JOIN t_wm_sheet_detail  t ON m.sheet_no=t.sheet_no AND m.trans_no='MM' AND m.approve_flag='1'
 INNER  JOIN  t_bd_supcust_cls f ON f.supcust_clsno = m.other AND f.supcust_flag='C'
 INNER JOIN  t_rm_delivery_staff g ON g.id = m.order_man
 INNER JOIN dbo.t_bd_branch_info x ON x.branch_no=m.branch_no
  {0}
-GROUP BY m.order_man, m.other,m.branch_no,x.branch_name,f.supcust_clsname,g.name,g.return_rate
+GROUP BY m.sheet_no, m.order_man, m.other,m.branch_no,x.branch_name,f.supcust_clsname,g.name,g.return_rate
+) s
+GROUP BY s.order_man, s.other,s.branch_no,s.branch_name,s.supcust_clsname,s.name,s.return_rate
 
 ";
 
