@@ -23,11 +23,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             sql.Append(@"select * from (
                         SELECT A.item_no,B.item_name,item_picture=max(B.item_picture),dbo.fn_get_sale_price(A.item_no,'{1}') as sale_price,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              sum((isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0))* isnull(A.cost_price,0))  as avg_cost_amt,
-                             sum(A.so_amt + pos_amt - pos_ret_amt-(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0))* isnull(A.cost_price,0))  as avg_profit_amt,
-                             case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 else isnull(sum(A.so_amt + pos_amt - pos_ret_amt-(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0))* isnull(A.cost_price,0)),0)/isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0) end as avg_rate,
-                             case when isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)=0 then 0 else isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)/isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0) end as avg_sale_price
+                             sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)-(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0))* isnull(A.cost_price,0))  as avg_profit_amt,
+                             case when isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)=0 then 0 else isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)-(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0))* isnull(A.cost_price,0)),0)/isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0) end as avg_rate,
+                             case when isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)=0 then 0 else isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)/isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0) end as avg_sale_price
                              ,CONVERT(VARCHAR(15), B.build_date, 23) AS build_date  
                         FROM t_da_jxc_daysum A 
 	                         left join t_bd_item_info  B on   A.item_no = B.item_no
