@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                              left join t_bd_item_info B on B.item_no=A.item_no  
                         WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate )  
                                {0}
-                        GROUP BY A.item_no,B.item_name,A.oper_date";
+                        GROUP BY A.item_no,B.item_name,B.item_picture,A.oper_date";
          
             StringBuilder queryWhereSql = new StringBuilder();
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
