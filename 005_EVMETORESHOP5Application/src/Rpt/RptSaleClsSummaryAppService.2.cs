@@ -138,11 +138,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                         var brand_one_level_6bit = _sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
                         if (brand_one_level_6bit == "1")
                         {
-                            queryWhereSql.AppendFormat(" AND (B.item_brand IN({0})) ", dataRigths);
+                            queryWhereSql.AppendFormat(" AND (c.item_brand IN({0})) ", dataRigths);
                         }
                         else
                         {
-                            queryWhereSql.AppendFormat(" AND (left(B.item_brand,2) IN({0}) OR  left(B.item_brand,1) IN({0})) ", dataRigths);
+                            queryWhereSql.AppendFormat(" AND (left(c.item_brand,2) IN({0}) OR  left(c.item_brand,1) IN({0})) ", dataRigths);
                         }
                     }
                     //商品分类权限
