@@ -178,7 +178,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             spParams.Add(new SqlParameter("@beginPosition", beginPosition == null ? "0" : beginPosition.Value.ToString()));
-            spParams.Add(new SqlParameter("@endPosition", beginPosition == null ? "0" : beginPosition.Value.ToString()));
+            spParams.Add(new SqlParameter("@endPosition", endPosition == null ? "0" : endPosition.Value.ToString()));
             spParams.Add(new SqlParameter("@sumFlag", System.DBNull.Value)); 
             #endregion
 
