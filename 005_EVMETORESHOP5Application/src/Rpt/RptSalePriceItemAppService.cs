@@ -153,7 +153,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             paramList.Add(new SqlParameter("@beginPosition", beginPosition == null ? "0" : beginPosition.Value.ToString()));
-            paramList.Add(new SqlParameter("@endPosition", beginPosition == null ? "0" : beginPosition.Value.ToString()));
+            paramList.Add(new SqlParameter("@endPosition", endPosition == null ? "0" : endPosition.Value.ToString()));
 
             paramList.Add(new SqlParameter("@sumFlag", DBNull.Value));
             var baseSql = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
