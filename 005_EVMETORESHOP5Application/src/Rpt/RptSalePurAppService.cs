@@ -24,7 +24,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             sql = @"
             select d.item_no,
                         b.item_name,item_picture=max(b.item_picture),
-                        pi_qty=(select SUM(pi_qty) from t_da_jxc_daysum where t_da_jxc_daysum.item_no like d.item_no),
+                        pi_qty=SUM(d.pi_qty),
                         SUM(d.pos_qty-d.pos_ret_qty+d.pos_send_qty) as pos_qty,
                         ISNULL(dbo.fn_get_stock_qty1(@like_branch_no,d.item_no),0) as stock_qty,
                         dbo.fn_get_branch_price(d.item_no,'price',@branch_no) as price,
