@@ -290,9 +290,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             parameters.Add(new SqlParameter("grant_branch", System.Data.SqlDbType.VarChar) { Value = this.GetGrantBranchString(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo) });
 
             SqlConnection conn =
-                ((DbContext)this.Repository).Database.Connection as SqlConnection;
+                ((ICloneable)((DbContext)this.Repository).Database.Connection).Clone() as SqlConnection;
 
-            // Disposing here closes the DbContext's own connection. The fill opens and closes it
+            // Disposing here closes only a copy of the DbContext's connection. The fill opens and closes it
             // itself, since it starts closed.
             using (conn)
             using (SqlCommand cmd = conn.CreateCommand())
