@@ -151,7 +151,7 @@ FROM (
         SUM(pi_amt/(1+info.purchase_tax)) AS pi_amt_notax,
 		SUM(pos_qty - pos_ret_qty + pos_send_qty+so_qty-ri_qty) AS sale_qnty,
 		SUM(pos_amt - pos_ret_amt+so_amt-ri_amt) AS sale_money,
-		SUM(CASE ISNULL(m.item_sup_flag,'A') WHEN 'A' THEN pos_amt - pos_ret_amt+so_amt-ri_amt - (pos_qty - pos_ret_qty + pos_send_qty+so_qty-ri_qty) * m.cost_price ELSE (pos_amt - pos_ret_amt+so_amt-ri_amt)*(1-info.sup_rate) END) AS sale_profit,
+		SUM(CASE ISNULL(m.item_sup_flag,'A') WHEN 'A' THEN pos_amt - pos_ret_amt+so_amt-ri_amt - (pos_qty - pos_ret_qty + pos_send_qty+so_qty-ri_qty) * m.cost_price ELSE (pos_amt - pos_ret_amt+so_amt-ri_amt)*info.sup_rate END) AS sale_profit,
 		SUM(CASE ISNULL(m.item_sup_flag,'A') WHEN 'A' THEN (pos_qty - pos_ret_qty + pos_send_qty+so_qty-ri_qty) * m.cost_price ELSE (pos_amt - pos_ret_amt+so_amt-ri_amt)*(1-info.sup_rate) END) AS tot_sale_cost,
 	    MAX(stock.stock_qty) AS stock_qty,MAX(stock.stock_qty*bl.cost_price) AS cost_amt,MAX(stock.stock_qty*ISNULL(bl.sale_price,info.sale_price)) as stock_sale_amt
 	FROM t_da_jxc_daysum_barcode m
