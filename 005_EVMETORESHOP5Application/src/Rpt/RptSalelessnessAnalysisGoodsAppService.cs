@@ -116,8 +116,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // With sale 30 and stock 70 these are 0.3 and about 2.33. A zero divisor yields 0.0
             // rather than a division error. Stock is summed per item across all branches in the
             // subquery, and the branch filters do not reach it. MAX just picks that one value,
-            // which repeats on every joined day row. Profit uses quantity × cost_price when
-            // item_sup_flag is 'A' or null, and amount × (1 − sup_rate) otherwise.
+            // which repeats on every joined day row. Cost uses quantity × cost_price when
+            // item_sup_flag is 'A' or null, and amount × (1 − sup_rate) otherwise; profit is
+            // sales less that cost.
             string sql = @"SELECT a.item_no,ii.item_name,ic.item_clsno,ic.item_clsname,ii.item_brand,ib.item_brandname,a.pi_qty,a.pi_amt,a.pi_amt_notax,
                     	ISNULL(a.sale_qnty,0) AS sale_qnty,
                     	ISNULL(a.sale_money,0) AS sale_money,
@@ -139,7 +140,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                             SUM(pi_amt/(1+info.purchase_tax)) AS pi_amt_notax,
                     		SUM(pos_qty - pos_ret_qty + pos_send_qty+so_qty) AS sale_qnty,
                     		SUM(pos_amt - pos_ret_amt+so_amt) AS sale_money,
-                    		SUM(CASE ISNULL(m.item_sup_flag,'A') WHEN 'A' THEN pos_amt - pos_ret_amt+so_amt - (pos_qty - pos_ret_qty + pos_send_qty+so_qty) * m.cost_price ELSE (pos_amt - pos_ret_amt+so_amt)*(1-info.sup_rate) END) AS sale_profit,
+                    		SUM(CASE ISNULL(m.item_sup_flag,'A') WHEN 'A' THEN pos_amt - pos_ret_amt+so_amt - (pos_qty - pos_ret_qty + pos_send_qty+so_qty) * m.cost_price ELSE (pos_amt - pos_ret_amt+so_amt) - (pos_amt - pos_ret_amt+so_amt)*(1-info.sup_rate) END) AS sale_profit,
                     		SUM(CASE ISNULL(m.item_sup_flag,'A') WHEN 'A' THEN (pos_qty - pos_ret_qty + pos_send_qty+so_qty) * m.cost_price ELSE (pos_amt - pos_ret_amt+so_amt)*(1-info.sup_rate) END) AS tot_sale_cost,
                     	    MAX(stock.stock_qty) AS stock_qty,MAX(stock.cost_amt) AS cost_amt,
                     	    MAX(stock.stock_qty*ISNULL(info.sale_price,0)) as stock_sale_amt
