@@ -126,15 +126,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
         /// <summary>
         /// Returns the trimmed value, or the empty string when the key is absent. With isFuzzy set,
-        /// a non-empty value gets a trailing "%". A JSON null in conditions makes ToObject return
-        /// null, and Trim then throws.
+        /// a non-empty value gets a trailing "%". A JSON null in conditions is treated as the
+        /// empty string.
         /// </summary>
         private string GetValue(Dictionary<string, JToken> conditions, string key, bool isFuzzy)
         {
             string value = string.Empty;
             if (conditions.ContainsKey(key))
             {
-                value = conditions[key].ToObject<string>().Trim();
+                value = (conditions[key].ToObject<string>() ?? string.Empty).Trim();
                 if (isFuzzy && value.Length > 0)
                 {
                     value = value + "%";
@@ -169,15 +169,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         /// <summary>
         /// Runs the summary call through plain ADO.NET on the context's connection, with a
         /// 360-second timeout because the whole range is aggregated in one call. The adapter opens
-        /// and closes the connection itself, but the outer using disposes the DbContext's
-        /// connection object.
+        /// and closes the connection itself, and the DbContext's connection object is left for
+        /// the context to dispose.
         /// </summary>
         private System.Data.DataTable QuerySumData(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
         {
             var sql = GetSumSqlString();
             List<SqlParameter> param = GetParams(conditions, null);
             param.Add(new SqlParameter("@grant_branch", System.Data.SqlDbType.VarChar) { Value = GetGrantBranchString(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo) });
-            using (var conn = ((DbContext)Repository).Database.Connection as SqlConnection)
+            var conn = ((DbContext)Repository).Database.Connection as SqlConnection;
             {
                 using (var cmd = conn.CreateCommand())
                 {
