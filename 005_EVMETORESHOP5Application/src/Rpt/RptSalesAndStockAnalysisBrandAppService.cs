@@ -28,9 +28,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
         protected override string GetSumSqlString()
         {
-            // The summary call passes 'cls', not 'brand', as the grouping argument, so the totals
-            // come from a different grouping than the detail rows.
-            string strSql = @"exec pr_rpt_sales_stock_anaylsis 'cls', @begin_date, @end_date, @branch_no, @item_no,
+            // The summary call passes 'brand' as the grouping argument, so the totals
+            // come from the same grouping as the detail rows.
+            string strSql = @"exec pr_rpt_sales_stock_anaylsis 'brand', @begin_date, @end_date, @branch_no, @item_no,
 @item_clsno, @item_brand, @supcust_no, @season_no, @year_no,
 @branch_clsno, @launch_bdate, @launch_edate, '', '', '',
 @grant_branch, 0, 0, '', '', '1'";
@@ -151,15 +151,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         }
 
         /// <summary>
-        /// Summary query over plain ADO.NET with a 360-second timeout. Disposing the connection
-        /// here disposes the DbContext's own connection object.
+        /// Summary query over plain ADO.NET with a 360-second timeout. The DbContext's own
+        /// connection is used and left undisposed.
         /// </summary>
         private System.Data.DataTable QuerySumData(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
         {
             var sql = GetSumSqlString();
             List<SqlParameter> param = GetParams(conditions, null);
             param.Add(new SqlParameter("@grant_branch", System.Data.SqlDbType.VarChar) { Value = GetGrantBranchString(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo) });
-            using (var conn = ((DbContext)Repository).Database.Connection as SqlConnection)
+            var conn = ((DbContext)Repository).Database.Connection as SqlConnection;
             {
                 using (var cmd = conn.CreateCommand())
                 {
