@@ -189,7 +189,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             ps.Add(new SqlParameter("@grant_branch", SqlDbType.VarChar) { Value = GetGrantBranchString(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo) });
 
-            using (SqlConnection conn = Repository.Database.Connection as SqlConnection)
+            SqlConnection conn = Repository.Database.Connection as SqlConnection;
             using (SqlCommand cmd = conn.CreateCommand())
             {
                 // The procedure scans sales and stock over the whole date range, so the timeout is
