@@ -72,7 +72,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 // Retail rights expose retail-side amounts and sale quantity, but not cost or
                 // purchase figures.
                 cols.Add(colSaleMoney);
-                cols.Add(colSaleProfit);
+                if (lst.Contains(PriceGrantType.Branch))
+                {
+                    cols.Add(colSaleProfit);
+                }
                 cols.Add(colStockSaleAmt);
                 cols.Add(colSaleQnty);
             }
