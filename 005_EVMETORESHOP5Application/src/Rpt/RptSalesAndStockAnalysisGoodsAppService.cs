@@ -135,7 +135,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string value = string.Empty;
             if (conditions.ContainsKey(key))
             {
-                value = conditions[key].ToObject<string>().Trim();
+                value = (conditions[key].ToObject<string>() ?? string.Empty).Trim();
 
                 if (isFuzzy && value.Length > 0)
                 {
@@ -183,7 +183,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             List<SqlParameter> ps = GetParams(conditions, null);
             ps.Add(new SqlParameter("@grant_branch", SqlDbType.VarChar) { Value = GetGrantBranchString(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo) });
 
-            using (SqlConnection conn = Repository.Database.Connection as SqlConnection)
+            SqlConnection conn = Repository.Database.Connection as SqlConnection;
             using (SqlCommand cmd = conn.CreateCommand())
             {
                 // The timeout is raised to 360 seconds because the whole date range is scanned.
