@@ -44,7 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // A missing key or a blank value means "no filter" and is sent as DBNull; a non-blank
             // value is trimmed and given a trailing % for a prefix match, so "01" matches "01",
             // "012" and "01A".
-            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty(conditions["branch_no"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty((conditions["branch_no"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<String>().Trim() + "%"));
             }
@@ -53,7 +53,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 parms.Add(new SqlParameter("@branch_no", DBNull.Value));
             }
 
-            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty((conditions["item_clsno"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<String>().Trim() + "%"));
             }
@@ -61,7 +61,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 parms.Add(new SqlParameter("@item_clsno", DBNull.Value));
             }
-            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty(conditions["item_brand"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty((conditions["item_brand"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<String>().Trim() + "%"));
             }
@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 parms.Add(new SqlParameter("@item_brand", DBNull.Value));
             }
-            if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty(conditions["item_no"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty((conditions["item_no"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<String>().Trim() + "%"));
             }
@@ -77,7 +77,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 parms.Add(new SqlParameter("@item_no", DBNull.Value));
             }
-            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty(conditions["branch_area"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty((conditions["branch_area"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<String>().Trim() + "%"));
             }
@@ -87,16 +87,16 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             // Read without a ContainsKey check, so the conditions must always carry
-            // split_saleprice; a missing key throws KeyNotFoundException. A JSON null becomes a
-            // null decimal?.
-            parms.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>()));
+            // split_saleprice; a missing key throws KeyNotFoundException. A JSON null is sent as
+            // DBNull.
+            parms.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>() ?? (object)DBNull.Value));
 
             // Only the exact value "1" turns on the zero-stock option; anything else, including a
             // missing key, sends "0".
             String zeroStock = "0";
             if (conditions.ContainsKey("zero_stock"))
             {
-                String zero_stock = conditions["zero_stock"].ToObject<String>().Trim();
+                String zero_stock = (conditions["zero_stock"].ToObject<String>() ?? "").Trim();
                 if (zero_stock == "1")
                 {
                     zeroStock = zero_stock;
