@@ -87,7 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             
             // Indexed without ContainsKey, so a request missing split_saleprice throws instead of
             // defaulting.
-            parms.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>()));
+            parms.Add(new SqlParameter("@split_saleprice", (object)conditions["split_saleprice"].ToObject<decimal?>() ?? DBNull.Value));
 
             // Only "1" enables it; any other value or a missing key yields "0".
             String zeroStock = "0";
