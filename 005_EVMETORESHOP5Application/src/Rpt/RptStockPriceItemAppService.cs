@@ -87,7 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             // Throws KeyNotFoundException when the key is missing; a null value passes as a null
             // decimal.
-            parms.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>()));
+            parms.Add(new SqlParameter("@split_saleprice", (object)conditions["split_saleprice"].ToObject<decimal?>() ?? DBNull.Value));
 
             // Any value other than "1" leaves the option at "0".
             String zeroStock = "0";
