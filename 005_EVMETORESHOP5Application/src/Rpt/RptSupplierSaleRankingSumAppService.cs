@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             StringBuilder sb1 = new StringBuilder();
             // Here the supplier is taken from the branch price rows instead of the item's main
             // supplier.
-            sb1.Append(@" SELECT B.main_supcust,D.sup_name,D.sale_way,(select code_name from t_bd_base_code where type_no='SW' and code_id=D.sale_way) AS sale_wayname,
+            sb1.Append(@" SELECT P.supcust_no AS main_supcust,D.sup_name,D.sale_way,(select code_name from t_bd_base_code where type_no='SW' and code_id=D.sale_way) AS sale_wayname,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as sale_qty,
                              isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as sale_amt,
                              ISNULL(SUM(avg_cost_amt), 0) AS avg_cost_amt ,  
@@ -49,12 +49,12 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                             case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)=0 then 0 ELSE isnull(sum(A.avg_profit_amt),0) / ISNULL(SUM(A.so_amt+ pos_amt- pos_ret_amt),0) end as avg_rate
                         FROM t_da_jxc_daysum A 
 	                    left join t_bd_item_info  B on   A.item_no = B.item_no 
-	                    join t_pc_branch_price P on b.item_no=p.item_no
+	                    join t_pc_branch_price P on b.item_no=p.item_no and p.branch_no = left(A.branch_no,4)
                        inner join t_bd_supcust_info  D on   p.supcust_no = D.supcust_no  and D.supcust_flag='S'
                         left join t_bd_branch_info C on left(A.branch_no,4) = C.branch_no 
                         WHERE (CONVERT(varchar(10),A.oper_date,20) between  @beginDate and @endDate)  {0} and
                         (isnull(A.pos_qty,0) <> 0 or isnull(A.so_amt,0)<>0 or isnull(A.pos_amt,0)<>0 or isnull(A.pos_ret_qty,0)<>0 or isnull(A.so_qty,0)<>0 or isnull(A.pos_send_qty,0) <> 0)
-                        GROUP BY B.main_supcust,D.sup_name,D.sale_way ");
+                        GROUP BY P.supcust_no,D.sup_name,D.sale_way ");
 
             StringBuilder sql1 = new StringBuilder();
 
@@ -222,9 +222,9 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 }
             }
 
-            // Both templates get the same filter text in {0}, so the two halves of the union are
-            // restricted identically.
-            string sql = string.Format(sb.ToString(), sql1, currentBranchNo);
+            // Both templates get the same filter text in {0}. For trade type "1" the first half also
+            // leaves out items with a price row for the branch, so each sale is counted once.
+            string sql = string.Format(sb.ToString(), currentBranchTradeType == "1" ? sql1 + " AND NOT EXISTS(select 1 from t_pc_branch_price P where P.item_no = A.item_no and P.branch_no = left(A.branch_no,4))" : sql1.ToString(), currentBranchNo);
             string sql2 = string.Format(sb1.ToString(), sql1, currentBranchNo);
 
             // Trade type "1" also counts sales whose supplier comes from branch prices. Both
@@ -240,7 +240,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                            sum(avg_cost_amt) as avg_cost_amt,
                            sum(avg_profitamt) as avg_profitamt,
                            case when sum(sale_amt)=0 then 0 else sum(avg_profitamt)/sum(sale_amt) end as avg_rate
-                         FROM({0} union {1}) tb group by main_supcust,sup_name,sale_way,sale_wayname", sql, sql2);
+                         FROM({0} union all {1}) tb group by main_supcust,sup_name,sale_way,sale_wayname", sql, sql2);
             }
             return sql;
         }
