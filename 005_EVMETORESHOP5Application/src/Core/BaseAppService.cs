@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
@@ -739,6 +740,36 @@ namespace EVMETOR.ESHOP5.Application.Core
                 return null;
             }
             return conditions[key].ToObject<string>().Trim();
+        }
+
+        /// <summary>前台的过滤表达式中字符串常量之外的语句分隔、注释、变量、子查询与语句关键字</summary>
+        private static readonly Regex FilterStatement = new Regex(@"[;'@]|--|/\*|\b(select|insert|update|delete|merge|exec|execute|drop|alter|create|truncate|union|into|declare|set|waitfor|shutdown|grant|revoke|deny|backup|restore|kill|dbcc|bulk|openrowset|opendatasource|openquery|use|begin|commit|rollback|if|while|goto|return)\b", RegexOptions.IgnoreCase);
+
+        /// <summary>
+        /// 条件 filter（前台的过滤表达式，拼入报表 SQL）：只许是对报表列的条件，另起语句、注释或子查询时拒绝；
+        /// 括号须配对，不能跳出所在的查询。
+        /// </summary>
+        protected static string SafeFilter(string filter)
+        {
+            if (string.IsNullOrEmpty(filter))
+            {
+                return filter;
+            }
+            string rest = Regex.Replace(filter, @"N?'(?:[^']|'')*'", " 0 ");
+            int depth = 0;
+            foreach (char c in rest)
+            {
+                depth += c == '(' ? 1 : c == ')' ? -1 : 0;
+                if (depth < 0)
+                {
+                    break;
+                }
+            }
+            if (depth != 0 || FilterStatement.IsMatch(rest))
+            {
+                throw new ArgumentException("filter");
+            }
+            return filter;
         }
 
         protected static DateTime? ConditionDate(Dictionary<string, JToken> conditions, string key)

@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string defaultOrder = GetDefaultSort();
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlText))
             {
