@@ -76,7 +76,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
 
             StringBuilder sbsql2 = new StringBuilder();
-            sbsql2.Append(@" union ");
+            sbsql2.Append(@" union all ");
 
 	                                    
             sbsql2.Append(@"SELECT A.item_no,left(A.branch_no,4) as branch_no,branch_name,");
