@@ -69,7 +69,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             //这里需要加上批发订单的处理
 
-            stkSql.Append(" union ");
+            stkSql.Append(" union all ");
             stkSql.Append("SELECT A.item_no,left(A.branch_no,4) as branch_no,branch_name,");
             stkSql.Append(" isnull(sum(sale_amt),0) as sale_amt,isnull(sum(source_amt),0) as source_amt,isnull(sum(sale_qnty),0) as sale_qnty ");
             // Wholesale quantity adds send_qty, with null counted as zero, to real_qty. The
