@@ -193,7 +193,7 @@ from ##RptWhSalePriceAnalysis";
                 throw new ArgumentNullException("没有存储过程", Message.ArgNull);
             }
             sqlParams.Add(new SqlParameter("@beginPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
-            sqlParams.Add(new SqlParameter("@endPosition", beginPosition.HasValue ? beginPosition.Value.ToString() : "0"));
+            sqlParams.Add(new SqlParameter("@endPosition", endPosition.HasValue ? endPosition.Value.ToString() : "0"));
             sqlParams.Add(new SqlParameter("@sumFlag", DBNull.Value));
 
             var sqlString = GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
