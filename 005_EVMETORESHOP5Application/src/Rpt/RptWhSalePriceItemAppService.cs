@@ -176,7 +176,7 @@ from ##RptWhSalePriceAnalysis";
             }
 
             parameters.Add(new SqlParameter("@beginPosition", beginPosition == null ? "0":""+beginPosition.Value));
-            parameters.Add(new SqlParameter("@endPosition", beginPosition == null ? "0" : "" + beginPosition.Value));
+            parameters.Add(new SqlParameter("@endPosition", endPosition == null ? "0" : "" + endPosition.Value));
             parameters.Add(new SqlParameter("@sumFlag", DBNull.Value));
 
 
@@ -190,7 +190,7 @@ from ##RptWhSalePriceAnalysis";
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
             string querySort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(c => char.IsLetterOrDigit(c) || c == '_'))
                 querySort = sort;
             string sqlWithPaging = string.Format(@"{0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1  {5} {6}"
                 , spSql, sql, querySort, !string.IsNullOrEmpty(sort) ? (asc ? "ASC" : "DESC") : "", !string.IsNullOrEmpty(filter) ? string.Format(@"AND {0}", filter) : "", beginPosition != null ? string.Format(@" AND rn >= {0}", beginPosition.Value) : "", endPosition != null ? string.Format(@" AND rn <= {0}", endPosition.Value) : "");
