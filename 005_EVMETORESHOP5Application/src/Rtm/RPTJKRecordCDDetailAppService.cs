@@ -147,7 +147,7 @@ c.payin_amount ,c.c_diff
                                 REPLACE(t_rm_payflow.pay_way, 'LEV', 'RMB') --将零钱包存款也要作为人民币                                
                       
                     ) AS t1
-                    FULL OUTER  JOIN ( SELECT t_rm_payin_master.branch_no AS branch_no ,
+                    FULL OUTER  JOIN ( SELECT LEFT(t_rm_payin_master.branch_no, 4) AS branch_no ,
                                         t_rm_payin_detail.casher_id AS casher_id ,
 
 										t_bd_branch_info.branch_name AS branch_name,
@@ -166,7 +166,7 @@ c.payin_amount ,c.c_diff
 
                                  {1}                                    
                                         
-                                 GROUP BY t_rm_payin_master.branch_no ,
+                                 GROUP BY LEFT(t_rm_payin_master.branch_no, 4) ,
                                         t_rm_payin_detail.casher_id ,
 
 	                           t_bd_branch_info.branch_name,
@@ -239,7 +239,7 @@ c.payin_amount ,c.c_diff
             }
             if (conditions.ContainsKey("pay_way") && !string.IsNullOrEmpty(conditions["pay_way"].ToObject<string>().Trim()))
             {
-                sbCondition.Append(" AND t_rm_payflow.pay_way = @pay_way");
+                sbCondition.Append(" AND (t_rm_payflow.pay_way = @pay_way OR REPLACE(t_rm_payflow.pay_way, 'LEV', 'RMB') = @pay_way)");
                 sbTppCondition.Append(" AND t_rm_payin_detail.pay_way = @pay_way");
             }
 
