@@ -64,23 +64,23 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             where.Append(" AND t_fm_cash_master.approve_flag = '1'");
             // The check must match the one in GetParams exactly, or the SQL will name a parameter
             // that was never supplied.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 where.Append(" AND t_fm_cash_master.work_date >= @beginDate ");
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 where.Append(" AND t_fm_cash_master.work_date <= @endDate ");
             }
 
 
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 where.Append(" AND t_fm_cash_master.branch_no LIKE @branch_no");
             }
 
-            if (conditions.ContainsKey("fee_code") && !string.IsNullOrEmpty(conditions["fee_code"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("fee_code") && !string.IsNullOrWhiteSpace(conditions["fee_code"].ToObject<string>()))
             {
                 where.Append(" AND ISNULL(t_fm_cash_detail.fee_code, '') LIKE @fee_code");
             }
@@ -160,7 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         {
             List<SqlParameter> list = new List<SqlParameter>();
 
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 // A value that parses as null falls back to 1900-01-01, which keeps every earlier
                 // row.
@@ -174,7 +174,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 list.Add(new SqlParameter("@beginDate", begin));
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 DateTime end = new DateTime(9999, 1, 1, 0, 0, 0);
@@ -198,12 +198,12 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
 
 
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 // The trailing % turns the branch filter into a prefix match.
                 list.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("fee_code") && !string.IsNullOrEmpty(conditions["fee_code"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("fee_code") && !string.IsNullOrWhiteSpace(conditions["fee_code"].ToObject<string>()))
             {
                 list.Add(new SqlParameter("@fee_code", conditions["fee_code"].ToObject<string>().Trim() + "%"));
             }
