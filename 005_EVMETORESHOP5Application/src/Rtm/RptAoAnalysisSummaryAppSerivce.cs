@@ -33,7 +33,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                  WHEN 'AO' THEN fee_amount*inout_flag
                                  ELSE 0
                                END) ,
-                      t_fm_cash_master.trans_no
+                      trans_no = MAX(t_fm_cash_master.trans_no)
               FROM    t_fm_cash_master ,
                       t_fm_cash_detail
               {0}";
@@ -118,7 +118,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
            
            // The GROUP BY must stay the last thing appended. Any condition appended after it would
            // land outside the WHERE clause.
-           strWhere.Append(" group by fee_code,t_fm_cash_master.voucher_no,t_fm_cash_master.trans_no,t_fm_cash_master.branch_no ");
+           strWhere.Append(" group by fee_code,t_fm_cash_master.branch_no ");
          
             // strWhere always holds at least the approval and join conditions, so WHERE is always
             // emitted. "1=1" lets every fragment begin with AND.
