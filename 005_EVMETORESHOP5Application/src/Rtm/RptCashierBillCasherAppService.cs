@@ -408,10 +408,15 @@ GROUP BY branch_clsno,
 
         /// <summary>
         /// Column list for the totals row. It must name only outer-query columns. Version A has no
-        /// pref_amt column, so this list does not fit that SQL.
+        /// pref_amt column, so pref_amt is left out of the list for that SQL.
         /// </summary>
         protected override string GetSumSqlString()
         {
+            if (sysSetSrv.GetSystemValByVarId("TradeVersions", null) == "A")
+            {
+                return "SUM(real_amt) AS real_amt,SUM(rmb_amt) AS rmb_amt,\r\n" +
+                     "                     SUM(sale_amt) AS sale_amt,SUM(ret_amt) AS ret_amt";
+            }
             return "SUM(real_amt) AS real_amt,SUM(pref_amt) AS pref_amt,SUM(rmb_amt) AS rmb_amt,\r\n" +
                      "                     SUM(sale_amt) AS sale_amt,SUM(ret_amt) AS ret_amt";
         }
