@@ -16,7 +16,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo,string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         { 
-            // Placeholder {0} is the shared filter used in both sale flow subqueries, {2} holds
+            // Placeholder {0} is the shared filter used in the sale flow subqueries, {2} holds
             // the salesperson filter that only subquery a gets, and {1} filters on the joined
             // store area after the joins.
             const string strSql = @" 
@@ -70,6 +70,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                 CONVERT(varchar(10),oper_date,120) as oper_date,
                                 sum(sale_qty) as sum_sale_qty
                                 from t_da_branch_daysum WITH(nolock)
+                                where branch_no in (select left(t_rm_saleflow.branch_no,4) from t_rm_saleflow WITH(nolock) {0})
                                 group by CONVERT(varchar(10),oper_date,120)
                             ) e on a.oper_date = e.oper_date
                             {1}";
@@ -166,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
             #endregion
 
-            var where = filter.Length > 0 ? string.Format(" WHERE 1=1 {0}", filter.ToString()) : "";
+            var where = filter.Length > 0 || querywhere.Length > 0 ? string.Format(" WHERE 1=1 {0}", filter.ToString()) : "";
             var queryWhere = queryBuilder.Length > 0 ? string.Format(" WHERE 1=1 {0}", queryBuilder.ToString()) : "";
             // Argument order must follow the placeholders: where as {0}, queryWhere as {1},
             // querywhere as {2}.
