@@ -151,7 +151,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
             #endregion
 
-            var where = filter.Length > 0 ? string.Format(" WHERE 1=1 {0}", filter.ToString()) : "";
+            var where = string.Format(" WHERE 1=1 {0}", filter.ToString());
             var queryWhere = queryBuilder.Length > 0 ? string.Format(" WHERE 1=1 {0}", queryBuilder.ToString()) : "";
             // The order of the arguments sets which builder fills {0}, {1} and {2}.
             var returnSql = string.Format(strSql, where, queryWhere,querywhere.ToString());
