@@ -69,13 +69,13 @@ left join t_rm_saleman on t_rm_payflow.sale_man=t_rm_saleman.sale_id
             if (conditions.ContainsKey("beginDate")
                 && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                // The date range is applied to pay_date, not oper_date.
-                strBuilder.Append(" AND t_rm_gzcustomer.pay_date >= @beginDate ");
+                // The date range is applied to oper_date, since unpaid rows have no pay_date.
+                strBuilder.Append(" AND t_rm_gzcustomer.oper_date >= @beginDate ");
             }
             if (conditions.ContainsKey("endDate")
                 && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                strBuilder.Append(" AND t_rm_gzcustomer.pay_date <= @endDate ");
+                strBuilder.Append(" AND t_rm_gzcustomer.oper_date <= @endDate ");
             }
             if (conditions.ContainsKey("flow_no")
                 && !string.IsNullOrEmpty(conditions["flow_no"].ToObject<string>().Trim()))
