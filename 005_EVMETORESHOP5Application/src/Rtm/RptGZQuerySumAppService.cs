@@ -35,14 +35,13 @@ GROUP BY t_rm_gzcustomer.branch_no ,t_bd_branch_info.branch_name,convert(char(10
             if (conditions.ContainsKey("beginDate")
                 && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
             {
-                // Rows are filtered by pay_date but grouped by oper_date; rows with a NULL
-                // pay_date drop out whenever either date bound is set.
-                strBuilder.Append(" AND t_rm_gzcustomer.pay_date >= @beginDate ");
+                // Rows are filtered and grouped by oper_date.
+                strBuilder.Append(" AND t_rm_gzcustomer.oper_date >= @beginDate ");
             }
             if (conditions.ContainsKey("endDate")
                 && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
-                strBuilder.Append(" AND t_rm_gzcustomer.pay_date <= @endDate ");
+                strBuilder.Append(" AND t_rm_gzcustomer.oper_date <= @endDate ");
             }
             if (conditions.ContainsKey("flow_no")
                 && !string.IsNullOrEmpty(conditions["flow_no"].ToObject<string>().Trim()))
