@@ -102,14 +102,14 @@ FROM    ( SELECT    LEFT(a.branch_no, 4) AS branch_no ,
           {0}          
           GROUP BY  LEFT(a.branch_no, 4) ,br.branch_name, a.oper_id,o.oper_name
         ) AS t1
-        LEFT JOIN ( SELECT  a.branch_no AS branch_no ,
+        LEFT JOIN ( SELECT  LEFT(a.branch_no, 4) AS branch_no ,
                             b.casher_id AS casher_id ,
                             --ISNULL(SUM(b.amount * b.par_value * b.rate), 0) AS amount
                                 ISNULL(SUM(b.amount * b.par_value), 0) AS amount
                     FROM    t_rm_payin_master a 
                             INNER JOIN t_rm_payin_detail b ON a.sheet_no = b.sheet_no 
                     {1}
-                    GROUP BY a.branch_no , b.casher_id
+                    GROUP BY LEFT(a.branch_no, 4) , b.casher_id
                   ) AS t2 ON t1.branch_no = t2.branch_no AND t1.casher_id = t2.casher_id
 {2}";
 
@@ -147,8 +147,8 @@ FROM    ( SELECT    LEFT(a.branch_no, 4) AS branch_no ,
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
             {
                 // The flow side matches by branch prefix too, and its rows are grouped by the
-                // first four characters, but t2 is grouped by the full master branch number. The
-                // join then only pairs rows whose hand-in branch is exactly four characters long.
+                // first four characters, and t2 is grouped by the same four-character prefix so
+                // the join pairs them.
                 sbCondition.Append(" AND a.branch_no LIKE @branch_no");
                 sbTppCondition.Append(" AND a.branch_no LIKE @branch_no");
             }
