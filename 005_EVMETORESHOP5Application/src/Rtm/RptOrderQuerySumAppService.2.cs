@@ -31,8 +31,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // every selected column; since no item-level column is selected, the lines of one
             // order fold together, giving one row per payflow match. A payflow row joins when its
             // flow_no equals the order's flow_no, or, when other1 is '1' or '2', when it equals
-            // the order's other2. order_amt is positive only for sell_way 'A' and negated
-            // otherwise. pay_way is 收款 for 'A' or when there is no payflow, 退款 for 'B', and null
+            // the order's other2. order_amt is positive for sell_way 'A' or when there is no
+            // payflow, and negated otherwise. pay_way is 收款 for 'A' or when there is no payflow, 退款 for 'B', and null
             // for anything else. tot_date is out_date whenever other2 is non-empty. The inner join
             // to t_bd_item_info drops orders whose lines have no item row, and it is what lets
             // price data rights filter on brand and class.
@@ -49,7 +49,7 @@ SELECT  DISTINCT
         dbo.fn_getName_Tel_Show('0',t_rm_order_saleflow.cust_name) as cust_name,
         t_rm_order_saleflow.cust_addr ,
         dbo.fn_getName_Tel_Show('1',t_rm_order_saleflow.cust_tel) as cust_tel ,
-        ( CASE t_rm_payflow.sell_way WHEN 'A' THEN t_rm_order_saleflow.order_amt ELSE -t_rm_order_saleflow.order_amt END ) AS order_amt ,
+        ( CASE isnull(t_rm_payflow.sell_way,'') WHEN 'A' THEN t_rm_order_saleflow.order_amt WHEN '' THEN t_rm_order_saleflow.order_amt ELSE -t_rm_order_saleflow.order_amt END ) AS order_amt ,
         --( CASE t_rm_payflow.sell_way WHEN 'A' THEN '收款' ELSE '退款' END ) AS pay_way ,
         (CASE isnull(t_rm_payflow.sell_way,'') WHEN 'A' THEN '收款' 
                                                when 'B' then '退款' 
