@@ -173,8 +173,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 parms.Add(new SqlParameter("@beginDate", stime));
             }
 
-            // endDate is compared with <=, so a date-only value at midnight leaves out later
-            // payments made on that day.
+            // endDate is compared with <=, so a date-only value at midnight is moved to the last
+            // moment of that day to include all payments made on it.
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
@@ -182,6 +182,10 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 if (endDate != null)
                 {
                     etime = (DateTime)endDate;
+                    if (etime.TimeOfDay == TimeSpan.Zero)
+                    {
+                        etime = etime.Date.AddDays(1).AddMilliseconds(-3);
+                    }
                 }
                 parms.Add(new SqlParameter("@endDate", etime));
             }
