@@ -253,6 +253,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         public string vip_name { get; set; }
         public string oper_id { get; set; }
         public string oper_name { get; set; }
+        public string sale_man { get; set; }
+        public string sale_name { get; set; }
         public string voucher_no { get; set; }
         public string memo { get; set; }
     }
