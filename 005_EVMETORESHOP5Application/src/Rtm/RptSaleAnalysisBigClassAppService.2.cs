@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         {
             // Tax is backed out per daysum row as (sale_amt - ret_amt) / (1 + sale_tax), then
             // summed and rounded to 4 places. A net of 113 at sale_tax 0.13 gives not_tax_amt 100
-            // and tax_amt 13. A null sale_tax counts as 1, so the net is halved.
+            // and tax_amt 13. A null sale_tax counts as 0, so no tax is backed out.
             var baseSql = @"select 
                                cls.branch_clsno,
                                cls.branch_clsname,
@@ -54,8 +54,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 	                           isnull(sum(t_rm_daysum.giv_qty),0) as giv_qty,
                                isnull(sum(t_rm_daysum.giv_amt),0) as giv_amt,
                                isnull(sum(t_rm_daysum.dct_amount),0) as pre_amt,
-                               round(isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1))),0),4) as not_tax_amt,
-                               round(isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1)))),0),4) as tax_amt,
+                               round(isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0))),0),4) as not_tax_amt,
+                               round(isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0)))),0),4) as tax_amt,
                                isnull(sum(isnull(chg.chg_amt,0.00)),0.00) as chg_amt                           
                           FROM t_rm_daysum 
                             left join t_bd_item_info on t_rm_daysum.item_no = t_bd_item_info.item_no
