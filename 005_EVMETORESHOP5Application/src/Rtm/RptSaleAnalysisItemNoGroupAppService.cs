@@ -31,8 +31,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
             StringBuilder strSql = new StringBuilder();
             // Pretax amount is sum_amt / (1 + sale_tax), and tax is the remainder. A null sale_tax
-            // is treated as 1, which halves the amount: 80 with a null rate gives not_tax_amt 40
-            // and tax_amt 40. The braces {0} and {1} are string.Format slots, so literal braces
+            // is treated as 0, so 80 with a null rate gives not_tax_amt 80
+            // and tax_amt 0. The braces {0} and {1} are string.Format slots, so literal braces
             // must not be added to this SQL.
             strSql.Append(@"select b.item_name as item_name, 
 b.item_subname,   
@@ -58,8 +58,8 @@ pro_code5 = s5.code_name,
 pro_code6 = s6.code_name,
 b.item_subno, {1} as sup_name,
 t_bd_branch_info.branch_name,
-round(isnull(e.sum_amt/(1 + isnull(b.sale_tax,1)),0),4) as not_tax_amt,
-round(e.sum_amt - (isnull(e.sum_amt/(1 + isnull(b.sale_tax,1)),0)),4) as tax_amt,
+round(isnull(e.sum_amt/(1 + isnull(b.sale_tax,0)),0),4) as not_tax_amt,
+round(e.sum_amt - (isnull(e.sum_amt/(1 + isnull(b.sale_tax,0)),0)),4) as tax_amt,
 b.sale_tax  ,     
 isnull(h.stock_qty,0) as stock_qty,
 fa.fabric_name, pf.price_feature_name, ag.age_name,
