@@ -161,9 +161,9 @@ LEFT JOIN (
             if (hasDataGrant)
             {
                 string connector1 = "WHERE";
-                // The loop starts at index 2 and also drops date fragments, so these stock rows
-                // are built from fewer filters than the stock total above.
-                for (int i = 2; i < conditionSQLs.Count; i++)
+                // Date fragments are dropped, so these stock rows are built from the same filters
+                // as the stock total above.
+                for (int i = 0; i < conditionSQLs.Count; i++)
                 {
                     string condition = conditionSQLs[i];
                     if (!condition.Contains("oper_date"))
