@@ -172,10 +172,9 @@ LEFT JOIN (
             if (hasDataGrant)
             {
                 var prefix = "WHERE";
-                // Starts at index 2 and also skips date conditions. The first two entries are the
-                // date bounds only when both dates were given; otherwise this skips real filters
-                // such as branch or item.
-                for (var i = 2; i < sqlConditions.Count; i++)
+                // Walks every condition and skips only the date conditions, since stock has no
+                // operation date.
+                for (var i = 0; i < sqlConditions.Count; i++)
                 {
                     var condition = sqlConditions[i];
                     if (condition.Contains("oper_date"))
