@@ -115,6 +115,7 @@ SELECT
                     WHEN  '" + ESellWay.A + $"\' THEN '{ESellWay.A.GetDescription()}'" +
         $"\r\n                    WHEN  '{ESellWay.B}\' THEN '{ESellWay.B.GetDescription()}'" +
         $"\r\n                    WHEN  '{ESellWay.C}\' THEN '{ESellWay.C.GetDescription()}'" +
+        "\r\n                    ELSE a.sell_way" +
         @"
                     END ) ,        
         in_price= a.in_price,
