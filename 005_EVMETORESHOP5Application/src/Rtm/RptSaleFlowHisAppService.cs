@@ -559,7 +559,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                     dto.pos_amt = dto.pos_amt + sitem.sale_money;
                     // The discount is the shelf-price gap times the quantity. For source 10, sale
                     // 8 and quantity 3, this adds (10-8)*3 = 6.
-                    dto.discount_amt = dto.discount_amt + ((sitem.source_price - sitem.sale_price) * sitem.sale_qty);
+                    decimal linePrice = (sitem.sell_way == "B" || sitem.sell_way == "D") ? -sitem.sale_price : sitem.sale_price;
+                    dto.discount_amt = dto.discount_amt + ((sitem.source_price - linePrice) * sitem.sale_qty);
                 }
                 //营业员处理
                 dto.sale_man = string.Join(",", saleman);
