@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 where pay_way='CHG' group by flow_no,sale_amount,sell_way
                 ) b 
                 on a.flow_no =b.flow_no and a.sell_way= b.sell_way 
-                group by sale_man, a.sell_way,sale_name,oper_date ";
+                group by sale_man,sale_name,oper_date ";
 
             StringBuilder sb = new StringBuilder();
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
