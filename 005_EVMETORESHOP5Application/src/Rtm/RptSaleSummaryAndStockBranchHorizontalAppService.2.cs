@@ -576,7 +576,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                 row = dataRow;
                                 dataTable.Rows.Add(row.ItemArray);
                             }
-                            if (branchGrant_brands.Contains(dataRow["item_brand"].ToString()))
+                            else if (branchGrant_brands.Contains(dataRow["item_brand"].ToString()))
                             {
                                 var row = dataTable.NewRow();
                                 row = dataRow;
