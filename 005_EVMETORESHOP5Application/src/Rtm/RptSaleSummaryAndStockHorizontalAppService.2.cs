@@ -229,7 +229,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 								newRow = row;
 								resultNew.Rows.Add(newRow.ItemArray);
 							}
-							if (brandGrant.Contains(row["item_brand"].ToString()))
+							else if (brandGrant.Contains(row["item_brand"].ToString()))
 							{
 								DataRow newRow = resultNew.NewRow();
 								newRow = row;
