@@ -442,7 +442,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                                 re0Tab.Rows.Add(re0.ItemArray);
                                 index++;
                             }
-                            if (vab1.Contains(va["item_brand"].ToString()))
+                            else if (vab1.Contains(va["item_brand"].ToString()))
                             {
                                 var re0 = re0Tab.NewRow(); re0 = va; re0["rn"] = index;
                                 re0Tab.Rows.Add(re0.ItemArray);
@@ -731,6 +731,10 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                             // On failure, filePath keeps the full disk path and the helper sets
                             // error.
                             filePath = string.Format("ExportFiles/{0}", fileName);
+                        }
+                        else
+                        {
+                            return false;
                         }
                     }
                     else
