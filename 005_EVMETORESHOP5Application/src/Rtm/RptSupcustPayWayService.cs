@@ -77,7 +77,15 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             if (conditions.ContainsKey("supcust_no")
                 && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
             {
-                sb.Append(" AND c.main_supcust LIKE @supcust_no ");
+                string supcustInput = conditions["supcust_no"].ToObject<string>().Trim();
+                if (supcustInput.IndexOf('[') == 0 && supcustInput.Contains(']'))
+                {
+                    sb.Append(" AND CHARINDEX('[' + c.main_supcust + ']', @supcust_no) > 0 ");
+                }
+                else
+                {
+                    sb.Append(" AND c.main_supcust LIKE @supcust_no ");
+                }
             }
             if (conditions.ContainsKey("pay_way")
                 && !string.IsNullOrEmpty(conditions["pay_way"].ToObject<string>().Trim()))
@@ -162,7 +170,6 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 //输入了一个或多个完整的供应商代码的情况， 例如 “[0001][0002]”
                 if (supcust_no.IndexOf('[') == 0 && supcust_no.Contains('[') && supcust_no.Contains(']'))
                 {
-                    supcust_no = supcust_no.Substring(1, supcust_no.IndexOf(']') - 1);
                     paramsList.Add(new SqlParameter("@supcust_no", supcust_no));
                 }
                 else
