@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
 
             string sortSql = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(c => char.IsLetterOrDigit(c) || c == '_' || c == '.'))
             {
                 sortSql = sort;
             }
