@@ -88,7 +88,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             string filter = String.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (String.IsNullOrEmpty(sql))
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
