@@ -220,7 +220,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             total = 0;
 
             // The defaults must be set before GetDetailsParams, which reads .Value of both; .Value
-            // on a null int? throws.
+            // on a null int? throws. Without both paging values (print, load all) every row is returned.
+            bool paged = pageIndex.HasValue && pageSize.HasValue;
             pageIndex = pageIndex.HasValue ? pageIndex : 1;
             pageSize = pageSize.HasValue ? pageSize : 60;
 
@@ -261,7 +262,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // total is the number of rows this query returned. There is one row per joined barcode
             // quantity, not one per detail line.
             total = listTemp.Count;
-            list = listTemp;
+            list = paged ? listTemp.Skip((pageIndex.Value - 1) * pageSize.Value).Take(pageSize.Value).ToList() : listTemp;
 
             return list;
         }
