@@ -93,7 +93,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 // Runs only when exactly one row is left and a filter type is given. An item stays
                 // only if it has no restriction start date or its restriction ended before today,
                 // otherwise the scan is refused with a message.
-                lstInnerItemInfo = lstInnerItemInfo.Where(d => d.no_cl_start_date == null || ((DateTime)d.no_cl_end_date).Date < System.DateTime.Now.Date).ToList();
+                lstInnerItemInfo = lstInnerItemInfo.Where(d => d.no_cl_start_date == null || (d.no_cl_end_date != null && ((DateTime)d.no_cl_end_date).Date < System.DateTime.Now.Date)).ToList();
                 if (lstInnerItemInfo.Count == 0)
                 {
                     string filterItemNoTypeDesc = GetItemNoTypeDesc(filterItemNoType);
