@@ -180,7 +180,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var listChecks = base.Repository.Query<t_im_checkrecord_master, string>(lstExprs, m => m.sheet_no, false, pageIndex, pageSize, out total);
 
             dtos = Convert2SheetNoDTO(listChecks);
-            total = 0;
 
             return dtos;
         }
