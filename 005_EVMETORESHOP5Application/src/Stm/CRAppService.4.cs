@@ -223,7 +223,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // TOP(1) joined on 1 = 1 adds trade_type to every row without multiplying rows. If no
             // branch matches, trade_type is null and the price CASE falls back to the catalogue
             // value.
-            sqlBuilder.Append(" left outer join (SELECT top(1) trade_type FROM t_bd_branch_info WHERE substring(branch_no,1,4) = @branchno) AS bi on 1 = 1");
+            sqlBuilder.Append(" left outer join (SELECT top(1) trade_type FROM t_bd_branch_info WHERE substring(branch_no,1,4) = left(@branchno,4)) AS bi on 1 = 1");
             if (!string.IsNullOrEmpty(requirePlace))
             {
                 // For each item that has a stock target at @branchno, this picks a single place,
