@@ -102,7 +102,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // Items without a supplier price get 0.
             list.ForEach(e => e.supplier_price = priceLst.FirstOrDefault(p => p.item_no == e.item_no)?.price ?? 0);
             result.AddRange(list);
-            total = 0;
             return result;
         }
 
