@@ -20,8 +20,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public List<BranchDTO> QueryBranches(bool isArea, string areaNo, Dictionary<string, object> queryParams,
             int? pageIndex, int? pageSize, out int total)
         {
-            // total is set to 1 whatever the number of rows.
-            total = 1;
             var where = CreateBranchWhereExpression(isArea, areaNo, queryParams);
             var temp = Repository.Query<t_bd_branch_info, string>(where, e => e.branch_clsno, true);
             // Left join: a branch with no matching application branch is still returned, with both
@@ -40,6 +38,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                              apply_branch_no = l1.branch_no,
                              apply_branch_name = l1.branch_name
                          };
+            // total is the number of matching rows before paging.
+            total = result.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 // pageIndex counts from 1: page 3 of size 20 skips 40 rows and takes 20. Sorting
