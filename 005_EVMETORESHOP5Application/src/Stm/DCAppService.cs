@@ -339,7 +339,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (priceLst.Any())
             {
                 item.price = priceLst.First().price;
-                item.sale_price = salePriceLst.First().price;
+                if (salePriceLst.Any())
+                {
+                    item.sale_price = salePriceLst.First().price;
+                }
             }
         }
 
