@@ -358,7 +358,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 itm.item_name = SIConverter.TryStr(row["item_name"]);
                 itm.item_subno = SIConverter.TryStr(row["item_subno"]);
                 itm.item_size = SIConverter.TryStr(row["item_size"]);
-                itm.price = SIConverter.TryDec(row["price"]);
+                itm.price = SIConverter.TryDec(row["C4"]);
                 itm.item_sup_flag = SIConverter.TryStr(row["item_sup_flag"]);
                 itm.item_barcode = SIConverter.TryStr(row["item_barcode"]);
                 itm.item_rem = SIConverter.TryStr(row["item_rem"]);
