@@ -82,11 +82,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             if (!string.IsNullOrEmpty(sheetType) && "0".Equals(sheetType))
             {
-                if (isArea && !string.IsNullOrEmpty(areaNo.Trim()))//区域总部的出入库和库调操作，只允许选择本区域的门店,
+                if (isArea && !string.IsNullOrEmpty(areaNo.Trim()) && branchHeader == "0000")//区域总部的出入库和库调操作，只允许选择本区域的门店,
                 {
-                    // branchHeader is captured as a constant, so unless it is "0000" this
-                    // condition fails for every row and no branch is offered for stock-out.
-                    whereExpressions.Add(e => areaNo.Trim() == e.branch_clsno && branchHeader == "0000" && e.trade_type != "1");
+                    // The area rule applies only when branchHeader is "0000"; otherwise the
+                    // login-branch condition above is the only narrowing.
+                    whereExpressions.Add(e => areaNo.Trim() == e.branch_clsno && e.trade_type != "1");
                 }
             }
 
