@@ -30,8 +30,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// <returns>HashCode值</returns>
         public int GetHashCode(IODetailDTO obj)
         {
-            // The hash comes from the object's ToString text rather than from flow_id.
-            return obj.ToString().GetHashCode();
+            // The hash comes from flow_id, matching Equals.
+            return object.Equals(obj.flow_id, null) ? 0 : obj.flow_id.GetHashCode();
         }
     }
     /// <summary>
