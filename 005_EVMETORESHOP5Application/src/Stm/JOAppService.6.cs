@@ -82,7 +82,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             // The single-item path also reaches this filter, so it must keep agreeing with the
             // checks above.
-            validItems = itemModel.Where(e => e.sale_flag != "2" && e.item_stock == "1" && e.combine_sta != "1").ToList();
+            validItems = itemModel.Where(e => e.status == "1" && e.sale_flag != "2" && e.item_stock == "1" && e.combine_sta != "1").ToList();
             if (autoConvertItems != null && autoConvertItems.Any())
             {
                 validItems = validItems.Where(e => !autoConvertItems.Contains(e.item_no)).ToList();
