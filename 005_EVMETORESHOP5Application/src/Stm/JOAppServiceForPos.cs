@@ -179,7 +179,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (priceDTOs.Any())
             {
                 item.price = priceDTOs.First().price;
-                item.sale_price = salePriceDTOs.First().price;//添加零售价
+                if (salePriceDTOs.Any())
+                {
+                    item.sale_price = salePriceDTOs.First().price;//添加零售价
+                }
             }
             item.sub_amt = item.price * item.real_qty;
             // The amount includes tax, so the tax share is taken out of it: sub_amt 113 with tax
