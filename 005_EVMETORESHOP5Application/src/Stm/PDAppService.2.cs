@@ -233,6 +233,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
                                 return false;
                             }
                         }
+                        err = sqlEx.Message;
+                        transaction.Rollback();
+                        return false;
                     }
                     catch (Exception ex)
                     {
@@ -282,7 +285,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// separate list. Rows with a null check_qty are kept. If every row is zero, approval stops
         /// with a message. Any exception is returned through err as false.
         /// </summary>
-        protected bool BeforeApprove(t_im_check_init master,
+        protected override bool BeforeApprove(t_im_check_init master,
             System.Collections.Generic.List<t_im_check_sum> details,
             string operId, string branchNo, ref string err)
         {
