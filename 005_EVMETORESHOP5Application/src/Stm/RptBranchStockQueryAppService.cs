@@ -167,17 +167,17 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
             // Transit quantity is ordered minus received (qty - qty2) from approved DO sheets and
-            // MD sheets with db_no '-' whose status is '0' or '3'. MD branches are cut to four
-            // characters to match the grouped stock rows; DO branches are compared as stored.
+            // MD sheets with db_no '-' whose status is '0' or '3'. DO and MD branches are cut to
+            // four characters to match the grouped stock rows.
             sb.AppendFormat("LEFT JOIN (\r\n" +
                 "  SELECT t.d_branch_no, t.item_barcode, SUM(t.dcm_otw_qty) AS dcm_otw_qty\r\n" +
                 "  FROM (\r\n" +
-                "    SELECT a.d_branch_no, b.item_barcode, SUM(qty - ISNULL(qty2, 0)) AS dcm_otw_qty\r\n" +
+                "    SELECT LEFT(a.d_branch_no, 4) AS d_branch_no, b.item_barcode, SUM(qty - ISNULL(qty2, 0)) AS dcm_otw_qty\r\n" +
                 "    FROM t_im_sheet_master a WITH(NOLOCK)\r\n" +
                 "    INNER JOIN t_im_sheet_barcode_qty b WITH(NOLOCK) ON a.sheet_no = b.sheet_no\r\n" +
                 "    WHERE a.trans_no = 'DO' AND a.approve_flag = '1' AND a.order_status IN ('0', '3')\r\n" +
                 "    AND a.work_date >= DATEADD(day, -{0}, GETDATE())\r\n" +
-                "    GROUP BY a.d_branch_no, b.item_barcode\r\n" +
+                "    GROUP BY LEFT(a.d_branch_no, 4), b.item_barcode\r\n" +
                 "    UNION ALL\r\n" +
                 "    SELECT LEFT(a.d_branch_no, 4) AS d_branch_no, b.item_barcode, SUM(qty - ISNULL(qty2, 0)) AS dcm_otw_qty\r\n" +
                 "    FROM t_im_sheet_master a WITH(NOLOCK)\r\n" +
