@@ -187,7 +187,7 @@ from ##report ";
 
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sqlString))
             {
@@ -262,7 +262,7 @@ from ##report ";
 
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             var sqlParams = this.GetParams(conditions,null);//生成SqlParameter［］参数列表
