@@ -23,7 +23,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             StringBuilder sb = new StringBuilder();
             // The GROUP BY lists every selected column, including qty and price. Two lines of one
-            // sheet with the same item, qty, price, memo and dates therefore come out as one row.
+            // sheet with the same item, qty, price, memo and dates come out as one row whose qty
+            // and amount are the sums of those lines.
             // db_no '+' shows 入库 with qty and amount 0, and any other db_no gives null. The reason
             // subquery gives null when no code matches and fails if it finds more than one.
             // pro_code1 to pro_code6 are left-joined, so a missing code shows as an empty string.
@@ -36,8 +37,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                             reason=(select code_name from t_bd_base_code where type_no ='OO' and code_id=m.reason_no),--原因
                             a.valid_price,a.memo,
                             (case when m.db_no='-' then '出库' when m.db_no='+' then '入库' end) as db_no,
-                            (case when m.db_no='-' then (a.real_qty) else 0 end) as real_qty, --数量
-                            (case when m.db_no='-' then (A.real_qty*(A.valid_price)) else 0 end) as sub_amt, --金额
+                            sum(case when m.db_no='-' then (a.real_qty) else 0 end) as real_qty, --数量
+                            sum(case when m.db_no='-' then (A.real_qty*(A.valid_price)) else 0 end) as sub_amt, --金额
                             a.produce_date,a.valid_date,
                             pro_code1 = isnull(s1.code_name,''), 
                             pro_code2 =  isnull(s2.code_name,''), 
