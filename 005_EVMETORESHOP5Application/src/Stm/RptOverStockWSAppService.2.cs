@@ -318,7 +318,7 @@ left join (
 ", DateTime.Now);
             }
 
-            strB.Append(@",(select 
+            strB.Append(@" LEFT JOIN (select 
 		y.branch_no,
 		 y.item_no, 
 		 y.oper_date,
@@ -329,7 +329,7 @@ left join (
 		  where 1=1 
 		  and y.oper_date = 
 		  (select max(oper_date) from t_da_jxc_daysum temp where temp.item_no=y.item_no and temp.branch_no=y.branch_no)
-		  ) as e,
+		  ) as e ON e.branch_no = info.branch_no AND e.item_no = i.item_no LEFT JOIN
           (select 
 		  branch_no,
 		  item_no,
@@ -337,7 +337,7 @@ left join (
 		  sum(so_amt + pos_amt-pos_ret_amt) as sale_amt,
 		  sum(avg_profit_amt) as avg_profitamt  
 		  from t_da_jxc_daysum   
-		  where oper_date >= convert(char(10),dateadd(day,-@an_day,getdate() ),121)  group by item_no,branch_no) as f,
+		  where oper_date >= convert(char(10),dateadd(day,-@an_day,getdate() ),121)  group by item_no,branch_no) as f ON f.branch_no = info.branch_no AND f.item_no = i.item_no,
 (SELECT item_no,left(branch_no,4) as branch_no,sum(stock_qty) as stock_qty FROM t_im_branch_stock WHERE 1=1 group by item_no,left(branch_no,4) ) as g {0} ");
 
 
@@ -345,12 +345,8 @@ left join (
 
             // 关联
             strWhere.Append(@"
-             and g.branch_no=e.branch_no 
-			 and g.branch_no=f.branch_no 
 			 and g.branch_no=info.branch_no 
-             and i.item_no = g.item_no
-             and i.item_no= f.item_no 
-             and i.item_no = e.item_no ");
+             and i.item_no = g.item_no ");
 
 
             // 范围
@@ -625,7 +621,7 @@ left join (
                 }
             }
 
-            string whereSql = (strWhere.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1'  {0} and (case when f.sale_qty <= 0 then @an_qty else g.stock_qty / f.sale_qty end ) >= @an_qty and g.stock_qty > 0 ", strWhere.ToString()) : "");
+            string whereSql = (strWhere.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1'  {0} and (case when isnull(f.sale_qty, 0) <= 0 then @an_qty else g.stock_qty / f.sale_qty end ) >= @an_qty and g.stock_qty > 0 ", strWhere.ToString()) : "");
 
             #endregion
 
