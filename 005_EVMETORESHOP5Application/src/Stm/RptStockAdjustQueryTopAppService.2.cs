@@ -69,49 +69,49 @@ namespace EVMETOR.ESHOP5.Application.Stm
             #region 选择条件
             StringBuilder whereCondition = new StringBuilder();
             //门店号
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 // The text filters use LIKE, and GetParams appends %, so they are prefix matches:
                 // item_no "A12" also finds "A123".
                 whereCondition.Append(" AND m.branch_no like @branch_no");
             }
             //货号
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 whereCondition.Append(" AND a.item_no like @item_no");
             }
             //业务员
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>()?.Trim()))
             {
                 whereCondition.Append(" AND m.order_man like @order_man ");
             }
             //原因
-            if (conditions.ContainsKey("reason_no") && !string.IsNullOrEmpty(conditions["reason_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("reason_no") && !string.IsNullOrEmpty(conditions["reason_no"].ToObject<string>()?.Trim()))
             {
                 whereCondition.Append(" AND m.reason_no like @reason_no ");
             }
             //单号
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>()?.Trim()))
             {
                 whereCondition.Append(" AND m.sheet_no like @sheet_no ");
             }
             //商品类别号
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 whereCondition.Append(" AND b.item_clsno like @item_clsno ");
             }
             //条形码
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>()?.Trim()))
             {
                 whereCondition.Append(" AND  (bq.item_barcode like @item_barcode)");
             }
             //年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>()?.Trim()))
             {
                 whereCondition.Append(" AND  (b.year_no like @year_no)");
             }
             //季节
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>()?.Trim()))
             {
                 // Season is the only exact match, and its parameter gets no %.
                 whereCondition.Append(" AND  (b.season_no = @season_id)");
@@ -214,7 +214,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var begin_time = new DateTime(1900, 1, 1, 0, 0, 0);
             var end_time = new DateTime(9999, 1, 1, 0, 0, 0);
             //前台传过来的查询时间
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 // A value that is not blank but is not a date makes ToObject throw.
                 DateTime? bt_tmp = conditions["beginDate"].ToObject<DateTime?>();
@@ -222,7 +222,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     begin_time = bt_tmp.Value;
             }
             ssp.Add(new SqlParameter("@beginDate", begin_time));
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? et_tmp = conditions["endDate"].ToObject<DateTime?>();
                 if (et_tmp.HasValue)
@@ -244,47 +244,47 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // Each parameter is added under the same key and non-blank test as its filter in
             // GetSqlString. If the two drift apart, the SQL names a parameter that is never
             // supplied.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 ssp.Add(new SqlParameter("@branch_no", (conditions["branch_no"].ToObject<string>().Trim()) + "%"));
             }
             //货号
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 ssp.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
             //业务员
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>()?.Trim()))
             {
                 ssp.Add(new SqlParameter("@order_man", (conditions["order_man"].ToObject<string>().Trim()) + "%"));
             }
             //原因
-            if (conditions.ContainsKey("reason_no") && !string.IsNullOrEmpty(conditions["reason_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("reason_no") && !string.IsNullOrEmpty(conditions["reason_no"].ToObject<string>()?.Trim()))
             {
                 ssp.Add(new SqlParameter("@reason_no", (conditions["reason_no"].ToObject<string>().Trim()) + "%"));
             }
             //单号
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>()?.Trim()))
             {
                 ssp.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim() + "%"));
             }
             //商品类别号
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 ssp.Add(new SqlParameter("@item_clsno", (conditions["item_clsno"].ToObject<string>().Trim()) + "%"));
             }
             //条形码
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>()?.Trim()))
             {
                 ssp.Add(new SqlParameter("@item_barcode", (conditions["item_barcode"].ToObject<string>().Trim()) + "%"));
             }
             //年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>()?.Trim()))
             {
                 ssp.Add(new SqlParameter("@year_no", (conditions["year_no"].ToObject<string>().Trim()) + "%"));
             }
             //季节
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>()?.Trim()))
             {
                 ssp.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
             }
