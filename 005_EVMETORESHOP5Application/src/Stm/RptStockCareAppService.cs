@@ -89,7 +89,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var spBody = GetParams(conditions, time);
             var defaultSort = this.GetDefaultSort();
             var filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = SafeFilter(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlBody))
             {
@@ -135,7 +135,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var sqlBody = this.GetSqlString(conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             var SumSqlString = GetSumSqlString();
             var filter = string.Empty;
-            if (conditions.ContainsKey("filter")) filter = conditions["filter"].ToObject<string>();
+            if (conditions.ContainsKey("filter")) filter = SafeFilter(conditions["filter"].ToObject<string>());
 
             if (string.IsNullOrEmpty(sqlBody))
             {
