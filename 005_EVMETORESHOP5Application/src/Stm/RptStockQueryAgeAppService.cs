@@ -87,9 +87,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 stockRight ? "a.stock_qty" : "0.00 AS stock_qty");
             // The total is written into the SQL as a literal with two decimals. For example, a
             // cost total of 12345.678 becomes "/ 12345.68", so a group worth 1234.57 gets a share
-            // of about 0.1. A zero total writes a constant 0 instead, which avoids a
+            // of about 0.1. A total that rounds to zero writes a constant 0 instead, which avoids a
             // divide-by-zero in SQL.
-            if (totalCostAmt != 0)
+            if (Math.Round(totalCostAmt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 builder.AppendFormat(", a.stock_cost_amt / {0:F2} AS stock_cost_per", totalCostAmt);
             }
@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 builder.Append(", 0.00 AS stock_cost_per");
             }
 
-            if (totalSaleAmt != 0)
+            if (Math.Round(totalSaleAmt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 builder.AppendFormat(", a.stock_sale_amt / {0:F2} AS stock_sale_per", totalSaleAmt);
             }
