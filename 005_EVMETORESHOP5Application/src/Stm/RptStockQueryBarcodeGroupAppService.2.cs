@@ -131,6 +131,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                         else s.stock_qty
                         end,
        
+		s.stock_qty as all_stock_qty,
 		bp.cost_price as cost_price,	--平均成本价
         s.stock_qty * bp.cost_price as stock_amt,--成本金额（成本价*库存数量）
         s.stock_qty * (case isnull(bp.sale_price,0) when 0 then  i.sale_price else bp.sale_price end ) as stock_sale,--售价金额（零售价*库存数量）
@@ -521,9 +522,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
                                 T.item_picture ,T.item_barcode ,T.color_id ,T.size_id ,T.color_name ,T.size_name ,
                                 T.newprod_tiem,T.year_no ,T.season_no ,T.season_name ,T.unit_no ,
                                 SUM(stock_qty) AS stock_qty ,
-                                (case when SUM(stock_qty) = 0 then 0 else SUM(stock_amt)/SUM(stock_qty) end) AS cost_price ,
-                                (case when SUM(stock_qty) = 0 then 0 else SUM(stock_sale)/SUM(stock_qty) end) AS sale_price ,
-                                (case when SUM(stock_qty) = 0 then 0 else SUM(stock_in)/SUM(stock_qty) end) AS in_price ,
+                                (case when SUM(all_stock_qty) = 0 then 0 else SUM(stock_amt)/SUM(all_stock_qty) end) AS cost_price ,
+                                (case when SUM(all_stock_qty) = 0 then 0 else SUM(stock_sale)/SUM(all_stock_qty) end) AS sale_price ,
+                                (case when SUM(all_stock_qty) = 0 then 0 else SUM(stock_in)/SUM(all_stock_qty) end) AS in_price ,
                                 SUM(stock_amt) AS stock_amt ,
                                 SUM(stock_sale) AS stock_sale ,
                                 SUM(stock_in) AS stock_in ,
@@ -541,8 +542,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
                                 T.item_subname ,T.product_area ,T.purchase_tax ,T.purchase_spec ,T.main_supcust ,T.sup_name";
 
             // The outer query groups by barcode and item attributes only, so stock from all
-            // visible branches collapses into one row. The prices become weighted averages, and a
-            // zero total gives 0 rather than a division error. Example: 10 units at cost 20 plus
+            // visible branches collapses into one row. The prices become weighted averages over the
+            // unmasked quantity (all_stock_qty), and a zero total gives 0 rather than a division
+            // error. Example: 10 units at cost 20 plus
             // 30 units at cost 24 gives (200 + 720) / 40 = 23. sup_name is in the GROUP BY, but a
             // masked '****' is the same on every row, so it does not split groups.
             return sqlstr;
