@@ -464,7 +464,7 @@ GROUP BY s.branch_no");
                 }
             }
 
-            string whereString = whereStringBuilder.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", whereStringBuilder.ToString()) : "";
+            string whereString = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", whereStringBuilder.ToString());
             string finalStr = string.Format(sql, whereString);
            
 
