@@ -468,7 +468,7 @@ GROUP BY i.item_brand,b.item_brandname ");
                 tmpParameters.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
             }
 
-            string supcust_no = conditions["supcust_no"].ToObject<string>().Trim();
+            string supcust_no = conditions.ContainsKey("supcust_no") ? conditions["supcust_no"].ToObject<string>().Trim() : "";
             if (supcust_no.IndexOf('[') == 0 && supcust_no.Contains('[') && supcust_no.Contains(']'))
             {
                 supcust_no = supcust_no.Substring(1, supcust_no.IndexOf(']') - 1);
