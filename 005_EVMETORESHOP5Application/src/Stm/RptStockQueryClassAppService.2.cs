@@ -317,8 +317,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 // This counts open in-transit quantity as qty - qty2 on approved sheets with
                 // order_status '0' or '3' inside the day window. DO sheets key on d_branch_no as
                 // stored; MD sheets with db_no '-' key on its first 4 characters. It joins on
-                // info.branch_no. The only placeholder in this text is {0}, consumed by this
-                // AppendFormat.
+                // info.branch_no, to one stock row (the lowest branch_no) of the branch and item,
+                // so it is counted once. The only placeholder in this text is {0}, consumed by
+                // this AppendFormat.
                 sb.AppendFormat(@" LEFT JOIN (
   SELECT t.d_branch_no, t.item_no, SUM(t.on_the_way_qty) AS on_the_way_qty
   FROM (
@@ -338,6 +339,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     GROUP BY LEFT(a.d_branch_no, 4), b.item_no ) t
   GROUP BY t.d_branch_no, t.item_no
 ) OTW ON info.branch_no = OTW.d_branch_no AND s.item_no = OTW.item_no
+  AND s.branch_no = (SELECT MIN(x.branch_no) FROM t_im_branch_stock x WITH(NOLOCK) WHERE x.item_no = s.item_no AND LEFT(x.branch_no, 4) = info.branch_no)
 ", onthewaystock_day);
             }
 
