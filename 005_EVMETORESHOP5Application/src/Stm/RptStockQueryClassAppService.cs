@@ -112,9 +112,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 if (!string.IsNullOrEmpty(conditions["rm_counter"].ToObject<string>().Trim()))
                 {
-                    // The condition names @counter_id, while GetParams adds @rm_counter with a
-                    // trailing "%".
-                    wheres.Add("c.counter_id = @counter_id");
+                    // The condition names @rm_counter, which GetParams adds with a trailing "%".
+                    wheres.Add("c.counter_id LIKE @rm_counter");
                 }
             }
             if (conditions.ContainsKey("year_no"))
@@ -336,9 +335,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
 
-            // supcust_no is read without a ContainsKey check, so a form without it throws here,
-            // and a blank value still adds "%".
-            string supcustNo = conditions["supcust_no"].ToObject<string>().Trim();
+            // A form without supcust_no reads it as blank, and a blank value still adds "%".
+            string supcustNo = conditions.ContainsKey("supcust_no") ? conditions["supcust_no"].ToObject<string>().Trim() : "";
             // A value starting with "[" that also contains "]" is matched exactly on the text
             // between them, e.g. "[S001]Name" gives "S001"; any other value is a prefix.
             if (supcustNo.IndexOf('[') == 0 && supcustNo.Contains('[') && supcustNo.Contains(']'))
