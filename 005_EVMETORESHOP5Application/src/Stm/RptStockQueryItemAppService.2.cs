@@ -320,7 +320,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 sb.Append(
 @"
 left join (
-SELECT  i.*,b.branch_no from t_im_rationallot_send_branch AS b 
+SELECT  i.* from t_im_rationallot_send_branch AS b 
     INNER JOIN (SELECT a.* FROM t_im_rationallot_send_branch AS a 
     INNER JOIN (select branch_no,MAX(id) as id
     from t_im_rationallot_send_branch GROUP BY branch_no) AS c ON a.id = c.id) AS i ON b.id = i.id
