@@ -585,10 +585,10 @@ GROUP BY i.main_supcust ");
             }
             #endregion
 
-            // When no filter was added, query is empty and the item_stock = '1' test is left out
-            // as well. Otherwise the WHERE starts with 1=1, so every appended condition can begin
+            // The WHERE always starts with 1=1 and the item_stock = '1' test, so every appended
+            // condition can begin
             // with AND.
-            string query = baseQueryCondition.Length > 0 ? string.Format(" WHERE 1=1 " + " AND i.item_stock = '1' " + " {0}", baseQueryCondition.ToString()) : "";
+            string query = string.Format(" WHERE 1=1 " + " AND i.item_stock = '1' " + " {0}", baseQueryCondition.ToString());
             // The final Format fills {0} with the WHERE text and {1} with the sup_name expression,
             // so the assembled SQL must hold no other brace pairs. The on-the-way fragment was
             // already formatted on its own when it was appended, so its {0} is gone by now. When
