@@ -105,7 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                         item_clsno = i.item_clsno, 
                         item_brand = i.item_brand, 
                         branch_clsno = info.branch_clsno,
-                        sup_name = sup.sup_name,
+                        sup_name = {1},
                         item_clsname = c.item_clsname, 
                         item_brandname = b.item_brandname,
                         branch_clsname = ba.branch_clsname,                        
@@ -459,10 +459,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             #endregion
 
-            string where = whereCon.Length > 0
-                ? string.Format(" WHERE 1=1  AND i.item_stock = '1' {0}", whereCon.ToString())
-                : "";
-            // Only {0} appears in the SELECT text, so it receives the WHERE clause.
+            string where = string.Format(" WHERE 1=1  AND i.item_stock = '1' {0}", whereCon.ToString());
+            // {0} in the SELECT text receives the WHERE clause and {1} the supplier name or its mask.
             string sql = string.Format(fullSql, where, supplerVisible ? "sup.sup_name" : "'****'");
             return sql;
         }
