@@ -144,7 +144,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             List<YPDetailDTO> queryDetail = new List<YPDetailDTO>();
             total = 0;
 
-            // Missing paging values default to page 1 with 60 rows.
+            // Missing paging values default to page 1 with 60 rows for the parameters; without both
+            // (print, load all) every row is returned.
+            bool paged = pageIndex.HasValue && pageSize.HasValue;
             pageIndex = pageIndex.HasValue ? pageIndex : 1;
             pageSize = pageSize.HasValue ? pageSize : 60;
 
@@ -181,7 +183,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             // total is the number of rows this query returned.
             total = queryDetail.Count;
-            details = queryDetail;
+            details = paged ? queryDetail.Skip(Math.Max(pageIndex.Value - 1, 0) * pageSize.Value).Take(pageSize.Value).ToList() : queryDetail;
             return details;
         }
 
