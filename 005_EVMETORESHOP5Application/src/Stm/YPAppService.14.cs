@@ -51,7 +51,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     var habing = from cs in base.Repository.t_bd_item_combsplit
                                  join i in base.Repository.t_bd_item_info on cs.comb_item_no equals i.item_no
                                  where i.combine_sta == "4"
-                                 where cs.item_no == itemNo.Trim()
+                                 where cs.item_no == item.item_no
                                  select cs.item_no;
                     autoConvert = habing.ToList();
 
