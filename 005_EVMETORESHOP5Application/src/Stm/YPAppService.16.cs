@@ -22,13 +22,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
         public virtual List<ColorBarcodeDTO> QueryColorBarcodeWithItemNo(string query, string item_no, int? pageIndex, int? pageSize, out int total)
         {
             var conditions = new List<System.Linq.Expressions.Expression<Func<t_bd_color_code, bool>>>();
-            // A blank or whitespace-only query adds no condition, so every colour code is paged.
+            // A blank or whitespace-only query adds no search condition, so every colour code of the item is paged.
             if (!string.IsNullOrEmpty(query.Trim()))
             {
                 conditions.Add(e => e.color_id.Contains(query.Trim()) || e.color_name.Contains(query.Trim()));
             }
-            // Paging and total apply to colour codes before the join, so colours without a barcode
-            // for this item still count but drop out of the page.
+            conditions.Add(e => Repository.t_bd_item_barcode.Any(b => b.item_no == item_no && b.color_id == e.color_id));
+            // Paging and total apply to the colour codes that have a barcode for this item,
+            // before the join.
             var q0 = Repository.Query(conditions, e => e.color_id, true, pageIndex, pageSize, out total);
             var q3 = from e in q0
                      join b in Repository.t_bd_item_barcode on e.color_id equals b.color_id
@@ -77,6 +78,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 conditions.Add(e => e.size_id.Contains(query.Trim()) || e.size_name.Contains(query.Trim()));
             }
+            conditions.Add(e => Repository.t_bd_item_barcode.Any(b => b.item_no == item_no && b.size_id == e.size_id));
             var q0 = Repository.Query(conditions, e => e.size_id, true, pageIndex, pageSize, out total);
             var q3 = from e in q0
                      join b in Repository.t_bd_item_barcode on e.size_id equals b.size_id
