@@ -169,7 +169,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // TOP(1) with ON 1 = 1 attaches the same single trade_type to every row; without
             // TOP(1), several branch rows sharing the four-character prefix would multiply the
             // result. That trade_type drives the zero prices for type '8' in the price columns.
-            sql.Append(" left outer join (SELECT top(1) trade_type FROM t_bd_branch_info WHERE substring(branch_no,1,4) = @branchno) AS bi on 1 = 1");
+            sql.Append(" left outer join (SELECT top(1) trade_type FROM t_bd_branch_info WHERE substring(branch_no,1,4) = left(@branchno,4)) AS bi on 1 = 1");
             if (!string.IsNullOrEmpty(requirePlace))
             {
                 sql.Append(@" LEFT OUTER JOIN  (SELECT [Limit1].[item_no] AS [item_no3], [Limit1].[place_no] AS [place_no], [Limit1].[place_name] AS [place_name]");
