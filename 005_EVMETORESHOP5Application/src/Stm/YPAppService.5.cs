@@ -183,7 +183,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 // Takes the quantity from column 1 of the first file row with this code. Repeated
                 // codes all get that first row's quantity. Values that do not convert fall back to
                 // 0.
-                var qty = SIConverter.TryDec(dt.AsEnumerable().First(r => SIConverter.TryStr(r[0]) == itemNo)[1], 0);
+                var qty = dt.Columns.Count > 1 ? SIConverter.TryDec(dt.AsEnumerable().First(r => SIConverter.TryStr(r[0]) == itemNo)[1], 0) : 0;
                 var dto = Convert2TDetailDTO(item);
                 // 盘点实盘数量不可编辑时，负数按0处理
                 if (!canRealQtyEdit)
