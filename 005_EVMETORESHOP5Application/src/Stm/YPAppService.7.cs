@@ -327,12 +327,13 @@ namespace EVMETOR.ESHOP5.Application.Stm
                         var c_qty = Converter.Get<decimal>(dr[colc_qty.source], 0.00M);
                         dicItemNo2[itemBarcode][colc_qty.source] = Converter.Get<decimal>(dicItemNo2[itemBarcode][colc_qty.source], 0M) + c_qty;
                     }
-                    if (colf_qty != null)
+                    if (colf_qty != null && (colc_qty == null || colf_qty.source != colc_qty.source))
                     {
                         var f_qty = Converter.Get<decimal>(dr[colf_qty.source], 0.00M);
                         dicItemNo2[itemBarcode][colf_qty.source] = Converter.Get<decimal>(dicItemNo2[itemBarcode][colf_qty.source], 0M) + f_qty;
                     }
-                    if (colm_qty != null)
+                    if (colm_qty != null && (colc_qty == null || colm_qty.source != colc_qty.source)
+                        && (colf_qty == null || colm_qty.source != colf_qty.source))
                     {
                         var m_qty = Converter.Get<decimal>(dr[colm_qty.source], 0.00M);
                         dicItemNo2[itemBarcode][colm_qty.source] = Converter.Get<decimal>(dicItemNo2[itemBarcode][colm_qty.source], 0M) + m_qty;
