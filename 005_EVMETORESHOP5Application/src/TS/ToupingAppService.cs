@@ -310,7 +310,7 @@ namespace EVMETOR.ESHOP5.Application.TS
             sql.Append("select ROW_NUMBER() OVER (ORDER BY a.SaleAmount desc) AS No,b.sale_name as ItemName,a.SaleAmount");
             // Unlike the other rankings this sums pos_amt, which does not subtract returns.
             sql.Append(string.Format(" from(select top({0}) sale_id,sum(pos_amt) as SaleAmount from t_da_saleman_daysum", pageSize));
-            sql.Append(" where 1=1  AND oper_date >= @oper_date group by sale_id");
+            sql.Append(" where 1=1  AND oper_date >= @oper_date group by sale_id order by SaleAmount desc");
             sql.Append(")a left join t_rm_saleman b on b.sale_id = a.sale_id");
 
 
