@@ -123,6 +123,15 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
                                 {
                                     DeleteTempData(temp);
                                 }
+                                else
+                                {
+                                    FileOper.WriteLog(@"c:\LotteryDrawJob.txt", "未上传抽奖次数：" + temp.card_id + "," + temp.flow_no);
+                                    DeleteTempData(temp);
+                                }
+                            }
+                            else
+                            {
+                                DeleteTempData(temp);
                             }
                         }
                     }
