@@ -779,6 +779,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 			}
 
 
+			queryWheres.Add(e => Repository.t_rm_giftcert_genset.Any(gen => gen.cert_code == e.cert_code && (gen.gen_type == "1" || gen.gen_type == "3" || !status_flag)));
 			var queryGifts = Repository.Query<t_rm_giftcert_baseinfo, string>(
 							queryWheres
 							, e => e.cert_code   //按证书编号排序
@@ -788,8 +789,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
 							, out total);
 
 			// The genset join is an inner join, so coupons without a genset row never appear, even
-			// with status_flag off. total comes from the paged base-info query, which runs before
-			// this join.
+			// with status_flag off. The paged query above already keeps only such coupons, so pages
+			// and total count the coupons listed.
 			var queryGiftTypes = from g in queryGifts
 								 join genset in Repository.t_rm_giftcert_genset on g.cert_code equals genset.cert_code
 								 where (genset.gen_type == "1" || genset.gen_type == "3") || !status_flag//只有状态开关打开的情况下才判断卡券类型是否是可以赠送的用法
