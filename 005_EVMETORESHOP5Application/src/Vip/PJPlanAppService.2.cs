@@ -148,6 +148,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
             try
             {
                 var master = this.CreateUpdateMaster(data);
+                // The stored status, confirm and stop fields are kept, so the update does not reset
+                // them and validation sees the real status.
+                var stored = Repository.t_vip_pj_plan_master.AsNoTracking().FirstOrDefault(t => t.plan_no == data.plan_no);
+                if (stored != null)
+                {
+                    master.approve_flag = stored.approve_flag;
+                    master.confirm_man = stored.confirm_man;
+                    master.confirm_date = stored.confirm_date;
+                    master.stop_man = stored.stop_man;
+                    master.stop_date = stored.stop_date;
+                }
                 var details = data.detail;
                 var detailsEntity = new List<t_vip_pj_plan_cert>();
                 if (details != null)
