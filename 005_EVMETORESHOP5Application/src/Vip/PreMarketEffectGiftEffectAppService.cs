@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             List<System.Data.SqlClient.SqlParameter> paras = new List<System.Data.SqlClient.SqlParameter>();
             if (conditions.ContainsKey("beginDate") &&
-                !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 System.DateTime? beginTime = conditions["beginDate"].ToObject<System.DateTime?>();
                 System.DateTime beTime = new System.DateTime(1900, 01, 01, 00, 00, 00);
@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 paras.Add(new System.Data.SqlClient.SqlParameter("@beginDate", beTime));
             }
             if (conditions.ContainsKey("endDate") &&
-                !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 System.DateTime? endTime = conditions["endDate"].ToObject<System.DateTime?>();
                 System.DateTime eTime = new System.DateTime(9999, 01, 1, 0, 0, 0);
@@ -52,27 +52,27 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 paras.Add(new System.Data.SqlClient.SqlParameter("@endDate", eTime));
             }
-            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("card_id") && !string.IsNullOrWhiteSpace(conditions["card_id"].ToObject<string>()))
             {
                 paras.Add(new System.Data.SqlClient.SqlParameter("@card_id", conditions["card_id"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("plan_no") && !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("plan_no") && !string.IsNullOrWhiteSpace(conditions["plan_no"].ToObject<string>()))
             {
                 paras.Add(new System.Data.SqlClient.SqlParameter("@plan_no", conditions["plan_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("plan_name") && !string.IsNullOrEmpty(conditions["plan_name"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("plan_name") && !string.IsNullOrWhiteSpace(conditions["plan_name"].ToObject<string>()))
             {
                 paras.Add(new System.Data.SqlClient.SqlParameter("@plan_name", conditions["plan_name"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrWhiteSpace(conditions["item_no"].ToObject<string>()))
             {
                 paras.Add(new System.Data.SqlClient.SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("giftcert_no") && !string.IsNullOrEmpty(conditions["giftcert_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("giftcert_no") && !string.IsNullOrWhiteSpace(conditions["giftcert_no"].ToObject<string>()))
             {
                 paras.Add(new System.Data.SqlClient.SqlParameter("@giftcert_no", conditions["giftcert_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("sale_man") && !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sale_man") && !string.IsNullOrWhiteSpace(conditions["sale_man"].ToObject<string>()))
             {
                 paras.Add(new System.Data.SqlClient.SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
             }
