@@ -53,7 +53,7 @@ left join (
 	inner join t_rm_saleflow as a on g1.flow_no = a.flow_no 
 	inner join  t_bd_item_info as d on d.item_no = a.item_no 
 	where 1=1 {2}	
-) as b on b.card_id = c.card_id 
+) as b on b.giftcert_no = g.giftcert_no and b.card_id = g.card_id 
 where a.approve_flag = '1' 
 and  a.send_type like '_1__'
 {0} {1} 
@@ -85,7 +85,7 @@ group by a.plan_no, a.plan_name, a.send_type, ct.cert_code, ct.cert_type, ct.cer
                 whereSb.Append(" AND a.plan_name LIKE @plan_name");
             }
             // Limits the report to members of one salesperson. {1} applies only to the outer
-            // query, so sales are still matched to members by card_id alone.
+            // query, so sales are still matched to coupons by giftcert_no and card_id alone.
             if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
             {
                 whereVipSb.Append(" and( c.sale_id = @sale_id ) ");
