@@ -104,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 return null;
             }
 
-            if (! new Domain.Vip.Implement.VipMemberValidator().IsExisits(data.CardId))
+            if (!GetVipDeliveryZone(data))
             {
                 error = ("该会员无效不存在或没有关联区域！");
                 return null;
@@ -202,10 +202,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 Repository.t_rm_vip_reserve_milk_plan.Attach(tmpEntity);
                 Repository.t_rm_vip_reserve_milk_plan.Remove(tmpEntity);
 
-                var notDeliveryWeek = Repository.t_rm_vip_notdelivery_week.AsNoTracking().Where(u => u.plan_id == data.Id);
+                var notDeliveryWeek = Repository.t_rm_vip_notdelivery_week.Where(u => u.plan_id == data.Id);
                 Repository.t_rm_vip_notdelivery_week.RemoveRange(notDeliveryWeek.ToList());
 
-                var deliveryTimes = Repository.t_rm_vip_delivery_time.AsNoTracking().Where(u => u.plan_id == data.Id);
+                var deliveryTimes = Repository.t_rm_vip_delivery_time.Where(u => u.plan_id == data.Id);
                 Repository.t_rm_vip_delivery_time.RemoveRange(deliveryTimes);
 
                 rlt = Repository.Save();
