@@ -91,7 +91,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // used and no parameter is added for it.
             if (conditions.ContainsKey("ret_num") && !String.IsNullOrEmpty(conditions["ret_num"].ToObject<string>().Trim()))
             {
-                filter.Append(@" AND t3.ret_num >0");
+                filter.Append(@" AND t2.ret_num >0");
             }
             // This report has no branch_no text filter; rows are limited by branch only through
             // the scope below.
