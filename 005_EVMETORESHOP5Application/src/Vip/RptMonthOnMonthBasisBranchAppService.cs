@@ -136,12 +136,12 @@ lst as
 (
 	select 
 		a.branch_no,a.branch_name, 
-		b.new_vips_curr as new_vips, (case when isnull(b.new_vips_forward,0) = 0 then 0 else ((b.new_vips_curr - b.new_vips_forward) / b.new_vips_forward * 1.00) end) new_vipsbasis,
-		c.gift_sums_curr as gift_sums, (case when isnull(c.gift_sums_forward,0) = 0 then 0 else ((c.gift_sums_curr - c.gift_sums_forward) / c.gift_sums_forward * 1.00) end) gift_sumsbasis,   
+		b.new_vips_curr as new_vips, (case when isnull(b.new_vips_forward,0) = 0 then 0 else ((b.new_vips_curr - b.new_vips_forward) * 1.00 / b.new_vips_forward) end) new_vipsbasis,
+		c.gift_sums_curr as gift_sums, (case when isnull(c.gift_sums_forward,0) = 0 then 0 else ((c.gift_sums_curr - c.gift_sums_forward) * 1.00 / c.gift_sums_forward) end) gift_sumsbasis,   
 		d.sendgift_amount_curr as sendgift_amount, (case when isnull(d.sendgift_amount_forward,0) = 0 then 0 else ((d.sendgift_amount_curr - d.sendgift_amount_forward) / d.sendgift_amount_forward * 1.00) end) sendgift_amountbasis,   
-		e.gift_nums_curr as gift_nums, (case when isnull(e.gift_nums_forward,0) = 0 then 0 else ((e.gift_nums_curr - e.gift_nums_forward) / e.gift_nums_forward * 1.00) end) gift_numsbasis,
+		e.gift_nums_curr as gift_nums, (case when isnull(e.gift_nums_forward,0) = 0 then 0 else ((e.gift_nums_curr - e.gift_nums_forward) * 1.00 / e.gift_nums_forward) end) gift_numsbasis,
 		f.gift_amount_curr as gift_amount, (case when isnull(f.gift_amount_forward,0) = 0 then 0 else ((f.gift_amount_curr - f.gift_amount_forward) / f.gift_amount_forward * 1.00) end) gift_amountbasis,
-		g.vipgift_nums_curr as vipgift_nums, (case when isnull(g.vipgift_nums_forward,0) = 0 then 0 else ((g.vipgift_nums_curr - g.vipgift_nums_forward) / g.vipgift_nums_forward * 1.00) end) vipgift_numsbasis,  
+		g.vipgift_nums_curr as vipgift_nums, (case when isnull(g.vipgift_nums_forward,0) = 0 then 0 else ((g.vipgift_nums_curr - g.vipgift_nums_forward) * 1.00 / g.vipgift_nums_forward) end) vipgift_numsbasis,  
 		h.vipgift_amount_curr as vipgift_amount, (case when isnull(h.vipgift_amount_forward,0) = 0 then 0 else ((h.vipgift_amount_curr - h.vipgift_amount_forward) / h.vipgift_amount_forward * 1.00) end) vipgift_amountbasis, 
 		i.month_amount_curr as month_amount, (case when isnull(i.month_amount_forward ,0) = 0 then 0 else ((i.month_amount_curr - i.month_amount_forward)/ i.month_amount_forward * 1.00) end) as month_amountbasis,
 		j.sale_amount_curr as sale_amount, (case when isnull(j.sale_amount_forward ,0) = 0 then 0 else ((j.sale_amount_curr - j.sale_amount_forward)/ j.sale_amount_forward * 1.00) end) as sale_amountbasis 
