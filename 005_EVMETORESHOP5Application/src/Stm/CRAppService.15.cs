@@ -66,7 +66,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             Expression<Func<t_im_checkrecord_master, string>> orderExpression = CreateOrderByExpressionByVoucher(sort);
             var records = Repository.Query(expression, orderExpression, isASC, pageIndex, pageSize, out total);
             resList = Convert2SheetNoDTOByOrder(records, sort, isASC);
-            total = 0;
             return resList;
         }
         /// <summary>
