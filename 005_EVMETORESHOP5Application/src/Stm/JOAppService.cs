@@ -300,9 +300,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (priceLst.Any())
             {
                 item.price = priceLst.First().price;
-                // Read only when a code-"3" price exists; First throws if the code-"2" lookup is
-                // empty while the code-"3" one is not.
-                item.sale_price = salePriceLst.First().price;
+                // Read only when a code-"3" price exists; without a code-"2" price the sale price
+                // stays as it was.
+                if (salePriceLst.Any())
+                {
+                    item.sale_price = salePriceLst.First().price;
+                }
             }
         }
 
