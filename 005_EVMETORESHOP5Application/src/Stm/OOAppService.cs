@@ -158,7 +158,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (salePriceLst.Any())
             {
                 item.price = salePriceLst.First().price;
-                item.sale_price = priceLst.First().price;
+                if (priceLst.Any())
+                {
+                    item.sale_price = priceLst.First().price;
+                }
             }
         }
 
