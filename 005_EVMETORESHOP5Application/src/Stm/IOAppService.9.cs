@@ -233,14 +233,14 @@ namespace EVMETOR.ESHOP5.Application.Stm
             InnerItemInfo itemInfo;
             foreach (DataRow row in itemDT.Rows)
             {
-                // Only these columns are read into the result. The computed price and stock
-                // columns C1 to C22 are not copied.
+                // Only these columns are read into the result. Of the computed price and stock
+                // columns C1 to C22 only the branch price C4 is copied.
                 itemInfo = new InnerItemInfo();
                 itemInfo.item_no = SIConverter.TryStr(row["item_no"]);
                 itemInfo.item_name = SIConverter.TryStr(row["item_name"]);
                 itemInfo.item_subno = SIConverter.TryStr(row["item_subno"]);
                 itemInfo.item_size = SIConverter.TryStr(row["item_size"]);
-                itemInfo.price = SIConverter.TryDec(row["price"]);
+                itemInfo.price = SIConverter.TryDec(row["C4"]);
                 itemInfo.item_sup_flag = SIConverter.TryStr(row["item_sup_flag"]);
                 itemInfo.item_barcode = SIConverter.TryStr(row["item_barcode"]);
                 itemInfo.item_rem = SIConverter.TryStr(row["item_rem"]);
