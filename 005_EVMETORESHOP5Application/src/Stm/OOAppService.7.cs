@@ -219,8 +219,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 r.item_name =  SIConverter.TryStr(dr["item_name"]);
                 r.item_subno =SIConverter.TryStr(dr["item_subno"]);
                 r.item_size= SIConverter.TryStr(dr["item_size"]);
-                // This reads the item's own price column, not the branch-resolved C4.
-                r.price= SIConverter.TryDec(dr["price"]);
+                // This reads the branch-resolved price C4, not the item's own price column.
+                r.price= SIConverter.TryDec(dr["C4"]);
                 r.item_sup_flag= SIConverter.TryStr(dr["item_sup_flag"]);
                 r.item_barcode= SIConverter.TryStr(dr["item_barcode"]);
                 r.item_rem= SIConverter.TryStr(dr["item_rem"]);
