@@ -364,7 +364,7 @@ LEFT OUTER JOIN  (SELECT
                 barcode.item_name = SIConverter.TryStr(r["item_name"]);
                 barcode.item_subno = SIConverter.TryStr(r["item_subno"]);
                 barcode.item_size = SIConverter.TryStr(r["item_size"]);
-                barcode.price = SIConverter.TryDec(r["price"]);
+                barcode.price = SIConverter.TryDec(r["C4"]);
                 barcode.item_sup_flag = SIConverter.TryStr(r["item_sup_flag"]);
                 barcode.item_barcode = SIConverter.TryStr(r["item_barcode"]);
                 barcode.item_rem = SIConverter.TryStr(r["item_rem"]);
