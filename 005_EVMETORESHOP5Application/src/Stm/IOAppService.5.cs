@@ -107,7 +107,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             }
             //过滤已淘汰\不管理库存的 商品 2014/1/3 增加过滤捆绑商品
-            validItems = itemList.Where(e => e.sale_flag != "2" && e.item_stock == "1" && e.combine_sta != "1").ToList();
+            validItems = itemList.Where(e => e.status == "1" && e.sale_flag != "2" && e.item_stock == "1" && e.combine_sta != "1").ToList();
 
             #region //2014/1/3 需求：禁止将自动转货成分商品发生转仓业务
             //过滤自动转货的捆绑商品
