@@ -186,7 +186,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             // Both paths end here. The lifted comparison stock_qty > 0 is false for null, so null
             // quantities are excluded.
-            validItems = itemList.Where(e => e.sale_flag != "2" && e.item_stock == "1" && e.combine_sta != "1" && e.stock_qty > 0).ToList();
+            validItems = itemList.Where(e => e.status == "1" && e.sale_flag != "2" && e.item_stock == "1" && e.combine_sta != "1" && e.stock_qty > 0).ToList();
             if (autoConvertItems != null && autoConvertItems.Any())
             {
                 validItems = validItems.Where(i => !autoConvertItems.Contains(i.item_no)).ToList();
