@@ -319,10 +319,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
 
-            // More than one match is filtered without any message. Kept items are not retired, are
-            // stock-managed and are not bundles. The count tells the caller how many matches
+            // More than one match is filtered without any message. Kept items are active, not
+            // retired, stock-managed and not bundles. The count tells the caller how many matches
             // remain.
-            validItems = tmpItems.Where(e => e.sale_flag != "2" && (e.item_stock == "1" && e.combine_sta != "1")).ToList();
+            validItems = tmpItems.Where(e => e.status == "1" && e.sale_flag != "2" && (e.item_stock == "1" && e.combine_sta != "1")).ToList();
 
             if (validItems.Count == 0)
             {
