@@ -27,8 +27,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 filters.Add(e => e.color_id.Contains(query.Trim()) || e.color_name.Contains(query.Trim()));
             }
-            // Paging is requested on the colour codes, before the join with the article's
-            // barcodes, so a page can hold fewer colours than pageSize.
+            filters.Add(e => Repository.t_bd_item_barcode.Any(b => b.item_no == item_no && b.color_id == e.color_id));
+            // Paging is requested on the colour codes that have a barcode for this article, before
+            // the join with the article's barcodes.
             var codes = Repository.Query<t_bd_color_code, string>(filters, e => e.color_id, asc: true, pageIndex: pageIndex, pageSize: pageSize, total: out total);
 
             // Inner join: colours without a barcode for item_no are left out.
@@ -66,6 +67,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 filters.Add(e => e.size_id.Contains(query.Trim()) || e.size_name.Contains(query.Trim()));
             }
+            filters.Add(e => Repository.t_bd_item_barcode.Any(b => b.item_no == item_no && b.size_id == e.size_id));
             var codes = Repository.Query<t_bd_size_code, string>(filters, e => e.size_id, asc: true, pageIndex: pageIndex, pageSize: pageSize, total: out total);
 
             var result = codes.Join(Repository.t_bd_item_barcode, e => e.size_id, b => b.size_id, (e, b) => new { e, b }).Where(e => e.b.item_no == item_no)
