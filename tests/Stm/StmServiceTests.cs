@@ -297,5 +297,50 @@ namespace EVMETOR.Tests.Stm
             Assert.True(res.success, res.message);
             Assert.Contains(log.Split('\n'), l => l.Contains("[t_im_barcode_stock]") && l.Contains("N'A0101'"));
         }
+
+        /// <summary>
+        /// The item pickers of the count (CR) and count-record (YP) sheets, asked for a six-character stock number,
+        /// read the branch's trade type by the stock's four-character branch, as they read its prices.
+        /// </summary>
+        [Fact]
+        public void CountItemPickers_SixCharacterStock_ReadTheTradeTypeOfItsBranch()
+        {
+            int total = 0;
+            var query = new Dictionary<string, object> { { "itemNo", "" } };
+
+            string log = _sql.LogOf(() =>
+            {
+                new CRAppService().LoadSelectItems("cls", "01", "000101", new Dictionary<string, object>(query), "1001", "0000", 1, 20, out total, "Detail");
+                new YPAppService().LoadSelectItems("cls", "01", "000101", new Dictionary<string, object>(query), "1001", "0000", 1, 20, out total, "Detail");
+            });
+
+            string[] picks = log.Split('\n').Where(l => l.Contains("trade_type FROM t_bd_branch_info")).ToArray();
+            Assert.Equal(2, picks.Length);
+            Assert.All(picks, l => Assert.Contains("WHERE substring(branch_no,1,4) = left(@branchno,4)) AS bi", l));
+            Assert.All(picks, l => Assert.Contains("@branchno=N'000101'", l));
+        }
+
+        /// <summary>
+        /// The colour and size pickers of an item (count-record and count sheets) page and count only the codes the
+        /// item has barcodes in.
+        /// </summary>
+        [Fact]
+        public void ItemColourAndSizePickers_PageOnlyTheItemsCodes()
+        {
+            int total;
+
+            string log = _sql.LogOf(() =>
+            {
+                new YPAppService().QueryColorBarcodeWithItemNo("", "A01", 2, 10, out total);
+                new YPAppService().QuerySizeBarcodeWithItemNo("", "A01", 2, 10, out total);
+                new CRAppService().QueryColorBarcodeWithItemNo("", "A01", 2, 10, out total);
+                new CRAppService().QuerySizeBarcodeWithItemNo("", "A01", 2, 10, out total);
+            });
+
+            string[] counts = log.Split('\n').Where(l => l.Contains("COUNT(") && (l.Contains("[t_bd_color_code]") || l.Contains("[t_bd_size_code]"))).ToArray();
+            Assert.Equal(4, counts.Length);
+            Assert.All(counts, l => Assert.Contains("[t_bd_item_barcode]", l));
+            Assert.All(counts, l => Assert.Contains("N'A01'", l));
+        }
     }
 }
