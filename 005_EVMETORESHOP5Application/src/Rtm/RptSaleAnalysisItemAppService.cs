@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
             StringBuilder sbSql = new StringBuilder();
             // Tax split assumes sale_tax is a rate, e.g. sum_amt 113 with sale_tax 0.13 gives
-            // not_tax_amt 100 and tax_amt 13; a null tax falls back to 1, halving the amount.
+            // not_tax_amt 100 and tax_amt 13; a null tax counts as 0, so nothing is taken as tax.
             sbSql.Append(@"select b.item_name as item_name, 
 b.item_subname,   
 b.unit_no,   
@@ -60,8 +60,8 @@ pro_code6 = s6.code_name,
 supcust_clsname=s8.supcust_clsname,
 b.item_subno, {1} as sup_name,
 t_bd_branch_info.branch_name,
-round(isnull(e.sum_amt/(1 + isnull(b.sale_tax,1)),0),4) as not_tax_amt,
-round(e.sum_amt - (isnull(e.sum_amt/(1 + isnull(b.sale_tax,1)),0)),4) as tax_amt,
+round(isnull(e.sum_amt/(1 + isnull(b.sale_tax,0)),0),4) as not_tax_amt,
+round(e.sum_amt - (isnull(e.sum_amt/(1 + isnull(b.sale_tax,0)),0)),4) as tax_amt,
 b.sale_tax  ,     
 isnull(h.stock_qty,0) as stock_qty,
 g.sale_price * e.sum_qty as ori_sale_amt,
