@@ -156,7 +156,7 @@ FROM (
   SUM(a.sale_amt - a.ret_amt) AS sum_amt,
   SUM(a.sale_amt - a.ret_amt - (a.sale_qty + a.giv_qty - a.ret_qty) * a.cost_price) AS profit_amt,
   SUM(a.pre_amt) AS pre_amt,
-  SUM((a.sale_amt - a.ret_amt) / (1 + ISNULL(b.sale_tax, 1))) AS not_tax_amt
+  SUM((a.sale_amt - a.ret_amt) / (1 + ISNULL(b.sale_tax, 0))) AS not_tax_amt
   FROM t_rm_daysum a WITH(NOLOCK)
   INNER JOIN t_bd_item_info b WITH(NOLOCK) ON a.item_no = b.item_no
 ");
