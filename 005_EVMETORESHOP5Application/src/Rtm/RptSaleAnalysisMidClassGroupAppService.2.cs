@@ -14,9 +14,9 @@ namespace EVMETOR.ESHOP5.Application.Rtm {
         #region Sql查询条件
 
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo) {
-            // not_tax_amt divides net sales by (1 + sale_tax), and a null tax counts as 1. For
+            // not_tax_amt divides net sales by (1 + sale_tax), and a null tax counts as 0. For
             // example, net 113 at tax 0.13 gives not_tax_amt 100 and tax_amt 13, while net 113
-            // with a null tax gives 56.5. tax_amt is always net minus not_tax_amt.
+            // with a null tax gives 113. tax_amt is always net minus not_tax_amt.
             string sql = @"select 
                                cls.branch_clsno,
                                cls.branch_clsname,
@@ -52,8 +52,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm {
 	                           isnull(sum(t_rm_daysum.giv_qty),0) as giv_qty,
                                isnull(sum(t_rm_daysum.giv_amt),0) as giv_amt,
                                isnull(sum(t_rm_daysum.dct_amount),0) as pre_amt,
-  isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1))),0) as not_tax_amt,
-                               isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,1)))),0) as tax_amt,
+  isnull(sum((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0))),0) as not_tax_amt,
+                               isnull(sum((ISNULL(t_rm_daysum.sale_amt,0) - ISNULL(t_rm_daysum.ret_amt,0)) - ((isnull(t_rm_daysum.sale_amt,0) - isnull(t_rm_daysum.ret_amt,0))/(1 + isnull(t_bd_item_info.sale_tax,0)))),0) as tax_amt,
                                 isnull(sum(isnull(chg.chg_amt,0.00)),0.00) as chg_amt  
                           FROM t_rm_daysum left join t_bd_item_info on t_rm_daysum.item_no = t_bd_item_info.item_no
                             left join t_bd_item_cls on t_bd_item_cls.item_clsno = t_bd_item_info.item_clsno
