@@ -167,9 +167,9 @@ LEFT JOIN (
             if (isOk)
             {
                 string whereKey = "WHERE";
-                // This starts at index 2, so the first two conditions are never used on the stock
-                // side, whatever they contain. Date conditions are dropped as well.
-                for (int i = 2; i < sqlCondtions.Count; i++)
+                // Date conditions are dropped, so the stock side takes the same filters as the
+                // stock total above.
+                for (int i = 0; i < sqlCondtions.Count; i++)
                 {
                     string sqlCondtion = sqlCondtions[i];
                     if (!sqlCondtion.Contains("oper_date"))
