@@ -181,10 +181,9 @@ LEFT JOIN (
             if (isDateRange)
             {
                 string plus = "WHERE";
-                // This loop starts at index 2 and so skips the first two conditions from the
-                // helper. Reordering the list that GetSqlCondtions returns changes which filters
-                // reach the stock subquery.
-                for (int j = 2; j < sqlConditions.Count; j++)
+                // Date conditions are skipped, so the stock subquery takes the same filters as
+                // the stock total above.
+                for (int j = 0; j < sqlConditions.Count; j++)
                 {
                     string condition = sqlConditions[j];
                     if (condition.Contains("oper_date"))
