@@ -108,7 +108,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                         sum_pay_RMB_CONVERT = sum(case b.pay_flag when '1' then (case a.sell_way when 'A' then a.pay_amount when 'B' then -a.pay_amount when 'D' then -a.pay_amount else 0 end) else (case a.sell_way when 'A' then a.pay_amount*a.coin_rate when 'B' then -a.pay_amount*a.coin_rate when 'D' then -a.pay_amount*a.coin_rate else 0 end) end),
                         sum_pay_sj = 
                                 sum(
-				                    (case when a.pay_way='SAV' and a.memo<>'挂账回款' then 0
+				                    (case when a.pay_way='SAV' and ISNULL(a.memo,'')<>'挂账回款' then 0
 				                      when a.pay_way='GZH' then 0
                                       when a.pay_way='CHG' then 0  
                                       when (a.pay_way='CFP' and (a.memo='项目储值消费' OR a.memo='项目储值退货')) then 0
