@@ -64,7 +64,7 @@ LEFT JOIN t_bd_branch_info c WITH(NOLOCK) ON a.branch_no = c.branch_no
 LEFT JOIN t_rm_saleman d WITH(NOLOCK) ON a.sale_id = d.sale_id
 INNER JOIN (
   SELECT LEFT(a.branch_no, 4) AS branch_no, a.item_no, a.sale_man, a.deduct_type, a.plan_no,
-  SUM(CASE WHEN ISNULL(a.sale_id, '') = '' THEN a.deduct_amt + a.profit_amt ELSE a.deduct_amt END) AS deduct_amt,
+  SUM(CASE WHEN ISNULL(a.sale_id, '') = '' THEN a.deduct_amt + ISNULL(a.profit_amt, 0) ELSE a.deduct_amt END) AS deduct_amt,
   SUM(CASE WHEN ISNULL(a.sale_id, '') = '' THEN 0.00 ELSE a.profit_amt END) AS break_amt
   FROM t_da_saleman_deduct_flow a WITH(NOLOCK)
   INNER JOIN t_bd_item_info b WITH(NOLOCK) ON a.item_no = b.item_no
