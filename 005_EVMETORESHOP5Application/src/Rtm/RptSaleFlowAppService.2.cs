@@ -373,6 +373,7 @@ SELECT
                     WHEN  '{8}' THEN '{9}'
                     WHEN  '{10}' THEN '{11}'
                     WHEN  '{12}' THEN '{13}'
+                    ELSE a.sell_way
                     END ) ,        
         in_price= a.in_price,
         in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
