@@ -83,6 +83,7 @@ SELECT
                     WHEN  '" + ESellWay.A + "' THEN '" + ESellWay.A.GetDescription() + @"'
                     WHEN  '" + ESellWay.B + "' THEN '" + ESellWay.B.GetDescription() + @"'
                     WHEN  '" + ESellWay.C + "' THEN '" + ESellWay.C.GetDescription() + @"'
+                    ELSE a.sell_way
                     END ) ,        
         in_price= a.in_price,
         in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
