@@ -35,8 +35,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // will throw. Returns (B) are negated in sale_qty, sale_amt and every price-based
             // amount, but D is negated only in sale_qty and sale_amt. Example for B with
             // source_price 100, sale_price 80 and qty 2: sale_qty -2, source_amt -200,
-            // discount_amt -40, discount 0.8. The sell_way label CASE maps only A, B and C, so D
-            // rows get a NULL label. discount is 0 when source_price is 0, which avoids a divide
+            // discount_amt -40, discount 0.8. The sell_way label CASE names A, B and C; D rows
+            // keep their code. discount is 0 when source_price is 0, which avoids a divide
             // by zero. The payflow join is limited to flow_id = 1 so that card_no and voucher_no
             // come from a single payment row and not from every payment of the sheet.
             string sqlFormat = @"
@@ -80,6 +80,7 @@ SELECT
                     WHEN  '" + ESellWay.A + "' THEN '" + ESellWay.A.GetDescription() + @"'
                     WHEN  '" + ESellWay.B + "' THEN '" + ESellWay.B.GetDescription() + @"'
                     WHEN  '" + ESellWay.C + "' THEN '" + ESellWay.C.GetDescription() + @"'
+                    ELSE a.sell_way
                     END ) ,        
         in_price= a.in_price,
         in_amt=a.in_price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
