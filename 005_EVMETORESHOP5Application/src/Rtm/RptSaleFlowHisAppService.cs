@@ -65,7 +65,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 	                                WHEN 'C' THEN a.sale_money 
 	                                WHEN 'D' THEN -( a.sale_money ) 
                                   END ) ,
-                    sell_way = ( CASE a.sell_way WHEN 'A' THEN '销售' WHEN 'B' THEN '退货' WHEN 'C' THEN '赠送' END ) ,        
+                    sell_way = ( CASE a.sell_way WHEN 'A' THEN '销售' WHEN 'B' THEN '退货' WHEN 'C' THEN '赠送' ELSE a.sell_way END ) ,        
                     in_price= pc.price,
                     in_amt=pc.price * ( CASE a.sell_way WHEN 'B' THEN -sale_qnty ELSE sale_qnty END ),
                     oper_id=a.oper_id ,
@@ -402,8 +402,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
         /// <returns></returns>
         protected override List<string> GetGroupByFields()
         {
-            // Grouping uses the sell_way text label, not the one-letter code. Rows with code D get
-            // a NULL label and fall into one group.
+            // Grouping uses the sell_way text label, not the one-letter code. Rows with code D keep
+            // the code as their label and group under it.
             List<string> groupFields = new List<string>()
             {
                 "sell_way"
