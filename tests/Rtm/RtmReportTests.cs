@@ -377,5 +377,51 @@ namespace EVMETOR.Tests.Rtm
             Assert.Contains("@sale_id=N'%07%'", query);
             Assert.Contains("left(a.branch_no,4) IN('0001')", query);
         }
+
+        /// <summary>
+        /// The sales analysis by season without a period but with a store: the stock columns are read for that
+        /// store only, as the stock total is.
+        /// </summary>
+        [Fact]
+        public void SaleAnalysisBySeason_WithoutDates_StockKeepsTheStoreFilter()
+        {
+            string log = _sql.LogOf(() => new RptSaleAnalysisSeasonAppService()
+                .Query(1, 20, null, true, Conditions(new { branch_no = "0001" }), "1001", "0000", "0", false, "", null));
+
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("b.season_no"));
+            string stock = query.Substring(query.IndexOf("FROM t_im_branch_stock"));
+            Assert.Contains("a.branch_no LIKE @branch_no", stock);
+        }
+
+        /// <summary>
+        /// The sales analysis by brand takes an item without a sale tax rate as untaxed, not as taxed at 100 %.
+        /// </summary>
+        [Fact]
+        public void SaleAnalysisByBrand_ItemWithoutTaxRate_CountsAsUntaxed()
+        {
+            ReportSumDTO<RptSaleAnalysisBrandDTO> sum;
+
+            string log = _sql.LogOf(() => new RptSaleAnalysisBrandAppService()
+                .CreateReportMapping(Conditions(new { beginDate = "2024-01-01" }), "1001", "0000", "0", false, "", out sum));
+
+            string[] queries = log.Split('\n').Where(l => l.Contains("as not_tax_amt")).ToArray();
+            Assert.NotEmpty(queries);
+            Assert.All(queries, q => Assert.Contains("(1 + isnull(b.sale_tax,0))", q));
+        }
+
+        /// <summary>
+        /// The supplier sales by pay way with several complete supplier codes, "[0001][0002]", filter by each of
+        /// them.
+        /// </summary>
+        [Fact]
+        public void SupplierSalesByPayWay_SeveralSupplierCodes_FilterByEach()
+        {
+            string log = _sql.LogOf(() => new RptSupcustPayWayAppService()
+                .Query(1, 20, null, true, Conditions(new { supcust_no = "[0001][0002]" }), "1001", "0000", "0", false, "", null));
+
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("assign_amount"));
+            Assert.Contains("CHARINDEX('[' + c.main_supcust + ']', @supcust_no) > 0", query);
+            Assert.Contains("@supcust_no=N'[0001][0002]'", query);
+        }
     }
 }
