@@ -68,26 +68,26 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             // Each value gets a trailing % in GetParams, so these LIKE filters are prefix matches.
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 sb.Append(" AND A.branch_no like @branch_no");
             }
 
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrWhiteSpace(conditions["item_clsno"].ToObject<string>()))
             {
                 sb.Append(" AND B.item_clsno like @item_clsno");
             }
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrWhiteSpace(conditions["sup_no"].ToObject<string>()))
             {
                 // A bracketed sup_no reaches here without %, so this LIKE then compares the whole
                 // supplier number.
                 sb.Append(" AND B.main_supcust like @sup_no ");
             }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrWhiteSpace(conditions["item_brand"].ToObject<string>()))
             {
                 sb.Append(" AND B.item_brand like @item_brand ");
             }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrWhiteSpace(conditions["branch_area"].ToObject<string>()))
             {
                 // C is joined on the four-character prefix. Rows whose prefix has no
                 // t_bd_branch_info row have a null branch_clsno, so this filter drops them.
