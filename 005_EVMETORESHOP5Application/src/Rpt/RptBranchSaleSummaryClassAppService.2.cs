@@ -68,28 +68,28 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 sb.Append(" AND A.branch_no like @branch_no");
             }
 
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrWhiteSpace(conditions["item_clsno"].ToObject<string>()))
             {
                 sb.Append(" AND B.item_clsno like @item_clsno");
             }
             // sup_no is matched with LIKE. A bracketed value arrives without %, which makes it a
             // full-number match.
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrWhiteSpace(conditions["sup_no"].ToObject<string>()))
             {
                 sb.Append(" AND B.main_supcust like @sup_no ");
             }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrWhiteSpace(conditions["item_brand"].ToObject<string>()))
             {
                 sb.Append(" AND B.item_brand like @item_brand ");
             }
             // Rows whose branch prefix has no t_bd_branch_info row have a null branch_clsno, and
             // this filter drops them.
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrWhiteSpace(conditions["branch_area"].ToObject<string>()))
             {
                 sb.Append(" AND C.branch_clsno like @branch_area ");
             }
