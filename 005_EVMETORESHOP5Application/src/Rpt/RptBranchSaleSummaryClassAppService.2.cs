@@ -31,11 +31,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             if (is_show_zero)
             {
                 // Here so_qty = pos_qty - pos_ret_qty + pos_send_qty, with nulls read as 0: 5
-                // sold, 1 returned and 0 sent gives 4. so_amt skips rows where pos_amt or
-                // pos_ret_amt is null, and an all-null group shows 0.
+                // sold, 1 returned and 0 sent gives 4. so_amt reads a null pos_amt or
+                // pos_ret_amt as 0, and an all-null group shows 0.
                 sqlstr = @"SELECT left(A.branch_no,4) as branch_no,C.branch_name,B.item_clsno,D.item_clsname,
                               isnull(sum(isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)  as avg_cost_amt,   
                              isnull(sum(A.avg_profit_amt),0) as avg_profit_amt
                         FROM t_da_jxc_daysum A 
@@ -50,11 +50,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             else
             {
-                // Adds A.so_qty and A.so_amt to the POS figures. A null in any so_amt term removes
-                // that row from the amount sum.
+                // Adds A.so_qty and A.so_amt to the POS figures. A null in any so_amt term is read
+                // as 0.
                 sqlstr = @"SELECT left(A.branch_no,4) as branch_no,C.branch_name,B.item_clsno,D.item_clsname,
                               isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0)  as so_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt ),0)  as so_amt,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ),0)  as so_amt,
                              isnull(sum(A.avg_cost_amt),0)  as avg_cost_amt,   
                              isnull(sum(A.avg_profit_amt),0) as avg_profit_amt
                         FROM t_da_jxc_daysum A 
