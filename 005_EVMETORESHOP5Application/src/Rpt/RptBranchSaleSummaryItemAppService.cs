@@ -39,7 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 new[] { "sup_no", " AND B.main_supcust like @sup_no" }, new[] { "item_brand", " AND B.item_brand like @item_brand" },
                 new[] { "branch_area", " AND C.branch_clsno like @branch_area" }, new[] { "item_no", " AND A.item_no like @item_no" } })
             {
-                if (conditions.ContainsKey(pair[0]) && !string.IsNullOrEmpty(conditions[pair[0]].ToObject<string>().Trim()))
+                if (conditions.ContainsKey(pair[0]) && !string.IsNullOrWhiteSpace(conditions[pair[0]].ToObject<string>()))
                 {
                     where += pair[1];
                 }
@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
 
             if (conditions.ContainsKey("beginDate")
-                && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? tmpBeginDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (tmpBeginDate.HasValue)
@@ -87,7 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             //时间，2015-09-01格式
             if (conditions.ContainsKey("endDate")
-                && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? tmpEndDate = conditions["endDate"].ToObject<DateTime?>();
                 if (tmpEndDate.HasValue)
@@ -110,20 +110,20 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             ret.Add(new SqlParameter("@endDate", endDate));
             //门店代码，如果传空则为查询所有的门店
             if (conditions.ContainsKey("branch_no")
-                && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 ret.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
 
             //品牌，如果传空则为查询所有的品牌
             if (conditions.ContainsKey("item_brand")
-                && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["item_brand"].ToObject<string>()))
             {
                 ret.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
             }
 
             if (conditions.ContainsKey("sup_no")
-                && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["sup_no"].ToObject<string>()))
             {
                 string supNo = conditions["sup_no"].ToObject<string>().Trim();
                 // 供应商多选暂时只支持选中一个[供应商]或则选中存在相似的供应商
@@ -139,18 +139,18 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             //商品分类
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrWhiteSpace(conditions["item_clsno"].ToObject<string>()))
             {
                 ret.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
             //分公司
             if (conditions.ContainsKey("branch_area")
-                && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+                && !string.IsNullOrWhiteSpace(conditions["branch_area"].ToObject<string>()))
             {
                 ret.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
             }
             //商品编码
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrWhiteSpace(conditions["item_no"].ToObject<string>()))
             {
                 // Item codes are prefix matched: "6901" selects every item whose code starts with
                 // 6901.
