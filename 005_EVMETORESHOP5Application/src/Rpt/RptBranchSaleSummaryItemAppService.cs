@@ -48,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 + GrantByBrand("B", "item_brand", null, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
             return string.Format(@"SELECT left(A.branch_no,4) as branch_no, C.branch_name, A.item_no, B.item_name, B.item_subname,
                     isnull(sum({0}isnull(A.pos_qty,0) - isnull(A.pos_ret_qty,0) + isnull(A.pos_send_qty,0)),0) as so_qty,
-                    isnull(sum({1}A.pos_amt - A.pos_ret_amt),0) as so_amt,
+                    isnull(sum({1}isnull(A.pos_amt,0) - isnull(A.pos_ret_amt,0)),0) as so_amt,
                     isnull(sum(A.avg_cost_amt),0) as avg_cost_amt, isnull(sum(A.avg_profit_amt),0) as avg_profit_amt
                 FROM t_da_jxc_daysum A
                     left join t_bd_item_info B on A.item_no = B.item_no
@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate) {2} and
                     (isnull(A.pos_qty,0) <> 0 or isnull(A.pos_amt,0) <> 0 or isnull(A.pos_ret_qty,0) <> 0 or isnull(A.pos_send_qty,0) <> 0{3})
                 GROUP BY left(A.branch_no,4), C.branch_name, A.item_no, B.item_name, B.item_subname",
-                posOnly ? string.Empty : "isnull(A.so_qty,0) + ", posOnly ? string.Empty : "A.so_amt + ", where,
+                posOnly ? string.Empty : "isnull(A.so_qty,0) + ", posOnly ? string.Empty : "isnull(A.so_amt,0) + ", where,
                 posOnly ? string.Empty : " or isnull(A.so_amt,0) <> 0 or isnull(A.so_qty,0) <> 0");
         }
 
