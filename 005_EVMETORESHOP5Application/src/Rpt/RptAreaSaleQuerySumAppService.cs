@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             //构建Sql语句: 日期字符串和交易对象条件是必要的(先确定必要条件的参数，否则后续拼接@item_brand不行{0})
             StringBuilder builder = new StringBuilder();
             //1.前端入参处理
-            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !String.IsNullOrWhiteSpace(conditions["branch_area"].ToObject<string>()))
             {
                 // GetParams adds @branch_area under the same non-blank test.
                 builder.Append(@" AND D.branch_clsno like @branch_area ");
@@ -177,7 +177,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 }
             }
             parameters.Add(new SqlParameter("@endDate", endDate));
-            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !String.IsNullOrWhiteSpace(conditions["branch_area"].ToObject<string>()))
             {
                 // The trailing % makes the region match a prefix match.
                 parameters.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
