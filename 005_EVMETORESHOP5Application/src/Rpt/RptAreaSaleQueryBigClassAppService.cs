@@ -35,7 +35,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             //构建Sql语句: 日期字符串和交易对象条件是必要的(先确定必要条件的参数，否则后续拼接@item_brand不行{0})
             StringBuilder builder = new StringBuilder();
             //1.前端入参处理
-            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty(conditions["branch_area"].ToObject<string>()?.Trim()))
             {
                 // GetParams adds @branch_area under the same non-blank test.
                 builder.Append(@" AND D.branch_clsno like @branch_area ");
@@ -160,7 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // is open.
             DateTime beginDate = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime endDate = new DateTime(9999, 1, 1, 0, 0, 0);
-            if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var date = conditions["beginDate"].ToObject<DateTime?>();
                 if (date.HasValue)
@@ -170,7 +170,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             // An end date of today or later, when time is given, ends at that time. Any other end
             // date ends at 23:59:59 of the same day.
-            if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var date = conditions["endDate"].ToObject<DateTime?>();
                 if (date.HasValue)
@@ -183,7 +183,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 }
             }
             parameters.Add(new SqlParameter("@endDate", endDate));
-            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty(conditions["branch_area"].ToObject<string>()?.Trim()))
             {
                 // The trailing % makes the region match a prefix match.
                 parameters.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
