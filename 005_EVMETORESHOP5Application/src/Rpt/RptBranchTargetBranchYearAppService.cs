@@ -71,7 +71,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                     // makes the query return no rows rather than every store.
                     if (!string.IsNullOrEmpty(br))
                     {
-                        extCond.AppendFormat(" and t.code_id={0}", br);
+                        extCond.AppendFormat(" and t.code_id IN({0})", br);
                     }
                     else
                     {
