@@ -150,7 +150,7 @@ SUM(ISNULL(settle_amt,0)) as settle_amt ,
             // condition. Without it every item row pairs with every summary row.
             whereSql.Append(" AND d.item_no = t_bd_item_info.item_no");
             //类别
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 // The parameter gets a trailing "%" in GetParams, so this matches on a code
                 // prefix. The item, supplier and branch filters work the same way.
@@ -158,34 +158,34 @@ SUM(ISNULL(settle_amt,0)) as settle_amt ,
             }
 
             //商品
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 whereSql.Append(" AND t_bd_item_info.item_no like @item_no");
             }
             //供应商
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>()?.Trim()))
             {
                 whereSql.Append(" AND t_bd_item_info.main_supcust like @sup_no");
             }
             //年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>()?.Trim()))
             {
                 // @year_no, @season_no and the pro_code parameters get no "%", so LIKE here
                 // behaves as an exact match unless the value itself contains wildcard characters.
                 whereSql.Append(" AND t_bd_item_info.year_no like @year_no");
             }
             //季节
-            if (conditions.ContainsKey("season_no") && !string.IsNullOrEmpty(conditions["season_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("season_no") && !string.IsNullOrEmpty(conditions["season_no"].ToObject<string>()?.Trim()))
             {
                 whereSql.Append(" AND t_bd_item_info.season_no like @season_no");
             }
             //大类
-            if (conditions.ContainsKey("pro_code1") && !string.IsNullOrEmpty(conditions["pro_code1"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("pro_code1") && !string.IsNullOrEmpty(conditions["pro_code1"].ToObject<string>()?.Trim()))
             {
                 whereSql.Append(" AND t_bd_item_info.pro_code1 like @pro_code1");
             }
             //中类
-            if (conditions.ContainsKey("pro_code2") && !string.IsNullOrEmpty(conditions["pro_code2"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("pro_code2") && !string.IsNullOrEmpty(conditions["pro_code2"].ToObject<string>()?.Trim()))
             {
                 whereSql.Append(" AND t_bd_item_info.pro_code2 like @pro_code2");
             }
@@ -245,7 +245,7 @@ SUM(ISNULL(settle_amt,0)) as settle_amt ,
             // whereSql always holds at least the join condition, so this always yields "Where 1=1
             // ...". The 1=1 lets every appended clause start with AND.
             var whereSqlStr = whereSql.Length > 0 ? string.Format("Where 1=1 {0}", whereSql.ToString()) : "";
-            var branchSql = conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()) ? " and branch_no like @branch_no" : "";
+            var branchSql = conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()) ? " and branch_no like @branch_no" : "";
             // The SQL text goes through string.Format, so any literal brace added to it must be
             // doubled.
             var sqlStr = string.Format(sql.ToString(), whereSqlStr, branchSql);
