@@ -64,7 +64,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
         private static void Where(StringBuilder sb, Dictionary<string, JToken> conditions, string[] keys, string key, string where)
         {
-            if (System.Array.IndexOf(keys, key) >= 0 && conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim()))
+            if (System.Array.IndexOf(keys, key) >= 0 && conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>()?.Trim()))
             {
                 sb.Append(where);
             }
