@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                              sum(isnull(A.pi_amt,0) +  isnull(A.di_amt,0) +  isnull(A.mi_amt ,0))  as pur_amt,
                              sum(isnull(A.so_amt,0)+  isnull(A.do_amt,0) +  isnull(A.pos_amt,0) -  isnull(A.pos_ret_amt ,0))  as sale_amt,
                              sum(isnull(A.so_amt,0)+  isnull(A.do_amt,0) +  isnull(A.pos_amt,0) -  isnull(A.pos_ret_amt ,0))-sum(isnull(A.pi_amt,0) +  isnull(A.di_amt,0) +  isnull(A.mi_amt ,0)) as diff_amt,
-                             sum(isnull(A.oo_amt ,0)+isnull(dc_amt,0)) as oo_amt,sum(isnull(dc_amt,0)) as dc_amt
+                             sum(isnull(A.oo_amt ,0)) as oo_amt,sum(isnull(dc_amt,0)) as dc_amt
                         FROM t_da_jxc_daysum A
                              left join t_bd_branch_info C on C.branch_no = A.branch_no
                              left join t_bd_item_info B on B.item_no=A.item_no  
