@@ -180,6 +180,10 @@ WHERE 1 = 1
                 if (d.HasValue)
                 {
                     endDate = d.Value;
+                    if (endDate.TimeOfDay == TimeSpan.Zero)
+                    {
+                        endDate = endDate.AddDays(1).AddMilliseconds(-3);
+                    }
                 }
                 sqlParams.Add(new SqlParameter("@endDate", endDate));
             }
