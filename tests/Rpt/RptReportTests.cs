@@ -336,5 +336,85 @@ namespace EVMETOR.Tests.Rpt
             string query = log.Split('\n').Single(l => l.Contains("group by t_bd_item_cls.item_clsname"));
             Assert.Contains("len(t_bd_item_cls.item_clsno)=2", query);
         }
+
+        /// <summary>
+        /// Filter fields that the page sends cleared (JSON null) are left out: the region, store-brand, monthly store and
+        /// daily item reports run instead of failing on the null.
+        /// </summary>
+        [Fact]
+        public void SalesReports_ClearedFilters_AreLeftOut()
+        {
+            var conditions = Conditions(new { beginDate = (string)null, endDate = "2024-01-31", month = (string)null, branch_no = (string)null, branch_area = (string)null, item_brand = (string)null, item_no = (string)null });
+            List<RptAreaSaleQueryDayDTO> area = null;
+            List<RptBranchSaleSummaryBrandDTO> brand = null;
+            List<RptMonthJXCBranchSumAnalysisDTO> month = null;
+            List<RptDaysumAnalysisDTO> daysum = null;
+
+            string log = _sql.LogOf(() =>
+            {
+                area = new RptAreaSaleQueryDayAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                brand = new RptBranchSaleSummaryBrandAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                month = new RptMonthJXCBranchSumAnalysisAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                daysum = new RptDaysumAnalysisGroupByItemAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+            });
+
+            Assert.Empty(area);
+            Assert.Empty(brand);
+            Assert.Empty(month);
+            Assert.Empty(daysum);
+            Assert.DoesNotContain("@branch_no", log);
+            Assert.DoesNotContain("@branch_area", log);
+            Assert.Contains("@beginDate='1900-01-01 00:00:00.000'", log);
+        }
+
+        /// <summary>
+        /// The daily analysis by item limits every part it adds up (the period, the opening day, the gifts and the
+        /// closing stock) to the chosen store.
+        /// </summary>
+        [Fact]
+        public void DaysumAnalysisByItem_ChosenStore_LimitsEveryPart()
+        {
+            string log = _sql.LogOf(() => new RptDaysumAnalysisGroupByItemAppService()
+                .Query(1, 20, null, true, Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", branch_no = "0001" }), "1001", "0000", "0", false, "", null));
+
+            string query = log.Split('\n').Single(l => l.Contains("from t_da_jxc_daysum where oper_date>=@beginDate"));
+            Assert.Equal(4, query.Split(new[] { "and branch_no like @branch_no" }, System.StringSplitOptions.None).Length - 1);
+            Assert.Contains("@branch_no=N'0001%'", query);
+        }
+
+        /// <summary>
+        /// An end date without a time of day takes in the whole of that day in the salesmen's payment totals and detail.
+        /// </summary>
+        [Fact]
+        public void SaleManPayWay_EndDateWithoutTime_TakesInTheWholeDay()
+        {
+            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31" });
+
+            string log = _sql.LogOf(() =>
+            {
+                new RptSaleManPayWaySumAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptItemSaleManWayDetailAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+            });
+
+            string[] calls = log.Split('\n').Where(l => l.Contains("a.oper_date <= @endDate")).ToArray();
+            Assert.Equal(2, calls.Length);
+            Assert.All(calls, c => Assert.Contains("@endDate='2024-01-31 23:59:59.997'", c));
+        }
+
+        /// <summary>
+        /// The delivery staff summary takes each sheet's amount once, however many lines the sheet has, before it
+        /// adds up the amounts and the commission.
+        /// </summary>
+        [Fact]
+        public void DeliveryStaffSummary_TakesEachSheetAmountOnce()
+        {
+            string log = _sql.LogOf(() => new RptDeliveryStaffSummaryItemAppService()
+                .Query(1, 20, null, true, Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31" }), "1001", "0000", "0", false, "", null));
+
+            string query = log.Split('\n').Single(l => l.Contains("t_wm_sheet_master m"));
+            Assert.Contains("MAX(m.sheet_amt) AS sheet_amt", query);
+            Assert.Contains("GROUP BY m.sheet_no,", query);
+            Assert.Contains("SUM(s.sheet_amt)*s.return_rate AS total_price", query);
+        }
     }
 }
