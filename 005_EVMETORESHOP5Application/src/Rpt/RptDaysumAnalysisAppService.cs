@@ -63,7 +63,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
         private static string Where(Dictionary<string, JToken> conditions, string key, string where)
         {
-            return conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>().Trim()) ? where : string.Empty;
+            return conditions.ContainsKey(key) && !string.IsNullOrEmpty(conditions[key].ToObject<string>()?.Trim()) ? where : string.Empty;
         }
 
         protected override string GetSumSqlString()
@@ -115,7 +115,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
 
             //日期
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 // A non-empty string that still converts to null leaves the default bound in
                 // place.
@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // query may refer to them without a check.
             list.Add(new System.Data.SqlClient.SqlParameter("@beginDate", beginDate));
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var date2 = conditions["endDate"].ToObject<DateTime?>();
                 if (date2 != null)
@@ -147,25 +147,25 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             list.Add(new System.Data.SqlClient.SqlParameter("@endDate", endDate));
 
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 // The trailing % turns each code filter into a prefix match, e.g. "01" matches
                 // "01", "0102" and so on; a blank value adds no parameter at all.
                 list.Add(new System.Data.SqlClient.SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 list.Add(new System.Data.SqlClient.SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 list.Add(new System.Data.SqlClient.SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sup_no") && !string.IsNullOrEmpty(conditions["sup_no"].ToObject<string>()?.Trim()))
             {
                 list.Add(new System.Data.SqlClient.SqlParameter("@sup_no", conditions["sup_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>()?.Trim()))
             {
                 list.Add(new System.Data.SqlClient.SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
             }
