@@ -45,21 +45,21 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
             // Each filter is added only when its value is non-blank. GetParams applies the same
             // test, so every placeholder added here has a matching parameter there.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 strWhere.Append(" AND t_fm_cash_master.work_date >= @beginDate ");
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 strWhere.Append(" AND t_fm_cash_master.work_date <= @endDate ");
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 // This is a prefix match because GetParams appends "%". For example, "01" matches
                 // "0101" and "0102".
                 strWhere.Append(" AND t_fm_cash_master.branch_no LIKE @branch_no");
             }
-            if (conditions.ContainsKey("fee_code") && !string.IsNullOrEmpty(conditions["fee_code"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("fee_code") && !string.IsNullOrWhiteSpace(conditions["fee_code"].ToObject<string>()))
             {
                 // ISNULL turns a null fee code into an empty string, so the LIKE compares a string
                 // instead of null.
@@ -160,7 +160,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // This builds one parameter for each filter that GetSqlString added, using the same
             // key-present and non-blank test.
             List<System.Data.SqlClient.SqlParameter> paras = new List<System.Data.SqlClient.SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 Nullable<DateTime> beginDateTemp = conditions["beginDate"].ToObject<Nullable<DateTime>>();
                 // If the value does not convert to a date, 1900-01-01 is used, so effectively
@@ -171,7 +171,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
                 paras.Add(new System.Data.SqlClient.SqlParameter("@beginDate", beginDate));
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 Nullable<DateTime> endDateTemp = conditions["endDate"].ToObject<Nullable<DateTime>>();
                 // If the value does not convert to a date, the upper bound falls back to
@@ -195,12 +195,12 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 }
                 paras.Add(new System.Data.SqlClient.SqlParameter("@endDate", endDateTime));
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrWhiteSpace(conditions["branch_no"].ToObject<string>()))
             {
                 // The trailing "%" makes the store filter a prefix match.
                 paras.Add(new System.Data.SqlClient.SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("fee_code") && !string.IsNullOrEmpty(conditions["fee_code"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("fee_code") && !string.IsNullOrWhiteSpace(conditions["fee_code"].ToObject<string>()))
             {
                 paras.Add(new System.Data.SqlClient.SqlParameter("@fee_code", conditions["fee_code"].ToObject<string>().Trim() + "%"));
             }
