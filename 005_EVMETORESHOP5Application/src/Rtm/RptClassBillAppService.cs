@@ -47,7 +47,23 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                         left join t_bd_branch_area ta on ta.branch_clsno=tb.branch_clsno 
                         left JOIN (select flow_no,sale_amount,sum(pay_amount) as pay_amount from t_rm_payflow where pay_way='CHG' group by flow_no,sale_amount) payflow  ON a.flow_no=payflow.flow_no
                         {0}
-                        GROUP BY t.item_clsno,ta.branch_clsno,a.memo ,a.sell_way, ta.branch_clsname, tb.branch_no,tb.branch_name
+                        GROUP BY t.item_clsno,ta.branch_clsno,
+                            ( CASE RTRIM(LTRIM(a.memo))
+                                WHEN '储值卡充值' THEN '储值卡充值'
+                                WHEN '储值卡批量充值' THEN '储值卡批量充值'
+                                WHEN '储值卡项目充值' THEN '储值卡项目充值'
+                                WHEN '挂账回款' THEN '挂账回款'
+                                WHEN '充值卡充值' THEN '充值卡充值'
+                                WHEN '充值卡项目充值' THEN '充值卡项目充值'
+                                WHEN '充值卡退卡' THEN '充值卡退卡'
+                                WHEN '订金' THEN '订金'
+                                ELSE ( CASE a.sell_way
+                                         WHEN 'C' THEN '赠送'
+                                         WHEN 'B' THEN '退货'
+                                         WHEN 'D' THEN '找零'
+                                         ELSE '销售'
+                                       END )
+                              END ), ta.branch_clsname, tb.branch_no,tb.branch_name
 ";
             // Every condition appended below starts with " AND ", so the builder is wrapped in
             // "WHERE 1=1" at the end.
