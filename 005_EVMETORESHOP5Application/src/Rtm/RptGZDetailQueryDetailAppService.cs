@@ -64,7 +64,7 @@ FROM t_rm_gzcustomer a with(nolock)
      inner join t_rm_saleflow b with(nolock) on a.flow_no=b.flow_no
      inner join t_bd_item_info c with(nolock) on b.item_no=c.item_no
      left join t_rm_vip_info e with(nolock) on b.card_id=e.card_id
-     inner join t_rm_payflow f with(nolock) on b.flow_no=f.flow_no
+     inner join (select flow_no, max(sale_man) as sale_man from t_rm_payflow with(nolock) group by flow_no) f on b.flow_no=f.flow_no
      inner join t_rm_saleman g with(nolock) on f.sale_man=g.sale_id 
      inner join t_bd_item_cls h with(nolock) on c.item_clsno=h.item_clsno
      inner join t_bd_item_brand i with(nolock) on c.item_brand=i.item_brand
