@@ -37,7 +37,7 @@ SELECT  t_rm_gzcustomer.flow_no ,
         t_rm_payflow.sale_man,
         t_rm_saleman.sale_name
 FROM    t_rm_gzcustomer 
-left join t_rm_payflow on t_rm_gzcustomer.flow_no=t_rm_payflow.flow_no
+left join (select flow_no, max(sale_man) as sale_man from t_rm_payflow group by flow_no) t_rm_payflow on t_rm_gzcustomer.flow_no=t_rm_payflow.flow_no
 left join t_rm_saleman on t_rm_payflow.sale_man=t_rm_saleman.sale_id
 {0}";
             StringBuilder strBuilder = new StringBuilder();
