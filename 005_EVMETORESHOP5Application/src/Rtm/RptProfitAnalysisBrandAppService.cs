@@ -105,7 +105,7 @@ FROM    ( SELECT
                     e.branch_name ,
                     b.item_brand ,
                     d.item_brandname ,       
-                    b.item_sup_flag                 
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
         ) t   ";
             return sql;
         }
