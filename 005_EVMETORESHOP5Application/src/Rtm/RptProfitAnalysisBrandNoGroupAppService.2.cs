@@ -58,7 +58,7 @@ FROM    ( SELECT
                     e.branch_name ,            
                     b.item_brand ,
                     d.item_brandname ,       
-                    b.item_sup_flag                   
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
         ) t   ";
 
             // wh_flag "1" switches to the t_rm_daysum query. Both queries keep the aliases a, b, e
