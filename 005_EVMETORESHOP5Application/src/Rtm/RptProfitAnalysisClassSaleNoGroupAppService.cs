@@ -58,7 +58,7 @@ FROM    ( SELECT
                     e.branch_name ,            
                     b.item_clsno ,
                     c.item_clsname ,       
-                    b.item_sup_flag                   
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
         ) t   ";
             // Swapping the template must happen before the filters are built. The filters, and the
             // sum SQL, rely on both templates sharing the aliases a, b, e and f and the same
@@ -374,7 +374,7 @@ FROM    ( SELECT
                     e.branch_name ,
                     b.item_clsno ,
                     c.item_clsname ,
-                    b.item_sup_flag
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
         ) t   ";
 
             return sql;
