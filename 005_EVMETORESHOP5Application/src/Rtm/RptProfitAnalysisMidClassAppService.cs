@@ -47,7 +47,7 @@ FROM    ( SELECT
                     a.branch_no ,
                     e.branch_name ,            
                     LEFT(b.item_clsno,4),    
-                    b.item_sup_flag                       
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
         ) t   ";
             // The alternative query keeps the same output columns and the same aliases a, b, e and
             // f, so every filter appended below applies to either query unchanged.
@@ -360,7 +360,7 @@ FROM    ( SELECT
                     a.branch_no ,
                     e.branch_name ,            
                     LEFT(b.item_clsno,4),    
-                    b.item_sup_flag                       
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
         ) t   ";
             return BaseSql;
         }
