@@ -47,7 +47,7 @@ FROM    ( SELECT
                     a.branch_no ,
                     e.branch_name ,            
                     LEFT(b.item_clsno,4),     
-                    b.item_sup_flag                   
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
         ) t   ";
             // Only the exact value "1" switches to branch totals. The filters below use the
             // aliases a, b, e and f and the columns a.oper_date and a.branch_no, so both templates
