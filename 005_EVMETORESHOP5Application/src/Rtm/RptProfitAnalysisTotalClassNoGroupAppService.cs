@@ -76,7 +76,7 @@ FROM    ( SELECT
                     a.branch_no ,
                     e.branch_name ,            
                     LEFT(b.item_clsno,2),
-                    b.item_sup_flag
+                    ( CASE ISNULL(b.item_sup_flag, 'A') WHEN 'A' THEN '购销' WHEN 'C' THEN '联营' WHEN 'F' THEN '扣率代销' ELSE '代销' END )
         ) t  ";
             return sql;
         }
