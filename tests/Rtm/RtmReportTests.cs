@@ -423,5 +423,66 @@ namespace EVMETOR.Tests.Rtm
             Assert.Contains("CHARINDEX('[' + c.main_supcust + ']', @supcust_no) > 0", query);
             Assert.Contains("@supcust_no=N'[0001][0002]'", query);
         }
+
+        /// <summary>
+        /// The profit by store and sales mode (a report) skips filters that the page sends cleared (JSON null)
+        /// instead of failing on them, both in its query and in its parameters.
+        /// </summary>
+        [Fact]
+        public void ProfitByStoreAndSalesMode_ClearedFilters_AreLeftOut()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptProfitAnalysisBranch", branch_no = (string)null, item_brand = (string)null, sale_way = (string)null });
+            GridResponseDTO<RptProfitAnalysisBranchDTO> grid = null;
+
+            string log = _sql.LogOf(() => grid = new RptProfitAnalysisBranchController().Query(data));
+
+            Assert.True(grid.success, grid.message);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("t_da_jxc_daysum a"));
+            Assert.DoesNotContain("@branch_no", query);
+            Assert.DoesNotContain("@sale_way", query);
+        }
+
+        /// <summary>
+        /// The customer spending by store and by till (reports), asked by the administrator for one salesperson only,
+        /// put that salesperson's filter after a WHERE in the till-flow subquery.
+        /// </summary>
+        [Fact]
+        public void CustomerConsumption_SalespersonOnly_FiltersAfterAWhere()
+        {
+            JObject Data(string gridFlag) => JObject.FromObject(new { rows = 20, page = 1, gridFlag, sale_man = "07" });
+            GridResponseDTO<RptCustomerConsumeBranchDTO> branch = null;
+            GridResponseDTO<RptCustomerConsumePOSDTO> pos = null;
+
+            string log = _sql.LogOf(() => { branch = new RptCustomerConsumeBranchController().Query(Data("RptCustomerConsumeBranch")); pos = new RptCustomerConsumePOSController().Query(Data("RptCustomerConsumePOS")); });
+
+            Assert.True(branch.success, branch.message);
+            Assert.True(pos.success, pos.message);
+            string[] queries = log.Split('\n').Where(l => l.Contains("ROW_NUMBER") && l.Contains("t_rm_saleflow.sale_man like @sale_man")).ToArray();
+            Assert.Equal(2, queries.Length);
+            Assert.All(queries, q => Assert.Matches(@"t_rm_saleflow WITH\(nolock\)\s+WHERE 1=1\s+AND t_rm_saleflow\.sale_man like @sale_man", q));
+        }
+
+        /// <summary>
+        /// The unpaid credit-sale report takes its date range on the sale day, as unpaid sales have no payment day;
+        /// the credit sales summary by customer counts each sale line once however many ways it was paid.
+        /// </summary>
+        [Fact]
+        public void CreditSales_UnpaidByOperDate_SummaryOncePerSaleLine()
+        {
+            var unpaid = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptGZQueryNotReturn", beginDate = "2024-01-01", endDate = "2024-01-31" });
+            var summary = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptGZDetailQuerySum", beginDate = "2024-01-01" });
+            GridResponseDTO<RptGZQueryNotReturnDTO> grid = null;
+
+            string log = _sql.LogOf(() => grid = new RptGZQueryNotReturnController().Query(unpaid));
+            string sums = _sql.LogOf(() => new RptGZDetailQuerySumController().Query(summary));
+
+            Assert.True(grid.success, grid.message);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("FROM t_rm_gzcustomer left join"));
+            Assert.Contains("t_rm_gzcustomer.oper_date >= @beginDate", query);
+            Assert.Contains("t_rm_gzcustomer.oper_date <= @endDate", query);
+            Assert.DoesNotContain("pay_date >=", query);
+            string sumQuery = sums.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("t_rm_gzcustomer a"));
+            Assert.Contains("(select flow_no, max(sale_man) as sale_man from t_rm_payflow with(nolock) group by flow_no) f on b.flow_no=f.flow_no", sumQuery);
+        }
     }
 }
