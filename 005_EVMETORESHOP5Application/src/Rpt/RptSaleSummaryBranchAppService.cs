@@ -24,15 +24,15 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string sql = @"SELECT a.branch_no,C.branch_name,
                                 sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)) as so_qty,
                                 0.0 AS qty_rate,
-                                sum(A.so_amt + pos_amt - pos_ret_amt ) as so_amt,
+                                sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0) ) as so_amt,
                                 0.0 AS amt_rate,
                              isnull(sum(A.avg_cost_amt),0)   as avg_cost_amt,
                              isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) as avg_profit_amt,
                              MAX(isnull(ao_amt,0)) AS ao_amt,
                              isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) + MAX(isnull(ao_amt,0)) AS profitamt,
-                             CASE ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0) WHEN 0 THEN 0  ELSE 
-                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) / ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt), 0)  END AS avg_rate,
-                             sum((A.so_amt + pos_amt - pos_ret_amt)/(1+isnull(b.sale_tax,0))) as not_tax_amt,  --不含税销售金额
+                             CASE ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0) WHEN 0 THEN 0  ELSE 
+                             isnull(sum(A.avg_profit_amt + isnull(A.kb_amt2,0)),0) / ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)), 0)  END AS avg_rate,
+                             sum((isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0))/(1+isnull(b.sale_tax,0))) as not_tax_amt,  --不含税销售金额
                              sum(A.avg_cost_amt/(1+isnull(b.sale_tax,0))) as not_tax_cost_amt,          --不含税销售成本
                              isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt
                         FROM t_da_jxc_daysum A 
