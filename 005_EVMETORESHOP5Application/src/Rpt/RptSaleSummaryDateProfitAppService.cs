@@ -19,20 +19,20 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         {
 
             // Cost here is net quantity times cost_price, and profit is net sales less that cost
-            // plus kb_amt2. Unlike the category report, the sums use no ISNULL inside, so a null
-            // column inside a row leaves that row out of the sum. The margin divisor falls back to
+            // plus kb_amt2. A null amount or quantity column inside a row is counted as 0, so the
+            // row stays in the sum. The margin divisor falls back to
             // 1 only when it is null, and the CASE has already sent null and zero to 0. The {2}
             // placeholder follows the zero-row filter, so what goes in must start with AND.
             String sqlString = @"SELECT b.branch_no,b.branch_name,a.oper_date,
-                                   SUM(a.pos_amt-a.pos_ret_amt+a.so_amt) AS so_amt,
-                                   SUM((a.pos_qty-a.pos_ret_qty+a.pos_send_qty+a.so_qty)*a.cost_price) AS avg_cost_amt,
-                                   SUM(a.pos_amt-a.pos_ret_amt) AS pos_amt,
+                                   SUM(isnull(a.pos_amt,0)-isnull(a.pos_ret_amt,0)+isnull(a.so_amt,0)) AS so_amt,
+                                   SUM((isnull(a.pos_qty,0)-isnull(a.pos_ret_qty,0)+isnull(a.pos_send_qty,0)+isnull(a.so_qty,0))*a.cost_price) AS avg_cost_amt,
+                                   SUM(isnull(a.pos_amt,0)-isnull(a.pos_ret_amt,0)) AS pos_amt,
                                    SUM(a.so_amt) AS pf_amt,
-                                   isnull(sum(a.pos_amt-a.pos_ret_amt+a.so_amt-(a.pos_qty-a.pos_ret_qty+a.pos_send_qty+a.so_qty)*a.cost_price + isnull(A.kb_amt2,0)),0) AS avg_profit_amt,
-                                   CASE ISNULL(SUM(a.so_amt+a.pos_amt-a.pos_ret_amt),0) WHEN 0 THEN 0 
-                                   ELSE (ISNULL(SUM(a.pos_amt-a.pos_ret_amt+a.so_amt-(a.pos_qty-a.pos_ret_qty+a.pos_send_qty+a.so_qty)*a.cost_price + isnull(A.kb_amt2,0)),0)) /ISNULL(SUM(a.pos_amt-a.pos_ret_amt+a.so_amt),1) END AS avg_rate,
-                                   sum((A.so_amt + pos_amt - pos_ret_amt)/(1+isnull(c.sale_tax,0))) as not_tax_amt,
-                                   sum(((a.pos_qty-a.pos_ret_qty+a.pos_send_qty+a.so_qty)*a.cost_price)/(1+isnull(c.sale_tax,0))) as not_tax_cost_amt,
+                                   isnull(sum(isnull(a.pos_amt,0)-isnull(a.pos_ret_amt,0)+isnull(a.so_amt,0)-(isnull(a.pos_qty,0)-isnull(a.pos_ret_qty,0)+isnull(a.pos_send_qty,0)+isnull(a.so_qty,0))*a.cost_price + isnull(A.kb_amt2,0)),0) AS avg_profit_amt,
+                                   CASE ISNULL(SUM(isnull(a.so_amt,0)+isnull(a.pos_amt,0)-isnull(a.pos_ret_amt,0)),0) WHEN 0 THEN 0 
+                                   ELSE (ISNULL(SUM(isnull(a.pos_amt,0)-isnull(a.pos_ret_amt,0)+isnull(a.so_amt,0)-(isnull(a.pos_qty,0)-isnull(a.pos_ret_qty,0)+isnull(a.pos_send_qty,0)+isnull(a.so_qty,0))*a.cost_price + isnull(A.kb_amt2,0)),0)) /ISNULL(SUM(isnull(a.pos_amt,0)-isnull(a.pos_ret_amt,0)+isnull(a.so_amt,0)),1) END AS avg_rate,
+                                   sum((isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0))/(1+isnull(c.sale_tax,0))) as not_tax_amt,
+                                   sum(((isnull(a.pos_qty,0)-isnull(a.pos_ret_qty,0)+isnull(a.pos_send_qty,0)+isnull(a.so_qty,0))*a.cost_price)/(1+isnull(c.sale_tax,0))) as not_tax_cost_amt,
                                    isnull(sum(isnull(A.kb_amt2,0)),0) as kb_sale_amt 
                                    FROM t_da_jxc_daysum a
                                    INNER JOIN t_bd_item_info c ON c.item_no= a.item_no {0} 
