@@ -52,7 +52,7 @@ FROM (
     SUM(pi_amt/(1+info.purchase_tax)) AS pi_amt_notax,
     SUM(pos_qty - pos_ret_qty + pos_send_qty+so_qty) AS sale_qnty,
     SUM(pos_amt - pos_ret_amt+so_amt) AS sale_money,
-    SUM(CASE ISNULL(d.item_sup_flag,'A') WHEN 'A' THEN pos_amt - pos_ret_amt+so_amt - (pos_qty - pos_ret_qty + pos_send_qty+so_qty) * d.cost_price ELSE (pos_amt - pos_ret_amt+so_amt)*(1-info.sup_rate) END) AS sale_profit,
+    SUM(CASE ISNULL(d.item_sup_flag,'A') WHEN 'A' THEN pos_amt - pos_ret_amt+so_amt - (pos_qty - pos_ret_qty + pos_send_qty+so_qty) * d.cost_price ELSE (pos_amt - pos_ret_amt+so_amt)*info.sup_rate END) AS sale_profit,
     SUM(CASE ISNULL(d.item_sup_flag,'A') WHEN 'A' THEN (pos_qty - pos_ret_qty + pos_send_qty+so_qty) * d.cost_price ELSE (pos_amt - pos_ret_amt+so_amt)*(1-info.sup_rate) END) AS tot_sale_cost
     FROM t_da_jxc_daysum d 
     LEFT JOIN t_bd_item_info info ON d.item_no = info.item_no
