@@ -113,14 +113,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
         /// <summary>
         /// Returns the trimmed value, or the empty string when the key is absent, with "%" appended
-        /// in fuzzy mode. A JSON null makes the Trim call throw.
+        /// in fuzzy mode. A JSON null is treated as the empty string.
         /// </summary>
         private string GetValue(Dictionary<string, JToken> conditions, string key, bool isFuzzy)
         {
             string value = string.Empty;
             if (conditions.ContainsKey(key))
             {
-                value = conditions[key].ToObject<string>().Trim();
+                value = (conditions[key].ToObject<string>() ?? string.Empty).Trim();
                 if (isFuzzy && value.Length > 0)
                 {
                     value = value + "%";
