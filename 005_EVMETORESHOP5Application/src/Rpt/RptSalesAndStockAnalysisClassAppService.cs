@@ -140,7 +140,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string value = string.Empty;
             if (conditions.ContainsKey(key))
             {
-                value = conditions[key].ToObject<string>().Trim();
+                value = (conditions[key].ToObject<string>() ?? string.Empty).Trim();
 
                 if (isFuzzy && value.Length > 0)
                 {
