@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 + " sum(amt_9)  as amt_9, sum(amt_10) as amt_10,sum(amt_11) as amt_11,sum(amt_12) as amt_12,sum(amt_13) as amt_13,sum(amt_14) as amt_14,"
                 + " sum(amt_15) as amt_15,sum(amt_16) as amt_16,sum(amt_17) as amt_17,sum(amt_18) as amt_18,sum(amt_19) as amt_19,sum(amt_20) as amt_20,sum(amt_21) as amt_21,sum(amt_22) as amt_22,"
                 + " sum(amt_23) as amt_23,sum(amt_24) as amt_24,sum(amt_25) as amt_25,sum(amt_26) as amt_26,sum(amt_27) as amt_27,sum(amt_28) as amt_28,sum(amt_29) as amt_29,sum(amt_30) as amt_30,sum(amt_31) as amt_31,"
-                + " sum(amt_1+amt_2+amt_3+amt_4+amt_5+amt_6+amt_7+amt_8+amt_9+amt_10+amt_11+amt_12+amt_13+amt_14+amt_15+amt_16+amt_17+amt_18+amt_19+amt_20+amt_21+amt_22+amt_23+amt_24+amt_25+amt_26+amt_27+amt_28+amt_29+amt_30+amt_31) as month_sum_amt,"
+                + " sum(isnull(amt_1,0)+isnull(amt_2,0)+isnull(amt_3,0)+isnull(amt_4,0)+isnull(amt_5,0)+isnull(amt_6,0)+isnull(amt_7,0)+isnull(amt_8,0)+isnull(amt_9,0)+isnull(amt_10,0)+isnull(amt_11,0)+isnull(amt_12,0)+isnull(amt_13,0)+isnull(amt_14,0)+isnull(amt_15,0)+isnull(amt_16,0)+isnull(amt_17,0)+isnull(amt_18,0)+isnull(amt_19,0)+isnull(amt_20,0)+isnull(amt_21,0)+isnull(amt_22,0)+isnull(amt_23,0)+isnull(amt_24,0)+isnull(amt_25,0)+isnull(amt_26,0)+isnull(amt_27,0)+isnull(amt_28,0)+isnull(amt_29,0)+isnull(amt_30,0)+isnull(amt_31,0)) as month_sum_amt,"
                 //毛利
                 + @" sum(prof_1)  as prof_1, sum(prof_2)  as prof_2,  sum(prof_3)  as prof_3,  sum(prof_4)  as prof_4,"
                 + @" sum(prof_5)  as prof_5,  sum(prof_6)  as prof_6,  sum(prof_7)  as prof_7,  sum(prof_8)  as prof_8,  sum(prof_9)  as prof_9,  sum(prof_10) as prof_10, "
@@ -35,7 +35,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 + @" sum(prof_17) as prof_17, sum(prof_18) as prof_18, sum(prof_19) as prof_19, sum(prof_20) as prof_20, "
                 + @" sum(prof_21) as prof_21, sum(prof_22) as prof_22, sum(prof_23) as prof_23, sum(prof_24) as prof_24, "
                 + @" sum(prof_25) as prof_25, sum(prof_26) as prof_26, sum(prof_27) as prof_27, sum(prof_28) as prof_28, sum(prof_29) as prof_29, sum(prof_30) as prof_30, sum(prof_31) as prof_31 "
-                + @" ,sum(prof_1+prof_2+prof_3+prof_4+prof_5+prof_6+prof_7+prof_8+prof_9+prof_10+prof_11+prof_12+prof_13+prof_14+prof_15+prof_16+prof_17+prof_18+prof_19+prof_20+prof_21+prof_22+prof_23+prof_24+prof_25+prof_26+prof_27+prof_28+prof_29+prof_30+prof_31) as month_sum_prof"
+                + @" ,sum(isnull(prof_1,0)+isnull(prof_2,0)+isnull(prof_3,0)+isnull(prof_4,0)+isnull(prof_5,0)+isnull(prof_6,0)+isnull(prof_7,0)+isnull(prof_8,0)+isnull(prof_9,0)+isnull(prof_10,0)+isnull(prof_11,0)+isnull(prof_12,0)+isnull(prof_13,0)+isnull(prof_14,0)+isnull(prof_15,0)+isnull(prof_16,0)+isnull(prof_17,0)+isnull(prof_18,0)+isnull(prof_19,0)+isnull(prof_20,0)+isnull(prof_21,0)+isnull(prof_22,0)+isnull(prof_23,0)+isnull(prof_24,0)+isnull(prof_25,0)+isnull(prof_26,0)+isnull(prof_27,0)+isnull(prof_28,0)+isnull(prof_29,0)+isnull(prof_30,0)+isnull(prof_31,0)) as month_sum_prof"
                 + @"  FROM RptSalesDayAnalysis a left join t_bd_branch_info d on a.branch_no=d.branch_no left join t_bd_item_info b on a.item_no = b.item_no "
                 + @" left join t_bd_item_brand c on b.item_brand = c.item_brand "
                 + @"  {0}");
@@ -287,8 +287,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
         public Decimal? amt_30 { get; set; }
         public Decimal? amt_31 { get; set; }
         /// <summary>
-        /// Sum over the group of each row's amt_1 to amt_31. A row with any NULL day gives NULL for
-        /// the whole row total, so that row drops out of this sum.
+        /// Sum over the group of each row's amt_1 to amt_31. A NULL day counts as 0 in the row
+        /// total, so the row stays in this sum.
         /// </summary>
         public Decimal? month_sum_amt { get; set; }
 
