@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             // A non-blank value becomes a prefix pattern, e.g. " A1 " becomes "A1%"; a blank value
             // means no filter.
-            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty(conditions["branch_no"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty((conditions["branch_no"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<String>().Trim() + "%"));
             }
@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                 parms.Add(new SqlParameter("@branch_no", DBNull.Value));
             }
 
-            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty((conditions["item_clsno"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<String>().Trim() + "%"));
             }
@@ -60,7 +60,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 parms.Add(new SqlParameter("@item_clsno", DBNull.Value));
             }
-            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty(conditions["item_brand"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty((conditions["item_brand"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<String>().Trim() + "%"));
             }
@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 parms.Add(new SqlParameter("@item_brand", DBNull.Value));
             }
-            if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty(conditions["item_no"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("item_no") && !String.IsNullOrEmpty((conditions["item_no"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<String>().Trim() + "%"));
             }
@@ -76,7 +76,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             {
                 parms.Add(new SqlParameter("@item_no", DBNull.Value));
             }
-            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty(conditions["branch_area"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !String.IsNullOrEmpty((conditions["branch_area"].ToObject<String>() ?? "").Trim()))
             {
                 parms.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<String>().Trim() + "%"));
             }
@@ -93,7 +93,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             String zeroStock = "0";
             if (conditions.ContainsKey("zero_stock"))
             {
-                String zero_stock = conditions["zero_stock"].ToObject<String>().Trim();
+                String zero_stock = (conditions["zero_stock"].ToObject<String>() ?? "").Trim();
                 if (zero_stock == "1")
                 {
                     zeroStock = zero_stock;
