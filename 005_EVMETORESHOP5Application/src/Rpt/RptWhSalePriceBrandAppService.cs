@@ -212,7 +212,7 @@ from ##RptWhSalePriceAnalysis";
             }
 
             var realSort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && sort.All(c => char.IsLetterOrDigit(c) || c == '_'))
             {
                 realSort = sort;
             }
