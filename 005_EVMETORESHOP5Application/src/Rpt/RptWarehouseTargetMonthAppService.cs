@@ -62,6 +62,19 @@ netProfitRt);
             {
                 sql.Append("AND year_month = @year_month ");
             }
+            List<string> grantBranchList = GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            if (grantBranchList != null)
+            {
+                if (grantBranchList.Count == 0)
+                {
+                    sql.Append("AND 1 = 2 ");
+                }
+                else
+                {
+                    var sCodeIdList = string.Join(",", grantBranchList.Select(b => $"'{(b ?? string.Empty).Replace("'", "''")}'"));
+                    sql.AppendFormat("AND LEFT(code_id, 4) IN ({0}) ", sCodeIdList);
+                }
+            }
             sql.Append(
 @") a
 LEFT JOIN (
@@ -82,7 +95,6 @@ WHERE a.trans_no IN ('SO','RI','PT')
             }
 
             // 处理门店权限
-            List<string> grantBranchList = GetGrantBranchList(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
             if (grantBranchList != null)
             {
                 if (grantBranchList.Count == 0)
