@@ -79,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
                              case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00)=0 then 0 ELSE isnull(sum(A.avg_profit_amt),0.00)/ ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt),0.00) end as avg_rate  
                         FROM  t_da_jxc_daysum A
                               left join t_bd_item_info  C on   A.item_no = C.item_no
-                              join t_pc_branch_price P on c.item_no=p.item_no
+                              join t_pc_branch_price P on c.item_no=p.item_no and p.branch_no = left(A.branch_no,4)
                               join t_bd_supcust_info B on p.supcust_no= B.supcust_no and B.supcust_flag='S'
                               left join t_bd_branch_info D on left(A.branch_no,4) =D.branch_no
                         WHERE (CONVERT(varchar(10),A.oper_date,20) between @beginDate and @endDate )  {0} and 
@@ -278,13 +278,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             #endregion
             #endregion
 
-            string change = string.Format(query.ToString(), cond, currentBranchNo);
+            string change = string.Format(query.ToString(), currentBranchTradeType == "1" ? cond + " AND NOT EXISTS(select 1 from t_pc_branch_price P where P.item_no = A.item_no and P.branch_no = left(A.branch_no,4))" : cond.ToString(), currentBranchNo);
             string change1 = string.Format(changePrice.ToString(), cond, currentBranchNo);
             if (currentBranchTradeType == "1")
             {
                 change = string.Format(@"{0} supcust_no,sup_name,sale_way,sale_wayname,SUM(sale_qty) as sale_qty,SUM(sale_amt) as sale_amt,SUM(avg_profitamt) as avg_profitamt,
                                     (case when SUM(sale_amt)=0 then 0 else SUM(avg_profitamt)/SUM(sale_amt) end) as avg_rate
-                                    FROM( SELECT {1} union SELECT {2})tb  group by supcust_no,sup_name,sale_way,sale_wayname {3} ",
+                                    FROM( SELECT {1} union all SELECT {2})tb  group by supcust_no,sup_name,sale_way,sale_wayname {3} ",
                       strChangeTop.ToString(), change, change1, defaultOrder.ToString());
             }
             else
