@@ -416,5 +416,113 @@ namespace EVMETOR.Tests.Rpt
             Assert.Contains("GROUP BY m.sheet_no,", query);
             Assert.Contains("SUM(s.sheet_amt)*s.return_rate AS total_price", query);
         }
+
+        /// <summary>
+        /// The sales and stock analyses treat a cleared (JSON null) filter as no filter: the report is answered, the
+        /// filter sent empty.
+        /// </summary>
+        [Fact]
+        public void SalesAndStockAnalyses_ClearedFilter_IsSentEmpty()
+        {
+            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_no = (string)null, branch_no = "0001" });
+
+            string log = _sql.LogOf(() =>
+            {
+                new RptSalesAndStockAnalysisGoodsAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptSalesAndStockAnalysisBarcodeAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptSalesAndStockAnalysisBrandAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptSalesAndStockAnalysisClassAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+            });
+
+            string[] calls = log.Split('\n').Where(l => l.Contains("exec pr_rpt_sales_stock_anaylsis")).ToArray();
+            Assert.Equal(4, calls.Length);
+            Assert.All(calls, c => Assert.Contains("@item_no=N''", c));
+            Assert.All(calls, c => Assert.Contains("@branch_no=N'0001%'", c));
+        }
+
+        /// <summary>
+        /// The stock price-band reports answer a request whose filters and price split are cleared (JSON null), for the
+        /// page and for the totals, and send them as NULL.
+        /// </summary>
+        [Fact]
+        public void StockPriceBands_ClearedFilters_AreSentAsNull()
+        {
+            var conditions = Conditions(new { split_saleprice = (decimal?)null, item_clsno = (string)null });
+            ReportSumDTO<RptStockPriceBrandDTO> sum = null;
+
+            string log = _sql.LogOf(() =>
+            {
+                new RptStockPriceBrandAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                sum = new RptStockPriceBrandAppService().CreateReportSum(conditions, "1001", "0000", "0", false, "");
+                new RptStockPriceClassAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptStockPriceItemAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+            });
+
+            Assert.Equal(0, sum.total);
+            string[] calls = log.Split('\n').Where(l => l.Contains("exec pr_rpt_stock_price_analysis")).ToArray();
+            Assert.Equal(4, calls.Length);
+            Assert.All(calls, c => Assert.Contains("@split_saleprice=NULL", c));
+            Assert.All(calls, c => Assert.Contains("@item_clsno=NULL", c));
+        }
+
+        /// <summary>
+        /// The sale price-band reports (retail and wholesale) hand their procedure the requested row range.
+        /// </summary>
+        [Fact]
+        public void SalePriceBands_Query_PassTheRequestedRowRange()
+        {
+            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", split_saleprice = 10 });
+
+            string log = _sql.LogOf(() =>
+            {
+                new RptSalePriceBrandAppService().Query(21, 40, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptSalePriceClassAppService().Query(21, 40, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptSalePriceItemAppService().Query(21, 40, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptWhSalePriceBrandAppService().Query(21, 40, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptWhSalePriceClassAppService().Query(21, 40, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptWhSalePriceItemAppService().Query(21, 40, null, true, conditions, "1001", "0000", "0", false, "", null);
+            });
+
+            string[] calls = log.Split('\n').Where(l => l.Contains("prcspt_analyse") && l.Contains("@beginPosition=")).ToArray();
+            Assert.Equal(6, calls.Length);
+            Assert.All(calls, c => Assert.Contains("@beginPosition=N'21'", c));
+            Assert.All(calls, c => Assert.Contains("@endPosition=N'40'", c));
+        }
+
+        /// <summary>
+        /// The daily sales by store prepares the month the user chose (create_month), the one its query then reads.
+        /// </summary>
+        [Fact]
+        public void SalesDayByBranch_Create_PreparesTheChosenMonth()
+        {
+            string log = _sql.LogOf(() => new RptSalesDayAnalysisBranchAppService()
+                .create(Conditions(new { create_month = "2024-01" }), "1001", "0000", "0", false, "", System.DateTime.Now));
+
+            Assert.Contains("@create_month=N'2024-01'", log.Split('\n').Single(l => l.Contains("exec sp_RptSalesDayAnalysis")));
+        }
+    
+
+        /// <summary>
+        /// For a store of trade type 1 the supplier rankings credit each sale once: to the store's price-row supplier
+        /// when the item has a price row at that store, else to the item's main supplier, and keep both halves whole.
+        /// </summary>
+        [Fact]
+        public void SupplierRankings_TradeType1_CreditEachSaleOnce()
+        {
+            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", top = "10", sorttype = "1" });
+
+            string log = _sql.LogOf(() =>
+            {
+                new RptSupplierSaleRankingSumAppService().Query(1, 20, null, true, conditions, "1001", "0001", "1", false, "", null);
+                new RptSupplierSaleRankingTopAppService().Query(1, 20, null, true, conditions, "1001", "0001", "1", false, "", null);
+            });
+
+            string[] pages = log.Split('\n').Where(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("t_pc_branch_price")).ToArray();
+            Assert.Equal(2, pages.Length);
+            Assert.All(pages, p => Assert.Contains("union all", p));
+            Assert.All(pages, p => Assert.Contains("NOT EXISTS(select 1 from t_pc_branch_price P where P.item_no = A.item_no and P.branch_no = left(A.branch_no,4))", p));
+            Assert.All(pages, p => Assert.Contains("p.branch_no = left(A.branch_no,4)", p));
+            Assert.Contains("SELECT P.supcust_no AS main_supcust", pages[0]);
+        }
     }
 }
