@@ -415,10 +415,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             expList.Add(e => e.send_status == "0");//不能选择券类别为 系统生成的锁定券
 
-            // Paging and the total are applied to the coupon-type rows before the join below, so
-            // total counts those rows. A page can hold fewer than pageSize items once rows without
-            // a gen_type 1 or 3 setting drop out, and a type with several matching settings
-            // appears once per setting.
+            // Only types with a gen_type 1 or 3 setting are paged and counted, as the join below keeps.
+            expList.Add(e => Repository.t_rm_giftcert_genset.Any(s => s.cert_code == e.cert_code && (s.gen_type == "1" || s.gen_type == "3")));
             IQueryable<t_rm_giftcert_baseinfo> dataList = Repository.Query<t_rm_giftcert_baseinfo, string>(expList, d => d.cert_code, true, pageIndex, pageSize, out total);
 
             IQueryable<CouponTypeDTO> data = dataList.Join(Repository.t_rm_giftcert_genset,
