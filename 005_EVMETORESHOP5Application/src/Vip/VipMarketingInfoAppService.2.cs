@@ -178,8 +178,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var q1 = this.Repository.Query<t_rm_giftcert_genset, string>(new List<Expression<Func<t_rm_giftcert_genset, bool>>>() {
                 e=>e.gen_type!="0"
             }, e => e.cert_code, true);
-            // Paging and total are applied to the coupon types before the join with genset. So
-            // total can exceed the rows returned, and a page can hold fewer than pageSize rows.
+            // Only types with a genset row whose gen_type is not "0" are paged and counted, as the join below keeps.
+            exps.Add(e => Repository.t_rm_giftcert_genset.Any(s => s.cert_code == e.cert_code && s.gen_type != "0"));
             var q = base.Repository.Query<t_rm_giftcert_baseinfo, string>(exps, e => e.cert_code, true, pageIndex, pageSize, out total);
 
             // The inner join keeps only types that have a genset row whose gen_type is not "0".
