@@ -427,9 +427,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             exps.Add(e => e.send_status == "0");
 
 
-            // Paging and the total apply to the filtered base rows before the genset join below. A
-            // page can come back with fewer than pageSize coupons, and total also counts codes
-            // that have no genset row with gen_type 1 or 3.
+            // Only codes with a genset row of gen_type 1 or 3 are paged and counted, as the join below keeps.
+            exps.Add(e => Repository.t_rm_giftcert_genset.Any(s => s.cert_code == e.cert_code && (s.gen_type == "1" || s.gen_type == "3")));
             var lst = Repository.Query(exps, e => e.cert_code, true, pageIndex, pageSize, out total);
 
             var queryCoupons = from x in lst
