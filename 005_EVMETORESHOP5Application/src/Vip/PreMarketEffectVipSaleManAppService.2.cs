@@ -65,29 +65,29 @@ group by c.sale_id, s.sale_name, a.plan_no, a.plan_name, a.send_type, ct.cert_co
             StringBuilder whereItemSb = new StringBuilder();//设计销售表
             #region 条件处理
             if (conditions.ContainsKey("beginDate") &&
-                    !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                    !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 whereSb.Append(" AND a.oper_date >= @beginDate ");
             }
             if (conditions.ContainsKey("endDate") &&
-                !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 whereSb.Append(" AND a.oper_date <= @endDate ");
             }
             if (conditions.ContainsKey("plan_no") &&
-                !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["plan_no"].ToObject<string>()))
             {
                 whereSb.Append(" AND a.plan_no LIKE @plan_no");
             }
             if (conditions.ContainsKey("plan_name") &&
-                !string.IsNullOrEmpty(conditions["plan_name"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["plan_name"].ToObject<string>()))
             {
                 whereSb.Append(" AND a.plan_name LIKE @plan_name");
             }
             // Prefix match on the salesperson id: "S0" becomes "S0%". It is applied to members,
             // not to the sales rows.
             if (conditions.ContainsKey("sale_man") &&
-                !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["sale_man"].ToObject<string>()))
             {
                 whereVipSb.Append(" AND (c.sale_id LIKE @sale_man)");
             }
@@ -181,7 +181,7 @@ group by c.sale_id, s.sale_name, a.plan_no, a.plan_name, a.send_type, ct.cert_co
         {
             List<SqlParameter> parameters = new List<SqlParameter>();
             #region 处理条件参数
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
@@ -193,7 +193,7 @@ group by c.sale_id, s.sale_name, a.plan_no, a.plan_name, a.send_type, ct.cert_co
 
             }
             if (conditions.ContainsKey("endDate") &&
-                !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
@@ -213,17 +213,17 @@ group by c.sale_id, s.sale_name, a.plan_no, a.plan_name, a.send_type, ct.cert_co
                 parameters.Add(new SqlParameter("@endDate", endTime));
             }
             if (conditions.ContainsKey("plan_no") &&
-                !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["plan_no"].ToObject<string>()))
             {
                 parameters.Add(new SqlParameter("@plan_no", conditions["plan_no"].ToObject<string>().Trim() + "%"));
             }
             if (conditions.ContainsKey("plan_name") &&
-                !string.IsNullOrEmpty(conditions["plan_name"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["plan_name"].ToObject<string>()))
             {
                 parameters.Add(new SqlParameter("@plan_name", conditions["plan_name"].ToObject<string>().Trim() + "%"));
             }
             if (conditions.ContainsKey("sale_man") &&
-                !string.IsNullOrEmpty(conditions["sale_man"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["sale_man"].ToObject<string>()))
             {
                 parameters.Add(new SqlParameter("@sale_man", conditions["sale_man"].ToObject<string>().Trim() + "%"));
             }
