@@ -65,22 +65,22 @@ group by a.plan_no, a.plan_name, a.send_type, ct.cert_code, ct.cert_type, ct.cer
             StringBuilder whereItemSb = new StringBuilder();//设计销售表
             #region 条件处理
             if (conditions.ContainsKey("beginDate") &&
-                    !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                    !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 whereSb.Append(" AND a.oper_date >= @beginDate ");
             }
             if (conditions.ContainsKey("endDate") &&
-                !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 whereSb.Append(" AND a.oper_date <= @endDate ");
             }
             if (conditions.ContainsKey("plan_no") &&
-                !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["plan_no"].ToObject<string>()))
             {
                 whereSb.Append(" AND a.plan_no LIKE @plan_no");
             }
             if (conditions.ContainsKey("plan_name") &&
-                !string.IsNullOrEmpty(conditions["plan_name"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["plan_name"].ToObject<string>()))
             {
                 whereSb.Append(" AND a.plan_name LIKE @plan_name");
             }
@@ -175,7 +175,7 @@ group by a.plan_no, a.plan_name, a.send_type, ct.cert_code, ct.cert_type, ct.cer
         {
             List<SqlParameter> parameters = new List<SqlParameter>();
             #region 处理条件参数
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 DateTime beginTime = new DateTime(1900, 1, 1, 0, 0, 0);
@@ -187,7 +187,7 @@ group by a.plan_no, a.plan_name, a.send_type, ct.cert_code, ct.cert_type, ct.cer
 
             }
             if (conditions.ContainsKey("endDate") &&
-                !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 DateTime endTime = new DateTime(9999, 1, 1, 0, 0, 0);
@@ -207,13 +207,13 @@ group by a.plan_no, a.plan_name, a.send_type, ct.cert_code, ct.cert_type, ct.cer
                 parameters.Add(new SqlParameter("@endDate", endTime));
             }
             if (conditions.ContainsKey("plan_no") &&
-                !string.IsNullOrEmpty(conditions["plan_no"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["plan_no"].ToObject<string>()))
             {
                 // Prefix match: "MK" becomes "MK%".
                 parameters.Add(new SqlParameter("@plan_no", conditions["plan_no"].ToObject<string>().Trim() + "%"));
             }
             if (conditions.ContainsKey("plan_name") &&
-                !string.IsNullOrEmpty(conditions["plan_name"].ToObject<string>().Trim()))
+                !string.IsNullOrWhiteSpace(conditions["plan_name"].ToObject<string>()))
             {
                 parameters.Add(new SqlParameter("@plan_name", conditions["plan_name"].ToObject<string>().Trim() + "%"));
             }
