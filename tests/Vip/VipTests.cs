@@ -233,6 +233,49 @@ namespace EVMETOR.Tests.Vip
         }
 
         /// <summary>
+        /// The campaign-effect reports run with a cleared (JSON null) date, and match each coupon's sales to that coupon,
+        /// not to every coupon of the member.
+        /// </summary>
+        [Fact]
+        public void CampaignEffectReports_ClearedDate_MatchSalesByCoupon()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "PreMarketEffectVipSaleMan", beginDate = (string)null, endDate = "2024-01-31" });
+            var noSaleMan = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "PreMarketEffectVipNoSaleMan", beginDate = (string)null, endDate = "2024-01-31" });
+            GridResponseDTO<PreMarketEffectVipSaleManDTO> res = null;
+            GridResponseDTO<PreMarketEffectVipNoSaleManDTO> res2 = null;
+
+            string log = _sql.LogOf(() => { res = new PreMarketEffectVipSaleManController().Query(data); res2 = new PreMarketEffectVipNoSaleManController().Query(noSaleMan); });
+
+            Assert.True(res.success, res.message);
+            Assert.True(res2.success, res2.message);
+            string[] queries = log.Split('\n').Where(l => l.Contains("from t_vip_mk_plan_master")).ToArray();
+            Assert.Contains(queries, l => l.Contains("c.sale_id, s.sale_name") && l.Contains(") as b on b.giftcert_no = g.giftcert_no and"));
+            Assert.Contains(queries, l => !l.Contains("s.sale_name") && l.Contains(") as b on b.giftcert_no = g.giftcert_no and"));
+            Assert.DoesNotContain("@beginDate", log);
+        }
+
+        /// <summary>
+        /// The coupon-type pickers page and count only the coupons they list (those with a giftable number setting).
+        /// </summary>
+        [Fact]
+        public void CouponTypePickers_PageOnlyListedCoupons()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, status_flag = true });
+
+            string log = _sql.LogOf(() =>
+            {
+                Assert.True(new LsPlanController().QueryCouponTypes(data).success);
+                Assert.True(new VipBdMarketingController().QueryCouponTypes(data).success);
+                Assert.True(new VipRepurchaseMarketingController().QueryCouponTypes(data).success);
+                Assert.True(new VipMarketingInfoController().QueryCouponTypes(data).success);
+            });
+
+            string[] counts = log.Split('\n').Where(l => l.Contains("COUNT(1)") && l.Contains("[t_rm_giftcert_baseinfo]")).ToArray();
+            Assert.Equal(4, counts.Length);
+            Assert.All(counts, l => Assert.Contains("[t_rm_giftcert_genset]", l));
+        }
+
+        /// <summary>
         /// A member sales report with no SQL of its own in the first commit: its Query sends one condition for each
         /// parameter (the amount limit on the summed rows) within the store's grant, and returns the grid.
         /// </summary>
