@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using EVMETOR.ESHOP5.Application;
 using EVMETOR.ESHOP5.Application.Adm;
@@ -128,6 +129,20 @@ namespace EVMETOR.Tests.Small
             Assert.False(res.success);
             Assert.Equal("不存在的投屏方案,请联系管理员", res.message);
             Assert.Contains(log.Split('\n'), l => l.Contains("[t_ts_plan_info]") && l.Contains("N'TS0001'"));
+        }
+
+        /// <summary>
+        /// The screen's salesman ranking takes the best sellers: the top rows are picked by sales, highest first.
+        /// </summary>
+        [Fact]
+        public void TSTouping_SalesmanRanking_TakesTheBestSellers()
+        {
+            ListChartResponseDTO<List<ItemDto>> res = null;
+
+            string log = _sql.LogOf(() => res = new ToupingController().TopSalemanSaleList3(JObject.FromObject(new { pageSize = 5 })));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains(log.Split('\n'), l => l.Contains("select top(5) sale_id") && l.Contains("group by sale_id order by SaleAmount desc)"));
         }
 
         /// <summary>
