@@ -506,9 +506,7 @@ left join t_pc_branch_price bp on bp.item_no = s.item_no and bp.branch_no = left
 
             #endregion
 
-            string conditionSql = sqlCondition.Length > 0
-                ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sqlCondition.ToString())
-                : "";
+            string conditionSql = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sqlCondition.ToString());
 
             string result = string.Format(sqlstr + conditionSql, IsSupplyVisible ? "sup.sup_name" : "'****'");
 
