@@ -106,7 +106,7 @@ LEFT JOIN t_pc_branch_price c WITH(NOLOCK) ON a.item_no = c.item_no AND LEFT(a.b
             }
             StringBuilder strb = new StringBuilder();
             strb.Append("SELECT ");
-            if (cost_amt != new decimal(0))
+            if (Math.Round(cost_amt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 strb.AppendFormat("SUM(s.stock_qty * s.avg_cost) / {0:F2} AS stock_cost_per", cost_amt);
             }
@@ -115,7 +115,7 @@ LEFT JOIN t_pc_branch_price c WITH(NOLOCK) ON a.item_no = c.item_no AND LEFT(a.b
                 strb.Append("0.00 AS stock_cost_per");
             }
 
-            if (sale_amt != new decimal(0))
+            if (Math.Round(sale_amt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 strb.AppendFormat(", SUM(s.stock_qty * p.sale_price) / {0:F2} AS stock_sale_per", sale_amt);
             }
@@ -274,6 +274,7 @@ LEFT JOIN t_pc_branch_price c WITH(NOLOCK) ON a.item_no = c.item_no AND LEFT(a.b
     GROUP BY LEFT(a.d_branch_no, 4), b.item_no ) t
   GROUP BY t.d_branch_no, t.item_no
 ) OTW ON info.branch_no = OTW.d_branch_no AND s.item_no = OTW.item_no
+  AND s.branch_no = (SELECT MIN(x.branch_no) FROM t_im_branch_stock x WITH(NOLOCK) WHERE x.item_no = s.item_no AND LEFT(x.branch_no, 4) = info.branch_no)
 ", day);
             }
             strb.Append(@"{0}
@@ -511,7 +512,7 @@ GROUP BY c.item_clsno,c.item_clsname ");
                 }
             }
             #endregion
-            string wherecondition = where.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", where.ToString()) : "";
+            string wherecondition = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", where.ToString());
             string sql = string.Format(v_sql, wherecondition);
             return sql;
         }
@@ -611,7 +612,7 @@ GROUP BY c.item_clsno,c.item_clsname ");
             {
                 p_list.Add(new SqlParameter("@item_subno", conditions["item_subno"].ToObject<string>().Trim() + "%"));
             }
-            string supcust_no_str = conditions["supcust_no"].ToObject<string>().Trim();
+            string supcust_no_str = conditions.ContainsKey("supcust_no") ? conditions["supcust_no"].ToObject<string>().Trim() : "";
             if ((supcust_no_str.IndexOf('[') == 0) && supcust_no_str.Contains('[') && supcust_no_str.Contains(']'))//如果存在调价使
             {
                 supcust_no_str = supcust_no_str.Substring(1, supcust_no_str.IndexOf(']') - 1);
