@@ -223,6 +223,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     GROUP BY LEFT(a.d_branch_no, 4), b.item_no ) t
   GROUP BY t.d_branch_no, t.item_no
 ) OTW ON info.branch_no = OTW.d_branch_no AND s.item_no = OTW.item_no
+  AND s.branch_no = (SELECT MIN(x.branch_no) FROM t_im_branch_stock x WITH(NOLOCK) WHERE x.item_no = s.item_no AND LEFT(x.branch_no, 4) = info.branch_no)
 ", add_on_the_wayStockDay);
             }
 
@@ -449,7 +450,7 @@ GROUP BY i.item_brand,b.item_brandname ");
                 }
             }
 
-            string sql_filter = sqlWhere.Length > 0 ? $" WHERE 1=1 AND i.item_stock = '1' {sqlWhere.ToString()}" : "";
+            string sql_filter = $" WHERE 1=1 AND i.item_stock = '1' {sqlWhere.ToString()}";
 
             string sql = string.Format(sqlstr, sql_filter);
             return sql;
