@@ -129,9 +129,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
             sb.Append("SELECT ");
 
             // Each share is a fraction of the totals-query figure, not a percent. For example, a
-            // class cost of 2,500.00 against a total of 10,000.00 gives 0.25. A zero total writes
-            // the literal 0.00, so SQL never divides by zero.
-            if (totalCostAmt != 0)
+            // class cost of 2,500.00 against a total of 10,000.00 gives 0.25. A total that rounds
+            // to zero writes the literal 0.00, so SQL never divides by zero.
+            if (Math.Round(totalCostAmt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 sb.AppendFormat("SUM(s.stock_qty * s.avg_cost) / {0:F2} AS stock_cost_per", totalCostAmt);
             }
@@ -140,7 +140,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 sb.Append("0.00 AS stock_cost_per");
             }
 
-            if (totalSaleAmt != 0)
+            if (Math.Round(totalSaleAmt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 sb.AppendFormat(", SUM(s.stock_qty * p.sale_price) / {0:F2} AS stock_sale_per", totalSaleAmt);
             }
@@ -643,10 +643,9 @@ GROUP BY i.item_clsno,c.item_clsname ");
             }
 
             // sql went through AppendFormat only where the shares and the day window were built
-            // in, so its one remaining {0} is filled here with the WHERE clause. If sbSqlCondition
-            // is empty, no WHERE is emitted at all, and the i.item_stock = '1' filter only applies
-            // together with at least one other condition.
-            string finalSql = string.Format(sql, sbSqlCondition.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sbSqlCondition.ToString()) : "");
+            // in, so its one remaining {0} is filled here with the WHERE clause, which always holds
+            // the i.item_stock = '1' filter.
+            string finalSql = string.Format(sql, string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sbSqlCondition.ToString()));
 
             return finalSql;
         }
