@@ -283,8 +283,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     LEFT JOIN t_bd_base_code s3 ON s3.type_no = 'S3' AND s3.code_id=i.pro_code3
                     LEFT JOIN t_bd_base_code s4 ON s4.type_no = 'S4' AND s4.code_id=i.pro_code4
                     LEFT JOIN t_bd_base_code s5 ON s5.type_no = 'S5' AND s5.code_id=i.pro_code5
-                    LEFT JOIN t_bd_base_code s6 ON s6.type_no = 'S6' AND s6.code_id=i.pro_code6      
-                    LEFT JOIN t_bd_item_element e on  e.item_no = s.item_no  and e.branch_no = left(s.branch_no,4) ");
+                    LEFT JOIN t_bd_base_code s6 ON s6.type_no = 'S6' AND s6.code_id=i.pro_code6 ");
 
             if (add_onthewaystock == "1")
             {
@@ -311,6 +310,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     GROUP BY LEFT(a.d_branch_no, 4), b.item_no ) t
   GROUP BY t.d_branch_no, t.item_no
 ) OTW ON info.branch_no = OTW.d_branch_no AND s.item_no = OTW.item_no
+  AND s.branch_no = (SELECT MIN(x.branch_no) FROM t_im_branch_stock x WITH(NOLOCK) WHERE x.item_no = s.item_no AND LEFT(x.branch_no, 4) = info.branch_no)
 ", stock_time);
             }
             // r is the highest-id t_im_rationallot_send_branch row per branch_no. It is kept only
@@ -360,9 +360,8 @@ s5.code_name,s6.code_name,i.item_subname,i.purchase_spec");
 
             if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
             {
-                // Matches the stock item or the comb item of its element row for the branch. The e
-                // join exists only for this test.
-                sb.Append(" AND ( s.item_no LIKE @item_no or e.comb_item_no LiKE @item_no  )");
+                // Matches the stock item or the comb item of an element row for the branch.
+                sb.Append(" AND ( s.item_no LIKE @item_no or EXISTS(SELECT 1 FROM t_bd_item_element ee WHERE ee.item_no = s.item_no and ee.branch_no = left(s.branch_no,4) and ee.comb_item_no LiKE @item_no)  )");
             }
             if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
             {
@@ -637,8 +636,7 @@ s5.code_name,s6.code_name,i.item_subname,i.purchase_spec");
                 }
             }
 
-            // item_stock = '1' joins the WHERE clause only when at least one filter was appended.
-            string filSql = sb.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sb.ToString()) : "";
+            string filSql = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", sb.ToString());
             string finalSql = string.Format(sql, filSql);
             return finalSql;
         }
