@@ -249,7 +249,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 // DO sheets are keyed on the full receiving branch. MD sheets with db_no '-' are
                 // keyed on its first four characters. Both are matched against the four-character
-                // info.branch_no. Only approved sheets with order_status 0 or 3 inside the day
+                // info.branch_no, on one stock row (the lowest branch_no) of it. Only approved sheets with order_status 0 or 3 inside the day
                 // window count, and each line adds qty less qty2, with a missing qty2 taken as 0.
                 baseSql.AppendFormat(@" LEFT JOIN (
   SELECT t.d_branch_no, t.item_no, SUM(t.on_the_way_qty) AS on_the_way_qty
@@ -270,6 +270,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
     GROUP BY LEFT(a.d_branch_no, 4), b.item_no ) t
   GROUP BY t.d_branch_no, t.item_no
 ) OTW ON info.branch_no = OTW.d_branch_no AND s.item_no = OTW.item_no
+  AND s.branch_no = (SELECT MIN(x.branch_no) FROM t_im_branch_stock x WITH(NOLOCK) WHERE x.item_no = s.item_no AND LEFT(x.branch_no, 4) = info.branch_no)
 ", onthewayDay);
             }
 
