@@ -222,6 +222,7 @@ case SUM(ISNULL(p.sale_price, i.sale_price)*s.stock_qty) when 0 then 0 else (SUM
     GROUP BY LEFT(a.d_branch_no, 4), b.item_no ) t
   GROUP BY t.d_branch_no, t.item_no
 ) OTW ON info.branch_no = OTW.d_branch_no AND s.item_no = OTW.item_no
+  AND s.branch_no = (SELECT MIN(x.branch_no) FROM t_im_branch_stock x WITH(NOLOCK) WHERE x.item_no = s.item_no AND LEFT(x.branch_no, 4) = info.branch_no)
 ", dbOffsetDay);
             }
             myStringBuilder.Append(@"{0}
