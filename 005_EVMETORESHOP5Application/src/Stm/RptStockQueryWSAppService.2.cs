@@ -638,13 +638,7 @@ left join (
                 }
             }
 
-            string filter = "";
-            // The item_stock filter is added together with WHERE, only when at least one condition
-            // was built.
-            if (sqlWhere.Length > 0)
-            {
-                filter = string.Format(" WHERE 1=1 AND i.item_stock = '1'  {0}", sqlWhere.ToString());
-            }
+            string filter = string.Format(" WHERE 1=1 AND i.item_stock = '1'  {0}", sqlWhere.ToString());
             // sb must hold no brace other than the {0} added at 335, because string.Format here
             // throws on any other brace. The earlier AppendFormat calls have already used up their
             // own placeholders, and their output has none left.
