@@ -505,7 +505,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
 
-            string where1 = wherestr.Length > 0 ? string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", wherestr.ToString()) : "";
+            string where1 = string.Format(" WHERE 1=1 AND i.item_stock = '1' {0}", wherestr.ToString());
 
             string sql = "select * from (" + string.Format(querySql, new object[] { where1 }) + " ) yy";
 
