@@ -325,7 +325,6 @@ LEFT JOIN t_bd_item_brand b with(nolock) ON b.item_brand = i.item_brand
 LEFT JOIN t_bd_season_code sn with(nolock) ON sn.season_id = i.season_no	
 LEFT JOIN t_bd_supcust_info sup with(nolock) ON sup.supcust_no = i.main_supcust AND sup.supcust_flag = 'S'
 LEFT JOIN t_bd_branch_area ba with(nolock) ON ba.branch_clsno = info.branch_clsno 
-LEFT JOIN t_bd_item_element e with(nolock) ON e.item_no = s.item_no  and e.branch_no = left(s.branch_no,4)
 LEFT JOIN t_bd_fabric_code t1 with(nolock) ON i.fabric_no = t1.fabric_id
 LEFT JOIN t_bd_price_feature_code t2 with(nolock) ON i.price_property = t2.price_feature_id
 LEFT JOIN t_bd_age_group t3 with(nolock) ON i.age_id = t3.age_id
@@ -454,9 +453,9 @@ left join (
             if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
                 searchSql.Append(" AND s.branch_no LIKE @branch_no");
 
-            // Matches the item itself or, through the element join, its combination item.
+            // Matches the item itself or, through an element row, its combination item.
             if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
-                searchSql.Append(" AND ( s.item_no LIKE @item_no or e.comb_item_no LiKE @item_no  )");
+                searchSql.Append(" AND ( s.item_no LIKE @item_no or EXISTS(SELECT 1 FROM t_bd_item_element ee WHERE ee.item_no = s.item_no and ee.branch_no = left(s.branch_no,4) and ee.comb_item_no LiKE @item_no)  )");
 
             if (conditions.ContainsKey("item_subno") && !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
                 searchSql.Append(" AND i.item_subno LIKE @item_subno");
@@ -689,11 +688,7 @@ left join (
 
             #endregion
 
-            // The item_stock filter is written only together with the WHERE, and the WHERE only
-            // when some condition was added.
-            String itemWhere = searchSql.Length > 0
-                ? string.Format(" WHERE 1=1  AND i.item_stock = '1' {0}", searchSql.ToString())
-                : "";
+            String itemWhere = string.Format(" WHERE 1=1  AND i.item_stock = '1' {0}", searchSql.ToString());
 
             string sql = String.Format(mainSql.ToString(), itemWhere);
 
