@@ -185,7 +185,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                         LEFT JOIN t_bd_season_code sn ON sn.season_id=i.season_no	
                         LEFT JOIN t_bd_supcust_info sup ON sup.supcust_no = i.main_supcust AND sup.supcust_flag = 'S'
                         LEFT JOIN t_bd_branch_area ba ON ba.branch_clsno = info.branch_clsno 
-                        LEFT JOIN t_bd_item_element e on  e.item_no = s.item_no  and e.branch_no = left(s.branch_no,4)  {0}   
+                        {0}   
             ");
 
             fullSql = select.ToString();
@@ -203,7 +203,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 // A single @item_no pattern serves both the item number and the combined item
                 // number.
-                whereCon.Append(" AND ( s.item_no LIKE @item_no or e.comb_item_no LiKE @item_no  )");
+                whereCon.Append(" AND ( s.item_no LIKE @item_no or EXISTS(SELECT 1 FROM t_bd_item_element ee WHERE ee.item_no = s.item_no and ee.branch_no = left(s.branch_no,4) and ee.comb_item_no LiKE @item_no)  )");
             }
             if (conditions.ContainsKey("item_subno") &&
             !string.IsNullOrEmpty(conditions["item_subno"].ToObject<string>().Trim()))
