@@ -206,8 +206,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     LEFT JOIN t_bd_base_code s3 ON s3.type_no = 'S3' AND s3.code_id=i.pro_code3
                     LEFT JOIN t_bd_base_code s4 ON s4.type_no = 'S4' AND s4.code_id=i.pro_code4
                     LEFT JOIN t_bd_base_code s5 ON s5.type_no = 'S5' AND s5.code_id=i.pro_code5
-                    LEFT JOIN t_bd_base_code s6 ON s6.type_no = 'S6' AND s6.code_id=i.pro_code6      
-                    LEFT JOIN t_bd_item_element e on  e.item_no = s.item_no  and e.branch_no = left(s.branch_no,4) ");
+                    LEFT JOIN t_bd_base_code s6 ON s6.type_no = 'S6' AND s6.code_id=i.pro_code6 ");
             if (add_onthewaystock == "1")
             {
                 sb.Append(@" LEFT JOIN (
@@ -295,7 +294,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // 商品编号
             if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
             {
-                where.Append(" AND ( s.item_no LIKE @item_no or e.comb_item_no LiKE @item_no  )");
+                where.Append(" AND ( s.item_no LIKE @item_no or EXISTS(SELECT 1 FROM t_bd_item_element ee WHERE ee.item_no = s.item_no and ee.branch_no = left(s.branch_no,4) and ee.comb_item_no LiKE @item_no)  )");
             }
 
             // 款号
