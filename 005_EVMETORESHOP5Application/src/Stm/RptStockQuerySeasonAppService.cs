@@ -68,8 +68,8 @@ LEFT JOIN t_pc_branch_price c WITH(NOLOCK) ON a.item_no = c.item_no AND LEFT(a.b
             // always 0.00. Cost and retail amounts are not hidden.
             sbSql.AppendFormat("SELECT a.season_no AS season_id, {0}, a.stock_cost_amt, a.stock_sale_amt, b.season_name", hasStockRight ? "a.stock_qty" : "0.00 AS stock_qty");
             // Testing for zero keeps the division out of SQL. With no stock, or totals that net to
-            // zero, the share is reported as 0.00.
-            if (totalCostAmt != 0.0m)
+            // zero at two decimals, the share is reported as 0.00.
+            if (Math.Round(totalCostAmt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 // The total is written into the SQL as a literal rounded to two decimals. Example:
                 // 250.00 / 1000.00 gives 0.25, a fraction rather than a percentage.
@@ -79,7 +79,7 @@ LEFT JOIN t_pc_branch_price c WITH(NOLOCK) ON a.item_no = c.item_no AND LEFT(a.b
             {
                 sbSql.Append(", 0.00 AS stock_cost_per");
             }
-            if (totalSaleAmt != 0.0m)
+            if (Math.Round(totalSaleAmt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 sbSql.AppendFormat(", a.stock_sale_amt / {0:F2} AS stock_sale_per", totalSaleAmt);
             }
