@@ -32,10 +32,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
             FROM (SELECT item_no,left(branch_no,4) as branch_no,sum(stock_qty) as stock_qty FROM t_im_branch_stock group by item_no,left(branch_no,4)) g
             INNER JOIN t_bd_item_info i ON i.item_no = g.item_no
             INNER JOIN t_bd_branch_info info ON info.branch_no = g.branch_no
-            INNER JOIN (select branch_no, item_no, sum(so_qty +pos_qty -pos_ret_qty +pos_send_qty) as sale_qty
+            LEFT JOIN (select branch_no, item_no, sum(so_qty +pos_qty -pos_ret_qty +pos_send_qty) as sale_qty
                 from t_da_jxc_daysum where oper_date >= convert(char(10),dateadd(day,-@an_day,getdate() ),121)
                 group by item_no,branch_no) f ON f.branch_no = g.branch_no AND f.item_no = g.item_no
-            INNER JOIN (select y.branch_no, y.item_no, y.oper_date, (so_qty +pos_qty -pos_ret_qty +pos_send_qty) as sale_qty
+            LEFT JOIN (select y.branch_no, y.item_no, y.oper_date, (so_qty +pos_qty -pos_ret_qty +pos_send_qty) as sale_qty
                 from t_da_jxc_daysum y
                 where y.oper_date = (select max(oper_date) from t_da_jxc_daysum temp where temp.item_no=y.item_no and temp.branch_no=y.branch_no)
                 ) e ON e.branch_no = g.branch_no AND e.item_no = g.item_no
@@ -52,7 +52,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             LEFT JOIN t_bd_base_code s5 ON s5.type_no = 'S5' AND s5.code_id = i.pro_code5
             LEFT JOIN t_bd_base_code s6 ON s6.type_no = 'S6' AND s6.code_id = i.pro_code6
             WHERE i.item_stock = '1' AND g.stock_qty > 0
-                AND (case when f.sale_qty <= 0 then @an_qty else g.stock_qty / f.sale_qty end) >= @an_qty {0}";
+                AND (case when isnull(f.sale_qty, 0) <= 0 then @an_qty else g.stock_qty / f.sale_qty end) >= @an_qty {0}";
 
             StringBuilder strWhere = new StringBuilder();
             // 与 GetParams 的判断一致
