@@ -342,5 +342,52 @@ namespace EVMETOR.Tests.Stm
             Assert.All(counts, l => Assert.Contains("[t_bd_item_barcode]", l));
             Assert.All(counts, l => Assert.Contains("N'A01'", l));
         }
+
+        /// <summary>
+        /// The stock reports by branch, by supplier and by style, run by the administrator with no filter, count stock
+        /// items only; the style report masks the supplier name for a store that may not see suppliers.
+        /// </summary>
+        [Fact]
+        public void StockReports_NoFilter_KeepOnlyStockItems()
+        {
+            var none = Conditions(new { });
+
+            string log = _sql.LogOf(() =>
+            {
+                new RptStockQueryBranchAppService().Query(1, 20, null, true, none, "1001", "0000", "0", false, "", null);
+                new RptStockQuerySupplyAppService().Query(1, 20, null, true, none, "1001", "0000", "0", false, "", null);
+                new RptStockQueryWSItemSubnoSumAppService().Query(1, 20, null, true, none, "1001", "0001", "0", false, "", null);
+            });
+
+            string[] pages = log.Split('\n').Where(l => l.Contains("ROW_NUMBER() OVER")).ToArray();
+            Assert.Equal(3, pages.Length);
+            Assert.All(pages, l => Assert.Contains("AND i.item_stock = '1'", l));
+            Assert.Contains("sup_name = '****'", pages[2]);
+        }
+
+        /// <summary>
+        /// The stock adjustment detail takes a filter cleared to JSON null as no filter, and the stock reports by brand
+        /// and by class run without a supplier key; the class report filters a counter by its own parameter.
+        /// </summary>
+        [Fact]
+        public void StockReports_ClearedOrMissingFilters_AreLeftOut()
+        {
+            var adjust = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_no = (string)null, branch_no = "0001" });
+
+            string log = _sql.LogOf(() =>
+            {
+                new RptStockAdjustQueryTopAppService().Query(1, 20, null, true, adjust, "1001", "0000", "0", false, "", null);
+                new RptStockQueryBrandAppService().Query(1, 20, null, true, Conditions(new { item_no = "A01" }), "1001", "0000", "0", false, "", null);
+                new RptStockQueryClassAppService().Query(1, 20, null, true, Conditions(new { rm_counter = "01" }), "1001", "0000", "0", false, "", null);
+            });
+
+            string[] lines = log.Split('\n');
+            string[] pages = lines.Where(l => l.Contains("ROW_NUMBER() OVER")).ToArray();
+            Assert.Equal(3, pages.Length);
+            Assert.Contains("@branch_no=N'0001%'", pages[0]);
+            Assert.DoesNotContain("@item_no", pages[0]);
+            Assert.Contains("@item_no=N'A01%'", pages[1]);
+            Assert.Contains(lines, l => l.Contains("c.counter_id LIKE @rm_counter") && l.Contains("@rm_counter=N'01%'"));
+        }
     }
 }
