@@ -53,19 +53,19 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             StringBuilder sbFilter = new StringBuilder();
             // 与 GetParams 的判断一致
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND a.item_no like @item_no");
             }
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.order_man like @order_man ");
             }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND b.item_clsno like @item_clsno ");
             }
@@ -147,7 +147,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             var begindate = new DateTime(1900, 1, 1, 0, 0, 0);
             var enddate = new DateTime(9999, 1, 1, 0, 0, 0);
             if (conditions.ContainsKey("beginDate") &&
-                !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+                !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 var dt = conditions["beginDate"].ToObject<DateTime?>();
                 if (dt.HasValue)
@@ -157,7 +157,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             ps.Add(new SqlParameter("@beginDate", begindate));
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 var dt = conditions["endDate"].ToObject<DateTime?>();
                 if (dt.HasValue)
@@ -178,18 +178,18 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
             ps.Add(new SqlParameter("@endDate", enddate));
 
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 ps.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
 
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 // Prefix match: "100" matches items 100, 1001 and 100A.
                 ps.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
 
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>()?.Trim()))
             {
                 ps.Add(new SqlParameter("@order_man",
                     conditions["order_man"].ToObject<string>().Trim() + "%"));
@@ -197,7 +197,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             // Category codes are prefix-matched, so a parent category code also selects its
             // subcategories' codes that start with it.
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 ps.Add(new SqlParameter("@item_clsno",
                     conditions["item_clsno"].ToObject<string>().Trim() + "%"));
