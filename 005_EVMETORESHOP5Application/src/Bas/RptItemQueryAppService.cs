@@ -39,7 +39,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sql))
