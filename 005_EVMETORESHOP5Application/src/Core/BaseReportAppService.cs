@@ -258,7 +258,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         /// <summary>条件 filter（前台的过滤表达式）</summary>
         protected static string FilterWhere(Dictionary<string, JToken> conditions)
         {
-            string filter = ConditionString(conditions, "filter");
+            string filter = SafeFilter(ConditionString(conditions, "filter"));
             return string.IsNullOrEmpty(filter) ? string.Empty : string.Format("AND {0}", filter);
         }
 
