@@ -192,7 +192,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(baseSql))
             {
@@ -267,7 +267,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             List<SqlParameter> parameters = this.GetParams(conditions, null);
 
