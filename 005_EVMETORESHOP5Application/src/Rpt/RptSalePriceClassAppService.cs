@@ -189,7 +189,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sqlString))
@@ -246,7 +246,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sqlString))
