@@ -164,7 +164,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             var filter = string.Empty;
              if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(baseSql))
@@ -215,7 +215,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(baseSql))
