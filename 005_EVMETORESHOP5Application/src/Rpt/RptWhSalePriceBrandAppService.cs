@@ -151,7 +151,7 @@ from ##RptWhSalePriceAnalysis";
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sqlString))
@@ -203,7 +203,7 @@ from ##RptWhSalePriceAnalysis";
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sqlString))
