@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (String.IsNullOrEmpty(sqlString))
@@ -88,7 +88,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             List<SqlParameter> paramValues = GetParams(conditions, null);
