@@ -157,7 +157,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sql))
@@ -204,7 +204,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             List<SqlParameter> pars = GetParams(conditions, null);
             if (null == pars || 0 == pars.Count)
@@ -360,7 +360,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sql))
@@ -407,7 +407,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             List<SqlParameter> pars = GetParams(conditions, null);
             if (null == pars || 0 == pars.Count)
