@@ -226,7 +226,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sqlStr))
@@ -285,7 +285,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             List<SqlParameter> lst = GetParams(conditions, null);
 
