@@ -400,7 +400,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             string filterParam = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filterParam = conditions["filter"].ToObject<string>();
+                filterParam = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sql))
             {
