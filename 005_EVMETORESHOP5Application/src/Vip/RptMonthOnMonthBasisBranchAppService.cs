@@ -257,7 +257,7 @@ from #__RptMonthOnMonthBasisBranch as a
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             //设置sql字符串参数
@@ -336,7 +336,7 @@ from #__RptMonthOnMonthBasisBranch as a
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             List<SqlParameter> sqlParams = GetParams(conditions, null);
             //设置sql字符串参数
