@@ -240,7 +240,7 @@ from #__RptMonthOnMonthBasisNoBranch as a
 			String filter = string.Empty;
 			if (conditions.ContainsKey("filter"))
 			{
-				filter = conditions["filter"].ToObject<string>();
+				filter = SafeFilter(conditions["filter"].ToObject<string>());
 			}
 			if (String.IsNullOrEmpty(sqlString))
 			{
@@ -310,7 +310,7 @@ from #__RptMonthOnMonthBasisNoBranch as a
 			String filter = string.Empty;
 			if (conditions.ContainsKey("filter"))
 			{
-				filter = conditions["filter"].ToObject<string>();
+				filter = SafeFilter(conditions["filter"].ToObject<string>());
 			}
 			List<SqlParameter> paramList = GetParams(conditions, null);
 			if (String.IsNullOrEmpty(sqlString))
