@@ -71,7 +71,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sql))
             {
@@ -109,7 +109,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sql))
