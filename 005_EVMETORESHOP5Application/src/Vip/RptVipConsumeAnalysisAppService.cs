@@ -147,7 +147,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sqlStr))
             {
@@ -178,7 +178,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sqlStr))
             {
