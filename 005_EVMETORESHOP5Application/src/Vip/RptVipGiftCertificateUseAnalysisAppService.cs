@@ -126,7 +126,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sqlString))
             {
@@ -167,7 +167,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sqlString))
             {
