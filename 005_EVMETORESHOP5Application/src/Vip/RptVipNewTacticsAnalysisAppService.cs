@@ -74,7 +74,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sqlString))
             {
@@ -115,7 +115,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var filter = string.Empty;
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sqlString))
             {
