@@ -114,7 +114,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sql))
@@ -170,7 +170,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sql))
