@@ -175,7 +175,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sql))
@@ -222,7 +222,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
 
             if (string.IsNullOrEmpty(sql))
