@@ -129,7 +129,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var cond = GetParams(conditions, time);
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sql))
             {
@@ -173,7 +173,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string filter = string.Empty;                                                                                           // 筛选条件
             if (conditions.ContainsKey("filter"))
             {
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             }
             if (string.IsNullOrEmpty(sql))
             {
