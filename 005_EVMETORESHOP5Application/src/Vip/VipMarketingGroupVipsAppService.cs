@@ -188,7 +188,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string filter = string.Empty;
             //过滤条件
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             //检查参数
             if (string.IsNullOrEmpty(sqlStr))
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
@@ -220,7 +220,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string filter = string.Empty;
             //过滤条件
             if (conditions.ContainsKey("filter"))
-                filter = conditions["filter"].ToObject<string>();
+                filter = SafeFilter(conditions["filter"].ToObject<string>());
             //检查参数
             if (string.IsNullOrEmpty(sqlStr))
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
