@@ -66,10 +66,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // still returned.
             sbSql.AppendFormat("SELECT a.price_property AS price_feature_id, {0}, a.stock_cost_amt, a.stock_sale_amt, b.price_feature_name"
                 , hasStockRight ? "a.stock_qty" : "0.00 AS stock_qty");
-            // A zero total would make the SQL divide by zero, so the share is fixed at 0.00
+            // A total that rounds to zero would make the SQL divide by zero, so the share is fixed at 0.00
             // instead; this also covers the case where the totals query was skipped or returned no
             // row.
-            if (totalCostAmt != 0)
+            if (Math.Round(totalCostAmt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 // The total is written into the SQL text with two decimals, so a share is the
                 // group amount over the rounded total; for example, a group cost of 250 against a
@@ -80,7 +80,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 sbSql.Append(", 0.00 AS stock_cost_per");
             }
-            if (totalSaleAmt != 0)
+            if (Math.Round(totalSaleAmt, 2, MidpointRounding.AwayFromZero) != 0)
             {
                 sbSql.AppendFormat(", a.stock_sale_amt / {0:F2} AS stock_sale_per", totalSaleAmt);
             }
