@@ -139,8 +139,8 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             //机号
             if (conditions.ContainsKey("pos_no") && !string.IsNullOrEmpty(conditions["pos_no"].ToObject<string>().Trim()))
             {
-                // Takes characters 5 to 8 of the flow number, e.g. "2015031000120000005" gives
-                // "0012", and matches them by prefix against the machine number.
+                // Takes characters 5 to 8 of the flow number (the till number, as the other pay-flow
+                // reports read it) and matches them by prefix against the machine number.
                 whereStr.Append(" AND RIGHT(LEFT(t_rm_payflow.flow_no,8),4) LIKE @pos_no");
             }
             //支付卡号
