@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                     result.pos_qty += item.sale_qty;
                     result.pos_amt += item.sale_money;
                     // For a line with source price 10, sale price 8 and quantity 3, this adds 6.
-                    result.discount_amt += (item.source_price - item.sale_price) * item.sale_qty;
+                    result.discount_amt += (item.source_price - ((item.sell_way == "B" || item.sell_way == "D") ? -item.sale_price : item.sale_price)) * item.sale_qty;
                 }
                 result.sale_man = string.Join(",", saleMans);
             }
