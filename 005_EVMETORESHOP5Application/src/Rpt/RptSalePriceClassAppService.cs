@@ -130,7 +130,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
 
             spParams.Add(new SqlParameter("@oper_id", currentOperId));
-            spParams.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<Nullable<decimal>>()));
+            spParams.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<Nullable<decimal>>() ?? (object)System.DBNull.Value));
 
             string strCondition = string.Empty;
             //year_no
