@@ -109,7 +109,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             else { paramList.Add(new SqlParameter("@branch_area", System.DBNull.Value)); }
             paramList.Add(new SqlParameter("@oper_id", currentOperId));
-            paramList.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>()));
+            paramList.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>() ?? (object)DBNull.Value));
 
             string value = string.Empty;
             if (conditions.ContainsKey("year_no"))
