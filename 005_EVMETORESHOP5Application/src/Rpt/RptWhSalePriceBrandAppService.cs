@@ -124,7 +124,7 @@ from ##RptWhSalePriceAnalysis";
             }
             sqlParams.Add(new SqlParameter("@oper_id", currentOperId));
 
-            sqlParams.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>()));
+            sqlParams.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>() ?? (object)DBNull.Value));
             return sqlParams;
         }
 
