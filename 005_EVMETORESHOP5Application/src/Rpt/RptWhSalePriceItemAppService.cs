@@ -111,7 +111,7 @@ from ##RptWhSalePriceAnalysis";
                 parames.Add(new SqlParameter("@branch_area", DBNull.Value));
             }
             parames.Add(new SqlParameter("@oper_id", currentOperId));
-            parames.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>()));
+            parames.Add(new SqlParameter("@split_saleprice", conditions["split_saleprice"].ToObject<decimal?>() ?? (object)DBNull.Value));
             return parames;
         }
        
