@@ -188,7 +188,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             DateTime beginDateParam = new DateTime(1900, 1, 1);
             DateTime endDateParam = new DateTime(9999, 1, 1);
-            if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !String.IsNullOrEmpty(conditions["beginDate"].ToObject<String>()?.Trim()))
             {
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 if (beginDate != null)
@@ -198,7 +198,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             // time computed for endDate below is dropped.
             parameters.Add(new SqlParameter("begin_date", System.Data.SqlDbType.Char) { Value = beginDateParam.ToString("yyyy-MM-dd") });
 
-            if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("endDate") && !String.IsNullOrEmpty(conditions["endDate"].ToObject<String>()?.Trim()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 if (endDate != null)
@@ -244,7 +244,7 @@ namespace EVMETOR.ESHOP5.Application.Rpt
 
             if (conditions.ContainsKey(key))
             {
-                retValue = conditions[key].ToObject<String>().Trim();
+                retValue = (conditions[key].ToObject<String>() ?? string.Empty).Trim();
                 if (isFuzzy && retValue.Length > 0)
                     retValue += "%";
             }
