@@ -57,11 +57,11 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             query.Append(@"  B.supcust_no,
 			                 B.sup_name,
                              B.sale_way,(select code_name from t_bd_base_code where type_no='SW' and code_id=B.sale_way) AS sale_wayname,
-                             isnull(sum(A.so_qty + pos_qty - pos_ret_qty + pos_send_qty),0.00) as sale_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00) as sale_amt,
+                             isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0.00) as sale_qty,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00) as sale_amt,
                              isnull(sum(A.avg_profit_amt),0.00) as avg_profitamt,
                             --ISNULL(SUM(( A.so_amt + pos_amt - pos_ret_amt ) - ( ISNULL(A.so_qty, 0) + ISNULL(pos_qty, 0)- ISNULL(pos_ret_qty, 0) + ISNULL(pos_send_qty, 0) )*ISNULL(A.cost_price, 0)), 0) AS avg_profitamt ,
-                             case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00)=0 then 0 ELSE isnull(sum(A.avg_profit_amt),0.00)/ ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt),0.00) end as avg_rate  
+                             case when isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00)=0 then 0 ELSE isnull(sum(A.avg_profit_amt),0.00)/ ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00) end as avg_rate  
                         FROM  t_da_jxc_daysum A
                               left join t_bd_item_info  C on   A.item_no = C.item_no
                               inner join t_bd_supcust_info B on C.main_supcust= B.supcust_no and B.supcust_flag='S'
@@ -73,10 +73,10 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             changePrice.Append(@" B.supcust_no,
 			                 B.sup_name,
                              B.sale_way,(select code_name from t_bd_base_code where type_no='SW' and code_id=B.sale_way) AS sale_wayname,
-                             isnull(sum(A.so_qty + pos_qty - pos_ret_qty + pos_send_qty),0.00) as sale_qty,
-                             isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00) as sale_amt,
+                             isnull(sum(isnull(A.so_qty,0) + isnull(pos_qty,0) - isnull(pos_ret_qty,0) + isnull(pos_send_qty,0)),0.00) as sale_qty,
+                             isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00) as sale_amt,
                              isnull(sum(A.avg_profit_amt),0.00) as avg_profitamt,
-                             case when isnull(sum(A.so_amt + pos_amt - pos_ret_amt),0.00)=0 then 0 ELSE isnull(sum(A.avg_profit_amt),0.00)/ ISNULL(SUM(A.so_amt + pos_amt - pos_ret_amt),0.00) end as avg_rate  
+                             case when isnull(sum(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00)=0 then 0 ELSE isnull(sum(A.avg_profit_amt),0.00)/ ISNULL(SUM(isnull(A.so_amt,0) + isnull(pos_amt,0) - isnull(pos_ret_amt,0)),0.00) end as avg_rate  
                         FROM  t_da_jxc_daysum A
                               left join t_bd_item_info  C on   A.item_no = C.item_no
                               join t_pc_branch_price P on c.item_no=p.item_no and p.branch_no = left(A.branch_no,4)
