@@ -48,22 +48,22 @@ namespace EVMETOR.ESHOP5.Application.Stm
             StringBuilder sbFilter = new StringBuilder();
 
             // Each filter must be guarded exactly like its parameter in GetParams, or the query
-            // names a parameter that was never added. A key present with a JSON null value throws
-            // on Trim.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            // names a parameter that was never added. A key present with a JSON null value adds no
+            // filter.
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND a.item_no like @item_no");
             }
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.order_man like @order_man ");
             }
             //商品类别
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND b.item_clsno like @item_clsno ");
             }
