@@ -49,21 +49,21 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             // Keep these guards identical to those in GetParams. A fragment whose parameter was
             // not added, or the reverse, breaks the query. A JSON null value under a present key
-            // throws on Trim.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            // adds no filter.
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND a.item_no like @item_no");
             }
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.order_man like @order_man ");
             }
             //商品类别
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND b.item_clsno like @item_clsno ");
             }
