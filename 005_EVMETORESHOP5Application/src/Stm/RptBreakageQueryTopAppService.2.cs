@@ -69,32 +69,32 @@ namespace EVMETOR.ESHOP5.Application.Stm
             StringBuilder sbFilter = new StringBuilder();
 
             // Every guard must match the one in GetParams, or the SQL names an undeclared
-            // parameter. A key present with a JSON null value throws on Trim.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            // parameter. A key present with a JSON null value adds no filter.
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND a.item_no like @item_no");
             }
-            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("order_man") && !string.IsNullOrEmpty(conditions["order_man"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.order_man like @order_man ");
             }
 
             // reason_no and sheet_no are filtered only here, in the detail report. Both use the
             // same prefix matching as the other filters.
-            if (conditions.ContainsKey("reason_no") && !string.IsNullOrEmpty(conditions["reason_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("reason_no") && !string.IsNullOrEmpty(conditions["reason_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.reason_no like @reason_no ");
             }
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND m.sheet_no like @sheet_no ");
             }
             //商品类别
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 sbFilter.Append(" AND b.item_clsno like @item_clsno ");
             }
