@@ -364,8 +364,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string mobile = string.Empty;
             string startTime = string.Empty;
             string endTime = string.Empty;
-            // These defaults apply when a bound is missing or blank. No start means 30 days before
-            // now, and no end means now.
+            // These defaults apply when a bound is missing, blank or not a date. No start means 30
+            // days before now, and no end means now.
             DateTime bbegintime = DateTime.Now.AddDays(-30);
             DateTime bendtime = DateTime.Now;
             // With no conditions at all, the service is never called, so an empty filter set gives
@@ -380,12 +380,12 @@ namespace EVMETOR.ESHOP5.Application.Vip
             if (!string.IsNullOrWhiteSpace(startTime))
             {
                 DateTime? startdt = SIConverter.TryDateTime(startTime);
-                bbegintime = startdt.Value;
+                bbegintime = startdt ?? bbegintime;
             }
             if (!string.IsNullOrWhiteSpace(endTime))
             {
                 DateTime? enddt = SIConverter.TryDateTime(endTime);
-                bendtime = enddt.Value;
+                bendtime = enddt ?? bendtime;
             }
             // When start and end are the same instant, the end moves forward one day. For example,
             // a start and end both at 00:00 of one day become a 24-hour window.
