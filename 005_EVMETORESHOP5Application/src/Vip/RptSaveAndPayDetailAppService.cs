@@ -10,7 +10,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 {
     /// <summary>
     /// Stored-value detail: one row per top-up or spend, plus an extra "赠送" row for each top-up
-    /// whose consum_amt exceeds real_amt.
+    /// whose consum_amt exceeds real_amt and that is not a reversal.
     /// </summary>
     public class RptSaveAndPayDetailAppService : BaseReportAppService<RptSaveAndPayDetailDTO>
     {
@@ -18,10 +18,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             StringBuilder sb = new StringBuilder();
             // Top-ups show real_amt and spends show consum_amt, so a top-up of 100 paid 80 lists
-            // 80 here and 20 in the gift row.
+            // 80 here and 20 in the gift row. A reversal (db_flag -1) is listed negative and, as in
+            // the summary, has no gift row.
             sb.Append("SELECT flow_id,branch_no,dbo.fn_get_vip_name(card_id) as vip_name,");
             sb.Append("(case oper_type when '4' then '储值' when '5' then '消费' else ' ' end) as oper_type,");
-            sb.Append("flow_no,(case oper_type when '4' then real_amt else consum_amt end ) as sub_amt");
+            sb.Append("flow_no,(case oper_type when '4' then real_amt else consum_amt end ) * (case when db_flag = -1 then -1 else 1 end) as sub_amt");
             sb.Append(" FROM t_rm_vip_savelist  ");
             sb.Append(" where (oper_type='4' or oper_type='5') and oper_des<>'换卡转入余额' {0}");
             sb.Append(" union all SELECT flow_id,branch_no,dbo.fn_get_vip_name(card_id) as vip_name,");
@@ -30,7 +31,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // first half, so it still reads as sub_amt.
             sb.Append("flow_no,(consum_amt-real_amt) as sub_mat");
             sb.Append(" FROM t_rm_vip_savelist  ");
-            sb.Append(" where oper_type='4' and consum_amt-real_amt>0 and oper_des<>'换卡转入余额' {1}");
+            sb.Append(" where oper_type='4' and consum_amt-real_amt>0 and isnull(db_flag,1)<>-1 and oper_des<>'换卡转入余额' {1}");
             var strWhereSql = new StringBuilder();
 
             if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
