@@ -84,9 +84,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 {
                     if (!string.IsNullOrEmpty(strBranchs))
                     {
-                        // Uses = rather than IN, so a single store value is expected for a
+                        // Uses IN, so the granted list may hold one or more stores for a
                         // non-head login.
-                        strWhere.AppendFormat(" AND t_bd_branch_info.branch_no={0}", strBranchs);
+                        strWhere.AppendFormat(" AND t_bd_branch_info.branch_no IN({0})", strBranchs);
                     }
                     else
                     {
