@@ -125,7 +125,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     {
                         // Members are limited by their home store, not by where the transactions
                         // happened.
-                        strWhere.AppendFormat(" AND( isnull(t_rm_vip_info.branch_no,'')={0})", strBranchs);
+                        strWhere.AppendFormat(" AND( isnull(t_rm_vip_info.branch_no,'') IN ({0}))", strBranchs);
                     }
                     else
                     {
