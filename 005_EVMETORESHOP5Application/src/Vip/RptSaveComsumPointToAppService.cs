@@ -152,7 +152,7 @@ FROM    t_rm_vip_savelist a
                             {
                                 sqlWhere.Append(" AND bd.isviponly='1'");
                                 //不允许查看其他门店
-                                sqlWhere.Append(" AND c.branch_no IN(" + grantBranch + ")");
+                                sqlWhere.Append(string.IsNullOrEmpty(grantBranch) ? " AND 1=2" : " AND c.branch_no IN(" + grantBranch + ")");
                             }
                         }
                     }
