@@ -145,7 +145,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             else
                             {
                                 strWhere.Append(" AND b.isviponly='1'");
-                                strWhere.Append(" AND d.branch_no IN(" + spBranch + ")");
+                                if (!string.IsNullOrEmpty(spBranch))
+                                    strWhere.Append(" AND d.branch_no IN(" + spBranch + ")");
+                                else
+                                    strWhere.Append(" AND 1=2");
                             }
                         } 
                     }
