@@ -42,10 +42,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             INNER JOIN t_bd_branch_info bd with(nolock) ON a.branch_no = bd.branch_no
                             INNER JOIN t_rm_vip_info c with(nolock) ON a.card_id=c.card_id
                             LEFT JOIN t_rm_vip_type d with(nolock) ON c.card_type=d.[type_id]
-                            LEFT JOIN
+                            OUTER APPLY
                             (
-	                            SELECT flow_no, pay_way, pay_name=(SELECT TOP 1 pay_name FROM t_bd_payment_info with(nolock) WHERE pay_way=t_rm_payflow.pay_way), coin_rate FROM t_rm_payflow
-                            ) p ON p.flow_no = a.flow_no
+	                            SELECT TOP 1 flow_no, pay_way, pay_name=(SELECT TOP 1 pay_name FROM t_bd_payment_info with(nolock) WHERE pay_way=t_rm_payflow.pay_way), coin_rate FROM t_rm_payflow WHERE t_rm_payflow.flow_no = a.flow_no
+                            ) p
                             {0}";
 
             //条件SQL
