@@ -110,6 +110,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // Operator 1001 skips this whole block and sees every row; everyone else gets
                 // filtered by the granted branch list.
                 string grantBranch = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, false);
+                string grantBranchList = String.IsNullOrEmpty(grantBranch) ? "NULL" : grantBranch;
                 if (conditions.ContainsKey("sale_flag") && conditions["sale_flag"].ToObject<bool>())
                 {
                     // With sale_flag set, only the operator's own sold cards show, in place of the
@@ -150,13 +151,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             // carry it when the branch is not 0000 and no card-type grant applies.
                             if (conditions["IsVipOnly"].ToObject<string>().Trim() == "0")
                             {
-                                // grantBranch is pasted in bare after "=", so here it must hold a
-                                // single value that the SQL can compare.
-                                strWhere.Append(" AND ( bd.isviponly='0' or left(c.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranch + " or (trade_type = '1' and branch_no =" + grantBranch + ") ) )");
+                                // grantBranchList is placed in IN(...), so it may hold one value,
+                                // several values, or NULL when nothing is granted.
+                                strWhere.Append(" AND ( bd.isviponly='0' or left(c.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header IN(" + grantBranchList + ") or (trade_type = '1' and branch_no IN(" + grantBranchList + ")) ) )");
                             }
                             else
                             {
-                                strWhere.Append(" AND left(c.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranch + " or (trade_type = '1' and branch_no =" + grantBranch + ") )");
+                                strWhere.Append(" AND left(c.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header IN(" + grantBranchList + ") or (trade_type = '1' and branch_no IN(" + grantBranchList + ")) )");
                             }
                         }
                         else
@@ -168,7 +169,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             else
                             {
                                 strWhere.Append(" AND bd.isviponly='1'");
-                                strWhere.Append(" AND c.branch_no IN(" + grantBranch + ")");
+                                strWhere.Append(" AND c.branch_no IN(" + grantBranchList + ")");
                             }
                         }
                     }
@@ -185,7 +186,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         {
                             if (currentBranchTradeType == "1")
                             {
-                                strWhere.Append(" AND left(d.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header = " + grantBranch + " or (trade_type = '1' and branch_no =" + grantBranch + ") )");
+                                strWhere.Append(" AND left(d.branch_no,4) IN( select branch_no from t_bd_branch_info where branch_header IN(" + grantBranch + ") or (trade_type = '1' and branch_no IN(" + grantBranch + ")) )");
                             }
                             else
                             {
