@@ -151,12 +151,13 @@ FROM    t_rm_vip_info a
                             }
 
                             // Solar members match on the Gregorian month alone. Lunar members have
-                            // their birthday shifted into the lunar year of the range start, then
-                            // compared with the lunar start at midnight and the lunar end at
-                            // 23:59:59. The stored lunar birthday is treated as a date with lunar
-                            // month and day numbers.
+                            // their birthday shifted into the lunar year of the range start and of
+                            // the range end, then compared with the lunar start at midnight and the
+                            // lunar end at 23:59:59. The stored lunar birthday is treated as a date
+                            // with lunar month and day numbers.
                             whereBuilder.AppendFormat(@" AND ((DATEPART(MONTH,a.birthday)={0} AND ISNULL(a.bth_flag,'0')='0')
-                                                        OR (DATEADD(YEAR,DATEDIFF(YEAR,a.birthday,'{1}'),a.birthday) >= '{1}' AND DATEADD(YEAR,DATEDIFF(YEAR,a.birthday,'{1}'),a.birthday) <= '{2}' AND ISNULL(a.bth_flag,'0')='1'))", month, string.Format("{0}-{1}-{2} 00:00:00.000", cy, cm, s), string.Format("{0}-{1}-{2} 23:59:59.000", ey, em, e));
+                                                        OR (((DATEADD(YEAR,DATEDIFF(YEAR,a.birthday,'{1}'),a.birthday) >= '{1}' AND DATEADD(YEAR,DATEDIFF(YEAR,a.birthday,'{1}'),a.birthday) <= '{2}')
+                                                        OR (DATEADD(YEAR,DATEDIFF(YEAR,a.birthday,'{2}'),a.birthday) >= '{1}' AND DATEADD(YEAR,DATEDIFF(YEAR,a.birthday,'{2}'),a.birthday) <= '{2}')) AND ISNULL(a.bth_flag,'0')='1'))", month, string.Format("{0}-{1}-{2} 00:00:00.000", cy, cm, s), string.Format("{0}-{1}-{2} 23:59:59.000", ey, em, e));
                         }
                         break;
                     case "day":
