@@ -58,7 +58,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 paramList.Add(new SqlParameter("@card_type", conditions["cardType"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("span"))
+            if (conditions.ContainsKey("span") && !string.IsNullOrWhiteSpace(conditions["span"].ToObject<string>()))
             {
                 paramList.Add(new SqlParameter("@span", conditions["span"].ToObject<int>()));
             }
@@ -109,7 +109,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 sqlStr.Append(" AND (v.card_type like @card_type) ");
             }
-            if (conditions.ContainsKey("span"))
+            if (conditions.ContainsKey("span") && !string.IsNullOrWhiteSpace(conditions["span"].ToObject<string>()))
             {
                 sqlStr.Append(" AND (f.saledate_last is null and DATEDIFF(day,v.oper_date,getdate()) >= @span or DATEDIFF(day,f.saledate_last,getdate()) >= @span) ");
             }
