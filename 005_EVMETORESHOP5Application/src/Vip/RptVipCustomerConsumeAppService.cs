@@ -175,9 +175,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
 
-            // If sbWhere is empty, no WHERE is emitted and vipStr starts with " AND" directly
-            // after the joins.
-            string whereStr = sbWhere.Length > 0 ? string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", sbWhere.ToString()) : "";
+            // The WHERE clause is always emitted, so vipStr's " AND" follows it even when sbWhere
+            // is empty.
+            string whereStr = string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", sbWhere.ToString());
             string vipStr = sbVip.Length > 0 ? string.Format(" {0}", sbVip.ToString()) : "";
 
             
