@@ -129,10 +129,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
 
-            // The WHERE clause, including the non-empty card_id check, exists only when sbWhere
-            // has content. If sbWhere is empty, vipStr begins with " AND" with no WHERE in front
-            // of it. That happens only for operator "1001" with no date filter.
-            string whereStr = sbWhere.Length > 0 ? string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", sbWhere.ToString()) : "";
+            // The WHERE clause, including the non-empty card_id check, is always present, so
+            // vipStr, which begins with " AND", always has a WHERE in front of it.
+            string whereStr = string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", sbWhere.ToString());
             string vipStr = sbVip.Length > 0 ? string.Format(" {0}", sbVip.ToString()) : "";
 
             // The '{' and '}' characters are special to string.Format, so any braces added to the
