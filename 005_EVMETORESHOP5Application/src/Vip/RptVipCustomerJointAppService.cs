@@ -204,9 +204,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
             }
             
-            // WHERE and the non-empty card_id test are written only when strBWhere has text. Any
-            // card filter in {1} starts with AND, so it needs this WHERE in front of it.
-            string strWhere = strBWhere.Length > 0 ? string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", strBWhere.ToString()) : "";
+            // WHERE and the non-empty card_id test are always written. Any card filter in {1}
+            // starts with AND, so it needs this WHERE in front of it.
+            string strWhere = string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", strBWhere.ToString());
             string strVip = strVWhere.Length > 0 ? string.Format(" {0}", strVWhere.ToString()) : "";
 
             // {0} appears twice in strBase, and string.Format fills both places with the same
