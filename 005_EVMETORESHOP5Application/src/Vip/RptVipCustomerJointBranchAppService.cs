@@ -232,7 +232,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             
             // Card and branch filters in {1} start with AND, so they depend on this WHERE being
             // written.
-            string strWhere = strBWhere.Length > 0 ? string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", strBWhere.ToString()) : "";
+            string strWhere = string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", strBWhere.ToString());
             string strVip = strVWhere.Length > 0 ? string.Format(" {0}", strVWhere.ToString()) : "";
 
             // The two {0} slots in strBase both get strWhere, and {1} gets strVip.
