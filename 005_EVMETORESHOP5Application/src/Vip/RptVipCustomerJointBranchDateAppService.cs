@@ -144,8 +144,7 @@ namespace EVMETOR.ESHOP5.Application.Vip {
 			}
 			#region 权限
 			string branchNoStr = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
-			// Operator "1001" gets no store restriction at all. If it also sends no dates,
-			// sqlWhere1 stays empty and no WHERE is written.
+			// Operator "1001" gets no store restriction at all.
 			if (currentOperId != "1001") {
 				if (currentBranchNo != "0000") {
 					if (!string.IsNullOrEmpty(branchNoStr)) {
@@ -184,10 +183,9 @@ namespace EVMETOR.ESHOP5.Application.Vip {
 				}
 			}
 			#endregion
-			// The WHERE keyword and the card_id check are emitted only when sqlWhere1 has terms.
-			// In that case sqlWhere2's leading " AND" attaches to this WHERE. If sqlWhere1 is
-			// empty while sqlWhere2 is not, {1} begins with AND and no WHERE precedes it.
-			string branchSqlWhere = sqlWhere1.Length > 0 ? string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", sqlWhere1.ToString()) : "";
+			// The WHERE keyword and the card_id check are always emitted, so sqlWhere2's leading
+			// " AND" attaches to this WHERE.
+			string branchSqlWhere = string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", sqlWhere1.ToString());
 			string sqlWhere = sqlWhere2.Length > 0 ? string.Format(" {0}", sqlWhere2.ToString()) : "";
 			string sqlStr = string.Format(sql, branchSqlWhere, sqlWhere);
 			return sqlStr;
