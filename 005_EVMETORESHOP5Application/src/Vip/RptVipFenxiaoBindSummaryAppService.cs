@@ -28,9 +28,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
 				   ss.first_level_num,ss.second_level_num from 
 		    (
             select v.card_id,
-                   first_level_num = COUNT(v1.card_id),
+                   first_level_num = COUNT(DISTINCT v1.card_id),
                    second_level_num = COUNT(v2.card_id)
             from t_rm_vip_info v with(nolock)
+            left join t_bd_branch_info with(nolock) on v.branch_no=t_bd_branch_info.branch_no
             left join t_rm_vip_info v1 with(nolock) on v1.referrer_id=v.card_id
             left join t_rm_vip_info v2 with(nolock) on v2.referrer_id=v1.card_id
             where 1=1 {0}
