@@ -30,6 +30,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 prams.Add(new SqlParameter("@from", from));
             }
+            else
+            {
+                prams.Add(new SqlParameter("@from", new DateTime(1900, 1, 1, 0, 0, 0)));
+            }
 
             if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
             {
@@ -48,20 +52,36 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
                 prams.Add(new SqlParameter("@to", to));
             }
+            else
+            {
+                prams.Add(new SqlParameter("@to", new DateTime(9999, 1, 1, 0, 0, 0)));
+            }
 
             if (conditions.ContainsKey("planNo"))
             {
                 prams.Add(new SqlParameter("@vmplan_no", conditions["planNo"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                prams.Add(new SqlParameter("@vmplan_no", "%"));
             }
 
             if (conditions.ContainsKey("couponType"))
             {
                 prams.Add(new SqlParameter("@gift_type_id", conditions["couponType"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                prams.Add(new SqlParameter("@gift_type_id", "%"));
+            }
 
             if (conditions.ContainsKey("typeFlag"))
             {
                 prams.Add(new SqlParameter("@type_flag", conditions["typeFlag"].ToObject<string>()));
+            }
+            else
+            {
+                prams.Add(new SqlParameter("@type_flag", DBNull.Value));
             }
 
             return prams;
