@@ -165,7 +165,7 @@ FROM (
                                 sbSql.AppendFormat(@"AND (b.isviponly = '0'
 OR LEFT(a.branch_no, 4) IN (
   SELECT branch_no FROM t_bd_branch_info
-  WHERE branch_header IN ('{0}')
+  WHERE branch_header IN ({0})
   OR (trade_type = '1' AND branch_no IN ({0})) )
 )", grantBranchStr);
                             }
