@@ -121,9 +121,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             FROM t_rm_vip_plusflow f with(nolock)
                             INNER JOIN t_rm_vip_info v with(nolock) ON v.card_id = f.card_id
                             LEFT JOIN t_rm_vip_type t with(nolock) ON t.[type_id] = v.card_type
-                            LEFT JOIN t_bd_branch_info b with(nolock) ON b.branch_no = f.branch_no {1}
+                            LEFT JOIN t_bd_branch_info b with(nolock) ON b.branch_no = f.branch_no
                             LEFT JOIN t_rm_saleman s with(nolock) ON f.sale_man = s.sale_id
-                            WHERE 1=1 {0}";
+                            WHERE 1=1 {0} {1}";
 
             StringBuilder sbWhere = new StringBuilder();
             StringBuilder sbWhereBranch = new StringBuilder();
