@@ -29,15 +29,15 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// <returns></returns>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // The WHERE clause built below fills {0}. avg_amt is taken from the raw sale_money and
-            // sale_qnty before the sell_way sign changes further down. For example, sale_money
+            // The WHERE clause built below fills {0}. avg_amt uses the same sell_way signs as the
+            // sale_money and sale_qnty columns further down. For example, sale_money
             // 100, cost_price 60 and sale_qnty 1 give avg_amt 40. sell_way 'B' returns 'B' rows
             // with negative quantity and money. For 'C' rows the money is 0. DISTINCT merges rows
             // that agree in every selected column.
             string result = @"
 SELECT DISTINCT
         a.cost_price as cost_amt,
-        (a.sale_money-(a.cost_price*a.sale_qnty))  as avg_amt, 
+        (( CASE a.sell_way WHEN 'C' THEN 0 WHEN 'B' THEN -a.sale_money ELSE a.sale_money END )-(a.cost_price*( CASE a.sell_way WHEN 'B' THEN -a.sale_qnty ELSE a.sale_qnty END )))  as avg_amt, 
         a.flow_id ,
         a.flow_no ,
         LEFT(a.branch_no, 4) AS branch_no ,
