@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             var endDate = new DateTime(9999, 1, 1, 0, 0, 0);
             // A blank or missing beginDate keeps the 1900 default, so the range has no lower
             // limit.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? tStime = conditions["beginDate"].ToObject<DateTime?>();
                 if (tStime.HasValue)
@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             parameter.Add(new SqlParameter("@beginDate", SqlDbType.DateTime) { SqlValue = beginDate });
             // A blank or missing endDate keeps the year-9999 default, so the range has no upper
             // limit.
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? tEtime = conditions["endDate"].ToObject<DateTime?>();
                 if (tEtime.HasValue)
@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
             parameter.Add(new SqlParameter("@endDate", SqlDbType.DateTime) { SqlValue = endDate });
             // @card_id is added only when a non-blank card is given, and it is trimmed first.
-            if (conditions.ContainsKey("card_id") && !string.IsNullOrEmpty(conditions["card_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("card_id") && !string.IsNullOrWhiteSpace(conditions["card_id"].ToObject<string>()))
             {
                 #region 限定CARD_ID
                 parameter.Add(new SqlParameter("@card_id", SqlDbType.VarChar) { SqlValue = conditions["card_id"].ToObject<string>().Trim() });
