@@ -133,7 +133,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         // Otherwise the card must come from an isviponly '1' branch and also be in
                         // the operator's granted branches.
                         sbWhere.Append(" AND c.isviponly='1'");
-                        sbWhere.Append(" AND a.branch_no IN(" + banchGrantSql + ")");
+                        sbWhere.Append(!string.IsNullOrEmpty(banchGrantSql) ? " AND a.branch_no IN(" + banchGrantSql + ")" : " AND 1=2");
                     }
                 }
             }
