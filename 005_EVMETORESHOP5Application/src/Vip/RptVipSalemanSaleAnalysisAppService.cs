@@ -51,9 +51,17 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 param.Add(new SqlParameter("@sale_man_list", conditions["saleId"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                param.Add(new SqlParameter("@sale_man_list", "%"));
+            }
             if (conditions.ContainsKey("branchNo"))
             {
                 param.Add(new SqlParameter("@branch_no", conditions["branchNo"].ToObject<string>().Trim() + "%"));
+            }
+            else
+            {
+                param.Add(new SqlParameter("@branch_no", "%"));
             }
             return param;
         }
