@@ -59,7 +59,7 @@ FROM    t_bd_branch_info a
                                     INNER JOIN t_rm_vip_info b ON a.card_id = b.card_id 
 									inner join t_bd_branch_info bd on bd.branch_no = b.branch_no 
 	                      where (1=1) AND a.oper_des in ('会员消费积分') {0} {2}
-                          GROUP BY  a.branch_no ,
+                          GROUP BY  LEFT(a.branch_no, 4) ,
                                     a.oper_des
                         ) b1 ON a.branch_no = b1.branch_no
         LEFT OUTER JOIN ( SELECT    LEFT(a.branch_no, 4) AS branch_no ,
@@ -69,7 +69,7 @@ FROM    t_bd_branch_info a
                                     INNER JOIN t_rm_vip_info b ON a.card_id = b.card_id
 									inner join t_bd_branch_info bd on bd.branch_no = b.branch_no 
 	                      where (1=1)  AND a.oper_des in ('兑换礼品减积分') {0} {2}
-                          GROUP BY  a.branch_no ,
+                          GROUP BY  LEFT(a.branch_no, 4) ,
                                     a.oper_des
                         ) b2 ON a.branch_no = b2.branch_no
         LEFT OUTER JOIN ( SELECT    LEFT(a.branch_no, 4) AS branch_no ,
@@ -79,7 +79,7 @@ FROM    t_bd_branch_info a
                                     INNER JOIN t_rm_vip_info b ON a.card_id = b.card_id 
 									inner join t_bd_branch_info bd on bd.branch_no = b.branch_no 
 	                      where (1=1) AND a.oper_des in ('积分付款') {0} {2}
-                          GROUP BY  a.branch_no ,
+                          GROUP BY  LEFT(a.branch_no, 4) ,
                                     a.oper_des
                         ) b3 ON a.branch_no = b3.branch_no
         LEFT OUTER JOIN ( SELECT    LEFT(a.branch_no, 4) AS branch_no ,
@@ -89,7 +89,7 @@ FROM    t_bd_branch_info a
                                     INNER JOIN t_rm_vip_info b ON a.card_id = b.card_id
 									inner join t_bd_branch_info bd on bd.branch_no = b.branch_no 
 	                      where (1=1) AND a.oper_des in ('积分奖励') {0} {2}
-                          GROUP BY  a.branch_no ,
+                          GROUP BY  LEFT(a.branch_no, 4) ,
                                     a.oper_des
                         ) b4 ON a.branch_no = b4.branch_no
         LEFT OUTER JOIN ( SELECT    LEFT(a.branch_no, 4) AS branch_no ,
