@@ -142,9 +142,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                 else
                                 {
                                     filter.Append(" AND b.isviponly='1'");
-                                    // With IsVipOnly "1", the card's own branch_no must match a
-                                    // granted branch exactly, not by its first four characters.
-                                    filter.Append(" AND i.branch_no IN(" + grantBranch + ")");
+                                    // With IsVipOnly "1", the first four characters of the card's
+                                    // own branch_no must match a granted branch.
+                                    filter.Append(" AND left(i.branch_no,4) IN(" + grantBranch + ")");
                                 }
                             }
                         }
