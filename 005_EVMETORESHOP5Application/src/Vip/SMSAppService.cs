@@ -72,6 +72,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             string normal_msg = string.Empty;
             string NG = string.Empty;
             string content_string = string.Empty;
+            bool[] failed = new bool[info.Vips.Count];
             for (int i = 0; i <= info.Vips.Count - 1; i++)
             {
                 SMSVipInfo item = info.Vips[i];
@@ -88,6 +89,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         if (!Send(normal_msg))
                         {
                             NG = "1";
+                            failed[i] = true;
                         }
                     }
                     else if (sendSucpust.Equals("久宁短信") && !string.IsNullOrEmpty(item.Mobile))
@@ -103,6 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         if (!Send(normal_msg))
                         {
                             NG = "1";
+                            failed[i] = true;
                         }
                     }
                     else if (sendSucpust.Equals("三三得玖") && !string.IsNullOrEmpty(item.Mobile))
@@ -121,7 +124,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             + "&time=";
                         Send(normal_msg);
                     }
-                    else
+                    else if (!string.IsNullOrEmpty(item.Mobile))
                     {
                         msg = "请到<短信设置>功能中设置连接网址参数！";
                         return false;
@@ -137,7 +140,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 if (NG == "1")
                 {
-                    InsertNewLog("0", info);
+                    for (int i = 0; i <= info.Vips.Count - 1; i++)
+                    {
+                        InsertNewLog(failed[i] ? "0" : "1", info, info.Vips[i]);
+                    }
                     msg = "短信部分发送失败：检测到服务器无法访问公网，此短信将会写到短信发送队列，由短信自动发送工具发送！";
                     return false;
                 }
@@ -168,10 +174,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     Stream PostData = Req.GetRequestStream();
                     PostData.Write(System.Text.Encoding.GetEncoding("GBK").GetBytes(url.ToString()), 0, System.Text.Encoding.GetEncoding("GBK").GetBytes(url.ToString()).Length);
                     PostData.Close();
-                    WebResponse Resp = Req.GetResponse();
-                    Stream Steam = Resp.GetResponseStream();
-                    StreamReader SteamRead = new StreamReader(Steam);
-                    string[] Result = SteamRead.ReadToEnd().Split('/');
+                    string[] Result;
+                    using (WebResponse Resp = Req.GetResponse())
+                    using (Stream Steam = Resp.GetResponseStream())
+                    using (StreamReader SteamRead = new StreamReader(Steam))
+                    {
+                        Result = SteamRead.ReadToEnd().Split('/');
+                    }
                     if (!int.TryParse(Result[0], out send_count))
                     {
                         return false;
@@ -210,10 +219,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 else
                 {
                     WebRequest Req = WebRequest.Create(url);
-                    WebResponse Resp = Req.GetResponse();
-                    Stream Steam = Resp.GetResponseStream();
-                    StreamReader SteamRead = new StreamReader(Steam);
-                    string[] Result = SteamRead.ReadToEnd().Split('/');
+                    string[] Result;
+                    using (WebResponse Resp = Req.GetResponse())
+                    using (Stream Steam = Resp.GetResponseStream())
+                    using (StreamReader SteamRead = new StreamReader(Steam))
+                    {
+                        Result = SteamRead.ReadToEnd().Split('/');
+                    }
                     if (sendSucpust == "三三得玖")
                     {
                         if (Result[0].StartsWith("ERROR:"))
@@ -283,7 +295,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 DbRawSqlQuery<string> sex = _rep.Database.SqlQuery<string>(sqlstr, card_id ?? string.Empty);
                 if (sex.Count() > 0)
                 {
-                    if (sex.First().Equals("男"))
+                    if ("男".Equals(sex.First()))
                     {
                         content = content.Replace("#sex", "先生");
                     }
@@ -317,27 +329,38 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// <param name="info">短信信息</param>
         public void InsertNewLog(string region, SMSInfo info)
         {
-            t_ms_mess_flow _mflow;
             foreach (SMSVipInfo item in info.Vips)
             {
-                _mflow = new t_ms_mess_flow();
-                _mflow.memo = info.Title;
-                var loan = info.Loan;
-                if (!string.IsNullOrEmpty(loan))
-                {
-                    loan = "[" + loan.Trim().ToString() + "]";
-                }
-                _mflow.mess = replaceContent(info.Content, item.CardId);
-                _mflow.mobile = item.Mobile;
-                _mflow.region = region;
-                _mflow.send_date = Convert.ToDateTime(DateTime.Now);
-                _mflow.oper_date = Convert.ToDateTime(DateTime.Now);
-                _mflow.oper_id = info.OperId;
-                _mflow.cust_name = item.VipName;
-                _mflow.card_id = item.CardId;
-                _rep.t_ms_mess_flow.Add(_mflow);
-                _rep.Save();
+                InsertNewLog(region, info, item);
             }
+        }
+
+        /// <summary>
+        /// 保存单条短信日志
+        /// </summary>
+        /// <param name="region">短信状态</param>
+        /// <param name="info">短信信息</param>
+        /// <param name="item">会员信息</param>
+        private void InsertNewLog(string region, SMSInfo info, SMSVipInfo item)
+        {
+            t_ms_mess_flow _mflow;
+            _mflow = new t_ms_mess_flow();
+            _mflow.memo = info.Title;
+            var loan = info.Loan;
+            if (!string.IsNullOrEmpty(loan))
+            {
+                loan = "[" + loan.Trim().ToString() + "]";
+            }
+            _mflow.mess = replaceContent(info.Content, item.CardId);
+            _mflow.mobile = item.Mobile;
+            _mflow.region = region;
+            _mflow.send_date = Convert.ToDateTime(DateTime.Now);
+            _mflow.oper_date = Convert.ToDateTime(DateTime.Now);
+            _mflow.oper_id = info.OperId;
+            _mflow.cust_name = item.VipName;
+            _mflow.card_id = item.CardId;
+            _rep.t_ms_mess_flow.Add(_mflow);
+            _rep.Save();
         }
     }
 }
