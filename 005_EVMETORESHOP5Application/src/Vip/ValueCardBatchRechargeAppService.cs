@@ -54,13 +54,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 // writer changed the card's balance in the meantime, the update touches 0 rows
                 // instead of overwriting that change. Each statement's row count is added to
                 // effectLines by the caller.
-                string sqlVip = string.Format(@"update t_rm_vip_info set save_amt=" + txt_save_amt + ",residual_amt=" + txt_residual_amt + " where card_id=" + txt_card_id+ " and residual_amt=" + txt_residual_amt2 + " ");
+                string sqlVip = string.Format(@"update t_rm_vip_info set save_amt=" + txt_save_amt + ",residual_amt=" + txt_residual_amt + " where card_id=" + txt_card_id+ " and (residual_amt=" + txt_residual_amt2 + " or (residual_amt is null and " + txt_residual_amt2 + " is null)) ");
                 object[] paramVip =
                 {
                     new SqlParameter(txt_save_amt,tb_vipinfo[i].save_amt),
                     new SqlParameter(txt_residual_amt,tb_vipinfo[i].residual_amt),
                     new SqlParameter(txt_card_id,tb_vipinfo[i].card_id),
-                    new SqlParameter(txt_residual_amt2,(dic[tb_vipinfo[i].card_id])??"NULL")
+                    new SqlParameter(txt_residual_amt2,(object)(dic[tb_vipinfo[i].card_id])??DBNull.Value)
                 };
                 KeyValuePair<string, object[]> item = new KeyValuePair<string, object[]>(sqlVip, paramVip);
                 sqlLst.Add(item);
@@ -352,7 +352,12 @@ txt_voucher_no + "," + txt_card_id + ",'A'," + txt_send_cnt + "," + txt_send_amt
                             {
                                 cmd.CommandText = sql.Key;
                                 cmd.Parameters.AddRange(sql.Value);
-                                effectLines += cmd.ExecuteNonQuery();
+                                int rows = cmd.ExecuteNonQuery();
+                                if (rows == 0)
+                                {
+                                    throw new Exception("储值卡余额已变动，请重新充值");
+                                }
+                                effectLines += rows;
                                 // Clearing the parameters lets the shared command take the next
                                 // statement's parameters without the earlier ones still attached.
                                 cmd.Parameters.Clear();
@@ -511,7 +516,12 @@ txt_voucher_no + "," + txt_card_id + ",'A'," + txt_send_cnt + "," + txt_send_amt
                             {
                                 cmd.CommandText = sql.Key;
                                 cmd.Parameters.AddRange(sql.Value);
-                                effectLines += cmd.ExecuteNonQuery();
+                                int rows = cmd.ExecuteNonQuery();
+                                if (rows == 0)
+                                {
+                                    throw new Exception("储值卡余额已变动，请重新充值");
+                                }
+                                effectLines += rows;
                                 cmd.Parameters.Clear();
                             }
                             cmd.Parameters.Clear();//清理完毕后重新装载参数
@@ -612,7 +622,7 @@ txt_voucher_no + "," + txt_card_id + ",'A'," + txt_send_cnt + "," + txt_send_amt
                 vip_Savelist.flow_no = flow_no;
                 vip_Savelist.db_flag = 1;
                 vip_Savelist.consum_amt = item.recharge_amt;
-                vip_Savelist.send_amt = item.send_amt;
+                vip_Savelist.send_amt = item.send_cnt <= 1 ? item.send_amt : 0;
                 vip_Savelist.oper_des = "储值卡批量充值";
                 vip_Savelist.oper_type = "4";
                 vip_Savelist.oper_id = oper_id;
