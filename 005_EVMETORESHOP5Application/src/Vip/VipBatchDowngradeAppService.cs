@@ -270,17 +270,23 @@ namespace EVMETOR.ESHOP5.Application.Vip
             if (conditions.ContainsKey("lBeginDate"))
             {
                 string strLBeginDate = conditions["lBeginDate"].ToObject<string>().Trim();
-                // The lunar dates must be parseable dates; DateTime.Parse throws on an empty or
+                // A non-empty lunar date must be a parseable date; DateTime.Parse throws on an
                 // invalid string. The result is turned into a lunar MM-DD string.
-                ChineseCalendar cc = new ChineseCalendar(System.DateTime.Parse(strLBeginDate));   //农历全用现在的
-                strLBeginDate = cc.ChineseMonth.ToString("00") + "-" + cc.ChineseDay.ToString("00");
+                if (!string.IsNullOrEmpty(strLBeginDate))
+                {
+                    ChineseCalendar cc = new ChineseCalendar(System.DateTime.Parse(strLBeginDate));   //农历全用现在的
+                    strLBeginDate = cc.ChineseMonth.ToString("00") + "-" + cc.ChineseDay.ToString("00");
+                }
                 parameters.Add(new SqlParameter("@lBeginDate", string.IsNullOrEmpty(strLBeginDate) ? "01-01" : strLBeginDate));
             }
             if (conditions.ContainsKey("lEndDate"))
             {
                 string strLEndDate = conditions["lEndDate"].ToObject<string>().Trim();
-                ChineseCalendar cc = new ChineseCalendar(System.DateTime.Parse(strLEndDate));
-                strLEndDate = cc.ChineseMonth.ToString("00") + "-" + cc.ChineseDay.ToString("00");
+                if (!string.IsNullOrEmpty(strLEndDate))
+                {
+                    ChineseCalendar cc = new ChineseCalendar(System.DateTime.Parse(strLEndDate));
+                    strLEndDate = cc.ChineseMonth.ToString("00") + "-" + cc.ChineseDay.ToString("00");
+                }
                 parameters.Add(new SqlParameter("@lEndDate", string.IsNullOrEmpty(strLEndDate) ? "12-31" : strLEndDate));
             }
             if (conditions.ContainsKey("card_type") && !string.IsNullOrEmpty(conditions["card_type"].ToObject<string>().Trim()))
