@@ -86,6 +86,16 @@ namespace EVMETOR.ESHOP5.Application.Vip
             try
             {
                 var master = CreateUpdateMaster(data);
+                var old = Repository.t_vip_fa_plan_master.Where(t => t.plan_no == master.plan_no)
+                    .Select(t => new { t.approve_flag, t.confirm_man, t.confirm_date, t.stop_man, t.stop_date }).FirstOrDefault();
+                if (old != null)
+                {
+                    master.approve_flag = old.approve_flag;
+                    master.confirm_man = old.confirm_man;
+                    master.confirm_date = old.confirm_date;
+                    master.stop_man = old.stop_man;
+                    master.stop_date = old.stop_date;
+                }
                
                 //设置明细
                 var detail = data.detail;
