@@ -320,7 +320,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         {
             var whereLambads = new List<Expression<Func<t_rm_saleman, bool>>>();
 
-            if (!string.IsNullOrEmpty(query.Trim()))
+            if (!string.IsNullOrWhiteSpace(query))
             {
                 whereLambads.Add(e => e.sale_id.Contains(query.Trim()) || e.sale_name.Contains(query.Trim()));
             }
@@ -447,6 +447,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
             }
             var master = query.FirstOrDefault();
+            if (master == null)
+            {
+                return null;
+            }
 
             masterDTO.flow_id = master.flow_id;
             masterDTO.group_name = master.group_name;
@@ -530,25 +534,25 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                 // Names are shown as "name[no]" joined by ';', e.g. branches 001
                                 // and 002 become "Main[001];East[002]". The order follows the
                                 // query result, not value_list.
-                                detail1.name_value_list = query5.Select(x => string.Format("{0}[{1}]", x.branch_name.Trim(), x.branch_no.Trim())).Aggregate((x, y) => string.Format("{0};{1}", x, y)); ;
+                                detail1.name_value_list = string.Join(";", query5.Select(x => string.Format("{0}[{1}]", x.branch_name.Trim(), x.branch_no.Trim())));
                             }
                             else if (timesArr.Contains(detail1.item_no))
                             {
                                 //商品
                                 var query5 = Repository.t_bd_item_info.Where(b => arr.Contains(b.item_no)).Select(b => new { b.item_no, b.item_name }).ToList();
-                                detail1.name_value_list = query5.Select(x => string.Format("{0}[{1}]", x.item_name.Trim(), x.item_no.Trim())).Aggregate((x, y) => string.Format("{0};{1}", x, y));
+                                detail1.name_value_list = string.Join(";", query5.Select(x => string.Format("{0}[{1}]", x.item_name.Trim(), x.item_no.Trim())));
                             }
                             else if (amountArr.Contains(detail1.item_no))
                             {
                                 //商品类别
                                 var query5 = Repository.t_bd_item_cls.Where(b => arr.Contains(b.item_clsno)).Select(b => new { b.item_clsno, b.item_clsname }).ToList();
-                                detail1.name_value_list = query5.Select(x => string.Format("{0}[{1}]", x.item_clsname.Trim(), x.item_clsno.Trim())).Aggregate((x, y) => string.Format("{0};{1}", x, y));
+                                detail1.name_value_list = string.Join(";", query5.Select(x => string.Format("{0}[{1}]", x.item_clsname.Trim(), x.item_clsno.Trim())));
                             }
                             else if (dateArr.Contains(detail1.item_no))
                             {
                                 //品牌
                                 var query5 = Repository.t_bd_item_brand.Where(b => arr.Contains(b.item_brand)).Select(b => new { b.item_brand, b.item_brandname }).ToList();
-                                detail1.name_value_list = query5.Select(x => string.Format("{0}[{1}]", x.item_brandname.Trim(), x.item_brand.Trim())).Aggregate((x, y) => string.Format("{0};{1}", x, y));
+                                detail1.name_value_list = string.Join(";", query5.Select(x => string.Format("{0}[{1}]", x.item_brandname.Trim(), x.item_brand.Trim())));
                             }
                         }
                     }
@@ -819,10 +823,11 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 return null;
             }
-            // english_name is not copied, so a modify writes the entity without it.
+            // english_name is copied, so a modify writes the entity with it.
             return new t_vip_marketing_group_master()
             {
                 flow_id = dto.master.flow_id,
+                english_name = dto.master.english_name,
                 group_type = dto.master.group_type,
                 group_name = dto.master.group_name,
                 brief_desc = dto.master.brief_desc,
