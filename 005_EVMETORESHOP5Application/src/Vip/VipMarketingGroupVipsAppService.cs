@@ -117,23 +117,15 @@ namespace EVMETOR.ESHOP5.Application.Vip
         protected override List<SqlParameter> GetSPParams(Dictionary<string, JToken> conditions, DateTime? time, string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
         {
             List<SqlParameter> parms = new List<SqlParameter>();
-            if (conditions.ContainsKey("groupNo"))
-                parms.Add(new SqlParameter("@group_no", conditions["groupNo"].ToObject<decimal>()));
-            if (conditions.ContainsKey("loginBranchNo"))
-                parms.Add(new SqlParameter("@login_branch_no", conditions["loginBranchNo"].ToObject<string>()));
-            if (conditions.ContainsKey("isAreaOper"))
-                parms.Add(new SqlParameter("@is_area_login", conditions["isAreaOper"].ToObject<string>()));
-            if (conditions.ContainsKey("tradeType"))
-                parms.Add(new SqlParameter("@current_branch_trade_type", conditions["tradeType"].ToObject<string>()));
-            if (conditions.ContainsKey("isVipOnly"))
-                parms.Add(new SqlParameter("@is_vip_only", conditions["isVipOnly"].ToObject<string>()));
-            if (conditions.ContainsKey("saleFlag"))
-                parms.Add(new SqlParameter("@sale_flag", conditions["saleFlag"].ToObject<string>()));
+            parms.Add(new SqlParameter("@group_no", conditions.ContainsKey("groupNo") ? (object)conditions["groupNo"].ToObject<decimal>() : DBNull.Value));
+            parms.Add(new SqlParameter("@login_branch_no", conditions.ContainsKey("loginBranchNo") ? (object)conditions["loginBranchNo"].ToObject<string>() ?? DBNull.Value : DBNull.Value));
+            parms.Add(new SqlParameter("@is_area_login", conditions.ContainsKey("isAreaOper") ? (object)conditions["isAreaOper"].ToObject<string>() ?? DBNull.Value : DBNull.Value));
+            parms.Add(new SqlParameter("@current_branch_trade_type", conditions.ContainsKey("tradeType") ? (object)conditions["tradeType"].ToObject<string>() ?? DBNull.Value : DBNull.Value));
+            parms.Add(new SqlParameter("@is_vip_only", conditions.ContainsKey("isVipOnly") ? (object)conditions["isVipOnly"].ToObject<string>() ?? DBNull.Value : DBNull.Value));
+            parms.Add(new SqlParameter("@sale_flag", conditions.ContainsKey("saleFlag") ? (object)conditions["saleFlag"].ToObject<string>() ?? DBNull.Value : DBNull.Value));
 
-            if (conditions.ContainsKey("saleId"))
-                parms.Add(new SqlParameter("@sale_id", conditions["saleId"].ToObject<string>()));
-            if (conditions.ContainsKey("operId"))
-                parms.Add(new SqlParameter("@oper_id", conditions["operId"].ToObject<string>()));
+            parms.Add(new SqlParameter("@sale_id", conditions.ContainsKey("saleId") ? (object)conditions["saleId"].ToObject<string>() ?? DBNull.Value : DBNull.Value));
+            parms.Add(new SqlParameter("@oper_id", conditions.ContainsKey("operId") ? (object)conditions["operId"].ToObject<string>() ?? DBNull.Value : DBNull.Value));
 
             string manageByArea = _sysSetSrv.GetSystemValByVarId("vip_manage_by_area", "0");
             parms.Add(new SqlParameter("@is_vip_manage_by_area", manageByArea));
