@@ -45,8 +45,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // one to count_2 in the @detail1 row, one to count_1 in @detail2, and one to count_3
             // in @detail3. A missing or non-digit character adds to none of the counts. The same
             // WHERE text fills every {0}, so all seven rows count the same set of visits.
-            // @detail1..@detail7 label the rows and are bound in GetParams only when subject_no is
-            // given.
+            // @detail1..@detail7 label the rows and are always bound in GetParams; without a
+            // subject_no they default to "明细n".
             string sqlString = @"
 SELECT DISTINCT
         @detail1 AS satisfaction_degree ,
@@ -442,6 +442,13 @@ SELECT DISTINCT
                         detail = subjectDetails[i - 1];
                     }
                     sqlParams.Add(new SqlParameter(string.Format("@detail{0}", i), detail));
+                }
+            }
+            else
+            {
+                for (int i = 1; i <= 7; i++)
+                {
+                    sqlParams.Add(new SqlParameter(string.Format("@detail{0}", i), string.Format("明细{0}", i)));
                 }
             }
 
