@@ -208,6 +208,7 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
                     var result = JsonConvert.DeserializeObject<WeiXinResultDTO>(resultStr);
                     // The operator's sopen_flag is set to the shop code only when the platform
                     // confirms State. An unknown operator id is skipped.
+                    bool bound = false;
                     if (result != null && result.State)
                     {
                         // 修改操作员的微信扫码登录商户编号
@@ -217,12 +218,13 @@ namespace EVMETOR.ESHOP5.Application.WeiXin
                             oper.sopen_flag = eshopCode;
                             _Repository.Update(oper);
                             _Repository.SaveChanges();
+                            bound = true;
                         }
                     }
                     return new WeiXinResultDTO
                     {
-                        State = true,
-                        Message = "绑定成功"
+                        State = bound,
+                        Message = bound ? "绑定成功" : "操作员扫码关注绑定失败"
                     } as object;
                 }
             }
