@@ -817,10 +817,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                        select new MMDetailDTO
                        {
                            // Left join on plan_id: when no delivery time matches, deliveryTimeFrom
-                           // is null and reading delivery_time from it throws, so every plan_id in
-                           // the details needs a row in deliveryTimes.
-                           DeliveryTime = deliveryTimeFrom.delivery_time,
-                           DeliveryTimeName = deliveryTimeFrom.delivery_time.GetEnumDescription(),
+                           // is null and the line keeps its own delivery time values.
+                           DeliveryTime = deliveryTimeFrom == null ? dto.DeliveryTime : deliveryTimeFrom.delivery_time,
+                           DeliveryTimeName = deliveryTimeFrom == null ? dto.DeliveryTimeName : deliveryTimeFrom.delivery_time.GetEnumDescription(),
                            plan_id = dto.plan_id,
                            CardId = dto.CardId,
                            VipName = dto.VipName,
@@ -881,7 +880,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                            sub_amt = dto.sub_amt,
                            tax_amt = dto.tax_amt,
                            memo = dto.memo,
-                           combine_sta = dto.combine_sta
+                           combine_sta = dto.combine_sta,
+                           flow_id = dto.flow_id,
+                           row_id = dto.row_id
                        };
             // Every line is rebuilt as a new object and the ref parameter is repointed to the new
             // list; the caller's earlier list and its objects are left unchanged. If several
