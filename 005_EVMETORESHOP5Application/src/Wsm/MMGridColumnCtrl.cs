@@ -41,13 +41,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
             // Starts hidden and is not printed, even for operators who may see it.
             var col31 = new t_sys_grid_column_setting { flag = "MMGrid", field = "untaxed_income", title = "不含税金额", width = 67, align = "right", halign = "center", formatter = "amount", editor = "edNumberFormatSpan", sortable = "", hidden = "1", checkbox = "", isPrint = "0", styler = "", orderIndex = 32, operId = "" };
-            // Cost amount is added for every operator, whatever the price rights.
+            // Cost amount is added only with ALL or the cost-price right.
             var col33_0 = new t_sys_grid_column_setting { flag = "MMGrid", field = "cost_amt", title = "成本金额", width = 86, align = "right", halign = "center", formatter = "amount", editor = "edNumberFormatSpan", sortable = "", hidden = "0", checkbox = "", isPrint = "1", styler = "", orderIndex = 34, operId = "" };
-            // Added before the rights check, so it is never filtered out.
-            cols.Add(col33_0);
 
             // An operator with ALL gets every column below; otherwise each right adds its own
-            // group, and an operator with none of them gets only cost_amt from this method.
+            // group, and an operator with none of them gets no columns from this method.
             List<PriceGrantType> rights = ogGrant.GetPriceRights(operId);//单价和金额权限
             // ALL takes the place of the three separate rights, so the else branch is skipped.
             if (rights.Contains(PriceGrantType.ALL))
@@ -61,6 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 cols.Add(col28);
                 cols.Add(col30);
                 cols.Add(col31);
+                cols.Add(col33_0);
 
             }
             else
@@ -82,10 +81,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     cols.Add(col26);
                     cols.Add(col27);
                 }
-                // Cost price alone; cost amount was already added above.
+                // Cost price and cost amount.
                 if (rights.Contains(PriceGrantType.COST_PRICE))
                 {
                     cols.Add(col30);
+                    cols.Add(col33_0);
                 }
             }
 
