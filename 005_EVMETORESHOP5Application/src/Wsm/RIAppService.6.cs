@@ -97,12 +97,12 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     apply_branch_name = l1.branch_name
                 });
 
+            total = linqSearch3.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 linqSearch3 = linqSearch3.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
 
-            total = 0;
             return linqSearch3.ToList();
 
         }
