@@ -420,11 +420,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                               ,
                               item_clsno = item.item_clsno
                               ,
-                              item_clsname = c.item_clsname
+                              item_clsname = c == null ? null : c.item_clsname
                               ,
                               item_brand = item.item_brand
                               ,
-                              item_brandname = b1.item_brandname
+                              item_brandname = b1 == null ? null : b1.item_brandname
                               ,
                               cost_price = item.avg_cost
                               ,
@@ -992,7 +992,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
             sb.Append("<tr><td  colspan=\"2\">No:" + master.sheet_no.Trim() + "</td></tr>");
             sb.Append("<tr><td  colspan=\"2\">原单号:" + (master.voucher_no ?? "").Trim() + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">客户:" + master.cust_name.Trim() + "</td></tr>");
+            sb.Append("<tr><td  colspan=\"2\">客户:" + System.Net.WebUtility.HtmlEncode(master.cust_name.Trim()) + "</td></tr>");
             sb.Append("<tr><td  colspan=\"2\">发货仓库:" + master.branch_name.Trim() + "</td></tr>");
             sb.Append("<tr><td  colspan=\"2\">审核时间:" + (!master.work_date.HasValue ? "" : master.work_date.ToString()) + "</td></tr>");
             sb.Append("<tr><td  colspan=\"2\">审核人：" + master.confirm_manName + "</td></tr>");
@@ -1006,7 +1006,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             sb.Append("<tr><td  colspan=\"2\" style=\"white-space: nowrap;overflow:hidden\">---------------------------------------------</td></tr>");
             sb.Append("<tr><td  >数量合计:</td><td align=\"right\">" + tQty.ToString() + "</td></tr>");
             sb.Append("<tr><td  >金额合计:</td><td align=\"right\">" + tAmt.ToString() + "</td></tr>");
-            sb.Append("<tr><td  colspan=\"2\">备注：" + master.memo + "</td></tr>");
+            sb.Append("<tr><td  colspan=\"2\">备注：" + System.Net.WebUtility.HtmlEncode(master.memo) + "</td></tr>");
             sb.Append("</table>");
             printDto.content = sb.ToString();
         }
