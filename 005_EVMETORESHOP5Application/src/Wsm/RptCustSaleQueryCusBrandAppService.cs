@@ -44,7 +44,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected override List<SqlParameter> GetParams(Dictionary<string, JToken> conditions,DateTime? time)
         {
             var parameters = new List<SqlParameter>();
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 // A value that is not blank but converts to null falls back to the 1900-01-01
                 // lower bound.
@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 }
                 parameters.Add(new SqlParameter("@beginDate", Temp_Date));
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? tempDate = conditions["endDate"].ToObject<DateTime?>();
                 // Without a usable end date the bound stays 9999-01-01, leaving the range open at
@@ -81,29 +81,29 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 // March 23:59:59.
                 parameters.Add(new SqlParameter("@endDate", Temp_Date));
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 // Code filters get a trailing '%' so they match by prefix; e.g. '01' also matches
                 // '0105'.
                 parameters.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>()?.Trim()))
             {
                 parameters.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 parameters.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>()?.Trim()))
             {
                 parameters.Add(new SqlParameter("@item_brand", conditions["item_brand"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>()?.Trim()))
             {
                 parameters.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
             }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>()?.Trim()))
             {
                 parameters.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
             }
@@ -123,7 +123,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         }
         protected override void HandleExportSumDatas(RptCustSaleQueryCusBrandDTO sum)
         {
-            // The totals row is formatted the same way, so its ratio must also be numeric text.
+            // The totals row is formatted the same way when it carries a ratio.
+            if (sum.profit_per == null)
+            {
+                return;
+            }
             string profit_per = (decimal.Parse(sum.profit_per)).ToString("p");
             sum.profit_per = profit_per;
         }
