@@ -106,7 +106,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected override void HandleExportSumDatas(RptCustSaleQueryCusItemDTO sum)
         {
             // The totals row is formatted the same way, so its ratio must parse too.
-            string profit_per = (decimal.Parse(sum.profit_per)).ToString("p");
+            string profit_per = sum.profit_per == null ? null : (decimal.Parse(sum.profit_per)).ToString("p");
             sum.profit_per = profit_per;
         }
     }
