@@ -118,7 +118,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                                                                                   c.branch_no))
                                             * (( b.real_qty + ISNULL(b.send_qty, 0) )/isnull(tr1.item_qty,1)) )
                                             )
-                                    WHEN 'SO' THEN ( b.sub_amt - ISNULL(( b.cost_price ),0)
+                                    WHEN 'SO' THEN ( b.sub_amt - ISNULL(( b.cost_price ),
+                                                               dbo.fn_get_avg_cost(b.item_no,
+                                                                                  c.branch_no))
                                             * (( b.real_qty + ISNULL(b.send_qty, 0) )/isnull(tr1.item_qty,1)) )
                                     ELSE 0
                                   END ) ) AS avg_amt ,
