@@ -115,11 +115,11 @@ select * ,
                     inner join t_wm_sheet_detail on t_wm_sheet_master.sheet_no = t_wm_sheet_detail.sheet_no and  t_bd_item_info.item_no = t_wm_sheet_detail.item_no 
                     inner join t_im_sheet_barcode_qty on t_wm_sheet_detail.sheet_no = t_im_sheet_barcode_qty.sheet_no and t_im_sheet_barcode_qty.item_no= t_wm_sheet_detail.item_no
                     inner join t_bd_item_barcode on t_im_sheet_barcode_qty.item_barcode = t_bd_item_barcode.item_barcode 
-                    left join (  select comb_item_no,tc.item_no,tc.item_qty 
+                    outer apply (  select top 1 tc.item_qty 
                                 from t_bd_item_info ti 
                                 join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
-                                where ti.combine_sta='4'
-                                ) as tr1 on t_wm_sheet_detail.item_no=tr1.item_no 
+                                where ti.combine_sta='4' and tc.item_no=t_wm_sheet_detail.item_no
+                                ) as tr1 
             {0}";
 
             StringBuilder sbWhere = new StringBuilder();
