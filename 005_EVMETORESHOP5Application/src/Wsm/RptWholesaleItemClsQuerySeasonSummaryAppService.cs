@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             List<SqlParameter> ret = new List<SqlParameter>();
             //单据日期(开始)
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty((conditions["beginDate"].ToObject<string>() ?? "").Trim()))
             {
                 // The key check only proves that the trimmed text is non-empty. If the conversion
                 // yields null, the 1900-01-01 fallback is used instead, so the lower bound never
@@ -65,7 +65,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 ret.Add(new SqlParameter("@beginDate", beginTime));
             }
             //结束日期
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty((conditions["endDate"].ToObject<string>() ?? "").Trim()))
             {
                 DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                 // If the value does not convert to a date, the 9999-01-01 fallback applies, and
@@ -91,56 +91,56 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 ret.Add(new SqlParameter("@endDate", endTime));
             }
             //对应分店
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty((conditions["branch_no"].ToObject<string>() ?? "").Trim()))
             {
                 // Text filters get a trailing % and match as prefixes, so "01" also matches "010"
                 // and "0123". The same applies to every filter below.
                 ret.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%"));
             }
             //供应商
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty((conditions["supcust_no"].ToObject<string>() ?? "").Trim()))
             {
                 ret.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim() + "%"));
             }
             //供应商类别
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty((conditions["supcust_clsno"].ToObject<string>() ?? "").Trim()))
             {
                 ret.Add(new SqlParameter("@supcust_clsno", conditions["supcust_clsno"].ToObject<string>().Trim() + "%"));
             }
             //商品编号
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty((conditions["item_no"].ToObject<string>() ?? "").Trim()))
             {
                 ret.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%"));
             }
             //地区
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty((conditions["branch_area"].ToObject<string>() ?? "").Trim()))
             {
                 ret.Add(new SqlParameter("@branch_area", conditions["branch_area"].ToObject<string>().Trim() + "%"));
             }
             //商品类别
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty((conditions["item_clsno"].ToObject<string>() ?? "").Trim()))
             {
                 ret.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
             //品牌
-            if (conditions.ContainsKey("brand_no") && !string.IsNullOrEmpty(conditions["brand_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("brand_no") && !string.IsNullOrEmpty((conditions["brand_no"].ToObject<string>() ?? "").Trim()))
             {
                 ret.Add(new SqlParameter("@brand_no", conditions["brand_no"].ToObject<string>().Trim() + "%"));
             }
             //季节
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty((conditions["season_id"].ToObject<string>() ?? "").Trim()))
             {
                 ret.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim() + "%"));
             }
             //年份
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty((conditions["year_no"].ToObject<string>() ?? "").Trim()))
             {
                 // The year is matched as a text prefix, not as a number, so "20" matches every
                 // year starting with 20.
                 ret.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%"));
             }
             //单据性质
-            if (conditions.ContainsKey("ddlSheetType") && !string.IsNullOrEmpty(conditions["ddlSheetType"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("ddlSheetType") && !string.IsNullOrEmpty((conditions["ddlSheetType"].ToObject<string>() ?? "").Trim()))
             {
                 // The sheet type is also matched as a prefix, so a short code also matches any
                 // longer codes that begin with it.
