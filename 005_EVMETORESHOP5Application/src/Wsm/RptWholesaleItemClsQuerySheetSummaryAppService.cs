@@ -70,7 +70,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                       w.valid_price*ISNULL(( select top 1 t.item_qty from t_bd_item_combsplit t left join t_bd_item_info i on t.comb_item_no = i.item_no where t.item_no=w.item_no and i.combine_sta='4'),1) as valid_price,
                       isnull( ( select top 1 t.comb_item_no from t_bd_item_combsplit t left join t_bd_item_info i on t.comb_item_no = i.item_no
                     		where t.item_no=w.item_no and i.combine_sta='4'),w.item_no) as item_no from t_wm_sheet_detail w) b,
-                             t_wm_sheet_master c LEFT JOIN t_fm_recpay_flow r ON r.voucher_no = c.sheet_no
+                             t_wm_sheet_master c
             {0}";
             //添加查询条件
             StringBuilder builderWhere = new StringBuilder();
@@ -120,7 +120,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             }
             if (conditions.ContainsKey("pay_way") && !string.IsNullOrEmpty(conditions["pay_way"].ToObject<string>().Trim()))
             {
-                builderWhere.Append(" AND r.pay_way like @pay_way");
+                builderWhere.Append(" AND EXISTS (select 1 from t_fm_recpay_flow r where r.voucher_no = c.sheet_no and r.pay_way like @pay_way)");
             }
             #region 根据登录人账号,以及所授权的可以访问的门店,来查看报表数据
 
