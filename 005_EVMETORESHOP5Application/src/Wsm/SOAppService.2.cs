@@ -59,7 +59,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             d.sub_amt = (d.valid_price ?? 0) * (d.real_qty ?? 0);
             d.sale_amt = (d.sale_price ?? 0) * ((d.real_qty ?? 0) + (d.send_qty ?? 0));
             d.tax_amt = (d.sub_amt ?? 0) * (d.tax ?? 0) / (1 + (d.tax ?? 0));
-            d.total_qty = (d.real_qty ?? 0) * (d.send_qty ?? 0);
+            d.total_qty = (d.real_qty ?? 0) + (d.send_qty ?? 0);
             d.orgi_amt = (d.orgi_price ?? 0) * ((d.real_qty ?? 0) + (d.send_qty ?? 0));
             d.send_amt = (d.send_qty ?? 0) * (d.valid_price ?? 0);
             d.untaxed_income = (d.sub_amt ?? 0) / (1 + (d.tax ?? 0));
