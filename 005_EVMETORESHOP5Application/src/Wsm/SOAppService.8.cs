@@ -110,11 +110,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                             apply_branch_no = l1.branch_no,
                             apply_branch_name = l1.branch_name
                         });
+            total = okQuery.Count();
             if (pageIndex.HasValue && pageSize.HasValue)
             {
                 okQuery = okQuery.OrderBy(i => i.id).Skip(pageSize.Value * (pageIndex.Value - 1)).Take(pageSize.Value);
             }
-            total = 0;
             return okQuery.ToList();
         }
     }
