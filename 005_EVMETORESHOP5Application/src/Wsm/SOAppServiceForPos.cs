@@ -32,7 +32,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 // gives 24.
                 item.large_qty = (item.real_qty ?? 0)/((itemInfo.purchase_spec == 0 && itemInfo.purchase_spec != null ? 1 : itemInfo.purchase_spec) ?? 1);
                 //产地
-                item.product_area = item.product_area;
+                item.product_area = itemInfo.product_area;
             }
         }
 
