@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // A missing key adds no parameter.
             List<SqlParameter> parasSto = new List<SqlParameter>();
 
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 DateTime? beginDate = conditions["beginDate"].ToObject<DateTime?>();
                 // If the date cannot be read as a value, it falls back to 1900-01-01, which leaves
@@ -54,7 +54,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
               parasSto.Add(new SqlParameter("@beginDate", beginDate_));
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()) )
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()) )
             {
                   DateTime? endDate = conditions["endDate"].ToObject<DateTime?>();
                   // If the date cannot be read as a value, it falls back to 9999-01-01, which
@@ -78,50 +78,50 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                 parasSto.Add(new SqlParameter("@endDate", endDate_)); 
             }
            
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>()?.Trim()))
             {
                 // The trailing % turns this into a prefix match when used with LIKE. Example:
                 // "S01" matches "S01", "S015" and so on. The other code filters below do the same.
                 parasSto.Add(new SqlParameter("@supcust_no", conditions["supcust_no"].ToObject<string>().Trim()+"%")); 
             }
 
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 parasSto.Add(new SqlParameter("@item_no", conditions["item_no"].ToObject<string>().Trim() + "%")); 
             }
 
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 parasSto.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%")); 
             }
 
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 parasSto.Add(new SqlParameter("@branch_no", conditions["branch_no"].ToObject<string>().Trim() + "%")); 
             }
 
-            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sheet_no") && !string.IsNullOrEmpty(conditions["sheet_no"].ToObject<string>()?.Trim()))
             {
                 parasSto.Add(new SqlParameter("@sheet_no", conditions["sheet_no"].ToObject<string>().Trim()+"%")); 
             }
 
-            if (conditions.ContainsKey("order_Status") && !string.IsNullOrEmpty(conditions["order_Status"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("order_Status") && !string.IsNullOrEmpty(conditions["order_Status"].ToObject<string>()?.Trim()))
             {
                 // Status has no %, so it is passed as an exact value.
                 parasSto.Add(new SqlParameter("@order_Status", conditions["order_Status"].ToObject<string>().Trim())); 
             }
 
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>()?.Trim()))
             {
                 parasSto.Add(new SqlParameter("@item_barcode", conditions["item_barcode"].ToObject<string>().Trim() + "%")); 
             }
 
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>()?.Trim()))
             {
                 parasSto.Add(new SqlParameter("@year_no", conditions["year_no"].ToObject<string>().Trim() + "%")); 
             }
 
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>()?.Trim()))
             {
                 // Season has no %, so it is passed as an exact value.
                 parasSto.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<string>().Trim()));
