@@ -287,11 +287,12 @@ namespace EVMETOR.ESHOP5.Application.Yun
                 item.halign = csetting.halign;
                 item.align = csetting.align;
                 item.styler = csetting.styler;
+                item.formatter = csetting.formatter;
 
-                // These corrections apply only when a formatter is already set. The field name
+                // These corrections apply only when no formatter is set. The field name
                 // checks run in sequence, so the last match wins; for example "rate_amt" ends up
                 // as "percent".
-                if (!String.IsNullOrEmpty(csetting.formatter))
+                if (String.IsNullOrEmpty(csetting.formatter))
                 {
                     // 格式相关的校正
                     if (item.field.Contains("qty") || item.field.Contains("qnty"))
