@@ -311,7 +311,7 @@ namespace EVMETOR.ESHOP5.Application.Yun
                         valueType = IsNullable ? typeof(decimal?) : typeof(decimal);
                         break;
                     case "float":
-                        valueType = IsNullable ? typeof(float?) : typeof(float);
+                        valueType = IsNullable ? typeof(double?) : typeof(double);
                         break;
                     case "bit":
                         valueType = IsNullable ? typeof(bool?) : typeof(bool);
