@@ -27,7 +27,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
             // A blank or whitespace-only age_id adds no condition instead of matching an empty id.
             if (data != null && data["age_id"] != null)
             {
-                var ageId = data["age_id"].ToObject<string>().Trim();
+                var ageId = (data["age_id"].ToObject<string>() ?? string.Empty).Trim();
                 if (!string.IsNullOrEmpty(ageId))
                 {
                     expList.Add(t => t.age_id == ageId);
@@ -37,7 +37,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
             //空格模糊搜索
             if (data != null && data["keyword"] != null)
             {
-                var keyword = data["keyword"].ToObject<string>().Trim();
+                var keyword = (data["keyword"].ToObject<string>() ?? string.Empty).Trim();
                 if (!string.IsNullOrEmpty(keyword))
                 {
                     // A keyword matches on id, name or operator name, all as substring matches.
