@@ -45,9 +45,9 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
         protected override List<Expression<Func<ClothSizeDTO, bool>>> CreateQueryDTOWhereExpression(JObject data)
         {
             List<Expression<Func<ClothSizeDTO, bool>>> whereExpressionList = new List<Expression<Func<ClothSizeDTO, bool>>>();
-            // Unlike the branch below, this line does not check data for null, so a null body
-            // throws here before any filter is built.
-            if (data["query"] != null)
+            // Like the branch below, this line checks data for null, so a null body yields no
+            // filters.
+            if (data != null && data["query"] != null)
             {
                 string keyWord = data["query"].ToObject<string>().Trim();
                 if (!string.IsNullOrEmpty(keyWord))
