@@ -131,7 +131,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
             //如果单号不为空
             if (!string.IsNullOrEmpty(sheetNo.Trim()))
             {
-                fileName = fileName + sheetNo.Trim() + "_";
+                fileName = fileName + Path.GetFileName(sheetNo.Trim()) + "_";
             }
             fileName = fileName + "ItemDetails_" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss") + ".xls";
 
@@ -332,7 +332,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 DictoryInfo.SetAccessControl(Directorysecurity);
             }
 
-            string fileName = sheetNo.Trim() + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss");
+            string fileName = Path.GetFileName(sheetNo.Trim()) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss");
 
             string absDir = serverPath;
             string absPath = absDir + "\\" + fileName + ".xls";
