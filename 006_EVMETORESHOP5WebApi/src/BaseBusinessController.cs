@@ -674,6 +674,7 @@ namespace EVMETOR.ESHOP5.WebApi
                     returnColVal = colVal == DBNull.Value ? "" : Convert.ToDouble(colVal).ToString(format);
                     break;
                 default:
+                    returnColVal = colVal;
                     break;
             }
         }
