@@ -78,8 +78,8 @@ namespace EVMETOR.ESHOP5.WebApi
                 //仅支持单文件上传，不支持多文件上传
                 foreach(MultipartFileData fileData in provider.FileData)
                 {
-                    // The file is already written to disk at this point, so a rejected type still
-                    // leaves it in the upload folder.
+                    // The file is already written to disk at this point, so a rejected type has to
+                    // be removed from the upload folder.
                     string serverFullFileName = fileData.LocalFileName;
 
                     string name = Path.GetFileName(serverFullFileName);
@@ -90,6 +90,7 @@ namespace EVMETOR.ESHOP5.WebApi
                     // valid files arrive, only the last one's path and extension are returned.
                     if (!IsUploadFileTypeValid(name, ref fileExtension, ref err))
                     {
+                        File.Delete(serverFullFileName);
                         result.success = false;
                         result.message = err;
                         return result;
