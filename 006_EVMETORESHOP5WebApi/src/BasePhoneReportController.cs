@@ -262,7 +262,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 bool IsAreaLogin = data["IsAreaLogin"].ToObject<bool>();
                 string CurrentAreaNo = data["CurrentAreaNo"].ToString();
 
-                PhoneReportSumDTO<TReportDTO> reportSum = GetReportSum(data);
+                PhoneReportSumDTO<TReportDTO> reportSum = PDFGetReportSum(data);
                 if (reportSum != null)
                 {
                     response.sum = reportSum.row;
