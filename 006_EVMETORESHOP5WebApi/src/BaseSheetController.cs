@@ -1121,10 +1121,9 @@ namespace EVMETOR.ESHOP5.WebApi
                 }
 
                 List<TMasterDTO> masterDTOs = data["masters"].ToObject<List<TMasterDTO>>();
-                // A null print count stays null here. IncPrintNum instead starts a null count at
-                // 1, so the two endpoints send different values for a sheet that has never been
-                // printed.
-                masterDTOs.ForEach(e => e.print_num = e.print_num == null ? null : e.print_num + 1);
+                // A null print count starts at 1 here, as in IncPrintNum, so a sheet that has
+                // never been printed is counted on its first batch print.
+                masterDTOs.ForEach(e => e.print_num = e.print_num == null ? 1 : e.print_num + 1);
                 string message = "";
                 masterDTOs = _sheetAS.BatchPrintIncPrintNum(masterDTOs, this.CurrentOperId, this.CurrentOperName, this.CurrentBranchNo, this.CurrentBranchName, ref message);
 
