@@ -40,7 +40,8 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 // The type check looks only at the file name: MimeMapping maps the extension to a
                 // content type and never reads the bytes, so "a.jpg" passes and "a.txt" returns
                 // code 22.
-                if (!System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+                if (!System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).StartsWith("image/", StringComparison.OrdinalIgnoreCase)
+                    || System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).IndexOf("xml", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     var result = new fw<int, string>(22, "文件格式不合法");
                     outjson.Add("result", JObject.FromObject(result));
@@ -144,7 +145,8 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 // "", and IndexOf("") returns 0, so the allow-list test alone would let it
                 // through.
                 if (string.IsNullOrWhiteSpace(System.IO.Path.GetExtension(file.FileName)) || extension.IndexOf(ext) < 0
-                    || !System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+                    || !System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).StartsWith("image/", StringComparison.OrdinalIgnoreCase)
+                    || System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).IndexOf("xml", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     var result = new fw<int, string>(22, "文件格式不合法");
 
