@@ -343,7 +343,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                     success = false,
                     message = "款号无效！"
                 };
-            string branch_no = args["branch_no"].ToObject<string>();
+            string branch_no = args["branch_no"] == null ? null : args["branch_no"].ToObject<string>();
             // Stock for granted branches is shown only when the caller gives no branch and the
             // current branch is used instead.
             args["showGrantBranchStock"] = "0";
