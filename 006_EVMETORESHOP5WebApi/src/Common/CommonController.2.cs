@@ -33,8 +33,6 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                     re.message = string.Format(Message.ArgNull, "data");
                     return re;
                 }
-                // A request for page 2 returns an empty grid before any lookup runs.
-                if (data["page"] != null && data["page"].ToString() == "2") return re;
 
                 int? rows = data["rows"] == null ? null : data["rows"].ToObject<int?>();
                 int? page = data["page"] == null ? null : data["page"].ToObject<int?>();
@@ -79,6 +77,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 {
                     re.rows.AddRange(d);
                 }
+                re.total = total;
 
                 //获取参数，判断增加是否显示全部分店
 
