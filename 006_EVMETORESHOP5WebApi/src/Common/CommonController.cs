@@ -784,7 +784,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 {
                     Istransin = diset.TransInBySheet(),
                     Issend = diset.TransInBySend(),
-                    data = sdto.resultData
+                    data = sdto == null ? null : sdto.resultData
                 };
                 dto.resultData = JsonConvert.SerializeObject(obj);
                 dto.success = true;
