@@ -92,18 +92,16 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 {
                     if (branchNo.Length > 4)
                     {
-                        // Branch numbers longer than four characters are trimmed, then compared
-                        // whole against the first four characters of the stored branch_no, so a
-                        // trimmed value longer than four characters never matches. Only shorter
-                        // input reaches the else branch.
-                        exps.Add(e => e.branch_no.Substring(0, 4) == branchNo.Trim());
+                        // Branch numbers longer than four characters are trimmed, then matched
+                        // against the start of the stored branch_no. Only shorter input reaches
+                        // the else branch.
+                        exps.Add(e => e.branch_no.StartsWith(branchNo.Trim()));
                     }
                     else
                     {
-                        // This branch only runs for input of one to four characters, and
-                        // Substring(0, 4) throws for fewer than four, so only exactly four
-                        // characters get a comparison.
-                        exps.Add(e => e.branch_no.Substring(0, 4) == branchNo.Substring(0, 4));
+                        // This branch only runs for input of one to four characters, which is
+                        // matched against the start of the stored branch_no.
+                        exps.Add(e => e.branch_no.StartsWith(branchNo));
                     }
 
                 }
