@@ -208,7 +208,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 {
                     //為兼容進銷傳輸查詢需求
                     if (getBranchNo.Length > 4)
-                        whereLambdaList.Add(m => m.d_branch_no.Substring(0, 4) == getBranchNo);
+                        whereLambdaList.Add(m => m.d_branch_no == getBranchNo);
                     else
                         whereLambdaList.Add(m => m.d_branch_no.Substring(0, 4) == getBranchNo);
                 }
@@ -470,14 +470,14 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 EvmetorRepository repo = new EvmetorRepository();
                 Dictionary<string, string> itemDict = new Dictionary<string, string>();
                 // Names are cached per item number so each item is looked up only once;
-                // FirstOrDefault returns null for an unknown item, so Trim throws in that case.
+                // an unknown item gets an empty name.
                 foreach (DataRow dr in table.Rows)
                 {
                     string item_no = dr["item_no"].ToString().Trim();
                     if (!itemDict.ContainsKey(item_no))
                     {
                         IQueryable<string> item_name = repo.t_bd_item_info.Where(m => m.item_no == item_no).Select(m => m.item_name);
-                        string name = item_name.FirstOrDefault().Trim();
+                        string name = (item_name.FirstOrDefault() ?? "").Trim();
                         itemDict.Add(item_no, name);
                         dr["item_name"] = name;
                     }
