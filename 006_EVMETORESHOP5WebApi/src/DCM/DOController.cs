@@ -258,7 +258,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                     // The sending branch is always compared on the first four characters of the
                     // order's branch_no.
                     if (sendBranchNo.Length>4)
-                      wl.Add(m => m.branch_no.Substring(0,4) == sendBranchNo.Trim());
+                      wl.Add(m => m.branch_no.Substring(0,4) == sendBranchNo.Substring(0, 4));
                     else
                       wl.Add(m => m.branch_no.Substring(0, 4) == sendBranchNo.Substring(0, 4));
                 }
