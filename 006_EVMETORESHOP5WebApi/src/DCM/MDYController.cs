@@ -71,9 +71,8 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                         orderExpression = e => e.branch_name;
                         break;
                     case "oper_date":
-                        // Unlike the other keys, this sorts on an anonymous object wrapping
-                        // oper_date rather than on the bare value.
-                        orderExpression = e => new { e.oper_date };
+                        // Like the other keys, this sorts on the bare oper_date value.
+                        orderExpression = e => e.oper_date;
                         break;
                     default:
                         break;
