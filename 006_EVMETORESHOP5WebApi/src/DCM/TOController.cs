@@ -263,7 +263,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 int total;
                 var rowsKList = this.TOAS.QuerySheetNoList("TY", this.CurrentBranchTradeType, wheres, page, rows, out total);
 
-                if (!this.IsAreaLogin && rowsKList != null && rowsKList.Count > 0)
+                if (rowsKList != null && rowsKList.Count > 0)
                 {
                     response.rows.AddRange(rowsKList);
                 }
