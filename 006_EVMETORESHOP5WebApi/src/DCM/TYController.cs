@@ -523,15 +523,20 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 int total = 0;
                 CommonAppService srv = new CommonAppService();
                 var clientInfoTradeType = this.CurrentBranchTradeType;
-                // The trailing "0", "0" and "" are passed as they stand. Paging goes to the
-                // service, so the branch filter below only trims the current page.
-                List<BranchDTO> branchList = srv.QueryBranches(CurrentBranchNo, clientInfoTradeType, this.IsAreaLogin, this.CurrentAreaNo, clsNo, tradeType, filterTradeType, query, page, rows, out total, CurrentOperId,"0","0","");
+                // The trailing "0", "0" and "" are passed as they stand. Outside area login the
+                // service returns every row, and paging is done here after the branch filter.
+                List<BranchDTO> branchList = srv.QueryBranches(CurrentBranchNo, clientInfoTradeType, this.IsAreaLogin, this.CurrentAreaNo, clsNo, tradeType, filterTradeType, query, this.IsAreaLogin ? page : null, this.IsAreaLogin ? rows : null, out total, CurrentOperId,"0","0","");
                 if (!this.IsAreaLogin)
                 {
                     // Outside area login only branches whose id starts with the current branch
-                    // number are kept. This runs after paging, so a page may come back short while
-                    // total still counts rows that were removed.
+                    // number are kept. Total counts the kept rows, and the requested page is
+                    // taken from them in branch number order, as the service pages.
                     branchList = branchList.Where(t => t.id.StartsWith(CurrentBranchNo)).ToList();
+                    total = branchList.Count;
+                    if (page.HasValue && rows.HasValue)
+                    {
+                        branchList = branchList.OrderBy(t => t.id).Skip((page.Value - 1) * rows.Value).Take(rows.Value).ToList();
+                    }
                 }
                 if (loadAll)
                 {
