@@ -76,9 +76,9 @@ namespace EVMETOR.ESHOP5.WebApi.Fim {
                     { "BranchHeader", JToken.FromObject(branchHeader) }
                 };
                 //分店供应商
-                var tradeType = data["tradeType"].ToObject<string>();
-                var filterTradeType = data["filterTradeType"].ToObject<string>();
-                var chainStoreType = data["chainStoreType"].ToObject<string>();
+                var tradeType = data["tradeType"] == null ? "" : data["tradeType"].ToObject<string>();
+                var filterTradeType = data["filterTradeType"] == null ? "" : data["filterTradeType"].ToObject<string>();
+                var chainStoreType = data["chainStoreType"] == null ? "0" : data["chainStoreType"].ToObject<string>();
                 var list = ComAS.QueryBranchById(id, CurrentBranchTradeType, tradeType, filterTradeType, clsNo, CurrentBranchNo, IsAreaLogin, CurrentAreaNo, CurrentOperId, chainStoreType,"0","");
                 if (list != null && list.Count > 0) {
                     // More than one match returns no data but passes the match count, so the
@@ -150,9 +150,9 @@ namespace EVMETOR.ESHOP5.WebApi.Fim {
                     { "CurrentBranchTradeType", JToken.FromObject(CurrentBranchTradeType) },
                     { "BranchHeader", JToken.FromObject(branchHeader) }
                 };
-                var tradeType = data["tradeType"].ToObject<string>();
-                var filterTradeType = data["filterTradeType"].ToObject<string>();
-                var chainStoreType = data["chainStoreType"].ToObject<string>();
+                var tradeType = data["tradeType"] == null ? "" : data["tradeType"].ToObject<string>();
+                var filterTradeType = data["filterTradeType"] == null ? "" : data["filterTradeType"].ToObject<string>();
+                var chainStoreType = data["chainStoreType"] == null ? "0" : data["chainStoreType"].ToObject<string>();
 
                 var list = ComAS.QueryBranches(CurrentBranchNo, CurrentBranchTradeType, IsAreaLogin,CurrentAreaNo,clsNo,
                                                tradeType, filterTradeType, query, page, rows, out totalRow,CurrentOperId, chainStoreType,"0","");
