@@ -241,7 +241,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
             // The flag filters only when "approved" parses as a bool; any other text leaves
             // approval unfiltered. True keeps sheets whose approve_flag is exactly "1"; false
             // keeps every other value, including null.
-            if (bool.TryParse(data["approved"].ToString(), out bool approve))
+            if (bool.TryParse(data["approved"]?.ToString(), out bool approve))
             {
                 if (approve)
                 {
