@@ -65,7 +65,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim {
             List<Expression<Func<t_fm_charge_master, bool>>> wherelist = base.CreateWhereExpression(data);
             // A value that does not parse as a boolean adds no approval filter. true keeps flag
             // "1" only, and false keeps every other flag.
-            if (bool.TryParse(data.GetValue("approved").ToString(), out bool isApprove)) {
+            if (bool.TryParse(data.GetValue("approved")?.ToString(), out bool isApprove)) {
                 if (isApprove) wherelist.Add(x => x.approve_flag == "1");
                 else wherelist.Add(x => x.approve_flag != "1");
             }
