@@ -37,7 +37,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
 
             //已审核
             bool approved;
-            if (bool.TryParse(data["approved"].ToString(), out approved))
+            if (bool.TryParse(data["approved"]?.ToString(), out approved))
             {
                 if (approved)
                 {
@@ -882,7 +882,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
         public void GetConvertToFmtInfo(string fmt, object colVal, out object returnColVal)
         {
             string _numFmt = "";
-            returnColVal = "";
+            returnColVal = colVal;
             switch (fmt)
             {
                 case "qty":
