@@ -39,7 +39,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
             bool blApproved;
             // Only the text "true" or "false" adds an approval filter. Any other value leaves the
             // list unfiltered by approval.
-            if (Boolean.TryParse(data["approved"].ToString(), out blApproved))
+            if (data["approved"] != null && Boolean.TryParse(data["approved"].ToString(), out blApproved))
             {
                 if (blApproved)
                 {
