@@ -95,9 +95,9 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                    new JProperty("IsAreaLogin", JToken.FromObject(IsAreaLogin)),
                    new JProperty("CurrentBranchTradeType", JToken.FromObject(CurrentBranchTradeType)),
                    new JProperty("BranchHeader", JToken.FromObject(check_branch_header)));
-                string tradeType = data["tradeType"].ToObject<string>();
-                string filterTradeType = data["filterTradeType"].ToObject<string>();
-                string chainStoreType = data["chainStoreType"].ToObject<string>();//直营不包含连锁加盟店(默认传值)
+                string tradeType = data["tradeType"] == null ? "" : data["tradeType"].ToObject<string>();
+                string filterTradeType = data["filterTradeType"] == null ? "" : data["filterTradeType"].ToObject<string>();
+                string chainStoreType = data["chainStoreType"] == null ? "0" : data["chainStoreType"].ToObject<string>();//直营不包含连锁加盟店(默认传值)
                 List<BranchDTO> data2 = ComAS.QueryBranchById(id, CurrentBranchTradeType, tradeType, filterTradeType, clsNo, CurrentBranchNo, IsAreaLogin, CurrentAreaNo, CurrentOperId, chainStoreType, "0", "");
                 if (data2 != null && data2.Count > 0)
                 {
@@ -189,9 +189,9 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                    new JProperty("IsAreaLogin", JToken.FromObject(IsAreaLogin)),
                    new JProperty("CurrentBranchTradeType", JToken.FromObject(CurrentBranchTradeType)),
                    new JProperty("BranchHeader", JToken.FromObject(check_branch_header)));
-                string tradeType = data["tradeType"].ToObject<string>();
-                string filterTradeType = data["filterTradeType"].ToObject<string>();
-                string chainStoreType = data["chainStoreType"].ToObject<string>();//直营不包含连锁加盟店(默认传值)
+                string tradeType = data["tradeType"] == null ? "" : data["tradeType"].ToObject<string>();
+                string filterTradeType = data["filterTradeType"] == null ? "" : data["filterTradeType"].ToObject<string>();
+                string chainStoreType = data["chainStoreType"] == null ? "0" : data["chainStoreType"].ToObject<string>();//直营不包含连锁加盟店(默认传值)
                 List<BranchDTO> list = ComAS.QueryBranches(CurrentBranchNo, CurrentBranchTradeType, IsAreaLogin, CurrentAreaNo, clsNo, tradeType, filterTradeType, query, page, rows, out iRecordCount, CurrentOperId, chainStoreType, "0", "");
                 // When loadAll is set, paging is switched off, so the count of the returned list
                 // is used as the total instead of the out value.
@@ -235,7 +235,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
             bool approved;
             // A value that does not parse as true or false adds no approval filter, so both
             // approved and unapproved sheets are listed.
-            if (bool.TryParse(data["approved"].ToString(), out approved))
+            if (data["approved"] != null && bool.TryParse(data["approved"].ToString(), out approved))
             {
                 if (approved)
                 {//已审核：审核标识=1
