@@ -49,7 +49,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
             // An absent or unparsable "approved" value adds no approval filter, so both approved
             // and unapproved sheets are listed; anything other than flag "1", including null,
             // counts as not approved.
-            if (bool.TryParse(data["approved"].ToString(), out approved))
+            if (data["approved"] != null && bool.TryParse(data["approved"].ToString(), out approved))
             {
                 if (approved)
                 {
