@@ -248,9 +248,9 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                 {
                     result.rows.Insert(0, new BranchDTO() { id = "ALL", name = "所有分店", man = "", tel = "", apply_branch_no = "", apply_branch_name = ""  });
                 }
-                // The total always counts one extra row, even when no "ALL" entry is inserted. For
-                // example, 10 branches without the entry report a total of 11.
-                result.total = total + 1;
+                // The total counts one extra row only when the "ALL" entry is inserted. For
+                // example, 10 branches with the entry report a total of 11.
+                result.total = (AdmCustomerType == "1" || AdmCustomerType == "3") ? total + 1 : total;
 
                 return result;
             }
