@@ -50,7 +50,7 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
             bool approved;
             // A value that is neither "true" nor "false" (case-insensitive) adds no approval
             // filter.
-            if (bool.TryParse(data["approved"].ToString(), out approved))
+            if (data["approved"] != null && bool.TryParse(data["approved"].ToString(), out approved))
             {
                 if (approved)
                 {
