@@ -378,7 +378,7 @@ namespace EVMETOR.ESHOP5.WebApi {
                 string flag = data["flag"].ToObject<string>();
                 string sheetType = null == data["sheetType"] ? null : data["sheetType"].ToObject<string>();
 
-                string gridPattern = null == data["gridPattern"] ? string.Empty : data["gridPattern"].ToObject<string>();
+                string gridPattern = null == data["gridPattern"] ? string.Empty : (data["gridPattern"].ToObject<string>() ?? string.Empty);
 
                 List<GridColumnDTO> columns = null;
                 // Without a sheetType the per-user layout is loaded by flag alone and no display
