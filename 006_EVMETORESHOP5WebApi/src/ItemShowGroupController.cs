@@ -188,9 +188,10 @@ namespace EVMETOR.ESHOP5.WebApi
 
                     var extension = System.IO.Path.GetExtension(file.FileName).ToLower();
                     // The file is accepted only when the MIME type mapped from its extension
-                    // starts with "image/"; the content itself is not inspected. A rejected file
+                    // starts with "image/" and is not an SVG type; the content itself is not inspected. A rejected file
                     // returns success false with no message.
-                    if (!MimeMapping.GetMimeMapping(picName + extension).StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+                    if (!MimeMapping.GetMimeMapping(picName + extension).StartsWith("image/", StringComparison.OrdinalIgnoreCase)
+                        || MimeMapping.GetMimeMapping(picName + extension).StartsWith("image/svg", StringComparison.OrdinalIgnoreCase))
                     {
                         resp.success = false;
                         return resp;
