@@ -144,9 +144,15 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
                 //排序字段
                 Expression<Func<POOrderDTO, object>> orderBy = CreateOrderByExpression(data, out asc);
 
-                // Passes null for both page arguments, so any pageIndex or pageSize in the request
-                // is ignored.
-                List<POOrderDTO> retList = _sheetAS.GetOrders(ExpListWhere, null, null, orderBy, asc, out totalCount);
+                // Passes pageIndex and pageSize from the request; when they are absent or blank,
+                // null is passed and all matching orders are returned.
+                int? pageIndex = null;
+                int? pageSize = null;
+                if (data["pageIndex"] != null && !string.IsNullOrWhiteSpace(data["pageIndex"].ToString()))
+                    pageIndex = int.Parse(data["pageIndex"].ToString());
+                if (data["pageSize"] != null && !string.IsNullOrWhiteSpace(data["pageSize"].ToString()))
+                    pageSize = int.Parse(data["pageSize"].ToString());
+                List<POOrderDTO> retList = _sheetAS.GetOrders(ExpListWhere, pageIndex, pageSize, orderBy, asc, out totalCount);
 
                 ret.data.AddRange(retList);
 
