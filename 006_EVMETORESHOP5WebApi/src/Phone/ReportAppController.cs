@@ -50,27 +50,26 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
                     {
                         MRptBranchSaleReportDTO item = new MRptBranchSaleReportDTO();
 
-                        // Each numeric column goes through ToString before Convert.ToDecimal, so a
-                        // DBNull value becomes an empty string and throws, which lands in the
-                        // catch below. Unlike the totals row, branch rows get no zero default for
-                        // null.
+                        // Each numeric column goes through ToString before Convert.ToDecimal; as
+                        // in the totals row, a DBNull value is mapped to "0" first, so a null
+                        // reads as 0 instead of throwing.
                         item.branch_no = dr["branch_no"].ToString();
                         item.branch_name = dr["branch_name"].ToString();
-                        item.so_qty = Convert.ToDecimal(dr["so_qty"].ToString());
-                        item.so_amt = Convert.ToDecimal(dr["so_amt"].ToString());
-                        item.cost_amt = Convert.ToDecimal(dr["cost_amt"].ToString());
-                        item.netprofit_amt = Convert.ToDecimal(dr["netprofit_amt"].ToString());
-                        item.profit_amt = Convert.ToDecimal(dr["profit_amt"].ToString());
-                        item.pi_amt = Convert.ToDecimal(dr["pi_amt"].ToString());
+                        item.so_qty = Convert.ToDecimal(dr["so_qty"] == DBNull.Value ? "0" : dr["so_qty"].ToString());
+                        item.so_amt = Convert.ToDecimal(dr["so_amt"] == DBNull.Value ? "0" : dr["so_amt"].ToString());
+                        item.cost_amt = Convert.ToDecimal(dr["cost_amt"] == DBNull.Value ? "0" : dr["cost_amt"].ToString());
+                        item.netprofit_amt = Convert.ToDecimal(dr["netprofit_amt"] == DBNull.Value ? "0" : dr["netprofit_amt"].ToString());
+                        item.profit_amt = Convert.ToDecimal(dr["profit_amt"] == DBNull.Value ? "0" : dr["profit_amt"].ToString());
+                        item.pi_amt = Convert.ToDecimal(dr["pi_amt"] == DBNull.Value ? "0" : dr["pi_amt"].ToString());
                         // cost_amt is read a second time here, so its value comes from the same
                         // column either way.
-                        item.cost_amt = Convert.ToDecimal(dr["cost_amt"].ToString());
-                        item.profit_rate = Convert.ToDecimal(dr["profit_rate"].ToString());
-                        item.branch_cost = Convert.ToDecimal(dr["branch_cost"].ToString());
-                        item.kb_sale_amt = Convert.ToDecimal(dr["kb_sale_amt"].ToString());
-                        item.rj_amt = Convert.ToDecimal(dr["rj_amt"].ToString());
-                        item.sela_rat = Convert.ToDecimal(dr["sela_rat"].ToString());
-                        item.branch_amt = Convert.ToDecimal(dr["branch_amt"].ToString());
+                        item.cost_amt = Convert.ToDecimal(dr["cost_amt"] == DBNull.Value ? "0" : dr["cost_amt"].ToString());
+                        item.profit_rate = Convert.ToDecimal(dr["profit_rate"] == DBNull.Value ? "0" : dr["profit_rate"].ToString());
+                        item.branch_cost = Convert.ToDecimal(dr["branch_cost"] == DBNull.Value ? "0" : dr["branch_cost"].ToString());
+                        item.kb_sale_amt = Convert.ToDecimal(dr["kb_sale_amt"] == DBNull.Value ? "0" : dr["kb_sale_amt"].ToString());
+                        item.rj_amt = Convert.ToDecimal(dr["rj_amt"] == DBNull.Value ? "0" : dr["rj_amt"].ToString());
+                        item.sela_rat = Convert.ToDecimal(dr["sela_rat"] == DBNull.Value ? "0" : dr["sela_rat"].ToString());
+                        item.branch_amt = Convert.ToDecimal(dr["branch_amt"] == DBNull.Value ? "0" : dr["branch_amt"].ToString());
 
                         rp.data.Add(item);
                     }
