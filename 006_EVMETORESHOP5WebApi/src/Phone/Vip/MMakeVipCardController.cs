@@ -100,13 +100,14 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Vip
 
                 t_rm_vip_info model = ((JToken)data).ToObject<t_rm_vip_info>();
                 // Operator, branch and timestamps come from the server session, so values sent by
-                // the client for these fields are replaced.
+                // the client for these fields are replaced. A new card carries no stored balance
+                // (null reads as 0 wherever the balance is read).
                 model.oper_date = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 model.oper_id = this.CurrentOperId;
                 model.modify_oper = this.CurrentOperId;
                 model.modify_date = DateTime.Now;
                 model.branch_no = this.CurrentBranchNo;
-                model.residual_amt = "20,,";
+                model.residual_amt = null;
 
                 PosServiceBll bll = new PosServiceBll();
                 // Start equal to end is allowed; only a start strictly after the end is rejected,
