@@ -389,10 +389,9 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Wsm
                 //将明细数据返回客户端 根据item_no分组
                 if (sheetList.Count > 0)
                 {
-                    // Lines of the same item_no are merged into one. Only real_qty is summed.
-                    // Every other field, sub_amt, large_qty and send_qty included, comes from the
-                    // first line of the group. For example, two lines of 3 and 5 give real_qty 8
-                    // but keep the first line's sub_amt.
+                    // Lines of the same item_no are merged into one. real_qty, large_qty, send_qty
+                    // and sub_amt are summed. Every other field comes from the first line of the
+                    // group. For example, two lines of 3 and 5 give real_qty 8.
                     var count = from o in sheetList
                                 group o by o.item_no into g
                                 select new
@@ -411,10 +410,10 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Wsm
                                     sheet_no = g.FirstOrDefault().sheet_no,
                                     flow_id = g.FirstOrDefault().flow_id,
                                     row_id = g.FirstOrDefault().row_id,
-                                    large_qty = g.FirstOrDefault().large_qty,
+                                    large_qty = g.Sum(o => o.large_qty),
                                     memo = g.FirstOrDefault().memo,
-                                    send_qty = g.FirstOrDefault().send_qty,
-                                    sub_amt = g.FirstOrDefault().sub_amt,
+                                    send_qty = g.Sum(o => o.send_qty),
+                                    sub_amt = g.Sum(o => o.sub_amt),
                                     orgi_price = g.FirstOrDefault().orgi_price,
                                     num1 = g.FirstOrDefault().num1,
                                     produce_date = g.FirstOrDefault().produce_date,
