@@ -28,12 +28,13 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
         }
 
         /// <summary>
-        /// This constructor leaves _poSet null, so BuildSubOrderSystemSetting would throw when it
-        /// reads PurTaxInput.
+        /// This constructor uses the given app service and sets _poSet as the default one does, so
+        /// BuildSubOrderSystemSetting can read PurTaxInput.
         /// </summary>
         public POController(POAppService appSrv)
             : base(appSrv)
         {
+            _poSet = new POSetting();
         }
 
         protected POAppService POAS
