@@ -247,24 +247,16 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
             }
 
             //注入权限控制参数
-            if (!fixParams.ContainsKey("CurrentBranchNo"))
-                fixParams.Add("CurrentBranchNo", this.CurrentBranchNo);
-            if (!fixParams.ContainsKey("TradeType"))
-                fixParams.Add("TradeType", this.CurrentBranchTradeType);
-            if (!fixParams.ContainsKey("OperId"))
-                fixParams.Add("OperId", this.CurrentOperId);
-            if (!fixParams.ContainsKey("IsSupVisible"))
-                fixParams.Add("IsSupVisible", this.CurrentBranchSupVisible);
+            fixParams["CurrentBranchNo"] = this.CurrentBranchNo;
+            fixParams["TradeType"] = this.CurrentBranchTradeType;
+            fixParams["OperId"] = this.CurrentOperId;
+            fixParams["IsSupVisible"] = this.CurrentBranchSupVisible;
 
-            if (!fixParams.ContainsKey("BranchHeader"))
-                fixParams.Add("BranchHeader", GlobalContext.Gvar.BranchHeader);
-            if (!fixParams.ContainsKey("IsBranchLeague"))
-                fixParams.Add("IsBranchLeague", GlobalContext.Gvar.IsBranchLeague);
+            fixParams["BranchHeader"] = GlobalContext.Gvar.BranchHeader;
+            fixParams["IsBranchLeague"] = GlobalContext.Gvar.IsBranchLeague;
 
-            if (!fixParams.ContainsKey("IsAreaLogin"))
-                fixParams.Add("IsAreaLogin", this.IsAreaLogin);
-            if (!fixParams.ContainsKey("CurrentAreaNo"))
-                fixParams.Add("CurrentAreaNo", this.CurrentAreaNo);
+            fixParams["IsAreaLogin"] = this.IsAreaLogin;
+            fixParams["CurrentAreaNo"] = this.CurrentAreaNo;
 
             //提取本次导入有哪些行是无效的的列表
             List<string> invalidRow;
