@@ -602,7 +602,7 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
                 rows = loadAll ? null : rows;
                 page = loadAll ? null : page;
                 string query = data["query"] == null ? "" : data["query"].ToObject<string>();
-                string status = data["status"].ToObject<string>();//收银员状态
+                string status = data["status"] == null ? "" : data["status"].ToObject<string>();//收银员状态
                 int total = 0;
 
                 // The list is replaced by the service result. If the service returns null, the
