@@ -1838,6 +1838,9 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                     format = this._sheetAS.RateFormat;
                     returnColVal = colVal == DBNull.Value ? "" : Convert.ToDouble(colVal).ToString(format);
                     break;
+                default:
+                    returnColVal = colVal;
+                    break;
             }
         }
 
