@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
         {
             var whereList = base.CreateWhereExpression(data);
             bool approved;
-            if (bool.TryParse(data["approved"].ToString(), out approved))
+            if (data["approved"] != null && bool.TryParse(data["approved"].ToString(), out approved))
             {
                 if (approved)
                 {
