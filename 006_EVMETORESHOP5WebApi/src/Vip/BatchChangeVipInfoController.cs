@@ -143,7 +143,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             {
                 if (data["branch_no"] != null)
                 {
-                    string branchNo = data["branch_no"].ToObject<string>().Trim();
+                    string branchNo = (data["branch_no"].ToObject<string>() ?? string.Empty).Trim();
                     if (!string.IsNullOrEmpty(branchNo))
                     {
                         // branch_no and card_id use substring matching, not equality. For example,
