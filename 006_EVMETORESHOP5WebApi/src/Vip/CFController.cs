@@ -474,6 +474,11 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                         break;
                     case "0":
                         err = msg;
+                        payIfo.appid = "";
+                        payIfo.mch_id = "";
+                        payIfo.sub_mch_id = "";
+                        payIfo.sub_appid = "";
+                        payIfo.key = "";
                         rev = JsonConvert.SerializeObject(payIfo);
                         break;
                     case "-1":
@@ -505,7 +510,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 Client.Headers["Content-Type"] = "application/json";//采取POST方式必须加的 header，如果改为 GET 方式的话就去掉这句话即可
                 Client.Encoding = System.Text.Encoding.UTF8;
                 string jsonPay = JsonConvert.SerializeObject(reqInfo);
-                string serverip = wcfip;
+                string serverip = payinfo.wxpay_serverip;
                 string url = "http://" + serverip + ":18916/wxpay/micropay";
                 string Response = Client.UploadString(url, "POST", jsonPay);//获取返回的结果
                 WxPayReturnInfo result = JsonConvert.DeserializeObject<WxPayReturnInfo>(Response);
@@ -591,6 +596,9 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 Client.Headers["Content-Type"] = "application/json";//采取POST方式必须加的 header，如果改为 GET 方式的话就去掉这句话即可
                 Client.Encoding = System.Text.Encoding.UTF8;
                 string serverip = wcfip;
+                WxPayInfo queryInfo = JsonConvert.DeserializeObject<WxPayInfo>(jsonPay);
+                FillWzfAccount(queryInfo);
+                jsonPay = JsonConvert.SerializeObject(queryInfo);
                 string Response = Client.UploadString("http://" + serverip + ":18916/wxpay/orderquery", "POST", jsonPay);//获取返回的结果
                 WxPayReturnInfo result = JsonConvert.DeserializeObject<WxPayReturnInfo>(Response);
                 if (result != null)
@@ -729,6 +737,47 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         }
 
 
+        private void FillWzfAccount(WxPayInfo info)
+        {
+            if (info == null)
+            {
+                return;
+            }
+            if (new CommonAppService().isBranchPay(CurrentBranchNo))
+            {
+                info.appid = SysSettingSrv.GetWxSystemValByVarId(CurrentBranchNo, "wzf_appid");
+                info.mch_id = SysSettingSrv.GetWxSystemValByVarId(CurrentBranchNo, "wzf_mch_id");
+                info.sub_mch_id = SysSettingSrv.GetWxSystemValByVarId(CurrentBranchNo, "wzf_sub_mch_id");
+                info.key = SysSettingSrv.GetWxSystemValByVarId(CurrentBranchNo, "wzf_paternerkey", "YOUR_PARTNER_KEY");
+            }
+            else
+            {
+                info.appid = SysSettingSrv.GetSystemValByVarId("wzf_appid");
+                info.mch_id = SysSettingSrv.GetSystemValByVarId("wzf_mch_id");
+                info.sub_mch_id = SysSettingSrv.GetSystemValByVarId("wzf_sub_mch_id");
+                info.key = SysSettingSrv.GetSystemValByVarId("wzf_paternerkey", "YOUR_PARTNER_KEY");
+            }
+            info.sub_appid = info.sub_mch_id;
+        }
+
+        private void FillZfbAccount(PayInfo info)
+        {
+            if (info == null)
+            {
+                return;
+            }
+            if (new CommonAppService().isBranchPay(CurrentBranchNo))
+            {
+                info.partner = SysSettingSrv.GetWxSystemValByVarId(CurrentBranchNo, "zfb_partner");
+                info.md5key = SysSettingSrv.GetWxSystemValByVarId(CurrentBranchNo, "zfb_md5key");
+            }
+            else
+            {
+                info.partner = SysSettingSrv.GetSystemValByVarId("zfb_partner");
+                info.md5key = SysSettingSrv.GetSystemValByVarId("zfb_md5key");
+            }
+        }
+
         //支付宝支付
         private string ZFBHandle(decimal payAmt, string payBarcode, string flowNo, ref string msg)
         {
@@ -804,6 +853,8 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                             revlt = "1";
                             break;
                         case "0":
+                            payinfo.partner = "";
+                            payinfo.md5key = "";
                             revlt = JsonConvert.SerializeObject(payinfo);
                             break;
                         case "-1":
@@ -926,7 +977,9 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 WebClient Client = new WebClient();
                 Client.Headers["Content-Type"] = "application/json";//采取POST方式必须加的 header，如果改为 GET 方式的话就去掉这句话即可
                 Client.Encoding = System.Text.Encoding.UTF8;
-                string jsonStr = JsonConvert.SerializeObject(jsonPay);
+                PayInfo queryInfo = JsonConvert.DeserializeObject<PayInfo>(jsonPay);
+                FillZfbAccount(queryInfo);
+                string jsonStr = JsonConvert.SerializeObject(JsonConvert.SerializeObject(queryInfo));
                 string serverip = wcfip;
                 string Response = Client.UploadString("http://" + serverip + ":18911/PayServer/PayQuery1", "POST", jsonStr);//获取返回的结果
 
