@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             {
                 // A query that is blank after trimming passes the IsNullOrEmpty test, so every row
                 // matches.
-                string queryT = data["query"].ToObject<string>().Trim();
+                string queryT = (data["query"].ToObject<string>() ?? string.Empty).Trim();
                 // One keyword is matched as a substring against branch number and name, type id
                 // and name, and memo, combined with OR.
                 queryDtoWhereExpressions.Add(
