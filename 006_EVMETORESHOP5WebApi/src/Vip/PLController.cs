@@ -167,13 +167,14 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 // number shorter than two characters throws here.
                 List<GridColumnDTO> columns = as1.LoadGridColumns(gridFlag, sheetNo.Substring(0, 2), CurrentOperId, null);
 
-                // Each grid column found in the table is moved to the grid's position, so table
+                // Each grid column found in the table is moved to the front in the grid's order, so table
                 // columns the grid does not list end up after them. Grid columns missing from the
                 // table are skipped.
+                int pos = 0;
                 for (int i = 0; i < columns.Count; i++)
                 {
                     if (dt.Columns.Contains(columns[i].field))
-                        dt.Columns[columns[i].field].SetOrdinal(i);
+                        dt.Columns[columns[i].field].SetOrdinal(pos++);
                 }
             }
         }
