@@ -39,7 +39,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             }
             // A missing or non-numeric id leaves lid at 0 after TryParse. For example, "abc"
             // queries with 0 and "12" queries with 12.
-            string id = data["id"].ToObject<string>();
+            string id = data["id"] == null ? "" : data["id"].ToObject<string>();
             int lid = 0;
             int.TryParse(id, out lid);
             List<PhraseQueryDTO> dto = _Phraseservvice.QueryMast(lid);
