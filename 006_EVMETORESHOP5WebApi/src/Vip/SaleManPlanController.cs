@@ -58,9 +58,9 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             var where = new List<Expression<Func<SaleManPlanDTO, bool>>>();
             if (data != null && data["branch_no"] != null)
             {
-                // ToObject<string> on a JSON null gives null, so Trim would throw here. The
-                // exception reaches whatever calls this method.
-                var branchNo = data["branch_no"].ToObject<string>().Trim();
+                // ToObject<string> on a JSON null gives null, which is treated here as a blank
+                // filter.
+                var branchNo = (data["branch_no"].ToObject<string>() ?? string.Empty).Trim();
                 if (!string.IsNullOrEmpty(branchNo))
                 {
                     where.Add(t => t.branch_no.Contains(branchNo));
