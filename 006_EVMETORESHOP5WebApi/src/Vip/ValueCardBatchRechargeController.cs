@@ -287,6 +287,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
+        [HttpPost]
         public BaseResponseDTO GetSendAcc([FromBody]JObject data)
         {
             BaseResponseDTO retDTO = new BaseResponseDTO();
@@ -721,12 +722,9 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             {
                 retDTO.success = false;
                 retDTO.message = e.Message;
-
+                throw;
             }
-            // Only reached after an exception, and then it returns the grant amount as read so
-            // far. That is 0 if the failure came before the grant was loaded, or the full grant
-            // without usage subtracted if it came after. The error message is kept only in a local
-            // DTO and never leaves the method.
+            // Not reached: every path above returns a value or rethrows the exception.
             return grant_amt;
         }
         /// <summary>
@@ -778,7 +776,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             {
                 retDTO.success = false;
                 retDTO.message = e.Message;
-
+                throw;
             }
             return grant_amt;
         }
