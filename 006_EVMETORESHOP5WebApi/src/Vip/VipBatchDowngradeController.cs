@@ -112,9 +112,9 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 var start = (pageIndex - 1) * len + 1;
                 var end = start + len - 1;
                 var data1 = ReportAS.Query(start, end, sort, asc, where, CurrentOperId, CurrentBranchNo, CurrentBranchTradeType, IsAreaLogin, CurrentAreaNo, t);
-                // This skips pageIndex - 1 items, not (pageIndex - 1) * len, from what the query
-                // already returned.
-                var rows = data1.Skip(pageIndex - 1).Take(len).ToList();
+                // The query already returns only the rows of this page's window, so none are
+                // skipped here.
+                var rows = data1.Take(len).ToList();
                 // Card ids come from every row the query returned, not only the page sent back.
                 // Trim throws if a card_id is null, and the catch turns that into an error reply.
                 var retCards = data1.Select<VipBatchDowngradeDTO, string>(e => { return (e.card_id).Trim(); }).ToList();
