@@ -144,9 +144,8 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             catch (Exception ex)
             {
                 qdto.success = false;
-                // Unlike Export, this puts the full exception text, including the stack trace,
-                // into the message.
-                qdto.message = ex.ToString();
+                // As in Export, only the exception message goes into the message.
+                qdto.message = ex.Message;
             }
             return qdto;
         }
