@@ -16,8 +16,6 @@ namespace EVMETOR.ESHOP5.WebApi
         private static readonly System.Web.Caching.Cache WebApiCache = System.Web.HttpRuntime.Cache;
         //缓存时间
         private int _timespan; 
-        //缓存的key
-        private string _cachekey;
 
         public WebApiOutputCacheAttribute(int timespan) { _timespan = timespan; }   
 
@@ -28,15 +26,16 @@ namespace EVMETOR.ESHOP5.WebApi
                 // Key is operator, controller and action only; arguments are not part of it, so
                 // the same action with different arguments returns whatever this operator cached
                 // first.
-                _cachekey = GlobalContext.Gvar.OperId + "_" +ac.ControllerContext.ControllerDescriptor.ControllerName + "_" + ac.ActionDescriptor.ActionName;
-                if (!string.IsNullOrEmpty(_cachekey))
+                var cachekey = GlobalContext.Gvar.OperId + "_" +ac.ControllerContext.ControllerDescriptor.ControllerName + "_" + ac.ActionDescriptor.ActionName;
+                ac.Request.Properties["WebApiOutputCacheKey"] = cachekey;
+                if (!string.IsNullOrEmpty(cachekey))
                 {
                     // A hit short-circuits the action: setting Response skips the action and the
                     // base call, and the text is served as JSON.
-                    if (WebApiCache.Get(_cachekey) != null)
+                    if (WebApiCache.Get(cachekey) != null)
                     {
                         var response = ac.ControllerContext.Request.CreateResponse();
-                        var value = WebApiCache.Get(_cachekey);
+                        var value = WebApiCache.Get(cachekey);
                         //使用json格式
                         response.Content = new StringContent(value.ToString(), System.Text.Encoding.UTF8, "text/json"); 
                         ac.Response = response;
@@ -49,20 +48,22 @@ namespace EVMETOR.ESHOP5.WebApi
 
         public override void OnActionExecuted(HttpActionExecutedContext actionExecutedContext)
         {
-            // _cachekey is an instance field, so it stays empty when OnActionExecuting skipped key
-            // building and no caching happens.
-            if (!string.IsNullOrEmpty(_cachekey))
+            // The key is carried in the request properties, so it is empty when OnActionExecuting
+            // skipped key building and no caching happens.
+            object cachekeyValue;
+            var cachekey = actionExecutedContext.Request.Properties.TryGetValue("WebApiOutputCacheKey", out cachekeyValue) ? cachekeyValue as string : null;
+            if (!string.IsNullOrEmpty(cachekey))
             {
                 // Write only on a miss; an entry keeps its first value until the sliding window of
                 // _timespan seconds passes without reads.
-                if (WebApiCache.Get(_cachekey) == null)
+                if (WebApiCache.Get(cachekey) == null)
                 {
                     if (_timespan > 0)
                     {
                         // load content from the action result
                         string content = actionExecutedContext.Response.Content.ReadAsStringAsync().Result;
                         //缓存读取的结果 && 设置过期时间
-                        WebApiCache.Add(_cachekey, content, null,
+                        WebApiCache.Add(cachekey, content, null,
                             System.Web.Caching.Cache.NoAbsoluteExpiration,
                             new TimeSpan(0, 0, _timespan), System.Web.Caching.CacheItemPriority.Normal, null);
                         // Keys are recorded per session in "MyCache", created on first use;
@@ -74,9 +75,9 @@ namespace EVMETOR.ESHOP5.WebApi
                             System.Web.HttpContext.Current.Session["MyCache"] = ls;
                         }
 
-                        if (!ls.Contains(_cachekey))
+                        if (!ls.Contains(cachekey))
                         {
-                            ls.Add(_cachekey);
+                            ls.Add(cachekey);
                         }
                     }
                 }
