@@ -244,7 +244,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                         var select_query = from m in db.t_bd_item_info
                                            where m.item_no == item_no
                                            select m.item_name;
-                        var itemName = select_query.FirstOrDefault().Trim();
+                        var itemName = (select_query.FirstOrDefault() ?? "").Trim();
                         dicItemNoName.Add(item_no, itemName);
                         dr["item_name"] = itemName;
                     }
@@ -824,6 +824,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 {
                     total = resultList.Count;
                 }
+                retDTO.total = total;
                 if (resultList != null && resultList.Count > 0)
                 {
                     retDTO.rows.AddRange(resultList);
