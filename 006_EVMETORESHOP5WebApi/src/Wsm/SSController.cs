@@ -700,9 +700,9 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 var total = 0;
 
                 CommonAppService srv = new CommonAppService();
-                // Customers are read for the given branch, only the first page of 10. A custId is
-                // searched within those rows only, and if it is not among them data ends up null
-                // even though the first row was set just before.
+                // Customers are read for the given branch, first page of 10. A custId is searched
+                // page by page until found or all pages are read, and if it is not found data ends
+                // up null even though the first row was set just before.
                 var query = srv.QueryCustomers("", "", CurrentOperId, CurrentBranchNo, IsAreaLogin, CurrentAreaNo, branchNo, 1, 10, out total);
                 if (query.Count() > 0)
                 {
@@ -713,6 +713,10 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
                 if (!string.IsNullOrWhiteSpace(custId))
                 {
                     ret.data = query.FirstOrDefault(u => u.id == custId);
+                    for (int page = 2; ret.data == null && (page - 1) * 10 < total; page++)
+                    {
+                        ret.data = srv.QueryCustomers("", "", CurrentOperId, CurrentBranchNo, IsAreaLogin, CurrentAreaNo, branchNo, page, 10, out total).FirstOrDefault(u => u.id == custId);
+                    }
                 }
 
                 ret.success = true;
