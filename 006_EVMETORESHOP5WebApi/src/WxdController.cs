@@ -249,7 +249,7 @@ namespace EVMETOR.ESHOP5.WebApi
                     {
                         picFile = Path.Combine(applicationPath, "Photo/wxdQrCode/Wxd_default.png");
                     }
-                    result.Result = new List<string> { picFile };
+                    result.Result = new List<string> { picFile.Replace(applicationPath, "/").Replace("\\", "/") };
                 }
                 picFile = picFile.Replace(applicationPath, "/");
                 picFile = picFile.Replace("\\", "/");
