@@ -175,9 +175,8 @@ namespace EVMETOR.ESHOP5.Application.Vip {
 				}
 			}
 			#endregion
-			// sqlWhere2 starts with " AND", so it needs this WHERE to be present, and that happens
-			// only when sqlWhere1 is non-empty.
-			string branchSqlWhere = sqlWhere1.Length > 0 ? string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", sqlWhere1.ToString()) : "";
+			// sqlWhere2 starts with " AND", so it needs this WHERE, which is always present.
+			string branchSqlWhere = string.Format(" WHERE 1=1 AND ISNULL(t_rm_saleflow.card_id,'')<>'' {0}", sqlWhere1.ToString());
 			string sqlWhere = sqlWhere2.Length > 0 ? string.Format(" {0}", sqlWhere2.ToString()) : "";
 			string sqlStr = string.Format(sql, branchSqlWhere, sqlWhere);
 			return sqlStr;
