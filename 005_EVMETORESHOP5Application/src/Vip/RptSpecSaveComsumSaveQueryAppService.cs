@@ -49,9 +49,9 @@ namespace EVMETOR.ESHOP5.Application.Vip
                             inner join t_rm_vip_savelist d with(nolock) on a.savelist_flowno = d.flow_no
                             inner join t_bd_branch_info bd with(nolock) on d.branch_no = bd.branch_no
                             left join t_rm_vip_type e with(nolock) on e.[type_id] = c.card_type
-                            left join (
-	                            SELECT flow_no, pay_way, pay_name=(SELECT TOP 1 pay_name FROM t_bd_payment_info with(nolock) WHERE pay_way=t_rm_payflow.pay_way) FROM t_rm_payflow
-                            ) p on p.flow_no = a.savelist_flowno
+                            outer apply (
+	                            SELECT TOP 1 flow_no, pay_way, pay_name=(SELECT TOP 1 pay_name FROM t_bd_payment_info with(nolock) WHERE pay_way=t_rm_payflow.pay_way) FROM t_rm_payflow WHERE t_rm_payflow.flow_no = a.savelist_flowno
+                            ) p
                             {0}";
 
             var condition = new StringBuilder();
