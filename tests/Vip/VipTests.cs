@@ -163,6 +163,68 @@ namespace EVMETOR.Tests.Vip
             Assert.Equal("导购[S02]不存在！", message);
             Assert.DoesNotContain("update t_rm_vip_info", log);
         }
+
+        /// <summary>
+        /// The member consumption and joint-sale reports, run by the administrator without dates but with a card
+        /// number, keep to member sales and apply the card filter under the WHERE.
+        /// </summary>
+        [Fact]
+        public void CustomerReports_WithoutDates_FilterMemberSalesByCard()
+        {
+            var conditions = Conditions(new { card_no = "C01" });
+            var queries = new Action[]
+            {
+                () => new RptVipCustomerConsumeAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null),
+                () => new RptVipCustomerConsumeBranchAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null),
+                () => new RptVipCustomerConsumeBranchDateAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null),
+                () => new RptVipCustomerJointAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null),
+                () => new RptVipCustomerJointBranchAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null),
+                () => new RptVipCustomerJointBranchDateAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null)
+            };
+
+            foreach (Action query in queries)
+            {
+                string page = _sql.LogOf(query).Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER"));
+                Assert.Matches(@"WHERE 1=1 AND ISNULL\(t_rm_saleflow\.card_id,''\)<>''\s+AND t_rm_vip_info\.card_no LIKE @card_no", page);
+            }
+        }
+
+        /// <summary>
+        /// The coupon-use analysis without a plan, coupon type, type flag or dates still hands every parameter to its
+        /// procedure, with the defaults that match all.
+        /// </summary>
+        [Fact]
+        public void CouponUseAnalysis_WithoutOptionalConditions_DeclaresEveryParameter()
+        {
+            var conditions = Conditions(new { });
+
+            string log = _sql.LogOf(() => new RptVipGiftCertificateUseAnalysisAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null));
+
+            string page = log.Split('\n').Single(l => l.Contains("exec pr_certificate_use_analysis"));
+            Assert.Contains("@from='1900-01-01 00:00:00", page);
+            Assert.Contains("@to='9999-01-01 00:00:00", page);
+            Assert.Contains("@vmplan_no=N'%'", page);
+            Assert.Contains("@gift_type_id=N'%'", page);
+            Assert.Contains("@type_flag=NULL", page);
+        }
+
+        /// <summary>
+        /// The member consumption queries run with the day-span field left blank, and then set no span limit.
+        /// </summary>
+        [Fact]
+        public void ConsumeQueries_BlankSpan_RunWithoutSpanLimit()
+        {
+            var conditions = Conditions(new { span = "" });
+
+            string log = _sql.LogOf(() =>
+            {
+                new RptVipConsumeQueryDetailAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+                new RptVipConsumeQuerySummaryAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null);
+            });
+
+            Assert.Equal(2, log.Split('\n').Count(l => l.Contains("ROW_NUMBER() OVER")));
+            Assert.DoesNotContain("@span", log);
+        }
     }
 
     /// <summary>
