@@ -26,7 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             List<SqlParameter> p = new List<SqlParameter>();
             DateTime from = new DateTime(1900, 1, 1, 0, 0, 0);
             DateTime to = new DateTime(9999, 1, 1, 0, 0, 0); ;
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrWhiteSpace(conditions["beginDate"].ToObject<string>()))
             {
                 DateTime? tmpFrom = conditions["beginDate"].ToObject<DateTime?>();
                 if (tmpFrom.HasValue)
@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                     from = tmpFrom.Value;
                 }
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrWhiteSpace(conditions["endDate"].ToObject<string>()))
             {
                 DateTime? tmpTo = conditions["endDate"].ToObject<DateTime?>();
                 if (tmpTo.HasValue)
