@@ -123,7 +123,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                         {
                             //仅有会员支付方式的专柜
                             bulider.Append(" AND c.isviponly='1'");
-                            bulider.Append(" AND a.branch_no IN(" + strWhere + ")");
+                            bulider.Append(!string.IsNullOrEmpty(strWhere) ? " AND a.branch_no IN(" + strWhere + ")" : " AND 1=2");
                         }
                     }
                 }
