@@ -28,8 +28,8 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
         protected override string GetDefaultSort()
         {
-            // Rows come back smallest sale_money first; card_type is only a tie-breaker.
-            return "sale_money asc,card_type desc";
+            // Rows come back largest sale_money first; card_type is only a tie-breaker.
+            return "sale_money desc,card_type desc";
         }
     }
 
