@@ -145,8 +145,8 @@ GROUP BY c.card_type, b.item_no, b.item_name, b.item_size, b.unit_no";
 
         protected override string GetDefaultSort()
         {
-            // Rows come back smallest sale_money first; card_type is only a tie-breaker.
-            return "sale_money asc,card_type desc";
+            // Rows come back largest sale_money first; card_type is only a tie-breaker.
+            return "sale_money desc,card_type desc";
         }
     }
 
