@@ -116,7 +116,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                                 else
                                 {
                                     filter.Append(" AND d.isviponly='1'");
-                                    filter.Append(" AND b.branch_no IN(" + grantBranch + ")");
+                                    filter.Append(" AND left(b.branch_no,4) IN(" + grantBranch + ")");
                                 }
                             }
                         }
