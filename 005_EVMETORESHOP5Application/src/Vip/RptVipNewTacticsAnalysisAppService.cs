@@ -29,6 +29,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
             {
                 prams.Add(new SqlParameter("@branch_no", conditions["branchNo"].ToObject<string>().Trim() + "%"));
             }
+            else
+            {
+                prams.Add(new SqlParameter("@branch_no", "%"));
+            }
             return prams;
         }
 
