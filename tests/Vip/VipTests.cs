@@ -561,6 +561,63 @@ namespace EVMETOR.Tests.Vip
             Assert.Equal("营业员[S01]不存在！", res.message);
             Assert.DoesNotContain("INSERT", log);
         }
+
+        /// <summary>
+        /// A store operator's member gift-purchase report keeps only the stores he may see: the store limit is in
+        /// the WHERE clause, not in the ON clause of the store table's LEFT JOIN, where it filtered nothing.
+        /// </summary>
+        [Fact]
+        public void PlusPurchaseReport_OfAStore_IsLimitedToItsStores()
+        {
+            TestSession.LogIn("1002", "0001").IsVipOnly = "1";
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptVipPlusPurchaseSave", beginDate = "2024-01-01", endDate = "2024-01-31" });
+            GridResponseDTO<RptVipPlusPurchaseSaveDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptVipPlusPurchaseSaveController().Query(data));
+
+            Assert.True(res.success, res.message);
+            string page = log.Split('\n').Single(l => l.Contains("ROW_NUMBER() OVER"));
+            string where = page.Substring(page.IndexOf("WHERE 1=1"));
+            Assert.Contains("AND b.isviponly='1' AND b.branch_no IN('0001')", where);
+        }
+
+        /// <summary>
+        /// Reports run without their optional choices still bind every parameter their SQL names: all salesmen and
+        /// stores ("%"), and the visit chart's seven row labels.
+        /// </summary>
+        [Fact]
+        public void Reports_WithoutOptionalChoices_BindEveryNamedParameter()
+        {
+            Func<string, JObject> data = grid => JObject.FromObject(new { rows = 20, page = 1, gridFlag = grid, beginDate = "2024-01-01", endDate = "2024-01-31", year = "2024" });
+
+            BaseResponseDTO[] results = null;
+
+            string log = _sql.LogOf(() => results = new BaseResponseDTO[] { new RptVipSalemanSaleAnalysisController().Query(data("RptVipSalemanSaleAnalysis")),
+                new RptVipNewTacticsAnalysisController().Query(data("RptVipNewTacticsAnalysis")), new VisitChartController().Query(data("VisitChart")) });
+
+            Assert.All(results, r => Assert.True(r.success, r.message));
+            string[] lines = log.Split('\n');
+            Assert.Contains(lines, l => l.Contains("exec pr_salesman_sales_analysis") && l.Contains("@sale_man_list=N'%'") && l.Contains("@branch_no=N'%'"));
+            Assert.Contains(lines, l => l.Contains("exec pr_tactics_analysis") && l.Contains("@branch_no=N'%'"));
+            Assert.Contains(lines, l => l.Contains("@detail1 AS satisfaction_degree") && l.Contains("@detail7=N'明细7'"));
+        }
+
+        /// <summary>
+        /// The member-share reports run with a cleared (JSON null) date over the whole range from 1900.
+        /// </summary>
+        [Fact]
+        public void ProportionReports_ClearedDate_RunFrom1900()
+        {
+            Func<string, JObject> data = grid => JObject.FromObject(new { rows = 20, page = 1, gridFlag = grid, beginDate = (string)null, endDate = "2024-01-31" });
+            BaseResponseDTO[] results = null;
+
+            string log = _sql.LogOf(() => results = new BaseResponseDTO[] { new RptVipSaleProportionForClsController().Query(data("RptVipSaleProportionForCls")),
+                new RptVipSaleProportionRankingController().Query(data("RptVipSaleProportionRanking")), new RptVipSaleProportionForBranchController().Query(data("RptVipSaleProportionForBranch")),
+                new RptVipSaleProportionForBrandController().Query(data("RptVipSaleProportionForBrand")) });
+
+            Assert.All(results, r => Assert.True(r.success, r.message));
+            Assert.Equal(4, log.Split('\n').Count(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("@from='1900-01-01 00:00:00.000'")));
+        }
     }
 
     /// <summary>
