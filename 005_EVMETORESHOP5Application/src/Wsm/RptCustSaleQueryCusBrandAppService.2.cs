@@ -79,11 +79,11 @@ select * ,
                             inner join t_wm_sheet_master on 1=1
                             inner join t_wm_sheet_detail on t_bd_item_info.item_no=t_wm_sheet_detail.item_no and t_wm_sheet_master.sheet_no=t_wm_sheet_detail.sheet_no
                             inner join t_bd_supcust_info on t_wm_sheet_master.supcust_no=t_bd_supcust_info.supcust_no
-                            left join (  select comb_item_no,tc.item_no,tc.item_qty 
+                            outer apply (  select top 1 tc.item_qty 
                                         from t_bd_item_info ti 
                                         join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
-                                        where ti.combine_sta='4'
-                                        ) as tr1 on t_wm_sheet_detail.item_no=tr1.item_no 
+                                        where ti.combine_sta='4' and tc.item_no=t_wm_sheet_detail.item_no
+                                        ) as tr1 
             {0}";
             #endregion
             StringBuilder strWhere = new StringBuilder();
@@ -92,39 +92,39 @@ select * ,
             strWhere.Append(" AND (t_wm_sheet_master.trans_no='SO' or t_wm_sheet_master.trans_no='RI') ");
             strWhere.Append(" AND t_wm_sheet_master.approve_flag='1'");
             strWhere.Append(" AND t_bd_supcust_info.supcust_flag = 'C'");
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 strWhere.Append(" AND t_wm_sheet_master.work_date >= @beginDate ");
             }
 
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 strWhere.Append(" AND t_wm_sheet_master.work_date <= @endDate ");
             }
 
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 strWhere.Append(" AND t_wm_sheet_master.branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>()?.Trim()))
             {
                 strWhere.Append(" AND t_wm_sheet_master.supcust_no like @supcust_no");
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 strWhere.Append(" AND t_bd_item_info.item_no like @item_no");
             }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>()?.Trim()))
             {
                 strWhere.Append(" AND t_bd_item_info.item_brand like @item_brand");
             }
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>()?.Trim()))
             {
                 // Region filtering compares the first four characters of the sheet's branch_no
                 // with branch codes whose class starts with the given area.
                 strWhere.Append(" AND left(t_wm_sheet_master.branch_no,4) in(select branch_no from t_bd_branch_info where branch_clsno like @branch_area )");
             }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>()?.Trim()))
             {
                 // The class filter keeps the 'C' flag so that the class code is looked up among
                 // customers only.
