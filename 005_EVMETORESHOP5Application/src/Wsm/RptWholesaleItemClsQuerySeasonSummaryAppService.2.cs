@@ -123,48 +123,48 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // Each filter appended here has a parameter that GetParams adds under the same
             // condition. Changing one test without the other leaves an undeclared parameter in the
             // SQL.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty((conditions["beginDate"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND t_wm_sheet_master.work_date >= @beginDate ");
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty((conditions["endDate"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND t_wm_sheet_master.work_date <= @endDate ");
             }
             // The like filters match by prefix, because GetParams appends "%" to each value.
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty((conditions["branch_no"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND t_wm_sheet_master.branch_no like @branch_no");
             }
-            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty(conditions["supcust_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_no") && !string.IsNullOrEmpty((conditions["supcust_no"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND t_wm_sheet_master.supcust_no like @supcust_no");
             }
-            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty(conditions["supcust_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("supcust_clsno") && !string.IsNullOrEmpty((conditions["supcust_clsno"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND t_wm_sheet_master.supcust_no in (select supcust_no from t_bd_supcust_info where supcust_flag ='C' and supcust_clsno like @supcust_clsno)");
             }
             // The first four characters of the sheet's branch_no are compared with branch_no
             // values whose branch_clsno matches the prefix.
-            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty(conditions["branch_area"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_area") && !string.IsNullOrEmpty((conditions["branch_area"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND left(t_wm_sheet_master.branch_no,4) in(select branch_no from t_bd_branch_info where branch_clsno like @branch_area )");
             }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty((conditions["item_clsno"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND a.item_clsno like @item_clsno");
             }
 
-            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty(conditions["season_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("season_id") && !string.IsNullOrEmpty((conditions["season_id"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND a.season_no like @season_id ");
             }
 
-            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty((conditions["year_no"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND a.year_no like @year_no");
             }
-            if (conditions.ContainsKey("ddlSheetType") && !string.IsNullOrEmpty(conditions["ddlSheetType"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("ddlSheetType") && !string.IsNullOrEmpty((conditions["ddlSheetType"].ToObject<string>() ?? "").Trim()))
             {
                 where.Append(" AND t_wm_sheet_master.trans_no like @ddlSheetType");
             }
