@@ -159,11 +159,11 @@ select * ,
                 inner join t_bd_supcust_info on 1=1
                 inner join t_wm_sheet_master on t_wm_sheet_master.supcust_no = t_bd_supcust_info.supcust_no
                 inner join t_wm_sheet_detail on t_wm_sheet_detail.sheet_no = t_wm_sheet_master.sheet_no
-                left join (  select comb_item_no,tc.item_no,tc.item_qty 
+                outer apply (  select top 1 tc.item_qty 
                             from t_bd_item_info ti 
                             join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
-                            where ti.combine_sta='4'
-                            ) as tr1 on a.item_no=tr1.item_no 
+                            where ti.combine_sta='4' and tc.item_no=a.item_no
+                            ) as tr1 
             {0}";
             StringBuilder sbWhere = new StringBuilder();
             // This is the item-to-detail join condition. Without it every item row pairs with
