@@ -160,11 +160,11 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                    FROM    t_bd_supcust_info a 
                            inner join t_wm_sheet_master c on c.supcust_no = a.supcust_no
                            inner join t_wm_sheet_detail b on b.sheet_no = c.sheet_no
-                           left join (  select comb_item_no,tc.item_no,tc.item_qty 
+                           outer apply (  select top 1 tc.item_qty 
                                         from t_bd_item_info ti 
                                         join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
-                                        where ti.combine_sta='4'
-                                     ) as tr1 on b.item_no=tr1.item_no 
+                                        where ti.combine_sta='4' and tc.item_no=b.item_no
+                                     ) as tr1 
                             left join t_bd_item_info on t_bd_item_info.item_no = b.item_no 
                    {0}";
             // Always applied: only approved SO and RI sheets, and only parties flagged 'C'.
