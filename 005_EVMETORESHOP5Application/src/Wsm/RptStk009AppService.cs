@@ -70,11 +70,11 @@ select * ,
                 FROM t_wm_sheet_master left join t_wm_sheet_detail on ( t_wm_sheet_detail.sheet_no = t_wm_sheet_master.sheet_no )
                      left outer join t_bd_supcust_info on ( t_wm_sheet_master.supcust_no = t_bd_supcust_info.supcust_no and t_bd_supcust_info.supcust_flag = 'C' )
                      left outer join t_sys_operator on (t_wm_sheet_master.order_man =t_sys_operator.oper_id)
-                    left join (  select comb_item_no,tc.item_no,tc.item_qty 
+                    outer apply (  select top 1 tc.item_qty 
                                 from t_bd_item_info ti 
                                 join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
-                                where ti.combine_sta='4'
-                                ) as tr1 on t_wm_sheet_detail.item_no=tr1.item_no 
+                                where ti.combine_sta='4' and tc.item_no=t_wm_sheet_detail.item_no
+                                ) as tr1 
                     left join t_bd_item_info on t_bd_item_info.item_no = t_wm_sheet_detail.item_no 
             {0}";
 
