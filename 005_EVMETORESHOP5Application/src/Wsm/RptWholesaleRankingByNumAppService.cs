@@ -57,11 +57,11 @@ select * ,
                  inner join t_wm_sheet_detail b on 1=1
                  inner join t_wm_sheet_master c on b.sheet_no = c.sheet_no and c.supcust_no = a.supcust_no
 	        	 inner join t_bd_item_info	d on b.item_no = d.item_no
-                 left join ( select comb_item_no,tc.item_no,tc.item_qty 
+                 outer apply ( select top 1 tc.item_qty 
                             from t_bd_item_info ti 
                             join t_bd_item_combsplit tc on ti.item_no=tc.comb_item_no 
-                            where ti.combine_sta='4'
-                            ) as tr1 on b.item_no=tr1.item_no 
+                            where ti.combine_sta='4' and tc.item_no=b.item_no
+                            ) as tr1 
             {0}";
             // Each clause starts with AND because the text is later prefixed with WHERE 1=1.
             var strWhere = new StringBuilder();
@@ -229,7 +229,7 @@ select * ,
         protected override void HandleExportSumDatas(RptWholesaleRankingByNumDTO sum)
         {
             // The sum row gets the same percent rewrite as the detail rows.
-            var per = decimal.Parse(sum.profit_per).ToString("p");
+            var per = sum.profit_per == null ? null : decimal.Parse(sum.profit_per).ToString("p");
             sum.profit_per = per;
         }
     }
