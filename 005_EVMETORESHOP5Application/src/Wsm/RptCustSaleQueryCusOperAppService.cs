@@ -112,7 +112,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected override void HandleExportSumDatas(RptCustSaleQueryCusOperDTO sum)
         {
             // The totals row goes through the same conversion.
-            string profit_per = (decimal.Parse(sum.profit_per)).ToString("p");
+            string profit_per = sum.profit_per == null ? null : (decimal.Parse(sum.profit_per)).ToString("p");
             sum.profit_per = profit_per;
         }
     }
