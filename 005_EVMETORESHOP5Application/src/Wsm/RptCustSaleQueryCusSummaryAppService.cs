@@ -67,9 +67,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected override void HandleExportSumDatas(RptCustSaleQueryCusSummaryDTO sum)
         {
             // The sum row keeps the SQL ratio, and the "p" format multiplies it by 100 with the
-            // current culture. Example: "0.25" becomes 25.00 % or similar. decimal.Parse throws if
-            // profit_per is null or not numeric.
-            var v = decimal.Parse(sum.profit_per).ToString("p");
+            // current culture. Example: "0.25" becomes 25.00 % or similar. A null profit_per (no
+            // rows) stays empty; decimal.Parse throws if it is not numeric.
+            var v = sum.profit_per == null ? null : decimal.Parse(sum.profit_per).ToString("p");
             sum.profit_per = v;
         }
     }
