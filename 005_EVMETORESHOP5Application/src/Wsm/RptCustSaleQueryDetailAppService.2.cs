@@ -326,7 +326,7 @@ select * ,
         protected override void HandleExportSumDatas(RptCustSaleQueryDetailDTO sum)
         {
             // The totals row gets the same percent formatting as the detail rows.
-            string profit_per = decimal.Parse(sum.profit_per).ToString("p");
+            string profit_per = sum.profit_per == null ? null : decimal.Parse(sum.profit_per).ToString("p");
             sum.profit_per = profit_per;
         }
 
