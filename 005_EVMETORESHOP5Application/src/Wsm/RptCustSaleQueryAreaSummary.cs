@@ -43,6 +43,10 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// </summary>
         protected override void HandleExportSumDatas(RptCustSaleQueryAreaSummaryDTO sum)
         {
+            if (string.IsNullOrEmpty(sum.profit_per))
+            {
+                return;
+            }
             decimal? profit_perd = decimal.Parse(sum.profit_per);
             string profit_per = ((decimal)profit_perd).ToString("p");
             sum.profit_per = profit_per;
