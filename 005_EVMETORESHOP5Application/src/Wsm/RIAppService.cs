@@ -908,7 +908,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             sb.Append("<tr style=\"font-size:15;height:" + printDto.titleHeight + ";\"><td align=\"center\"  colspan=\"4\">" + tbTitle + "</td></tr>");
             sb.Append("<tr><td align=\"left\"  colspan=\"4\">" + master.sheet_no + "</td></tr>");
             sb.Append("<tr><td style=\"width:40px;\" align=\"left\">仓 库：</td><td style=\"width:50px;\" align=\"left\">" + master.branch_name + "</td><td style=\"width:40px;\" align=\"left\">制单日期：</td><td style=\"width:60px;\" align=\"left\">" + master.oper_date.Value.ToString("yyyy-MM-dd") + "</td></tr>");
-            sb.Append("<tr><td style=\"width:40px;\" align=\"left\">客 户：</td><td style=\"width:50px;\" align=\"left\">" + master.cust_name + "</td><td style=\"width:40px;\" align=\"left\">制单人员：</td><td style=\"width:60px;\" align=\"left\">" + master.oper_name + "</td></tr>");
+            sb.Append("<tr><td style=\"width:40px;\" align=\"left\">客 户：</td><td style=\"width:50px;\" align=\"left\">" + System.Net.WebUtility.HtmlEncode(master.cust_name) + "</td><td style=\"width:40px;\" align=\"left\">制单人员：</td><td style=\"width:60px;\" align=\"left\">" + master.oper_name + "</td></tr>");
             sb.Append("<tr><td  colspan=\"4\" style=\"padding: 1px;\">");
             decimal qtytotal = 0;
             decimal amttotal = 0;
