@@ -779,6 +779,7 @@ namespace EVMETOR.ESHOP5.WebApi.Wsm
 
                 // With loadAll, total equals the number of rows left after the pid filter.
                 if (loadAll) total = lst.Count;
+                ret.total = total;
                 if (lst != null && lst.Count > 0)
                 {
                     ret.rows.AddRange(lst);
