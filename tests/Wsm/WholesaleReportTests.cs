@@ -86,5 +86,56 @@ namespace EVMETOR.Tests.Wsm
             Assert.Contains("t_bd_item_info.item_sup_flag = @sale_way", query);
             Assert.Contains("@sale_way=N'A'", query);
         }
+
+        /// <summary>
+        /// Blank filters sent as JSON null (as forms send unset fields) are skipped: the customer-sales report by brand
+        /// still runs, with neither the condition nor its parameter.
+        /// </summary>
+        [Fact]
+        public void CustomerBrandReport_NullFilters_AreSkipped()
+        {
+            TestSession.LogIn();
+            JObject data = JObject.FromObject(new { beginDate = "2024-03-01", rows = 20, page = 1, gridFlag = "RptCustSaleQueryCusBrand" });
+            data["supcust_no"] = JValue.CreateNull();
+            data["item_brand"] = JValue.CreateNull();
+            GridResponseDTO<RptCustSaleQueryCusBrandDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptCustSaleQueryCusBrandController().Query(data));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Single(l => l.Contains("ROW_NUMBER"));
+            Assert.Contains("@beginDate", query);
+            Assert.DoesNotContain("@supcust_no", query);
+            Assert.DoesNotContain("@item_brand", query);
+        }
+
+        /// <summary>
+        /// The wholesale sheet summary reads each sheet line once: the payment records (several for a sheet paid in
+        /// parts) are looked at only for the pay-way filter, and then as a parameter.
+        /// </summary>
+        [Fact]
+        public void SheetSummaryReport_ReadsPaymentsOnlyForPayWayFilter()
+        {
+            TestSession.LogIn();
+            string Query(object conditions)
+            {
+                JObject data = JObject.FromObject(conditions);
+                data["rows"] = 20;
+                data["page"] = 1;
+                data["gridFlag"] = "RptWholesaleItemClsQuerySheetSummary";
+                GridResponseDTO<RptWholesaleItemClsQuerySheetSummaryDTO> res = null;
+                string log = _sql.LogOf(() => res = new RptWholesaleItemClsQuerySheetSummaryController().Query(data));
+                Assert.True(res.success, res.message);
+                return log.Split('\n').Single(l => l.Contains("ROW_NUMBER"));
+            }
+
+            string plain = Query(new { beginDate = "2024-03-01" });
+            string byPayWay = Query(new { beginDate = "2024-03-01", pay_way = "RMB" });
+
+            Assert.DoesNotContain("JOIN t_fm_recpay_flow", plain);
+            Assert.DoesNotContain("JOIN t_fm_recpay_flow", byPayWay);
+            Assert.Contains("r.pay_way like @pay_way", byPayWay);
+            Assert.Contains("@pay_way=N'RMB%'", byPayWay);
+        }
     }
 }
