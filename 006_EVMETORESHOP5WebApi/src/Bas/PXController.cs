@@ -492,6 +492,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                     returnColVal = colVal == DBNull.Value ? "" : Convert.ToDouble(colVal).ToString(retFmt);
                     break;
                 default:
+                    returnColVal = colVal;
                     break;
             }
         }
