@@ -1221,6 +1221,7 @@ namespace EVMETOR.ESHOP5.WebApi.Stm
                     returnColVal = colVal == DBNull.Value ? "" : Convert.ToDouble(colVal).ToString(pattern);
                     break;
                 default:
+                    returnColVal = colVal;
                     break;
             }
         }
