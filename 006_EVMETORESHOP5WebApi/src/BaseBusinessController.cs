@@ -249,7 +249,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 dirSecurity.AddAccessRule(new FileSystemAccessRule("IIS_IUSRS", FileSystemRights.Modify, InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
                 di.SetAccessControl(dirSecurity);
             }
-            string exportFileName = sheetNo.Trim() + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss");
+            string exportFileName = Path.GetFileName(sheetNo.Trim()) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss");
             filePath = strRootPath + "\\" + exportFileName + ".xls";
             string fileDownPath = "ExportFiles/" + exportFileName + ".xls";
             if (masters.Count > 0 && details.Count > 0)
