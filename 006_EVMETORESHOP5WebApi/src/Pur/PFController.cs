@@ -276,7 +276,7 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
             }
             // The timestamp goes down to the second, e.g. "PF0001_2024-01-05_142233.xls", so two
             // exports of the same sheet within one second use the same name.
-            string _fileName = sheetNo.Trim() + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss");
+            string _fileName = System.IO.Path.GetFileName(sheetNo.Trim()) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HHmmss");
             filePath = localFilePath + "\\" + _fileName + ".xls";
             // The returned path is relative to the site root, while filePath is the physical path
             // on disk.
