@@ -255,12 +255,12 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 var sendBranchNo = data["sendBranchNo"].ToObject<string>();
                 if (!string.IsNullOrEmpty(sendBranchNo))
                 {
-                    // The sending branch is always compared on the first four characters of the
-                    // order's branch_no.
+                    // The sending branch is compared on the first four characters of the order's
+                    // branch_no; a shorter number matches as a prefix of it.
                     if (sendBranchNo.Length>4)
                       wl.Add(m => m.branch_no.Substring(0,4) == sendBranchNo.Substring(0, 4));
                     else
-                      wl.Add(m => m.branch_no.Substring(0, 4) == sendBranchNo.Substring(0, 4));
+                      wl.Add(m => m.branch_no.StartsWith(sendBranchNo));
                 }
             }
             if (data["orderStatus"] != null)
