@@ -53,7 +53,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
             var expList = base.CreateQueryEntityWhereExpression(data);
             if (data != null && data["age_id"] != null)
             {
-                var ageId = data["age_id"].ToObject<string>().Trim();
+                var ageId = (data["age_id"].ToObject<string>() ?? string.Empty).Trim();
                 if (!string.IsNullOrEmpty(ageId))
                 {
                     expList.Add(t => t.age_id == ageId);
