@@ -34,7 +34,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
             if (data != null && data["keyword"] != null)
             {
                 // A keyword of only spaces adds no filter, so the whole list is returned.
-                string keyword = data["keyword"].ToObject<string>().Trim();
+                string keyword = (data["keyword"].ToObject<string>() ?? string.Empty).Trim();
                 if (!String.IsNullOrEmpty(keyword))
                 {
                     whereLambda.Add(t => t.fabric_id.Contains(keyword) || t.fabric_name.Contains(keyword) || t.oper_name.Contains(keyword));
