@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
             //空格模糊搜索
             if (data != null && data["keyword"] != null)
             {
-                var keyword = data["keyword"].ToObject<string>().Trim();
+                var keyword = (data["keyword"].ToObject<string>() ?? string.Empty).Trim();
                 if (!string.IsNullOrEmpty(keyword))
                 {
                     // A keyword matches on id, name or operator name. A blank keyword adds no
