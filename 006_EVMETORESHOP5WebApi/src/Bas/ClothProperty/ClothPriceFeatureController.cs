@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
             }
             if (data != null && data["keyword"] != null)
             {
-                string keyword = data["keyword"].ToObject<string>().Trim();
+                string keyword = (data["keyword"].ToObject<string>() ?? string.Empty).Trim();
                 if (!string.IsNullOrEmpty(keyword))
                 {
                     // Substring match over the id, the name and the operator name; "01" matches
