@@ -56,7 +56,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas.ClothProperty
 
             if (data !=null && data["keyword"] != null)
             {
-                string keyword = data["keyword"].ToObject<string>().Trim();
+                string keyword = (data["keyword"].ToObject<string>() ?? string.Empty).Trim();
                 if (!string.IsNullOrEmpty(keyword))
                 {
                     // Substring match across code, name and operator name, so "01" finds both
