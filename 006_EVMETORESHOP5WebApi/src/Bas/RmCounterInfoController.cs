@@ -41,7 +41,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 
             if (data != null && data["keyword"] != null)
             {
-                var keyVal = data["keyword"].ToObject<string>().Trim();
+                var keyVal = (data["keyword"].ToObject<string>() ?? string.Empty).Trim();
                 // A keyword equal to a sale-status description becomes an exact match on that
                 // status's numeric code, not a text search.
                 if (keyVal == ESaleStatus.允许销售.GetDescription())
