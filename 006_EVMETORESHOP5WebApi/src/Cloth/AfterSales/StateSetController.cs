@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.WebApi.Cloth.AfterSales
             {
                 if (data["keyword"] != null)
                 {
-                    string keyword = data["keyword"].ToObject<string>().Trim();
+                    string keyword = (data["keyword"].ToObject<string>() ?? string.Empty).Trim();
                     if (!string.IsNullOrEmpty(keyword))
                     {
                         // Matches the trimmed keyword as a substring of code, name or memo; a
