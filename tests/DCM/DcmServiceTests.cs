@@ -263,5 +263,23 @@ namespace EVMETOR.Tests.DCM
             Assert.Contains("HAVING 1=1 AND SUM(s.stock_qty) > @stock_great", itemQuery);
             Assert.DoesNotContain("@branch_area", itemQuery);
         }
+
+        /// <summary>
+        /// The delivery-return (CH) sheets' list filtered by a sending branch shorter or longer than four characters
+        /// answers, the whole number matched as the start of the sheet's branch.
+        /// </summary>
+        [Fact]
+        public void CHSheets_QueryOrders_FiltersBySendingBranchOfAnyLength()
+        {
+            foreach (string branch in new[] { "00", "000101" })
+            {
+                GridResponseDTO<CHOrderDTO> res = null;
+
+                string log = _sql.LogOf(() => res = new CHController().QueryOrders(JObject.FromObject(new { rows = 20, page = 1, approved = "ALL", sendBranchNo = branch })));
+
+                Assert.True(res.success, res.message);
+                Assert.Contains(log.Split('\n'), l => l.Contains("[t_im_sheet_master]") && l.Contains("N'" + branch) && !l.Contains("SUBSTRING("));
+            }
+        }
     }
 }
