@@ -85,5 +85,20 @@ namespace EVMETOR.Tests.Rtm
             Assert.Contains(log.Split('\n'), l => l.Contains("[t_fm_recpay_gx_master]") && l.Contains("N'S01'"));
             Assert.Contains(log.Split('\n'), l => l.Contains("[t_fm_recpay_flow]") && l.Contains("N'S01'") && l.Contains("N'0001'"));
         }
+
+        /// <summary>
+        /// The payment-in sheet's cashier picker without the optional status lists the store's cashiers.
+        /// </summary>
+        [Fact]
+        public void PayInSheet_CashiersWithoutStatus_AreListed()
+        {
+            TestSession.LogIn();
+            GridResponseDTO<EVMETOR.ESHOP5.Application.Common.CashierDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new JKController().QueryCashiers(JObject.FromObject(new { rows = 20, page = 1, branch_no = "0001" })));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains(log.Split('\n'), l => l.Contains("[t_sys_operator]") && l.Contains("N'0001'"));
+        }
     }
 }
