@@ -389,5 +389,19 @@ namespace EVMETOR.Tests.Stm
             Assert.Contains("@item_no=N'A01%'", pages[1]);
             Assert.Contains(lines, l => l.Contains("c.counter_id LIKE @rm_counter") && l.Contains("@rm_counter=N'01%'"));
         }
+
+        /// <summary>
+        /// The price-change (PC) sheets' list asked without the approved field answers, approval left unfiltered.
+        /// </summary>
+        [Fact]
+        public void PCSheets_QueryOrdersWithoutApproved_AreListed()
+        {
+            GridResponseDTO<PCOrderDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new PCController().QueryOrders(JObject.FromObject(new { rows = 20, page = 1 })));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains(log.Split('\n'), l => l.Contains("[t_pc_price_flow_master]") && !l.Contains("= [Extent1].[approve_flag]"));
+        }
     }
 }
