@@ -595,7 +595,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 WebClient Client = new WebClient();
                 Client.Headers["Content-Type"] = "application/json";//采取POST方式必须加的 header，如果改为 GET 方式的话就去掉这句话即可
                 Client.Encoding = System.Text.Encoding.UTF8;
-                string serverip = wcfip;
+                string serverip = new CommonAppService().isBranchPay(CurrentBranchNo) ? SysSettingSrv.GetWxSystemValByVarId(CurrentBranchNo, "wzf_wxpay_serverip", "pay.example") : wcfip;
                 WxPayInfo queryInfo = JsonConvert.DeserializeObject<WxPayInfo>(jsonPay);
                 FillWzfAccount(queryInfo);
                 jsonPay = JsonConvert.SerializeObject(queryInfo);
