@@ -91,12 +91,10 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                 dic.Add("IsAreaLogin", JToken.FromObject(IsAreaLogin));
                 dic.Add("CurrentBranchTradeType", JToken.FromObject(CurrentBranchTradeType));
                 dic.Add("BranchHeader", JToken.FromObject(filterTradeType));
-                // tradeType, filterTradeType and chainStoreType are read without null checks, so a
-                // request missing any of them throws and is answered by the catch below with the
-                // exception message.
-                string tradeType = data["tradeType"].ToObject<string>();
-                string filterTradeTypeStr = data["filterTradeType"].ToObject<string>();
-                string chainStoreType = data["chainStoreType"].ToObject<string>();
+                // A missing tradeType or filterTradeType reads as "", a missing chainStoreType as "0".
+                string tradeType = data["tradeType"] == null ? "" : data["tradeType"].ToObject<string>();
+                string filterTradeTypeStr = data["filterTradeType"] == null ? "" : data["filterTradeType"].ToObject<string>();
+                string chainStoreType = data["chainStoreType"] == null ? "0" : data["chainStoreType"].ToObject<string>();
                 List<BranchDTO> branchList = ComAS.QueryBranchById(
                     branchNo,
                     CurrentBranchTradeType,
@@ -195,9 +193,9 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                 dic.Add("IsAreaLogin", JToken.FromObject(IsAreaLogin));
                 dic.Add("CurrentBranchTradeType", JToken.FromObject(CurrentBranchTradeType));
                 dic.Add("BranchHeader", JToken.FromObject(filterTradeType));
-                string tradeType = data["tradeType"].ToObject<string>();
-                string filterTradeTypeStr = data["filterTradeType"].ToObject<string>();
-                string chainStoreType = data["chainStoreType"].ToObject<string>();
+                string tradeType = data["tradeType"] == null ? "" : data["tradeType"].ToObject<string>();
+                string filterTradeTypeStr = data["filterTradeType"] == null ? "" : data["filterTradeType"].ToObject<string>();
+                string chainStoreType = data["chainStoreType"] == null ? "0" : data["chainStoreType"].ToObject<string>();
                 //查询分店列表
                 List<BranchDTO> branchList = ComAS.QueryBranches(
                     CurrentBranchNo,
