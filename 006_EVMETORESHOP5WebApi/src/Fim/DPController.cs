@@ -88,11 +88,10 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                             { "BranchHeader", JToken.FromObject(branchHeader)}
                         };
 
-                // tradeType, filterTradeType and chainStoreType are read without null checks, so a
-                // request lacking any of them throws and returns the exception message.
-                var tradeType = data["tradeType"].ToObject<string>();
-                var filterTradeType = data["filterTradeType"].ToObject<string>();
-                var chainStoreType = data["chainStoreType"].ToObject<string>();
+                // A missing tradeType or filterTradeType reads as "", a missing chainStoreType as "0".
+                var tradeType = data["tradeType"] == null ? "" : data["tradeType"].ToObject<string>();
+                var filterTradeType = data["filterTradeType"] == null ? "" : data["filterTradeType"].ToObject<string>();
+                var chainStoreType = data["chainStoreType"] == null ? "0" : data["chainStoreType"].ToObject<string>();
 
                 var list = this.ComAS.QueryBranchById(id, 
                                                          CurrentBranchTradeType, 
@@ -195,9 +194,9 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                             { "BranchHeader", JToken.FromObject(branchHeader)}
                         };
 
-                var tradeType = data["tradeType"].ToObject<string>();
-                var filterTradeType = data["filterTradeType"].ToObject<string>();
-                var chainStoreType = data["chainStoreType"].ToObject<string>();
+                var tradeType = data["tradeType"] == null ? "" : data["tradeType"].ToObject<string>();
+                var filterTradeType = data["filterTradeType"] == null ? "" : data["filterTradeType"].ToObject<string>();
+                var chainStoreType = data["chainStoreType"] == null ? "0" : data["chainStoreType"].ToObject<string>();
                 var list = this.ComAS.QueryBranches(CurrentBranchNo, 
                                                 CurrentBranchTradeType, IsAreaLogin, 
                                                 CurrentAreaNo, clsNo, 
@@ -241,10 +240,9 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
         {
             var lst = base.CreateWhereExpression(data);
             bool approved;
-            // data["approved"] must be present, or ToString throws a NullReferenceException and
-            // the whole query fails. Any text that bool.TryParse rejects, such as "" or "1", adds
+            // A missing "approved", or any text that bool.TryParse rejects, such as "" or "1", adds
             // no approval filter at all.
-            if (bool.TryParse(data["approved"].ToString(), out approved))
+            if (data["approved"] != null && bool.TryParse(data["approved"].ToString(), out approved))
             {
                 if (approved)
                     lst.Add(x => x.approve_flag == "1");
@@ -513,16 +511,16 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
 
             var columns = gridAS.LoadGridColumns(gridFlag, gridTypeFlag, CurrentOperId, null);
             var dicFmts = new Dictionary<string, string>();
+            var pos = 0;
             for (var i = 0; i < columns.Count; i++)
             {
                 var col = columns[i];
 
                 if (dt.Columns[col.field] != null)
                 {
-                    // Moves each configured column to the grid's position. An index past the
-                    // table's column count throws, so the grid must not list more columns than the
-                    // table holds at that point.
-                    dt.Columns[col.field].SetOrdinal(i);
+                    // Moves each configured column found in the table to the front in the grid's
+                    // order; grid columns the table lacks are skipped.
+                    dt.Columns[col.field].SetOrdinal(pos++);
                 }
                 if (!string.IsNullOrEmpty(col.formatter))
                 {
