@@ -425,13 +425,14 @@ namespace EVMETOR.ESHOP5.WebApi.Fim {
             var sheetType = System.String.IsNullOrEmpty(gridFlag) ? "" : gridFlag.Substring(0, 2);
             queryGridCols = gridCmnAppService.LoadGridColumns(gridFlag, sheetType, this.CurrentOperId);
             Dictionary<string, string> formatCols = new Dictionary<string, string>();
+            int pos = 0;
             for (int i = 0; i < queryGridCols.Count; i++) {
                 GridColumnDTO col = queryGridCols[i];
 
-                // Each configured column is moved to the index it has in the grid settings, so the
-                // export follows the grid's column order.
+                // Each configured column found in the table is moved to the front in the grid's
+                // order, so the export follows the grid's column order.
                 if (dt.Columns[col.field] != null)
-                    dt.Columns[col.field].SetOrdinal(i); //保持同视图收集的列顺序一致
+                    dt.Columns[col.field].SetOrdinal(pos++); //保持同视图收集的列顺序一致
 
                 if (!string.IsNullOrEmpty(col.formatter)) {
                     // A field may appear only once in the grid settings, since Add throws on a
@@ -860,12 +861,12 @@ namespace EVMETOR.ESHOP5.WebApi.Fim {
             return response;
         }
         /// <summary>
-        /// Only the formatters listed here produce a value. Any other formatter leaves "", so such
-        /// a column is exported empty on the printed slip.
+        /// Only the formatters listed here reformat the value. Any other formatter keeps the value
+        /// as it is.
         /// </summary>
         public void GetConvertToFmtInfo(string fmt, object colVal, out object returnColVal) {
             string strFmt = "";
-            returnColVal = "";
+            returnColVal = colVal;
 
             switch (fmt) {
                 case "qty":
