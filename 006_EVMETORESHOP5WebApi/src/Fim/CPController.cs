@@ -440,11 +440,12 @@ namespace EVMETOR.ESHOP5.WebApi.Fim {
             var sheetNo = string.IsNullOrEmpty(gridFlag) ? "" : gridFlag.Substring(0, 2);
             var colsDTO = GCAS.LoadGridColumns(gridFlag, sheetNo, CurrentOperId,null);
             Dictionary<string, string> flts = new Dictionary<string, string>();
+            int pos = 0;
             for (int i = 0; i < colsDTO.Count; i++) {
                 GridColumnDTO gdr = colsDTO[i];
                 //将查询gridcol的列按配置顺序排序
                 if (dt.Columns[gdr.field] != null)
-                    dt.Columns[gdr.field].SetOrdinal(i);
+                    dt.Columns[gdr.field].SetOrdinal(pos++);
 
                 if (!string.IsNullOrEmpty(gdr.formatter)) flts.Add(gdr.field, gdr.formatter);
             }
