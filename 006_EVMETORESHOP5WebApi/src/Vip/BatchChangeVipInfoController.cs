@@ -159,7 +159,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 {
                     if (data["sale_man"] != null)
                     {
-                        string saleId = data["sale_man"].ToObject<string>().Trim();
+                        string saleId = (data["sale_man"].ToObject<string>() ?? string.Empty).Trim();
                         //可以用简单查询
                         if (!string.IsNullOrEmpty(saleId))
                         {
@@ -173,7 +173,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 {
                     if (data["card_type"] != null)
                     {
-                        string cardType = data["card_type"].ToObject<string>().Trim();
+                        string cardType = (data["card_type"].ToObject<string>() ?? string.Empty).Trim();
                         if (!string.IsNullOrEmpty(cardType))
                         {
                             ret.Add(t => t.card_type == cardType);
@@ -185,7 +185,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 {
                     if (data["card_id"] != null)
                     {
-                        var CardId = data["card_id"].ToObject<string>().Trim();
+                        var CardId = (data["card_id"].ToObject<string>() ?? string.Empty).Trim();
                         if (!string.IsNullOrEmpty(CardId))
                         {
                             ret.Add(t => t.card_id.Contains(CardId));
@@ -197,7 +197,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 {
                     if (data["mobile"] != null)
                     {
-                        var mobile = data["mobile"].ToObject<string>().Trim();
+                        var mobile = (data["mobile"].ToObject<string>() ?? string.Empty).Trim();
                         if (!string.IsNullOrEmpty(mobile))
                         {
                             ret.Add(t => t.mobile.Contains(mobile));
@@ -220,7 +220,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 // future.
                 if (data != null && data["cardAllStatus"] != null)
                 {
-                    string cardAllStatus = data["cardAllStatus"].ToObject<string>().Trim();
+                    string cardAllStatus = (data["cardAllStatus"].ToObject<string>() ?? string.Empty).Trim();
                     if (cardAllStatus != "1")
                     {
                         ret.Add(t => t.card_status == "0");
@@ -331,9 +331,8 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             catch (Exception ex)
             {
                 response.success = false;
-                // This action and BatchModify return the full exception text, including the stack
-                // trace. LoadData returns only ex.Message.
-                response.message = ex.ToString();
+                // As in LoadData, only the exception message goes into the message.
+                response.message = ex.Message;
             }
 
             return response;
@@ -421,7 +420,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             catch (Exception ex)
             {
                 response.success = false;
-                response.message = ex.ToString();
+                response.message = ex.Message;
             }
 
             return response;
