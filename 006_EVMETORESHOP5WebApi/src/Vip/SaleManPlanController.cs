@@ -68,7 +68,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             }
             if (data != null && data["sale_man"] != null)
             {
-                var saleId = data["sale_man"].ToObject<string>().Trim();
+                var saleId = (data["sale_man"].ToObject<string>() ?? string.Empty).Trim();
                 if (!string.IsNullOrEmpty(saleId))
                 {
                     where.Add(t => t.sale_id == saleId);
