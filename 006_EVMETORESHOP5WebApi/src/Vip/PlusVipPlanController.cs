@@ -488,7 +488,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
             catch (Exception ex)
             {
                 result.success = false;
-                result.message = ex.ToString();
+                result.message = ex.Message;
                 return result;
             }
         }
