@@ -163,5 +163,22 @@ namespace EVMETOR.Tests.Fim
             Assert.Contains("AND left(a.branch_flag,4)='0001'", query);
             Assert.Contains("AND left(a.branch_no,4)='0001'", query);
         }
+
+        /// <summary>
+        /// The finance sheet lists, asked for without the approval flag, list sheets of either state.
+        /// </summary>
+        [Fact]
+        public void SheetLists_WithoutApprovalFlag_AreListed()
+        {
+            var data = JObject.FromObject(new { rows = 10, page = 1 });
+            BaseResponseDTO[] res = null;
+
+            _sql.LogOf(() => res = new BaseResponseDTO[] {
+                new DXController().QueryOrders(data), new FCController().QueryOrders(data), new FGController().QueryOrders(data),
+                new LYController().QueryOrders(data), new RCController().QueryOrders(data), new ZPController().QueryOrders(data),
+                new DPController().QueryOrders(data) });
+
+            Assert.All(res, r => Assert.True(r.success, r.message));
+        }
     }
 }
