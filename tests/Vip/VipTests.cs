@@ -618,6 +618,26 @@ namespace EVMETOR.Tests.Vip
             Assert.All(results, r => Assert.True(r.success, r.message));
             Assert.Equal(4, log.Split('\n').Count(l => l.Contains("ROW_NUMBER() OVER") && l.Contains("@from='1900-01-01 00:00:00.000'")));
         }
+
+        /// <summary>
+        /// The client posts to the value-card batch recharge's GetSendAcc as to its other actions, and the route takes it.
+        /// </summary>
+        [Fact]
+        public void ValueCardBatchRecharge_GetSendAcc_IsReachedByPost()
+        {
+            var config = new System.Web.Http.HttpConfiguration();
+            var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "http://localhost/api/ValueCardBatchRecharge/GetSendAcc");
+            var routeData = new System.Web.Http.Routing.HttpRouteData(new System.Web.Http.Routing.HttpRoute("api/{controller}/{action}"),
+                new System.Web.Http.Routing.HttpRouteValueDictionary { { "controller", "ValueCardBatchRecharge" }, { "action", "GetSendAcc" } });
+            var context = new System.Web.Http.Controllers.HttpControllerContext(config, routeData, request)
+            {
+                ControllerDescriptor = new System.Web.Http.Controllers.HttpControllerDescriptor(config, "ValueCardBatchRecharge", typeof(ValueCardBatchRechargeController))
+            };
+
+            var action = new System.Web.Http.Controllers.ApiControllerActionSelector().SelectAction(context);
+
+            Assert.Equal("GetSendAcc", action.ActionName);
+        }
     }
 
     /// <summary>
