@@ -875,7 +875,7 @@ namespace EVMETOR.ESHOP5.Application.Core
         }
 
         /// <summary>
-        /// 按表达式排序（表达式为值类型装箱时取其原类型，以便 EF 翻译）
+        /// 按表达式排序（表达式为值类型装箱时取其原类型、只有一个成员的匿名对象取其成员，以便 EF 翻译，也能在内存中排序）
         /// </summary>
         protected static IQueryable<T> OrderByExpression<T>(IQueryable<T> query, System.Linq.Expressions.Expression<Func<T, object>> keySelector, bool asc)
         {
@@ -888,6 +888,11 @@ namespace EVMETOR.ESHOP5.Application.Core
             if (unary != null && unary.NodeType == System.Linq.Expressions.ExpressionType.Convert)
             {
                 body = unary.Operand;
+            }
+            var created = body as System.Linq.Expressions.NewExpression;
+            if (created != null && created.Arguments.Count == 1)
+            {
+                body = created.Arguments[0];
             }
             var lambda = System.Linq.Expressions.Expression.Lambda(body, keySelector.Parameters);
             var call = System.Linq.Expressions.Expression.Call(typeof(Queryable), asc ? "OrderBy" : "OrderByDescending",
