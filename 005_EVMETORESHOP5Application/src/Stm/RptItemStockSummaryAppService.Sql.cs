@@ -478,11 +478,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
             }
 
 
-            bool setPriceModule = UsePriceDataAuthorization();
+            bool usePriceDataAuth = UsePriceDataAuthorization();
             DataRightType dataRightType;
             string grantData;
             bool hasDataGrant = CheckDataGrant(currentOperId, out dataRightType, out grantData);
-            if (setPriceModule)
+            if (usePriceDataAuth)
             {
                 if (hasDataGrant)
                 {

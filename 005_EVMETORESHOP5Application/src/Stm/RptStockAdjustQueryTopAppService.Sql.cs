@@ -160,12 +160,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             DataRightType dataRightType;
             string dataRightData;
-            bool isCostData = UsePriceDataAuthorization();
+            bool usePriceDataAuth = UsePriceDataAuthorization();
             bool isBrandData = CheckDataGrant(currentOperId, out dataRightType, out dataRightData);
             // The data-right filter applies only when UsePriceDataAuthorization returns true. In
             // that case an operator without a grant gets AND 1=2, which returns an empty result
             // instead of an error.
-            if (isCostData)
+            if (usePriceDataAuth)
             {
                 if (isBrandData)
                 {

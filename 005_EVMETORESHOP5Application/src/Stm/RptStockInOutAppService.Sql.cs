@@ -297,9 +297,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     sqlCondition.Append(" and left(b.branch_no,4) = '" + safeBranchNo + "' ");
                 }
             }
-            bool isHide = UsePriceDataAuthorization();
+            bool usePriceDataAuth = UsePriceDataAuthorization();
             bool isExist = CheckDataGrant(currentOperId, out dataRight, out dataGrant);
-            if (isHide)
+            if (usePriceDataAuth)
             {
                 if (isExist)
                 {

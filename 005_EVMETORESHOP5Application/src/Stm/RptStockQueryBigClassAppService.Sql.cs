@@ -482,11 +482,11 @@ GROUP BY c.item_clsno,c.item_clsname ");
             }
             #endregion
             #region 销售机构分类权限
-            bool canReadPriceData = this.UsePriceDataAuthorization();
+            bool usePriceDataAuth = this.UsePriceDataAuthorization();
             DataRightType drt = default(DataRightType);
             string drValues = null;
             bool hasDataGrant = CheckDataGrant(currentOperId, out drt, out drValues);
-            if (canReadPriceData)
+            if (usePriceDataAuth)
             {
                 if (hasDataGrant)
                 {

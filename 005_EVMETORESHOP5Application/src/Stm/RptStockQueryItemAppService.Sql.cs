@@ -598,14 +598,14 @@ s5.code_name,s6.code_name,i.item_subname,i.purchase_spec");
             }
 
             //统一控制价格授权
-            bool flag = UsePriceDataAuthorization();
+            bool usePriceDataAuth = UsePriceDataAuthorization();
             DataRightType right_type = default(DataRightType);
             string right_content = null;
             bool result = CheckDataGrant(currentOperId, out right_type, out right_content);
             // With price data authorization on, an operator with no data grant gets "1=2" and an
             // empty report. right_content is inserted as-is into IN(...), so it must already be a
             // quoted SQL list.
-            if (flag)
+            if (usePriceDataAuth)
             {
                 if (result)
                 {
