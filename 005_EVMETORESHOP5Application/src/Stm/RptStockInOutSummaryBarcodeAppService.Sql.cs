@@ -236,8 +236,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     if (rightType == DataRightType.Brand)
                     {
                         // "0" is used when the setting is absent.
-                        string flag = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                        if (flag == "1")
+                        string brandOneLevel6Bit = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        if (brandOneLevel6Bit == "1")
                         {
                             // With the flag on, the whole brand code must be in the granted list.
                             // Otherwise a match on the first one or two characters is enough.

@@ -171,8 +171,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 {
                     if (rightType == DataRightType.Brand)
                     {
-                        string flag = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                        if (flag == "1")
+                        string brandOneLevel6Bit = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        if (brandOneLevel6Bit == "1")
                         {
                             // With the flag on, the whole brand code must match. Otherwise the
                             // first one or two characters are enough. rightValue goes in as-is and

@@ -167,8 +167,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 {
                     if (rightType == DataRightType.Brand)
                     {
-                        string flag = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
-                        if (flag == "1")
+                        string brandOneLevel6Bit = sysSetSrv.GetSystemValByVarId("brand_one_level_6bit", "0");
+                        if (brandOneLevel6Bit == "1")
                         {
                             sb11.AppendFormat(" AND (a.item_brand IN({0})) ", rightValue);
                         }
