@@ -291,13 +291,13 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 string stockMore = conditions["stock_more"]?.ToString().Trim();
                 if (stockMore.Length > 0)
                 {
-                    decimal num = 0;
-                    if (decimal.TryParse(stockMore, out num))
+                    decimal stockMoreQty = 0;
+                    if (decimal.TryParse(stockMore, out stockMoreQty))
                     {
                         // The number is parsed as decimal before it is written into the SQL, so
                         // only a numeric literal reaches the query; text that does not parse adds
                         // no condition.
-                        datas.Add($"a.stock_qty > {num}");
+                        datas.Add($"a.stock_qty > {stockMoreQty}");
                     }
                 }
             }
@@ -307,10 +307,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 string stockLess = conditions["stock_less"]?.ToString().Trim();
                 if (stockLess.Length > 0)
                 {
-                    decimal num2 = 0;
-                    if (decimal.TryParse(stockLess, out num2))
+                    decimal stockLessQty = 0;
+                    if (decimal.TryParse(stockLess, out stockLessQty))
                     {
-                        datas.Add($"a.stock_qty < {num2}");
+                        datas.Add($"a.stock_qty < {stockLessQty}");
                     }
                 }
             }
