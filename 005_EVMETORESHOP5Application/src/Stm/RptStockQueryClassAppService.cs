@@ -448,8 +448,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 if (!string.IsNullOrEmpty(conditions["stock_less"].ToObject<string>()))
                 {
-                    var num = conditions["stock_less"].ToObject<decimal?>();
-                    if (num.HasValue)
+                    var stockLess = conditions["stock_less"].ToObject<decimal?>();
+                    if (stockLess.HasValue)
                     {
                         parameters.Add(new SqlParameter("@stock_less", conditions["stock_less"].ToObject<decimal?>().Value));
                     }
@@ -459,8 +459,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 if (!string.IsNullOrEmpty(conditions["stock_more"].ToObject<string>()))
                 {
-                    var num = conditions["stock_more"].ToObject<decimal?>();
-                    if (num.HasValue)
+                    var stockMore = conditions["stock_more"].ToObject<decimal?>();
+                    if (stockMore.HasValue)
                     {
                         parameters.Add(new SqlParameter("@stock_more", conditions["stock_more"].ToObject<decimal?>().Value));
                     }
