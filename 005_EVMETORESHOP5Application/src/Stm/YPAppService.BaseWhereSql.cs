@@ -36,7 +36,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // empty string.
             string itemno = dicQueryParams.ContainsKey("itemNo") ? Convert.ToString(dicQueryParams["itemNo"]) : "";
 
-            bool isItemExactMatch = dicQueryParams.ContainsKey("isItemExactMatch") ? (bool)SIConverter.TryBool(dicQueryParams["isItemExactMatch"]) : false;
+            bool isItemExactMatch = dicQueryParams.ContainsKey("isItemExactMatch") ? SIConverter.TryBool(dicQueryParams["isItemExactMatch"]) : false;
 
             string requirePlace = dicQueryParams.ContainsKey("requirePlace") ? Convert.ToString(dicQueryParams["requirePlace"]) : "";
 
@@ -203,7 +203,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             sql.Append(" where 1 = 1 ");
 
             //如果传入库存为空的商品不查询
-            bool isNonStock = dicQueryParams.ContainsKey("filterNonStock") && !string.IsNullOrWhiteSpace(dicQueryParams["filterNonStock"].ToString()) && (bool)SIConverter.TryBool(dicQueryParams["filterNonStock"]);//转换失败为False
+            bool isNonStock = dicQueryParams.ContainsKey("filterNonStock") && !string.IsNullOrWhiteSpace(dicQueryParams["filterNonStock"].ToString()) && SIConverter.TryBool(dicQueryParams["filterNonStock"]);//转换失败为False
 
             if (isNonStock)
             {
