@@ -26,8 +26,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 return null;
             }
-            string result = CreateBluetoothPrintContent(master, details);
-            return result;
+            return CreateBluetoothPrintContent(master, details);
         }
         /// <summary>
         /// 生成打印内容
@@ -77,8 +76,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             // The slip is built as bytes by the helper and then decoded as UTF-8, so the helper's
             // output must be valid UTF-8.
-            var val = Encoding.UTF8.GetString(lst.ToArray());
-            return val;
+            return Encoding.UTF8.GetString(lst.ToArray());
         }
         #endregion
     }

@@ -25,8 +25,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             // Returns every sheet's number, unfiltered and in no set order.
             var query = Repository.t_im_check_master.Select(m => m.voucher_no);
-            var list = query.ToList();
-            return list;
+            return query.ToList();
         }
 
         protected List<CRDetailDTO> Convert2TDetailDTO(IQueryable<DistinctInnerItemInfo> items)

@@ -275,8 +275,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
            List<string> itemNos)
         {
             string curBranchNo = (string)queryParams["loginBranchNo"];
-            List<PriceDTO> lstResult = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, curBranchNo);
-            return lstResult;
+            return base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, curBranchNo);
         }
         /// <summary>
         /// This returns exactly one "合计" row. When details is null or empty, that row carries only

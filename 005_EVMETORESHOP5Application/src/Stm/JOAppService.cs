@@ -228,8 +228,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         {
             string loginBranchNo = (string)queryParams["loginBranchNo"];
 
-            List<PriceDTO> prices = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
-            return prices;
+            return base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
         }
 
         /// <summary>

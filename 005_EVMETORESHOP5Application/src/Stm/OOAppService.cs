@@ -275,8 +275,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             printByteArray.AddRange(util.GetText("合计金额:" + "\t\t" + totalSubAmt.ToString().PadLeft(20) + "\n"));
             printByteArray.AddRange(util.GetText("备注:" + master.memo + "\n\n\n"));
             // The collected bytes are returned as one string by decoding them as UTF-8.
-            var returnStr = Encoding.UTF8.GetString(printByteArray.ToArray());
-            return returnStr;
+            return Encoding.UTF8.GetString(printByteArray.ToArray());
         }
 
         protected override int ValidateItems(List<InnerItemInfo> items, string itemNo, out List<InnerItemInfo> validItems, ref string msg)

@@ -338,8 +338,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
 
             string sqlWhere = sqlCondition.Length > 0 ? string.Format(" WHERE 1=1 {0}", sqlCondition) : "";
 
-            var result = string.Format(sqlString, sqlWhere, isShow ? "s.sup_name" : "'****'");
-            return result;
+            return string.Format(sqlString, sqlWhere, isShow ? "s.sup_name" : "'****'");
         }
 
         /// <summary>
@@ -347,8 +346,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// </summary>
         protected override List<string> GetGroupByFields()
         {
-            var fields = new List<string>() { "item_no" };
-            return fields;
+            return new List<string>() { "item_no" };
         }
 
         /// <summary>
@@ -356,8 +354,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// </summary>
         protected override List<string> GetOrderByFields()
         {
-            var fields = new List<string>();
-            return fields;
+            return new List<string>();
         }
 
         /// <summary>
@@ -365,8 +362,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
         /// </summary>
         protected override string GetDefaultSort()
         {
-            var sort = "item_no,flow_id";
-            return sort;
+            return "item_no,flow_id";
         }
 
         #endregion
