@@ -18,8 +18,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
 		{
 			List<Expression<Func<t_bd_branch_info, bool>>> list = base.CreateBranchByIdWhereExpression(isArea, areaNo, queryParams);
 			// ToObject is bound at runtime, so the "type" value must be a Newtonsoft token.
-			string text = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
-			string type = text;
+			string type = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
 			string loginBranchNo = queryParams.ContainsKey("loginBranchNo") ? (dynamic)queryParams["loginBranchNo"] : "";
 			if (!string.IsNullOrEmpty(type) && "0".Equals(type))
 			{
@@ -44,8 +43,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
 		public override List<Expression<Func<t_bd_branch_info, bool>>> CreateBranchWhereExpression(bool isArea, string areaNo, Dictionary<string, object> queryParams)
 		{
 			List<Expression<Func<t_bd_branch_info, bool>>> list = base.CreateBranchWhereExpression(isArea, areaNo, queryParams);
-			string text = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
-			string type = text;
+			string type = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
 			string loginBranchNo = queryParams.ContainsKey("loginBranchNo") ? (dynamic)queryParams["loginBranchNo"] : "";
 			if (!string.IsNullOrEmpty(type) && "0".Equals(type))
 			{
@@ -63,8 +61,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
 		public override List<BranchAreaDTO> Convert2BranchAreaDTO(IQueryable<t_bd_branch_area> query, Dictionary<string, object> queryParams)
 		{
-			string text = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
-			string type = text;
+			string type = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
 			string pid = queryParams.ContainsKey("pid") ? ((dynamic)queryParams["pid"]).ToObject<string>() : "";
 			// Type "1" without a parent id lists only top-level areas, meaning those whose parent
 			// is null or empty.
@@ -89,9 +86,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
 		public override List<Expression<Func<t_bd_branch_area, bool>>> CreateBranchAreaWhereExpression(bool isArea, string areaNo, Dictionary<string, object> queryParams)
 		{
 			List<Expression<Func<t_bd_branch_area, bool>>> list = new List<Expression<Func<t_bd_branch_area, bool>>>();
-			string text = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
+			string type = queryParams.ContainsKey("type") ? ((dynamic)queryParams["type"]).ToObject<string>() : "";
 			// Only type "0" gets the base area filters; every other type gets none.
-			if ("0".Equals(text))
+			if ("0".Equals(type))
 			{
 				list.AddRange(base.CreateBranchAreaWhereExpression(isArea, areaNo, queryParams));
 			}
