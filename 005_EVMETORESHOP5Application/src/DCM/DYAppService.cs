@@ -858,15 +858,13 @@ WHERE detail.real_qty > ISNULL(detail.order_qty, 0)
             // is put into the literal.
             string safeBranchNo = (dBranchNo ?? "").Replace("'", "''");
             var noFlag1 = "and ii.item_no not in (select item_no from t_pc_branch_price where sale_flag = '2' and branch_no = '" + safeBranchNo + "')";
-            var flag0 = _dySetSrv.AllowBranchDeliveryHeaderSBuying();
-            if (!flag0)
+            if (!_dySetSrv.AllowBranchDeliveryHeaderSBuying())
             {
                 // Unless the setting allows it, items with sale_flag '3' at the delivering branch
                 // are excluded too, along with retired ones.
                 noFlag1 = "and ii.item_no not in (select item_no from t_pc_branch_price where (sale_flag = '2' or sale_flag = '3') and branch_no = '" + safeBranchNo + "')";
             }
-            var flag1 = _dySetSrv.AllowBranchHeaderSBuying();
-            if (!flag1)
+            if (!_dySetSrv.AllowBranchHeaderSBuying())
             {
                 // This check uses the @branchno parameter, so the executing command must supply
                 // it.
