@@ -310,14 +310,12 @@ namespace EVMETOR.ESHOP5.Application.DCM
                     // The removed lines go to the update validation and to SaveUpdate together
                     // with the remaining lines, so the stored sheet matches the trimmed list
                     // before approval continues.
-                    var flag = this.SheetValidator.ValidateBeforeUpdateSave(master, details, null, null, tmpList_1, ref err);
-                    if (!flag)
+                    if (!this.SheetValidator.ValidateBeforeUpdateSave(master, details, null, null, tmpList_1, ref err))
                     {
                         return false;
                     }
 
-                    var tmpRe = this.SaveUpdate(master, details, null, tmpList_1, null, operId, branchNo, ref err);
-                    if (!tmpRe)
+                    if (!this.SaveUpdate(master, details, null, tmpList_1, null, operId, branchNo, ref err))
                     {
                         return false;
                     }
