@@ -130,7 +130,7 @@ Having  sum(di_qty + mi_qty ) <> 0 OR sum(mo_qty + do_qty) <> 0";
             // Data-right filters apply only when price data authorization is on; when it is off,
             // no brand or class filter is added.
             bool iswithpricedata = UsePriceDataAuthorization();
-            bool flag = CheckDataGrant(currentOperId, out data_type, out data);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out data_type, out data);
             /** 
            1、DataRight:商品数据权限、门店数据权限
            2、商品数据权限为分类权限时，除了根据用户IDdata_rights进行数据过滤，还要根据接口isUsePricingType过滤：
@@ -143,7 +143,7 @@ Having  sum(di_qty + mi_qty ) <> 0 OR sum(mo_qty + do_qty) <> 0";
            */
             if (iswithpricedata)
             {
-                if (flag)
+                if (hasDataGrant)
                 {
                     if (data_type == DataRightType.商品品牌权限)
                     {

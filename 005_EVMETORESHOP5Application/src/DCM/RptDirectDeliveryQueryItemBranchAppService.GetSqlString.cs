@@ -171,10 +171,10 @@ GROUP BY LEFT(m.branch_no,4),left(m.d_branch_no,4),i.item_no,i.item_subno,i.item
             DataRightType type;
             string grantDataCode;
             bool priceAuthorization = UsePriceDataAuthorization();
-            var flag = CheckDataGrant(currentOperId, out type, out grantDataCode);
+            var hasDataGrant = CheckDataGrant(currentOperId, out type, out grantDataCode);
             if (priceAuthorization)
             {
-                if (flag)
+                if (hasDataGrant)
                 {
                     if (type == DataRightType.品牌)
                     {
