@@ -14,9 +14,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
         public List<PriceDTO> GetSchemePrice(string toBranchNo, string fromBranchNo, Dictionary<string, object> queryParams, List<string> itemNos)
         {
             // This throws if "loginBranchNo" is missing or its value is not a string.
-            var priceKind4 = (string)queryParams["loginBranchNo"];
+            var loginBranchNo = (string)queryParams["loginBranchNo"];
 
-            var prices = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, priceKind4);
+            var prices = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
 
             return prices;
         }

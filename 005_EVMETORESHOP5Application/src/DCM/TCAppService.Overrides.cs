@@ -270,8 +270,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
         {
             // queryParams must hold "loginBranchNo" as a string. A missing key throws
             // KeyNotFoundException, and a value of another type throws InvalidCastException.
-            string curOperId = (string)queryParams["loginBranchNo"];
-            List<PriceDTO> result= base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, curOperId);
+            string loginBranchNo = (string)queryParams["loginBranchNo"];
+            List<PriceDTO> result= base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
 
             return result;
         }

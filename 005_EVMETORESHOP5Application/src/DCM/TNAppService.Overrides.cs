@@ -261,8 +261,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
         {
             // queryParams must contain "loginBranchNo" holding a string. A missing key throws
             // KeyNotFoundException, and a non-string value throws InvalidCastException.
-            string loginBranchNo_ = (string)queryParams["loginBranchNo"];
-            List<PriceDTO> itemSchemePrices = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo_);
+            string loginBranchNo = (string)queryParams["loginBranchNo"];
+            List<PriceDTO> itemSchemePrices = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
             
             return itemSchemePrices;
         }

@@ -293,8 +293,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
         {
             // Unlike the other lookups, this one requires the "loginBranchNo" key. A missing key
             // throws KeyNotFoundException, and a non-string value throws InvalidCastException.
-            string operId = (string)queryParams["loginBranchNo"];
-            List<PriceDTO> prices = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, operId);
+            string loginBranchNo = (string)queryParams["loginBranchNo"];
+            List<PriceDTO> prices = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
             return prices;
         }
         #endregion
