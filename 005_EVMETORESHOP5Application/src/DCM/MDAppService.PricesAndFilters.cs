@@ -106,8 +106,8 @@ namespace EVMETOR.ESHOP5.Application.DCM
         {
 
             List<string> itemNos = items.Select(p => p.item_no).ToList();
-            var fromBranchNo = (string)(queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "");
-            var toBranchNo = (string)(queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "");
+            var fromBranchNo = queryParams.ContainsKey("dBranchNo") ? Convert.ToString(queryParams["dBranchNo"]) : "";
+            var toBranchNo = queryParams.ContainsKey("branchNo") ? Convert.ToString(queryParams["branchNo"]) : "";
     
             // Each branch number is trimmed and cut to its first four characters, e.g. " 0101A"
             // becomes "0101". A value shorter than four characters, including the empty default
