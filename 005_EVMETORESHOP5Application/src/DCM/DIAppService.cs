@@ -311,8 +311,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             retPrintContent.AddRange(printHelper.GetText("取货人签名:\n\n\n\n"));
             retPrintContent.AddRange(printHelper.GetText("收货人签名:\n\n\n\n"));
 
-            string test = Encoding.UTF8.GetString(retPrintContent.ToArray());
-            return test;
+            return Encoding.UTF8.GetString(retPrintContent.ToArray());
         }
 
         /// <summary>
