@@ -78,19 +78,19 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }
 
             //对当前门店做数据过滤
-            string flag = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
+            string grantBranches = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true);
             //Admin管理员无需自动追加门店条件
             if (currentOperId != "1001")
             {
                 //门店登录特殊处理
                 if (currentBranchNo != "0000")
                 {
-                    // For a store login, flag is written into IN(...) in the SQL text as it
-                    // stands. An empty flag appends 1=2 so the operator sees no rows rather
+                    // For a store login, grantBranches is written into IN(...) in the SQL text as it
+                    // stands. An empty grantBranches appends 1=2 so the operator sees no rows rather
                     // than every branch.
-                    if (!string.IsNullOrEmpty(flag))
+                    if (!string.IsNullOrEmpty(grantBranches))
                     {
-                        sb.AppendFormat(" AND left(stock.branch_flag,4) IN({0})", flag);
+                        sb.AppendFormat(" AND left(stock.branch_flag,4) IN({0})", grantBranches);
                     }
                     else
                     {
@@ -100,13 +100,13 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 else if (currentBranchNo == "0000")
                 {
                     // A head-office login that is not an area login gets no branch restriction. An
-                    // area login treats flag as an IN list, and an empty flag again returns
+                    // area login treats grantBranches as an IN list, and an empty grantBranches again returns
                     // nothing.
                     if (isAreaLogin)
                     {
-                        if (!string.IsNullOrEmpty(flag))
+                        if (!string.IsNullOrEmpty(grantBranches))
                         {
-                            sb.AppendFormat(" AND left(stock.branch_flag,4) IN({0})", flag);
+                            sb.AppendFormat(" AND left(stock.branch_flag,4) IN({0})", grantBranches);
                         }
                         else
                         {
@@ -238,9 +238,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 //门店登录特殊处理
                 if (currentBranchNo != "0000")
                 {
-                    if (!string.IsNullOrEmpty(flag))
+                    if (!string.IsNullOrEmpty(grantBranches))
                     {
-                        sb.AppendFormat(" AND left(DO_m.branch_flag,4) IN({0})", flag);
+                        sb.AppendFormat(" AND left(DO_m.branch_flag,4) IN({0})", grantBranches);
                     }
                     else
                     {
@@ -251,9 +251,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
                 {
                     if (isAreaLogin)
                     {
-                        if (!string.IsNullOrEmpty(flag))
+                        if (!string.IsNullOrEmpty(grantBranches))
                         {
-                            sb.AppendFormat(" AND left(DO_m.branch_flag,4) IN({0})", flag);
+                            sb.AppendFormat(" AND left(DO_m.branch_flag,4) IN({0})", grantBranches);
                         }
                         else
                         {
