@@ -227,9 +227,9 @@ namespace EVMETOR.ESHOP5.Application.Pur
         /// </summary>
         public override string GenerateItemBarcodeExportFileName(string sheetNo)
         {
-            string text = base.GenerateItemBarcodeExportFileName(sheetNo);
-            text = "采购退货" + text;
-            return text;
+            string fileName = base.GenerateItemBarcodeExportFileName(sheetNo);
+            fileName = "采购退货" + fileName;
+            return fileName;
         }
 
         /// <summary>
@@ -928,15 +928,15 @@ namespace EVMETOR.ESHOP5.Application.Pur
             {
                 // A null sort value becomes item_no. An empty string skips the switch and leaves
                 // func null, which makes OrderBy throw.
-                string text = dicQueryParams["sort"] != null ? Convert.ToString((dynamic)dicQueryParams["sort"]) : "item_no";
+                string sortField = dicQueryParams["sort"] != null ? Convert.ToString((dynamic)dicQueryParams["sort"]) : "item_no";
                 Func<ROItemDTO, object> func = null;
                 // "order" is expected to be a JSON token that supports ToObject; a plain string
                 // there fails at run time.
-                object obj = (dicQueryParams.ContainsKey("order") && dicQueryParams["order"] != null) ? ((dynamic)dicQueryParams["order"]).ToObject<string>() : "";
-                bool isAsc = Convert.ToString(obj) == "asc";
-                if (!string.IsNullOrEmpty(text))
+                object order = (dicQueryParams.ContainsKey("order") && dicQueryParams["order"] != null) ? ((dynamic)dicQueryParams["order"]).ToObject<string>() : "";
+                bool isAsc = Convert.ToString(order) == "asc";
+                if (!string.IsNullOrEmpty(sortField))
                 {
-                    switch (text)
+                    switch (sortField)
                     {
                         case "item_subno":
                             func = ((ROItemDTO e) => e.item_subno);
