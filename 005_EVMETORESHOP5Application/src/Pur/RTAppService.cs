@@ -543,8 +543,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             //1.判断是否需要隐藏供应商信息
             EVMETOR.ESHOP5.Application.Common.CommonAppService service = new Application.Common.CommonAppService();
-            bool flag = service.branchIsSupVisible(master.branch_no.Substring(0, 4));
-            if (!flag)
+            bool isSupVisible = service.branchIsSupVisible(master.branch_no.Substring(0, 4));
+            if (!isSupVisible)
             {
                 master.sup_name = "****";
             }
