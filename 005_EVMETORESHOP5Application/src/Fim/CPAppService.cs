@@ -284,8 +284,8 @@ namespace EVMETOR.ESHOP5.Application.Fim
 
         protected override List<CPDetailDTO> GroupByList(List<CPDetailDTO> lst)
         {
-            string flag = this.SysSettingSrv.GetSystemValByVarId("cp_detail_group", null);
-            if (flag != "1")
+            string detailGroup = this.SysSettingSrv.GetSystemValByVarId("cp_detail_group", null);
+            if (detailGroup != "1")
             {
                 return lst;
             }
