@@ -830,7 +830,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             try
             {
-                bool flag = true;
+                bool writeAuditRows = true;
                 // Only the first four characters of branchNo are matched against t_bd_branch_info.
                 // A branchNo shorter than four characters makes Substring throw. The catch below
                 // turns that into err and a false return, so SaveSheet leaves the transaction
@@ -841,11 +841,11 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 {
                     if (tab.branch_header != "0000" || tab.trade_type == "1")
                     {
-                        flag = false;
+                        writeAuditRows = false;
                     }
                 }
 
-                if (flag)
+                if (writeAuditRows)
                 {
                     //插入审核单据分表
                     var count = Repository.t_au_project_master.Where(m => m.sheet_id == master.trans_no && m.is_audited == "1").Select(m => m.real_cnt).FirstOrDefault();
