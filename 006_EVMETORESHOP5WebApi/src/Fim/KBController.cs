@@ -344,11 +344,11 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                 GridCommonAppService gridAS = new GridCommonAppService();
                 // The first two characters of the sheet number pick the column settings, so a
                 // sheet number needs at least two characters after trimming.
-                string flag = sheetNo.Substring(0, 2);
+                string sheetType = sheetNo.Substring(0, 2);
                 // The column settings decide which detail fields are exported and in what order.
                 // Every field listed must also be a column of the detail table, or reading the row
                 // by name throws.
-                List<GridColumnDTO> rets = gridAS.LoadGridColumns(gridFlag, flag, this.CurrentOperId, null);
+                List<GridColumnDTO> rets = gridAS.LoadGridColumns(gridFlag, sheetType, this.CurrentOperId, null);
                 if (rets == null || rets.Count <= 0)
                 {
                     exportRet.success = false;
@@ -383,8 +383,8 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                         string fmt = (from c in rets where c.field == col.ColumnName select c.formatter).FirstOrDefault();
                         if (fmt != null && !string.IsNullOrEmpty(fmt))
                         {
-                            object obj;
-                            GetConvertToFmtInfo(fmt, detailDataTable.Rows[row][col.ColumnName], out obj);
+                            object cellValue;
+                            GetConvertToFmtInfo(fmt, detailDataTable.Rows[row][col.ColumnName], out cellValue);
                             switch (fmt)
                             {
                                 //数量，金额，单价，采购价，换货价，扣率（系统上user_rate），扣点（系统上cust_rate），让入扣点（系统上rebate_rate）这些应该靠右
@@ -395,15 +395,15 @@ namespace EVMETOR.ESHOP5.WebApi.Fim
                                     // A value that is not null but does not parse becomes 0, while
                                     // a null value stays null and produces an empty cell.
                                     double tmp = 0;
-                                    if (obj != null)
+                                    if (cellValue != null)
                                     {
-                                        double.TryParse(obj.ToString(), out tmp);
-                                        obj = tmp;
+                                        double.TryParse(cellValue.ToString(), out tmp);
+                                        cellValue = tmp;
                                     }
                                     break;
                             }
 
-                            rNew[col.ColumnName] = obj;
+                            rNew[col.ColumnName] = cellValue;
                         }
                         else
                         {
