@@ -563,12 +563,12 @@ namespace EVMETOR.ESHOP5.WebApi.Pur
         {
             base.ResumDetailDTO(ref item);
             #region 重新设置对象的值，实现自动计算
-            item.sale_total = (decimal)(item.sale_price ?? 0) * (decimal)(item.real_qty ?? 0M);
-            item.difference_price = item.sale_total - (decimal)(item.sub_amt ?? 0M);
+            item.sale_total = (item.sale_price ?? 0) * (item.real_qty ?? 0M);
+            item.difference_price = item.sale_total - (item.sub_amt ?? 0M);
             item.avg_rate =
                 (item.sale_total == 0 && item.sale_total != null)
                     ? 0
-                    : ((item.sale_total - (decimal)(item.sub_amt ?? 0M)) / item.sale_total);
+                    : ((item.sale_total - (item.sub_amt ?? 0M)) / item.sale_total);
 
             item.untaxed_income = item.sub_amt - item.tax_amt;
             #endregion
