@@ -222,8 +222,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // only rows whose value is empty.
             var sqlParams = new List<SqlParameter>
             {
-                new SqlParameter("@stockNo", (object)stockNo ?? string.Empty),
-                new SqlParameter("@itemBarcode", (object)itemBarcode ?? string.Empty)
+                new SqlParameter("@stockNo", stockNo ?? string.Empty),
+                new SqlParameter("@itemBarcode", itemBarcode ?? string.Empty)
             };
 
             // A null or empty item list adds no filter, and the barcode alone decides.
@@ -236,7 +236,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     string paramName = "@itemNo" + i;
                     itemNoNames.Add(paramName);
                     // A null entry is sent as an empty string.
-                    sqlParams.Add(new SqlParameter(paramName, (object)lstItemNo[i] ?? string.Empty));
+                    sqlParams.Add(new SqlParameter(paramName, lstItemNo[i] ?? string.Empty));
                 }
                 string strLstItemno = string.Join(",", itemNoNames);
 
