@@ -25,7 +25,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             List<SqlParameter> parameters = new List<SqlParameter>();
             // A null stockNo becomes an empty string. The LIKE then matches only an empty
             // branch_no, and the price join looks for branch ''.
-            parameters.Add(new SqlParameter("@stockNo", (object)stockNo ?? string.Empty));
+            parameters.Add(new SqlParameter("@stockNo", stockNo ?? string.Empty));
             // Branch prices come from the branch whose code is the first four characters of
             // stockNo, e.g. 0001 for 000101. Stock rows come from every branch that matches
             // stockNo under LIKE with ~ as the escape character, so C21 (C1) is the stock summed
@@ -365,7 +365,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                     itemParamNames.Add(paramName);
                     // A null entry becomes an empty string, which matches rows where one of the
                     // five columns is empty.
-                    parameters.Add(new SqlParameter(paramName, (object)lstItemNo[n] ?? string.Empty));
+                    parameters.Add(new SqlParameter(paramName, lstItemNo[n] ?? string.Empty));
                 }
                 lstStr = string.Join(",", itemParamNames);
                 // The same parameter names are reused across all five IN lists. A row passes when
@@ -377,7 +377,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // barcode.
             sql += " and [Project3].item_barcode = @itemBarcode";
             // A null barcode becomes an empty string and matches only rows whose barcode is empty.
-            parameters.Add(new SqlParameter("@itemBarcode", (object)itemBarcode ?? string.Empty));
+            parameters.Add(new SqlParameter("@itemBarcode", itemBarcode ?? string.Empty));
             var dt = this.Repository.Database.SqlQueryForDatatable(sql, System.Data.CommandType.Text, parameters.ToArray());
             List<InnerItemInfo> iil = new List<InnerItemInfo>();
             // Columns are read by alias. Renaming an alias in the SQL makes the DataRow indexer
