@@ -23,7 +23,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             List<SqlParameter> parameters = new List<SqlParameter>();
             // A null value on a SqlParameter is reported as a missing parameter, so null is sent
             // as an empty string instead.
-            parameters.Add(new SqlParameter("@stockNo", (object)stockNo ?? string.Empty));
+            parameters.Add(new SqlParameter("@stockNo", stockNo ?? string.Empty));
             // The query returns one row per barcode of each item, because t_bd_item_barcode is
             // inner-joined. @stockNo is used in three ways. Stock rows match it as a LIKE pattern
             // with '~' as the escape character. Store prices match its first four characters, so
@@ -356,7 +356,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             // this barcode, never add others.
             sqlSting += " and [Project3].item_barcode = @itemBarcode";
             // A null barcode is sent as an empty string, for the same reason as @stockNo.
-            parameters.Add(new SqlParameter("@itemBarcode", (object)itemBarcode ?? string.Empty));
+            parameters.Add(new SqlParameter("@itemBarcode", itemBarcode ?? string.Empty));
             DataTable table = Repository.Database.SqlQueryForDatatable(sqlSting, CommandType.Text, parameters.ToArray());
 
             List<InnerItemInfo> aa = new List<InnerItemInfo>();
@@ -432,7 +432,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
                 // @category3.
                 string name = "@" + prefix + parameters.Count;
                 // Null entries are sent as empty strings so that no parameter value is null.
-                parameters.Add(new SqlParameter(name, (object)value ?? string.Empty));
+                parameters.Add(new SqlParameter(name, value ?? string.Empty));
                 names.Add(name);
             }
             return string.Join(",", names);
