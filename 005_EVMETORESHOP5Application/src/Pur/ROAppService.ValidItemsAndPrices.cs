@@ -218,8 +218,8 @@ namespace EVMETOR.ESHOP5.Application.Pur
         public List<PriceDTO> GetValidPurchasePrice(string branchNo, Dictionary<string, object> queryParams, List<string> itemNos)
         {
             string supplyNo = (string)(dynamic)queryParams["supplyNo"];
-            List<PriceDTO> emptyList = base.GetValidPrice(branchNo, supplyNo, itemNos);
-            return emptyList;
+            List<PriceDTO> validPrices = base.GetValidPrice(branchNo, supplyNo, itemNos);
+            return validPrices;
         }
 
         /// <summary>
@@ -230,14 +230,14 @@ namespace EVMETOR.ESHOP5.Application.Pur
         {
             string loginBranchNo = (string)(dynamic)queryParams["loginBranchNo"];
 
-            List<PriceDTO> emptyList = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
-            return emptyList;
+            List<PriceDTO> schemePrices = base.GetSchemePrice(itemNos, toBranchNo, fromBranchNo, loginBranchNo);
+            return schemePrices;
         }
 
         public List<PriceDTO> GetSalePrice(string branchNo, List<string> itemNos)
         {
-            List<PriceDTO> emptyList = this.getItemPriceBase(itemNos, branchNo, "2");
-            return emptyList;
+            List<PriceDTO> salePrices = this.getItemPriceBase(itemNos, branchNo, "2");
+            return salePrices;
         }
 
         #endregion
