@@ -105,11 +105,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             foreach (t_fm_recpay_detail current in details)
             {
                 current.coin_no = master.pay_way;
-                decimal? num = footerAmount;
-                Decimal? num2 = current.sheet_amt;
-                Decimal? num3 =num2.GetValueOrDefault();
-                Decimal? num4=num + num3;
-                footerAmount = num4;
+                footerAmount = footerAmount + current.sheet_amt.GetValueOrDefault();
             }
             master.sheet_amt = footerAmount;
         }
@@ -157,10 +153,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             foreach (t_fm_recpay_detail current in details)
             {
                 current.coin_no = master.pay_way;
-                decimal? num = footerAmount;
-                Decimal? num2= current.sheet_amt;
-                Decimal? num3=(num + num2);
-                footerAmount = num3;
+                footerAmount = footerAmount + current.sheet_amt;
             }
             updatedDetails.ForEach(d => d.coin_no = master.pay_way);
             master.sheet_amt = footerAmount;
