@@ -111,12 +111,9 @@ namespace EVMETOR.ESHOP5.Application.Adm
 						if (t_au_project_detail.is_pointed == "1")
 						{
 							decimal? check_amt = t_au_project_operlist.check_amt;
-							bool flag = check_amt.HasValue;
-							if (flag)
+							if (check_amt.HasValue)
 							{
-								decimal? check_amt2 = t_au_project_operlist.check_amt;
-								bool flag2 = check_amt2.Value == 0m;
-								if (flag2)
+								if (check_amt.Value == 0m)
 								{
 									return true;
 								}
@@ -135,11 +132,10 @@ namespace EVMETOR.ESHOP5.Application.Adm
 								return true;
 							}
 							decimal? check_amt3 = t_au_project_operlist.check_amt;
-							flag = check_amt3.HasValue;
 							// Passes only when the limit covers the sheet amount. Example:
 							// check_amt 5000 with sheet_amt 4800 passes; with sheet_amt 5200 it
 							// sets the message and returns false.
-							if (flag && check_amt3.GetValueOrDefault() >= sheet_amt.GetValueOrDefault())
+							if (check_amt3.HasValue && check_amt3.GetValueOrDefault() >= sheet_amt.GetValueOrDefault())
 							{
 								return true;
 							}
@@ -153,12 +149,9 @@ namespace EVMETOR.ESHOP5.Application.Adm
 						if (t_au_project_detail.is_pointed == "1")
 						{
 							decimal? check_amt4 = t_au_project_operlist.check_amt;
-							bool flag = check_amt4.HasValue;
-							if (flag)
+							if (check_amt4.HasValue)
 							{
-								decimal? check_amt5 = t_au_project_operlist.check_amt;
-								bool flag3 = check_amt5.Value == 0m;
-								if (flag3)
+								if (check_amt4.Value == 0m)
 								{
 									return true;
 								}
