@@ -503,7 +503,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                     for (int i = 0; i < branchNos.Count; i++)
                     {
                         branchParamNames.Add("@branchNo" + i);
-                        branchParam.Add(new SqlParameter("@branchNo" + i, (object)branchNos[i]));
+                        branchParam.Add(new SqlParameter("@branchNo" + i, branchNos[i]));
                     }
                     // The {0} slot appears in both halves of the union, and string.Format fills
                     // both with the same branch filter. Each branch number gets its own parameter
@@ -514,7 +514,7 @@ namespace EVMETOR.ESHOP5.Application.Adm
                 else
                 {
                     sql = string.Format(sql, " and left(branch_no,4)=@branchNo");
-                    branchParam.Add(new SqlParameter("@branchNo", (object)grantBranch.GrantBranchNoList()[0]));
+                    branchParam.Add(new SqlParameter("@branchNo", grantBranch.GrantBranchNoList()[0]));
                 }
             }
             else

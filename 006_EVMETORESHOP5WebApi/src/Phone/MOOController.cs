@@ -59,13 +59,13 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
                 int? pageSize = null;
                 // Blank or missing paging values stay null and are passed on as null; a
                 // non-numeric value makes int.Parse throw into the catch below.
-                if (data["pageIndex"] != null && !string.IsNullOrWhiteSpace(((object)data["pageIndex"]).ToString()))
+                if (data["pageIndex"] != null && !string.IsNullOrWhiteSpace(data["pageIndex"].ToString()))
                 {
-                    pageIndex = int.Parse(((object)data["pageIndex"]).ToString());
+                    pageIndex = int.Parse(data["pageIndex"].ToString());
                 }
-                if (data["pageSize"] != null && !string.IsNullOrWhiteSpace(((object)data["pageSize"]).ToString()))
+                if (data["pageSize"] != null && !string.IsNullOrWhiteSpace(data["pageSize"].ToString()))
                 {
-                    pageSize = int.Parse(((object)data["pageSize"]).ToString());
+                    pageSize = int.Parse(data["pageSize"].ToString());
                 }
 
                 var where = CreateWhereExpression(data);
@@ -213,7 +213,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
                 }
 
                 string msg = "";
-                var sheetNo = ((object)data["sheetno"]).ToString();
+                var sheetNo = data["sheetno"].ToString();
                 FocusHelper focus = new ESHOP5.Domain.Core.FocusHelper();
 
                 var master = _sheetAS.GetMaster(sheetNo);

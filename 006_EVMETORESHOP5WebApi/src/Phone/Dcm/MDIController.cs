@@ -30,7 +30,7 @@ namespace EVMETOR.ESHOP5.WebApi.Phone.Dcm
         {
             // BaseAS is always a DIAppService, because the constructor passes one to the base
             // class.
-            get { return (DIAppService)(object)BaseAS; }
+            get { return (DIAppService)BaseAS; }
         }
 
         /// <summary>创建排序表达式</summary>
