@@ -438,7 +438,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
             List<SqlParameter> sqlParams = GetParams(conditions);
             sqlParams.AddRange(itemNoParams);
 
-            var a = ((DbContext)Repository).Database.SqlQuery<MDcmQueryDTO>(sb.ToString(), sqlParams.ToArray());
+            var a = Repository.Database.SqlQuery<MDcmQueryDTO>(sb.ToString(), sqlParams.ToArray());
             List<MDcmQueryDTO> list = a.ToList();
 
             return list;

@@ -287,7 +287,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
 
             List<SqlParameter> parms = GetParams(conditions);
             parms.AddRange(itemParms);
-            var queryResult = ((DbContext)Repository).Database.SqlQuery<MPurQueryDTO>(sqlBuilder.ToString(), parms.ToArray());
+            var queryResult = Repository.Database.SqlQuery<MPurQueryDTO>(sqlBuilder.ToString(), parms.ToArray());
             List<MPurQueryDTO> list = queryResult.ToList();
             return list;
 

@@ -329,7 +329,7 @@ namespace EVMETOR.ESHOP5.Application.Phone
             pars.AddRange(itemNoParams);
             // Runs the query through the repository's DbContext and maps columns onto the DTO by
             // name.
-            var queryResult = ((DbContext)this.Repository).Database.SqlQuery<MRptWholesaleItemClsQueryDTO>(whereQuery.ToString(), pars.ToArray());
+            var queryResult = this.Repository.Database.SqlQuery<MRptWholesaleItemClsQueryDTO>(whereQuery.ToString(), pars.ToArray());
 
             List<MRptWholesaleItemClsQueryDTO> position = queryResult.ToList();
             return position;
