@@ -438,8 +438,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
             List<SqlParameter> sqlParams = GetParams(conditions);
             sqlParams.AddRange(itemNoParams);
 
-            var a = Repository.Database.SqlQuery<MDcmQueryDTO>(sb.ToString(), sqlParams.ToArray());
-            List<MDcmQueryDTO> list = a.ToList();
+            var queryResult = Repository.Database.SqlQuery<MDcmQueryDTO>(sb.ToString(), sqlParams.ToArray());
+            List<MDcmQueryDTO> list = queryResult.ToList();
 
             return list;
         }

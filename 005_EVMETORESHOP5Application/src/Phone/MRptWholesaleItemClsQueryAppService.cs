@@ -160,8 +160,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
                         // A head-office operator with the super grant flag gets no branch
                         // exclusion. Others lose branches under other headers and trade_type 1
                         // branches.
-                        bool result = iOperGrantService.SuperGrant_flag(currentOperId);
-                        if (!result)
+                        bool isSuperGrant = iOperGrantService.SuperGrant_flag(currentOperId);
+                        if (!isSuperGrant)
                         {
                             whereQuery.Append(" AND left(Mast.branch_no,4) NOT IN( select branch_no from t_bd_branch_info with(nolock) where branch_header != '0000' or trade_type='1' )");
                         }
@@ -291,8 +291,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
                     if (!string.IsNullOrEmpty(grantBranch))
                     {
                         IOperGrantService iOperGrantService = new OperGrantService();
-                        bool result = iOperGrantService.SuperGrant_flag(currentOperId);
-                        if (!result)
+                        bool isSuperGrant = iOperGrantService.SuperGrant_flag(currentOperId);
+                        if (!isSuperGrant)
                         {
                             whereQuery.Append(" AND left(Mast.branch_no,4) NOT IN( select branch_no from t_bd_branch_info with(nolock) where branch_header != '0000' or trade_type='1' )");
                         }
@@ -331,8 +331,8 @@ namespace EVMETOR.ESHOP5.Application.Phone
             // name.
             var queryResult = this.Repository.Database.SqlQuery<MRptWholesaleItemClsQueryDTO>(whereQuery.ToString(), pars.ToArray());
 
-            List<MRptWholesaleItemClsQueryDTO> position = queryResult.ToList();
-            return position;
+            List<MRptWholesaleItemClsQueryDTO> list = queryResult.ToList();
+            return list;
 
         }
 
