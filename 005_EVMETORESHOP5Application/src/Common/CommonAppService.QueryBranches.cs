@@ -18,10 +18,10 @@ namespace EVMETOR.ESHOP5.Application.Common
         {
             // A chain store type of "2" is handled as "1", but it also sets this flag, which
             // applies the store-type filter below even for super-grant operators.
-            bool flag = false;//是否加盟商
+            bool isLeague = false;//是否加盟商
              if(chainStoreType=="2")
              {
-                  flag=true;
+                  isLeague=true;
                   chainStoreType = "1";
              }
             total = 1;
@@ -99,7 +99,7 @@ namespace EVMETOR.ESHOP5.Application.Common
                 }
                 else
                 {
-                    if (_operGrant.SuperGrant_flag(currentOperId) == false||flag)
+                    if (_operGrant.SuperGrant_flag(currentOperId) == false||isLeague)
                     {
                         var query2 = Repository.t_bd_branch_info.Where(e => e.trade_type == "1");
                         var chainStoreBranches = query2.Select(e => e.branch_no).ToList();

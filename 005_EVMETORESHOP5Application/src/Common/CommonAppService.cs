@@ -553,8 +553,8 @@ namespace EVMETOR.ESHOP5.Application.Common
             var opiopenid = Repository.t_sys_operator.Where(t2 => t2.Decision_Flag.Equals("1") && !String.IsNullOrEmpty(t2.openid))
                                            .Select(t2 => t2.openid);
             var queryopenid = vipopenid.Union(opiopenid);
-            string obj = queryopenid.FirstOrDefault();
-            if (!string.IsNullOrEmpty(obj))
+            string openid = queryopenid.FirstOrDefault();
+            if (!string.IsNullOrEmpty(openid))
             {
                 return true;
             }
