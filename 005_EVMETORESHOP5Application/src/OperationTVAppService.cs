@@ -88,7 +88,7 @@ namespace EVMETOR.ESHOP5.Application
             {
                 var sumCount = result.First();
                 // COUNT never returns NULL, but the null branch keeps the mapping to int? safe.
-                count = count = sumCount == null ? 0 : (int)sumCount;
+                count = sumCount == null ? 0 : (int)sumCount;
             }
             return count;
         }
@@ -108,7 +108,7 @@ namespace EVMETOR.ESHOP5.Application
             {
                 var sumCount = result.First();
                 // SUM over no rows is NULL, which maps to null here and is reported as 0.
-                count = count = sumCount == null ? 0M : (decimal)sumCount;
+                count = sumCount == null ? 0M : (decimal)sumCount;
             }
             return count;
         }
@@ -127,7 +127,7 @@ namespace EVMETOR.ESHOP5.Application
             if (result != null && result.Count > 0)
             {
                 var sumCount = result.First();
-                count = count = sumCount == null ? 0M : (decimal)sumCount;
+                count = sumCount == null ? 0M : (decimal)sumCount;
             }
             return count;
         }
@@ -1464,7 +1464,7 @@ where oper_date LIKE convert(varchar(4),DATEADD(YEAR,-1,GETDATE()),120) + '-12%'
             if (result != null && result.Count > 0)
             {
                 var sumCount = result.First();
-                count = count = sumCount == null ? 0 : (int)sumCount;
+                count = sumCount == null ? 0 : (int)sumCount;
             }
             return count;
         }
