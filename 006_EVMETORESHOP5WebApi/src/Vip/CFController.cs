@@ -41,29 +41,28 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
         protected override Expression<Func<CFOrderDTO, object>> CreateOrderByExpression(JObject data, out bool asc)
         {
             Expression<Func<CFOrderDTO, object>> expression = null;
-            string str = data["sort"] != null ? data["sort"].ToObject<string>() : "";
-            string str2 = data["order"] != null ? data["order"].ToObject<string>() : "";
-            asc = str2 == "asc";
-            if (!string.IsNullOrEmpty(str))
+            string sort = data["sort"] != null ? data["sort"].ToObject<string>() : "";
+            string order = data["order"] != null ? data["order"].ToObject<string>() : "";
+            asc = order == "asc";
+            if (!string.IsNullOrEmpty(sort))
             {
-                string str3 = str;
-                if (str3 == "sheet_no")
+                if (sort == "sheet_no")
                 {
                     expression = e => e.sheet_no;
                 }
-                else if (str3 == "approved")
+                else if (sort == "approved")
                 {
                     expression = e => new { e.approved };
                 }
-                else if (str3 == "branch_name")
+                else if (sort == "branch_name")
                 {
                     expression = e => e.branch_name;
                 }
-                else if (str3 == "oper_date")
+                else if (sort == "oper_date")
                 {
                     expression = e => new { e.oper_date };
                 }
-                else if (str3 == "sheet_amt")
+                else if (sort == "sheet_amt")
                 {
                     expression = e => new { e.sheet_amt };
                 }
