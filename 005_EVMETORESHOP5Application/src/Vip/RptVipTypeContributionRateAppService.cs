@@ -82,13 +82,13 @@ GROUP BY [type_name] ";
             }
 
             string where = GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, false);
-            string str3 = _sysVipSet.IsVipManageByAreaActive(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
+            string cardTypes = _sysVipSet.IsVipManageByAreaActive(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo);
 
             if (SysSettingSrv.GetSystemValByVarId("vip_otherbranch_qty", "0") != "1" && currentOperId != "1001")
             {
-                if (!string.IsNullOrEmpty(str3))
+                if (!string.IsNullOrEmpty(cardTypes))
                 {
-                    where1.Append(" and c.card_type in (" + str3 + ") ");
+                    where1.Append(" and c.card_type in (" + cardTypes + ") ");
                 }
                 else if ((currentBranchNo != "0000" || currentBranchNo == "0000" && isAreaLogin != false))
                 {
@@ -118,9 +118,9 @@ GROUP BY [type_name] ";
                 }
                 else if (currentBranchNo == "0000" && isAreaLogin != false)
                 {
-                    if (!string.IsNullOrEmpty(str3))
+                    if (!string.IsNullOrEmpty(cardTypes))
                     {
-                        where2.Append(" and d.card_type in (" + str3 + ") ");
+                        where2.Append(" and d.card_type in (" + cardTypes + ") ");
                     }
                     else if (!string.IsNullOrEmpty(where))
                     {
@@ -133,9 +133,9 @@ GROUP BY [type_name] ";
                 }
                 else if (currentBranchNo != "0000")
                 {
-                    if (!string.IsNullOrEmpty(str3))
+                    if (!string.IsNullOrEmpty(cardTypes))
                     {
-                        where2.Append(" and d.card_type in (" + str3 + ") ");
+                        where2.Append(" and d.card_type in (" + cardTypes + ") ");
                     }
                     else if (currentBranchTradeType == "1")
                     {
