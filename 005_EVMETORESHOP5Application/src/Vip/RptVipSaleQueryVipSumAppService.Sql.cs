@@ -236,12 +236,12 @@ SELECT card_type ,
             DataRightType typeNo = new DataRightType();
             string operRight = null;
             bool display = UsePriceDataAuthorization();
-            bool flag = CheckDataGrant(currentOperId, out typeNo, out operRight);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out typeNo, out operRight);
             // The brand and category restriction applies only when UsePriceDataAuthorization is
             // true. If CheckDataGrant then fails, "1=2" returns no rows.
             if (display)
             {
-                if (flag)
+                if (hasDataGrant)
                 {
                     if (typeNo == DataRightType.Brand)
                     {

@@ -162,11 +162,11 @@ GROUP BY a.branch_no,d.card_type";
             DataRightType typeNo = new DataRightType();
             string operRight = null;
             bool display = UsePriceDataAuthorization();
-            bool flag = CheckDataGrant(currentOperId, out typeNo, out operRight);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out typeNo, out operRight);
             // Only when UsePriceDataAuthorization is true. A failed grant check returns no rows.
             if (display)
             {
-                if (flag)
+                if (hasDataGrant)
                 {
                     if (typeNo == DataRightType.Brand)
                     {

@@ -274,9 +274,9 @@ select * ,
             string dataByLevel;
             // When price data authorization is on, an operator with no data grant gets no rows. A
             // grant of any type other than Brand or CategoryOfGoods adds no filter.
-            bool flag = UsePriceDataAuthorization();
+            bool usePriceDataAuthorization = UsePriceDataAuthorization();
             bool hasGrant = CheckDataGrant(currentOperId, out dataType, out dataByLevel);
-            if (flag)
+            if (usePriceDataAuthorization)
             {
                 if (hasGrant)
                 {

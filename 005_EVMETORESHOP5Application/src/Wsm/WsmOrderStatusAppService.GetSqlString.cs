@@ -232,13 +232,13 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             DataRightType drt;
             string dataRightVal;
             bool IsUse_PriceDataAuthorization = UsePriceDataAuthorization();//是否使用'价格数据授权'标志
-            bool flag = this.CheckDataGrant(currentOperId, out drt, out dataRightVal);
+            bool hasDataGrant = this.CheckDataGrant(currentOperId, out drt, out dataRightVal);
             // The brand and sales-category limits apply only while price data authorization is on.
             // When it is off, no brand or category filter is added. When it is on but no grant is
             // found, no rows are returned.
             if (IsUse_PriceDataAuthorization)
             {
-                if (flag)
+                if (hasDataGrant)
                 {
                     if (drt == DataRightType.Brand)//按品牌授权
                     {
