@@ -280,7 +280,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
         /// <returns></returns>
         public bool ManualRebate(List<RptVipSaveRebateDTO> rebateList, string oper_id, string loginBranchNo, ref string errorMsg)
         {
-            bool flag = true;
+            bool succeeded = true;
             errorMsg = "";
             string card_rebatecnt_list = "";
 
@@ -334,13 +334,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 catch (Exception ex)
                 {
                     transaction.Rollback();
-                    flag = false;
+                    succeeded = false;
                     errorMsg = ex.Message;
-                    return flag;
+                    return succeeded;
                 }
             }
 
-            return flag;
+            return succeeded;
         }
     
     }
