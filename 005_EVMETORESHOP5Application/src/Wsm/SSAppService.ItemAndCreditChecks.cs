@@ -97,15 +97,15 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// </summary>
         protected override bool CheckItemIsValid(DistinctInnerItemInfo item, ref string msg)
         {
-            bool flag = true;
+            bool isValid = true;
             if (sysSetSrv.GetSystemValByVarId("TradeVersions") == "A" && Repository.t_bd_item_combsplit.Join(Repository.t_bd_item_info.Where(e => e.combine_sta == "4" && (e.sale_flag == "2" || e.sale_flag == "1")), t1 => t1.comb_item_no, i => i.item_no, (t1, i) => t1.item_no).ToList().Contains(item.item_no))
             {
-                flag = false;
+                isValid = false;
                 // Appends to msg rather than replacing it, so messages from earlier checks are
                 // kept.
                 msg += "自动转货主商品已经淘汰或者停售了，所以成分商品也不允许销售！";
             }
-            return flag;
+            return isValid;
         }
         /// <summary>
         /// 会员管理方式
