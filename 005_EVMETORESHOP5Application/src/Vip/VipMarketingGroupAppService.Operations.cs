@@ -723,10 +723,10 @@ namespace EVMETOR.ESHOP5.Application.Vip
             // The built-in check reads the stored row by flow_id, because the entity from
             // CreateEntityForDelete carries only flow_id. Groups whose group_type is "D" cannot be
             // deleted.
-            var num = Repository.t_vip_marketing_group_master
+            var isDefaultGroup = Repository.t_vip_marketing_group_master
                     .Any(x => x.flow_id == entity.flow_id && x.group_type == "D");
 
-            if (num)
+            if (isDefaultGroup)
             {
                 message = "不能删除系统默认的群组";
                 return false;
