@@ -243,11 +243,11 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 String message = "";
                 // The current operator and branch are passed along with the plan. When the service
                 // returns false, its out message becomes the response message.
-                bool flag = fxAS.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref message);
+                bool approved = fxAS.ApproveSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref message);
 
-                // When flag is true the response is returned untouched, so its success value is
+                // When approved is true the response is returned untouched, so its success value is
                 // whatever the DTO sets by default.
-                if (!flag)
+                if (!approved)
                 {
                     response.success = false;
                     response.message = message;
@@ -287,9 +287,9 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 String message = "";
                 // Works like ApproveSheet, but calls the service's stop operation for the given
                 // plan.
-                bool flag = fxAS.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref message);
+                bool stopped = fxAS.StopSheet(entity, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref message);
 
-                if (!flag)
+                if (!stopped)
                 {
                     response.success = false;
                     response.message = message;
