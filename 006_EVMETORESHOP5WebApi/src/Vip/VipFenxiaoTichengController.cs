@@ -465,8 +465,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
                 HttpRuntime.Cache.Add(systemSettingCacheName, result, null, System.Web.Caching.Cache.NoAbsoluteExpiration, new TimeSpan(0, 0, 15, 0),
                 System.Web.Caching.CacheItemPriority.Normal, null);
-                var re = result;
-                return re;
+                return result;
             }
             else
             {
