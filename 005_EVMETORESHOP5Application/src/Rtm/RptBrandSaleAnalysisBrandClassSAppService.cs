@@ -113,17 +113,17 @@ namespace EVMETOR.ESHOP5.Application.Rtm
                 }
                 paramList.Add(new SqlParameter("@endDate", eDate));
             }
-            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty((string)conditions["branch_no"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !String.IsNullOrEmpty(conditions["branch_no"].ToObject<String>().Trim()))
             {
                 // The trailing % turns the branch number into a prefix, so "01" matches every
                 // branch whose number starts with "01".
-                paramList.Add(new SqlParameter("@branch_no",(string)conditions["branch_no"].ToObject<String>().Trim()+"%"));
+                paramList.Add(new SqlParameter("@branch_no",conditions["branch_no"].ToObject<String>().Trim()+"%"));
             }
             if (conditions.ContainsKey("item_clsno") && !String.IsNullOrEmpty(conditions["item_clsno"].ToObject<String>().Trim()))
             {
-                paramList.Add(new SqlParameter("@item_clsno",(string)conditions["item_clsno"].ToObject<String>().Trim()+"%"));
+                paramList.Add(new SqlParameter("@item_clsno",conditions["item_clsno"].ToObject<String>().Trim()+"%"));
             }
-            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty((string)conditions["item_brand"].ToObject<String>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !String.IsNullOrEmpty(conditions["item_brand"].ToObject<String>().Trim()))
             {
                 // A setting value of "1" makes the brand match exact, as the inline comment says.
                 // Any other value, or the default "0" when the setting is absent, adds % for a
@@ -140,16 +140,16 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             }
             if (conditions.ContainsKey("branch_clsno") && !String.IsNullOrEmpty(conditions["branch_clsno"].ToObject<String>().Trim()))
             {
-                paramList.Add(new SqlParameter("@branch_clsno",(string)conditions["branch_clsno"].ToObject<String>().Trim()+"%"));
+                paramList.Add(new SqlParameter("@branch_clsno",conditions["branch_clsno"].ToObject<String>().Trim()+"%"));
             }
             if (conditions.ContainsKey("year_no") && !String.IsNullOrEmpty(conditions["year_no"].ToObject<String>().Trim()))
             {
-                paramList.Add(new SqlParameter("@year_no",(string)conditions["year_no"].ToObject<String>().Trim()+"%"));
+                paramList.Add(new SqlParameter("@year_no",conditions["year_no"].ToObject<String>().Trim()+"%"));
             }
             if (conditions.ContainsKey("season_id") && !String.IsNullOrEmpty(conditions["season_id"].ToObject<String>().Trim()))
             {
                 // Season is the only code filter passed without %, so it must match exactly.
-                paramList.Add(new SqlParameter("@season_id", (string)conditions["season_id"].ToObject<String>().Trim()));
+                paramList.Add(new SqlParameter("@season_id", conditions["season_id"].ToObject<String>().Trim()));
             }
             return paramList;
 
