@@ -345,7 +345,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 					if (tab.Columns.Contains("rn")) { tab.Columns["rn"].Caption = "行号"; tab.Columns["rn"].SetOrdinal(0); }
 
 					//判断是否是2003版型，07版以上行数有100万行。但是为了兼容07以下版本限制6万5行，否则抛异常
-					bool flag = tab.Rows.Count >= 65535 ? true : false;
+					bool isVersion2 = tab.Rows.Count >= 65535;
 
 					string reportName = conditions.ContainsKey("reportName") ? conditions["reportName"].ToObject<string>() : "report";
 					reportName = System.IO.Path.GetFileName(reportName ?? string.Empty);
@@ -354,7 +354,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 					string filename = string.Empty;
 
 					string extension = "xls";
-					if (flag)
+					if (isVersion2)
 					{
 						extension = "xlsx";
 					}
@@ -391,7 +391,7 @@ namespace EVMETOR.ESHOP5.Application.Rtm
 						.Concat(new string[] { "rn" }) // `rn` is a manually added field
 						.ToArray();
 
-					bool result = ExcelHelper.SizeHorizontalExport(flag, filePath, exportedFields, tab, ref error);
+					bool result = ExcelHelper.SizeHorizontalExport(isVersion2, filePath, exportedFields, tab, ref error);
 					if (result)
 					{
 						filePath = $"ExportFiles/{filename}";
