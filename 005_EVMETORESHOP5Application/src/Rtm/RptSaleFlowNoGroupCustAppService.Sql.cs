@@ -330,10 +330,10 @@ FROM    t_rm_saleflow a
             bool IsUsePriceDataAuthorization = this.UsePriceDataAuthorization();
             // CheckDataGrant is always called, but its result is used only when price data
             // authorization is on. In that case a false result blocks every row with 1=2.
-            bool flag = CheckDataGrant(currentOperId, out dataRightType, out codes);
+            bool hasDataGrant = CheckDataGrant(currentOperId, out dataRightType, out codes);
             if (IsUsePriceDataAuthorization)
             {
-                if (flag)
+                if (hasDataGrant)
                 {
                     if (dataRightType == DataRightType.Brand)
                     {
