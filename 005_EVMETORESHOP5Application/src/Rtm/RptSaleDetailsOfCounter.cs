@@ -335,11 +335,11 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             EVMETOR.ESHOP5.Domain.Admin.Contract.DataRightType dataType;
             string dataRightInfo;
             //是否只有销售权限才可查看成本价，是的话需要进行包含成本价的商品的数据权限过滤
-            bool bFlag = this.UsePriceDataAuthorization();
-            bool flag = this.CheckDataGrant(currentOperId, out dataType, out dataRightInfo);
-            if (bFlag)
+            bool usePriceDataAuthorization = this.UsePriceDataAuthorization();
+            bool hasDataGrant = this.CheckDataGrant(currentOperId, out dataType, out dataRightInfo);
+            if (usePriceDataAuthorization)
             {
-                if (flag)
+                if (hasDataGrant)
                 {
                     if (dataType == Domain.Admin.Contract.DataRightType.brand)//品牌
                     {
