@@ -185,9 +185,9 @@ FROM    ( SELECT
             string otherOperId = default(string);
             // This applies only when price data authorization is on. A user without a data grant
             // then gets no rows.
-            var flag = UsePriceDataAuthorization();
+            var usePriceDataAuthorization = UsePriceDataAuthorization();
             var usergrant = CheckDataGrant(currentOperId, out drType, out otherOperId);
-            if (flag)
+            if (usePriceDataAuthorization)
             {
                 if (usergrant)
                 {
