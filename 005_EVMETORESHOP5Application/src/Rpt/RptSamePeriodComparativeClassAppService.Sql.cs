@@ -278,7 +278,7 @@ SUM(prevMonth_qty) AS prevMonth_qty,SUM(thisMonth_amt) AS thisMonth_amt,SUM(this
             else
             {
                 // No level given: length 2, the top level.
-                parameters.Add(new SqlParameter("@item_clsno_len", (object)2));
+                parameters.Add(new SqlParameter("@item_clsno_len", 2));
             }
             return parameters;
         }
