@@ -348,8 +348,8 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             parameters.Add(new SqlParameter("oper_id", System.Data.SqlDbType.VarChar) { Value = currentOperId });
             parameters.Add(new SqlParameter("grant_branch", System.Data.SqlDbType.VarChar) { Value = this.GetGrantBranchString(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo) });
             // A missing position becomes 0 and is left to the procedure.
-            parameters.Add(new SqlParameter("bidx", beginPosition.HasValue ? (object)beginPosition.Value : (object)0));
-            parameters.Add(new SqlParameter("eidx", endPosition.HasValue ? (object)endPosition.Value : (object)0));
+            parameters.Add(new SqlParameter("bidx", beginPosition.HasValue ? beginPosition.Value : 0));
+            parameters.Add(new SqlParameter("eidx", endPosition.HasValue ? endPosition.Value : 0));
             // The sort value is passed as a parameter, and the procedure decides how to apply it.
             parameters.Add(new SqlParameter("sort", System.Data.SqlDbType.VarChar) { Value = sort ?? string.Empty });
             parameters.Add(new SqlParameter("sort_mode", System.Data.SqlDbType.VarChar) { Value = asc ? "asc" : "desc" });
