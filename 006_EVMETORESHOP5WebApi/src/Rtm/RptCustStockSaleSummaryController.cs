@@ -138,8 +138,8 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
                         // plus "2/6" gives "3/10". Values with no slash are ignored.
                         if (col.ColumnName.Contains("bc_"))
                         {
-                            decimal num1 = 0.00m;
-                            decimal num2 = 0.00m;
+                            decimal totalInNum = 0.00m;
+                            decimal totalOutNum = 0.00m;
                             //分母分子相加给出合计
                             foreach (var dr in drs)
                             {
@@ -148,12 +148,12 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
                                 {
                                     if (val.Contains("/"))
                                     {
-                                        num1 = num1 + Converter.Get<decimal>(val.Split('/')[0]);
-                                        num2 = num2 + Converter.Get<decimal>(val.Split('/')[1]);
+                                        totalInNum = totalInNum + Converter.Get<decimal>(val.Split('/')[0]);
+                                        totalOutNum = totalOutNum + Converter.Get<decimal>(val.Split('/')[1]);
                                     }
                                 }
                             }
-                            var str = num1.ToString() + "/" + num2.ToString();
+                            var str = totalInNum.ToString() + "/" + totalOutNum.ToString();
                             result.Add(col.ColumnName, str);
                         }
                         else
