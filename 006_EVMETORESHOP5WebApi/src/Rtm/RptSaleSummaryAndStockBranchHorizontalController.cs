@@ -135,8 +135,7 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
                                 string computeFormat = string.Format("SUM({0})", col.ColumnName);
                                 // Compute returns DBNull when every value in the column is null,
                                 // and that goes to the client as is.
-                                object obj = tab.Compute(computeFormat, "");
-                                result.Add(col.ColumnName, obj);
+                                result.Add(col.ColumnName, tab.Compute(computeFormat, ""));
                                 return;
                             }
                         }

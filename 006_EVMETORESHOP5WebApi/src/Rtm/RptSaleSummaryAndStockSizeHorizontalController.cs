@@ -125,8 +125,7 @@ namespace EVMETOR.ESHOP5.WebApi.Rtm
                             if (col.DataType == typeof(decimal) || col.DataType == typeof(int))
                             {
                                 string computeFormat = string.Format("SUM({0})", col.ColumnName);
-                                object obj = tab.Compute(computeFormat, "");
-                                result.Add(col.ColumnName, obj);
+                                result.Add(col.ColumnName, tab.Compute(computeFormat, ""));
                                 return;
                             }
                         }
