@@ -269,15 +269,15 @@ LEFT JOIN (
             DataRightType drt;
             string values;
 
-            // b1 turns data authorization on. b2 tells whether the operator has a grant, with its
+            // usePriceDataAuthorization turns data authorization on. hasDataGrant tells whether the operator has a grant, with its
             // type in drt and the granted codes in values. values is placed into IN(...) as text,
             // so it must already be a valid SQL value list.
-            bool b1 = UsePriceDataAuthorization();
-            bool b2 = CheckDataGrant(currentOperId, out drt, out values);
+            bool usePriceDataAuthorization = UsePriceDataAuthorization();
+            bool hasDataGrant = CheckDataGrant(currentOperId, out drt, out values);
 
-            if (b1)
+            if (usePriceDataAuthorization)
             {
-                if (b2)
+                if (hasDataGrant)
                 {
                     if (drt == DataRightType.Brand)
                     {
