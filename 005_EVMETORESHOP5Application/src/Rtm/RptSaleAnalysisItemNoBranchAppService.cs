@@ -85,10 +85,10 @@ group by a.item_no) e
 
             // Permission filters on category and brand must be appended directly after the join's
             // ON clause, before the other AND conditions.
-            string str = GrantByClass("b", "item_clsno", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            sbSelect.Append(str);
-            string str2 = GrantByBrand("b", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
-            sbSelect.Append(str2);
+            string classGrantFilter = GrantByClass("b", "item_clsno", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            sbSelect.Append(classGrantFilter);
+            string brandGrantFilter = GrantByBrand("b", "item_brand", conditions, currentOperId, currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo);
+            sbSelect.Append(brandGrantFilter);
 
             if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
             {
