@@ -21,14 +21,14 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 		/// The base controller holds the service as BaseAppService, and AppService casts it back to
 		/// its concrete type.
 		/// </summary>
-		public SelfpurchaseAppController() : base((BaseAppService)new SelfpurchaseAppAppService())
+		public SelfpurchaseAppController() : base(new SelfpurchaseAppAppService())
 		{
 		}
 		private SelfpurchaseAppAppService AppService
 		{
 			get
 			{
-				return (SelfpurchaseAppAppService)(object)BaseAS;
+				return (SelfpurchaseAppAppService)BaseAS;
 			}
 		}
 		/// <summary>
@@ -38,49 +38,49 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 		public override JObject LoadSystemSetting(JObject data)
 		{
 			JObject val = new JObject();
-			val.Add((JToken)new JProperty("qtyFormat", (object)BaseAS.QtyFormat));
-			val.Add((JToken)new JProperty("priceFormat", (object)BaseAS.PriceFormat));
-			val.Add((JToken)new JProperty("amountFormat", (object)BaseAS.AmountFormat));
-			val.Add((JToken)new JProperty("dateFormat", (object)BaseAS.DateFormat));
-			val.Add((JToken)new JProperty("rateFormat", (object)BaseAS.RateFormat));
-			val.Add((JToken)new JProperty("currentOperId", (object)CurrentOperId));
-			val.Add((JToken)new JProperty("currentOperName", (object)CurrentOperName));
-			val.Add((JToken)new JProperty("currentBranchNo", (object)CurrentBranchNo));
-			val.Add((JToken)new JProperty("currentBranchName", (object)CurrentBranchName));
-			val.Add((JToken)new JProperty("customerName", (object)BaseAS.CustomerName));
-			val.Add((JToken)new JProperty("customerAddress", (object)BaseAS.CustomerAddress));
-			val.Add((JToken)new JProperty("printDemoUse", (object)BaseAS.PrintDemoUse));
+			val.Add(new JProperty("qtyFormat", BaseAS.QtyFormat));
+			val.Add(new JProperty("priceFormat", BaseAS.PriceFormat));
+			val.Add(new JProperty("amountFormat", BaseAS.AmountFormat));
+			val.Add(new JProperty("dateFormat", BaseAS.DateFormat));
+			val.Add(new JProperty("rateFormat", BaseAS.RateFormat));
+			val.Add(new JProperty("currentOperId", CurrentOperId));
+			val.Add(new JProperty("currentOperName", CurrentOperName));
+			val.Add(new JProperty("currentBranchNo", CurrentBranchNo));
+			val.Add(new JProperty("currentBranchName", CurrentBranchName));
+			val.Add(new JProperty("customerName", BaseAS.CustomerName));
+			val.Add(new JProperty("customerAddress", BaseAS.CustomerAddress));
+			val.Add(new JProperty("printDemoUse", BaseAS.PrintDemoUse));
 			val.Add((JToken)new JProperty("isDemo", (object)IsDemo));
 			val.Add((JToken)new JProperty("isNoneDog", (object)IsNoneDog));
-			val.Add((JToken)new JProperty("tradeVersions", (object)BaseAS.TradeVersions));
-			val.Add((JToken)new JProperty("currentBranchTradeType", (object)CurrentBranchTradeType));
-			val.Add((JToken)new JProperty("currentTradeType", (object)CurrentBranchTradeType));
+			val.Add(new JProperty("tradeVersions", BaseAS.TradeVersions));
+			val.Add(new JProperty("currentBranchTradeType", CurrentBranchTradeType));
+			val.Add(new JProperty("currentTradeType", CurrentBranchTradeType));
 			// This passes on the day range the service allows for queries. This controller does
 			// not enforce it on the dates it receives.
-			val.Add((JToken)new JProperty("queryDayRange", (object)AppService.QueryDayRange));
+			val.Add(new JProperty("queryDayRange", AppService.QueryDayRange));
 			// LockKey is taken from global state and sent with every settings response.
 			val.Add(new JProperty("LockKey", (object)Gvar.LockKey));
 			if (data != null && data["menuId"] != null)
 			{
 				string menuId = data["menuId"].ToObject<string>();
 				OperationRights operationRight = BaseAS.GetOperationRight(menuId, CurrentOperId, CurrentBranchTradeType);
-				val.Add((JToken)new JProperty("open", (object)operationRight.openGrant));
-				val.Add((JToken)new JProperty("edit", (object)operationRight.editGrant));
-				val.Add((JToken)new JProperty("delete", (object)operationRight.deleteGrant));
-				val.Add((JToken)new JProperty("approve", (object)operationRight.approveGrant));
-				val.Add((JToken)new JProperty("setting", (object)operationRight.settingGrant));
-				val.Add((JToken)new JProperty("print", (object)operationRight.printGrant));
-				val.Add((JToken)new JProperty("export", (object)operationRight.exportGrant));
+				val.Add(new JProperty("open", operationRight.openGrant));
+				val.Add(new JProperty("edit", operationRight.editGrant));
+				val.Add(new JProperty("delete", operationRight.deleteGrant));
+				val.Add(new JProperty("approve", operationRight.approveGrant));
+				val.Add(new JProperty("setting", operationRight.settingGrant));
+				val.Add(new JProperty("print", operationRight.printGrant));
+				val.Add(new JProperty("export", operationRight.exportGrant));
 			}
-			val.Add((JToken)new JProperty("currentBranchAddress", (object)CurrentBranchAddress));
-			val.Add((JToken)new JProperty("currentBranchTel", (object)CurrentBranchTel));
-			val.Add((JToken)new JProperty("currentBranchMan", (object)CurrentBranchMan));
-			val.Add((JToken)new JProperty("currentStockNo", (object)CurrentStockNo));
-			val.Add((JToken)new JProperty("currentStockName", (object)CurrentStockName));
+			val.Add(new JProperty("currentBranchAddress", CurrentBranchAddress));
+			val.Add(new JProperty("currentBranchTel", CurrentBranchTel));
+			val.Add(new JProperty("currentBranchMan", CurrentBranchMan));
+			val.Add(new JProperty("currentStockNo", CurrentStockNo));
+			val.Add(new JProperty("currentStockName", CurrentStockName));
 			// This uses server local time, which is the same clock the date filters use.
-			val.Add((JToken)new JProperty("currentDateTime", (object)DateTime.Now));
-			val.Add((JToken)new JProperty("isArea", (object)IsAreaLogin));
-			val.Add(new JProperty("new_item_app", (object)AppService.New_item_app));
+			val.Add(new JProperty("currentDateTime", DateTime.Now));
+			val.Add(new JProperty("isArea", IsAreaLogin));
+			val.Add(new JProperty("new_item_app", AppService.New_item_app));
 			return val;
 		}
 		[HttpPost]
@@ -92,19 +92,19 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				if (data == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"data");
+					val.message = string.Format(Message.ArgNull, "data");
 					return val;
 				}
 				if (data["rows"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"rows");
+					val.message = string.Format(Message.ArgNull, "rows");
 					return val;
 				}
 				if (data["page"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"page");
+					val.message = string.Format(Message.ArgNull, "page");
 					return val;
 				}
 				int? num = data["rows"].ToObject<int?>();
@@ -136,7 +136,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				}
 				if (list != null && list.Count > 0)
 				{
-					val.rows.AddRange((IEnumerable<SupplyDTO>)list);
+					val.rows.AddRange(list);
 				}
 				val.total = arg2;
 				return val;
@@ -157,13 +157,13 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				if (data == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"data");
+					val.message = string.Format(Message.ArgNull, "data");
 					return val;
 				}
 				if (data["id"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"id");
+					val.message = string.Format(Message.ArgNull, "id");
 					return val;
 				}
 				string text = data["id"].ToObject<string>();
@@ -212,19 +212,19 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				if (data == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"data");
+					val.message = string.Format(Message.ArgNull, "data");
 					return val;
 				}
 				if (data["rows"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"rows");
+					val.message = string.Format(Message.ArgNull, "rows");
 					return val;
 				}
 				if (data["page"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"page");
+					val.message = string.Format(Message.ArgNull, "page");
 					return val;
 				}
 				int? num = data["rows"].ToObject<int?>();
@@ -240,7 +240,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				val.total = total;
 				if (list != null && list.Any())
 				{
-					val.rows.AddRange((IEnumerable<SelfpurchaseAppDTO>)list);
+					val.rows.AddRange(list);
 				}
 				return val;
 			}
@@ -412,7 +412,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				if (data == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"data");
+					val.message = string.Format(Message.ArgNull, "data");
 					return val;
 				}
 				List<Expression<Func<t_bd_selfpurchase_master, bool>>> queryWhere = CreateQueryEntityWhereExpression(data);
@@ -456,37 +456,37 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				if (data == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"data");
+					val.message = string.Format(Message.ArgNull, "data");
 					return val;
 				}
 				if (data["rows"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"rows");
+					val.message = string.Format(Message.ArgNull, "rows");
 					return val;
 				}
 				if (data["page"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"page");
+					val.message = string.Format(Message.ArgNull, "page");
 					return val;
 				}
 				if (data["id"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"id");
+					val.message = string.Format(Message.ArgNull, "id");
 					return val;
 				}
 				if (data["type"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"type");
+					val.message = string.Format(Message.ArgNull, "type");
 					return val;
 				}
 				if (data["branchNo"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"branchNo");
+					val.message = string.Format(Message.ArgNull, "branchNo");
 					return val;
 				}
 				int? num = data["rows"].ToObject<int?>();
@@ -519,7 +519,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				// default total.
 				if (list != null && list.Count > 0)
 				{
-					val.rows.AddRange((IEnumerable<POItemDTO>)list);
+					val.rows.AddRange(list);
 					val.total = total;
 				}
 				return val;
@@ -540,19 +540,19 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				if (data == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"data");
+					val.message = string.Format(Message.ArgNull, "data");
 					return val;
 				}
 				if (data["master"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"master");
+					val.message = string.Format(Message.ArgNull, "master");
 					return val;
 				}
 				if (data["detail"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"detail");
+					val.message = string.Format(Message.ArgNull, "detail");
 					return val;
 				}
 				Dictionary<string, JToken> jsonData = CreateQueryParam(data);
@@ -578,8 +578,8 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 					list.Add(selfpurchaseAppDTO);
 					// This builds the same shape the Approve endpoint receives: a "master" array
 					// and an "Approve" flag.
-					dictionary.Add("master", JToken.FromObject((object)list));
-					dictionary.Add("Approve", JToken.FromObject((object)true));
+					dictionary.Add("master", JToken.FromObject(list));
+					dictionary.Add("Approve", JToken.FromObject(true));
 					if (!AppService.Approve(dictionary, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref err))
 					{
 						val.success = false;
@@ -605,19 +605,19 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				if (data == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"data");
+					val.message = string.Format(Message.ArgNull, "data");
 					return val;
 				}
 				if (data["master"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"master");
+					val.message = string.Format(Message.ArgNull, "master");
 					return val;
 				}
 				if (data["detail"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"detail");
+					val.message = string.Format(Message.ArgNull, "detail");
 					return val;
 				}
 				Dictionary<string, JToken> jsonData = CreateQueryParam(data);
@@ -639,8 +639,8 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 					Dictionary<string, JToken> dictionary = new Dictionary<string, JToken>();
 					List<SelfpurchaseAppDTO> list = new List<SelfpurchaseAppDTO>();
 					list.Add(selfpurchaseAppDTO);
-					dictionary.Add("master", JToken.FromObject((object)list));
-					dictionary.Add("Approve", JToken.FromObject((object)true));
+					dictionary.Add("master", JToken.FromObject(list));
+					dictionary.Add("Approve", JToken.FromObject(true));
 					if (!AppService.Approve(dictionary, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref err))
 					{
 						val.success = false;
@@ -669,13 +669,13 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				if (data == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"data");
+					val.message = string.Format(Message.ArgNull, "data");
 					return val;
 				}
 				if (data["master"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"master");
+					val.message = string.Format(Message.ArgNull, "master");
 					return val;
 				}
 				Dictionary<string, JToken> jsonData = CreateQueryParam(data);
@@ -709,19 +709,19 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				if (data == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"data");
+					val.message = string.Format(Message.ArgNull, "data");
 					return val;
 				}
 				if (data["master"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"master");
+					val.message = string.Format(Message.ArgNull, "master");
 					return val;
 				}
 				if (data["Approve"] == null)
 				{
 					val.success = false;
-					val.message = string.Format(Message.ArgNull, (object)"Approve");
+					val.message = string.Format(Message.ArgNull, "Approve");
 					return val;
 				}
 				Dictionary<string, JToken> jsonData = CreateQueryParam(data);
