@@ -416,8 +416,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 					return val;
 				}
 				List<Expression<Func<t_bd_selfpurchase_master, bool>>> queryWhere = CreateQueryEntityWhereExpression(data);
-				List<SelfpurchaseAppDetailDTO> data2 = AppService.QueryEntity(queryWhere);
-				val.data = data2;
+				val.data = AppService.QueryEntity(queryWhere);
 				return val;
 			}
 			catch (Exception ex)
@@ -680,8 +679,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				}
 				Dictionary<string, JToken> jsonData = CreateQueryParam(data);
 				string err = "";
-				bool flag = AppService.Delete(jsonData, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref err);
-				if (!flag)
+				if (!AppService.Delete(jsonData, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref err))
 				{
 					val.success = false;
 					val.message = err;
@@ -726,8 +724,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				}
 				Dictionary<string, JToken> jsonData = CreateQueryParam(data);
 				string err = "";
-				bool flag = AppService.Approve(jsonData, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref err);
-				if (!flag)
+				if (!AppService.Approve(jsonData, CurrentOperId, CurrentOperName, CurrentBranchNo, CurrentBranchName, ref err))
 				{
 					val.success = false;
 					val.message = err;
