@@ -107,16 +107,16 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 					val.message = string.Format(Message.ArgNull, "page");
 					return val;
 				}
-				int? num = data["rows"].ToObject<int?>();
-				int? num2 = data["page"].ToObject<int?>();
-				bool arg = ((data["loadAll"] != null) ? data["loadAll"].ToObject<bool>() : false);
+				int? rows = data["rows"].ToObject<int?>();
+				int? page = data["page"].ToObject<int?>();
+				bool loadAll = ((data["loadAll"] != null) ? data["loadAll"].ToObject<bool>() : false);
 				// loadAll turns paging off by nulling both page and rows. The total is then the
 				// number of rows returned, not the count reported by the service.
-				num = ((!arg) ? num : ((int?)null));
-				num2 = ((!arg) ? num2 : ((int?)null));
-				string text = ((data["query"] == null) ? "" : data["query"].ToObject<string>());
-				string text2 = ((data["clsNo"] == null) ? "" : data["clsNo"].ToObject<string>());
-				string text3 = ((data["status"] == null) ? "" : data["status"].ToObject<string>());
+				rows = ((!loadAll) ? rows : ((int?)null));
+				page = ((!loadAll) ? page : ((int?)null));
+				string query = ((data["query"] == null) ? "" : data["query"].ToObject<string>());
+				string clsNo = ((data["clsNo"] == null) ? "" : data["clsNo"].ToObject<string>());
+				string status = ((data["status"] == null) ? "" : data["status"].ToObject<string>());
 				Dictionary<string, string> dictionary = new Dictionary<string, string>();
 				// These session values let the service apply branch, league, trade-type and
 				// supplier-visibility rules. The keys must match what the service expects.
@@ -126,19 +126,19 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 				dictionary.Add("TradeType", CurrentBranchTradeType);
 				dictionary.Add("OperId", CurrentOperId);
 				dictionary.Add("IsSupVisible", CurrentBranchSupVisible.ToString());
-				int arg2 = 0;
-				List<SupplyDTO> list = new CommonAppService().QuerySupplies(text2, text, num2, num, text3, CurrentBranchNo, ref arg2, dictionary);
+				int total = 0;
+				List<SupplyDTO> list = new CommonAppService().QuerySupplies(clsNo, query, page, rows, status, CurrentBranchNo, ref total, dictionary);
 				// When every row was loaded, the returned list size is used as the total in place
 				// of the service's count.
-				if (arg)
+				if (loadAll)
 				{
-					arg2 = list.Count;
+					total = list.Count;
 				}
 				if (list != null && list.Count > 0)
 				{
 					val.rows.AddRange(list);
 				}
-				val.total = arg2;
+				val.total = total;
 				return val;
 			}
 			catch (Exception ex)
@@ -166,28 +166,28 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 					val.message = string.Format(Message.ArgNull, "id");
 					return val;
 				}
-				string text = data["id"].ToObject<string>();
+				string id = data["id"].ToObject<string>();
 				// Trim throws if id is JSON null. That exception is caught below and its message
 				// is returned.
-				if (string.IsNullOrEmpty(text.Trim()))
+				if (string.IsNullOrEmpty(id.Trim()))
 				{
 					val.success = false;
 					val.message = string.Format("请输入供应商编码！");
 					return val;
 				}
-				SupplyDTO data2 = new SupplyDTO();
+				SupplyDTO supply = new SupplyDTO();
 				string message = "";
-				int num = AppService.QuerySupplyById(text, CurrentBranchNo, out data2, ref message);
+				int count = AppService.QuerySupplyById(id, CurrentBranchNo, out supply, ref message);
 				// Zero matches and more than one match both return no data, with the service's
 				// message. success is left unchanged, so the caller has to check count.
-				if (num == 0 || num > 1)
+				if (count == 0 || count > 1)
 				{
-					val.count = num;
+					val.count = count;
 					val.message = message;
 				}
 				else
 				{
-					val.data = data2;
+					val.data = supply;
 					val.count = 1;
 				}
 				return val;
@@ -227,16 +227,16 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 					val.message = string.Format(Message.ArgNull, "page");
 					return val;
 				}
-				int? num = data["rows"].ToObject<int?>();
-				int? num2 = data["page"].ToObject<int?>();
-				bool arg = ((data["loadAll"] != null) ? data["loadAll"].ToObject<bool>() : false);
-				num = ((!arg) ? num : ((int?)null));
-				num2 = ((!arg) ? num2 : ((int?)null));
+				int? rows = data["rows"].ToObject<int?>();
+				int? page = data["page"].ToObject<int?>();
+				bool loadAll = ((data["loadAll"] != null) ? data["loadAll"].ToObject<bool>() : false);
+				rows = ((!loadAll) ? rows : ((int?)null));
+				page = ((!loadAll) ? page : ((int?)null));
 				bool? asc;
 				Expression<Func<SelfpurchaseAppDTO, object>> orderByExpression = CreateOrderByExpression(data, out asc);
 				List<Expression<Func<SelfpurchaseAppDTO, bool>>> queryWhere = CreateQueryDTOWhereExpression(data);
 				int total = 0;
-				List<SelfpurchaseAppDTO> list = AppService.LoadData(queryWhere, num2, num, orderByExpression, asc, out total);
+				List<SelfpurchaseAppDTO> list = AppService.LoadData(queryWhere, page, rows, orderByExpression, asc, out total);
 				val.total = total;
 				if (list != null && list.Any())
 				{
@@ -306,28 +306,28 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 			// 1900-01-01, so it matches every row.
 			if (data["beginDate"] != null && !string.IsNullOrEmpty(data["beginDate"].ToObject<string>().Trim()))
 			{
-				DateTime? dateTime = data["beginDate"].ToObject<DateTime?>();
-				if (dateTime.HasValue)
+				DateTime? beginDate = data["beginDate"].ToObject<DateTime?>();
+				if (beginDate.HasValue)
 				{
-					bDate = dateTime.Value;
+					bDate = beginDate.Value;
 				}
 				list.Add((SelfpurchaseAppDTO t) => t.oper_date >= bDate);
 			}
 			if (data["endDate"] != null && !string.IsNullOrEmpty(data["endDate"].ToObject<string>().Trim()))
 			{
-				DateTime? dateTime2 = data["endDate"].ToObject<DateTime?>();
-				if (dateTime2.HasValue)
+				DateTime? endDate = data["endDate"].ToObject<DateTime?>();
+				if (endDate.HasValue)
 				{
 					// If the end date is today or later, the upper bound is the current moment,
 					// not the end of that day. An earlier end date is widened to its last second.
 					// For example, 2020-03-05 becomes 2020-03-05 23:59:59.
-					if (DateTime.Compare(dateTime2.Value, DateTime.Now.Date) >= 0 && now.HasValue)
+					if (DateTime.Compare(endDate.Value, DateTime.Now.Date) >= 0 && now.HasValue)
 					{
 						eDate = now.Value;
 					}
 					else
 					{
-						eDate = dateTime2.Value.AddHours(23.0).AddMinutes(59.0).AddSeconds(59.0);
+						eDate = endDate.Value.AddHours(23.0).AddMinutes(59.0).AddSeconds(59.0);
 					}
 					list.Add((SelfpurchaseAppDTO t) => t.oper_date <= eDate);
 				}
@@ -488,29 +488,29 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
 					val.message = string.Format(Message.ArgNull, "branchNo");
 					return val;
 				}
-				int? num = data["rows"].ToObject<int?>();
-				int? num2 = data["page"].ToObject<int?>();
-				bool arg = ((data["loadAll"] != null) ? data["loadAll"].ToObject<bool>() : false);
-				num = ((!arg) ? num : ((int?)null));
-				num2 = ((!arg) ? num2 : ((int?)null));
-				string text = data["id"].ToObject<string>();
-				string text2 = data["type"].ToObject<string>();
-				string text3 = data["branchNo"].ToObject<string>();
-				string text4 = ((data["branchNoParam"] != null) ? data["branchNoParam"].ToObject<string>() : "");
+				int? rows = data["rows"].ToObject<int?>();
+				int? page = data["page"].ToObject<int?>();
+				bool loadAll = ((data["loadAll"] != null) ? data["loadAll"].ToObject<bool>() : false);
+				rows = ((!loadAll) ? rows : ((int?)null));
+				page = ((!loadAll) ? page : ((int?)null));
+				string id = data["id"].ToObject<string>();
+				string type = data["type"].ToObject<string>();
+				string branchNo = data["branchNo"].ToObject<string>();
+				string branchNoParam = ((data["branchNoParam"] != null) ? data["branchNoParam"].ToObject<string>() : "");
 				// branchNoParam names another property in the request, and the branch number is
 				// read from that property. For example,
 				// {"branchNoParam":"d_branch","d_branch":"0102"} uses "0102". The named property
 				// must exist, or ToObject is called on null.
-				if (!string.IsNullOrEmpty(text4))
+				if (!string.IsNullOrEmpty(branchNoParam))
 				{
-					text3 = data[text4].ToObject<string>();
+					branchNo = data[branchNoParam].ToObject<string>();
 				}
 				// The whole request is passed through as query parameters, including the paging
 				// and id fields already read above.
 				Dictionary<string, object> queryParam = CreateQueryParamDic(data);
 				int total = 0;
-				List<POItemDTO> list = AppService.LoadSelectItems(text2, text, text3, queryParam, CurrentOperId, CurrentBranchNo, num2, num, out total);
-				if (arg)
+				List<POItemDTO> list = AppService.LoadSelectItems(type, id, branchNo, queryParam, CurrentOperId, CurrentBranchNo, page, rows, out total);
+				if (loadAll)
 				{
 					total = list.Count;
 				}
