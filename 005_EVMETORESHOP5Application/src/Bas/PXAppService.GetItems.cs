@@ -81,11 +81,11 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // The ON 1=1 join attaches the store's single trade_type to every row; if the store
             // has no branch_info row, trade_type is null and the '8' rule does not apply.
             sb.Append(" LEFT JOIN (SELECT trade_type FROM t_bd_branch_info AS info where info.branch_no=@branch_no) AS info ON 1=1  ");
-            parameters.Add(new SqlParameter("@branch_no", (object)stockNo));
+            parameters.Add(new SqlParameter("@branch_no", stockNo));
             // Branch prices are keyed on the first four characters of the store number, so stock
             // is read for the exact store while prices come from its parent branch. A store number
             // shorter than four characters throws here.
-            parameters.Add(new SqlParameter("@branch_no1", (object)stockNo.Substring(0, 4)));
+            parameters.Add(new SqlParameter("@branch_no1", stockNo.Substring(0, 4)));
 
             // The system setting overrides the caller's match flag: when it is "1", only item
             // number or subcode match exactly, and name or barcode are never searched.
@@ -94,7 +94,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             {
                 sb.Append(" WHERE (item.item_no = @item_no ");
                 sb.Append(" OR item.item_subno = @item_no) ");
-                parameters.Add(new SqlParameter("@item_no", (object)itemNo));
+                parameters.Add(new SqlParameter("@item_no", itemNo));
             }
             else if (blurry)
             {
@@ -104,7 +104,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 sb.Append(" OR item.item_rem = @item_no ");
                 sb.Append(" OR item.item_name = @item_no ");
                 sb.Append(" OR barcode.item_barcode = @item_no )");
-                parameters.Add(new SqlParameter("@item_no", (object)itemNo));
+                parameters.Add(new SqlParameter("@item_no", itemNo));
             }
             else
             {
@@ -117,7 +117,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 sb.Append(" OR item.item_rem LIKE @item_no ");
                 sb.Append(" OR item.item_name LIKE @item_no ");
                 sb.Append(" OR barcode.item_barcode LIKE @item_no )");
-                parameters.Add(new SqlParameter("@item_no", (object)("%" + itemNo + "%")));
+                parameters.Add(new SqlParameter("@item_no", "%" + itemNo + "%"));
             }
             sb.Append(" ) as t ");
 
