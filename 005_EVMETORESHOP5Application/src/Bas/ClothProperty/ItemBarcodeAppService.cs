@@ -108,7 +108,7 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
                     {
                         barcodeInSql += "," + paramName;
                     }
-                    parameters.Add(new SqlParameter(paramName, (object)barcodeList[i] ?? string.Empty));
+                    parameters.Add(new SqlParameter(paramName, barcodeList[i] ?? string.Empty));
                 }
                 // An empty list still needs one parameter, since "in ()" is invalid SQL.
                 if (parameters.Count == 0)
@@ -171,10 +171,10 @@ namespace EVMETOR.ESHOP5.Application.Bas.ClothProperty
             {
                 string sql = string.Format("update t_bd_item_barcode set item_barcode=@new{0}  where item_barcode=@old{0} and item_no=@itemNo ", i);
                 sb.Append(sql);
-                parameters.Add(new SqlParameter("@new" + i, (object)newList[i] ?? string.Empty));
-                parameters.Add(new SqlParameter("@old" + i, (object)oldList[i] ?? string.Empty));
+                parameters.Add(new SqlParameter("@new" + i, newList[i] ?? string.Empty));
+                parameters.Add(new SqlParameter("@old" + i, oldList[i] ?? string.Empty));
             }
-            parameters.Add(new SqlParameter("@itemNo", (object)item_no ?? string.Empty));
+            parameters.Add(new SqlParameter("@itemNo", item_no ?? string.Empty));
 
             string sqlStr = sb.ToString();
             this.Repository.Database.ExecuteSqlCommand(sqlStr, parameters.ToArray());
