@@ -62,8 +62,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 var appSer = new RptItemQueryAppService();
                 // On failure the service sets message; on success it sets filePath to the written
                 // file.
-                bool flag = appSer.Export(sort, isAsc, Rpt_main_qty, columns, whereParam, this.CurrentOperId, this.CurrentBranchNo, this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, ref filePath, ref message);
-                if (!flag)
+                if (!appSer.Export(sort, isAsc, Rpt_main_qty, columns, whereParam, this.CurrentOperId, this.CurrentBranchNo, this.CurrentBranchTradeType, this.IsAreaLogin, this.CurrentAreaNo, ref filePath, ref message))
                 {
                     res.success = false;
                     res.filePath = string.Empty;
@@ -102,8 +101,7 @@ namespace EVMETOR.ESHOP5.WebApi.Bas
                 var appSer = new RptItemQueryAppService();
                  // Added after CreateDic, so a client-sent "reportName" key would make Add throw.
                  whereParam.Add("reportName", "多规格商品");
-                bool flag = appSer.ExportBarcode(columns, whereParam, ref filePath, ref message);
-                if (!flag)
+                if (!appSer.ExportBarcode(columns, whereParam, ref filePath, ref message))
                 {
                     res.success = false;
                     res.filePath = string.Empty;
