@@ -118,8 +118,7 @@ namespace EVMETOR.ESHOP5.Application.Timingtask
                             string openId = GetOpenId(temp.card_id);
                             if (!string.IsNullOrEmpty(openId))
                             {
-                                bool b = UploadAwardNum(wsd_url, isTestEnv, shopid, openId, info.id, awardId, num);
-                                if (b)
+                                if (UploadAwardNum(wsd_url, isTestEnv, shopid, openId, info.id, awardId, num))
                                 {
                                     DeleteTempData(temp);
                                 }
