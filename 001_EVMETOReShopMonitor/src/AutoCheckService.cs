@@ -30,7 +30,7 @@ namespace EVMETOR.eShop.Monitor
         /// The counter schedules treat each tick as one minute, so changing this stretches or
         /// shrinks every minute-based interval.
         /// </summary>
-        private int _internal = 60;  //检测时间间隔（秒）
+        private int _interval = 60;  //检测时间间隔（秒）
         /// <summary>
         /// Tick counter tested with % against the minute intervals; see the wrap-around at the end
         /// of CheckMemberInfo.
@@ -73,7 +73,7 @@ namespace EVMETOR.eShop.Monitor
         {
             InitializeComponent();
             _checkMemberTimer.Elapsed += CheckMemberInfo;
-            _checkMemberTimer.Interval = _internal * 1000;//单位毫秒
+            _checkMemberTimer.Interval = _interval * 1000;//单位毫秒
             // Elapsed fires on a thread-pool thread every interval whether or not the previous
             // call has returned; a stored-value repair still running is not started again.
             _checkMemberTimer.AutoReset = true;
