@@ -111,8 +111,7 @@ namespace EVMETOR.eShop.Monitor
                 // values, so a partial update is possible.
                 DBCommon.DbConnect();
                 //机构价格维护
-               string _v= DBCommon.GetSystemValue_Service("Mt_BranchPrice", "1");
-               _branchPrice = _v== "1" ? true : false;
+               _branchPrice = DBCommon.GetSystemValue_Service("Mt_BranchPrice", "1") == "1";
                string _v1= DBCommon.GetSystemValue_Service("Mt_BranchPriceTime", "");
                if(_v1=="")
                {
@@ -124,8 +123,7 @@ namespace EVMETOR.eShop.Monitor
                    _branchPriceTime = SIString.TryInt(SIString.TryDec(_v1) * 60);
                }
                 //临时单号清理
-               string _v2= DBCommon.GetSystemValue_Service("Mt_TempSheet", "1");
-               _tempSheet = _v2 == "1" ? true : false;
+               _tempSheet = DBCommon.GetSystemValue_Service("Mt_TempSheet", "1") == "1";
                string _v21 = DBCommon.GetSystemValue_Service("Mt_TempSheetTime", "");
                if (_v21 == "")
                {
@@ -136,8 +134,7 @@ namespace EVMETOR.eShop.Monitor
                    _tempSheetTime = SIString.TryInt(SIString.TryDec(_v21) * 60);
                }
                 //储值自动修复
-               string _v3 = DBCommon.GetSystemValue_Service("Mt_RPSaveData", "0");
-               _saveCard = _v3 == "1" ? true : false;
+               _saveCard = DBCommon.GetSystemValue_Service("Mt_RPSaveData", "0") == "1";
                string _v31 = DBCommon.GetSystemValue_Service("Mt_RPSaveDataTime", "");
                if (_v31 == "")
                {
@@ -148,13 +145,11 @@ namespace EVMETOR.eShop.Monitor
                    _saveCardTime = SIString.TryInt(SIString.TryDec(_v31) * 60);
                }
                 //自动下传数据库
-               string _v4 = DBCommon.GetSystemValue_Service("Mt_CreateDB", "0");
-               _autoDownData = _v4 == "1" ? true : false;
+               _autoDownData = DBCommon.GetSystemValue_Service("Mt_CreateDB", "0") == "1";
                _autoDownDataTime = DBCommon.GetSystemValue_Service("Mt_CreateDBTime", "02:00");
                
                 //自动日进销存结转
-               string _v5 = DBCommon.GetSystemValue_Service("update_jxc_daysum", "0");
-               _autoJXCDaySum = _v5 == "1" ? true : false;
+               _autoJXCDaySum = DBCommon.GetSystemValue_Service("update_jxc_daysum", "0") == "1";
                // Only the hour is configured: "3" becomes "03:00" and is matched against
                // GetDateTime's output.
                _autoJXCDaySumTime = DBCommon.GetSystemValue_Service("update_daysum_time", "03").PadLeft(2,'0')+":00";
@@ -478,8 +473,7 @@ namespace EVMETOR.eShop.Monitor
                 // Repeats the caller's flag check so a direct call also does nothing when the flag
                 // is off.
                 if (!_autoJXCDaySum) { return; }
-                string _selSql = "";
-                _selSql = @"select a.branch_no,ltrim(a.item_no) as item_no,min(a.oper_date) as oper_date
+                string _selSql = @"select a.branch_no,ltrim(a.item_no) as item_no,min(a.oper_date) as oper_date
                             from t_sys_modifydaysum a
                             where a.runflag='0'
                             group by a.branch_no,a.item_no
