@@ -227,7 +227,7 @@ namespace EVMETOR.eShop.Monitor
             //进销存日结数据修复
             if (_time == _autoJXCDaySumTime && _autoJXCDaySum)
             {
-                JXCDaySumMoify();;
+                JXCDaySumMoify();
             }
             //检查系统许可证服务
             if (_intTimer % _certificateCheckTime == 0 && _certificateCheck)
@@ -373,7 +373,7 @@ namespace EVMETOR.eShop.Monitor
                     DBCommon.dbService.ExecuteSqlTran(lstSql);
                     foreach (string strInfo in lstInfo)
                     {
-                        LogDal.SaveLog("储值数据检查监控内容:" + strInfo.ToString(), LogType.Error, "储值数据修复", "U", "", "eShop监控服务");
+                        LogDal.SaveLog("储值数据检查监控内容:" + strInfo, LogType.Error, "储值数据修复", "U", "", "eShop监控服务");
                     }
                 }
             }
