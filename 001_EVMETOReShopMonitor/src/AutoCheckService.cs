@@ -112,37 +112,37 @@ namespace EVMETOR.eShop.Monitor
                 DBCommon.DbConnect();
                 //机构价格维护
                _branchPrice = DBCommon.GetSystemValue_Service("Mt_BranchPrice", "1") == "1";
-               string _v1= DBCommon.GetSystemValue_Service("Mt_BranchPriceTime", "");
-               if(_v1=="")
+               string branchPriceHours= DBCommon.GetSystemValue_Service("Mt_BranchPriceTime", "");
+               if(branchPriceHours=="")
                {
                    _branchPriceTime =30;
                }
                else
                {
                    // A setting of "0" gives 0, which makes CheckMemberInfo skip this job.
-                   _branchPriceTime = SIString.TryInt(SIString.TryDec(_v1) * 60);
+                   _branchPriceTime = SIString.TryInt(SIString.TryDec(branchPriceHours) * 60);
                }
                 //临时单号清理
                _tempSheet = DBCommon.GetSystemValue_Service("Mt_TempSheet", "1") == "1";
-               string _v21 = DBCommon.GetSystemValue_Service("Mt_TempSheetTime", "");
-               if (_v21 == "")
+               string tempSheetHours = DBCommon.GetSystemValue_Service("Mt_TempSheetTime", "");
+               if (tempSheetHours == "")
                {
                    _tempSheetTime = 1440;
                }
                else
                {
-                   _tempSheetTime = SIString.TryInt(SIString.TryDec(_v21) * 60);
+                   _tempSheetTime = SIString.TryInt(SIString.TryDec(tempSheetHours) * 60);
                }
                 //储值自动修复
                _saveCard = DBCommon.GetSystemValue_Service("Mt_RPSaveData", "0") == "1";
-               string _v31 = DBCommon.GetSystemValue_Service("Mt_RPSaveDataTime", "");
-               if (_v31 == "")
+               string saveCardHours = DBCommon.GetSystemValue_Service("Mt_RPSaveDataTime", "");
+               if (saveCardHours == "")
                {
                    _saveCardTime = 30;
                }
                else
                {
-                   _saveCardTime = SIString.TryInt(SIString.TryDec(_v31) * 60);
+                   _saveCardTime = SIString.TryInt(SIString.TryDec(saveCardHours) * 60);
                }
                 //自动下传数据库
                _autoDownData = DBCommon.GetSystemValue_Service("Mt_CreateDB", "0") == "1";
