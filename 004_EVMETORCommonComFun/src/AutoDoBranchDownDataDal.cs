@@ -58,7 +58,7 @@ namespace EVMETOR.Common.ComFun
         public void CreateSqlForDataLog(SqlLiteHelper sqlite)
         {
             String sSql = "CREATE TABLE t_sys_cm_data(\r\n                                 com_no integer primary key autoincrement,\r\n                                 key1 varchar(30),\r\n                                 key2 varchar(30),\r\n                                 key3 varchar(30),\r\n                                 key4 varchar(30),\r\n                                 key6 varchar(30),\r\n                                 key7 varchar(30) )";
-            sqlite.ExecuteSql(sSql.ToString());
+            sqlite.ExecuteSql(sSql);
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace EVMETOR.Common.ComFun
         public void Creat_t_sys_pos_status(SqlLiteHelper sqlite)
         {
             String sSql = "CREATE TABLE t_sys_pos_status(\r\n                                    flow_id integer PRIMARY KEY not null,\r\n\t                                branch_no varchar(8) NOT NULL,\r\n\t                                pos_id varchar(4) NOT NULL,\r\n\t                                pos_mac varchar(20) NULL,\r\n\t                                pos_desc varchar(20) NULL,\r\n\t                                pos_store varchar(6) NOT NULL,\r\n\t                                host_ip varchar(20) NULL,\r\n\t                                host_name varchar(20) NULL,\r\n\t                                oper_date varchar(8) NOT NULL,\r\n\t                                amount numeric(16, 4) NULL DEFAULT ((0)),\r\n\t                                order_qty decimal(6, 0) NULL DEFAULT ((0)),\r\n\t                                last_time datetime NOT NULL,\r\n\t                                last_cashier varchar(10) NOT NULL,\r\n\t                                status varchar(1) NULL DEFAULT ('(0)'),\r\n\t                                other varchar(20) NULL\r\n                                 )";
-            sqlite.ExecuteSql(sSql.ToString());
+            sqlite.ExecuteSql(sSql);
         }
 
         /// <summary>
@@ -78,7 +78,7 @@ namespace EVMETOR.Common.ComFun
         public void CreateSqlForBreakpoint(SqlLiteHelper sqlite)
         {
             String sSql = "create table t_sys_cm_breakpoint ( \r\n                                 branch_no varchar(8) not null,\r\n                                 pos_id varchar(4) not null,\r\n                                 com_table varchar(40) not null,\r\n                                 bk_sheetno varchar(40) null,\r\n                                 bk_date varchar(10) null,\r\n                                 bk_datetime datetime null,\r\n                                 bk_flow decimal(16) null,\r\n                                 constraint PK_T_SYS_CM_BREAKPOINT primary key  (branch_no, pos_id, com_table))";
-            sqlite.ExecuteSql(sSql.ToString());
+            sqlite.ExecuteSql(sSql);
         }
 
         /// <summary>
@@ -614,7 +614,7 @@ namespace EVMETOR.Common.ComFun
         public void Create_t_bd_branch_info(SqlLiteHelper sqlite)
         {
             String sSql = "CREATE TABLE t_bd_branch_info(\r\n\t                            branch_no varchar(8) NOT NULL,\r\n\t                            branch_name varchar(30) NOT NULL,\r\n\t                            branch_man varchar(16) NULL,\r\n\t                            property varchar(1) NULL,\r\n\t                            branch_clsno varchar(6) NULL,\r\n\t                            address varchar(40) NULL,\r\n\t                            zip varchar(10) NULL,\r\n\t                            branch_email varchar(40) NULL,\r\n\t                            branch_tel varchar(18) NULL,\r\n\t                            branch_fax varchar(18) NULL,\r\n\t                            area numeric(10, 2) NULL,\r\n\t                            display_flag varchar(1) NOT NULL DEFAULT ('1'),\r\n\t                            trade_type varchar(1) NULL DEFAULT ('1'),\r\n\t                            account varchar(1) NULL DEFAULT ('0'),\r\n\t                            indep_bal varchar(1) NULL DEFAULT ('0'),\r\n\t                            dc_no varchar(8) NULL,\r\n\t                            com_date_up datetime NULL,\r\n\t                            com_date_down datetime NULL,\r\n\t                            com_oper_up varchar(6) NULL,\r\n\t                            com_oper_down varchar(6) NULL,\r\n\t                            pi_limited numeric(18, 2) NULL,\r\n\t                            dec_rate numeric(18, 4) NULL DEFAULT ((0)),\r\n\t                            price_ratio numeric(18, 4) NULL,\r\n\t                            price_option varchar(1) NULL,\r\n\t                            vip_flag varchar(1) NULL,\r\n\t                            vip_quota numeric(16, 4) NULL,\r\n\t                            vip_type varchar(1) NULL DEFAULT ('0'),\r\n\t                            acc_flag varchar(1) NULL DEFAULT ('0'),\r\n\t                            query_local_flag varchar(1) NULL DEFAULT ('0'),\r\n\t                            operator_flag varchar(1) NULL DEFAULT ('0'),\r\n\t                            zbtg_flag varchar(1) NULL DEFAULT ('0'),\r\n\t                            com_init varchar(1) NULL DEFAULT ('0'),\r\n\t                            init_date datetime NULL,\r\n\t                            com_grant varchar(1) NULL DEFAULT ('1'),\r\n\t                            sysBranch_no varchar(4) NULL,\r\n\t                            branch_up varchar(8) NULL,\r\n                             CONSTRAINT [PK_T_BD_BRANCH_INFO] PRIMARY KEY (branch_no)\r\n                            ) ";
-            sqlite.ExecuteSql(sSql.ToString());
+            sqlite.ExecuteSql(sSql);
         }
 
         /// <summary>
@@ -1372,7 +1372,7 @@ namespace EVMETOR.Common.ComFun
         public void Create_t_rm_plan_rule(SqlLiteHelper sqlite)
         {
             string sSql = "create table t_rm_plan_rule(\r\n                                rule_no varchar(2) NOT NULL,\r\n\t                            range_flag varchar(1) NOT NULL,\r\n\t                            rule_describe varchar(200) NOT NULL,\r\n\t                            rule_condition varchar(100) NULL,\r\n\t                            rule_result varchar(100) NOT NULL,\r\n\t                            plu_flag varchar(1) NOT NULL,\r\n                                constraint PK_T_RM_PLAN_RULE primary key(rule_no,range_flag)\r\n                                )";
-            sqlite.ExecuteSql(sSql.ToString());
+            sqlite.ExecuteSql(sSql);
         }
 
         /// <summary>
@@ -1382,7 +1382,7 @@ namespace EVMETOR.Common.ComFun
         public void Create_t_rm_plan_master(SqlLiteHelper sqlite)
         {
             string sSql = "create table t_rm_plan_master(\r\n                                plan_no varchar(20) NOT NULL,\r\n                                plan_name varchar(50) NOT NULL,\r\n                                plan_memo varchar(200) NOT NULL,\r\n                                begin_date datetime NOT NULL,\r\n                                end_date datetime NOT NULL,\r\n                                week varchar(7) NOT NULL,\r\n                                vip_type varchar(6) NULL,\r\n                                oper_date datetime NOT NULL,\r\n                                oper_man varchar(6) NULL,\r\n                                confirm_date datetime NULL,\r\n                                confirm_man varchar(6) NULL,\r\n                                stop_date datetime NULL,\r\n                                stop_man varchar(6) NULL,\r\n                                approve_flag varchar(1) NOT NULL,\r\n                                rule_no varchar(2) NOT NULL,\r\n                                range_flag varchar(1) NOT NULL,\r\n                                constraint PK_T_RM_PLAN_MASTER primary key(plan_no)\r\n                                )";
-            sqlite.ExecuteSql(sSql.ToString());
+            sqlite.ExecuteSql(sSql);
         }
 
         /// <summary>
@@ -1590,7 +1590,7 @@ namespace EVMETOR.Common.ComFun
         public void Create_t_bd_payment_info(SqlLiteHelper sqlite)
         {
             String sSql = "CREATE TABLE t_bd_payment_info(\r\n\t                                pay_way varchar(3) NOT NULL,\r\n\t                                pay_flag varchar(1) NOT NULL DEFAULT ('0'),\r\n\t                                pay_name varchar(20) NOT NULL,\r\n\t                                rate numeric(10, 4) NULL DEFAULT ((1)),\r\n\t                                default_amt numeric(16, 4) NULL DEFAULT ((0)),\r\n\t                                acc_flag varchar(1) NULL,\r\n\t                                jf_flag varchar(1) NULL,\r\n\t                                pay_memo varchar(30) NULL,\r\n                                 CONSTRAINT PK_T_BD_PAYMENT_INFO PRIMARY KEY (pay_way,pay_flag)\r\n                                ) ";
-            sqlite.ExecuteSql(sSql.ToString());
+            sqlite.ExecuteSql(sSql);
         }
 
         /// <summary>
@@ -1652,7 +1652,7 @@ namespace EVMETOR.Common.ComFun
         public void Create_t_bd_base_code(SqlLiteHelper sqlite)
         {
             String sSql = "create table t_bd_base_code (\r\n                                type_no\tvarchar(2),\r\n                                code_id\tvarchar(4),\r\n                                code_name varchar(30),\r\n                                english_name varchar(30),\r\n                                code_type varchar(20),\r\n                                memo varchar(255),\r\n                                constraint pk_t_bd_base_code primary key(type_no,code_id) )";
-            sqlite.ExecuteSql(sSql.ToString());
+            sqlite.ExecuteSql(sSql);
         }
 
         /// <summary>
@@ -2057,7 +2057,7 @@ namespace EVMETOR.Common.ComFun
             if (version == "eShop5")
             {
                 String sSql = "CREATE TABLE t_sys_plukey_item(\r\t\t                        item_no varchar(20) NOT NULL PRIMARY KEY,\r\t\t                        item_name varchar(50) NULL,\r\t\t                        memo varchar(50) NULL   )";
-                sqlite.ExecuteSql(sSql.ToString());
+                sqlite.ExecuteSql(sSql);
             }
         }
 
