@@ -436,10 +436,9 @@ namespace EVMETOR.eShop.Tools
                         //监控服务状态
                         ((PictureBox)_frmMain.Controls["picOpen"]).Image = EVMETOR.eShop.Tools.Properties.Resources.Open;
                         ((PictureBox)_frmMain.Controls["picServerStart"]).Image = EVMETOR.eShop.Tools.Properties.Resources.SysServerStart;
-                        string ss = "auto";
                         // sc needs the space after "start=". The service name has no spaces, so it
                         // is passed unquoted; a name with spaces would need quotes.
-                        start.Arguments = "/c sc config " + serviceName + " start= " + ss;
+                        start.Arguments = "/c sc config " + serviceName + " start= auto";
                         // sc runs without being awaited, and its exit code is never read, so a
                         // failed config change is not reported.
                         Process.Start(start);
@@ -454,8 +453,7 @@ namespace EVMETOR.eShop.Tools
                         //监控服务状态
                         ((PictureBox)_frmMain.Controls["picOpen"]).Image = EVMETOR.eShop.Tools.Properties.Resources.NoOpen;
                         ((PictureBox)_frmMain.Controls["picServerStart"]).Image = EVMETOR.eShop.Tools.Properties.Resources.SysServerNoStart;
-                        string ss = "demand";
-                        start.Arguments = "/c sc config " + serviceName + " start= " + ss;
+                        start.Arguments = "/c sc config " + serviceName + " start= demand";
                         Process.Start(start);
                     }
                 }
