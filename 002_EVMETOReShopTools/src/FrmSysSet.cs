@@ -142,13 +142,13 @@ namespace EVMETOR.eShop.Tools
                 //小时
                 txtCertificateCheckTime.Text = DBCommon.GetSystemValue("Mt_CertCheckTime", "0.1");
                 //系统监控中心开机启动
-                RegistryKey Lmachine = Registry.LocalMachine;
+                RegistryKey localMachine = Registry.LocalMachine;
                 // CreateSubKey opens the key for writing and creates it if absent. Under
                 // LocalMachine this needs administrator rights; otherwise it throws, and
                 // InitControl below is skipped.
-                RegistryKey key1 = Lmachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");   //开机自动启动,\Run是注册表项
+                RegistryKey runKey = localMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");   //开机自动启动,\Run是注册表项
                 // Only the presence of the value counts; the path stored in it is not compared.
-                if (key1.GetValue(AppName) != null)
+                if (runKey.GetValue(AppName) != null)
                 {
                     rdbAppStartY.Checked = true;
                     rdbAppStartN.Checked = false;
@@ -158,8 +158,8 @@ namespace EVMETOR.eShop.Tools
                     rdbAppStartY.Checked = false;
                     rdbAppStartN.Checked = true;
                 }
-                Lmachine.Close();
-                key1.Close();
+                localMachine.Close();
+                runKey.Close();
 
                 //设置控件显示
                 this.InitControl();
@@ -490,15 +490,15 @@ namespace EVMETOR.eShop.Tools
 
                 //系统监控中心开机启动
                 string exeName = @"\eShopMonitorTools.exe";
-                RegistryKey Lmachine = Registry.LocalMachine;
-                RegistryKey key1 = Lmachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");   //开机自动启动,\Run是注册表项
+                RegistryKey localMachine = Registry.LocalMachine;
+                RegistryKey runKey = localMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");   //开机自动启动,\Run是注册表项
                 if (rdbAppStartY.Checked)
                 {
                     // An existing value is kept even if it points to another path. A log entry is
                     // written only when the value is actually added or removed.
-                    if (key1.GetValue(AppName) == null)
+                    if (runKey.GetValue(AppName) == null)
                     {
-                        key1.SetValue(AppName, Application.StartupPath + exeName);
+                        runKey.SetValue(AppName, Application.StartupPath + exeName);
                         LogDal.SaveLog("系统监控中心开机启动设置为:" + (rdbAppStartY.Checked ? "启动" : "不启动"),
                                                     LogType.普通日志,
                                                     logName,
@@ -509,9 +509,9 @@ namespace EVMETOR.eShop.Tools
                 }
                 else
                 {
-                    if (key1.GetValue(AppName) != null)
+                    if (runKey.GetValue(AppName) != null)
                     {
-                        key1.DeleteValue(AppName);
+                        runKey.DeleteValue(AppName);
                         LogDal.SaveLog("系统监控中心开机启动设置为:" + (rdbAppStartY.Checked ? "启动" : "不启动"),
                                                     LogType.普通日志,
                                                     logName,
@@ -520,8 +520,8 @@ namespace EVMETOR.eShop.Tools
                                                     AppName);
                     }
                 }
-                Lmachine.Close();
-                key1.Close();
+                localMachine.Close();
+                runKey.Close();
 
                 MessageBox.Show("保存成功！", Gfunc.AppTitle);
             }
