@@ -4,6 +4,7 @@ using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Domain.Admin.Implement;
 using EVMETOR.ESHOP5.Domain.Vip.Contract;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Domain.Vip.Implement
 {
@@ -17,7 +18,7 @@ namespace EVMETOR.ESHOP5.Domain.Vip.Implement
         public string IsVipManageByAreaActive(string currentOperId, string currentBranchNo, bool isAreaLogin, string currentAreaNo)
         {
             //总店非地区管理员登录不限会员类型
-            if (!_sysSetting.ShowSysVarId("vip_manage_by_area") || (currentBranchNo == "0000" && !isAreaLogin))
+            if (!_sysSetting.ShowSysVarId("vip_manage_by_area") || (currentBranchNo == PublicConst.BASE_BRANCH_NO && !isAreaLogin))
             {
                 return string.Empty;
             }
