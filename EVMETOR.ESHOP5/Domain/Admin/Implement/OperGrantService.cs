@@ -11,6 +11,7 @@ using System.Linq;
 using EVMETOR.ESHOP5.Domain.Admin.Contract;
 using EVMETOR.ESHOP5.Entity;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
+using EVMETOR.ESHOP5.PublicComponent;
 
 namespace EVMETOR.ESHOP5.Domain.Admin.Implement
 {
@@ -133,7 +134,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
         {
             using (EvmetorRepository rep = new EvmetorRepository())
             {
-                return rep.t_bd_branch_info.Any(b => b.branch_no == branchNo && b.trade_type == "1");
+                return rep.t_bd_branch_info.Any(b => b.branch_no == branchNo && b.trade_type == PublicConst.TRADE_TYPE_MODEL);
             }
         }
 
@@ -151,7 +152,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
         {
             using (EvmetorRepository rep = new EvmetorRepository())
             {
-                string[] tradeTypes = { "5", "6" };
+                string[] tradeTypes = { PublicConst.TRADE_TYPE_BR, "6" };
                 GrantBranch result = new GrantBranch();
                 IQueryable<t_bd_branch_info> query = rep.t_bd_branch_info.Where(t => !tradeTypes.Contains(t.trade_type));
                 if (operId == AdminOperId)
@@ -186,7 +187,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
             using (EvmetorRepository rep = new EvmetorRepository())
             {
                 GrantBranch result = new GrantBranch();
-                IQueryable<t_bd_branch_info> query = rep.t_bd_branch_info.Where(t => t.trade_type != "5");
+                IQueryable<t_bd_branch_info> query = rep.t_bd_branch_info.Where(t => t.trade_type != PublicConst.TRADE_TYPE_BR);
                 if (operId == AdminOperId)
                 {
                     result.IsAllBranch = true;
@@ -213,7 +214,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
             using (EvmetorRepository rep = new EvmetorRepository())
             {
                 GrantBranch result = new GrantBranch();
-                IQueryable<t_bd_branch_info> query = rep.t_bd_branch_info.Where(t => t.trade_type != "5");
+                IQueryable<t_bd_branch_info> query = rep.t_bd_branch_info.Where(t => t.trade_type != PublicConst.TRADE_TYPE_BR);
                 if (operId == AdminOperId)
                 {
                     result.IsAllBranch = true;
@@ -227,7 +228,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
                 {
                     query = FilterByType(rep, query, type);
                 }
-                else if (tradeType == "1")
+                else if (tradeType == PublicConst.TRADE_TYPE_MODEL)
                 {
                     query = query.Where(t => t.branch_no == loginBranchNo || (t.branch_header != HeadBranchNo && t.branch_header == loginBranchNo));
                 }
@@ -382,7 +383,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
         /// <summary>在加盟总部("1")登录时为该总部及其下属门店，否则只有登录门店</summary>
         private static IQueryable<t_bd_branch_info> FilterByHeader(EvmetorRepository rep, IQueryable<t_bd_branch_info> query, string loginBranchNo)
         {
-            bool isHeader = rep.t_bd_branch_info.Any(e => e.branch_no == loginBranchNo && e.trade_type == "1");
+            bool isHeader = rep.t_bd_branch_info.Any(e => e.branch_no == loginBranchNo && e.trade_type == PublicConst.TRADE_TYPE_MODEL);
             return isHeader
                 ? query.Where(t => (t.branch_header != HeadBranchNo && t.branch_header == loginBranchNo) || t.branch_no == loginBranchNo)
                 : query.Where(t => t.branch_no == loginBranchNo);
@@ -394,9 +395,9 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
             switch (type)
             {
                 case "0":
-                    return query.Where(t => t.branch_header == HeadBranchNo && t.trade_type != "1");
+                    return query.Where(t => t.branch_header == HeadBranchNo && t.trade_type != PublicConst.TRADE_TYPE_MODEL);
                 case "1":
-                    List<string> chainHeads = rep.t_bd_branch_info.Where(e => e.trade_type == "1").Select(e => e.branch_no).ToList();
+                    List<string> chainHeads = rep.t_bd_branch_info.Where(e => e.trade_type == PublicConst.TRADE_TYPE_MODEL).Select(e => e.branch_no).ToList();
                     return query.Where(t => !chainHeads.Contains(t.branch_header));
                 default:
                     return query;
