@@ -7,9 +7,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
-using PriceList = EVMETOR.ESHOP5.Entity.t_pc_branch_price;
-using SaleOrder = EVMETOR.ESHOP5.Entity.t_pm_sheet_master;
-using SaleOrderDetail = EVMETOR.ESHOP5.Entity.t_pm_sheet_detail;
 namespace EVMETOR.ESHOP5.Application.Pur
 {
 	/// <summary>

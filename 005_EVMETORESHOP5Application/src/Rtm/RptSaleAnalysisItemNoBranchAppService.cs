@@ -9,7 +9,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using EVMETOR.ESHOP5.Application.Core;
-using abc = EVMETOR.ESHOP5.Common;
 
 namespace EVMETOR.ESHOP5.Application.Rtm
 {
