@@ -61,7 +61,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                         return c;
                     }).ToList();
                     //获取调出
-                    List<pv<string, decimal?>> pv_O_B = Details_O_B.Select(c => { return new pv<string, decimal?>(c.item_no.Trim(), c.real_qty); }).ToList();
+                    List<ItemQtyPair<string, decimal?>> pv_O_B = Details_O_B.Select(c => { return new ItemQtyPair<string, decimal?>(c.item_no.Trim(), c.real_qty); }).ToList();
                     //调入差异
                     t_im_sheet_master master_I = CreateNewMasterByDiffer(master, operId, branchNo, "MD", "+");
                     List<t_im_sheet_detail> Details_I = Details_O.Select(c =>
@@ -83,7 +83,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                         return c;
                     }).ToList();
                     //调入单实际明细
-                    List<pv<string, decimal?>> pv_I_S = Details_I_S.Select(c => { return new pv<string, decimal?>(c.item_no.Trim(), c.real_qty); }).ToList();
+                    List<ItemQtyPair<string, decimal?>> pv_I_S = Details_I_S.Select(c => { return new ItemQtyPair<string, decimal?>(c.item_no.Trim(), c.real_qty); }).ToList();
 
                     //处理商品时，1决定标记，2根据实际额生成调入单；3由商品生成一定订正单
 
@@ -93,7 +93,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                     master.d_branch_no = temp_d_branch_no;
                     // Except keeps outbound (item, qty) pairs that have no equal pair in the
                     // received list, under pv's equality.
-                    List<pv<string, decimal?>> pvListExcept = pv_O_B.Except(pv_I_S).ToList();
+                    List<ItemQtyPair<string, decimal?>> pvListExcept = pv_O_B.Except(pv_I_S).ToList();
                     List<t_im_sheet_detail> det_O_V = new List<t_im_sheet_detail>();//调出多的商品
                     var exceptItemNo = pvListExcept.Select(o => o.item_no.Trim()).ToList<string>();
                     det_O_V = Details_O.Where(c => exceptItemNo.Contains(c.t_im_sheet_master_id)).ToList();
@@ -124,7 +124,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                     #endregion
 
                     #region 调入实际额小于调入单额，生成调入单
-                    List<pv<string, decimal?>> pvListExcept_I_D = pv_I_S.Except(pv_O_B).ToList();
+                    List<ItemQtyPair<string, decimal?>> pvListExcept_I_D = pv_I_S.Except(pv_O_B).ToList();
                     List<t_im_sheet_detail> I_D_DE = new List<t_im_sheet_detail>();
                     exceptItemNo = pvListExcept_I_D.Select(o => o.item_no.Trim()).ToList<string>();
                     I_D_DE = Details_I_S.Where(c => exceptItemNo.Contains(c.t_im_sheet_master_id)).ToList();

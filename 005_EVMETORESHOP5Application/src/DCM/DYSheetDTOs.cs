@@ -65,7 +65,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// A line of stock quantity per branch and item.
     /// </summary>
-    public class tmp
+    public class BranchItemStockQty
     {
         /// <summary>
         /// Branch number of the stock figure.

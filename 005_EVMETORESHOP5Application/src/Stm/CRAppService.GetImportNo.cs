@@ -85,7 +85,7 @@ namespace EVMETOR.ESHOP5.Application.Stm
             else//非款号抬头模式，先查询条形码，得到款号集合，再继续
             {
                 var itemBacodeResult = base.Repository.t_bd_item_barcode.Where(ib => lstItemSrcNo.Contains(ib.item_barcode));
-                List<ws<string, string>> itemBacodeLst = itemBacodeResult.Select(ib => new ws<string, string>(ib.item_no, ib.item_barcode)).ToList();
+                List<ItemBarcodePair<string, string>> itemBacodeLst = itemBacodeResult.Select(ib => new ItemBarcodePair<string, string>(ib.item_no, ib.item_barcode)).ToList();
                 // One item can own several of the imported barcodes. Each barcode later gets its
                 // own detail line with its own quantity.
                 itemBacodeLst.ForEach(t =>

@@ -15,9 +15,9 @@ namespace EVMETOR.ESHOP5.Application.Stm
     /// <summary>
     /// 商品编号与其子码的一对
     /// </summary>
-    public class ws<TItemNo, TBarcode>
+    public class ItemBarcodePair<TItemNo, TBarcode>
     {
-        public ws(TItemNo itemNo, TBarcode itemBarcode)
+        public ItemBarcodePair(TItemNo itemNo, TBarcode itemBarcode)
         {
             item_no = itemNo;
             item_barcode = itemBarcode;

@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 
                 if (fileCollections == null || fileCollections.Count <= 0)
                 {
-                    var result = new fw<int, string>(999, "请选择文件");
+                    var result = new UploadError<int, string>(999, "请选择文件");
                     outjson.Add("result", JObject.FromObject(result));
                     return outjson;
                 }
@@ -43,7 +43,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 if (!System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).StartsWith("image/", StringComparison.OrdinalIgnoreCase)
                     || System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).IndexOf("xml", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    var result = new fw<int, string>(22, "文件格式不合法");
+                    var result = new UploadError<int, string>(22, "文件格式不合法");
                     outjson.Add("result", JObject.FromObject(result));
                     return outjson;
                 }
@@ -63,12 +63,12 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 
                 // The returned path is app-relative ("~/Photo/Item/<guid><name>"), not a physical
                 // path or URL, so the client must resolve it against the site root.
-                outjson.Add("result", JObject.FromObject(new fx<int, string>(0, strPath + "/" + newFileName)));
+                outjson.Add("result", JObject.FromObject(new UploadSuccess<int, string>(0, strPath + "/" + newFileName)));
                 return outjson;
             }
             catch (System.Exception)
             {
-                outjson.Add("result", JObject.FromObject(new fw<int, string>(999, "出现错误!请刷新页面重试!")));
+                outjson.Add("result", JObject.FromObject(new UploadError<int, string>(999, "出现错误!请刷新页面重试!")));
                 return outjson;
             }
 
@@ -116,20 +116,20 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                 // either gets "参数错误" even when it carries a file.
                 if (string.IsNullOrWhiteSpace(relateType))
                 {
-                    var result = new fw<int, string>(999, "参数错误");
+                    var result = new UploadError<int, string>(999, "参数错误");
                     outjson.Add("result", JObject.FromObject(result));
                     return outjson;
                 }
                 if (string.IsNullOrWhiteSpace(extension))
                 {
-                    var result = new fw<int, string>(999, "参数错误");
+                    var result = new UploadError<int, string>(999, "参数错误");
                     outjson.Add("result", JObject.FromObject(result));
                     return outjson;
                 }
 
                 if (fileCollections == null || fileCollections.Count <= 0)
                 {
-                    var result = new fw<int, string>(999, "请选择文件");
+                    var result = new UploadError<int, string>(999, "请选择文件");
                     outjson.Add("result", JObject.FromObject(result));
                     return outjson;
                 }
@@ -148,7 +148,7 @@ namespace EVMETOR.ESHOP5.WebApi.Common
                     || !System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).StartsWith("image/", StringComparison.OrdinalIgnoreCase)
                     || System.Web.MimeMapping.GetMimeMapping(System.IO.Path.GetFileName(file.FileName)).IndexOf("xml", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    var result = new fw<int, string>(22, "文件格式不合法");
+                    var result = new UploadError<int, string>(22, "文件格式不合法");
 
                     outjson.Add("result", JObject.FromObject(result));
                     return outjson;
@@ -174,12 +174,12 @@ namespace EVMETOR.ESHOP5.WebApi.Common
 
                 file.SaveAs(System.Web.HttpContext.Current.Server.MapPath(strPath + "/" + newFileName));
 
-                outjson.Add("result", JObject.FromObject(new fx<int, string>(0, strPath + "/" + newFileName)));
+                outjson.Add("result", JObject.FromObject(new UploadSuccess<int, string>(0, strPath + "/" + newFileName)));
                 return outjson;
             }
             catch (System.Exception)
             {
-                outjson.Add("result", JObject.FromObject(new fw<int, string>(999, "出现错误!请刷新页面重试!")));
+                outjson.Add("result", JObject.FromObject(new UploadError<int, string>(999, "出现错误!请刷新页面重试!")));
                 return outjson;
             }
 

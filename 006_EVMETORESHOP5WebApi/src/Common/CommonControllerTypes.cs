@@ -12,9 +12,9 @@ namespace EVMETOR.ESHOP5.WebApi.Common
     /// <summary>
     /// 上传失败的结果：错误码和提示
     /// </summary>
-    public class fw<T1, T2>
+    public class UploadError<T1, T2>
     {
-        public fw(T1 code, T2 message)
+        public UploadError(T1 code, T2 message)
         {
             this.code = code;
             this.message = message;
@@ -28,9 +28,9 @@ namespace EVMETOR.ESHOP5.WebApi.Common
     /// <summary>
     /// 上传成功的结果：0 和保存的路径
     /// </summary>
-    public class fx<T1, T2>
+    public class UploadSuccess<T1, T2>
     {
-        public fx(T1 code, T2 path)
+        public UploadSuccess(T1 code, T2 path)
         {
             this.code = code;
             this.path = path;

@@ -5,9 +5,9 @@ namespace EVMETOR.ESHOP5.Application.DCM
     /// <summary>
     /// 商品编号与其数量的一对；两对的编号与数量都相同时相等(用于 Except 比较调出、调入明细)
     /// </summary>
-    public class pv<TItemNo, TQty>
+    public class ItemQtyPair<TItemNo, TQty>
     {
-        public pv(TItemNo itemNo, TQty qty)
+        public ItemQtyPair(TItemNo itemNo, TQty qty)
         {
             item_no = itemNo;
             this.qty = qty;
@@ -18,7 +18,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
         public override bool Equals(object obj)
         {
-            var other = obj as pv<TItemNo, TQty>;
+            var other = obj as ItemQtyPair<TItemNo, TQty>;
             return other != null && EqualityComparer<TItemNo>.Default.Equals(item_no, other.item_no)
                 && EqualityComparer<TQty>.Default.Equals(qty, other.qty);
         }
