@@ -536,7 +536,7 @@ namespace EVMETOR.ESHOP5.Application.Common
             return Convert(b);
         }
 
-        private static POItemDTO JoeAdd(JObject i)
+        private static POItemDTO ToPOItemDTO(JObject i)
         {
             return i.ToObject<POItemDTO>();
         }
