@@ -1,12 +1,12 @@
 #!/usr/bin/env bash
 # Starts the monitor centre (002, WinForms) with Mono: on the current display, or under Xvfb when there is none.
 #   scripts/monitor-centre.sh
-# It reads its SQL Server and InstallLocation from 002_EVMETOReShopTools/App.config.
+# It reads its SQL Server and InstallLocation from EVMETOR.eShop.Tools/App.config.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
-BIN="$ROOT/002_EVMETOReShopTools/bin/Debug/net48"
+BIN="$ROOT/EVMETOR.eShop.Tools/bin/Debug/net48"
 export MONO_IOMAP=all
-dotnet build -nologo -v q "$ROOT/002_EVMETOReShopTools/EVMETOR.eShop.Tools.csproj"
+dotnet build -nologo -v q "$ROOT/EVMETOR.eShop.Tools/EVMETOR.eShop.Tools.csproj"
 cd "$BIN"
 if [ -n "$DISPLAY" ]; then
   exec mono EVMETOR.eShop.Tools.exe

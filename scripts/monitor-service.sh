@@ -1,12 +1,12 @@
 #!/usr/bin/env bash
 # Starts or stops the monitor service (001) with Debian's mono-service.
 #   scripts/monitor-service.sh start|stop|status
-# The service reads its SQL Server from 001_EVMETOReShopMonitor/App.config (ConnectionString).
+# The service reads its SQL Server from EVMETOR.eShop.Monitor/App.config (ConnectionString).
 # Its log: entries go to the database table t_sys_operator_log (the SQL Server stand-in's log shows them);
 # entries the database refuses go to <bin>/Log/yyyyMMdd.log; mono-service's own output to run/monitor-service.out.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
-BIN="$ROOT/001_EVMETOReShopMonitor/bin/Debug/net48"
+BIN="$ROOT/EVMETOR.eShop.Monitor/bin/Debug/net48"
 RUN="$ROOT/run"
 LOCK="$RUN/monitor-service.lock"
 export MONO_IOMAP=all
@@ -17,7 +17,7 @@ running() { [ -f "$LOCK" ] && kill -0 "$(cat "$LOCK")" 2>/dev/null; }
 case "$1" in
   start)
     if running; then echo "already running (pid $(cat "$LOCK"))"; exit 0; fi
-    dotnet build -nologo -v q "$ROOT/001_EVMETOReShopMonitor/EVMETOR.eShop.Monitor.csproj"
+    dotnet build -nologo -v q "$ROOT/EVMETOR.eShop.Monitor/EVMETOR.eShop.Monitor.csproj"
     rm -f "$LOCK"
     nohup mono-service --no-daemon -l:"$LOCK" -d:"$BIN" -m:eShopMonitor "$BIN/EVMETOR.eShop.Monitor.exe" >>"$RUN/monitor-service.out" 2>&1 &
     for _ in $(seq 20); do running && break; sleep 0.5; done

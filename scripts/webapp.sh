@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts or stops the web app (006_EVMETORESHOP5WebApi): builds it, starts the SQL Server stand-in, fastcgi-mono-server4
+# Starts or stops the web app (EVMETOR.ESHOP5.WebApi): builds it, starts the SQL Server stand-in, fastcgi-mono-server4
 # and nginx on 127.0.0.1, and says the port.
 #   scripts/webapp.sh [start|stop]
 # WEBAPP_PORT: nginx's port (default 8080); WEBAPP_FCGI_PORT: fastcgi-mono-server4's port (default 9000);
@@ -7,7 +7,7 @@
 # 006's Web.config points the connection string at the stand-in's default port, 14330.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
-APP="$ROOT/006_EVMETORESHOP5WebApi"
+APP="$ROOT/EVMETOR.ESHOP5.WebApi"
 PORT="${WEBAPP_PORT:-8080}"
 FCGI_PORT="${WEBAPP_FCGI_PORT:-9000}"
 RUN="${WEBAPP_RUN_DIR:-$ROOT/run/webapp}"

@@ -5,7 +5,7 @@ A file is left out while it can't compile: the full compiler diagnostics (tools/
 method-body errors that csc hides behind declaration errors) are run over the project's files until no
 file left in has an error; each left-out file is listed with the first error that kept it out.
 LeftOut/Repeats.props (pieces that repeat a class) is written by hand and kept as it is.
-usage: python3 tools/leftout.py PROJECT_FOLDER...   (in build order: 003 004 001 002 005 006)
+usage: python3 tools/leftout.py PROJECT_FOLDER...   (in build order: POSUpdate.WebServicePosInfo EVMETOR.Common.ComFun EVMETOR.eShop.Monitor EVMETOR.eShop.Tools EVMETOR.ESHOP5.Application EVMETOR.ESHOP5.WebApi)
 """
 import glob, json, os, re, subprocess, sys, collections, tempfile
 from xml.sax.saxutils import escape

@@ -328,7 +328,7 @@ namespace SqlServerStandIn
                     int el = e.FindLastIndex(x => x.Depth == f.Depth && x.U == "ELSE");
                     return el < 0 ? null : Eval(e.GetRange(el + 1, n - el - 2), env, s);
             }
-            // the program's own scalar function dbo.f_get_zjm (005/src/Common/f_get_zjm.sql): the pinyin initials of a text
+            // the program's own scalar function dbo.f_get_zjm (EVMETOR.ESHOP5.Application/src/Common/f_get_zjm.sql): the pinyin initials of a text
             if (n > 4 && f.U == "DBO" && e[2].U == "F_GET_ZJM" && e[3].T == "(" && Close(e, 3) == n - 1)
             {
                 var arg = e.GetRange(4, n - 5);

@@ -6,7 +6,7 @@ namespace EVMETOR.Tests.WebApi
 {
     /// <summary>
     /// The print-template actions of BaseController/BaseReportController called in process behind the licence check,
-    /// with the built-in print data the web app ships (006/PrintData) and the SQL Server stand-in as an empty database.
+    /// with the built-in print data the web app ships (EVMETOR.ESHOP5.WebApi/PrintData) and the SQL Server stand-in as an empty database.
     /// </summary>
     [Collection("sql")]
     public class PrintTemplateTests
