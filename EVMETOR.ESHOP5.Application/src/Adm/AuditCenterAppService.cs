@@ -131,15 +131,14 @@ namespace EVMETOR.ESHOP5.Application.Adm
 							{
 								return true;
 							}
-							decimal? check_amt3 = t_au_project_operlist.check_amt;
 							// Passes only when the limit covers the sheet amount. Example:
 							// check_amt 5000 with sheet_amt 4800 passes; with sheet_amt 5200 it
 							// sets the message and returns false.
-							if (check_amt3.HasValue && check_amt3.GetValueOrDefault() >= sheet_amt.GetValueOrDefault())
+							if (check_amt.HasValue && check_amt.GetValueOrDefault() >= sheet_amt.GetValueOrDefault())
 							{
 								return true;
 							}
-							message = string.Format("您的审批额度【单据额度值：{0}】不足，不能进行审批！", check_amt3.ToString());
+							message = string.Format("您的审批额度【单据额度值：{0}】不足，不能进行审批！", check_amt.ToString());
 							result = false;
 							return result;
 						}
@@ -148,10 +147,10 @@ namespace EVMETOR.ESHOP5.Application.Adm
 					{
 						if (t_au_project_detail.is_pointed == "1")
 						{
-							decimal? check_amt4 = t_au_project_operlist.check_amt;
-							if (check_amt4.HasValue)
+							decimal? check_amt = t_au_project_operlist.check_amt;
+							if (check_amt.HasValue)
 							{
-								if (check_amt4.Value == 0m)
+								if (check_amt.Value == 0m)
 								{
 									return true;
 								}
@@ -170,80 +169,78 @@ namespace EVMETOR.ESHOP5.Application.Adm
 							                            // 0. pay_type is -1 for "S", 1 for "C", and stays 0
 							                            // for any other flag. Example: should 500, already
 							                            // 120, already2 null gives 380.
-							                            decimal? num = (from t in base.Repository.t_fm_recpay_flow
+							                            decimal? balance = (from t in base.Repository.t_fm_recpay_flow
 							                                           join s in base.Repository.t_bd_supcust_info on t.supcust_no equals s.supcust_no
 							                                           where t.supcust_no == supcust_no && t.pay_type == pay_type
 							                                           select t).Sum((t_fm_recpay_flow e) => e.should_amt - ((e.already_amt != null) ? e.already_amt.Value : 0m) - ((e.already_amt2 != null) ? e.already_amt2.Value : 0m));
 							// Sum over no rows yields null, so the total is forced to 0 before the
 							// document amounts are added.
-							num = (num.HasValue ? num : new decimal?(0m));
+							balance = (balance.HasValue ? balance : new decimal?(0m));
 							if (supcust_flag == "S")
 							{
-								                                decimal? amt = (from t in base.Repository.t_pm_sheet_master
+								                                decimal? roAmt = (from t in base.Repository.t_pm_sheet_master
 								                                               join s in base.Repository.t_bd_supcust_info on t.supcust_no equals s.supcust_no
 								                                               where t.supcust_no == supcust_no && t.trans_no == "RO" && t.approve_flag == "0" && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
 							                                   select t).Sum((t_pm_sheet_master e) => e.sheet_amt);
-								amt = ((!amt.HasValue) ? new decimal?(0m) : (amt * -1m));
-								                                decimal? amt2 = (from t in base.Repository.t_pm_sheet_master
+								roAmt = ((!roAmt.HasValue) ? new decimal?(0m) : (roAmt * -1m));
+								                                decimal? piSum = (from t in base.Repository.t_pm_sheet_master
 								                                                join s in base.Repository.t_bd_supcust_info on t.supcust_no equals s.supcust_no
 								                                                where t.supcust_no == supcust_no && t.trans_no == "PI" && t.approve_flag == "0" && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
 							                                    select t).Sum((t_pm_sheet_master e) => e.sheet_amt);
-								decimal? num2 = amt2.HasValue ? amt2 : new decimal?(0m);
-								                                decimal? amt3 = (from t in base.Repository.t_fm_charge_master
+								decimal? piAmt = piSum.HasValue ? piSum : new decimal?(0m);
+								                                decimal? fgSum = (from t in base.Repository.t_fm_charge_master
 								                                                join s in base.Repository.t_bd_supcust_info on t.supcust_no equals s.supcust_no
 								                                                where t.supcust_no == supcust_no && t.trans_no == "FG" && t.approve_flag == "0" && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
 							                                    select t).Sum((t_fm_charge_master e) => e.sheet_amt);
-								decimal? num3 = amt3.HasValue ? amt3 : new decimal?(0m);
-								                                decimal? amt4 = (from t in base.Repository.t_fm_charge_master
+								decimal? fgAmt = fgSum.HasValue ? fgSum : new decimal?(0m);
+								                                decimal? pbSum = (from t in base.Repository.t_fm_charge_master
 								                                                join s in base.Repository.t_bd_supcust_info on t.supcust_no equals s.supcust_no
 								                                                where t.supcust_no == supcust_no && t.trans_no == "PB" && t.approve_flag == "0" && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
 							                                    select t).Sum((t_fm_charge_master e) => e.sheet_amt);
-								decimal? num4 = ((!amt4.HasValue) ? new decimal?(0m) : (amt4 * -1m));
-								                                decimal? amt5 = (from t in base.Repository.t_fm_recpay_ly_master
+								decimal? pbAmt = ((!pbSum.HasValue) ? new decimal?(0m) : (pbSum * -1m));
+								                                decimal? lySum = (from t in base.Repository.t_fm_recpay_ly_master
 								                                                join s in base.Repository.t_bd_supcust_info on t.sup_no equals s.supcust_no
 								                                                where t.sup_no == supcust_no && (t.trans_no == "DX" || t.trans_no == "LY") && t.approve_flag == "0" && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
 							                                    select t).Sum((t_fm_recpay_ly_master e) => e.sheet_amt);
-								decimal? num5 = amt5.HasValue ? amt5 : new decimal?(0m);
-								num = num + amt + num2 + num4 + num3 + num5;
+								decimal? lyAmt = lySum.HasValue ? lySum : new decimal?(0m);
+								balance = balance + roAmt + piAmt + pbAmt + fgAmt + lyAmt;
 							}
 							else if (supcust_flag == "C")
 							{
-								                                decimal? amt6 = (from t in base.Repository.t_fm_charge_master
+								                                decimal? fcSum = (from t in base.Repository.t_fm_charge_master
 								                                                join s in base.Repository.t_bd_supcust_info on t.supcust_no equals s.supcust_no
 								                                                where t.supcust_no == supcust_no && t.trans_no == "FC" && t.approve_flag == "0" && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
 							                                    select t).Sum((t_fm_charge_master e) => e.sheet_amt);
-								decimal? num6 = amt6.HasValue ? amt6 : new decimal?(0m);
-								                                decimal? amt7 = (from t in base.Repository.t_fm_charge_master
+								decimal? fcAmt = fcSum.HasValue ? fcSum : new decimal?(0m);
+								                                decimal? rcSum = (from t in base.Repository.t_fm_charge_master
 								                                                join s in base.Repository.t_bd_supcust_info on t.supcust_no equals s.supcust_no
 								                                                where t.supcust_no == supcust_no && t.trans_no == "RC" && t.approve_flag == "0" && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
 							                                    select t).Sum((t_fm_charge_master e) => e.sheet_amt);
-								decimal? amt8 = ((!amt7.HasValue) ? new decimal?(0m) : (amt7 * -1m));
-								                                decimal? amt9 = (from t in base.Repository.t_wm_sheet_master
+								decimal? rcAmt = ((!rcSum.HasValue) ? new decimal?(0m) : (rcSum * -1m));
+								                                decimal? riSum = (from t in base.Repository.t_wm_sheet_master
 								                                                join s in base.Repository.t_bd_supcust_info on t.supcust_no equals s.supcust_no
 								                                                where t.supcust_no == supcust_no && t.trans_no == "RI" && t.approve_flag == "0" && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
 							                                    select t).Sum((t_wm_sheet_master e) => e.sheet_amt);
-								decimal? num7 = ((!amt9.HasValue) ? new decimal?(0m) : (amt9 * -1m));
-								                                decimal? amt10 = (from t in base.Repository.t_wm_sheet_master
+								decimal? riAmt = ((!riSum.HasValue) ? new decimal?(0m) : (riSum * -1m));
+								                                decimal? soSum = (from t in base.Repository.t_wm_sheet_master
 								                                                 join s in base.Repository.t_bd_supcust_info on t.supcust_no equals s.supcust_no
 								                                                 where t.supcust_no == supcust_no && t.trans_no == "SO" && t.approve_flag == "0" && (t.audit_status == "1" || t.audit_status == "4" || t.sheet_no == sheet_no)
 							                                     select t).Sum((t_wm_sheet_master e) => e.sheet_amt);
-								decimal? num8 = amt10.HasValue ? amt10 : new decimal?(0m);
-								num = num + num6 + amt8 + num7 + num8;
+								decimal? soAmt = soSum.HasValue ? soSum : new decimal?(0m);
+								balance = balance + fcAmt + rcAmt + riAmt + soAmt;
 							}
-							decimal? check_amt6 = t_au_project_operlist.check_amt;
-							if (check_amt6.HasValue)
+							if (check_amt.HasValue)
 							{
-								decimal value = check_amt6.Value;
-								decimal? num9 = num;
+								decimal limit = check_amt.Value;
 								// Passes when the limit is at least the balance. Example: limit
 								// 10000 with balance 9500 passes; with balance 10500 it fails and
 								// the message shows the limit.
-								if (!(value < num9.GetValueOrDefault() && num9.HasValue))
+								if (!(limit < balance.GetValueOrDefault() && balance.HasValue))
 								{
 									return true;
 								}
 							}
-							message = string.Format("您的审批额度【账款额度值：{0}】不足，不能进行审批！", check_amt6.ToString());
+							message = string.Format("您的审批额度【账款额度值：{0}】不足，不能进行审批！", check_amt.ToString());
 							result = false;
 							return result;
 						}
