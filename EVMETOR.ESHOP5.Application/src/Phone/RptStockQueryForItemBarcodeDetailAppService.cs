@@ -175,10 +175,10 @@ group by s.item_no, s.item_barcode,i.item_name,i.item_subno,b.branch_no,b.branch
             string branchGrant;
             // Brand and category limits apply only when this setting is on. If it is on and the
             // operator has no data grant, no rows are returned.
-            bool flag = UsePriceDataAuthorization();
+            bool usePriceDataAuth = UsePriceDataAuthorization();
             bool check = CheckDataGrant(currentOperId, out dataRightRype, out branchGrant);
 
-            if (flag)
+            if (usePriceDataAuth)
             {
                 if (check)
                 {

@@ -160,10 +160,10 @@ group by i.item_no,i.item_name,i.item_subno,b.branch_no,b.branch_name,si.price,s
             string branchGrant;
             // The brand/category limit applies only when this setting is on. A failed grant check
             // then returns nothing.
-            bool flag = UsePriceDataAuthorization();
+            bool usePriceDataAuth = UsePriceDataAuthorization();
             bool check = CheckDataGrant(currentOperId, out dataRightRype, out branchGrant);
 
-            if (flag)
+            if (usePriceDataAuth)
             {
                 if (check)
                 {

@@ -126,12 +126,12 @@ namespace EVMETOR.ESHOP5.Application.Phone
 
             DataRightType dataRightRype;
             string branchGrant;
-            bool flag = UsePriceDataAuthorization();
+            bool usePriceDataAuth = UsePriceDataAuthorization();
             bool check = CheckDataGrant(currentOperId, out dataRightRype, out branchGrant);
 
             // Brand and category limits apply only when this setting is on. A failed grant check
             // then hides everything.
-            if (flag)
+            if (usePriceDataAuth)
             {
                 if (check)
                 {
