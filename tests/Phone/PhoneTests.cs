@@ -109,6 +109,20 @@ namespace EVMETOR.Tests.Phone
         }
 
         /// <summary>
+        /// The stored-value movements of a card keep to the store the operator is logged in at, as the points movements do.
+        /// </summary>
+        [Fact]
+        public void StoredValueMovements_KeepToTheOperatorsStore()
+        {
+            var conditions = Conditions(new { card_id = "8001", type = "week" });
+
+            string log = _sql.LogOf(() => new MRptVipSaveComsumAppService().Query(conditions, "1002", "0001", "0", false, ""));
+
+            string query = log.Split('\n').Last(l => l.Contains("t_rm_vip_savelist b"));
+            Assert.Contains("AND left(b.branch_no,4)='0001'", query);
+        }
+
+        /// <summary>
         /// The top-selling goods report answers the code's own message without a date range; with one it sends the
         /// brand and class filters as parameters.
         /// </summary>

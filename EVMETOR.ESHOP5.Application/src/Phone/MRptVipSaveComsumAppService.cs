@@ -38,6 +38,8 @@ FROM    t_rm_vip_info a with(nolock) ,
             {
                 whereQuery.Append(" AND a.card_id like @card_id");
             }
+            // Branch rights as in the points report: each movement's own branch.
+            Wsm.WsmReportSql.AppendGrant(whereQuery, currentOperId, currentBranchNo, isAreaLogin, GetGrantBranch(currentOperId, currentBranchNo, isAreaLogin, currentAreaNo, true), () => IsBranchHeader(currentBranchNo), "b.branch_no");
             string resultSql = string.Format(sql, whereQuery);
             return resultSql;
         }
