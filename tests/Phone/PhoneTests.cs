@@ -123,6 +123,25 @@ namespace EVMETOR.Tests.Phone
         }
 
         /// <summary>
+        /// A store operator who is no salesman asks the member list with the salesman flag and another salesman's id:
+        /// the flag is the operator's own, so the list keeps to the store's members and that id is only a filter.
+        /// </summary>
+        [Fact]
+        public void MemberList_SalesmanFlagComesFromTheOperator()
+        {
+            TestSession.LogIn("1002", "0001").IsVipOnly = "1";
+            var data = JObject.FromObject(new { sale_flag = true, sale_id = "S99" });
+            QueryListResponseDTO<MRptVipInfoQueryDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new MRptVipInfoQueryController().Query(data));
+
+            Assert.True(res.success, res.message);
+            string query = log.Split('\n').Last(l => l.Contains("FROM t_rm_vip_info a"));
+            Assert.Contains("AND b.isviponly='1' AND b.branch_no IN('0001')", query);
+            Assert.DoesNotContain("@sale_flag_id", query);
+        }
+
+        /// <summary>
         /// The top-selling goods report answers the code's own message without a date range; with one it sends the
         /// brand and class filters as parameters.
         /// </summary>

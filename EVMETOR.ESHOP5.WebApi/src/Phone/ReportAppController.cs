@@ -171,6 +171,24 @@ namespace EVMETOR.ESHOP5.WebApi.Phone
         { 
         
         }
+
+        /// <summary>
+        /// The member-only and salesman flags are the logged-in operator's, as in the other phone
+        /// member reports; a salesman's own id then stands in for any sale_id sent.
+        /// </summary>
+        public override QueryListResponseDTO<MRptVipInfoQueryDTO> Query(JObject data)
+        {
+            if (data != null)
+            {
+                data["IsVipOnly"] = IsVipOnly;
+                data["sale_flag"] = Sale_flag;
+                if (Sale_flag)
+                {
+                    data["sale_id"] = Sale_id;
+                }
+            }
+            return base.Query(data);
+        }
     }
 
     public class MRptVipIntegralRecordController : BasePhoneReportController<MRptVipIntegralRecordDTO>
