@@ -11,7 +11,7 @@ namespace EVMETOR.ESHOP5.WebApi
 
         public override string GetLocalFileName(HttpContentHeaders headers)
         {
-            return Path.GetFileName(headers.ContentDisposition.FileName.Replace("\"", string.Empty));
+            return Guid.NewGuid().ToString("N") + Path.GetExtension(headers.ContentDisposition.FileName.Replace("\"", string.Empty));
         }
     }
 }
