@@ -25,6 +25,12 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
 
             try
             {
+                if (string.IsNullOrEmpty(CurrentOperId))
+                {
+                    rs.success = false;
+                    rs.message = string.Format("未登陆");
+                    return rs;
+                }
                 string v_request_id = string.Empty;
                 if (data["request_id"] != null)
                 {
