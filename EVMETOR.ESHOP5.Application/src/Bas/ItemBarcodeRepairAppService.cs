@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using EVMETOR.ESHOP5.Application.Core;
 using EVMETOR.ESHOP5.Common;
@@ -149,7 +150,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
                     throw new ArgumentNullException("sql查询语句", Message.ArgNull);
                 }
                 string defauleSort = defautSort;
-                if (!string.IsNullOrEmpty(sort))
+                if (!string.IsNullOrEmpty(sort) && Regex.IsMatch(sort, @"^[\w\s,\.]+$"))
                 {
                     defauleSort = sort;
                 }
