@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using EVMETOR.ESHOP5.Domain.Core;
 using EVMETOR.ESHOP5.Infrastructure.Repositories;
 using Newtonsoft.Json.Linq;
@@ -47,7 +48,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
 
             var s = defaultSort;
 
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && Regex.IsMatch(sort, @"^[\w\s,\.]+$"))
             {
                 s = sort;
             }
