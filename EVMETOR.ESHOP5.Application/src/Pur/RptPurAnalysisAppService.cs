@@ -13,6 +13,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
     using System.Data.SqlClient;
     using System.Linq;
     using System.Text;
+    using System.Text.RegularExpressions;
 
     public class RptPurAnalysisAppService : BasePurchaseReportAppService<RptPurAnalysisDTO>
     {
@@ -200,7 +201,7 @@ namespace EVMETOR.ESHOP5.Application.Pur
             }
 
             string strSort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && Regex.IsMatch(sort, @"^[\w\s,\.]+$"))
             {
                 strSort = sort;
             }
