@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using EVMETOR.ESHOP5.Application.Core;
 using System.Data.SqlClient;
 using System.Data;
@@ -78,7 +79,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
             string realSort = defSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && Regex.IsMatch(sort, @"^[\w\s,\.]+$"))
             {
                 realSort = sort;
             }
