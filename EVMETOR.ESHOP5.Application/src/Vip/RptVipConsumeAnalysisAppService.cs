@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -154,7 +155,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
             }
             string tmpSort = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && Regex.IsMatch(sort, @"^[\w\s,\.]+$"))
             {
                 tmpSort = sort;
             }
