@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -86,7 +87,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
             }
 
             var sortTemp = defaultSort;
-            if (!string.IsNullOrEmpty(sort))
+            if (!string.IsNullOrEmpty(sort) && Regex.IsMatch(sort, @"^[\w\s,\.]+$"))
             {
                 sortTemp = sort;
             }
