@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace EVMETOR.ESHOP5.Application.Vip
 {
@@ -187,7 +188,7 @@ namespace EVMETOR.ESHOP5.Application.Vip
 
             // order by默认按卡号
             string defaultOrder = defaultSort;
-            if (!string.IsNullOrEmpty(sort)) defaultOrder = sort;
+            if (!string.IsNullOrEmpty(sort) && Regex.IsMatch(sort, @"^[\w\s,\.]+$")) defaultOrder = sort;
             string cmdSQL = string.Format(
                 "{0}; WITH det AS({1}), ret AS (SELECT ROW_NUMBER() OVER(ORDER BY {2} {3}) AS rn, * FROM det WHERE 1=1 {4} ) SELECT * FROM ret WHERE 1=1  {5} {6}"
                , spSqlStr, sqlStr
