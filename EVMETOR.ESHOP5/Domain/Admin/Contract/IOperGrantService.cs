@@ -29,7 +29,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Contract
         List<OperationRights> GetOperationRights(List<string> menuIds, string operId, string tradeType);
         /// <summary>单个菜单的操作权限，无权进入该菜单时返回 null</summary>
         OperationRights GetOperationRight(string menuId, string operId, string tradeType);
-        /// <summary>微小店店铺号(参数 wx_shopid)，未开通时为空</summary>
+        /// <summary>微小店店铺号(参数 wxd_shopid，微小店注册回传时写入)，未开通时为空</summary>
         string GetWxdShopId();
         /// <summary>是否开通微小店</summary>
         bool IsWxdEnabled { get; }

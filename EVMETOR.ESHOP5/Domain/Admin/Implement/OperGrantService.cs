@@ -313,7 +313,7 @@ namespace EVMETOR.ESHOP5.Domain.Admin.Implement
 
         public string GetWxdShopId()
         {
-            return new SysSettingService().GetSystemValByVarId("wx_shopid", string.Empty, false);
+            return new SysSettingService().GetSystemValByVarId("wxd_shopid", string.Empty, false);
         }
 
         public bool IsWxdEnabled
