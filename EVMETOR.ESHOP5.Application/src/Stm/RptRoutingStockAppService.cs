@@ -10,6 +10,7 @@ using System.Data;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace EVMETOR.ESHOP5.Application.Stm
 {
@@ -163,6 +164,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
+            }
+            if (!string.IsNullOrEmpty(sort) && !Regex.IsMatch(sort, @"^[\w\s,\.\[\]]+$"))
+            {
+                sort = null;
             }
             string _defaultSort = defaultSort;
             if (false == string.IsNullOrEmpty(sort))
@@ -366,6 +371,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
             if (string.IsNullOrEmpty(sql))
             {
                 throw new ArgumentNullException("sql查询语句", Message.ArgNull);
+            }
+            if (!string.IsNullOrEmpty(sort) && !Regex.IsMatch(sort, @"^[\w\s,\.\[\]]+$"))
+            {
+                sort = null;
             }
             string _defaultSort = defaultSort;
             if (false == string.IsNullOrEmpty(sort))
