@@ -28,7 +28,7 @@ namespace EVMETOR.ESHOP5.WebApi.Vip
                 if (string.IsNullOrEmpty(CurrentOperId))
                 {
                     rs.success = false;
-                    rs.message = string.Format("未登陆");
+                    rs.message = "未登陆";
                     return rs;
                 }
                 string v_request_id = string.Empty;
