@@ -85,6 +85,21 @@ namespace EVMETOR.Tests.Rpt
         }
 
         /// <summary>
+        /// A daily-variation request without the season and grant filters takes their defaults (season 00).
+        /// </summary>
+        [Fact]
+        public void ItemDailyVariation_QueryNew_WithoutSeasonOrGrants_TakesTheDefaults()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptItemDailyVariationAnalysis", queryType = 1, beginDate = "2024-01-01", endDate = "2024-01-31" });
+            GridResponseDTO<RptItemDailyVariationAnalysisDTO> grid = null;
+
+            string log = _sql.LogOf(() => grid = new RptItemDailyVariationAnalysisController().QueryNew(data));
+
+            Assert.True(grid.success, grid.message);
+            Assert.Contains("@season=N'00'", log.Split('\n').First(l => l.Contains("exec sp_item_daily_variation_rpt")));
+        }
+
+        /// <summary>
         /// A daily-variation request without its query type is answered as a failure with the error, not thrown.
         /// </summary>
         [Fact]

@@ -151,14 +151,14 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             var commons = new List<SqlParameter>()
             {
               new SqlParameter("@queryType",conditions["queryType"]!=null?conditions["queryType"].ToObject<int>():1),
-              new SqlParameter("@season",conditions["season"]!=null?conditions["season"].ToObject<string>():"00"),
+              new SqlParameter("@season",conditions.ContainsKey("season")&&conditions["season"]!=null?conditions["season"].ToObject<string>():"00"),
               new SqlParameter("@summary",isSummary),
               new SqlParameter("@BeginDate",conditions["beginDate"]!=null?conditions["beginDate"].ToObject<DateTime>():DateTime.Now.AddDays(-30)),
               new SqlParameter("@EndDate",conditions["endDate"]!=null?conditions["endDate"].ToObject<DateTime>():DateTime.Now.AddDays(-30)),
               new SqlParameter("@begin_index",beginIndex),
               new SqlParameter("@end_index",endIndex),
-              new SqlParameter("@brandGrant",conditions["brandGrant"]!=null?conditions["brandGrant"].ToObject<string>():""),
-              new SqlParameter("@clsGrant",conditions["clsGrant"]!=null?conditions["clsGrant"].ToObject<string>():""),
+              new SqlParameter("@brandGrant",conditions.ContainsKey("brandGrant")&&conditions["brandGrant"]!=null?conditions["brandGrant"].ToObject<string>():""),
+              new SqlParameter("@clsGrant",conditions.ContainsKey("clsGrant")&&conditions["clsGrant"]!=null?conditions["clsGrant"].ToObject<string>():""),
             };
             commons = commons.Concat(param1).Concat(param2).ToList();
             return commons;
