@@ -127,13 +127,13 @@ namespace EVMETOR.ESHOP5.Application.Rpt
             }
             // CostPrice and SalePrice add to each other; holding both gives the same four columns
             // in a different order.
-            if (priceRight.Contains(PriceGrantType.CostPrice))
+            if (priceRight.Contains(PriceGrantType.SalePrice))
             {
                 cols.Add(cTotalAmt);
                 cols.Add(cAmountRate);
                 cols.Add(cAllAmtRate);
             }
-            if (priceRight.Contains(PriceGrantType.SalePrice))
+            if (priceRight.Contains(PriceGrantType.CostPrice))
             {
                 cols.Add(cTotalProfit);
             }
