@@ -51,7 +51,7 @@ FROM    ( SELECT    branch_no ,
                     sale_qnty ,
                     sale_money ,
                     ( CASE WHEN sale_rate > 0 THEN sale_rate
-                           WHEN dpfm_type = '1' THEN item_rate / sale_price
+                           WHEN dpfm_type = '1' THEN ( CASE sale_price WHEN 0 THEN 0 ELSE item_rate / sale_price END )
                            ELSE item_rate
                       END ) AS sale_rate ,
                     ( CASE WHEN sale_rate > 0 THEN '0' ELSE dpfm_type END ) AS dpfm_type
