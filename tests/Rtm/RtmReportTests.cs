@@ -484,5 +484,23 @@ namespace EVMETOR.Tests.Rtm
             string sumQuery = sums.Split('\n').Single(l => l.Contains("ROW_NUMBER") && l.Contains("t_rm_gzcustomer a"));
             Assert.Contains("(select flow_no, max(sale_man) as sale_man from t_rm_payflow with(nolock) group by flow_no) f on b.flow_no=f.flow_no", sumQuery);
         }
+
+        /// <summary>
+        /// The item sales analysis (a report) filtered by supplier area joins the items' suppliers whose area it
+        /// compares, and binds the area as a prefix.
+        /// </summary>
+        [Fact]
+        public void SaleAnalysisByItem_SupplierArea_JoinsTheSuppliersAndBindsTheArea()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSaleAnalysisItemNoGroup", beginDate = "2024-01-01", sup_area = "01", hasSum = "1" });
+            GridResponseDTO<RptSaleAnalysisItemDTO> grid = null;
+
+            string log = _sql.LogOf(() => grid = new RptSaleAnalysisItemNoGroupController().Query(data));
+
+            Assert.True(grid.success, grid.message);
+            string query = log.Split('\n').First(l => l.Contains("s7.supcust_clsno"));
+            Assert.Contains("left join t_bd_supcust_info s7 on b.main_supcust=s7.supcust_no", query);
+            Assert.Contains("@sup_area=N'01%'", query);
+        }
     }
 }

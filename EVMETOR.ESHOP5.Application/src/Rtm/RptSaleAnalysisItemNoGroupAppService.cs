@@ -272,6 +272,7 @@ LEFT JOIN t_bd_base_code s3 ON s3.type_no = 'S3' AND s3.code_id=b.pro_code3
 LEFT JOIN t_bd_base_code s4 ON s4.type_no = 'S4' AND s4.code_id=b.pro_code4
 LEFT JOIN t_bd_base_code s5 ON s5.type_no = 'S5' AND s5.code_id=b.pro_code5
 LEFT JOIN t_bd_base_code s6 ON s6.type_no = 'S6' AND s6.code_id=b.pro_code6
+left join t_bd_supcust_info s7 on b.main_supcust=s7.supcust_no
 left join t_im_last_record r on b.item_no=r.item_no and r.branch_no=e.branch_no and r.trans_no='PI'
 left join t_bd_branch_area f on f.branch_clsno = t_bd_branch_info.branch_clsno
 left join t_pc_branch_price g on g.branch_no = left(e.branch_no,4) and g.item_no=e.item_no
@@ -359,7 +360,6 @@ left join (
             }
             if (conditions.ContainsKey("sup_area") && !string.IsNullOrEmpty(conditions["sup_area"].ToObject<string>().Trim()))
             {
-                // Alias s7 does not appear in the joins built here.
                 strSql.AppendFormat("{0} isnull(s7.supcust_clsno, '') like @sup_area ", strWhere);
                 strWhere = "and";
             }
@@ -573,6 +573,10 @@ SUM(total_pi_qty) AS total_pi_qty,SUM(total_pi_time) AS total_pi_time";
             if (conditions.ContainsKey("rm_counter") && !string.IsNullOrEmpty(conditions["rm_counter"].ToObject<string>().Trim()))
             {
                 sqlParameter.Add(new SqlParameter("@rm_counter", conditions["rm_counter"].ToObject<string>().Trim()));
+            }
+            if (conditions.ContainsKey("sup_area") && !string.IsNullOrEmpty(conditions["sup_area"].ToObject<string>().Trim()))
+            {
+                sqlParameter.Add(new SqlParameter("@sup_area", conditions["sup_area"].ToObject<string>().Trim() + "%"));
             }
 
             //面料类型
