@@ -502,5 +502,18 @@ namespace EVMETOR.Tests.Rtm
             Assert.Contains("left join t_bd_supcust_info s7 on b.main_supcust=s7.supcust_no", query);
             Assert.Contains("@sup_area=N'01%'", query);
         }
+
+        /// <summary>
+        /// The item sales analysis paged through its row mapping, asked without the subtotal choice, keeps its
+        /// subtotals, as its siblings do, instead of failing.
+        /// </summary>
+        [Fact]
+        public void SaleAnalysisByItem_WithoutSubtotalChoice_Answers()
+        {
+            var rows = new RptSaleAnalysisItemNoGroupAppService().Query(new Dictionary<int, object>(), 1, 20, null, true,
+                Conditions(new { beginDate = "2024-01-01" }), "1001", "0000", "0", false, "", null);
+
+            Assert.Empty(rows);
+        }
     }
 }

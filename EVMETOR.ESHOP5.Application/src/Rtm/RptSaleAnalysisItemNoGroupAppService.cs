@@ -640,7 +640,7 @@ SUM(total_pi_qty) AS total_pi_qty,SUM(total_pi_time) AS total_pi_time";
             var query = base.Query(mapping, pageIndex, pageSize, sort, asc, conditions, currentOperId,
                 currentBranchNo, currentBranchTradeType, isAreaLogin, currentAreaNo, time);
             //设置是否显示出合计的参数
-            var hasSum = conditions["hasSum"] != null ? conditions["hasSum"].ToObject<string>() == "1" : true;
+            var hasSum = conditions.ContainsKey("hasSum") && conditions["hasSum"] != null ? conditions["hasSum"].ToObject<string>() == "1" : true;
             
             if (!hasSum)
             {
