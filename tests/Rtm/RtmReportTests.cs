@@ -515,5 +515,22 @@ namespace EVMETOR.Tests.Rtm
 
             Assert.Empty(rows);
         }
+
+        /// <summary>
+        /// The archived sale flow (a group report) filtered by store class keeps the stores of that class.
+        /// </summary>
+        [Fact]
+        public void SaleFlowHistory_StoreClass_FiltersTheStores()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptSaleFlowHis", beginDate = "2024-01-01", branch_clsno = "01" });
+            QueryOneResponseDTO<bool> made = null;
+
+            string log = _sql.LogOf(() => made = new RptSaleFlowHisController().CreateReportSum(data));
+
+            Assert.True(made.success, made.message);
+            string mapping = log.Split('\n').Single(l => l.Contains("t_rm_saleflow_his a") && l.Contains("AS rn,sell_way FROM det"));
+            Assert.Contains("branch_clsno LIKE @branch_clsno", mapping);
+            Assert.Contains("@branch_clsno=N'01%'", mapping);
+        }
     }
 }

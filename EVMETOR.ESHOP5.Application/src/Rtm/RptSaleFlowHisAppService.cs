@@ -226,6 +226,11 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             {
                 conditionStr.Append(" AND a.item_barcode LIKE @item_barcode");
             }
+            if (conditions.ContainsKey("branch_clsno")
+                && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
+            {
+                conditionStr.Append(" AND a.branch_no IN (SELECT branch_no FROM t_bd_branch_info WHERE branch_clsno LIKE @branch_clsno)");
+            }
             // Each fragment starts with AND, so "WHERE 1=1" anchors the chain. With no filter at
             // all, the whole archive is queried without a WHERE clause.
             string conditionString = conditionStr.Length > 0 ? string.Format(" WHERE 1=1 {0}", conditionStr.ToString()) : "";
