@@ -532,5 +532,23 @@ namespace EVMETOR.Tests.Rtm
             Assert.Contains("branch_clsno LIKE @branch_clsno", mapping);
             Assert.Contains("@branch_clsno=N'01%'", mapping);
         }
+
+        /// <summary>
+        /// The luggage report by item (a report) skips filters that the page sends cleared (JSON null), both in its
+        /// query and in its parameters.
+        /// </summary>
+        [Fact]
+        public void LuggageByItem_ClearedFilters_AreLeftOut()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptLuggageQueryQty", beginDate = "2024-01-01", endDate = (string)null, item_no = (string)null });
+            GridResponseDTO<RptLuggageQueryQtyDTO> grid = null;
+
+            string log = _sql.LogOf(() => grid = new RptLuggageQueryQtyController().Query(data));
+
+            Assert.True(grid.success, grid.message);
+            string query = log.Split('\n').First(l => l.Contains("t_rm_tend_luggage_info") && l.Contains("@beginDate="));
+            Assert.DoesNotContain("@endDate", query);
+            Assert.DoesNotContain("@item_no", query);
+        }
     }
 }

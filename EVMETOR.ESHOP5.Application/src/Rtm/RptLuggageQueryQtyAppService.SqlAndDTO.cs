@@ -145,57 +145,57 @@ namespace EVMETOR.ESHOP5.Application.Rtm
             // Appended unconditionally, so every returned row is a deposit ('A') row. A sell_way
             // condition from the caller can only narrow this further.
             builder.Append(" AND t_rm_tend_luggage_info.sell_way ='A' ");
-            // A key present with a JSON null value makes ToObject<string>() return null, and
-            // Trim() then throws. Blank or whitespace-only values add no condition.
-            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>().Trim()))
+            // Null (a cleared field sent as JSON null), blank or whitespace-only values add no
+            // condition.
+            if (conditions.ContainsKey("beginDate") && !string.IsNullOrEmpty(conditions["beginDate"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.oper_date >= @beginDate ");
             }
-            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("endDate") && !string.IsNullOrEmpty(conditions["endDate"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.oper_date <= @endDate ");
             }
-            if (conditions.ContainsKey("flow_no") && !string.IsNullOrEmpty(conditions["flow_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("flow_no") && !string.IsNullOrEmpty(conditions["flow_no"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.flow_no LIKE @flow_no");
             }
-            if (conditions.ContainsKey("oper_id") && !string.IsNullOrEmpty(conditions["oper_id"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("oper_id") && !string.IsNullOrEmpty(conditions["oper_id"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.oper_id LIKE @oper_id");
             }
-            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("branch_no") && !string.IsNullOrEmpty(conditions["branch_no"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.branch_no LIKE @branch_no");
             }
-            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_no") && !string.IsNullOrEmpty(conditions["item_no"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_bd_item_info.item_no LIKE @item_no");
             }
-            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_bd_item_info.item_clsno LIKE @item_clsno");
             }
-            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_bd_item_info.item_brand LIKE @item_brand");
             }
-            if (conditions.ContainsKey("other2") && !string.IsNullOrEmpty(conditions["other2"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("other2") && !string.IsNullOrEmpty(conditions["other2"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.other2 LIKE @other2");
             }
-            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("card_no") && !string.IsNullOrEmpty(conditions["card_no"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.card_no LIKE @card_no");
             }
-            if (conditions.ContainsKey("cust_tel") && !string.IsNullOrEmpty(conditions["cust_tel"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("cust_tel") && !string.IsNullOrEmpty(conditions["cust_tel"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.cust_tel LIKE @cust_tel");
             }
-            if (conditions.ContainsKey("sell_way") && !string.IsNullOrEmpty(conditions["sell_way"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("sell_way") && !string.IsNullOrEmpty(conditions["sell_way"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.sell_way LIKE @sell_way");
             }
-            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
+            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>()?.Trim()))
             {
                 builder.Append(" AND t_rm_tend_luggage_info.item_barcode LIKE @item_barcode");
             }
