@@ -5,6 +5,7 @@ using EVMETOR.ESHOP5.Application.Fim;
 using EVMETOR.ESHOP5.Common;
 using EVMETOR.ESHOP5.WebApi;
 using EVMETOR.ESHOP5.WebApi.Fim;
+using EVMETOR.ESHOP5.Entity;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -181,6 +182,26 @@ namespace EVMETOR.Tests.Fim
             List<DPDetailDTO> footer = new DPAppService().GetFooterDTO(new List<DPDetailDTO> { new DPDetailDTO { sheet_amt = 100m }, new DPDetailDTO { sheet_amt = 40m } });
 
             Assert.Equal(140m, footer.Single().sheet_amt);
+        }
+
+        /// <summary>
+        /// Approving a rebate sheet totals its lines for the supplier's payable, a line without quantity (so without
+        /// amount) counting as 0: lines of 60 and none give 60.
+        /// </summary>
+        [Fact]
+        public void RebateSheet_Approve_TotalsALineWithoutAmountAsZero()
+        {
+            var master = new t_kb_sheet_master();
+
+            new RebateSheetService().Approving(master, new List<t_kb_sheet_detail> { new t_kb_sheet_detail { kb_amt = 60m }, new t_kb_sheet_detail() });
+
+            Assert.Equal(60m, master.sheet_amt);
+        }
+
+        /// <summary>The rebate sheet service with its approval step open to the case above.</summary>
+        private class RebateSheetService : KBAppService
+        {
+            public void Approving(t_kb_sheet_master master, List<t_kb_sheet_detail> details) { string err = null; BeforeApprove(master, details, "1001", "0001", ref err); }
         }
     }
 }

@@ -646,7 +646,7 @@ namespace EVMETOR.ESHOP5.Application.Fim
             decimal? sheetAmt = 0;
             foreach (var detail in details)
             {
-                sheetAmt = sheetAmt + detail.kb_amt;
+                sheetAmt = sheetAmt + (detail.kb_amt ?? 0);
             }
             master.sheet_amt = sheetAmt;
             return base.BeforeApprove(master, details, operId, branchNo, ref err);
