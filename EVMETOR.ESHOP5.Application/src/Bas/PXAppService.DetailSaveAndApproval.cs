@@ -170,6 +170,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             // A single transaction covers the master approval flag and the item minimum prices, so
             // both are saved or neither is.
             var transaction = Repository.Database.BeginTransaction();
+            bool committed = false;
             try
             {
                 var master = this.CreateApproveMaster(mstDTO, operId, branchNo);
@@ -197,7 +198,9 @@ namespace EVMETOR.ESHOP5.Application.Bas
                 Repository.SaveChanges();
 
                 transaction.Commit();
+                committed = true;
 
+                // Past Commit a failure is reported through err, with nothing to roll back.
                 this.DealApproveReturnMasterDTO(mstDTO, old, operId, operName, branchNo, branchName);
                 return mstDTO;
             }
@@ -209,7 +212,7 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
             catch (Exception ex)
             {
-                transaction.Rollback();
+                if (!committed) transaction.Rollback();
                 err = ex.Message;
                 return null;
             }
