@@ -198,10 +198,24 @@ namespace EVMETOR.Tests.Fim
             Assert.Equal(60m, master.sheet_amt);
         }
 
-        /// <summary>The rebate sheet service with its approval step open to the case above.</summary>
+        /// <summary>
+        /// Scanning a rebate line for an item with no purchase price (none in the empty database) takes 0 as its new price.
+        /// </summary>
+        [Fact]
+        public void RebateSheet_ScannedItemWithoutPrice_TakesZeroAsNewPrice()
+        {
+            var line = new KBDetailDTO { item_no = "I1" };
+
+            new RebateSheetService().Pricing(line);
+
+            Assert.Equal(0m, line.new_price);
+        }
+
+        /// <summary>The rebate sheet service with its approval and price steps open to the cases above.</summary>
         private class RebateSheetService : KBAppService
         {
             public void Approving(t_kb_sheet_master master, List<t_kb_sheet_detail> details) { string err = null; BeforeApprove(master, details, "1001", "0001", ref err); }
+            public void Pricing(KBDetailDTO line) { CompletePriceInfo(line, "0001", new Dictionary<string, object> { { "supplyNo", "S01" } }, "1001", "0001"); }
         }
     }
 }

@@ -326,10 +326,9 @@ namespace EVMETOR.ESHOP5.Application.Fim
             {
                 item.old_price = (priceLst.First()).price;
             }
-            // FirstOrDefault on an empty list yields null, so reading .price throws here when no
-            // price after PF exists. When a row exists but its price is null, the new price falls
-            // back to the valid price, then to 0.
-            var p = pfPriceLst.FirstOrDefault().price;
+            // With no price after PF, or a row whose price is null, the new price falls back to
+            // the valid price, then to 0.
+            var p = pfPriceLst.Any() ? (pfPriceLst.First()).price : null;
             if (!p.HasValue)
             {
                 if (priceLst.Any())
