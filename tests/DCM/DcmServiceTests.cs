@@ -281,5 +281,20 @@ namespace EVMETOR.Tests.DCM
                 Assert.Contains(log.Split('\n'), l => l.Contains("[t_im_sheet_master]") && l.Contains("N'" + branch) && !l.Contains("SUBSTRING("));
             }
         }
+
+        /// <summary>
+        /// Agreeing to a TA sheet the database doesn't hold as approved is refused with the code's own message, whatever
+        /// approved flag the request's master carries.
+        /// </summary>
+        [Fact]
+        public void TASheet_AgreeToAnUnapprovedSheet_IsRefused()
+        {
+            var data = JObject.FromObject(new { master = new { sheet_no = "TA000124010001", isApproved = true, other_appr_flag = "1" } });
+
+            var res = new TAController().AgreeOrDisagreeSheet(data);
+
+            Assert.False(res.success);
+            Assert.Equal("请先审核单据，才可以进行同意和不同意操作！", res.message);
+        }
     }
 }

@@ -691,11 +691,11 @@ namespace EVMETOR.ESHOP5.Application.DCM
 
 
         /// <summary>
-        /// Approval is judged from the caller's DTO flag, not from the stored approve_flag.
+        /// Approval is judged from the stored approve_flag, not from the caller's DTO flag.
         /// </summary>
         private bool ValidateBeforeAgree(TAMasterDTO mstDTO, ref string error)
         {
-            var isApproved = mstDTO.isApproved;
+            var isApproved = Repository.t_im_sheet_master.Any(t => t.sheet_no == mstDTO.sheet_no && t.approve_flag == "1");
 
             if (!isApproved)
             {
