@@ -84,5 +84,22 @@ namespace EVMETOR.Tests.DCM
             Assert.Contains("do_row_no = ROW_NUMBER() OVER ( PARTITION BY t_im_sheet_master.sheet_no", log);
             Assert.Contains("SUM(CASE WHEN do_row_no = 1 THEN sheet_amt ELSE 0 END) AS sheet_amt", log);
         }
+
+        /// <summary>
+        /// The store-item replenishment report's delivery half lists its columns in the order of the request half,
+        /// which the UNION pairs by position.
+        /// </summary>
+        [Fact]
+        public void ReplenishTraceStoreBranchItem_DeliveryColumnsFollowTheRequestColumns()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptReplenishTraceStoreBranchItem" });
+            GridResponseDTO<RptReplenishTraceStoreBranchItemDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptReplenishTraceStoreBranchItemController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains("item_picture=max(c.item_picture)", log);
+            Assert.DoesNotMatch(@"c\.item_brand , ---品牌\s+item_picture=max", log);
+        }
     }
 }

@@ -166,13 +166,13 @@ FROM    ( (SELECT   a.item_no , --款号
                     c.item_subno , ---自编码 
                     c.item_name ,   ---款号名称
                     c.item_clsno ,---类别
+                    item_picture=max(c.item_picture),
                     item_clsname = ( SELECT item_clsname
                                      FROM   t_bd_item_cls
                                      WHERE  t_bd_item_cls.item_clsno = c.item_clsno
                                    ) ,---类别名称
                     c.item_size , ---规格
                     c.item_brand , ---品牌
-                    item_picture=max(c.item_picture),
                     brand_name = ( SELECT   item_brandname
                                    FROM     t_bd_item_brand
                                    WHERE    item_brand = c.item_brand
