@@ -296,5 +296,17 @@ namespace EVMETOR.Tests.DCM
             Assert.False(res.success);
             Assert.Equal("请先审核单据，才可以进行同意和不同意操作！", res.message);
         }
+
+        /// <summary>
+        /// Without the stock-only filter the distribution guide prices each barcode from its item, which a barcode
+        /// without stock at the shipping branch also has.
+        /// </summary>
+        [Fact]
+        public void DistributionGuide_AllBarcodes_PricesFromTheItem()
+        {
+            string log = _sql.LogOf(() => new DistributionGuideController().Query(JObject.FromObject(new { outBranch = "0000", inBranches = new[] { "0001" } })));
+
+            Assert.Contains("dbo.fn_get_item_price_base(b.item_no, @branch_no, '2') AS sale_price", log);
+        }
     }
 }

@@ -59,7 +59,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }
             else
             {
-                sbSql.Append("FROM (\r\nSELECT b.item_no, b.item_name, b.price, b.newprod_tiem, b.season_no, b.purchase_tax, dbo.fn_get_item_price_base(a.item_no, @branch_no, '2') AS sale_price,\r\nc.item_barcode, c.size_id, c.color_id, a.stock_qty\r\nFROM t_bd_item_info b WITH(NOLOCK)\r\nINNER JOIN t_bd_item_barcode c WITH(NOLOCK) ON b.item_no = c.item_no\r\nLEFT JOIN t_im_barcode_stock a WITH(NOLOCK) ON c.item_no = a.item_no AND c.item_barcode = a.item_barcode AND a.branch_no = @out_branch\r\nWHERE b.sale_flag <> '2'\r\nAND b.combine_sta = '0'\r\n");
+                sbSql.Append("FROM (\r\nSELECT b.item_no, b.item_name, b.price, b.newprod_tiem, b.season_no, b.purchase_tax, dbo.fn_get_item_price_base(b.item_no, @branch_no, '2') AS sale_price,\r\nc.item_barcode, c.size_id, c.color_id, a.stock_qty\r\nFROM t_bd_item_info b WITH(NOLOCK)\r\nINNER JOIN t_bd_item_barcode c WITH(NOLOCK) ON b.item_no = c.item_no\r\nLEFT JOIN t_im_barcode_stock a WITH(NOLOCK) ON c.item_no = a.item_no AND c.item_barcode = a.item_barcode AND a.branch_no = @out_branch\r\nWHERE b.sale_flag <> '2'\r\nAND b.combine_sta = '0'\r\n");
             }
             if (args["itemNos"] != null)
             {
