@@ -101,5 +101,21 @@ namespace EVMETOR.Tests.DCM
             Assert.Contains("item_picture=max(c.item_picture)", log);
             Assert.DoesNotMatch(@"c\.item_brand , ---品牌\s+item_picture=max", log);
         }
+
+        /// <summary>
+        /// The DO replenishment report merges one item's deliveries to a store's sub-locations into one row per
+        /// four-character store, as its stock half does.
+        /// </summary>
+        [Fact]
+        public void ReplenishTraceDO_GroupsDeliveriesByTheStorePrefix()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptReplenishTraceDO" });
+            GridResponseDTO<RptReplenishTraceDODTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptReplenishTraceDOController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Matches(@"group by DO_d\.item_no ,\s+left\(DO_m\.d_branch_no,4\),", log);
+        }
     }
 }

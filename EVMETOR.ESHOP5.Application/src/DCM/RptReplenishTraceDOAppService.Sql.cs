@@ -185,7 +185,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
                                    item.item_subno, 
                                    sum(DO_d.real_qty - isnull(DO_d.order_qty,0)) as qs_qty,
                                    stock_qty=isnull(( select sum(stock_qty) from t_im_branch_stock 
-                                   where item_no = DO_d.item_no and branch_no like left(rtrim(DO_m.d_branch_no),4) + '%' and len(branch_no) >4) ,0), ---配送库存 
+                                   where item_no = DO_d.item_no and branch_no like left(DO_m.d_branch_no,4) + '%' and len(branch_no) >4) ,0), ---配送库存 
                                    (select code_name from dbo.t_bd_base_code where type_no = 'S1' 
                                    and code_id=item.pro_code1) as pro_code1,
                                    (select code_name from dbo.t_bd_base_code where type_no = 'S2'
@@ -291,7 +291,7 @@ namespace EVMETOR.ESHOP5.Application.DCM
             }
 
             sb.Append(@"  group by DO_d.item_no ,  
-                             DO_m.d_branch_no, 
+                             left(DO_m.d_branch_no,4), 
                             item.item_name,
                             item.item_subno ,
                             item.pro_code1,   --属性1
