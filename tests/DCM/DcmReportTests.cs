@@ -117,5 +117,22 @@ namespace EVMETOR.Tests.DCM
             Assert.True(res.success, res.message);
             Assert.Matches(@"group by DO_d\.item_no ,\s+left\(DO_m\.d_branch_no,4\),", log);
         }
+
+        /// <summary>
+        /// A store's operator sees in the store-brand report the AP sheets of his store, tested on the same column as
+        /// the other logins.
+        /// </summary>
+        [Fact]
+        public void ReplenishTraceStoreBrand_StoreOperator_SeesTheAPSheetsOfHisStore()
+        {
+            TestSession.LogIn("2001", "0001");
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptReplenishTraceStoreBrand" });
+            GridResponseDTO<RptReplenishTraceStoreBrandDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptReplenishTraceStoreBrandController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains("(trans_no='AP' and substring(aa.d_branch_no,1,4) = '0001')", log);
+        }
     }
 }

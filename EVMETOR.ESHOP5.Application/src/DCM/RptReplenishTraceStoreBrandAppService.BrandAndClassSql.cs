@@ -196,7 +196,7 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_brand, item_bran
                         }
                         else
                         {
-                            sbWhere.Append(" and ((trans_no='DY' and substring(aa.branch_no,1,4) = '" + safeBranchNo + "') or (trans_no='AP' and substring(aa.branch_no,1,4) = '" + safeBranchNo + "')) ");
+                            sbWhere.Append(" and ((trans_no='DY' and substring(aa.branch_no,1,4) = '" + safeBranchNo + "') or (trans_no='AP' and substring(aa.d_branch_no,1,4) = '" + safeBranchNo + "')) ");
                         }
                     }
                 }
@@ -499,7 +499,7 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_clsno, item_clsn
                         }
                         else
                         {
-                            sbWhere.Append(" and ((trans_no='DY' and substring(aa.branch_no,1,4) = '" + safeBranchNo + "') or (trans_no='AP' and substring(aa.branch_no,1,4) = '" + safeBranchNo + "')) ");
+                            sbWhere.Append(" and ((trans_no='DY' and substring(aa.branch_no,1,4) = '" + safeBranchNo + "') or (trans_no='AP' and substring(aa.d_branch_no,1,4) = '" + safeBranchNo + "')) ");
                         }
                     }
                 }
