@@ -134,5 +134,20 @@ namespace EVMETOR.Tests.DCM
             Assert.True(res.success, res.message);
             Assert.Contains("(trans_no='AP' and substring(aa.d_branch_no,1,4) = '0001')", log);
         }
+
+        /// <summary>
+        /// A store's operator sees in the store-item replenishment report the AP sheets of his store, tested on the same
+        /// column as the other logins.
+        /// </summary>
+        [Fact]
+        public void ReplenishTraceStoreBranchItem_StoreOperator_SeesTheAPSheetsOfHisStore()
+        {
+            TestSession.LogIn("2001", "0001");
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptReplenishTraceStoreBranchItem" });
+
+            string log = _sql.LogOf(() => new RptReplenishTraceStoreBranchItemController().Query(data));
+
+            Assert.Contains("(trans_no='AP' and left(aa.d_branch_no,4) = '0001')", log);
+        }
     }
 }

@@ -372,7 +372,7 @@ FROM    ( (SELECT   a.item_no , --款号
 				}
 				else//普通分店登录
 				{
-					grantWhereWhere.Append(" and ((trans_no='DY' and left(aa.branch_no,4) = '" + branchNoLiteral + "') or (trans_no='AP' and left(aa.branch_no,4) = '" + branchNoLiteral + "')) ");
+					grantWhereWhere.Append(" and ((trans_no='DY' and left(aa.branch_no,4) = '" + branchNoLiteral + "') or (trans_no='AP' and left(aa.d_branch_no,4) = '" + branchNoLiteral + "')) ");
 				}
 
 
