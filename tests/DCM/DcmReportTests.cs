@@ -149,5 +149,21 @@ namespace EVMETOR.Tests.DCM
 
             Assert.Contains("(trans_no='AP' and left(aa.d_branch_no,4) = '0001')", log);
         }
+
+        /// <summary>
+        /// The store-brand report filtered by a category takes its sub-categories too, as the other trace reports do.
+        /// </summary>
+        [Fact]
+        public void ReplenishTraceStoreBrand_Category_TakesItsSubCategories()
+        {
+            var data = JObject.FromObject(new { rows = 20, page = 1, gridFlag = "RptReplenishTraceStoreBrand", item_clsno = "01" });
+            GridResponseDTO<RptReplenishTraceStoreBrandDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptReplenishTraceStoreBrandController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains("c.item_clsno LIKE @item_clsno", log);
+            Assert.Contains("@item_clsno=N'01%'", log);
+        }
     }
 }

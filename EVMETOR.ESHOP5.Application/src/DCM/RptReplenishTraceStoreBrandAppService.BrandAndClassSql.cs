@@ -146,10 +146,10 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_brand, item_bran
             }
             if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
             {
-                // In this report item_clsno must match exactly and its parameter has no %. In the
-                // class report it is a prefix LIKE. The SQL and GetParams must change together.
-                sbDy.Append(" AND c.item_clsno = @item_clsno");
-                sbAp.Append(" AND c.item_clsno = @item_clsno");
+                // item_clsno is a prefix LIKE, as in the class report, and its parameter gets a
+                // trailing %. The SQL and GetParams must change together.
+                sbDy.Append(" AND c.item_clsno LIKE @item_clsno");
+                sbAp.Append(" AND c.item_clsno LIKE @item_clsno");
             }
 
             if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
@@ -317,7 +317,7 @@ SELECT  branch_no,branch_name ,d_branch_no,d_branch_name , item_brand, item_bran
             }
             if (conditions.ContainsKey("item_clsno") && !string.IsNullOrEmpty(conditions["item_clsno"].ToObject<string>().Trim()))
             {
-                parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim()));
+                parms.Add(new SqlParameter("@item_clsno", conditions["item_clsno"].ToObject<string>().Trim() + "%"));
             }
 
             if (conditions.ContainsKey("item_brand") && !string.IsNullOrEmpty(conditions["item_brand"].ToObject<string>().Trim()))
