@@ -212,7 +212,10 @@ namespace EVMETOR.ESHOP5.Application.Bas
             }
             catch (Exception ex)
             {
-                if (!committed) transaction.Rollback();
+                if (!committed)
+                {
+                    transaction.Rollback();
+                }
                 err = ex.Message;
                 return null;
             }
