@@ -165,5 +165,20 @@ namespace EVMETOR.Tests.DCM
             Assert.Contains("c.item_clsno LIKE @item_clsno", log);
             Assert.Contains("@item_clsno=N'01%'", log);
         }
+
+        /// <summary>
+        /// The branch lookup of the replenishment state report takes the status sent in the request, as its paged
+        /// branch list does: status "1" lets a store's operator see the branches of trade type 0 and 2 as well.
+        /// </summary>
+        [Fact]
+        public void ReplenishTraceStateBranchLookup_TakesTheRequestedStatus()
+        {
+            TestSession.LogIn("2001", "0001").TradeType = "0";
+            var data = JObject.FromObject(new { id = "01", tradeType = "", filterTradeType = "", clsNo = "", status = "1" });
+
+            string log = _sql.LogOf(() => new RptReplenishTraceStateController().QueryBranchById(data));
+
+            Assert.Contains("N'2' = [Extent1].[trade_type]", log);
+        }
     }
 }

@@ -98,7 +98,7 @@ namespace EVMETOR.ESHOP5.WebApi.DCM
                 string status = this.CurrentBranchTradeType;
                 if (data["status"] != null)
                 {
-                    data["status"].ToObject<string>();
+                    status = data["status"].ToObject<string>();
                 }
 
                 List<BranchDTO> branchs = new List<BranchDTO>();
