@@ -221,7 +221,7 @@ namespace EVMETOR.ESHOP5.WebApi
                     return dto;
                 }
                 decimal group_id = 0;
-                string branch_no = string.Empty;
+                string branch_no = CurrentBranchNo;
                 if (data["group_id"] != null)
                 {
                     group_id = data["group_id"].ToObject<decimal>();
@@ -230,7 +230,7 @@ namespace EVMETOR.ESHOP5.WebApi
                 {
                     branch_no = data["branch_no"].ToObject<string>();
                 }
-                var dtoList = CurrentAppService.QueryItems(group_id, CurrentBranchNo);
+                var dtoList = CurrentAppService.QueryItems(group_id, branch_no);
                 if (dtoList != null && dtoList.Count > 0)
                 {
                     dto.data = dtoList;

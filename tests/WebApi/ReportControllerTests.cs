@@ -57,5 +57,19 @@ namespace EVMETOR.Tests.WebApi
             Assert.False(res.success);
             Assert.Equal(string.Format(Message.ArgNull, "rows"), res.message);
         }
+
+        /// <summary>
+        /// The TV show setting lists a group's items for the sales platform branch the client picked, not for the
+        /// operator's own branch.
+        /// </summary>
+        [Fact]
+        public void TVShowItemsByGroup_TakeTheRequestedBranch()
+        {
+            var data = JObject.FromObject(new { group_id = 3, branch_no = "0002" });
+
+            string log = _sql.LogOf(() => new ItemTVShowSetController().QueryItemsByGroup(data));
+
+            Assert.Contains("@branch_no=N'0002'", log);
+        }
     }
 }
