@@ -225,6 +225,22 @@ namespace EVMETOR.Tests.Vip
             Assert.Equal(2, log.Split('\n').Count(l => l.Contains("ROW_NUMBER() OVER")));
             Assert.DoesNotContain("@span", log);
         }
+
+        /// <summary>
+        /// A store operator's sheet-number lookup limited to one salesman counts and pages only that salesman's sheets.
+        /// </summary>
+        [Fact]
+        public void RemainProjectSheetNoList_OfASalesman_CountsOnlyHisSheets()
+        {
+            int total = -1;
+
+            string log = _sql.LogOf(() => new RptJCQueryRemainProjectAppService().QuerySheetNoList("1002", "0", "0001", false, "", "", 1, 20, Conditions(new { sale_flag = true, sale_id = "S01" }), out total));
+
+            Assert.Equal(0, total);
+            string count = log.Split('\n').Single(l => l.Contains("COUNT(1)") && l.Contains("t_rm_vip_stored"));
+            Assert.Contains("[sale_man] = @p__linq__", count);
+            Assert.Contains("N'S01'", count);
+        }
     }
 
     /// <summary>

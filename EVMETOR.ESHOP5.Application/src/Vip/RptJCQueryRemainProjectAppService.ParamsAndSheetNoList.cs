@@ -190,13 +190,13 @@ namespace EVMETOR.ESHOP5.Application.Vip
                 }
             }
 
+            if (sale_flag && CurrentOperId != "1001")
+            {
+                qqs.Add(i => i.sale_man == sale_id);
+            }
             // The repository applies the filters, paging and total. The page is then ordered by
             // oper_date, newest first.
             IQueryable<t_rm_vip_stored> query2 = Repository.Query<t_rm_vip_stored, string>(qqs, m => m.sheet_no, false, pageIndex, pageSize, out total).OrderByDescending(t => t.oper_date);
-            if (sale_flag && CurrentOperId != "1001")
-            {
-                query2 = query2.Where(i => i.sale_man == sale_id).OrderByDescending(t => t.oper_date);
-            }
             List<BaseSelectStoredsSheetDTO> entities = query2.Select(i => new BaseSelectStoredsSheetDTO
             {
                 order_status = i.approve_flag,
