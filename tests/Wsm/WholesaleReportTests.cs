@@ -110,6 +110,23 @@ namespace EVMETOR.Tests.Wsm
         }
 
         /// <summary>
+        /// The customer-sales report by brand gives the margin of its rows and totals over the sales net of returns,
+        /// as the gross profit it divides is.
+        /// </summary>
+        [Fact]
+        public void CustomerBrandReport_MarginIsOverNetSales()
+        {
+            JObject data = JObject.FromObject(new { beginDate = "2024-03-01", rows = 20, page = 1, gridFlag = "RptCustSaleQueryCusBrand" });
+            GridResponseDTO<RptCustSaleQueryCusBrandDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new RptCustSaleQueryCusBrandController().Query(data));
+
+            Assert.True(res.success, res.message);
+            Assert.Contains("convert(float,avg_amt)/convert(float,sml_amt)", log.Split('\n').Single(l => l.Contains("ROW_NUMBER")));
+            Assert.Contains("convert(float,SUM(avg_amt))/convert(float,SUM(sml_amt))", log);
+        }
+
+        /// <summary>
         /// The wholesale sheet summary reads each sheet line once: the payment records (several for a sheet paid in
         /// parts) are looked at only for the pay-way filter, and then as a parameter.
         /// </summary>

@@ -16,14 +16,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // profit_per is avg_amt divided by sub_amt, rounded to two places and returned as
-            // varchar; a zero sub_amt gives '0' instead of a divide-by-zero error. sub_amt counts
-            // SO lines only, so the margin is net gross profit over gross sales. For example,
-            // avg_amt 250 and sub_amt 1000 give '0.25'.
+            // profit_per is avg_amt divided by sml_amt, rounded to two places and returned as
+            // varchar; a zero sml_amt gives '0' instead of a divide-by-zero error. Both are net
+            // of returns, so the margin is net gross profit over net sales. For example,
+            // avg_amt 250 and sml_amt 1000 give '0.25'.
             string sqlBase = @" 
 select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
            from ( 
              SELECT         isnull(t_bd_supcust_info.supcust_clsno,'') as area_no,  --区域编码 
@@ -223,7 +223,7 @@ select * ,
         }
 
         /// <summary>
-        /// The total row recomputes the margin from the summed avg_amt and sub_amt rather than
+        /// The total row recomputes the margin from the summed avg_amt and sml_amt rather than
         /// adding the per-area ratios. For example, areas with 100/1000 and 50/100 give 150/1100 =
         /// 0.14, not 0.60.
         /// </summary>
@@ -235,9 +235,9 @@ select * ,
                     ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
                      SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
                      SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
+                     case SUM(sml_amt) when 0 then '0'
                         else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
+                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sml_amt)),2)) end
                      as profit_per ";
         }
 

@@ -22,8 +22,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // Inner query groups by customer and by the first two characters of the item class
             // code, so each row is one customer within one top-level category. The outer select
             // wraps it as derived table "a", which {0} closes. profit_per is gross profit over
-            // sales amount, rounded to 2 places and returned as varchar; a zero sub_amt yields '0'
-            // instead of dividing by zero. For example, avg_amt 250 and sub_amt 1000 give '0.25'.
+            // net sales amount, rounded to 2 places and returned as varchar; a zero sml_amt yields '0'
+            // instead of dividing by zero. For example, avg_amt 250 and sml_amt 1000 give '0.25'.
             // Returns are subtracted in sml_amt, cost_amt and avg_amt but not in sub_amt. Cost
             // uses cost_price, or fn_get_avg_cost when it is null. The quantity is divided by
             // tr1.item_qty only for items found in tr1, and by 1 otherwise. tax_amt is net sales
@@ -31,8 +31,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // sub_amt_tax 100 and tax_amt 13.
             string sql = @" 
 select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
            from ( 
                           SELECT	t_bd_supcust_info.supcust_no as sup_no, --客户编码
@@ -252,9 +252,9 @@ select * ,
                     ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
                      SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
                      SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
+                     case SUM(sml_amt) when 0 then '0'
                         else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
+                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sml_amt)),2)) end
                      as profit_per ";
 
         }

@@ -24,8 +24,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
 
         /// <summary>
-        /// Recomputes the ratio in C# from avg_amt and sub_amt instead of parsing the SQL text, so
-        /// row values are not rounded to two places first; a null or zero sub_amt gives 0%, e.g.
+        /// Recomputes the ratio in C# from avg_amt and sml_amt instead of parsing the SQL text, so
+        /// row values are not rounded to two places first; a null or zero sml_amt gives 0%, e.g.
         /// 250/1000 gives 25.00%.
         /// </summary>
         protected override void HandleExportDatas(List<RptCustSaleQueryCusClsDTO> lst)
@@ -35,9 +35,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             decimal profit_per;
             foreach (var item in lst)
             {
-                // A null avg_amt with a nonzero sub_amt makes d1 null, and the branch below then
+                // A null avg_amt with a nonzero sml_amt makes d1 null, and the branch below then
                 // sets 0.
-                d1 = item.sub_amt == 0 || item.sub_amt == null ? 0 : item.avg_amt / item.sub_amt;
+                d1 = item.sml_amt == 0 || item.sml_amt == null ? 0 : item.avg_amt / item.sml_amt;
                 profit_per = 0;
                 if (d1 != null)
                 {

@@ -22,14 +22,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
             #region 查询SQL
-            // profit_per is a ratio string, not a percentage: avg_amt / sub_amt rounded to 2
+            // profit_per is a ratio string, not a percentage: avg_amt / sml_amt rounded to 2
             // places. For example, 25 / 100 gives '0.25', which the export turns into a
-            // percentage. A zero sub_amt yields '0' instead of dividing by zero. The numerator
-            // nets out returns, but the denominator counts SO sales only.
+            // percentage. A zero sml_amt yields '0' instead of dividing by zero. Numerator and
+            // denominator both net out returns.
             string selSql = @" 
 select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
            from ( 
               SELECT	t_bd_supcust_info.supcust_no as sup_no, --客户编码

@@ -13,17 +13,17 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     {
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // profit_per divides avg_amt, which nets returns against sales, by sub_amt, which
-            // counts sales sheets only. It rounds to two places and returns text. Zero sales give
-            // '0' instead of a division error. Example: avg_amt 25 and sub_amt 100 give '0.25'.
+            // profit_per divides avg_amt, which nets returns against sales, by sml_amt, which
+            // nets them too. It rounds to two places and returns text. Zero sales give
+            // '0' instead of a division error. Example: avg_amt 25 and sml_amt 100 give '0.25'.
             // Cost takes the detail cost_price, or fn_get_avg_cost for the item and branch when
             // that is null. The quantity including gifts is divided by tr1.item_qty, or by 1 when
             // the item is not a combination component. tax_amt is net sales minus net untaxed
             // sales.
             string _backLng = @" 
 select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
            from ( 
                           SELECT	t_bd_supcust_info.supcust_no as sup_no, --客户编码

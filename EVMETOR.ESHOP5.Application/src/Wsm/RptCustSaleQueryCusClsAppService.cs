@@ -15,8 +15,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     {
         protected override string GetSumSqlString()
         {
-            // Margin is SUM(avg_amt) / SUM(sub_amt), rounded to two places and returned as text,
-            // e.g. 30 / 200 gives '0.15'. When the sub_amt total is zero the query returns '0'
+            // Margin is SUM(avg_amt) / SUM(sml_amt), rounded to two places and returned as text,
+            // e.g. 30 / 200 gives '0.15'. When the sml_amt total is zero the query returns '0'
             // rather than dividing by zero.
             return @"SUM(sml_qty) AS sml_qty,SUM(sml_amt) AS sml_amt,
                      SUM(sub_amt_tax) AS sub_amt_tax,SUM(tax_amt) AS tax_amt,
@@ -24,9 +24,9 @@ namespace EVMETOR.ESHOP5.Application.Wsm
                     ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
                      SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
                      SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
+                     case SUM(sml_amt) when 0 then '0'
                         else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
+                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sml_amt)),2)) end
                      as profit_per ";
             
         }

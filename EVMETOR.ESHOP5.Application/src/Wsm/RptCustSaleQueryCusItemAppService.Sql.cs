@@ -25,8 +25,8 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         {
             string DataSql = @" 
 select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
            from ( 
               SELECT  t_wm_sheet_master.supcust_no AS sup_no ,  --客户编码
@@ -344,9 +344,9 @@ select * ,
                     ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
                      SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
                      SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
+                     case SUM(sml_amt) when 0 then '0'
                         else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
+                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sml_amt)),2)) end
                      as profit_per ";
             return tmpsql;
         }

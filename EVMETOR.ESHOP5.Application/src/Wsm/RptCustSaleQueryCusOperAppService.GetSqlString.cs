@@ -28,16 +28,16 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             #region 原始SQL
             // The {0} slot receives the WHERE clause, the GROUP BY and the ")a" that closes the
             // derived table, so the outer select computes profit_per per group from avg_amt /
-            // sub_amt, rounded to two places as text. When sub_amt is 0 the result is '0', which
-            // avoids dividing by zero. For example, avg_amt 250 and sub_amt 1000 give '0.25'.
-            // avg_amt is net of returns but sub_amt counts SO lines only. When a detail item is a
+            // sml_amt, rounded to two places as text. When sml_amt is 0 the result is '0', which
+            // avoids dividing by zero. For example, avg_amt 250 and sml_amt 1000 give '0.25'.
+            // avg_amt and sml_amt are both net of returns. When a detail item is a
             // component of a combine_sta '4' item, cost quantity is divided by tr1.item_qty;
             // otherwise it is divided by 1. A null cost_price falls back to fn_get_avg_cost for
             // that item and branch.
             string sqlTemp = @" 
 select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
            from ( 
               SELECT       t_wm_sheet_master.supcust_no as sup_no,  --客户编码 

@@ -22,14 +22,14 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             // cost_price falls back to fn_get_avg_cost for cost_amt, and returns always count
             // negative. sub_amt_tax strips tax as amount / (1 + tax): 10 units at 11.3 with tax
             // 0.13 give 100, and tax_amt is sml_amt minus that, so 113 - 100 = 13. The outer
-            // select adds profit_per as avg_amt / sub_amt rounded to two places and returned as a
-            // string, so 25 / 200 gives 0.13, a fraction and not a percent. A zero sub_amt yields
+            // select adds profit_per as avg_amt / sml_amt rounded to two places and returned as a
+            // string, so 25 / 200 gives 0.13, a fraction and not a percent. A zero sml_amt yields
             // '0' instead of dividing. The {0} placeholder must receive the filters, the GROUP BY
             // and the closing of the derived table.
             string strSql = @" 
             select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
            from ( 
               SELECT  c.supcust_no AS sup_no ,  --客户编码

@@ -16,17 +16,17 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         protected override string GetSumSqlString()
         {
             // The profit_per sum is a ratio of the summed columns, not a sum of row ratios. It is
-            // returned as a varchar rounded to two decimals, and '0' when SUM(sub_amt) is zero, so
-            // the division never runs on zero. Example: avg_amt 25 over sub_amt 100 gives '0.25'.
+            // returned as a varchar rounded to two decimals, and '0' when SUM(sml_amt) is zero, so
+            // the division never runs on zero. Example: avg_amt 25 over sml_amt 100 gives '0.25'.
             return @"SUM(sml_qty) AS sml_qty,SUM(sml_amt) AS sml_amt,
                      SUM(sub_amt_tax) AS sub_amt_tax,SUM(tax_amt) AS tax_amt,
                      SUM(real_qty) AS real_qty
                     ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
                      SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
                      SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
+                     case SUM(sml_amt) when 0 then '0'
                         else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
+                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sml_amt)),2)) end
                      as profit_per ";
         }
 
@@ -37,7 +37,7 @@ namespace EVMETOR.ESHOP5.Application.Wsm
 
         /// <summary>
         /// For export, profit_per is recomputed from the row amounts as a percentage string,
-        /// replacing the SQL ratio. Example: avg_amt 25 and sub_amt 100 give "25.00%". Rows whose
+        /// replacing the SQL ratio. Example: avg_amt 25 and sml_amt 100 give "25.00%". Rows whose
         /// profit_per is null or empty are left unchanged.
         /// </summary>
         protected override void HandleExportDatas(List<RptCustSaleQueryCusSummaryDTO> lst)
@@ -47,15 +47,15 @@ namespace EVMETOR.ESHOP5.Application.Wsm
             {
                 if (!string.IsNullOrEmpty(rptCustSaleQueryCustDTO.profit_per))
                 {
-                    // A null or unparseable sub_amt becomes 1 and avg_amt becomes 0. Only a real
-                    // zero sub_amt reaches the "0.00%" branch.
-                    decimal sub_amt = SIConverter.TryDec(rptCustSaleQueryCustDTO.sub_amt,1);
+                    // A null or unparseable sml_amt becomes 1 and avg_amt becomes 0. Only a real
+                    // zero sml_amt reaches the "0.00%" branch.
+                    decimal sml_amt = SIConverter.TryDec(rptCustSaleQueryCustDTO.sml_amt,1);
                     decimal avg_amt = SIConverter.TryDec(rptCustSaleQueryCustDTO.avg_amt,0);
 
 
-                    if (sub_amt!=0)
+                    if (sml_amt!=0)
                     {
-                        rptCustSaleQueryCustDTO.profit_per = (avg_amt / sub_amt * 100).ToString("f2") + "%";
+                        rptCustSaleQueryCustDTO.profit_per = (avg_amt / sml_amt * 100).ToString("f2") + "%";
                     }
                     else
                     {

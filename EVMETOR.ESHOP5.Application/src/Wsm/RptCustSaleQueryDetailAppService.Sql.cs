@@ -22,16 +22,16 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// </summary>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // profit_per is avg_amt / sub_amt rounded to 2 places as text, or '0' when sub_amt is
-            // 0 to avoid dividing by zero. For example, avg_amt 250 and sub_amt 1000 give '0.25'.
+            // profit_per is avg_amt / sml_amt rounded to 2 places as text, or '0' when sml_amt is
+            // 0 to avoid dividing by zero. For example, avg_amt 250 and sml_amt 1000 give '0.25'.
             // tax_amt is sml_amt minus sub_amt_tax: qty 1 at price 113 with tax 0.13 gives 100
             // without tax and 13 tax. Cost uses cost_price, falling back to fn_get_avg_cost when
             // it is null. The cost quantity is (qty + send_qty) / tr1.item_qty, with 1 when the
             // item is not a combination component; qty 10, send 2 and item_qty 4 cost 3 units.
             string sql = @" 
 select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
            from ( 
               SELECT t_wm_sheet_master.supcust_no,  

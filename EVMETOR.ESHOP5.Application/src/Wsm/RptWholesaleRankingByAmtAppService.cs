@@ -15,21 +15,21 @@ namespace EVMETOR.ESHOP5.Application.Wsm
     {
         /// <summary>
         /// The inner query totals per customer. The outer query adds profit_per as text rounded to
-        /// two places, e.g. avg_amt 25 on sub_amt 200 gives '0.13'. Zero sales give '0'.
+        /// two places, e.g. avg_amt 25 on sml_amt 200 gives '0.13'. Zero sales give '0'.
         /// </summary>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
 
             #region v1.0.0.0
             // sub_amt and real_qty count SO only, while sml_amt and sub_qty are net of returns,
-            // and profit_per divides net avg_amt by SO-only sub_amt. cost_amt falls back to
+            // and profit_per divides net avg_amt by net sml_amt. cost_amt falls back to
             // fn_get_avg_cost when cost_price is null, while avg_amt uses 0 there. Cost quantity
             // is divided by tr1.item_qty to convert split units into combination units. Example:
             // sub_amt_tax for 113 at tax 0.13 is 100, and total_tax is 13.
             string sql = @" 
 select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
            from ( 
                    SELECT c.supcust_no,  --客户编码 
@@ -199,15 +199,15 @@ select * ,
 
         protected override string GetSumSqlString()
         {
-            // The total margin divides summed avg_amt by summed sub_amt and is returned as text,
+            // The total margin divides summed avg_amt by summed sml_amt and is returned as text,
             // '0' when sales are zero.
             return @"SUM(sub_qty) AS sub_qty,SUM(sml_amt) AS sml_amt,SUM(sub_amt_tax) AS sub_amt_tax,SUM(total_tax) AS total_tax,SUM(real_qty) AS real_qty
                     ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
                      SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
                      SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
+                     case SUM(sml_amt) when 0 then '0'
                         else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
+                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sml_amt)),2)) end
                      as profit_per ";
         }
 

@@ -22,15 +22,15 @@ namespace EVMETOR.ESHOP5.Application.Wsm
         /// </summary>
         protected override string GetSqlString(Dictionary<string, JToken> conditions, string currentOperId, string currentBranchNo, string currentBranchTradeType, bool isAreaLogin, string currentAreaNo)
         {
-            // The outer query divides profit by sales, for example avg_amt 25 over sub_amt 200
+            // The outer query divides profit by net sales, for example avg_amt 25 over sml_amt 200
             // gives '0.13'. Zero sales yields '0' so nothing divides by zero. Returns are signed
             // negative, and cost uses (real_qty + send_qty) / item_qty, where item_qty is 1 for
             // items that are not split components. For example, 10 units with item_qty 5 cost as
             // 2.
             string sql = @" 
 select * , 
-           case sub_amt when 0 then '0'
-            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sub_amt),2)) end 
+           case sml_amt when 0 then '0'
+            else convert(varchar,Round(convert(float,avg_amt)/convert(float,sml_amt),2)) end 
              as profit_per
   from ( 
               SELECT c.supcust_no,  --客户编码  
@@ -203,9 +203,9 @@ select * ,
                     ,SUM(sub_amt) AS sub_amt,SUM(return_qty) AS return_qty,SUM(return_amt) AS return_amt,
                      SUM(send_qty) AS send_qty,SUM(send_amt) AS send_amt,SUM(cost_amt) AS cost_amt,
                      SUM(avg_amt) AS avg_amt, 
-                     case SUM(sub_amt) when 0 then '0'
+                     case SUM(sml_amt) when 0 then '0'
                         else 
-                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sub_amt)),2)) end
+                            convert(varchar,Round(convert(float,SUM(avg_amt))/convert(float,SUM(sml_amt)),2)) end
                      as profit_per ";
         }
 
