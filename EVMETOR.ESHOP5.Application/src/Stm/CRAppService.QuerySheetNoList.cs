@@ -117,7 +117,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
             // Always sorted by sheet_no descending.
             var records = Repository.Query(expression, e => e.sheet_no, false, pageIndex, pageSize, out total);
             resList = Convert2SheetNoDTO(records);
-            total = 0;
             return resList;
         }
 
