@@ -69,7 +69,6 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             });
             result.AddRange(list_item);
-            total = 0;
             return result;
         }
     }
