@@ -403,5 +403,22 @@ namespace EVMETOR.Tests.Stm
             Assert.True(res.success, res.message);
             Assert.Contains(log.Split('\n'), l => l.Contains("[t_pc_price_flow_master]") && !l.Contains("= [Extent1].[approve_flag]"));
         }
+
+        /// <summary>
+        /// Completing the prices of an OO sheet's items (controller) where the stock has no price row for the item
+        /// answers with the item, its price left empty.
+        /// </summary>
+        [Fact]
+        public void OOSheetCompletePrices_ItemWithoutPriceRow_AnswersTheItem()
+        {
+            QueryListResponseDTO<OODetailDTO> res = null;
+
+            string log = _sql.LogOf(() => res = new OOController().CompletePriceInfo(JObject.FromObject(new { branchNo = "0001", itemNos = new[] { "A01" } })));
+
+            Assert.True(res.success, res.message);
+            Assert.Equal("A01", res.data.Single().item_no);
+            Assert.Null(res.data.Single().price);
+            Assert.Contains(log.Split('\n'), l => l.Contains("t_pc_branch_price") && l.Contains("N'A01'"));
+        }
     }
 }

@@ -180,12 +180,16 @@ namespace EVMETOR.ESHOP5.Application.Stm
             List<string> itemNos = items.Select(p => p.item_no).ToList();
 
             // Both prices are fetched in one call for all items, and then matched to each item by
-            // item_no. sale_price is left unchanged when no row matches.
+            // item_no. price and sale_price are left unchanged when no row matches.
             List<PriceDTO> priceLst = getItemPriceBase(itemNos, stockNo, "3");
             List<PriceDTO> salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
+                var priceRow = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (priceRow != null)
+                {
+                    p.price = priceRow.price;
+                }
                 var priceModel = salePriceLst.FirstOrDefault(c => c.item_no == p.item_no);
 
                 if (priceModel != null)
@@ -205,7 +209,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
             List<PriceDTO> salePriceLst = getItemPriceBase(itemNos, stockNo, "2");
             items.ForEach(p =>
             {
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
+                var priceRow = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (priceRow != null)
+                {
+                    p.price = priceRow.price;
+                }
                 var priceModel = salePriceLst.FirstOrDefault(c => c.item_no == p.item_no);
 
                 if (priceModel != null)
