@@ -405,20 +405,24 @@ namespace EVMETOR.Tests.Stm
         }
 
         /// <summary>
-        /// Completing the prices of an OO sheet's items (controller) where the stock has no price row for the item
+        /// Completing the prices of a stock sheet's items (controllers) where the stock has no price row for the item
         /// answers with the item, its price left empty.
         /// </summary>
         [Fact]
-        public void OOSheetCompletePrices_ItemWithoutPriceRow_AnswersTheItem()
+        public void SheetCompletePrices_ItemWithoutPriceRow_AnswersTheItem()
         {
+            var request = JObject.FromObject(new { branchNo = "0001", itemNos = new[] { "A01" } });
             QueryListResponseDTO<OODetailDTO> res = null;
 
-            string log = _sql.LogOf(() => res = new OOController().CompletePriceInfo(JObject.FromObject(new { branchNo = "0001", itemNos = new[] { "A01" } })));
+            string log = _sql.LogOf(() => res = new OOController().CompletePriceInfo(request));
 
             Assert.True(res.success, res.message);
             Assert.Equal("A01", res.data.Single().item_no);
             Assert.Null(res.data.Single().price);
             Assert.Contains(log.Split('\n'), l => l.Contains("t_pc_branch_price") && l.Contains("N'A01'"));
+            BaseResponseDTO[] others = { new IOController().CompletePriceInfo(request), new JOController().CompletePriceInfo(request), new DCController().CompletePriceInfo(request),
+                new CRController().CompletePriceInfo(request), new PCController().CompletePriceInfo(request), new CSController().CompletePriceInfo(request) };
+            Assert.All(others, r => Assert.True(r.success, r.message));
         }
     }
 }

@@ -271,9 +271,18 @@ namespace EVMETOR.ESHOP5.Application.Stm
             {
                 string item_no = p.item_no;
                 // Each sheet line takes the first price row with the same item_no, so duplicate
-                // item codes in the list receive the same prices; a code with no price row throws.
-                p.sale_price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.cost_price = inPrice.First(s => s.item_no == p.item_no).price;
+                // item codes in the list receive the same prices; a code with no price row keeps
+                // that price.
+                var priceRow = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (priceRow != null)
+                {
+                    p.sale_price = priceRow.price;
+                }
+                var inPriceRow = inPrice.FirstOrDefault(s => s.item_no == p.item_no);
+                if (inPriceRow != null)
+                {
+                    p.cost_price = inPriceRow.price;
+                }
             });
         }
     }

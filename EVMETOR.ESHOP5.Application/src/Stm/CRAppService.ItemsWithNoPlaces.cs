@@ -46,14 +46,21 @@ namespace EVMETOR.ESHOP5.Application.Stm
             List<PriceDTO> priceLst = _priceSrv.GetItemPriceBase(lstItemNo, branchNo, "2");
             //查询货品进价信息
             List<PriceDTO> inPrice = _priceSrv.GetAvgCost(lstItemNo, branchNo);
-            // First throws InvalidOperationException if either lookup returned no row for an item,
-            // so both services must return a row for every requested item number.
+            // An item that either lookup returned no row for keeps that price.
             items.ForEach(p =>
             {
                 // The sale price is taken from the price list of type "2"; cost is the branch
                 // average cost.
-                p.sale_price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.cost_price = inPrice.First(s => s.item_no == p.item_no).price;
+                var priceRow = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (priceRow != null)
+                {
+                    p.sale_price = priceRow.price;
+                }
+                var inPriceRow = inPrice.FirstOrDefault(s => s.item_no == p.item_no);
+                if (inPriceRow != null)
+                {
+                    p.cost_price = inPriceRow.price;
+                }
             });
 
 

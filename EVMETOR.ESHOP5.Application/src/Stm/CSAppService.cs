@@ -231,9 +231,12 @@ namespace EVMETOR.ESHOP5.Application.Stm
             items.ForEach(
                     p =>
                     {
-                        // First throws when the price service returns no row for an item, so every
-                        // item number needs a price row.
-                        p.price = priceLst.First(s => s.item_no == p.item_no).price;
+                        // An item that the price service returns no row for keeps its price.
+                        var priceRow = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                        if (priceRow != null)
+                        {
+                            p.price = priceRow.price;
+                        }
 
                         // sub_amt is computed from qty, not real_qty. Either value being null
                         // gives 0.
@@ -250,7 +253,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
             items.ForEach(
                     p =>
                     {
-                        p.price = priceLst.First(s => s.item_no == p.item_no).price;
+                        var priceRow = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                        if (priceRow != null)
+                        {
+                            p.price = priceRow.price;
+                        }
 
                         p.sub_amt = (p.qty == null) || (p.price == null) ? 0 : p.qty * p.price;
                     });

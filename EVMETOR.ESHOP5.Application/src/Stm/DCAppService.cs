@@ -357,9 +357,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         /// <summary>
-        /// priceLst.First throws InvalidOperationException for any item that has no "3" price row
-        /// at stockNo, so every item must be priced there. A missing sale price row just leaves
-        /// that item's sale_price as it was.
+        /// An item that has no "3" price row at stockNo keeps its price, and one without a sale
+        /// price row keeps its sale_price.
         /// </summary>
         public override void CompletePriceInfo(List<DCDetailDTO> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
@@ -370,7 +369,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
             items.ForEach(p =>
             {
                 string itemNo = p.item_no;
-                p.price = priceLst.First(s => s.item_no == itemNo).price;
+                var priceRow = priceLst.FirstOrDefault(s => s.item_no == itemNo);
+                if (priceRow != null)
+                {
+                    p.price = priceRow.price;
+                }
                 var possale = salePriceLst.FirstOrDefault(c => c.item_no == itemNo);
                 if (possale != null)
                     p.sale_price = possale.price;
@@ -378,8 +381,8 @@ namespace EVMETOR.ESHOP5.Application.Stm
         }
 
         /// <summary>
-        /// This follows the same rules as the DCDetailDTO overload: a "3" price row is required for
-        /// each item, and the "2" price is optional.
+        /// This follows the same rules as the DCDetailDTO overload: the "3" and the "2" price are
+        /// each optional.
         /// </summary>
         public override void CompletePriceInfo(List<InnerItemInfo> items, string stockNo, Dictionary<string, object> queryParams, string curOperId, string curBranchNo)
         {
@@ -390,7 +393,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
             items.ForEach(p =>
             {
                 string itemNo = p.item_no;
-                p.price = priceLst.First(s => s.item_no == itemNo).price;
+                var priceRow = priceLst.FirstOrDefault(s => s.item_no == itemNo);
+                if (priceRow != null)
+                {
+                    p.price = priceRow.price;
+                }
                 var possale = salePriceLst.FirstOrDefault(c => c.item_no == itemNo);
                 if (possale != null)
                     p.sale_price = possale.price;

@@ -399,11 +399,17 @@ namespace EVMETOR.ESHOP5.Application.Stm
             items.ForEach(p =>
             {
                 var item_no = p.item_no;
-                // Every item number must have an entry in both price lists. First throws when a
-                // match is missing, and the whole batch then stops with only part of the items
-                // filled in.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                // An item without an entry in a price list keeps that price unchanged.
+                var priceRow = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (priceRow != null)
+                {
+                    p.price = priceRow.price;
+                }
+                var salePriceRow = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePriceRow != null)
+                {
+                    p.sale_price = salePriceRow.price;
+                }
             }
             );
         }
@@ -421,10 +427,18 @@ namespace EVMETOR.ESHOP5.Application.Stm
             items.ForEach(p =>
             {
                 var item_no = p.item_no;
-                // Same rule as the detail overload: a missing average cost or sale price for any
-                // item makes First throw.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
-                p.sale_price = salePriceLst.First(s => s.item_no == p.item_no).price;
+                // Same rule as the detail overload: a missing average cost or sale price leaves
+                // that price unchanged.
+                var priceRow = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (priceRow != null)
+                {
+                    p.price = priceRow.price;
+                }
+                var salePriceRow = salePriceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (salePriceRow != null)
+                {
+                    p.sale_price = salePriceRow.price;
+                }
             }
             );
         }

@@ -328,10 +328,13 @@ namespace EVMETOR.ESHOP5.Application.Stm
             items.ForEach(p =>
             {
                 var itemNo = p.item_no;
-                // First throws InvalidOperationException if the code-"3" price lookup returned no
-                // row for this item, so every item passed in needs a price under stockNo; sale
-                // price below uses FirstOrDefault and stays unchanged when missing.
-                p.price = priceLst.First(s => s.item_no == p.item_no).price;
+                // price and sale_price each stay unchanged when their lookup returned no row for
+                // this item under stockNo.
+                var priceRow = priceLst.FirstOrDefault(s => s.item_no == p.item_no);
+                if (priceRow != null)
+                {
+                    p.price = priceRow.price;
+                }
                 var salePrice = salePriceLst.FirstOrDefault(c => c.item_no == p.item_no);
                 if (salePrice != null)
                 {

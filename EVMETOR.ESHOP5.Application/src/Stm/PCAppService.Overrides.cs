@@ -547,10 +547,12 @@ namespace EVMETOR.ESHOP5.Application.Stm {
 
             items.ForEach(p => {
                 string itemno = p.item_no;
-                // First throws InvalidOperationException when GetAvgCost2 returns no entry for an
-                // item. If it returns several entries, the first one wins. The lookup scans the
-                // whole list for each item.
-                p.old_price = salePriceLst.First(s => s.item_no == itemno).price;
+                // An item that GetAvgCost2 returns no entry for keeps its old_price. If it returns
+                // several entries, the first one wins. The lookup scans the whole list for each item.
+                var salePriceRow = salePriceLst.FirstOrDefault(s => s.item_no == itemno);
+                if (salePriceRow != null) {
+                    p.old_price = salePriceRow.price;
+                }
             });
         }
 
@@ -560,9 +562,12 @@ namespace EVMETOR.ESHOP5.Application.Stm {
             List<PriceDTO> salePriceLst = this.GetAvgCost2(itemnoLst, stockNo);
             items.ForEach(p => {
                 string itemno = p.item_no;
-                // Same lookup as the detail overload: every item must have an average-cost entry,
-                // or First throws.
-                p.old_price = salePriceLst.First(s => s.item_no == itemno).price;
+                // Same lookup as the detail overload: an item without an average-cost entry keeps
+                // its old_price.
+                var salePriceRow = salePriceLst.FirstOrDefault(s => s.item_no == itemno);
+                if (salePriceRow != null) {
+                    p.old_price = salePriceRow.price;
+                }
             });
         }
 
