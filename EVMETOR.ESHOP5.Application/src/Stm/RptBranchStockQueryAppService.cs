@@ -215,12 +215,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 return -1;
             }
 
-            // Operator 1001 skips the grant list and gets no limit only with both stock rights;
-            // otherwise the list stays empty and -1 follows.
+            // Operator 1001 and super-grant operators skip the grant list and get no limit only
+            // with both stock rights; otherwise the list stays empty and -1 follows.
             if (currentOperId != "1001")
             {
-                // Super-grant operators add no branches here, so they end with an empty list and
-                // -1 unless the checks below leave entries.
                 bool isSuper = GrantSrv.SuperGrant_flag(currentOperId);
 
                 if (!isSuper)
@@ -235,6 +233,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
                     if (vLookOtherStock && currentBranchNo != "0000") listGrantBranchIds.Remove("0000");
 
                     listBranch.AddRange(listGrantBranchIds);
+                }
+
+                else if (hasStockRight && hasOtherStockRight)
+                {
+                    return 1;
                 }
             }
 

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using EVMETOR.ESHOP5.Application.Stm;
+using EVMETOR.ESHOP5.Domain.Admin.Contract;
+using EVMETOR.ESHOP5.Domain.Admin.Implement;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace EVMETOR.Tests.Stm
+{
+    /// <summary>
+    /// Stock (Stm) reports through their application services, against the SQL Server stand-in (an empty database).
+    /// </summary>
+    [Collection("sql")]
+    public class StmReportTests
+    {
+        private readonly SqlStandIn _sql;
+
+        public StmReportTests(SqlStandIn sql)
+        {
+            _sql = sql;
+            TestSession.LogIn();
+        }
+
+        private static Dictionary<string, JToken> Conditions(object values)
+        {
+            return JObject.FromObject(values).Properties().ToDictionary(p => p.Name, p => p.Value);
+        }
+
+        /// <summary>An operator other than 1001 with the super-grant flag and both stock rights.</summary>
+        private class SuperGrantOperator : OperGrantService, IOperGrantService
+        {
+            public new bool SuperGrant_flag(string operId) { return true; }
+            public new bool HasStockRight(string operId) { return true; }
+            public new bool HasOtherStockRight(string operId) { return true; }
+        }
+
+        private class SuperGrantBranchStock : RptBranchStockQueryAppService
+        {
+            public SuperGrantBranchStock() { _grantSrv = new SuperGrantOperator(); }
+        }
+
+        /// <summary>
+        /// A super-grant operator with both stock rights sees the branch stock of every branch, as operator 1001 does.
+        /// </summary>
+        [Fact]
+        public void BranchStockReport_SuperGrantOperator_IsNotLimitedToNoBranch()
+        {
+            string log = _sql.LogOf(() => new SuperGrantBranchStock().Query(1, 20, null, true, Conditions(new { item_no = "A01" }), "2001", "0001", "0", false, "", null));
+
+            string query = log.Split('\n').Single(l => l.Contains("WITH det AS("));
+            Assert.DoesNotContain("1 = 2", query);
+            Assert.Contains("a.item_no LIKE @item_no", query);
+            Assert.DoesNotContain("LEFT(a.branch_no, 4) IN", query);
+        }
+    }
+}
