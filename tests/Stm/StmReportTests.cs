@@ -54,5 +54,21 @@ namespace EVMETOR.Tests.Stm
             Assert.Contains("a.item_no LIKE @item_no", query);
             Assert.DoesNotContain("LEFT(a.branch_no, 4) IN", query);
         }
+
+        /// <summary>
+        /// The stock in/out summary reports keep only the flow rows of the barcode the user gave.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(RptStockInOutSummaryAppService))]
+        public void StockInOutSummaryReport_BarcodeCondition_FiltersFlowRows(Type report)
+        {
+            var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_barcode = "6901" });
+
+            string log = _sql.LogOf(() => report.GetMethod("Query").Invoke(Activator.CreateInstance(report), new object[] { 1, 20, null, true, conditions, "1001", "0000", "0", false, "", null }));
+
+            string query = log.Split('\n').Single(l => l.Contains("WITH det AS("));
+            Assert.Contains("b.item_barcode LIKE @item_barcode", query);
+            Assert.Contains("@item_barcode=N'6901%'", query);
+        }
     }
 }
