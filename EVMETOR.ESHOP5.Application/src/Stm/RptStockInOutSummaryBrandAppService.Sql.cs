@@ -116,6 +116,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 // their stored type does not.
                 filter.Append(" AND (case when (b.memo='会员兑换礼品' or b.memo='前台会员兑换礼品') then 'LP' else b.trans_no end)=@trans_no");
             }
+            //商品条码
+            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
+            {
+                filter.Append(" AND b.item_barcode LIKE @item_barcode");
+            }
             // 机构类别
             if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
             {
