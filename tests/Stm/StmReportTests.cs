@@ -72,5 +72,20 @@ namespace EVMETOR.Tests.Stm
             Assert.Contains("b.item_barcode LIKE @item_barcode", query);
             Assert.Contains("@item_barcode=N'6901%'", query);
         }
+
+        /// <summary>
+        /// The big-class stock report filters by the counter the user set, in its cost totals as in its rows.
+        /// </summary>
+        [Fact]
+        public void StockBigClassReport_CounterCondition_FiltersCostTotalsByItsParameter()
+        {
+            var conditions = Conditions(new { rm_counter = "C01" });
+
+            string log = _sql.LogOf(() => new RptStockQueryBigClassAppService().Query(1, 20, null, true, conditions, "1001", "0000", "0", false, "", null));
+
+            string totals = log.Split('\n').Single(l => l.Contains("AS cost_amt"));
+            Assert.Contains("c.counter_id LIKE @rm_counter", totals);
+            Assert.Contains("@rm_counter=N'C01%'", totals);
+        }
     }
 }

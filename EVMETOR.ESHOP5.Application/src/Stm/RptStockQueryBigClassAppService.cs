@@ -106,10 +106,10 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 }
             }
 
-            // The placeholder here is @counter_id, while GetParams supplies @rm_counter.
+            // GetParams supplies @rm_counter with a trailing "%", so this is a prefix match.
             if (conditions.ContainsKey("rm_counter") && !string.IsNullOrEmpty(conditions["rm_counter"].ToObject<string>().Trim()))
             {
-                result.Add("c.counter_id = @counter_id");
+                result.Add("c.counter_id LIKE @rm_counter");
             }
             if (conditions.ContainsKey("year_no") && !string.IsNullOrEmpty(conditions["year_no"].ToObject<string>().Trim()))
             {
