@@ -62,6 +62,7 @@ namespace EVMETOR.Tests.Stm
         [InlineData(typeof(RptStockInOutSummaryAppService))]
         [InlineData(typeof(RptStockInOutSummaryBrandAppService))]
         [InlineData(typeof(RptStockInOutSummaryBigClassAppService))]
+        [InlineData(typeof(RptStockInOutSummaryBarcodeAppService))]
         public void StockInOutSummaryReport_BarcodeCondition_FiltersFlowRows(Type report)
         {
             var conditions = Conditions(new { beginDate = "2024-01-01", endDate = "2024-01-31", item_barcode = "6901" });

@@ -156,6 +156,11 @@ namespace EVMETOR.ESHOP5.Application.Stm
                 sb.Append(" AND (case when (b.memo='会员兑换礼品' or b.memo='前台会员兑换礼品') then 'LP' else b.trans_no end)=@trans_no");
             }
 
+            if (conditions.ContainsKey("item_barcode") && !string.IsNullOrEmpty(conditions["item_barcode"].ToObject<string>().Trim()))
+            {
+                sb.Append(" AND b.item_barcode LIKE @item_barcode");
+            }
+
             if (conditions.ContainsKey("branch_clsno") && !string.IsNullOrEmpty(conditions["branch_clsno"].ToObject<string>().Trim()))
             {
                 sb.Append(" AND c.branch_clsno LIKE @branch_clsno");
